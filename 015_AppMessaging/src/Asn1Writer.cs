@@ -1619,14 +1619,14 @@ internal sealed class Asn1Writer
 								//if this is constructed then cut content
 								if ((message.Tag & 32) == 32 && i > message.Position)
 								{
-									left = StringUtil2.v(message.Buffer, message.Position, i - message.Position);
+									left = StringUtil2.CopyRange(message.Buffer, message.Position, i - message.Position);
 								}
 								//if content after that, it's the beginning of content
 								if (i + 2 >= message.Limit)
 								{
 									break;
 								}
-								center = StringUtil2.v(message.Buffer, i + 2, message.Limit - i - 2);
+								center = StringUtil2.CopyRange(message.Buffer, i + 2, message.Limit - i - 2);
 								break;
 							}
 						}
@@ -1640,12 +1640,12 @@ internal sealed class Asn1Writer
 						//if this is constructed, cut content to its length
 						if ((message.Tag & 32) == 32 && valueLength > 0)
 						{
-							left = StringUtil2.v(message.Buffer, message.Position, valueLength);
+							left = StringUtil2.CopyRange(message.Buffer, message.Position, valueLength);
 						}
 						//if content after that, it's the beginning of content
 						if (message.Position + valueLength < message.Limit)
 						{
-							center = StringUtil2.v(message.Buffer, message.Position + valueLength, message.Limit - message.Position - valueLength);
+							center = StringUtil2.CopyRange(message.Buffer, message.Position + valueLength, message.Limit - message.Position - valueLength);
 						}
 					}
 					else
@@ -1704,7 +1704,7 @@ internal sealed class Asn1Writer
 				{
 					throw new CodedException(ErrorDecoding, "No more data.");
 				}
-				Asn1Writer next = new Asn1Writer(StringUtil2.v(Buffer, elementstart[0], nextoffset[0] - elementstart[0]));
+				Asn1Writer next = new Asn1Writer(StringUtil2.CopyRange(Buffer, elementstart[0], nextoffset[0] - elementstart[0]));
 				next.Tag = type[0];
 				this.children.Add(next);
 				offset = nextoffset[0];

@@ -33,7 +33,7 @@ namespace App.Messaging
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            this.buffer.y(StringUtil2.v(buffer, offset, count), count);
+            this.buffer.y(StringUtil2.CopyRange(buffer, offset, count), count);
             if (this.buffer.w() >= 131072) Flush();
         }
 

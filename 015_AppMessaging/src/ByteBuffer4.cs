@@ -78,7 +78,7 @@ namespace App.Messaging
       }
       else
       {
-        this.buffer = StringUtil2.v(data, offset, count);
+        this.buffer = StringUtil2.CopyRange(data, offset, count);
       }
       length = count;
       return this;
@@ -150,17 +150,17 @@ namespace App.Messaging
 
     internal ByteBuffer4 AppendInt(int value)
     {
-      return Append(StringUtil2.kk(value));
+      return Append(StringUtil2.ToBigEndian(value));
     }
 
     internal ByteBuffer4 AppendShort(int value, int size)
     {
-      return Append(StringUtil2.j(value, size));
+      return Append(StringUtil2.ToBigEndian(value, size));
     }
 
     internal ByteBuffer4 AppendLong(long value)
     {
-      return Append(StringUtil2.pn(value, 8));
+      return Append(StringUtil2.ToBigEndian(value, 8));
     }
 
     internal ByteBuffer4 AppendByte(byte value)

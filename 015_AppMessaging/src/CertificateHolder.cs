@@ -210,10 +210,10 @@ namespace App.Messaging {
 
         private void loadCertFromStore(int type, byte[] data, string password, string subjectName, byte[] pkeyPass) {
             storeType = type;
-            storeBytes = StringUtil2.s(data);
+            storeBytes = StringUtil2.CloneBytes(data);
             storePassword = password;
             subject = subjectName;
-            privateKeyData = StringUtil2.s(pkeyPass);
+            privateKeyData = StringUtil2.CloneBytes(pkeyPass);
             keyPassword = password;
             createStore();
             entry = store.GetCertificateInfo(subjectName, pkeyPass);
@@ -228,7 +228,7 @@ namespace App.Messaging {
             else if (storeType >= 6) {
                 store = new PemKeyStore();
                 if (storeBytes.Length != 0 && storeType != 6 && storeType != 8 && storeType != 13 && storeType != 14 && storeType != 16 && storeType != 18)
-                    privateKeyData = StringUtil2.s(storeBytes);
+                    privateKeyData = StringUtil2.CloneBytes(storeBytes);
             }
 
             else if (storeType == 3 || storeType == 2)
@@ -292,12 +292,12 @@ namespace App.Messaging {
 
         public void SetStoreBytes(byte[] data) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
-            storeBytes = StringUtil2.s(data);
+            storeBytes = StringUtil2.CloneBytes(data);
         }
 
         public void SetStoreSegment(byte[] data, int offset, int len) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
-            storeBytes = StringUtil2.v(data, offset, len);
+            storeBytes = StringUtil2.CopyRange(data, offset, len);
         }
 
         public void SetPassword(string password) {
@@ -317,14 +317,14 @@ namespace App.Messaging {
 
         public void SetPrivateKey(byte[] pkeyPass) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
-            privateKeyData = StringUtil2.s(pkeyPass);
+            privateKeyData = StringUtil2.CloneBytes(pkeyPass);
             entry = store.GetCertificateInfo(subject, pkeyPass);
             loaded = true;
         }
 
         public void SetPrivateKeySegment(byte[] pkeyPass, int offset, int length) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
-            privateKeyData = StringUtil2.v(pkeyPass, offset, length);
+            privateKeyData = StringUtil2.CopyRange(pkeyPass, offset, length);
             entry = store.GetCertificateInfo(subject, pkeyPass);
             loaded = true;
         }
@@ -505,7 +505,7 @@ namespace App.Messaging {
                         return;
                     }
                 }
-                extensions.Add(new BinaryAttachment(oid, StringUtil2.s(value), false)); //no extension found, add it
+                extensions.Add(new BinaryAttachment(oid, StringUtil2.CloneBytes(value), false)); //no extension found, add it
             }
         }
 
@@ -760,7 +760,7 @@ namespace App.Messaging {
             }
             if (val != 0) {
                 if (buf.Length > 0) buf += ", ";
-                buf += "Other Purposes: " + StringUtil2.pf(val, 4);
+                buf += "Other Purposes: " + StringUtil2.ToHex(val, 4);
             }
             return buf;
         }
@@ -782,14 +782,14 @@ namespace App.Messaging {
             if (val == null || val.Length == 0) return 0;
             BitStringElement bstr = new BitStringElement();
             bstr.DecodeFrom(val);
-            return StringUtil2.p(bstr.RawContent, 0, bstr.RawContent.Length) & 0xff;
+            return StringUtil2.GetInt(bstr.RawContent, 0, bstr.RawContent.Length) & 0xff;
         }
 
         public void SetKeyUsageBits(int usage) {
             if (!isNew) throw new CodedException(202, "This property may not be set when a certificate is loaded.");
             if (usage > 0) {
                 BitStringElement bstr = new BitStringElement();
-                bstr.RawContent = StringUtil2.j(usage, 2);
+                bstr.RawContent = StringUtil2.ToBigEndian(usage, 2);
                 SetExtension("2.5.29.15", bstr.GetEncodedBytes());
             }
             else {
@@ -941,7 +941,7 @@ namespace App.Messaging {
                    b[i] != 10 && b[i] != 9 || b[i] > 122)
                     return b;
             }
-            return StringUtil2.M(b);
+            return StringUtil2.CloneBytes(b);
         }
 
         public void SetUseInternalApi(bool enableFlag) {

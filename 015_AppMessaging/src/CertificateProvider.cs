@@ -107,7 +107,7 @@ namespace App.Messaging
 
 		internal void SetStoreBytesRange(byte[] value, int offset, int length)
 		{
-			storeBytes = StringUtil2.v(value, offset, length);
+			storeBytes = StringUtil2.CopyRange(value, offset, length);
 		}
 
 		internal byte[] GetStoreBytes()

@@ -2680,7 +2680,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetSystemType().SetPrivateKey(StringUtil2.v(buffer, offset, count));
+            engine.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {
@@ -2813,7 +2813,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetSystemType().SetStoreBytes(StringUtil2.v(buffer, offset, count));
+            engine.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {
@@ -3258,7 +3258,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.qa().SetPrivateKey(StringUtil2.v(buffer, offset, count));
+            engine.qa().SetPrivateKey(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {
@@ -3384,7 +3384,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.qa().SetStoreBytes(StringUtil2.v(buffer, offset, count));
+            engine.qa().SetStoreBytes(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {
@@ -3690,7 +3690,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetDestinationAddress().SetPrivateKey(StringUtil2.v(buffer, offset, count));
+            engine.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {
@@ -3816,7 +3816,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     {
         try
         {
-            engine.GetDestinationAddress().SetStoreBytes(StringUtil2.v(buffer, offset, count));
+            engine.GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(buffer, offset, count));
         }
         catch (CodedException ex)
         {

@@ -643,7 +643,7 @@ namespace App.Messaging
                     headersHashed = true;
                 }
 
-                data = StringUtil2.v(data, offset, length);
+                data = StringUtil2.CopyRange(data, offset, length);
                 offset = 0;
                 length = data.Length;
 
@@ -865,7 +865,7 @@ namespace App.Messaging
                 int headerEnd = ByteBuffer4.LastIndexOf(data, AuthenticatorSettings.csw);
                 if (headerEnd < 0)
                     return false;
-                data = StringUtil2.v(data, 0, headerEnd);
+                data = StringUtil2.CopyRange(data, 0, headerEnd);
             }
 
             ascii = true;

@@ -30,8 +30,8 @@ internal sealed class CompressedDataStream:ByteStream
         content.ExplicitContent.g=compressed;
         content.ContentType.Value="1.2.840.113549.1.9.16.1.9";
         EncodedBytes encoded=content.y();
-        header=StringUtil2.v(encoded.A,0,encoded.p);
-        trailer=StringUtil2.v(encoded.A,encoded.p,encoded.A.Length-encoded.p);
+        header=StringUtil2.CopyRange(encoded.A,0,encoded.p);
+        trailer=StringUtil2.CopyRange(encoded.A,encoded.p,encoded.A.Length-encoded.p);
         this.compressor=new ZlibCompressor();
     }
     public override int ReadByte()
@@ -85,7 +85,7 @@ internal sealed class CompressedDataStream:ByteStream
         switch(state)
         {
             case StateHeader:
-                this.buffer=StringUtil2.s(header);
+                this.buffer=StringUtil2.CloneBytes(header);
                 this.length=this.buffer.Length;
                 if(prefix.Length>0)
                 {
@@ -131,7 +131,7 @@ internal sealed class CompressedDataStream:ByteStream
                 break;
 
             case StateTrailer:
-                this.buffer=StringUtil2.s(trailer);
+                this.buffer=StringUtil2.CloneBytes(trailer);
                 length=buffer.Length;
                 state=StateDone;
                 break;

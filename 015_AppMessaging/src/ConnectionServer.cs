@@ -997,7 +997,7 @@ namespace App.Messaging {
             byte[] digest = new Md5Digest(StringUtil2.GetLatin1Bytes(secret)).ComputeHash(codec.GetPlain());
             string hex = "";
             for (int i = 0; i < digest.Length; ++i) {
-                string part = StringUtil2.kc(digest[i] & 255).ToLower();
+                string part = StringUtil2.ToHex(digest[i] & 255).ToLower();
                 // Pads single hex digits so that each byte gives exactly two characters. For
                 // example, 0x0a becomes "0a".
                 hex += part.Length == 1 ? "0" + part : part;
@@ -1293,7 +1293,7 @@ namespace App.Messaging {
         public virtual void OnProgressStep(int percent) {
         }
         public virtual void ReportChunk(int direction, long total, byte[] data, int offset, int count) {
-            this.OnChunk(direction, total, StringUtil2.v(data, offset, count));
+            this.OnChunk(direction, total, StringUtil2.CopyRange(data, offset, count));
         }
         public virtual void OnChunk(int direction, long total, byte[] data) {
         }

@@ -81,7 +81,7 @@ namespace App.Messaging {
             this.SetRawBytes(this.UnconvertBytes(bytes));
         } // setExtendedValue
         public void SetBytesRange(byte[] bytes, int offset, int length) {
-            this.SetEncodedBytes(StringUtil2.v(bytes, offset, length));
+            this.SetEncodedBytes(StringUtil2.CopyRange(bytes, offset, length));
         } // setExtendedValue
         public void SetConnection(LdapConnection owner) {
             this.connection = owner;
@@ -105,15 +105,15 @@ namespace App.Messaging {
                         // Skips the six identifier-authority bytes after the revision and count
                         // bytes.
                         pos = pos + 6; // 6 bytes per sid spec
-                        sid = sid + "-" + StringUtil2.Bk(bytes, pos, 4);
+                        sid = sid + "-" + StringUtil2.ReadLittleEndian(bytes, pos, 4);
                         pos = pos + 4;
-                        sid = sid + "-" + StringUtil2.Bk(bytes, pos, 4);
+                        sid = sid + "-" + StringUtil2.ReadLittleEndian(bytes, pos, 4);
                         pos = pos + 4;
-                        sid = sid + "-" + StringUtil2.Bk(bytes, pos, 4);
+                        sid = sid + "-" + StringUtil2.ReadLittleEndian(bytes, pos, 4);
                         pos = pos + 4;
-                        sid = sid + "-" + StringUtil2.Bk(bytes, pos, 4);
+                        sid = sid + "-" + StringUtil2.ReadLittleEndian(bytes, pos, 4);
                         pos = pos + 4;
-                        sid = sid + "-" + StringUtil2.Bk(bytes, pos, 4);
+                        sid = sid + "-" + StringUtil2.ReadLittleEndian(bytes, pos, 4);
                         result = this.connection.EncodeValue(sid);
                     }
                 }
@@ -155,7 +155,7 @@ namespace App.Messaging {
                                 // subauth
                                 result[k++] = (byte)(int.Parse(parts[i]) & 0xFF);
                             } else {
-                                StringUtil2.d(long.Parse(parts[i]), result, k, 4);
+                                StringUtil2.WriteLittleEndian(long.Parse(parts[i]), result, k, 4);
                                 k += 4;
                             }
                         }

@@ -171,7 +171,7 @@ namespace App.Messaging {
 					if (resumeOffset == 0) {
 						resumeOffset = offset + 2;
 					}
-					offset = StringUtil2.p(packet, offset, 2) & 16383;
+					offset = StringUtil2.GetInt(packet, offset, 2) & 16383;
 				}
 				else {
 					int labelLength = (int)packet[offset];
@@ -198,7 +198,7 @@ namespace App.Messaging {
 			if (packet.Length < 12) {
 				return;
 			}
-			var id = StringUtil2.p(packet, 0, 2);
+			var id = StringUtil2.GetInt(packet, 0, 2);
 			var responseCode = (packet[3] & 15);
 			var offset = 12;
 			var authoritative = false;
@@ -222,10 +222,10 @@ namespace App.Messaging {
 					this.statusText = "Unknown Error";
 					break;
 				case 0:
-					var questionCount = StringUtil2.p(packet, 4, 2);
-					var answerCount = StringUtil2.p(packet, 6, 2);
-					var authorityCount = StringUtil2.p(packet, 8, 2);
-					var additionalCount = StringUtil2.p(packet, 10, 2);
+					var questionCount = StringUtil2.GetInt(packet, 4, 2);
+					var answerCount = StringUtil2.GetInt(packet, 6, 2);
+					var authorityCount = StringUtil2.GetInt(packet, 8, 2);
+					var additionalCount = StringUtil2.GetInt(packet, 10, 2);
 					if (answerCount == 0) {
 						this.statusText = "No mail servers were found.";
 						this.OnResult(id, question.i(), "", 0, 0, 100, this.statusText, authoritative);
@@ -243,16 +243,16 @@ namespace App.Messaging {
 						if (offset + 10 > packet.Length) {
 							break;
 						}
-						int recordType = StringUtil2.p(packet, offset, 2);
+						int recordType = StringUtil2.GetInt(packet, offset, 2);
 						offset += 2;
-						int recordClass = StringUtil2.p(packet, offset, 2);
+						int recordClass = StringUtil2.GetInt(packet, offset, 2);
 						offset += 2;
-						int timeToLive = StringUtil2.p(packet, offset, 4);
+						int timeToLive = StringUtil2.GetInt(packet, offset, 4);
 						offset += 4;
-						int dataLength = StringUtil2.p(packet, offset, 2);
+						int dataLength = StringUtil2.GetInt(packet, offset, 2);
 						offset += 2;
 						if (recordType == 15 && recordClass == 1 && offset + 2 <= packet.Length) {
-							int preference = StringUtil2.p(packet, offset, 2);
+							int preference = StringUtil2.GetInt(packet, offset, 2);
 							foundMailServer = true;
 							recordName = new TextBuffer2();
 							this.ReadDomainName(packet, offset + 2, recordName);

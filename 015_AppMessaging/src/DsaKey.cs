@@ -385,7 +385,7 @@ namespace App.Messaging
 			// or less clears the component instead of throwing.
 			if ((offset + len) > value.Length)
 				throw new CodedException(105, "DSA key parameters incorrect.");
-			dest.E(StringUtil2.v(value, offset, len));
+			dest.E(StringUtil2.CopyRange(value, offset, len));
 		}
 
 		// write to binary

@@ -144,7 +144,7 @@ namespace App.Messaging
 					// remove the first zero byte
 					byte version = value[0];
 					// decode just the integer value.
-                    parser = new Asn1Writer(StringUtil2.v(value, 1, value.Length - 1));
+                    parser = new Asn1Writer(StringUtil2.CopyRange(value, 1, value.Length - 1));
                     value = parser.ReadContentBytes();
 				}
 

@@ -130,7 +130,7 @@ namespace App.Messaging
 			}
 
 			// The point itself is not checked here.
-			return new EcCurve(new BigNumber2(1, StringUtil2.v(data, 1, var_curveSize)), new BigNumber2(1, StringUtil2.v(data, var_curveSize + 1, var_curveSize)));
+			return new EcCurve(new BigNumber2(1, StringUtil2.CopyRange(data, 1, var_curveSize)), new BigNumber2(1, StringUtil2.CopyRange(data, var_curveSize + 1, var_curveSize)));
 		}
 
 		/// <summary>

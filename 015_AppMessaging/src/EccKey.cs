@@ -261,7 +261,7 @@ namespace App.Messaging
             {
                 throw new CodedException(105, "ECC key parameters incorrect.");
             }
-            buffer.E(StringUtil2.v(value, offset, length));
+            buffer.E(StringUtil2.CopyRange(value, offset, length));
         }
 
         private void WritePem(bool includePrivate, ByteBuffer2 output)

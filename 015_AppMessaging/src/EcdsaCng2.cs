@@ -1130,7 +1130,7 @@ namespace App.Messaging
 				}
 				blob.Ka(includePrivate ? "6" : "5");
 			}
-			blob.Ka(StringUtil2.pe(size, 4));
+			blob.Ka(StringUtil2.ToLittleEndian(size, 4));
 			blob.Ka(DsaPublicKey.FitToSize(x, size));
 			blob.Ka(DsaPublicKey.FitToSize(y, size));
 			if(includePrivate)
@@ -1760,7 +1760,7 @@ namespace App.Messaging
 			}
 			for (int counter = 1; counter <= rounds; counter++)
 			{
-				byte[] counterBytes = StringUtil2.j(counter, 4);
+				byte[] counterBytes = StringUtil2.ToBigEndian(counter, 4);
 				hash.Initialize();
 				hash.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);
 				hash.Transform(secret, 0, secret.Length, secret, 0);
@@ -2459,7 +2459,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					lengthBytes = StringUtil2.pn(sharedInfo.Length * 8L, 8);
+					lengthBytes = StringUtil2.ToBigEndian(sharedInfo.Length * 8L, 8);
 				}
 				mac.Transform(lengthBytes, 0, lengthBytes.Length, lengthBytes, 0);
 			}
@@ -2489,7 +2489,7 @@ namespace App.Messaging
 			int written = 0;
 			while (counter <= lastCounter)
 			{
-				byte[] counterBytes = StringUtil2.j(counter, 4);
+				byte[] counterBytes = StringUtil2.ToBigEndian(counter, 4);
 				hash.Initialize();
 				hash.Transform(secret, 0, secret.Length, secret, 0);
 				hash.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);

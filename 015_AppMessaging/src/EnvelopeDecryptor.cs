@@ -409,13 +409,13 @@ namespace App.Messaging
 					CertificateHolder recipientInfo = new CertificateHolder( 7, this.recipientCertText, "", "*" );
 
 					compSubjectString = recipientInfo.GetIssuerName();
-					compSKI = StringUtil2.kJ(recipientInfo.GetSerialNumberHex());
+					compSKI = StringUtil2.FromHex(recipientInfo.GetSerialNumberHex());
 					certSDNBytes = recipientInfo.GetSubjectKeyId();
 				} else if ( null != subjectName && subjectName.Length > 0 ) {
 					CertificateHolder recipientInfo = new CertificateHolder(6, subjectName, "", "*");
 
 					compSubjectString = recipientInfo.GetIssuerName();
-					compSKI = StringUtil2.kJ(recipientInfo.GetSerialNumberHex());
+					compSKI = StringUtil2.FromHex(recipientInfo.GetSerialNumberHex());
 					certSDNBytes = recipientInfo.GetSubjectKeyId();
 				} else {
 					bool certSDNHasSKI = true;
@@ -523,7 +523,7 @@ namespace App.Messaging
 							keyID = keyID.Length % 2 == 1 ? "0" + keyID : keyID;
 
 							if ( !StringUtil2.PG( keyID ) ) {
-								compSKI = StringUtil2.kJ( keyID );
+								compSKI = StringUtil2.FromHex( keyID );
 								if ( KeyCodec.IntegerBytesEqual( skiPutSerial, compSKI ) ) {
 									hasSKIMatch = true;
 									recipientIndex = r;

@@ -183,8 +183,8 @@ namespace App.Messaging
 			}
 			contentInfo.ExplicitContent.g = envelopedData;
 			encoded = contentInfo.y();
-			envelopeHeader = StringUtil2.v(encoded.A, 0, encoded.p);
-			envelopeTrailer = StringUtil2.v(encoded.A, encoded.p, encoded.A.Length - encoded.p);
+			envelopeHeader = StringUtil2.CopyRange(encoded.A, 0, encoded.p);
+			envelopeTrailer = StringUtil2.CopyRange(encoded.A, encoded.p, encoded.A.Length - encoded.p);
 			SymmetricAlgorithm cipher = null;
 			try
 			{
@@ -282,7 +282,7 @@ namespace App.Messaging
 			switch (state)
 			{
 			case StateHeader:
-				outBuffer = StringUtil2.s(envelopeHeader);
+				outBuffer = StringUtil2.CloneBytes(envelopeHeader);
 				outLength = outBuffer.Length;
 				state = StateContent;
 				if (contentHeaders.Length > 0)
@@ -301,7 +301,7 @@ namespace App.Messaging
 					int remainder = outLength % encryptor.BlockSize;
 					int kept = ((remainder == 0) ? encryptor.BlockSize : remainder);
 					outLength -= kept;
-					carryOver = StringUtil2.v(input, outLength, kept);
+					carryOver = StringUtil2.CopyRange(input, outLength, kept);
 					byte[] encrypted = new byte[outLength];
 					try
 					{
@@ -333,7 +333,7 @@ namespace App.Messaging
 				break;
 			}
 			case StateFinal:
-				outBuffer = StringUtil2.s(envelopeTrailer);
+				outBuffer = StringUtil2.CloneBytes(envelopeTrailer);
 				outLength = outBuffer.Length;
 				state = StateTrailer;
 				break;

@@ -878,7 +878,7 @@ namespace App.Messaging
 			}
 			// The nonce count goes up on every call, so repeated builds with the same nonce give
 			// different nc values.
-			byte[] nonceCountText = Encode(8, StringUtil2.pn(nonceCount++, 4));
+			byte[] nonceCountText = Encode(8, StringUtil2.ToBigEndian(nonceCount++, 4));
 			int hashType = -1;
 			if (algorithm.ToUpper().StartsWith("MD5"))
 			{

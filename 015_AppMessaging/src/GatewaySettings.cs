@@ -884,7 +884,7 @@ namespace App.Messaging {
 		/// </summary>
 		public void SetClientCertificateData(byte[] value, int offset, int length) {
 			try {
-				((ChannelHost)session).GetSystemType().SetPrivateKey(StringUtil2.v(value, offset, length));
+				((ChannelHost)session).GetSystemType().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -981,7 +981,7 @@ namespace App.Messaging {
 
 		public void SetClientCertificateHash(byte[] value, int offset, int length) {
 			try {
-				((ChannelHost)session).GetSystemType().SetStoreBytes(StringUtil2.v(value, offset, length));
+				((ChannelHost)session).GetSystemType().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1380,7 +1380,7 @@ namespace App.Messaging {
 
 		public void SetServerCertificateData(byte[] value, int offset, int length) {
 			try {
-				session.qa().SetPrivateKey(StringUtil2.v(value, offset, length));
+				session.qa().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1477,7 +1477,7 @@ namespace App.Messaging {
 
 		public void SetServerCertificateHash(byte[] value, int offset, int length) {
 			try {
-				session.qa().SetStoreBytes(StringUtil2.v(value, offset, length));
+				session.qa().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1792,7 +1792,7 @@ namespace App.Messaging {
 
 		public void SetCaCertificateData(byte[] value, int offset, int length) {
 			try {
-				((ChannelHost)session).GetDestinationAddress().SetPrivateKey(StringUtil2.v(value, offset, length));
+				((ChannelHost)session).GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);
@@ -1889,7 +1889,7 @@ namespace App.Messaging {
 
 		public void SetCaCertificateHash(byte[] value, int offset, int length) {
 			try {
-				((ChannelHost)session).GetDestinationAddress().SetStoreBytes(StringUtil2.v(value, offset, length));
+				((ChannelHost)session).GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 			}
 			catch (CodedException ex) {
 				throw new AdapterException(ex);

@@ -1597,7 +1597,7 @@ namespace App.Messaging
                                             {
                                                 responseBody.AssignOrAppendRange(buffer, 0, read);
                                             }
-                                            this.OnChunk(1, transferredBytes, StringUtil2.v(buffer, 0, read));
+                                            this.OnChunk(1, transferredBytes, StringUtil2.CopyRange(buffer, 0, read));
                                         }
                                         else if (bodyMode == BodyFile)
                                         {
@@ -2001,9 +2001,9 @@ namespace App.Messaging
                     {
                         if (logLevel >= 3)
                         {
-                            LogVerbose(StringUtil2.kc(read) + "\r\n", RequestBody);
+                            LogVerbose(StringUtil2.ToHex(read) + "\r\n", RequestBody);
                         }
-                        SendEncodedText(StringUtil2.kc(read) + "\r\n", 1);
+                        SendEncodedText(StringUtil2.ToHex(read) + "\r\n", 1);
                     }
                     if (logLevel >= 3)
                     {
@@ -2873,7 +2873,7 @@ namespace App.Messaging
 					this.gzipHeaderParsed = true;
                     // Whatever follows the header in the buffer is the start of the deflate
                     // stream.
-                    data = StringUtil2.v(header, pos, header.Length - pos);
+                    data = StringUtil2.CopyRange(header, pos, header.Length - pos);
                     length = data.Length;
                     gzipHeaderBuffer.Reset();
 				}
@@ -3922,12 +3922,12 @@ namespace App.Messaging
 
         public void SetPostData(byte[] value)
         {
-            postData = StringUtil2.s(value);
+            postData = StringUtil2.CloneBytes(value);
         }
 
         public void SetPostDataRange(byte[] value, int offset, int count)
         {
-            postData = StringUtil2.v(value, offset, count);
+            postData = StringUtil2.CopyRange(value, offset, count);
         }
 
         /// <summary>
@@ -4628,7 +4628,7 @@ namespace App.Messaging
 			kerberosClient.L(user);
 			kerberosClient.r(password);
 			byte[] checksum = new byte[24];
-			StringUtil2.d(16, checksum, 0, 4);
+			StringUtil2.WriteLittleEndian(16, checksum, 0, 4);
 			int delegFlag = 2;
 			int mutualFlag = 4;
 			int replayFlag = 8;
@@ -4636,8 +4636,8 @@ namespace App.Messaging
 			int confFlag = 32;
 			// The GSS checksum carries the option bits deleg, mutual, replay, sequence and conf at
 			// byte offset 20.
-			StringUtil2.d(delegFlag | mutualFlag | replayFlag | sequenceFlag | confFlag, checksum, 20, 4);
-			((AuthenticatorSettings)kerberosClient).L("GSSChecksum=" + StringUtil2.kF(checksum));
+			StringUtil2.WriteLittleEndian(delegFlag | mutualFlag | replayFlag | sequenceFlag | confFlag, checksum, 20, 4);
+			((AuthenticatorSettings)kerberosClient).L("GSSChecksum=" + StringUtil2.BytesToHex(checksum));
 			kerberosClient.E();
 			string token = StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(WrapSpnegoToken(kerberosClient.g()), false));
 		
@@ -4838,7 +4838,7 @@ namespace App.Messaging
                 // readable.
                 if (value < 32 && value != 13 && value != 10)
 				{
-					text.Append("0x" + StringUtil2.pf(value, 1));
+					text.Append("0x" + StringUtil2.ToHex(value, 1));
 				}
 				else
 				{

@@ -1561,7 +1561,7 @@ namespace App.Messaging {
             for (int index = 0; index < bytes.Length; ++index) {
                 byte current = bytes[index];
                 if (current == 37 && index + 2 < bytes.Length) {
-                    decoded.AppendByte((byte) (StringUtil2.ke(ArticleFormatter.GetString(bytes, index + 1, 2)) & 255L));
+                    decoded.AppendByte((byte) (StringUtil2.ParseHex(ArticleFormatter.GetString(bytes, index + 1, 2)) & 255L));
                 }
                 else {
                     decoded.AppendByte(current);
@@ -1983,7 +1983,7 @@ namespace App.Messaging {
             TextBuffer2 line = new TextBuffer2();
             TextBuffer2 logLine = new TextBuffer2();
             commandCounter++;
-            String tag = StringUtil2.kc(commandCounter);
+            String tag = StringUtil2.ToHex(commandCounter);
             line.Ka(tag).Ka(' ');
             line.Ka(command);
             if (argument != null) {

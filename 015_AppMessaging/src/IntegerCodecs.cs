@@ -13,7 +13,7 @@ namespace App.Messaging
     {
         public override void WriteInteger(long value, byte[] bytes, int offset, int count)
         {
-            StringUtil2.M(value, bytes, offset, count);
+            StringUtil2.WriteBigEndian(value, bytes, offset, count);
         }
 
         public override long ReadInteger(byte[] bytes, int offset, int count)
@@ -26,12 +26,12 @@ namespace App.Messaging
     {
         public override void WriteInteger(long value, byte[] bytes, int offset, int count)
         {
-            StringUtil2.d(value, bytes, offset, count);
+            StringUtil2.WriteLittleEndian(value, bytes, offset, count);
         }
 
         public override long ReadInteger(byte[] bytes, int offset, int count)
         {
-            return StringUtil2.Bk(bytes, offset, count);
+            return StringUtil2.ReadLittleEndian(bytes, offset, count);
         }
     }
 }

@@ -137,7 +137,7 @@ namespace App.Messaging
                 // The count is formatted the same way as the nc field in the header, so both sides
                 // hash the same text; it must be read after BuildAuthorizationHeader has
                 // incremented it.
-                string count = StringUtil2.ToLatin1String(StringUtil2.Encode(8, StringUtil2.j(nonceCount, 4)));
+                string count = StringUtil2.ToLatin1String(StringUtil2.Encode(8, StringUtil2.ToBigEndian(nonceCount, 4)));
                 response = response + count + ":" + clientNonce + ":" + this.qop + ":";
             }
             response += Hash(hashType, ha2);
@@ -167,7 +167,7 @@ namespace App.Messaging
             // nonceCount and must see the same value sent in nc.
             int count = nonceCount + 1;
             nonceCount = count;
-            byte[] countBytes = StringUtil2.Encode(8, StringUtil2.j(count, 4));
+            byte[] countBytes = StringUtil2.Encode(8, StringUtil2.ToBigEndian(count, 4));
             header.Ka(", nc=" + StringUtil2.ToLatin1String(countBytes));
             string clientNonce = cnonce;
             if (clientNonce.StartsWith("*"))

@@ -156,7 +156,7 @@ namespace App.Messaging
 			{
 				start++;
 			}
-			return start == 0 ? value : StringUtil2.v(value, start, value.Length - start);
+			return start == 0 ? value : StringUtil2.CopyRange(value, start, value.Length - start);
 		}
 
 		/// <summary>The INTEGER content of an unsigned magnitude: a zero octet in front of a high bit.</summary>
@@ -290,7 +290,7 @@ namespace App.Messaging
 					deriver.SetHashName(hashName);
 				}
 				deriver.SetPassword(passphrase);
-				deriver.SetSalt(salt != null && salt.Length > 8 && hashName == null ? StringUtil2.v(salt, 0, 8) : (salt ?? AuthenticatorSettings.f));
+				deriver.SetSalt(salt != null && salt.Length > 8 && hashName == null ? StringUtil2.CopyRange(salt, 0, 8) : (salt ?? AuthenticatorSettings.f));
 				deriver.FillBytesCore(iterations, key, null, passwordFirst);
 				byte[] cipherIv = passwordFirst ? new byte[cipher.BlockSize / 8] : (iv ?? salt);
 				IStreamCodec codec = encrypt ? cipher.CreateEncryptor(key, cipherIv) : cipher.CreateDecryptor(key, cipherIv);
@@ -877,8 +877,8 @@ namespace App.Messaging
 				key.curveId = EcdsaCng2.GetCurveIdFromOid(curve.ReadOidString());
 				byte[] point = info.PublicKey.Content;
 				int size = (point.Length - 1) / 2;
-				key.publicX = StringUtil2.v(point, 1, size);
-				key.publicY = StringUtil2.v(point, 1 + size, size);
+				key.publicX = StringUtil2.CopyRange(point, 1, size);
+				key.publicY = StringUtil2.CopyRange(point, 1 + size, size);
 				return key;
 			}
 			if (oid.Equals(Ed25519Oid) || oid.Equals(Ed448Oid))
@@ -1010,7 +1010,7 @@ namespace App.Messaging
 			object key = GetPublicParameters(issuerCertificate.TbsCertificate.SubjectPublicKey);
 			string oid = certificate.SignatureAlgorithm.AlgorithmOid.Value;
 			byte[] signed = certificate.TbsCertificate.GetEncodedBytes();
-			byte[] signature = StringUtil2.v(certificate.Signature.Content, 1, certificate.Signature.Content.Length - 1);
+			byte[] signature = StringUtil2.CopyRange(certificate.Signature.Content, 1, certificate.Signature.Content.Length - 1);
 			string hashName = SignatureHashName(oid);
 			if (key is DhPublicParameters)
 			{
@@ -1358,7 +1358,7 @@ namespace App.Messaging
 			TbsCertificate tbs = certificate.TbsCertificate;
 			VersionNumber version = (VersionNumber)tbs.Version.Inner;
 			version.Value = 2;
-			tbs.SerialNumber.Bytes = Positive(StringUtil2.j(serialNumber, 4));
+			tbs.SerialNumber.Bytes = Positive(StringUtil2.ToBigEndian(serialNumber, 4));
 			SetSignatureAlgorithm(tbs.Signature, signatureOid);
 			tbs.Issuer.Names = ParseDistinguishedName(issuer == null ? subject : issuer.GetSubjectName());
 			tbs.Subject.Names = ParseDistinguishedName(subject);
@@ -1727,8 +1727,8 @@ namespace App.Messaging
 				if (point != null)
 				{
 					int size = (point.Length - 2) / 2;
-					ec.publicX = StringUtil2.v(point, 2, size);
-					ec.publicY = StringUtil2.v(point, 2 + size, size);
+					ec.publicX = StringUtil2.CopyRange(point, 2, size);
+					ec.publicY = StringUtil2.CopyRange(point, 2 + size, size);
 				}
 				material.KeyType = 3;
 				material.EcParameters = ec;
@@ -2692,7 +2692,7 @@ namespace App.Messaging
 			try
 			{
 				object key = GetPublicParameters(publicKeyInfo);
-				byte[] value = StringUtil2.v(signature, 1, signature.Length - 1);
+				byte[] value = StringUtil2.CopyRange(signature, 1, signature.Length - 1);
 				if (key is DhPublicParameters)
 				{
 					value = SignatureValues(value, ((DhPublicParameters)key).Q.Length);

@@ -81,7 +81,7 @@ namespace App.Messaging {
             var buffer = new byte[4];
             for (int index = 0; index < digitCount; index++) {
                 CryptographyHelper.FillRandomBytesFrom(generator, buffer);
-                value.Digits[index] = (uint) StringUtil2.Pr(buffer);
+                value.Digits[index] = (uint) StringUtil2.ReadBigEndian(buffer);
             }
 
             value.Length = digitCount;

@@ -961,7 +961,7 @@ break;
 if (response != null)
 {
 // The mechanism returns text. It is converted to bytes before being sent as the SASL credentials.
-this.saslToken = StringUtil2.M(StringUtil2.GetLatin1Bytes(response));
+this.saslToken = StringUtil2.CloneBytes(StringUtil2.GetLatin1Bytes(response));
 }
 else
 {
@@ -1248,7 +1248,7 @@ if (offset > 0)
 {
 dump.Ka("\r\n");
 }
-dump.Ka(StringUtil2.t((long) offset, 4, true));
+dump.Ka(StringUtil2.ToHex((long) offset, 4, true));
 dump.Ka("  ");
 printable.B(0);
 int column = 0;
@@ -1257,7 +1257,7 @@ while(column < 16)
 char shown;
 if (offset < length)
 {
-dump.Ka(StringUtil2.t((long) data[offset], 1, true));
+dump.Ka(StringUtil2.ToHex((long) data[offset], 1, true));
 int code;
 // Only printable ASCII, 32 to 126, is shown in the text column. Every other byte is shown as '.'.
 if ((data[offset] >= 32) && (data[offset] <= 126))

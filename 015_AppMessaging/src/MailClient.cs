@@ -1483,7 +1483,7 @@ namespace App.Messaging {
          try {
             // The array and the two ints go to StringUtil2.v as given. No copy or bounds check is
             // made here.
-            this.builder.GetSystemType().SetPrivateKey(StringUtil2.v(e, l, n));
+            this.builder.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));
@@ -1642,7 +1642,7 @@ namespace App.Messaging {
       public void SetCertificateStoreKeySegment(byte[] e, int l, int n) {
          try {
             // The array and the two ints go to StringUtil2.v unchecked.
-            this.builder.GetSystemType().SetStoreBytes(StringUtil2.v(e, l, n));
+            this.builder.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));
@@ -2148,7 +2148,7 @@ namespace App.Messaging {
       public void SetSigningKeyDataSegment(byte[] e, int l, int n) {
          try {
             // The arguments go to StringUtil2.v unchecked.
-            this.builder.qa().SetPrivateKey(StringUtil2.v(e, l, n));
+            this.builder.qa().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));
@@ -2302,7 +2302,7 @@ namespace App.Messaging {
       */
       public void SetSigningKeySegment(byte[] e, int l, int n) {
          try {
-            this.builder.qa().SetStoreBytes(StringUtil2.v(e, l, n));
+            this.builder.qa().SetStoreBytes(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));
@@ -2691,7 +2691,7 @@ namespace App.Messaging {
       public void SetEncryptionKeyDataSegment(byte[] e, int l, int n) {
          try {
             // The arguments go to StringUtil2.v unchecked.
-            this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.v(e, l, n));
+            this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));
@@ -2845,7 +2845,7 @@ namespace App.Messaging {
       */
       public void SetEncryptionKeySegment(byte[] e, int l, int n) {
          try {
-            this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.v(e, l, n));
+            this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
             throw(new AdapterException(o));

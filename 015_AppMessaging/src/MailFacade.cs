@@ -573,7 +573,7 @@ namespace App.Messaging {
 
 		public void SetPartDataRange(int index, byte[] value, int offset, int count) {
 			try {
-				((InlineImage)this.builder.GetInlineImages()[index]).j(StringUtil2.v(value, offset, count));
+				((InlineImage)this.builder.GetInlineImages()[index]).j(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1194,7 +1194,7 @@ namespace App.Messaging {
 
 		public void SetSigningCertificateDataRange(byte[] value, int offset, int count) {
 			try {
-				this.builder.GetSystemType().SetPrivateKey(StringUtil2.v(value, offset, count));
+				this.builder.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1291,7 +1291,7 @@ namespace App.Messaging {
 
 		public void SetSigningCertificateRawDataRange(byte[] value, int offset, int count) {
 			try {
-				this.builder.GetSystemType().SetStoreBytes(StringUtil2.v(value, offset, count));
+				this.builder.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1636,7 +1636,7 @@ namespace App.Messaging {
 
 		public void SetEncryptionCertificateDataRange(byte[] value, int offset, int count) {
 			try {
-				((ChannelHost)this.builder).qa().SetPrivateKey(StringUtil2.v(value, offset, count));
+				((ChannelHost)this.builder).qa().SetPrivateKey(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1733,7 +1733,7 @@ namespace App.Messaging {
 
 		public void SetEncryptionCertificateBlobRange(byte[] value, int offset, int count) {
 			try {
-				((ChannelHost)this.builder).qa().SetStoreBytes(StringUtil2.v(value, offset, count));
+				((ChannelHost)this.builder).qa().SetStoreBytes(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -1997,7 +1997,7 @@ namespace App.Messaging {
 
 		public void SetSignatureDataRange(byte[] value, int offset, int count) {
 			try {
-				this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.v(value, offset, count));
+				this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);
@@ -2094,7 +2094,7 @@ namespace App.Messaging {
 
 		public void SetSignatureRawDataRange(byte[] value, int offset, int count) {
 			try {
-				this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.v(value, offset, count));
+				this.builder.GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(value, offset, count));
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);

@@ -358,7 +358,7 @@ namespace App.Messaging {
 			return this.SourceText;
 		}
 		public void SetDataSlice(byte[] data, int offset, int length) {
-			this.SetData(StringUtil2.v(data, offset, length));
+			this.SetData(StringUtil2.CopyRange(data, offset, length));
 		}
 		public void SetData(byte[] data) {
 			this.Data = ((data != null) ? data : EmptyArrays.Bytes);

@@ -429,7 +429,7 @@ namespace App.Messaging
 		
 				public void SetPartBytesRange(byte[] data, int offset, int length)
 		{
-			SetPartBytes(StringUtil2.v(data, offset, length));
+			SetPartBytes(StringUtil2.CopyRange(data, offset, length));
 		}
 		
 		public void SetPartBytes(byte[] data)
@@ -439,7 +439,7 @@ namespace App.Messaging
 		
 						public void SetPartBodyRange(int index, byte[] data, int offset, int length)
 		{
-			SetPartBodyBytes(index, StringUtil2.v(data, offset, length));
+			SetPartBodyBytes(index, StringUtil2.CopyRange(data, offset, length));
 		}
 		
 				public ObjectList GetHeaders()
@@ -728,7 +728,7 @@ namespace App.Messaging
 				public byte[] GetPartRawBytes(int index)
 		{
 			MimePart p = this.GetPart(index);
-			return StringUtil2.v(this.rootPart.Data, (int)p.DataPosition, (int)p.DataLength);
+			return StringUtil2.CopyRange(this.rootPart.Data, (int)p.DataPosition, (int)p.DataLength);
 		}
 		
 				public byte[] GetPartBytesAt(int index)
@@ -967,7 +967,7 @@ namespace App.Messaging
 		{
 			if (ReferenceEquals(part, this.rootPart) && GetBoundary().Length == 0)
 			{
-				SetBoundary(boundaryPrefix + StringUtil2.ToLatin1String(StringUtil2.Encode(1, StringUtil2.PB(MultipartMessage.random.Next()))));
+				SetBoundary(boundaryPrefix + StringUtil2.ToLatin1String(StringUtil2.Encode(1, StringUtil2.ToBigEndian(MultipartMessage.random.Next()))));
 			}
 			
 			if (ReferenceEquals(part, this.rootPart) && part.GetContentType().Equals(""))

@@ -61,7 +61,7 @@ namespace App.Messaging
                 SetBuffer(bytes);
                 return;
             }
-            SetBuffer(StringUtil2.v(bytes, offset, length));
+            SetBuffer(StringUtil2.CopyRange(bytes, offset, length));
         }
 
         /// Set or get the byte at the zero based index in this packet's raw data buffer.
@@ -184,7 +184,7 @@ namespace App.Messaging
         /// @param   len     Length of the data to read in the buffer.
         public byte[] ReadBytesAt(int index, int len)
         {
-            return StringUtil2.v(Buffer, index, len);
+            return StringUtil2.CopyRange(Buffer, index, len);
         }
 
         /// Get the "write" position of this packet's data.
@@ -254,7 +254,7 @@ namespace App.Messaging
         public virtual byte[] ToArray()
         {
             if (ValidLength == Buffer.Length) return (Buffer);
-            return StringUtil2.v(Buffer, 0, ValidLength);
+            return StringUtil2.CopyRange(Buffer, 0, ValidLength);
         }
 
         /// Get the raw byte buffer in this packet class. This object is good for
@@ -274,7 +274,7 @@ namespace App.Messaging
         /// @return  A byte array containing a subset of bytes from the image buffer.
         public byte[] GetBytesFrom(int start)
         {
-            return StringUtil2.v(Buffer, start, ValidLength - start);
+            return StringUtil2.CopyRange(Buffer, start, ValidLength - start);
         }
 
         /// Make certain the buffer has enough bytes to add items without failure.

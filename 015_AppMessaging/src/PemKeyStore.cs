@@ -13,7 +13,7 @@ namespace App.Messaging {
 		public virtual void Load(int format, byte[] data, string passphrase) {
 			Passphrase = passphrase;
 			this.Format = format;
-			RawData = StringUtil2.s(data);
+			RawData = StringUtil2.CloneBytes(data);
 			ParseStoreData(format, data);
 		}
 		public virtual void OnLoaded() {
@@ -886,7 +886,7 @@ namespace App.Messaging {
 			throw new CodedException(702, "Not implemented.");
 		}
 		protected internal byte[] GetCertificateData(CertificateChoice certificate) {
-			return StringUtil2.s(certificate.GetEncodedBytes());
+			return StringUtil2.CloneBytes(certificate.GetEncodedBytes());
 		}
 		protected internal string GetValidFrom(CertificateChoice certificate) {
 			return CommandEncoder.Format(KeyCodec.ParseAsn1Time(certificate.Certificate.TbsCertificate.Validity.First.Tag, certificate.Certificate.TbsCertificate.Validity.First.Time), "dd-MMM-yyyy HH:mm:ss");

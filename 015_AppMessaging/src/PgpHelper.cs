@@ -389,7 +389,7 @@ namespace App.Messaging
                 else if (parameters.Q.Length < hashLength)
                 {
                     hashLength = parameters.Q.Length;
-                    hash = StringUtil2.v(hash, 0, hashLength);
+                    hash = StringUtil2.CopyRange(hash, 0, hashLength);
                 }
 
                 // Rebuilds as two fixed-width fields: first is left-padded with zeros to
@@ -433,7 +433,7 @@ namespace App.Messaging
                 }
                 else if (parameters.Q.Length < hashLength)
                 {
-                    hash = StringUtil2.v(hash, 0, parameters.Q.Length);
+                    hash = StringUtil2.CopyRange(hash, 0, parameters.Q.Length);
                     hashLength = parameters.Q.Length;
                 }
             }
@@ -1003,13 +1003,13 @@ namespace App.Messaging
         static public void AppendLongBytes(ByteBuffer2 output, long value, int length)
         {
             byte[] bytes = new byte[length];
-            StringUtil2.M(value, bytes, 0, length);
+            StringUtil2.WriteBigEndian(value, bytes, 0, length);
             output.d(bytes);
         }
 
         static public int ReadInt32(byte[] data, int offset, int length)
         {
-            return StringUtil2.N(data, offset, length);
+            return StringUtil2.GetInt(data, offset, length);
         }
 
         static public void AppendEncoded(ByteBuffer2 output, byte[] data, int offset, int length)

@@ -411,7 +411,7 @@ namespace App.Messaging {
             }
             queryUserId.y("*");
             CreateKeyring();
-            LoadKeyringBytes(StringUtil2.v(data, offset, length), length);
+            LoadKeyringBytes(StringUtil2.CopyRange(data, offset, length), length);
             PgpKeyEditor found = GetKeyRingByUserId("*");
             if (found == null) {
                 throw new CodedException(114, PgpHelper.GetPgpPacketError(114));

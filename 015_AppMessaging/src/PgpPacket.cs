@@ -300,7 +300,7 @@ namespace App.Messaging
          // value at that byte.
          index--;
 
-         target.d(StringUtil2.v(data, index, length - index));
+         target.d(StringUtil2.CopyRange(data, index, length - index));
       }
 
       protected internal void CopyBytes(ByteBuffer2 target, int count)

@@ -139,14 +139,14 @@ internal sealed class PacketCodec {
 				}
 				int bodyLength = PgpPacket.ParseLength(lengthBytes, packet.IsNewFormat(), false);
 				if (!packet.IsNewFormat() && bodyLength < 0) {
-					body.d(StringUtil2.v(data, offset, end - offset));
+					body.d(StringUtil2.CopyRange(data, offset, end - offset));
 					offset = end;
 					break;
 				}
 				if (bodyLength < 0 || bodyLength > end - offset) {
 					throw new CodedException(105, PgpHelper.GetPgpPacketError(105));
 				}
-				body.d(StringUtil2.v(data, offset, bodyLength));
+				body.d(StringUtil2.CopyRange(data, offset, bodyLength));
 				offset += bodyLength;
 			}
 			while (packet.IsNewFormat() && PgpPacket.IsPartialLengthByte(lengthBytes[0]));

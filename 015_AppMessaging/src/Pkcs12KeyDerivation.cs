@@ -160,7 +160,7 @@ namespace App.Messaging
                     }
                 }
 
-                byte[] previous = StringUtil2.s(rk);
+                byte[] previous = StringUtil2.CloneBytes(rk);
                 rk = new byte[previous.Length + t.Length];
                 Array.Copy(previous, 0, rk, 0, previous.Length);
                 Array.Copy(t, 0, rk, previous.Length, t.Length);

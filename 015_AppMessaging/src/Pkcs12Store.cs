@@ -17,7 +17,7 @@ namespace App.Messaging
 		{
 			Passphrase = passphrase;
 			this.Format = format;
-			RawData = StringUtil2.s(data);
+			RawData = StringUtil2.CloneBytes(data);
 			if (format == 11)
 			{
 				data = KeyCodec.ReadFileBytes(StringUtil2.DecodeUtf8(data));
@@ -43,7 +43,7 @@ namespace App.Messaging
 				{
 					end--;
 				}
-				data = StringUtil2.Decode(1, StringUtil2.v(data, start, end - start + 1));
+				data = StringUtil2.Decode(1, StringUtil2.CopyRange(data, start, end - start + 1));
 			}
 			LoadBundle(data);
 		}

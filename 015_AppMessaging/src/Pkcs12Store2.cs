@@ -23,7 +23,7 @@ protected internal Pkcs12Store2()
 public override void Load(int format, byte[] data, string password)
 {
 Passphrase = password;
-RawData = StringUtil2.s(data);
+RawData = StringUtil2.CloneBytes(data);
 this.Format = format;
 if (format == 2)
 {
@@ -143,7 +143,7 @@ AlgorithmParams value = attribute.Values.GetChild(0);
 byte[] bytes = value.RawContent;
 if (oid.Equals("1.2.840.113549.1.9.21") && value.Tag == 4)
 {
-return StringUtil2.p(bytes, 0, bytes.Length) + "";
+return StringUtil2.GetInt(bytes, 0, bytes.Length) + "";
 }
 // A tag of 30 marks a BMPString, which is decoded as UTF-16BE. Trailing NUL characters are
 // stripped, so "ab\0\0" yields "ab".
@@ -453,24 +453,24 @@ keyInfo.DecodeFrom(decrypted);
 keyAlgorithmOid = keyInfo.Algorithm.AlgorithmOid.Value;
 if (keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 {
-byte[] rsaKey = StringUtil2.s(keyInfo.PrivateKey.RawContent);
+byte[] rsaKey = StringUtil2.CloneBytes(keyInfo.PrivateKey.RawContent);
 keyInfo = new PrivateKeyInfo();
 keyInfo.Version.Value = 0;
 keyInfo.Algorithm.AlgorithmOid.Value = keyAlgorithmOid;
 keyInfo.PrivateKey.RawContent = rsaKey;
-return StringUtil2.s(keyInfo.GetEncodedBytes());
+return StringUtil2.CloneBytes(keyInfo.GetEncodedBytes());
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 {
-return StringUtil2.s(decrypted);
+return StringUtil2.CloneBytes(decrypted);
 }
 else
 {
 if (keyAlgorithmOid.Equals("1.2.840.10045.2.1") || keyAlgorithmOid.Equals("1.3.101.112") || keyAlgorithmOid.Equals("1.3.101.113"))
 {
-return StringUtil2.s(keyInfo.PrivateKey.RawContent);
+return StringUtil2.CloneBytes(keyInfo.PrivateKey.RawContent);
 }
 else
 {
@@ -651,7 +651,7 @@ output.Close();
 }
 else
 {
-RawData = StringUtil2.s(storeData);
+RawData = StringUtil2.CloneBytes(storeData);
 }
 }
 catch (Exception ex)

@@ -145,7 +145,7 @@ namespace App.Messaging
             {
                 // Only the slice given by offset and length is loaded. Whatever StringUtil2.v
                 // throws for a bad range is wrapped only if it is a CodedException.
-                this.document.LoadFromBytes(StringUtil2.v(value, offset, length));
+                this.document.LoadFromBytes(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -2661,7 +2661,7 @@ namespace App.Messaging
             try
             {
                 // Only the slice given by offset and length is passed on.
-                this.document.GetSystemType().SetPrivateKey(StringUtil2.v(value, offset, length));
+                this.document.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -2787,7 +2787,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetSystemType().SetStoreBytes(StringUtil2.v(value, offset, length));
+                this.document.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -3216,7 +3216,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.qa().SetPrivateKey(StringUtil2.v(value, offset, length));
+                this.document.qa().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -3341,7 +3341,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.qa().SetStoreBytes(StringUtil2.v(value, offset, length));
+                this.document.qa().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -3637,7 +3637,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetDestinationAddress().SetPrivateKey(StringUtil2.v(value, offset, length));
+                this.document.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {
@@ -3762,7 +3762,7 @@ namespace App.Messaging
         {
             try
             {
-                this.document.GetDestinationAddress().SetStoreBytes(StringUtil2.v(value, offset, length));
+                this.document.GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
             }
             catch (CodedException ex)
             {

@@ -61,7 +61,7 @@ internal sealed class QuotedPrintableDecoder
             }
             position=next;
         }
-        carry=StringUtil2.v(input,position,input.Length-position);
+        carry=StringUtil2.CopyRange(input,position,input.Length-position);
         return output.ToArray();
     }
 }

@@ -280,7 +280,7 @@ namespace App.Messaging
             {
                 // A nonzero value read from the seed is used directly. Otherwise a value computed
                 // from the seed bytes is used.
-                this.systemGenerator = new System.Random((this.seed.g() != 0) ? this.seed.g() : StringUtil2.N(this.seed.F(), 0, this.seed.w()));
+                this.systemGenerator = new System.Random((this.seed.g() != 0) ? this.seed.g() : StringUtil2.GetInt(this.seed.F(), 0, this.seed.w()));
                 return;
             }
             if (this.source == SourceAlternate)

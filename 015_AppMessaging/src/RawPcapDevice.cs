@@ -383,7 +383,7 @@ namespace App.Messaging
 			if (offset + 4 > packetData.Length) {
 				throw new CodedException(650, "Can't read packet.");
 			}
-			return new System.Net.IPAddress(StringUtil2.v(packetData, offset, 4)).ToString();
+			return new System.Net.IPAddress(StringUtil2.CopyRange(packetData, offset, 4)).ToString();
 		}
 		private void RaiseInterface(string description)
 		{

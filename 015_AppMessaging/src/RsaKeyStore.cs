@@ -296,7 +296,7 @@ if (offset + count > data.Length) {
 throw new CodedException(105, "RSA key parameters incorrect.");
 }
 // The copied range is stored, not the caller's array.
-target.E(StringUtil2.v(data, offset, count));
+target.E(StringUtil2.CopyRange(data, offset, count));
 }
 private void WriteDefaultFormat(bool includePrivate, ByteBuffer2 output) {
 RSAParameters parameters = default(RSAParameters);

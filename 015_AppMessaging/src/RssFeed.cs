@@ -725,14 +725,14 @@ namespace App.Messaging
     public void LoadXmlText(string url)
     {
         Get(url);
-        content = StringUtil2.s(this.GetResponseBody());
+        content = StringUtil2.CloneBytes(this.GetResponseBody());
     }
 
     public void MergeXml(string url)
     {
         SetPostData(ArticleFormatter.M(this.ToXmlString()));
         base.Put(url);
-        content = StringUtil2.s(this.GetResponseBody());
+        content = StringUtil2.CloneBytes(this.GetResponseBody());
     }
 
     public void LoadRss(string url)
@@ -1013,7 +1013,7 @@ namespace App.Messaging
             text = ArticleFormatter.r(content);
         }
 
-        byte[] saved = StringUtil2.s(content);
+        byte[] saved = StringUtil2.CloneBytes(content);
         Reinitialize();
         content = saved;
         if (text != null && text.Length > 0)

@@ -422,7 +422,7 @@ namespace App.Messaging
 					PgpHelper.ConfigureCipher(md, CacheLevel.None );
 					// The first block of secretData is the IV; the ciphertext starts right after
 					// it. With a 128-bit block the IV takes 16 bytes.
-					IStreamCodec hash = md.CreateDecryptor(PPTK.F(), StringUtil2.v(secretData.F(), 0, PgpHelper.GetCipherBlockSize(md)/8));
+					IStreamCodec hash = md.CreateDecryptor(PPTK.F(), StringUtil2.CopyRange(secretData.F(), 0, PgpHelper.GetCipherBlockSize(md)/8));
 					cleartext.E(hash.Process(secretData.F(), PgpHelper.GetCipherBlockSize(md)/8, secretData.w()-PgpHelper.GetCipherBlockSize(md)/8));
 					// The tail holds 20 bytes (SHA-1) for usage 0xFE and 2 bytes otherwise; it is
 					// cut off the cleartext before the check.

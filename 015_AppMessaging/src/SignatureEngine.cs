@@ -108,7 +108,7 @@ namespace App.Messaging
             // material. The second hash repeats the same three pieces, and the verifier must do
             // the same.
             d.Transform(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             d.Transform(h, KeyLength, KeyLength, h, KeyLength);
@@ -176,7 +176,7 @@ namespace App.Messaging
 
             d.Initialize();
             d.Transform(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             d.Transform(h, KeyLength, KeyLength, h, KeyLength);
@@ -271,7 +271,7 @@ namespace App.Messaging
             byte[] offs = new byte[KeyLength];
             System.Array.Copy(sig, KeyLength, offs, 0, KeyLength);
 
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
@@ -335,7 +335,7 @@ namespace App.Messaging
             byte[] offs = new byte[KeyLength];
             System.Array.Copy(sig, KeyLength, offs, 0, KeyLength);
 
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
@@ -416,7 +416,7 @@ namespace App.Messaging
             d.Initialize();
             d.SetOutputLength(912);
             d.Transform(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             // Only the second 57 bytes of the expanded secret seed the nonce, mirroring the
@@ -506,7 +506,7 @@ namespace App.Messaging
             d.Initialize();
             d.SetOutputLength(912);
             d.Transform(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             d.Transform(secret, 57, 57, secret, 57);
@@ -575,7 +575,7 @@ namespace App.Messaging
             Shake256Digest d = new Shake256Digest();
             d.SetOutputLength(912);
             d.Transform(Ed448Prefix, 0, Ed448Prefix.Length, Ed448Prefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             d.Transform(sig, 0, 57, sig, 0);
@@ -657,7 +657,7 @@ namespace App.Messaging
             Shake256Digest d = new Shake256Digest();
             d.SetOutputLength(912);
             d.Transform(Ed448PrehashPrefix, 0, Ed448PrehashPrefix.Length, Ed448PrehashPrefix, 0);
-            byte[] ctxLength = StringUtil2.kk(ctx.Length);
+            byte[] ctxLength = StringUtil2.ToBigEndian(ctx.Length);
             d.Transform(ctxLength, 0, ctxLength.Length, ctxLength, 0);
             d.Transform(ctx, 0, ctx.Length, ctx, 0);
             d.Transform(sig, 0, 57, sig, 0);

@@ -85,7 +85,7 @@ namespace App.Messaging {
 			// example 300 in 1 byte.
 			byte[] bytes= new byte[nNoOfBytes];
 
-			StringUtil2.M(lValue, bytes, 0, nNoOfBytes);
+			StringUtil2.WriteBigEndian(lValue, bytes, 0, nNoOfBytes);
 
 			buffer.d(bytes);
 		}
@@ -97,7 +97,7 @@ namespace App.Messaging {
 		/// <param name="nFrom">The starting index of the byte array from which the first byte used.</param>
 		/// <param name="nNoOfBytes">Specifies how many bytes to convert.</param>
 		public static int ReadNumber(byte[] buffer, int nFrom, int nNoOfBytes) {
-			return StringUtil2.N(buffer, nFrom, nNoOfBytes);
+			return StringUtil2.GetInt(buffer, nFrom, nNoOfBytes);
 		}
 
 		/// <summary>

@@ -103,7 +103,7 @@ namespace App.Messaging
 			this.position = (this.length = 0);
 			if (this.state == 0)
 			{
-				this.buffer = StringUtil2.s(this.header);
+				this.buffer = StringUtil2.CloneBytes(this.header);
 				this.length = this.buffer.Length;
 				this.state = 1;
 				return;
@@ -131,7 +131,7 @@ namespace App.Messaging
 					hash = this.stream.RawHash();
 				}
 				this.BuildEnvelope(hash);
-				this.buffer = StringUtil2.s(this.trailer);
+				this.buffer = StringUtil2.CloneBytes(this.trailer);
 				this.length = this.buffer.Length;
 				this.state = 4;
 			}
@@ -166,8 +166,8 @@ namespace App.Messaging
 			content.ContentType.Value = "1.2.840.113549.1.7.2";
 			content.ExplicitContent.g = signedContent;
 			EncodedBytes encoded = content.y();
-			this.header = StringUtil2.v(encoded.A, 0, encoded.p);
-			this.trailer = StringUtil2.v(encoded.A, encoded.p, encoded.A.Length - encoded.p);
+			this.header = StringUtil2.CopyRange(encoded.A, 0, encoded.p);
+			this.trailer = StringUtil2.CopyRange(encoded.A, encoded.p, encoded.A.Length - encoded.p);
 		}
 
 		private static int WriteOctetHeader(byte[] data, int length)

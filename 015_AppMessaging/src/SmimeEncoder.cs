@@ -898,7 +898,7 @@ namespace App.Messaging
 		/// </summary>
 		/// <returns>A new boundary string.</returns>
 		private string CreateBoundary() {
-			byte[] seed = StringUtil2.kk(GetHashCode());
+			byte[] seed = StringUtil2.ToBigEndian(GetHashCode());
 			Base64Codec digestSource = new Base64Codec(null, new object());
 			digestSource.SetPlain(seed);
 			try {

@@ -461,7 +461,7 @@ namespace App.Messaging
 					for (int i = 0; i < this.certificates.F(); i++)
 					{
 						holder = (CertificateHolder)this.certificates.s(i);
-						if (holder != null && KeyCodec.NormalizeSubjectName(holder.GetIssuerName()).Equals(KeyCodec.NormalizeSubjectName(issuer)) && KeyCodec.IntegerBytesEqual(StringUtil2.kJ(holder.GetSerialNumberHex()), serialNumber))
+						if (holder != null && KeyCodec.NormalizeSubjectName(holder.GetIssuerName()).Equals(KeyCodec.NormalizeSubjectName(issuer)) && KeyCodec.IntegerBytesEqual(StringUtil2.FromHex(holder.GetSerialNumberHex()), serialNumber))
 						{
 							break;
 						}
@@ -584,7 +584,7 @@ namespace App.Messaging
 				{
 					throw new SignatureException(196, "Unsupported hash algorithm: " + digestOid);
 				}
-				byte[] digest = StringUtil2.s(result.ContentDigest);
+				byte[] digest = StringUtil2.CloneBytes(result.ContentDigest);
 				byte[] signedDigest = null;
 				if (!signer.r.D)
 				{
@@ -844,10 +844,10 @@ namespace App.Messaging
 			{
 				if (data[i] < 43 && data[i] != 32 && data[i] != 13 && data[i] != 10 && data[i] != 9 || data[i] > 122)
 				{
-					return StringUtil2.s(data);
+					return StringUtil2.CloneBytes(data);
 				}
 			}
-			return StringUtil2.M(data);
+			return StringUtil2.CloneBytes(data);
 		}
 
 		private void UpdateDigests(byte[] data)

@@ -1035,10 +1035,10 @@ namespace App.Messaging
 
 		protected internal void WritePdu (int cmd, int seq, int status, BinaryFrame body) {
 			byte[] b = body != null ? body.ToArray() : new byte[16];
-			StringUtil2.M(b.Length, b, 0, 4);
-			StringUtil2.M(cmd, b, 4, 4);
-			StringUtil2.M(status, b, 8, 4);
-			StringUtil2.M(seq, b, 12, 4);
+			StringUtil2.WriteBigEndian(b.Length, b, 0, 4);
+			StringUtil2.WriteBigEndian(cmd, b, 4, 4);
+			StringUtil2.WriteBigEndian(status, b, 8, 4);
+			StringUtil2.WriteBigEndian(seq, b, 12, 4);
 			String cmdStr = CmdToString(cmd);
 			String statusStr = ErrToString(status);
 			OnPduTrace(0, b, b.Length, cmd, cmdStr, statusStr, seq);
@@ -1050,7 +1050,7 @@ namespace App.Messaging
 		}
 
 		private static String DecodeGsm7 (byte[] b, int st, int count, int srcCharset, bool isWin1252) {
-			byte[] septets = StringUtil2.v(b, st, count);
+			byte[] septets = StringUtil2.CopyRange(b, st, count);
 			StringBuilder sb = new StringBuilder();
 			for (int i = 0; i < septets.Length; i++) {
 				byte ch = septets[i];
@@ -1084,7 +1084,7 @@ namespace App.Messaging
 				ArrayUtil.u(gsmCh, 0, b, dstLen, gsmCh.Length);
 				dstLen += gsmCh.Length;
 			}
-			byte[] bOut = StringUtil2.v(b, 0, dstLen);
+			byte[] bOut = StringUtil2.CopyRange(b, 0, dstLen);
 			if (!pack) {
 				return bOut;
 			}
@@ -1141,7 +1141,7 @@ namespace App.Messaging
 				byte c2 = (byte) (leftBits & 0xFF);
 				p[pLen++] = c2;
 			}
-			return StringUtil2.v(p, 0, pLen);
+			return StringUtil2.CopyRange(p, 0, pLen);
 		}
 
 		private byte[] toGSMCharSet (String origMsg, int st, int l) {
@@ -1430,15 +1430,15 @@ namespace App.Messaging
 				}
 				if (!withUdh) {
 					ByteBuffer4 udhHdr = new ByteBuffer4();
-					udhHdr.Append(StringUtil2.j(524, 2));
-					udhHdr.Append(StringUtil2.j(2, 2));
-					udhHdr.Append(StringUtil2.j(firstByte, 2));
-					udhHdr.Append(StringUtil2.j(526, 2));
-					udhHdr.Append(StringUtil2.j(1, 2));
-					udhHdr.Append(StringUtil2.j(numParts, 1));
-					udhHdr.Append(StringUtil2.j(527, 2));
-					udhHdr.Append(StringUtil2.j(1, 2));
-					udhHdr.Append(StringUtil2.j(0, 1));
+					udhHdr.Append(StringUtil2.ToBigEndian(524, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(2, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(firstByte, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(526, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(1, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(numParts, 1));
+					udhHdr.Append(StringUtil2.ToBigEndian(527, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(1, 2));
+					udhHdr.Append(StringUtil2.ToBigEndian(0, 1));
 					udhHeader = udhHdr.ToArray();
 				}
 				int srcIndex = 0;
@@ -1569,9 +1569,9 @@ namespace App.Messaging
 			}
 			if (!sendSubmitPdu) {
 				byte[] seq = outPdu.ToArray();
-				StringUtil2.M(seq.Length, seq, 0, 4);
-				StringUtil2.M(commandId, seq, 4, 4);
-				StringUtil2.M(sequenceNumber++, seq, 12, 4);
+				StringUtil2.WriteBigEndian(seq.Length, seq, 0, 4);
+				StringUtil2.WriteBigEndian(commandId, seq, 4, 4);
+				StringUtil2.WriteBigEndian(sequenceNumber++, seq, 12, 4);
 				return StringUtil2.ToLatin1String(StringUtil2.Encode(8, outPdu.ToArray()));
 			}
 			if (!synchronousSend) {
@@ -1781,7 +1781,7 @@ namespace App.Messaging
 					i += len;
 					arrLen -= len;
 					if (receivedCount == headerBuffer.Length) {
-						int mLen = StringUtil2.N(headerBuffer, 0, 4);
+						int mLen = StringUtil2.GetInt(headerBuffer, 0, 4);
 						if (mLen < headerBuffer.Length) {
 							readState = 0;
 							receivedCount = 0;
@@ -1809,10 +1809,10 @@ namespace App.Messaging
 					readState = 2;
 				}
 				if (readState == 2) {
-					int mLen = StringUtil2.N(readBuffer, 0, 4);
-					lastCommandId = StringUtil2.N(readBuffer, 4, 4);
-					lastCommandStatus = StringUtil2.N(readBuffer, 8, 4);
-					int seq = StringUtil2.N(readBuffer, 12, 4);
+					int mLen = StringUtil2.GetInt(readBuffer, 0, 4);
+					lastCommandId = StringUtil2.GetInt(readBuffer, 4, 4);
+					lastCommandStatus = StringUtil2.GetInt(readBuffer, 8, 4);
+					int seq = StringUtil2.GetInt(readBuffer, 12, 4);
 					String cmdStr = CmdToString(lastCommandId);
 					String statusStr = ErrToString(lastCommandStatus);
 					OnPduTrace(1, readBuffer, mLen, lastCommandId, cmdStr, statusStr, seq);
@@ -1823,7 +1823,7 @@ namespace App.Messaging
 						}
 						else if (mIsWaitingResponse && lastCommandId == expectedResponseId && seq == sequenceNumber - 1) {
 							lastResponseSequence = seq;
-							responseBuffer = StringUtil2.s(readBuffer);
+							responseBuffer = StringUtil2.CloneBytes(readBuffer);
 							Platform.PulseAll(((AuthenticatorSettings)this).a);
 						}
 						else if (lastCommandId == 5) {
@@ -1854,7 +1854,7 @@ namespace App.Messaging
 						}
 						else {
 							lastResponseSequence = seq;
-							responseBuffer = StringUtil2.s(readBuffer);
+							responseBuffer = StringUtil2.CloneBytes(readBuffer);
 						}
 					}
 					catch (CodedException fe) {

@@ -58,7 +58,7 @@ namespace App.Messaging
 		public void SetBufferRange(byte[] bytes, int offset, int length)
 		{
 			// Hold on to our data.
-            SetBuffer(StringUtil2.v(bytes, offset, length));
+            SetBuffer(StringUtil2.CopyRange(bytes, offset, length));
 		}
 
 		public string GetText()

@@ -1360,7 +1360,7 @@ internal sealed class TreeFileWriter
 
 	private void WriteInt(ByteStream InputWriter, int num)
 	{
-		byte [] s = StringUtil2.PB(num);
+		byte [] s = StringUtil2.ToBigEndian(num);
 		InputWriter.Write(s,0,s.Length);
 	}
 
@@ -1607,7 +1607,7 @@ internal sealed class TreeFileReader
 			}
 			total += n;
 		}
-		return StringUtil2.p(intBuffer, 0, IntegerSize);
+		return StringUtil2.GetInt(intBuffer, 0, IntegerSize);
 	}    
 
 

@@ -51,7 +51,7 @@ namespace App.Messaging
             if (this.type >= 1)
             {
                 length += 8;
-                this.salt.p(StringUtil2.v(data, offset, 8), 8);
+                this.salt.p(StringUtil2.CopyRange(data, offset, 8), 8);
                 offset += 8;
             }
             if (this.type == 3)

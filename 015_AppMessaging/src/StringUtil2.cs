@@ -532,63 +532,48 @@ namespace App.Messaging
 
         // ---- byte arrays ----
 
-        public static byte[] s(byte[] data)
+        public static byte[] CloneBytes(byte[] data)
         {
             return data == null ? null : (byte[])data.Clone();
         }
 
-        public static byte[] M(byte[] data)
-        {
-            return s(data);
-        }
-
-        public static byte[] CloneBytes(byte[] data)
-        {
-            return s(data);
-        }
-
         public static byte[] CopyBytes(byte[] data)
         {
-            return s(data);
+            return CloneBytes(data);
         }
 
         public static byte[] CopyOf(byte[] data)
         {
-            return s(data);
+            return CloneBytes(data);
         }
 
         public static byte[] ToByteArray(byte[] data)
         {
-            return s(data);
+            return CloneBytes(data);
         }
 
         /// <summary>count bytes from offset.</summary>
-        public static byte[] v(byte[] data, int offset, int count)
+        public static byte[] CopyRange(byte[] data, int offset, int count)
         {
             byte[] result = new byte[count];
             Array.Copy(data, offset, result, 0, count);
             return result;
         }
 
-        public static byte[] CopyRange(byte[] data, int offset, int count)
-        {
-            return v(data, offset, count);
-        }
-
         public static byte[] SubArray(byte[] data, int offset, int count)
         {
-            return v(data, offset, count);
+            return CopyRange(data, offset, count);
         }
 
         public static byte[] Slice(byte[] data, int offset, int count)
         {
-            return v(data, offset, count);
+            return CopyRange(data, offset, count);
         }
 
         /// <summary>The bytes from start up to end (excluded).</summary>
         public static byte[] CopyOfRange(byte[] data, int start, int end)
         {
-            return v(data, start, end - start);
+            return CopyRange(data, start, end - start);
         }
 
         public static byte[] Concat(byte[] first, byte[] second)
@@ -636,33 +621,18 @@ namespace App.Messaging
             return value;
         }
 
-        public static long d(byte[] data, int offset, int count)
-        {
-            return ReadBigEndian(data, offset, count);
-        }
-
         public static int GetInt(byte[] data, int offset, int count)
         {
             return (int)ReadBigEndian(data, offset, count);
         }
 
-        public static int N(byte[] data, int offset, int count)
-        {
-            return (int)ReadBigEndian(data, offset, count);
-        }
-
-        public static int p(byte[] data, int offset, int count)
-        {
-            return (int)ReadBigEndian(data, offset, count);
-        }
-
-        public static long Pr(byte[] data)
+        public static long ReadBigEndian(byte[] data)
         {
             return ReadBigEndian(data, 0, Math.Min(4, data.Length));
         }
 
         /// <summary>An unsigned little-endian number.</summary>
-        public static long Bk(byte[] data, int offset, int count)
+        public static long ReadLittleEndian(byte[] data, int offset, int count)
         {
             long value = 0;
             for (int index = count - 1; index >= 0; index--)
@@ -681,13 +651,8 @@ namespace App.Messaging
             }
         }
 
-        public static void M(long value, byte[] data, int offset, int count)
-        {
-            WriteBigEndian(value, data, offset, count);
-        }
-
         /// <summary>Writes the value little-endian.</summary>
-        public static void d(long value, byte[] data, int offset, int count)
+        public static void WriteLittleEndian(long value, byte[] data, int offset, int count)
         {
             for (int index = 0; index < count; index++)
             {
@@ -696,47 +661,37 @@ namespace App.Messaging
             }
         }
 
-        public static byte[] pn(long value, int count)
+        public static byte[] ToBigEndian(long value, int count)
         {
             byte[] data = new byte[count];
             WriteBigEndian(value, data, 0, count);
             return data;
         }
 
-        public static byte[] j(int value, int count)
+        public static byte[] ToBigEndian(int value)
         {
-            return pn(value, count);
+            return ToBigEndian(value, 4);
         }
 
-        public static byte[] kk(int value)
-        {
-            return pn(value, 4);
-        }
-
-        public static byte[] PB(int value)
-        {
-            return pn(value, 4);
-        }
-
-        public static byte[] pe(int value, int count)
+        public static byte[] ToLittleEndian(int value, int count)
         {
             byte[] data = new byte[count];
-            d(value, data, 0, count);
+            WriteLittleEndian(value, data, 0, count);
             return data;
         }
 
         // ---- numbers as text ----
 
         /// <summary>The value in hexadecimal with two digits for each of the count bytes.</summary>
-        public static string t(long value, int count, bool lowercase)
+        public static string ToHex(long value, int count, bool lowercase)
         {
             string text = value.ToString(lowercase ? "x" : "X").PadLeft(count * 2, '0');
             return text.Substring(text.Length - count * 2);
         }
 
-        public static string pf(int value, int count)
+        public static string ToHex(int value, int count)
         {
-            return t(value & 0xFFFFFFFFL, count, false);
+            return ToHex(value & 0xFFFFFFFFL, count, false);
         }
 
         public static string ToHex(byte value)
@@ -755,22 +710,22 @@ namespace App.Messaging
             return "0x" + value.ToString("X8");
         }
 
-        public static string kc(int value)
+        public static string ToHex(int value)
         {
             return value.ToString("x");
         }
 
-        public static long ke(string text)
+        public static long ParseHex(string text)
         {
             return long.Parse(text.Trim(), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
         }
 
-        public static byte[] kJ(string text)
+        public static byte[] FromHex(string text)
         {
             return HexDecode(text ?? "");
         }
 
-        public static string kF(byte[] data)
+        public static string BytesToHex(byte[] data)
         {
             return HexText(data, 0, data.Length, false);
         }

@@ -292,42 +292,42 @@ namespace App.Messaging
 
         public static byte[] Copy(byte[] data)
         {
-            return StringUtil2.s(data);
+            return StringUtil2.CloneBytes(data);
         }
 
         public static byte[] CopyOf(byte[] data)
         {
-            return StringUtil2.s(data);
+            return StringUtil2.CloneBytes(data);
         }
 
         public static byte[] CloneBytes(byte[] data)
         {
-            return StringUtil2.s(data);
+            return StringUtil2.CloneBytes(data);
         }
 
         public static byte[] Q(byte[] data)
         {
-            return StringUtil2.s(data);
+            return StringUtil2.CloneBytes(data);
         }
 
         public static byte[] x(byte[] data)
         {
-            return StringUtil2.s(data);
+            return StringUtil2.CloneBytes(data);
         }
 
         public static byte[] CopyBytes(byte[] data, int offset, int count)
         {
-            return StringUtil2.v(data, offset, count);
+            return StringUtil2.CopyRange(data, offset, count);
         }
 
         public static byte[] CopyRange(byte[] data, int offset, int count)
         {
-            return StringUtil2.v(data, offset, count);
+            return StringUtil2.CopyRange(data, offset, count);
         }
 
         public static byte[] w(byte[] data, int offset, int count)
         {
-            return StringUtil2.v(data, offset, count);
+            return StringUtil2.CopyRange(data, offset, count);
         }
 
         public static bool AreEqual(byte[] first, byte[] second)
@@ -349,33 +349,33 @@ namespace App.Messaging
 
         public static byte[] M(int value, int count)
         {
-            return StringUtil2.pn(value, count);
+            return StringUtil2.ToBigEndian(value, count);
         }
 
         public static byte[] FromInt(int value, int count)
         {
-            return StringUtil2.pn(value, count);
+            return StringUtil2.ToBigEndian(value, count);
         }
 
         public static byte[] VM(long value, int count)
         {
-            return StringUtil2.pn(value, count);
+            return StringUtil2.ToBigEndian(value, count);
         }
 
         /// <summary>The value little-endian in count bytes.</summary>
         public static byte[] Vx(int value, int count)
         {
-            return StringUtil2.pe(value, count);
+            return StringUtil2.ToLittleEndian(value, count);
         }
 
         public static int ToInt(byte[] data, int offset, int count)
         {
-            return StringUtil2.N(data, offset, count);
+            return StringUtil2.GetInt(data, offset, count);
         }
 
         public static long ms(byte[] data)
         {
-            return StringUtil2.Pr(data);
+            return StringUtil2.ReadBigEndian(data);
         }
 
         public static long Ts(string text)
@@ -385,22 +385,22 @@ namespace App.Messaging
 
         public static long mQ(string text)
         {
-            return StringUtil2.ke(text);
+            return StringUtil2.ParseHex(text);
         }
 
         public static string Z(long value, int count, bool lowercase)
         {
-            return StringUtil2.t(value, count, lowercase);
+            return StringUtil2.ToHex(value, count, lowercase);
         }
 
         public static string ToHex(int value, int count)
         {
-            return StringUtil2.pf(value, count);
+            return StringUtil2.ToHex(value, count);
         }
 
         public static string ByteToHex(byte value, int count)
         {
-            return StringUtil2.pf(value, count);
+            return StringUtil2.ToHex(value, count);
         }
 
         public static string ToHex(int value)

@@ -200,7 +200,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetInputBuffer(StringUtil2.v(key, ofs, length));
+        m_cipher.SetInputBuffer(StringUtil2.CopyRange(key, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -238,7 +238,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetIv(StringUtil2.v(iv, ofs, length));
+        m_cipher.SetIv(StringUtil2.CopyRange(iv, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -273,7 +273,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetKeyBytes(StringUtil2.v(reserved, ofs, length));
+        m_cipher.SetKeyBytes(StringUtil2.CopyRange(reserved, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -687,7 +687,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetInputBuffer(StringUtil2.v(key, ofs, length));
+        m_cipher.SetInputBuffer(StringUtil2.CopyRange(key, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -722,7 +722,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetIv(StringUtil2.v(iv, ofs, length));
+        m_cipher.SetIv(StringUtil2.CopyRange(iv, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -757,7 +757,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetKeyBytes(StringUtil2.v(reserved, ofs, length));
+        m_cipher.SetKeyBytes(StringUtil2.CopyRange(reserved, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -1166,7 +1166,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetInputBuffer(StringUtil2.v(key, ofs, length));
+        m_cipher.SetInputBuffer(StringUtil2.CopyRange(key, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -1201,7 +1201,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetIv(StringUtil2.v(iv, ofs, length));
+        m_cipher.SetIv(StringUtil2.CopyRange(iv, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }
@@ -1236,7 +1236,7 @@ namespace App.Messaging
     {
       try
       {
-        m_cipher.SetKeyBytes(StringUtil2.v(reserved, ofs, length));
+        m_cipher.SetKeyBytes(StringUtil2.CopyRange(reserved, ofs, length));
       } catch (CodedException e) {
         throw new ProviderException(e);
       }

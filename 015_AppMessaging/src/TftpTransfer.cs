@@ -650,7 +650,7 @@ namespace App.Messaging
       SendPacket(true);
       if (responseOpcode == 5)
       {
-        int errorCode = StringUtil2.p(receiveBuffer, 2, 2);
+        int errorCode = StringUtil2.GetInt(receiveBuffer, 2, 2);
         string message = "Server error. [" + errorCode + "] ";
         // The message length excludes the 4-byte header and the terminating zero byte.
         message += StringUtil2.ToLatin1String(receiveBuffer, 4, receiveLength - 4 - 1) + ".";
@@ -678,7 +678,7 @@ namespace App.Messaging
       }
       if (responseOpcode == 5)
       {
-        int errorCode = StringUtil2.p(receiveBuffer, 2, 2);
+        int errorCode = StringUtil2.GetInt(receiveBuffer, 2, 2);
         string message = "Server error. [" + errorCode + "] ";
         message += StringUtil2.ToLatin1String(receiveBuffer, 4, receiveLength - 4) + ".";
         throw new CodedException(124, message);
@@ -766,10 +766,10 @@ namespace App.Messaging
       }
       receiveLength = data.Length;
       ArrayUtil.u(data, 0, receiveBuffer, 0, receiveLength);
-      responseOpcode = StringUtil2.p(receiveBuffer, 0, 2);
+      responseOpcode = StringUtil2.GetInt(receiveBuffer, 0, 2);
       // Only an error, an option ack, or a packet whose block field equals blockNumber counts as a
       // reply. Duplicate or stale blocks leave the sender waiting.
-      this.responseReceived = responseOpcode == 5 || blockNumber == StringUtil2.p(receiveBuffer, 2, 2) || responseOpcode == 6;
+      this.responseReceived = responseOpcode == 5 || blockNumber == StringUtil2.GetInt(receiveBuffer, 2, 2) || responseOpcode == 6;
       if (DefaultBlockSize != GetBlockSize() && responseOpcode == 6)
       {
         // The option name is expected at bytes 2 to 8. Its value starts at byte 10, after the zero

@@ -174,10 +174,10 @@ namespace App.Messaging {
 				secondsOffset = TransmitTimeOffset;
 				fractionOffset = TransmitFractionOffset;
 			}
-			long seconds = (StringUtil2.d(packet, secondsOffset, 4) & 4294967295L);
+			long seconds = (StringUtil2.ReadBigEndian(packet, secondsOffset, 4) & 4294967295L);
 			long fraction = 0;
 			if (fractionOffset > 0 && packet.Length >= fractionOffset + 4) {
-				fraction = (StringUtil2.d(packet, fractionOffset, 4) & 4294967295L);
+				fraction = (StringUtil2.ReadBigEndian(packet, fractionOffset, 4) & 4294967295L);
 				fraction = (long)((fraction / 4.294967296e+09 + 5e-05) * 10000d);
 			}
 			System.DateTime utc = new System.DateTime(1900, 1, 1, 0, 0, 0, 0, System.DateTimeKind.Utc);

@@ -305,7 +305,7 @@ namespace App.Messaging
             ArrayUtil.u(this.pendingAppData, 0, buf, offset, count);
             if (count < this.pendingAppData.Length)
             {
-                this.pendingAppData = StringUtil2.v(this.pendingAppData, count, this.pendingAppData.Length - count);
+                this.pendingAppData = StringUtil2.CopyRange(this.pendingAppData, count, this.pendingAppData.Length - count);
             }
             else
             {
@@ -466,7 +466,7 @@ namespace App.Messaging
                 };
                 if (status != TlsConstants.SslMacPadZero)
                 {
-                    message = "[" + StringUtil2.kc((int)status) + "] " + message;
+                    message = "[" + StringUtil2.ToHex((int)status) + "] " + message;
                 }
                 this.eventHandler.OnCertificateReceived(certificates, certificate.GetSubjectName(), certificate.GetIssuerName(), message, accept);
                 return accept[0];
@@ -520,7 +520,7 @@ namespace App.Messaging
                 this.SendRecordBytes(23, this.activeContext.ProtocolVersion, buf, offset, chunk);
                 if (flags == 2 && this.channel != null)
                 {
-                    byte[] data = StringUtil2.v(buf, offset, chunk);
+                    byte[] data = StringUtil2.CopyRange(buf, offset, chunk);
                     this.channel.SendPending(data);
                 }
                 else if (flags == 3 && this.channel != null)
@@ -1020,7 +1020,7 @@ namespace App.Messaging
 
         internal byte[] ApplySequenceNumber(byte[] data, long sequence)
         {
-            byte[] result = StringUtil2.s(data);
+            byte[] result = StringUtil2.CloneBytes(data);
             for (int i = 0; i < 8; i++)
             {
                 result[result.Length - i - 1] ^= (byte)((sequence >> i * 8) & 255L);
@@ -1104,7 +1104,7 @@ namespace App.Messaging
                         {
                             this.TraceDebug("Data realContentType:" + realContentType);
                         }
-                        plain = StringUtil2.v(plain, 0, plain.Length - padding - 1);
+                        plain = StringUtil2.CopyRange(plain, 0, plain.Length - padding - 1);
                         output.AppendByte(realContentType);
                     }
                     else
@@ -1264,7 +1264,7 @@ namespace App.Messaging
                 delivered = this.DeliverAppData(data, offset, length);
                 if (delivered < length)
                 {
-                    this.pendingAppData = StringUtil2.v(data, offset + delivered, length - delivered);
+                    this.pendingAppData = StringUtil2.CopyRange(data, offset + delivered, length - delivered);
                     return;
                 }
                 this.pendingAppData = null;
@@ -3002,7 +3002,7 @@ namespace App.Messaging
             if (!cipher.IsAead())
             {
                 text = text + " Hash: " + cipher.GetMacHash();
-                text = text + " Hash Strength: " + StringUtil2.pf(cipher.GetMacLength(), 4);
+                text = text + " Hash Strength: " + StringUtil2.ToHex(cipher.GetMacLength(), 4);
             }
             if (this.isTls13)
             {
@@ -4165,7 +4165,7 @@ namespace App.Messaging
                     "Error verifying ",
                     peer,
                     " certificate: ",
-                    StringUtil2.t((long)((ulong)status), 4, true),
+                    StringUtil2.ToHex((long)((ulong)status), 4, true),
                     " ",
                     message
                 });

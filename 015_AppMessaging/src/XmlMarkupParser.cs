@@ -1203,7 +1203,7 @@ namespace App.Messaging {
       if (length > 0 && source[start] == '#') {
         try {
           if (source[start + 1] == 'x') {
-            result.Ka((char)(StringUtil2.ke(source.ToString(start + 2, end - (start + 2)))));
+            result.Ka((char)(StringUtil2.ParseHex(source.ToString(start + 2, end - (start + 2)))));
           } else {
             result.Ka((char)(int.Parse(source.ToString(start + 1, end - (start + 1)))));
           }

@@ -209,7 +209,7 @@ namespace App.Messaging
 		}
 		public void SetArchiveSegment(byte[] data, int offset, int length)
 		{
-			SetInMemoryArchive(StringUtil2.v(data, offset, length));
+			SetInMemoryArchive(StringUtil2.CopyRange(data, offset, length));
 		}
 		public byte[] GetInMemoryArchive()
 		{
