@@ -13,7 +13,7 @@ namespace App.Messaging {
             // A non-empty banner becomes the first armor header under the key "Version". Reset has
             // already cleared the header lists, so it is always at index 0.
             string  banner = PgpHelper.GetBanner ( );
-            if  (!StringUtil2.PG (banner))  {
+            if  (!StringUtil2.IsNullOrEmpty (banner))  {
                 headerKeys.Append ("Version");
                 headerValues.Append (banner);
             }
@@ -113,7 +113,7 @@ namespace App.Messaging {
                 // A last line with no newline runs to the end of the text. The loop condition end
                 // <= length still lets that line be parsed once.
                 end = (end < 0) ? text.w ( ) : end;
-                line.y (StringUtil2.E (source,  start,  end));
+                line.y (StringUtil2.Substring (source,  start,  end));
                 PgpHelper.TrimLineEndings (line);
                 decoded.u ( );
                 int  previous = state;

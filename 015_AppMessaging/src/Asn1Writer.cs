@@ -898,7 +898,7 @@ internal sealed class Asn1Writer
 			{
 				// Parsed as long, then cut to int. Values above int.MaxValue wrap to negative and
 				// are later encoded as unsigned 32-bit by EncodeObjectId.
-				temp[currentValue++] = (int)long.Parse(StringUtil2.E(netaddr, firstChar, lastChar));
+				temp[currentValue++] = (int)long.Parse(StringUtil2.Substring(netaddr, firstChar, lastChar));
 			}
 		}
 		int[] addr = new int[currentValue];

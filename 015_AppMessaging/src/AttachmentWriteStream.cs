@@ -37,7 +37,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         bool renamed=false;
         bool duplicate=false;
         string name=this.GetFilenameParam(SmimeProcessor.HashHeader(headerList,"Content-Disposition"));
-        noFileName=StringUtil2.PG(name);
+        noFileName=StringUtil2.IsNullOrEmpty(name);
         if(noFileName)
         {
             if(fileNameSource==2||fileNameSource==-1)
@@ -45,11 +45,11 @@ internal sealed class AttachmentWriteStream:ByteStream
                 try
                 {
                     name=this.GetFilenameParam(SmimeProcessor.HashHeader(headerList,"Content-Type"));
-                    if(StringUtil2.PG(name))
+                    if(StringUtil2.IsNullOrEmpty(name))
                     {
                         name=this.GetHeaderParam(SmimeProcessor.HashHeader(headerList,"Content-Type"),"name");
                     }
-                    noFileName=StringUtil2.PG(name);
+                    noFileName=StringUtil2.IsNullOrEmpty(name);
                 }
                 catch(Exception)
                 {
@@ -58,7 +58,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         }
         string extension;
         string basePath;
-        if(noFileName&&!StringUtil2.PG(outerHeaders))
+        if(noFileName&&!StringUtil2.IsNullOrEmpty(outerHeaders))
         {
             if(fileNameSource==1||fileNameSource==-1)
             {
@@ -67,11 +67,11 @@ internal sealed class AttachmentWriteStream:ByteStream
                     ObjectList outerList=new ObjectList();
                     HeaderParser.ParseInto(outerList,outerHeaders);
                     name=this.GetFilenameParam(SmimeProcessor.HashHeader(outerList,"Content-Disposition"));
-                    if(StringUtil2.PG(name))
+                    if(StringUtil2.IsNullOrEmpty(name))
                     {
                         name=this.GetHeaderParam(SmimeProcessor.HashHeader(outerList,"Content-Type"),"name");
                     }
-                    noFileName=StringUtil2.PG(name);
+                    noFileName=StringUtil2.IsNullOrEmpty(name);
                 }
                 catch(Exception)
                 {
@@ -112,8 +112,8 @@ internal sealed class AttachmentWriteStream:ByteStream
             int dot=0;
             if((dot=name.IndexOf("."))!=-1)
             {
-                basePath=Path.Combine(directory,StringUtil2.E(name,0,dot));
-                extension=StringUtil2.po(name,dot);
+                basePath=Path.Combine(directory,StringUtil2.Substring(name,0,dot));
+                extension=StringUtil2.Substring(name,dot);
             }
             else
             {
@@ -172,7 +172,7 @@ internal sealed class AttachmentWriteStream:ByteStream
             }
             try
             {
-                if(!StringUtil2.PG(savedPath))
+                if(!StringUtil2.IsNullOrEmpty(savedPath))
                 {
                     FileHandle file=new FileHandle(savedPath);
                     if(file.i())
@@ -290,7 +290,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         int separator=header.IndexOf(";");
         if(separator>0)
         {
-            header=StringUtil2.po(header,separator+1);
+            header=StringUtil2.Substring(header,separator+1);
         }
         return ContentTypeParam.FindValue(ContentTypeParam.ParseList(header),parameter);
     }

@@ -599,9 +599,9 @@ namespace App.Messaging {
                         throw new CodedException(704, "Unable to export this calendar. Missing BEGIN:VCALENDAR.");
                     }
 
-                    var ak = StringUtil2.E(rawCalendar, 0, ag + ae.Length);
+                    var ak = StringUtil2.Substring(rawCalendar, 0, ag + ae.Length);
                     ak += "\r\nMETHOD:REQUEST";
-                    ak += po(rawCalendar, ag + ae.Length);
+                    ak += Substring(rawCalendar, ag + ae.Length);
                     // The snapshot is re-saved with the modified text, so it stays valid and the
                     // method returns the text that now includes METHOD.
                     SaveSnapshot(ak);
@@ -1104,12 +1104,12 @@ namespace App.Messaging {
             do {
                 ap = ak.IndexOf(",");
                 if (ap > 0) {
-                    an = StringUtil2.E(ak, 0, ap);
-                    ak = po(ak, ap + 1);
+                    an = StringUtil2.Substring(ak, 0, ap);
+                    ak = Substring(ak, ap + 1);
                     au = al.IndexOf(",");
                     if (au >= 0) {
-                        ao = StringUtil2.E(al, 0, au);
-                        al = po(al, au + 1);
+                        ao = StringUtil2.Substring(al, 0, au);
+                        al = Substring(al, au + 1);
                     } else {
                         ao = al;
                         al = "";

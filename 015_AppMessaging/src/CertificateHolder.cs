@@ -189,12 +189,12 @@ namespace App.Messaging {
 
         private void processOptions(string options, bool loadCert) {
             this.options = options;
-            if (StringUtil2.PG(options)) return;
+            if (StringUtil2.IsNullOrEmpty(options)) return;
 
-            foreach (string option in StringUtil2.L(options, "\n", true, false)) {
+            foreach (string option in StringUtil2.Split(options, "\n", true, false)) {
                 string opt2 = option;
                 if (opt2.EndsWith("\r"))
-                    opt2 = StringUtil2.E(opt2, 0, opt2.Length - 1);
+                    opt2 = StringUtil2.Substring(opt2, 0, opt2.Length - 1);
                 ConfigRequest opts = new ConfigRequest(opt2);
                 if (opts.IsNamed("PersistPFXKey")) {
                     persistPfxKey = opts.GetBool();
@@ -401,7 +401,7 @@ namespace App.Messaging {
             if (entry.IsEnabled() || certBytes == null || certBytes.Length == 0) {
                 if (includeSubject) str = this.ExportPemWithKey();
 
-                if (StringUtil2.PG(str))
+                if (StringUtil2.IsNullOrEmpty(str))
                     str = ExportPemWithoutKey();
             }
             else {
@@ -532,7 +532,7 @@ namespace App.Messaging {
         public void SetEnhancedKeyUsage(string extKeyUsage) {
             if (!isNew) throw new CodedException(202, "This property may not be set when a certificate is loaded.");
             ExtendedKeyUsage extUsageSeq = new ExtendedKeyUsage();
-            foreach (string target in StringUtil2.fv(extKeyUsage, ",")) {
+            foreach (string target in StringUtil2.SplitNonEmpty(extKeyUsage, ",")) {
                 string str = target.Trim();
                 ObjectIdentifierElement ident = new ObjectIdentifierElement();
                 ident.Value = str;
@@ -594,7 +594,7 @@ namespace App.Messaging {
 
         public string NormalizeDistinguishedName() {
             string inUseFormat = entry.GetAlias();
-            if (StringUtil2.PG(inUseFormat) || !inUseFormat.Contains(","))
+            if (StringUtil2.IsNullOrEmpty(inUseFormat) || !inUseFormat.Contains(","))
                 return inUseFormat;
             bool quoteParsing = false;
             StringBuilder buf = new StringBuilder();
@@ -629,11 +629,11 @@ namespace App.Messaging {
             for (int i=stack.F()-1; i >= 0; i--)
             {
                 string sscn = stack.s(i).ToString().Trim();
-                if (!StringUtil2.PG(sscn)) {
+                if (!StringUtil2.IsNullOrEmpty(sscn)) {
                     if (sscn.StartsWith("S="))
-                        sscn = "ST=" + StringUtil2.po(sscn, 2);
+                        sscn = "ST=" + StringUtil2.Substring(sscn, 2);
                     else if (sscn.StartsWith("E="))
-                        sscn = "emailAddress=" + StringUtil2.po(sscn, 2);
+                        sscn = "emailAddress=" + StringUtil2.Substring(sscn, 2);
                     list.Append(sscn);
                     if (i > 0)
                         list.Append(",");
@@ -768,7 +768,7 @@ namespace App.Messaging {
         public void SetKeyUsageText(string keyUsage) {
             if (!isNew) throw new CodedException(202, "This property may not be set when a certificate is loaded.");
             int usage = 0;
-            foreach (string target in StringUtil2.fv(keyUsage, ",")) {
+            foreach (string target in StringUtil2.SplitNonEmpty(keyUsage, ",")) {
                 string str = target.Trim();
                 for (int i = 0; i < KeyUsageNames.Length; i++) {
                     if (StringUtil2.EqualsIgnoreCase(str, KeyUsageNames[i])) usage |= KeyUsageMasks[i];

@@ -287,9 +287,9 @@ namespace App.Messaging
 									{
 										if (request.IsRead())
 										{
-											return StringUtil2.pB(outputFormats, "|");
+											return StringUtil2.Join(outputFormats, "|");
 										}
-										outputFormats = StringUtil2.A(request.GetRawValue(), "|", true);
+										outputFormats = StringUtil2.Split(request.GetRawValue(), "|", true);
 									}
 									else
 									{
@@ -297,9 +297,9 @@ namespace App.Messaging
 										{
 											if (request.IsRead())
 											{
-												return StringUtil2.pB(exportFormats, "|");
+												return StringUtil2.Join(exportFormats, "|");
 											}
-											exportFormats = StringUtil2.A(request.GetRawValue(), "|", true);
+											exportFormats = StringUtil2.Split(request.GetRawValue(), "|", true);
 										}
 										else
 										{
@@ -783,7 +783,7 @@ namespace App.Messaging
 				}
 
 			}
-			if (StringUtil2.PG(fileName))
+			if (StringUtil2.IsNullOrEmpty(fileName))
 			{
 				return;
 			}
@@ -881,7 +881,7 @@ namespace App.Messaging
 			exportedCert = ExportPrivateKey(password);
 			try
 			{
-				if (!StringUtil2.PG(fileName))
+				if (!StringUtil2.IsNullOrEmpty(fileName))
 				{
 					ms. File.WriteAllBytes(fileName, exportedCert);
 				}
@@ -979,7 +979,7 @@ namespace App.Messaging
 
 		private string NormalizeList(string value)
 		{
-			return StringUtil2.pB(StringUtil2.L(value, ",", true, false), ",");
+			return StringUtil2.Join(StringUtil2.Split(value, ",", true, false), ",");
 		}
 
 		internal string ExportStoreAsText()

@@ -2673,7 +2673,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     }
 
     /// <summary>
-    /// No clone is taken here. The bytes are passed through StringUtil2.v with the given offset and
+    /// No clone is taken here. The bytes are passed through StringUtil2.CopyRange with the given offset and
     /// count.
     /// </summary>
     public void SetDataSegment(byte[] buffer, int offset, int count)
@@ -2689,7 +2689,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     }
 
     /// <summary>
-    /// The string is converted with StringUtil2.kd before it is stored through the same setter as
+    /// The string is converted with StringUtil2.GetLatin1Bytes before it is stored through the same setter as
     /// SetDataBytes.
     /// </summary>
     public void SetDataEncoded(string value)

@@ -466,9 +466,9 @@ namespace App.Messaging
             } catch (IOException ex)
 
             {
-                // When the exception message passes the StringUtil2.PG check, the full exception
+                // When the exception message passes the StringUtil2.IsNullOrEmpty check, the full exception
                 // text is used as the message, so the detail is kept.
-                if (StringUtil2.PG(ex.Message))
+                if (StringUtil2.IsNullOrEmpty(ex.Message))
                 {
                     throw new CodedException(ex, ex.ToString());
                 }
@@ -761,8 +761,8 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Header bytes with the high bit set are decoded with StringUtil2.kH only if re-encoding
-        /// gives back the same bytes. Otherwise StringUtil2.kM is used.
+        /// Header bytes with the high bit set are decoded with StringUtil2.DecodeUtf8 only if re-encoding
+        /// gives back the same bytes. Otherwise StringUtil2.ToLatin1String is used.
         /// </summary>
         private string DecodeHeaderText(byte[] data)
         {

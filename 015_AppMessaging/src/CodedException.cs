@@ -47,7 +47,7 @@ namespace App.Messaging
                 if (first > last)
                     message = "";
                 else
-                    message = StringUtil2.E(message, first, last + 1);
+                    message = StringUtil2.Substring(message, first, last + 1);
             }
             return message;
         }

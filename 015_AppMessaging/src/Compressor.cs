@@ -821,7 +821,7 @@ namespace App.Messaging
                             name = L(fle);
                             if (name.EndsWith(".Z"))
                             {
-                                name = StringUtil2.E(name, 0, name.LastIndexOf(".Z"));
+                                name = StringUtil2.Substring(name, 0, name.LastIndexOf(".Z"));
                             }
                             else
                             {
@@ -842,7 +842,7 @@ namespace App.Messaging
                         comment = entry.GetComment();
                         outputFileName = entry.FillBuffer();
 
-                        if (StringUtil2.PG(outputFileName))
+                        if (StringUtil2.IsNullOrEmpty(outputFileName))
                         {
                             if (suggestCompressedName)
                             {
@@ -909,7 +909,7 @@ namespace App.Messaging
             {
                 if (fle.ToLower().EndsWith(".gz"))
                 {
-                    name = StringUtil2.E(fle, 0, fle.Length - 3);
+                    name = StringUtil2.Substring(fle, 0, fle.Length - 3);
                 }
             }
             return L(name);
@@ -926,7 +926,7 @@ namespace App.Messaging
             {
                 if (fle.ToLower().EndsWith(".gz"))
                 {
-                    name = StringUtil2.E(fle, 0, fle.Length - 3) + (entryIndex > 0 ? "." + entryIndex : "");
+                    name = StringUtil2.Substring(fle, 0, fle.Length - 3) + (entryIndex > 0 ? "." + entryIndex : "");
                 }
             }
             name = L(name);

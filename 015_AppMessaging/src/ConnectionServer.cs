@@ -23,7 +23,7 @@ namespace App.Messaging {
             if (stop > start && value[stop - 1] == ')') {
                 --stop;
             }
-            return StringUtil2.E(value, start, stop);
+            return StringUtil2.Substring(value, start, stop);
         }
         private string text;
         private int position;
@@ -69,7 +69,7 @@ namespace App.Messaging {
                     int closeBrace = this.text.IndexOf('}', this.position);
                     // start + 1 skips the opening brace, so only the digits between the braces are
                     // parsed as the length.
-                    int length = ImapClient.ParseIntSafe(StringUtil2.E(this.text, start + 1, closeBrace));
+                    int length = ImapClient.ParseIntSafe(StringUtil2.Substring(this.text, start + 1, closeBrace));
                     // The literal body starts after the closing brace and the CRLF, and runs for
                     // the declared byte count. For "{5}\r\nhello rest", closeBrace is 2, so
                     // position becomes 2 + 1 + 2 + 5 = 10, the end of "hello".
@@ -80,7 +80,7 @@ namespace App.Messaging {
                     }
                     // The token is only the literal body. The "{n}" prefix and the CRLF are not
                     // part of it.
-                    token = StringUtil2.E(this.text, closeBrace + 1 + SExpressionReader.NewLine.Length, tokenEnd);
+                    token = StringUtil2.Substring(this.text, closeBrace + 1 + SExpressionReader.NewLine.Length, tokenEnd);
                 } else if (ch == '"') {
                     TextBuffer2 builder = new TextBuffer2();
                     // UnescapeInto returns the index of the closing quote, which is measured from
@@ -118,7 +118,7 @@ namespace App.Messaging {
                                 break;
                             case '{':
                                 int literalEnd = this.text.IndexOf('}', this.position);
-                                int literalLength = ImapClient.ParseIntSafe(StringUtil2.E(this.text, this.position, literalEnd));
+                                int literalLength = ImapClient.ParseIntSafe(StringUtil2.Substring(this.text, this.position, literalEnd));
                                 // A literal inside a list is skipped by its declared length, so
                                 // its body may hold parentheses or quotes without affecting the
                                 // depth count.
@@ -141,7 +141,7 @@ namespace App.Messaging {
                     if (this.position < this.end && this.text[this.position] == ' ') {
                         ++this.position;
                     }
-                    token = StringUtil2.E(this.text, start, tokenEnd);
+                    token = StringUtil2.Substring(this.text, start, tokenEnd);
                 } else {
                     // An atom ends at the next space. When there is no space, IndexOf gives -1, so
                     // position becomes 0, and end + 1 is used instead so that the substring below
@@ -151,7 +151,7 @@ namespace App.Messaging {
                         this.position = this.end + 1;
                     }
                     // position - 1 excludes the separating space from the atom.
-                    token = StringUtil2.E(this.text, start, this.position - 1);
+                    token = StringUtil2.Substring(this.text, start, this.position - 1);
                 }
                 return token;
             } catch (Exception) {
@@ -175,7 +175,7 @@ namespace App.Messaging {
                 // ReadToken.
                 for (; this.text[first - 1] == '\\'; first = this.text.LastIndexOf('"', first - 1)) {
                 }
-                return StringUtil2.E(this.text, first + 1, last);
+                return StringUtil2.Substring(this.text, first + 1, last);
             } catch (Exception) {
                 return "";
             }
@@ -667,7 +667,7 @@ namespace App.Messaging {
             if (this.allowedClients.Trim().Equals("")) {
                 return true;
             }
-            foreach (string item in StringUtil2.fv(this.allowedClients, ",")) {
+            foreach (string item in StringUtil2.SplitNonEmpty(this.allowedClients, ",")) {
                 string pattern = item.Trim();
                 if (WildcardMatcher.Match(address, pattern)) {
                     return true;
@@ -823,7 +823,7 @@ namespace App.Messaging {
             this.SetCacheContent(true);
         }
         internal static string CombinePath(string first, string second) {
-            return StringUtil2.x(first, second);
+            return StringUtil2.CombinePath(first, second);
         }
         /// <summary>
         /// A mode of 0 from OQ() means automatic. It becomes 2 when GetMailboxSize() equals role,
@@ -855,7 +855,7 @@ namespace App.Messaging {
         /// stream in place.
         /// </summary>
         public void SetTargetFile(string path) {
-            this.targetFilePath = StringUtil2.k(path);
+            this.targetFilePath = StringUtil2.Normalize(path);
             if (this.targetFilePath.Length != 0) {
                 this.destinationStream = null;
             }
@@ -873,7 +873,7 @@ namespace App.Messaging {
         /// A non-empty path overrides any source stream set earlier.
         /// </summary>
         public void SetSourceFilePath(string path) {
-            this.sourceFilePath = StringUtil2.k(path);
+            this.sourceFilePath = StringUtil2.Normalize(path);
             if (this.sourceFilePath.Length != 0) {
                 this.sourceStream = null;
             }
@@ -982,7 +982,7 @@ namespace App.Messaging {
             }
             string terminated = text.EndsWith("\r") ? text + "\n\r\n" : text + "\r\n\r\n";
             int index = terminated.IndexOf("\r\n\r\n");
-            return StringUtil2.E(terminated, 0, index + 2);
+            return StringUtil2.Substring(terminated, 0, index + 2);
         }
         /// <summary>
         /// Builds a challenge-response login: an HMAC-MD5 of the decoded challenge keyed with the

@@ -707,7 +707,7 @@ totalRead = totalRead + (count + (value > 0 ? 0 : 1));
 if(value == -1 || count == 500) {
 throw new CodedException(102, "File name unreadable.");
 }
-if(!StringUtil2.PG(encoding)) {
+if(!StringUtil2.IsNullOrEmpty(encoding)) {
 return StringUtil2.GetString(bytes.ToArray(), encoding);
 }
 return StringUtil2.ToLatin1String(bytes.ToArray());
@@ -869,12 +869,12 @@ output.WriteByte(0);
 // 255 is written in the OS byte of the header.
 output.WriteByte(255);
 if(fileName.Length > 0) {
-byte[] nameBytes = StringUtil2.PG(this.charset) ? StringUtil2.GetLatin1Bytes(fileName) : StringUtil2.GetBytes(fileName, this.charset);
+byte[] nameBytes = StringUtil2.IsNullOrEmpty(this.charset) ? StringUtil2.GetLatin1Bytes(fileName) : StringUtil2.GetBytes(fileName, this.charset);
 output.Write(nameBytes, 0, nameBytes.Length);
 output.WriteByte(0);
 }
 if(comment.Length > 0) {
-byte[] commentBytes = StringUtil2.PG(this.charset) ? StringUtil2.GetLatin1Bytes(comment) : StringUtil2.GetBytes(comment, this.charset);
+byte[] commentBytes = StringUtil2.IsNullOrEmpty(this.charset) ? StringUtil2.GetLatin1Bytes(comment) : StringUtil2.GetBytes(comment, this.charset);
 output.Write(commentBytes, 0, commentBytes.Length);
 output.WriteByte(0);
 }

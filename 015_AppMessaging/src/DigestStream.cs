@@ -216,7 +216,7 @@ namespace App.Messaging
 			verificationData.Ka("<AsyncMDNVerificationData>\n");
 			verificationData.Ka("<OriginalContentMIC>" + GetMicString() + "</OriginalContentMIC>\n");
 			verificationData.Ka("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
-			if (!StringUtil2.PG(customData))
+			if (!StringUtil2.IsNullOrEmpty(customData))
 			{
 				verificationData.Ka("<CustomData>" + customData + "</CustomData>\n");
 			}

@@ -93,7 +93,7 @@ namespace App.Messaging {
         private byte[] ConvertBytes(byte[] bytes) {
             byte[] result = bytes;
             try {
-                if (this.connection != null && !StringUtil2.PG(this.attributeName) && bytes != null && bytes.Length != 0) {
+                if (this.connection != null && !StringUtil2.IsNullOrEmpty(this.attributeName) && bytes != null && bytes.Length != 0) {
                     if (this.connection.IsFriendlyGuidEnabled() && attributeName.EndsWith("GUID"))
                         // decode binary GUID into 36 char format
                         result = this.connection.EncodeValue(StringUtil2.ToGuidString(bytes));
@@ -129,11 +129,11 @@ namespace App.Messaging {
         private byte[] UnconvertBytes(byte[] bytes) {
             byte[] result = bytes;
             try {
-                if (this.connection != null && !StringUtil2.PG(this.attributeName) && bytes != null && bytes.Length != 0) {
+                if (this.connection != null && !StringUtil2.IsNullOrEmpty(this.attributeName) && bytes != null && bytes.Length != 0) {
                 if (this.connection.IsFriendlyGuidEnabled() && attributeName.EndsWith("GUID")) {
                     result = StringUtil2.ToGuidBytes(this.connection.DecodeValue(bytes));
                 } else if (this.connection.IsFriendlySidEnabled() && attributeName.EndsWith("Sid")) {
-                    var parts = StringUtil2.L(this.connection.DecodeValue(bytes), "-", true, true);
+                    var parts = StringUtil2.Split(this.connection.DecodeValue(bytes), "-", true, true);
                     if (parts != null && parts.Length >= 8 && parts[0].Equals("S")) {
                         int k = 0;
                         // Layout written: byte 0 revision, byte 1 from parts[2], five bytes

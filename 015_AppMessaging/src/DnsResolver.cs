@@ -298,7 +298,7 @@ namespace App.Messaging
                 // first reset session:
                 ClearResults();
 
-                queryName = StringUtil2.k(name);
+                queryName = StringUtil2.Normalize(name);
 
                 if (queryName.Length == 0)
                 {
@@ -431,7 +431,7 @@ namespace App.Messaging
                 // four blocks of IP segments
                 for (int index = 0; index < 4; index++)
                 {
-                    result = StringUtil2.Z(tokenizer.F()) + ("." + result);
+                    result = StringUtil2.Normalize(tokenizer.F()) + ("." + result);
                 }
                 // ready to append this set of searches to string list
                 result += "in-addr.arpa";
@@ -443,7 +443,7 @@ namespace App.Messaging
             // if IPv4 parsing failed, then try IPv6:
             if (result.Length == 0)
             {
-                string[] parts = StringUtil2.L(address, ":", true, true);
+                string[] parts = StringUtil2.Split(address, ":", true, true);
                 try
                 {
                     int nonEmpty = 0;

@@ -424,7 +424,7 @@ namespace App.Messaging
 						CertificateHolder key = (CertificateHolder)keys.s( i );
 						if ( certSDNHasSKI ) {
 							// Stop testing once a key with an SKI is found.
-							certSDNHasSKI = StringUtil2.PG( key.GetSerialNumberHex() );
+							certSDNHasSKI = StringUtil2.IsNullOrEmpty( key.GetSerialNumberHex() );
 						}
 						if ( certSDNHasSN ) {
 							// Stop testing once a key with a serial number is found.
@@ -522,7 +522,7 @@ namespace App.Messaging
 							string keyID = rsaPrivateKey.GetSerialNumberHex();
 							keyID = keyID.Length % 2 == 1 ? "0" + keyID : keyID;
 
-							if ( !StringUtil2.PG( keyID ) ) {
+							if ( !StringUtil2.IsNullOrEmpty( keyID ) ) {
 								compSKI = StringUtil2.FromHex( keyID );
 								if ( KeyCodec.IntegerBytesEqual( skiPutSerial, compSKI ) ) {
 									hasSKIMatch = true;
@@ -549,7 +549,7 @@ namespace App.Messaging
 					}	// else
 
 					// Fill in the issuer if it was not read yet.
-					if ( StringUtil2.PG( issuerSDN[0] ) )
+					if ( StringUtil2.IsNullOrEmpty( issuerSDN[0] ) )
 						hasIssuerRDNMatch = MatchesSubject(compSubjectString,
 							((SignerInfo)(object)envelopedData.SignerInfos.H(r)).Issuer,
 							this.oidNames, issuerSDN);

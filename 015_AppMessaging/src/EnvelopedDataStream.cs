@@ -97,15 +97,15 @@ namespace App.Messaging
 					rsaParameters.Exponent = publicKeys[i].PublicExponent.w;
 					try
 					{
-						if (pUseOaep && !StringUtil2.PG(pOaepLabel))
+						if (pUseOaep && !StringUtil2.IsNullOrEmpty(pOaepLabel))
 						{
 							oaepLabel = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(pOaepLabel));
 						}
-						if (StringUtil2.PG(pOaepHash))
+						if (StringUtil2.IsNullOrEmpty(pOaepHash))
 						{
 							pOaepHash = "sha1";
 						}
-						if (StringUtil2.PG(pMgfHash))
+						if (StringUtil2.IsNullOrEmpty(pMgfHash))
 						{
 							pMgfHash = pOaepHash;
 						}
@@ -145,7 +145,7 @@ namespace App.Messaging
 					oaepParameters.HashAlgorithm = new AlgorithmIdentifier();
 					oaepParameters.HashAlgorithm.AlgorithmOid.Value = Oids.GetHashOidFromName(pOaepHash);
 					oaepParameters.MaskGen = new MaskGenAlgorithm();
-					if (StringUtil2.PG(pMgfHash))
+					if (StringUtil2.IsNullOrEmpty(pMgfHash))
 					{
 						pMgfHash = pOaepHash;
 					}

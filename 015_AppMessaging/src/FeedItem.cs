@@ -834,7 +834,7 @@ namespace App.Messaging
 				// offered, qop ends up empty.
 				if (qop.Length > 0)
 				{
-					string[] options = StringUtil2.A(qop, ",", true);
+					string[] options = StringUtil2.Split(qop, ",", true);
 					qop = "";
 					for (int index = 0; index < options.Length; index++)
 					{
@@ -874,7 +874,7 @@ namespace App.Messaging
 			// The leading "*" only marks the nonce as fixed; it is stripped before use.
 			if (cnonce.StartsWith("*"))
 			{
-				cnonce = StringUtil2.po(cnonce, 1);
+				cnonce = StringUtil2.Substring(cnonce, 1);
 			}
 			// The nonce count goes up on every call, so repeated builds with the same nonce give
 			// different nc values.

@@ -879,7 +879,7 @@ namespace App.Messaging {
 		}
 
 		/// <summary>
-		/// offset and length are handed to StringUtil2.v unchecked, so range errors come from
+		/// offset and length are handed to StringUtil2.CopyRange unchecked, so range errors come from
 		/// there.
 		/// </summary>
 		public void SetClientCertificateData(byte[] value, int offset, int length) {

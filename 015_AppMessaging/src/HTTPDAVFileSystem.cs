@@ -72,7 +72,7 @@ namespace App.Messaging {
             base.Dispose(ae);
         }
         public void SetUrl2(String ae) {
-            url = StringUtil2.F(ae);
+            url = StringUtil2.Normalize(ae);
         }
         protected internal void SetRequestBody(String ae) {
             SetExtraHeaders(ae);
@@ -104,20 +104,20 @@ namespace App.Messaging {
             return user;
         }
         public void SetRequestHeader(String ae) {
-            user = StringUtil2.k(ae);
+            user = StringUtil2.Normalize(ae);
         }
         public String ResetState() {
             return password;
         }
         public void SetUserAgent2(String ae) {
-            password = StringUtil2.k(ae);
+            password = StringUtil2.Normalize(ae);
         }
         public String GetIgnoreExtraChars() {
             return RequestContentType;
         }
         public void SetRequestContentType(String ae) {
             lock (((AuthenticatorSettings)this).a) {
-                RequestContentType = StringUtil2.k(ae);
+                RequestContentType = StringUtil2.Normalize(ae);
             }
         }
         public void SetRequestStream(ByteStream ae) {
@@ -161,7 +161,7 @@ namespace App.Messaging {
         }
         public int IsFinished() {
             if (timeout.ToLower().StartsWith("second-")) {
-                return (int)Int64.Parse(StringUtil2.po(timeout, "second-".Length));
+                return (int)Int64.Parse(StringUtil2.Substring(timeout, "second-".Length));
             }
             if (timeout.ToLower().Equals("infinite")) {
                 return -1;
@@ -914,7 +914,7 @@ namespace App.Messaging {
                     responseXml.AppendInt(ak);
                 }
 
-                base.AppendText(StringUtil2.E(ae, ag, ag + 1));
+                base.AppendText(StringUtil2.Substring(ae, ag, ag + 1));
             }
         }
         private string BuildNamespaceAttributes() {
@@ -1125,7 +1125,7 @@ namespace App.Messaging {
                                         be = be + bo.GetPrefix() + ":" + bo.GetLocalName() + "=\"" + bo.GetRawValue() + "\"";
                                     }
                                     elementAttributes.Clear();
-                                    String bg = ak.IndexOf(":") >= 0 ? StringUtil2.E(ak, 0, ak.IndexOf(":")) : "";
+                                    String bg = ak.IndexOf(":") >= 0 ? StringUtil2.Substring(ak, 0, ak.IndexOf(":")) : "";
                                     ax.SetSummary(be);
                                     ax.SetValue(ag);
                                     ax.SetName(ResolveNamespace(bg));
@@ -1134,7 +1134,7 @@ namespace App.Messaging {
                                     int bn = bk.LastIndexOf("<");
 
                                     if (bl > 0 && bn > bl) {
-                                        ax.SetType(StringUtil2.E(bk, bl, bn));
+                                        ax.SetType(StringUtil2.Substring(bk, bl, bn));
                                     }
 
                                     propertyXml = null;
@@ -1171,7 +1171,7 @@ namespace App.Messaging {
             }
             else if (ae.StartsWith("#")) {
                 try {
-                   char ak = (char)Int32.Parse(StringUtil2.po(ae, 1));
+                   char ak = (char)Int32.Parse(StringUtil2.Substring(ae, 1));
                     ag.Ka(ak);
                 }
                 catch (Exception al) {
@@ -1209,7 +1209,7 @@ namespace App.Messaging {
             try {
                 ag.F();
                 string ak = ag.F();
-                return StringUtil2.po(ae, ae.IndexOf(ak) + ak.Length + 1);
+                return StringUtil2.Substring(ae, ae.IndexOf(ak) + ak.Length + 1);
             }
             catch (Exception al) {
                 return "OK";

@@ -807,15 +807,15 @@ namespace App.Messaging
                 int colon = entry.LastIndexOf(":");
                 if (start < 0 && colon > -1 && !urlScheme.Equals("socks"))
                 {
-                    return StringUtil2.E(entry, 0, colon);
+                    return StringUtil2.Substring(entry, 0, colon);
                 }
                 if (colon > -1 && entry.StartsWith(urlScheme + "="))
                 {
-                    return StringUtil2.E(entry, start + 1, colon);
+                    return StringUtil2.Substring(entry, start + 1, colon);
                 }
                 if (colon > 0 && entry.StartsWith(urlScheme + "://"))
                 {
-                    return StringUtil2.E(entry, start + 1, colon);
+                    return StringUtil2.Substring(entry, start + 1, colon);
                 }
             }
             return "";
@@ -841,7 +841,7 @@ namespace App.Messaging
                 {
                     if ((equals < 0 && !urlScheme.Equals("socks")) || entry.StartsWith(urlScheme + "="))
                     {
-                        return int.Parse(StringUtil2.po(entry, colon + 1).Trim());
+                        return int.Parse(StringUtil2.Substring(entry, colon + 1).Trim());
                     }
                 }
             }
@@ -934,7 +934,7 @@ namespace App.Messaging
                 SetRemotePort(port);
             }
 
-            if (!StringUtil2.PG(userAgent))
+            if (!StringUtil2.IsNullOrEmpty(userAgent))
             {
                 firewall.SetUserAgent(userAgent);
             }
@@ -1045,11 +1045,11 @@ namespace App.Messaging
                 {
                     headers.Ka(path);
                 }
-                headers.Ka(" HTTP/" + (StringUtil2.PG(negotiatedVersion) ? httpVersion : negotiatedVersion) + "\r\n");
+                headers.Ka(" HTTP/" + (StringUtil2.IsNullOrEmpty(negotiatedVersion) ? httpVersion : negotiatedVersion) + "\r\n");
             }
             // The Host header is skipped when the extra headers already start with "Host:", or
             // when AbsoluteURI sends the full URL.
-            if (!StringUtil2.EqualsIgnoreCase(extraHeaders.Length > 4 ? StringUtil2.E(extraHeaders, 0, 5) : "", "host:") && !absoluteUri)
+            if (!StringUtil2.EqualsIgnoreCase(extraHeaders.Length > 4 ? StringUtil2.Substring(extraHeaders, 0, 5) : "", "host:") && !absoluteUri)
             {
                 headers.Ka("Host: " + host);
                 if (!defaultPort)
@@ -1204,13 +1204,13 @@ namespace App.Messaging
         /// </summary>
         private string MaskSecureHeaders(string headerText, string secureFields)
         {
-            if (StringUtil2.PG(secureFields))
+            if (StringUtil2.IsNullOrEmpty(secureFields))
             {
                 return headerText;
             }
             try
             {
-                string[] fields = StringUtil2.A(secureFields, ",", true);
+                string[] fields = StringUtil2.Split(secureFields, ",", true);
                 if (fields.Length == 0)
                 {
                     return headerText;
@@ -1223,8 +1223,8 @@ namespace App.Messaging
                 // status line. It is kept as is and not parsed as a header.
                 if (lineEnd < colon)
                 {
-                    firstLine = StringUtil2.E(headerText, 0, lineEnd + "\r\n".Length);
-                    headerLines = StringUtil2.po(headerText, lineEnd + "\r\n".Length);
+                    firstLine = StringUtil2.Substring(headerText, 0, lineEnd + "\r\n".Length);
+                    headerLines = StringUtil2.Substring(headerText, lineEnd + "\r\n".Length);
                 }
                 ObjectList parsed = new ObjectList();
                 HeaderParser.ParseInto(parsed, headerLines);
@@ -1307,13 +1307,13 @@ namespace App.Messaging
 
             // Add all headers in HTTP query
             string headerText;
-            foreach (string line in StringUtil2.fv(this.BuildRequestHeaders(method, false), "\r\n"))
+            foreach (string line in StringUtil2.SplitNonEmpty(this.BuildRequestHeaders(method, false), "\r\n"))
             {
                 int colon = line.IndexOf(":");
                 if (colon >= 0)
                 {
-                    string name = StringUtil2.E(line, 0, colon).Trim();
-                    string value = StringUtil2.po(line, colon + 1).Trim();
+                    string name = StringUtil2.Substring(line, 0, colon).Trim();
+                    string value = StringUtil2.Substring(line, colon + 1).Trim();
                     // Host is dropped, because :authority carries the host in HTTP/2.
                     if (!StringUtil2.EqualsIgnoreCase(name, "Host")) // :authority reserved for host
                     {
@@ -1375,7 +1375,7 @@ namespace App.Messaging
                         request.Headers.Authorization = header;
                     }
                 }
-                else if (!StringUtil2.PG(this.GetUserName()))
+                else if (!StringUtil2.IsNullOrEmpty(this.GetUserName()))
                 {
                     System.Net.NetworkCredential credential = new System.Net.NetworkCredential(this.GetUserName(), this.GetPassword(), domain);
                     handler.Credentials = credential;
@@ -1840,7 +1840,7 @@ namespace App.Messaging
             if (((ChannelHost)this).GetState().Length > 0)
             {
                 LogDetail("Received ALPN: " + ((ChannelHost)this).GetState(), LogInfoLevel);
-                foreach (string protocol in StringUtil2.fv(((ChannelHost)this).GetState(), ","))
+                foreach (string protocol in StringUtil2.SplitNonEmpty(((ChannelHost)this).GetState(), ","))
                 {
                     if (protocol.Equals("h2"))
                     {
@@ -2112,7 +2112,7 @@ namespace App.Messaging
                 string code = tokens.F();
                 // Returns everything after the code. For example, "HTTP/1.1 404 Not Found" gives
                 // "Not Found". Any failure gives "".
-                return StringUtil2.po(line, line.IndexOf(code) + code.Length + 1);
+                return StringUtil2.Substring(line, line.IndexOf(code) + code.Length + 1);
             }
             catch (Exception)
             {
@@ -2207,7 +2207,7 @@ namespace App.Messaging
                 LogInfo("Response: " + statusLine + ", " + transferredBytes + " Bytes Transferred");
 
                 // if an error occurs after the exchange is complete, ignore it and return the data
-                if (sendError != null && StringUtil2.PG(statusLine))
+                if (sendError != null && StringUtil2.IsNullOrEmpty(statusLine))
                 {
                     throw new CodedException(sendError);
                 }
@@ -2274,7 +2274,7 @@ namespace App.Messaging
                     }
                     sourceStream = null;
                 }
-                string message = "HTTP protocol error. " + StringUtil2.po(statusLine, statusLine.IndexOf(' ') + 1) + ".";
+                string message = "HTTP protocol error. " + StringUtil2.Substring(statusLine, statusLine.IndexOf(' ') + 1) + ".";
                 if (code.Equals("407"))
                 {
                     throw new CodedException(ErrorProxy, "Proxy error: " + message);
@@ -2411,7 +2411,7 @@ namespace App.Messaging
                 }
                 // With AllowNTLMFallback, an NTLM challenge is accepted while Negotiate is
                 // configured. Any Negotiate Authorization is dropped so it is not resent.
-                if (allowNtlmFallback && state == AuthNegotiate && StringUtil2.PG(wwwAuthenticate) && lower.IndexOf("ntlm") > -1)
+                if (allowNtlmFallback && state == AuthNegotiate && StringUtil2.IsNullOrEmpty(wwwAuthenticate) && lower.IndexOf("ntlm") > -1)
                 {
                     wwwAuthenticate = value;
                     if (authorization.ToLower().StartsWith("negotiate"))
@@ -2506,7 +2506,7 @@ namespace App.Messaging
                 if (separator == -1) {
                     separator = value.Length;
                 }
-                responseContentType = StringUtil2.E(value, 0, separator);
+                responseContentType = StringUtil2.Substring(value, 0, separator);
                 return;
             }
             else if (name.StartsWith("set-cookie"))
@@ -2650,7 +2650,7 @@ namespace App.Messaging
                                 int extension = chunkHeader.IndexOf(";");
                                 if (extension > 0)
                                 {
-                                    chunkHeader = StringUtil2.E(chunkHeader, 0, extension);
+                                    chunkHeader = StringUtil2.Substring(chunkHeader, 0, extension);
                                 }
                                 remainingLength = ParseLength(chunkHeader, 16);
                                 // A zero-size chunk ends the data. Any lines after it are trailer
@@ -3688,12 +3688,12 @@ namespace App.Messaging
             int index = location.IndexOf("[");
             if (index > -1)
             {
-                string prefix = StringUtil2.E(location, 0, index).Trim();
+                string prefix = StringUtil2.Substring(location, 0, index).Trim();
                 if (prefix.EndsWith("://") || prefix.Length == 0)
                 {
                     int end = location.IndexOf("]", index);
-                    bracketHost = StringUtil2.E(location, index, end + 1);
-                    location = StringUtil2.E(location, 0, index) + StringUtil2.po(location, end + 1);
+                    bracketHost = StringUtil2.Substring(location, index, end + 1);
+                    location = StringUtil2.Substring(location, 0, index) + StringUtil2.Substring(location, end + 1);
                 }
             }
             // The query is split off early so that a '/', ':' or '@' inside it does not affect the
@@ -3701,13 +3701,13 @@ namespace App.Messaging
             index = location.IndexOf("?");
             if (index > -1)
             {
-                query = StringUtil2.po(location, index + 1);
-                location = StringUtil2.E(location, 0, index);
+                query = StringUtil2.Substring(location, index + 1);
+                location = StringUtil2.Substring(location, 0, index);
             }
             index = location.IndexOf("://");
             if (index > -1)
             {
-                string parsedScheme = urlScheme[0] = StringUtil2.E(location, 0, index);
+                string parsedScheme = urlScheme[0] = StringUtil2.Substring(location, 0, index);
                 if (StringUtil2.EqualsIgnoreCase(parsedScheme, schemeHttp))
                 {
                     urlPort[0] = 80;
@@ -3716,7 +3716,7 @@ namespace App.Messaging
                 {
                     urlPort[0] = 443;
                 }
-                location = StringUtil2.po(location, index + 3);
+                location = StringUtil2.Substring(location, index + 3);
                 urlPath[0] = "";
             }
             if (index < 0 && isRedirect)
@@ -3732,7 +3732,7 @@ namespace App.Messaging
                 {
                     if (location[0] == '.' && location[1] == '/')
                     {
-                        location = StringUtil2.po(location, 2);
+                        location = StringUtil2.Substring(location, 2);
                     }
                     int end = urlPath[0].Length;
                     while (end > 0 && urlPath[0][end - 1] != '/')
@@ -3754,8 +3754,8 @@ namespace App.Messaging
                 index = location.IndexOf("/");
                 if (index > -1)
                 {
-                    urlPath[0] = StringUtil2.po(location, index);
-                    location = StringUtil2.E(location, 0, index);
+                    urlPath[0] = StringUtil2.Substring(location, index);
+                    location = StringUtil2.Substring(location, 0, index);
                 }
                 index = location.IndexOf(":");
                 // When an '@' follows the first colon, that colon separates user and password, so
@@ -3767,20 +3767,20 @@ namespace App.Messaging
                 if (index > -1)
                 {
                     // int.Parse throws when the port text is not a number.
-                    urlPort[0] = int.Parse(StringUtil2.po(location, index + 1).Trim());
-                    location = StringUtil2.E(location, 0, index);
+                    urlPort[0] = int.Parse(StringUtil2.Substring(location, index + 1).Trim());
+                    location = StringUtil2.Substring(location, 0, index);
                 }
                 urlHost[0] = location;
                 index = location.IndexOf("@");
                 if (index > -1)
                 {
-                    urlHost[0] = StringUtil2.po(location, index + 1);
-                    location = StringUtil2.E(location, 0, index);
+                    urlHost[0] = StringUtil2.Substring(location, index + 1);
+                    location = StringUtil2.Substring(location, 0, index);
                     index = location.IndexOf(":");
                     if (index > -1)
                     {
-                        urlPassword[0] = StringUtil2.po(location, index + 1);
-                        location = StringUtil2.E(location, 0, index);
+                        urlPassword[0] = StringUtil2.Substring(location, index + 1);
+                        location = StringUtil2.Substring(location, 0, index);
                     }
                     urlUser[0] = location;
                 }
@@ -3839,7 +3839,7 @@ namespace App.Messaging
         /// </summary>
         public void SetScheme(string value)
         {
-            scheme = StringUtil2.k(value);
+            scheme = StringUtil2.Normalize(value);
         }
 
         /// <summary>
@@ -3893,7 +3893,7 @@ namespace App.Messaging
         /// </summary>
         public void SetPath(string value)
         {
-            path = StringUtil2.k(value);
+            path = StringUtil2.Normalize(value);
         }
 
         /// <summary>
@@ -4084,7 +4084,7 @@ namespace App.Messaging
 						schemeName = proxy.GetAuthSchemeName();
 						LogDetail("Proxy AuthScheme: " + schemeName, LogInfoLevel);
 						string spn = proxy.GetProxyServerUri();
-						if (StringUtil2.PG(spn)) {
+						if (StringUtil2.IsNullOrEmpty(spn)) {
 							spn = "HTTP/" + host;
 						}
 						proxy.authorizationHeader = "Negotiate " + this.NotifyGroupEntry("Negotiate", proxy.GetUserName(), proxy.GetPassword(), spn, authChallengeToken);
@@ -4092,7 +4092,7 @@ namespace App.Messaging
 					}
 					break;
             }
-            if (!StringUtil2.PG(schemeName))
+            if (!StringUtil2.IsNullOrEmpty(schemeName))
             {
                 LogDetail("Proxy Authorization: " + MaskPassword(proxy.authorizationHeader), LogInfoLevel);
                 string message = "Authenticating to Proxy: Server '" + proxy.GetHost() +
@@ -4178,15 +4178,15 @@ namespace App.Messaging
                         {
                             spn = "HTTP/" + host;
                         }
-                        if (useInternalKerberos || !StringUtil2.PG(kerberos.k()))
+                        if (useInternalKerberos || !StringUtil2.IsNullOrEmpty(kerberos.k()))
                         {
-                            if (StringUtil2.PG(kerberos.k()))
+                            if (StringUtil2.IsNullOrEmpty(kerberos.k()))
                             {
                                 kerberos.r(password);
                             }
                             kerberos.A(spn);
                             kerberos.L(user);
-                            if (!StringUtil2.PG(kerberosKdc))
+                            if (!StringUtil2.IsNullOrEmpty(kerberosKdc))
                             {
                                 kerberos.g(kerberosKdc);
                             }
@@ -4230,7 +4230,7 @@ namespace App.Messaging
         /// </summary>
         public void SetUserName(string value)
         {
-            user = StringUtil2.k(value);
+            user = StringUtil2.Normalize(value);
         }
 
         public string GetPassword()
@@ -4243,7 +4243,7 @@ namespace App.Messaging
         /// </summary>
         public void SetPassword(string value)
         {
-            password = StringUtil2.k(value);
+            password = StringUtil2.Normalize(value);
         }
 
         /// <summary>
@@ -4251,7 +4251,7 @@ namespace App.Messaging
         /// </summary>
         public void SetAuthorizationHeader(string value)
         {
-            authorization = StringUtil2.k(value);
+            authorization = StringUtil2.Normalize(value);
             // Setting a header by hand switches to the custom scheme so that it is not recomputed.
             // The proprietary scheme is left as it is.
             if (state != AuthCustom && state != AuthProprietary)
@@ -4401,7 +4401,7 @@ namespace App.Messaging
 
         public void ValidateHttpVersion(string version)
         {
-            if (StringUtil2.PG(version) || !Http10Version.Equals(version) && !Http11Version.Equals(version) && !Http20Version.Equals(version))
+            if (StringUtil2.IsNullOrEmpty(version) || !Http10Version.Equals(version) && !Http11Version.Equals(version) && !Http20Version.Equals(version))
                 throw new CodedException(202, "Invalid HTTP version. Please use a supported HTTP version (1.0, 1.1, 2.0).");
         }
 
@@ -4520,7 +4520,7 @@ namespace App.Messaging
         /// </summary>
         public void SetOverrideMethod(string value)
         {
-            overrideMethod = StringUtil2.k(value);
+            overrideMethod = StringUtil2.Normalize(value);
         }
 
 		public byte[] GetResponseBody()
@@ -4614,12 +4614,12 @@ namespace App.Messaging
 			contentType = " application/soap+xml; charset=utf-8";
             KerberosClient kerberosClient = new KerberosClient(null, new object());
 			string spn = this.GetKerberosSpn();
-            if (StringUtil2.PG(spn))
+            if (StringUtil2.IsNullOrEmpty(spn))
             {
                 spn = "HTTP/" + host;
             }
             kerberosClient.A(spn);
-			if (!StringUtil2.PG(kerberosKdc)) {
+			if (!StringUtil2.IsNullOrEmpty(kerberosKdc)) {
 				kerberosClient.g(kerberosKdc);
 			}
 			else {
@@ -4641,8 +4641,8 @@ namespace App.Messaging
 			kerberosClient.E();
 			string token = StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(WrapSpnegoToken(kerberosClient.g()), false));
 		
-			string messageId = StringUtil2.F();
-			string contextId = StringUtil2.F();
+			string messageId = StringUtil2.NewGuid();
+			string contextId = StringUtil2.NewGuid();
 
 			string envelope = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">" +
 					"  <s:Header>" +
@@ -4700,8 +4700,8 @@ namespace App.Messaging
 
 			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.f, (object)null));
 
-			string messageId = StringUtil2.F();
-			string contextId = StringUtil2.F();
+			string messageId = StringUtil2.NewGuid();
+			string contextId = StringUtil2.NewGuid();
 
 			string request = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">" +
 					"  <s:Header>" +
@@ -4733,7 +4733,7 @@ namespace App.Messaging
             byte[] challenge = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
 			string authenticateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", challenge, (object)null));
 
-			messageId = StringUtil2.F();
+			messageId = StringUtil2.NewGuid();
 			string response = "<s:Envelope xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\" xmlns:a=\"http://www.w3.org/2005/08/addressing\">" +
 					"  <s:Header>" +
 					"    <a:Action s:mustUnderstand=\"1\">http://schemas.xmlsoap.org/ws/2005/02/trust/RSTR/Issue</a:Action>" +

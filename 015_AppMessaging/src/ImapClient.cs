@@ -533,7 +533,7 @@ namespace App.Messaging {
                     return "";
                 }
 
-                return StringUtil2.po(searchResult, position + 1);
+                return StringUtil2.Substring(searchResult, position + 1);
             } finally {
                 skipFetchAfterSearch = false;
             }
@@ -1037,7 +1037,7 @@ namespace App.Messaging {
                     --end;
                 }
 
-                criteria = StringUtil2.E(criteria, 1, end);
+                criteria = StringUtil2.Substring(criteria, 1, end);
             }
 
             sortCriteria = criteria;
@@ -1095,7 +1095,7 @@ namespace App.Messaging {
                     }
 
                     int start = base.received.LastIndexOf("{") + 1;
-                    int literalLength = int.Parse(StringUtil2.E(base.received, start, base.received.Length - 1));
+                    int literalLength = int.Parse(StringUtil2.Substring(base.received, start, base.received.Length - 1));
                     response.Ka("\r\n");
                     progressTrackers[1].total = literalLength;
                     if (literalLength > 0) {
@@ -1223,7 +1223,7 @@ namespace App.Messaging {
                     return;
                 }
 
-                uidValidity = StringUtil2.E(base.received, start, end).Trim();
+                uidValidity = StringUtil2.Substring(base.received, start, end).Trim();
             }
         }
 
@@ -1242,16 +1242,16 @@ namespace App.Messaging {
         }
 
         private void SetCharsetAliases(String aliases) {
-            if (StringUtil2.PG(aliases) || !aliases.Contains("=")) {
+            if (StringUtil2.IsNullOrEmpty(aliases) || !aliases.Contains("=")) {
                 charsetAliases = null;
                 return;
             }
 
-            String[] pairs = StringUtil2.L(aliases, ",", true, false);
+            String[] pairs = StringUtil2.Split(aliases, ",", true, false);
             charsetAliases = new String[pairs.Length * 2];
             for (int index = 0; index < pairs.Length; ++index) {
-                String[] pair = StringUtil2.L(pairs[index], "=", true, false);
-                if (pair.Length == 2 || pair.Length == 1 && !StringUtil2.PG(pair[0])) {
+                String[] pair = StringUtil2.Split(pairs[index], "=", true, false);
+                if (pair.Length == 2 || pair.Length == 1 && !StringUtil2.IsNullOrEmpty(pair[0])) {
                     charsetAliases[index * 2] = pair[0];
                     charsetAliases[index * 2 + 1] = pair.Length > 1 ? pair[1] : "";
                 }
@@ -1269,7 +1269,7 @@ namespace App.Messaging {
                     result = result + ",";
                 }
 
-                if (!StringUtil2.PG(charsetAliases[index])) {
+                if (!StringUtil2.IsNullOrEmpty(charsetAliases[index])) {
                     result = result + charsetAliases[index];
                     result = result + "=";
                     result = result + charsetAliases[index + 1];
@@ -1404,7 +1404,7 @@ namespace App.Messaging {
                 return true;
             }
 
-            if (!StringUtil2.PG(extraKeywords) && extraKeywords.IndexOf(keyword) >= 0) {
+            if (!StringUtil2.IsNullOrEmpty(extraKeywords) && extraKeywords.IndexOf(keyword) >= 0) {
                 return true;
             }
 
@@ -1490,7 +1490,7 @@ namespace App.Messaging {
 
             String parameterList = "";
             try {
-                parameterList = StringUtil2.E(parameters, 1, parameters.Length - 1);
+                parameterList = StringUtil2.Substring(parameters, 1, parameters.Length - 1);
             } catch (Exception) {}
 
             if (contentType.StartsWith("text/")) {
@@ -1540,7 +1540,7 @@ namespace App.Messaging {
         }
 
         private String DecodeExtendedValue(String value) {
-            if (StringUtil2.PG(value)) {
+            if (StringUtil2.IsNullOrEmpty(value)) {
                 return value;
             }
 
@@ -1548,11 +1548,11 @@ namespace App.Messaging {
             int last = value.LastIndexOf("'");
             String charset = "";
             if (first != last && first != -1 && last != -1) {
-                charset = StringUtil2.E(value, 0, first);
-                value = StringUtil2.po(value, last + 1);
+                charset = StringUtil2.Substring(value, 0, first);
+                value = StringUtil2.Substring(value, last + 1);
             }
 
-            if (StringUtil2.PG(value)) {
+            if (StringUtil2.IsNullOrEmpty(value)) {
                 return value;
             }
 
@@ -1734,7 +1734,7 @@ namespace App.Messaging {
                 OnProgressStep(1);
             }
 
-            String[] lines = StringUtil2.fv(StringUtil2.F(headers), "\r\n");
+            String[] lines = StringUtil2.SplitNonEmpty(StringUtil2.Normalize(headers), "\r\n");
             for (int index = 0; index < lines.Length; ++index) {
                 if (includeHeaders && HasPendingData()) {
                     try {
@@ -1753,11 +1753,11 @@ namespace App.Messaging {
                 if (!char.IsWhiteSpace(lines[index][0])) {
                     int colon = lines[index].IndexOf(":");
                     if (colon > 0) {
-                        name = StringUtil2.E(value, 0, colon);
-                        value = StringUtil2.po(value, colon + 1);
+                        name = StringUtil2.Substring(value, 0, colon);
+                        value = StringUtil2.Substring(value, colon + 1);
                     }
                     else if (colon == 0 && ignoreEmptyHeaderFields) {
-                        name = StringUtil2.po(value, colon + 1).Trim();
+                        name = StringUtil2.Substring(value, colon + 1).Trim();
                         value = "";
                     }
                 }
@@ -1867,7 +1867,7 @@ namespace App.Messaging {
             int total = -1;
             int readCount = 0;
             if (base.received.EndsWith("}")) {
-                total = int.Parse(StringUtil2.E(base.received, base.received.LastIndexOf("{") + 1, base.received.Length - 1));
+                total = int.Parse(StringUtil2.Substring(base.received, base.received.LastIndexOf("{") + 1, base.received.Length - 1));
             }
             else {
                 int depth = 0;
@@ -1895,7 +1895,7 @@ namespace App.Messaging {
                 SExpressionReader reader = new SExpressionReader(base.received);
                 String lastQuoted = reader.ReadLastQuoted();
                 if (depth == 0) {
-                    if (StringUtil2.PG(lastQuoted)) {
+                    if (StringUtil2.IsNullOrEmpty(lastQuoted)) {
                         return;
                     }
 
@@ -1930,7 +1930,7 @@ namespace App.Messaging {
                 while (readCount < total) {
                     ReceiveUntilLine();
                     if (readCount + base.received.Length > total) {
-                        base.received = StringUtil2.E(base.received, 0, total - readCount);
+                        base.received = StringUtil2.Substring(base.received, 0, total - readCount);
                     }
 
                     readCount += base.received.Length + 2;
@@ -2042,7 +2042,7 @@ namespace App.Messaging {
 
                             default:
                             {
-                                SetMessageSet(base.received.StartsWith("* SORT ") ? StringUtil2.po(base.received, 7).Replace(' ', ',') : "");
+                                SetMessageSet(base.received.StartsWith("* SORT ") ? StringUtil2.Substring(base.received, 7).Replace(' ', ',') : "");
                                 break;
                             }
                         }
@@ -2185,7 +2185,7 @@ namespace App.Messaging {
 
             String items = fetchOptions;
             if (items.EndsWith(CloseParen)) {
-                items = StringUtil2.E(items, 0, items.Length - 1);
+                items = StringUtil2.Substring(items, 0, items.Length - 1);
             }
 
             items += " UID)";
@@ -2328,7 +2328,7 @@ namespace App.Messaging {
                             case 1:
                             {
                                 RunCommand("AUTHENTICATE CRAM-MD5");
-                                String challenge = StringUtil2.po(base.received, base.received.IndexOf(" ") + 1);
+                                String challenge = StringUtil2.Substring(base.received, base.received.IndexOf(" ") + 1);
                                 string response = StringUtil2.ToLatin1String(ComputeHmac(StringUtil2.GetLatin1Bytes(challenge), user, password));
                                 SendAuthLine(response, true);
                                 break;
@@ -2338,7 +2338,7 @@ namespace App.Messaging {
                             {
                                 RunCommand("AUTHENTICATE NTLM");
                                 SendAuthLine(NotifyGroupEntry("NTLM", user, password, GetRemoteHost(), ""), false);
-                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, GetRemoteHost(), StringUtil2.po(base.received, base.received.IndexOf(" "))), true);
+                                SendAuthLine(NotifyGroupEntry("NTLM", user, password, GetRemoteHost(), StringUtil2.Substring(base.received, base.received.IndexOf(" "))), true);
                                 break;
                             }
 
@@ -2358,7 +2358,7 @@ namespace App.Messaging {
                                 bearerBuilder.SetSecurityLevel(1);
                                 RunCommand("AUTHENTICATE XOAUTH2", bearerBuilder.BuildCredentials(user, password, authorizationIdentity));
                                 if (base.received.StartsWith("+ ")) {
-                                    string details = StringUtil2.po(base.received, 2);
+                                    string details = StringUtil2.Substring(base.received, 2);
                                     details = details.Trim();
                                     details = StringUtil2.ToLatin1String(StringUtil2.DecodeBase64(details));
                                     SendAuthLine("\r\n", false);
@@ -2374,7 +2374,7 @@ namespace App.Messaging {
                                 digestBuilder.SetSecurityLevel(1);
                                 digestBuilder.SetDigestUri("imap/" + GetMailServer());
                                 RunCommand("AUTHENTICATE DIGEST-MD5");
-                                digestBuilder.ParseChallenge(StringUtil2.po(base.received, base.received.IndexOf(" ") + 1));
+                                digestBuilder.ParseChallenge(StringUtil2.Substring(base.received, base.received.IndexOf(" ") + 1));
                                 String credentials = digestBuilder.BuildCredentials(user, password, authorizationIdentity);
                                 SendAuthLine(credentials.Replace("\r\n", ""), false);
                                 SendAuthLine("", true);
@@ -2390,7 +2390,7 @@ namespace App.Messaging {
                                 }
 
                                 SendAuthLine(NotifyGroupEntry("Kerberos", user, password, servicePrincipal, ""), false);
-                                SendAuthLine(BuildSignedToken(StringUtil2.po(base.received, base.received.IndexOf(" ") + 1), user), true);
+                                SendAuthLine(BuildSignedToken(StringUtil2.Substring(base.received, base.received.IndexOf(" ") + 1), user), true);
                                 break;
                             }
                         }

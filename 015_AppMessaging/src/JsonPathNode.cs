@@ -75,7 +75,7 @@ namespace App.Messaging
             {
                 // The server may offer several qop values separated by commas; only "auth" or
                 // "auth-int" is kept, the first one found, and any other list leaves qop empty.
-                string[] options = StringUtil2.A(this.qop, ",", true);
+                string[] options = StringUtil2.Split(this.qop, ",", true);
                 this.qop = "";
                 for (int index = 0; index < options.Length; index++)
                 {
@@ -108,7 +108,7 @@ namespace App.Messaging
             // reaches the hash or the header.
             if (clientNonce.StartsWith("*"))
             {
-                clientNonce = StringUtil2.po(clientNonce, 1);
+                clientNonce = StringUtil2.Substring(clientNonce, 1);
             }
             string ha1 = "";
             // Only algorithms beginning with "MD5" set a hash type; any other algorithm leaves
@@ -172,7 +172,7 @@ namespace App.Messaging
             string clientNonce = cnonce;
             if (clientNonce.StartsWith("*"))
             {
-                clientNonce = StringUtil2.po(clientNonce, 1);
+                clientNonce = StringUtil2.Substring(clientNonce, 1);
             }
             header.Ka(", cnonce=\"" + clientNonce + "\"");
             header.Ka(", response=\"" + ComputeResponse() + "\"");
@@ -240,12 +240,12 @@ namespace App.Messaging
                     end--;
                 }
             }
-            return StringUtil2.E(header, start, end);
+            return StringUtil2.Substring(header, start, end);
         }
 
         /// <summary>
         /// Hashes the text bytes with the given algorithm and returns the digest in the text form
-        /// of StringUtil2.H(8, ...).
+        /// of StringUtil2.Encode(8, ...).
         /// </summary>
         private static string Hash(int hashType, string text)
         {
@@ -791,8 +791,8 @@ namespace App.Messaging
                 if ((position = segment.IndexOf('[')) > -1)
                 {
                     closing = segment.IndexOf(']', position);
-                    predicate = StringUtil2.E(segment, position + 1, closing).Trim();
-                    segment = StringUtil2.E(segment, 0, position).Trim();
+                    predicate = StringUtil2.Substring(segment, position + 1, closing).Trim();
+                    segment = StringUtil2.Substring(segment, 0, position).Trim();
                 }
                 if (predicate.Length > 0 && firstChild != null)
                 {
@@ -840,7 +840,7 @@ namespace App.Messaging
                         int lastIndex;
                         if ((position = predicate.IndexOf('-')) > -1)
                         {
-                            string offsetText = StringUtil2.po(predicate, position + 1).Trim();
+                            string offsetText = StringUtil2.Substring(predicate, position + 1).Trim();
                             if (IsNumber(offsetText))
                             {
                                 closing = ParseNumber(offsetText);
@@ -924,8 +924,8 @@ namespace App.Messaging
                 if ((position = segment.IndexOf("[")) > -1)
                 {
                     closing = segment.IndexOf("]", position);
-                    predicate = StringUtil2.E(segment, position + 1, closing).Trim();
-                    segment = StringUtil2.E(segment, 0, position).Trim();
+                    predicate = StringUtil2.Substring(segment, position + 1, closing).Trim();
+                    segment = StringUtil2.Substring(segment, 0, position).Trim();
                 }
                 if (predicate.Length > 0 && firstChild != null)
                 {
@@ -960,7 +960,7 @@ namespace App.Messaging
                         int lastIndex;
                         if ((position = predicate.IndexOf("-")) > -1)
                         {
-                            string offsetText = StringUtil2.po(predicate, position + 1).Trim();
+                            string offsetText = StringUtil2.Substring(predicate, position + 1).Trim();
                             if (IsNumber(offsetText))
                             {
                                 closing = ParseNumber(offsetText);

@@ -153,7 +153,7 @@ namespace App.Messaging
 
         public void SetNamespaceUri(string value)
         {
-            if (!StringUtil2.PG(value))
+            if (!StringUtil2.IsNullOrEmpty(value))
             {
                 throw new CodedException(702, "Not yet implemented.");
             }
@@ -201,7 +201,7 @@ namespace App.Messaging
 
         public void SetDefaultNamespace(string value)
         {
-            if (!StringUtil2.PG(value))
+            if (!StringUtil2.IsNullOrEmpty(value))
             {
                 throw new CodedException(702, "Not yet implemented.");
             }

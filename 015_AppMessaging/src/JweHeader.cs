@@ -422,7 +422,7 @@ namespace App.Messaging
 			// enc
 			{
 				string enc_name = GetEncryptionName();
-				if(!StringUtil2.PG(enc_name))
+				if(!StringUtil2.IsNullOrEmpty(enc_name))
 				{
 					JoseHeader.g(olap, "enc", enc_name, 2);
 				}

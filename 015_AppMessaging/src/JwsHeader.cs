@@ -207,7 +207,7 @@ namespace App.Messaging
 				{
 					if(IncludeCertificate() == true || IncludeCertificateChain() == true || IncludeThumbprint() == true)
 					{
-						if(base.o.HasPrivateKeyInfo() == true || StringUtil2.PG(base.o.GetIssuerName()) == true)
+						if(base.o.HasPrivateKeyInfo() == true || StringUtil2.IsNullOrEmpty(base.o.GetIssuerName()) == true)
 						{
 							throw new CodedException(205, "Certificate must be set to an X.509 certificate for the specified IncludeCertificateFormat.");
 						}

@@ -1350,7 +1350,7 @@ namespace App.Messaging
 			string signingAlgorithm = KeyAlgorithmOf(signingKey);
 			int curve = signingAlgorithm == "EdDSA" ? ((DsaPublicKey)signingKey).curveId : 0;
 			string signatureOid = SignatureOid(signingAlgorithm, hashName, curve);
-			if (StringUtil2.PG(hashName))
+			if (StringUtil2.IsNullOrEmpty(hashName))
 			{
 				hashName = "SHA1";
 			}
@@ -1623,7 +1623,7 @@ namespace App.Messaging
 		public static void LoadKeyFromPem(KeyMaterial material, string pem)
 		{
 			material.Reset();
-			if (StringUtil2.PG(pem))
+			if (StringUtil2.IsNullOrEmpty(pem))
 			{
 				throw new CodedException(280, "No key data.");
 			}
@@ -2420,7 +2420,7 @@ namespace App.Messaging
 				throw new CodedException(288, "Only RSA and DSA keys can be written as PuTTY keys.");
 			}
 			comment = comment ?? "";
-			string encryption = StringUtil2.PG(password) ? "none" : "aes256-cbc";
+			string encryption = StringUtil2.IsNullOrEmpty(password) ? "none" : "aes256-cbc";
 			byte[] publicBlob = publicPart.ToArray();
 			byte[] privateBlob = privatePart.ToArray();
 			if (encryption != "none" && privateBlob.Length % 16 != 0)
@@ -2539,7 +2539,7 @@ namespace App.Messaging
 				default:
 					throw new CodedException(288, "The key has no traditional PEM form.");
 			}
-			if (StringUtil2.PG(password))
+			if (StringUtil2.IsNullOrEmpty(password))
 			{
 				return Pem(der, label);
 			}
@@ -2552,7 +2552,7 @@ namespace App.Messaging
 			KeyMaterial material = new KeyMaterial();
 			LoadKeyFromPem(material, pem);
 			byte[] der = PrivateKeyInfoBytes(material);
-			if (StringUtil2.PG(password))
+			if (StringUtil2.IsNullOrEmpty(password))
 			{
 				return Pem(der, "PRIVATE KEY");
 			}

@@ -520,7 +520,7 @@ try
 // base DN even when the change fails.
 this.baseDn = "CN=" + EscapeDnValue(user) + "," + savedBaseDn;
 this.attributes.Clear();
-if (!StringUtil2.PG(oldPassword))
+if (!StringUtil2.IsNullOrEmpty(oldPassword))
 {
 DirectoryAttribute oldAttribute = new DirectoryAttribute("unicodePwd");
 // The password value is wrapped in double quotes and encoded as UTF-16LE, the form the unicodePwd
@@ -535,7 +535,7 @@ string quotedNew = "\"" + newPassword + "\"";
 newAttribute.SetEncodedBytes(System.Text.Encoding.Unicode.GetBytes(quotedNew));
 // With an old password, the request deletes the old value (1) and adds the new one (0). Without
 // one, it replaces (2).
-newAttribute.SetModOp(StringUtil2.PG(oldPassword) ? 2 : 0);
+newAttribute.SetModOp(StringUtil2.IsNullOrEmpty(oldPassword) ? 2 : 0);
 this.attributes.Add(newAttribute);
 this.ExecuteAction(ActionSetPassword);
 }
@@ -1467,15 +1467,15 @@ private void AppendField(string name, string value, ByteBuffer2 trace)
 {
 // Trace fields are written as name="value", as a bare name, as a quoted value, or not at all when
 // both are empty.
-if (StringUtil2.PG(name) && StringUtil2.PG(value))
+if (StringUtil2.IsNullOrEmpty(name) && StringUtil2.IsNullOrEmpty(value))
 {
 return;
 }
-else if (StringUtil2.PG(name) && !StringUtil2.PG(value))
+else if (StringUtil2.IsNullOrEmpty(name) && !StringUtil2.IsNullOrEmpty(value))
 {
 trace.w(" \"" + value + "\"");
 }
-else if (!StringUtil2.PG(name) && StringUtil2.PG(value))
+else if (!StringUtil2.IsNullOrEmpty(name) && StringUtil2.IsNullOrEmpty(value))
 {
 trace.w(" " + name);
 }
@@ -2127,13 +2127,13 @@ public void SetServerControls(string keys)
 this.sortControl = new Asn1Writer();
 // Sort keys are separated by spaces. A leading '-' reverses the order and "/rule" names a matching
 // rule, for example "-cn/caseIgnoreMatch".
-this.sortControlText = StringUtil2.k(keys);
+this.sortControlText = StringUtil2.Normalize(keys);
 // Empty keys leave sortControl empty, so searches send no sort control.
 if (this.sortControlText.Length == 0)
 {
 return;
 }
-PathSplitter tokens = new PathSplitter(StringUtil2.k(this.sortControlText));
+PathSplitter tokens = new PathSplitter(StringUtil2.Normalize(this.sortControlText));
 Asn1Writer sortKeys = new Asn1Writer();
 while (tokens.j())
 {
@@ -2142,13 +2142,13 @@ string key = tokens.F();
 bool reverse = key.StartsWith("-");
 if (reverse)
 {
-key = StringUtil2.po(key, 1);
+key = StringUtil2.Substring(key, 1);
 }
 int slash = key.IndexOf("/");
 if (slash != -1)
 {
-matchingRule = StringUtil2.po(key, slash + 1);
-key = StringUtil2.E(key, 0, slash);
+matchingRule = StringUtil2.Substring(key, slash + 1);
+key = StringUtil2.Substring(key, 0, slash);
 }
 Asn1Writer sortKey = new Asn1Writer();
 sortKey.ax(ArticleFormatter.M(key));

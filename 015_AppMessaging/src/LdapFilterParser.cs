@@ -202,14 +202,14 @@ namespace App.Messaging {
             bool dnAttr = cStart >= 0;
             if (dnAttr) {
                 // CN:dn
-                attrDescValue = StringUtil2.E(filterAttr, 0, cStart);
-                ruleValue = StringUtil2.po(filterAttr, cStart + 4);
+                attrDescValue = StringUtil2.Substring(filterAttr, 0, cStart);
+                ruleValue = StringUtil2.Substring(filterAttr, cStart + 4);
             } else {
                 // CN:dn:
                 cStart = filterAttr.IndexOf(":");
                 if (cStart > -1) {
-                    attrDescValue = StringUtil2.E(filterAttr, 0, cStart);
-                    ruleValue = StringUtil2.po(filterAttr, cStart + 1);
+                    attrDescValue = StringUtil2.Substring(filterAttr, 0, cStart);
+                    ruleValue = StringUtil2.Substring(filterAttr, cStart + 1);
                 } else {
                     attrDescValue = filterAttr;
                 }
@@ -259,7 +259,7 @@ namespace App.Messaging {
                         // first ')', so an escaped ')' in an extensible value still ends it.
                         var filterValue = StringUtil2.ToLatin1String(_expression, _current + 1, (_expression.Length - (_current + 1)));
                         if (filterValue.IndexOf(")") > 0) {
-                            filterValue = StringUtil2.E(filterValue, 0, filterValue.IndexOf(")"));
+                            filterValue = StringUtil2.Substring(filterValue, 0, filterValue.IndexOf(")"));
                         }
                         appendExtensibleFilter(filterToRet, filterAttr, filterValue);
                         var extensible = new Asn1Writer();

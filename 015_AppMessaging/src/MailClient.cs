@@ -1481,7 +1481,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreDataSegment(byte[] e, int l, int n) {
          try {
-            // The array and the two ints go to StringUtil2.v as given. No copy or bounds check is
+            // The array and the two ints go to StringUtil2.CopyRange as given. No copy or bounds check is
             // made here.
             this.builder.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
@@ -1495,7 +1495,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreDataText(string e) {
          try {
-            // The text is converted by StringUtil2.kd before it is stored through the same setter
+            // The text is converted by StringUtil2.GetLatin1Bytes before it is stored through the same setter
             // as the byte forms.
             this.builder.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(e));
          }
@@ -1641,7 +1641,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreKeySegment(byte[] e, int l, int n) {
          try {
-            // The array and the two ints go to StringUtil2.v unchecked.
+            // The array and the two ints go to StringUtil2.CopyRange unchecked.
             this.builder.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
@@ -2147,7 +2147,7 @@ namespace App.Messaging {
       */
       public void SetSigningKeyDataSegment(byte[] e, int l, int n) {
          try {
-            // The arguments go to StringUtil2.v unchecked.
+            // The arguments go to StringUtil2.CopyRange unchecked.
             this.builder.qa().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {
@@ -2690,7 +2690,7 @@ namespace App.Messaging {
       */
       public void SetEncryptionKeyDataSegment(byte[] e, int l, int n) {
          try {
-            // The arguments go to StringUtil2.v unchecked.
+            // The arguments go to StringUtil2.CopyRange unchecked.
             this.builder.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(e, l, n));
          }
          catch (CodedException o) {

@@ -148,7 +148,7 @@ namespace App.Messaging
 
 		public void SetTempFilePath(string path)
 		{
-			tempFilePath = StringUtil2.k(path);
+			tempFilePath = StringUtil2.Normalize(path);
 		}
 
 		public string GetOuterContentType()
@@ -331,7 +331,7 @@ namespace App.Messaging
 							string text6 = "";
 							if (text4.LastIndexOf(".") >= 0)
 							{
-								text6 = StringUtil2.po(text4, text4.LastIndexOf("."));
+								text6 = StringUtil2.Substring(text4, text4.LastIndexOf("."));
 							}
 							if (text6.Equals(".css"))
 							{
@@ -760,11 +760,11 @@ namespace App.Messaging
 
 		public void SetSourceFilePath(string path)
 		{
-			sourceFilePath = StringUtil2.k(path);
+			sourceFilePath = StringUtil2.Normalize(path);
 			ParseSource();
 			if (path.Length > 0)
 			{
-				SetCurrentDirectory(StringUtil2.E(path, 0, path.LastIndexOf(FileHandle.U) + 1));
+				SetCurrentDirectory(StringUtil2.Substring(path, 0, path.LastIndexOf(FileHandle.U) + 1));
 			}
 		}
 
@@ -807,7 +807,7 @@ namespace App.Messaging
 			}
 			if (index == -1)
 			{
-				string text = ((fileName.IndexOf(".") >= 0) ? StringUtil2.po(fileName, fileName.IndexOf(".")) : "");
+				string text = ((fileName.IndexOf(".") >= 0) ? StringUtil2.Substring(fileName, fileName.IndexOf(".")) : "");
 				if (StringUtil2.EqualsIgnoreCase(text, ".GIF"))
 				{
 					list.Add(new InlineImage(fileName, MakeContentId(fileName), "image/gif"));
@@ -888,11 +888,11 @@ namespace App.Messaging
 
 		private static string CombineUrl(string baseUrl, string relative)
 		{
-			if (StringUtil2.PG(baseUrl))
+			if (StringUtil2.IsNullOrEmpty(baseUrl))
 			{
 				return relative;
 			}
-			if (StringUtil2.PG(relative))
+			if (StringUtil2.IsNullOrEmpty(relative))
 			{
 				return baseUrl;
 			}
@@ -909,9 +909,9 @@ namespace App.Messaging
 				}
 				if (num >= 0)
 				{
-					baseUrl = StringUtil2.E(baseUrl, 0, num + 1);
+					baseUrl = StringUtil2.Substring(baseUrl, 0, num + 1);
 				}
-				relative = StringUtil2.po(relative, 1);
+				relative = StringUtil2.Substring(relative, 1);
 			}
 			if (!baseUrl.EndsWith("/") && !baseUrl.EndsWith("\\"))
 			{
@@ -974,7 +974,7 @@ namespace App.Messaging
 			bool lastWasSpace = false;
 			if (textBody.S > 0)
 			{
-				char c = StringUtil2.pp(textBody, textBody.S - 1);
+				char c = StringUtil2.CharAt(textBody, textBody.S - 1);
 				if (c == ' ' || c == '\n')
 				{
 					lastWasSpace = true;
@@ -1049,7 +1049,7 @@ namespace App.Messaging
 		{
 			if (textBody.S > 0)
 			{
-				char c = StringUtil2.pp(textBody, textBody.S - 1);
+				char c = StringUtil2.CharAt(textBody, textBody.S - 1);
 				if (c != ' ' && c != '\n')
 				{
 					textBody.Ka(' ');
@@ -1104,7 +1104,7 @@ namespace App.Messaging
 				string text2 = attribute.GetRawValue();
 				if (text2.ToLower().StartsWith("file:///"))
 				{
-					text2 = StringUtil2.po(text2, 8);
+					text2 = StringUtil2.Substring(text2, 8);
 				}
 				htmlBody.Ka(" " + text);
 				if (text2.Length <= 0)
@@ -1112,7 +1112,7 @@ namespace App.Messaging
 					continue;
 				}
 				bool isRemote = text2.IndexOf("://") >= 0;
-				if (!isRemote && !StringUtil2.PG(baseUrl) && !text2.StartsWith("data:"))
+				if (!isRemote && !StringUtil2.IsNullOrEmpty(baseUrl) && !text2.StartsWith("data:"))
 				{
 					isRemote = baseUrl.IndexOf("://") >= 0;
 				}

@@ -66,7 +66,7 @@ namespace App.Messaging
 		}
 		
 		public string GetPrecedingText() {
-			return StringUtil2.E(input, previousEnd, matchStart);
+			return StringUtil2.Substring(input, previousEnd, matchStart);
 		}
 		
 		public void AppendResult(TextBuffer2 buffer, string replacement) {
@@ -80,7 +80,7 @@ namespace App.Messaging
 		}
 
 		public string GetTrailingText() {
-			return StringUtil2.po(input, matchEnd);
+			return StringUtil2.Substring(input, matchEnd);
 		}
 
 		public void AppendAllResults(TextBuffer2 buffer, string replacement) {

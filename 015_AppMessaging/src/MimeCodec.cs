@@ -116,8 +116,8 @@ namespace App.Messaging
             int slash = spec.IndexOf("/");
             // Without a slash, the whole spec becomes both charset and language; "a/b" gives
             // charset "a" and language "b".
-            charsetName = (slash == -1) ? spec : StringUtil2.E(spec, 0, slash);
-            language = (slash == -1) ? spec : StringUtil2.po(spec, slash + 1);
+            charsetName = (slash == -1) ? spec : StringUtil2.Substring(spec, 0, slash);
+            language = (slash == -1) ? spec : StringUtil2.Substring(spec, slash + 1);
         }
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace App.Messaging
                         end = text.Length;
                     else
                         end -= 2;
-                    codec.SetPlain(StringUtil2.GetBytes(StringUtil2.E(text, position, end), charset));
+                    codec.SetPlain(StringUtil2.GetBytes(StringUtil2.Substring(text, position, end), charset));
                     codec.EncodePlain();
                     byte[] data = codec.GetEncoded();
                     encoded.AppendRange(wordStart, 0, wordStart.Length);
@@ -420,19 +420,19 @@ namespace App.Messaging
                 if (text.IndexOf("?=", start) == -1) {
                     break;
                 }
-                string plain = StringUtil2.E(text, position, start - 2);
+                string plain = StringUtil2.Substring(text, position, start - 2);
                 result += (result.Length > 0 && plain.Trim().Length == 0) ? "" : plain;
                 charsetEnd = text.IndexOf("?", start);
                 if (charsetEnd == -1) {
                     break;
                 }
-                string charset = StringUtil2.E(text, start, charsetEnd);
+                string charset = StringUtil2.Substring(text, start, charsetEnd);
                 charsetEnd++;
                 encodingEnd = text.IndexOf("?", charsetEnd);
                 if (encodingEnd == -1) {
                     break;
                 }
-                string encoding = StringUtil2.E(text, charsetEnd, encodingEnd);
+                string encoding = StringUtil2.Substring(text, charsetEnd, encodingEnd);
                 encodingEnd += 1;
                 position = text.IndexOf("?=", encodingEnd);
                 if (position == -1) {
@@ -441,7 +441,7 @@ namespace App.Messaging
                     position = start - 2;
                     break;
                 }
-                string data = StringUtil2.E(text, encodingEnd, position);
+                string data = StringUtil2.Substring(text, encodingEnd, position);
                 try {
                     // Any encoding other than "b" or "B" is treated as quoted-printable, where '_'
                     // stands for a space.
@@ -458,7 +458,7 @@ namespace App.Messaging
                 if (text.IndexOf(" ", position) == position && text.IndexOf("=?", position) == position + 1)
                     position++;
             }
-            result += StringUtil2.po(text, position);
+            result += StringUtil2.Substring(text, position);
             int segmentEnd = 0;
             string decoded = "";
             for (;;) {
@@ -476,16 +476,16 @@ namespace App.Messaging
                 if (end == -1) {
                     break;
                 }
-                decoded += StringUtil2.E(result, segmentEnd, start);
+                decoded += StringUtil2.Substring(result, segmentEnd, start);
                 // The three-byte closing escape is included in the decoded run.
                 end += 3;
                 try {
-                    decoded += StringUtil2.GetString(StringUtil2.GetLatin1Bytes(StringUtil2.E(result, start, end)), StringUtil2.Iso2022Jp);
+                    decoded += StringUtil2.GetString(StringUtil2.GetLatin1Bytes(StringUtil2.Substring(result, start, end)), StringUtil2.Iso2022Jp);
                 } catch (Exception) {}
                 segmentEnd = end;
             }
             if (segmentEnd > -1 && segmentEnd < result.Length)
-                decoded += StringUtil2.po(result, segmentEnd);
+                decoded += StringUtil2.Substring(result, segmentEnd);
             // The result is trimmed on both ends.
             return decoded.Trim();
         }
@@ -520,12 +520,12 @@ namespace App.Messaging
             int valueStart = index + 1;
             index = contentType.IndexOf(";", valueStart);
             // The value runs from '=' to the next ';' or the end, then loses surrounding quotes.
-            charsetName = (index == -1) ? StringUtil2.po(contentType, valueStart) : StringUtil2.E(contentType, valueStart, index);
+            charsetName = (index == -1) ? StringUtil2.Substring(contentType, valueStart) : StringUtil2.Substring(contentType, valueStart, index);
             charsetName = charsetName.Trim();
             if (charsetName.StartsWith("\"") || charsetName.StartsWith("'"))
-                charsetName = StringUtil2.po(charsetName, 1);
+                charsetName = StringUtil2.Substring(charsetName, 1);
             if (charsetName.EndsWith("\"") || charsetName.EndsWith("'"))
-                charsetName = StringUtil2.E(charsetName, 0, charsetName.Length-1);
+                charsetName = StringUtil2.Substring(charsetName, 0, charsetName.Length-1);
             charsetName = StringUtil2.NormalizeEncodingName(charsetName);
         }
 

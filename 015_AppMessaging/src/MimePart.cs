@@ -111,8 +111,8 @@ namespace App.Messaging {
 		public void SetContentDisposition(string value) {
 			int separator = value.IndexOf(";");
 			if (separator > 0) {
-				this.ContentDisposition = StringUtil2.E(value, 0, separator);
-				this.ParseDispositionParams(StringUtil2.po(value, separator + 1));
+				this.ContentDisposition = StringUtil2.Substring(value, 0, separator);
+				this.ParseDispositionParams(StringUtil2.Substring(value, separator + 1));
 			}
 			else {
 				this.ContentDisposition = value;
@@ -181,8 +181,8 @@ namespace App.Messaging {
 		public virtual void SetContentType(string value) {
 			int separator = value.IndexOf(";");
 			if (separator > 0) {
-				this.ContentType = StringUtil2.E(value, 0, separator);
-				this.ParseContentTypeParams(StringUtil2.po(value, separator + 1));
+				this.ContentType = StringUtil2.Substring(value, 0, separator);
+				this.ParseContentTypeParams(StringUtil2.Substring(value, separator + 1));
 			}
 			else {
 				this.ContentType = value;
@@ -250,7 +250,7 @@ namespace App.Messaging {
 			int dotIndex = fileName.LastIndexOf('.');
 			if (this.ContentType.Length == 0 && dotIndex > -1) {
 				try {
-					string extension = StringUtil2.po(fileName, dotIndex + 1).ToLower();
+					string extension = StringUtil2.Substring(fileName, dotIndex + 1).ToLower();
 					string[] mimeType;
 					if ((mimeType = (string[])Platform.GetValue((System.Collections.IDictionary)MimePart.MimeTypes, (object)extension)) != null) {
 						this.SetContentType(mimeType[0]);
@@ -396,7 +396,7 @@ namespace App.Messaging {
 			if (!this.IsDataReady && this.owner != null) {
 				this.owner.WritePart(this, asText);
 				this.IsDataReady = true;
-				if (StringUtil2.PG(this.Charset)) {
+				if (StringUtil2.IsNullOrEmpty(this.Charset)) {
 					this.Charset = this.owner.qK();
 				}
 				this.owner = null;
@@ -532,7 +532,7 @@ namespace App.Messaging {
 			return base.MemberwiseClone();
 		}
 		public override string GetEncodingName() {
-			if (StringUtil2.PG(this.Charset) && this.IsEncoded()) {
+			if (StringUtil2.IsNullOrEmpty(this.Charset) && this.IsEncoded()) {
 				byte[] data = this.GetData();
 				if (data != null && data.Length != 0) {
 					return StringUtil2.ToLatin1String(data);

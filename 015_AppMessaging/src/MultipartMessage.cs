@@ -345,7 +345,7 @@ namespace App.Messaging
 		
 				public void ReadText(string path)
 		{
-			tempFilePath = StringUtil2.k(path);
+			tempFilePath = StringUtil2.Normalize(path);
 		}
 		
 				public string GetTempFilePath()
@@ -1039,7 +1039,7 @@ namespace App.Messaging
 			
 			if (alternateCharsetNames.Length > 0 && part.Charset.Length > 0 && alternateCharsetNames.ToLower().Contains(part.Charset.ToLower() + ":"))
 			{
-				string[] st2 = StringUtil2.A(alternateCharsetNames, ";", true);
+				string[] st2 = StringUtil2.Split(alternateCharsetNames, ";", true);
 				
 				for (int i = 0; i < st2.Length; i++)
 				{

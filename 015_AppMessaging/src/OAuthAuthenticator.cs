@@ -128,8 +128,8 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  int an = ag.IndexOf("?");
 	  if (an > 0)
 	  {
-		ak = StringUtil2.E(ag, 0, an);
-		al = StringUtil2.po(ag, an + 1);
+		ak = StringUtil2.Substring(ag, 0, an);
+		al = StringUtil2.Substring(ag, an + 1);
 	  }
 	  bool ao = false;
 	  StringList ap = new StringList();

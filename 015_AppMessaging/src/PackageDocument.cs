@@ -269,7 +269,7 @@ namespace App.Messaging
             // name is split into directory and file.
             if (partName.StartsWith("/") || partName.StartsWith("\\"))
             {
-                partName = StringUtil2.po(partName, 1);
+                partName = StringUtil2.Substring(partName, 1);
             }
             try
             {
@@ -460,7 +460,7 @@ namespace App.Messaging
             for (int index = 0; index < segments.Length; index++)
             {
                 string segment = segments[index].Trim();
-                if (!StringUtil2.PG(segment) && !segment.Equals("."))
+                if (!StringUtil2.IsNullOrEmpty(segment) && !segment.Equals("."))
                 {
                     if (segment.Equals(".."))
                     {
@@ -538,7 +538,7 @@ namespace App.Messaging
             string extension = "";
             if (dot > 0)
             {
-                extension = StringUtil2.po(path, dot + 1);
+                extension = StringUtil2.Substring(path, dot + 1);
             }
             string contentType = "";
             for (int index = 0; index < contentTypes.F(); index++)
@@ -659,7 +659,7 @@ namespace App.Messaging
                 // The base directory is the text before "_rels", forced to start with '/'. For
                 // example, "word/_rels/document.xml.rels" gives "/word/".
                 int relsIndex = relsPath.IndexOf("_rels");
-                string baseDirectory = StringUtil2.E(relsPath, 0, relsIndex);
+                string baseDirectory = StringUtil2.Substring(relsPath, 0, relsIndex);
                 if (!baseDirectory.StartsWith("/"))
                 {
                     baseDirectory = "/" + baseDirectory;
@@ -787,7 +787,7 @@ namespace App.Messaging
             string entryName = partPath;
             if (entryName.StartsWith("/"))
             {
-                entryName = StringUtil2.po(entryName, 1);
+                entryName = StringUtil2.Substring(entryName, 1);
             }
             return entryName;
         }
@@ -824,7 +824,7 @@ namespace App.Messaging
             int slash = path.LastIndexOf('/');
             if (slash > 0)
             {
-                return StringUtil2.E(path, 0, slash);
+                return StringUtil2.Substring(path, 0, slash);
             }
             return "";
         }
@@ -837,7 +837,7 @@ namespace App.Messaging
             int slash = path.LastIndexOf('/');
             if (slash >= 0)
             {
-                return StringUtil2.E(path, slash + 1, path.Length);
+                return StringUtil2.Substring(path, slash + 1, path.Length);
             }
             return path;
         }

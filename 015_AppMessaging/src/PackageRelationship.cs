@@ -49,7 +49,7 @@ namespace App.Messaging
             }
             // External targets are kept as written. Other targets get basePath prepended by plain
             // concatenation, so basePath "word/" and target "doc.xml" give "word/doc.xml".
-            if (!StringUtil2.PG(target))
+            if (!StringUtil2.IsNullOrEmpty(target))
             {
                 target = (isExternal ? "" : basePath) + target;
             }

@@ -406,7 +406,7 @@ namespace App.Messaging
         /// @param   length  The length of the data to read from the string.
         public void WriteSubstring(string str, int offset, int length)
         {
-            WriteBlock(StringUtil2.GetLatin1Bytes(StringUtil2.E(str, offset, length)));
+            WriteBlock(StringUtil2.GetLatin1Bytes(StringUtil2.Substring(str, offset, length)));
         }
 
         /// Append a string to the buffer. Creates a byte array that represents the

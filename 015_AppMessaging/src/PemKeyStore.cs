@@ -5,7 +5,7 @@ namespace App.Messaging {
 		protected internal PemKeyStore(): base(new object()) {
 		}
 		public void SetPassword(string password) {
-			Password = StringUtil2.k(password);
+			Password = StringUtil2.Normalize(password);
 			if (Password.Equals("*")) {
 				Password = "";
 			}
@@ -26,7 +26,7 @@ namespace App.Messaging {
 					break;
 				}
 			default: break;}
-			if (StringUtil2.PG(text)) {
+			if (StringUtil2.IsNullOrEmpty(text)) {
 				return;
 			}
 			int entryCount = this.Entries.F();
@@ -169,7 +169,7 @@ namespace App.Messaging {
 				throw new CodedException("Unsupported key algorithm.");
 			}
 			try {
-				certificate.Certificate = KeyCodec.CreateCertificate(structure, "CN=pem_key_" + StringUtil2.F(), 1, 0, 365, null, null, "SHA1");
+				certificate.Certificate = KeyCodec.CreateCertificate(structure, "CN=pem_key_" + StringUtil2.NewGuid(), 1, 0, 365, null, null, "SHA1");
 			}
 			catch (CryptoException ex) {
 				throw new CodedException((System.Exception)ex);
@@ -291,7 +291,7 @@ namespace App.Messaging {
 					name = name.Trim();
 					value = value.Trim();
 					if (StringUtil2.EqualsIgnoreCase(name, "DEK-Info")) {
-						string[] parts = StringUtil2.A(value, ",", true);
+						string[] parts = StringUtil2.Split(value, ",", true);
 						cipherName = parts[0];
 						iv = StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(parts[1]));
 					}
@@ -559,11 +559,11 @@ namespace App.Messaging {
 			if (rounds <= 0) {
 				rounds = 16;
 			}
-			if (StringUtil2.PG(passphrase)) {
+			if (StringUtil2.IsNullOrEmpty(passphrase)) {
 				cipherName = "none";
 				kdfName = "none";
 			}
-			else if (StringUtil2.PG(cipherName)) {
+			else if (StringUtil2.IsNullOrEmpty(cipherName)) {
 				cipherName = "aes256-cbc";
 			}
 			else if (!StringUtil2.EqualsIgnoreCase(cipherName, "aes256-cbc")) {

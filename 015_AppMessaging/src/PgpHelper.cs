@@ -1059,11 +1059,11 @@ namespace App.Messaging
                 return;
             }
 
-            if (StringUtil2.PG(fromEncoding))
+            if (StringUtil2.IsNullOrEmpty(fromEncoding))
             {
                 fromEncoding = StringUtil2.GetDefaultEncoding().WebName;
             }
-            if (StringUtil2.PG(toEncoding))
+            if (StringUtil2.IsNullOrEmpty(toEncoding))
             {
                 toEncoding = StringUtil2.GetDefaultEncoding().WebName;
             }

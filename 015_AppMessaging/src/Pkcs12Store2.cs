@@ -150,7 +150,7 @@ return StringUtil2.GetInt(bytes, 0, bytes.Length) + "";
 if (oid.Equals("1.2.840.113549.1.9.20") && value.Tag == 30)
 {
 string name = StringUtil2.GetString(bytes, "UTF-16BE");
-for (; name.Length > 0 && name[name.Length - 1] == 0; name = StringUtil2.E(name, 0, name.Length - 1))
+for (; name.Length > 0 && name[name.Length - 1] == 0; name = StringUtil2.Substring(name, 0, name.Length - 1))
 {
 }
 return name;

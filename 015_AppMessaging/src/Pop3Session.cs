@@ -315,9 +315,9 @@ namespace App.Messaging {
 			// STAT reply "+OK 3 1200": the count is read from offset 4 to the space after it (3),
 			// the size from after that space (1200).
 			int ind=received.IndexOf(' ',5);
-			string num=StringUtil2.E(received,4,ind);
+			string num=StringUtil2.Substring(received,4,ind);
 			messageCount=int.Parse(num);
-			num=StringUtil2.po(received,ind+1);
+			num=StringUtil2.Substring(received,ind+1);
 			mailboxSize=long.Parse(num);
 		}
 
@@ -375,7 +375,7 @@ namespace App.Messaging {
 						SendPopCommand("AUTH CRAM-MD5");
 						// The challenge is the text after the first space of the "+ " continuation
 						// reply.
-						string challenge=StringUtil2.po(received,received.IndexOf(" ")+1);
+						string challenge=StringUtil2.Substring(received,received.IndexOf(" ")+1);
 						byte[] hashResponse=this.ComputeHmac(StringUtil2.GetLatin1Bytes(challenge),user,password);
 						SendPopCommand(StringUtil2.ToLatin1String(hashResponse));
 						break;
@@ -385,7 +385,7 @@ namespace App.Messaging {
 						SendPopCommand(this.NotifyGroupEntry("NTLM",user,password,Gx(),""));
 						// The second NTLM message is built from the server's challenge carried in
 						// the previous reply.
-						SendPopCommand(this.NotifyGroupEntry("NTLM",user,password,Gx(),StringUtil2.po(received,received.IndexOf(" ")+1)));
+						SendPopCommand(this.NotifyGroupEntry("NTLM",user,password,Gx(),StringUtil2.Substring(received,received.IndexOf(" ")+1)));
 						break;
 					}
 					case 3: {
@@ -403,7 +403,7 @@ namespace App.Messaging {
 						pxDM.SetSecurityLevel(1);
 						pxDM.SetDigestUri("pop/"+GetHostName());
 						SendPopCommand("AUTH DIGEST-MD5");
-						pxDM.ParseChallenge(StringUtil2.po(received,received.IndexOf(" ")+1));
+						pxDM.ParseChallenge(StringUtil2.Substring(received,received.IndexOf(" ")+1));
 						string dmResponse=pxDM.BuildCredentials(user,password,authorizationIdentity);
 						SendPopCommand(dmResponse.Replace("\r\n",""));
 						break;
@@ -417,7 +417,7 @@ namespace App.Messaging {
 						}
 						SendPopCommand("AUTH GSSAPI");
 						SendPopCommand(this.NotifyGroupEntry("Kerberos",user,password,target,""));
-						SendPopCommand(this.j(StringUtil2.po(received,received.IndexOf(" ")+1),user));
+						SendPopCommand(this.j(StringUtil2.Substring(received,received.IndexOf(" ")+1),user));
 						break;
 					}
 					}
@@ -627,7 +627,7 @@ namespace App.Messaging {
 			// sign-in fails in GetApopDigest.
 			int i=received.IndexOf("<");
 			if(i>-1) {
-				apopTimestamp=StringUtil2.po(received,i);
+				apopTimestamp=StringUtil2.Substring(received,i);
 			}
 		}
 
@@ -739,7 +739,7 @@ namespace App.Messaging {
 			if(uidl==null) {
 				try {
 					PerformAction(ActionUidlOne);
-					uidl=StringUtil2.po(received,received.IndexOf(' ',4)+1);
+					uidl=StringUtil2.Substring(received,received.IndexOf(' ',4)+1);
 				}
 				catch(Exception ex) {
 					y(new CodedException(ex));
@@ -797,7 +797,7 @@ namespace App.Messaging {
 					PerformAction(ActionListSize);
 					// Reply "+OK 2 512": the size is the text after the space that follows offset
 					// 4.
-					messageSize=int.Parse(StringUtil2.po(received,received.IndexOf(' ',4)+1));
+					messageSize=int.Parse(StringUtil2.Substring(received,received.IndexOf(' ',4)+1));
 				}
 				catch(Exception ex) {
 					y(new CodedException(ex));
@@ -1139,8 +1139,8 @@ namespace App.Messaging {
 				// closing ".", returns to reply mode and releases WaitForCompletion.
 				int ind=str.IndexOf(' ');
 				try {
-					int index=int.Parse(StringUtil2.E(str,0,ind));
-					int size=int.Parse(StringUtil2.po(str,ind+1));
+					int index=int.Parse(StringUtil2.Substring(str,0,ind));
+					int size=int.Parse(StringUtil2.Substring(str,ind+1));
 					NotifyListEntry(index,size);
 				}
 				catch(Exception) {
@@ -1156,8 +1156,8 @@ namespace App.Messaging {
 				// ends the listing.
 				int ind=str.IndexOf(' ');
 				try {
-					int index=int.Parse(StringUtil2.E(str,0,ind));
-					string uidl=StringUtil2.po(str,ind+1);
+					int index=int.Parse(StringUtil2.Substring(str,0,ind));
+					string uidl=StringUtil2.Substring(str,ind+1);
 					NotifyUidlEntry(index,uidl);
 				}
 				catch(Exception) {

@@ -143,7 +143,7 @@ namespace App.Messaging
         {
             try
             {
-                // Only the slice given by offset and length is loaded. Whatever StringUtil2.v
+                // Only the slice given by offset and length is loaded. Whatever StringUtil2.CopyRange
                 // throws for a bad range is wrapped only if it is a CodedException.
                 this.document.LoadFromBytes(StringUtil2.CopyRange(value, offset, length));
             }
@@ -2673,7 +2673,7 @@ namespace App.Messaging
         {
             try
             {
-                // The text is converted by StringUtil2.kd before it is stored as bytes.
+                // The text is converted by StringUtil2.GetLatin1Bytes before it is stored as bytes.
                 this.document.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
             }
             catch (CodedException ex)

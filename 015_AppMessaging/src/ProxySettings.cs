@@ -138,7 +138,7 @@ namespace App.Messaging {
 
 		/*<summary>Sets the value of the password property.</summary>*/
 		public void SetPasswordValue(string value) {
-			password=StringUtil2.k(value);
+			password=StringUtil2.Normalize(value);
 			updateAuthorization();
 		}
 
@@ -159,7 +159,7 @@ namespace App.Messaging {
 
 		/*<summary>Sets the value of the user property.</summary>*/
 		public void SetUserName(string value) {
-			userName=StringUtil2.k(value);
+			userName=StringUtil2.Normalize(value);
 			updateAuthorization();
 		}
 
@@ -295,7 +295,7 @@ namespace App.Messaging {
 
 								if(tmp2[0]=='*') {
 									while(tmp2.Length>0 && tmp2[0]=='*') {
-										tmp2=StringUtil2.po(tmp2,1);
+										tmp2=StringUtil2.Substring(tmp2,1);
 									}
 									if(tmp2.Length==0) {
 										ret=true;
@@ -303,13 +303,13 @@ namespace App.Messaging {
 									}
 									else {
 										int j=tmp2.IndexOf("*");
-										string tmp=(j<0) ? tmp2 : StringUtil2.E(tmp2,0,j);
+										string tmp=(j<0) ? tmp2 : StringUtil2.Substring(tmp2,0,j);
 										int index=tmp1.IndexOf(tmp);
 										if(index<0) {
 											break;
 										}
 										else {
-											tmp1=StringUtil2.po(tmp1,index);
+											tmp1=StringUtil2.Substring(tmp1,index);
 										}
 									}
 								}
@@ -320,11 +320,11 @@ namespace App.Messaging {
 										break;
 									}
 									else {
-										if(!StringUtil2.E(tmp1,0,ind).Equals(StringUtil2.E(tmp2,0,ind))) {
+										if(!StringUtil2.Substring(tmp1,0,ind).Equals(StringUtil2.Substring(tmp2,0,ind))) {
 											break;
 										}
-										tmp1=StringUtil2.po(tmp1,ind);
-										tmp2=StringUtil2.po(tmp2,ind);
+										tmp1=StringUtil2.Substring(tmp1,ind);
+										tmp2=StringUtil2.Substring(tmp2,ind);
 									}
 								}
 							}

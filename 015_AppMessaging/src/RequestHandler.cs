@@ -35,7 +35,7 @@ namespace App.Messaging
 			this.SetLocalPort(port);
 			// The host is only set when PG rejects it; otherwise whatever host is already set
 			// stays.
-			if (!StringUtil2.PG(host))
+			if (!StringUtil2.IsNullOrEmpty(host))
 			{
 				this.SetLocalHost(host);
 			}
@@ -80,7 +80,7 @@ namespace App.Messaging
 				// to the authenticator with the connection id.
 				if (text.StartsWith("GET "))
 				{
-					text = StringUtil2.E(text, 4, text.LastIndexOf(" "));
+					text = StringUtil2.Substring(text, 4, text.LastIndexOf(" "));
 					this.authenticator.CombinePath(connectionId, text);
 				}
 			}

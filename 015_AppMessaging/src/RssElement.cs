@@ -85,7 +85,7 @@ namespace App.Messaging
 
     public string GetChildValue(string path)
     {
-        string[] parts = StringUtil2.fv(path, "@");
+        string[] parts = StringUtil2.SplitNonEmpty(path, "@");
         RssElement child = FindChild(parts[0]);
         if (child == null)
         {
@@ -102,7 +102,7 @@ namespace App.Messaging
 
     public void SetChildValue(string path, string value)
     {
-        string[] parts = StringUtil2.fv(path, "@");
+        string[] parts = StringUtil2.SplitNonEmpty(path, "@");
         RssElement child = FindChild(parts[0]);
         if (child == null)
         {
@@ -188,7 +188,7 @@ namespace App.Messaging
             }
             else if (name.StartsWith(child.GetName()) && name.EndsWith("]"))
             {
-                return GetChild(index + int.Parse(StringUtil2.E(name, name.IndexOf("[") + 1, name.Length - 1)));
+                return GetChild(index + int.Parse(StringUtil2.Substring(name, name.IndexOf("[") + 1, name.Length - 1)));
             }
         }
 

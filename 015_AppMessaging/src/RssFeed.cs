@@ -649,8 +649,8 @@ namespace App.Messaging
         }
         else if (position > 0)
         {
-            parts[0] = StringUtil2.E(path, 0, position);
-            path = StringUtil2.po(path, position + 1);
+            parts[0] = StringUtil2.Substring(path, 0, position);
+            path = StringUtil2.Substring(path, position + 1);
         }
 
         position = path.IndexOf("@");
@@ -661,8 +661,8 @@ namespace App.Messaging
         }
         else
         {
-            parts[1] = StringUtil2.E(path, 0, position);
-            parts[2] = StringUtil2.po(path, position + 1);
+            parts[1] = StringUtil2.Substring(path, 0, position);
+            parts[2] = StringUtil2.Substring(path, position + 1);
         }
 
         return parts;
@@ -933,7 +933,7 @@ namespace App.Messaging
 
         if (position > -1)
         {
-            position = int.Parse(StringUtil2.E(name, 5, position)) - 1;
+            position = int.Parse(StringUtil2.Substring(name, 5, position)) - 1;
         }
         else
         {
@@ -1008,7 +1008,7 @@ namespace App.Messaging
         encodingStart = encodingStart > 0 ? encodingStart + 10 : encodingStart;
         if (prologStart >= 0 && encodingStart > 0 && encodingStart < text.IndexOf(">", prologStart))
         {
-            string encoding = StringUtil2.E(text, encodingStart, text.IndexOf("\"", encodingStart));
+            string encoding = StringUtil2.Substring(text, encodingStart, text.IndexOf("\"", encodingStart));
             ArticleFormatter.v(encoding);
             text = ArticleFormatter.r(content);
         }
@@ -1020,7 +1020,7 @@ namespace App.Messaging
         {
             if (text.StartsWith("ȹƇƑ"))
             {
-                text = StringUtil2.po(text, "ȹƇƑ".Length);
+                text = StringUtil2.Substring(text, "ȹƇƑ".Length);
             }
 
             parser.WriteText(text);

@@ -307,7 +307,7 @@ namespace App.Messaging
 		/// <returns>Encryption algorithms/key size.</returns>
 		public string GetEncryptionAlgorithmName() {
 			string returnString = AlgorithmMapper.u(this.symmetricAlgorithm);
-			if ( !StringUtil2.PG(returnString) ) {
+			if ( !StringUtil2.IsNullOrEmpty(returnString) ) {
 				if ( StringUtil2.EqualsIgnoreCase(returnString, "AES") || StringUtil2.EqualsIgnoreCase(returnString, "RC2"))
 					returnString = returnString + "CBC" + this.keyLength;
 			}
@@ -321,7 +321,7 @@ namespace App.Messaging
 		public void SetEncryptionAlgorithm(string encryptionAlgorithm) {
 			encryptionAlgorithm = encryptionAlgorithm.ToUpper();
 
-			symmetricAlgorithm = StringUtil2.k(encryptionAlgorithm);
+			symmetricAlgorithm = StringUtil2.Normalize(encryptionAlgorithm);
 
 			if (symmetricAlgorithm.Equals("RC2CBC40"))
 				keyLength = 40;

@@ -778,7 +778,7 @@ namespace App.Messaging
 						int separator = value.IndexOf(';');
 						if (separator > 0)
 						{
-							ObjectList parameters = ContentTypeParam.ParseList(StringUtil2.po(value, separator + 1).Trim());
+							ObjectList parameters = ContentTypeParam.ParseList(StringUtil2.Substring(value, separator + 1).Trim());
 							if (micalg[0].Length <= 0)
 							{
 								micalg[0] = ContentTypeParam.FindValue(parameters, "micalg");

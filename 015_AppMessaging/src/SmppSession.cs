@@ -1674,8 +1674,8 @@ namespace App.Messaging
 					}
 					CimdMessage pd = new CimdMessage(4, GetNewMessageId());
 					int ind = e.IndexOf(":");
-					pd.SetField(21, StringUtil2.E(e, 0, ind));
-					pd.SetField(ParamServiceCentreTimestamp, StringUtil2.po(e, ind + 1));
+					pd.SetField(21, StringUtil2.Substring(e, 0, ind));
+					pd.SetField(ParamServiceCentreTimestamp, StringUtil2.Substring(e, ind + 1));
 					CimdMessage a = SendCommandAndRecvResp(pd, false);
 					IsCommandSucceeded(a, true);
 					while (a.HasNextField()) {
@@ -2191,8 +2191,8 @@ namespace App.Messaging
 			else if (e.IndexOf(":") > 0) {
 				pd.ReadBytesAt(ParamCancelMode, 2);
 				int ind = e.IndexOf(":");
-				pd.SetField(21, StringUtil2.E(e, 0, ind));
-				pd.SetField(ParamServiceCentreTimestamp, StringUtil2.po(e, ind + 1));
+				pd.SetField(21, StringUtil2.Substring(e, 0, ind));
+				pd.SetField(ParamServiceCentreTimestamp, StringUtil2.Substring(e, ind + 1));
 			}
 			else {
 				pd.ReadBytesAt(ParamCancelMode, 0);

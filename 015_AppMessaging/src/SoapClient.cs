@@ -787,7 +787,7 @@ namespace App.Messaging
                 throw new CodedException(SoapClient.NoMethodUriErrorCode, "No method URI. Please specify a valid MethodURI.");
             }
 
-            if (StringUtil2.PG(this.GetContentType()) == true)
+            if (StringUtil2.IsNullOrEmpty(this.GetContentType()) == true)
             {
                 this.SetContentType(this.GetContentType2());
             }

@@ -30,7 +30,7 @@ namespace App.Messaging
         {
           end = text.Length;
         }
-        return StringUtil2.E(text, start, end);
+        return StringUtil2.Substring(text, start, end);
       }
       // Once the text is used up, every further call returns an empty string.
       return "";
@@ -40,7 +40,7 @@ namespace App.Messaging
     {
       if (end + 1 < text.Length)
       {
-        return StringUtil2.po(text, end + 1);
+        return StringUtil2.Substring(text, end + 1);
       }
       return "";
     }

@@ -173,7 +173,7 @@ internal sealed class WhoisClient : TransferConnection
 						catch(Exception)
 						{}
 
-						m_serverDelegate = StringUtil2.E( received, whoisServerBeginIndex, whoisServerEndIndex );
+						m_serverDelegate = StringUtil2.Substring( received, whoisServerBeginIndex, whoisServerEndIndex );
 					  
 					}
 					if (m_serverDelegate.Length > 0)
@@ -480,7 +480,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 	/// </summary>
 	public void ValidateInputName(string newRules) 
 	{ 
-		if(!StringUtil2.PG(newRules))
+		if(!StringUtil2.IsNullOrEmpty(newRules))
 		{
 			throw new CodedException(702,"Not yet implemented.");
 		}
@@ -513,7 +513,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 	public void ValidateSetting(string newValue) 
 	{
-		if(!StringUtil2.PG(newValue))
+		if(!StringUtil2.IsNullOrEmpty(newValue))
 		{
 			throw new CodedException(702,"Not yet implemented.");
 		}
@@ -526,7 +526,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 	public void ValidateOptionName(string newValue) 
 	{
-		if(!StringUtil2.PG(newValue))
+		if(!StringUtil2.IsNullOrEmpty(newValue))
 		{
 			throw new CodedException(702,"Not yet implemented.");
 		}
@@ -539,7 +539,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 
 	public void ValidateTextOption(string newValue) 
 	{
-		if(!StringUtil2.PG(newValue))
+		if(!StringUtil2.IsNullOrEmpty(newValue))
 		{
 			throw new CodedException(702,"Not yet implemented.");
 		}
@@ -1048,7 +1048,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 			// do the xml decl...
 			if ((!m_xmlDecl.HasNoVersion()) && m_bIncludeXMLDeclaration)
 			{ 
-				m_xmlWriter.WriteDeclaration(m_xmlDecl.GetVersion(), !StringUtil2.PG(m_xmlDecl.GetEncoding()), m_xmlDecl.GetStandalone());
+				m_xmlWriter.WriteDeclaration(m_xmlDecl.GetVersion(), !StringUtil2.IsNullOrEmpty(m_xmlDecl.GetEncoding()), m_xmlDecl.GetStandalone());
 			}
 
 			m_wasStarted = true;
@@ -1567,8 +1567,8 @@ internal sealed class TreeFileReader
 		// prefix is "a" and the tag is "b"; ":b" has no prefix.
 		if(ix > 0)
 		{                              
-			pre = StringUtil2.E(fulltag, 0, ix);
-			tag = StringUtil2.po(fulltag, ix+1);            
+			pre = StringUtil2.Substring(fulltag, 0, ix);
+			tag = StringUtil2.Substring(fulltag, ix+1);            
 		}		
 		RegisterNamespace(pre,fulltext);		
 

@@ -750,19 +750,14 @@ namespace App.Messaging
 
         // ---- strings ----
 
-        public static bool PG(string text)
+        public static bool IsNullOrEmpty(string text)
         {
             return string.IsNullOrEmpty(text);
         }
 
-        public static bool IsNullOrEmpty(string text)
-        {
-            return PG(text);
-        }
-
         public static bool IsEmpty(string text)
         {
-            return PG(text);
+            return IsNullOrEmpty(text);
         }
 
         public static string NullToEmpty(string text)
@@ -770,28 +765,13 @@ namespace App.Messaging
             return text ?? "";
         }
 
-        public static string F(string text)
+        public static string Normalize(string text)
         {
             return text == null ? "" : text.Trim();
         }
 
-        public static string k(string text)
-        {
-            return F(text);
-        }
-
-        public static string Z(string text)
-        {
-            return F(text);
-        }
-
-        public static string Normalize(string text)
-        {
-            return F(text);
-        }
-
         /// <summary>A new unique identifier.</summary>
-        public static string F()
+        public static string NewGuid()
         {
             return Guid.NewGuid().ToString();
         }
@@ -835,58 +815,48 @@ namespace App.Messaging
             return string.CompareOrdinal(first, second);
         }
 
-        public static string x(string first, string second)
+        public static string CombinePath(string first, string second)
         {
             return StringUtil.CombinePath(first, second);
         }
 
-        public static string E(string text, int start, int end)
+        public static string Substring(string text, int start, int end)
         {
             return text.Substring(start, end - start);
         }
 
-        public static string Substring(string text, int start, int end)
-        {
-            return E(text, start, end);
-        }
-
         public static string SubstringRange(string text, int start, int end)
         {
-            return E(text, start, end);
+            return Substring(text, start, end);
         }
 
         public static string Slice(string text, int start, int end)
         {
-            return E(text, start, end);
-        }
-
-        public static string po(string text, int start)
-        {
-            return text.Substring(start);
+            return Substring(text, start, end);
         }
 
         public static string Substring(string text, int start)
         {
-            return po(text, start);
+            return text.Substring(start);
         }
 
         public static string SubstringFrom(string text, int start)
         {
-            return po(text, start);
+            return Substring(text, start);
         }
 
-        public static char pp(TextBuffer2 text, int index)
+        public static char CharAt(TextBuffer2 text, int index)
         {
             return text[index];
         }
 
-        public static string pB(string[] values, string separator)
+        public static string Join(string[] values, string separator)
         {
             return string.Join(separator, values);
         }
 
         /// <summary>Splits at any of the separator characters; trim trims the parts and removeEmpty drops empty ones.</summary>
-        public static string[] L(string text, string separators, bool trim, bool removeEmpty)
+        public static string[] Split(string text, string separators, bool trim, bool removeEmpty)
         {
             if (text == null)
             {
@@ -905,24 +875,19 @@ namespace App.Messaging
             return parts.ToArray();
         }
 
-        public static string[] A(string text, string separators, bool trim)
-        {
-            return L(text, separators, trim, true);
-        }
-
         public static string[] Split(string text, string separators, bool trim)
         {
-            return L(text, separators, trim, true);
+            return Split(text, separators, trim, true);
         }
 
         public static string[] Split(string text, string separators)
         {
-            return L(text, separators, false, false);
+            return Split(text, separators, false, false);
         }
 
-        public static string[] fv(string text, string separators)
+        public static string[] SplitNonEmpty(string text, string separators)
         {
-            return L(text, separators, false, true);
+            return Split(text, separators, false, true);
         }
     }
 }

@@ -479,17 +479,17 @@ namespace App.Messaging
 
         public static string Slice(string text, int start, int end)
         {
-            return StringUtil2.E(text, start, end);
+            return StringUtil2.Substring(text, start, end);
         }
 
         public static string SliceFrom(string text, int start)
         {
-            return StringUtil2.po(text, start);
+            return StringUtil2.Substring(text, start);
         }
 
         public static string Vw(string text, int start)
         {
-            return StringUtil2.po(text, start);
+            return StringUtil2.Substring(text, start);
         }
 
         public static string Dw(TextBuilder text, int start, int end)
@@ -514,27 +514,27 @@ namespace App.Messaging
 
         public static string[] w(string text, string separators, bool trim, bool removeEmpty)
         {
-            return StringUtil2.L(text, separators, trim, removeEmpty);
+            return StringUtil2.Split(text, separators, trim, removeEmpty);
         }
 
         public static string[] M(string text, string separators, bool trim)
         {
-            return StringUtil2.L(text, separators, trim, true);
+            return StringUtil2.Split(text, separators, trim, true);
         }
 
         public static string[] Split(string text, string separators, bool trim)
         {
-            return StringUtil2.L(text, separators, trim, true);
+            return StringUtil2.Split(text, separators, trim, true);
         }
 
         public static string[] Split(string text, string separators)
         {
-            return StringUtil2.L(text, separators, false, false);
+            return StringUtil2.Split(text, separators, false, false);
         }
 
         public static string[] Dt(string text, string separators)
         {
-            return StringUtil2.L(text, separators, false, false);
+            return StringUtil2.Split(text, separators, false, false);
         }
 
         public static string[] Tokenize(string text, string separator)

@@ -194,7 +194,7 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// Only the slice of ofs and length goes to the cipher. Range errors come from StringUtil2.v.
+    /// Only the slice of ofs and length goes to the cipher. Range errors come from StringUtil2.CopyRange.
     /// </summary>
     public void SetKeyBytesRange(byte[] key, int ofs, int length)
     {

@@ -219,7 +219,7 @@ namespace App.Messaging
 
         private byte[] EncodeName(string name)
         {
-            if ((!StringUtil2.PG(fkr)))
+            if ((!StringUtil2.IsNullOrEmpty(fkr)))
             {
                 return StringUtil2.GetBytes(name, fkr);
             }
@@ -581,11 +581,11 @@ namespace App.Messaging
             fileName = ((ArchiveCore)this).L(fileName);
             if (fileName.EndsWith(".tar.gz"))
             {
-                return StringUtil2.E(fileName, 0, fileName.Length - 3);
+                return StringUtil2.Substring(fileName, 0, fileName.Length - 3);
             }
             if (fileName.EndsWith(".tgz"))
             {
-                return StringUtil2.E(fileName, 0, fileName.Length - 4) + ".tar";
+                return StringUtil2.Substring(fileName, 0, fileName.Length - 4) + ".tar";
             }
 
             return fileName + ".temp.tar";
@@ -959,7 +959,7 @@ namespace App.Messaging
         private FileHandle CreateTempFile(string prefix, string suffix)
         {
             FileHandle tempFile;
-            if (StringUtil2.PG(GetTempDirectory()))
+            if (StringUtil2.IsNullOrEmpty(GetTempDirectory()))
             {
                 tempFile = FileHandle.E(prefix, suffix);
             }
@@ -1118,7 +1118,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    if (!StringUtil2.PG(longName))
+                    if (!StringUtil2.IsNullOrEmpty(longName))
                     {
                         header.Name = longName;
                         longName = null;
@@ -1170,7 +1170,7 @@ namespace App.Messaging
 
         private string DecodeName(byte[] data)
         {
-            if ((!StringUtil2.PG(fkr)))
+            if ((!StringUtil2.IsNullOrEmpty(fkr)))
             {
                 return StringUtil2.GetString(data, fkr);
             }
@@ -1756,7 +1756,7 @@ namespace App.Messaging
                 string outputPath = L(fle);
                 if (outputPath.EndsWith(".Z"))
                 {
-                    outputPath = StringUtil2.E(outputPath, 0, outputPath.LastIndexOf(".Z"));
+                    outputPath = StringUtil2.Substring(outputPath, 0, outputPath.LastIndexOf(".Z"));
                 }
                 else
                 {

@@ -87,7 +87,7 @@ namespace App.Messaging {
                 }
 
                 localHost = host;
-                base.SetLocalHost(StringUtil2.k(host));
+                base.SetLocalHost(StringUtil2.Normalize(host));
             }
         } // setLocalHost
 
@@ -332,7 +332,7 @@ namespace App.Messaging {
         private static int FindPortInRange(string ranges, int currentPort) {
             // Example: "3000-3100,5000-" with currentPort 3050 returns 3051; with 3100 it returns
             // 5000; -1 with 3000-3100 returns 3000.
-            string[] ak = StringUtil2.A(ranges, ",", true);
+            string[] ak = StringUtil2.Split(ranges, ",", true);
             int al = -1;
             for (int an = 0; an < ak.Length; an++) {
                 // Empty items from ",," or leading or trailing commas are skipped.
@@ -345,7 +345,7 @@ namespace App.Messaging {
                     ak[an] = ak[an] + "65535";
                 }
 
-                string[] ao = StringUtil2.A(ak[an], "-", true);
+                string[] ao = StringUtil2.Split(ak[an], "-", true);
                 int ap = 0;
                 int au = 0;
                 // An unparsable item is skipped silently, but a start value read before the

@@ -213,7 +213,7 @@ namespace App.Messaging
     {
       // Naming a local file drops both streams, so the file takes precedence over any stream set
       // earlier.
-      localFile = StringUtil2.k(value);
+      localFile = StringUtil2.Normalize(value);
       if (localFile.Length != 0)
       {
         outputStream = null;

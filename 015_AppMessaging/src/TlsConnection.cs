@@ -888,7 +888,7 @@ namespace App.Messaging
                         continue;
                     case 16:
                     {
-                        if (StringUtil2.PG(this.applicationProtocols))
+                        if (StringUtil2.IsNullOrEmpty(this.applicationProtocols))
                         {
                             this.Fail(47, "Unsupported extension: EXT_ALPN");
                         }
@@ -1568,7 +1568,7 @@ namespace App.Messaging
                 this.Fail(50, "Cannot find group id in HELLO_RETRY_REQUEST");
             }
             bool found = false;
-            string[] groups = StringUtil2.L("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+            string[] groups = StringUtil2.Split("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
             for (int j = 0; j < groups.Length; j++)
             {
                 if (TlsConstants.GroupNameToId(groups[j]) == groupId)
@@ -1681,8 +1681,8 @@ namespace App.Messaging
                         {
                             this.Fail(50, "Invalid EXT_SUPPORTED_GROUPS");
                         }
-                        string[] supported = StringUtil2.L(this.supportedNamedGroups, ",", true, false);
-                        string[] ecdhe = StringUtil2.L(this.namedGroups, ",", true, false);
+                        string[] supported = StringUtil2.Split(this.supportedNamedGroups, ",", true, false);
+                        string[] ecdhe = StringUtil2.Split(this.namedGroups, ",", true, false);
                         for (int m = 0; m < groups.F(); m++)
                         {
                             int groupId = (int)groups.s(m);
@@ -1881,7 +1881,7 @@ namespace App.Messaging
 
         private static ObjectList GetUsableSignatureSchemes(CertificateHolder certificate, string schemes)
         {
-            string[] names = StringUtil2.L(schemes, ",", true, false);
+            string[] names = StringUtil2.Split(schemes, ",", true, false);
             int[] schemeIds = new int[names.Length];
             for (int i = 0; i < names.Length; i++)
             {
@@ -2248,7 +2248,7 @@ namespace App.Messaging
                             {
                                 bool groupFound = false;
                                 int groupId = input.ReadInt16Next();
-                                string[] groups = StringUtil2.L("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+                                string[] groups = StringUtil2.Split("ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
                                 for (int k = 0; k < groups.Length; k++)
                                 {
                                     if (groupId == TlsConstants.GroupNameToId(groups[k]))
@@ -3209,7 +3209,7 @@ namespace App.Messaging
                 this.WriteExtension(extensions, 43, versions.ToArray(), 1);
                 PacketBuffer groupList = new PacketBuffer();
                 PacketBuffer keyShares = new PacketBuffer();
-                string[] groups = StringUtil2.L(this.supportedNamedGroups, ",", true, false);
+                string[] groups = StringUtil2.Split(this.supportedNamedGroups, ",", true, false);
                 this.keyShareAgreements.Clear();
                 this.offeredGroupIds.Clear();
                 bool shareSent = false;
@@ -3274,7 +3274,7 @@ namespace App.Messaging
             if (this.IsTls13Enabled())
             {
                 PacketBuffer schemes = new PacketBuffer();
-                string[] schemeNames = StringUtil2.L(this.signatureAlgorithmsTls13, ",", true, false);
+                string[] schemeNames = StringUtil2.Split(this.signatureAlgorithmsTls13, ",", true, false);
                 for (int j = 0; j < schemeNames.Length; j++)
                 {
                     schemes.AppendUInt16(TlsConstants.SignatureSchemeToId(schemeNames[j]));
@@ -3286,7 +3286,7 @@ namespace App.Messaging
                 if (CipherStateFactory.AnyEcSuite(this.offeredCipherSuites))
                 {
                     PacketBuffer curves = new PacketBuffer();
-                    string[] groupNames = StringUtil2.L(this.namedGroups, ",", true, false);
+                    string[] groupNames = StringUtil2.Split(this.namedGroups, ",", true, false);
                     for (int k = 0; k < groupNames.Length; k++)
                     {
                         string groupName = groupNames[k];
@@ -3301,7 +3301,7 @@ namespace App.Messaging
                     }
                     this.WriteExtension(extensions, 11, curves.ToArray(), 1);
                 }
-                if (this.IsTls12Enabled() && !StringUtil2.PG(this.signatureAlgorithmsTls12))
+                if (this.IsTls12Enabled() && !StringUtil2.IsNullOrEmpty(this.signatureAlgorithmsTls12))
                 {
                     byte[] algorithms = TlsConnection.ParseSignatureAlgorithms(this.signatureAlgorithmsTls12);
                     if (algorithms.Length != 0)
@@ -3313,9 +3313,9 @@ namespace App.Messaging
                     }
                 }
             }
-            if (!StringUtil2.PG(this.applicationProtocols))
+            if (!StringUtil2.IsNullOrEmpty(this.applicationProtocols))
             {
-                string[] protocols = StringUtil2.fv(this.applicationProtocols, ",");
+                string[] protocols = StringUtil2.SplitNonEmpty(this.applicationProtocols, ",");
                 if (protocols.Length != 0)
                 {
                     PacketBuffer protocolList = new PacketBuffer();
@@ -4073,7 +4073,7 @@ namespace App.Messaging
                     status = 275u;
                     message = "Server name does not match server certificate";
                 }
-                if (!StringUtil2.PG(this.signatureAlgorithmsTls12) && this.handshakeContext.IsTls12() && cert != null && cert.GetSignatureAlgorithm() != null)
+                if (!StringUtil2.IsNullOrEmpty(this.signatureAlgorithmsTls12) && this.handshakeContext.IsTls12() && cert != null && cert.GetSignatureAlgorithm() != null)
                 {
                     string algorithm = cert.GetSignatureAlgorithm().Trim();
                     bool supported = true;
@@ -4350,11 +4350,11 @@ namespace App.Messaging
 
         internal static byte[] ParseSignatureAlgorithms(string types)
         {
-            string[] entries = StringUtil2.L(types, ",", true, true);
+            string[] entries = StringUtil2.Split(types, ",", true, true);
             ByteBuffer4 result = new ByteBuffer4();
             for (int i = 0; i < entries.Length; i++)
             {
-                string[] parts = StringUtil2.L(entries[i], "-", true, true);
+                string[] parts = StringUtil2.Split(entries[i], "-", true, true);
                 if (parts.Length == 2)
                 {
                     int hash = -1;
@@ -4428,10 +4428,10 @@ namespace App.Messaging
 
         internal static bool SupportsSignatureAlgorithm(string signatureWhiteList, string hash, string sign)
         {
-            string[] entries = StringUtil2.L(signatureWhiteList, ",", true, true);
+            string[] entries = StringUtil2.Split(signatureWhiteList, ",", true, true);
             for (int i = 0; i < entries.Length; i++)
             {
-                string[] parts = StringUtil2.L(entries[i], "-", true, true);
+                string[] parts = StringUtil2.Split(entries[i], "-", true, true);
                 if (parts.Length == 2)
                 {
                     string hashName = parts[0].Trim().ToLower();
@@ -4748,10 +4748,10 @@ namespace App.Messaging
             {
                 return "";
             }
-            string[] entries = StringUtil2.L(value, ",", true, false);
+            string[] entries = StringUtil2.Split(value, ",", true, false);
             for (int i = 0; i < entries.Length; i++)
             {
-                string[] parts = StringUtil2.L(entries[i], "-", true, false);
+                string[] parts = StringUtil2.Split(entries[i], "-", true, false);
                 if (parts.Length == 2)
                 {
                     string hashName = parts[0].Trim().ToLower();
@@ -4780,7 +4780,7 @@ namespace App.Messaging
             {
                 return "";
             }
-            string[] entries = StringUtil2.L(value, ",", true, false);
+            string[] entries = StringUtil2.Split(value, ",", true, false);
             for (int i = 0; i < entries.Length; i++)
             {
                 if (!"rsa_pss_sha256,rsa_pss_sha384,rsa_pss_sha512,rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512,ecdsa_secp256r1_sha256,ecdsa_secp384r1_sha384,ecdsa_secp521r1_sha512".Contains(entries[i]))
@@ -4802,7 +4802,7 @@ namespace App.Messaging
             {
                 return "";
             }
-            string[] entries = StringUtil2.L(value, ",", true, false);
+            string[] entries = StringUtil2.Split(value, ",", true, false);
             string allowed = includeFfdhe ? "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1,ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192" : "ecdhe_secp256r1,ecdhe_secp384r1,ecdhe_secp521r1";
             for (int i = 0; i < entries.Length; i++)
             {

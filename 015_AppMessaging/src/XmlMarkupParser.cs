@@ -322,8 +322,8 @@ namespace App.Messaging {
     public void RegisterNamespaceDeclaration(string declaration) {
       int colon = declaration.IndexOf(":");
       if (colon > - 1) {
-        string prefix = StringUtil2.E(declaration, 0, colon);
-        string uri = StringUtil2.po(declaration, colon + 1);
+        string prefix = StringUtil2.Substring(declaration, 0, colon);
+        string uri = StringUtil2.Substring(declaration, colon + 1);
         XmlAttribute entry = new XmlAttribute(uri, prefix);
         if (collectNamespaces) {
           NamespaceDeclarations.Add(entry);
@@ -550,7 +550,7 @@ namespace App.Messaging {
       // With a UTF-32 mark there are no header bytes left to keep, so the method returns and the
       // declaration is left to the reader. With a UTF-16 mark only bytes three and four are real
       // content and are kept.
-      if (!StringUtil2.PG(documentEncoding)) {
+      if (!StringUtil2.IsNullOrEmpty(documentEncoding)) {
         if (!hasBom) {
           return;
         }
@@ -1004,7 +1004,7 @@ namespace App.Messaging {
       bool absolute = false;
       if (xpath.StartsWith("/")) {
         absolute = true;
-        xpath = StringUtil2.po(xpath, 1);
+        xpath = StringUtil2.Substring(xpath, 1);
       }
       XmlNode2 node = (absolute || CurrentNode == null) ? DocumentRoot : CurrentNode;
       PathSplitter steps = new PathSplitter(xpath, "/");
@@ -1263,7 +1263,7 @@ namespace App.Messaging {
         // "xmlns" gives the default prefix "". "xmlns:p" gives "p". The colon test uses > 0, so a
         // name that starts with ':' stays default.
         if (colon > 0) {
-          prefix = StringUtil2.po(attributeName, colon + 1);
+          prefix = StringUtil2.Substring(attributeName, colon + 1);
         }
         string uri = GetNameText();
         XmlAttribute declaration = new XmlAttribute(uri, prefix);
@@ -1428,7 +1428,7 @@ namespace App.Messaging {
       }
       int space = declaration.IndexOf(" ");
       if (space > - 1) {
-        string rest = StringUtil2.po(declaration, space + 1);
+        string rest = StringUtil2.Substring(declaration, space + 1);
         MatchEnumerator match = declarationPattern.Match(rest);
         if (match.HasMatch()) {
           do {
@@ -1502,8 +1502,8 @@ namespace App.Messaging {
       int colon = qualifiedName.IndexOf(':');
       string localName, prefix;
       if (colon > 0) {
-        localName = StringUtil2.po(qualifiedName, colon + 1);
-        prefix = StringUtil2.E(qualifiedName, 0, colon);
+        localName = StringUtil2.Substring(qualifiedName, colon + 1);
+        prefix = StringUtil2.Substring(qualifiedName, 0, colon);
       } else {
         localName = qualifiedName;
         prefix = "";
@@ -1551,7 +1551,7 @@ namespace App.Messaging {
     private string StripPrefix(string name) {
       int colon = name.IndexOf(':');
       if (colon > 0) {
-        return StringUtil2.po(name, colon + 1);
+        return StringUtil2.Substring(name, colon + 1);
       }
       return name;
     }
@@ -1591,8 +1591,8 @@ namespace App.Messaging {
       string prefix = "";
       int colon = name.IndexOf(':');
       if (colon > 0) {
-        prefix = StringUtil2.E(name, 0, colon);
-        localName = StringUtil2.po(name, colon + 1);
+        prefix = StringUtil2.Substring(name, 0, colon);
+        localName = StringUtil2.Substring(name, colon + 1);
       }
       // The "xml" prefix is bound by definition and needs no declaration.
       if (prefix.Equals("xml")) {

@@ -279,13 +279,13 @@ namespace App.Messaging
 				if ((pos = step.IndexOf("[")) > -1)
 				{
 					end = step.IndexOf("]", pos);
-					predicate = StringUtil2.E(step, pos + 1, end).Trim();
-					step = StringUtil2.E(step, 0, pos).Trim();
+					predicate = StringUtil2.Substring(step, pos + 1, end).Trim();
+					step = StringUtil2.Substring(step, 0, pos).Trim();
 				}
 
 				if ((pos = step.IndexOf(":")) != -1)
 				{
-					string namespaceName = FindAttributeValue(StringUtil2.E(step, 0, pos).Trim());
+					string namespaceName = FindAttributeValue(StringUtil2.Substring(step, 0, pos).Trim());
 					if (namespaceName.Length == 0)
 					{
 						return null;
@@ -294,7 +294,7 @@ namespace App.Messaging
 					{
 						namespaceName += "/";
 					}
-					step = namespaceName + StringUtil2.po(step, pos + 1).Trim();
+					step = namespaceName + StringUtil2.Substring(step, pos + 1).Trim();
 				}
 
 				if (self)
@@ -351,7 +351,7 @@ namespace App.Messaging
 						string attributeValue = "";
 						if ((pos = predicate.IndexOf("=", 1)) > 1)
 						{
-							attributeName = StringUtil2.E(predicate, 1, pos).Trim();
+							attributeName = StringUtil2.Substring(predicate, 1, pos).Trim();
 							pos++;
 							end = predicate.Length - 1;
 							char quote = predicate[end];
@@ -362,11 +362,11 @@ namespace App.Messaging
 								while (predicate[end] == quote)
 									end--;
 							}
-							attributeValue = StringUtil2.E(predicate, pos, end + 1).Trim();
+							attributeValue = StringUtil2.Substring(predicate, pos, end + 1).Trim();
 						}
 						else
 						{
-							attributeName = StringUtil2.po(predicate, 1).Trim();
+							attributeName = StringUtil2.Substring(predicate, 1).Trim();
 						}
 						if (!self)
 						{
@@ -390,7 +390,7 @@ namespace App.Messaging
 						end = 0;
 						if ((pos = predicate.IndexOf("-")) > -1)
 						{
-							string offset = StringUtil2.po(predicate, pos + 1).Trim();
+							string offset = StringUtil2.Substring(predicate, pos + 1).Trim();
 							if (IsDigits(offset))
 							{
 								end = ParseDigits(offset);
@@ -474,8 +474,8 @@ namespace App.Messaging
 			int colon = attributeName.IndexOf(":");
 			if (colon >= 0)
 			{
-				prefix = StringUtil2.E(attributeName, 0, colon);
-				attributeName = StringUtil2.po(attributeName, colon + 1);
+				prefix = StringUtil2.Substring(attributeName, 0, colon);
+				attributeName = StringUtil2.Substring(attributeName, colon + 1);
 			}
 
 			for (int i = 0; i < namespaces.F(); i++)

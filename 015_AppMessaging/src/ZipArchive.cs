@@ -634,7 +634,7 @@ namespace App.Messaging
 				if (input != null)
 				{
 					HashAlgorithmBase hash = null;
-					if (!StringUtil2.PG(i()))
+					if (!StringUtil2.IsNullOrEmpty(i()))
 					{
 						try
 						{
@@ -840,7 +840,7 @@ namespace App.Messaging
 						bool add;
 						// An entry with no path and no stream is created empty: trailing slashes
 						// mark it as a directory, and a missing time is set to now.
-						if (!item.s() && StringUtil2.PG(item.p()) && item.lt() == null)
+						if (!item.s() && StringUtil2.IsNullOrEmpty(item.p()) && item.lt() == null)
 						{
 							item.B(false);
 							if (item.i().EndsWith("/") || item.i().EndsWith("\\"))
