@@ -62,7 +62,7 @@ namespace App.Messaging
 				
 				EncryptionKey = aesParams.GetEncryptionKey(); // The AES key we will use for this file
 				AuthKey = aesParams.GetAuthenticationKey(); // The hmac sha1 key we will use for this file ( It will be the same each time we use this exact password and salt)
-				if(!StringUtilities.DQ(aesParams.GetPasswordVerifier(), Verifier)) {
+				if(!StringUtilities.AreEqual(aesParams.GetPasswordVerifier(), Verifier)) {
 					throw new MailException(105, "The password is missing or incorrect.");
 				}
 				CtrCipher = new HmacSha13(EncryptionKey); // instantiate the thing we need to decrypt things

@@ -47,7 +47,7 @@ namespace App.Messaging
 		/// </summary>
 		public void DeriveKeys(byte[] password, byte[] salt, AesKeyStrength strength)
 		{
-			if(StringUtilities.DQ(password, PasswordBytes) && StringUtilities.DQ(salt, Salt) && KeySize==strength.GetKeyLength()) {
+			if(StringUtilities.AreEqual(password, PasswordBytes) && StringUtilities.AreEqual(salt, Salt) && KeySize==strength.GetKeyLength()) {
 				return;
 			}
 			KeyDerivation derivation = new KeyDerivation(password, salt, 1000);

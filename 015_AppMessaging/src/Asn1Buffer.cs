@@ -1050,7 +1050,7 @@ namespace App.Messaging {
 
                             if (found) {
                                 if ((reader.CurrentTag & FormConstructed) == FormConstructed) {
-                                    inner = StringUtilities.w(reader.Buffer, reader.Position, pos - reader.Position);
+                                    inner = StringUtilities.CopyRange(reader.Buffer, reader.Position, pos - reader.Position);
                                 }
 
                                 if (pos + 2 >= reader.Limit) {
@@ -1059,7 +1059,7 @@ namespace App.Messaging {
                                 }
 
                                 // The next message.
-                                rest = StringUtilities.w(reader.Buffer, pos + 2, reader.Limit - pos - 2);
+                                rest = StringUtilities.CopyRange(reader.Buffer, pos + 2, reader.Limit - pos - 2);
                                 break;
                             }
                         }
@@ -1069,12 +1069,12 @@ namespace App.Messaging {
                         }
                     } else if (reader.Position + length <= reader.Limit) {
                         if ((reader.CurrentTag & FormConstructed) == FormConstructed) {
-                            inner = StringUtilities.w(reader.Buffer, reader.Position, length);
+                            inner = StringUtilities.CopyRange(reader.Buffer, reader.Position, length);
                         }
 
                         if (reader.Position + length < reader.Limit) {
                             // The next message exists.
-                            rest = StringUtilities.w(reader.Buffer, reader.Position + length, reader.Limit - reader.Position - length);
+                            rest = StringUtilities.CopyRange(reader.Buffer, reader.Position + length, reader.Limit - reader.Position - length);
                         }
                     } else {
                         return false;

@@ -113,7 +113,7 @@ namespace App.Messaging
 			}
 			else {
 				if(HeaderParsed && ContentLength<=data.Length-offset) {
-					Content = StringUtilities.w(data, offset, ContentLength);
+					Content = StringUtilities.CopyRange(data, offset, ContentLength);
 					offset += ContentLength;
 					IsComplete = true;
 				}

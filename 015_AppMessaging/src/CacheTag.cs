@@ -311,7 +311,7 @@ namespace App.Messaging
 					content.Write (buffer, 0, read);
 				}
 				byte[] bytes = content.ToArray ();
-				reader.ParseText (StringUtilities.DQ (bytes, 0, bytes.Length));
+				reader.ParseText (StringUtilities.GetString (bytes, 0, bytes.Length));
 				completed = true;
 			} catch (Exception) {
 				// ignored

@@ -379,7 +379,7 @@ namespace App.Messaging
 					string header = formatter.Header(new MirorelItemView(context.PeekMeta()), null);
 					if (!MirorelHelpers.IsEmpty(header))
 					{
-						responseWriter.WriteBytes(StringUtilities.mc(header));
+						responseWriter.WriteBytes(StringUtilities.ToBytes(header));
 					}
 					return;
 				}
@@ -404,7 +404,7 @@ namespace App.Messaging
 					string footer = formatter.Footer();
 					if (!MirorelHelpers.IsEmpty(footer))
 					{
-						responseWriter.WriteBytes(StringUtilities.mc(footer));
+						responseWriter.WriteBytes(StringUtilities.ToBytes(footer));
 					}
 				}
 				catch (System.IO.IOException)
@@ -730,7 +730,7 @@ namespace App.Messaging
 					string table = formatter.FormatTable(new MirorelItemView(DataRecord.Copy(item, false)));
 					if (!MirorelHelpers.IsEmpty(table))
 					{
-						responseWriter.WriteBytes(StringUtilities.mc(table));
+						responseWriter.WriteBytes(StringUtilities.ToBytes(table));
 					}
 				}
 				catch (System.IO.IOException ex)

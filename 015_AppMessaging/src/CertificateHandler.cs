@@ -47,7 +47,7 @@ namespace App.Messaging
 
 		private string cspName = "Microsoft Base Cryptographic Provider v1.0";
 
-		private byte[] storeData = StringUtilities.mc("MY");
+		private byte[] storeData = StringUtilities.ToBytes("MY");
 
 		private byte[] exportedCert = PlatformInfo.EmptyBytes;
 
@@ -134,7 +134,7 @@ namespace App.Messaging
 
 		internal void SetStoreDataRange(byte[] value, int offset, int count)
 		{
-			storeData = StringUtilities.w(value, offset, count);
+			storeData = StringUtilities.CopyRange(value, offset, count);
 		}
 
 		internal byte[] GetStoreData()
@@ -213,7 +213,7 @@ namespace App.Messaging
 			{
 				value = "";
 			}
-			this.passwordHash = StringUtilities.N(8, value);
+			this.passwordHash = StringUtilities.Encode(8, value);
 		}
 
 		internal void SetHashAlgorithm(string value)
@@ -289,17 +289,17 @@ namespace App.Messaging
 			{
 				if (property.IsRead())
 				{
-					return StringUtilities.VZ(outputFormats, "|");
+					return StringUtilities.Join(outputFormats, "|");
 				}
-				outputFormats = StringUtilities.M(property.GetRawValue(), "|", true);
+				outputFormats = StringUtilities.Split(property.GetRawValue(), "|", true);
 			}
 			else if (property.IsNamed("ExportFormat"))
 			{
 				if (property.IsRead())
 				{
-					return StringUtilities.VZ(exportFormats, "|");
+					return StringUtilities.Join(exportFormats, "|");
 				}
-				exportFormats = StringUtilities.M(property.GetRawValue(), "|", true);
+				exportFormats = StringUtilities.Split(property.GetRawValue(), "|", true);
 			}
 			else if (property.IsNamed("CertComment"))
 			{
@@ -429,7 +429,7 @@ namespace App.Messaging
 				}
 				if (property.IsNamed("ExportedCert"))
 				{
-					return StringUtilities.Tr((StringUtilities.TH(exportedCert) ? StringUtilities.g(8, exportedCert) : exportedCert));
+					return StringUtilities.ToText((StringUtilities.IsBinary(exportedCert) ? StringUtilities.EncodeBytes(8, exportedCert) : exportedCert));
 				}
 				if (property.IsNamed("CACertFilePaths"))
 				{
@@ -494,7 +494,7 @@ namespace App.Messaging
 					{
 						lineLength = int.Parse(outputFormats[1]);
 					}
-					data = StringUtilities.t(blob.y(), "SSH2 PUBLIC KEY", 4, lineLength, comment);
+					data = StringUtilities.ToSsh2Key(blob.y(), "SSH2 PUBLIC KEY", 4, lineLength, comment);
 				}
 				else
 				{
@@ -507,12 +507,12 @@ namespace App.Messaging
 					{
 						text = "ssh-dsa ";
 					}
-					text += StringUtilities.Tx(StringUtilities.i(blob.y())).Replace("\r\n", "");
+					text += StringUtilities.ToText(StringUtilities.EncodeBase64Lines(blob.y())).Replace("\r\n", "");
 					if (comment.Length > 0)
 					{
 						text = text + " " + comment;
 					}
-					data = StringUtilities.mc(text);
+					data = StringUtilities.ToBytes(text);
 				}
 				break;
 			}
@@ -609,7 +609,7 @@ namespace App.Messaging
 			exportedCert = ExportBytes(exportPassword);
 			try
 			{
-				if (!StringUtilities.mZ(fileName))
+				if (!StringUtilities.IsNullOrEmpty(fileName))
 				{
 					System.IO.File.WriteAllBytes(fileName, exportedCert);
 				}
@@ -651,7 +651,7 @@ namespace App.Messaging
 		internal void ImportFromBytes(byte[] data, string certPassword)
 		{
 			IKeyStore store = OpenStore();
-			if (ByteBuffer5.i(data, StringUtilities.mF("-----BEGIN PKCS7-----")))
+			if (ByteBuffer5.i(data, StringUtilities.ToBytes("-----BEGIN PKCS7-----")))
 			{
 				PfxStore pkcs7Store = new PfxStore();
 				pkcs7Store.Open(12, data, "");
@@ -682,7 +682,7 @@ namespace App.Messaging
 			storeInfo = "";
 			SetCertificate(null);
 			storeType = 0;
-			storeData = StringUtilities.mc("MY");
+			storeData = StringUtilities.ToBytes("MY");
 			subject = "";
 			storeName = "";
 			password = "";
@@ -761,11 +761,11 @@ namespace App.Messaging
 				string format = exportFormats.Length != 0 ? exportFormats[0].ToUpper() : "";
 				if (format.Equals("PKCS1") || format.Equals("PEM"))
 				{
-					return StringUtilities.mF(PemKeyHelper.ConvertPrivateKey(certificate.GetStoreLabel(), exportPassword));
+					return StringUtilities.ToBytes(PemKeyHelper.ConvertPrivateKey(certificate.GetStoreLabel(), exportPassword));
 				}
 				if (format.Equals("PKCS8"))
 				{
-					return StringUtilities.mF(PemKeyHelper.EncryptPrivateKeyText(certificate.GetStoreLabel(), exportPassword));
+					return StringUtilities.ToBytes(PemKeyHelper.EncryptPrivateKeyText(certificate.GetStoreLabel(), exportPassword));
 				}
 				if (format.Length > 0 && !format.Equals("PFX") && !format.Equals("PKCS12"))
 				{

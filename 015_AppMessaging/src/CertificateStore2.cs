@@ -25,7 +25,7 @@ namespace App.Messaging {
 		
 		public void  SetPassword(string password)			{
 			// A password of "*" is stored as empty.
-			this.Password = StringUtilities.F(password);
+			this.Password = StringUtilities.NullToEmpty(password);
 			if (this.Password.Equals("*")) {
 				this.Password = "";
 			}
@@ -50,7 +50,7 @@ namespace App.Messaging {
 		/// contents.
 		/// </summary>
 		private void  LoadStoreData(int storeType, byte[] data)			{
-			string text = StringUtilities.TZ(data);
+			string text = StringUtilities.ToText(data);
 			switch (storeType) {
 				
 				case 6: 
@@ -61,11 +61,11 @@ namespace App.Messaging {
 					
 					this.DecodedData = text;
 					data = PemKeyHelper.ReadFileBytes(text);
-					text = StringUtilities.Tx(data);
+					text = StringUtilities.ToText(data);
 					break;
 				}
 
-			if (StringUtilities.mZ(text))
+			if (StringUtilities.IsNullOrEmpty(text))
 				return ;
 			// The entry count before loading is recorded so the check at the end can tell whether
 			// this call added any certificate.
@@ -107,15 +107,15 @@ namespace App.Messaging {
 					}
 					if (label != null && StringHelper.EqualsIgnoreCase(label, "CERTIFICATE")) {
 						StoreEntry entry = new StoreEntry();
-						entry.Certificate = ParseCertificate(PemKeyHelper.EnsureSignPadding(StringUtilities.mc(body)));
+						entry.Certificate = ParseCertificate(PemKeyHelper.EnsureSignPadding(StringUtilities.ToBytes(body)));
 						entry.Subject = GetIssuerName(entry.Certificate);
 						this.Entries.Add(entry);
 					}
 					else {
 						// The whole PEM block, armor included, is kept for public keys.
 						// SelectIdentity later hashes it after stripping the armor.
-						if (StringUtilities.Vj(keyKind, "PUBLIC")) {
-							this.PublicKeyData = StringUtilities.mc(block);
+						if (StringUtilities.EqualsIgnoreCase(keyKind, "PUBLIC")) {
+							this.PublicKeyData = StringUtilities.ToBytes(block);
 						}
 						Key = ReadKeyFromText(body, this.Passphrase, headers, keyKind, keyFormat, this.Password);
 					}
@@ -139,7 +139,7 @@ namespace App.Messaging {
 					// Group 6 of the SSH public key line is its base64 key blob. If the line does
 					// not match, the raw data is decoded as-is.
 					text = match.GetGroupValue(6);
-					data = StringUtilities.mg(text);
+					data = StringUtilities.GetUtf8Bytes(text);
 				}
 				this.PublicKeyData = data;
 				Key = ReadKey(data, "", "", "PUBLIC", "SSH2 PUBLIC", this.Password);
@@ -194,7 +194,7 @@ namespace App.Messaging {
 			if (this.Entries.Size() == entryCount && Key != null && Key.GetPrivateKey() != null) {
 				StoreEntry generated = new StoreEntry();
 				generated.Certificate = CreateSelfSignedCertificate(Key);
-				StringUtilities.x(this.GetRawCertificate(generated.Certificate));
+				StringUtilities.CloneBytes(this.GetRawCertificate(generated.Certificate));
 				generated.Subject = GetIssuerName(generated.Certificate);
 				generated.IsGenerated = true;
 				this.Entries.Add(generated);
@@ -219,7 +219,7 @@ namespace App.Messaging {
 			try {
 				// The generated certificate has a random "CN=pem_key_" name, a 365-day validity
 				// and a SHA1 signature.
-				result.CertificateChoice = PemKeyHelper.BuildCertificate(parameters, "CN=pem_key_" + StringUtilities.F(), 1, 0, 365, null, null, "SHA1");
+				result.CertificateChoice = PemKeyHelper.BuildCertificate(parameters, "CN=pem_key_" + StringUtilities.NewGuidHex(), 1, 0, 365, null, null, "SHA1");
 			}
 			catch (CipherException error) {
 				throw new MailException(error);
@@ -249,7 +249,7 @@ namespace App.Messaging {
 				ElementNode certificateNode = node.FindChild("X509Certificate");
 				if (certificateNode != null) {
 					StoreEntry entry = new StoreEntry();
-					entry.Certificate = ParseCertificate(StringUtilities.L(certificateNode.GetText()));
+					entry.Certificate = ParseCertificate(StringUtilities.DecodeBase64(certificateNode.GetText()));
 					entry.Subject = GetIssuerName(entry.Certificate);
 					certificates.Add(entry);
 					return ;
@@ -264,22 +264,22 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildCount(); index++) {
 						ElementNode child = node.GetChildAt(index);
 						if (child.MatchesName("Modulus")) {
-							rsaParameters.Modulus = StringUtilities.L(child.GetText());
+							rsaParameters.Modulus = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Exponent")) {
-							rsaParameters.Exponent = StringUtilities.L(child.GetText());
+							rsaParameters.Exponent = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("D")) {
-							rsaParameters.D = StringUtilities.L(child.GetText());
+							rsaParameters.D = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("P")) {
-							rsaParameters.P = StringUtilities.L(child.GetText());
+							rsaParameters.P = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							rsaParameters.Q = StringUtilities.L(child.GetText());
+							rsaParameters.Q = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("InverseQ")) {
-							rsaParameters.InverseQ = StringUtilities.L(child.GetText());
+							rsaParameters.InverseQ = StringUtilities.DecodeBase64(child.GetText());
 						}
 					}
 					keys.Add(new RsaParametersKey(rsaParameters, password));
@@ -290,19 +290,19 @@ namespace App.Messaging {
 					for (int index = 0; index < node.GetChildCount(); index++) {
 						ElementNode child = node.GetChildAt(index);
 						if (child.MatchesName("P")) {
-							dsaParameters.P = StringUtilities.L(child.GetText());
+							dsaParameters.P = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Q")) {
-							dsaParameters.Q = StringUtilities.L(child.GetText());
+							dsaParameters.Q = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("G")) {
-							dsaParameters.G = StringUtilities.L(child.GetText());
+							dsaParameters.G = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("Y")) {
-							dsaParameters.Y = StringUtilities.L(child.GetText());
+							dsaParameters.Y = StringUtilities.DecodeBase64(child.GetText());
 						}
 						else if (child.MatchesName("X")) {
-							dsaParameters.X = StringUtilities.L(child.GetText());
+							dsaParameters.X = StringUtilities.DecodeBase64(child.GetText());
 						}
 					}
 					keys.Add(new DsaParametersKey(dsaParameters, password));
@@ -322,8 +322,8 @@ namespace App.Messaging {
 			string publicBlob = match.GetGroupValue(6);
 			// The private blob is decrypted with the PPK's own encryption name. The algorithm
 			// comes from the first string of the public blob.
-			ByteReader privateReader = new ByteReader(PemKeyHelper.DecryptPkcs8Body(PemKeyHelper.EnsureSignPadding(StringUtilities.mc(match.GetGroupValue(8))), passphrase, encryption));
-			ByteReader publicReader = new ByteReader(PemKeyHelper.EnsureSignPadding(StringUtilities.mc(publicBlob)));
+			ByteReader privateReader = new ByteReader(PemKeyHelper.DecryptPkcs8Body(PemKeyHelper.EnsureSignPadding(StringUtilities.ToBytes(match.GetGroupValue(8))), passphrase, encryption));
+			ByteReader publicReader = new ByteReader(PemKeyHelper.EnsureSignPadding(StringUtilities.ToBytes(publicBlob)));
 			string algorithm = "";
 			try {
 				algorithm = publicReader.Tc();
@@ -343,7 +343,7 @@ namespace App.Messaging {
 
 
 		private static KeyBase ReadKeyFromText(string body, string passphrase, string headers, string keyKind, string keyFormat, string password)		{
-			return ReadKey(StringUtilities.mc(body), passphrase, headers, keyKind, keyFormat, password);
+			return ReadKey(StringUtilities.ToBytes(body), passphrase, headers, keyKind, keyFormat, password);
 		}
 
 
@@ -365,9 +365,9 @@ namespace App.Messaging {
 							// Only the DEK-Info header is used. Its value is "cipher,hex-iv", and
 							// the IV is taken from the hex after the comma and sized to 8 bytes.
 							if (StringHelper.EqualsIgnoreCase(name, "DEK-Info")) {
-								string[] parts = StringUtilities.M(value, ",", true);
+								string[] parts = StringUtilities.Split(value, ",", true);
 								cipherName = parts[0];
-								iv = StringUtilities.i(8, StringUtilities.mc(parts[1]));
+								iv = StringUtilities.DecodeBytes(8, StringUtilities.ToBytes(parts[1]));
 							}
 						}
 					}
@@ -476,7 +476,7 @@ namespace App.Messaging {
 		internal static void  DeriveBcryptKey(string passphrase, string kdfName, byte[] salt, int rounds, byte[] key, byte[] iv)		{
 			
 			
-			if (StringUtilities.Vj(kdfName, "bcrypt")) {
+			if (StringUtilities.EqualsIgnoreCase(kdfName, "bcrypt")) {
 				byte[] output = new byte[48];
 				// The bcrypt output is spread across 48 bytes: the first 32 become the AES key and
 				// the last 16 the IV, which matches the 32-byte key and 16-byte IV buffers that
@@ -492,7 +492,7 @@ namespace App.Messaging {
 				int outputLength = remaining;
 				DigestBase digest = CryptoHelper.CreateHashAlgorithm("sha512");
 				digest.Reset();
-				byte[] passwordBytes = StringUtilities.mc(passphrase);
+				byte[] passwordBytes = StringUtilities.ToBytes(passphrase);
 				digest.ProcessBlock(passwordBytes, 0, passwordBytes.Length);
 				byte[] passwordHash = CryptoHelper.s(digest);
 				byte[] countedSalt = new byte[salt.Length + 4];
@@ -602,7 +602,7 @@ namespace App.Messaging {
 				// Only bcrypt-protected keys are decrypted: AES over privateLength bytes. The
 				// reader is then cleared and refilled with the plaintext so that the reads below
 				// work unchanged.
-				if (StringUtilities.Vj(kdfName, "bcrypt")) {
+				if (StringUtilities.EqualsIgnoreCase(kdfName, "bcrypt")) {
 					SymmetricCipher2 cipher = null;
 					byte[] decrypted;
 					
@@ -808,7 +808,7 @@ namespace App.Messaging {
 						found = entry;
 						break;
 					}
-					if (StringUtilities.Vj(entrySubject, subject) || StringUtilities.Vj(PemKeyHelper.NormalizeDistinguishedName(entrySubject), PemKeyHelper.NormalizeDistinguishedName(subject))) {
+					if (StringUtilities.EqualsIgnoreCase(entrySubject, subject) || StringUtilities.EqualsIgnoreCase(PemKeyHelper.NormalizeDistinguishedName(entrySubject), PemKeyHelper.NormalizeDistinguishedName(subject))) {
 						found = entry;
 						break;
 					}
@@ -817,7 +817,7 @@ namespace App.Messaging {
 							found = entry;
 						}
 					}
-					if (StringUtilities.DQ(hash, this.GetRawCertificate(entry.Certificate))) {
+					if (StringUtilities.AreEqual(hash, this.GetRawCertificate(entry.Certificate))) {
 						found = entry;
 					}
 				}
@@ -834,7 +834,7 @@ namespace App.Messaging {
 					info.y("X957_DSA");
 				}
 				byte[] keyBytes = PlatformInfo.EmptyBytes;
-				if (!PemKeyHelper.PemBlockRegex.d(StringUtilities.Tr(this.PublicKeyData)).HasAnyMatch())
+				if (!PemKeyHelper.PemBlockRegex.d(StringUtilities.ToText(this.PublicKeyData)).HasAnyMatch())
 				{
 					keyBytes = PemKeyHelper.EnsureSignPadding(this.PublicKeyData);
 				}
@@ -885,7 +885,7 @@ namespace App.Messaging {
 		/// 
 		/// </summary>
 		protected internal byte[] GetRawCertificate(ExtendedCertificateOrCertificate certificate)		{
-			return StringUtilities.Q(certificate.F());
+			return StringUtilities.CloneBytes(certificate.F());
 		}
 		
 		protected internal string GetNotBefore(ExtendedCertificateOrCertificate certificate)		{
@@ -991,7 +991,7 @@ namespace App.Messaging {
 				else if (found == null && GetIssuerName(entry.Certificate).IndexOf(subject) > - 1) {
 					found = entry;
 				}
-				if (StringUtilities.DQ(hash, this.GetRawCertificate(entry.Certificate))) {
+				if (StringUtilities.AreEqual(hash, this.GetRawCertificate(entry.Certificate))) {
 					found = entry;
 				}
 			}
@@ -1024,7 +1024,7 @@ namespace App.Messaging {
 				else if (found == null && GetIssuerName(entry.Certificate).IndexOf(subject) > - 1) {
 					found = entry;
 				}
-				if (StringUtilities.DQ(hash, this.GetRawCertificate(entry.Certificate))) {
+				if (StringUtilities.AreEqual(hash, this.GetRawCertificate(entry.Certificate))) {
 					found = entry;
 				}
 			}
@@ -1055,14 +1055,14 @@ namespace App.Messaging {
 				keyBytes = publicKey.zo();
 			}
 			if (algorithm.Equals("RSA_RSA")) {
-				keyBytes = StringUtilities.Z(keyBytes, "RSA PUBLIC KEY");
+				keyBytes = StringUtilities.ToPem(keyBytes, "RSA PUBLIC KEY");
 			}
 			else if (algorithm.Equals("X957_DSA")) {
-				keyBytes = StringUtilities.Z(keyBytes, "DSA PUBLIC KEY");
+				keyBytes = StringUtilities.ToPem(keyBytes, "DSA PUBLIC KEY");
 			}
 			else if (algorithm.Equals("IdEcPublicKey"))
-				keyBytes = StringUtilities.Z(keyBytes, "EC PUBLIC KEY");
-			return StringUtilities.Tx(keyBytes);
+				keyBytes = StringUtilities.ToPem(keyBytes, "EC PUBLIC KEY");
+			return StringUtilities.ToText(keyBytes);
 		}
 		
 		/// <summary>
@@ -1082,18 +1082,18 @@ namespace App.Messaging {
 				switch (this.GetKeyType()) {
 					
 					case 1 :
-						keyBytes = StringUtilities.Z(keyBytes, "RSA PRIVATE KEY");
+						keyBytes = StringUtilities.ToPem(keyBytes, "RSA PRIVATE KEY");
 						break;
 					
 					case 2 :
-						keyBytes = StringUtilities.Z(keyBytes, "DSA PRIVATE KEY");
+						keyBytes = StringUtilities.ToPem(keyBytes, "DSA PRIVATE KEY");
 						break;
 					
 					case 3 :
-						keyBytes = StringUtilities.Z(keyBytes, "EC PRIVATE KEY");
+						keyBytes = StringUtilities.ToPem(keyBytes, "EC PRIVATE KEY");
 						break;
 					}
-				return StringUtilities.Tx(keyBytes);
+				return StringUtilities.ToText(keyBytes);
 			}
 			catch (System.Exception) {
 			}
@@ -1147,7 +1147,7 @@ namespace App.Messaging {
 			}
 			
 			if (certificate != null) {
-				chain.Add(new Certificate2(StringUtilities.Z(this.GetRawCertificate(certificate), "CERTIFICATE")));
+				chain.Add(new Certificate2(StringUtilities.ToPem(this.GetRawCertificate(certificate), "CERTIFICATE")));
 				this.AppendIssuerChain(certificate, chain);
 			}
 			return (Certificate2[]) chain.ToArray(typeof(Certificate2));
@@ -1166,7 +1166,7 @@ namespace App.Messaging {
 				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
 				string entryName = GetIssuerName(entry.Certificate);
 				if (signerName.Equals(entryName)) {
-					Certificate2 signer = new Certificate2(StringUtilities.Z(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"));
+					Certificate2 signer = new Certificate2(StringUtilities.ToPem(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"));
 					try {
 						// A candidate issuer is added only if it verifies this certificate's
 						// signature. A failed verification is skipped and the search goes on to
@@ -1186,7 +1186,7 @@ namespace App.Messaging {
 		public virtual void  ExportCertificates(CertificateHandler handler)		{
 			for (int index = 0; index < this.Entries.Size(); index++) {
 				StoreEntry entry = (StoreEntry) this.Entries.Get(index);
-				handler.WriteRecordFlag(StringUtilities.Z(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"), GetIssuerName(entry.Certificate), this.GetSubjectName(entry.Certificate), this.GetThumbprint(entry.Certificate), false);
+				handler.WriteRecordFlag(StringUtilities.ToPem(this.GetRawCertificate(entry.Certificate), "CERTIFICATE"), GetIssuerName(entry.Certificate), this.GetSubjectName(entry.Certificate), this.GetThumbprint(entry.Certificate), false);
 			}
 		}
 		

@@ -148,7 +148,7 @@ namespace App.Messaging
 
 		public void SetPassword(string password)
 		{
-			this.password = StringUtilities.F(password);
+			this.password = StringUtilities.NullToEmpty(password);
 			// Rebuilds the header; since it reads the current scheme, set the scheme before
 			// credentials for it to take effect.
 			UpdateAuthorizationHeader();
@@ -171,7 +171,7 @@ namespace App.Messaging
 
 		public void SetUserName(string username)
 		{
-			userName = StringUtilities.F(username);
+			userName = StringUtilities.NullToEmpty(username);
 			UpdateAuthorizationHeader();
 		}
 
@@ -406,7 +406,7 @@ namespace App.Messaging
 			switch (scheme)
 			{
 				case 0:
-					AuthorizationHeader = "Basic " + StringUtilities.N(1, userName + ":" + password);
+					AuthorizationHeader = "Basic " + StringUtilities.Encode(1, userName + ":" + password);
 					break;
 			}
 		}

@@ -45,7 +45,7 @@ namespace App.Messaging
 			else if (e is System.String)
 			{
 				System.String g = (System.String)e;
-				if ((g == null) || (g.Length == 0) || StringUtilities.Vj(g, "/n software Default Crypto Provider"))
+				if ((g == null) || (g.Length == 0) || StringUtilities.EqualsIgnoreCase(g, "/n software Default Crypto Provider"))
 				{
 					defaultProvider = new DefaultCryptoProvider();
 				}
@@ -68,7 +68,7 @@ namespace App.Messaging
 		{
 			for (int i = 0; i < e.Count; i++)
 			{
-				if (StringUtilities.Vj(g, (System.String)e[i]))
+				if (StringUtilities.EqualsIgnoreCase(g, (System.String)e[i]))
 				{
 					return true;
 				}

@@ -169,7 +169,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				byte[] bytes = StringUtilities.mg(this.buffer.ToString());
+				byte[] bytes = StringUtilities.GetUtf8Bytes(this.buffer.ToString());
 				bool flag = context.OutputStream != null;
 				if (flag)
 				{

@@ -24,11 +24,11 @@ namespace App.Messaging
 		public override void Open(int storeType, byte[] data, string password)
 		{
 			Passphrase = password;
-			PublicKeyBlob = StringUtilities.Q(data);
+			PublicKeyBlob = StringUtilities.CloneBytes(data);
 			StoreType = storeType;
 			if (storeType == 2)
 			{
-				byte[] fileData = PemKeyHelper.ReadAllFileBytes(StringUtilities.TZ(data));
+				byte[] fileData = PemKeyHelper.ReadAllFileBytes(StringUtilities.ToText(data));
 				if (fileData == null || fileData.Length == 0)
 				{
 					return;
@@ -43,9 +43,9 @@ namespace App.Messaging
 				}
 			}
 			// Input that fails the TH check is converted with i(1, ...) before parsing.
-			if (!StringUtilities.TH(data))
+			if (!StringUtilities.IsBinary(data))
 			{
-				data = StringUtilities.i(1, data);
+				data = StringUtilities.DecodeBytes(1, data);
 			}
 			try
 			{
@@ -149,11 +149,11 @@ namespace App.Messaging
 					byte[] content = value.Content;
 					if (oid.Equals("1.2.840.113549.1.9.21") && value.ExpectedTag == 4)
 					{
-						return "" + StringUtilities.t(content, 0, content.Length);
+						return "" + StringUtilities.GetString(content, 0, content.Length);
 					}
 					if (oid.Equals("1.2.840.113549.1.9.20") && value.ExpectedTag == 30)
 					{
-						string text = StringUtilities.VN(content, "UTF-16BE");
+						string text = StringUtilities.GetString(content, "UTF-16BE");
 						// Trailing NUL characters left by the BMPString encoding are trimmed.
 						while (text.Length > 0 && text[text.Length - 1] == '\0')
 						{
@@ -187,7 +187,7 @@ namespace App.Messaging
 						found = entry;
 					}
 				}
-				if (StringUtilities.DQ(certificateData, this.GetRawCertificate(entry.Certificate)))
+				if (StringUtilities.AreEqual(certificateData, this.GetRawCertificate(entry.Certificate)))
 				{
 					found = entry;
 				}
@@ -360,11 +360,11 @@ namespace App.Messaging
 				
 				if (this.keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 				{
-					return StringUtilities.Tx(StringUtilities.Z(array, "RSA PRIVATE KEY"));
+					return StringUtilities.ToText(StringUtilities.ToPem(array, "RSA PRIVATE KEY"));
 				}
 				if (this.keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 				{
-					return StringUtilities.Tx(StringUtilities.Z(array, "DSA PRIVATE KEY"));
+					return StringUtilities.ToText(StringUtilities.ToPem(array, "DSA PRIVATE KEY"));
 				}
 				return "";
 			}
@@ -393,16 +393,16 @@ namespace App.Messaging
 			this.keyAlgorithmOid = keyInfo.Algorithm.c.h;
 			if (this.keyAlgorithmOid.Equals("1.2.840.113549.1.1.1"))
 			{
-				byte[] privateKey = StringUtilities.Q(keyInfo.Name.Content);
+				byte[] privateKey = StringUtilities.CloneBytes(keyInfo.Name.Content);
 				keyInfo = new OptionalTaggedSequence();
 				keyInfo.Version.H = 0;
 				keyInfo.Algorithm.c.h = this.keyAlgorithmOid;
 				keyInfo.Name.Content = privateKey;
-				return StringUtilities.Q(keyInfo.GetEncodedBytes());
+				return StringUtilities.CloneBytes(keyInfo.GetEncodedBytes());
 			}
 			if (this.keyAlgorithmOid.Equals("1.2.840.10040.4.1"))
 			{
-				return StringUtilities.Q(array);
+				return StringUtilities.CloneBytes(array);
 			}
 			return null;
 		}
@@ -518,7 +518,7 @@ namespace App.Messaging
 			for (int i = 0; i < Entries.v(); i++)
 			{
 				ExtendedCertificateOrCertificate certificate = ((StoreEntry)Entries.v(i)).Certificate;
-				handler.WriteRecordFlag(StringUtilities.Z(this.GetRawCertificate(certificate), "CERTIFICATE"), CertificateStore2.GetIssuerName(certificate), this.GetSubjectName(certificate), GetThumbprint(certificate), HasPrivateKey(((StoreEntry)Entries.v(i)).Subject));
+				handler.WriteRecordFlag(StringUtilities.ToPem(this.GetRawCertificate(certificate), "CERTIFICATE"), CertificateStore2.GetIssuerName(certificate), this.GetSubjectName(certificate), GetThumbprint(certificate), HasPrivateKey(((StoreEntry)Entries.v(i)).Subject));
 			}
 		}
 		public override PublicKey GetPublicKey(string subject, byte[] certificateData)
@@ -538,7 +538,7 @@ namespace App.Messaging
 						found = entry;
 					}
 				}
-				if (StringUtilities.DQ(certificateData, this.GetRawCertificate(entry.Certificate)))
+				if (StringUtilities.AreEqual(certificateData, this.GetRawCertificate(entry.Certificate)))
 				{
 					found = entry;
 				}
@@ -560,13 +560,13 @@ namespace App.Messaging
 				byte[] pfxData = PemKeyHelper.CreatePkcs12Bytes(subject, keyType, Passphrase, keySize, validity, issuer, info, extensions, flags, algorithm);
 				if (StoreType == 2)
 				{
-					FileWriter writer = new FileWriter(StringUtilities.TZ(PublicKeyBlob));
+					FileWriter writer = new FileWriter(StringUtilities.ToText(PublicKeyBlob));
 					writer.WriteBytes(pfxData);
 					writer.Close();
 				}
 				else
 				{
-					PublicKeyBlob = StringUtilities.Q(pfxData);
+					PublicKeyBlob = StringUtilities.CloneBytes(pfxData);
 				}
 			}
 			catch (Exception ex)

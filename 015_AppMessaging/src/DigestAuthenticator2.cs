@@ -88,7 +88,7 @@ namespace App.Messaging {
 			// offered, qop ends up empty and the header uses the no-qop form.
 			if (qop.Length > 0)
 			{
-				string[] options = StringUtilities.M(qop, ",", true);
+				string[] options = StringUtilities.Split(qop, ",", true);
 				qop = "";
 				for (int index = 0; index < options.Length; index++)
 				{
@@ -135,14 +135,14 @@ namespace App.Messaging {
 
 			if (StringHelper.EqualsIgnoreCase(qop, "auth-int"))
 			{
-				ha2Source = ha2Source + ":" + Hash(hashAlgorithm, StringUtilities.Tx(requestBody));
+				ha2Source = ha2Source + ":" + Hash(hashAlgorithm, StringUtilities.ToText(requestBody));
 			}
 			
 			string response = nonce + ":";
 			// With qop the response hashes nonce:nc:cnonce:qop:HA2, without it just nonce:HA2.
 			if (qop.Length > 0)
 			{
-				string count = StringUtilities.Tx(StringUtilities.g(8, StringUtilities.M(nonceCount, 4)));
+				string count = StringUtilities.ToText(StringUtilities.EncodeBytes(8, StringUtilities.FromInt(nonceCount, 4)));
 				response = response + count + ":" + cnonce + ":" + qop + ":";
 			}
 			
@@ -177,9 +177,9 @@ namespace App.Messaging {
 			int count = nonceCount + 1;
 			nonceCount = count;
 			
-			countBytes = StringUtilities.g(encoding, StringUtilities.M(count, 4));
+			countBytes = StringUtilities.EncodeBytes(encoding, StringUtilities.FromInt(count, 4));
 
-			header.Append(", nc=" + StringUtilities.Tx(countBytes));
+			header.Append(", nc=" + StringUtilities.ToText(countBytes));
 			cnonce = clientNonce;
 			
 			if (cnonce.StartsWith("*"))
@@ -251,10 +251,10 @@ namespace App.Messaging {
 
 		private static string Hash(int hashAlgorithm, string text)
 		{
-			byte[] bytes = StringUtilities.mc(text);
-			bytes = StringUtilities.g(hashAlgorithm, bytes);
-			bytes = StringUtilities.g(8, bytes);
-			return StringUtilities.Tx(bytes);
+			byte[] bytes = StringUtilities.ToBytes(text);
+			bytes = StringUtilities.EncodeBytes(hashAlgorithm, bytes);
+			bytes = StringUtilities.EncodeBytes(8, bytes);
+			return StringUtilities.ToText(bytes);
 		}
 
 		private static string HashPair(int hashAlgorithm, string key, string data)

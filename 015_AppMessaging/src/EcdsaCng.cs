@@ -244,16 +244,16 @@ namespace App.Messaging {
             return ByteBuffer5.x(CryptoHelper.StripLeadingZero(first), CryptoHelper.StripLeadingZero(second));
         }
         public static bool IsSupportedOid(string oid) {
-            return StringUtilities.Vj(oid, OidPrime256v1) || StringUtilities.Vj(oid, OidSecp384r1) || StringUtilities.Vj(oid, OidSecp521r1);
+            return StringUtilities.EqualsIgnoreCase(oid, OidPrime256v1) || StringUtilities.EqualsIgnoreCase(oid, OidSecp384r1) || StringUtilities.EqualsIgnoreCase(oid, OidSecp521r1);
         }
         public static int CurveIndexFromOid(string oid) {
-            if (StringUtilities.Vj(oid, OidPrime256v1)) {
+            if (StringUtilities.EqualsIgnoreCase(oid, OidPrime256v1)) {
                 return CurveP256Index;
             }
-            if (StringUtilities.Vj(oid, OidSecp384r1)) {
+            if (StringUtilities.EqualsIgnoreCase(oid, OidSecp384r1)) {
                 return CurveP384Index;
             }
-            if (StringUtilities.Vj(oid, OidSecp521r1)) {
+            if (StringUtilities.EqualsIgnoreCase(oid, OidSecp521r1)) {
                 return CurveP521Index;
             }
             return NoneIndex;
@@ -845,7 +845,7 @@ namespace App.Messaging {
             } else {
                 throw new MailException(702, "Not supported curve.");
             }
-            builder.Append(StringUtilities.Vx(size, 4));
+            builder.Append(StringUtilities.ToLittleEndian(size, 4));
             builder.Append(PadOrTrimBytes(x, size));
             builder.Append(PadOrTrimBytes(y, size));
             if (includePrivate) {
@@ -1369,7 +1369,7 @@ namespace App.Messaging {
             if (otherInfo == null)
                 otherInfo = EmptyBytes;
             for (int counter = 1; counter <= blocks; counter++) {
-                byte[] counterBytes = StringUtilities.M(counter, 4);
+                byte[] counterBytes = StringUtilities.FromInt(counter, 4);
                 digest.Reset();
                 digest.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);
                 digest.Transform(secret, 0, secret.Length, secret, 0);
@@ -1816,7 +1816,7 @@ namespace App.Messaging {
             if (addLength) {
                 byte[] lengthBytes;
                 if (label != null) {
-                    lengthBytes = StringUtilities.VM(label.Length * 8L, 8);
+                    lengthBytes = StringUtilities.ToBigEndian(label.Length * 8L, 8);
                 } else {
                     lengthBytes = new byte[8];
                 }
@@ -1842,7 +1842,7 @@ namespace App.Messaging {
             byte[] output = new byte[length];
             int position = 0;
             for (; counter <= lastCounter; ++counter) {
-                byte[] counterBytes = StringUtilities.M(counter, 4);
+                byte[] counterBytes = StringUtilities.FromInt(counter, 4);
                 digest.Reset();
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);

@@ -401,7 +401,7 @@ namespace App.Messaging
 
     public static DigestBase CreateSha1() { return CreateByName("SHA1"); }
     public static DigestBase CreateByName(string hashName) {
-      if (!StringUtilities.mZ(hashName)) {
+      if (!StringUtilities.IsNullOrEmpty(hashName)) {
         hashName = hashName.ToUpper();
         if (hashName.Equals("SHA1"))
           return new Sha1Digest3();
@@ -546,19 +546,19 @@ namespace App.Messaging
       return CreateHmacByName("HMACSHA1");
     }
     public static DigestBase CreateHmacByName(string name) {
-      if (StringUtilities.Vj(name, "HMACSHA1"))
+      if (StringUtilities.EqualsIgnoreCase(name, "HMACSHA1"))
     return new HmacSha12();
-      else if (StringUtilities.Vj(name, "HMACMD5"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACMD5"))
     return new HmacMd5();
-      else if (StringUtilities.Vj(name, "HMACSHA224"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACSHA224"))
     return new HmacSha2242();
-      else if (StringUtilities.Vj(name, "HMACSHA256"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACSHA256"))
     return new HmacSha2562();
-      else if (StringUtilities.Vj(name, "HMACSHA384"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACSHA384"))
     return new HmacSha3842();
-      else if (StringUtilities.Vj(name, "HMACSHA512"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACSHA512"))
     return new HmacSha5122();
-      else if (StringUtilities.Vj(name, "HMACRIPEMD160"))
+      else if (StringUtilities.EqualsIgnoreCase(name, "HMACRIPEMD160"))
     return new HmacRipemd1602();
 
       throw new CipherException("Keyed hash algorithm " + name + " is not supported.");
@@ -579,13 +579,13 @@ namespace App.Messaging
     public void CreateByName(string name) {
       // The HMAC pad length has to equal the block size of the underlying hash: 64 bytes for
       // SHA-1, SHA-224, SHA-256, MD5 and RIPEMD-160, and 128 bytes for SHA-384 and SHA-512.
-      if (StringUtilities.Vj(name, "SHA1")) { blockSize = 64; }
-      else if (StringUtilities.Vj(name, "SHA224")) { blockSize = 64; }
-      else if (StringUtilities.Vj(name, "SHA256")) { blockSize = 64; }
-      else if (StringUtilities.Vj(name, "SHA384")) { blockSize = 128; }
-      else if (StringUtilities.Vj(name, "SHA512")) { blockSize = 128; }
-      else if (StringUtilities.Vj(name, "MD5")) { blockSize = 64; }
-      else if (StringUtilities.Vj(name, "RIPEMD160")) { blockSize = 64; }
+      if (StringUtilities.EqualsIgnoreCase(name, "SHA1")) { blockSize = 64; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "SHA224")) { blockSize = 64; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "SHA256")) { blockSize = 64; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "SHA384")) { blockSize = 128; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "SHA512")) { blockSize = 128; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "MD5")) { blockSize = 64; }
+      else if (StringUtilities.EqualsIgnoreCase(name, "RIPEMD160")) { blockSize = 64; }
       else { throw new CipherException("Keyed hash algorithm " + name + " is not supported."); }
 
       innerPad = new byte[blockSize];

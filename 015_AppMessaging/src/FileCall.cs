@@ -40,7 +40,7 @@ namespace App.Messaging
 				while ((n = h.ReadOrMinusOne(l)) != -1)
 				{
 					String data;
-					data = StringUtilities.DQ(l, 0, n);
+					data = StringUtilities.GetString(l, 0, n);
 					feedReader.ParseText(data);
 
 				}

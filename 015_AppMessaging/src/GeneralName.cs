@@ -29,10 +29,10 @@ namespace App.Messaging
                 case 1: // rfc822Name
                 case 2: // dNSName
                 case 6: // uniformResourceIdentifier
-                    f.WriteRaw(StringUtilities.mc(Text));
+                    f.WriteRaw(StringUtilities.ToBytes(Text));
                     break;
                 case 7: // iPAddress
-                    String[] ws = StringUtilities.Dt(Text, ".");
+                    String[] ws = StringUtilities.Split(Text, ".");
                     if (ws.Length != 4)
                     {
                         throw new MailException(Text + " not supported");
@@ -98,7 +98,7 @@ namespace App.Messaging
                 // The text stops at the first zero byte, or at the end of the value if there is
                 // none.
                 for (o = 0; o < n.Length && n[o] != 0; o++) ;
-                Text = StringUtilities.DQ(n, 0, o);
+                Text = StringUtilities.GetString(n, 0, o);
             }
             else if (l == 7)
             {
@@ -112,7 +112,7 @@ namespace App.Messaging
             }
             else
             {
-                Text = StringUtilities.Tx(k.iol);
+                Text = StringUtilities.ToText(k.iol);
             }
             E = k.E;
             m = k.m;

@@ -157,7 +157,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				byte[] ae = StringUtilities.mg(buffer.ToString());
+				byte[] ae = StringUtilities.GetUtf8Bytes(buffer.ToString());
 
 				if (u.OutputStream != null)
 				{

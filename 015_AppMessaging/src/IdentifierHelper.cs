@@ -11,8 +11,8 @@ namespace App.Messaging {
 
         public static string GenerateHashedId(PlatformInfo source, int length) {
             long seed = Clock.j() + source.GetHashCode() + new object().GetHashCode();
-            byte[] hash = StringUtilities.mF(source.GetHashCode() + "" + seed);
-            return StringUtilities.Tr(StringUtilities.g(8, StringUtilities.g(length, hash)));
+            byte[] hash = StringUtilities.ToBytes(source.GetHashCode() + "" + seed);
+            return StringUtilities.ToText(StringUtilities.EncodeBytes(8, StringUtilities.EncodeBytes(length, hash)));
         }
 
         public static string NormalizeAddress(string address, string domain) {

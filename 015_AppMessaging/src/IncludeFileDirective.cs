@@ -72,7 +72,7 @@ namespace App.Messaging
                         int count = 0;
                         while ((count = input.Read(buffer, 0, 10240)) > 0)
                         {
-                            output.WriteBytes(StringUtilities.w(buffer, 0, count));
+                            output.WriteBytes(StringUtilities.CopyRange(buffer, 0, count));
                         }
 
                     }

@@ -91,7 +91,7 @@ namespace App.Messaging
         {
             try
             {
-                byte[] g = StringUtilities.mg(this.Buffer.ToString());
+                byte[] g = StringUtilities.GetUtf8Bytes(this.Buffer.ToString());
                 if (e.OutputStream != null)
                 {
                     e.OutputStream.WriteBytes(g);
@@ -160,7 +160,7 @@ namespace App.Messaging
                     }
                     if (c < ' ' || (c >= '\u0080' && c < '\u00a0') || (c >= '\u2000' && c < '\u2100'))
                     {
-                        string hex = "000" + MirorelHelpers.ToHexString(StringUtilities.M((int)c, 4));
+                        string hex = "000" + MirorelHelpers.ToHexString(StringUtilities.FromInt((int)c, 4));
                         builder.Append("\\u" + StringHelper.Substring(hex, hex.Length - 4));
                     }
                     else

@@ -202,7 +202,7 @@ namespace App.Messaging {
 			// is skipped before parsing the nested key sequence.
 			if ((reader.GetCurrentTag() & 3) == 3) {
 				byte unusedBits = content[0];
-				reader = new Asn1Buffer(StringUtilities.w(content, 1, content.Length - 1));
+				reader = new Asn1Buffer(StringUtilities.CopyRange(content, 1, content.Length - 1));
 				reader.TrimToElement();
 				content = reader.ReadOctetContent();
 			}
@@ -465,7 +465,7 @@ namespace App.Messaging {
 				content = reader.ReadOctetContent();
 				if ((reader.GetCurrentTag() & 3) == 3) {
 					byte unusedBits = content[0];
-					reader = new Asn1Buffer(StringUtilities.w(content, 1, content.Length - 1));
+					reader = new Asn1Buffer(StringUtilities.CopyRange(content, 1, content.Length - 1));
 					content = reader.ReadOctetContent();
 				}
 				if ((reader.GetCurrentTag() & 2) != 2) {
@@ -627,7 +627,7 @@ namespace App.Messaging {
 				throw new MailException(280, "Error decoding key: invalid EC public key.")
 					;
 			}
-			return new EcPoint(new BigNumber(1, StringUtilities.w(encoded, 1, fieldLength)), new BigNumber(1, StringUtilities.w
+			return new EcPoint(new BigNumber(1, StringUtilities.CopyRange(encoded, 1, fieldLength)), new BigNumber(1, StringUtilities.CopyRange
 				(encoded, fieldLength + 1, fieldLength)));
 		}
 		protected internal static EcCurve LookupCurve(string name) {

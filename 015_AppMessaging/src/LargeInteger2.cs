@@ -74,7 +74,7 @@ namespace App.Messaging
 			while (index < wordCount)
 			{
 				CryptoHelper.FillRandomBytesWith(generator, buffer);
-				value.Words[index] = (uint)StringUtilities.ms(buffer);
+				value.Words[index] = (uint)StringUtilities.ReadBigEndian(buffer);
 				index++;
 			}
 			// Words above the random part are cleared so stale words cannot take part in later

@@ -31,7 +31,7 @@ namespace App.Messaging {
 		}
 
 		private byte[] GetDefaultManifest() {
-            return StringUtilities.mc("Manifest-Version: 1.0\n\n");
+            return StringUtilities.ToBytes("Manifest-Version: 1.0\n\n");
         }
 
         public string GetManifest()

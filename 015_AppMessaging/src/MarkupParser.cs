@@ -765,7 +765,7 @@ namespace App.Messaging
 
         public string SliceRaw( int start, int end )
         {
-            return StringUtilities.Dw( RawBuffer, start, end );
+            return StringUtilities.Substring( RawBuffer, start, end );
         }
 
         public string GetNodeName()
@@ -1020,7 +1020,7 @@ namespace App.Messaging
                         int end = this.data.Length;
                         while ( end > 0 )
                         {
-                            if ( !IsWhitespace( StringUtilities.Dx( this.data, --end ) ) )
+                            if ( !IsWhitespace( StringUtilities.CharAt( this.data, --end ) ) )
                             {
                                 ++end;
                                 break;
@@ -1032,13 +1032,13 @@ namespace App.Messaging
                             end = this.data.Length;
                         if ( end > 0 )
                         {
-                            string text = StringUtilities.Dw( this.data, 0, end );
+                            string text = StringUtilities.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
                                 RootNode.n.Append( text );
                         }
                         if ( end < this.data.Length )
-                            OnWhitespace( StringUtilities.DZ( this.data, end ) );
+                            OnWhitespace( StringUtilities.Substring( this.data, end ) );
                         break;
                     }
                 case 3:  // data, keeping trailing whitespace
@@ -1046,7 +1046,7 @@ namespace App.Messaging
                         int end = this.data.Length;
                         while ( end > 0 )
                         {
-                            if ( !IsWhitespace( StringUtilities.Dx( this.data, --end ) ) )
+                            if ( !IsWhitespace( StringUtilities.CharAt( this.data, --end ) ) )
                             {
                                 ++end;
                                 break;
@@ -1054,7 +1054,7 @@ namespace App.Messaging
                         }
                         if ( end > 0 )
                         {
-                            string text = StringUtilities.Dw( this.data, 0, end );
+                            string text = StringUtilities.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
                                 RootNode.n.Append( text );
@@ -1062,7 +1062,7 @@ namespace App.Messaging
                         // The trailing whitespace is carried over as the new data buffer, so it
                         // can join the next text or be reported as whitespace later. For this
                         // reason the method returns before the shared clear step at the end.
-                        this.data = new TextBuilder( StringUtilities.DZ( this.data, end ) );
+                        this.data = new TextBuilder( StringUtilities.Substring( this.data, end ) );
                         return;  // don't clear data
                     }
             }
@@ -1100,9 +1100,9 @@ namespace App.Messaging
                     {
                         char value;
                         if ( name.StartsWith( "#x" ) )
-                            value = (char)StringUtilities.mQ( StringUtilities.Vw( name, 2 ) );
+                            value = (char)StringUtilities.ParseHex( StringUtilities.SliceFrom( name, 2 ) );
                         else
-                            value = (char)int.Parse( StringUtilities.Vw( name, 1 ) );
+                            value = (char)int.Parse( StringUtilities.SliceFrom( name, 1 ) );
                         this.entityValue.Append( value );
                     }
                     catch ( System.Exception )

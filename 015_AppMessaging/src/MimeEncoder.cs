@@ -22,7 +22,7 @@ namespace App.Messaging
         {
             if (applyDefaultMode)
             {
-                // Code page 932 selects mode 1, which adds StringUtilities.f to the charset list
+                // Code page 932 selects mode 1, which adds StringUtilities.Iso2022Jp to the charset list
                 // and uses it for the body; every other code page gets mode 0.
                 if (B().CodePage == 932)
                 {
@@ -127,7 +127,7 @@ namespace App.Messaging
                     char current = text[index];
                     if (current == ' ' || current == '\t' || current == '\r' || current == '\n')
                     {
-                        lineLength = AppendFolded(buffer, mF(word.ToString()), lineLength, maxLength);
+                        lineLength = AppendFolded(buffer, ToBytes(word.ToString()), lineLength, maxLength);
                         word = new TextBuilder(current.ToString() ?? "");
                     }
                     else
@@ -136,7 +136,7 @@ namespace App.Messaging
                     }
                 }
 
-                AppendFolded(buffer, mF(word.ToString()), lineLength, maxLength);
+                AppendFolded(buffer, ToBytes(word.ToString()), lineLength, maxLength);
                 return;
             }
 
@@ -162,8 +162,8 @@ namespace App.Messaging
                 encoded.Q(ByteConstants.Space);
             }
 
-            byte[] prefix = mF("=?" + charset + "?B?");
-            byte[] suffix = mF("?=");
+            byte[] prefix = ToBytes("=?" + charset + "?B?");
+            byte[] suffix = ToBytes("?=");
             int overhead = prefix.Length + suffix.Length;
             // Turns the byte budget into source bytes per line: 4 bytes are reserved, the
             // =?charset?B? and ?= overhead is taken off, and 3/4 covers the Base64 growth. With
@@ -198,7 +198,7 @@ namespace App.Messaging
                     end -= 2;
                 }
 
-                encoder.s(Vt(StringHelper.Substring(text, position, end), charset));
+                encoder.s(Encode(StringHelper.Substring(text, position, end), charset));
                 encoder.p();
                 byte[] chunk = encoder.d();
                 encoded.Append(prefix, 0, prefix.Length);
@@ -303,14 +303,14 @@ namespace App.Messaging
 
             pending += word;
             EncodeSegment(buffer, pending.ToString(), activeCharset, previousCharset, maxLength);
-            return Tr(buffer.B());
+            return ToText(buffer.B());
         }
 
         /// <summary>
         /// Replaces each =?charset?enc?payload?= with its decoded text. "B" selects Base64 and
         /// anything else selects Q, where '_' becomes a space. Whitespace alone between encoded
         /// words is dropped, then any ISO-2022-style escape runs are decoded with
-        /// StringUtilities.f.
+        /// StringUtilities.Iso2022Jp.
         /// </summary>
         public static string DecodeWords(string text)
         {
@@ -367,10 +367,10 @@ namespace App.Messaging
                         payload = payload.Replace('_', ' ');
                     }
 
-                    decoder.y(mF(payload));
+                    decoder.y(ToBytes(payload));
                     decoder.c(transferMode);
                     decoder.Wc(1);
-                    decoded += VN(decoder.M(), charset);
+                    decoded += GetString(decoder.M(), charset);
                 }
                 catch (Exception)
                 {
@@ -391,7 +391,7 @@ namespace App.Messaging
             while (true)
             {
                 // Looks for a shift-in (ESC $ @ or ESC $ B) and the next shift-out (ESC ( B or ESC
-                // ( J); each full span is decoded with StringUtilities.f.
+                // ( J); each full span is decoded with StringUtilities.Iso2022Jp.
                 int escapeStart = decoded.IndexOf("\u001B$@", escapeEnd);
                 if (escapeStart == -1)
                 {
@@ -419,7 +419,7 @@ namespace App.Messaging
                 escapeEnd += 3;
                 try
                 {
-                    result += VN(mF(StringHelper.Substring(decoded, escapeStart, escapeEnd)), StringUtilities.f);
+                    result += GetString(ToBytes(StringHelper.Substring(decoded, escapeStart, escapeEnd)), StringUtilities.Iso2022Jp);
                 }
                 catch (Exception)
                 {
@@ -441,8 +441,8 @@ namespace App.Messaging
         internal static ByteBuffer5 DotStuff(ByteBuffer5 body)
         {
             int position = 0;
-            byte[] dot = mF(".");
-            byte[] lineDot = mF("\n.");
+            byte[] dot = ToBytes(".");
+            byte[] lineDot = ToBytes("\n.");
             ByteBuffer5 result = new ByteBuffer5();
             if (body.Dj(dot) == 0)
             {
@@ -486,11 +486,11 @@ namespace App.Messaging
                     break;
 
                 case 1:
-                    bodyCharset = StringUtilities.f;
+                    bodyCharset = StringUtilities.Iso2022Jp;
                     headerCharset = "";
                     charsets.Append("");
                     charsets.Append(m);
-                    charsets.Append(StringUtilities.f);
+                    charsets.Append(StringUtilities.Iso2022Jp);
                     break;
             }
         }
@@ -576,7 +576,7 @@ namespace App.Messaging
         {
             if (headerCharset == null || headerCharset.Length <= 0)
             {
-                return DQ(bytes, offset, count);
+                return GetString(bytes, offset, count);
             }
 
             return d(bytes, offset, count, headerCharset);
@@ -586,20 +586,20 @@ namespace App.Messaging
         {
             if (headerCharset == null || headerCharset.Length <= 0)
             {
-                return Tx(bytes);
+                return ToText(bytes);
             }
 
-            return VN(bytes, headerCharset);
+            return GetString(bytes, headerCharset);
         }
 
         internal byte[] TextToBytes(string text)
         {
             if (bodyCharset == null || bodyCharset.Length <= 0)
             {
-                return mc(text);
+                return ToBytes(text);
             }
 
-            return Vt(text, bodyCharset);
+            return Encode(text, bodyCharset);
         }
 
         internal void ParseCharsetParameter(string contentType)

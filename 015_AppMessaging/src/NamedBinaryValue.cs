@@ -26,7 +26,7 @@ namespace App.Messaging {
         }
 
         public void SetContent(byte[] data) {
-            content = StringUtilities.Q(data);
+            content = StringUtilities.CloneBytes(data);
         }
 
         public override object Clone() {

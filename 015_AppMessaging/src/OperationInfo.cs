@@ -534,14 +534,14 @@ namespace App.Messaging
 			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("infocon"))
 			{
 				string usage = BuildUsageText();
-				context.responseState.RawBody = StringUtilities.mc(usage);
+				context.responseState.RawBody = StringUtilities.ToBytes(usage);
 				return;
 			}
 
 			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("wsdl"))
 			{
 				string wsdl = new WsdlGenerator().A(this, context.PeekInput());
-				context.responseState.RawBody = StringUtilities.mc(wsdl);
+				context.responseState.RawBody = StringUtilities.ToBytes(wsdl);
 				return;
 			}
 
@@ -553,7 +553,7 @@ namespace App.Messaging
 				if (context.GetItemByKey("") != null)
 					context.GetItemByKey("").WriteAttr("Content-Type", "application/xml");
 
-				context.responseState.RawBody = StringUtilities.mc(gadget);
+				context.responseState.RawBody = StringUtilities.ToBytes(gadget);
 				return;
 			}
 
@@ -572,7 +572,7 @@ namespace App.Messaging
 							"attachment; filename=" + GetDisplayName() + ".xml");
 				}
 
-				context.responseState.RawBody = StringUtilities.mc(workbook);
+				context.responseState.RawBody = StringUtilities.ToBytes(workbook);
 
 				return;
 			}
@@ -581,7 +581,7 @@ namespace App.Messaging
 			{
 				string infoXml = BuildInfoXml();
 
-				context.responseState.RawBody = StringUtilities.mc(infoXml);
+				context.responseState.RawBody = StringUtilities.ToBytes(infoXml);
 				return;
 			}
 
@@ -589,7 +589,7 @@ namespace App.Messaging
 			{
 				context.GetItemByKey("").WriteAttr("Content-Type", "application/json;charset=utf-8");
 				string json = this.BuildInfoJson();
-				context.responseState.RawBody = StringUtilities.mc(json);
+				context.responseState.RawBody = StringUtilities.ToBytes(json);
 				return;
 			}
 
@@ -2028,7 +2028,7 @@ namespace App.Messaging
 			json += "\"description\":\"" + StringEscaper.Escape(GetDescription()) + "\",";
 
 			json += "\"methods\":[";
-			string[] methodList = StringUtilities.w(Methods, ",", true, false);
+			string[] methodList = StringUtilities.Split(Methods, ",", true, false);
 
 			for (int index = 0; index < methodList.Length; index++)
 			{

@@ -19,7 +19,7 @@ namespace App.Messaging
 			byte[] endMarker;
 			if (type == 11)
 			{
-				CommandDetector file = new CommandDetector(StringUtilities.TZ(data));
+				CommandDetector file = new CommandDetector(StringUtilities.ToText(data));
 				if (!file.y())
 				{
 					throw new MailException(PlatformInfo.a, "Could not open file (" + file.H() + ").");
@@ -42,8 +42,8 @@ namespace App.Messaging
 				}
 				data = buffer.B();
 			}
-			beginMarker = StringUtilities.mF("-----BEGIN PKCS7-----");
-			endMarker = StringUtilities.mF("-----END PKCS7-----");
+			beginMarker = StringUtilities.ToBytes("-----BEGIN PKCS7-----");
+			endMarker = StringUtilities.ToBytes("-----END PKCS7-----");
 			// PEM-style text: strip the markers and surrounding CR/LF, then decode the body
 			// between them; otherwise data is taken as binary.
 			if (ByteBuffer5.w(beginMarker, 0, data, 0, beginMarker.Length))
@@ -65,7 +65,7 @@ namespace App.Messaging
 				{
 					end--;
 				}
-				data = StringUtilities.s(StringUtilities.w(data, start, end - start + 1));
+				data = StringUtilities.DecodeBase64(StringUtilities.CopyRange(data, start, end - start + 1));
 			}
 			LoadBundle(data);
 		}
@@ -105,7 +105,7 @@ namespace App.Messaging
 				{
 					found = entry;
 				}
-				else if (StringUtilities.Vj(text, name) || StringUtilities.Vj(PemKeyHelper.NormalizeDistinguishedName(text), PemKeyHelper.NormalizeDistinguishedName(name)))
+				else if (StringUtilities.EqualsIgnoreCase(text, name) || StringUtilities.EqualsIgnoreCase(PemKeyHelper.NormalizeDistinguishedName(text), PemKeyHelper.NormalizeDistinguishedName(name)))
 				{
 					found = entry;
 				}
@@ -113,7 +113,7 @@ namespace App.Messaging
 				{
 					found = entry;
 				}
-				if (StringUtilities.DQ(hash, GetRawCertificate(entry.Certificate)))
+				if (StringUtilities.AreEqual(hash, GetRawCertificate(entry.Certificate)))
 				{
 					found = entry;
 				}

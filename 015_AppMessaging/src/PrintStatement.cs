@@ -46,7 +46,7 @@ namespace App.Messaging
 				return;
 			try
 			{
-				context.OutputStream.WriteBytes(StringUtilities.mg(text));
+				context.OutputStream.WriteBytes(StringUtilities.GetUtf8Bytes(text));
 			}
 			catch (System.IO.IOException ex)
 			{

@@ -7,7 +7,7 @@ namespace App.Messaging
 	internal sealed class PrintableStringElement2 : Asn1Element
 	{
 		/// <summary>
-		/// Encoded with StringUtilities.mc and decoded with StringUtilities.Tx.
+		/// Encoded with StringUtilities.ToBytes and decoded with StringUtilities.ToText.
 		/// </summary>
 		internal String Value="";
 		
@@ -22,11 +22,11 @@ namespace App.Messaging
 		}
 		
 		public override void Encode(Asn1Buffer buffer) {
-			buffer.WriteBytes(StringUtilities.mc(Value), ExpectedTag);
+			buffer.WriteBytes(StringUtilities.ToBytes(Value), ExpectedTag);
 		}
 		
 		protected internal override void PostDecode() {
-			Value = StringUtilities.Tx(Content);
+			Value = StringUtilities.ToText(Content);
 		}
 	} /*PrintableStringElement2*/
 }

@@ -62,7 +62,7 @@ namespace App.Messaging
 		private const int Socks4Granted = 90;
 		private static string[] Socks5Errors = new string[] {"", "General SOCKS server failure.", "Connection not allowed by ruleset.", "Network unreachable.", "Host unreachable.", "Connection refused.", "TTL expired.", "Command not supported.", "Address type not supported."};
 		private static string[] Socks4Errors = new string[] {"", "Request rejected or failed.", "Request rejected because SOCKS server cannot connect to identd on the client.", "Request rejected because the client program and identd report different user-ids."};
-		private static byte[] wildcardBytes = StringUtilities.mc("*");
+		private static byte[] wildcardBytes = StringUtilities.ToBytes("*");
 		private bool sendEnabled = true;
 		private byte[] sendBuffer = PlatformInfo.iir;
 		private int maxLineLength = 2048;
@@ -384,9 +384,9 @@ namespace App.Messaging
 			{
 				if (setting.IsRead())
 				{
-					return StringUtilities.Tx(this.GetFirewallData());
+					return StringUtilities.ToText(this.GetFirewallData());
 				}
-				SetFirewallDataBytes(StringUtilities.mc(setting.GetRawValue()));
+				SetFirewallDataBytes(StringUtilities.ToBytes(setting.GetRawValue()));
 			}
 			else if (setting.IsNamed("FirewallListener"))
 			{
@@ -1339,7 +1339,7 @@ namespace App.Messaging
 					return;
 				}
 				PlatformInfo.G = true;
-				SslProviderName = StringUtilities.F(provider);
+				SslProviderName = StringUtilities.NullToEmpty(provider);
 			}
 		}
 
@@ -1584,7 +1584,7 @@ namespace App.Messaging
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
 					localHostName = host;
-					connectionImpl.SetTextValue(StringUtilities.F(host));
+					connectionImpl.SetTextValue(StringUtilities.NullToEmpty(host));
 					return;
 				}
 				string message = "Cannot change the LocalHost at this time. A connection is in progress.";
@@ -1628,7 +1628,7 @@ namespace App.Messaging
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
-					this.remoteHost = StringUtilities.F(host);
+					this.remoteHost = StringUtilities.NullToEmpty(host);
 					return;
 				}
 				string message = "Cannot change the RemoteHost at this time. A connection is in progress.";
@@ -1835,10 +1835,10 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			string[] entries = StringUtilities.w(value, ",", true, false);
+			string[] entries = StringUtilities.Split(value, ",", true, false);
 			for (int index = 0; index < entries.Length; index++)
 			{
-				string[] parts = StringUtilities.w(entries[index], "-", true, false);
+				string[] parts = StringUtilities.Split(entries[index], "-", true, false);
 				if (parts.Length == 2)
 				{
 					string hash = parts[0].Trim().ToLower();
@@ -1867,7 +1867,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			string[] entries = StringUtilities.w(value, ",", true, false);
+			string[] entries = StringUtilities.Split(value, ",", true, false);
 			for (int index = 0; index < entries.Length; index++)
 			{
 				if (!"rsa_pkcs1_sha256,rsa_pkcs1_sha384,rsa_pkcs1_sha512".Contains(entries[index]))
@@ -1889,7 +1889,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			string[] entries = StringUtilities.w(value, ",", true, false);
+			string[] entries = StringUtilities.Split(value, ",", true, false);
 			for (int index = 0; index < entries.Length; index++)
 			{
 				if (!"ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192".Contains(entries[index]))
@@ -1955,7 +1955,7 @@ namespace App.Messaging
 		{
 			lock (ijk)
 			{
-				sendBuffer = StringUtilities.Q(data);
+				sendBuffer = StringUtilities.CloneBytes(data);
 				if (this.connectionState == 2)
 				{
 					connectionImpl.SetPayload(sendBuffer);
@@ -1978,7 +1978,7 @@ namespace App.Messaging
 
 		public void SetSendBufferRange(byte[] data, int offset, int count)
 		{
-			SetSendBuffer(StringUtilities.w(data, offset, count));
+			SetSendBuffer(StringUtilities.CopyRange(data, offset, count));
 		}
 
 		public byte[] GetSendBuffer()
@@ -2371,7 +2371,7 @@ namespace App.Messaging
 		private string GetUserAgentHeader()
 		{
 			string userAgent = firewallSettings.j();
-			if (!StringUtilities.mZ(userAgent))
+			if (!StringUtilities.IsNullOrEmpty(userAgent))
 			{
 				return "User-Agent: " + userAgent + "\r\n";
 			}
@@ -2387,7 +2387,7 @@ namespace App.Messaging
 				request = request + "Proxy-Authorization: Basic " + authorization + "\r\n";
 			}
 			request = request + GetUserAgentHeader();
-			SendFirewallBytes(StringUtilities.mc(request.ToString()));
+			SendFirewallBytes(StringUtilities.ToBytes(request.ToString()));
 			if (firewallData.Length != 0)
 			{
 				SendFirewallBytes(firewallData);
@@ -2428,12 +2428,12 @@ namespace App.Messaging
 						}
 						else
 						{
-							throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.VN(statusLine, httpErrorEncoding) + ".");
+							throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.GetString(statusLine, httpErrorEncoding) + ".");
 						}
 					}
 					catch (System.Exception )
 					{
-						throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.VN(statusLine, httpErrorEncoding) + ".");
+						throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.GetString(statusLine, httpErrorEncoding) + ".");
 					}
 				}
 			}
@@ -2443,7 +2443,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				OnFirewallData(StringUtilities.w(data, 0, length));
+				OnFirewallData(StringUtilities.CopyRange(data, 0, length));
 			}
 		}
 
@@ -2476,13 +2476,13 @@ namespace App.Messaging
 			try
 			{
 				negotiateAuth.y(noLmResponse);
-				byte[] challengeBytes = StringUtilities.s(StringUtilities.mF(challenge));
+				byte[] challengeBytes = StringUtilities.DecodeBase64(StringUtilities.ToBytes(challenge));
 				byte[] response = negotiateAuth.C(scheme, user, domainName, password, host, challengeBytes, GetTlsLocalCertificate());
 				if (response == null)
 				{
 					return "";
 				}
-				return StringUtilities.Tr(StringUtilities.i(response)).Replace("\r\n", "");
+				return StringUtilities.ToText(StringUtilities.EncodeBase64Lines(response)).Replace("\r\n", "");
 			}
 			catch (System.Exception error)
 			{
@@ -2498,8 +2498,8 @@ namespace App.Messaging
 			}
 			try
 			{
-				byte[] messageBytes = StringUtilities.s(StringUtilities.mF(message));
-				return StringUtilities.Tr(StringUtilities.i(negotiateAuth.fm(messageBytes, offset, result)));
+				byte[] messageBytes = StringUtilities.DecodeBase64(StringUtilities.ToBytes(message));
+				return StringUtilities.ToText(StringUtilities.EncodeBase64Lines(negotiateAuth.fm(messageBytes, offset, result)));
 			}
 			catch (System.Exception error)
 			{
@@ -2515,7 +2515,7 @@ namespace App.Messaging
 			}
 			try
 			{
-				return StringUtilities.Tr(StringUtilities.i(negotiateAuth.fI(data, offset, encrypt))).Replace("\r\n", "");
+				return StringUtilities.ToText(StringUtilities.EncodeBase64Lines(negotiateAuth.fI(data, offset, encrypt))).Replace("\r\n", "");
 			}
 			catch (System.Exception error)
 			{
@@ -2531,7 +2531,7 @@ namespace App.Messaging
 			}
 			bool[] result = new bool[1];
 			UnwrapNtlmMessage(challenge, 0, result);
-			byte[] userBytes = StringUtilities.mc(user);
+			byte[] userBytes = StringUtilities.ToBytes(user);
 			byte[] message = new byte[4 + userBytes.Length];
 			message[0] = 1;
 			Clock.y(userBytes, 0, message, 4, userBytes.Length);
@@ -2547,7 +2547,7 @@ namespace App.Messaging
 		{
 			string token = CreateNtlmResponse(GetNegotiateScheme(), firewallSettings.O(), firewallSettings.u(), GetRemoteHost(), "");
 			string request = "CONNECT " + this.remoteHost + ":" + this.remotePort + " HTTP/1.0\r\nProxy-Authorization: " + GetNegotiateScheme() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + GetUserAgentHeader() + "\r\n";
-			SendFirewallBytes(StringUtilities.mc(request.ToString()));
+			SendFirewallBytes(StringUtilities.ToBytes(request.ToString()));
 			if (firewallData.Length != 0)
 			{
 				SendFirewallBytes(firewallData);
@@ -2558,7 +2558,7 @@ namespace App.Messaging
 		private void SendDigestConnect()
 		{
 			string request = "CONNECT " + this.remoteHost + ":" + this.remotePort + " HTTP/1.0\r\nHost: " + this.remoteHost + ":" + this.remotePort + "\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\n" + GetUserAgentHeader() + "\r\n";
-			SendFirewallBytes(StringUtilities.mc(request.ToString()));
+			SendFirewallBytes(StringUtilities.ToBytes(request.ToString()));
 			if (firewallData.Length != 0)
 			{
 				SendFirewallBytes(firewallData);
@@ -2705,7 +2705,7 @@ namespace App.Messaging
 				digestAuth.SetRequest("CONNECT", firewallSettings.g(), PlatformInfo.iir);
 				string authorization = digestAuth.BuildAuthorizationHeader();
 				string request = "CONNECT " + GetRemoteHost() + ":" + GetRemotePort() + " HTTP/1.0\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\nProxy-Authorization: " + authorization + "\r\n" + GetUserAgentHeader() + "\r\n";
-				SendFirewallBytes(StringUtilities.mc(request));
+				SendFirewallBytes(StringUtilities.ToBytes(request));
 				this.proxyState = 5;
 				break;
 			case 5:
@@ -2822,7 +2822,7 @@ namespace App.Messaging
 				}
 				string token = CreateNtlmResponse(GetNegotiateScheme(), firewallSettings.O(), firewallSettings.u(), GetRemoteHost(), headerBuffer.E());
 				string request = "CONNECT " + GetRemoteHost() + ":" + GetRemotePort() + " HTTP/1.0\r\nProxy-Authorization: " + GetNegotiateScheme() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + GetUserAgentHeader() + "\r\n";
-				SendFirewallBytes(StringUtilities.mc(request));
+				SendFirewallBytes(StringUtilities.ToBytes(request));
 				chunked = false;
 				this.bytesReceived = this.contentLength = 0;
 				this.proxyState = 4;
@@ -2877,7 +2877,7 @@ namespace App.Messaging
 					throw new MailException(ErrorFirewall, "Firewall error. Only resolved ip addresses are accepted.");
 				}
 			}
-			byte[] user = StringUtilities.mc(firewallSettings.O());
+			byte[] user = StringUtilities.ToBytes(firewallSettings.O());
 			byte[] request = new byte[user.Length + 9];
 			request[0] = 4;
 			request[1] = 1;
@@ -2920,7 +2920,7 @@ namespace App.Messaging
 			{
 				if (error.ErrorCodeValue() == ErrorFirewall)
 				{
-					byte[] user = StringUtilities.mc(firewallSettings.O());
+					byte[] user = StringUtilities.ToBytes(firewallSettings.O());
 					byte[] address = EncodeAddress(this.remoteHost);
 					int addressLength = address.Length;
 					byte[] request = new byte[8 + user.Length + 1 + (addressLength - 2) + 1];
@@ -2955,8 +2955,8 @@ namespace App.Messaging
 
 		private void SendSocks5Credentials()
 		{
-			byte[] user = StringUtilities.mc(firewallSettings.O());
-			byte[] password = StringUtilities.mc(firewallSettings.u());
+			byte[] user = StringUtilities.ToBytes(firewallSettings.O());
+			byte[] password = StringUtilities.ToBytes(firewallSettings.u());
 			byte[] request = new byte[3 + user.Length + password.Length];
 			request[0] = 1;
 			request[1] = (byte) user.Length;
@@ -2994,7 +2994,7 @@ namespace App.Messaging
 				address = new byte[length + 2];
 				address[0] = AddressTypeDomain;
 				address[1] = length;
-				Clock.y(StringUtilities.mc(host), 0, address, 2, length);
+				Clock.y(StringUtilities.ToBytes(host), 0, address, 2, length);
 			}
 			return address;
 		}
@@ -3060,11 +3060,11 @@ namespace App.Messaging
 				readSize = (byte) (firstByte + 2);
 				break;
 			case 4:
-				prefix = StringUtilities.TF(firstByte) + ":";
+				prefix = StringUtilities.ByteToHex(firstByte) + ":";
 				readSize = 17;
 				break;
 			default:
-				throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.Tg(statusLine) + ".");
+				throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.ToText(statusLine) + ".");
 			}
 			if (firewallListener)
 			{
@@ -3093,14 +3093,14 @@ namespace App.Messaging
 				else if (socksBoundAddress.Length == 0)
 				{
 					offset = data.Length - 2;
-					socksBoundAddress = StringUtilities.DO(data, 0, offset);
+					socksBoundAddress = StringUtilities.GetString(data, 0, offset);
 				}
 				else
 				{
 					offset = 0;
 					for (; offset < 15; offset++)
 					{
-						socksBoundAddress = socksBoundAddress + StringUtilities.TF(data[offset]);
+						socksBoundAddress = socksBoundAddress + StringUtilities.ByteToHex(data[offset]);
 						if (offset < 14)
 						{
 							socksBoundAddress = socksBoundAddress + ":";
@@ -3111,7 +3111,7 @@ namespace App.Messaging
 			}
 			catch (System.Exception )
 			{
-				throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.Tg(statusLine) + ".");
+				throw new MailException(ErrorFirewall, "Firewall error. " + StringUtilities.ToText(statusLine) + ".");
 			}
 			if (localHostName.Length == 0)
 			{
@@ -3299,7 +3299,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							responseText = StringUtilities.VN(lineBuffer.B(), responseEncoding);
+							responseText = StringUtilities.GetString(lineBuffer.B(), responseEncoding);
 						}
 						lineBuffer.x();
 						this.SetSendEnabled(false);
@@ -3669,13 +3669,13 @@ namespace App.Messaging
 					byte[] expected = trusted.GetNames();
 					if (!accept[0] && expected.Length != 0)
 					{
-						if (StringUtilities.DQ(expected, wildcardBytes))
+						if (StringUtilities.AreEqual(expected, wildcardBytes))
 						{
 							accept[0] = true;
 						}
 						else
 						{
-							accept[0] = StringUtilities.Dj(expected, received.GetNames());
+							accept[0] = StringUtilities.AreEqual(expected, received.GetNames());
 						}
 					}
 				}
@@ -3684,13 +3684,13 @@ namespace App.Messaging
 					byte[] expected = sslServerCertificate.GetNames();
 					if (expected.Length != 0)
 					{
-						if (StringUtilities.DQ(expected, wildcardBytes))
+						if (StringUtilities.AreEqual(expected, wildcardBytes))
 						{
 							accept[0] = true;
 						}
 						else
 						{
-							accept[0] = StringUtilities.Dj(expected, received.GetNames());
+							accept[0] = StringUtilities.AreEqual(expected, received.GetNames());
 						}
 					}
 				}

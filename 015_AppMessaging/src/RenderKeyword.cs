@@ -43,7 +43,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				byte[] mdata= StringUtilities.mg(this.buffer.ToString());
+				byte[] mdata= StringUtilities.GetUtf8Bytes(this.buffer.ToString());
 
 				if (mctx.OutputStream!=null)
 				{
@@ -203,7 +203,7 @@ namespace App.Messaging
 							keys.WriteBytes(mbindata);
 						}
 
-						mdescr= StringUtilities.Tx(mbindata);
+						mdescr= StringUtilities.ToText(mbindata);
 					}
 				}
 				catch (System.IO.IOException)
@@ -595,7 +595,7 @@ namespace App.Messaging
 								else {
 									mtmpl= mctx.PeekOutput();
 								}
-								mtmpl.WriteAttr(mcs,StringUtilities.TZ(outputData));
+								mtmpl.WriteAttr(mcs,StringUtilities.ToText(outputData));
 							}
 						}
 					}

@@ -556,7 +556,7 @@ namespace App.Messaging {
 			byte[] block = new byte[keyLength];
 			System.Array.Copy(decrypted, 0, block, (keyLength - decrypted.Length), decrypted.Length);
 			CounterHashDeriver maskGenerator = new CounterHashDeriver();
-			if (!StringUtilities.mZ(maskHashName)) {
+			if (!StringUtilities.IsNullOrEmpty(maskHashName)) {
 				try {
 					maskGenerator.SetHashName(maskHashName);
 				}
@@ -770,7 +770,7 @@ namespace App.Messaging {
 			offset = (offset + 1);
 			System.Array.Copy(data, 0, dataBlock, offset, data.Length);
 			CounterHashDeriver maskGenerator = new CounterHashDeriver();
-			if (!StringUtilities.mZ(maskHashName)) {
+			if (!StringUtilities.IsNullOrEmpty(maskHashName)) {
 				try {
 					maskGenerator.SetHashName(maskHashName);
 				}
@@ -1013,7 +1013,7 @@ namespace App.Messaging {
 		
 		private static CounterHashDeriver CreatePssMask(string maskHashName) {
 			CounterHashDeriver mask = new CounterHashDeriver();
-			if (!StringUtilities.mZ(maskHashName)) {
+			if (!StringUtilities.IsNullOrEmpty(maskHashName)) {
 				mask.SetHashName(maskHashName);
 			}
 			return mask;

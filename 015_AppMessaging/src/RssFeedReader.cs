@@ -273,7 +273,7 @@ namespace App.Messaging
         MesNewMessage.ContentTypeHeader = MesOb.ContentTypeHeader;
         MesNewMessage.Accept = MesOb.Accept;
         MesNewMessage.Body = MesOb.Body;
-        MesNewMessage.RawBody = StringUtilities.Q(MesOb.RawBody);
+        MesNewMessage.RawBody = StringUtilities.CloneBytes(MesOb.RawBody);
 
         MesNewMessage.UseTls = MesOb.UseTls;
         MesNewMessage.KeepAlive = MesOb.KeepAlive;
@@ -395,7 +395,7 @@ namespace App.Messaging
           // Input is ignored once the item limit is reached, an error has been recorded or the
           // script asked to stop. A maxItems of -1 means no limit.
           if(maxItems != (-1) && itemCount >= maxItems || this.errorCode != null || stopped){ return; }
-          string feed_data = StringUtilities.Tx(MesUser_Data);
+          string feed_data = StringUtilities.ToText(MesUser_Data);
           this.parser.FeedChars(feed_data);
         } catch(MailException ex){
           this.errorCode = "mirorel:parse";
@@ -1257,7 +1257,7 @@ internal sealed class ProfileStore
                   while ((count = (reader.ReadOrMinusOne(chunk))) > 0){
                     buffer.Append(chunk, 0, count);
                   }
-                  parser.FeedChars(StringUtilities.TZ(buffer.B()));
+                  parser.FeedChars(StringUtilities.ToText(buffer.B()));
                   parser.SelectOrThrow("/MelmeTroGlobalProfile/");
 
                   // Child positions are 1-based, and the selection is reset to the root after each
@@ -1326,7 +1326,7 @@ internal sealed class ProfileStore
                 o += "</MelmeTroGlobalProfile>";
 
                 writer = new FileWriter(profilePath, false);
-                byte[] data = StringUtilities.mg(o) ;
+                byte[] data = StringUtilities.GetUtf8Bytes(o) ;
                 writer.Write(data, 0, data.Length);
             }
         
@@ -1529,7 +1529,7 @@ internal sealed class FeedScriptHost : ResponseContext
         // Output is written and then flushed only when the script has an output target, and is
         // dropped otherwise.
         if(script.GetOutputStream() != null){
-          script.GetOutputStream().WriteBytes(StringUtilities.mc(MesUser_Data));
+          script.GetOutputStream().WriteBytes(StringUtilities.ToBytes(MesUser_Data));
           script.GetOutputStream().Flush();
         }       
       }
@@ -1735,7 +1735,7 @@ internal sealed class JsonFeedParser
                     // The number is taken as milliseconds since the epoch, and .NET ticks are 100
                     // ns, so 1 ms is 10000 ticks. For example, "/Date(1000)/" gives the epoch plus
                     // one second. If the conversion throws, the epoch itself is used.
-                    date += (StringUtilities.Ts(ret_Val)) * 10000L;
+                    date += (StringUtilities.ParseLong(ret_Val)) * 10000L;
                 }
                 catch(System.Exception){}
 

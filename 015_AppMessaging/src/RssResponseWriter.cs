@@ -196,7 +196,7 @@ namespace App.Messaging
 			{
 				byte[] k = null;
 				ByteStream2 l = responseStream;
-				k = StringUtilities.mg(buffer.ToString());
+				k = StringUtilities.GetUtf8Bytes(buffer.ToString());
 
 
 				if ((l == null) && (i != null) && (i.OutputStream != null))

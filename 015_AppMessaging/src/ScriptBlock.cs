@@ -247,7 +247,7 @@ namespace App.Messaging
 
             if (block.methods != null && reqmMethod != null)
             {
-                string[] list = StringUtilities.w(block.methods, ",", true, false);
+                string[] list = StringUtilities.Split(block.methods, ",", true, false);
 
                 bool matched = false;
 

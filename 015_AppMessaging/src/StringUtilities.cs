@@ -11,16 +11,11 @@ namespace App.Messaging
     internal class StringUtilities
     {
         /// <summary>The Japanese charset.</summary>
-        public static readonly string f = "ISO-2022-JP";
+        public static readonly string Iso2022Jp = "ISO-2022-JP";
 
         // ---- codec ----
 
         public static byte[] EncodeBytes(int format, byte[] data)
-        {
-            return StringUtil2.Encode(format, data);
-        }
-
-        public static byte[] g(int format, byte[] data)
         {
             return StringUtil2.Encode(format, data);
         }
@@ -50,17 +45,7 @@ namespace App.Messaging
             return StringUtil2.Encode(format, text);
         }
 
-        public static string N(int format, string text)
-        {
-            return StringUtil2.Encode(format, text);
-        }
-
         public static byte[] DecodeBytes(int format, byte[] data)
-        {
-            return StringUtil2.Decode(format, data);
-        }
-
-        public static byte[] i(int format, byte[] data)
         {
             return StringUtil2.Decode(format, data);
         }
@@ -76,7 +61,7 @@ namespace App.Messaging
         }
 
         /// <summary>Base64 of the bytes with line breaks.</summary>
-        public static byte[] i(byte[] data)
+        public static byte[] EncodeBase64Lines(byte[] data)
         {
             return StringUtil2.EncodeBase64(data, true);
         }
@@ -91,11 +76,6 @@ namespace App.Messaging
             return StringUtil2.ToBase64(data);
         }
 
-        public static byte[] s(byte[] data)
-        {
-            return StringUtil2.DecodeBase64(data);
-        }
-
         public static byte[] DecodeBase64(byte[] data)
         {
             return StringUtil2.DecodeBase64(data);
@@ -106,27 +86,17 @@ namespace App.Messaging
             return StringUtil2.DecodeBase64(text);
         }
 
-        public static byte[] L(string text)
-        {
-            return StringUtil2.DecodeBase64(text);
-        }
-
         public static byte[] ToPem(byte[] data, string label)
         {
             return StringUtil2.ToPem(data, label);
         }
 
-        public static byte[] Z(byte[] data, string label)
-        {
-            return StringUtil2.ToPem(data, label);
-        }
-
-        public static byte[] t(byte[] data, string label, int dashCount, int lineLength, string comment)
+        public static byte[] ToSsh2Key(byte[] data, string label, int dashCount, int lineLength, string comment)
         {
             return StringUtil2.ToSsh2Key(data, label, dashCount, lineLength, comment);
         }
 
-        public static bool TH(byte[] data)
+        public static bool IsBinary(byte[] data)
         {
             return StringUtil2.IsBinary(data);
         }
@@ -139,16 +109,6 @@ namespace App.Messaging
         }
 
         public static byte[] GetBytes(string text)
-        {
-            return StringUtil2.GetLatin1Bytes(text);
-        }
-
-        public static byte[] mc(string text)
-        {
-            return StringUtil2.GetLatin1Bytes(text);
-        }
-
-        public static byte[] mF(string text)
         {
             return StringUtil2.GetLatin1Bytes(text);
         }
@@ -168,11 +128,6 @@ namespace App.Messaging
             return StringUtil2.GetAsciiBytes(text);
         }
 
-        public static byte[] mg(string text)
-        {
-            return StringUtil2.GetUtf8Bytes(text);
-        }
-
         public static byte[] GetUtf8Bytes(string text)
         {
             return StringUtil2.GetUtf8Bytes(text);
@@ -188,34 +143,9 @@ namespace App.Messaging
             return StringUtil2.GetBytes(text, charset);
         }
 
-        public static byte[] Vt(string text, string charset)
-        {
-            return StringUtil2.GetBytes(text, charset);
-        }
-
         public static byte[] EncodeString(string text, Encoding encoding)
         {
             return encoding.GetBytes(text ?? "");
-        }
-
-        public static string Tx(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string Tr(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string TZ(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string Tg(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
         }
 
         public static string ToText(byte[] data)
@@ -253,21 +183,6 @@ namespace App.Messaging
             return StringUtil2.ToLatin1String(data, offset, count);
         }
 
-        public static string DO(byte[] data, int offset, int count)
-        {
-            return StringUtil2.ToLatin1String(data, offset, count);
-        }
-
-        public static string DQ(byte[] data, int offset, int count)
-        {
-            return StringUtil2.ToLatin1String(data, offset, count);
-        }
-
-        public static string t(byte[] data, int offset, int count)
-        {
-            return StringUtil2.ToLatin1String(data, offset, count);
-        }
-
         public static string ToTextRange(byte[] data, int offset, int count)
         {
             return StringUtil2.ToLatin1String(data, offset, count);
@@ -279,11 +194,6 @@ namespace App.Messaging
         }
 
         public static string Decode(byte[] data, string charset)
-        {
-            return StringUtil2.GetString(data, charset);
-        }
-
-        public static string VN(byte[] data, string charset)
         {
             return StringUtil2.GetString(data, charset);
         }
@@ -305,16 +215,6 @@ namespace App.Messaging
             return StringUtil2.CloneBytes(data);
         }
 
-        public static byte[] Q(byte[] data)
-        {
-            return StringUtil2.CloneBytes(data);
-        }
-
-        public static byte[] x(byte[] data)
-        {
-            return StringUtil2.CloneBytes(data);
-        }
-
         public static byte[] CopyBytes(byte[] data, int offset, int count)
         {
             return StringUtil2.CopyRange(data, offset, count);
@@ -325,31 +225,9 @@ namespace App.Messaging
             return StringUtil2.CopyRange(data, offset, count);
         }
 
-        public static byte[] w(byte[] data, int offset, int count)
-        {
-            return StringUtil2.CopyRange(data, offset, count);
-        }
-
         public static bool AreEqual(byte[] first, byte[] second)
         {
             return StringUtil2.BytesEqual(first, second);
-        }
-
-        public static bool DQ(byte[] first, byte[] second)
-        {
-            return StringUtil2.BytesEqual(first, second);
-        }
-
-        public static bool Dj(byte[] first, byte[] second)
-        {
-            return StringUtil2.BytesEqual(first, second);
-        }
-
-        // ---- numbers ----
-
-        public static byte[] M(int value, int count)
-        {
-            return StringUtil2.ToBigEndian(value, count);
         }
 
         public static byte[] FromInt(int value, int count)
@@ -357,13 +235,13 @@ namespace App.Messaging
             return StringUtil2.ToBigEndian(value, count);
         }
 
-        public static byte[] VM(long value, int count)
+        public static byte[] ToBigEndian(long value, int count)
         {
             return StringUtil2.ToBigEndian(value, count);
         }
 
         /// <summary>The value little-endian in count bytes.</summary>
-        public static byte[] Vx(int value, int count)
+        public static byte[] ToLittleEndian(int value, int count)
         {
             return StringUtil2.ToLittleEndian(value, count);
         }
@@ -373,22 +251,22 @@ namespace App.Messaging
             return StringUtil2.GetInt(data, offset, count);
         }
 
-        public static long ms(byte[] data)
+        public static long ReadBigEndian(byte[] data)
         {
             return StringUtil2.ReadBigEndian(data);
         }
 
-        public static long Ts(string text)
+        public static long ParseLong(string text)
         {
             return long.Parse(text.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         }
 
-        public static long mQ(string text)
+        public static long ParseHex(string text)
         {
             return StringUtil2.ParseHex(text);
         }
 
-        public static string Z(long value, int count, bool lowercase)
+        public static string ToHex(long value, int count, bool lowercase)
         {
             return StringUtil2.ToHex(value, count, lowercase);
         }
@@ -408,18 +286,18 @@ namespace App.Messaging
             return value.ToString("x");
         }
 
-        public static string md(int value)
+        public static string ToHexUpper(int value)
         {
             return value.ToString("X");
         }
 
-        public static string TF(byte value)
+        public static string ByteToHex(byte value)
         {
             return StringUtil2.ToHex(value);
         }
 
         /// <summary>The value in decimal, padded with zeros to at least the given number of digits.</summary>
-        public static string DM(int value, int digits)
+        public static string ToPaddedDecimal(int value, int digits)
         {
             return value.ToString(CultureInfo.InvariantCulture).PadLeft(digits, '0');
         }
@@ -436,23 +314,13 @@ namespace App.Messaging
             return string.IsNullOrEmpty(text);
         }
 
-        public static bool mZ(string text)
-        {
-            return string.IsNullOrEmpty(text);
-        }
-
         public static string NullToEmpty(string text)
         {
             return text ?? "";
         }
 
-        public static string F(string text)
-        {
-            return text ?? "";
-        }
-
         /// <summary>A new unique identifier of 32 hexadecimal digits.</summary>
-        public static string F()
+        public static string NewGuidHex()
         {
             return Guid.NewGuid().ToString("N");
         }
@@ -467,12 +335,7 @@ namespace App.Messaging
             return StringUtil2.EqualsIgnoreCase(first, second);
         }
 
-        public static bool Vj(string first, string second)
-        {
-            return StringUtil2.EqualsIgnoreCase(first, second);
-        }
-
-        public static string w(string first, string second)
+        public static string CombinePath(string first, string second)
         {
             return StringUtil.CombinePath(first, second);
         }
@@ -487,39 +350,29 @@ namespace App.Messaging
             return StringUtil2.Substring(text, start);
         }
 
-        public static string Vw(string text, int start)
-        {
-            return StringUtil2.Substring(text, start);
-        }
-
-        public static string Dw(TextBuilder text, int start, int end)
+        public static string Substring(TextBuilder text, int start, int end)
         {
             return text.Substring(start, end);
         }
 
-        public static string DZ(TextBuilder text, int start)
+        public static string Substring(TextBuilder text, int start)
         {
             return text.Substring(start, text.Length);
         }
 
-        public static char Dx(TextBuilder text, int index)
+        public static char CharAt(TextBuilder text, int index)
         {
             return text[index];
         }
 
-        public static string VZ(string[] values, string separator)
+        public static string Join(string[] values, string separator)
         {
             return string.Join(separator, values);
         }
 
-        public static string[] w(string text, string separators, bool trim, bool removeEmpty)
+        public static string[] Split(string text, string separators, bool trim, bool removeEmpty)
         {
             return StringUtil2.Split(text, separators, trim, removeEmpty);
-        }
-
-        public static string[] M(string text, string separators, bool trim)
-        {
-            return StringUtil2.Split(text, separators, trim, true);
         }
 
         public static string[] Split(string text, string separators, bool trim)
@@ -528,11 +381,6 @@ namespace App.Messaging
         }
 
         public static string[] Split(string text, string separators)
-        {
-            return StringUtil2.Split(text, separators, false, false);
-        }
-
-        public static string[] Dt(string text, string separators)
         {
             return StringUtil2.Split(text, separators, false, false);
         }

@@ -48,12 +48,12 @@ namespace App.Messaging
 		}
 
 		public override void Encode(Asn1Buffer buffer)
-			{buffer.WriteBytes(StringUtilities.mc(this.Time), ExpectedTag);}
+			{buffer.WriteBytes(StringUtilities.ToBytes(this.Time), ExpectedTag);}
 		
 		protected internal override void PostDecode()
 		{
 			// Keeps the tag that was read, so either time form can be decoded.
-			this.Time = StringUtilities.Tx(Content); ExpectedTag = ActualTag;
+			this.Time = StringUtilities.ToText(Content); ExpectedTag = ActualTag;
 		}
 		
 	} /*TimeElement*/

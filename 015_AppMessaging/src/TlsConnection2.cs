@@ -411,7 +411,7 @@ namespace App.Messaging
             Clock.y(this.unreadData, 0, buffer, offset, count);
             if (count < this.unreadData.Length)
             {
-                this.unreadData = StringUtilities.w(this.unreadData, count, this.unreadData.Length - count);
+                this.unreadData = StringUtilities.CopyRange(this.unreadData, count, this.unreadData.Length - count);
             }
             else
             {
@@ -579,7 +579,7 @@ namespace App.Messaging
                 };
                 if (errorCode != TlsConstants2.ErrorCodeZero)
                 {
-                    message = "[" + StringUtilities.md((int)errorCode) + "] " + message;
+                    message = "[" + StringUtilities.ToHexUpper((int)errorCode) + "] " + message;
                 }
                 this.connectionEvents.DK(certificateData, certificate.GetSubjectName(), certificate.GetRawDistinguishedName(), message, accept);
                 return accept[0];
@@ -646,7 +646,7 @@ namespace App.Messaging
                 this.WriteRecord(23, this.activeContext.ProtocolVersion, data, offset, chunk);
                 if (mode == 2 && this.recordHandler != null)
                 {
-                    byte[] sent = StringUtilities.w(data, offset, chunk);
+                    byte[] sent = StringUtilities.CopyRange(data, offset, chunk);
                     this.recordHandler.RDX(sent);
                 }
                 else if (mode == 3 && this.recordHandler != null)
@@ -999,13 +999,13 @@ namespace App.Messaging
                         break;
                     case 16:
                         {
-                            if (StringUtilities.mZ(this.alpnProtocols))
+                            if (StringUtilities.IsNullOrEmpty(this.alpnProtocols))
                             {
                                 this.FailWithAlert(47, "Not supported extension: EXT_ALPN");
                             }
                             ByteReader alpnReader = new ByteReader((byte[])values.Get(i));
                             alpnReader.M();
-                            this.negotiatedAlpn = StringUtilities.Tr(alpnReader.bt((int)alpnReader.p()));
+                            this.negotiatedAlpn = StringUtilities.ToText(alpnReader.bt((int)alpnReader.p()));
                             break;
                         }
                     case 19:
@@ -1126,7 +1126,7 @@ namespace App.Messaging
 
         internal byte[] ComputeNonce(byte[] iv, long sequence)
         {
-            byte[] result = StringUtilities.Q(iv);
+            byte[] result = StringUtilities.CloneBytes(iv);
             for (int i = 0; i < 8; i++)
             {
                 result[result.Length - i - 1] ^= (byte)(sequence >> i * 8 & 255L);
@@ -1200,7 +1200,7 @@ namespace App.Messaging
                         }
                         byte realContentType = plain[plain.Length - zeroCount - 1];
                         this.LogDebug("Data realContentType:" + realContentType);
-                        plain = StringUtilities.w(plain, 0, plain.Length - zeroCount - 1);
+                        plain = StringUtilities.CopyRange(plain, 0, plain.Length - zeroCount - 1);
                         result.L(realContentType);
                     }
                     else
@@ -1359,7 +1359,7 @@ namespace App.Messaging
             delivered = this.DeliverData(buffer, position, length);
             if (delivered < length)
             {
-                this.unreadData = StringUtilities.w(buffer, position + delivered, length - delivered);
+                this.unreadData = StringUtilities.CopyRange(buffer, position + delivered, length - delivered);
                 return;
             }
             this.unreadData = null;
@@ -1587,13 +1587,13 @@ namespace App.Messaging
             this.LogBytes("context.Tls13_ServerTrafficSecret", serverSecret);
             this.activeContext.ServerMacKey = CipherSuite.O(parameters.Om(), this.activeContext.ServerRandom, TlsConstants2.ExporterMasterLabel, transcriptHash, draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("context.Tls13_ExportSecret", this.activeContext.ServerMacKey);
-            this.activeContext.ClientWriteKey = CipherSuite.y(parameters.Om(), clientSecret, StringUtilities.mF("key"), PlatformInfo.EmptyBytes, parameters.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            this.activeContext.ClientWriteKey = CipherSuite.y(parameters.Om(), clientSecret, StringUtilities.ToBytes("key"), PlatformInfo.EmptyBytes, parameters.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("context.Tls13_ClientTrafficKey", this.activeContext.ClientWriteKey);
-            this.activeContext.ServerWriteKey = CipherSuite.y(parameters.Om(), clientSecret, StringUtilities.mF("iv"), PlatformInfo.EmptyBytes, parameters.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            this.activeContext.ServerWriteKey = CipherSuite.y(parameters.Om(), clientSecret, StringUtilities.ToBytes("iv"), PlatformInfo.EmptyBytes, parameters.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("context.Tls13_ClientTrafficIV", this.activeContext.ServerWriteKey);
-            this.activeContext.ClientIv = CipherSuite.y(parameters.Om(), serverSecret, StringUtilities.mF("key"), PlatformInfo.EmptyBytes, parameters.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            this.activeContext.ClientIv = CipherSuite.y(parameters.Om(), serverSecret, StringUtilities.ToBytes("key"), PlatformInfo.EmptyBytes, parameters.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("context.Tls13_ServerTrafficKey", this.activeContext.ClientIv);
-            this.activeContext.ServerIv = CipherSuite.y(parameters.Om(), serverSecret, StringUtilities.mF("iv"), PlatformInfo.EmptyBytes, parameters.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            this.activeContext.ServerIv = CipherSuite.y(parameters.Om(), serverSecret, StringUtilities.ToBytes("iv"), PlatformInfo.EmptyBytes, parameters.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("context.Tls13_ServerTrafficIV", this.activeContext.ServerIv);
         }
 
@@ -1645,7 +1645,7 @@ namespace App.Messaging
                 this.FailWithAlert(50, "Can not find group id in HELLO_RETRY_REQUEST");
             }
             bool found = false;
-            string[] groups = StringUtilities.w(TlsConnection2.ExtendedGroups, ",", true, false);
+            string[] groups = StringUtilities.Split(TlsConnection2.ExtendedGroups, ",", true, false);
             foreach (string name in groups)
             {
                 if (TlsConstants2.GetGroupId(name) == groupId)
@@ -1767,7 +1767,7 @@ namespace App.Messaging
                             {
                                 this.FailWithAlert(50, "invalid EXT_SUPPORTED_GROUPS");
                             }
-                            string[] enabledGroups = StringUtilities.w(this.dheGroups, ",", true, false);
+                            string[] enabledGroups = StringUtilities.Split(this.dheGroups, ",", true, false);
                             for (int m = 0; m < groups.Size(); m++)
                             {
                                 int group = (int)groups.Get(m);
@@ -1808,7 +1808,7 @@ namespace App.Messaging
                             {
                                 this.FailWithAlert(50, "invalid EXT_SIG_ALG");
                             }
-                            string[] enabledSchemes = StringUtilities.w(this.tls13SignatureSchemes, ",", true, false);
+                            string[] enabledSchemes = StringUtilities.Split(this.tls13SignatureSchemes, ",", true, false);
                             int selected = 0;
                             for (int m = 0; m < schemes.Size(); m++)
                             {
@@ -2100,13 +2100,13 @@ namespace App.Messaging
             this.LogBytes("Tls13_ClientHandshakeTrafficSecret", clientTrafficSecret);
             byte[] serverTrafficSecret = CipherSuite.O(suite.Om(), handshakeSecret, draft ? TlsConstants2.ServerHandshakeTrafficLabel : TlsConstants2.ServerHandshakeLabel, transcriptHash, draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("Tls13_ServerHandshakeTrafficSecret", serverTrafficSecret);
-            byte[] clientKey = CipherSuite.y(suite.Om(), clientTrafficSecret, StringUtilities.mF("key"), PlatformInfo.EmptyBytes, suite.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            byte[] clientKey = CipherSuite.y(suite.Om(), clientTrafficSecret, StringUtilities.ToBytes("key"), PlatformInfo.EmptyBytes, suite.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("Tls13_ClientHandshakeKey", clientKey);
-            byte[] clientIv = CipherSuite.y(suite.Om(), clientTrafficSecret, StringUtilities.mF("iv"), PlatformInfo.EmptyBytes, suite.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            byte[] clientIv = CipherSuite.y(suite.Om(), clientTrafficSecret, StringUtilities.ToBytes("iv"), PlatformInfo.EmptyBytes, suite.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("Tls13_ClientHandshakeIV", clientIv);
-            byte[] serverKey = CipherSuite.y(suite.Om(), serverTrafficSecret, StringUtilities.mF("key"), PlatformInfo.EmptyBytes, suite.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            byte[] serverKey = CipherSuite.y(suite.Om(), serverTrafficSecret, StringUtilities.ToBytes("key"), PlatformInfo.EmptyBytes, suite.x(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("Tls13_ServerHandshakeKey", serverKey);
-            byte[] serverIv = CipherSuite.y(suite.Om(), serverTrafficSecret, StringUtilities.mF("iv"), PlatformInfo.EmptyBytes, suite.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
+            byte[] serverIv = CipherSuite.y(suite.Om(), serverTrafficSecret, StringUtilities.ToBytes("iv"), PlatformInfo.EmptyBytes, suite.H(), draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.LogBytes("Tls13_ServerHandshakeIV", serverIv);
             byte[] derivedSecret = CipherSuite.O(suite.Om(), handshakeSecret, TlsConstants2.DerivedLabel, emptyHash, draft ? TlsConstants2.Tls13PrefixLabel : TlsConstants2.EmptyLabel);
             this.handshakeContext.ServerRandom = CipherSuite.H(suite.Om(), draft ? handshakeSecret : derivedSecret, zeroKey);
@@ -2314,7 +2314,7 @@ namespace App.Messaging
                         {
                             this.negotiatedAlpn += ",";
                         }
-                        this.negotiatedAlpn = StringUtilities.Tr(message.bt(nameLength));
+                        this.negotiatedAlpn = StringUtilities.ToText(message.bt(nameLength));
                         listLength -= nameLength + 1;
                     }
                 }
@@ -2480,7 +2480,7 @@ namespace App.Messaging
             int read = TlsConnection2.ReadIntList(message, 2, 2, schemes);
             length -= read;
             int selected = 0;
-            string[] enabledSchemes = StringUtilities.w(this.tls13SignatureSchemes, ",", true, false);
+            string[] enabledSchemes = StringUtilities.Split(this.tls13SignatureSchemes, ",", true, false);
             ObjectList3 enabledIds = new ObjectList3();
             for (int i = 0; i < enabledSchemes.Length; i++)
             {
@@ -2647,7 +2647,7 @@ namespace App.Messaging
             this.LogBytes("label", label);
             byte[] ourVerify = this.ComputeFinished(this.activeContext, label, false);
             this.LogBytes("ourVerify", ourVerify);
-            bool verified = StringUtilities.DQ(ourVerify, theirVerify);
+            bool verified = StringUtilities.AreEqual(ourVerify, theirVerify);
             if (!verified)
             {
                 this.SendAlert(2, 40);
@@ -2737,7 +2737,7 @@ namespace App.Messaging
             if (!suite.OO())
             {
                 text = text + " Hash: " + suite.Oj();
-                text = text + " Hash Strength: " + StringUtilities.DM(suite.j(), 4);
+                text = text + " Hash Strength: " + StringUtilities.ToPaddedDecimal(suite.j(), 4);
             }
             text = text + " Key exchange: " + suite.L();
             text = text + " Key exchange strength: " + this.activeContext.GetRsaKeyBits();
@@ -2914,7 +2914,7 @@ namespace App.Messaging
                 this.WriteExtension(extensions, 43, versions.y(), 1);
                 ByteReader groups = new ByteReader();
                 ByteReader shares = new ByteReader();
-                string[] groupNames = StringUtilities.w("ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
+                string[] groupNames = StringUtilities.Split("ffdhe_2048,ffdhe_3072,ffdhe_4096,ffdhe_6144,ffdhe_8192", ",", true, false);
                 this.keyShares.Clear();
                 this.offeredGroups.Clear();
                 for (int i = 0; i < groupNames.Length; i++)
@@ -2951,7 +2951,7 @@ namespace App.Messaging
             }
             if (TlsConnection2.IsIpAddress(this.serverName))
             {
-                byte[] hostName = StringUtilities.mg(this.serverName);
+                byte[] hostName = StringUtilities.GetUtf8Bytes(this.serverName);
                 extensions.p(0);
                 extensions.p(hostName.Length + 1 + 2 + 2);
                 extensions.p(hostName.Length + 1 + 2);
@@ -2962,14 +2962,14 @@ namespace App.Messaging
             if (this.HasTls13())
             {
                 ByteReader schemes = new ByteReader();
-                string[] schemeNames = StringUtilities.w(this.tls13SignatureSchemes, ",", true, false);
+                string[] schemeNames = StringUtilities.Split(this.tls13SignatureSchemes, ",", true, false);
                 for (int j = 0; j < schemeNames.Length; j++)
                 {
                     schemes.p(TlsConstants2.GetSignatureSchemeId(schemeNames[j]));
                 }
                 this.WriteExtension(extensions, 13, schemes.y(), 2);
             }
-            else if (this.HasTls12() && !StringUtilities.mZ(this.signatureAlgorithms))
+            else if (this.HasTls12() && !StringUtilities.IsNullOrEmpty(this.signatureAlgorithms))
             {
                 byte[] algorithms = TlsConnection2.ParseSignatureAlgorithms(this.signatureAlgorithms);
                 if (algorithms.Length != 0)
@@ -2980,9 +2980,9 @@ namespace App.Messaging
                     extensions.F(algorithms);
                 }
             }
-            if (!StringUtilities.mZ(this.alpnProtocols))
+            if (!StringUtilities.IsNullOrEmpty(this.alpnProtocols))
             {
-                string[] protocols = StringUtilities.Dt(this.alpnProtocols, ",");
+                string[] protocols = StringUtilities.Split(this.alpnProtocols, ",");
                 if (protocols.Length != 0)
                 {
                     ByteReader protocolList = new ByteReader();
@@ -2991,7 +2991,7 @@ namespace App.Messaging
                         if (protocols[k].Length <= 255)
                         {
                             protocolList.L((byte)(protocols[k].Length & 255));
-                            protocolList.F(StringUtilities.mF(protocols[k]));
+                            protocolList.F(StringUtilities.ToBytes(protocols[k]));
                         }
                     }
                     byte[] protocolBytes = protocolList.y();
@@ -3578,7 +3578,7 @@ namespace App.Messaging
                 {
                     pem += "\r\n";
                 }
-                pem += StringUtilities.Tr(StringUtilities.Z(encoded, "CERTIFICATE"));
+                pem += StringUtilities.ToText(StringUtilities.ToPem(encoded, "CERTIFICATE"));
             }
             try
             {
@@ -3607,7 +3607,7 @@ namespace App.Messaging
                     errorCode = 275U;
                     message = "Server name does not match server certificate";
                 }
-                if (!StringUtilities.mZ(this.signatureAlgorithms) && this.handshakeContext.IsTls12() && certificate != null && certificate.GetPublicKeyAlgorithm() != null)
+                if (!StringUtilities.IsNullOrEmpty(this.signatureAlgorithms) && this.handshakeContext.IsTls12() && certificate != null && certificate.GetPublicKeyAlgorithm() != null)
                 {
                     string algorithm = certificate.GetPublicKeyAlgorithm().Trim();
                     bool supported = true;
@@ -3673,14 +3673,14 @@ namespace App.Messaging
                     "Error verifying ",
                     peer,
                     " certificate: ",
-                    StringUtilities.Z((long)errorCode, 4, true),
+                    StringUtilities.ToHex((long)errorCode, 4, true),
                     " ",
                     message
                 });
                 this.Log(error);
                 this.ReportError(280, error);
             }
-            bool accepted = this.ConfirmCertificate(StringUtilities.mF(pem), certificate, errorCode, message);
+            bool accepted = this.ConfirmCertificate(StringUtilities.ToBytes(pem), certificate, errorCode, message);
             if (!accepted)
             {
                 this.SendAlert(2, 46);
@@ -3858,12 +3858,12 @@ namespace App.Messaging
 
         internal static byte[] ParseSignatureAlgorithms(string algorithms)
         {
-            string[] entries = StringUtilities.w(algorithms, ",", true, true);
+            string[] entries = StringUtilities.Split(algorithms, ",", true, true);
             ByteBuffer5 buffer = new ByteBuffer5();
             string[] list = entries;
             for (int i = 0; i < list.Length; i++)
             {
-                string[] parts = StringUtilities.w(list[i], "-", true, true);
+                string[] parts = StringUtilities.Split(list[i], "-", true, true);
                 if (parts.Length == 2)
                 {
                     int hashId = -1;
@@ -3937,11 +3937,11 @@ namespace App.Messaging
 
         internal static bool HasSignatureAlgorithm(string algorithms, string hash, string signature)
         {
-            string[] entries = StringUtilities.w(algorithms, ",", true, true);
+            string[] entries = StringUtilities.Split(algorithms, ",", true, true);
             string[] list = entries;
             for (int i = 0; i < list.Length; i++)
             {
-                string[] parts = StringUtilities.w(list[i], "-", true, true);
+                string[] parts = StringUtilities.Split(list[i], "-", true, true);
                 if (parts.Length == 2)
                 {
                     string hashName = parts[0].Trim().ToLower();
@@ -4200,11 +4200,11 @@ namespace App.Messaging
                     CertificateHandler handler = new CertificateHandler(this, this);
                     this.rootCertificates = new PropertyMap();
                     handler.SkipInitialization = true;
-                    handler.SetStoreData(StringUtilities.mF("Root"));
+                    handler.SetStoreData(StringUtilities.ToBytes("Root"));
                     handler.SetStoreType(1);
                     handler.ExportStoreText();
                     handler.Clear();
-                    handler.SetStoreData(StringUtilities.mF("Root"));
+                    handler.SetStoreData(StringUtilities.ToBytes("Root"));
                     handler.SetStoreType(0);
                     handler.ExportStoreText();
                 }
@@ -4322,7 +4322,7 @@ namespace App.Messaging
                 Asn1Buffer attribute = new Asn1Buffer();
                 string oid = this.ResolveOid(key);
                 attribute.WriteObjectIdentifierTagged(oid, 6);
-                attribute.WriteBytes(StringUtilities.mg(value), this.GetStringTag(oid));
+                attribute.WriteBytes(StringUtilities.GetUtf8Bytes(value), this.GetStringTag(oid));
                 attribute.SetSequenceTag();
                 return attribute;
             }

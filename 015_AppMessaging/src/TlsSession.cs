@@ -77,7 +77,7 @@ namespace App.Messaging
 
 		public static string EncodeText(byte[] data)
 		{
-			return StringUtilities.Tr(TextEncoder.EncodeBase64(data, true));
+			return StringUtilities.ToText(TextEncoder.EncodeBase64(data, true));
 		}
 
 		/// <summary>

@@ -23,7 +23,7 @@ namespace App.Messaging
 
 		internal static string CombineKeys(string first, string second)
 		{
-			return StringUtilities.w(first, second);
+			return StringUtilities.CombinePath(first, second);
 		}
 
 		internal override void UpdateSslMode()
@@ -66,7 +66,7 @@ namespace App.Messaging
 		/// </summary>
 		public void SetTargetPath(string path)
 		{
-			this.TargetPath = StringUtilities.F(path);
+			this.TargetPath = StringUtilities.NullToEmpty(path);
 			if (this.TargetPath.Length != 0)
 			{
 				this.OutputStream = null;
@@ -93,7 +93,7 @@ namespace App.Messaging
 		/// </summary>
 		public void SetSourcePath(string path)
 		{
-			this.SourcePath = StringUtilities.F(path);
+			this.SourcePath = StringUtilities.NullToEmpty(path);
 			if (this.SourcePath.Length != 0)
 			{
 				this.InputStream = null;
@@ -246,17 +246,17 @@ namespace App.Messaging
 			encoder.Wr(false);
 			encoder.y(payload);
 			encoder.H();
-			Md5Hasher hasher = new Md5Hasher(StringUtilities.mc(key));
+			Md5Hasher hasher = new Md5Hasher(StringUtilities.ToBytes(key));
 			string text = "";
 			byte[] array = hasher.ComputeHash(encoder.M());
 			for (int i = 0; i < array.Length; i++)
 			{
 				// Each hash byte becomes two lowercase hex digits, zero-padded, so a 16-byte
 				// digest gives 32 characters.
-				string text2 = StringUtilities.md((int)(array[i] & byte.MaxValue)).ToLower();
+				string text2 = StringUtilities.ToHexUpper((int)(array[i] & byte.MaxValue)).ToLower();
 				text += ((text2.Length == 1) ? ("0" + text2) : text2);
 			}
-			encoder.s(StringUtilities.mc(prefix + " " + text));
+			encoder.s(StringUtilities.ToBytes(prefix + " " + text));
 			encoder.p();
 			return encoder.d();
 		}
@@ -603,7 +603,7 @@ namespace App.Messaging
 
 		protected internal virtual string DecodeText(byte[] data, int offset, int count)
 		{
-			return StringUtilities.DO(data, offset, count);
+			return StringUtilities.GetString(data, offset, count);
 		}
 
 		public override void RaiseDataReceived(byte[] data, bool complete)
@@ -621,7 +621,7 @@ namespace App.Messaging
 			{
 				// On a complete chunk, the terminator is appended so the buffered data can always
 				// be split off as a reply.
-				this.ReadBuffer.t(StringUtilities.Tx(this.GetSendBuffer()));
+				this.ReadBuffer.t(StringUtilities.ToText(this.GetSendBuffer()));
 			}
 			if (this.TryReceive())
 			{
@@ -670,7 +670,7 @@ namespace App.Messaging
 
 		public virtual void OnBlockReceived(int code, long position, byte[] data, int offset, int count)
 		{
-			this.OnDataChunk(code, position, StringUtilities.w(data, offset, count));
+			this.OnDataChunk(code, position, StringUtilities.CopyRange(data, offset, count));
 		}
 
 		public virtual void OnDataChunk(int code, long position, byte[] data)
@@ -713,8 +713,8 @@ namespace App.Messaging
 			new ProgressTracker2()
 		};
 
-		protected internal static byte[] SpaceBytes = StringUtilities.mF(" ");
+		protected internal static byte[] SpaceBytes = StringUtilities.ToBytes(" ");
 
-		protected internal static byte[] DashBytes = StringUtilities.mF("-");
+		protected internal static byte[] DashBytes = StringUtilities.ToBytes("-");
 	}
 }

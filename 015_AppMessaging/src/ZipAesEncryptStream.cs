@@ -146,7 +146,7 @@ namespace App.Messaging
                     int wholeLength = count - (count % 16);
                     if (wholeLength > 0)
                     {
-                        byte[] blocks = StringUtilities.w(data, offset, wholeLength); // extract the whole blocks
+                        byte[] blocks = StringUtilities.CopyRange(data, offset, wholeLength); // extract the whole blocks
                         this.Hmac.Q(blocks);
                         AesCtr.Transform(blocks, 0, blocks.Length, blocks, 0);
                         BaseStream.Write(blocks, 0, blocks.Length);

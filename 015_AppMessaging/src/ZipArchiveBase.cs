@@ -161,8 +161,8 @@ namespace App.Messaging
 			byte[] bytes = new byte[length];
 			Reader.w(bytes, 0, bytes.Length);
 			if (!EncodingName.Equals(""))
-				return StringUtilities.VN(bytes, EncodingName);
-			return StringUtilities.Tx(bytes);
+				return StringUtilities.GetString(bytes, EncodingName);
+			return StringUtilities.ToText(bytes);
 		}
 		/// <summary>
 		/// Searches backwards from just before the end record for the Zip64 locator, which normally
@@ -1041,8 +1041,8 @@ namespace App.Messaging
 			try
 			{
 				if (EncodingName.Equals(""))
-					return StringUtilities.mc(text);
-				return StringUtilities.Vt(text, EncodingName);
+					return StringUtilities.ToBytes(text);
+				return StringUtilities.Encode(text, EncodingName);
 			}
 			catch (MailException)
 			{

@@ -137,7 +137,7 @@ namespace App.Messaging
             {
                 flags |= 8;
             }
-            if (!StringUtilities.mZ(encodingName))
+            if (!StringUtilities.IsNullOrEmpty(encodingName))
             {
                 flags |= FlagUtf8;
             }
@@ -507,11 +507,11 @@ namespace App.Messaging
                 // UTF-8 flag.
                 if (encodingName.Equals(""))
                 {
-                    return StringUtilities.mc(text);
+                    return StringUtilities.ToBytes(text);
                 }
                 else
                 {
-                    return StringUtilities.Vt(text, encodingName);
+                    return StringUtilities.Encode(text, encodingName);
                 }
             }
             catch (MailException)
