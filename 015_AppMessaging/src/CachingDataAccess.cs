@@ -494,7 +494,7 @@ namespace App.Messaging
 									GroupedColumns<string, ItemList<EvdeFen.Sql.ColumnInfo>> grouped = this.GroupColumnsByTable(array);
 									foreach (string text in grouped.Keys)
 									{
-										ItemList<EvdeFen.Sql.ColumnInfo> tableColumns = grouped.y(text);
+										ItemList<EvdeFen.Sql.ColumnInfo> tableColumns = grouped.GetOrDefault(text);
 										// Each group is non-empty by construction, so its first
 										// column supplies the catalog, schema and table for the
 										// whole group.
@@ -871,13 +871,13 @@ namespace App.Messaging
 				string key = SchemaCache.BuildCacheKey(columnInfo.GetCatalogName(), columnInfo.GetSchemaName(), columnInfo.GetTableName());
 				if (grouped.ContainsKey(key))
 				{
-					grouped.y(key).Add(columnInfo);
+					grouped.GetOrDefault(key).Add(columnInfo);
 				}
 				else
 				{
 					ItemList<EvdeFen.Sql.ColumnInfo> tableColumns = new ItemList<EvdeFen.Sql.ColumnInfo>();
 					tableColumns.Add(columnInfo);
-					grouped.c(key, tableColumns);
+					grouped[key] = tableColumns;
 				}
 			}
 			return grouped;

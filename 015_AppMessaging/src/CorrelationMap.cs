@@ -42,9 +42,9 @@ namespace App.Messaging
                 }
                 ColumnNode key = mapping.Key.CloneWithPosition(mapping.Key.GetSortOrder(), mapping.Key.GetSourceLocation());
                 key.SetRowIndex(mapping.Key.GetRowIndex() - columnOffset);
-                map.c(key, mapping.Value);
+                map[key] = mapping.Value;
             }
-            return map.M() == 0 ? null : map;
+            return map.Count == 0 ? null : map;
         }
 
         public void Clear()

@@ -42,7 +42,7 @@ namespace App.Messaging {
         /// </summary>
         public string BuildInList() {
             ValueSet set = (ValueSet) Execute();
-            if(set.M() == 0) {
+            if(set.Count == 0) {
                 return null;
             }
 

@@ -113,7 +113,7 @@ namespace App.Messaging {
 						// under that table alias and column alias.
 						string columnId = column.GetTableAlias() + "." + column.GetColumnAlias();
 						if (src.ContainsKey(columnId)) {
-							QueryResolver.ColumnMap.ColumnEntry ctx = src.y(columnId);
+							QueryResolver.ColumnMap.ColumnEntry ctx = src.GetOrDefault(columnId);
 							if (ctx.HasMultipleNodes()) {
 								ThrowAmbiguousColumn(column.GetColumnName(), column.GetTable());
 							}
@@ -958,10 +958,10 @@ namespace App.Messaging {
 				ColumnEntry tl;
 				string columnId = BuildColumnId(column.GetColumnAlias(), ((ExpressionNode)column).GetTableAlias());
 				if (ContainsKey(columnId)) {
-					tl = this.y(columnId);
+					tl = this.GetOrDefault(columnId);
 				} else {
 					tl = new ColumnEntry();
-					this.c(columnId, tl);
+					this[columnId] = tl;
 				}
 				tl.AddNode(position, ResolvePosition(columnTarget, (ExpressionBase)column), column);
 			}
@@ -994,10 +994,10 @@ namespace App.Messaging {
 							ClauseNodes path;
 							string fullTableName = column.GetTable().GetFullName();
 							if (toReturn.ContainsKey(fullTableName)) {
-								path = toReturn.y(fullTableName);
+								path = toReturn.GetOrDefault(fullTableName);
 							} else {
 								path = new ClauseNodeSet();
-								toReturn.c(fullTableName, path);
+								toReturn[fullTableName] = path;
 							}
 							path.Add(column);
 						}

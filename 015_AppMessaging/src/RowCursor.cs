@@ -179,7 +179,7 @@ namespace App.Messaging
                 using (ItemEnumerator2<ColumnNode> columns = tables.Iterate()) {
                     while (columns.MoveNext()) {
                         ColumnNode column = columns.s;
-                        using (ItemEnumerator2<ExpressionNode> nodes = tableMap.y(column).Iterate()) {
+                        using (ItemEnumerator2<ExpressionNode> nodes = tableMap.GetOrDefault(column).Iterate()) {
                             while (nodes.MoveNext()) {
                                 IValue value = nodes.s.GetValueForRow(row);
                                 if (keyTypeCodes != null) {
@@ -300,7 +300,7 @@ namespace App.Messaging
                 using (ItemEnumerator2<ColumnNode> columns = tableNames.Iterate()) {
                     while (columns.MoveNext()) {
                         ColumnNode column = columns.s;
-                        FlaggedList nodes = tableMap.y(column);
+                        FlaggedList nodes = tableMap.GetOrDefault(column);
                         IValue lowerValue = null;
                         IValue upperValue = null;
                         using (ItemEnumerator2<ExpressionNode> expressions = nodes.Iterate()) {
@@ -394,7 +394,7 @@ namespace App.Messaging
         /// </summary>
         public RowCursor(GroupedColumns<ColumnNode, FlaggedList> keyColumns, ColumnInfo[] leftColumns, ColumnInfo[] rightColumns) {
             capacity = 1;
-            if (keyColumns != null && keyColumns.M() > 0) {
+            if (keyColumns != null && keyColumns.Count > 0) {
                 index = new HashedRowIndex(keyColumns, leftColumns, rightColumns);
             }
         }

@@ -27,7 +27,7 @@ namespace App.Messaging {
             // stored.
             value = ToKey(value);
             if(!ContainsKey(value)) {
-                c(value, marker);
+                this[value] = marker;
             }
         }
 
@@ -58,7 +58,7 @@ namespace App.Messaging {
         /// An empty set counts as null.
         /// </summary>
         public bool IsNull() {
-            return M() == 0;
+            return Count == 0;
         }
 
         public int CompareValues(IValue other) {
