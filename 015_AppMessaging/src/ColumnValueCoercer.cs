@@ -121,7 +121,7 @@ namespace App.Messaging
             {
               object sqlValue = sqlColumnValue.GetOriginalValue();
 
-              CultureInfo former = connection.GetConnectionStringBuilder().F();
+              CultureInfo former = connection.GetConnectionStringBuilder().GetCulture();
               CultureInfo latter = CultureInfo.InvariantCulture;
 
               // This runs only for NUMBER literals held as strings, and only when the connection

@@ -80,8 +80,8 @@ object value= props.c(prop);
 connection.SetProperty(prop,value);
 }
 if(providerTypes!=null){
-connection.GetConnectionStringBuilder().c(providerTypes.Source);
-connection.GetConnectionStringBuilder().i(providerTypes.Target);}
+connection.GetConnectionStringBuilder().SetSourceType(providerTypes.Source);
+connection.GetConnectionStringBuilder().SetTargetType(providerTypes.Target);}
 connection.Open();
 return connection;
 }

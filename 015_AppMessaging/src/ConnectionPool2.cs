@@ -192,8 +192,8 @@ namespace App.Messaging
 			}
 			if (providerTypes != null)
 			{
-				connection.GetConnectionStringBuilder().c(providerTypes.Source);
-				connection.GetConnectionStringBuilder().i(providerTypes.Target);
+				connection.GetConnectionStringBuilder().SetSourceType(providerTypes.Source);
+				connection.GetConnectionStringBuilder().SetTargetType(providerTypes.Target);
 			}
 			connection.Open();
 			connection.SetPool(this);

@@ -25,11 +25,6 @@ namespace App.Messaging
             this.name = value;
         }
 
-        public string N()
-        {
-            return GetName();
-        }
-
         public CultureInfo GetCulture()
         {
             return this.culture;
@@ -38,11 +33,6 @@ namespace App.Messaging
         public void SetCulture(CultureInfo value)
         {
             this.culture = value;
-        }
-
-        public CultureInfo F()
-        {
-            return GetCulture();
         }
 
         public CultureInfo GetFallbackCulture()
@@ -60,7 +50,7 @@ namespace App.Messaging
             return this.sourceType;
         }
 
-        public void c(Type value)
+        public void SetSourceType(Type value)
         {
             this.sourceType = value;
         }
@@ -70,7 +60,7 @@ namespace App.Messaging
             return this.targetType;
         }
 
-        public void i(Type value)
+        public void SetTargetType(Type value)
         {
             this.targetType = value;
         }

@@ -24,7 +24,7 @@ public void SetState(int value){state=value;}
 public void SetIdleSince(long value){idleSince=value;}
 public override void Open(){
 // A connection whose builder names the "Driver Config" section skips the real open.
-if(StringUtil.EqualsIgnoreCase(DriverConfigSection,connectionStringBuilder.N()))return;
+if(StringUtil.EqualsIgnoreCase(DriverConfigSection,connectionStringBuilder.GetName()))return;
 base.Open();
 }
 internal ConnectionPool2 GetPool(){return pool;}
