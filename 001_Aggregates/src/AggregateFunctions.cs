@@ -17,7 +17,7 @@ namespace Aggregates {
         public override Object Evaluate(Object[] arguments) {
             // An empty or null array yields a boxed int 0, not a double; otherwise the first value
             // is converted with 0d as the fallback, so callers may receive either type.
-            return arguments == null || !(arguments.Length > 0) ? (Object)0 : SqlFunctionBase.Converter.E(arguments[0], 0d);
+            return arguments == null || !(arguments.Length > 0) ? (Object)0 : SqlFunctionBase.Converter.ToDouble(arguments[0], 0d);
         }
     }
 

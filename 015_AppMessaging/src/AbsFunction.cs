@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Math.Abs(Converter.E(args[0], 0.0));
+			return Math.Abs(Converter.ToDouble(args[0], 0.0));
 		}
 	}
 }

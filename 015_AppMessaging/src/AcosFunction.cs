@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			float value = Converter.A(args[0], -2f);
+			float value = Converter.ToSingle(args[0], -2f);
 			if (-1f > value || value > 1f)
 			{
 				return null;

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return (Converter.i(args[0], "\0").Length <= 0) ? 0 : Converter.i(args[0], "\0")[0];
+			return (Converter.ToStringValue(args[0], "\0").Length <= 0) ? 0 : Converter.ToStringValue(args[0], "\0")[0];
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Math.Asin(Converter.E(args[0], 0.0));
+			return Math.Asin(Converter.ToDouble(args[0], 0.0));
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Math.Atan2(Converter.E(args[0], 0.0), Converter.E(args[1], 0.0));
+			return Math.Atan2(Converter.ToDouble(args[0], 0.0), Converter.ToDouble(args[1], 0.0));
 		}
 	}
 }

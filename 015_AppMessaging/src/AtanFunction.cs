@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Math.Atan(Converter.E(args[0], 0.0));
+			return Math.Atan(Converter.ToDouble(args[0], 0.0));
 		}
 	}
 }

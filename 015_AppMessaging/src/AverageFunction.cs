@@ -18,7 +18,7 @@ namespace App.Messaging {
         return 0;
       }
       // Converts the value to a number with 0 as the fallback.
-      return SqlFunctionBase.Converter.E(parameters[0], 0D );
+      return SqlFunctionBase.Converter.ToDouble(parameters[0], 0D );
     }
 
   }

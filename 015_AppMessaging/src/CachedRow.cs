@@ -39,23 +39,23 @@ internal class CachedRow {
             ArgumentConverter converter = cache.GetConverter();
             switch (dataType) {
                 case 3:
-                    return converter.c(value, false);
+                    return converter.ToBoolean(value, false);
                 case 2:
-                    return converter.w(value, 0);
+                    return converter.ToByte(value, 0);
                 case 5:
-                    return converter.H(value, null);
+                    return converter.ToDateValue(value, null);
                 case 8:
-                    return converter.E(value, 0.0d);
+                    return converter.ToDouble(value, 0.0d);
                 case 10:
-                    return converter.L(value, 0);
+                    return converter.ToInt16(value, 0);
                 case 11:
-                    return converter.u(value, 0);
+                    return converter.ToInt32(value, 0);
                 case 12:
-                    return converter.g(value, 0L);
+                    return converter.ToInt64(value, 0L);
                 case 15:
-                    return converter.A(value, 0.0f);
+                    return converter.ToSingle(value, 0.0f);
                 case 16:
-                    return converter.i(value, null);
+                    return converter.ToStringValue(value, null);
                 default:
                     return value;
             }

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Converter.u(Math.Ceiling(Converter.E(args[0], 0.0)), 0);
+			return Converter.ToInt32(Math.Ceiling(Converter.ToDouble(args[0], 0.0)), 0);
 		}
 	}
 }

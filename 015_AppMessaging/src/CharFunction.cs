@@ -16,7 +16,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			int code = Converter.u(args[0], -1);
+			int code = Converter.ToInt32(args[0], -1);
 			if (code >= 0 && code <= 255)
 			{
 				return ((char)code).ToString() ?? "";

@@ -19,8 +19,8 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			string position = ((args.Length != 2) ? searcher.el(Converter.i(args[1], null), new string[] { Converter.i(args[0], null), Converter.i(args[2], null) }) : searcher.el(Converter.i(args[1], null), new string[] { Converter.i(args[0], null) }));
-			return Converter.u(position, -1);
+			string position = ((args.Length != 2) ? searcher.el(Converter.ToStringValue(args[1], null), new string[] { Converter.ToStringValue(args[0], null), Converter.ToStringValue(args[2], null) }) : searcher.el(Converter.ToStringValue(args[1], null), new string[] { Converter.ToStringValue(args[0], null) }));
+			return Converter.ToInt32(position, -1);
 		}
 	}
 }

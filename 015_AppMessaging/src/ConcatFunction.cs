@@ -17,7 +17,7 @@ namespace App.Messaging
 			for (int i = 0; i < args.Length; i++)
 			{
 				object value = args[i];
-				array[i] = Converter.i(value, "");
+				array[i] = Converter.ToStringValue(value, "");
 			}
 			return StringUtil.Join("", array);
 		}

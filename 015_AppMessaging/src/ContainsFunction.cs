@@ -21,7 +21,7 @@ namespace App.Messaging
 				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The parameter is not a valid value."), System.Array.Empty<object>());
 			}
 			int found;
-			if (Converter.i(args[0], null).IndexOf(Converter.i(args[1], null)) < 0)
+			if (Converter.ToStringValue(args[0], null).IndexOf(Converter.ToStringValue(args[1], null)) < 0)
 			{
 				found = 0;
 			}

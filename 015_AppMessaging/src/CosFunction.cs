@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Math.Cos(Converter.E(args[0], 0.0));
+			return Math.Cos(Converter.ToDouble(args[0], 0.0));
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			double angle = Converter.E(args[0], 0.0);
+			double angle = Converter.ToDouble(args[0], 0.0);
 			return Math.Cos(angle) / Math.Sin(angle);
 		}
 	}

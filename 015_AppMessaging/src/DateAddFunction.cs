@@ -84,9 +84,9 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			long amount = Converter.g(args[1], 0L);
-			DateValue date = Converter.H(args[2], new DateValue());
-			string partName = ((!IsNullValue(args[0])) ? Converter.i(args[0], "").ToLower() : "");
+			long amount = Converter.ToInt64(args[1], 0L);
+			DateValue date = Converter.ToDateValue(args[2], new DateValue());
+			string partName = ((!IsNullValue(args[0])) ? Converter.ToStringValue(args[0], "").ToLower() : "");
 			int datePart = -1;
 			if (DateAddFunction.datePartMap.ContainsKey(partName))
 			{

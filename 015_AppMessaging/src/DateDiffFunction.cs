@@ -84,9 +84,9 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			DateValue startDate = Converter.H(args[1], new DateValue(0L));
-			DateValue endDate = Converter.H(args[2], new DateValue(0L));
-			string partName = Converter.i(args[0], "").ToLower();
+			DateValue startDate = Converter.ToDateValue(args[1], new DateValue(0L));
+			DateValue endDate = Converter.ToDateValue(args[2], new DateValue(0L));
+			string partName = Converter.ToStringValue(args[0], "").ToLower();
 			int datePart = -1;
 			if (datePartMap.ContainsKey(partName))
 			{

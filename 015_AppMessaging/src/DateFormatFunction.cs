@@ -16,7 +16,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			string pattern = Converter.i(args[1], null);
+			string pattern = Converter.ToStringValue(args[1], null);
 			if (StringUtil.IsNullOrEmpty(pattern))
 			{
 				return null;

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return new DateValue(Converter.u(args[0], 0), Converter.u(args[1], 0), Converter.u(args[2], 0));
+			return new DateValue(Converter.ToInt32(args[0], 0), Converter.ToInt32(args[1], 0), Converter.ToInt32(args[2], 0));
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace App.Messaging
 		public override object Evaluate(object[] args)
 		{
 			CheckArgumentCount(args);
-			DateValue date = ((args[0] is DateValue) ? ((DateValue)args[0]) : Converter.H(args[0], new DateValue()));
+			DateValue date = ((args[0] is DateValue) ? ((DateValue)args[0]) : Converter.ToDateValue(args[0], new DateValue()));
 			date = new DateValue(date.GetYear(), date.GetMonth(), date.GetDay());
 			return date;
 		}

@@ -85,16 +85,16 @@ namespace App.Messaging
 		public override object Evaluate(object[] args)
 		{
 			CheckArgumentCount(args);
-			if (IsNullValue(args[0]) || Converter.i(args[0], null).Length <= 0)
+			if (IsNullValue(args[0]) || Converter.ToStringValue(args[0], null).Length <= 0)
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The date part cannot be null."), System.Array.Empty<object>());
 			}
-			object text = Converter.i(args[1], null);
-			DateValue date = Converter.H(text, new DateValue());
+			object text = Converter.ToStringValue(args[1], null);
+			DateValue date = Converter.ToDateValue(text, new DateValue());
 			int datePart = -1;
-			if (DateNameFunction.datePartMap.ContainsKey(Converter.i(args[0], null).ToLower()))
+			if (DateNameFunction.datePartMap.ContainsKey(Converter.ToStringValue(args[0], null).ToLower()))
 			{
-				datePart = (int)DateNameFunction.datePartMap.c(Converter.i(args[0], null).ToLower());
+				datePart = (int)DateNameFunction.datePartMap.c(Converter.ToStringValue(args[0], null).ToLower());
 			}
 			switch (datePart)
 			{

@@ -79,22 +79,22 @@ namespace App.Messaging
 		public override object Evaluate(object[] args)
 		{
 			CheckArgumentCount(args);
-			if (IsNullValue(args[0]) || Converter.i(args[0], null).Length <= 0)
+			if (IsNullValue(args[0]) || Converter.ToStringValue(args[0], null).Length <= 0)
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The date part cannot be null.", new object[0] { }), new object[0] { });
 			}
-			string dateText = Converter.i(args[1], null);
+			string dateText = Converter.ToStringValue(args[1], null);
 			if (StringUtil.IsNullOrEmpty(dateText))
 			{
 				return null;
 			}
 			string dateFirstText = "";
-			string datePart = Converter.i(args[0], null).ToLower();
+			string datePart = Converter.ToStringValue(args[0], null).ToLower();
 			if (args.Length > 2)
 			{
-				dateFirstText = Converter.i(args[2], null);
+				dateFirstText = Converter.ToStringValue(args[2], null);
 			}
-			DateValue date = Converter.H(dateText, new DateValue());
+			DateValue date = Converter.ToDateValue(dateText, new DateValue());
 			int dateFirst = 7;
 			bool valid = false;
 			try

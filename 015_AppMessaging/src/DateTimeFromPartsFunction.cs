@@ -16,7 +16,7 @@ namespace App.Messaging
 			int year;
 			try
 			{
-				year = Converter.u(args[0], 0);
+				year = Converter.ToInt32(args[0], 0);
 			}
 			catch (Exception)
 			{
@@ -25,7 +25,7 @@ namespace App.Messaging
 			int month;
 			try
 			{
-				month = Converter.u(args[1], 0);
+				month = Converter.ToInt32(args[1], 0);
 			}
 			catch (Exception)
 			{
@@ -34,7 +34,7 @@ namespace App.Messaging
 			int day;
 			try
 			{
-				day = Converter.u(args[2], 0);
+				day = Converter.ToInt32(args[2], 0);
 			}
 			catch (Exception)
 			{
@@ -43,7 +43,7 @@ namespace App.Messaging
 			int hour;
 			try
 			{
-				hour = Converter.u(args[3], 0);
+				hour = Converter.ToInt32(args[3], 0);
 			}
 			catch (Exception)
 			{
@@ -52,7 +52,7 @@ namespace App.Messaging
 			int min;
 			try
 			{
-				min = Converter.u(args[4], 0);
+				min = Converter.ToInt32(args[4], 0);
 			}
 			catch (Exception)
 			{
@@ -61,7 +61,7 @@ namespace App.Messaging
 			int sec;
 			try
 			{
-				sec = Converter.u(args[5], 0);
+				sec = Converter.ToInt32(args[5], 0);
 			}
 			catch (Exception)
 			{
@@ -71,7 +71,7 @@ namespace App.Messaging
 			int mill;
 			try
 			{
-				mill = Converter.u(args[6], 0);
+				mill = Converter.ToInt32(args[6], 0);
 			}
 			catch (Exception)
 			{

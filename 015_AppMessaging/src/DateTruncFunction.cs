@@ -57,11 +57,11 @@ namespace App.Messaging
 		public override object Evaluate(object[] args)
 		{
 			CheckArgumentCount(args);
-			DateValue date = Converter.H(args[0], new DateValue());
+			DateValue date = Converter.ToDateValue(args[0], new DateValue());
 			string datePart = null;
 			if (args.Length > 1)
 			{
-				datePart = Converter.i(args[1], null);
+				datePart = Converter.ToStringValue(args[1], null);
 			}
 			else
 			{

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Converter.H(args[0], new DateValue()).GetDay();
+			return Converter.ToDateValue(args[0], new DateValue()).GetDay();
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			return Converter.E(args[0], 0.0) * (180 / Math.PI);
+			return Converter.ToDouble(args[0], 0.0) * (180 / Math.PI);
 		}
 	}
 }

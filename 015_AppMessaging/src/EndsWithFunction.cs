@@ -21,8 +21,8 @@ namespace App.Messaging
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The parameter is not a valid value.", new object[0] { }), new object[0] { });
 			}
-			string text = Converter.i(args[0], "").ToUpper();
-			string suffix = Converter.i(args[1], "").ToUpper();
+			string text = Converter.ToStringValue(args[0], "").ToUpper();
+			string suffix = Converter.ToStringValue(args[1], "").ToUpper();
 
 			return text.EndsWith(suffix) ? 1 : 0;
 		}

@@ -17,11 +17,11 @@ namespace App.Messaging
 				return null;
 			}
 
-			string val = Converter.i(args[0], null);
+			string val = Converter.ToStringValue(args[0], null);
 			string val2 = "";
 			if (args.Length > 1)
 			{
-				val2 = Converter.i(args[1], null);
+				val2 = Converter.ToStringValue(args[1], null);
 			}
 
 			DateValue dat;
@@ -31,7 +31,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					dat = Converter.H(val, new DateValue(0L));
+					dat = Converter.ToDateValue(val, new DateValue(0L));
 				}
 				catch (Exception)
 				{
@@ -46,7 +46,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					monthstoadd = Converter.u(val2, 0);
+					monthstoadd = Converter.ToInt32(val2, 0);
 				}
 				catch (Exception)
 				{

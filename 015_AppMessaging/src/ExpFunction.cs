@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			float val = Converter.A(args[0], 1f);
+			float val = Converter.ToSingle(args[0], 1f);
 			return Math.Pow(Math.E, val);
 		}
 	}

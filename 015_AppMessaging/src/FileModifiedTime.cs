@@ -12,7 +12,7 @@ namespace App.Messaging
 		{
 			CheckArgumentCount(arguments);
 
-			string url = Converter.i(arguments[0], null);
+			string url = Converter.ToStringValue(arguments[0], null);
 
 			if (StringUtil.IsNullOrEmpty(url))
 			{

@@ -11,10 +11,10 @@ namespace App.Messaging
 		public override object Evaluate(object[] arguments)
 		{
 			CheckArgumentCount(arguments);
-			DateValue d = Converter.H(arguments[0], DateValue.Now());
+			DateValue d = Converter.ToDateValue(arguments[0], DateValue.Now());
 			if (arguments.Length >= 2)
 			{
-				int offset = Converter.u(arguments[1], 0);
+				int offset = Converter.ToInt32(arguments[1], 0);
 				// The month shift happens before the day is forced to 1, so the input's day and
 				// time never reach the result.
 				d.AddMonths(offset);

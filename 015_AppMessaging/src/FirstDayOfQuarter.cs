@@ -11,10 +11,10 @@ namespace App.Messaging
 		public override object Evaluate(object[] arguments)
 		{
 			CheckArgumentCount(arguments);
-			DateValue d = Converter.H(arguments[0], DateValue.Now());
+			DateValue d = Converter.ToDateValue(arguments[0], DateValue.Now());
 			if (arguments.Length >= 2)
 			{
-				int offset = Converter.u(arguments[1], 0);
+				int offset = Converter.ToInt32(arguments[1], 0);
 				d.AddMonths(offset * 3);
 			}
 			// Steps back (month − 1) % 3 months to the quarter's first month. Month 8 gives 7 % 3

@@ -11,13 +11,13 @@ namespace App.Messaging
 		public override object Evaluate(object[] arguments)
 		{
 			CheckArgumentCount(arguments);
-			DateValue d = Converter.H(arguments[0], DateValue.Now());
+			DateValue d = Converter.ToDateValue(arguments[0], DateValue.Now());
 			// Subtracts the day-of-week number, so the day numbered 0 is the week start. The week
 			// offset is applied only after this snap.
 			d.AddDays(-d.GetDayOfWeek());
 			if (arguments.Length >= 2)
 			{
-				int offset = Converter.u(arguments[1], 0);
+				int offset = Converter.ToInt32(arguments[1], 0);
 				d.AddDays(7 * offset);
 			}
 			return new DateValue(d.GetYear(), d.GetMonth(), d.GetDay());

@@ -16,9 +16,9 @@ namespace App.Messaging
 			CheckArgumentCount(arguments);
 			if (IsNullValue(arguments[0])) return null;
 
-			double v = Converter.E(arguments[0], 0.0);
+			double v = Converter.ToDouble(arguments[0], 0.0);
 			// Math.Floor rounds toward negative infinity, so -2.5 becomes -3, not -2.
-			return Converter.u(Math.Floor(v), 0);
+			return Converter.ToInt32(Math.Floor(v), 0);
 		}
 	}
 }

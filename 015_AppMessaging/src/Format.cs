@@ -21,12 +21,12 @@ namespace App.Messaging
 			string precision = null;
 			if (arguments.Length > 2)
 			{
-				precision = Converter.i(arguments[1], null);
-				format = Converter.i(arguments[2], null);
+				precision = Converter.ToStringValue(arguments[1], null);
+				format = Converter.ToStringValue(arguments[2], null);
 			}
 			else
 			{
-				format = Converter.i(arguments[1], null);
+				format = Converter.ToStringValue(arguments[1], null);
 			}
 
 			if (v is string)

@@ -15,11 +15,11 @@ namespace App.Messaging
 			{
 				return null;
 			}
-			long unix = Converter.g(arguments[0], -1);
+			long unix = Converter.ToInt64(arguments[0], -1);
 			bool ms = true;
 			if (arguments.Length > 1)
 			{
-				ms = Converter.c(arguments[1], true);
+				ms = Converter.ToBoolean(arguments[1], true);
 			}
 
 			// When the flag is true or omitted, the input counts as seconds and is scaled to

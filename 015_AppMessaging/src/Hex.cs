@@ -21,11 +21,11 @@ namespace App.Messaging
 			{
 				// Negative integers come out as 64-bit two's complement, so -1 gives sixteen F
 				// digits.
-				result = Convert.ToString(Converter.g(arguments[0], 0),16);
+				result = Convert.ToString(Converter.ToInt64(arguments[0], 0),16);
 			}
 			else if (arguments[0] is string)
 			{
-				string value = Converter.i(arguments[0], null);
+				string value = Converter.ToStringValue(arguments[0], null);
 				for (int i = 0; i < value.Length; i++)
 				{
 					int v = (int)value[i];

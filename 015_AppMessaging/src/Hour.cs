@@ -13,7 +13,7 @@ namespace App.Messaging
 			CheckArgumentCount(arguments);
 			// Null input yields null before any conversion.
 			if (IsNullValue(arguments[0])) return null;
-			DateValue value = Converter.H(arguments[0], new DateValue());
+			DateValue value = Converter.ToDateValue(arguments[0], new DateValue());
 			return value.GetHour();
 		}
 	}

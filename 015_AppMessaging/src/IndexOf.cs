@@ -23,16 +23,16 @@ namespace App.Messaging
 			// array.
 			if (arguments.Length == 2)
 			{
-				x = searcher.el(Converter.i(arguments[0], null), 
-					   new string[] { Converter.i(arguments[1], null) });
+				x = searcher.el(Converter.ToStringValue(arguments[0], null), 
+					   new string[] { Converter.ToStringValue(arguments[1], null) });
 			}
 			else
 			{
-				x = searcher.el(Converter.i(arguments[0], null), 
-					   new string[] { Converter.i(arguments[1], null),
-					   Converter.i(arguments[2], null) });
+				x = searcher.el(Converter.ToStringValue(arguments[0], null), 
+					   new string[] { Converter.ToStringValue(arguments[1], null),
+					   Converter.ToStringValue(arguments[2], null) });
 			}
-			return Converter.u(x, -1);
+			return Converter.ToInt32(x, -1);
 
 		}
 	}

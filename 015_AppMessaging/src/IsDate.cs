@@ -15,11 +15,11 @@ namespace App.Messaging
 			// or 1.
 			if (IsNullValue(arguments[0])) return "0";
 
-			string v = Converter.i(arguments[0], null);
+			string v = Converter.ToStringValue(arguments[0], null);
 			string format = "";
 			if (arguments.Length > 1)
 			{
-				format = Converter.i(arguments[1], null);
+				format = Converter.ToStringValue(arguments[1], null);
 			}
 
 			if (v == null || v.Length <= 0) return "0";

@@ -25,7 +25,7 @@ namespace App.Messaging {
         // Checks that there are exactly two arguments, as set in the constructor.
         CheckArgumentCount(parameters);
         // examine whether the 1st param is null or empty
-        if (parameters[0] == null || SqlFunctionBase.Converter.i(parameters[0], null).Length <= 0)
+        if (parameters[0] == null || SqlFunctionBase.Converter.ToStringValue(parameters[0], null).Length <= 0)
         {
           // An empty string in the first argument is treated like null here, so ISNULL('', x)
           // returns x.

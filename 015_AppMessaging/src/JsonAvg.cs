@@ -17,7 +17,7 @@ namespace App.Messaging
 			for (int i = 0; i < arguments.Length; i++)
 			{
 				object v = arguments[i];
-				j[i] = Converter.i(v, null);
+				j[i] = Converter.ToStringValue(v, null);
 			}
 			IEnumerable vs = SumFunction2.ReadJsonValues(j);
 

@@ -19,7 +19,7 @@ namespace App.Messaging
 			for (int i = 0; i < arguments.Length; i++)
 			{
 				object v = arguments[i];
-				ARGUMENTS[i] = Converter.i(v, null);
+				ARGUMENTS[i] = Converter.ToStringValue(v, null);
 			}
 			if (ARGUMENTS.Length < 2)
 			{

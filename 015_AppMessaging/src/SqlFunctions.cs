@@ -17,7 +17,7 @@ namespace App.Messaging
       for(int i = 0; i < args.Length; i++)
       {
         object v = args[i];
-        texts[i] = SqlFunctionBase.Converter.i(v, null);
+        texts[i] = SqlFunctionBase.Converter.ToStringValue(v, null);
       }
       ObjectList3 values = SumFunction2.ReadJsonValues(texts);
       object min = null;
@@ -27,7 +27,7 @@ namespace App.Messaging
         {
           try
           {
-            double d = SqlFunctionBase.Converter.E(val, 0);
+            double d = SqlFunctionBase.Converter.ToDouble(val, 0);
             // The first number seeds the minimum, so a boxed null never reaches the cast on the
             // next comparison.
             if(min == null)
@@ -65,7 +65,7 @@ namespace App.Messaging
       for(int i = 0; i < args.Length; i++)
       {
         object v = args[i];
-        texts[i] = SqlFunctionBase.Converter.i(v, null);
+        texts[i] = SqlFunctionBase.Converter.ToStringValue(v, null);
       }
       ObjectList3 values = ReadJsonValues(texts);
       object sum = null;
@@ -293,10 +293,10 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      DateValue date = SqlFunctionBase.Converter.H(args[0], DateValue.Now());
+      DateValue date = SqlFunctionBase.Converter.ToDateValue(args[0], DateValue.Now());
       if(args.Length >= 2)
       {
-        int i = SqlFunctionBase.Converter.u(args[1], 0);
+        int i = SqlFunctionBase.Converter.ToInt32(args[1], 0);
         date.AddMonths(i);
       }
       return new DateValue(date.GetYear(), date.GetMonth(), date.GetDaysInMonth());
@@ -314,10 +314,10 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      DateValue date = SqlFunctionBase.Converter.H(args[0], DateValue.Now());
+      DateValue date = SqlFunctionBase.Converter.ToDateValue(args[0], DateValue.Now());
       if(args.Length >= 2)
       {
-        int i = SqlFunctionBase.Converter.u(args[1], 0);
+        int i = SqlFunctionBase.Converter.ToInt32(args[1], 0);
         date.AddMonths(i * 3);
       }
       // Moves the date forward to the last month of its quarter. For May (month 5), (5-1)%3 = 1,
@@ -339,11 +339,11 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      DateValue date = SqlFunctionBase.Converter.H(args[0], DateValue.Now());
+      DateValue date = SqlFunctionBase.Converter.ToDateValue(args[0], DateValue.Now());
       date.AddDays(7 - (date.GetDayOfWeek() + 1));
       if(args.Length >= 2)
       {
-        date.AddDays(7 * SqlFunctionBase.Converter.u(args[1], 0));
+        date.AddDays(7 * SqlFunctionBase.Converter.ToInt32(args[1], 0));
       }
       // Rebuilding from year, month and day drops any time part.
       return new DateValue(date.GetYear(), date.GetMonth(), date.GetDay());
@@ -361,9 +361,9 @@ namespace App.Messaging
       {
         return null;
       }
-      string v = SqlFunctionBase.Converter.i(args[0], null);
+      string v = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       int i = - 1;
-      i = SqlFunctionBase.Converter.u(args[1], 0);
+      i = SqlFunctionBase.Converter.ToInt32(args[1], 0);
       if(i < 0)
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The count value requires a positive number."));
@@ -383,7 +383,7 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      string v = SqlFunctionBase.Converter.i(args[0], null);
+      string v = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       if(StringUtil.IsNullOrEmpty(v))
       {
         return 0;
@@ -408,8 +408,8 @@ namespace App.Messaging
       {
         return null;
       }
-      string value = SqlFunctionBase.Converter.i(args[0], null);
-      string text = SqlFunctionBase.Converter.i(args[1], null);
+      string value = SqlFunctionBase.Converter.ToStringValue(args[0], null);
+      string text = SqlFunctionBase.Converter.ToStringValue(args[1], null);
       string output;
       if(args.Length == 2)
       {
@@ -418,10 +418,10 @@ namespace App.Messaging
       else
       {
         // Converts start to 0-based before it is passed to the searcher.
-        int start = SqlFunctionBase.Converter.u(args[2], 0) - 1;
+        int start = SqlFunctionBase.Converter.ToInt32(args[2], 0) - 1;
         output = searcher.el(text, new string[]{value, "" + start});
       }
-      return SqlFunctionBase.Converter.u(output, - 1) + 1;
+      return SqlFunctionBase.Converter.ToInt32(output, - 1) + 1;
     }
   }
   internal class LogFunction : SqlFunctionBase
@@ -438,7 +438,7 @@ namespace App.Messaging
       }
       // Dividing by Log(e) gives the natural logarithm. A value that does not convert defaults to
       // 1, so the result is 0.
-      double num = SqlFunctionBase.Converter.E(args[0], 1);
+      double num = SqlFunctionBase.Converter.ToDouble(args[0], 1);
       double eNumber = 2.7182818284590451;
       return System.Math.Log(num) / System.Math.Log(eNumber);
     }
@@ -455,7 +455,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return System.Math.Log10(SqlFunctionBase.Converter.E(args[0], 1));
+      return System.Math.Log10(SqlFunctionBase.Converter.ToDouble(args[0], 1));
     }
   }
   internal class LowerFunction : SqlFunctionBase
@@ -470,7 +470,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return SqlFunctionBase.Converter.i(args[0], "").ToLower();
+      return SqlFunctionBase.Converter.ToStringValue(args[0], "").ToLower();
     }
   }
   internal class TrimLeftFunction : SqlFunctionBase
@@ -481,7 +481,7 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      return StringUtil.TrimStart(SqlFunctionBase.Converter.i(args[0], null));
+      return StringUtil.TrimStart(SqlFunctionBase.Converter.ToStringValue(args[0], null));
     }
   }
   internal class MinuteFunction : SqlFunctionBase
@@ -496,7 +496,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return SqlFunctionBase.Converter.H(args[0], new DateValue()).GetMinute();
+      return SqlFunctionBase.Converter.ToDateValue(args[0], new DateValue()).GetMinute();
     }
   }
   internal class ModFunction : SqlFunctionBase
@@ -517,14 +517,14 @@ namespace App.Messaging
       }
       if(args[0] is double || args[1] is double)
       {
-        double lval = SqlFunctionBase.Converter.E(args[0], 0);
-        double rval = SqlFunctionBase.Converter.E(args[1], 0);
+        double lval = SqlFunctionBase.Converter.ToDouble(args[0], 0);
+        double rval = SqlFunctionBase.Converter.ToDouble(args[1], 0);
         return lval % rval;
       }
       else
       {
-        int lval = SqlFunctionBase.Converter.u(args[0], 0);
-        int rval = SqlFunctionBase.Converter.u(args[1], 0);
+        int lval = SqlFunctionBase.Converter.ToInt32(args[0], 0);
+        int rval = SqlFunctionBase.Converter.ToInt32(args[1], 0);
         return lval % rval;
       }
     }
@@ -541,7 +541,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return SqlFunctionBase.Converter.H(args[0], new DateValue()).GetMonth();
+      return SqlFunctionBase.Converter.ToDateValue(args[0], new DateValue()).GetMonth();
     }
   }
   internal class CharFromCodeFunction : SqlFunctionBase
@@ -556,7 +556,7 @@ namespace App.Messaging
       {
         return "\0";
       }
-      int v = SqlFunctionBase.Converter.u(args[0], - 1);
+      int v = SqlFunctionBase.Converter.ToInt32(args[0], - 1);
       if(v < 0 || v > 65535)
       {
         return null;
@@ -628,7 +628,7 @@ namespace App.Messaging
       {
         return null;
       }
-      string str = SqlFunctionBase.Converter.i(args[0], "");
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], "");
       try
       {
         return System.Text.Encoding.UTF8.GetByteCount(str);
@@ -652,11 +652,11 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      if(IsNullValue(args[0]) || SqlFunctionBase.Converter.i(args[0], null).Length <= 0)
+      if(IsNullValue(args[0]) || SqlFunctionBase.Converter.ToStringValue(args[0], null).Length <= 0)
       {
         return null;
       }
-      string expr = SqlFunctionBase.Converter.i(args[0], null);
+      string expr = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       bool beginWith = false;
       bool endWith = false;
       if(expr.StartsWith("%"))
@@ -701,7 +701,7 @@ namespace App.Messaging
       }
       expr = convertExpr.ToString();
       System.Text.RegularExpressions.Regex pattern = new System.Text.RegularExpressions.Regex(expr, System.Text.RegularExpressions.RegexOptions.Singleline);
-      System.Text.RegularExpressions.Match m = pattern.Match(SqlFunctionBase.Converter.i(args[1], null));
+      System.Text.RegularExpressions.Match m = pattern.Match(SqlFunctionBase.Converter.ToStringValue(args[1], null));
       if(m.Success)
       {
         return m.Index + 1;
@@ -732,8 +732,8 @@ namespace App.Messaging
       {
         return null;
       }
-      double b1 = SqlFunctionBase.Converter.E(args[0], 0);
-      double b2 = SqlFunctionBase.Converter.E(args[1], 0);
+      double b1 = SqlFunctionBase.Converter.ToDouble(args[0], 0);
+      double b2 = SqlFunctionBase.Converter.ToDouble(args[1], 0);
       return System.Math.Pow(b1, b2);
     }
   }
@@ -752,7 +752,7 @@ namespace App.Messaging
       {
         return null;
       }
-      int m = SqlFunctionBase.Converter.H(args[0], new DateValue()).GetMonth();
+      int m = SqlFunctionBase.Converter.ToDateValue(args[0], new DateValue()).GetMonth();
       if(m > 0)
       {
         if(m <= 3)
@@ -794,19 +794,19 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      if(IsNullValue(args[0]) || SqlFunctionBase.Converter.i(args[0], null).Length <= 0 || SqlFunctionBase.Converter.i(args[0], null).Length > 128)
+      if(IsNullValue(args[0]) || SqlFunctionBase.Converter.ToStringValue(args[0], null).Length <= 0 || SqlFunctionBase.Converter.ToStringValue(args[0], null).Length > 128)
       {
         return null;
       }
-      string str = SqlFunctionBase.Converter.i(args[0], null);
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       char delimiter;
-      if(args.Length <= 1 || IsNullValue(args[1]) || SqlFunctionBase.Converter.i(args[1], null).Length <= 0)
+      if(args.Length <= 1 || IsNullValue(args[1]) || SqlFunctionBase.Converter.ToStringValue(args[1], null).Length <= 0)
       {
         delimiter = ']';
       }
       else
       {
-        delimiter = SqlFunctionBase.Converter.i(args[1], null)[0];
+        delimiter = SqlFunctionBase.Converter.ToStringValue(args[1], null)[0];
       }
       // "[" and "]" both mean bracket quoting. The closing "]" is the character that is doubled
       // inside the name, and "[" is left as is.
@@ -853,7 +853,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return SqlFunctionBase.Converter.E(args[0], 0) * (System.Math.PI / 180);
+      return SqlFunctionBase.Converter.ToDouble(args[0], 0) * (System.Math.PI / 180);
     }
   }
   internal class RandomFunction : SqlFunctionBase
@@ -872,7 +872,7 @@ namespace App.Messaging
       {
         return NextRandom();
       }
-      int seed = SqlFunctionBase.Converter.u(args[0], 0);
+      int seed = SqlFunctionBase.Converter.ToInt32(args[0], 0);
       return RandomFromSeed(seed);
     }
     private double NextRandom()
@@ -901,17 +901,17 @@ namespace App.Messaging
       {
         return null;
       }
-      string str = SqlFunctionBase.Converter.i(args[0], null);
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       if(StringUtil.IsNullOrEmpty(str))
       {
         return null;
       }
-      string replace = SqlFunctionBase.Converter.i(args[1], null);
+      string replace = SqlFunctionBase.Converter.ToStringValue(args[1], null);
       if(replace == "")
       {
-        return SqlFunctionBase.Converter.i(args[2], null);
+        return SqlFunctionBase.Converter.ToStringValue(args[2], null);
       }
-      str = StringUtil.Replace(str, replace, SqlFunctionBase.Converter.i(args[2], null));
+      str = StringUtil.Replace(str, replace, SqlFunctionBase.Converter.ToStringValue(args[2], null));
       return str;
     }
   }
@@ -931,13 +931,13 @@ namespace App.Messaging
         return "";
       }
       int count = 0;
-      count = SqlFunctionBase.Converter.u(args[1], 0);
+      count = SqlFunctionBase.Converter.ToInt32(args[1], 0);
       if(count < 1)
       {
         return null;
       }
       TextBuilder c = new TextBuilder();
-      string str = SqlFunctionBase.Converter.i(args[0], null);
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       for(; count > 0; count--)
       {
         c.Append(str);
@@ -957,7 +957,7 @@ namespace App.Messaging
       {
         return null;
       }
-      TextBuilder str = new TextBuilder(SqlFunctionBase.Converter.i(args[0], null));
+      TextBuilder str = new TextBuilder(SqlFunctionBase.Converter.ToStringValue(args[0], null));
       return str.Reverse().ToString();
     }
   }
@@ -973,9 +973,9 @@ namespace App.Messaging
       {
         return null;
       }
-      string v = SqlFunctionBase.Converter.i(args[0], null);
+      string v = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       int i = - 1;
-      i = SqlFunctionBase.Converter.u(args[1], 0);
+      i = SqlFunctionBase.Converter.ToInt32(args[1], 0);
       if(i < 0)
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must provide a positive number for the characters to count."));
@@ -1001,7 +1001,7 @@ namespace App.Messaging
       {
         return null;
       }
-      string text = SqlFunctionBase.Converter.i(args[0], null);
+      string text = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       int positionOfPoint = text.IndexOf('.');
       int decimals = 0;
       if(positionOfPoint > - 1)
@@ -1010,14 +1010,14 @@ namespace App.Messaging
         // removes binary tails before the real rounding step.
         decimals = StringHelper.Substring(text, positionOfPoint + 1).Length;
       }
-      double number = SqlFunctionBase.Converter.E(args[0], 0);
+      double number = SqlFunctionBase.Converter.ToDouble(args[0], 0);
       int length = 0;
       if(args.Length > 1)
       {
-        length = SqlFunctionBase.Converter.u(args[1], 0);
+        length = SqlFunctionBase.Converter.ToInt32(args[1], 0);
       }
       bool isAbs = false;
-      if(args.Length > 2 && SqlFunctionBase.Converter.u(args[2], 0) != 0)
+      if(args.Length > 2 && SqlFunctionBase.Converter.ToInt32(args[2], 0) != 0)
       {
         isAbs = true;
       }
@@ -1094,7 +1094,7 @@ namespace App.Messaging
     public override object Evaluate(object[] args)
     {
       CheckArgumentCount(args);
-      return StringUtil.TrimEnd(SqlFunctionBase.Converter.i(args[0], null));
+      return StringUtil.TrimEnd(SqlFunctionBase.Converter.ToStringValue(args[0], null));
     }
   }
   internal class SecondFunction : SqlFunctionBase
@@ -1109,7 +1109,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return SqlFunctionBase.Converter.H(args[0], new DateValue()).GetSecond();
+      return SqlFunctionBase.Converter.ToDateValue(args[0], new DateValue()).GetSecond();
     }
   }
   internal class SignFunction : SqlFunctionBase
@@ -1124,7 +1124,7 @@ namespace App.Messaging
       {
         return null;
       }
-      double d = SqlFunctionBase.Converter.E(args[0], 1);
+      double d = SqlFunctionBase.Converter.ToDouble(args[0], 1);
       if(d == 0)
       {
         return 0;
@@ -1151,7 +1151,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return System.Math.Sin(SqlFunctionBase.Converter.E(args[0], 0));
+      return System.Math.Sin(SqlFunctionBase.Converter.ToDouble(args[0], 0));
     }
   }
   internal class SmallDateTimeFunction : SqlFunctionBase
@@ -1165,7 +1165,7 @@ namespace App.Messaging
       int year;
       try
       {
-        year = SqlFunctionBase.Converter.u(args[0], 0);
+        year = SqlFunctionBase.Converter.ToInt32(args[0], 0);
       }
       catch(System.Exception)
       {
@@ -1174,7 +1174,7 @@ namespace App.Messaging
       int month;
       try
       {
-        month = SqlFunctionBase.Converter.u(args[1], 0);
+        month = SqlFunctionBase.Converter.ToInt32(args[1], 0);
       }
       catch(System.Exception)
       {
@@ -1183,7 +1183,7 @@ namespace App.Messaging
       int day;
       try
       {
-        day = SqlFunctionBase.Converter.u(args[2], 0);
+        day = SqlFunctionBase.Converter.ToInt32(args[2], 0);
       }
       catch(System.Exception)
       {
@@ -1192,7 +1192,7 @@ namespace App.Messaging
       int hour;
       try
       {
-        hour = SqlFunctionBase.Converter.u(args[3], 0);
+        hour = SqlFunctionBase.Converter.ToInt32(args[3], 0);
       }
       catch(System.Exception)
       {
@@ -1201,7 +1201,7 @@ namespace App.Messaging
       int minutes;
       try
       {
-        minutes = SqlFunctionBase.Converter.u(args[4], 0);
+        minutes = SqlFunctionBase.Converter.ToInt32(args[4], 0);
       }
       catch(System.Exception)
       {
@@ -1233,7 +1233,7 @@ namespace App.Messaging
       {
         return "0000";
       }
-      string str = SqlFunctionBase.Converter.i(args[0], null);
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       return new SoundexFunction2().Evaluate(new string[] { str });
     }
   }
@@ -1253,7 +1253,7 @@ namespace App.Messaging
         return "";
       }
       int count = 0;
-      count = SqlFunctionBase.Converter.u(args[0], 0);
+      count = SqlFunctionBase.Converter.ToInt32(args[0], 0);
       string c = "";
       for(; count > 0; count--)
       {
@@ -1274,7 +1274,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return System.Math.Sqrt(SqlFunctionBase.Converter.E(args[0], 0));
+      return System.Math.Sqrt(SqlFunctionBase.Converter.ToDouble(args[0], 0));
     }
   }
   internal class SquareFunction : SqlFunctionBase
@@ -1289,7 +1289,7 @@ namespace App.Messaging
       {
         return null;
       }
-      double v = SqlFunctionBase.Converter.E(args[0], 0);
+      double v = SqlFunctionBase.Converter.ToDouble(args[0], 0);
       return v * v;
     }
   }
@@ -1313,8 +1313,8 @@ namespace App.Messaging
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("The parameter is not a valid value."));
       }
-      string str = SqlFunctionBase.Converter.i(args[0], "").ToUpper();
-      string start = SqlFunctionBase.Converter.i(args[1], "").ToUpper();
+      string str = SqlFunctionBase.Converter.ToStringValue(args[0], "").ToUpper();
+      string start = SqlFunctionBase.Converter.ToStringValue(args[1], "").ToUpper();
       return str.StartsWith(start) ? 1 : 0;
     }
   }
@@ -1333,7 +1333,7 @@ namespace App.Messaging
       CheckArgumentCount(args);
       try
       {
-        number = SqlFunctionBase.Converter.E(args[0], 0);
+        number = SqlFunctionBase.Converter.ToDouble(args[0], 0);
       }
       catch(System.Exception)
       {
@@ -1343,7 +1343,7 @@ namespace App.Messaging
       if(args.Length > 1)
       {
         length = - 1;
-        length = SqlFunctionBase.Converter.u(args[1], 0);
+        length = SqlFunctionBase.Converter.ToInt32(args[1], 0);
         if(length < 0)
         {
           throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must specify a positive number for the length."));
@@ -1356,7 +1356,7 @@ namespace App.Messaging
       int count = - 1;
       if(args.Length > 2)
       {
-        count = SqlFunctionBase.Converter.u(args[2], 0);
+        count = SqlFunctionBase.Converter.ToInt32(args[2], 0);
         if(count < 0)
         {
           throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must provide a positive number for the decimal parameter."));
@@ -1437,8 +1437,8 @@ namespace App.Messaging
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("Convert String to Date fail."));
       }
-      string value = SqlFunctionBase.Converter.i(args[0], "");
-      string format = SqlFunctionBase.Converter.i(args[1], "");
+      string value = SqlFunctionBase.Converter.ToStringValue(args[0], "");
+      string format = SqlFunctionBase.Converter.ToStringValue(args[1], "");
       try
       {
         return DateValue.ParseExact(value, format);
@@ -1466,12 +1466,12 @@ namespace App.Messaging
       {
         return null;
       }
-      string text = SqlFunctionBase.Converter.i(args[0], null);
-      string replace = SqlFunctionBase.Converter.i(args[3], null);
+      string text = SqlFunctionBase.Converter.ToStringValue(args[0], null);
+      string replace = SqlFunctionBase.Converter.ToStringValue(args[3], null);
       int start;
       try
       {
-        start = SqlFunctionBase.Converter.u(args[1], 0) - 1;
+        start = SqlFunctionBase.Converter.ToInt32(args[1], 0) - 1;
       }
       catch(System.Exception)
       {
@@ -1480,7 +1480,7 @@ namespace App.Messaging
       int length;
       try
       {
-        length = SqlFunctionBase.Converter.u(args[2], 0);
+        length = SqlFunctionBase.Converter.ToInt32(args[2], 0);
       }
       catch(System.Exception)
       {
@@ -1510,9 +1510,9 @@ namespace App.Messaging
       {
         return null;
       }
-      string v = SqlFunctionBase.Converter.i(args[0], null);
+      string v = SqlFunctionBase.Converter.ToStringValue(args[0], null);
       int i = - 1;
-      i = SqlFunctionBase.Converter.u(args[1], 0) - 1;
+      i = SqlFunctionBase.Converter.ToInt32(args[1], 0) - 1;
       if(i < 0)
       {
         i = 0;
@@ -1522,7 +1522,7 @@ namespace App.Messaging
         return "";
       }
       int count = - 1;
-      count = SqlFunctionBase.Converter.u(args[2], 0);
+      count = SqlFunctionBase.Converter.ToInt32(args[2], 0);
       if(count < 0)
       {
         throw ErrorMessages.CreateException("Function", ErrorMessages.Format("You must specify a positive number for the length."));
@@ -1567,7 +1567,7 @@ namespace App.Messaging
       {
         return null;
       }
-      return System.Math.Tan(SqlFunctionBase.Converter.E(args[0], 0));
+      return System.Math.Tan(SqlFunctionBase.Converter.ToDouble(args[0], 0));
     }
   }
 }

@@ -1662,8 +1662,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                string leftText = ComparisonEvaluator.converter.i(left, "");
-                string rightText = ComparisonEvaluator.converter.i(right, "");
+                string leftText = ComparisonEvaluator.converter.ToStringValue(left, "");
+                string rightText = ComparisonEvaluator.converter.ToStringValue(right, "");
                 // Strings are compared with StringUtil.EqualsIgnoreCase, not with CompareTo as the ordering
                 // operators are.
                 return StringUtil.EqualsIgnoreCase(leftText, rightText);
@@ -1675,8 +1675,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                long leftNumber = ComparisonEvaluator.converter.g(left, 0L);
-                long rightNumber = ComparisonEvaluator.converter.g(right, 0L);
+                long leftNumber = ComparisonEvaluator.converter.ToInt64(left, 0L);
+                long rightNumber = ComparisonEvaluator.converter.ToInt64(right, 0L);
                 return leftNumber == rightNumber;
             }
             else if (type == ComparisonEvaluator.TypeDouble)
@@ -1686,8 +1686,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                double leftNumber = ComparisonEvaluator.converter.E(left, 0.0);
-                double rightNumber = ComparisonEvaluator.converter.E(right, 0.0);
+                double leftNumber = ComparisonEvaluator.converter.ToDouble(left, 0.0);
+                double rightNumber = ComparisonEvaluator.converter.ToDouble(right, 0.0);
                 return leftNumber == rightNumber;
             }
             else if (type == ComparisonEvaluator.TypeDate)
@@ -1697,8 +1697,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                DateValue leftDate = ComparisonEvaluator.converter.H(left, null);
-                DateValue rightDate = ComparisonEvaluator.converter.H(right, null);
+                DateValue leftDate = ComparisonEvaluator.converter.ToDateValue(left, null);
+                DateValue rightDate = ComparisonEvaluator.converter.ToDateValue(right, null);
                 if (leftDate == null || rightDate == null)
                 {
                     return false;
@@ -1722,8 +1722,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                string leftText = ComparisonEvaluator.converter.i(left, "");
-                string rightText = ComparisonEvaluator.converter.i(right, "");
+                string leftText = ComparisonEvaluator.converter.ToStringValue(left, "");
+                string rightText = ComparisonEvaluator.converter.ToStringValue(right, "");
                 if (!orEqual)
                 {
                     // Ordering of strings uses culture-sensitive CompareTo.
@@ -1739,8 +1739,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                long leftNumber = ComparisonEvaluator.converter.g(left, 0L);
-                long rightNumber = ComparisonEvaluator.converter.g(right, 0L);
+                long leftNumber = ComparisonEvaluator.converter.ToInt64(left, 0L);
+                long rightNumber = ComparisonEvaluator.converter.ToInt64(right, 0L);
                 if (!orEqual)
                 {
                     return leftNumber > rightNumber;
@@ -1755,8 +1755,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                double leftNumber = ComparisonEvaluator.converter.E(left, 0.0);
-                double rightNumber = ComparisonEvaluator.converter.E(right, 0.0);
+                double leftNumber = ComparisonEvaluator.converter.ToDouble(left, 0.0);
+                double rightNumber = ComparisonEvaluator.converter.ToDouble(right, 0.0);
                 if (!orEqual)
                 {
                     return leftNumber > rightNumber;
@@ -1768,8 +1768,8 @@ namespace App.Messaging
             {
                 // A null date fails through the converter's null default rather than through an
                 // explicit check.
-                DateValue leftDate = ComparisonEvaluator.converter.H(left, null);
-                DateValue rightDate = ComparisonEvaluator.converter.H(right, null);
+                DateValue leftDate = ComparisonEvaluator.converter.ToDateValue(left, null);
+                DateValue rightDate = ComparisonEvaluator.converter.ToDateValue(right, null);
                 if (leftDate == null || rightDate == null)
                 {
                     return false;
@@ -1798,8 +1798,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                string leftText = ComparisonEvaluator.converter.i(left, "");
-                string rightText = ComparisonEvaluator.converter.i(right, "");
+                string leftText = ComparisonEvaluator.converter.ToStringValue(left, "");
+                string rightText = ComparisonEvaluator.converter.ToStringValue(right, "");
                 if (!orEqual)
                 {
                     return leftText.CompareTo(rightText) < 0;
@@ -1814,8 +1814,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                long leftNumber = ComparisonEvaluator.converter.g(left, 0L);
-                long rightNumber = ComparisonEvaluator.converter.g(right, 0L);
+                long leftNumber = ComparisonEvaluator.converter.ToInt64(left, 0L);
+                long rightNumber = ComparisonEvaluator.converter.ToInt64(right, 0L);
                 if (!orEqual)
                 {
                     return leftNumber < rightNumber;
@@ -1830,8 +1830,8 @@ namespace App.Messaging
                     return false;
                 }
 
-                double leftNumber = ComparisonEvaluator.converter.E(left, 0.0);
-                double rightNumber = ComparisonEvaluator.converter.E(right, 0.0);
+                double leftNumber = ComparisonEvaluator.converter.ToDouble(left, 0.0);
+                double rightNumber = ComparisonEvaluator.converter.ToDouble(right, 0.0);
                 if (!orEqual)
                 {
                     return leftNumber < rightNumber;
@@ -1841,8 +1841,8 @@ namespace App.Messaging
             }
             else if (type == ComparisonEvaluator.TypeDate)
             {
-                DateValue leftDate = ComparisonEvaluator.converter.H(left, null);
-                DateValue rightDate = ComparisonEvaluator.converter.H(right, null);
+                DateValue leftDate = ComparisonEvaluator.converter.ToDateValue(left, null);
+                DateValue rightDate = ComparisonEvaluator.converter.ToDateValue(right, null);
                 if (leftDate == null || rightDate == null)
                 {
                     return false;
@@ -1865,8 +1865,8 @@ namespace App.Messaging
         {
             if (ComparisonEvaluator.GetValueType(left, right) == ComparisonEvaluator.TypeString)
             {
-                string text = ComparisonEvaluator.converter.i(left, "");
-                string part = ComparisonEvaluator.converter.i(right, "");
+                string text = ComparisonEvaluator.converter.ToStringValue(left, "");
+                string part = ComparisonEvaluator.converter.ToStringValue(right, "");
                 return text.Contains(part);
             }
 
@@ -1877,8 +1877,8 @@ namespace App.Messaging
         {
             if (ComparisonEvaluator.GetValueType(left, right) == ComparisonEvaluator.TypeString)
             {
-                string text = ComparisonEvaluator.converter.i(left, "");
-                string pattern = ComparisonEvaluator.converter.i(right, "");
+                string text = ComparisonEvaluator.converter.ToStringValue(left, "");
+                string pattern = ComparisonEvaluator.converter.ToStringValue(right, "");
                 // The right side is passed through StringUtil.LikeToWildcard before wildcard matching, which
                 // ignores case.
                 return WildcardMatcher.MatchIgnoreCase(text, StringUtil.LikeToWildcard(pattern));
@@ -1924,8 +1924,8 @@ namespace App.Messaging
 
             if (right is bool)
             {
-                bool leftFlag = ComparisonEvaluator.converter.c(left, false);
-                bool rightFlag = ComparisonEvaluator.converter.c(right, false);
+                bool leftFlag = ComparisonEvaluator.converter.ToBoolean(left, false);
+                bool rightFlag = ComparisonEvaluator.converter.ToBoolean(right, false);
                 return leftFlag == rightFlag;
             }
 
