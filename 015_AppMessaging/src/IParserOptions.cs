@@ -3,9 +3,9 @@ using System;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Base of the markup parser: named settings given as "Name=Value" text (d), the text encoding
-	/// used when reading streams, and the error events. An exception kept as pending (j) is thrown
-	/// at the next check (A).
+	/// Base of the markup parser: named settings given as "Name=Value" text (Config), the text
+	/// encoding used when reading streams, and the error events. An exception kept as pending
+	/// (SetPendingError) is thrown at the next check (ThrowPendingError).
 	/// </summary>
 	internal abstract class IParserOptions
 	{
@@ -19,7 +19,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Reads ("Name") or sets ("Name=Value") one setting; a read returns the value.</summary>
-		public string d(string setting)
+		public string Config(string setting)
 		{
 			return GetSettingValue(new ConfigParser(setting));
 		}
@@ -34,43 +34,43 @@ namespace App.Messaging
 			{
 				if (setting.IsRead())
 					return encoding;
-				x(setting.GetRawValue());
+				SetEncoding(setting.GetRawValue());
 				return "";
 			}
 			throw new MailException(MailException.InvalidArgument, "Unknown configuration setting.");
 		}
 
 		/// <summary>The encoding name used to decode streams.</summary>
-		protected internal string F()
+		protected internal string GetEncoding()
 		{
 			return encoding;
 		}
 
-		protected internal void x(string name)
+		protected internal void SetEncoding(string name)
 		{
 			if (!string.IsNullOrEmpty(name))
 				encoding = name;
 		}
 
-		protected internal static int F(string text)
+		protected internal static int LengthOf(string text)
 		{
 			return text == null ? 0 : text.Length;
 		}
 
 		/// <summary>Reports an error without throwing it.</summary>
-		protected internal void H(MailException error)
+		protected internal void ReportError(MailException error)
 		{
 			OnError(error.ErrorCodeValue(), MailException.GetMessage(error));
 		}
 
 		/// <summary>Keeps an exception to be thrown at the next check; null clears it.</summary>
-		protected internal void j(Exception error)
+		protected internal void SetPendingError(Exception error)
 		{
 			pending = error;
 		}
 
 		/// <summary>Throws the pending exception, if any, and clears it.</summary>
-		protected internal void A()
+		protected internal void ThrowPendingError()
 		{
 			if (pending != null)
 			{

@@ -308,7 +308,7 @@ namespace App.Messaging
         public string StopCapture()
         {
             string text = captureBuffer.ToString();
-            int length = F( text );
+            int length = LengthOf( text );
             captureBuffer.SetLength( 0 );
             if ( state == StateDone || state == StateData )
                 if ( length >= 1 && text[length - 1] == '<' )
@@ -366,7 +366,7 @@ namespace App.Messaging
                 captureBuffer.SetLength( 0 );
             // The encoding goes back to UTF-8 for each new document. A later XML declaration may
             // change it.
-            x( "utf-8" );
+            SetEncoding( "utf-8" );
         }
 
         internal int GetAttributeCount()
@@ -433,7 +433,7 @@ namespace App.Messaging
         {
             try
             {
-                System.IO.StreamReader reader = new System.IO.StreamReader( stream, System.Text.Encoding.GetEncoding( F() ) );
+                System.IO.StreamReader reader = new System.IO.StreamReader( stream, System.Text.Encoding.GetEncoding( GetEncoding() ) );
                 char[] buffer = new char[4096];
                 int count = 0;
                 while ( ( count = reader.Read( buffer, 0, buffer.Length ) ) > 0 )
@@ -463,7 +463,7 @@ namespace App.Messaging
                     for ( int i = 0; i < count; i++ )
                         AppendChar( buffer[i] );
                     if ( checkPendingException )
-                        A();
+                        ThrowPendingError();
                 }
                 if ( RootNode != null )
                     SelectOrThrow( "/" );
@@ -725,7 +725,7 @@ namespace App.Messaging
             Flush( 0 );
             ResetState();  // reset state
             currentXPath = "";  // reset XPath
-            base.j( null );
+            base.SetPendingError( null );
         }
 
         /// <summary>
@@ -1308,7 +1308,7 @@ namespace App.Messaging
                         string value = match.GetGroupValue( 3 );
                         // can change encoding when reading from stream (recursive parse)
                         if ( StringHelper.EqualsIgnoreCase(name, "encoding") )
-                            x( value );
+                            SetEncoding( value );
                         Attributes.Add( new AttributeNode( name, "", "", value ) );
                     } while ( match.MoveNext() );
                 }
@@ -1382,7 +1382,7 @@ namespace App.Messaging
                 MailException error = new MailException( ErrInvalidIndex, "Unknown element prefix (can't find namespace)." );
                 if ( GetIgnoreBadElementPrefixes() )
                 {
-                    H( error );
+                    ReportError( error );
                     return "";
                 }
                 throw error;
@@ -1404,7 +1404,7 @@ namespace App.Messaging
                 MailException error = new MailException( ErrUnknownAttrPrefix, "Unknown attribute prefix (can't find namespace)." );
                 if ( GetIgnoreBadAttributePrefixes() )
                 {
-                    H( error );
+                    ReportError( error );
                     return "";
                 }
                 throw error;
@@ -2132,7 +2132,7 @@ namespace App.Messaging
             // Runs after every character while checkPendingException is true. Turning the option
             // off means this step is skipped until ReadFromPath reaches the end of each buffer.
             if ( checkPendingException )
-                A();  // send back any pending events
+                ThrowPendingError();  // send back any pending events
         }
 
         public void OnText( string text )

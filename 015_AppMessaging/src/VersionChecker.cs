@@ -801,7 +801,7 @@ namespace App.Messaging
             blocks = new ItemList<ChangeBlock>();
             this.parser = new MarkupParser(this, new Object());
             this.parser.ResetParser();
-            ((IParserOptions) this.parser).d("CacheContent=false");
+            ((IParserOptions) this.parser).Config("CacheContent=false");
             this.state = SyncXmlHandler.StateNone;
             this.xml = xml;
         }

@@ -74,7 +74,7 @@ namespace App.Messaging
 				disableEntityEvent = request.GetBool();
 				return "";
 			}
-			return parser.d(setting);
+			return parser.Config(setting);
 		}
 
 		public string SetConfig(string setting)
