@@ -92,7 +92,7 @@ namespace App.Messaging
 
 		public void AddPathValue(string path, string value)
 		{
-			AddTypedPathValue(path, value, NodeKinds<JsonNode>.e);
+			AddTypedPathValue(path, value, NodeKinds<JsonNode>.RawValue);
 		}
 
 		public void AddTypedPathValue(string path, string value, int valueType)
@@ -101,7 +101,7 @@ namespace App.Messaging
 			{
 				// Only untyped values are parsed, so values that were already typed while walking
 				// parsed JSON are stored as given.
-				if (parseJsonValues && valueType == NodeKinds<JsonNode>.e && !string.IsNullOrEmpty(value) && value.Trim().Length > 0)
+				if (parseJsonValues && valueType == NodeKinds<JsonNode>.RawValue && !string.IsNullOrEmpty(value) && value.Trim().Length > 0)
 				{
 					if (value.Trim()[0] == '[' || value.Trim()[0] == '{')
 					{
@@ -158,14 +158,14 @@ namespace App.Messaging
 							indexes = ParseIndexes(step);
 						}
 
-						int nodeType = NodeKinds<JsonNode>.S;
+						int nodeType = NodeKinds<JsonNode>.ObjectNode;
 						if (indexes[0] >= 0)
 						{
-							nodeType = NodeKinds<JsonNode>.J;
+							nodeType = NodeKinds<JsonNode>.ArrayNode;
 						}
 						else if (isLast)
 						{
-							nodeType = NodeKinds<JsonNode>.ghw;
+							nodeType = NodeKinds<JsonNode>.ValueNode;
 						}
 
 						string nodeValue = "";
@@ -222,7 +222,7 @@ namespace App.Messaging
 							}
 							else
 							{
-								currentNode.SetNodeType(NodeKinds<JsonNode>.S);
+								currentNode.SetNodeType(NodeKinds<JsonNode>.ObjectNode);
 							}
 						}
 						else
@@ -240,16 +240,16 @@ namespace App.Messaging
 
 							if (!found)
 							{
-								if (nodeType == NodeKinds<JsonNode>.J)
+								if (nodeType == NodeKinds<JsonNode>.ArrayNode)
 								{
-									JsonNode child = new JsonNode(NodeKinds<JsonNode>.J, name, "");
+									JsonNode child = new JsonNode(NodeKinds<JsonNode>.ArrayNode, name, "");
 									currentNode.AddChild(child);
 									currentNode = child;
 									AddIndexedNodes(indexes, isLast, nodeType, nodeValue, valueType);
 								}
 								else
 								{
-									JsonNode child = new JsonNode(nodeType, name, isLast ? nodeValue : "", isLast ? valueType : NodeKinds<JsonNode>.e);
+									JsonNode child = new JsonNode(nodeType, name, isLast ? nodeValue : "", isLast ? valueType : NodeKinds<JsonNode>.RawValue);
 
 									currentNode.AddChild(child);
 									currentNode = child;
@@ -444,15 +444,15 @@ namespace App.Messaging
 			switch (jsonType)
 			{
 				case 3:
-					return NodeKinds<JsonNode>.ghz;
+					return NodeKinds<JsonNode>.NumberValue;
 				case 4:
-					return NodeKinds<JsonNode>.gia;
+					return NodeKinds<JsonNode>.BooleanValue;
 				case 5:
-					return NodeKinds<JsonNode>.Y;
+					return NodeKinds<JsonNode>.NullValue;
 				case 2:
-					return NodeKinds<JsonNode>.ghy;
+					return NodeKinds<JsonNode>.StringValue;
 				default:
-					return NodeKinds<JsonNode>.e;
+					return NodeKinds<JsonNode>.RawValue;
 			}
 		}
 
@@ -464,7 +464,7 @@ namespace App.Messaging
 		{
 			for (int index = parent.GetChildren().k(); index < count; index++)
 			{
-				JsonNode filler = new JsonNode(nodeType, "", null, NodeKinds<JsonNode>.Y);
+				JsonNode filler = new JsonNode(nodeType, "", null, NodeKinds<JsonNode>.NullValue);
 				parent.AddChild(filler);
 			}
 		}
@@ -474,17 +474,17 @@ namespace App.Messaging
 			JsonNode node = null;
 			// A node that is not yet an array becomes one, and its old value or children move into
 			// element 0.
-			if (currentNode.GetNodeType() != NodeKinds<JsonNode>.J)
+			if (currentNode.GetNodeType() != NodeKinds<JsonNode>.ArrayNode)
 			{
-				if (currentNode.GetNodeType() == NodeKinds<JsonNode>.ghw)
+				if (currentNode.GetNodeType() == NodeKinds<JsonNode>.ValueNode)
 				{
-					node = new JsonNode(NodeKinds<JsonNode>.ghw, "", currentNode.GetValue(), currentNode.GetValueType());
+					node = new JsonNode(NodeKinds<JsonNode>.ValueNode, "", currentNode.GetValue(), currentNode.GetValueType());
 				}
 				else
 				{
-					node = new JsonNode(NodeKinds<JsonNode>.S, "", "", NodeKinds<JsonNode>.e, currentNode.GetChildren());
+					node = new JsonNode(NodeKinds<JsonNode>.ObjectNode, "", "", NodeKinds<JsonNode>.RawValue, currentNode.GetChildren());
 				}
-				currentNode.SetNodeType(NodeKinds<JsonNode>.J);
+				currentNode.SetNodeType(NodeKinds<JsonNode>.ArrayNode);
 				currentNode.ClearChildren();
 				currentNode.AddChild(node);
 				node = null;
@@ -494,11 +494,11 @@ namespace App.Messaging
 			{
 				if (isLast)
 				{
-					PadChildren(currentNode, indexes[level], level == indexes.Length - 1 ? NodeKinds<JsonNode>.ghw : nodeType);
+					PadChildren(currentNode, indexes[level], level == indexes.Length - 1 ? NodeKinds<JsonNode>.ValueNode : nodeType);
 				}
 				else
 				{
-					PadChildren(currentNode, indexes[level], level == indexes.Length - 1 ? NodeKinds<JsonNode>.S : nodeType);
+					PadChildren(currentNode, indexes[level], level == indexes.Length - 1 ? NodeKinds<JsonNode>.ObjectNode : nodeType);
 				}
 
 				// Index equal to the child count means the element is new and is appended; a
@@ -511,14 +511,14 @@ namespace App.Messaging
 						{
 							// A null value gets no node unless the type is the one used for filler
 							// elements.
-							if (value != null || valueType == NodeKinds<JsonNode>.Y)
+							if (value != null || valueType == NodeKinds<JsonNode>.NullValue)
 							{
-								node = new JsonNode(NodeKinds<JsonNode>.ghw, "", value, valueType);
+								node = new JsonNode(NodeKinds<JsonNode>.ValueNode, "", value, valueType);
 							}
 						}
 						else
 						{
-							node = new JsonNode(NodeKinds<JsonNode>.S, "", "");
+							node = new JsonNode(NodeKinds<JsonNode>.ObjectNode, "", "");
 						}
 					}
 					else
@@ -540,19 +540,19 @@ namespace App.Messaging
 						{
 							if (currentNode.GetChildren().k() == 0)
 							{
-								currentNode.SetNodeType(NodeKinds<JsonNode>.ghw);
+								currentNode.SetNodeType(NodeKinds<JsonNode>.ValueNode);
 								currentNode.SetValue(value);
 								currentNode.SetValueType(valueType);
 							}
 						}
 						else
 						{
-							currentNode.SetNodeType(NodeKinds<JsonNode>.S);
+							currentNode.SetNodeType(NodeKinds<JsonNode>.ObjectNode);
 						}
 					}
 					else
 					{
-						currentNode.SetNodeType(NodeKinds<JsonNode>.J);
+						currentNode.SetNodeType(NodeKinds<JsonNode>.ArrayNode);
 					}
 				}
 			}

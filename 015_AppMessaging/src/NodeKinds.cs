@@ -196,14 +196,6 @@ namespace App.Messaging {
 
         // The same kinds under the names the JSON readers and writers use. An aggregate (array)
         // value is raw JSON text, so ArrayKind is the raw kind.
-        public static int ghw = ColumnTypeCodes.NodeValue;
-        public static int S = ColumnTypeCodes.NodeObject;
-        public static int J = ColumnTypeCodes.NodeArray;
-        public static int e = ColumnTypeCodes.ValueRaw;
-        public static int ghy = ColumnTypeCodes.ValueString;
-        public static int ghz = ColumnTypeCodes.ValueNumber;
-        public static int gia = ColumnTypeCodes.ValueBoolean;
-        public static int Y = ColumnTypeCodes.ValueNull;
         public static int StringKind = ColumnTypeCodes.ValueString;
         public static int NumberKind = ColumnTypeCodes.ValueNumber;
         public static int BooleanKind = ColumnTypeCodes.ValueBoolean;
