@@ -568,16 +568,6 @@ namespace App.Messaging {
 		/// Matcher identifying the restrict element.
 		/// </summary>
 		internal static KeywordMatcher Keyword = new KeywordMatcher("restrict", "mirorel:restrict", "api:restrict", new string[] {});
-
-		// the short names the script block calls these under
-		internal static KeywordMatcher I { get { return Keyword; } }
-		internal int j { get { return Mode; } }
-		internal bool f { get { return AllowRemote; } }
-		internal bool r(RequestContext context) { return IsAuthorized(context); }
-		internal string p() { return GetErrorMessage(); }
-		internal string u() { return GetErrorCode(); }
-		internal string N(CodeBuilder builder) { return CompileInit(builder); }
-		internal void E(string path) { SetSourcePath(path); }
 		
 	}
 	

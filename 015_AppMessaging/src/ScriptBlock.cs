@@ -115,7 +115,7 @@ namespace App.Messaging
 
         public void AddDirective(PageOperation directive)
         {
-            if (directive.j == 0)
+            if (directive.Mode == 0)
             {
                 this.allowDirectives.Append(directive);
             }
@@ -174,20 +174,20 @@ namespace App.Messaging
             {
                 PageOperation allowDirective = (PageOperation)directives.GetValueObject();
 
-                if (allowDirective.r(context))
+                if (allowDirective.IsAuthorized(context))
                 {
                     flag = true;
                     break;
                 }
 
-                if (!MirorelHelpers.IsEmpty(allowDirective.p()))
+                if (!MirorelHelpers.IsEmpty(allowDirective.GetErrorMessage()))
                 {
-                    errorMessage = allowDirective.p();
+                    errorMessage = allowDirective.GetErrorMessage();
                 }
 
-                if (!MirorelHelpers.IsEmpty(allowDirective.u()))
+                if (!MirorelHelpers.IsEmpty(allowDirective.GetErrorCode()))
                 {
-                    allowDirective.u();
+                    allowDirective.GetErrorCode();
                 }
             }
 
@@ -195,7 +195,7 @@ namespace App.Messaging
 
             while (directives2.HasValue())
             {
-                if (!((PageOperation)directives2.GetValueObject()).f)
+                if (!((PageOperation)directives2.GetValueObject()).AllowRemote)
                 {
                     flag2 = false;
                     break;
@@ -1396,7 +1396,7 @@ namespace App.Messaging
             {
                 PageOperation allowDirective = (PageOperation)directives.GetValueObject();
 
-                string tname = allowDirective.N(writer);
+                string tname = allowDirective.CompileInit(writer);
                 writer.WriteFormat("{0}.addAllowDirective({1})", new string[] { name, tname }).EndStatement();
             }
         }
@@ -1431,7 +1431,7 @@ namespace App.Messaging
                 for (int i = 0; i < this.allowDirectives.Size(); i++)
                 {
                     // Set the file..
-                    ((PageOperation)this.allowDirectives.Get(i)).E(uri);
+                    ((PageOperation)this.allowDirectives.Get(i)).SetSourcePath(uri);
                 }
             }
         }

@@ -55,7 +55,7 @@ namespace App.Messaging
                 {
                     q = new UnsetStatement(e);
                 }
-                else if (PageOperation.I.Matches(l))
+                else if (PageOperation.Keyword.Matches(l))
                 {
                     q = new PageOperation(e);
                 }
