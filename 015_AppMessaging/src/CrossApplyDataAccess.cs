@@ -1832,7 +1832,7 @@ namespace App.Messaging
             try
             {
 
-                return this.converter.N(value, dataType, option, this.convertToGmt);
+                return this.converter.ConvertValueWith(value, dataType, option, this.convertToGmt);
 
             }
             catch (System.Exception ex)

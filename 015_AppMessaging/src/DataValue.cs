@@ -431,7 +431,7 @@ namespace App.Messaging
       {
         string s = System.Convert.ToString(x.GetRawValue());
         // Any code other than 17 is passed on as 6. The result of N is assumed to be a DateValue.
-        return ((DateValue)ParameterContext.GetSettings(true).N(s, code == 17 ? 17 : 6, 0)).GetDateTime();
+        return ((DateValue)ParameterContext.GetSettings(true).ConvertValue(s, code == 17 ? 17 : 6, 0)).GetDateTime();
       }
 
       public override int Compare(IValue x, IValue y)

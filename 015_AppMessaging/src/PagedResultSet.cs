@@ -633,7 +633,7 @@ namespace App.Messaging
                     {
                         return result;
                     }
-                    text = this.fallbackConverter.Yj(result);
+                    text = this.fallbackConverter.FormatValue(result);
                 }
                 catch (Exception ex)
                 {
@@ -668,23 +668,23 @@ namespace App.Messaging
                             // that is passed false.
                             if (StringUtil.ParseBool(info.GetExtraInfo("useIndependentTime"), false))
                             {
-                                DateValue o = (DateValue)this.fallbackConverter.N(text, dataType, l, false);
-                                return this.converter.Yj(o);
+                                DateValue o = (DateValue)this.fallbackConverter.ConvertValueWith(text, dataType, l, false);
+                                return this.converter.FormatValue(o);
                             }
-                            DateValue o2 = (DateValue)this.fallbackConverter.N(text, dataType, l);
-                            return this.converter.Yj(o2);
+                            DateValue o2 = (DateValue)this.fallbackConverter.ConvertValue(text, dataType, l);
+                            return this.converter.FormatValue(o2);
                         }
                         else
                         {
                             if (dataType == 5)
                             {
-                                DateValue o3 = (DateValue)this.fallbackConverter.N(text, dataType, l);
+                                DateValue o3 = (DateValue)this.fallbackConverter.ConvertValue(text, dataType, l);
                                 // Dates read as text are always formatted as yyyy-MM-dd.
-                                return this.converter.y(o3, "yyyy-MM-dd");
+                                return this.converter.FormatWithPattern(o3, "yyyy-MM-dd");
                             }
                             if (dataType == 17)
                             {
-                                DateValue o4 = (DateValue)this.fallbackConverter.N(text, dataType, l);
+                                DateValue o4 = (DateValue)this.fallbackConverter.ConvertValue(text, dataType, l);
                                 string format;
                                 // Milliseconds are shown only when they are non-zero. For example,
                                 // 10:05:03.250 is shown as "10:05:03.250", but 10:05:03.000 is
@@ -697,7 +697,7 @@ namespace App.Messaging
                                 {
                                     format = "HH:mm:ss";
                                 }
-                                return this.converter.y(o4, format);
+                                return this.converter.FormatWithPattern(o4, format);
                             }
                             if (dataType == 1)
                             {
@@ -705,8 +705,8 @@ namespace App.Messaging
                                 // unchanged.
                                 return text;
                             }
-                            object o5 = this.fallbackConverter.N(text, dataType, l);
-                            return this.converter.Yj(o5);
+                            object o5 = this.fallbackConverter.ConvertValue(text, dataType, l);
+                            return this.converter.FormatValue(o5);
                         }
                     }
                 }
@@ -739,20 +739,20 @@ namespace App.Messaging
                             }
                             if (useIndependentTime)
                             {
-                                return this.fallbackConverter.N(text, dataType2, l, false);
+                                return this.fallbackConverter.ConvertValueWith(text, dataType2, l, false);
                             }
                             // The column's own date type drives the parse here. A requested time
                             // (17) on a column of another type still parses using the column's
                             // type.
                             if (dataType2 == 5 || dataType2 == 6 || i == 17)
                             {
-                                return this.fallbackConverter.N(text, dataType2, l);
+                                return this.fallbackConverter.ConvertValue(text, dataType2, l);
                             }
                         }
                     }
                 }
                 // Any other requested type is converted from the text using that requested type.
-                return this.fallbackConverter.N(text, i, l);
+                return this.fallbackConverter.ConvertValue(text, i, l);
             }
             catch (Exception ex2)
             {

@@ -35,7 +35,7 @@ namespace App.Messaging
 			// midnight can land on different days.
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
 
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		/// <summary>Converts the end of the date literal's range to a native date expression.</summary>
@@ -48,7 +48,7 @@ namespace App.Messaging
 			endDate.AddDays(1);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
 
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -71,7 +71,7 @@ namespace App.Messaging
 			startDate.AddDays(-1);
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
 
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -79,7 +79,7 @@ namespace App.Messaging
 			// ending sqlexpression
 			DateValue endDate = new DateValue();
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -100,7 +100,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddDays(1);
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -110,7 +110,7 @@ namespace App.Messaging
 			// Tomorrow ends at the midnight two days ahead.
 			endDate.AddDays(2);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -133,7 +133,7 @@ namespace App.Messaging
 			// GetDayOfWeek returning 3, it moves back 10 days.
 			startDate.AddDays(-1*(startDate.GetDayOfWeek()+7));
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -143,7 +143,7 @@ namespace App.Messaging
 			// Last week ends where this week starts, so the two ranges meet without overlap.
 			endDate.AddDays(-1*(endDate.GetDayOfWeek()));
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -166,7 +166,7 @@ namespace App.Messaging
 			// DateValue.
 			startDate.AddDays(-1*startDate.GetDayOfWeek());
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -177,7 +177,7 @@ namespace App.Messaging
 			// ahead.
 			endDate.AddDays(7-endDate.GetDayOfWeek());
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -198,7 +198,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddDays(7-startDate.GetDayOfWeek());
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -208,7 +208,7 @@ namespace App.Messaging
 			// Next week ends fourteen days after this week's start.
 			endDate.AddDays(7-endDate.GetDayOfWeek()+7);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -231,7 +231,7 @@ namespace App.Messaging
 			// in the target month.
 			startDate.AddMonths(-1);
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -240,7 +240,7 @@ namespace App.Messaging
 			DateValue endDate = new DateValue();
 			// Last month ends at the first of the current month.
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -260,7 +260,7 @@ namespace App.Messaging
 			// starting sqlexpression
 			DateValue startDate = new DateValue();
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -271,7 +271,7 @@ namespace App.Messaging
 			// month.
 			endDate.AddMonths(1);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -292,7 +292,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddMonths(1);
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -301,7 +301,7 @@ namespace App.Messaging
 			DateValue endDate = new DateValue();
 			endDate.AddMonths(2);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -323,7 +323,7 @@ namespace App.Messaging
 			// The year moves first, then the date resets to 1 January of that year.
 			startDate.AddYears(-1);
 			startDate = new DateValue(startDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -331,7 +331,7 @@ namespace App.Messaging
 			// ending sqlexpression
 			DateValue endDate = new DateValue();
 			endDate = new DateValue(endDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -351,7 +351,7 @@ namespace App.Messaging
 			// starting sqlexpression
 			DateValue startDate = new DateValue();
 			startDate = new DateValue(startDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -360,7 +360,7 @@ namespace App.Messaging
 			DateValue endDate = new DateValue();
 			endDate.AddYears(1);
 			endDate = new DateValue(endDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -381,7 +381,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddYears(1);
 			startDate = new DateValue(startDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -390,7 +390,7 @@ namespace App.Messaging
 			DateValue endDate = new DateValue();
 			endDate.AddYears(2);
 			endDate = new DateValue(endDate.GetYear(), 1, 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -414,7 +414,7 @@ namespace App.Messaging
 			// back, to January.
 			startDate.AddMonths(-1*((startDate.GetMonth() - 1)%3+3));
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -425,7 +425,7 @@ namespace App.Messaging
 			// month, to 1 April.
 			endDate.AddMonths(-1*((endDate.GetMonth()-1)%3));
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -446,7 +446,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddMonths(-1*((startDate.GetMonth()-1)%3));
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -457,7 +457,7 @@ namespace App.Messaging
 			// the year is left to AddMonths.
 			endDate.AddMonths(3-((endDate.GetMonth()-1)%3));
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -478,7 +478,7 @@ namespace App.Messaging
 			DateValue startDate = new DateValue();
 			startDate.AddMonths(3-((startDate.GetMonth()-1)%3));
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -489,7 +489,7 @@ namespace App.Messaging
 			// to 1 April of the next year.
 			endDate.AddMonths(6-((endDate.GetMonth()-1)%3));
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), 1, 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -512,7 +512,7 @@ namespace App.Messaging
 			// today itself is not included.
 			startDate.AddDays(-90);
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -520,7 +520,7 @@ namespace App.Messaging
 			// ending sqlexpression
 			DateValue endDate = new DateValue();
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -540,7 +540,7 @@ namespace App.Messaging
 			// starting sqlexpression
 			DateValue startDate = new DateValue();
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -550,7 +550,7 @@ namespace App.Messaging
 			// Includes today and runs up to, but not including, midnight 90 days ahead.
 			endDate.AddDays(90);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 
@@ -570,7 +570,7 @@ namespace App.Messaging
 			// starting sqlexpression
 			DateValue startDate = new DateValue();
 			startDate = new DateValue(startDate.GetYear(), startDate.GetMonth(), startDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(startDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(startDate));
 		}
 
 		public override SqlValueExpression RangeEnd()
@@ -581,7 +581,7 @@ namespace App.Messaging
 			// never given a parameter, which gives an empty range starting today.
 			endDate.AddDays(DayCount);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
-			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().Yj(endDate));
+			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
 		}
 	}
 }

@@ -218,7 +218,7 @@ namespace App.Messaging
 			{
 				return value;
 			}
-			return ParameterContext.GetSettings(true).N(ParameterContext.GetSettings(true).Yj(value), this.topColumns[index].GetDataType(), this.topColumns[index].GetScale());
+			return ParameterContext.GetSettings(true).ConvertValue(ParameterContext.GetSettings(true).FormatValue(value), this.topColumns[index].GetDataType(), this.topColumns[index].GetScale());
 		}
 
 		private int GetRowKey(IEvaluationContext row)

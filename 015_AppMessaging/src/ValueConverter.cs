@@ -275,26 +275,6 @@ namespace App.Messaging
 			return FormatWithPattern(val, dateFormat);
 		}
 
-		public string Yj(object val)
-		{
-			return FormatValue(val);
-		}
-
-		public object N(string value, int jdbcType, int objStyle)
-		{
-			return ConvertValue(value, jdbcType, objStyle);
-		}
-
-		public object N(string value, int jdbcType, int objStyle, bool p_gmt)
-		{
-			return ConvertValueWith(value, jdbcType, objStyle, p_gmt);
-		}
-
-		public string y(object val, string format)
-		{
-			return FormatWithPattern(val, format);
-		}
-
 		/// <summary>
 		/// Formats a date in the date format as it stands in the local time zone, whatever the GMT
 		/// setting.
