@@ -298,7 +298,7 @@ namespace App.Messaging
 
                     if (this.PreserveModifiedTime)
                     {
-                        new CommandDetector(item).v(size);
+                        new CommandDetector(item).SetLastModified(size);
                     }
 
                     return true;
@@ -331,8 +331,8 @@ namespace App.Messaging
 
             if (!this.ArchiveFileName.Equals(""))
             {
-                var str = new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).DH();
-                var str2 = new CommandDetector(this.ArchiveFileName).DH();
+                var str = new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).GetFullPath();
+                var str2 = new CommandDetector(this.ArchiveFileName).GetFullPath();
                 if (str.Equals(str2))
                 {
                     return true;
@@ -360,7 +360,7 @@ namespace App.Messaging
                 return true;
             }
 
-            if (new CommandDetector(file).Dy())
+            if (new CommandDetector(file).IsDirectory())
             {
                 return false;
             }
@@ -567,13 +567,13 @@ namespace App.Messaging
             if (ak == null)
             {
                 ak = new CommandDetector(l);
-                al = ak.Dy();
+                al = ak.IsDirectory();
             }
 
-            var str = ak.DH();
+            var str = ak.GetFullPath();
             if (!this.ArchiveFileName.Equals(""))
             {
-                var str2 = new CommandDetector(this.ArchiveFileName).DH();
+                var str2 = new CommandDetector(this.ArchiveFileName).GetFullPath();
                 if (str.Equals(str2))
                 {
                     return;
@@ -598,7 +598,7 @@ namespace App.Messaging
 
                 if (al & an)
                 {
-                    var strArray = ak.Dj().DQ();
+                    var strArray = ak.GetAbsoluteFile().ListFiles();
                     if (strArray == null)
                     {
                         return;
@@ -644,7 +644,7 @@ namespace App.Messaging
                 str2 = ".";
             }
 
-            var strArray = new CommandDetector(str2).Dj().DQ();
+            var strArray = new CommandDetector(str2).GetAbsoluteFile().ListFiles();
             var str4 = "";
             if (strArray != null)
             {
@@ -666,7 +666,7 @@ namespace App.Messaging
 
                     str4 += strArray[index];
                     var file = new CommandDetector(str4);
-                    var flag = file.Dy();
+                    var flag = file.IsDirectory();
                     if (flag)
                     {
                         if (this.recursive)
@@ -709,7 +709,7 @@ namespace App.Messaging
             int index = 0;
             while (index < this.entries.Size())
             {
-                hashtable.Add((object)new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).DH());
+                hashtable.Add((object)new CommandDetector(((ArchiveEntry3)this.entries.Get(index)).ge()).GetFullPath());
                 ++index;
             }
 
@@ -782,7 +782,7 @@ namespace App.Messaging
                         {
                             try
                             {
-                                var str2 = new CommandDetector(this.GetDirectoryPart(str)).DH();
+                                var str2 = new CommandDetector(this.GetDirectoryPart(str)).GetFullPath();
                                 if (!this.EndsWithSeparator(str2))
                                 {
                                     str2 += ArchiveWriterBase.PathSeparator;
@@ -800,7 +800,7 @@ namespace App.Messaging
                         {
                             try
                             {
-                                var str3 = new CommandDetector(this.GetDirectoryPart(l)).DH();
+                                var str3 = new CommandDetector(this.GetDirectoryPart(l)).GetFullPath();
                                 if (!this.EndsWithSeparator(str3))
                                 {
                                     str3 += ArchiveWriterBase.PathSeparator;
@@ -912,7 +912,7 @@ namespace App.Messaging
 
         protected internal bool DirectoryExists(string l)
         {
-            return new CommandDetector(l).Dy();
+            return new CommandDetector(l).IsDirectory();
         }
 
         protected internal bool EndsWithSeparator(string l)

@@ -184,7 +184,7 @@ namespace App.Messaging
 				// The cache is replayed only when it exists, the freshness window has not passed
 				// and the script source is older than the cache file. Otherwise, when output is
 				// not passed through, fresh output is captured into the cache.
-				if (exists && newest < expires && source.N () < lastModified) {
+				if (exists && newest < expires && source.GetLastModified () < lastModified) {
 					if (IsCacheCurrent (context, file, lastModified)) {
 						if (passThrough) {
 							ReplayCachedFeed (context, fileService);

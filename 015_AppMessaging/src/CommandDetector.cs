@@ -13,11 +13,9 @@ namespace App.Messaging
         private static readonly DateTime Epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
         /// <summary>The directory separator as text.</summary>
-        public static readonly string e_ = Path.DirectorySeparatorChar.ToString();
+        public static readonly string PathSeparator = Path.DirectorySeparatorChar.ToString();
 
-        public static readonly string PathSeparator = e_;
-
-        public static readonly char r = Path.DirectorySeparatorChar;
+        public static readonly char SeparatorChar = Path.DirectorySeparatorChar;
 
         private readonly string path;
 
@@ -32,7 +30,7 @@ namespace App.Messaging
         }
 
         /// <summary>A new empty file in the temporary folder, named with the prefix and the suffix as extension.</summary>
-        public static CommandDetector d(string prefix, string suffix)
+        public static CommandDetector CreateTempFile(string prefix, string suffix)
         {
             string name = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N") + "." + suffix);
             File.WriteAllBytes(name, new byte[0]);
@@ -51,37 +49,27 @@ namespace App.Messaging
             return this.path;
         }
 
-        public string Dx()
-        {
-            return this.path;
-        }
-
         public string GetName()
         {
             return Path.GetFileName(this.path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
         }
 
-        public string H()
-        {
-            return GetName();
-        }
-
         /// <summary>The parent folder, null when the path has none.</summary>
-        public string p()
+        public string GetParent()
         {
             string full = this.path.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
             string parent = Path.GetDirectoryName(full.Length == 0 ? this.path : full);
             return string.IsNullOrEmpty(parent) ? null : parent;
         }
 
-        public string DH()
+        public string GetFullPath()
         {
             return Path.GetFullPath(this.path.Length == 0 ? "." : this.path);
         }
 
-        public CommandDetector Dj()
+        public CommandDetector GetAbsoluteFile()
         {
-            return new CommandDetector(DH());
+            return new CommandDetector(GetFullPath());
         }
 
         public bool IsAbsolute()
@@ -96,34 +84,24 @@ namespace App.Messaging
             return File.Exists(this.path) || Directory.Exists(this.path);
         }
 
-        public bool y()
-        {
-            return Exists();
-        }
-
-        public bool Ds()
+        public bool IsFile()
         {
             return File.Exists(this.path);
         }
 
-        public bool Dy()
+        public bool IsDirectory()
         {
             return Directory.Exists(this.path);
         }
 
         /// <summary>The size in bytes; 0 for a directory or a missing file.</summary>
-        public long a
+        public long Length
         {
             get { return File.Exists(this.path) ? new FileInfo(this.path).Length : 0L; }
         }
 
-        public long Length
-        {
-            get { return this.a; }
-        }
-
         /// <summary>The last write time in milliseconds since 1970, 0 when the file is missing.</summary>
-        public long N()
+        public long GetLastModified()
         {
             if (!Exists())
             {
@@ -132,19 +110,14 @@ namespace App.Messaging
             return (File.GetLastWriteTimeUtc(this.path).Ticks - Epoch.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
-        public long GetLastModified()
-        {
-            return N();
-        }
-
-        public bool v(long milliseconds)
+        public bool SetLastModified(long milliseconds)
         {
             if (!Exists())
             {
                 return false;
             }
             DateTime time = new DateTime(Epoch.Ticks + milliseconds * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
-            if (Dy())
+            if (IsDirectory())
             {
                 Directory.SetLastWriteTimeUtc(this.path, time);
             }
@@ -158,9 +131,9 @@ namespace App.Messaging
         // ---- listing ----
 
         /// <summary>The names of the entries of the directory, null when this is no directory.</summary>
-        public string[] DQ()
+        public string[] ListFiles()
         {
-            if (!Dy())
+            if (!IsDirectory())
             {
                 return null;
             }
@@ -172,14 +145,9 @@ namespace App.Messaging
             return names.ToArray();
         }
 
-        public string[] ListFiles()
+        public string[] ListFiles(IMatcher filter)
         {
-            return DQ();
-        }
-
-        public string[] E(IMatcher filter)
-        {
-            string[] names = DQ();
+            string[] names = ListFiles();
             if (names == null || filter == null)
             {
                 return names;
@@ -198,7 +166,7 @@ namespace App.Messaging
         // ---- changes ----
 
         /// <summary>Creates the directory with any missing parents; false when that fails.</summary>
-        public bool DN()
+        public bool CreateDirectories()
         {
             try
             {
@@ -215,13 +183,8 @@ namespace App.Messaging
             }
         }
 
-        public bool CreateDirectories()
-        {
-            return DN();
-        }
-
         /// <summary>Deletes the file or the empty directory; false when nothing was deleted.</summary>
-        public bool s()
+        public bool Delete()
         {
             try
             {
@@ -245,13 +208,8 @@ namespace App.Messaging
             return false;
         }
 
-        public bool Delete()
-        {
-            return s();
-        }
-
         /// <summary>Renames the file or directory to the target path.</summary>
-        public bool t(CommandDetector target)
+        public bool RenameTo(CommandDetector target)
         {
             try
             {

@@ -19,7 +19,7 @@ value = Connection.GetConnectionProperty("Location");
 // With no Location set, the default location is tried; any failure is swallowed and null is
 // returned.
 if(value==null || value.Length==0){
-try{value=new CommandDetector(Connection.GetDefaultLocation()).p();}catch(Exception){}
+try{value=new CommandDetector(Connection.GetDefaultLocation()).GetParent();}catch(Exception){}
 } else if(value.StartsWith("file://")){ value=StringUtil.FromFileUri(value);}
 } else value=Connection.GetConnectionProperty(name);
 return value;

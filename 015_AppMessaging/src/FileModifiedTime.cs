@@ -32,13 +32,13 @@ namespace App.Messaging
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
 			}
 
-			if (uri == null || !uri.y() || !uri.Ds())
+			if (uri == null || !uri.Exists() || !uri.IsFile())
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
 			}
 
 			// N() is read as Unix milliseconds and the result is converted to local time.
-			return DateValue.FromUnixMilliseconds(uri.N(), false).ToLocal();
+			return DateValue.FromUnixMilliseconds(uri.GetLastModified(), false).ToLocal();
 		}
 	}
 }

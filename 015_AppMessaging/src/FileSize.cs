@@ -33,12 +33,12 @@ namespace App.Messaging
 			}
 
 			// The y and Ds checks share one error, so the message never says which check failed.
-			if (!uri.y() || !uri.Ds())
+			if (!uri.Exists() || !uri.IsFile())
 			{
 				throw ErrorMessages.CreateException("Function", ErrorMessages.InvalidUri, new object[] { url });
 			}
 
-			return uri.a;
+			return uri.Length;
 		}
 	}
 }

@@ -313,7 +313,7 @@ namespace App.Messaging
 		{
 			string text = null;
 			ValidationOptions options = new ValidationOptions();
-			bool flag = new CommandDetector(source).y();
+			bool flag = new CommandDetector(source).Exists();
 			if (flag)
 			{
 				text = StringUtil.ReadFile(source, "utf-8");

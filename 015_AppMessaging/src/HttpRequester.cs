@@ -1474,7 +1474,7 @@ namespace App.Messaging {
 		private void WriteTestFile(HttpConnection http, string method)
 		{
 			string existing = "";
-			bool fileExists = new CommandDetector(this.generateTestFile).y();
+			bool fileExists = new CommandDetector(this.generateTestFile).Exists();
 			if (fileExists) {
 				existing = StringUtil.ReadFile(this.generateTestFile, "utf-8");
 			}

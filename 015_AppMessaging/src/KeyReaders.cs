@@ -899,12 +899,12 @@ namespace App.Messaging {
 		protected internal int BuildFileAttributes(CommandDetector file, bool isDirectory, bool useGivenDirectoryFlag) {
 			int attributes = 0;
 			if (!useGivenDirectoryFlag) {
-				isDirectory = file.Dy();
+				isDirectory = file.IsDirectory();
 			}
 			if (isDirectory) {
 				attributes |= 16;
 			}
-			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(file.DH())
+			System.IO.FileAttributes fileAttributes = new System.IO.FileInfo(file.GetFullPath())
 				.Attributes;
 			if ((fileAttributes & System.IO.FileAttributes.Hidden) == System.IO.FileAttributes.Hidden) {
 				attributes |= 2;
@@ -921,7 +921,7 @@ namespace App.Messaging {
 			return attributes;
 		}
 		protected internal void SetFileAttributes(CommandDetector file, int attributes) {
-			new System.IO.FileInfo(file.DH()).Attributes = (System.IO.FileAttributes)
+			new System.IO.FileInfo(file.GetFullPath()).Attributes = (System.IO.FileAttributes)
 				attributes;
 		}
 		public bool GetWriteToFile() {
@@ -1049,7 +1049,7 @@ namespace App.Messaging {
 			bool overwrite = false;
 			string originalName = fileName[0];
 			CommandDetector file = new CommandDetector(fileName[0]);
-			if (!file.y()) {
+			if (!file.Exists()) {
 				overwrite = true;
 			}
 			else {
@@ -1060,7 +1060,7 @@ namespace App.Messaging {
 				overwrite = !originalName.Equals(fileName[0]) || confirm[0];
 			}
 			file = new CommandDetector(fileName[0]);
-			if (file.y() & overwrite) {
+			if (file.Exists() & overwrite) {
 				System.IO.FileInfo info = new System.IO.FileInfo(fileName[0]);
 				if ((info.Attributes & System.IO.FileAttributes.ReadOnly) == System.IO
 					.FileAttributes.ReadOnly) {
@@ -1068,7 +1068,7 @@ namespace App.Messaging {
 						// Clears only the read-only bit, so the other attributes are kept before
 						// the delete.
 						info.Attributes &= unchecked((System.IO.FileAttributes)(~1));
-						file.s();
+						file.Delete();
 					}
 					else {
 						overwrite = false;
@@ -1127,14 +1127,14 @@ namespace App.Messaging {
 				return;
 			}
 			CommandDetector file = new CommandDetector(directory);
-			if (!file.y() && !this.TryCreateDirectory(directory)) {
+			if (!file.Exists() && !this.TryCreateDirectory(directory)) {
 				this.ThrowError(113, "Failed to create necessary directories.");
 			}
 		}
 		private bool TryCreateDirectory(string path) {
 			try {
 				System.IO.Directory.CreateDirectory(System.IO.Path.GetFullPath(new CommandDetector(
-					path).DH()));
+					path).GetFullPath()));
 			}
 			catch (Exception) {
 				return false;
@@ -1152,8 +1152,8 @@ namespace App.Messaging {
 			ByteStream2 output = null;
 			if (!fileName.Equals("") && this.WriteToFile) {
 				// Refuses to extract an entry over the archive being read.
-				if (!this.ArchiveFileName.Equals("") && new CommandDetector(fileName).DH().Equals(new CommandDetector(this.ArchiveFileName
-					).DH())) {
+				if (!this.ArchiveFileName.Equals("") && new CommandDetector(fileName).GetFullPath().Equals(new CommandDetector(this.ArchiveFileName
+					).GetFullPath())) {
 					throw new System.IO.IOException("Archive may not be overwritten when decompressing."
 						);
 				}
@@ -1247,7 +1247,7 @@ namespace App.Messaging {
 				// data and gets the stored time.
 				if (this.IsCancelled && this.DeleteOnAbort) {
 					try {
-						new CommandDetector(fileName).s();
+						new CommandDetector(fileName).Delete();
 					}
 					catch (Exception) {
 					}
@@ -1255,7 +1255,7 @@ namespace App.Messaging {
 				else {
 					if (this.PreserveModifiedTime) {
 						try {
-							if (!new CommandDetector(fileName).v(modifiedTime)) {
+							if (!new CommandDetector(fileName).SetLastModified(modifiedTime)) {
 								this.ReportFileError("Unable to set file date.", 128, index, fileName);
 							}
 						}
@@ -1417,7 +1417,7 @@ namespace App.Messaging {
 			return false;
 		}
 		protected internal static int BufferSize = 4096;
-		protected internal static char PathSeparator = CommandDetector.r;
+		protected internal static char PathSeparator = CommandDetector.SeparatorChar;
 		protected internal static bool UsesForwardSlash = '/' == ArchiveWriterBase.PathSeparator;
 	}
 

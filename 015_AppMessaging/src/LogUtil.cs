@@ -84,7 +84,7 @@ namespace App.Messaging
 			if (resolved != null && logKind == FileKind)
 			{
 				CommandDetector locator = new CommandDetector(name);
-				resolved = locator.Dx();
+				resolved = locator.GetPath();
 			}
 			if (resolved != null && resolved.Length > 0)
 			{
@@ -125,7 +125,7 @@ namespace App.Messaging
 			if (resolved != null && logKind == FileKind)
 			{
 				CommandDetector locator = new CommandDetector(name);
-				resolved = locator.Dx();
+				resolved = locator.GetPath();
 			}
 			if (resolved != null && resolved.Length > 0)
 			{
@@ -544,7 +544,7 @@ namespace App.Messaging
 			if (writer == null)
 			{
 				writer = new StreamWriter(new FileStream(target, FileMode.Append), Encoding.UTF8);
-				fileSize = new CommandDetector(target).a;
+				fileSize = new CommandDetector(target).Length;
 				pendingBytes = 0;
 			}
 		} }
@@ -567,7 +567,7 @@ namespace App.Messaging
 					pendingBytes = 0;
 					// After a flush the size is re-read from the file itself, so it includes the
 					// terminators and anything else appended by other writers.
-					fileSize = new CommandDetector(target).a;
+					fileSize = new CommandDetector(target).Length;
 				}
 			}
 		} }
@@ -579,7 +579,7 @@ namespace App.Messaging
 			{
 				writer.Close();
 			}
-			fileSize = new CommandDetector(target).a;
+			fileSize = new CommandDetector(target).Length;
 			pendingBytes = 0;
 			writer = null;
 		} }

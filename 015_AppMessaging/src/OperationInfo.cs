@@ -512,7 +512,7 @@ namespace App.Messaging
 				{
 					CommandDetector locator = new CommandDetector(text);
 
-					if (locator.y())
+					if (locator.Exists())
 					{
 						parser.ReadFromPath(text);
 						return;

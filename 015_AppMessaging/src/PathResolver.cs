@@ -33,11 +33,11 @@ namespace App.Messaging
             }
             if (path.Contains("/") || path.Contains("\\"))
             {
-                if (CommandDetector.e_.Equals("\\"))
+                if (CommandDetector.PathSeparator.Equals("\\"))
                 {
                     path = StringUtil.Replace(path, "/", "\\");
                 }
-                else if (CommandDetector.e_.Equals("/"))
+                else if (CommandDetector.PathSeparator.Equals("/"))
                 {
                     path = StringUtil.Replace(path, "\\", "/");
                 }
@@ -71,7 +71,7 @@ namespace App.Messaging
 
                         // Example: "%APPDATA%/a.txt" with target "C:\\Docs\\" gives
                         // "C:\\Docs\\a.txt" on Windows.
-                        return TrimTrailingSeparator(target) + CommandDetector.e_ + rest;
+                        return TrimTrailingSeparator(target) + CommandDetector.PathSeparator + rest;
                     }
                 }
             }

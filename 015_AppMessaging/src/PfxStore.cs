@@ -20,9 +20,9 @@ namespace App.Messaging
 			if (type == 11)
 			{
 				CommandDetector file = new CommandDetector(StringUtilities.ToText(data));
-				if (!file.y())
+				if (!file.Exists())
 				{
-					throw new MailException(PlatformInfo.a, "Could not open file (" + file.H() + ").");
+					throw new MailException(PlatformInfo.a, "Could not open file (" + file.GetName() + ").");
 				}
 				ByteBuffer5 buffer = new ByteBuffer5();
 				byte[] chunk = new byte[PlatformInfo.X];
@@ -38,7 +38,7 @@ namespace App.Messaging
 				}
 				catch (Exception)
 				{
-					throw new MailException(305, "Could not read file (" + file.H() + ").");
+					throw new MailException(305, "Could not read file (" + file.GetName() + ").");
 				}
 				data = buffer.B();
 			}

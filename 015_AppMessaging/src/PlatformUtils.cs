@@ -192,7 +192,7 @@ namespace App.Messaging
 
         public static bool IsAsciiString(string value)
         {
-            return new CommandDetector(value).y();
+            return new CommandDetector(value).Exists();
         }
 
         public static TextReader CreateReader(ByteStream2 stream)
@@ -278,7 +278,7 @@ namespace App.Messaging
                 return false;
             }
 
-            return new CommandDetector(value).y();
+            return new CommandDetector(value).Exists();
         }
     }
     #endregion

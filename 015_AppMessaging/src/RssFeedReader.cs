@@ -762,8 +762,8 @@ internal sealed class DirectoryFilter : IMatcher
       public bool Matches(CommandDetector dir, string name){     
         // A name is accepted only if it names a directory and contains the filter text, ignoring
         // case.
-        CommandDetector entry = new CommandDetector(dir.Dx(), name);
-        return entry.Dy() && MirorelHelpers.ContainsIgnoreCase(name, filter); 
+        CommandDetector entry = new CommandDetector(dir.GetPath(), name);
+        return entry.IsDirectory() && MirorelHelpers.ContainsIgnoreCase(name, filter); 
       }
     }
 }
@@ -795,8 +795,8 @@ internal sealed class FileFilter : IMatcher
       public bool Matches(CommandDetector dir, string name){       
         // A name is accepted only if it names a regular file and contains the filter text,
         // ignoring case.
-        CommandDetector entry = new CommandDetector(dir.Dx(), name);
-        return entry.Ds() && MirorelHelpers.ContainsIgnoreCase(name, filter); 
+        CommandDetector entry = new CommandDetector(dir.GetPath(), name);
+        return entry.IsFile() && MirorelHelpers.ContainsIgnoreCase(name, filter); 
       }
 
     }
@@ -940,7 +940,7 @@ internal sealed class LocalFileService : IStorage, FileService
         {
           // With 'f' the parent directory is created before opening. CreateDirectory throws if
           // that fails.
-          string MesDir = (new CommandDetector(this.ResolvePath(MesPath))).p();
+          string MesDir = (new CommandDetector(this.ResolvePath(MesPath))).GetParent();
           CreateDirectory(MesDir);
         }
         System.IO.Stream MesFile = System.IO.File.Open(this.ResolvePath(MesPath), MesCreate, MesAccess, MesShare);
@@ -955,7 +955,7 @@ internal sealed class LocalFileService : IStorage, FileService
       /// <summary>Move the file to a new name.</summary>
       public void Move(string path, string target){
         CommandDetector source = new CommandDetector(this.ResolvePath(path));
-        if(!source.t( new CommandDetector(this.ResolvePath(target)))){
+        if(!source.RenameTo( new CommandDetector(this.ResolvePath(target)))){
           throw new MirorelException("file:FileService","The specified file could not be moved.");
         }
       }
@@ -963,29 +963,29 @@ internal sealed class LocalFileService : IStorage, FileService
       public void Delete(string path){
 
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
-        if(!file.s()){
+        if(!file.Delete()){
           throw new MirorelException("file:FileService","The specified file could not be deleted.");
         }
       }
       /// <summary>Create a specific directory.</summary>
       public void CreateDirectory(string path){
         CommandDetector dir = new CommandDetector(this.ResolvePath(path));
-        if(!dir.DN()){
+        if(!dir.CreateDirectories()){
           throw new MirorelException("file:FileService","The specified directory could not be created.");
         }
       }
       /// <summary>Determine the name of the specified file.</summary>
       public string GetFileName(string path){
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
-        return(file.H());
+        return(file.GetName());
       }
       /// <summary>Determine the size of a file.</summary>
       public long GetFileSize(string path){
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
-        if(!file.y()){
+        if(!file.Exists()){
           throw new MirorelException("file:FileService","The specified file does not exist.");
         }
-        return(file.a);
+        return(file.Length);
       }
       /// <summary>Copy a file to a new name and folder.</summary>
       public void Append(string path, string target, string mode){
@@ -1036,14 +1036,14 @@ internal sealed class LocalFileService : IStorage, FileService
       public void Write(string path, string target, string mode){
         CommandDetector source = new CommandDetector(this.ResolvePath(path));
         CommandDetector destination = new CommandDetector(this.ResolvePath(target));
-        if(!source.t(destination)){
+        if(!source.RenameTo(destination)){
           throw new MirorelException("file:FileService","The specified file could not be moved.");
         }
       }
       /// <summary>Delete the specified file or directory.</summary>
       public void Rename(string path, string mode){
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
-        if(!file.s()){
+        if(!file.Delete()){
           throw new MirorelException("file:FileService","The specified file could not be deleted.");
         }
       }
@@ -1052,12 +1052,12 @@ internal sealed class LocalFileService : IStorage, FileService
         CommandDetector dir = new CommandDetector(this.ResolvePath(path));
 
         // An existing directory is left alone and no error is raised.
-        if(dir.Dy()){ return;}
-        string MesParent = dir.p();
+        if(dir.IsDirectory()){ return;}
+        string MesParent = dir.GetParent();
         bool MesParentDirExists = false;
 
         if (MesParent != null){
-          MesParentDirExists = new CommandDetector(MesParent).y();
+          MesParentDirExists = new CommandDetector(MesParent).Exists();
         }
 
         // Without "f" the parent must already exist. With "f" the directory is created regardless.
@@ -1077,11 +1077,11 @@ internal sealed class LocalFileService : IStorage, FileService
         // Types other than "file", "dir", "all" or "" leave the list null, and the method then
         // returns null rather than an empty array.
         if(MesType.Equals("file"))
-        { MesFilesList = dir.E(new FileFilter(filter));}
+        { MesFilesList = dir.ListFiles(new FileFilter(filter));}
         else if (MesType.Equals("dir"))
-        { MesFilesList = dir.E(new DirectoryFilter(filter));}
+        { MesFilesList = dir.ListFiles(new DirectoryFilter(filter));}
         else if(MesType.Equals("all") || MesType.Equals(""))
-        { MesFilesList = dir.DQ();}
+        { MesFilesList = dir.ListFiles();}
         
         if(MesFilesList == null){
           return null;
@@ -1095,8 +1095,8 @@ internal sealed class LocalFileService : IStorage, FileService
           files[ind].Name = MesFilesList[ind];
           CommandDetector f = new CommandDetector(this.ResolvePath(path), MesFilesList[ind]);
 
-          files[ind].Size = (f.a);
-          files[ind].FullPath = (f.DH());
+          files[ind].Size = (f.Length);
+          files[ind].FullPath = (f.GetFullPath());
 
           System.IO.FileInfo MesFI = new System.IO.FileInfo(files[ind].FullPath);
           // Times use the sortable "s" format in local time, for example 2020-01-31T13:05:00.
@@ -1118,11 +1118,11 @@ internal sealed class LocalFileService : IStorage, FileService
 
           // ByteCount is set only for regular files, and stays 0 for directories and unknown
           // entries.
-          if(f.Ds()){
+          if(f.IsFile()){
             files[ind].Kind = "file";
-            files[ind].ByteCount = f.a;
+            files[ind].ByteCount = f.Length;
           }
-          else if(f.Dy())
+          else if(f.IsDirectory())
             files[ind].Kind = "dir";
           else
             files[ind].Kind = "unknown";
@@ -1131,15 +1131,15 @@ internal sealed class LocalFileService : IStorage, FileService
       }
       /// <summary>Determine if the file exists.</summary>
       public bool Exists(string path, string mode)
-      { return ((new CommandDetector(this.ResolvePath(path))).y()); }
+      { return ((new CommandDetector(this.ResolvePath(path))).Exists()); }
       /// <summary>Return the type of the specified file or directory.</summary>
       public string ReadText(string path, string mode){
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
-        if(file.Ds())
+        if(file.IsFile())
         {
           return("file");
         }
-        else if(file.Dy())
+        else if(file.IsDirectory())
         {
           return("dir");
         }
@@ -1149,7 +1149,7 @@ internal sealed class LocalFileService : IStorage, FileService
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
         // For a file this gives its full directory path. Any other path is returned unchanged and
         // unresolved.
-        if(file.Ds()){
+        if(file.IsFile()){
           path = System.IO.Path.GetDirectoryName(this.ResolvePath(path));
           path = System.IO.Path.GetFullPath(path);  
         }
@@ -1245,7 +1245,7 @@ internal sealed class ProfileStore
           {
             profile = new PropertyMap();
             // With no path set, or with no file at the path, an empty profile is returned.
-            if (!StringUtil.IsNullOrEmpty(profilePath) && new CommandDetector(profilePath).y())
+            if (!StringUtil.IsNullOrEmpty(profilePath) && new CommandDetector(profilePath).Exists())
             {             
               MarkupParser parser = new MarkupParser(this, this);
               parser.SetBuildDom(true);

@@ -141,7 +141,7 @@ namespace App.Messaging
 
 		private void EmitAspx(AspxCodeBuilder e, string i)
 		{
-			string l = new CommandDetector(i).H();
+			string l = new CommandDetector(i).GetName();
 			if (MirorelHelpers.IsEmpty(l))
 				return;
 			if (e.GetBoolSetting("header", true))
@@ -172,7 +172,7 @@ namespace App.Messaging
 
 		private void EmitJsp(JspCodeBuilder e, string i)
 		{
-			string l = new CommandDetector(i).H();
+			string l = new CommandDetector(i).GetName();
 			if (MirorelHelpers.IsEmpty(l))
 				return;
 			if (e.GetBoolSetting("header", true))

@@ -220,7 +220,7 @@ internal class SqliteProvider : BaseDataAccess {
     }
 
     CommandDetector file = new CommandDetector(database);
-    if (!file.y()) {
+    if (!file.Exists()) {
       throw new MirorelException("SQLite", "The specified database could not be found: " + database + ".");
     }
 

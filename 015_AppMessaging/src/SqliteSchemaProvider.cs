@@ -232,7 +232,7 @@ namespace App.Messaging
       }
       CommandDetector file = new CommandDetector(database);
       // The file must already exist; the connection is not left to create a new, empty database.
-      if (!file.y())
+      if (!file.Exists())
       {
         throw new MirorelException("SQLite", "The specified database could not be found: " + database + ".");
       }

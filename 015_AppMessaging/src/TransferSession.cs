@@ -295,11 +295,11 @@ namespace App.Messaging
 			if (this.SourcePath != null && this.SourcePath.Length > 0)
 			{
 				CommandDetector file = new CommandDetector(this.SourcePath);
-				if (!file.y())
+				if (!file.Exists())
 				{
 					throw new MailException(PlatformInfo.a, "Specified file does not exist.");
 				}
-				return file.a;
+				return file.Length;
 			}
 			return 0L;
 		}
@@ -313,9 +313,9 @@ namespace App.Messaging
 				if (offset == 0L)
 				{
 					CommandDetector file = new CommandDetector(this.TargetPath);
-					if (file.y())
+					if (file.Exists())
 					{
-						file.s();
+						file.Delete();
 					}
 				}
 				this.outputFile = new FileSourceBase(this.TargetPath, "w");

@@ -16,7 +16,7 @@ namespace App.Messaging
 			FilePath = path;
 			EncodingName = encoding;
 			CommandDetector file = new CommandDetector(path);
-			if (!file.y())
+			if (!file.Exists())
 				throw new System.IO.IOException("File " + path + " does not exist or has been deleted.");
 			Reader = new RandomAccessReader(path, "rw");
 			try

@@ -74,7 +74,7 @@ namespace App.Messaging
             // The file length is checked first so Zip64 is set even if the end record does not
             // flag it.
             CommandDetector file = new CommandDetector(path);
-            if (file.a > Zip64Threshold)
+            if (file.Length > Zip64Threshold)
                 UseZip64 = true;
             Reader = new RandomAccessReader(file, "r");
             try
@@ -611,7 +611,7 @@ namespace App.Messaging
             if (!Reader.w())
                 throw new System.IO.IOException("Delete is not currently supported for in-memory archives.");
             // create a temporary file to hold data as we build it.
-            CommandDetector tempFile = CommandDetector.d("ipwz", "tmp");
+            CommandDetector tempFile = CommandDetector.CreateTempFile("ipwz", "tmp");
             FileWriter writer = new FileWriter(tempFile);
             Reader.y(0L);
             long[] newOffsets = new long[Entries.Length];
@@ -639,7 +639,7 @@ namespace App.Messaging
                     if (component.IsModified())
                     {
                         writer.Close();
-                        tempFile.s();
+                        tempFile.Delete();
                         return ;
                     }
                     newOffsets[i] = dataLength;
@@ -766,7 +766,7 @@ namespace App.Messaging
             CommandDetector target = new CommandDetector(FilePath);
             // When not copying, the old file is deleted first so the temporary file can be moved
             // over it.
-            if ((!copyFile) && (!target.s()))
+            if ((!copyFile) && (!target.Delete()))
             {
                 throw new System.IO.IOException("Unable to overwrite file " + this.FilePath + ".");
             }
@@ -785,7 +785,7 @@ namespace App.Messaging
 		{
 			if (!Reader.w())
 				throw new System.IO.IOException("Delete is not currently supported for in-memory archives.");
-			CommandDetector tempFile = CommandDetector.d("ipwz", "tmp");
+			CommandDetector tempFile = CommandDetector.CreateTempFile("ipwz", "tmp");
 			FileWriter writer = new FileWriter(tempFile);
 			Reader.y(0L);
 			long[] newOffsets = new long[Entries.Length];
@@ -805,7 +805,7 @@ namespace App.Messaging
 					if (component.IsModified())
 					{
 						writer.Close();
-						tempFile.s();
+						tempFile.Delete();
 						return ;
 					}
 					newOffsets[i] = dataLength;
@@ -981,7 +981,7 @@ namespace App.Messaging
 			
 			CommandDetector target = new CommandDetector(FilePath);
 			bool copyFile = component.GetInheritPermissions();
-			if ((!copyFile) && (!target.s()))
+			if ((!copyFile) && (!target.Delete()))
 			{
 				throw new System.IO.IOException("Unable to overwrite file " + this.FilePath + ".");
 			}
@@ -1006,11 +1006,11 @@ namespace App.Messaging
 		{
 			if (copy)
 			{
-				System.IO.File.Copy(source.Dx(), target.Dx(), true);
-				System.IO.File.Delete(source.Dx());
+				System.IO.File.Copy(source.GetPath(), target.GetPath(), true);
+				System.IO.File.Delete(source.GetPath());
 			}
 			else
-				source.t(target);
+				source.RenameTo(target);
 		}
 		private  int GetGeneralPurposeFlags(IZipEntry entry)
 		{
@@ -1107,7 +1107,7 @@ namespace App.Messaging
 			readerReleased = true; // the backing stream may no longer be good now.
 			if (!Reader.w())
 				return ;
-			openTimestamp = new CommandDetector(FilePath).N(); // remember timestamp
+			openTimestamp = new CommandDetector(FilePath).GetLastModified(); // remember timestamp
 		}
 		public  void  ResumeUpdates()
 		{
@@ -1129,7 +1129,7 @@ namespace App.Messaging
 			CommandDetector file = new CommandDetector(FilePath);
 			Reader = new RandomAccessReader(file, "r");
 			// see if we need to reload the entries if file changed on disk.
-			if (openTimestamp != new CommandDetector(FilePath).N())
+			if (openTimestamp != new CommandDetector(FilePath).GetLastModified())
 			{
 				Entries = null;
 				try
@@ -1147,7 +1147,7 @@ namespace App.Messaging
 		{
 			if (!Reader.w())
 				return false;
-			return !(openTimestamp == new CommandDetector(FilePath).N());
+			return !(openTimestamp == new CommandDetector(FilePath).GetLastModified());
 		}
 	}
 }

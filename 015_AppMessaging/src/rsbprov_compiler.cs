@@ -687,7 +687,7 @@ namespace App.Messaging
                     this.loader = new ScriptCompiler((string)null);
                     ((ScriptCompiler)this.loader).ParseScript(i, this.urlParts[0], r, null, null);
                 }
-                else if (new CommandDetector(this.urlParts[0]).y())
+                else if (new CommandDetector(this.urlParts[0]).Exists())
                 {
                     this.loader = (MirorelHelpers.IsEmpty(i) ? new ScriptCompiler(this.urlParts[0]) : new ScriptCompiler(this.urlParts[0], i));
                     ((ScriptCompiler)this.loader).LoadFile();
