@@ -40,14 +40,14 @@ namespace App.Messaging
         ObjectReference entry = (ObjectReference) list.i(index);
         if (entry.GetScope() == scope)
         {
-          if (text.S != 0)
+          if (text.Length != 0)
           {
-            text.Ka(", ");
+            text.Append(", ");
           }
-          text.Ka(entry.ToDisplayString());
+          text.Append(entry.ToDisplayString());
         }
       }
-      return text.i();
+      return text.ToString();
     }
 
     private string address = "";

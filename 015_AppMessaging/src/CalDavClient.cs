@@ -494,7 +494,7 @@ namespace App.Messaging {
             ClearResponse();
             PrepareRequest();
             SetContentType("text/calendar");
-            SetRequestBody(CreateRequest().i());
+            SetRequestBody(CreateRequest().ToString());
             // A calendar that was fetched or imported and not changed since is sent back byte for
             // byte. Otherwise the body is regenerated from the current fields.
             if (IsSnapshotValid()) {
@@ -528,7 +528,7 @@ namespace App.Messaging {
             PrepareRequest();
             SetUrl(ae);
             SetOverrideMethod("OPTIONS");
-            SetRequestBody(CreateRequest().i());
+            SetRequestBody(CreateRequest().ToString());
             try {
                 ExecuteAction2(1);
             } finally {

@@ -87,7 +87,7 @@ namespace App.Messaging {
                     // the character after the opening quote. Adding 2 steps past that quote and
                     // one separator, on the assumption that a space follows.
                     this.position = SExpressionReader.UnescapeInto(this.text, this.position, builder) + 2;
-                    token = builder.i();
+                    token = builder.ToString();
                 } else if (ch == '(') {
                     // Returns the whole bracketed list as raw text, parentheses included. Nested
                     // lists, quoted strings and literals are skipped so that parentheses inside
@@ -201,12 +201,12 @@ namespace App.Messaging {
                         case '\\':
                             break;
                         default:
-                            builder.Ka(ch);
+                            builder.Append(ch);
                             break;
                     }
                     ch = next;
                 }
-                builder.Ka(ch);
+                builder.Append(ch);
             }
             return index;
         }
@@ -223,11 +223,11 @@ namespace App.Messaging {
                     if (skipEnds && (index == 0 || index + 1 == value.Length)) {
                         continue;
                     }
-                    builder.Ka('\\');
+                    builder.Append('\\');
                 }
-                builder.Ka(ch);
+                builder.Append(ch);
             }
-            return "\"" + builder.i() + "\"";
+            return "\"" + builder.ToString() + "\"";
         }
         internal bool HasMore() {
             return this.position < this.end;

@@ -213,16 +213,16 @@ namespace App.Messaging
 				return;
 			}
 			TextBuffer2 verificationData = new TextBuffer2();
-			verificationData.Ka("<AsyncMDNVerificationData>\n");
-			verificationData.Ka("<OriginalContentMIC>" + GetMicString() + "</OriginalContentMIC>\n");
-			verificationData.Ka("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
+			verificationData.Append("<AsyncMDNVerificationData>\n");
+			verificationData.Append("<OriginalContentMIC>" + GetMicString() + "</OriginalContentMIC>\n");
+			verificationData.Append("<OriginalMDNOptions>" + mdnOptions + "</OriginalMDNOptions>\n");
 			if (!StringUtil2.IsNullOrEmpty(customData))
 			{
-				verificationData.Ka("<CustomData>" + customData + "</CustomData>\n");
+				verificationData.Append("<CustomData>" + customData + "</CustomData>\n");
 			}
-			verificationData.Ka("</AsyncMDNVerificationData>\n");
+			verificationData.Append("</AsyncMDNVerificationData>\n");
 			FileHandle verificationFile = new FileHandle(verificationDirectory, verificationFileName);
-			byte[] array = StringUtil2.GetLatin1Bytes(verificationData.i());
+			byte[] array = StringUtil2.GetLatin1Bytes(verificationData.ToString());
 			FileOutputStream output = null;
 			try
 			{

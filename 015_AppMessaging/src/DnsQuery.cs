@@ -178,10 +178,10 @@ namespace App.Messaging {
 					if (offset + 1 + labelLength > packet.Length) {
 						return packet.Length;
 					}
-					if (name.S > 0) {
-						name.Ka('.');
+					if (name.Length > 0) {
+						name.Append('.');
 					}
-					name.Ka(StringUtil2.ToLatin1String(packet, offset + 1, labelLength));
+					name.Append(StringUtil2.ToLatin1String(packet, offset + 1, labelLength));
 					offset += labelLength + 1;
 				}
 				if (offset >= packet.Length) {
@@ -228,7 +228,7 @@ namespace App.Messaging {
 					var additionalCount = StringUtil2.GetInt(packet, 10, 2);
 					if (answerCount == 0) {
 						this.statusText = "No mail servers were found.";
-						this.OnResult(id, question.i(), "", 0, 0, 100, this.statusText, authoritative);
+						this.OnResult(id, question.ToString(), "", 0, 0, 100, this.statusText, authoritative);
 						return;
 					}
 					for (int index = 0; index < questionCount; index++) {
@@ -258,15 +258,15 @@ namespace App.Messaging {
 							this.ReadDomainName(packet, offset + 2, recordName);
 							if (preference < bestPreference) {
 								bestPreference = preference;
-								bestServer = recordName.i();
+								bestServer = recordName.ToString();
 							}
-							this.OnResult(id, question.i(), recordName.i(), preference, timeToLive, responseCode, "OK", authoritative);
+							this.OnResult(id, question.ToString(), recordName.ToString(), preference, timeToLive, responseCode, "OK", authoritative);
 						}
 						offset += dataLength;
 					}
 					if (!foundMailServer) {
 						this.statusText = "No mail servers were found.";
-						this.OnResult(id, question.i(), "", 0, 0, 100, this.statusText, authoritative);
+						this.OnResult(id, question.ToString(), "", 0, 0, 100, this.statusText, authoritative);
 						return;
 					}
 					this.mailServer = bestServer;
@@ -274,7 +274,7 @@ namespace App.Messaging {
 					return;
 			}
 			this.ReadDomainName(packet, offset, question);
-			this.OnResult(id, question.i(), "", 0, 0, responseCode, this.statusText, authoritative);
+			this.OnResult(id, question.ToString(), "", 0, 0, responseCode, this.statusText, authoritative);
 		}
 		public int GetDefaultPriority() {
 			return 0;

@@ -155,7 +155,7 @@ namespace App.Messaging
             }
             if (protocolLogEnabled)  // protocol log
             {
-                protocolLog.B(0);
+                protocolLog.SetLength(0);
             }
         }
 
@@ -767,7 +767,7 @@ namespace App.Messaging
             if (request.IsNamed("DNSProtocolLog"))
             {
                 if (request.IsRead())
-                    return protocolLog.i();
+                    return protocolLog.ToString();
                 protocolLogEnabled = request.GetBool();
 
             }
@@ -787,7 +787,7 @@ namespace App.Messaging
         private DnsResolver Log(string text)
         {
             if (protocolLogEnabled)
-                protocolLog.Ka(text);
+                protocolLog.Append(text);
             return this;
         }
 

@@ -1111,16 +1111,16 @@ namespace App.Messaging
 		private byte[] BuildKeyBlob(byte[] x, byte[] y, byte[] d, bool includePrivate, bool forKeyExchange)
 		{
 			TextBuffer2 blob = new TextBuffer2();
-			blob.Ka("EC");
-			blob.Ka(forKeyExchange ? 'K' : 'S');
+			blob.Append("EC");
+			blob.Append(forKeyExchange ? 'K' : 'S');
 			int size = GetCoordinateSize(curveId);
 			if(curveId == 0)
 			{
-				blob.Ka(includePrivate ? "2" : "1");
+				blob.Append(includePrivate ? "2" : "1");
 			}
 			else if(curveId == 1)
 			{
-				blob.Ka(includePrivate ? "4" : "3");
+				blob.Append(includePrivate ? "4" : "3");
 			}
 			else
 			{
@@ -1128,16 +1128,16 @@ namespace App.Messaging
 				{
 					throw new CodedException(702, "Not supported curve.");
 				}
-				blob.Ka(includePrivate ? "6" : "5");
+				blob.Append(includePrivate ? "6" : "5");
 			}
-			blob.Ka(StringUtil2.ToLittleEndian(size, 4));
-			blob.Ka(DsaPublicKey.FitToSize(x, size));
-			blob.Ka(DsaPublicKey.FitToSize(y, size));
+			blob.Append(StringUtil2.ToLittleEndian(size, 4));
+			blob.Append(DsaPublicKey.FitToSize(x, size));
+			blob.Append(DsaPublicKey.FitToSize(y, size));
 			if(includePrivate)
 			{
-				blob.Ka(DsaPublicKey.FitToSize(d, size));
+				blob.Append(DsaPublicKey.FitToSize(d, size));
 			}
-			return blob.p();
+			return blob.GetBytes();
 		}
 
 		private string GetNativeAlgorithmName()

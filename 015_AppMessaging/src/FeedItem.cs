@@ -75,15 +75,15 @@ namespace App.Messaging
 				XmlAttribute attribute = (XmlAttribute)attributes.i(index);
 				if (attribute.GetName().Length > 0)
 				{
-					builder.Ka(" xmlns:" + attribute.GetName() + "=\"" + attribute.GetValue() + "\"");
+					builder.Append(" xmlns:" + attribute.GetName() + "=\"" + attribute.GetValue() + "\"");
 				}
 				else
 				{
-					builder.Ka(" xmlns=\"" + attribute.GetValue() + "\"");
+					builder.Append(" xmlns=\"" + attribute.GetValue() + "\"");
 				}
 			}
-			builder.Ka(">" + parser.GetBufferRange(node.sourceOffset, node.sourceLength) + "</item>");
-			xml = builder.i();
+			builder.Append(">" + parser.GetBufferRange(node.sourceOffset, node.sourceLength) + "</item>");
+			xml = builder.ToString();
 		}
 
 		public string GetXml()
@@ -92,7 +92,7 @@ namespace App.Messaging
 			{
 				TextBuffer2 builder = new TextBuffer2();
 				WriteElement(builder);
-				xml = builder.i();
+				xml = builder.ToString();
 			}
 			return xml;
 		}
@@ -311,7 +311,7 @@ namespace App.Messaging
 			base.WriteContent(output);
 			if (trailer.Length > 0)
 			{
-				output.Ka(trailer + "\r\n");
+				output.Append(trailer + "\r\n");
 			}
 		}
 	}

@@ -90,13 +90,13 @@ namespace App.Messaging {
         private void AppendDepthHeader(TextBuffer2 ae) {
             switch (depth) {
                 case 1:
-                    ae.Ka("Depth: 0\r\n");
+                    ae.Append("Depth: 0\r\n");
                     break;
                 case 2:
-                    ae.Ka("Depth: 1\r\n");
+                    ae.Append("Depth: 1\r\n");
                     break;
                 case 3:
-                    ae.Ka("Depth: infinity\r\n");
+                    ae.Append("Depth: infinity\r\n");
                     break;
             }
         }
@@ -201,13 +201,13 @@ namespace App.Messaging {
             try {
                 for (int ag = 0; ag < Namespaces.F(); ag++) {
                     XmlAttribute ak = (XmlAttribute)Namespaces.i(ag);
-                    ae.Ka(" " + ak.ToString());
+                    ae.Append(" " + ak.ToString());
                 }
             }
             catch (CodedException al) {
             }
 
-            return ae.i();
+            return ae.ToString();
         }
         public DavProperty GetProperty(int ae) {
             EnsureProperty(ae);
@@ -360,16 +360,16 @@ namespace App.Messaging {
 
             AppendDepthHeader(ag);
             if (timeout.Length > 0) {
-                ag.Ka("Timeout: ").Ka(timeout).Ka("\r\n");
+                ag.Append("Timeout: ").Append(timeout).Append("\r\n");
             }
             if (lockToken.Length > 0) {
-                ag.Ka("If: (<").Ka(lockToken).Ka(">)\r\n");
+                ag.Append("If: (<").Append(lockToken).Append(">)\r\n");
             }
 
             PrepareRequest();
             SetUrl(ae);
             SetOverrideMethod("LOCK");
-            SetExtraHeaders(ag.i());
+            SetExtraHeaders(ag.ToString());
 
             if (lockToken.Length == 0) {
                 SetPostData(StringUtil2.GetLatin1Bytes(BuildLockInfo()));
@@ -436,11 +436,11 @@ namespace App.Messaging {
             TextBuffer2 ag = CreateRequest();
 
             if (lockToken.Length > 0) {
-                ag.Ka("Lock-Token: <").Ka(lockToken).Ka(">\r\n");
+                ag.Append("Lock-Token: <").Append(lockToken).Append(">\r\n");
             }
 
             PrepareRequest();
-            SetExtraHeaders(ag.i());
+            SetExtraHeaders(ag.ToString());
             SetUrl(ae);
             SetOverrideMethod("UNLOCK");
 
@@ -453,7 +453,7 @@ namespace App.Messaging {
         }
         public void MakeCollection(String ae) {
             PrepareRequest();
-            SetExtraHeaders(CreateRequest().i());
+            SetExtraHeaders(CreateRequest().ToString());
             SetUrl(ae);
             SetOverrideMethod("MKCOL");
 
@@ -471,7 +471,7 @@ namespace App.Messaging {
             try {
                 PrepareRequest();
                 ((TransferConnection)this).SetTargetFile(RequestContentType);
-                SetExtraHeaders(CreateRequest().i());
+                SetExtraHeaders(CreateRequest().ToString());
                 SetUrl(ae);
 
                 Perform(1);
@@ -483,7 +483,7 @@ namespace App.Messaging {
         public void Put(String ae, byte[] ag) {
             PrepareRequest();
             SetPostData(ag);
-            SetExtraHeaders(CreateRequest().i());
+            SetExtraHeaders(CreateRequest().ToString());
 
             try {
                 base.Post(ae);
@@ -497,7 +497,7 @@ namespace App.Messaging {
             try {
                 PrepareRequest();
                 ((TransferConnection)this).SetSourceFilePath(RequestContentType);
-                SetExtraHeaders(CreateRequest().i());
+                SetExtraHeaders(CreateRequest().ToString());
 
                 base.Put(ae);
             }
@@ -513,7 +513,7 @@ namespace App.Messaging {
         }
         public void Delete2(String ae) {
             PrepareRequest();
-            SetExtraHeaders(CreateRequest().i());
+            SetExtraHeaders(CreateRequest().ToString());
             SetUrl(ae);
             SetOverrideMethod("DELETE");
 
@@ -550,21 +550,21 @@ namespace App.Messaging {
             TextBuffer2 ae = new TextBuffer2(url);
 
             if (GetProxy().GetHost().Length > 0) {
-                ae.Ka("Cache-Control: no-cache\r\n");
+                ae.Append("Cache-Control: no-cache\r\n");
             }
             return ae;
         }
         private void SendCopyOrMove(String ae, String ag, String ak) {
             TextBuffer2 al = CreateRequest();
-            al.Ka("Destination: ").Ka(ak).Ka("\r\n");
+            al.Append("Destination: ").Append(ak).Append("\r\n");
             AppendDepthHeader(al);
 
             if (overwrite) {
-                al.Ka("Overwrite: ").Ka("T").Ka("\r\n");
+                al.Append("Overwrite: ").Append("T").Append("\r\n");
             }
 
             if (lockToken.Length > 0) {
-                al.Ka("If: (<").Ka(lockToken).Ka(">)\r\n");
+                al.Append("If: (<").Append(lockToken).Append(">)\r\n");
             }
 
             if (copyBody.Length > 0) {
@@ -574,7 +574,7 @@ namespace App.Messaging {
             PrepareRequest();
             SetOverrideMethod(ae);
             SetUrl(ag);
-            SetExtraHeaders(al.i());
+            SetExtraHeaders(al.ToString());
 
             try {
                 Perform(2);
@@ -591,7 +591,7 @@ namespace App.Messaging {
             TextBuffer2 ae = new TextBuffer2();
             String ag = GetDavPrefix();
 
-            ae.Ka(XmlDeclaration).Ka("<" + ag + "lockinfo" + GetContentKeyAlias() + ">");
+            ae.Append(XmlDeclaration).Append("<" + ag + "lockinfo" + GetContentKeyAlias() + ">");
 
             if (lockScope.Length > 0) {
                 String ak = lockScope;
@@ -600,11 +600,11 @@ namespace App.Messaging {
                     ak = ag + ak;
                 }
 
-                ae.Ka("<" + ag + "lockscope>")
-                       .Ka("<")
-                       .Ka(ak)
-                       .Ka("/>")
-                       .Ka("</" + ag + "lockscope>");
+                ae.Append("<" + ag + "lockscope>")
+                       .Append("<")
+                       .Append(ak)
+                       .Append("/>")
+                       .Append("</" + ag + "lockscope>");
             }
 
             if (lockType.Length > 0) {
@@ -614,21 +614,21 @@ namespace App.Messaging {
                     al = ag + al;
                 }
 
-                ae.Ka("<" + ag + "locktype>")
-                       .Ka("<")
-                       .Ka(al)
-                       .Ka("/>")
-                       .Ka("</" + ag + "locktype>");
+                ae.Append("<" + ag + "locktype>")
+                       .Append("<")
+                       .Append(al)
+                       .Append("/>")
+                       .Append("</" + ag + "locktype>");
             }
 
-            ae.Ka("<" + ag + "owner>")
-                   .Ka("<" + ag + "href>")
-                		.Ka(lockOwner)
-                       .Ka("</" + ag + "href>")
-                       .Ka("</" + ag + "owner>");
-            ae.Ka("</" + ag + "lockinfo>");
+            ae.Append("<" + ag + "owner>")
+                   .Append("<" + ag + "href>")
+                		.Append(lockOwner)
+                       .Append("</" + ag + "href>")
+                       .Append("</" + ag + "owner>");
+            ae.Append("</" + ag + "lockinfo>");
 
-            return ae.i();
+            return ae.ToString();
         }
         protected internal virtual String GetDavPrefix() {
             String ae = "";
@@ -645,29 +645,29 @@ namespace App.Messaging {
         private String BuildPropFind() {
             TextBuffer2 ae = new TextBuffer2();
 
-            ae.Ka(XmlDeclaration);
+            ae.Append(XmlDeclaration);
             String ag = GetDavPrefix();
-            ae.Ka("<" + ag + PropFindElement + GetContentKeyAlias() + ">");
+            ae.Append("<" + ag + PropFindElement + GetContentKeyAlias() + ">");
 
             if (properties.F() == 0) {
-                ae.Ka("<" + ag + AllPropElement + "/>");
+                ae.Append("<" + ag + AllPropElement + "/>");
             }
             else {
-                ae.Ka("<" + ag + "prop>");
+                ae.Append("<" + ag + "prop>");
 
                 for (int ak = 0; ak < properties.F(); ak++) {
                     DavProperty al = GetProperty(ak);
 
-                    ae.Ka("<")
-                           .Ka(al.GetName().Length > 0 ? GetNamespacePrefix(al.GetName()) : ag)
-                           .Ka(al.GetValue() + "/>");
+                    ae.Append("<")
+                           .Append(al.GetName().Length > 0 ? GetNamespacePrefix(al.GetName()) : ag)
+                           .Append(al.GetValue() + "/>");
                 }
 
-                ae.Ka("</" + ag + "prop>");
+                ae.Append("</" + ag + "prop>");
             }
 
-            ae.Ka("</" + ag + "propfind>");
-            return ae.i();
+            ae.Append("</" + ag + "propfind>");
+            return ae.ToString();
         }
         private String GetNamespacePrefix(String ae) {
             for (int ag = 0; ag < Namespaces.F(); ag++) {
@@ -683,8 +683,8 @@ namespace App.Messaging {
             TextBuffer2 ae = new TextBuffer2();
             string ag = GetDavPrefix();
 
-            ae.Ka(XmlDeclaration);
-            ae.Ka("<" + ag + PropertyUpdateElement + GetContentKeyAlias() + ">");
+            ae.Append(XmlDeclaration);
+            ae.Append("<" + ag + PropertyUpdateElement + GetContentKeyAlias() + ">");
 
             Boolean ak = false;
 
@@ -696,23 +696,23 @@ namespace App.Messaging {
 
                     DavProperty ao = GetProperty(al);
 
-                    ae.Ka("<" + ag + PatchOperations[an] + ">")
-                       .Ka("<" + ag + "prop>")
-                       .Ka("<")
-                       .Ka(ao.GetName().Length > 0 ? GetNamespacePrefix(ao.GetName()) : ag)
-                       .Ka(ao.GetValue());
+                    ae.Append("<" + ag + PatchOperations[an] + ">")
+                       .Append("<" + ag + "prop>")
+                       .Append("<")
+                       .Append(ao.GetName().Length > 0 ? GetNamespacePrefix(ao.GetName()) : ag)
+                       .Append(ao.GetValue());
 
                     if (ao.GetType().Length > 0) {
-                        ae.Ka(">" + ao.GetType() + "</")
-                               .Ka(ao.GetName().Length > 0 ? GetNamespacePrefix(ao.GetName()) : ag)
-                               .Ka(ao.GetValue() + ">");
+                        ae.Append(">" + ao.GetType() + "</")
+                               .Append(ao.GetName().Length > 0 ? GetNamespacePrefix(ao.GetName()) : ag)
+                               .Append(ao.GetValue() + ">");
                     }
                     else {
-                        ae.Ka("/>");
+                        ae.Append("/>");
                     }
 
-                    ae.Ka("</" + ag + "prop>")
-                           .Ka("</" + ag + PatchOperations[an] + ">");
+                    ae.Append("</" + ag + "prop>")
+                           .Append("</" + ag + PatchOperations[an] + ">");
                 }
             }
 
@@ -720,15 +720,15 @@ namespace App.Messaging {
                 throw new CodedException(477, "PatchProperties cannot be performed when no property operations are specified.");
             }
 
-            ae.Ka("</" + ag + PropertyUpdateElement + ">");
-            return ae.i();
+            ae.Append("</" + ag + PropertyUpdateElement + ">");
+            return ae.ToString();
         }
         protected internal void SendRequest(String ae, String ag, String ak) {
             PrepareRequest();
 
             TextBuffer2 al = CreateRequest();
             AppendDepthHeader(al);
-            SetExtraHeaders(al.i());
+            SetExtraHeaders(al.ToString());
             SetContentType("text/xml; charset=\"utf-8\"");
             SetOverrideMethod(ag);
             SetUrl(ae);
@@ -907,7 +907,7 @@ namespace App.Messaging {
                 char ak = ae[ag];
 
                 if (propertyXml != null) {
-                    propertyXml.Ka(ak);
+                    propertyXml.Append(ak);
                 }
 
                 if (responseXml != null) {
@@ -922,7 +922,7 @@ namespace App.Messaging {
 
             for (int ag = 0; ag < namespacePrefixes.F(); ag++) {
                 try {
-                    ae.Ka("").Ka((String)namespacePrefixes.i(ag)).Ka("=\"").Ka((String)namespaceUris.i(ag)).Ka("\"");
+                    ae.Append("").Append((String)namespacePrefixes.i(ag)).Append("=\"").Append((String)namespaceUris.i(ag)).Append("\"");
                 }
                 catch (Exception ak) {
                 }
@@ -932,7 +932,7 @@ namespace App.Messaging {
                 XmlAttribute2 an = (XmlAttribute2)Attributes.i(al);
 
                 try {
-                    ae.Ka(an.GetLocalName()).Ka("=\"").Ka(an.GetRawValue()).Ka("\"");
+                    ae.Append(an.GetLocalName()).Append("=\"").Append(an.GetRawValue()).Append("\"");
                 }
                 catch (CodedException ao) {
                     ((AuthenticatorSettings)this).y(ao);
@@ -941,7 +941,7 @@ namespace App.Messaging {
 
             elementAttributes = (ObjectList)Attributes.Clone();
 
-            return ae.i();
+            return ae.ToString();
         }
         public override void OnElementStart(String ae, String ag, String ak, Boolean al) {
             currentText = null;
@@ -1024,7 +1024,7 @@ namespace App.Messaging {
                         }
                         else {
                             propertyXml = new TextBuffer2();
-                            propertyXml.Ka("<").Ka(ak).Ka(BuildNamespaceAttributes()).Ka(al ? "/>" : ">");
+                            propertyXml.Append("<").Append(ak).Append(BuildNamespaceAttributes()).Append(al ? "/>" : ">");
                         }
                     }
 
@@ -1048,7 +1048,7 @@ namespace App.Messaging {
                     state = 1;
 
                     if (!client.IsResourceListing) {
-                       client.OnPropertyValue(href.i(), responseXml.ToRawString());
+                       client.OnPropertyValue(href.ToString(), responseXml.ToRawString());
                     }
 
                     href = null;
@@ -1058,18 +1058,18 @@ namespace App.Messaging {
                     state = 2;
 
                     if (client.IsResourceListing) {
-                        client.OnResourceFound(href.i(), displayName.i(), contentLanguage.i(), contentLength.i(), contentType.i(), lastModified.i(), isCollection);
+                        client.OnResourceFound(href.ToString(), displayName.ToString(), contentLanguage.ToString(), contentLength.ToString(), contentType.ToString(), lastModified.ToString(), isCollection);
                     }
                     else {
                         try {
-                            string aq = GetStatusCode(status.i());
-                            string ar = GetStatusReason(status.i());
+                            string aq = GetStatusCode(status.ToString());
+                            string ar = GetStatusReason(status.ToString());
 
-                            if (!aq.Equals("200") && responseDescription.S > 0) {
-                                ar = ar + ": " + responseDescription.i();
+                            if (!aq.Equals("200") && responseDescription.Length > 0) {
+                                ar = ar + ": " + responseDescription.ToString();
                             }
 
-                            if (firstPropertyIndex > -1 && status.S > 0) {
+                            if (firstPropertyIndex > -1 && status.Length > 0) {
                                 for (int rt = firstPropertyIndex; rt < client.GetPropertyCount(); rt++) {
                                     client.GetProperty(rt).SetLabel(ar);
                                 }
@@ -1129,7 +1129,7 @@ namespace App.Messaging {
                                     ax.SetSummary(be);
                                     ax.SetValue(ag);
                                     ax.SetName(ResolveNamespace(bg));
-                                    String bk = propertyXml.i();
+                                    String bk = propertyXml.ToString();
                                     int bl = bk.IndexOf(">") + 1;
                                     int bn = bk.LastIndexOf("<");
 
@@ -1152,34 +1152,34 @@ namespace App.Messaging {
             }
         }
         public override void OnEntityResolved(String ae, TextBuffer2 ag) {
-            ag.B(0);
+            ag.SetLength(0);
 
             if (ae.Equals("lt")) {
-                ag.Ka("<");
+                ag.Append("<");
             }
             else if (ae.Equals("gt")) {
-                ag.Ka(">");
+                ag.Append(">");
             }
             else if (ae.Equals("amp")) {
-                ag.Ka("&");
+                ag.Append("&");
             }
             else if (ae.Equals("apos")) {
-                ag.Ka("'");
+                ag.Append("'");
             }
             else if (ae.Equals("quot")) {
-                ag.Ka("\"");
+                ag.Append("\"");
             }
             else if (ae.StartsWith("#")) {
                 try {
                    char ak = (char)Int32.Parse(StringUtil2.Substring(ae, 1));
-                    ag.Ka(ak);
+                    ag.Append(ak);
                 }
                 catch (Exception al) {
                 }
             }
 
-            if (ag.S == 0) {
-                ag.Ka("&" + ae + ";");
+            if (ag.Length == 0) {
+                ag.Append("&" + ae + ";");
             }
         }
         private String ResolveNamespace(String ae) {
@@ -1249,12 +1249,12 @@ namespace App.Messaging {
         }
         public override void OnText(String ae) {
             if (currentText != null) {
-                currentText.Ka(ae);
+                currentText.Append(ae);
             }
         }
         public override void OnDeclaration(String ae, String ag) {
             if (currentText != null && ae.Equals("EVDEFEN")) {
-                currentText.Ka(ag);
+                currentText.Append(ag);
             }
         }
     }

@@ -1026,107 +1026,107 @@ namespace App.Messaging
             TextBuffer2 headers = new TextBuffer2();
             if (withRequestLine)
             {
-                headers.Ka(method + " "); // VERB RequestURI
+                headers.Append(method + " "); // VERB RequestURI
                 // Through a non-default proxy the request line carries the absolute URI, as a
                 // proxy needs.
                 if (proxy.GetHost().Length > 0 && proxy.GetProxyTypeOrDefault(StringUtil2.EqualsIgnoreCase(scheme, schemeHttps)) != ProxyDefault)
                 {
-                    headers.Ka(scheme + "://" + host);
+                    headers.Append(scheme + "://" + host);
                     if (!defaultPort)
                     {
-                        headers.Ka(":" + port);
+                        headers.Append(":" + port);
                     }
                 }
                 if (absoluteUri)
                 {
-                    headers.Ka(url);
+                    headers.Append(url);
                 }
                 else
                 {
-                    headers.Ka(path);
+                    headers.Append(path);
                 }
-                headers.Ka(" HTTP/" + (StringUtil2.IsNullOrEmpty(negotiatedVersion) ? httpVersion : negotiatedVersion) + "\r\n");
+                headers.Append(" HTTP/" + (StringUtil2.IsNullOrEmpty(negotiatedVersion) ? httpVersion : negotiatedVersion) + "\r\n");
             }
             // The Host header is skipped when the extra headers already start with "Host:", or
             // when AbsoluteURI sends the full URL.
             if (!StringUtil2.EqualsIgnoreCase(extraHeaders.Length > 4 ? StringUtil2.Substring(extraHeaders, 0, 5) : "", "host:") && !absoluteUri)
             {
-                headers.Ka("Host: " + host);
+                headers.Append("Host: " + host);
                 if (!defaultPort)
                 {
-                    headers.Ka(":" + port);
+                    headers.Append(":" + port);
                 }
-                headers.Ka("\r\n");
+                headers.Append("\r\n");
             }
             if (authorization.Length > 0)
             {
-                headers.Ka("Authorization: " + authorization + "\r\n");
+                headers.Append("Authorization: " + authorization + "\r\n");
             }
             if (proxy.GetAuthorizationHeader().Length > 0)
             {
-                headers.Ka("Proxy-Authorization: " + proxy.GetAuthorizationHeader() + "\r\n");
+                headers.Append("Proxy-Authorization: " + proxy.GetAuthorizationHeader() + "\r\n");
             }
             if (accept.Length > 0)
             {
-                headers.Ka("Accept: " + accept + "\r\n");
+                headers.Append("Accept: " + accept + "\r\n");
             }
             if (allowCompression && acceptEncoding.Length > 0)
             {
-                headers.Ka("Accept-Encoding: " + acceptEncoding + "\r\n");
+                headers.Append("Accept-Encoding: " + acceptEncoding + "\r\n");
             }
             if (fromAddress.Length > 0)
             {
-                headers.Ka("From: " + fromAddress + "\r\n");
+                headers.Append("From: " + fromAddress + "\r\n");
             }
             if (userAgent.Length > 0)
             {
-                headers.Ka("User-Agent: " + userAgent + "\r\n");
+                headers.Append("User-Agent: " + userAgent + "\r\n");
             }
             if (ifModifiedSince.Length > 0)
             {
-                headers.Ka("If-Modified-Since: " + ifModifiedSince + "\r\n");
+                headers.Append("If-Modified-Since: " + ifModifiedSince + "\r\n");
             }
             if (referer.Length > 0)
             {
-                headers.Ka("Referer: " + referer + "\r\n");
+                headers.Append("Referer: " + referer + "\r\n");
             }
             if (pragma.Length > 0)
             {
-                headers.Ka("Pragma: " + pragma + "\r\n");
+                headers.Append("Pragma: " + pragma + "\r\n");
             }
             if (httpVersion.Equals(Http11Version) || httpVersion.Equals(Http20Version))
             {
                 if (range.Length > 0)
                 {
-                    headers.Ka("Range: bytes=" + range + "\r\n");
+                    headers.Append("Range: bytes=" + range + "\r\n");
                 }
                 // Without keep-alive the server is asked to close. This is not done while an NTLM
                 // or Negotiate handshake is in progress, since that needs the connection kept
                 // open, and not when going through a proxy.
                 if (!keepAlive && !authInProgress && proxy.GetHost().Length == 0)
                 {
-                    headers.Ka("Connection: close\r\n");
+                    headers.Append("Connection: close\r\n");
                 }
             }
             else if (httpVersion.Equals(Http10Version) && keepAlive)
             {
-                headers.Ka("Connection: Keep-Alive\r\n");
+                headers.Append("Connection: Keep-Alive\r\n");
             }
             // A cookie string set through HttpCookies is sent only once and then cleared.
             // Otherwise the stored cookies are joined with "; ".
             if (cookieHeader.Length > 0)
             {
-                headers.Ka("Cookie: ").Ka(cookieHeader).Ka("\r\n");
+                headers.Append("Cookie: ").Append(cookieHeader).Append("\r\n");
                 cookieHeader = "";
             }
             else if (cookies.F() > 0)
             {
-                headers.Ka("Cookie: ").Ka(this.GetCookie(0).ToString());
+                headers.Append("Cookie: ").Append(this.GetCookie(0).ToString());
                 for (int count = cookies.F(), index = 1; index < count; index++)
                 {
-                    headers.Ka("; ").Ka(this.GetCookie(index).ToString());
+                    headers.Append("; ").Append(this.GetCookie(index).ToString());
                 }
-                headers.Ka("\r\n");
+                headers.Append("\r\n");
             }
             // allow descendant http client to add their specific headers
             this.AppendHeaders(headers);
@@ -1140,34 +1140,34 @@ namespace App.Messaging
                     // handshake.
                     if (!this.ShouldSendPostData())
                     {
-                        headers.Ka("Content-Length: 0\r\n");
+                        headers.Append("Content-Length: 0\r\n");
                     }
                     else
                     {
                         if (contentType.Length > 0)
                         {
-                            headers.Ka("Content-Type: " + contentType + "\r\n");
+                            headers.Append("Content-Type: " + contentType + "\r\n");
                         }
                         if (useChunked)
                         {
-                            headers.Ka("Transfer-Encoding: chunked\r\n");
+                            headers.Append("Transfer-Encoding: chunked\r\n");
                         }
                         else
                         {
                             // Content-Length is PostData plus the remaining stream or file length.
                             // For example, 10 bytes of PostData plus 90 from the stream gives 100.
                             long length = postData.Length + GetRemainingLength();
-                            headers.Ka("Content-Length: " + length + "\r\n");
+                            headers.Append("Content-Length: " + length + "\r\n");
                         }
                     }
                 }
             }
             if (extraHeaders.Length > 0)
             {
-                headers.Ka(extraHeaders);
+                headers.Append(extraHeaders);
             }
-            headers.Ka("\r\n");
-            return headers.i();
+            headers.Append("\r\n");
+            return headers.ToString();
         }
 
         /// <summary>
@@ -1248,17 +1248,17 @@ namespace App.Messaging
                     return headerText;
                 }
                 result = new TextBuffer2();
-                result.Ka(firstLine);
+                result.Append(firstLine);
                 for (int index = 0; index < parsed.F(); index++)
                 {
                     CertificateEntry2 header = (CertificateEntry2)parsed.s(index);
-                    result.Ka(header.GetName());
-                    result.Ka(": ");
-                    result.Ka(header.GetValue());
-                    result.Ka("\r\n");
+                    result.Append(header.GetName());
+                    result.Append(": ");
+                    result.Append(header.GetValue());
+                    result.Append("\r\n");
                 }
-                result.Ka("\r\n");
-                return result.i();
+                result.Append("\r\n");
+                return result.ToString();
             }
             catch (System.Exception)
             {

@@ -1089,14 +1089,14 @@ namespace App.Messaging {
                 TextBuffer2 response = new TextBuffer2();
                 while (true) {
                     base.ReceiveUntilLine();
-                    response.Ka(base.received);
+                    response.Append(base.received);
                     if (!base.received.EndsWith("}")) {
                         break;
                     }
 
                     int start = base.received.LastIndexOf("{") + 1;
                     int literalLength = int.Parse(StringUtil2.Substring(base.received, start, base.received.Length - 1));
-                    response.Ka("\r\n");
+                    response.Append("\r\n");
                     progressTrackers[1].total = literalLength;
                     if (literalLength > 0) {
                         if (currentAction != ActionFetchInfo) {
@@ -1122,7 +1122,7 @@ namespace App.Messaging {
                                         RaiseProgress(1, readCount, text);
                                     }
 
-                                    response.Ka(text);
+                                    response.Append(text);
                                 }
                             }
 
@@ -1138,7 +1138,7 @@ namespace App.Messaging {
                     }
                 }
 
-                base.received = response.i();
+                base.received = response.ToString();
             } finally {
                 connection.SetIsAsync(false);
             }
@@ -1187,7 +1187,7 @@ namespace App.Messaging {
                 SExpressionReader.UnescapeInto(token, 0, result);
             }
 
-            return result.i();
+            return result.ToString();
         }
 
         private void ParseSelectResponse() {
@@ -1326,10 +1326,10 @@ namespace App.Messaging {
             String token = reader.ReadToken(false);
             TextBuffer2 result = new TextBuffer2(ParseAddress(token).ToDisplayString());
             while ((token = reader.ReadToken(false)).Length > 0) {
-                result.Ka(", ").Ka(ParseAddress(token).ToDisplayString());
+                result.Append(", ").Append(ParseAddress(token).ToDisplayString());
             }
 
-            return result.i();
+            return result.ToString();
         }
 
         private ObjectList ParseAddressList(String list) {
@@ -1984,33 +1984,33 @@ namespace App.Messaging {
             TextBuffer2 logLine = new TextBuffer2();
             commandCounter++;
             String tag = StringUtil2.ToHex(commandCounter);
-            line.Ka(tag).Ka(' ');
-            line.Ka(command);
+            line.Append(tag).Append(' ');
+            line.Append(command);
             if (argument != null) {
-                line.Ka(" ").Ka(argument.Length > 0 ? argument : "\"\"");
+                line.Append(" ").Append(argument.Length > 0 ? argument : "\"\"");
             }
 
             if (secondArgument != null) {
-                line.Ka(" ");
+                line.Append(" ");
                 if (command.Equals("LOGIN") && GetMaskSensitive()) {
-                    logLine.Ka(line.i());
+                    logLine.Append(line.ToString());
                     int maskLength = secondArgument.Length > 0 ? secondArgument.Length : 2;
                     for (int index = 0; index < maskLength; ++index) {
-                        logLine.Ka('*');
+                        logLine.Append('*');
                     }
                 }
 
-                line.Ka(secondArgument.Length > 0 ? secondArgument : "\"\"");
+                line.Append(secondArgument.Length > 0 ? secondArgument : "\"\"");
             }
 
             if (literal != null) {
                 int literalLength = ArticleFormatter.M(literal).Length;
-                line.Ka(" {").Ka((object) literalLength).Ka("}");
+                line.Append(" {").Append((object) literalLength).Append("}");
             }
 
-            String text = line.i();
+            String text = line.ToString();
             if (command.Equals("LOGIN") && GetMaskSensitive()) {
-                OnStatusText(0, logLine.i());
+                OnStatusText(0, logLine.ToString());
             }
             else {
                 OnStatusText(0, text);

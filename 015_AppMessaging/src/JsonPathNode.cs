@@ -155,33 +155,33 @@ namespace App.Messaging
                 return "";
             }
             TextBuffer2 header = new TextBuffer2("Digest username=\"" + user + "\"");
-            header.Ka(", realm=\"" + realm + "\"");
+            header.Append(", realm=\"" + realm + "\"");
             if (this.qop.Length > 0)
             {
-                header.Ka(", qop=\"" + this.qop + "\"");
+                header.Append(", qop=\"" + this.qop + "\"");
             }
-            header.Ka(", algorithm=\"" + algorithm + "\"");
-            header.Ka(", uri=\"" + uri + "\"");
-            header.Ka(", nonce=\"" + this.nonce + "\"");
+            header.Append(", algorithm=\"" + algorithm + "\"");
+            header.Append(", uri=\"" + uri + "\"");
+            header.Append(", nonce=\"" + this.nonce + "\"");
             // The count is advanced before the response is computed, because ComputeResponse reads
             // nonceCount and must see the same value sent in nc.
             int count = nonceCount + 1;
             nonceCount = count;
             byte[] countBytes = StringUtil2.Encode(8, StringUtil2.ToBigEndian(count, 4));
-            header.Ka(", nc=" + StringUtil2.ToLatin1String(countBytes));
+            header.Append(", nc=" + StringUtil2.ToLatin1String(countBytes));
             string clientNonce = cnonce;
             if (clientNonce.StartsWith("*"))
             {
                 clientNonce = StringUtil2.Substring(clientNonce, 1);
             }
-            header.Ka(", cnonce=\"" + clientNonce + "\"");
-            header.Ka(", response=\"" + ComputeResponse() + "\"");
+            header.Append(", cnonce=\"" + clientNonce + "\"");
+            header.Append(", response=\"" + ComputeResponse() + "\"");
             // Opaque is echoed back only when the server sent one.
             if (this.opaque.Length > 0)
             {
-                header.Ka(", opaque=\"" + this.opaque + "\"");
+                header.Append(", opaque=\"" + this.opaque + "\"");
             }
-            return header.i();
+            return header.ToString();
         }
 
         /// <summary>
@@ -1172,13 +1172,13 @@ namespace App.Messaging
 
         public string GetValueText()
         {
-            return ValueBuilder.i();
+            return ValueBuilder.ToString();
         }
 
         public void SetValueText(string value)
         {
-            ValueBuilder.B(0);
-            ValueBuilder.Ka(value);
+            ValueBuilder.SetLength(0);
+            ValueBuilder.Append(value);
         }
 
         /// <summary>

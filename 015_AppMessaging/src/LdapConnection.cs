@@ -1246,18 +1246,18 @@ while(offset < paddedLength)
 {
 if (offset > 0)
 {
-dump.Ka("\r\n");
+dump.Append("\r\n");
 }
-dump.Ka(StringUtil2.ToHex((long) offset, 4, true));
-dump.Ka("  ");
-printable.B(0);
+dump.Append(StringUtil2.ToHex((long) offset, 4, true));
+dump.Append("  ");
+printable.SetLength(0);
 int column = 0;
 while(column < 16)
 {
 char shown;
 if (offset < length)
 {
-dump.Ka(StringUtil2.ToHex((long) data[offset], 1, true));
+dump.Append(StringUtil2.ToHex((long) data[offset], 1, true));
 int code;
 // Only printable ASCII, 32 to 126, is shown in the text column. Every other byte is shown as '.'.
 if ((data[offset] >= 32) && (data[offset] <= 126))
@@ -1272,17 +1272,17 @@ shown = (char) code;
 }
 else
 {
-dump.Ka("  ");
+dump.Append("  ");
 shown = ' ';
 }
-dump.Ka(' ');
-printable.Ka(shown);
+dump.Append(' ');
+printable.Append(shown);
 column += 1;
 offset += 1;
 }
-dump.Ka("  ").Ka(printable.i());
+dump.Append("  ").Append(printable.ToString());
 }
-return dump.i();
+return dump.ToString();
 }
 
 private string ResultCodeText(int code)
@@ -2101,17 +2101,17 @@ codec.SetPlain((byte[]) values.i(i));
 codec.Perform(2);
 if (i > 0)
 {
-text.Ka(' ');
+text.Append(' ');
 }
-text.Ka(StringUtil2.ToLatin1String((byte[]) oids.i(i)));
-text.Ka(' ');
+text.Append(StringUtil2.ToLatin1String((byte[]) oids.i(i)));
+text.Append(' ');
 byte[] encoded = codec.GetEncoded();
 // An empty value is written as "-" so the OID and value tokens stay paired.
 string value = encoded.Length != 0 ? StringUtil2.ToLatin1String(encoded) : "-";
-text.Ka(value);
+text.Append(value);
 i += 1;
 }
-return text.i();
+return text.ToString();
 }
 
 /// <summary>

@@ -205,9 +205,9 @@ namespace App.Messaging
 				MultipartMessage alternative = null;
 				MultipartMessage message = new MultipartMessage(null, ((AuthenticatorSettings)this).a);
 				int num = 1 + inlineImages.F() + attachments.F() + resources.F();
-				if (num == 1 && htmlBody.S == 0)
+				if (num == 1 && htmlBody.Length == 0)
 				{
-					Pq(textBody.i());
+					Pq(textBody.ToString());
 					Pu(GetMessageText());
 				}
 				else
@@ -218,17 +218,17 @@ namespace App.Messaging
 					{
 						message.GetParts().Add(new MimePart());
 					}
-					if (htmlBody.S > 0)
+					if (htmlBody.Length > 0)
 					{
 						alternative = new MultipartMessage(null, ((AuthenticatorSettings)this).a);
 						alternative.GetParts().Add(new MimePart());
 						alternative.GetParts().Add(new MimePart());
 						alternative.XX(((AuthenticatorSettings)this).O());
 						alternative.SetContentType("multipart/alternative");
-						alternative.SetPartBodyBytes(0, ArticleFormatter.M(textBody.i()));
+						alternative.SetPartBodyBytes(0, ArticleFormatter.M(textBody.ToString()));
 						alternative.SetPartContentType(0, "text/plain");
 						alternative.SetPartKind(0, textEncoding);
-						alternative.SetPartBodyBytes(1, ArticleFormatter.M(htmlBody.i()));
+						alternative.SetPartBodyBytes(1, ArticleFormatter.M(htmlBody.ToString()));
 						alternative.SetPartKind(1, textEncoding);
 						alternative.SetPartContentType(1, "text/html");
 						string text = ArticleFormatter.g();
@@ -267,11 +267,11 @@ namespace App.Messaging
 							message.SetPartKind(0, 1);
 						}
 						message.SetPartContentType(0, "text/plain");
-						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.M(textBody.i()) : AuthenticatorSettings.f));
+						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.M(textBody.ToString()) : AuthenticatorSettings.f));
 					}
 					else
 					{
-						Pq(textBody.i());
+						Pq(textBody.ToString());
 					}
 					if (num > 1)
 					{
@@ -613,8 +613,8 @@ namespace App.Messaging
 		private void ParseSource()
 		{
 			ClearResources();
-			textBody.B(0);
-			htmlBody.B(0);
+			textBody.SetLength(0);
+			htmlBody.SetLength(0);
 			inPre = false;
 			baseUrl = "";
 			parser.FinishDocument();
@@ -642,7 +642,7 @@ namespace App.Messaging
 						}
 						else
 						{
-							htmlBody.TS(array, 0, num);
+							htmlBody.Append(array, 0, num);
 						}
 					}
 				}
@@ -663,7 +663,7 @@ namespace App.Messaging
 							}
 							else
 							{
-								htmlBody.TS(array2, 0, num2);
+								htmlBody.Append(array2, 0, num2);
 							}
 						}
 					}
@@ -720,7 +720,7 @@ namespace App.Messaging
 		/// <returns>A string representing the HTML contents of the message.</returns>
 		public string GetHtmlBody()
 		{
-			return htmlBody.i();
+			return htmlBody.ToString();
 		}
 
 		public void SetSourceHtml(string html)
@@ -776,14 +776,14 @@ namespace App.Messaging
 				char c = value[i];
 				if (char.IsLetterOrDigit(c))
 				{
-					builder.Ka(c);
+					builder.Append(c);
 				}
 				else
 				{
-					builder.Ka((object)(int)c);
+					builder.Append((object)(int)c);
 				}
 			}
-			return builder.i();
+			return builder.ToString();
 		}
 
 		private int FindResource(string fileName, ObjectList list)
@@ -856,15 +856,15 @@ namespace App.Messaging
 		/// <returns>A string representing the text of the message.</returns>
 		public string GetTextBody()
 		{
-			return textBody.i();
+			return textBody.ToString();
 		}
 
 		public void SetTextBody(string text)
 		{
-			textBody.B(0);
+			textBody.SetLength(0);
 			if (text != null)
 			{
-				textBody.Ka(text);
+				textBody.Append(text);
 			}
 		}
 
@@ -972,9 +972,9 @@ namespace App.Messaging
 		public void OnText(string text)
 		{
 			bool lastWasSpace = false;
-			if (textBody.S > 0)
+			if (textBody.Length > 0)
 			{
-				char c = StringUtil2.CharAt(textBody, textBody.S - 1);
+				char c = StringUtil2.CharAt(textBody, textBody.Length - 1);
 				if (c == ' ' || c == '\n')
 				{
 					lastWasSpace = true;
@@ -990,40 +990,40 @@ namespace App.Messaging
 				case ' ':
 					break;
 				case '\u0001':
-					textBody.Ka('<');
+					textBody.Append('<');
 					lastWasSpace = false;
-					htmlBody.Ka("&lt;");
+					htmlBody.Append("&lt;");
 					continue;
 				case '\u0002':
-					textBody.Ka('>');
+					textBody.Append('>');
 					lastWasSpace = false;
-					htmlBody.Ka("&gt;");
+					htmlBody.Append("&gt;");
 					continue;
 				case '\u0003':
-					textBody.Ka('&');
+					textBody.Append('&');
 					lastWasSpace = false;
-					htmlBody.Ka("&amp;");
+					htmlBody.Append("&amp;");
 					continue;
 				case '\u0004':
-					textBody.Ka(' ');
+					textBody.Append(' ');
 					lastWasSpace = true;
-					htmlBody.Ka("");
+					htmlBody.Append("");
 					continue;
 				case '\u0005':
-					textBody.Ka('"');
+					textBody.Append('"');
 					lastWasSpace = false;
-					htmlBody.Ka("&quot;");
+					htmlBody.Append("&quot;");
 					continue;
 				default:
-					textBody.Ka(c2);
+					textBody.Append(c2);
 					lastWasSpace = false;
-					htmlBody.Ka(c2);
+					htmlBody.Append(c2);
 					continue;
 				}
-				htmlBody.Ka(c2);
+				htmlBody.Append(c2);
 				if (inPre)
 				{
-					textBody.Ka(c2);
+					textBody.Append(c2);
 				}
 				else
 				{
@@ -1031,7 +1031,7 @@ namespace App.Messaging
 					{
 						continue;
 					}
-					textBody.Ka(' ');
+					textBody.Append(' ');
 				}
 				lastWasSpace = true;
 			}
@@ -1047,15 +1047,15 @@ namespace App.Messaging
 
 		public void OnAttributeValue(string text)
 		{
-			if (textBody.S > 0)
+			if (textBody.Length > 0)
 			{
-				char c = StringUtil2.CharAt(textBody, textBody.S - 1);
+				char c = StringUtil2.CharAt(textBody, textBody.Length - 1);
 				if (c != ' ' && c != '\n')
 				{
-					textBody.Ka(' ');
+					textBody.Append(' ');
 				}
 			}
-			htmlBody.Ka(text);
+			htmlBody.Append(text);
 		}
 
 		public void OnEntityReference(string entity, string[] result)
@@ -1088,7 +1088,7 @@ namespace App.Messaging
 
 		public void OnStartElement(string prefix, string uri, string name, bool selfClosing)
 		{
-			htmlBody.Ka("<").Ka(name);
+			htmlBody.Append("<").Append(name);
 			bool isImage = StringUtil2.EqualsIgnoreCase(name, "IMG");
 			bool isLink = StringUtil2.EqualsIgnoreCase(name, "LINK");
 			bool isBody = StringUtil2.EqualsIgnoreCase(name, "BODY");
@@ -1106,7 +1106,7 @@ namespace App.Messaging
 				{
 					text2 = StringUtil2.Substring(text2, 8);
 				}
-				htmlBody.Ka(" " + text);
+				htmlBody.Append(" " + text);
 				if (text2.Length <= 0)
 				{
 					continue;
@@ -1117,37 +1117,37 @@ namespace App.Messaging
 					isRemote = baseUrl.IndexOf("://") >= 0;
 				}
 				char c = ((text2.IndexOf("\"") > 0) ? '\'' : '"');
-				htmlBody.Ka("=" + c);
+				htmlBody.Append("=" + c);
 				if (isImage && !isRemote && StringUtil2.EqualsIgnoreCase(text, "SRC"))
 				{
 					if (text2.StartsWith("data:"))
 					{
-						htmlBody.Ka(text2);
+						htmlBody.Append(text2);
 					}
 					else
 					{
-						htmlBody.Ka("cid:" + GetImageContentId(-1, CombineUrl(baseUrl, text2)));
+						htmlBody.Append("cid:" + GetImageContentId(-1, CombineUrl(baseUrl, text2)));
 					}
 				}
 				else if (isLink && !isRemote && StringUtil2.EqualsIgnoreCase(text, "HREF") && text2[0] != '/')
 				{
-					htmlBody.Ka("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
+					htmlBody.Append("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
 				}
 				else if (isBody && !isRemote && StringUtil2.EqualsIgnoreCase(text, "BACKGROUND"))
 				{
 					if (IsImageFile(text2))
 					{
-						htmlBody.Ka("cid:" + GetImageContentId(-1, CombineUrl(baseUrl, text2)));
+						htmlBody.Append("cid:" + GetImageContentId(-1, CombineUrl(baseUrl, text2)));
 					}
 					else
 					{
-						htmlBody.Ka("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
+						htmlBody.Append("cid:" + GetResourceContentId(-1, CombineUrl(baseUrl, text2)));
 					}
 				}
 				else if (isBase && StringUtil2.EqualsIgnoreCase(text, "HREF"))
 				{
 					baseUrl = text2;
-					htmlBody.Ka(text2);
+					htmlBody.Append(text2);
 				}
 				else
 				{
@@ -1157,38 +1157,38 @@ namespace App.Messaging
 						switch (array[j])
 						{
 						case '\u0001':
-							htmlBody.Ka("&lt;");
+							htmlBody.Append("&lt;");
 							continue;
 						case '\u0002':
-							htmlBody.Ka("&gt;");
+							htmlBody.Append("&gt;");
 							continue;
 						case '\u0003':
-							htmlBody.Ka("&amp;");
+							htmlBody.Append("&amp;");
 							continue;
 						case '\u0004':
-							htmlBody.Ka("");
+							htmlBody.Append("");
 							continue;
 						case '\u0005':
-							htmlBody.Ka("&quot;");
+							htmlBody.Append("&quot;");
 							continue;
 						}
-						htmlBody.Ka(array[j]);
+						htmlBody.Append(array[j]);
 					}
 				}
-				htmlBody.Ka(c);
+				htmlBody.Append(c);
 			}
-			htmlBody.Ka(">");
+			htmlBody.Append(">");
 			if (StringUtil2.EqualsIgnoreCase(name, "P"))
 			{
-				textBody.Ka("\r\n\r\n");
+				textBody.Append("\r\n\r\n");
 			}
 			else if (StringUtil2.EqualsIgnoreCase(name, "BR") || StringUtil2.EqualsIgnoreCase(name, "LI") || StringUtil2.EqualsIgnoreCase(name, "DT") || StringUtil2.EqualsIgnoreCase(name, "DD") || StringUtil2.EqualsIgnoreCase(name, "UL") || StringUtil2.EqualsIgnoreCase(name, "H1") || StringUtil2.EqualsIgnoreCase(name, "H2") || StringUtil2.EqualsIgnoreCase(name, "H3") || StringUtil2.EqualsIgnoreCase(name, "H4") || StringUtil2.EqualsIgnoreCase(name, "H5") || StringUtil2.EqualsIgnoreCase(name, "H6") || StringUtil2.EqualsIgnoreCase(name, "H7") || StringUtil2.EqualsIgnoreCase(name, "H8") || StringUtil2.EqualsIgnoreCase(name, "H9") || StringUtil2.EqualsIgnoreCase(name, "DIV") || StringUtil2.EqualsIgnoreCase(name, "OL") || StringUtil2.EqualsIgnoreCase(name, "TR"))
 			{
-				textBody.Ka("\r\n");
+				textBody.Append("\r\n");
 			}
 			if (StringUtil2.EqualsIgnoreCase(name, "TD") || StringUtil2.EqualsIgnoreCase(name, "TH") || StringUtil2.EqualsIgnoreCase(name, "LI") || StringUtil2.EqualsIgnoreCase(name, "DT") || StringUtil2.EqualsIgnoreCase(name, "DD"))
 			{
-				textBody.Ka("  ");
+				textBody.Append("  ");
 			}
 		}
 
@@ -1200,35 +1200,35 @@ namespace App.Messaging
 			}
 			if (!selfClosing)
 			{
-				htmlBody.Ka("</" + name + ">");
+				htmlBody.Append("</" + name + ">");
 			}
 		}
 
 		public void OnDocType(string text)
 		{
-			htmlBody.Ka("<?" + text + ">");
+			htmlBody.Append("<?" + text + ">");
 		}
 
 		public void OnComment(string text)
 		{
-			htmlBody.Ka("<!--" + text + "-->");
+			htmlBody.Append("<!--" + text + "-->");
 		}
 
 		public void OnMarkupDeclaration(string condition, string text)
 		{
 			if (condition.ToLower().StartsWith("if") || StringUtil2.EqualsIgnoreCase(condition, "endif"))
 			{
-				htmlBody.Ka("<![" + condition + "]>");
+				htmlBody.Append("<![" + condition + "]>");
 			}
 			else
 			{
-				htmlBody.Ka("<![ " + condition + " [" + text + "]]>");
+				htmlBody.Append("<![ " + condition + " [" + text + "]]>");
 			}
 		}
 
 		public void OnWhitespace(string text)
 		{
-			htmlBody.Ka("<!" + text + ">");
+			htmlBody.Append("<!" + text + ">");
 		}
 
 		private bool IsImageFile(string path)

@@ -70,13 +70,13 @@ namespace App.Messaging
 		}
 		
 		public void AppendResult(TextBuffer2 buffer, string replacement) {
-			buffer.Ka(current.Result(replacement));
+			buffer.Append(current.Result(replacement));
 		}
 		
 		public string GetResult(string replacement) {
 			TextBuffer2 buffer = new TextBuffer2();
 			AppendResult(buffer, replacement);
-			return buffer.i();
+			return buffer.ToString();
 		}
 
 		public string GetTrailingText() {
@@ -88,17 +88,17 @@ namespace App.Messaging
 			// HasMatch first, as the loop assumes at least one match.
 			this.Reset();
             do {
-                buffer.Ka(this.GetPrecedingText());
+                buffer.Append(this.GetPrecedingText());
                 AppendResult(buffer, replacement);
             } while (this.MoveNext());
-            buffer.Ka(this.GetTrailingText());
+            buffer.Append(this.GetTrailingText());
             this.Reset();
         }
 
         public string ReplaceAll(string replacement) {
             TextBuffer2 buffer = new TextBuffer2();
             AppendAllResults(buffer, replacement);
-            return buffer.i();
+            return buffer.ToString();
         }
     }
 }

@@ -78,7 +78,7 @@ namespace App.Messaging
 
         public string GetBuilderText()
         {
-            return this.builder.i();
+            return this.builder.ToString();
         }
 
         public void OnCertificateReceived(byte[] body, string contentType, string soapAction, string methodName, bool[] matched)
@@ -132,7 +132,7 @@ namespace App.Messaging
 
         public void OnDebugMessage(string line)
         {
-            this.builder.Ka(line + "\r\n");
+            this.builder.Append(line + "\r\n");
         }
         
         private TextBuffer2 builder = new TextBuffer2(); // Data

@@ -233,16 +233,16 @@ namespace App.Messaging
                 for (int index = 0; index < text.Length; index++) {
                     char ch = text[index];
                     if (ch == ' ' || ch == '\t' || ch == '\r' || ch == '\n') {
-                        lineLength = AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.i()), lineLength, maxLength);
+                        lineLength = AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.ToString()), lineLength, maxLength);
                         // The whitespace character starts the next word, so it stays at the front
                         // of a folded line.
                         word = new TextBuffer2(ch.ToString() ?? "");
                     } else {
-                        word.Ka(ch);
+                        word.Append(ch);
                     }
                 }
                 // now, the leftover
-                AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.i()), lineLength, maxLength);
+                AppendWord(buffer, StringUtil2.GetLatin1Bytes(word.ToString()), lineLength, maxLength);
                 return;
             }
 

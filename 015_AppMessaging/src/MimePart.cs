@@ -149,7 +149,7 @@ namespace App.Messaging {
 		}
 		public static string SanitizeFileName(string fileName) {
 			TextBuffer2 buffer = new TextBuffer2(fileName);
-			for (int index = 0; index < buffer.S; index++) {
+			for (int index = 0; index < buffer.Length; index++) {
 				char current = buffer[index];
 				bool invalid = false;
 				if (current >= '\0' && current <= '\u001f') {
@@ -164,10 +164,10 @@ namespace App.Messaging {
 					}
 				}
 				if (invalid) {
-					buffer.A(index, '_');
+					buffer.SetCharAt(index, '_');
 				}
 			}
-			return buffer.i();
+			return buffer.ToString();
 		}
 		public string GetDispositionValue() {
 			return this.BuildDispositionValue();
@@ -450,46 +450,46 @@ namespace App.Messaging {
 			TextBuffer2 builder = new TextBuffer2();
 			if (this.Boundary.Length > 0) {
 				if (this.owner != null && this.owner.GetDontQuoteBoundary()) {
-					builder.Ka("boundary=" + this.Boundary);
+					builder.Append("boundary=" + this.Boundary);
 				}
 				else {
-					builder.Ka("boundary=\"" + this.Boundary + "\"");
+					builder.Append("boundary=\"" + this.Boundary + "\"");
 				}
 			}
 			if (this.Name.Length > 0) {
-				if (builder.S > 0) {
-					builder.Ka("; ");
+				if (builder.Length > 0) {
+					builder.Append("; ");
 				}
-				builder.Ka("name=\"" + this.Name + "\"");
+				builder.Append("name=\"" + this.Name + "\"");
 			}
 			if (this.ContentTypeParams.Length > 0) {
-				if (builder.S > 0) {
-					builder.Ka("; ");
+				if (builder.Length > 0) {
+					builder.Append("; ");
 				}
-				builder.Ka(this.ContentTypeParams);
+				builder.Append(this.ContentTypeParams);
 			}
-			return builder.i();
+			return builder.ToString();
 		}
 		protected internal virtual string BuildDispositionValue() {
 			string name = this.Name;
 			string fileName = this.FileName;
 			TextBuffer2 builder = new TextBuffer2();
 			if (name.Length > 0) {
-				builder.Ka("name=\"" + name + "\"");
+				builder.Append("name=\"" + name + "\"");
 			}
 			if (fileName.Length > 0) {
-				if (builder.S > 0) {
-					builder.Ka("; ");
+				if (builder.Length > 0) {
+					builder.Append("; ");
 				}
-				builder.Ka("filename=\"" + fileName + "\"");
+				builder.Append("filename=\"" + fileName + "\"");
 			}
 			if (this.DispositionParams.Length > 0) {
-				if (builder.S > 0) {
-					builder.Ka("; ");
+				if (builder.Length > 0) {
+					builder.Append("; ");
 				}
-				builder.Ka(this.DispositionParams);
+				builder.Append(this.DispositionParams);
 			}
-			return builder.i();
+			return builder.ToString();
 		}
 		protected internal virtual void BuildHeaders() {
 			this.Headers.Clear();

@@ -993,17 +993,17 @@ namespace App.Messaging
 				string hdrStr = hdr.GetName() + ": ";
 				if (!this.dontFoldHeaders)
 				{
-					outStr.Ka(ctd.EncodeWithLanguage(hdrStr, hdr.GetValue(), 70));
+					outStr.Append(ctd.EncodeWithLanguage(hdrStr, hdr.GetValue(), 70));
 				}
 				else
 				{
-					outStr.Ka(hdrStr + hdr.GetValue());
+					outStr.Append(hdrStr + hdr.GetValue());
 				}
 				
-				outStr.Ka("\r\n");
+				outStr.Append("\r\n");
 			}
 			
-			return outStr.i();
+			return outStr.ToString();
 		}
 		
 		/// <summary>

@@ -1488,7 +1488,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  AppendJsonField("typ", "JWT", header);
 	  AppendJsonField("alg", this.jwtAlgorithm, header);
 	  EndJsonObject(header);
-	  this.jwtAssertion = StringUtil2.Encode(14, header.i());
+	  this.jwtAssertion = StringUtil2.Encode(14, header.ToString());
 	  long issuedAt = CommandEncoder.r().x() / 1000L;
 	  TextBuffer2 claims = new TextBuffer2();
 	  BeginJsonObject(claims);
@@ -1499,7 +1499,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  AppendJsonField("exp", issuedAt + this.jwtValidityTime, claims);
 	  AppendJsonField("sub", this.jwtSubject, claims);
 	  EndJsonObject(claims);
-	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.Encode(14, claims.i());
+	  this.jwtAssertion = this.jwtAssertion + "." + StringUtil2.Encode(14, claims.ToString());
 	  if (IsNullOrEmpty(this.jwtAlgorithm) || !StringUtil2.EqualsIgnoreCase(this.jwtAlgorithm, AlgorithmRs256))
 	  {
 		throw new CodedException(ErrorInvalidSignatureAlgorithm, "Invalid JWT signature algorithm.");
@@ -2032,31 +2032,31 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		return;
 	  }
-	  ak.Ka("\"").Ka(ae).Ka("\":");
+	  ak.Append("\"").Append(ae).Append("\":");
 	  if (ag is string)
 	  {
-		ak.Ka("\"");
+		ak.Append("\"");
 	  }
-	  ak.Ka(EscapeJson(ag == null ? System.String.Empty : ag.ToString()));
+	  ak.Append(EscapeJson(ag == null ? System.String.Empty : ag.ToString()));
 	  if (ag is string)
 	  {
-		ak.Ka("\"");
+		ak.Append("\"");
 	  }
-	  ak.Ka(",");
+	  ak.Append(",");
 	}
 
   private static void BeginJsonObject(TextBuffer2 ae)
 	{
-	  ae.Ka("{");
+	  ae.Append("{");
 	}
 
   private static void EndJsonObject(TextBuffer2 ae)
 	{
-	  if (ae.S > 0 && ae[ae.S - 1] == ',')
+	  if (ae.Length > 0 && ae[ae.Length - 1] == ',')
 	  {
-		ae.B(ae.S - 1);
+		ae.SetLength(ae.Length - 1);
 	  }
-	  ae.Ka("}");
+	  ae.Append("}");
 	}
 
   private static string EscapeJson(string ae)

@@ -145,12 +145,12 @@ namespace App.Messaging
                     description = attribute.GetRawValue();
                 else {
                     // Unrecognised attribute names are joined with commas, e.g. "a,b".
-                    if (unknownAttributes.S > 0)
-                        unknownAttributes.Ka(",");
-                    unknownAttributes.Ka(attribute.GetLocalName());
+                    if (unknownAttributes.Length > 0)
+                        unknownAttributes.Append(",");
+                    unknownAttributes.Append(attribute.GetLocalName());
                 }
             }
-            NotifyOutline(level, text, type, title, url, xmlUrl, htmlUrl, created, description, unknownAttributes.i());
+            NotifyOutline(level, text, type, title, url, xmlUrl, htmlUrl, created, description, unknownAttributes.ToString());
             for (int index = 1; index <= parser.GetElementChildren().F(); index++) {
                 parser.ValidateXPath("["+index+"]");
                 if (IsCurrentElement("outline"))

@@ -475,9 +475,9 @@ namespace App.Messaging
             builder = new TextBuffer2();
             for (int index = 0; index < parts.F(); index++)
             {
-                builder.Ka('/').Ka(parts.i(index).ToString());
+                builder.Append('/').Append(parts.i(index).ToString());
             }
-            return builder.i();
+            return builder.ToString();
         }
 
         /// <summary>

@@ -302,6 +302,6 @@ internal sealed class PrefixCodec
                 }
             }
         }
-        return g.i();
+        return g.ToString();
     }
 }

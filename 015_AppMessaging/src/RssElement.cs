@@ -57,16 +57,16 @@ namespace App.Messaging
         }
 
         TextBuffer2 buffer = new TextBuffer2(capacity);
-        buffer.Ka(source.text.ToString());
+        buffer.Append(source.text.ToString());
         if (includeChildren)
         {
             for (XmlNode2 child = source.GetFirstChild(); child != null; child = child.GetNextSibling())
             {
-                buffer.Ka(parser.GetBufferRange(child.sourceOffset, child.sourceLength));
+                buffer.Append(parser.GetBufferRange(child.sourceOffset, child.sourceLength));
             }
         }
 
-        elementValue = buffer.i();
+        elementValue = buffer.ToString();
     }
 
     public string CountChildren(string childName)
@@ -202,15 +202,15 @@ namespace App.Messaging
             return;
         }
 
-        output.Ka("<" + elementName);
+        output.Append("<" + elementName);
         WriteAttributes(output);
         if (this.HasContent())
         {
-            output.Ka(elementValue.Length > 0 ? ">" : ">\r\n");
+            output.Append(elementValue.Length > 0 ? ">" : ">\r\n");
         }
         else
         {
-            output.Ka("/>\r\n");
+            output.Append("/>\r\n");
         }
     }
 
@@ -224,13 +224,13 @@ namespace App.Messaging
         for (int index = 0; index < attributeList.F(); index++)
         {
             XmlAttribute2 attribute = (XmlAttribute2)attributeList.i(index);
-            output.Ka(" ");
+            output.Append(" ");
             if (attribute.prefix.Length > 0)
             {
-                output.Ka(attribute.prefix + ":");
+                output.Append(attribute.prefix + ":");
             }
 
-            output.Ka(attribute.name + "=\"" + Escape(attribute.value, true) + "\"");
+            output.Append(attribute.name + "=\"" + Escape(attribute.value, true) + "\"");
         }
     }
 
@@ -243,7 +243,7 @@ namespace App.Messaging
 
         if (this.HasContent())
         {
-            output.Ka("</" + elementName + ">\r\n");
+            output.Append("</" + elementName + ">\r\n");
         }
     }
 
@@ -251,7 +251,7 @@ namespace App.Messaging
     {
         TextBuffer2 output = new TextBuffer2();
         this.WriteContent(output);
-        return output.i();
+        return output.ToString();
     }
 
     public virtual void WriteContent(TextBuffer2 output)
@@ -263,7 +263,7 @@ namespace App.Messaging
 
         if (HasContent())
         {
-            output.Ka(indentLevel == 0 ? Escape(elementValue, false) : elementValue);
+            output.Append(indentLevel == 0 ? Escape(elementValue, false) : elementValue);
             for (int index = 0; index < F(); index++)
             {
                 GetChild(index).SetIndent(indentLevel);
@@ -291,22 +291,22 @@ namespace App.Messaging
             switch (current)
             {
                 case '<':
-                    output.Ka("&lt;");
+                    output.Append("&lt;");
                     continue;
                 case '>':
-                    output.Ka("&gt;");
+                    output.Append("&gt;");
                     continue;
                 case '&':
-                    output.Ka("&amp;");
+                    output.Append("&amp;");
                     continue;
                 case '"':
                     if (inAttribute)
                     {
-                        output.Ka("&quot;");
+                        output.Append("&quot;");
                     }
                     else
                     {
-                        output.Ka(current);
+                        output.Append(current);
                     }
 
                     continue;
@@ -314,14 +314,14 @@ namespace App.Messaging
                 case '\n':
                 case '\r':
                 case ' ':
-                    output.Ka(current);
+                    output.Append(current);
                     continue;
             }
 
-            output.Ka(current);
+            output.Append(current);
         }
 
-        return output.i();
+        return output.ToString();
     }
 
     public void WriteElement(TextBuffer2 output)
@@ -718,25 +718,25 @@ namespace App.Messaging
             return;
         }
 
-        output.Ka("<image>\r\n<title>" + GetImageTitle() + "</title>\r\n");
-        output.Ka("<url>" + GetImageUrl() + "</url>\r\n");
-        output.Ka("<link>" + GetImageLink() + "</link>\r\n");
+        output.Append("<image>\r\n<title>" + GetImageTitle() + "</title>\r\n");
+        output.Append("<url>" + GetImageUrl() + "</url>\r\n");
+        output.Append("<link>" + GetImageLink() + "</link>\r\n");
         if (GetName().Length > 0)
         {
-            output.Ka("<description>" + GetName() + "</description>\r\n");
+            output.Append("<description>" + GetName() + "</description>\r\n");
         }
 
         if (GetImageHeight().Length > 0)
         {
-            output.Ka("<height>" + GetImageHeight() + "</height>\r\n");
+            output.Append("<height>" + GetImageHeight() + "</height>\r\n");
         }
 
         if (GetIndent().Length > 0)
         {
-            output.Ka("<width>" + GetIndent() + "</width>\r\n");
+            output.Append("<width>" + GetIndent() + "</width>\r\n");
         }
 
-        output.Ka("</image>\r\n");
+        output.Append("</image>\r\n");
     }
 
     public void WriteTextInput(TextBuffer2 output)
@@ -746,10 +746,10 @@ namespace App.Messaging
             return;
         }
 
-        output.Ka("<textinput>\r\n<description>" + GetTextInputDescription() + "</description>\r\n");
-        output.Ka("<link>" + GetTextInputLink() + "</link>\r\n");
-        output.Ka("<name>" + GetTextInputName() + "</name>\r\n");
-        output.Ka("<title>" + GetTextInputTitle() + "</title>\r\n</textinput>\r\n");
+        output.Append("<textinput>\r\n<description>" + GetTextInputDescription() + "</description>\r\n");
+        output.Append("<link>" + GetTextInputLink() + "</link>\r\n");
+        output.Append("<name>" + GetTextInputName() + "</name>\r\n");
+        output.Append("<title>" + GetTextInputTitle() + "</title>\r\n</textinput>\r\n");
     }
 
     public override object Clone()

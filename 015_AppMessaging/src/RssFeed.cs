@@ -953,30 +953,30 @@ namespace App.Messaging
 
         if (xmlProlog != null && xmlProlog.Length > 0)
         {
-            output.Ka(xmlProlog);
+            output.Append(xmlProlog);
             if (!xmlProlog.EndsWith("\r\n"))
-                output.Ka("\r\n");
+                output.Append("\r\n");
         }
         else
-            output.Ka("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
+            output.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
 
-        output.Ka("<rss " + versionAttribute);
+        output.Append("<rss " + versionAttribute);
         for (int index = 0; index < namespaces.F(); index++)
         {
             XmlAttribute declaration = GetNamespaceDeclaration(index);
-            output.Ka("");
+            output.Append("");
             if (declaration.GetName().Length > 0)
             {
-                output.Ka(":");
-                output.Ka(declaration.GetName());
+                output.Append(":");
+                output.Append(declaration.GetName());
             }
 
-            output.Ka("=\"");
-            output.Ka(declaration.GetValue());
-            output.Ka("\"");
+            output.Append("=\"");
+            output.Append(declaration.GetValue());
+            output.Append("\"");
         }
 
-        output.Ka(">\r\n");
+        output.Append(">\r\n");
         this.channel.WriteStartTag(output);
         this.channel.WriteContent(output);
         this.channel.WriteImage(output);
@@ -990,13 +990,13 @@ namespace App.Messaging
             }
             else
             {
-                output.Ka(GetItem(itemIndex).GetXml());
+                output.Append(GetItem(itemIndex).GetXml());
             }
         }
 
         this.channel.WriteEndTag(output);
-        output.Ka("");
-        content = StringUtil2.GetLatin1Bytes(output.i());
+        output.Append("");
+        content = StringUtil2.GetLatin1Bytes(output.ToString());
         modified = false;
     }
 

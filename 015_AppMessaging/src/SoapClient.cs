@@ -578,46 +578,46 @@ namespace App.Messaging
                     case '\r':
                     case ' ':
                         {
-                            result.Ka(current);
+                            result.Append(current);
                             break;
                         }
                     case '<':
                         {
-                            result.Ka("&lt;");
+                            result.Append("&lt;");
                             break;
                         }
                     case '>':
                         {
-                            result.Ka("&gt;");
+                            result.Append("&gt;");
                             break;
                         }
                     case '&':
                         {
-                            result.Ka("&amp;");
+                            result.Append("&amp;");
                             break;
                         }
                     case '"':
                         {
                             if (escapeQuotes == true)
                             {
-                                result.Ka("&quot;");
+                                result.Append("&quot;");
                             }
                             else
                             {
-                                result.Ka(current);
+                                result.Append(current);
                             }
 
                             break;
                         }
                     default:
                         {
-                            result.Ka(current);
+                            result.Append(current);
                             break;
                         }
                 }
             }
 
-            return result.i();
+            return result.ToString();
         }
 
         private void PerformOperation(int operation)
@@ -749,7 +749,7 @@ namespace App.Messaging
         {
             if (this.GetContentKeyAlias() == 0)
             {
-                headers.Ka("SOAPAction: " + this.soapAction + "\r\n");
+                headers.Append("SOAPAction: " + this.soapAction + "\r\n");
             }
         }
 
@@ -974,15 +974,15 @@ namespace App.Messaging
 
                         if (first == false)
                         {
-                            attributes.Ka(' ');
+                            attributes.Append(' ');
                         }
 
-                        attributes.Ka(attribute.GetLocalName()).Ka("=\"").Ka(attribute.GetRawValue()).Ka("\"");
+                        attributes.Append(attribute.GetLocalName()).Append("=\"").Append(attribute.GetRawValue()).Append("\"");
 
                         first = false;
                     }
 
-                    this.parameters.Add(new SoapParameter(this.parser.GetNodePrefix(), this.parser.GetCurrentNodeName(), attributes.i()));
+                    this.parameters.Add(new SoapParameter(this.parser.GetNodePrefix(), this.parser.GetCurrentNodeName(), attributes.ToString()));
                 }
             }
         }

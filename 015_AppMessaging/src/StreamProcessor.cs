@@ -188,7 +188,7 @@ internal sealed class WhoisClient : TransferConnection
 			}
 
 			// Output from an earlier lookup is cleared before the delegate server is queried.
-			m_outputBuffer.B(0);
+			m_outputBuffer.SetLength(0);
 			SetIfModifiedSince(m_serverDelegate);
 
 			Abort();
@@ -202,7 +202,7 @@ internal sealed class WhoisClient : TransferConnection
 				while (GetSourceAddress())
 				{
 					ReceiveUntilLine();
-					m_outputBuffer.Ka(received).Ka("\r\n");
+					m_outputBuffer.Append(received).Append("\r\n");
 				}
 			}
 			catch(CodedException ie)
@@ -244,7 +244,7 @@ internal sealed class WhoisClient : TransferConnection
 
 	public string GetResponse2() 
 	{
-		return m_outputBuffer.i();
+		return m_outputBuffer.ToString();
 	}
 
 	public string GetLevel() 
@@ -1226,14 +1226,14 @@ internal sealed class XmlAttribute2 : CloneableBase
 		TextBuffer2 q = new TextBuffer2();
 		if (prefix.Length > 0)
 		{
-			q.Ka(prefix + ":");
+			q.Append(prefix + ":");
 		}
 		// The quote is chosen to avoid the one inside the raw value: a raw value containing " is
 		// wrapped in single quotes.
 		char rv = rawValue.IndexOf("\"") >= 0 ? '\'' : '"';
 		
-		q.Ka(name + "=" + rv + rawValue + rv);
-		return q.i();
+		q.Append(name + "=" + rv + rawValue + rv);
+		return q.ToString();
 	}
 
 	/// <summary>

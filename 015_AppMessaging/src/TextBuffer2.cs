@@ -28,7 +28,7 @@ namespace App.Messaging
             this.text = new StringBuilder(value ?? "");
         }
 
-        public int S
+        public int Length
         {
             get { return this.text.Length; }
         }
@@ -73,35 +73,15 @@ namespace App.Messaging
             return this;
         }
 
-        public TextBuffer2 Ka(string value)
-        {
-            return Append(value);
-        }
-
-        public TextBuffer2 Ka(char value)
-        {
-            return Append(value);
-        }
-
-        public TextBuffer2 Ka(byte[] value)
-        {
-            return Append(value);
-        }
-
-        public TextBuffer2 Ka(object value)
-        {
-            return Append(value);
-        }
-
         /// <summary>Appends count characters of the array from offset.</summary>
-        public TextBuffer2 TS(char[] chars, int offset, int count)
+        public TextBuffer2 Append(char[] chars, int offset, int count)
         {
             this.text.Append(chars, offset, count);
             return this;
         }
 
         /// <summary>Replaces the character at the index.</summary>
-        public void A(int index, char value)
+        public void SetCharAt(int index, char value)
         {
             this.text[index] = value;
         }
@@ -109,16 +89,6 @@ namespace App.Messaging
         public void SetLength(int length)
         {
             this.text.Length = length;
-        }
-
-        public void B(int length)
-        {
-            SetLength(length);
-        }
-
-        public string i()
-        {
-            return ToString();
         }
 
         public string Get()
@@ -137,7 +107,7 @@ namespace App.Messaging
         }
 
         /// <summary>The characters as bytes, one byte per character.</summary>
-        public byte[] p()
+        public byte[] GetBytes()
         {
             byte[] data = new byte[this.text.Length];
             for (int index = 0; index < data.Length; index++)

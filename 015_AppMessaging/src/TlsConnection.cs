@@ -4502,75 +4502,75 @@ namespace App.Messaging
         internal static string DescribeCipherSuites(int[] suites)
         {
             TextBuffer2 builder = new TextBuffer2();
-            builder.Ka("Cipher Suites:\r\n    ");
+            builder.Append("Cipher Suites:\r\n    ");
             for (int i = 0; i < suites.Length; i++)
             {
                 if (i > 0)
                 {
-                    builder.Ka(";\r\n    ");
+                    builder.Append(";\r\n    ");
                 }
-                builder.Ka(CipherStateFactory.GetCipherSuiteName(suites[i]));
+                builder.Append(CipherStateFactory.GetCipherSuiteName(suites[i]));
             }
-            return builder.i();
+            return builder.ToString();
         }
 
         internal static string DescribeSelectedVersion(int selectedVersion)
         {
             TextBuffer2 builder = new TextBuffer2();
-            builder.Ka("Selected TLS Version: ");
+            builder.Append("Selected TLS Version: ");
             switch (selectedVersion)
             {
                 case 771:
-                    builder.Ka("TLS1.2");
+                    builder.Append("TLS1.2");
                     break;
                 case 770:
-                    builder.Ka("TLS1.1");
+                    builder.Append("TLS1.1");
                     break;
                 case 769:
-                    builder.Ka("TLS1.0");
+                    builder.Append("TLS1.0");
                     break;
                 case 768:
-                    builder.Ka("SSL3.0");
+                    builder.Append("SSL3.0");
                     break;
                 default:
                     if (TlsContext.IsTls13Version((int)(short)(selectedVersion & 65535)))
                     {
-                        builder.Ka("TLS1.3");
+                        builder.Append("TLS1.3");
                     }
                     else
                     {
-                        builder.Ka("Unknown (" + selectedVersion + ")");
+                        builder.Append("Unknown (" + selectedVersion + ")");
                     }
                     break;
             }
-            return builder.i();
+            return builder.ToString();
         }
 
         internal string DescribeEnabledVersions()
         {
             TextBuffer2 builder = new TextBuffer2();
-            builder.Ka("Enabling TLS versions: ");
+            builder.Append("Enabling TLS versions: ");
             if (this.IsTls13Enabled())
             {
-                builder.Ka("TLS1.3 ");
+                builder.Append("TLS1.3 ");
             }
             if (this.IsTls12Enabled())
             {
-                builder.Ka("TLS1.2 ");
+                builder.Append("TLS1.2 ");
             }
             if (this.IsTls11Enabled())
             {
-                builder.Ka("TLS1.1 ");
+                builder.Append("TLS1.1 ");
             }
             if (this.IsTls10Enabled())
             {
-                builder.Ka("TLS1.0 ");
+                builder.Append("TLS1.0 ");
             }
             if (this.IsSsl3Enabled())
             {
-                builder.Ka("SSL3.0");
+                builder.Append("SSL3.0");
             }
-            return builder.i();
+            return builder.ToString();
         }
 
         internal void TraceDebug(string text)

@@ -387,9 +387,9 @@ namespace App.Messaging {
     public string GetTextValue() {
       if (valueBuffered) {
         if (tokenStart < tokenEnd) {
-          valueBuffer.Ka(CharBuffer.ToString(tokenStart, tokenEnd - tokenStart));
+          valueBuffer.Append(CharBuffer.ToString(tokenStart, tokenEnd - tokenStart));
         }
-        return this.valueBuffer.i();
+        return this.valueBuffer.ToString();
       } else if (tokenEnd > tokenStart) {
         return CharBuffer.ToString(tokenStart, tokenEnd - tokenStart);
       } else {return "";}
@@ -1178,23 +1178,23 @@ namespace App.Messaging {
     private void DecodeEntity(StringBuilder source, int start, int end, TextBuffer2 result) {
       int length = end - start;
       if (length == 2 && source[start] == 'l' && source[start + 1] == 't') {
-        result.Ka('<');
+        result.Append('<');
         return;
       }
       if (length == 2 && source[start] == 'g' && source[start + 1] == 't') {
-        result.Ka('>');
+        result.Append('>');
         return;
       }
       if (length == 3 && source[start] == 'a' && source[start + 1] == 'm' && source[start + 2] == 'p') {
-        result.Ka('&');
+        result.Append('&');
         return;
       }
       if (length == 4 && source[start] == 'a' && source[start + 1] == 'p' && source[start + 2] == 'o' && source[start + 3] == 's') {
-        result.Ka('\'');
+        result.Append('\'');
         return;
       }
       if (length == 4 && source[start] == 'q' && source[start + 1] == 'u' && source[start + 2] == 'o' && source[start + 3] == 't') {
-        result.Ka('"');
+        result.Append('"');
         return;
       }
       // A numeric reference that is malformed or out of range is dropped silently, and the caller
@@ -1203,9 +1203,9 @@ namespace App.Messaging {
       if (length > 0 && source[start] == '#') {
         try {
           if (source[start + 1] == 'x') {
-            result.Ka((char)(StringUtil2.ParseHex(source.ToString(start + 2, end - (start + 2)))));
+            result.Append((char)(StringUtil2.ParseHex(source.ToString(start + 2, end - (start + 2)))));
           } else {
-            result.Ka((char)(int.Parse(source.ToString(start + 1, end - (start + 1)))));
+            result.Append((char)(int.Parse(source.ToString(start + 1, end - (start + 1)))));
           }
         } catch (Exception) {
         }
@@ -1221,12 +1221,12 @@ namespace App.Messaging {
       if (buildDom || stringProcessingMode == DecodeEntitiesMode) {
         this.DecodeEntity(CharBuffer, entityStart, entityEnd, result);
       }
-      if (result.S == 0) {
+      if (result.Length == 0) {
         string name = GetBufferSlice(entityStart, entityEnd);
-        result.Ka('&');
-        result.Ka(name);
+        result.Append('&');
+        result.Append(name);
         if (terminator == ';') {
-          result.Ka(terminator);
+          result.Append(terminator);
         }
       }
       // The listener may replace the resolved text. Its answer is what ends up in the output,
@@ -1235,7 +1235,7 @@ namespace App.Messaging {
         string name = GetBufferSlice(entityStart, entityEnd);
         OnEntityResolved(name, result);
       }
-      return result.i();
+      return result.ToString();
     }
     private void OnTagName() {
       tagName = nameTable.r(CharBuffer, tokenStart, tokenEnd);
@@ -1813,9 +1813,9 @@ namespace App.Messaging {
             entityEnd = position - 1;
             string entityText = ResolveEntity(ch);
             if (tokenEnd > tokenStart) {
-              valueBuffer.Ka(GetBufferSlice(tokenStart, tokenEnd));
+              valueBuffer.Append(GetBufferSlice(tokenStart, tokenEnd));
             }
-            valueBuffer.Ka(entityText);
+            valueBuffer.Append(entityText);
             state = StateUnquotedValue;
             if (ch != ';') {
               position--;
@@ -1836,8 +1836,8 @@ namespace App.Messaging {
             rawEnd = position;
             entityEnd = position - 1;
             string entityText = ResolveEntity(ch);
-            valueBuffer.Ka(GetBufferSlice(tokenStart, tokenEnd));
-            valueBuffer.Ka(entityText);
+            valueBuffer.Append(GetBufferSlice(tokenStart, tokenEnd));
+            valueBuffer.Append(entityText);
             tokenEnd = entityEnd;
             tokenStart = entityEnd;
             state = StateSingleQuotedValue;
@@ -1857,8 +1857,8 @@ namespace App.Messaging {
             rawEnd = position;
             entityEnd = position - 1;
             string entityText = ResolveEntity(ch);
-            valueBuffer.Ka(GetBufferSlice(tokenStart, tokenEnd));
-            valueBuffer.Ka(entityText);
+            valueBuffer.Append(GetBufferSlice(tokenStart, tokenEnd));
+            valueBuffer.Append(entityText);
             tokenEnd = entityEnd;
             tokenStart = entityEnd;
             state = StateDoubleQuotedValue;
@@ -2176,7 +2176,7 @@ namespace App.Messaging {
                 state = StateUnquotedEntity;
                 entityStart = position;
                 valueBuffered = true;
-                valueBuffer.B(0);
+                valueBuffer.SetLength(0);
                 break;
               default:
                 tokenStart = position - 1;
@@ -2190,7 +2190,7 @@ namespace App.Messaging {
               if (ch == '&') {
                 if (!valueBuffered) {
                   valueBuffered = true;
-                  valueBuffer.B(0);
+                  valueBuffer.SetLength(0);
                 }
                 tokenEnd = position - 1;
                 state = StateUnquotedEntity;
@@ -2230,7 +2230,7 @@ namespace App.Messaging {
               if (ch == '&' && !entityExpansionDisabled) {
                 if (!valueBuffered) {
                   valueBuffered = true;
-                  valueBuffer.B(0);
+                  valueBuffer.SetLength(0);
                 }
                 tokenEnd = position - 1;
                 entityStart = position;
@@ -2261,7 +2261,7 @@ namespace App.Messaging {
               if (ch == '&' && !entityExpansionDisabled) {
                 if (!valueBuffered) {
                   valueBuffered = true;
-                  valueBuffer.B(0);
+                  valueBuffer.SetLength(0);
                 }
                 tokenEnd = position - 1;
                 entityStart = position;
@@ -2332,10 +2332,10 @@ namespace App.Messaging {
     }
     public virtual void OnEntityResolved(string name, TextBuffer2 value) {
       if (eventSink != null) {
-        string[] values = new string[] {value.i()};
+        string[] values = new string[] {value.ToString()};
         eventSink.OnEntityReference(name, values);
-        value.B(0);
-        value.Ka(values[0]);
+        value.SetLength(0);
+        value.Append(values[0]);
       }
     }
     public virtual void OnElementStart(string namespaceUri, string localName, string qualifiedName, bool selfClosing) {

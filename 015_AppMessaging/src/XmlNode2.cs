@@ -725,13 +725,13 @@ namespace App.Messaging
 		public override string ToString()
 		{
 			TextBuffer2 buffer = new TextBuffer2();
-			buffer.Ka("");
+			buffer.Append("");
 
 			if (!name.Equals("xmlns"))
-				buffer.Ka(":" + name);
+				buffer.Append(":" + name);
 
-			buffer.Ka("=\"" + value + "\"");
-			return buffer.i();
+			buffer.Append("=\"" + value + "\"");
+			return buffer.ToString();
 		}
 
 		// オブジェクトの複写
