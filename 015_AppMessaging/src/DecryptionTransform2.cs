@@ -28,7 +28,7 @@ namespace App.Messaging
             }
 
             AlgorithmUri.y(algorithm);
-            ivBuffer.N();
+            ivBuffer.Reset();
             traceText.u();
             this.TraceDebug("Starting to decrypt data.");
             this.TraceDebug(this.FormatWithArg("Algorithm: {0}.", algorithm));
@@ -81,7 +81,7 @@ namespace App.Messaging
             decoder.SetEncoded(StringUtil2.GetLatin1Bytes(data));
             decoder.SetFormat(1);
             decoder.DecodeEncoded();
-            pending.p(decoder.GetPlain());
+            pending.Append(decoder.GetPlain());
             ProcessPending(false);
         }
 
@@ -133,20 +133,20 @@ namespace App.Messaging
 
         private void ProcessPending(bool final)
         {
-            int available = pending.i();
+            int available = pending.CountBytes();
             BinaryBuffer chunk = new BinaryBuffer();
-            chunk.j(pending.u(), available);
+            chunk.Append(pending.u(), available);
             this.AdvanceCursorTo(pending, available);
             if (state == StateReadingIv)
             {
-                int take = chunk.i() > ivLength - ivBuffer.i() ? ivLength - ivBuffer.i() : chunk.i();
+                int take = chunk.CountBytes() > ivLength - ivBuffer.CountBytes() ? ivLength - ivBuffer.CountBytes() : chunk.CountBytes();
                 if (take > 0)
                 {
-                    ivBuffer.F(chunk.u(), take);
+                    ivBuffer.Append(chunk.u(), take);
                     this.AdvanceCursorTo(chunk, take);
                 }
 
-                if (ivBuffer.i() != ivLength)
+                if (ivBuffer.CountBytes() != ivLength)
                 {
                     return;
                 }

@@ -138,8 +138,8 @@ namespace App.Messaging
                 BinaryBuffer decryptedKey = new BinaryBuffer();
                 BinaryBuffer encryptedKey = new BinaryBuffer();
                 bool useOaep = false;
-                encryptedKey.v(key.CipherValue.B());
-                encryptedKey.Q();
+                encryptedKey.SetString(key.CipherValue.B());
+                encryptedKey.DecodeBase64();
                 if (B(XmlAlgorithmMapper.RsaOaepMgf1pUri, key.EncryptionAlgorithm.B()) == 0 || B(RsaOaepUri, key.EncryptionAlgorithm.B()) == 0)
                 {
                     this.TraceDebug("Using OAEP.");
@@ -182,7 +182,7 @@ namespace App.Messaging
 
                 rsa.SetEncryptionCertificate(certificate);
                 rsa.Encrypt();
-                decryptedKey.H(rsa.GetOutputData());
+                decryptedKey.SetArray(rsa.GetOutputData());
                 this.TraceDebug("SymmetricKey decrypted.");
                 decryptor.BeginDecrypt(this, decryptedKey, algorithm);
             }

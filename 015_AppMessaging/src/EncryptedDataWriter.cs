@@ -318,8 +318,8 @@ namespace App.Messaging
             {
                 rng.GetBytes(keyBytes);
             }
-            key.N();
-            key.H(keyBytes);
+            key.Reset();
+            key.SetArray(keyBytes);
 
         }
 
@@ -353,7 +353,7 @@ namespace App.Messaging
             BinaryBuffer key = null;
             BinaryBuffer generatedKey = new BinaryBuffer();
 
-            if (this.symmetricKey.i() > 0)
+            if (this.symmetricKey.CountBytes() > 0)
             {
                 key = this.symmetricKey;
             }
@@ -394,7 +394,7 @@ namespace App.Messaging
                 cipher.Decrypt();
 
                 BinaryBuffer encryptedBytes = new BinaryBuffer();
-                encryptedBytes.H(cipher.GetOutputData());
+                encryptedBytes.SetArray(cipher.GetOutputData());
 
                 cipherValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
 
@@ -459,7 +459,7 @@ namespace App.Messaging
             }
             else
             {
-                if (this.symmetricKey.i() == 0)
+                if (this.symmetricKey.CountBytes() == 0)
                     throw new CodedException(612, "SymmetricKey or RecipientCert must be set.");
 
                 key = this.symmetricKey;

@@ -65,7 +65,7 @@ namespace App.Messaging
                 defaultCipher.SetIv(iv.F());
             }
 
-            pending.j(iv.F(), iv.w());
+            pending.Append(iv.F(), iv.w());
         }
 
         public void EncryptString(string text)
@@ -150,16 +150,16 @@ namespace App.Messaging
 
             if (encrypted.Length != 0)
             {
-                pending.p(encrypted);
-                int length = pending.i() / 3 * 3;
+                pending.Append(encrypted);
+                int length = pending.CountBytes() / 3 * 3;
                 ByteBuffer2 encoded = new ByteBuffer2();
                 BinaryBuffer block = new BinaryBuffer();
                 if (final)
                 {
-                    length = pending.i();
+                    length = pending.CountBytes();
                 }
 
-                block.j(pending.u(), length);
+                block.Append(pending.u(), length);
                 encoded.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.u(), false)));
                 this.AdvanceCursorTo(pending, length);
                 TraceResult(encoded.B());

@@ -213,7 +213,7 @@ namespace App.Messaging
 		/// </summary>
 		public void SetPbes2Salt(byte[] data)
 		{
-			pbes2Salt.H(data);
+			pbes2Salt.SetArray(data);
 		}
 		/// <summary>
 		/// JWE ヘッダの p2s の値をバイト列で取得します。
@@ -277,7 +277,7 @@ namespace App.Messaging
             partyUInfo.u();
             partyVInfo.u();
             ephemeralKey.ResetKey();
-            pbes2Salt.N();
+            pbes2Salt.Reset();
 
 			pbes2Count = 0;
 
@@ -467,10 +467,10 @@ namespace App.Messaging
 			}
 
 			// p2s
-			if(pbes2Salt.i() > 0)
+			if(pbes2Salt.CountBytes() > 0)
 			{
                 mcmp.u();
-				SignatureHelpers.ComputeSecureHashBytes(pbes2Salt.u(), 0, pbes2Salt.i(), mcmp);
+				SignatureHelpers.ComputeSecureHashBytes(pbes2Salt.u(), 0, pbes2Salt.CountBytes(), mcmp);
 				JoseHeader.g(olap, "p2s", mcmp.B(), 2);
 			}
 		}

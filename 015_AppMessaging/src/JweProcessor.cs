@@ -162,7 +162,7 @@ namespace App.Messaging
 
 		public void SetKeyBytes(byte[] value)
 		{
-			keyBytes.H(value);
+			keyBytes.SetArray(value);
 		}
 
 		public bool IsOverwriteAllowed()
@@ -381,7 +381,7 @@ namespace App.Messaging
 			ciphertext.u();
 			inputFilePath.u();
 			outputFilePath.u();
-			keyBytes.N();
+			keyBytes.Reset();
 			keyPassword.u();
 			headerParameters.Clear();
 			overwriteAllowed = false;
@@ -501,7 +501,7 @@ namespace App.Messaging
 
 			if (jwe.o.IsDirect() || jwe.o.IsAesGcmKwAlgorithm() || jwe.o.IsAesKwAlgorithm())
 			{
-				if (keyBytes.i() <= 0)
+				if (keyBytes.CountBytes() <= 0)
 				{
 					throw new CodedException(109, "Key must be set for the selected algorithm.");
 				}
@@ -1029,19 +1029,19 @@ namespace App.Messaging
 			BinaryBuffer algorithmIdBytes = new BinaryBuffer();
 			byte[] lengthBytes = new byte[4];
 			WriteUInt32BigEndian((uint)algorithmId.w(), lengthBytes, 0);
-			algorithmIdBytes.p(lengthBytes);
-			algorithmIdBytes.F(algorithmId.F(), algorithmId.w());
+			algorithmIdBytes.Append(lengthBytes);
+			algorithmIdBytes.Append(algorithmId.F(), algorithmId.w());
 			byte[] partyUInfo = set.o.GetPartyUInfoBytes();
 			byte[] partyVInfo = set.o.GetPartyVInfoBytes();
 			BinaryBuffer partyUBytes = new BinaryBuffer();
 			lengthBytes = new byte[4];
 			WriteUInt32BigEndian((uint)partyUInfo.Length, lengthBytes, 0);
-			partyUBytes.p(lengthBytes);
-			partyUBytes.p(partyUInfo);
+			partyUBytes.Append(lengthBytes);
+			partyUBytes.Append(partyUInfo);
 			BinaryBuffer partyVBytes = new BinaryBuffer();
 			WriteUInt32BigEndian((uint)partyVInfo.Length, lengthBytes, 0);
-			partyVBytes.p(lengthBytes);
-			partyVBytes.p(partyVInfo);
+			partyVBytes.Append(lengthBytes);
+			partyVBytes.Append(partyVInfo);
 			byte[] suppPubInfo = new byte[4];
 			WriteUInt32BigEndian((uint)(keyLength * 8), suppPubInfo, 0);
 			EcCryptoEngine kdf = new EcCryptoEngine(null, new object());

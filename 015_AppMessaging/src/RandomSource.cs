@@ -120,7 +120,7 @@ namespace App.Messaging
 
         public byte[] NextOutputBytes()
         {
-            this.encodedBytes.N();
+            this.encodedBytes.Reset();
             SignatureHelpers.DecodeBuffer(this.outputBytes, this.outputEncoding, this.encodedBytes);
             return this.encodedBytes.u();
         }
@@ -140,32 +140,32 @@ namespace App.Messaging
             }
             // The output buffer is resized only when the length changes. A length of 0 gives an
             // empty block.
-            if (this.outputBytes.i() != this.randomBytesLength)
+            if (this.outputBytes.CountBytes() != this.randomBytesLength)
             {
-                this.outputBytes.pK(this.randomBytesLength);
+                this.outputBytes.SetLength(this.randomBytesLength);
             }
             byte[] buffer = this.outputBytes.u();
             switch (this.source)
             {
                 case ProviderSource:
                     CryptographyHelper.FillRandomRangeFrom(this.cryptoRng, buffer, 0, buffer.Length);
-                    this.outputBytes.j(buffer, buffer.Length);
+                    this.outputBytes.Append(buffer, buffer.Length);
                     break;
                 case DefaultSource:
                     this.blockGenerator.k(ref buffer);
-                    this.outputBytes.H(buffer);
+                    this.outputBytes.SetArray(buffer);
                     break;
                 case SourceSystem:
                     this.systemGenerator.NextBytes(buffer);
-                    this.outputBytes.H(buffer);
+                    this.outputBytes.SetArray(buffer);
                     break;
                 case SourceAlternate:
                     this.xorshiftGenerator.GetBytes(buffer);
-                    this.outputBytes.H(buffer);
+                    this.outputBytes.SetArray(buffer);
                     break;
                 case SourceRc4:
                     this.rc4Generator.GetBytes(buffer);
-                    this.outputBytes.H(buffer);
+                    this.outputBytes.SetArray(buffer);
                     break;
                 default:
                     throw new CodedException(101, "Unsupported algorithm.");
@@ -246,7 +246,7 @@ namespace App.Messaging
             this.seed.u();
             this.randomBytesLength = 16;
             this.lastValue = 0;
-            this.outputBytes.N();
+            this.outputBytes.Reset();
         }
 
         private void EnsureSeed()

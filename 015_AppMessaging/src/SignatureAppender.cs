@@ -33,7 +33,7 @@ namespace App.Messaging {
 			replaceChild= false;
 			setXmlns= true;
 
-			preQueryString.N();
+			preQueryString.Reset();
 			relationship= 0;
 		}																																	// End of AddSignatureTask.AddSignatureTask().
 
@@ -62,7 +62,7 @@ namespace App.Messaging {
 
 			// A copy of the bytes is taken, so later changes to the caller's buffer do not change
 			// what is signed.
-			preQueryString.j(objSignaturePreQueryString.u(), objSignaturePreQueryString.i());
+			preQueryString.Append(objSignaturePreQueryString.u(), objSignaturePreQueryString.CountBytes());
 
 			DeleteFileSafely(strXPath);																// Sets the XPath of the XML element where the signature will be added.
 

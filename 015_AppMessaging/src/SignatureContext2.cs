@@ -305,7 +305,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="preQueryString">The pre-querystring.</param>
 		public void AddSignatureData(string preQueryString) {
-			signedData.v(preQueryString);
+			signedData.SetString(preQueryString);
 		}																					// End of function SignVerifyTask.SetPreQueryString(string).
 
 		/// <summary>
@@ -321,7 +321,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="btSignData">The binary data.</param>
 		public void SetSignatureBytes(byte[] btSignData) {
-			signedData.H(btSignData);
+			signedData.SetArray(btSignData);
 		}																						// End of SignVerifyTask.SetSignatureData(byte[]).
 
 		/// <summary>
@@ -349,7 +349,7 @@ namespace App.Messaging {
 			}
 
 			signatures.Clear();
-			signedData.N();
+			signedData.Reset();
 
 			SetMatchMode(2);														// Signature element searching.
 			signatureInfo.FinishDocument();
@@ -650,7 +650,7 @@ namespace App.Messaging {
 
 				// In the keyed-hash branch the signed data set on this task is passed to the raw
 				// computer when not empty.
-				if (signedData.i() > 0) {
+				if (signedData.CountBytes() > 0) {
 					raw.p(signedData.u());
 				} else {
 					throw new CodedException(604, "Failed to verify signature.");

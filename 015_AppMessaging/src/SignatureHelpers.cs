@@ -468,7 +468,7 @@ namespace App.Messaging {
 		public static void EncodeBuffer(BinaryBuffer objInput, int eMSEncoding, BinaryBuffer objOutput) {
 			// Id 0 (the same value as HashSha1) means no encoding: the bytes are copied unchanged.
 			if (eMSEncoding == HashSha1) {
-				objOutput.j(objInput.u(), objInput.i());
+				objOutput.Append(objInput.u(), objInput.CountBytes());
 				return;
 			}
 
@@ -483,12 +483,12 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.SetEncodedRange(objInput.u(), 0, objInput.i());
+			codec.SetEncodedRange(objInput.u(), 0, objInput.CountBytes());
 			codec.SetFormat(encoding);
 			// Unlike the digest helpers, a codec failure here is not swallowed and reaches the
 			// caller.
 			codec.DecodeEncoded();
-			objOutput.H(codec.GetPlain());
+			objOutput.SetArray(codec.GetPlain());
 		}
 
 		/// <summary>
@@ -499,7 +499,7 @@ namespace App.Messaging {
 		/// <param name="objOutput">The resulting decoded byte array.</param>
 		public static void DecodeBuffer(BinaryBuffer objInput, int eMSEncoding, BinaryBuffer objOutput) {
 			if (eMSEncoding == HashSha1) {
-				objOutput.j(objInput.u(), objInput.i());
+				objOutput.Append(objInput.u(), objInput.CountBytes());
 				return;
 			}
 
@@ -513,10 +513,10 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.SetPlainRange(objInput.u(), 0, objInput.i());
+			codec.SetPlainRange(objInput.u(), 0, objInput.CountBytes());
 			codec.SetFormat(encoding);
 			codec.EncodePlain();
-			objOutput.H(codec.GetEncoded());
+			objOutput.SetArray(codec.GetEncoded());
 		}
 
 		/// <summary>

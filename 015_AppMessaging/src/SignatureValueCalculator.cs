@@ -97,7 +97,7 @@ namespace App.Messaging
                 mac.M(11);
                 mac.x(data);
 
-                if (macKey.i() > 0)
+                if (macKey.CountBytes() > 0)
                 {
                     mac.p(macKey.u());
                 }

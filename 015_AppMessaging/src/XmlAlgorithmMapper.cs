@@ -1337,10 +1337,10 @@ namespace App.Messaging
 		///<param name="position">調整するバイト値を指定します。</param>
 		public void AdvanceCursorTo(BinaryBuffer buffer, int position)
 		{
-			if (buffer.i() == position)
-				buffer.N();
+			if (buffer.CountBytes() == position)
+				buffer.Reset();
 			else
-				buffer.fp(position);
+				buffer.Consume(position);
 		}
 
 		///<summary>
@@ -1394,7 +1394,7 @@ namespace App.Messaging
 		{
 			if (parser.HasXPathMatch(xpath)) {
 				parser.ValidateXPath(xpath);
-				result.v(parser.GetCurrentNodeName());
+				result.SetString(parser.GetCurrentNodeName());
 			}
 		}
 
@@ -1408,7 +1408,7 @@ namespace App.Messaging
 		{
 			if (parser.HasXPathMatch(xpath)) {
 				parser.ValidateXPath(xpath);
-				result.v(parser.GetElementContent());
+				result.SetString(parser.GetElementContent());
 			}
 		}
 	}

@@ -186,7 +186,7 @@ namespace App.Messaging
 
         public void SetSymmetricKeyBytes(byte[] key)
         {
-            this.symmetricKey.H(key);
+            this.symmetricKey.SetArray(key);
         }
 
         public override string GetDefaultAlgorithm()
@@ -378,7 +378,7 @@ namespace App.Messaging
             this.elements.Clear();
             this.encryptedDataItems.Clear();
             this.encryptedKeyItems.Clear();
-            this.symmetricKey.N();
+            this.symmetricKey.Reset();
             this.keyName.u();
             this.encryptedKeyXPath.u();
             this.xml.u();
