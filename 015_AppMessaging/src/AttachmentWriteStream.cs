@@ -87,7 +87,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         if(directory.Length>0)
         {
             FileHandle folder=new FileHandle(directory);
-            folder.mt();
+            folder.MakeDirectories();
         }
         extension="";
         basePath="";
@@ -175,9 +175,9 @@ internal sealed class AttachmentWriteStream:ByteStream
                 if(!StringUtil2.IsNullOrEmpty(savedPath))
                 {
                     FileHandle file=new FileHandle(savedPath);
-                    if(file.i())
+                    if(file.Exists())
                     {
-                        file.O();
+                        file.Delete();
                     }
                 }
             }
@@ -298,7 +298,7 @@ internal sealed class AttachmentWriteStream:ByteStream
     {
         string path=name+extension;
         FileHandle file=new FileHandle(path);
-        if(!file.i()&&file.mj())
+        if(!file.Exists()&&file.CreateNewFile())
         {
             return path;
         }
@@ -306,7 +306,7 @@ internal sealed class AttachmentWriteStream:ByteStream
         {
             path=name+"-duplicate-"+n+extension;
             file=new FileHandle(path);
-            if(!file.i()&&file.mj())
+            if(!file.Exists()&&file.CreateNewFile())
             {
                 break;
             }

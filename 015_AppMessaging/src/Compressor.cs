@@ -157,9 +157,9 @@ namespace App.Messaging
             // else
             FileHandle file = new FileHandle(GetFileName());
 
-            if (file.i())
+            if (file.Exists())
             {
-                return file.a;
+                return file.Length;
             }
 
             // else -- if not existing/accessible, return an indicator
@@ -438,8 +438,8 @@ namespace App.Messaging
 
                 if (!fle.Equals(""))
                 {
-                    string archivePath = (new FileHandle(fle)).mv();
-                    string sourcePath = source == null ? (new FileHandle(fileName)).mv() : "";
+                    string archivePath = (new FileHandle(fle)).GetAbsolutePath();
+                    string sourcePath = source == null ? (new FileHandle(fileName)).GetAbsolutePath() : "";
                     if (archivePath.Equals(sourcePath))
                     {
                         w(112, "File cannot be compressed to itself.");
@@ -455,7 +455,7 @@ namespace App.Messaging
 
                 if (source == null)
                 {
-                    fld = (new FileHandle(fileName)).a;
+                    fld = (new FileHandle(fileName)).Length;
                 }
                 else
                 {
@@ -493,7 +493,7 @@ namespace App.Messaging
 
                 if (sourceStream == null)
                 {
-                    writer.SetModifiedTime((new FileHandle(fileName)).y());
+                    writer.SetModifiedTime((new FileHandle(fileName)).LastModified());
                 }
 
                 writer.SetLevel(D);
@@ -521,7 +521,7 @@ namespace App.Messaging
 
                 if (J && fks)
                 {
-                    (new FileHandle(fle)).O();
+                    (new FileHandle(fle)).Delete();
                     J = false;
                 }
 
@@ -713,7 +713,7 @@ namespace App.Messaging
             try
             {
                 base.R = 0;
-                fld = (new FileHandle(fle)).a;
+                fld = (new FileHandle(fle)).Length;
 
                 OpenEntry();
                 PrepareOutput();
@@ -729,7 +729,7 @@ namespace App.Messaging
                 {
                     if (!baseDirectory.Equals(""))
                     {
-                        (new FileHandle(baseDirectory)).mt();
+                        (new FileHandle(baseDirectory)).MakeDirectories();
                     }
 
                     string path = baseDirectory.Length > 0 ? baseDirectory + fileName : fileName;
@@ -1057,8 +1057,8 @@ namespace App.Messaging
 
                 if (!fle.Equals(""))
                 {
-                    string archivePath = (new FileHandle(fle)).mv();
-                    string sourcePath = source == null ? (new FileHandle(fileName)).mv() : "";
+                    string archivePath = (new FileHandle(fle)).GetAbsolutePath();
+                    string sourcePath = source == null ? (new FileHandle(fileName)).GetAbsolutePath() : "";
                     if (archivePath.Equals(sourcePath))
                     {
                         w(112, "File cannot be compressed to itself.");
@@ -1067,7 +1067,7 @@ namespace App.Messaging
 
                 if (source == null)
                 {
-                    fld = (new FileHandle(fileName)).a;
+                    fld = (new FileHandle(fileName)).Length;
                 }
                 else
                 {
@@ -1102,7 +1102,7 @@ namespace App.Messaging
 
                 if (sourceStream == null)
                 {
-                    writer.SetModifiedTime((new FileHandle(fileName)).y());
+                    writer.SetModifiedTime((new FileHandle(fileName)).LastModified());
                 }
 
                 writer.SetLevel(D);
@@ -1127,7 +1127,7 @@ namespace App.Messaging
 
                 if (J && fks)
                 {
-                    (new FileHandle(fle)).O();
+                    (new FileHandle(fle)).Delete();
                     J = false;
                 }
 

@@ -1031,10 +1031,10 @@ namespace App.Messaging {
             } else {
                 if (this.sourceFilePath != null && this.sourceFilePath.Length > 0) {
                     FileHandle file = new FileHandle(this.sourceFilePath);
-                    if (!file.i()) {
+                    if (!file.Exists()) {
                         throw new CodedException(303, "Specified file does not exist.");
                     }
-                    return file.a;
+                    return file.Length;
                 }
                 return 0L;
             }
@@ -1048,8 +1048,8 @@ namespace App.Messaging {
             try {
                 if (offset == 0L) {
                     FileHandle file = new FileHandle(this.targetFilePath);
-                    if (file.i()) {
-                        file.O();
+                    if (file.Exists()) {
+                        file.Delete();
                     }
                 }
                 this.targetFileStream = new StreamSource(this.targetFilePath, "w");

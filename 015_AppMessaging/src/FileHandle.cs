@@ -4,19 +4,18 @@ using System.IO;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A file or directory path in the manner of java.io.File: existence (i, Exists), kind (mO is
-	/// a directory), length (a, Length), last write time (y, milliseconds since 1970), delete (O,
-	/// Delete), rename (E, RenameTo), directories (mt) and temporary files; the statics open
-	/// streams.
+	/// A file or directory path in the manner of java.io.File: Exists, IsDirectory, Length,
+	/// LastModified (milliseconds since 1970), Delete, RenameTo, MakeDirectories and temporary files;
+	/// the statics open streams.
 	/// </summary>
 	internal sealed class FileHandle
 	{
 		/// <summary>
 		/// The separator between path parts.
 		/// </summary>
-		public static readonly char h = Path.DirectorySeparatorChar;
+		public static readonly char SeparatorChar = Path.DirectorySeparatorChar;
 
-		public static readonly string U = Path.DirectorySeparatorChar.ToString();
+		public static readonly string Separator = Path.DirectorySeparatorChar.ToString();
 
 		private readonly string path;
 
@@ -30,7 +29,7 @@ namespace App.Messaging
 			path = string.IsNullOrEmpty(parent) ? child : Path.Combine(parent, child);
 		}
 
-		public static FileHandle r(string path)
+		public static FileHandle FromPath(string path)
 		{
 			return new FileHandle(path);
 		}
@@ -43,7 +42,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The file opened as a byte stream.
 		/// </summary>
-		public static ByteStream c(string path, FileMode mode, FileAccess access, FileShare share)
+		public static ByteStream OpenByteStream(string path, FileMode mode, FileAccess access, FileShare share)
 		{
 			return new ByteStream(new FileStream(path, mode, access, share));
 		}
@@ -52,28 +51,23 @@ namespace App.Messaging
 		/// A new empty file named prefix, some digits and suffix (".tmp" when null) in the
 		/// temporary directory.
 		/// </summary>
-		public static FileHandle E(string prefix, string suffix)
-		{
-			return B(prefix, suffix, new FileHandle(Path.GetTempPath()));
-		}
-
 		public static FileHandle CreateTempFile(string prefix, string suffix)
 		{
-			return E(prefix, suffix);
+			return CreateTempFile(prefix, suffix, new FileHandle(Path.GetTempPath()));
 		}
 
 		public static FileHandle CreateTemp(string prefix, string suffix)
 		{
-			return E(prefix, suffix);
+			return CreateTempFile(prefix, suffix);
 		}
 
-		public static FileHandle B(string prefix, string suffix, FileHandle directory)
+		public static FileHandle CreateTempFile(string prefix, string suffix, FileHandle directory)
 		{
 			Random random = new Random();
 			while (true)
 			{
 				FileHandle file = new FileHandle(directory.path, prefix + random.Next(100000000) + (suffix ?? ".tmp"));
-				if (file.mj())
+				if (file.CreateNewFile())
 				{
 					return file;
 				}
@@ -90,21 +84,6 @@ namespace App.Messaging
 			return Path.GetFullPath(path);
 		}
 
-		public string mi()
-		{
-			return GetAbsolutePath();
-		}
-
-		public string mv()
-		{
-			return GetAbsolutePath();
-		}
-
-		public string N()
-		{
-			return GetAbsolutePath();
-		}
-
 		/// <summary>
 		/// The last part of the path.
 		/// </summary>
@@ -113,22 +92,12 @@ namespace App.Messaging
 			return Path.GetFileName(path.TrimEnd('/', '\\'));
 		}
 
-		public string v()
-		{
-			return GetFileName();
-		}
-
-		public bool i()
+		public bool Exists()
 		{
 			return File.Exists(path) || Directory.Exists(path);
 		}
 
-		public bool Exists()
-		{
-			return i();
-		}
-
-		public bool mO()
+		public bool IsDirectory()
 		{
 			return Directory.Exists(path);
 		}
@@ -136,32 +105,22 @@ namespace App.Messaging
 		/// <summary>
 		/// The length in bytes; 0 for a directory or a missing file.
 		/// </summary>
-		public long a
-		{
-			get { return File.Exists(path) ? new FileInfo(path).Length : 0L; }
-		}
-
 		public long Length
 		{
-			get { return a; }
+			get { return File.Exists(path) ? new FileInfo(path).Length : 0L; }
 		}
 
 		/// <summary>
 		/// The last write time in milliseconds since 1970 (UTC); 0 for a missing file.
 		/// </summary>
-		public long y()
+		public long LastModified()
 		{
-			if (!i())
+			if (!Exists())
 			{
 				return 0L;
 			}
-			DateTime written = mO() ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path);
+			DateTime written = IsDirectory() ? Directory.GetLastWriteTimeUtc(path) : File.GetLastWriteTimeUtc(path);
 			return (long)(written - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
-		}
-
-		public long LastModified()
-		{
-			return y();
 		}
 
 		/// <summary>
@@ -191,11 +150,6 @@ namespace App.Messaging
 			return false;
 		}
 
-		public bool O()
-		{
-			return Delete();
-		}
-
 		/// <summary>
 		/// Moves the file or directory to target's path; false when that fails.
 		/// </summary>
@@ -222,15 +176,10 @@ namespace App.Messaging
 			return false;
 		}
 
-		public bool E(FileHandle target)
-		{
-			return RenameTo(target);
-		}
-
 		/// <summary>
 		/// Creates the directory and any missing parents; true when it exists afterwards.
 		/// </summary>
-		public bool mt()
+		public bool MakeDirectories()
 		{
 			try
 			{
@@ -242,14 +191,14 @@ namespace App.Messaging
 			catch (UnauthorizedAccessException)
 			{
 			}
-			return mO();
+			return IsDirectory();
 		}
 
 		/// <summary>
 		/// Creates the file empty when it does not exist yet; false when it existed or could not be
 		/// made.
 		/// </summary>
-		public bool mj()
+		public bool CreateNewFile()
 		{
 			try
 			{

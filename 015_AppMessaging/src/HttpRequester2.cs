@@ -1458,7 +1458,7 @@ namespace App.Messaging
                     {
                         try
                         {
-                            uploadStream = FileHandle.c(sourceFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                            uploadStream = FileHandle.OpenByteStream(sourceFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
                             streamName = "AttachedFile";
                             closeStream = true;
                         }
@@ -3112,7 +3112,7 @@ namespace App.Messaging
             {
                 try {
                     file = new FileHandle(base.targetFilePath);
-                    offset = file.i() ? file.a : 0;
+                    offset = file.Exists() ? file.Length : 0;
                 }
                 catch (System.Exception) {
                     offset = 0;

@@ -562,7 +562,7 @@ namespace App.Messaging {
         }
 
         public void SendCommand(String partIdValue) {
-            if (!overwrite && base.targetFilePath.Length > 0 && new FileHandle(base.targetFilePath).i()) {
+            if (!overwrite && base.targetFilePath.Length > 0 && new FileHandle(base.targetFilePath).Exists()) {
                 throw new CodedException(318, "LocalFile already exists and Overwrite is False.");
             }
 
@@ -594,7 +594,7 @@ namespace App.Messaging {
         }
 
         public void FetchText() {
-            if (!overwrite && base.targetFilePath.Length > 0 && new FileHandle(base.targetFilePath).i()) {
+            if (!overwrite && base.targetFilePath.Length > 0 && new FileHandle(base.targetFilePath).Exists()) {
                 throw new CodedException(318, "LocalFile already exists and Overwrite is False.");
             }
 

@@ -188,7 +188,7 @@ namespace App.Messaging
 			{
 				if (ShouldUseTempFile())
 				{
-					tempFile = FileHandle.r(tempFilePath);
+					tempFile = FileHandle.FromPath(tempFilePath);
 					try
 					{
 						output = new BufferedOutput(new FileOutputStream(tempFile));
@@ -251,7 +251,7 @@ namespace App.Messaging
 							Pq("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 							if (ShouldUseTempFile())
 							{
-								((TransferConnection)this).SetSourceFilePath(tempFile.mi());
+								((TransferConnection)this).SetSourceFilePath(tempFile.GetAbsolutePath());
 							}
 						}
 					}
@@ -350,7 +350,7 @@ namespace App.Messaging
 						Pq("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 						if (ShouldUseTempFile())
 						{
-							((TransferConnection)this).SetSourceFilePath(tempFile.mi());
+							((TransferConnection)this).SetSourceFilePath(tempFile.GetAbsolutePath());
 						}
 					}
 				}
@@ -410,11 +410,11 @@ namespace App.Messaging
 				{
 					try
 					{
-						tempFile.O();
+						tempFile.Delete();
 					}
 					catch (Exception)
 					{
-						y(new CodedException(304, "Could not delete temporary file \"" + tempFile.v() + "\"."));
+						y(new CodedException(304, "Could not delete temporary file \"" + tempFile.GetFileName() + "\"."));
 					}
 					tempFile = null;
 				}
@@ -525,7 +525,7 @@ namespace App.Messaging
 
 		private void EnsureFileExists(string path)
 		{
-			if (!new FileHandle(path).i())
+			if (!new FileHandle(path).Exists())
 			{
 				throw new CodedException(303, "File '" + path + "' does not exist.");
 			}
@@ -750,7 +750,7 @@ namespace App.Messaging
 			{
 				return path;
 			}
-			return new FileHandle(currentDirectory, path).mi();
+			return new FileHandle(currentDirectory, path).GetAbsolutePath();
 		}
 
 		public string GetSourceFilePath()
@@ -764,7 +764,7 @@ namespace App.Messaging
 			ParseSource();
 			if (path.Length > 0)
 			{
-				SetCurrentDirectory(StringUtil2.Substring(path, 0, path.LastIndexOf(FileHandle.U) + 1));
+				SetCurrentDirectory(StringUtil2.Substring(path, 0, path.LastIndexOf(FileHandle.Separator) + 1));
 			}
 		}
 

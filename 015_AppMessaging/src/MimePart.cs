@@ -346,7 +346,7 @@ namespace App.Messaging {
 				this.ContentType = "";
 			}
 			if (force || (this.TransferEncoding.Length == 0 && this.ContentType.Length == 0)) {
-				string fileName = new FileHandle(path).v();
+				string fileName = new FileHandle(path).GetFileName();
 				this.SetEncodingIndex(2);
 				this.SetName(fileName);
 				this.SetContentDisposition("attachment");
@@ -419,7 +419,7 @@ namespace App.Messaging {
 			}
 			else {
 				if (this.SourceText.Length > 0) {
-					return (int)new FileHandle(this.SourceText).a;
+					return (int)new FileHandle(this.SourceText).Length;
 				}
 				if (this.Data != null && this.Data.Length != 0) {
 					return this.Data.Length;

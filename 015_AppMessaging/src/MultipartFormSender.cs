@@ -353,14 +353,14 @@ internal sealed class MultipartFormSender : HttpRequester2
 				// variables, the POST goes out without a multipart body or content type.
 				if(nFileVars + nFormVars > 0)
 				{
-					tempFile = FileHandle.E("ipw","tmp"); 
+					tempFile = FileHandle.CreateTempFile("ipw","tmp"); 
 					
-					messageWriter.SetPartBytes(StringUtil2.GetLatin1Bytes(tempFile.N()));
+					messageWriter.SetPartBytes(StringUtil2.GetLatin1Bytes(tempFile.GetAbsolutePath()));
 					messageWriter.RunAction(3);
 					// The boundary is quoted in the Content-Type header and must match the one the
 					// writer used in the file.
 					SetContentType("multipart/form-data; boundary=\"" + messageWriter.GetBoundary() + "\""); 
-					((TransferConnection)this).SetSourceFilePath(tempFile.N());
+					((TransferConnection)this).SetSourceFilePath(tempFile.GetAbsolutePath());
 				}
 				Perform(2);
 				break;
@@ -378,11 +378,11 @@ internal sealed class MultipartFormSender : HttpRequester2
 			{
 				try
 				{
-					tempFile.O();
+					tempFile.Delete();
 				}
 				catch(System.Exception)
 				{
-					y(new CodedException(304,"Could not delete temporary file \"" + tempFile.v() + "\"."));
+					y(new CodedException(304,"Could not delete temporary file \"" + tempFile.GetFileName() + "\"."));
 				}
 			}
 			

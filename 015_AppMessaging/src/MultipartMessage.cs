@@ -621,7 +621,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						outFile = FileHandle.r(this.tempFilePath);
+						outFile = FileHandle.FromPath(this.tempFilePath);
 						this.codec.Output = new BufferedOutput(new FileOutputStream(outFile));
 					}
 					catch (System.IO.IOException)
@@ -668,7 +668,7 @@ namespace App.Messaging
 				
 				if (toTempFile)
 				{
-					part.SetText(outFile.mi());
+					part.SetText(outFile.GetAbsolutePath());
 				}
 				else
 				{
@@ -1276,7 +1276,7 @@ namespace App.Messaging
 						
 						// The length comes from the file handle and bounds the single-part case
 						// and progress.
-						ParseMessage(inFile, new FileHandle(fnam).a);
+						ParseMessage(inFile, new FileHandle(fnam).Length);
 						break;
 					
 					case 2:

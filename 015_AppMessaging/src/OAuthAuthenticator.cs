@@ -713,7 +713,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  try
 	  {
 		FileHandle al = new FileHandle(ag);
-		if (al.i())
+		if (al.Exists())
 		{
 		  ak = new FileInputStream(al);
 		  byte[] ap = new byte[ak.Available()];

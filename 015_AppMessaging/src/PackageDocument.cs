@@ -379,7 +379,7 @@ namespace App.Messaging
             // The new content is staged in a temporary file. The entry is then updated from that
             // file by name.
             FileHandle tempFile = this.WriteTempFile(this.partData);
-            entry.s(tempFile.mi());
+            entry.s(tempFile.GetAbsolutePath());
             ((IPartWriter)archive).H(true);
             archive.Update(entryName);
         }
@@ -489,8 +489,8 @@ namespace App.Messaging
             ByteStream stream = null;
             try
             {
-                FileHandle tempFile = FileHandle.E("zoxftemp", null);
-                stream = new FileOutputStream(tempFile.mi());
+                FileHandle tempFile = FileHandle.CreateTempFile("zoxftemp", null);
+                stream = new FileOutputStream(tempFile.GetAbsolutePath());
                 stream.WriteBytes(data);
                 stream.Flush();
                 return tempFile;

@@ -12,7 +12,7 @@ namespace App.Messaging
         /// Separator appended by AppendTrailingSeparator when a directory lacks a trailing slash or
         /// backslash.
         /// </summary>
-        private static char separatorChar = FileHandle.h;
+        private static char separatorChar = FileHandle.SeparatorChar;
         /// <summary>
         /// Accepts a name of one or more characters without parentheses or angle brackets, then an
         /// optional parenthesized comment, then an optional address in angle brackets containing
@@ -744,13 +744,13 @@ namespace App.Messaging
         static public bool IsUri(string path)
         {
             FileHandle handle = new FileHandle(path);
-            return handle.mO();
+            return handle.IsDirectory();
         }
 
         static public bool IsNetworkPath(string path)
         {
             FileHandle handle = new FileHandle(path);
-            return handle.i();
+            return handle.Exists();
         }
 
         static public void AppendTrailingSeparator(string path, ByteBuffer2 output)

@@ -194,7 +194,7 @@ namespace App.Messaging
         /// Returns  true if and only if the operation succeeded. 
         /// </summary>
         public static bool MoveEntry(FileHandle source, FileHandle target) {
-            return Platform.MoveFile(source.mi(), target.mi());
+            return Platform.MoveFile(source.GetAbsolutePath(), target.GetAbsolutePath());
         }
 
         public static bool MoveFile(string source, string target) {
@@ -202,16 +202,16 @@ namespace App.Messaging
             FileHandle sourceFile = new FileHandle(source);
             // A folder is moved into the target folder under its own name, and that case always
             // returns true.
-            if (sourceFile.mO()) {
+            if (sourceFile.IsDirectory()) {
                 // renaming a folder
-                Directory.Move(source, Path.Combine(target, sourceFile.v()));
+                Directory.Move(source, Path.Combine(target, sourceFile.GetFileName()));
             } else {
-                if (targetFile.mO()) {
+                if (targetFile.IsDirectory()) {
                     // renaming into a folder
-                    return sourceFile.E(new FileHandle(Path.Combine(target, sourceFile.v())));
+                    return sourceFile.RenameTo(new FileHandle(Path.Combine(target, sourceFile.GetFileName())));
                 } else {
                     // file to file
-                    return sourceFile.E(targetFile);
+                    return sourceFile.RenameTo(targetFile);
                 }
             }
 
@@ -237,7 +237,7 @@ namespace App.Messaging
             if (!combined.EndsWith("/"))
                 combined += "/";
             combined += child;
-            return combined.Replace("/", FileHandle.U.Replace("\\\\", "\\\\\\\\"));
+            return combined.Replace("/", FileHandle.Separator.Replace("\\\\", "\\\\\\\\"));
         }
 
         /// <summary>
@@ -266,7 +266,7 @@ namespace App.Messaging
         /// Tells whether the given path is absolute.
         /// </summary>
         public static bool IsAbsolutePath(String path) {
-            return new FileHandle(path).i();
+            return new FileHandle(path).Exists();
         }
 
         public static TextReader CreateReader(ByteStream stream) {
@@ -320,7 +320,7 @@ namespace App.Messaging
             // A path holding a NUL character is rejected before the file check.
             if (path.IndexOf ('\0') >= 0)
                 return false;
-            return new FileHandle(path).i();
+            return new FileHandle(path).Exists();
         }
     }
 }

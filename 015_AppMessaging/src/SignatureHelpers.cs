@@ -150,7 +150,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="strAlgorithm">The value to check.</param>
 		public static bool IsWellFormed(string strAlgorithm) {
-			return new FileHandle(strAlgorithm).i();
+			return new FileHandle(strAlgorithm).Exists();
 		}
 
 		/// <summary>
@@ -527,7 +527,7 @@ namespace App.Messaging {
 		public static long GetFileSize(string text) {
 			FileHandle handle;
 			handle= new FileHandle(text);
-			return handle.a;
+			return handle.Length;
 		}
 
 	}	// End of class Functions.

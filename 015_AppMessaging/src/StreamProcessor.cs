@@ -1033,7 +1033,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 			if(base.g(m_sOutputFile) > 0) 
 			{
 				FileHandle fileCheck = new FileHandle(m_sOutputFile);
-				if ((!m_bOverwrite) && fileCheck.i()) 
+				if ((!m_bOverwrite) && fileCheck.Exists()) 
 				{
 					throw new CodedException(304,"OutputFile already exists and Overwrite is False.");
 
@@ -1258,7 +1258,7 @@ internal sealed class TreeFileWriter
 		ByteStream k = null;
 		try
 		{
-			k = (ByteStream)FileHandle.c(fn, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+			k = (ByteStream)FileHandle.OpenByteStream(fn, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
 			WriteSignature(k);
 			XmlNode2 rod = p.DocumentRoot;
 			
@@ -1383,7 +1383,7 @@ internal sealed class TreeFileReader
 		ByteStream k = null;
 		try
 		{
-			k = (ByteStream) FileHandle.c(fn, FileMode.Open, FileAccess.Read, FileShare.Read);
+			k = (ByteStream) FileHandle.OpenByteStream(fn, FileMode.Open, FileAccess.Read, FileShare.Read);
 			
 		}
 		catch(Exception e)

@@ -66,7 +66,7 @@ namespace App.Messaging
 
             foreach (object tempFile in tempFiles)
             {
-                ((FileHandle)tempFile).O();
+                ((FileHandle)tempFile).Delete();
             }
             tempFiles.Clear();
         }
@@ -318,7 +318,7 @@ namespace App.Messaging
             {
                 Reader.t();
                 readerClosed = true;
-                archiveTimestamp = new FileHandle(fle).y();
+                archiveTimestamp = new FileHandle(fle).LastModified();
             }
         }
 
@@ -351,7 +351,7 @@ namespace App.Messaging
             }
             FileHandle archiveFile = new FileHandle((useGzip || useBzip2) ? TempArchivePath : fle);
             Reader = new RandomAccessReader(archiveFile, "r");
-            if (fkq != 1 && archiveTimestamp != archiveFile.y())
+            if (fkq != 1 && archiveTimestamp != archiveFile.LastModified())
             {
                 try
                 {
@@ -381,7 +381,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            return archiveTimestamp != new FileHandle(fle).y();
+            return archiveTimestamp != new FileHandle(fle).LastModified();
         }
 
         public bool IsGzipCompressed()
@@ -479,12 +479,12 @@ namespace App.Messaging
             {
                 header.Bits = mode;
             }
-            if (file.mO())
+            if (file.IsDirectory())
             {
                 header.Offset = 0; // no contents follow the header
                 header.ForceOddDigits();
                 header.Enabled = true;
-                header.Capacity = file.y();
+                header.Capacity = file.LastModified();
             }
             else if (input != null)
             {
@@ -493,8 +493,8 @@ namespace App.Messaging
             }
             else
             {
-                header.Offset = file.a;
-                header.Capacity = file.y();
+                header.Offset = file.Length;
+                header.Capacity = file.LastModified();
             }
 
             if (header.Capacity < 0)
@@ -504,7 +504,7 @@ namespace App.Messaging
             item.d(header.Offset);
             item.Z(header.Offset);
 
-            if (input == null && !file.i())
+            if (input == null && !file.Exists())
             {
                 throw new CodedException(111, "File not found: " + path);
             }
@@ -517,7 +517,7 @@ namespace App.Messaging
             {
                 O(headerBytes, headerBytes.Length, fle, base.R);
             }
-            if (file.mO())
+            if (file.IsDirectory())
             {
                 return;
             }
@@ -613,7 +613,7 @@ namespace App.Messaging
                 ReopenForRead();
                 fkq = 2;
 
-                FileHandle tempFile = FileHandle.E("ipwz", "tmp");
+                FileHandle tempFile = FileHandle.CreateTempFile("ipwz", "tmp");
                 FileOutputStream output = new FileOutputStream(tempFile);
                 Reader.O(0);
                 byte[] buffer = new byte[1024];
@@ -647,7 +647,7 @@ namespace App.Messaging
                         if (J)
                         {
                             output.Close();
-                            tempFile.O();
+                            tempFile.Delete();
                             J = false;
                             fkq = 1;
                             return;
@@ -657,8 +657,8 @@ namespace App.Messaging
 
                 output.Close();
                 EndRead();
-                new FileHandle(fle).O();
-                tempFile.E(new FileHandle(fle));
+                new FileHandle(fle).Delete();
+                tempFile.RenameTo(new FileHandle(fle));
                 Reader = new RandomAccessReader(fle, "r");
                 fkq = 1;
                 Open();
@@ -690,7 +690,7 @@ namespace App.Messaging
                 byte[] padding;
                 int paddingLength;
                 base.R = 0;
-                fld = new FileHandle(path).a;
+                fld = new FileHandle(path).Length;
                 if (fkq != 1 || ArchiveChanged())
                 {
                     Open();
@@ -702,7 +702,7 @@ namespace App.Messaging
                 header.Name = entryName;
 
                 FileHandle file = new FileHandle(path);
-                header.Capacity = file.y();
+                header.Capacity = file.LastModified();
                 if (header.Capacity < 0)
                 {
                     header.Capacity = 0;
@@ -713,10 +713,10 @@ namespace App.Messaging
                 }
                 else
                 {
-                    header.Offset = file.a;
+                    header.Offset = file.Length;
                 }
 
-                if (!(new FileHandle(path)).i())
+                if (!(new FileHandle(path)).Exists())
                 {
                     throw new CodedException(111, "File not found: " + path);
                 }
@@ -777,7 +777,7 @@ namespace App.Messaging
                     return;
                 }
 
-                paddingLength = (int)(HeaderSize - (file.a % RecordSize));
+                paddingLength = (int)(HeaderSize - (file.Length % RecordSize));
                 if (paddingLength == HeaderSize)
                 {
                     paddingLength = 0;
@@ -915,7 +915,7 @@ namespace App.Messaging
             {
                 try
                 {
-                    new FileHandle(fle).O();
+                    new FileHandle(fle).Delete();
                 }
                 catch (Exception)
                 {
@@ -961,12 +961,12 @@ namespace App.Messaging
             FileHandle tempFile;
             if (StringUtil2.IsNullOrEmpty(GetTempDirectory()))
             {
-                tempFile = FileHandle.E(prefix, suffix);
+                tempFile = FileHandle.CreateTempFile(prefix, suffix);
             }
             else
             {
                 FileHandle directory = new FileHandle(GetTempDirectory());
-                tempFile = FileHandle.B(prefix, suffix, directory);
+                tempFile = FileHandle.CreateTempFile(prefix, suffix, directory);
             }
             tempFiles.Add(tempFile);
             return tempFile;
@@ -980,7 +980,7 @@ namespace App.Messaging
         private void DecompressToTemp()
         {
             FileHandle tempFile = CreateTempFile("tmp", ".tmp");
-            TempArchivePath = tempFile.mv();
+            TempArchivePath = tempFile.GetAbsolutePath();
             PendingException = null;
 
             ByteStream input = fkv;
@@ -1264,7 +1264,7 @@ namespace App.Messaging
             {
                 w(119, "A valid archive filename must be specified.");
             }
-            if (fkv == null && !(new FileHandle(fle)).i())
+            if (fkv == null && !(new FileHandle(fle)).Exists())
             {
                 w(119, "Archive does not exist. Please specify a valid archive filename.");
             }
@@ -1402,8 +1402,8 @@ namespace App.Messaging
             if (header.Enabled)
             {
                 FileHandle directory = new FileHandle(fka + entryPath);
-                directory.mt();
-                if (directory.mO() == false)
+                directory.MakeDirectories();
+                if (directory.IsDirectory() == false)
                 {
                     w(113, "Failed to create necessary directories.");
                 }

@@ -1361,9 +1361,9 @@ namespace App.Messaging
 		///<param name="result">文字列を取得するためのバッファを指定します。</param>
 		public void WriteTempFileName(ByteBuffer2 result)
 		{
-			FileHandle file = FileHandle.E("ipw", "tmp");
-			string path = file.mi();
-			file.O();
+			FileHandle file = FileHandle.CreateTempFile("ipw", "tmp");
+			string path = file.GetAbsolutePath();
+			file.Delete();
 			result.y(path);
 		}
 
@@ -1378,7 +1378,7 @@ namespace App.Messaging
 			}
 			try {
 				FileHandle file = new FileHandle(path);
-				file.O();
+				file.Delete();
 			} catch (Exception) {
 			}
 			return;

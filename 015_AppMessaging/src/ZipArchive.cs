@@ -522,7 +522,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				entry.SetModifiedTime(new FileHandle(path).y());
+				entry.SetModifiedTime(new FileHandle(path).LastModified());
 			}
 			entry.SetExternalAttributes(attributes);
 			entry.SetComment(extra);
@@ -616,7 +616,7 @@ namespace App.Messaging
 				{
 					entry.SetZip64(true);
 				}
-				else if (new FileHandle(path).a > ZipConstants.Zip64ForceThreshold)
+				else if (new FileHandle(path).Length > ZipConstants.Zip64ForceThreshold)
 				{
 					entry.SetZip64(true);
 				}
@@ -792,7 +792,7 @@ namespace App.Messaging
 					}
 					else
 					{
-						if (!new FileHandle(fle).i())
+						if (!new FileHandle(fle).Exists())
 						{
 							w(119, "A valid archive filename must be specified.");
 						}
@@ -937,7 +937,7 @@ namespace App.Messaging
 					((ZipUpdateFile)Reader).SetComment(GetComment());
 					// Zip64 is required if the existing file plus the new data passes the
 					// threshold.
-					if (new FileHandle(fle).a + fld > ZipConstants.Zip64ForceThreshold)
+					if (new FileHandle(fle).Length + fld > ZipConstants.Zip64ForceThreshold)
 					{
 						((ZipUpdateFile)Reader).SetUseZip64(true);
 					}
@@ -1303,7 +1303,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					new FileHandle(fle).O();
+					new FileHandle(fle).Delete();
 				}
 				catch (System.Exception)
 				{
@@ -1429,7 +1429,7 @@ namespace App.Messaging
 					if (((IEntryMetadata)fkb.i(index)).p().Length > 0 && this.m)
 					{
 						string directory = fka + ((IEntryMetadata)fkb.i(index)).p();
-						if (!new FileHandle(directory).i() && !new FileHandle(directory).mt())
+						if (!new FileHandle(directory).Exists() && !new FileHandle(directory).MakeDirectories())
 						{
 							w(113, "Failed to create necessary directories.");
 						}
