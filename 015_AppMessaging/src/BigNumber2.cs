@@ -5,8 +5,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over
-	/// System.Numerics.BigInteger. The short names are the ones callers use: c Divide, L the
-	/// magnitude as unsigned big-endian bytes.
+	/// System.Numerics.BigInteger.
 	/// </summary>
 	internal sealed class BigNumber2 : IComparable
 	{
@@ -99,7 +98,7 @@ namespace App.Messaging
 			return new BigNumber2(value * other.value);
 		}
 
-		public BigNumber2 c(BigNumber2 other)
+		public BigNumber2 Divide(BigNumber2 other)
 		{
 			return new BigNumber2(BigInteger.Divide(value, other.value));
 		}
@@ -274,7 +273,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The magnitude as unsigned big-endian bytes without a leading zero.
 		/// </summary>
-		public byte[] L()
+		public byte[] ToUnsignedByteArray()
 		{
 			byte[] bytes = BigInteger.Abs(value).ToByteArray();
 			int length = bytes.Length;
@@ -293,7 +292,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The number in the given radix (2 to 36), lowercase digits, a minus sign when negative.
 		/// </summary>
-		public string Gy(int radix)
+		public string ToString(int radix)
 		{
 			if (value.IsZero)
 			{

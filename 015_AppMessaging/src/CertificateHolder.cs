@@ -829,11 +829,11 @@ namespace App.Messaging {
         }
 
         public byte[] GetRsaModulusBytes() {
-            return this.GetRsaPrivateKey().GetModulus().L();
+            return this.GetRsaPrivateKey().GetModulus().ToUnsignedByteArray();
         }
 
         public byte[] GetRsaExponentBytes() {
-            return this.GetRsaPrivateKey().GetPrivateExponent().L();
+            return this.GetRsaPrivateKey().GetPrivateExponent().ToUnsignedByteArray();
         }
 
         public IntPtr GetStoreHandle() {
@@ -868,18 +868,18 @@ namespace App.Messaging {
                         }
                         if (rsapk != null) {
                             blob.WriteString("ssh-rsa");
-                            blob.WriteBlock(rsapk.GetModulus().L());
-                            blob.WriteBlock(rsapk.GetPublicExponent().L());
+                            blob.WriteBlock(rsapk.GetModulus().ToUnsignedByteArray());
+                            blob.WriteBlock(rsapk.GetPublicExponent().ToUnsignedByteArray());
                         }
                     }
                     else if (this.GetKeyType() == 2) {
                         DsaKey2 dsapk = (DsaKey2)privk;
                         if (dsapk != null) {
                             blob.WriteString("");
-                            blob.WriteBlock(dsapk.GetParameters().GetP().L());
-                            blob.WriteBlock(dsapk.GetParameters().GetQ().L());
-                            blob.WriteBlock(dsapk.GetParameters().GetG().L());
-                            blob.WriteBlock(dsapk.GetY().L());
+                            blob.WriteBlock(dsapk.GetParameters().GetP().ToUnsignedByteArray());
+                            blob.WriteBlock(dsapk.GetParameters().GetQ().ToUnsignedByteArray());
+                            blob.WriteBlock(dsapk.GetParameters().GetG().ToUnsignedByteArray());
+                            blob.WriteBlock(dsapk.GetY().ToUnsignedByteArray());
                         }
                     }
                     else if (this.GetKeyType() == 3) {

@@ -602,8 +602,8 @@ namespace App.Messaging
 					{
 						packet.WriteString("ssh-rsa");
 						RsaKey rsaKey = (RsaKey) certificate.GetAsymmetricKey();
-						packet.WriteBlock(rsaKey.GetModulus().L());
-						packet.WriteBlock(rsaKey.GetPublicExponent().L());
+						packet.WriteBlock(rsaKey.GetModulus().ToUnsignedByteArray());
+						packet.WriteBlock(rsaKey.GetPublicExponent().ToUnsignedByteArray());
 					}
 					else
 					{
@@ -611,10 +611,10 @@ namespace App.Messaging
 						{
 							packet.WriteString("");
 							DsaKey2 dsaKey = (DsaKey2) certificate.GetAsymmetricKey();
-							packet.WriteBlock(dsaKey.GetParameters().GetP().L());
-							packet.WriteBlock(dsaKey.GetParameters().GetQ().L());
-							packet.WriteBlock(dsaKey.GetParameters().GetG().L());
-							packet.WriteBlock(dsaKey.GetY().L());
+							packet.WriteBlock(dsaKey.GetParameters().GetP().ToUnsignedByteArray());
+							packet.WriteBlock(dsaKey.GetParameters().GetQ().ToUnsignedByteArray());
+							packet.WriteBlock(dsaKey.GetParameters().GetG().ToUnsignedByteArray());
+							packet.WriteBlock(dsaKey.GetY().ToUnsignedByteArray());
 						}
 						else
 						{
@@ -645,7 +645,7 @@ namespace App.Messaging
 									}
 								}
 								packet.WriteString(EcKeyParameters.GetCurveName(EcdsaCng2.GetCurveOid(curveId)));
-								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.GetPublicPoint().GetX().L(), ecKey.GetPublicPoint().GetY().L(), curveId));
+								packet.WriteBlock(EcKeyParameters.EncodePoint(ecKey.GetPublicPoint().GetX().ToUnsignedByteArray(), ecKey.GetPublicPoint().GetY().ToUnsignedByteArray(), curveId));
 							}
 							else
 							{

@@ -225,7 +225,7 @@ namespace App.Messaging
 			}
 
 			// A null value gives null rather than throwing.
-			return val.L();
+			return val.ToUnsignedByteArray();
 		}
 	}
 
@@ -619,7 +619,7 @@ namespace App.Messaging
 		public byte[] GetEncoded()
 		{
 			int ci = EcdsaCng2.GetCurveIdFromOid(this.curveOid);
-			byte[] bufx = EcKeyParameters.EncodePoint(this.point.GetX().L(), this.point.GetY().L(), ci);
+			byte[] bufx = EcKeyParameters.EncodePoint(this.point.GetX().ToUnsignedByteArray(), this.point.GetY().ToUnsignedByteArray(), ci);
 			return new TypedStringValue(){Text = this.curveOid, Data = bufx}.GetEncodedBytes();
 		}
 
@@ -678,7 +678,7 @@ namespace App.Messaging
 
         public byte[] GetEncoded()
 		{
-            byte[] b_value = this.ValueX.L();
+            byte[] b_value = this.ValueX.ToUnsignedByteArray();
             int ci = EcdsaCng2.GetCurveIdFromOid(curveOid);
 
             CertificateEntry3 encoded = new CertificateEntry3();
@@ -687,8 +687,8 @@ namespace App.Messaging
             encoded.Certificate.privateValue = b_value;
 
             // Coordinates are sized to the curve's coordinate length before they are encoded.
-            encoded.Certificate.publicX = DsaPublicKey.FitToSize(ValueY.L(), EcdsaCng2.GetCoordinateSize(ci));
-            encoded.Certificate.publicY = DsaPublicKey.FitToSize(this.ValueZ.L(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.publicX = DsaPublicKey.FitToSize(ValueY.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
+            encoded.Certificate.publicY = DsaPublicKey.FitToSize(this.ValueZ.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
 
             return encoded.GetEncodedBytes();
 		}

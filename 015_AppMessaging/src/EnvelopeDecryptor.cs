@@ -490,8 +490,8 @@ namespace App.Messaging
 					SignerInfo recipInfo = (SignerInfo)(object)envelopedData.SignerInfos.H( r );
 					byte[] ski = recipInfo.Issuer.RawValue.w;
 					byte[] serialNumber = recipInfo.SubjectKeyId.w;
-					byte[] skiPutSerial = (new BigNumber2( 1, ski )).L();
-					string serialHex = (new BigNumber2(1, ski)).Gy(16).ToUpper();
+					byte[] skiPutSerial = (new BigNumber2( 1, ski )).ToUnsignedByteArray();
+					string serialHex = (new BigNumber2(1, ski)).ToString(16).ToUpper();
 						serialHex = (serialHex.Length % 2 == 1 ? "0" + serialHex : serialHex);
 
 					// Get the issuer of the recipient just in case there is an

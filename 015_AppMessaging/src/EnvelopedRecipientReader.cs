@@ -155,7 +155,7 @@ namespace App.Messaging
                 for (int recipientIndex = 0; recipientIndex < data.SignerInfos.ChildCount(); recipientIndex++)
                 {
                     byte[] serial = ((SignerInfo)data.SignerInfos.GetChild(recipientIndex)).Issuer.n.w;
-                    string serialHex = new BigNumber2(1, serial).Gy(16).ToUpper();
+                    string serialHex = new BigNumber2(1, serial).ToString(16).ToUpper();
                     // The hex serial is padded to an even length, so "ABC" becomes "0ABC".
                     serialHex = serialHex.Length % 2 == 1 ? "0" + serialHex : serialHex;
                     ObjectList names = ((SignerInfo)data.SignerInfos.GetChild(recipientIndex)).Issuer.H.n.w;

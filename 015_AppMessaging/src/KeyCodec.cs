@@ -197,7 +197,7 @@ namespace App.Messaging
 
 		private static byte[] Bytes(BigNumber2 number)
 		{
-			return number == null ? null : Unsigned(number.L());
+			return number == null ? null : Unsigned(number.ToUnsignedByteArray());
 		}
 
 		private static string Base64Url(byte[] data)

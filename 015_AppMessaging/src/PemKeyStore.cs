@@ -599,31 +599,31 @@ namespace App.Messaging {
 				if (keyType == 1) {
 					RsaKeyParameters rsa = (RsaKeyParameters)((object)key);
 					publicPart.WriteString("ssh-rsa");
-					publicPart.WriteBlock(rsa.PublicExponent.L());
-					publicPart.WriteBlock(rsa.Modulus.L());
+					publicPart.WriteBlock(rsa.PublicExponent.ToUnsignedByteArray());
+					publicPart.WriteBlock(rsa.Modulus.ToUnsignedByteArray());
 					output.WriteBlock(publicPart.ToArray());
 					privatePart.WriteString("ssh-rsa");
-					privatePart.WriteBlock(rsa.Modulus.L());
-					privatePart.WriteBlock(rsa.PublicExponent.L());
-					privatePart.WriteBlock(rsa.PrivateExponent.L());
-					privatePart.WriteBlock(rsa.Coefficient.L());
-					privatePart.WriteBlock(rsa.Prime1.L());
-					privatePart.WriteBlock(rsa.Prime2.L());
+					privatePart.WriteBlock(rsa.Modulus.ToUnsignedByteArray());
+					privatePart.WriteBlock(rsa.PublicExponent.ToUnsignedByteArray());
+					privatePart.WriteBlock(rsa.PrivateExponent.ToUnsignedByteArray());
+					privatePart.WriteBlock(rsa.Coefficient.ToUnsignedByteArray());
+					privatePart.WriteBlock(rsa.Prime1.ToUnsignedByteArray());
+					privatePart.WriteBlock(rsa.Prime2.ToUnsignedByteArray());
 				}
 				else if (keyType == 2) {
 					publicPart.WriteString("");
 					DsaKeyParameters dsa = (DsaKeyParameters)((object)key);
-					publicPart.WriteBlock(dsa.PrimeP.L());
-					publicPart.WriteBlock(dsa.PrimeQ.L());
-					publicPart.WriteBlock(dsa.GeneratorG.L());
-					publicPart.WriteBlock(dsa.PublicValue.L());
+					publicPart.WriteBlock(dsa.PrimeP.ToUnsignedByteArray());
+					publicPart.WriteBlock(dsa.PrimeQ.ToUnsignedByteArray());
+					publicPart.WriteBlock(dsa.GeneratorG.ToUnsignedByteArray());
+					publicPart.WriteBlock(dsa.PublicValue.ToUnsignedByteArray());
 					output.WriteBlock(publicPart.ToArray());
 					privatePart.WriteString("");
-					privatePart.WriteBlock(dsa.PrimeP.L());
-					privatePart.WriteBlock(dsa.PrimeQ.L());
-					privatePart.WriteBlock(dsa.GeneratorG.L());
-					privatePart.WriteBlock(dsa.PublicValue.L());
-					privatePart.WriteBlock(dsa.PrivateValue.L());
+					privatePart.WriteBlock(dsa.PrimeP.ToUnsignedByteArray());
+					privatePart.WriteBlock(dsa.PrimeQ.ToUnsignedByteArray());
+					privatePart.WriteBlock(dsa.GeneratorG.ToUnsignedByteArray());
+					privatePart.WriteBlock(dsa.PublicValue.ToUnsignedByteArray());
+					privatePart.WriteBlock(dsa.PrivateValue.ToUnsignedByteArray());
 				}
 				else if (keyType == 3) {
 					EcKeyParameters ec = (EcKeyParameters)((object)key);
@@ -652,13 +652,13 @@ namespace App.Messaging {
 							throw new CodedException(283, "Unsupported curve.");
 						}
 					}
-					byte[] point = EcKeyParameters.EncodePoint(ec.PointX.L(), ec.PointY.L(), curveId);
+					byte[] point = EcKeyParameters.EncodePoint(ec.PointX.ToUnsignedByteArray(), ec.PointY.ToUnsignedByteArray(), curveId);
 					publicPart.WriteString(curveName);
 					publicPart.WriteBlock(point);
 					output.WriteBlock(publicPart.ToArray());
 					privatePart.WriteString(curveName);
 					privatePart.WriteBlock(point);
-					privatePart.WriteBlock(ec.PrivateKeyValue.L());
+					privatePart.WriteBlock(ec.PrivateKeyValue.ToUnsignedByteArray());
 				}
 				else if (keyType == 4) {
 					EdDsaKeyParameters edKey = (EdDsaKeyParameters)((object)key);
@@ -919,7 +919,7 @@ namespace App.Messaging {
 		}
 		protected internal string GetKeyIdentifier(CertificateChoice certificate) {
 			byte[] serial = certificate.Certificate.TbsCertificate.SerialNumber.RawContent;
-			string hex = new BigNumber2(1, serial).Gy(16).ToUpper();
+			string hex = new BigNumber2(1, serial).ToString(16).ToUpper();
 			for (int length = hex.Length; length < serial.Length * 2; length++) {
 				hex = "0" + hex;
 			}

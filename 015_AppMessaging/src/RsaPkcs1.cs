@@ -22,7 +22,7 @@ namespace App.Messaging
 			{
 				throw new CodedException(220, "RSA Error: Encrypted data is greater than modulus.");
 			}
-			byte[] block = input.ModPow(exponent, modulus).L();
+			byte[] block = input.ModPow(exponent, modulus).ToUnsignedByteArray();
 			if (block.Length != keyLength - 1)
 			{
 				if (block.Length > keyLength - 11)
@@ -90,7 +90,7 @@ namespace App.Messaging
 			block[2 + paddingLength] = 0;
 			ArrayUtil.u(data, 0, block, 3 + paddingLength, data.Length);
 			BigNumber2 input = new BigNumber2(1, block);
-			byte[] result = input.ModPow(exponent, modulus).L();
+			byte[] result = input.ModPow(exponent, modulus).ToUnsignedByteArray();
 			if (result.Length == keyLength + 1)
 			{
 				if (result[0] == 0)

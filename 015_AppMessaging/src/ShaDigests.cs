@@ -1121,7 +1121,7 @@ namespace App.Messaging {
             }
             // The sieve covers the candidates between current and upperBound in units of step,
             // capped at MaxSieveSize slots per window.
-            int size = upperBound.Subtract(current).c(step).Add(BigNumber2.One).IntValue();
+            int size = upperBound.Subtract(current).Divide(step).Add(BigNumber2.One).IntValue();
             size = ((size < MaxSieveSize) ? size : MaxSieveSize);
             sieve = new bool[size];
             int i = 0;

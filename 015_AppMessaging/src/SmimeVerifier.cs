@@ -416,7 +416,7 @@ namespace App.Messaging
 					throw new SignatureException(220, "Message digest was encrypted with unknown algorithm.");
 				}
 				byte[] serialNumber = signer.ebd.n.w;
-				string serialText = new BigNumber2(1, serialNumber).Gy(16).ToUpper();
+				string serialText = new BigNumber2(1, serialNumber).ToString(16).ToUpper();
 				for (int i = serialText.Length; i < serialNumber.Length * 2; i++)
 				{
 					serialText = "0" + serialText;

@@ -122,7 +122,7 @@ namespace DataAccess
 
 		public BigNumber Divide(BigNumber other)
 		{
-			return new BigNumber(value.c(other.value));
+			return new BigNumber(value.Divide(other.value));
 		}
 
 		/// <summary>
@@ -218,17 +218,17 @@ namespace DataAccess
 		/// </summary>
 		public byte[] GetBytes()
 		{
-			return value.L();
+			return value.ToUnsignedByteArray();
 		}
 
 		public string ToRadixString(int radix)
 		{
-			return value.Gy(radix);
+			return value.ToString(radix);
 		}
 
 		public string ToString(int radix)
 		{
-			return value.Gy(radix);
+			return value.ToString(radix);
 		}
 
 		public override bool Equals(object other)

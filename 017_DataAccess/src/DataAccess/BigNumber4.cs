@@ -77,7 +77,7 @@ namespace DataAccess
 
 		public BigNumber4 Divide(BigNumber4 other)
 		{
-			return new BigNumber4(value.c(other.value));
+			return new BigNumber4(value.Divide(other.value));
 		}
 
 		/// <summary>
@@ -172,7 +172,7 @@ namespace DataAccess
 		/// </summary>
 		public byte[] GetBytes()
 		{
-			return value.L();
+			return value.ToUnsignedByteArray();
 		}
 
 		public override bool Equals(object other)
