@@ -7,7 +7,7 @@ namespace App.Messaging
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over
 	/// System.Numerics.BigInteger, under the short names the RSA, DSA and prime-search code calls:
 	/// j Add, c Subtract, w Multiply, H Divide, N Mod, i ModPow (one argument: Gcd), BB ModInverse, x Pow, BP ShiftLeft,
-	/// Bd CompareTo, BT TestBit, d BitLength, Rs IntValue, Rw ToByteArray, Bl ToString(radix),
+	/// Bd CompareTo, BT TestBit, Bl ToString(radix),
 	/// BH IsProbablePrime, r the same test with the caller's Random; B is ValueOf, kdl Zero and
 	/// kdm One. (BigNumber2 is the same kind of number under other short names.)
 	/// </summary>
@@ -265,7 +265,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The bits of the number without its sign.
 		/// </summary>
-		public int d()
+		public int BitLength()
 		{
 			BigInteger magnitude = value.Sign < 0 ? -value - BigInteger.One : value;
 			if (magnitude.IsZero)
@@ -286,37 +286,22 @@ namespace App.Messaging
 			return bits;
 		}
 
-		public int BitLength()
-		{
-			return d();
-		}
-
 		/// <summary>
 		/// The low 32 bits.
 		/// </summary>
-		public int Rs()
-		{
-			return (int)(uint)(value & uint.MaxValue);
-		}
-
 		public int IntValue()
 		{
-			return Rs();
+			return (int)(uint)(value & uint.MaxValue);
 		}
 
 		/// <summary>
 		/// Two's complement, big-endian, as few bytes as hold the sign.
 		/// </summary>
-		public byte[] Rw()
+		public byte[] ToByteArray()
 		{
 			byte[] bytes = value.ToByteArray();
 			Array.Reverse(bytes);
 			return bytes;
-		}
-
-		public byte[] ToByteArray()
-		{
-			return Rw();
 		}
 
 		private byte[] MagnitudeBytes()

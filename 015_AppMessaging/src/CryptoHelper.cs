@@ -294,7 +294,7 @@ namespace App.Messaging
 			}
 			throw new CipherException("Algorithm \"" + n + "\" cannot be used to for public-key data decryption.");
 		}
-		public static byte[] ToUnsignedBytes(BigNumber e) { return StripLeadingZero(e.Rw()); }
+		public static byte[] ToUnsignedBytes(BigNumber e) { return StripLeadingZero(e.ToByteArray()); }
 		/// <summary>
 		/// Drops one leading zero byte, such as a sign byte: {0x00, 0x80} becomes {0x80}. Only one
 		/// byte is removed, and the input must not be empty.
@@ -309,7 +309,7 @@ namespace App.Messaging
 			}
 			return e;
 		}
-		public static byte[] ToSignedBytes(BigNumber e) { return PrependZeroIfNegative(e.Rw()); }
+		public static byte[] ToSignedBytes(BigNumber e) { return PrependZeroIfNegative(e.ToByteArray()); }
 		/// <summary>
 		/// Adds a zero byte when the top bit is set, so the value reads as positive in two's
 		/// complement: {0x80} becomes {0x00, 0x80}.
@@ -517,11 +517,11 @@ namespace App.Messaging
 				{
 					// Rejection sampling: draw again until the random value is no larger than the
 					// span i - e.
-					z = new BigNumber(ag.d(), o);
+					z = new BigNumber(ag.BitLength(), o);
 				}
 				while (z.Bd(ag) > 0);
 				z = z.j(e);
-				BigNumber ak = z.j(n.w(BigNumber.B(i.d())));
+				BigNumber ak = z.j(n.w(BigNumber.B(i.BitLength())));
 				if (ak.Bd(i) > 0)
 				{
 					ak = i;

@@ -82,7 +82,7 @@ namespace App.Messaging
 			g = new BigNumber(1, parameters.G);
 			x = parameters.X == null ? null : new BigNumber(1, parameters.X);
 			y = parameters.Y == null ? g.i(x, p) : new BigNumber(1, parameters.Y);
-			currentKeySize = p.d();
+			currentKeySize = p.BitLength();
 		}
 
 		public byte[] SignData(byte[] data)
@@ -184,7 +184,7 @@ namespace App.Messaging
 			BigNumber value;
 			do
 			{
-				value = new BigNumber(1, CryptoHelper.GenerateRandomBytes((limit.d() + 7) / 8));
+				value = new BigNumber(1, CryptoHelper.GenerateRandomBytes((limit.BitLength() + 7) / 8));
 			}
 			while (value.Equals(BigNumber.kdl) || value.Bd(limit) >= 0);
 			return value;
@@ -205,7 +205,7 @@ namespace App.Messaging
 			{
 				BigNumber candidate = new BigNumber(currentKeySize - 1, random).j(two.x(currentKeySize - 1));
 				newP = candidate.c(candidate.N(twiceQ).c(BigNumber.kdm));
-				if (newP.d() == currentKeySize && newP.BH(80))
+				if (newP.BitLength() == currentKeySize && newP.BH(80))
 				{
 					break;
 				}

@@ -465,7 +465,7 @@ namespace App.Messaging {
         /// Imports the EC key from the given parameters.
         /// </summary>
         public override void ImportParameters(EccParameters parameters) {
-            if (parameters.P == null || new BigNumber(1, parameters.P).Rs() == 0 || parameters.X == null || new BigNumber(1, parameters.X).Rs() == 0)
+            if (parameters.P == null || new BigNumber(1, parameters.P).IntValue() == 0 || parameters.X == null || new BigNumber(1, parameters.X).IntValue() == 0)
                 throw new CipherException("Specified ECC parameters are invalid.");
             publicX = new byte[parameters.P.Length];
             Clock.y(parameters.P, 0, publicX, 0, publicX.Length);

@@ -88,15 +88,15 @@ namespace App.Messaging
         BigNumber p = null;
         // The prime, generator and public value are required, and a prime whose sign is zero is
         // rejected, so later modular operations never work with a zero modulus.
-        if (parameters.Prime == null || ((p = new BigNumber ( 1, parameters.Prime )).Rs() == 0) || parameters.Generator == null || parameters.PublicValue == null) { throw new CipherException("Specified ElGamal parameters are invalid."); }
+        if (parameters.Prime == null || ((p = new BigNumber ( 1, parameters.Prime )).IntValue() == 0) || parameters.Generator == null || parameters.PublicValue == null) { throw new CipherException("Specified ElGamal parameters are invalid."); }
 
         // Size checking applies only when the constructor asked for it; otherwise any prime bit
         // length is accepted.
-        if (checkKeySize && !CryptoHelper.IsValidKeySize(legalKeySizes, p.d())) { CryptoHelper.ThrowInvalidKeySize(legalKeySizes); }
+        if (checkKeySize && !CryptoHelper.IsValidKeySize(legalKeySizes, p.BitLength())) { CryptoHelper.ThrowInvalidKeySize(legalKeySizes); }
 
         // The current key size follows the imported prime, so padding length and exponent sizes
         // match that key.
-        currentKeySize = p.d();
+        currentKeySize = p.BitLength();
 
         this.prime = p;
         this.generator = new BigNumber ( 1, parameters.Generator );
@@ -163,12 +163,12 @@ namespace App.Messaging
 
         // The block length is the prime's bit length rounded up to whole bytes, for example 1024
         // bits gives 128 bytes.
-        int num = (prime.d() + 7) / 8;
+        int num = (prime.BitLength() + 7) / 8;
         BigNumber bigint1 = new BigNumber(1, rgb[0]);
         BigNumber bigint2 = new BigNumber(1, rgb[1]);
         // Decryption computes c2 * c1^(p-1-x) mod p, because raising c1 to p-1-x gives the inverse
         // of c1^x without a separate modular inversion.
-        byte[] rgBuf = bigint1.i(prime.c(BigNumber.kdm).c(privateValue), prime).w(bigint2).N(prime).Rw();
+        byte[] rgBuf = bigint1.i(prime.c(BigNumber.kdm).c(privateValue), prime).w(bigint2).N(prime).ToByteArray();
 
         // A result longer than the modulus block cannot come from valid padding.
         if (rgBuf.Length > num) throw new CipherException("Invalid cipher text length.");
@@ -203,7 +203,7 @@ namespace App.Messaging
       if (generator == null) throw new CipherException("ElGamal parameters not set.");
 
 
-      int num = (prime.d() + 7) / 8;
+      int num = (prime.BitLength() + 7) / 8;
 
       // Eleven bytes are reserved for the leading zero, the block type and at least eight non-zero
       // padding bytes plus the zero delimiter. For example, a 1024-bit prime gives 128 bytes, so
@@ -240,13 +240,13 @@ namespace App.Messaging
       // The first part is g^k mod p, and the second part is m * y^k mod p, where y is the public
       // value.
       byte[][] rgData = new byte[][] {
-          generator.i(bigint2, this.prime).Rw(),
+          generator.i(bigint2, this.prime).ToByteArray(),
           null
         };
 
       BigNumber bigint3 = publicValue.i(bigint2, this.prime);
 
-      rgData[1] = bigint1.w(bigint3).N(this.prime).Rw();
+      rgData[1] = bigint1.w(bigint3).N(this.prime).ToByteArray();
 
       return rgData;
     }
@@ -283,7 +283,7 @@ namespace App.Messaging
           this.generator = new BigNumber ( this.currentKeySize / 2, crng );
           bigint1 = this.generator.i(new BigNumber ( 2, crng ), this.prime);
           bigint2 = this.generator.i(bigint, this.prime);
-      } while (bigint1.Rs() == 1 || bigint2.Rs() == 1);
+      } while (bigint1.IntValue() == 1 || bigint2.IntValue() == 1);
 
       // The private value is redrawn until it is below p-1, which keeps it inside the exponent
       // range.

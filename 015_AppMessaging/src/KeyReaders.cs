@@ -110,7 +110,7 @@ namespace App.Messaging {
 			if (this.Modulus2 == null) {
 				return 0;
 			}
-			return this.Modulus2.d();
+			return this.Modulus2.BitLength();
 		}
 	}
 
@@ -364,7 +364,7 @@ namespace App.Messaging {
 			if (this.PrimeP == null) {
 				return 0;
 			}
-			return this.PrimeP.d();
+			return this.PrimeP.BitLength();
 		}
 	}
 
@@ -600,7 +600,7 @@ namespace App.Messaging {
 		}
 		public override int KeySize() {
 			if (this.PrivateValue != null) {
-				return this.PrivateValue.d();
+				return this.PrivateValue.BitLength();
 			}
 			if (this.PublicPoint != null) {
 				return this.PublicPoint.y().d();
@@ -646,7 +646,7 @@ namespace App.Messaging {
 			if (value == null) {
 				return null;
 			}
-			return value.Rw();
+			return value.ToByteArray();
 		}
 	}
 

@@ -513,11 +513,11 @@ namespace App.Messaging {
 				BigNumber resultQ = value.i(exponentQ, primeQ);
 				BigNumber coefficient = resultP.c(resultQ).w(inverseQ).N(primeP);
 				BigNumber correction = primeQ.w(coefficient);
-				result = resultQ.j(correction).Rw();
+				result = resultQ.j(correction).ToByteArray();
 			}
 			else {
 				if (((privateExponent != null) && (modulus != null))) {
-					result = value.i(privateExponent, modulus).Rw();
+					result = value.i(privateExponent, modulus).ToByteArray();
 				}
 				else {
 					throw new CipherException("RSA parameters not set (private key data missing).");
@@ -544,7 +544,7 @@ namespace App.Messaging {
 				hash = ResolveHash(hashAlgorithm);
 				hashLength = (CryptoHelper.F(hash) / 8);
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((keyLength < ((2 * hashLength) 
 						+ 2))) {
 				throw new CipherException("RSA key too short.");
@@ -649,7 +649,7 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((keyLength < 11)) {
 				throw new CipherException("RSA key too short to decrypt message.");
 			}
@@ -705,7 +705,7 @@ namespace App.Messaging {
 				hash = ResolveHash(hashAlgorithm);
 				hashLength = (CryptoHelper.F(hash) / 8);
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((data.Length > ((keyLength - (2 * hashLength)) 
 						- 2))) {
 				throw new CipherException("Message too long.");
@@ -803,7 +803,7 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((data.Length > (keyLength - 11))) {
 				throw new CipherException("Message too long.");
 			}
@@ -890,10 +890,10 @@ namespace App.Messaging {
 					throw new CipherException("Invalid RSA paramete: D cannot be zero.");
 				}
 			}
-			if ((checkKeySize && !CryptoHelper.IsValidKeySize(legalKeySizes, newModulus.d()))) {
+			if ((checkKeySize && !CryptoHelper.IsValidKeySize(legalKeySizes, newModulus.BitLength()))) {
 				CryptoHelper.ThrowInvalidKeySize(legalKeySizes);
 			}
-			currentKeySize = newModulus.d();
+			currentKeySize = newModulus.BitLength();
 			modulus = newModulus;
 			exponent = newExponent;
 			privateExponent = newPrivateExponent;
@@ -953,7 +953,7 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((keyLength < (((prefix.Length + hash.Length) 
 						+ 11)))) {
 				throw new CipherException("RSA key too short to sign message.");
@@ -1119,9 +1119,9 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			byte[] encoded = EncodePss(hash, hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength, random);
+			byte[] encoded = EncodePss(hash, hashAlgorithm, maskHashName, (modulus.BitLength() - 1), saltLength, random);
 			byte[] signature = PrivateTransform(encoded);
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			return PadLeft(signature, keyLength);
 		}
 		
@@ -1192,12 +1192,12 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((signature.Length != keyLength)) {
 				throw new CipherException("Invalid signature.");
 			}
 			byte[] decoded = PublicTransform(signature);
-			return VerifyPssEncoding(hash, PadLeft(decoded, keyLength), hashAlgorithm, maskHashName, (modulus.d() - 1), saltLength);
+			return VerifyPssEncoding(hash, PadLeft(decoded, keyLength), hashAlgorithm, maskHashName, (modulus.BitLength() - 1), saltLength);
 		}
 		
 		private bool VerifyPkcs1(byte[] hash, byte[] prefix, byte[] signature, bool strict) {
@@ -1213,7 +1213,7 @@ namespace App.Messaging {
 			if ((modulus == null)) {
 				throw new CipherException("RSA parameters not set.");
 			}
-			int keyLength = ((modulus.d() + 7) / 8);
+			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((keyLength < (((prefix.Length + hash.Length) 
 						+ 11)))) {
 				throw new CipherException("RSA key too short to decrypt message.");
@@ -1327,7 +1327,7 @@ namespace App.Messaging {
 				}
 				modulus = primeP.w(primeQ);
 			}
-			while ((modulus.d() != currentKeySize));
+			while ((modulus.BitLength() != currentKeySize));
 			pMinusOne = primeP.c(BigNumber.kdm);
 			qMinusOne = primeQ.c(BigNumber.kdm);
 			phi = pMinusOne.w(qMinusOne);
@@ -1352,7 +1352,7 @@ namespace App.Messaging {
 					primeQ = swap;
 				}
 				modulus = primeP.w(primeQ);
-				if ((modulus.d() 
+				if ((modulus.BitLength() 
 							== currentKeySize)) {
 					pMinusOne = primeP.c(BigNumber.kdm);
 					qMinusOne = primeQ.c(BigNumber.kdm);
@@ -1361,7 +1361,7 @@ namespace App.Messaging {
 					exponentP = exponent.BB(pMinusOne);
 					exponentQ = exponent.BB(qMinusOne);
 					inverseQ = primeQ.BB(primeP);
-					if ((((privateExponent.d() + 7) / 8) 
+					if ((((privateExponent.BitLength() + 7) / 8) 
 								== (currentKeySize / 8))) {
 						break;
 					}

@@ -103,14 +103,14 @@ namespace App.Messaging
 			{
 				throw new CipherException("m_Step should not be ZERO.");
 			}
-			int size = this.upperBound.c(this.current).H(this.step).j(BigNumber.kdm).Rs();
+			int size = this.upperBound.c(this.current).H(this.step).j(BigNumber.kdm).IntValue();
 			// The window is capped at 32768 slots.
 			size = ((size < 32768) ? size : 32768);
 			this.sieve = new bool[size];
 			for (int i = 0; i < 3511; i++)
 			{
 				BigNumber stepInverse = this.step.BB(BigNumber.B((long)this.smallPrimes[i]));
-				this.MarkMultiples(this.sieve, this.smallPrimes[i], this.current, this.step, stepInverse.Rs());
+				this.MarkMultiples(this.sieve, this.smallPrimes[i], this.current, this.step, stepInverse.IntValue());
 			}
 		}
 
@@ -121,10 +121,10 @@ namespace App.Messaging
 				BigNumber remainder = start.N(BigNumber.B((long)prime));
 				// First index k where start + k*step is divisible by the prime, taken modulo the
 				// prime.
-				int index = (prime - remainder.Rs()) * stepInverse % prime;
+				int index = (prime - remainder.IntValue()) * stepInverse % prime;
 				// For a small start, a slot whose value is the prime itself is not struck out;
 				// marking begins one prime further on.
-				if ((start.d() + 31) / 32 <= 1 && start.j(step.w(BigNumber.B((long)index))).Rs() == prime)
+				if ((start.BitLength() + 31) / 32 <= 1 && start.j(step.w(BigNumber.B((long)index))).IntValue() == prime)
 				{
 					index += prime;
 				}
