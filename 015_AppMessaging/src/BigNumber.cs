@@ -5,16 +5,13 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// An immutable integer of any size in the manner of java.math.BigInteger, over
-	/// System.Numerics.BigInteger, under the short names the RSA, DSA and prime-search code calls:
-	/// j Add, c Subtract, w Multiply, H Divide, N Mod, i ModPow (one argument: Gcd), BB ModInverse, x Pow, BP ShiftLeft,
-	/// Bd CompareTo, BT TestBit, Bl ToString(radix),
-	/// BH IsProbablePrime, r the same test with the caller's Random; B is ValueOf, kdl Zero and
-	/// kdm One. (BigNumber2 is the same kind of number under other short names.)
+	/// System.Numerics.BigInteger, for the RSA, DSA and prime-search code. (BigNumber2 is the
+	/// same kind of number.)
 	/// </summary>
 	internal sealed class BigNumber : IComparable
 	{
-		public static readonly BigNumber kdl = new BigNumber(BigInteger.Zero);
-		public static readonly BigNumber kdm = new BigNumber(BigInteger.One);
+		public static readonly BigNumber Zero = new BigNumber(BigInteger.Zero);
+		public static readonly BigNumber One = new BigNumber(BigInteger.One);
 
 		private readonly BigInteger value;
 
@@ -113,7 +110,7 @@ namespace App.Messaging
 			return new BigInteger(bytes);
 		}
 
-		public static BigNumber B(long number)
+		public static BigNumber ValueOf(long number)
 		{
 			return new BigNumber(new BigInteger(number));
 		}
@@ -121,7 +118,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The magnitude as big-endian 32-bit words without leading zero words (empty for 0).
 		/// </summary>
-		public int[] n
+		public int[] MagnitudeWords
 		{
 			get
 			{
@@ -142,17 +139,17 @@ namespace App.Messaging
 			}
 		}
 
-		public BigNumber j(BigNumber other)
+		public BigNumber Add(BigNumber other)
 		{
 			return new BigNumber(value + other.value);
 		}
 
-		public BigNumber c(BigNumber other)
+		public BigNumber Subtract(BigNumber other)
 		{
 			return new BigNumber(value - other.value);
 		}
 
-		public BigNumber w(BigNumber other)
+		public BigNumber Multiply(BigNumber other)
 		{
 			return new BigNumber(value * other.value);
 		}
@@ -160,7 +157,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The quotient, rounded toward zero.
 		/// </summary>
-		public BigNumber H(BigNumber other)
+		public BigNumber Divide(BigNumber other)
 		{
 			return new BigNumber(BigInteger.Divide(value, other.value));
 		}
@@ -168,7 +165,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The remainder from 0 to modulus - 1; the modulus must be positive.
 		/// </summary>
-		public BigNumber N(BigNumber modulus)
+		public BigNumber Mod(BigNumber modulus)
 		{
 			if (modulus.value.Sign <= 0)
 			{
@@ -181,7 +178,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The greatest common divisor (0 when both are 0).
 		/// </summary>
-		public BigNumber i(BigNumber other)
+		public BigNumber Gcd(BigNumber other)
 		{
 			return new BigNumber(BigInteger.GreatestCommonDivisor(value, other.value));
 		}
@@ -189,22 +186,22 @@ namespace App.Messaging
 		/// <summary>
 		/// this^exponent mod modulus; a negative exponent takes the inverse first.
 		/// </summary>
-		public BigNumber i(BigNumber exponent, BigNumber modulus)
+		public BigNumber ModPow(BigNumber exponent, BigNumber modulus)
 		{
 			if (exponent.value.Sign < 0)
 			{
-				return BB(modulus).i(new BigNumber(-exponent.value), modulus);
+				return ModInverse(modulus).ModPow(new BigNumber(-exponent.value), modulus);
 			}
-			return new BigNumber(BigInteger.ModPow(N(modulus).value, exponent.value, modulus.value));
+			return new BigNumber(BigInteger.ModPow(Mod(modulus).value, exponent.value, modulus.value));
 		}
 
 		/// <summary>
 		/// The x with this * x = 1 modulo modulus; ArithmeticException when there is none.
 		/// </summary>
-		public BigNumber BB(BigNumber modulus)
+		public BigNumber ModInverse(BigNumber modulus)
 		{
 			BigInteger m = modulus.value;
-			BigInteger a = N(modulus).value;
+			BigInteger a = Mod(modulus).value;
 			BigInteger oldR = a, r = m, oldS = BigInteger.One, s = BigInteger.Zero;
 			while (!r.IsZero)
 			{
@@ -220,10 +217,10 @@ namespace App.Messaging
 			{
 				throw new ArithmeticException("BigInteger not invertible.");
 			}
-			return new BigNumber(oldS).N(modulus);
+			return new BigNumber(oldS).Mod(modulus);
 		}
 
-		public BigNumber x(int exponent)
+		public BigNumber Pow(int exponent)
 		{
 			if (exponent < 0)
 			{
@@ -235,25 +232,25 @@ namespace App.Messaging
 		/// <summary>
 		/// this * 2^bits (a negative count shifts right).
 		/// </summary>
-		public BigNumber BP(int bits)
+		public BigNumber ShiftLeft(int bits)
 		{
 			return new BigNumber(bits >= 0 ? value << bits : value >> -bits);
 		}
 
-		public int Bd(BigNumber other)
+		public int CompareTo(BigNumber other)
 		{
 			return value.CompareTo(other.value);
 		}
 
 		public int CompareTo(object other)
 		{
-			return Bd((BigNumber)other);
+			return CompareTo((BigNumber)other);
 		}
 
 		/// <summary>
 		/// The bit of the two's complement form (bit 0 is the lowest).
 		/// </summary>
-		public bool BT(int bit)
+		public bool TestBit(int bit)
 		{
 			if (bit < 0)
 			{
@@ -314,7 +311,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The number in the given radix (2 to 36), lowercase digits, a minus sign when negative.
 		/// </summary>
-		public string Bl(int radix)
+		public string ToString(int radix)
 		{
 			if (value.IsZero)
 			{
@@ -339,12 +336,12 @@ namespace App.Messaging
 		/// Miller-Rabin: false when the number is surely composite, true when the chance that it
 		/// is composite is below 2^-certainty (a certainty of 0 or less always gives true).
 		/// </summary>
-		public bool BH(int certainty)
+		public bool IsProbablePrime(int certainty)
 		{
-			return r(certainty, new Random());
+			return IsProbablePrime(certainty, new Random());
 		}
 
-		public bool r(int certainty, Random random)
+		public bool IsProbablePrime(int certainty, Random random)
 		{
 			if (certainty <= 0)
 			{

@@ -928,7 +928,7 @@ namespace App.Messaging {
 			byte[] serial = certificate.CertificateChoice.a.H.iol;
 			// The serial is shown as upper-case hex, left-padded to two characters per serial
 			// byte. For example, bytes 00 1F give "1F" from the number and "001F" after padding.
-			string hex = new BigNumber(1, serial).Bl(16).ToUpper();
+			string hex = new BigNumber(1, serial).ToString(16).ToUpper();
 			for (var length = hex.Length; length < serial.Length * 2; length++) {
 				hex = "0" + hex;
 			}

@@ -452,22 +452,22 @@ namespace App.Messaging
 		/// </summary>
 		private static BigNumber SearchCandidate(BigNumber e, BigNumber i, BigNumber l, BigNumber n)
 		{
-			BigNumber o = l.i(n);
-			BigNumber z = BigNumber.B(2L);
-			if (!o.Equals(BigNumber.kdm))
+			BigNumber o = l.Gcd(n);
+			BigNumber z = BigNumber.ValueOf(2L);
+			if (!o.Equals(BigNumber.One))
 			{
-				if ((e.Bd(o) <= 0) && (o.Bd(i) <= 0))
+				if ((e.CompareTo(o) <= 0) && (o.CompareTo(i) <= 0))
 				{
 					return o;
 				}
 				return null;
 			}
-			if (n.BT(0))
+			if (n.TestBit(0))
 			{
-				return SearchCandidate(e, i, BigNumber.kdm.c(l).w(n).N(z).j(l), n.w(z));
+				return SearchCandidate(e, i, BigNumber.One.Subtract(l).Multiply(n).Mod(z).Add(l), n.Multiply(z));
 			}
-			e = l.c(e).N(n).j(e);
-			if (e.Bd(i) == 1)
+			e = l.Subtract(e).Mod(n).Add(e);
+			if (e.CompareTo(i) == 1)
 			{
 				return null;
 			}
@@ -475,8 +475,8 @@ namespace App.Messaging
 			e = ae.Next();
 			while (e != null)
 			{
-				// Candidates must pass BH(20) before they are returned.
-				if (e.BH(20))
+				// Candidates must pass IsProbablePrime(20) before they are returned.
+				if (e.IsProbablePrime(20))
 				{
 					return e;
 				}
@@ -512,17 +512,17 @@ namespace App.Messaging
 						return null;
 					}
 				}
-				BigNumber ag = i.c(e);
+				BigNumber ag = i.Subtract(e);
 				do
 				{
 					// Rejection sampling: draw again until the random value is no larger than the
 					// span i - e.
 					z = new BigNumber(ag.BitLength(), o);
 				}
-				while (z.Bd(ag) > 0);
-				z = z.j(e);
-				BigNumber ak = z.j(n.w(BigNumber.B(i.BitLength())));
-				if (ak.Bd(i) > 0)
+				while (z.CompareTo(ag) > 0);
+				z = z.Add(e);
+				BigNumber ak = z.Add(n.Multiply(BigNumber.ValueOf(i.BitLength())));
+				if (ak.CompareTo(i) > 0)
 				{
 					ak = i;
 				}

@@ -59,7 +59,7 @@ namespace App.Messaging
 			parameters.Q = CryptoHelper.ToUnsignedBytes(q);
 			parameters.G = CryptoHelper.ToUnsignedBytes(g);
 			parameters.Y = CryptoHelper.ToUnsignedBytes(y);
-			parameters.J = CryptoHelper.ToUnsignedBytes(p.c(BigNumber.kdm).H(q));
+			parameters.J = CryptoHelper.ToUnsignedBytes(p.Subtract(BigNumber.One).Divide(q));
 			if (includePrivate && x != null)
 			{
 				parameters.X = CryptoHelper.ToUnsignedBytes(x);
@@ -81,7 +81,7 @@ namespace App.Messaging
 			q = new BigNumber(1, parameters.Q);
 			g = new BigNumber(1, parameters.G);
 			x = parameters.X == null ? null : new BigNumber(1, parameters.X);
-			y = parameters.Y == null ? g.i(x, p) : new BigNumber(1, parameters.Y);
+			y = parameters.Y == null ? g.ModPow(x, p) : new BigNumber(1, parameters.Y);
 			currentKeySize = p.BitLength();
 		}
 
@@ -127,10 +127,10 @@ namespace App.Messaging
 			do
 			{
 				BigNumber k = RandomBelow(q);
-				r = g.i(k, p).N(q);
-				s = k.BB(q).w(digest.j(x.w(r))).N(q);
+				r = g.ModPow(k, p).Mod(q);
+				s = k.ModInverse(q).Multiply(digest.Add(x.Multiply(r))).Mod(q);
 			}
-			while (r.Equals(BigNumber.kdl) || s.Equals(BigNumber.kdl));
+			while (r.Equals(BigNumber.Zero) || s.Equals(BigNumber.Zero));
 			byte[] signature = new byte[2 * PartLength];
 			CopyPart(r, signature, 0);
 			CopyPart(s, signature, PartLength);
@@ -148,14 +148,14 @@ namespace App.Messaging
 			BigNumber r = new BigNumber(1, part);
 			Clock.Copy(signature, PartLength, part, 0, PartLength);
 			BigNumber s = new BigNumber(1, part);
-			if (r.Bd(BigNumber.kdl) <= 0 || r.Bd(q) >= 0 || s.Bd(BigNumber.kdl) <= 0 || s.Bd(q) >= 0)
+			if (r.CompareTo(BigNumber.Zero) <= 0 || r.CompareTo(q) >= 0 || s.CompareTo(BigNumber.Zero) <= 0 || s.CompareTo(q) >= 0)
 			{
 				return false;
 			}
-			BigNumber inverse = s.BB(q);
-			BigNumber first = DigestValue(hash).w(inverse).N(q);
-			BigNumber second = r.w(inverse).N(q);
-			BigNumber v = g.i(first, p).w(y.i(second, p)).N(p).N(q);
+			BigNumber inverse = s.ModInverse(q);
+			BigNumber first = DigestValue(hash).Multiply(inverse).Mod(q);
+			BigNumber second = r.Multiply(inverse).Mod(q);
+			BigNumber v = g.ModPow(first, p).Multiply(y.ModPow(second, p)).Mod(p).Mod(q);
 			return v.Equals(r);
 		}
 
@@ -186,7 +186,7 @@ namespace App.Messaging
 			{
 				value = new BigNumber(1, CryptoHelper.GenerateRandomBytes((limit.BitLength() + 7) / 8));
 			}
-			while (value.Equals(BigNumber.kdl) || value.Bd(limit) >= 0);
+			while (value.Equals(BigNumber.Zero) || value.CompareTo(limit) >= 0);
 			return value;
 		}
 
@@ -197,33 +197,33 @@ namespace App.Messaging
 		private void GenerateKey()
 		{
 			SecureRandomSource random = new SecureRandomSource();
-			BigNumber two = BigNumber.B(2);
+			BigNumber two = BigNumber.ValueOf(2);
 			BigNumber newQ = new BigNumber(SubgroupBits, 80, random);
-			BigNumber twiceQ = newQ.w(two);
+			BigNumber twiceQ = newQ.Multiply(two);
 			BigNumber newP;
 			while (true)
 			{
-				BigNumber candidate = new BigNumber(currentKeySize - 1, random).j(two.x(currentKeySize - 1));
-				newP = candidate.c(candidate.N(twiceQ).c(BigNumber.kdm));
-				if (newP.BitLength() == currentKeySize && newP.BH(80))
+				BigNumber candidate = new BigNumber(currentKeySize - 1, random).Add(two.Pow(currentKeySize - 1));
+				newP = candidate.Subtract(candidate.Mod(twiceQ).Subtract(BigNumber.One));
+				if (newP.BitLength() == currentKeySize && newP.IsProbablePrime(80))
 				{
 					break;
 				}
 			}
-			BigNumber exponent = newP.c(BigNumber.kdm).H(newQ);
+			BigNumber exponent = newP.Subtract(BigNumber.One).Divide(newQ);
 			BigNumber newG;
 			BigNumber h = two;
 			do
 			{
-				newG = h.i(exponent, newP);
-				h = h.j(BigNumber.kdm);
+				newG = h.ModPow(exponent, newP);
+				h = h.Add(BigNumber.One);
 			}
-			while (newG.Equals(BigNumber.kdm));
+			while (newG.Equals(BigNumber.One));
 			p = newP;
 			q = newQ;
 			g = newG;
 			x = RandomBelow(newQ);
-			y = g.i(x, p);
+			y = g.ModPow(x, p);
 		}
 
 		protected override void DisposeCore(bool disposing)

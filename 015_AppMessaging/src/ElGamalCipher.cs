@@ -168,7 +168,7 @@ namespace App.Messaging
         BigNumber bigint2 = new BigNumber(1, rgb[1]);
         // Decryption computes c2 * c1^(p-1-x) mod p, because raising c1 to p-1-x gives the inverse
         // of c1^x without a separate modular inversion.
-        byte[] rgBuf = bigint1.i(prime.c(BigNumber.kdm).c(privateValue), prime).w(bigint2).N(prime).ToByteArray();
+        byte[] rgBuf = bigint1.ModPow(prime.Subtract(BigNumber.One).Subtract(privateValue), prime).Multiply(bigint2).Mod(prime).ToByteArray();
 
         // A result longer than the modulus block cannot come from valid padding.
         if (rgBuf.Length > num) throw new CipherException("Invalid cipher text length.");
@@ -234,19 +234,19 @@ namespace App.Messaging
       // larger, a single fresh draw replaces it.
       BigNumber bigint2 = new BigNumber ( 1, CryptoHelper.GenerateRandomBytes(currentKeySize - 1) );
 
-      if (bigint2.Bd(this.prime.c(BigNumber.kdm)) > 0)
+      if (bigint2.CompareTo(this.prime.Subtract(BigNumber.One)) > 0)
         bigint2 = new BigNumber ( 1, CryptoHelper.GenerateRandomBytes(currentKeySize - 1) );
 
       // The first part is g^k mod p, and the second part is m * y^k mod p, where y is the public
       // value.
       byte[][] rgData = new byte[][] {
-          generator.i(bigint2, this.prime).ToByteArray(),
+          generator.ModPow(bigint2, this.prime).ToByteArray(),
           null
         };
 
-      BigNumber bigint3 = publicValue.i(bigint2, this.prime);
+      BigNumber bigint3 = publicValue.ModPow(bigint2, this.prime);
 
-      rgData[1] = bigint1.w(bigint3).N(this.prime).ToByteArray();
+      rgData[1] = bigint1.Multiply(bigint3).Mod(this.prime).ToByteArray();
 
       return rgData;
     }
@@ -281,15 +281,15 @@ namespace App.Messaging
       // order of the chosen value.
       do {
           this.generator = new BigNumber ( this.currentKeySize / 2, crng );
-          bigint1 = this.generator.i(new BigNumber ( 2, crng ), this.prime);
-          bigint2 = this.generator.i(bigint, this.prime);
+          bigint1 = this.generator.ModPow(new BigNumber ( 2, crng ), this.prime);
+          bigint2 = this.generator.ModPow(bigint, this.prime);
       } while (bigint1.IntValue() == 1 || bigint2.IntValue() == 1);
 
       // The private value is redrawn until it is below p-1, which keeps it inside the exponent
       // range.
-      do { this.privateValue = new BigNumber ( this.currentKeySize, crng ); } while (this.privateValue.Bd(this.prime.c(BigNumber.kdm)) >= 0);
+      do { this.privateValue = new BigNumber ( this.currentKeySize, crng ); } while (this.privateValue.CompareTo(this.prime.Subtract(BigNumber.One)) >= 0);
 
-      this.publicValue = this.generator.i ( this.privateValue, this.prime );
+      this.publicValue = this.generator.ModPow ( this.privateValue, this.prime );
     }
 
     private int GetExponentSize(int keyGenParam) {

@@ -79,16 +79,16 @@ namespace App.Messaging {
 							// CRT exponents are derived when absent: dP = d mod (p - 1) and dQ = d
 							// mod (q - 1). For example, with d = 2753, p = 61 and q = 53, dP =
 							// 2753 mod 60 = 53 and dQ = 2753 mod 52 = 49.
-							this.Exponent1 = this.PrivateExponent.N(this.Prime1.c(BigNumber.kdm));
+							this.Exponent1 = this.PrivateExponent.Mod(this.Prime1.Subtract(BigNumber.One));
 						}
 						if (this.Exponent2 == null) {
-							this.Exponent2 = this.PrivateExponent.N(this.Prime2.c(BigNumber.kdm));
+							this.Exponent2 = this.PrivateExponent.Mod(this.Prime2.Subtract(BigNumber.One));
 						}
 						if (this.Coefficient == null) {
 							// The CRT coefficient is derived here as the inverse of q modulo p
 							// when absent. With p = 61 and q = 53 it is 38, since 53 * 38 = 2014 =
 							// 33 * 61 + 1.
-							this.Coefficient = this.Prime2.BB(this.Prime1);
+							this.Coefficient = this.Prime2.ModInverse(this.Prime1);
 						}
 						this.PrivateKey = provider.RCV(new RsaFullPrivateInput(this.Modulus2, this.PublicExponent, this.PrivateExponent, this.Prime1,
 							this.Prime2, this.Exponent1, this.Exponent2, this.Coefficient));
@@ -341,7 +341,7 @@ namespace App.Messaging {
 			// When y is missing it is derived as g^x mod p. For example, with g = 2, x = 5 and p =
 			// 23, y = 32 mod 23 = 9.
 			if (this.PublicValueY == null) {
-				this.PublicValueY = this.GeneratorG.i(this.PrivateValueX, this.PrimeP);
+				this.PublicValueY = this.GeneratorG.ModPow(this.PrivateValueX, this.PrimeP);
 			}
 			try {
 				CryptoProvider3 provider = KeyBase.GetAlgorithmProvider("DSA", providerName);

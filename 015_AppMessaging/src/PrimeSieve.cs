@@ -36,7 +36,7 @@ namespace App.Messaging
 			qEt scratch = new qEt();
 			do
 			{
-				work.y(start.n);
+				work.y(start.MagnitudeWords);
 				work.t(prime, scratch);
 				offset = work.kgk[work.kgl];
 				offset = prime - offset;
@@ -111,8 +111,8 @@ namespace App.Messaging
 				{
 					if ((free & 1L) == 1L)
 					{
-						BigNumber value = start.j(BigNumber.B(candidate));
-						if (value.r(certainty, random))
+						BigNumber value = start.Add(BigNumber.ValueOf(candidate));
+						if (value.IsProbablePrime(certainty, random))
 						{
 							return value;
 						}

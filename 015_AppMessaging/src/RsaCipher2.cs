@@ -491,7 +491,7 @@ namespace App.Messaging {
 				throw new CipherException("RSA parameters not set (public key data missing).");
 			}
 			BigNumber value = new BigNumber(1, input);
-			byte[] result = CryptoHelper.ToUnsignedBytes(value.i(exponent, modulus));
+			byte[] result = CryptoHelper.ToUnsignedBytes(value.ModPow(exponent, modulus));
 			if ((result.Length < (currentKeySize / 8))) {
 				byte[] padded = new byte[currentKeySize / 8];
 				System.Array.Copy(result, 0, padded, (padded.Length - result.Length), result.Length);
@@ -509,15 +509,15 @@ namespace App.Messaging {
 			BigNumber value = new BigNumber(1, input);
 			byte[] result = null;
 			if (((((this.exponentP != null) && (exponentQ != null)) && (primeP != null)) && ((primeQ != null) && (inverseQ != null)))) {
-				BigNumber resultP = value.i(this.exponentP, primeP);
-				BigNumber resultQ = value.i(exponentQ, primeQ);
-				BigNumber coefficient = resultP.c(resultQ).w(inverseQ).N(primeP);
-				BigNumber correction = primeQ.w(coefficient);
-				result = resultQ.j(correction).ToByteArray();
+				BigNumber resultP = value.ModPow(this.exponentP, primeP);
+				BigNumber resultQ = value.ModPow(exponentQ, primeQ);
+				BigNumber coefficient = resultP.Subtract(resultQ).Multiply(inverseQ).Mod(primeP);
+				BigNumber correction = primeQ.Multiply(coefficient);
+				result = resultQ.Add(correction).ToByteArray();
 			}
 			else {
 				if (((privateExponent != null) && (modulus != null))) {
-					result = value.i(privateExponent, modulus).ToByteArray();
+					result = value.ModPow(privateExponent, modulus).ToByteArray();
 				}
 				else {
 					throw new CipherException("RSA parameters not set (private key data missing).");
@@ -871,7 +871,7 @@ namespace App.Messaging {
 				throw new CipherException("Missing RSA parameter: Modulus.");
 			}
 			newModulus = new BigNumber(1, parameters.Modulus);
-			if (newModulus.Equals(BigNumber.kdl)) {
+			if (newModulus.Equals(BigNumber.Zero)) {
 				throw new CipherException("Invalid RSA parameter: Modulus cannot be zero.");
 			}
 			if (((parameters.Exponent == null) 
@@ -880,13 +880,13 @@ namespace App.Messaging {
 			}
 			if ((parameters.Exponent != null)) {
 				newExponent = new BigNumber(1, parameters.Exponent);
-				if (newExponent.Equals(BigNumber.kdl)) {
+				if (newExponent.Equals(BigNumber.Zero)) {
 					throw new CipherException("Invalid RSA parameter: Exponent cannot be zero.");
 				}
 			}
 			if ((parameters.D != null)) {
 				newPrivateExponent = new BigNumber(1, parameters.D);
-				if (newPrivateExponent.Equals(BigNumber.kdl)) {
+				if (newPrivateExponent.Equals(BigNumber.Zero)) {
 					throw new CipherException("Invalid RSA paramete: D cannot be zero.");
 				}
 			}
@@ -917,7 +917,7 @@ namespace App.Messaging {
 			else {
 				if (((privateExponent != null) 
 							&& (primeP != null))) {
-					exponentP = privateExponent.N(primeP.c(BigNumber.kdm));
+					exponentP = privateExponent.Mod(primeP.Subtract(BigNumber.One));
 				}
 			}
 			if (((parameters.DQ != null) 
@@ -927,7 +927,7 @@ namespace App.Messaging {
 			else {
 				if (((privateExponent != null) 
 							&& (primeQ != null))) {
-					exponentQ = privateExponent.N(primeQ.c(BigNumber.kdm));
+					exponentQ = privateExponent.Mod(primeQ.Subtract(BigNumber.One));
 				}
 			}
 			if (((parameters.InverseQ != null) 
@@ -937,7 +937,7 @@ namespace App.Messaging {
 			else {
 				if (((this.primeP != null) 
 							&& (primeQ != null))) {
-					inverseQ = primeQ.BB(primeP);
+					inverseQ = primeQ.ModInverse(primeP);
 				}
 			}
 		}
@@ -1310,31 +1310,31 @@ namespace App.Messaging {
 		private void GenerateKeyPairFast() {
 			exponent = new BigNumber("65537");
 			SecureRandomSource random = new SecureRandomSource();
-			BigNumber two = BigNumber.B(2);
-			BigNumber lowerBound = BigNumber.B(182).BP(((currentKeySize / 2) 
+			BigNumber two = BigNumber.ValueOf(2);
+			BigNumber lowerBound = BigNumber.ValueOf(182).ShiftLeft(((currentKeySize / 2) 
 							- 8));
-			BigNumber upperBound = two.x((currentKeySize / 2)).c(BigNumber.kdm);
-			primeP = CryptoHelper.ComputeSquareRootRandom(lowerBound, upperBound, BigNumber.kdl, BigNumber.kdm, random);
+			BigNumber upperBound = two.Pow((currentKeySize / 2)).Subtract(BigNumber.One);
+			primeP = CryptoHelper.ComputeSquareRootRandom(lowerBound, upperBound, BigNumber.Zero, BigNumber.One, random);
 			BigNumber pMinusOne;
 			BigNumber qMinusOne;
 			BigNumber phi;
 			do {
 				primeQ = new BigNumber((currentKeySize / 2), 100, random);
-				if ((primeP.Bd(primeQ) < 0)) {
+				if ((primeP.CompareTo(primeQ) < 0)) {
 					BigNumber swap = primeP;
 					primeP = primeQ;
 					primeQ = swap;
 				}
-				modulus = primeP.w(primeQ);
+				modulus = primeP.Multiply(primeQ);
 			}
 			while ((modulus.BitLength() != currentKeySize));
-			pMinusOne = primeP.c(BigNumber.kdm);
-			qMinusOne = primeQ.c(BigNumber.kdm);
-			phi = pMinusOne.w(qMinusOne);
-			privateExponent = exponent.BB(phi);
-			exponentP = exponent.BB(pMinusOne);
-			exponentQ = exponent.BB(qMinusOne);
-			inverseQ = primeQ.BB(primeP);
+			pMinusOne = primeP.Subtract(BigNumber.One);
+			qMinusOne = primeQ.Subtract(BigNumber.One);
+			phi = pMinusOne.Multiply(qMinusOne);
+			privateExponent = exponent.ModInverse(phi);
+			exponentP = exponent.ModInverse(pMinusOne);
+			exponentQ = exponent.ModInverse(qMinusOne);
+			inverseQ = primeQ.ModInverse(primeP);
 		}
 		
 		private void GenerateKeyPair() {
@@ -1346,21 +1346,21 @@ namespace App.Messaging {
 			while (true) {
 				primeP = new BigNumber((currentKeySize / 2), 100, random);
 				primeQ = new BigNumber((currentKeySize / 2), 100, random);
-				if ((primeP.Bd(primeQ) < 0)) {
+				if ((primeP.CompareTo(primeQ) < 0)) {
 					BigNumber swap = primeP;
 					primeP = primeQ;
 					primeQ = swap;
 				}
-				modulus = primeP.w(primeQ);
+				modulus = primeP.Multiply(primeQ);
 				if ((modulus.BitLength() 
 							== currentKeySize)) {
-					pMinusOne = primeP.c(BigNumber.kdm);
-					qMinusOne = primeQ.c(BigNumber.kdm);
-					phi = pMinusOne.w(qMinusOne);
-					privateExponent = exponent.BB(phi);
-					exponentP = exponent.BB(pMinusOne);
-					exponentQ = exponent.BB(qMinusOne);
-					inverseQ = primeQ.BB(primeP);
+					pMinusOne = primeP.Subtract(BigNumber.One);
+					qMinusOne = primeQ.Subtract(BigNumber.One);
+					phi = pMinusOne.Multiply(qMinusOne);
+					privateExponent = exponent.ModInverse(phi);
+					exponentP = exponent.ModInverse(pMinusOne);
+					exponentQ = exponent.ModInverse(qMinusOne);
+					inverseQ = primeQ.ModInverse(primeP);
 					if ((((privateExponent.BitLength() + 7) / 8) 
 								== (currentKeySize / 8))) {
 						break;

@@ -77,9 +77,9 @@ namespace App.Messaging
 			// by length*step.
 			if (this.position == this.sieve.Length)
 			{
-				this.current = this.current.j(this.step.w(BigNumber.B((long)this.sieve.Length)));
+				this.current = this.current.Add(this.step.Multiply(BigNumber.ValueOf((long)this.sieve.Length)));
 				// Null marks the end once the next window start passes the upper bound.
-				if (this.current.Bd(this.upperBound) > 0)
+				if (this.current.CompareTo(this.upperBound) > 0)
 				{
 					return null;
 				}
@@ -92,7 +92,7 @@ namespace App.Messaging
 				// Position moves past the returned slot, so the next call searches from the slot
 				// after it.
 				this.position++;
-				BigNumber result = this.current.j(this.step.w(BigNumber.B((long)(this.position - 1))));
+				BigNumber result = this.current.Add(this.step.Multiply(BigNumber.ValueOf((long)(this.position - 1))));
 				return result;
 			}
 		}
@@ -103,13 +103,13 @@ namespace App.Messaging
 			{
 				throw new CipherException("m_Step should not be ZERO.");
 			}
-			int size = this.upperBound.c(this.current).H(this.step).j(BigNumber.kdm).IntValue();
+			int size = this.upperBound.Subtract(this.current).Divide(this.step).Add(BigNumber.One).IntValue();
 			// The window is capped at 32768 slots.
 			size = ((size < 32768) ? size : 32768);
 			this.sieve = new bool[size];
 			for (int i = 0; i < 3511; i++)
 			{
-				BigNumber stepInverse = this.step.BB(BigNumber.B((long)this.smallPrimes[i]));
+				BigNumber stepInverse = this.step.ModInverse(BigNumber.ValueOf((long)this.smallPrimes[i]));
 				this.MarkMultiples(this.sieve, this.smallPrimes[i], this.current, this.step, stepInverse.IntValue());
 			}
 		}
@@ -118,13 +118,13 @@ namespace App.Messaging
 		{
 			if (stepInverse > 0)
 			{
-				BigNumber remainder = start.N(BigNumber.B((long)prime));
+				BigNumber remainder = start.Mod(BigNumber.ValueOf((long)prime));
 				// First index k where start + k*step is divisible by the prime, taken modulo the
 				// prime.
 				int index = (prime - remainder.IntValue()) * stepInverse % prime;
 				// For a small start, a slot whose value is the prime itself is not struck out;
 				// marking begins one prime further on.
-				if ((start.BitLength() + 31) / 32 <= 1 && start.j(step.w(BigNumber.B((long)index))).IntValue() == prime)
+				if ((start.BitLength() + 31) / 32 <= 1 && start.Add(step.Multiply(BigNumber.ValueOf((long)index))).IntValue() == prime)
 				{
 					index += prime;
 				}
