@@ -3,25 +3,26 @@ using System;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Elliptic curve domain parameters: h the field prime (or, for a binary field, the reduction
-	/// polynomial as an integer), T and X the coefficients a and b, d and i the base point, K its
-	/// order, a the cofactor, c the field type (PrimeField or BinaryField) and ayg the field size in
-	/// bits. y(id) gives the named curves of SEC 2 under the internal curve ids.
+	/// Elliptic curve domain parameters: Prime the field prime (or, for a binary field, the
+	/// reduction polynomial as an integer), CurveA and CurveB the coefficients a and b, BaseX and
+	/// BaseY the base point, Order its order, the Cofactor, the FieldType (PrimeField or
+	/// BinaryField) and the FieldSize in bits. GetNamedCurve(id) gives the named curves of SEC 2
+	/// under the internal curve ids.
 	/// </summary>
 	internal sealed class CurveParams2
 	{
 		public const int PrimeField = 24577;
 		public const int BinaryField = 24578;
 
-		public byte[] h;
-		public byte[] T;
-		public byte[] X;
-		public byte[] d;
-		public byte[] i;
-		public byte[] K;
-		public int a = 1;
-		public int c = PrimeField;
-		public int ayg;
+		public byte[] Prime;
+		public byte[] CurveA;
+		public byte[] CurveB;
+		public byte[] BaseX;
+		public byte[] BaseY;
+		public byte[] Order;
+		public int Cofactor = 1;
+		public int FieldType = PrimeField;
+		public int FieldSize;
 
 		public CurveParams2()
 		{
@@ -32,46 +33,46 @@ namespace App.Messaging
 		/// </summary>
 		public CurveParams2(byte[] prime, byte[] curveA, byte[] curveB, byte[] baseX, byte[] baseY, byte[] order, int fieldSize)
 		{
-			h = prime;
-			T = curveA;
-			X = curveB;
-			d = baseX;
-			i = baseY;
-			K = order;
-			c = PrimeField;
-			ayg = fieldSize;
+			Prime = prime;
+			CurveA = curveA;
+			CurveB = curveB;
+			BaseX = baseX;
+			BaseY = baseY;
+			Order = order;
+			FieldType = PrimeField;
+			FieldSize = fieldSize;
 		}
 
 		/// <summary>
 		/// The parameters hold every value and a known field type.
 		/// </summary>
-		public bool O()
+		public bool IsValid()
 		{
-			return h != null && T != null && X != null && d != null && i != null && K != null && (c == PrimeField || c == BinaryField);
+			return Prime != null && CurveA != null && CurveB != null && BaseX != null && BaseY != null && Order != null && (FieldType == PrimeField || FieldType == BinaryField);
 		}
 
 		/// <summary>
 		/// The field size in bits.
 		/// </summary>
-		public int v()
+		public int GetFieldSize()
 		{
-			if (ayg > 0)
+			if (FieldSize > 0)
 			{
-				return ayg;
+				return FieldSize;
 			}
-			int bits = Sy(h);
-			return c == BinaryField ? bits - 1 : bits;
+			int bits = BitLength(Prime);
+			return FieldType == BinaryField ? bits - 1 : bits;
 		}
 
 		/// <summary>
 		/// The id of the named curve with the same prime, coefficients, base point and order, or -1.
 		/// </summary>
-		public int y()
+		public int GetCurveId()
 		{
 			foreach (CurveEntry entry in Curves)
 			{
 				CurveParams2 known = entry.Create();
-				if (SameValue(h, known.h) && SameValue(T, known.T) && SameValue(X, known.X) && SameValue(d, known.d) && SameValue(i, known.i) && SameValue(K, known.K))
+				if (SameValue(Prime, known.Prime) && SameValue(CurveA, known.CurveA) && SameValue(CurveB, known.CurveB) && SameValue(BaseX, known.BaseX) && SameValue(BaseY, known.BaseY) && SameValue(Order, known.Order))
 				{
 					return entry.Id;
 				}
@@ -82,7 +83,7 @@ namespace App.Messaging
 		/// <summary>
 		/// A fresh copy of the named curve's parameters, or null for an id without them.
 		/// </summary>
-		public static CurveParams2 y(int curveId)
+		public static CurveParams2 GetNamedCurve(int curveId)
 		{
 			foreach (CurveEntry entry in Curves)
 			{
@@ -97,7 +98,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reads a big-endian field value, reduced below the prime when it is not already.
 		/// </summary>
-		public static void t(byte[] value, LargeInteger fieldPrime, ref LargeInteger result)
+		public static void ReadFieldValue(byte[] value, LargeInteger fieldPrime, ref LargeInteger result)
 		{
 			LargeInteger.ReadBytes(value, 0, value.Length, result);
 			if (!LargeInteger.IsGreater(fieldPrime, result))
@@ -111,7 +112,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The number of significant bits of a big-endian value.
 		/// </summary>
-		public static int Sy(byte[] value)
+		public static int BitLength(byte[] value)
 		{
 			if (value == null)
 			{
@@ -136,19 +137,19 @@ namespace App.Messaging
 		/// Encodes a point as X9.62 octets: 04 X Y, or 02/03 X when compressed, or 06/07 X Y
 		/// (hybrid). Coordinates are padded to the field length.
 		/// </summary>
-		public static byte[] B(byte[] x, byte[] y, CurveParams2 parameters, bool compressed, bool hybrid)
+		public static byte[] EncodePoint(byte[] x, byte[] y, CurveParams2 parameters, bool compressed, bool hybrid)
 		{
 			if (parameters == null || x == null || y == null)
 			{
 				throw new CryptoException("Invalid curve point.");
 			}
-			int length = (parameters.v() + 7) >> 3;
+			int length = (parameters.GetFieldSize() + 7) >> 3;
 			byte[] px = DsaPublicKey.FitToSize(x, length);
 			byte[] py = DsaPublicKey.FitToSize(y, length);
 			int yBit;
-			if (parameters.c == BinaryField)
+			if (parameters.FieldType == BinaryField)
 			{
-				yBit = EcPointArithmetic.CompressionBit(px, py, parameters.h);
+				yBit = EcPointArithmetic.CompressionBit(px, py, parameters.Prime);
 			}
 			else
 			{
@@ -241,8 +242,8 @@ namespace App.Messaging
 			public CurveParams2 Create()
 			{
 				CurveParams2 parameters = new CurveParams2(FromHex(prime), FromHex(curveA), FromHex(curveB), FromHex(baseX), FromHex(baseY), FromHex(order), size);
-				parameters.c = field;
-				parameters.a = cofactor;
+				parameters.FieldType = field;
+				parameters.Cofactor = cofactor;
 				return parameters;
 			}
 		}

@@ -45,7 +45,7 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] GetPublicPoint(bool compressed)
 		{
-			return CurveParams2.B(publicX, publicY, GetCurveParams(), compressed, false);
+			return CurveParams2.EncodePoint(publicX, publicY, GetCurveParams(), compressed, false);
 		}
 
 		/// <summary>
@@ -55,7 +55,7 @@ namespace App.Messaging
 		{
 			if (curveParams == null)
 			{
-				curveParams = CurveParams2.y(curveId);
+				curveParams = CurveParams2.GetNamedCurve(curveId);
 			}
 			return curveParams;
 		}

@@ -138,7 +138,7 @@ namespace App.Messaging
 		/// </summary>
 		public static EcParameterSpec GetCurveParameters(int e)
 		{
-			CurveParams2 curve = CurveParams2.y(e);
+			CurveParams2 curve = CurveParams2.GetNamedCurve(e);
 				
 			if (curve == null)
 			{
@@ -146,10 +146,10 @@ namespace App.Messaging
 				throw new CodedException(280, msg);
 			}
 
-			return new EcParameterSpec(new EllipticCurve(new EcPrimeField(new BigNumber2(1, curve.h)), new BigNumber2(1, curve.T), new BigNumber2(1, curve.X), null),
-				new EcCurve(new BigNumber2(1, curve.d), new BigNumber2(1, curve.i)),
-				new BigNumber2(1, curve.K),
-				curve.a);
+			return new EcParameterSpec(new EllipticCurve(new EcPrimeField(new BigNumber2(1, curve.Prime)), new BigNumber2(1, curve.CurveA), new BigNumber2(1, curve.CurveB), null),
+				new EcCurve(new BigNumber2(1, curve.BaseX), new BigNumber2(1, curve.BaseY)),
+				new BigNumber2(1, curve.Order),
+				curve.Cofactor);
 		}
 
 		
@@ -214,7 +214,7 @@ namespace App.Messaging
 			// Rebuilds a parameter record from explicit domain values so that the curve id can be
 			// looked up from the values themselves.
 			CurveParams2 curve = new CurveParams2(ToBytesOrNull(((EcPrimeField) bF.GetCurve().GetField()).y()), ToBytesOrNull(bF.GetCurve().GetA()), ToBytesOrNull(bF.GetCurve().GetB()), ToBytesOrNull(bF.GetGenerator().GetX()), ToBytesOrNull(bF.GetGenerator().GetY()), ToBytesOrNull(bF.GetOrder()), bF.GetCurve().GetFieldSize());
-			return curve.y();
+			return curve.GetCurveId();
 		}
 
 		protected internal static byte[] ToBytesOrNull(BigNumber2 val)

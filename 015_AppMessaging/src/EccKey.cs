@@ -273,12 +273,12 @@ namespace App.Messaging
             Asn1Writer key = new Asn1Writer();
             // The explicit curve parameters come from the current curve id. Prime, coefficients,
             // base point and order are written in full rather than as a named-curve OID.
-            CurveParams2 curveParams = CurveParams2.y(this.curveId);
+            CurveParams2 curveParams = CurveParams2.GetNamedCurve(this.curveId);
             element.aH("1.2.840.10045.1.1");
-            element.SH(curveParams.h, 2);
+            element.SH(curveParams.Prime, 2);
             element.Sk();
-            curve.TruncateToElement(curveParams.T, 4);
-            curve.TruncateToElement(curveParams.X, 4);
+            curve.TruncateToElement(curveParams.CurveA, 4);
+            curve.TruncateToElement(curveParams.CurveB, 4);
             curve.Sk();
             parameters.ak(1);
             parameters.oa(element);
@@ -286,9 +286,9 @@ namespace App.Messaging
             point.u();
             // The base point is encoded from the curve's generator coordinates, not from this
             // key's public point.
-            point.E(EcdsaCng2.ComputeCurvePoint(false, curveParams.d, curveParams.i, this.curveId));
+            point.E(EcdsaCng2.ComputeCurvePoint(false, curveParams.BaseX, curveParams.BaseY, this.curveId));
             parameters.TruncateToElement(point.F(), 4);
-            parameters.SH(curveParams.K, 2);
+            parameters.SH(curveParams.Order, 2);
             parameters.ak(1);
             parameters.Sk();
             output.u();
@@ -380,23 +380,23 @@ namespace App.Messaging
                     {
                         prime.wX(1);
                     }
-                    curveParams.h = prime.F();
+                    curveParams.Prime = prime.F();
                     field = parameters.ReadChild();
-                    curveParams.T = field.ReadContentBytes();
-                    curveParams.X = field.ReadContentBytes();
+                    curveParams.CurveA = field.ReadContentBytes();
+                    curveParams.CurveB = field.ReadContentBytes();
                     basePoint.E(parameters.ReadContentBytes());
                     // An uncompressed point is 0x04 followed by X and Y of equal length. For
                     // example, 65 bytes gives two 32-byte halves.
-                    curveParams.d = new byte[(basePoint.w() - 1) / 2];
-                    curveParams.i = new byte[(basePoint.w() - 1) / 2];
-                    EcdsaCng2.SplitUncompressedPoint(basePoint.F(), ref curveParams.d, ref curveParams.i);
+                    curveParams.BaseX = new byte[(basePoint.w() - 1) / 2];
+                    curveParams.BaseY = new byte[(basePoint.w() - 1) / 2];
+                    EcdsaCng2.SplitUncompressedPoint(basePoint.F(), ref curveParams.BaseX, ref curveParams.BaseY);
                     ByteBuffer2 order = new ByteBuffer2();
                     order.E(parameters.ReadContentBytes());
                     if (order.wG(0) == 0)
                     {
                         order.wX(1);
                     }
-                    curveParams.K = order.F();
+                    curveParams.Order = order.F();
                 }
                 catch (CodedException)
                 {
@@ -410,7 +410,7 @@ namespace App.Messaging
                 }
                 // The explicit parameters are matched against the known curves. A negative result
                 // means they fit none of them, and the key is rejected.
-                curve = curveParams.y();
+                curve = curveParams.GetCurveId();
                 if (curve < 0)
                 {
                     throw new CodedException(105, "Unsupported Ellipse curve.");

@@ -123,10 +123,10 @@ namespace App.Messaging
 			int size = GetCoordinateSize(curve);
 			x = DsaPublicKey.FitToSize(x, size);
 			y = DsaPublicKey.FitToSize(y, size);
-			CurveParams2 parameters = CurveParams2.y(curve);
+			CurveParams2 parameters = CurveParams2.GetNamedCurve(curve);
 			try
 			{
-				return CurveParams2.B(x, y, parameters, compressed, false);
+				return CurveParams2.EncodePoint(x, y, parameters, compressed, false);
 			}
 			catch(CryptoException exception)
 			{
@@ -1370,12 +1370,12 @@ namespace App.Messaging
 
 		private void LoadCurveParameters()
 		{
-			curveParams = CurveParams2.y(curveId);
+			curveParams = CurveParams2.GetNamedCurve(curveId);
 		}
 
 		private void CheckCurveParameters()
 		{
-			if(curveParams == null || !curveParams.O())
+			if(curveParams == null || !curveParams.IsValid())
 			{
 				throw new CryptoException("Invalid curve parameters");
 			}
@@ -1398,33 +1398,33 @@ namespace App.Messaging
 			LargeInteger publicPointX = new LargeInteger();
 			LargeInteger publicPointY = new LargeInteger();
 			LargeInteger random = new LargeInteger();
-			LargeInteger.ReadBytes(parameters.h, 0, parameters.h.Length, fieldPrime);
-			LargeInteger.ReadBytes(parameters.K, 0, parameters.K.Length, order);
-			CurveParams2.t(parameters.d, fieldPrime, ref generatorX);
-			CurveParams2.t(parameters.i, fieldPrime, ref generatorY);
-			CurveParams2.t(parameters.T, fieldPrime, ref curveA);
-			CurveParams2.t(parameters.X, fieldPrime, ref curveB);
+			LargeInteger.ReadBytes(parameters.Prime, 0, parameters.Prime.Length, fieldPrime);
+			LargeInteger.ReadBytes(parameters.Order, 0, parameters.Order.Length, order);
+			CurveParams2.ReadFieldValue(parameters.BaseX, fieldPrime, ref generatorX);
+			CurveParams2.ReadFieldValue(parameters.BaseY, fieldPrime, ref generatorY);
+			CurveParams2.ReadFieldValue(parameters.CurveA, fieldPrime, ref curveA);
+			CurveParams2.ReadFieldValue(parameters.CurveB, fieldPrime, ref curveB);
 			do
 			{
 				LargeInteger.SetRandom(random, order.Length);
 				LargeInteger.Modulo(random, order, ref secret);
 			}
 			while (LargeInteger.IsZero(secret));
-			int secretLength = (CurveParams2.Sy(parameters.K) + 7 >> 3);
+			int secretLength = (CurveParams2.BitLength(parameters.Order) + 7 >> 3);
 			int coordinateLength = 0;
-			if(parameters.c == 24577)
+			if(parameters.FieldType == 24577)
 			{
-				coordinateLength = (CurveParams2.Sy(parameters.h) + 7 >> 3);
-				EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref publicPointX, ref publicPointY);
+				coordinateLength = (CurveParams2.BitLength(parameters.Prime) + 7 >> 3);
+				EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.FieldSize, ref publicPointX, ref publicPointY);
 			}
-			else if(parameters.c != 24578)
+			else if(parameters.FieldType != 24578)
 			{
 				throw new CryptoException("Unsupported field");
 			}
 			else
 			{
-				coordinateLength = (CurveParams2.Sy(parameters.h) + 7 - 1 >> 3);
-				EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref publicPointX, ref publicPointY);
+				coordinateLength = (CurveParams2.BitLength(parameters.Prime) + 7 - 1 >> 3);
+				EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.FieldSize, ref publicPointX, ref publicPointY);
 			}
 			key.privateValue = EcPointArithmetic.ToBytes(secret, secretLength);
 			key.publicX = EcPointArithmetic.ToBytes(publicPointX, coordinateLength);
@@ -1434,15 +1434,15 @@ namespace App.Messaging
 		private byte[] SignHashManaged(byte[] hash)
 		{
 			this.LoadCurveParameters();
-			byte[] orderBytes = curveParams.K;
-			byte[] primeBytes = curveParams.h;
+			byte[] orderBytes = curveParams.Order;
+			byte[] primeBytes = curveParams.Prime;
 			byte[] secretBytes = privateKey;
-			byte[] curveABytes = curveParams.T;
-			byte[] curveBBytes = curveParams.X;
-			byte[] generatorXBytes = curveParams.d;
-			byte[] generatorYBytes = curveParams.i;
-			int curveParameter = curveParams.ayg;
-			int fieldType = curveParams.c;
+			byte[] curveABytes = curveParams.CurveA;
+			byte[] curveBBytes = curveParams.CurveB;
+			byte[] generatorXBytes = curveParams.BaseX;
+			byte[] generatorYBytes = curveParams.BaseY;
+			int curveParameter = curveParams.FieldSize;
+			int fieldType = curveParams.FieldType;
 			if(orderBytes == null || orderBytes.Length == 0 || primeBytes == null || primeBytes.Length == 0 || secretBytes == null || secretBytes.Length == 0 || curveABytes == null || curveABytes.Length == 0 || curveBBytes == null || curveBBytes.Length == 0 || generatorXBytes == null || generatorXBytes.Length == 0 || generatorYBytes == null || generatorYBytes.Length == 0)
 			{
 				throw new CryptoException("Bad key material.");
@@ -1465,10 +1465,10 @@ namespace App.Messaging
 			LargeInteger remainder = new LargeInteger();
 			LargeInteger.ReadBytes(primeBytes, 0, primeBytes.Length, fieldPrime);
 			LargeInteger.ReadBytes(orderBytes, 0, orderBytes.Length, order);
-			CurveParams2.t(generatorXBytes, fieldPrime, ref generatorX);
-			CurveParams2.t(generatorYBytes, fieldPrime, ref generatorY);
-			CurveParams2.t(curveABytes, fieldPrime, ref curveA);
-			CurveParams2.t(curveBBytes, fieldPrime, ref curveB);
+			CurveParams2.ReadFieldValue(generatorXBytes, fieldPrime, ref generatorX);
+			CurveParams2.ReadFieldValue(generatorYBytes, fieldPrime, ref generatorY);
+			CurveParams2.ReadFieldValue(curveABytes, fieldPrime, ref curveA);
+			CurveParams2.ReadFieldValue(curveBBytes, fieldPrime, ref curveB);
 			int orderLength = (LargeInteger.BitLength(order) + 7 >> 3);
 			LargeInteger.ReadBytes(hash, 0, hash.Length, hashValue);
 			LargeInteger.ReadBytes(secretBytes, 0, secretBytes.Length, secret);
@@ -1552,16 +1552,16 @@ namespace App.Messaging
 				parts.Secondary = new byte[length];
 				System.Array.Copy(signature, size, parts.Secondary, 0, length);
 			}
-			byte[] orderBytes = curveParams.K;
-			byte[] primeBytes = curveParams.h;
-			byte[] curveABytes = curveParams.T;
-			byte[] curveBBytes = curveParams.X;
-			byte[] generatorXBytes = curveParams.d;
-			byte[] generatorYBytes = curveParams.i;
+			byte[] orderBytes = curveParams.Order;
+			byte[] primeBytes = curveParams.Prime;
+			byte[] curveABytes = curveParams.CurveA;
+			byte[] curveBBytes = curveParams.CurveB;
+			byte[] generatorXBytes = curveParams.BaseX;
+			byte[] generatorYBytes = curveParams.BaseY;
 			byte[] publicXBytes = publicX;
 			byte[] publicYBytes = publicY;
-			int curveParameter = curveParams.ayg;
-			int fieldType = curveParams.c;
+			int curveParameter = curveParams.FieldSize;
+			int fieldType = curveParams.FieldType;
 			if(orderBytes == null || orderBytes.Length == 0 || primeBytes == null || primeBytes.Length == 0 || curveABytes == null || curveABytes.Length == 0 || curveBBytes == null || curveBBytes.Length == 0 || generatorXBytes == null || generatorXBytes.Length == 0 || generatorYBytes == null || generatorYBytes.Length == 0 || publicXBytes == null || publicXBytes.Length == 0 || publicYBytes == null || publicYBytes.Length == 0)
 			{
 				throw new CryptoException("Bad key material.");
@@ -1587,17 +1587,17 @@ namespace App.Messaging
 			LargeInteger temp = new LargeInteger();
 			LargeInteger.ReadBytes(primeBytes, 0, primeBytes.Length, fieldPrime);
 			LargeInteger.ReadBytes(orderBytes, 0, orderBytes.Length, order);
-			CurveParams2.t(generatorXBytes, fieldPrime, ref resultX);
-			CurveParams2.t(generatorYBytes, fieldPrime, ref resultY);
-			CurveParams2.t(curveABytes, fieldPrime, ref curveA);
-			CurveParams2.t(curveBBytes, fieldPrime, ref curveB);
+			CurveParams2.ReadFieldValue(generatorXBytes, fieldPrime, ref resultX);
+			CurveParams2.ReadFieldValue(generatorYBytes, fieldPrime, ref resultY);
+			CurveParams2.ReadFieldValue(curveABytes, fieldPrime, ref curveA);
+			CurveParams2.ReadFieldValue(curveBBytes, fieldPrime, ref curveB);
 			int coordinateLength = (LargeInteger.BitLength(fieldPrime) + 7 >> 3);
 			if(publicXBytes.Length > coordinateLength || publicYBytes.Length > coordinateLength)
 			{
 				return false;
 			}
-			CurveParams2.t(publicXBytes, fieldPrime, ref publicPointX);
-			CurveParams2.t(publicYBytes, fieldPrime, ref publicPointY);
+			CurveParams2.ReadFieldValue(publicXBytes, fieldPrime, ref publicPointX);
+			CurveParams2.ReadFieldValue(publicYBytes, fieldPrime, ref publicPointY);
 			LargeInteger.ReadBytes(hash, 0, hash.Length, hashValue);
 			LargeInteger.ReadBytes(parts.Primary, 0, parts.Primary.Length, signatureR);
 			LargeInteger.ReadBytes(parts.Secondary, 0, parts.Secondary.Length, signatureS);
@@ -1788,12 +1788,12 @@ namespace App.Messaging
 			byte[] otherXBytes = otherKey.publicX;
 			byte[] otherYBytes = otherKey.publicY;
 			byte[] secretBytes = secretKey;
-			byte[] orderBytes = parameters.K;
-			byte[] primeBytes = parameters.h;
-			byte[] curveABytes = parameters.T;
-			byte[] curveBBytes = parameters.X;
-			int curveParameter = parameters.ayg;
-			int fieldType = parameters.c;
+			byte[] orderBytes = parameters.Order;
+			byte[] primeBytes = parameters.Prime;
+			byte[] curveABytes = parameters.CurveA;
+			byte[] curveBBytes = parameters.CurveB;
+			int curveParameter = parameters.FieldSize;
+			int fieldType = parameters.FieldType;
 			LargeInteger otherX = new LargeInteger();
 			LargeInteger otherY = new LargeInteger();
 			LargeInteger curveA = new LargeInteger();
@@ -1810,11 +1810,11 @@ namespace App.Messaging
 			LargeInteger.ReadBytes(primeBytes, 0, primeBytes.Length, fieldPrime);
 			LargeInteger.ReadBytes(curveABytes, 0, curveABytes.Length, curveA);
 			LargeInteger.ReadBytes(curveBBytes, 0, curveBBytes.Length, curveB);
-			if(useCofactor && parameters.a > 1)
+			if(useCofactor && parameters.Cofactor > 1)
 			{
 				LargeInteger original = new LargeInteger();
 				LargeInteger.CopyFrom(ref original, secret);
-				for (int i = 2; i < parameters.a; i++)
+				for (int i = 2; i < parameters.Cofactor; i++)
 				{
 					LargeInteger.Add(secret, original, secret);
 				}
@@ -1833,7 +1833,7 @@ namespace App.Messaging
 			}
 			int rawLength = sharedX.Length * 4;
 			byte[] shared = EcPointArithmetic.ToBytes(sharedX, rawLength);
-			int fieldLength = parameters.v();
+			int fieldLength = parameters.GetFieldSize();
 			fieldLength = fieldLength + 7 >> 3;
 			if(shared.Length <= fieldLength)
 			{
@@ -2089,12 +2089,12 @@ namespace App.Messaging
 			}
 			ephemeralPublicKey = null;
 			LoadCurveParameters();
-			if(curveParams.c == 24577)
+			if(curveParams.FieldType == 24577)
 			{
-				this.ephemeralKeyLength = (CurveParams2.Sy(curveParams.h) + 7 >> 3 << 1) + 1;
+				this.ephemeralKeyLength = (CurveParams2.BitLength(curveParams.Prime) + 7 >> 3 << 1) + 1;
 				return;
 			}
-			this.ephemeralKeyLength = (CurveParams2.Sy(curveParams.h) + 7 - 1 >> 3 << 1) + 1;
+			this.ephemeralKeyLength = (CurveParams2.BitLength(curveParams.Prime) + 7 - 1 >> 3 << 1) + 1;
 		}
 
 		public byte[] DecryptBlocks(byte[] data, int offset, int count)
@@ -2554,19 +2554,19 @@ namespace App.Messaging
 			LargeInteger secret = new LargeInteger();
 			LargeInteger pointX = new LargeInteger();
 			LargeInteger pointY = new LargeInteger();
-			LargeInteger.ReadBytes(parameters.h, 0, parameters.h.Length, fieldPrime);
-			LargeInteger.ReadBytes(parameters.K, 0, parameters.K.Length, order);
-			CurveParams2.t(parameters.T, fieldPrime, ref curveA);
-			CurveParams2.t(parameters.X, fieldPrime, ref curveB);
-			CurveParams2.t(parameters.d, fieldPrime, ref generatorX);
-			CurveParams2.t(parameters.i, fieldPrime, ref generatorY);
+			LargeInteger.ReadBytes(parameters.Prime, 0, parameters.Prime.Length, fieldPrime);
+			LargeInteger.ReadBytes(parameters.Order, 0, parameters.Order.Length, order);
+			CurveParams2.ReadFieldValue(parameters.CurveA, fieldPrime, ref curveA);
+			CurveParams2.ReadFieldValue(parameters.CurveB, fieldPrime, ref curveB);
+			CurveParams2.ReadFieldValue(parameters.BaseX, fieldPrime, ref generatorX);
+			CurveParams2.ReadFieldValue(parameters.BaseY, fieldPrime, ref generatorY);
 			if(xLength > 0)
 			{
-				CurveParams2.t(x, fieldPrime, ref pointX);
+				CurveParams2.ReadFieldValue(x, fieldPrime, ref pointX);
 			}
 			if(yLength > 0)
 			{
-				CurveParams2.t(y, fieldPrime, ref pointY);
+				CurveParams2.ReadFieldValue(y, fieldPrime, ref pointY);
 			}
 			if(secretLength > 0)
 			{
@@ -2575,12 +2575,12 @@ namespace App.Messaging
 			bool valid = false;
 			if(xLength > 0 && yLength > 0)
 			{
-				valid = (parameters.c == 24577 ? EcPointArithmetic.Compare(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.Compare(pointY, fieldPrime, fieldPrime) == -1 : EcPointArithmetic.CompareBinary(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.CompareBinary(pointY, fieldPrime, fieldPrime) == -1);
+				valid = (parameters.FieldType == 24577 ? EcPointArithmetic.Compare(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.Compare(pointY, fieldPrime, fieldPrime) == -1 : EcPointArithmetic.CompareBinary(pointX, fieldPrime, fieldPrime) == -1 && EcPointArithmetic.CompareBinary(pointY, fieldPrime, fieldPrime) == -1);
 				if(!valid)
 				{
 					return false;
 				}
-				valid = (parameters.c == 24577 ? EcPointArithmetic.IsOnCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg) : EcPointArithmetic.IsOnBinaryCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.ayg));
+				valid = (parameters.FieldType == 24577 ? EcPointArithmetic.IsOnCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.FieldSize) : EcPointArithmetic.IsOnBinaryCurve(pointX, pointY, curveA, curveB, fieldPrime, parameters.FieldSize));
 				if(!valid)
 				{
 					return false;
@@ -2595,14 +2595,14 @@ namespace App.Messaging
 				}
 				if(xLength > 0 && yLength > 0)
 				{
-					if(parameters.c == 24577)
+					if(parameters.FieldType == 24577)
 					{
-						EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.ayg, ref computedX, ref computedY);
+						EcPointArithmetic.Multiply(generatorX, generatorY, fieldPrime, curveA, secret, parameters.FieldSize, ref computedX, ref computedY);
 						valid = (EcPointArithmetic.Compare(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.Compare(pointY, computedY, fieldPrime) == 0);
 					}
 					else
 					{
-						EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.ayg, ref computedX, ref computedY);
+						EcPointArithmetic.MultiplyBinary(generatorX, generatorY, curveA, curveB, fieldPrime, secret, parameters.FieldSize, ref computedX, ref computedY);
 						valid = (EcPointArithmetic.CompareBinary(pointX, computedX, fieldPrime) == 0 && EcPointArithmetic.CompareBinary(pointY, computedY, fieldPrime) == 0);
 					}
 				}

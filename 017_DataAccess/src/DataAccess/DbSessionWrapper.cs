@@ -128,15 +128,15 @@ namespace DataAccess
 		/// </summary>
 		public static ReaderState CreateRecord(int curveId)
 		{
-			App.Messaging.CurveParams2 curve = App.Messaging.CurveParams2.y(curveId);
+			App.Messaging.CurveParams2 curve = App.Messaging.CurveParams2.GetNamedCurve(curveId);
 			if (curve == null)
 			{
 				throw new AppException(280, "Error decoding key: unsupported EC curve.");
 			}
-			return new ReaderState(new PackageRecord(new KeyMaterial2(new BigNumber(1, curve.h)), new BigNumber(1, curve.T), new BigNumber(1, curve.X), null),
-				new KeyPair(new BigNumber(1, curve.d), new BigNumber(1, curve.i)),
-				new BigNumber(1, curve.K),
-				curve.a);
+			return new ReaderState(new PackageRecord(new KeyMaterial2(new BigNumber(1, curve.Prime)), new BigNumber(1, curve.CurveA), new BigNumber(1, curve.CurveB), null),
+				new KeyPair(new BigNumber(1, curve.BaseX), new BigNumber(1, curve.BaseY)),
+				new BigNumber(1, curve.Order),
+				curve.Cofactor);
 		}
 
 		/// <summary>
@@ -150,7 +150,7 @@ namespace DataAccess
 			}
 			PackageRecord record = domain.GetRecord();
 			App.Messaging.CurveParams2 curve = new App.Messaging.CurveParams2(ExportBytes(record.GetField().GetPrime()), ExportBytes(record.GetA()), ExportBytes(record.GetB()), ExportBytes(domain.GetGenerator().GetFirst()), ExportBytes(domain.GetGenerator().GetSecond()), ExportBytes(domain.GetOrder()), record.GetFieldSize());
-			return curve.y();
+			return curve.GetCurveId();
 		}
 
 		/// <summary>
