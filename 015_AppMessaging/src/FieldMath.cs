@@ -399,11 +399,6 @@ namespace App.Messaging
 			SetPoint(ref target, GetPoint(source));
 		}
 
-		public static void Ge(ref WordQuintetB target, WordQuintet source)
-		{
-			SetPoint(ref target, GetPoint(source));
-		}
-
 		public static void CopyQuintet(ref WordQuintet target, WordQuintet source)
 		{
 			SetPoint(ref target, GetPoint(source));
@@ -427,14 +422,6 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Doubles the point in place.
-		/// </summary>
-		public static void OD(WordQuintetB point)
-		{
-			DoublePoint(point);
-		}
-
-		/// <summary>
 		/// The addition form of a point: (y - x, y + x, 2d*x*y) over the denominator 1.
 		/// </summary>
 		public static void ToHolder(ref WordTripleHolder holder, WordQuintetB point)
@@ -448,11 +435,6 @@ namespace App.Messaging
 			Store(holder.Triple.Right, p[1] + p[0]);
 			Store(holder.Triple.Sum, 2 * D448 * p[0] % P448 * p[1]);
 			Store(holder.Extra, BigInteger.One);
-		}
-
-		public static void GP(ref WordTripleHolder holder, WordQuintetB point)
-		{
-			ToHolder(ref holder, point);
 		}
 
 		public static void CopyTriple(ref WordTriple target, WordTriple source)
@@ -469,11 +451,6 @@ namespace App.Messaging
 		public static void AddPoint(ref WordQuintetB point, WordTripleHolder holder)
 		{
 			SetPoint(ref point, Add448(GetPoint(point), FromHolder(holder, false)));
-		}
-
-		public static void Gj(ref WordQuintetB point, WordTripleHolder holder)
-		{
-			AddPoint(ref point, holder);
 		}
 
 		public static void SubtractPoint(ref WordQuintetB point, WordTripleHolder holder)

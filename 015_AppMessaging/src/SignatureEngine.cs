@@ -587,17 +587,17 @@ namespace App.Messaging
             uint[] sig2 = new uint[14];
             FieldMath.Ry(ref sig2, sig);
 
-            // The final result is a comparison of two points after FieldMath.OD has run on both.
+            // The final result is a comparison of two points after FieldMath.DoublePoint has run on both.
             // The bool from GZ is returned directly.
             FieldMath.Op(ref AG, ADp2, 448);
-            FieldMath.Ge(ref C, s1);
+            FieldMath.ToQuintetB(ref C, s1);
             FieldMath.RH(ref C, AD2);
-            FieldMath.Ge(ref Cp, s2);
-            FieldMath.GP(ref Z, Cp);
-            FieldMath.Gj(ref C, Z);
+            FieldMath.ToQuintetB(ref Cp, s2);
+            FieldMath.ToHolder(ref Z, Cp);
+            FieldMath.AddPoint(ref C, Z);
 
-            FieldMath.OD(AG);
-            FieldMath.OD(C);
+            FieldMath.DoublePoint(AG);
+            FieldMath.DoublePoint(C);
             return FieldMath.GZ(C, AG);
         }
         /// <summary>
@@ -670,14 +670,14 @@ namespace App.Messaging
             FieldMath.Ry(ref sig2, sig);
 
             FieldMath.Op(ref AG, ADp2, 448);
-            FieldMath.Ge(ref C, s1);
+            FieldMath.ToQuintetB(ref C, s1);
             FieldMath.RH(ref C, AD2);
-            FieldMath.Ge(ref Cp, s2);
-            FieldMath.GP(ref Z, Cp);
-            FieldMath.Gj(ref C, Z);
+            FieldMath.ToQuintetB(ref Cp, s2);
+            FieldMath.ToHolder(ref Z, Cp);
+            FieldMath.AddPoint(ref C, Z);
 
-            FieldMath.OD(AG);
-            FieldMath.OD(C);
+            FieldMath.DoublePoint(AG);
+            FieldMath.DoublePoint(C);
             return FieldMath.GZ(C, AG);
         }
         /// <summary>
@@ -797,7 +797,7 @@ namespace App.Messaging
 
             FieldMath.OK(ref Text, bytes, bytes.Length);
             FieldMath.Op(ref TW, Text, 448);
-            FieldMath.OD(TW);
+            FieldMath.DoublePoint(TW);
             FieldMath.GL(ref T, TW);
             byte[] Tb = new byte[WideCoordinateLength];
             FieldMath.Ob(Tb, T);
