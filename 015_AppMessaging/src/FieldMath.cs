@@ -38,7 +38,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reduces the 64-byte value in s modulo the group order; the result fills s[0..31].
 		/// </summary>
-		public static void H(byte[] s)
+		public static void ReduceScalar(byte[] s)
 		{
 			BigInteger value = FromLittleEndian(s, 0, 64) % L25519;
 			ToLittleEndian(value, s, 0, 32);
@@ -48,7 +48,7 @@ namespace App.Messaging
 		/// s[offset..offset+31] = (a * b + c) modulo the group order, each input read from its first
 		/// 32 bytes.
 		/// </summary>
-		public static void c(byte[] s, int offset, byte[] a, byte[] b, byte[] c)
+		public static void MultiplyAddScalar(byte[] s, int offset, byte[] a, byte[] b, byte[] c)
 		{
 			BigInteger value = (FromLittleEndian(a, 0, 32) * FromLittleEndian(b, 0, 32) + FromLittleEndian(c, 0, 32)) % L25519;
 			ToLittleEndian(value, s, offset, 32);
@@ -57,7 +57,7 @@ namespace App.Messaging
 		/// <summary>
 		/// h = a * B, with the scalar read from a[0..31].
 		/// </summary>
-		public static void Oj(ref IntSetQuadA h, byte[] a)
+		public static void ScalarMultiplyBase(ref IntSetQuadA h, byte[] a)
 		{
 			BigInteger[] point = Multiply25519(Base25519, FromLittleEndian(a, 0, 32));
 			Store25519(ref h, point);
@@ -66,12 +66,12 @@ namespace App.Messaging
 		/// <summary>
 		/// Encodes the point into s[0..31]: y with the low bit of x in the top bit.
 		/// </summary>
-		public static void i(byte[] s, IntSetQuadA h)
+		public static void EncodePoint(byte[] s, IntSetQuadA h)
 		{
 			Encode25519(s, Load25519(h.First, h.Second, h.Third));
 		}
 
-		public static void F(byte[] s, IntSetTriple h)
+		public static void EncodePoint(byte[] s, IntSetTriple h)
 		{
 			Encode25519(s, Load25519(h.Primary, h.Secondary, h.Tertiary));
 		}
@@ -79,7 +79,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Decodes the point in s and stores its negative; false when s encodes no point.
 		/// </summary>
-		public static bool OD(ref IntSetQuadA h, byte[] s)
+		public static bool DecodeNegatedPoint(ref IntSetQuadA h, byte[] s)
 		{
 			BigInteger[] point = Decode25519(s);
 			if (point == null)
@@ -94,7 +94,7 @@ namespace App.Messaging
 		/// <summary>
 		/// r = a * A + b * B, with both scalars read from their first 32 bytes.
 		/// </summary>
-		public static void y(ref IntSetTriple r, byte[] a, IntSetQuadA A, byte[] b)
+		public static void DoubleScalarMultiply(ref IntSetTriple r, byte[] a, IntSetQuadA A, byte[] b)
 		{
 			BigInteger[] first = Multiply25519(Load25519(A.First, A.Second, A.Third), FromLittleEndian(a, 0, 32));
 			BigInteger[] second = Multiply25519(Base25519, FromLittleEndian(b, 0, 32));
@@ -346,7 +346,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Writes the canonical element as 56 bytes.
 		/// </summary>
-		public static void Ob(byte[] output, WordBlock value)
+		public static void EncodeElement(byte[] output, WordBlock value)
 		{
 			ToLittleEndian(Load(value), output, 0, 56);
 		}
@@ -354,7 +354,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reads 56 bytes as an element; false when the value is not below the prime.
 		/// </summary>
-		public static bool OQ(ref WordBlock result, byte[] input)
+		public static bool DecodeElement(ref WordBlock result, byte[] input)
 		{
 			BigInteger value = FromLittleEndian(input, 0, 56);
 			if (result == null)
@@ -368,7 +368,7 @@ namespace App.Messaging
 		/// <summary>
 		/// All ones when both elements are equal, else 0.
 		/// </summary>
-		public static int Ok(WordBlock a, WordBlock b)
+		public static int AreEqual(WordBlock a, WordBlock b)
 		{
 			return Load(a) == Load(b) ? -1 : 0;
 		}
@@ -461,12 +461,12 @@ namespace App.Messaging
 		/// <summary>
 		/// point = s * B for a scalar of the given bit length.
 		/// </summary>
-		public static void Op(ref WordQuintetB point, uint[] scalar, int bits)
+		public static void ScalarMultiplyBase(ref WordQuintetB point, uint[] scalar, int bits)
 		{
 			SetPoint(ref point, Multiply448(new BigInteger[] { Base448[0], Base448[1], BigInteger.One }, FromWords(scalar, scalar.Length)));
 		}
 
-		public static void RN(WordQuintet point, uint[] scalar)
+		public static void ScalarMultiplyBase(WordQuintet point, uint[] scalar)
 		{
 			SetPoint(ref point, Multiply448(new BigInteger[] { Base448[0], Base448[1], BigInteger.One }, FromWords(scalar, scalar.Length)));
 		}
@@ -474,7 +474,7 @@ namespace App.Messaging
 		/// <summary>
 		/// point = k * point.
 		/// </summary>
-		public static void RH(ref WordQuintetB point, uint[] scalar)
+		public static void ScalarMultiply(ref WordQuintetB point, uint[] scalar)
 		{
 			SetPoint(ref point, Multiply448(GetPoint(point), FromWords(scalar, scalar.Length)));
 		}
@@ -482,14 +482,14 @@ namespace App.Messaging
 		/// <summary>
 		/// point = a * point + b * B.
 		/// </summary>
-		public static void j(WordQuintetB point, uint[] a, int aBits, uint[] b, int bBits)
+		public static void DoubleScalarMultiply(WordQuintetB point, uint[] a, int aBits, uint[] b, int bBits)
 		{
 			BigInteger[] first = Multiply448(GetPoint(point), FromWords(a, a.Length));
 			BigInteger[] second = Multiply448(new BigInteger[] { Base448[0], Base448[1], BigInteger.One }, FromWords(b, b.Length));
 			SetPoint(ref point, Add448(first, second));
 		}
 
-		public static bool GZ(WordQuintetB first, WordQuintetB second)
+		public static bool PointsEqual(WordQuintetB first, WordQuintetB second)
 		{
 			BigInteger[] p = Affine448(GetPoint(first));
 			BigInteger[] q = Affine448(GetPoint(second));
@@ -499,7 +499,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The RFC 8032 encoding of the point: 57 bytes, y with the low bit of x on top.
 		/// </summary>
-		public static void GG(byte[] output, WordQuintet point)
+		public static void EncodePoint(byte[] output, WordQuintet point)
 		{
 			BigInteger[] p = Affine448(GetPoint(point));
 			ToLittleEndian(p[1], output, 0, 57);
@@ -512,7 +512,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Decodes an RFC 8032 point from the first 57 bytes; false when they encode none.
 		/// </summary>
-		public static bool GR(ref WordQuintet point, byte[] input)
+		public static bool DecodePoint(ref WordQuintet point, byte[] input)
 		{
 			int sign = input[56] >> 7;
 			if ((input[56] & 0x7F) != 0)
@@ -549,7 +549,7 @@ namespace App.Messaging
 		/// The element x/y of the point (0 when y is 0). A point and its sum with (0, -1) give the
 		/// same value.
 		/// </summary>
-		public static void GL(ref WordBlock result, WordQuintetB point)
+		public static void XOverY(ref WordBlock result, WordQuintetB point)
 		{
 			BigInteger[] p = Affine448(GetPoint(point));
 			if (result == null)
@@ -560,10 +560,10 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// From an element t made by GL for a point Q, stores 2Q; all ones on success, 0 when no
+		/// From an element t made by XOverY for a point Q, stores 2Q; all ones on success, 0 when no
 		/// point has x/y = t.
 		/// </summary>
-		public static int GV(ref WordQuintetB point, WordBlock value)
+		public static int DoubleFromXOverY(ref WordQuintetB point, WordBlock value)
 		{
 			BigInteger t = Load(value);
 			BigInteger yy;
@@ -698,7 +698,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reads count bytes as a number and stores it reduced modulo the group order.
 		/// </summary>
-		public static void OK(ref uint[] result, byte[] input, int count)
+		public static void ReduceScalar(ref uint[] result, byte[] input, int count)
 		{
 			StoreWords(ref result, FromLittleEndian(input, 0, count) % L448, 14);
 		}
@@ -707,7 +707,7 @@ namespace App.Messaging
 		/// Reads a 56-byte scalar and stores it reduced; all ones when it was below the group order,
 		/// else 0.
 		/// </summary>
-		public static int Ry(ref uint[] result, byte[] input)
+		public static int DecodeScalar(ref uint[] result, byte[] input)
 		{
 			BigInteger value = FromLittleEndian(input, 0, 56);
 			StoreWords(ref result, value % L448, 14);
@@ -717,7 +717,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Writes the first count bytes of the scalar.
 		/// </summary>
-		public static void Oi(ref byte[] output, uint[] scalar, int count)
+		public static void EncodeScalar(ref byte[] output, uint[] scalar, int count)
 		{
 			ToLittleEndian(FromWords(scalar, scalar.Length), output, 0, count);
 		}
@@ -725,7 +725,7 @@ namespace App.Messaging
 		/// <summary>
 		/// accumulator = (accumulator when doAdd is nonzero, else 0) + a * b, modulo the group order.
 		/// </summary>
-		public static void H(ref uint[] accumulator, int accumulatorWords, uint[] a, int aWords, uint[] b, int bWords, int doAdd)
+		public static void MultiplyAddScalar(ref uint[] accumulator, int accumulatorWords, uint[] a, int aWords, uint[] b, int bWords, int doAdd)
 		{
 			BigInteger value = FromWords(a, aWords) * FromWords(b, bWords);
 			if (doAdd != 0)
@@ -738,7 +738,7 @@ namespace App.Messaging
 		/// <summary>
 		/// scalar = -scalar modulo the group order.
 		/// </summary>
-		public static void RO(ref uint[] scalar, int words)
+		public static void NegateScalar(ref uint[] scalar, int words)
 		{
 			StoreWords(ref scalar, Mod(-FromWords(scalar, words), L448), words);
 		}
@@ -746,7 +746,7 @@ namespace App.Messaging
 		/// <summary>
 		/// result = a + (c masked), over aWords words; returns the carry out of the top word.
 		/// </summary>
-		public static int b(ref uint[] result, uint[] a, int aWords, uint[] c, int cOffset, int cWords, int mask)
+		public static int AddMasked(ref uint[] result, uint[] a, int aWords, uint[] c, int cOffset, int cWords, int mask)
 		{
 			uint[] sum = new uint[aWords];
 			ulong carry = 0;
@@ -768,7 +768,7 @@ namespace App.Messaging
 		/// <summary>
 		/// scalar (words plus carry above them) reduced modulo the group order.
 		/// </summary>
-		public static void Oc(ref uint[] scalar, int words, uint carry)
+		public static void ReduceScalar(ref uint[] scalar, int words, uint carry)
 		{
 			BigInteger value = FromWords(scalar, words) + ((BigInteger)carry << (32 * words));
 			StoreWords(ref scalar, value % L448, words);

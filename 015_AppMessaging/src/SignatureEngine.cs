@@ -62,11 +62,11 @@ namespace App.Messaging
             d.Process(msg, msgOff, msgLen);
 
             byte[] r = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(r);
-            FieldMath.Oj(ref A, r);
+            FieldMath.ReduceScalar(r);
+            FieldMath.ScalarMultiplyBase(ref A, r);
             // The first 32 bytes of sig must be written before line 63 reads them back. Moving
             // this after the second hash would hash stale buffer contents.
-            FieldMath.i(sig, A);
+            FieldMath.EncodePoint(sig, A);
 
             // The challenge hash takes sig[0..31], then pk, then the message. Verification must
             // feed exactly this order, or it rejects every signature.
@@ -77,10 +77,10 @@ namespace App.Messaging
 
 
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
+            FieldMath.ReduceScalar(k);
             // Writes the second 32 bytes of sig at offset KeyLength. A buffer longer than 64 bytes
             // is accepted, and bytes past 63 are left untouched.
-            FieldMath.c(sig, KeyLength, k, h, r);
+            FieldMath.MultiplyAddScalar(sig, KeyLength, k, h, r);
         }
         public static void SignWithContext(byte[] msg, int msgOff, int msgLen, byte[] ctx, byte[] pk, byte[] sk, byte[] sig)
         {
@@ -115,9 +115,9 @@ namespace App.Messaging
             d.Process(msg, msgOff, msgLen);
 
             byte[] r = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(r);
-            FieldMath.Oj(ref A, r);
-            FieldMath.i(sig, A);
+            FieldMath.ReduceScalar(r);
+            FieldMath.ScalarMultiplyBase(ref A, r);
+            FieldMath.EncodePoint(sig, A);
 
             d.Initialize();
             d.Transform(Ed25519ContextPrefix, 0, Ed25519ContextPrefix.Length, Ed25519ContextPrefix, 0);
@@ -128,8 +128,8 @@ namespace App.Messaging
             d.Process(msg, msgOff, msgLen);
 
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
-            FieldMath.c(sig, KeyLength, k, h, r);
+            FieldMath.ReduceScalar(k);
+            FieldMath.MultiplyAddScalar(sig, KeyLength, k, h, r);
         }
         /// <summary>
         /// When prehashed is true, msg must already be a 64-byte digest and is used as given.
@@ -183,9 +183,9 @@ namespace App.Messaging
             d.Process(m, 0, m.Length);
 
             byte[] r = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(r);
-            FieldMath.Oj(ref A, r);
-            FieldMath.i(sig, A);
+            FieldMath.ReduceScalar(r);
+            FieldMath.ScalarMultiplyBase(ref A, r);
+            FieldMath.EncodePoint(sig, A);
 
             d.Initialize();
             d.Transform(Ed25519PrehashPrefix, 0, Ed25519PrehashPrefix.Length, Ed25519PrehashPrefix, 0);
@@ -196,8 +196,8 @@ namespace App.Messaging
             d.Process(m, 0, m.Length);
 
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
-            FieldMath.c(sig, KeyLength, k, h, r);
+            FieldMath.ReduceScalar(k);
+            FieldMath.MultiplyAddScalar(sig, KeyLength, k, h, r);
         }
         /// <summary>
         /// Throws on a wrong pk or sig length, but returns false for a signature that is
@@ -216,25 +216,25 @@ namespace App.Messaging
 
             HashAlgorithmBase d = CryptographyHelper.CreateHashAlgorithm("SHA512");
             // Any of the top 3 bits set in the last signature byte fails at once. For example,
-            // 0x20 or 0x80 there is rejected before any hashing. A public key that FieldMath.OD
+            // 0x20 or 0x80 there is rejected before any hashing. A public key that FieldMath.DecodeNegatedPoint
             // cannot decode also fails.
-            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.OD(ref A, pk))
+            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.DecodeNegatedPoint(ref A, pk))
             {
                 return false;
             }
             byte[] offs = new byte[KeyLength];
-            // The second half of the signature is copied out so FieldMath.y receives it as its own
+            // The second half of the signature is copied out so FieldMath.DoubleScalarMultiply receives it as its own
             // 32-byte array.
             System.Array.Copy(sig, KeyLength, offs, 0, KeyLength);
             d.Transform(sig, 0, KeyLength, sig, 0);
             d.Transform(pk, 0, KeyLength, pk, 0);
             d.Process(msg, msgOff, msgLen);
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
-            FieldMath.y(ref point, k, A, offs);
+            FieldMath.ReduceScalar(k);
+            FieldMath.DoubleScalarMultiply(ref point, k, A, offs);
 
             byte[] s = new byte[KeyLength];
-            FieldMath.F(s, point);
+            FieldMath.EncodePoint(s, point);
 
             // Only the first 32 bytes are compared. They must equal the value recomputed from the
             // key, the hash and the second half. The loop returns on the first mismatching byte.
@@ -264,7 +264,7 @@ namespace App.Messaging
                 throw new CryptoException(BadContextLengthMessage);
 
             HashAlgorithmBase d = CryptographyHelper.CreateHashAlgorithm("SHA512");
-            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.OD(ref A, pk))
+            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.DecodeNegatedPoint(ref A, pk))
             {
                 return false;
             }
@@ -279,11 +279,11 @@ namespace App.Messaging
             d.Transform(pk, 0, KeyLength, pk, 0);
             d.Process(msg, msgOff, msgLen);
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
-            FieldMath.y(ref point, k, A, offs);
+            FieldMath.ReduceScalar(k);
+            FieldMath.DoubleScalarMultiply(ref point, k, A, offs);
 
             byte[] m = new byte[KeyLength];
-            FieldMath.F(m, point);
+            FieldMath.EncodePoint(m, point);
 
             for (int j = 0; j < KeyLength; ++j)
             {
@@ -309,7 +309,7 @@ namespace App.Messaging
             if (ctx.Length > 255)
                 throw new CryptoException(BadContextLengthMessage);
 
-            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.OD(ref h, pk))
+            if ((sig[SignatureLength - 1] & 0xE0) != 0 || !FieldMath.DecodeNegatedPoint(ref h, pk))
             {
                 return false;
             }
@@ -343,11 +343,11 @@ namespace App.Messaging
             d.Transform(pk, 0, KeyLength, pk, 0);
             d.Process(m, 0, m.Length);
             byte[] k = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.H(k);
-            FieldMath.y(ref point, k, h, offs);
+            FieldMath.ReduceScalar(k);
+            FieldMath.DoubleScalarMultiply(ref point, k, h, offs);
 
             byte[] s = new byte[KeyLength];
-            FieldMath.F(s, point);
+            FieldMath.EncodePoint(s, point);
 
             for (int j = 0; j < KeyLength; ++j)
             {
@@ -369,8 +369,8 @@ namespace App.Messaging
             h[KeyLength - 1] &= 0x3F;
             h[KeyLength - 1] |= 0x40;
 
-            FieldMath.Oj(ref s, h);
-            FieldMath.i(pk, s);
+            FieldMath.ScalarMultiplyBase(ref s, h);
+            FieldMath.EncodePoint(pk, s);
         }
         public static void GenerateKeyPair(byte[] pk, byte[] sk)
         {
@@ -409,7 +409,7 @@ namespace App.Messaging
             secret[56 - 1] |= 0x80;
 
             uint[] s1 = new uint[14];
-            FieldMath.Ry(ref s1, secret);
+            FieldMath.DecodeScalar(ref s1, secret);
 
             // The output length is set again after Initialize, and every reuse below does the
             // same. The ordering keeps each hash at the same output length.
@@ -426,11 +426,11 @@ namespace App.Messaging
 
             byte[] AD = CryptographyHelper.GetHashDigestBytes(d);
             uint[] AD2 = new uint[14];
-            FieldMath.OK(ref AD2, AD, AD.Length);
-            FieldMath.RN(A, AD2);
-            // GG fills sig[0..56], which the challenge hash at line 383 reads. It has to run
+            FieldMath.ReduceScalar(ref AD2, AD, AD.Length);
+            FieldMath.ScalarMultiplyBase(A, AD2);
+            // EncodePoint fills sig[0..56], which the challenge hash at line 383 reads. It has to run
             // first.
-            FieldMath.GG(sig, A);
+            FieldMath.EncodePoint(sig, A);
 
             d.Initialize();
             d.SetOutputLength(912);
@@ -443,14 +443,14 @@ namespace App.Messaging
 
             byte[] ADp = CryptographyHelper.GetHashDigestBytes(d);
             uint[] ADp2 = new uint[14];
-            FieldMath.OK(ref ADp2, ADp, ADp.Length);
+            FieldMath.ReduceScalar(ref ADp2, ADp, ADp.Length);
 
             // AD2 is overwritten in place with the combined scalar, and x receives its first 56
             // bytes.
-            FieldMath.H(ref AD2, 14, ADp2, 14, s1, 14, -1);
+            FieldMath.MultiplyAddScalar(ref AD2, 14, ADp2, 14, s1, 14, -1);
 
             byte[] x = new byte[56];
-            FieldMath.Oi(ref x, AD2, 56);
+            FieldMath.EncodeScalar(ref x, AD2, 56);
             System.Array.Copy(x, 0, sig, 57, 56);
             // The last byte is forced to zero. The verifiers reject any signature whose byte 113
             // is not zero.
@@ -501,7 +501,7 @@ namespace App.Messaging
             secret[56 - 1] |= 0x80;
 
             uint[] s1 = new uint[14];
-            FieldMath.Ry(ref s1, secret);
+            FieldMath.DecodeScalar(ref s1, secret);
 
             d.Initialize();
             d.SetOutputLength(912);
@@ -513,9 +513,9 @@ namespace App.Messaging
             d.Process(AA, 0, AA.Length);
             byte[] AD = CryptographyHelper.GetHashDigestBytes(d);
             uint[] AD2 = new uint[14];
-            FieldMath.OK(ref AD2, AD, AD.Length);
-            FieldMath.RN(A, AD2);
-            FieldMath.GG(sig, A);
+            FieldMath.ReduceScalar(ref AD2, AD, AD.Length);
+            FieldMath.ScalarMultiplyBase(A, AD2);
+            FieldMath.EncodePoint(sig, A);
 
             d.Initialize();
             d.SetOutputLength(912);
@@ -528,11 +528,11 @@ namespace App.Messaging
 
             byte[] ADp = CryptographyHelper.GetHashDigestBytes(d);
             uint[] ADp2 = new uint[14];
-            FieldMath.OK(ref ADp2, ADp, ADp.Length);
-            FieldMath.H(ref AD2, 14, ADp2, 14, s1, 14, -1);
+            FieldMath.ReduceScalar(ref ADp2, ADp, ADp.Length);
+            FieldMath.MultiplyAddScalar(ref AD2, 14, ADp2, 14, s1, 14, -1);
 
             byte[] x = new byte[56];
-            FieldMath.Oi(ref x, AD2, 56);
+            FieldMath.EncodeScalar(ref x, AD2, 56);
             System.Array.Copy(x, 0, sig, 57, 56);
             sig[113] = (byte)0x00;
         }
@@ -557,7 +557,7 @@ namespace App.Messaging
             WordTripleHolder Z = new WordTripleHolder();
             WordQuintet s1 = new WordQuintet();
             WordQuintet s2 = new WordQuintet();
-            if (sig[113] != 0 || !FieldMath.GR(ref s1, pk) || !FieldMath.GR(ref s2, sig))
+            if (sig[113] != 0 || !FieldMath.DecodePoint(ref s1, pk) || !FieldMath.DecodePoint(ref s2, sig))
             {
                 return false;
             }
@@ -565,9 +565,9 @@ namespace App.Messaging
             byte[] offs = new byte[57];
             uint[] ADp2 = new uint[14];
             System.Array.Copy(sig, 57, offs, 0, 57);
-            // The scalar half is taken from bytes 57..113. Ry returning 0 means it was refused, so
+            // The scalar half is taken from bytes 57..113. DecodeScalar returning 0 means it was refused, so
             // the signature fails.
-            if (FieldMath.Ry(ref ADp2, offs) == 0)
+            if (FieldMath.DecodeScalar(ref ADp2, offs) == 0)
             {
                 return false;
             }
@@ -583,22 +583,22 @@ namespace App.Messaging
             d.Process(msg, msgOff, msgLen);
             byte[] AD = CryptographyHelper.GetHashDigestBytes(d);
             uint[] AD2 = new uint[14];
-            FieldMath.OK(ref AD2, AD, AD.Length);
+            FieldMath.ReduceScalar(ref AD2, AD, AD.Length);
             uint[] sig2 = new uint[14];
-            FieldMath.Ry(ref sig2, sig);
+            FieldMath.DecodeScalar(ref sig2, sig);
 
             // The final result is a comparison of two points after FieldMath.DoublePoint has run on both.
-            // The bool from GZ is returned directly.
-            FieldMath.Op(ref AG, ADp2, 448);
+            // The bool from PointsEqual is returned directly.
+            FieldMath.ScalarMultiplyBase(ref AG, ADp2, 448);
             FieldMath.ToQuintetB(ref C, s1);
-            FieldMath.RH(ref C, AD2);
+            FieldMath.ScalarMultiply(ref C, AD2);
             FieldMath.ToQuintetB(ref Cp, s2);
             FieldMath.ToHolder(ref Z, Cp);
             FieldMath.AddPoint(ref C, Z);
 
             FieldMath.DoublePoint(AG);
             FieldMath.DoublePoint(C);
-            return FieldMath.GZ(C, AG);
+            return FieldMath.PointsEqual(C, AG);
         }
         /// <summary>
         /// The message input must be prepared the same way SignWideWithContext prepared it: the
@@ -621,7 +621,7 @@ namespace App.Messaging
             WordTripleHolder Z = new WordTripleHolder();
             WordQuintet s1 = new WordQuintet();
             WordQuintet s2 = new WordQuintet();
-            if (sig[113] != 0 || !FieldMath.GR(ref s1, pk) || !FieldMath.GR(ref s2, sig))
+            if (sig[113] != 0 || !FieldMath.DecodePoint(ref s1, pk) || !FieldMath.DecodePoint(ref s2, sig))
             {
                 return false;
             }
@@ -629,7 +629,7 @@ namespace App.Messaging
             byte[] offs = new byte[57];
             uint[] ADp2 = new uint[14];
             System.Array.Copy(sig, 57, offs, 0, 57);
-            if (FieldMath.Ry(ref ADp2, offs) == 0)
+            if (FieldMath.DecodeScalar(ref ADp2, offs) == 0)
             {
                 return false;
             }
@@ -665,20 +665,20 @@ namespace App.Messaging
             d.Process(AA, 0, AA.Length);
             byte[] AD = CryptographyHelper.GetHashDigestBytes(d);
             uint[] AD2 = new uint[14];
-            FieldMath.OK(ref AD2, AD, AD.Length);
+            FieldMath.ReduceScalar(ref AD2, AD, AD.Length);
             uint[] sig2 = new uint[14];
-            FieldMath.Ry(ref sig2, sig);
+            FieldMath.DecodeScalar(ref sig2, sig);
 
-            FieldMath.Op(ref AG, ADp2, 448);
+            FieldMath.ScalarMultiplyBase(ref AG, ADp2, 448);
             FieldMath.ToQuintetB(ref C, s1);
-            FieldMath.RH(ref C, AD2);
+            FieldMath.ScalarMultiply(ref C, AD2);
             FieldMath.ToQuintetB(ref Cp, s2);
             FieldMath.ToHolder(ref Z, Cp);
             FieldMath.AddPoint(ref C, Z);
 
             FieldMath.DoublePoint(AG);
             FieldMath.DoublePoint(C);
-            return FieldMath.GZ(C, AG);
+            return FieldMath.PointsEqual(C, AG);
         }
         /// <summary>
         /// The public key depends only on the masked first half of the expanded secret. The same sk
@@ -698,9 +698,9 @@ namespace App.Messaging
             byte[] secret = d.ComputeHashSegment(sk, 0, 57);
             secret[0] &= 0xFC;
             secret[56 - 1] |= 0x80;
-            FieldMath.Ry(ref s1, secret);
-            FieldMath.RN(point, s1);
-            FieldMath.GG(pk, point);
+            FieldMath.DecodeScalar(ref s1, secret);
+            FieldMath.ScalarMultiplyBase(point, s1);
+            FieldMath.EncodePoint(pk, point);
         }
         /// <summary>
         /// sk is filled completely with random bytes before the public key is derived. pk and sk
@@ -733,15 +733,15 @@ namespace App.Messaging
             byte[] dec = CryptographyHelper.GetHashDigestBytes(d);
 
             uint[] dec2 = new uint[14];
-            FieldMath.OK(ref dec2, dec, dec.Length);
-            FieldMath.Oi(ref pk, dec2, 56);
+            FieldMath.ReduceScalar(ref dec2, dec, dec.Length);
+            FieldMath.EncodeScalar(ref pk, dec2, 56);
 
             WordQuintetB T0 = new WordQuintetB();
-            FieldMath.Op(ref T0, dec2, 448);
+            FieldMath.ScalarMultiplyBase(ref T0, dec2, 448);
             WordBlock T = new WordBlock();
-            FieldMath.GL(ref T, T0);
+            FieldMath.XOverY(ref T, T0);
             byte[] Tb = new byte[HalfWideKeyLength];
-            FieldMath.Ob(Tb, T);
+            FieldMath.EncodeElement(Tb, T);
             // The point encoding goes to offset 56. GetPublicHalf returns exactly this 56-byte
             // slice.
             System.Array.Copy(Tb, 0, pk, WideCoordinateLength, HalfWideKeyLength);
@@ -780,9 +780,9 @@ namespace App.Messaging
             uint[] T1 = new uint[14];
             uint[] h_ = new uint[14];
 
-            // The expanded key's leading bytes must be accepted by Ry. Otherwise it throws instead
+            // The expanded key's leading bytes must be accepted by DecodeScalar. Otherwise it throws instead
             // of producing a signature.
-            if (FieldMath.Ry(ref T1, sk) == 0)
+            if (FieldMath.DecodeScalar(ref T1, sk) == 0)
             {
                 throw new CryptoException(InvalidSecretKeyMessage);
             }
@@ -795,12 +795,12 @@ namespace App.Messaging
             d.Process(sk, SecondHalfOffset, KeyLength);
             bytes = CryptographyHelper.GetHashDigestBytes(d);
 
-            FieldMath.OK(ref Text, bytes, bytes.Length);
-            FieldMath.Op(ref TW, Text, 448);
+            FieldMath.ReduceScalar(ref Text, bytes, bytes.Length);
+            FieldMath.ScalarMultiplyBase(ref TW, Text, 448);
             FieldMath.DoublePoint(TW);
-            FieldMath.GL(ref T, TW);
+            FieldMath.XOverY(ref T, TW);
             byte[] Tb = new byte[WideCoordinateLength];
-            FieldMath.Ob(Tb, T);
+            FieldMath.EncodeElement(Tb, T);
 
             d.Initialize();
             // The challenge hash covers the public half sk[56..111], then the nonce encoding Tb,
@@ -811,18 +811,18 @@ namespace App.Messaging
             d.Process(msg, msgOff, msgLen);
             bytes = CryptographyHelper.GetHashDigestBytes(d);
 
-            FieldMath.OK(ref h_, bytes, bytes.Length);
-            FieldMath.RO(ref h_, 14);
-            FieldMath.H(ref Text, 14, h_, 14, T1, 14, -1);
+            FieldMath.ReduceScalar(ref h_, bytes, bytes.Length);
+            FieldMath.NegateScalar(ref h_, 14);
+            FieldMath.MultiplyAddScalar(ref Text, 14, h_, 14, T1, 14, -1);
 
-            uint AVV = (uint)FieldMath.b(ref Text, Text, 14, Text, 0, 14, -1);
-            FieldMath.Oc(ref Text, 14, AVV);
+            uint AVV = (uint)FieldMath.AddMasked(ref Text, Text, 14, Text, 0, 14, -1);
+            FieldMath.ReduceScalar(ref Text, 14, AVV);
 
             // Tb is copied into sig only after both hashes are done, so the caller's buffer is
             // written last.
             System.Array.Copy(Tb, 0, sig, 0, WideCoordinateLength);
             byte[] x = new byte[WideCoordinateLength];
-            FieldMath.Oi(ref x, Text, WideCoordinateLength);
+            FieldMath.EncodeScalar(ref x, Text, WideCoordinateLength);
 
             System.Array.Copy(x, 0, sig, WideCoordinateLength, WideCoordinateLength);
         }
@@ -845,17 +845,17 @@ namespace App.Messaging
 
             HashAlgorithmBase d = CryptographyHelper.CreateHashAlgorithm("SHA512");
 
-            if (!FieldMath.OQ(ref T, pk))
+            if (!FieldMath.DecodeElement(ref T, pk))
             {
                 return false;
             }
             uint[] hR = new uint[14];
             uint[] TT = new uint[14];
             byte[] sig2 = new byte[56];
-            // The scalar half is sig[56..111], copied out on its own so Ry sees exactly 56 bytes.
+            // The scalar half is sig[56..111], copied out on its own so DecodeScalar sees exactly 56 bytes.
             System.Array.Copy(sig, WideCoordinateLength, sig2, 0, WideCoordinateLength);
 
-            if (FieldMath.Ry(ref hR, sig2) == 0)
+            if (FieldMath.DecodeScalar(ref hR, sig2) == 0)
             {
                 return false;
             }
@@ -863,20 +863,20 @@ namespace App.Messaging
             d.Transform(sig, 0, WideCoordinateLength, sig, 0);
             d.Process(msg, msgOff, msgLen);
             byte[] bytes = CryptographyHelper.GetHashDigestBytes(d);
-            FieldMath.OK(ref TT, bytes, bytes.Length);
+            FieldMath.ReduceScalar(ref TT, bytes, bytes.Length);
 
-            if (!FieldMath.OQ(ref Tr, sig))
+            if (!FieldMath.DecodeElement(ref Tr, sig))
             {
                 return false;
             }
 
-            if (FieldMath.GV(ref x, T) == 0)
+            if (FieldMath.DoubleFromXOverY(ref x, T) == 0)
             {
                 return false;
             }
-            FieldMath.j(x, TT, 446, hR, 446);
-            FieldMath.GL(ref T, x);
-            return FieldMath.Ok(Tr, T) != 0 ? true : false;
+            FieldMath.DoubleScalarMultiply(x, TT, 446, hR, 446);
+            FieldMath.XOverY(ref T, x);
+            return FieldMath.AreEqual(Tr, T) != 0 ? true : false;
         }
         /// <summary>
         /// With check false, only lengths are tested: each must be 32 or 57, and both must match

@@ -239,12 +239,12 @@ namespace DataAccess
 
 		public static void ReduceScalar(byte[] scalar)
 		{
-			FieldMath.H(scalar);
+			FieldMath.ReduceScalar(scalar);
 		}
 
 		public static void MultiplyAddScalars(byte[] result, int offset, byte[] first, byte[] second, byte[] addend)
 		{
-			FieldMath.c(result, offset, first, second, addend);
+			FieldMath.MultiplyAddScalar(result, offset, first, second, addend);
 		}
 
 		private static IndexTriple[] BuildPrecomputed(bool oddMultiples)
