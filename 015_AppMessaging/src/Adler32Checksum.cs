@@ -12,21 +12,21 @@ namespace App.Messaging {
             this.sumB = 0;
         }
 
-        public void TI(byte[] data,int offset,int count) {
+        public void Update(byte[] data,int offset,int count) {
             for (int index = offset; index < offset + count; index++) {
                 sumA = (sumA + (data[index] & 255)) % this.modulus;
                 this.sumB = (this.sumB + sumA) % this.modulus;
             }
         }
 
-        public long qb() {
+        public long GetValue() {
             // B goes in the high 16 bits and A in the low 16 bits; for the single byte 0x61,
             // A=0x62 and B=0x62, giving 0x00620062.
             return ((long)this.sumB<<16) + sumA;
         }
 
-        public byte[] qS() {
-            long value = this.qb();
+        public byte[] GetValueBytes() {
+            long value = this.GetValue();
             byte[] bytes = new byte[4];
             for (int index = 0; index < 4; index++) {
                 // Writes the value big-endian, most significant byte first.

@@ -15,8 +15,8 @@ namespace App.Messaging
 		{
 			byte[] data = Encoding.UTF8.GetBytes(value);
 			Crc32 crc = new Crc32();
-			crc.TI(data, 0, data.Length);
-			return FormatterArgs.Hex(crc.qS());
+			crc.Update(data, 0, data.Length);
+			return FormatterArgs.Hex(crc.GetValueBytes());
 		}
 	}
 }

@@ -1,6 +1,6 @@
 namespace App.Messaging {
     /// <summary>
-    /// CRC-32 (polynomial 0xEDB88320, as in zip and gzip) over the bytes passed to TI.
+    /// CRC-32 (polynomial 0xEDB88320, as in zip and gzip) over the bytes passed to Update.
     /// </summary>
     internal sealed class Crc32 : IChecksum {
         private static readonly uint[] Table = BuildTable();
@@ -18,18 +18,18 @@ namespace App.Messaging {
             return table;
         }
 
-        public void TI(byte[] data, int offset, int count) {
+        public void Update(byte[] data, int offset, int count) {
             for (int index = offset; index < offset + count; index++) {
                 crc = Table[(crc ^ data[index]) & 0xFF] ^ (crc >> 8);
             }
         }
 
-        public long qb() {
+        public long GetValue() {
             return (crc ^ 0xFFFFFFFF) & 0xFFFFFFFFL;
         }
 
-        public byte[] qS() {
-            long value = qb();
+        public byte[] GetValueBytes() {
+            long value = GetValue();
             return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
         }
     }

@@ -42,7 +42,7 @@ namespace App.Messaging
       int read = Source.Read(buffer, offset, count);
       if (Crc != null)
       {
-        Crc.TI(buffer, offset, read);
+        Crc.Update(buffer, offset, read);
       }
       return read;
     }
@@ -50,7 +50,7 @@ namespace App.Messaging
     public override void Close()
     {
       Source.Close();
-      if (Crc != null && (uint)ExpectedCrc != Crc.qb())
+      if (Crc != null && (uint)ExpectedCrc != Crc.GetValue())
       {
         throw new CodedException(127, "The CRC checksum is incorrect.");
       }

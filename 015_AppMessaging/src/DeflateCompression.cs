@@ -801,7 +801,7 @@ protected internal override void OnDispose() {
 byte[] footer = ReadFooter(FooterLength);
 long crc = ReadLittleEndian(footer, 0, 4) & 4294967295L;
 ReadLittleEndian(footer, 4, 4);
-if(crc != this.checksum.qb()) {
+if(crc != this.checksum.GetValue()) {
 throw new CodedException(127, "The CRC-32 checksum is incorrect.");
 }
 }
@@ -809,7 +809,7 @@ public override void Dispose() {
 if(this.closed) {
 return;
 }
-if(expectedCrc != 0 && this.checksum != null && (long)(uint)expectedCrc != this.checksum.qb()) {
+if(expectedCrc != 0 && this.checksum != null && (long)(uint)expectedCrc != this.checksum.GetValue()) {
 throw new CodedException(127, "The CRC checksum is incorrect.");
 }
 if(verifyChecksum) {
@@ -883,11 +883,11 @@ public override void Write2(byte[] data, int offset, int count) {
 base.Write2(data, offset, count);
 // The CRC and size cover only the uncompressed input, and they are updated after the base write
 // succeeds.
-crc.TI(data, offset, count);
+crc.Update(data, offset, count);
 uncompressedSize += count;
 }
 protected internal override void WriteTrailer() {
-this.WriteInt32((int)(crc.qb() & 4294967295L));
+this.WriteInt32((int)(crc.GetValue() & 4294967295L));
 // Size is stored modulo 2^32, as the gzip trailer field allows only 32 bits.
 this.WriteInt32((int)(uncompressedSize & 4294967295L));
 }

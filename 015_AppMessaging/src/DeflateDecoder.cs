@@ -898,7 +898,7 @@ namespace App.Messaging {
             } // Dispose() must be re-entrant
             // The CRC is checked only when an expected value other than zero was given and a
             // checksum is kept. The values are compared as unsigned 32-bit numbers.
-            if ((expectedCrc != 0) && (checksum != null) && ((uint)expectedCrc != checksum.qb())) {
+            if ((expectedCrc != 0) && (checksum != null) && ((uint)expectedCrc != checksum.GetValue())) {
                 throw new CodedException(127, "The CRC checksum is incorrect.");
             }
             // The footer hook runs only for a decoder that reached its end. A stream closed early
@@ -959,7 +959,7 @@ namespace App.Messaging {
                 int read = decoder.Inflate(destination, offset, count);
 
                 if (checksum != null) {
-                    checksum.TI(destination, offset, read);
+                    checksum.Update(destination, offset, read);
                 } // CRC wanted
 
                 if (read > 0) {

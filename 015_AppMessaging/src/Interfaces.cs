@@ -2261,11 +2261,11 @@ namespace App.Messaging
 
     internal interface IChecksum
     {
-        void TI(byte[] buffer, int offset, int count);
+        void Update(byte[] buffer, int offset, int count);
 
-        byte[] qS();
+        byte[] GetValueBytes();
 
-        long qb();
+        long GetValue();
     }
 
     internal interface MailClientBase : IClientEvents

@@ -482,10 +482,10 @@ namespace App.Messaging
 				fileCrc = new Crc32();
 				while ((fileRead = file.ReadOrMinusOne(fileBuffer, 0, ArchiveCore.q)) != -1)
 				{
-					fileCrc.TI(fileBuffer, 0, fileRead);
+					fileCrc.Update(fileBuffer, 0, fileRead);
 				}
 				file.Close();
-				return fileCrc.qb();
+				return fileCrc.GetValue();
 			}
 			long total = 0L;
 			byte[] buffer = new byte[ArchiveCore.q];
@@ -494,7 +494,7 @@ namespace App.Messaging
 			while ((read = stream.ReadOrMinusOne(buffer, 0, ArchiveCore.q)) != -1)
 			{
 				total += read;
-				crc.TI(buffer, 0, read);
+				crc.Update(buffer, 0, read);
 			}
 			// Seeks back by the bytes consumed so the same stream can be read again for the entry
 			// data; e.g. after reading 5000 bytes it seeks by -5000.
@@ -503,7 +503,7 @@ namespace App.Messaging
 			{
 				throw new CodedException(106, "The input stream does not support seeking. Please use a stream that supports seeking.");
 			}
-			return crc.qb();
+			return crc.GetValue();
 		}
 		/// <summary>
 		/// Writes one entry to the writer and returns it, or null when the operation was aborted.

@@ -45,7 +45,7 @@ namespace App.Messaging {
             }
             // The checksum covers the uncompressed input, so it is updated before any chunking,
             // over the whole range at once.
-            this.checksum.TI(data, offset, count);
+            this.checksum.Update(data, offset, count);
             while (count > 0)
             {
                 // Input is fed to the deflater at most 1000 bytes at a time; 2500 bytes go in as
@@ -109,7 +109,7 @@ namespace App.Messaging {
         }
         private void WriteTrailer(ByteBuffer4 output)
         {
-            byte[] sum = this.checksum.qS();
+            byte[] sum = this.checksum.GetValueBytes();
             output.AppendRange(sum, 0, sum.Length);
         }
     }

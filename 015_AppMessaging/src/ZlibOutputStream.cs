@@ -19,7 +19,7 @@ namespace App.Messaging {
             base.Write2(data, offset, count);
             // The checksum is taken over the raw bytes passed in, after the base writer has
             // handled them.
-            this.checksum.TI(data, offset, count);
+            this.checksum.Update(data, offset, count);
         }
         protected internal override void WriteHeader()
         {
@@ -28,7 +28,7 @@ namespace App.Messaging {
         protected internal override void WriteTrailer()
         {
             // The trailer holds the checksum of everything passed to Write2.
-            byte[] sum = this.checksum.qS();
+            byte[] sum = this.checksum.GetValueBytes();
             output.Write(sum, 0, sum.Length);
         }
     }

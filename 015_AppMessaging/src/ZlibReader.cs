@@ -66,7 +66,7 @@ namespace App.Messaging
             int read = base.Read(buffer, offset, count);
             if (read > 0)
             {
-                adler.TI(buffer, offset, read);
+                adler.Update(buffer, offset, read);
             }
             return read;
         }
@@ -75,7 +75,7 @@ namespace App.Messaging
             // The 4 byte trailer holds the Adler-32 of the uncompressed data, most significant
             // byte first.
             byte[] expected = ReadFooter(TrailerSize);
-            byte[] actual = adler.qS();
+            byte[] actual = adler.GetValueBytes();
             for (int index = 0; index < expected.Length; index++)
             {
                 if (expected[index] != actual[index])
