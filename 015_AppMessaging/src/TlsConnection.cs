@@ -2131,8 +2131,8 @@ namespace App.Messaging
             this.TraceBytes("client_finished_key", clientFinishedKey);
             byte[] serverFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.f, cipher.GetMacLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("server_finished_key", serverFinishedKey);
-            this.handshakeContext.SetVerifyData(clientFinishedKey, serverFinishedKey);
-            this.handshakeContext.SetFinishedHashes(clientIv, serverIv);
+            this.handshakeContext.SetMacKeys(clientFinishedKey, serverFinishedKey);
+            this.handshakeContext.SetIvs(clientIv, serverIv);
             this.handshakeContext.ClientCipherState.Activate();
             this.handshakeContext.ServerCipherState.Activate();
             if (this.activeContext == null)
@@ -3479,7 +3479,7 @@ namespace App.Messaging
             context.ServerCipherState.SetSuiteId(context.ServerCipherState.cipherSuite.GetId());
             context.ApplyClientKeys(context.ClientWriteIv, context.ServerWriteIv);
             context.ApplyServerKeys(context.PreMasterSecret, context.MasterSecret);
-            context.SetFinishedHashes(context.ServerWriteIv, context.MasterSecret);
+            context.SetIvs(context.ServerWriteIv, context.MasterSecret);
             context.ClientCipherState.Activate();
             context.ServerCipherState.Activate();
         }
@@ -3992,7 +3992,7 @@ namespace App.Messaging
                 byte[] serverSalt = aeadBlock.ReadExactBytes(4);
                 context.ApplyClientKeys(clientKey, AuthenticatorSettings.f);
                 context.ApplyServerKeys(serverKey, AuthenticatorSettings.f);
-                context.SetFinishedHashes(clientSalt, serverSalt);
+                context.SetIvs(clientSalt, serverSalt);
                 return;
             }
             byte[] keyBlock = context.PrfWithSeed(masterSecret, label, seed, 256);
@@ -4017,7 +4017,7 @@ namespace App.Messaging
             this.TraceBytes("Server Encryption Key", serverEncryptionKey);
             this.TraceBytes("Client IV", clientIv);
             this.TraceBytes("server IV", serverIv);
-            context.SetVerifyData(clientMacKey, serverMacKey);
+            context.SetMacKeys(clientMacKey, serverMacKey);
             context.ApplyClientKeys(clientEncryptionKey, clientIv);
             context.ApplyServerKeys(serverEncryptionKey, serverIv);
         }

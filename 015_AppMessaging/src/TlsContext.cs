@@ -162,7 +162,7 @@ internal sealed class TlsContext
 		}
 	}
 
-	public void SetVerifyData(byte[] first, byte[] second)
+	public void SetMacKeys(byte[] first, byte[] second)
 	{
 		if (UseClientKeys)
 		{
@@ -176,7 +176,7 @@ internal sealed class TlsContext
 		}
 	}
 
-	public void SetFinishedHashes(byte[] first, byte[] second)
+	public void SetIvs(byte[] first, byte[] second)
 	{
 		if (UseClientKeys)
 		{
