@@ -9,7 +9,7 @@ namespace App.Messaging
 			counter = value;
 		}
 
-		public long Clear()
+		public long GetCounter()
 		{
 			return this.counter;
 		}
