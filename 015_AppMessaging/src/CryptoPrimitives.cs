@@ -698,11 +698,11 @@ public override string ExportXml(bool includePrivate)
 {
 return "";
 }
-public static AsymmetricAlgorithmBase Clear()
+public static AsymmetricAlgorithmBase CreateDefault()
 {
-return CreateByName2("ElGamal");
+return CreateByName("ElGamal");
 }
-public static AsymmetricAlgorithmBase CreateByName2(string name)
+public static AsymmetricAlgorithmBase CreateByName(string name)
 {
 if (name.Equals("ElGamal")) {
 return new ElGamalAlgorithm();
