@@ -64,25 +64,25 @@ namespace App.Messaging {
             wrapHeaders = wrap;
         }
         public  string  GetCleartext ( )  {
-            return  cleartext.B ( );
+            return  cleartext.GetText ( );
         }
         public  void  SetCleartext (string  text)  {
-            cleartext.y (text);
+            cleartext.SetText (text);
         }
         public  string  GetHash ( )  {
-            return  hashes.B ( );
+            return  hashes.GetText ( );
         }
         public  void  SetHash (string  hash)  {
-            hashes.y (hash);
+            hashes.SetText (hash);
         }
         public  byte[]  GetPayload ( )  {
-            return  payload.F ( );
+            return  payload.GetBuffer ( );
         }
         public  int  GetPayloadLength ( )  {
-            return payload.w ( );
+            return payload.CountBytes ( );
         }
         public  void  AppendPayload (byte[] data,  int  length)  {
-            payload.p (data,  length);
+            payload.SetFromStart (data,  length);
         }
         public  int  GetFixedOffset ( )  {
             return 0;
@@ -100,22 +100,22 @@ namespace App.Messaging {
             string  source;
             // Empty input is rejected before Reset, so a failed call leaves the previous contents
             // in place.
-            if  (text.w ( ) <= 0)  {
+            if  (text.CountBytes ( ) <= 0)  {
                 throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
             }
             this.Reset ( );
             line = new ByteBuffer2 ( );
             decoded = new ByteBuffer2 ( );
-            source = text.B ( );
+            source = text.GetText ( );
             do  {
                 start = end;
                 end = source.IndexOf ("\n",  start);
                 // A last line with no newline runs to the end of the text. The loop condition end
                 // <= length still lets that line be parsed once.
-                end = (end < 0) ? text.w ( ) : end;
-                line.y (StringUtil2.Substring (source,  start,  end));
+                end = (end < 0) ? text.CountBytes ( ) : end;
+                line.SetText (StringUtil2.Substring (source,  start,  end));
                 PgpHelper.TrimLineEndings (line);
-                decoded.u ( );
+                decoded.Reset ( );
                 int  previous = state;
                 ParseLine (line,  decoded);
                 {
@@ -125,31 +125,31 @@ namespace App.Messaging {
                     int   current = state;
                     if (current == 2)
                     {
-                        cleartext.y (decoded.F ( ),  decoded.w ( ));
+                        cleartext.SetFromStart (decoded.GetBuffer ( ),  decoded.CountBytes ( ));
                     }
                     else if (current == 3)
                     {
-                        payload.y (decoded.F ( ),  decoded.w ( ));
+                        payload.SetFromStart (decoded.GetBuffer ( ),  decoded.CountBytes ( ));
                     }
                     else if (current == 4)
                     {
                         ByteBuffer2  checksum = new ByteBuffer2 ( );
                         // The CRC is taken over the decoded payload bytes, so the accumulated text
                         // is presumably decoded in place here before the check.
-                        payload.M ( );
+                        payload.DecodeBase64 ( );
                         AppendChecksum (payload,  checksum);
-                        if  (!checksum.wd (decoded.B ( )))  {
+                        if  (!checksum.TextEquals (decoded.GetText ( )))  {
                             throw new CodedException (103,  PgpHelper.GetPgpPacketError (103));
                         }
                     }
                     else if (current == 5 && previous == 3)
                     {
-                        payload.M ( );
+                        payload.DecodeBase64 ( );
                     }
                 }
                 end++;
             }
-            while  (end <= text.w ( ) && state != 5);
+            while  (end <= text.CountBytes ( ) && state != 5);
             if  (state != 5)  {
                 // Trailing input is tolerated only when allowTrailing is set and no BEGIN line was
                 // seen at all. A block that started but did not finish always throws.
@@ -160,7 +160,7 @@ namespace App.Messaging {
             if  (allowTrailing)  {
                 // end is one past the newline of the END line, so trimming to end leaves only the
                 // text after the block.
-                text.wX (end);
+                text.RemoveHead (end);
             }
         }
         /// <summary>
@@ -178,39 +178,39 @@ namespace App.Messaging {
                 start = 0;
                 do  {
                     start = end;
-                    end = cleartext.j ("\n",  start);
-                    end = (end < 0) ? cleartext.w ( ) : end;
+                    end = cleartext.IndexOf ("\n",  start);
+                    end = (end < 0) ? cleartext.CountBytes ( ) : end;
                     {
                         ByteBuffer2  line = new ByteBuffer2 ( );
                         // Each cleartext line is escaped separately. EscapeLine trims the line
                         // ending and adds one back, so output line endings are uniform whatever
                         // the input used.
-                        line.g (cleartext.wT (start),  end - start);
+                        line.SetText (cleartext.GetTextFrom (start),  end - start);
                         EscapeLine (line);
-                        target.w (line.B ( ));
+                        target.AppendString (line.GetText ( ));
                     }
                     end++;
                 }
-                while  (end <= cleartext.w ( ));
+                while  (end <= cleartext.CountBytes ( ));
                 // From here on the block is written as a signature, so the BEGIN and END lines
                 // match "PGP SIGNATURE".
                 kind = 5;
             }
             AppendArmorHeader (kind,  target,  false);
-            target.Ag (payload.F ( ),  payload.w ( ));
+            target.AppendBase64 (payload.GetBuffer ( ),  payload.CountBytes ( ));
             // The encoded body must end on its own line before the "=" checksum line, so a newline
             // is added only when it is missing.
-            if  (target.wG (target.w ( ) - 1) != '\n')  {
-                target.w (EmptyArrays.CrLf);
+            if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                target.AppendString (EmptyArrays.CrLf);
             }
-            target.w ("=");
+            target.AppendString ("=");
             AppendChecksum (payload,  checksum);
-            target.w (checksum.B ( ));
-            target.w (EmptyArrays.CrLf);
-            target.w (ArmoredStream.EndPrefix);
-            target.w (GetKindName (kind));
-            target.w (ArmoredStream.Dashes);
-            target.w (EmptyArrays.CrLf);
+            target.AppendString (checksum.GetText ( ));
+            target.AppendString (EmptyArrays.CrLf);
+            target.AppendString (ArmoredStream.EndPrefix);
+            target.AppendString (GetKindName (kind));
+            target.AppendString (ArmoredStream.Dashes);
+            target.AppendString (EmptyArrays.CrLf);
         }
         public  int  IndexOfHeaderKey (string  key)  {
             if  (PgpHelper.IsNullOrEmpty (key))  {
@@ -259,7 +259,7 @@ namespace App.Messaging {
                 line = new ByteBuffer2 ( );
                 // When the input is armored, the peeked byte starts the first line that ReadLine
                 // continues.
-                line.p (first,  1);
+                line.SetFromStart (first,  1);
             }
             decoded = new ByteBuffer2 ( );
             do  {
@@ -267,8 +267,8 @@ namespace App.Messaging {
                     throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
                 }
                 ParseLine (line,  decoded);
-                line.u ( );
-                decoded.u ( );
+                line.Reset ( );
+                decoded.Reset ( );
             }
             while  (state != 2 && state != 3 && state != 4);
         }
@@ -329,7 +329,7 @@ namespace App.Messaging {
         public  void  BeginWrite (ByteStream  target)  {
             ByteBuffer2  header;
             output = target;
-            pending.u ( );
+            pending.Reset ( );
             readPos = 0;
             dataLength = 0;
             linePos = 0;
@@ -343,7 +343,7 @@ namespace App.Messaging {
             state = (blockKind == 6) ? 2 : 3;
             header = new ByteBuffer2 ( );
             AppendArmorHeader (blockKind,  header,  (blockKind == 6));
-            WriteOut (header.F ( ),  0,  header.w ( ));
+            WriteOut (header.GetBuffer ( ),  0,  header.CountBytes ( ));
         }
         /// <summary>
         /// Writes the remaining data, then the checksum and END line. For kind 6 the END line names
@@ -358,20 +358,20 @@ namespace App.Messaging {
             FlushBuffers (false);
             // Base64 left over from FlushBuffers is shorter than one line. It is written with a
             // line ending here so the "=" line starts on a new line.
-            if  (pending.w ( ) > 0)  {
-                pending.w (EmptyArrays.CrLf);
-                WriteOut (pending.F ( ),  0,  pending.w ( ));
-                pending.u ( );
+            if  (pending.CountBytes ( ) > 0)  {
+                pending.CountBytes (EmptyArrays.CrLf);
+                WriteOut (pending.GetBuffer ( ),  0,  pending.CountBytes ( ));
+                pending.Reset ( );
             }
-            trailer.w ("=");
+            trailer.AppendString ("=");
             AppendCrc (crc,  checksum);
-            trailer.w (checksum.B ( ));
-            trailer.w (EmptyArrays.CrLf);
-            trailer.w (ArmoredStream.EndPrefix);
-            trailer.w (GetKindName ((blockKind == 6) ? 5 : blockKind));
-            trailer.w (ArmoredStream.Dashes);
-            trailer.w (EmptyArrays.CrLf);
-            WriteOut (trailer.F ( ),  0,  trailer.w ( ));
+            trailer.CountBytes (checksum.GetText ( ));
+            trailer.CountBytes (EmptyArrays.CrLf);
+            trailer.CountBytes (ArmoredStream.EndPrefix);
+            trailer.CountBytes (GetKindName ((blockKind == 6) ? 5 : blockKind));
+            trailer.CountBytes (ArmoredStream.Dashes);
+            trailer.CountBytes (EmptyArrays.CrLf);
+            WriteOut (trailer.GetBuffer ( ),  0,  trailer.CountBytes ( ));
             state = 5;
         }
         public  void  WriteBytes (byte[] data,  int  count)  {
@@ -439,17 +439,17 @@ namespace App.Messaging {
             }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );
-                message.y ("An I/O exception has occurred: ");
-                message.w (CodedException.GetMessage (ex));
-                throw new CodedException (ex,  116,  message.B ( ));
+                message.SetText ("An I/O exception has occurred: ");
+                message.AppendString (CodedException.GetMessage (ex));
+                throw new CodedException (ex,  116,  message.GetText ( ));
             }
         }
         private  void  Reset ( )  {
             headerKeys.Clear ( );
             headerValues.Clear ( );
-            payload.u ( );
-            hashes.u ( );
-            cleartext.u ( );
+            payload.Reset ( );
+            hashes.Reset ( );
+            cleartext.Reset ( );
             blockKind = 0;
             state = 0;
             // 64 is the default base64 line width on output. It also caps header lines when
@@ -457,7 +457,7 @@ namespace App.Messaging {
             lineWidth = 64;
             firstCleartextLine = true;
             wrapHeaders = true;
-            pending.u ( );
+            pending.Reset ( );
             readPos = 0;
             dataLength = 0;
             linePos = 0;
@@ -490,17 +490,17 @@ namespace App.Messaging {
             else if  (input == null)  {
                 throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
             }
-            else if  (pending.w ( ) >= 1572864)  {
-                PgpHelper.CopyBytes (pending.F ( ),  0,  dataBuffer,  dataLength,  1572864);
+            else if  (pending.CountBytes ( ) >= 1572864)  {
+                PgpHelper.CopyBytes (pending.GetBuffer ( ),  0,  dataBuffer,  dataLength,  1572864);
                 dataLength += 1572864;
                 // pending is cut from its front by the amount just copied. This relies on
                 // dataLength being 0 before the copy.
-                pending.wX (dataLength);
+                pending.RemoveHead (dataLength);
             }
-            else if  (pending.w ( ) > 0)  {
-                PgpHelper.CopyBytes (pending.F ( ),  0,  dataBuffer,  dataLength,  pending.w ( ));
-                dataLength += pending.w ( );
-                pending.u ( );
+            else if  (pending.CountBytes ( ) > 0)  {
+                PgpHelper.CopyBytes (pending.GetBuffer ( ),  0,  dataBuffer,  dataLength,  pending.CountBytes ( ));
+                dataLength += pending.CountBytes ( );
+                pending.Reset ( );
             }
             {
                 ByteBuffer2  line = new ByteBuffer2 ( );
@@ -514,8 +514,8 @@ namespace App.Messaging {
                             break;
                         }
                     }
-                    line.u ( );
-                    decoded.u ( );
+                    line.Reset ( );
+                    decoded.Reset ( );
                     if  (ReadLine (line) < 0)  {
                         if  (state == 5)  {
                             break;
@@ -525,37 +525,37 @@ namespace App.Messaging {
                     ParseLine (line,  decoded);
                     if  (state == 3 || state == 2)  {
                         int  room = 1572864 - dataLength;
-                        if  (decoded.w ( ) > room)  {
+                        if  (decoded.CountBytes ( ) > room)  {
                             // Decoded bytes that overflow the buffer are stored in pending, and
                             // only the bytes that fit are copied now.
-                            pending.p (decoded.wb (room),  decoded.w ( ) - room);
+                            pending.SetFromStart (decoded.GetTail (room),  decoded.CountBytes ( ) - room);
                         }
                         else  {
-                            room = decoded.w ( );
+                            room = decoded.CountBytes ( );
                         }
-                        PgpHelper.CopyBytes (decoded.F ( ),  0,  dataBuffer,  dataLength,  room);
+                        PgpHelper.CopyBytes (decoded.GetBuffer ( ),  0,  dataBuffer,  dataLength,  room);
                         dataLength += room;
                     }
                     else if  (state == 4)  {
-                        checksum.wJ (decoded);
+                        checksum.AppendBuffer (decoded);
                     }
                 }
                 if  (!cleartextPart && dataLength > 0)  {
                     ByteBuffer2  data = new ByteBuffer2 ( );
-                    data.p (dataBuffer,  dataLength);
+                    data.SetFromStart (dataBuffer,  dataLength);
                     // The body lines collected so far are decoded in place. The CRC then runs over
                     // the decoded bytes and carries across refills through crc.
-                    data.M ( );
+                    data.DecodeBase64 ( );
                     crc = UpdateCrc (data,  crc);
-                    PgpHelper.CopyBytes (data.F ( ),  0,  dataBuffer,  0,  data.w ( ));
-                    dataLength = data.w ( );
+                    PgpHelper.CopyBytes (data.GetBuffer ( ),  0,  dataBuffer,  0,  data.CountBytes ( ));
+                    dataLength = data.CountBytes ( );
                 }
                 // The checksum is compared only once the "=" line has been read, and after the
                 // last data has gone into crc.
-                if  (checksum.w ( ) > 0)  {
+                if  (checksum.CountBytes ( ) > 0)  {
                     ByteBuffer2  expected = new ByteBuffer2 ( );
                     AppendCrc (crc,  expected);
-                    if  (!checksum.wd (expected.B ( )))  {
+                    if  (!checksum.TextEquals (expected.GetText ( )))  {
                         throw new CodedException (103,  PgpHelper.GetPgpPacketError (103));
                     }
                 }
@@ -570,7 +570,7 @@ namespace App.Messaging {
             int  length = -1;
             for  (;;)  {
                 while  (linePos < this.lineLength)  {
-                    line.ww (lineBuffer[linePos]);
+                    line.AppendByte (lineBuffer[linePos]);
                     if  (lineBuffer[linePos] == 10)  {
                         break;
                     }
@@ -579,7 +579,7 @@ namespace App.Messaging {
                 if  (linePos < this.lineLength)  {
                     linePos++;
                     PgpHelper.TrimLineEndings (line);
-                    length = line.w ( );
+                    length = line.CountBytes ( );
                 }
                 else  {
                     linePos = 0;
@@ -594,8 +594,8 @@ namespace App.Messaging {
                     if  (this.lineLength > 0)  {
                         continue;
                     }
-                    if  (line.w ( ) > 0)  {
-                        length = line.w ( );
+                    if  (line.CountBytes ( ) > 0)  {
+                        length = line.CountBytes ( );
                     }
                 }
                 return length;
@@ -605,20 +605,20 @@ namespace App.Messaging {
             if  (state != 2)  {
                 // Trimming applies to every state except clear text, where leading and trailing
                 // text is part of the signed content.
-                line.O ( );
+                line.Trim ( );
             }
             {
                 int   current = state;
                 if (current == 0)
                 {
-                    if  (line.w ( ) > 0)  {
-                        if  (!line.wl (ArmoredStream.BeginPrefix))  {
+                    if  (line.CountBytes ( ) > 0)  {
+                        if  (!line.StartsWith (ArmoredStream.BeginPrefix))  {
                             throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
                         }
-                        line.wq (PgpHelper.GetStringLength (ArmoredStream.BeginPrefix));
+                        line.RemoveHead (PgpHelper.GetStringLength (ArmoredStream.BeginPrefix));
                         blockKind = 0;
                         while  (blockKind < 7)  {
-                            if  (line.wl (ArmoredStream.GetKindName (blockKind)))  {
+                            if  (line.StartsWith (ArmoredStream.GetKindName (blockKind)))  {
                                 // PART kinds: kind 3 when a "/" follows, as in "x/y", otherwise
                                 // kind 4. The loop checks kinds in order, so "PGP MESSAGE" is
                                 // tested before the PART names; a PART line stops at kind 0 unless
@@ -628,7 +628,7 @@ namespace App.Messaging {
                                 }
                                 // wC returns the position of "/", so any match after the start
                                 // gives kind 3.
-                                blockKind = (line.wC ("/") > 0) ? (3) : (4);
+                                blockKind = (line.IndexOf ("/") > 0) ? (3) : (4);
                                 break;
                             }
                             blockKind++;
@@ -644,48 +644,48 @@ namespace App.Messaging {
                 {
                     // The blank line ends the headers. Signed messages go to clear text, all other
                     // kinds to the body.
-                    if  (line.w ( ) <= 0)  {
+                    if  (line.CountBytes ( ) <= 0)  {
                         state = (blockKind == 6) ? 2 : 3;
                         return;
                     }
                     else  {
-                        int  separator = line.wC (ArmoredStream.HeaderSeparator);
+                        int  separator = line.IndexOf (ArmoredStream.HeaderSeparator);
                         ByteBuffer2  key,  value;
                         if  (separator < 0)  {
                             throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
                         }
                         key = new ByteBuffer2 ( );
                         value = new ByteBuffer2 ( );
-                        key.g (line.B ( ),  separator);
+                        key.SetText (line.GetText ( ),  separator);
                         // The value begins after the two-character ": " separator.
-                        value.y (line.wT (separator + 2));
+                        value.SetText (line.GetTextFrom (separator + 2));
                         // A signed message only accepts "Hash" headers. Repeated ones are joined
                         // with commas.
                         if  (blockKind == 6)  {
-                            if  (!key.wd (ArmoredStream.HashHeader))  {
+                            if  (!key.TextEquals (ArmoredStream.HashHeader))  {
                                 throw new CodedException (104,  PgpHelper.GetPgpPacketError (104));
                             }
-                            if  (hashes.w ( ) > 0)  {
-                                hashes.w (",");
+                            if  (hashes.CountBytes ( ) > 0)  {
+                                hashes.AppendString (",");
                             }
-                            hashes.w (value.B ( ));
+                            hashes.AppendString (value.GetText ( ));
                         }
                         else  {
-                            int  index = IndexOfHeaderKey (key.B ( ));
+                            int  index = IndexOfHeaderKey (key.GetText ( ));
                             // A repeated header key is appended to the existing value without a
                             // separator, which undoes the wrapping done in AppendArmorHeader.
                             if  (index >= 0)  {
                                 ByteBuffer2  joined = new ByteBuffer2 ( );
-                                joined.y (GetHeaderValue (index));
-                                joined.w (value.B ( ));
-                                value.y (joined.B ( ));
+                                joined.SetText (GetHeaderValue (index));
+                                joined.AppendString (value.GetText ( ));
+                                value.SetText (joined.GetText ( ));
                             }
                             else  {
                                 index = HeaderCount ( );
                                 ResizeHeaders (index + 1);
                             }
-                            SetHeaderKey (index,  key.B ( ));
-                            SetHeaderValue (index,  value.B ( ));
+                            SetHeaderKey (index,  key.GetText ( ));
+                            SetHeaderValue (index,  value.GetText ( ));
                         }
                     }
                     return;
@@ -697,9 +697,9 @@ namespace App.Messaging {
                     }
                     // A BEGIN line inside the clear text must start the signature block, which
                     // then has headers and a body of its own.
-                    if  (line.wl (ArmoredStream.BeginPrefix))  {
-                        line.wq (PgpHelper.GetStringLength (ArmoredStream.BeginPrefix));
-                        if  (!line.wl (ArmoredStream.GetKindName (5)))  {
+                    if  (line.StartsWith (ArmoredStream.BeginPrefix))  {
+                        line.RemoveHead (PgpHelper.GetStringLength (ArmoredStream.BeginPrefix));
+                        if  (!line.StartsWith (ArmoredStream.GetKindName (5)))  {
                             throw new CodedException (104,  PgpHelper.GetPgpPacketError (104));
                         }
                         blockKind = 5;
@@ -707,8 +707,8 @@ namespace App.Messaging {
                         return;
                     }
                     else  {
-                        if  (line.wl (ArmoredStream.DashEscape))  {
-                            line.wq (PgpHelper.GetStringLength (ArmoredStream.DashEscape));
+                        if  (line.StartsWith (ArmoredStream.DashEscape))  {
+                            line.RemoveHead (PgpHelper.GetStringLength (ArmoredStream.DashEscape));
                         }
                         // Lines are joined with newlines but no newline follows the last one, so
                         // the text ends where the signature begins.
@@ -716,9 +716,9 @@ namespace App.Messaging {
                             firstCleartextLine = false;
                         }
                         else  {
-                            decoded.w (EmptyArrays.CrLf);
+                            decoded.AppendString (EmptyArrays.CrLf);
                         }
-                        decoded.y (line.F ( ),  line.w ( ));
+                        decoded.SetFromStart (line.GetBuffer ( ),  line.CountBytes ( ));
                     }
                     return;
                 }
@@ -726,27 +726,27 @@ namespace App.Messaging {
                 {
                     // The checksum line is "=" followed by 4 base64 characters. Only those 4
                     // characters are passed on.
-                    if  (line.wl (ArmoredStream.ChecksumPrefix) && line.w ( ) == 5)  {
-                        decoded.y (line.wb (1),  4);
+                    if  (line.StartsWith (ArmoredStream.ChecksumPrefix) && line.CountBytes ( ) == 5)  {
+                        decoded.SetFromStart (line.GetTail (1),  4);
                         state = 4;
                     }
-                    else if  (line.wl (ArmoredStream.EndPrefix))  {
+                    else if  (line.StartsWith (ArmoredStream.EndPrefix))  {
                         state = 4;
                         ParseLine (line,  decoded);
                     }
                     else  {
-                        decoded.y (line.F ( ),  line.w ( ));
+                        decoded.SetFromStart (line.GetBuffer ( ),  line.CountBytes ( ));
                     }
                     return;
                 }
                 else if  (current == 4)
                 {
-                    if  (line.w ( ) > 0)  {
-                        if  (!line.wl (ArmoredStream.EndPrefix))  {
+                    if  (line.CountBytes ( ) > 0)  {
+                        if  (!line.StartsWith (ArmoredStream.EndPrefix))  {
                             throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
                         }
-                        line.wq (PgpHelper.GetStringLength (ArmoredStream.EndPrefix));
-                        if  (!line.wl (ArmoredStream.GetKindName (blockKind)))  {
+                        line.RemoveHead (PgpHelper.GetStringLength (ArmoredStream.EndPrefix));
+                        if  (!line.StartsWith (ArmoredStream.GetKindName (blockKind)))  {
                             throw new CodedException (101,  PgpHelper.GetPgpPacketError (101));
                         }
                         state = 5;
@@ -760,17 +760,17 @@ namespace App.Messaging {
             }
         }
         private  void  AppendArmorHeader (int  kind,  ByteBuffer2  target,  bool  signedHeader)  {
-            target.w (ArmoredStream.BeginPrefix);
-            target.w (GetKindName (kind));
-            target.w (ArmoredStream.Dashes);
-            target.w (EmptyArrays.CrLf);
+            target.AppendString (ArmoredStream.BeginPrefix);
+            target.AppendString (GetKindName (kind));
+            target.AppendString (ArmoredStream.Dashes);
+            target.AppendString (EmptyArrays.CrLf);
             if  (signedHeader)  {
-                if  (hashes.w ( ) > 0)  {
-                    target.w (ArmoredStream.HashHeader);
-                    target.w (ArmoredStream.HeaderSeparator);
-                    target.w (hashes.B ( ));
-                    if  (target.wG (target.w ( ) - 1) != '\n')  {
-                        target.w (EmptyArrays.CrLf);
+                if  (hashes.CountBytes ( ) > 0)  {
+                    target.AppendString (ArmoredStream.HashHeader);
+                    target.AppendString (ArmoredStream.HeaderSeparator);
+                    target.AppendString (hashes.GetText ( ));
+                    if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                        target.AppendString (EmptyArrays.CrLf);
                     }
                 }
             }
@@ -778,30 +778,30 @@ namespace App.Messaging {
                 for  (int  index = 0; index < HeaderCount ( ); index++)  {
                     ByteBuffer2  key = new ByteBuffer2 ( );
                     ByteBuffer2  value = new ByteBuffer2 ( );
-                    key.y (GetHeaderKey (index));
-                    value.y (GetHeaderValue (index));
+                    key.SetText (GetHeaderKey (index));
+                    value.SetText (GetHeaderValue (index));
                     // A long header value is split across lines, each repeating the key. Each
                     // piece has room for lineWidth - key length - 2 characters. For example, key
                     // "Comment" at width 64 leaves 55 characters per line.
-                    while  (wrapHeaders && (value.w ( ) + key.w ( ) + PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator) > lineWidth))  {
-                        target.w (key.B ( ));
-                        target.w (ArmoredStream.HeaderSeparator);
-                        target.A (value.B ( ),  lineWidth - key.w ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
-                        if  (target.wG (target.w ( ) - 1) != '\n')  {
-                            target.w (EmptyArrays.CrLf);
+                    while  (wrapHeaders && (value.CountBytes ( ) + key.CountBytes ( ) + PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator) > lineWidth))  {
+                        target.AppendString (key.GetText ( ));
+                        target.AppendString (ArmoredStream.HeaderSeparator);
+                        target.AppendText (value.GetText ( ),  lineWidth - key.CountBytes ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
+                        if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                            target.AppendString (EmptyArrays.CrLf);
                         }
-                        value.wq (lineWidth - key.w ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
+                        value.RemoveHead (lineWidth - key.CountBytes ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
                     }
-                    target.w (key.B ( ));
-                    target.w (ArmoredStream.HeaderSeparator);
-                    target.w (value.B ( ));
-                    if  (target.wG (target.w ( ) - 1) != '\n')  {
-                        target.w (EmptyArrays.CrLf);
+                    target.AppendString (key.GetText ( ));
+                    target.AppendString (ArmoredStream.HeaderSeparator);
+                    target.AppendString (value.GetText ( ));
+                    if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                        target.AppendString (EmptyArrays.CrLf);
                     }
                 }
             }
             // The blank line ends the header section.
-            target.w (EmptyArrays.CrLf);
+            target.AppendString (EmptyArrays.CrLf);
         }
         private  void  WriteOut (byte[] data,  int  offset,  int  count)  {
             try  {
@@ -809,9 +809,9 @@ namespace App.Messaging {
                 }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );
-                message.y ("An I/O exception has occurred: ");
-                message.w (CodedException.GetMessage (ex));
-                throw new CodedException (ex,  116,  message.B ( ));
+                message.SetText ("An I/O exception has occurred: ");
+                message.AppendString (CodedException.GetMessage (ex));
+                throw new CodedException (ex,  116,  message.GetText ( ));
             }
         }
         private  void  WriteOutByte (int  value)  {
@@ -820,9 +820,9 @@ namespace App.Messaging {
                 }
             catch  (System.IO.IOException ex)  {
                 ByteBuffer2  message = new ByteBuffer2 ( );
-                message.y ("An I/O exception has occurred: ");
-                message.w (CodedException.GetMessage (ex));
-                throw new CodedException (ex,  116,  message.B ( ));
+                message.SetText ("An I/O exception has occurred: ");
+                message.AppendString (CodedException.GetMessage (ex));
+                throw new CodedException (ex,  116,  message.GetText ( ));
             }
         }
         /// <summary>
@@ -835,24 +835,24 @@ namespace App.Messaging {
             int  index;
             if  (this.lineLength > 0)  {
                 line = new ByteBuffer2 ( );
-                line.wJ (pending);
-                pending.u ( );
+                line.AppendBuffer (pending);
+                pending.Reset ( );
                 for  (index = 0; index < this.lineLength; index++)  {
-                    line.ww (lineBuffer[index]);
+                    line.AppendByte (lineBuffer[index]);
                     if  (lineBuffer[index] == 10)  {
                         EscapeLine (line);
-                        WriteOut (line.F ( ),  0,  line.w ( ));
-                        line.u ( );
+                        WriteOut (line.GetBuffer ( ),  0,  line.CountBytes ( ));
+                        line.Reset ( );
                     }
                 }
                 this.lineLength = 0;
-                if  (line.w ( ) > 0)  {
+                if  (line.CountBytes ( ) > 0)  {
                     if  (cleartextPart)  {
-                        pending.wJ (line);
+                        pending.AppendBuffer (line);
                     }
                     else  {
                         EscapeLine (line);
-                        WriteOut (line.F ( ),  0,  line.w ( ));
+                        WriteOut (line.GetBuffer ( ),  0,  line.CountBytes ( ));
                     }
                 }
                 else if  (!cleartextPart)  {
@@ -867,24 +867,24 @@ namespace App.Messaging {
             if  (!cleartextPart && state == 2)  {
                 ByteBuffer2  header = new ByteBuffer2 ( );
                 AppendArmorHeader (5,  header,  false);
-                WriteOut (header.F ( ),  0,  header.w ( ));
+                WriteOut (header.GetBuffer ( ),  0,  header.CountBytes ( ));
                 state = 3;
             }
             if  (dataLength > 0)  {
                 // The CRC covers the raw bytes before base64 encoding.
                 crc = UpdateCrc (dataBuffer,  dataLength,  crc);
-                pending.d (StringUtil2.EncodeBase64 (dataBuffer,  0,  dataLength,  false));
+                pending.Append (StringUtil2.EncodeBase64 (dataBuffer,  0,  dataLength,  false));
                 dataLength = 0;
                 {
                     int  offset = 0;
-                    int  remaining = pending.w ( );
-                    byte[] encoded = pending.F ( );
+                    int  remaining = pending.CountBytes ( );
+                    byte[] encoded = pending.GetBuffer ( );
                     for  (; remaining >= lineWidth; remaining -= lineWidth)  {
                         WriteOut (encoded,  offset,  lineWidth);
                         WriteOut (EmptyArrays.CrLfBytes,  0,  2);
                         offset += lineWidth;
                     }
-                    pending.wX (offset);
+                    pending.RemoveHead (offset);
                 }
             }
         }
@@ -894,13 +894,13 @@ namespace App.Messaging {
         /// </summary>
         private  void  EscapeLine (ByteBuffer2 line)  {
             PgpHelper.TrimLineEndings (line);
-            if  (line.wl (ArmoredStream.Dash))  {
+            if  (line.StartsWith (ArmoredStream.Dash))  {
                 ByteBuffer2  escaped = new ByteBuffer2 ( );
-                escaped.y (ArmoredStream.DashEscape);
-                escaped.w (line.B ( ));
-                line.y (escaped.B ( ));
+                escaped.SetText (ArmoredStream.DashEscape);
+                escaped.AppendString (line.GetText ( ));
+                line.SetText (escaped.GetText ( ));
             }
-            line.w (EmptyArrays.CrLf);
+            line.AppendString (EmptyArrays.CrLf);
         }
         private  void  ReportProgress (long  count)  {
             if  (observer != null)  {
@@ -927,7 +927,7 @@ namespace App.Messaging {
             }
         }
         private  static  int  UpdateCrc (ByteBuffer2  data,  int  seed)  {
-            return UpdateCrc (data.F ( ),  data.w ( ),  seed);
+            return UpdateCrc (data.GetBuffer ( ),  data.CountBytes ( ),  seed);
         }
         /// <summary>
         /// Table-driven CRC-24. Only the low 24 bits count, because AppendCrc masks the value
@@ -949,8 +949,8 @@ namespace App.Messaging {
             // Three big-endian bytes are appended to target after it is cleared. This presumably
             // gives the 4 base64 characters that follow "=".
             PgpHelper.AppendLongBytes (bytes,  value,  3);
-            target.u ( );
-            target.Ag (bytes.F ( ),  3);
+            target.Reset ( );
+            target.AppendBase64 (bytes.GetBuffer ( ),  3);
         }
         private  static  void  AppendChecksum (ByteBuffer2  data,  ByteBuffer2  target)  {
             AppendCrc (UpdateCrc (data,  11994318),  target);

@@ -316,22 +316,22 @@ internal sealed class AttachmentWriteStream:ByteStream
     private string SanitizeFileName(string name)
     {
         ByteBuffer2 text=new ByteBuffer2();
-        text.y(name);
-        int backslash=text.wF('\\');
-        int slash=text.wF('/');
+        text.SetText(name);
+        int backslash=text.LastIndexOf('\\');
+        int slash=text.LastIndexOf('/');
         int last=backslash>slash?backslash:slash;
         if(last>=0)
         {
-            text.wq(last+1);
+            text.RemoveHead(last+1);
         }
-        text.Ai("?","");
-        text.Ai("<","");
-        text.Ai(">","");
-        text.Ai(":","");
-        text.Ai("*","");
-        text.Ai("|","");
-        text.Ai("\"","");
-        return text.B();
+        text.ReplaceText("?","");
+        text.ReplaceText("<","");
+        text.ReplaceText(">","");
+        text.ReplaceText(":","");
+        text.ReplaceText("*","");
+        text.ReplaceText("|","");
+        text.ReplaceText("\"","");
+        return text.GetText();
     }
 }
 }

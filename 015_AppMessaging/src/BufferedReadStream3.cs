@@ -117,18 +117,18 @@ namespace App.Messaging
         internal void FillBuffer()
         {
             // Positions are reset first, so bufferLength stays 0, read as end of data, when
-            // nothing new arrives. source.oe is called only when buffer.w() is not positive. At
+            // nothing new arrives. source.oe is called only when buffer.CountBytes() is not positive. At
             // most 131072 bytes are copied per fill, and that amount is then passed to buffer.wX.
             readPos = 0;
             bufferLength = 0;
-            if (buffer.w() <= 0)
+            if (buffer.CountBytes() <= 0)
                 source.oe(buffer);
-            if (buffer.w() > 0)
+            if (buffer.CountBytes() > 0)
             {
-                bufferLength = buffer.w();
+                bufferLength = buffer.CountBytes();
                 if (bufferLength >= 131072) bufferLength = 131072;
-                PgpHelper.CopyBytes(buffer.F(), 0, readBuffer, 0, bufferLength);
-                buffer.wX(bufferLength);
+                PgpHelper.CopyBytes(buffer.GetBuffer(), 0, readBuffer, 0, bufferLength);
+                buffer.RemoveHead(bufferLength);
             }
         }
     }

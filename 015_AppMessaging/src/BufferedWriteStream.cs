@@ -26,31 +26,31 @@ namespace App.Messaging
         /// <param name="c"></param>
         public void WriteSingleByte(int c)
         {
-            // Flush runs as soon as buffer.w() reaches 131072.
-            buffer.ww((byte)c);
-            if (buffer.w() >= 131072) Flush();
+            // Flush runs as soon as buffer.CountBytes() reaches 131072.
+            buffer.AppendByte((byte)c);
+            if (buffer.CountBytes() >= 131072) Flush();
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            this.buffer.y(StringUtil2.CopyRange(buffer, offset, count), count);
-            if (this.buffer.w() >= 131072) Flush();
+            this.buffer.SetText(StringUtil2.CopyRange(buffer, offset, count), count);
+            if (this.buffer.CountBytes() >= 131072) Flush();
         }
 
         public override void Flush()
         {
-            // sink.oo is skipped when buffer.w() is not positive, and buffer.u() runs only after
+            // sink.oo is skipped when buffer.CountBytes() is not positive, and buffer.Reset() runs only after
             // sink.oo returns.
-            if (buffer.w() > 0) { sink.oo(buffer); buffer.u(); }
+            if (buffer.CountBytes() > 0) { sink.oo(buffer); buffer.Reset(); }
         }
 
         /// <summary>
-        /// sink.oo is called once more after buffer.u(), even when Flush has just called it.
+        /// sink.oo is called once more after buffer.Reset(), even when Flush has just called it.
         /// </summary>
         public void FlushAndSend()
         {
             Flush();
-            buffer.u();
+            buffer.Reset();
             sink.oo(buffer);
         }
 

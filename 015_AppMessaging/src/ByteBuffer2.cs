@@ -6,12 +6,7 @@ namespace App.Messaging
 	/// <summary>
 	/// The growable byte buffer (ByteBuffer) used both for bytes and for text, under the names its
 	/// callers use. Text goes in and out in the buffer's encoding; positions count bytes, which
-	/// are the characters for ASCII text. Among the short names: w appends text (w() is the
-	/// length), y and Set replace the text, B gives it, u clears, F is the backing array, E and d
-	/// append bytes, p replaces the bytes, ww appends a byte, wq and wX drop leading bytes, wE cuts
-	/// to a length, wC and j find text, wl, wa, wd and wh compare (starts, ends, equals, equals
-	/// without case), O and k trim, L upper-cases, Ag appends bytes as Base64 and M() decodes the
-	/// Base64 text in place.
+	/// are the characters for ASCII text.
 	/// </summary>
 	internal sealed class ByteBuffer2 : ByteBuffer
 	{
@@ -23,11 +18,6 @@ namespace App.Messaging
 
 		// Size and contents.
 
-		public int w()
-		{
-			return CountBytes();
-		}
-
 		public int GetLength()
 		{
 			return CountBytes();
@@ -36,11 +26,6 @@ namespace App.Messaging
 		public int Length()
 		{
 			return CountBytes();
-		}
-
-		public byte[] F()
-		{
-			return GetBuffer();
 		}
 
 		public byte[] GetBytes()
@@ -53,19 +38,9 @@ namespace App.Messaging
 			return ToArray();
 		}
 
-		public byte[] wb(int start)
-		{
-			return GetTail(start);
-		}
-
 		public byte[] GetBytesFrom(int start)
 		{
 			return GetTail(start);
-		}
-
-		public string B()
-		{
-			return Text;
 		}
 
 		public string GetText()
@@ -81,14 +56,9 @@ namespace App.Messaging
 		/// <summary>
 		/// The text from the byte at start to the end.
 		/// </summary>
-		public string wT(int start)
+		public string GetTextFrom(int start)
 		{
 			return GetStringRange(start, CountBytes());
-		}
-
-		public char wG(int index)
-		{
-			return (char)GetByte(index);
 		}
 
 		public char CharAt(int index)
@@ -99,7 +69,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The text read as a decimal number, or 0.
 		/// </summary>
-		public int g()
+		public int ParseInt()
 		{
 			int number;
 			return int.TryParse(Text.Trim(), out number) ? number : 0;
@@ -107,19 +77,9 @@ namespace App.Messaging
 
 		// Replacing the contents.
 
-		public void u()
-		{
-			Reset();
-		}
-
 		public void Clear()
 		{
 			Reset();
-		}
-
-		public void y(string text)
-		{
-			Text = text;
 		}
 
 		public void Set(string text)
@@ -135,19 +95,9 @@ namespace App.Messaging
 		/// <summary>
 		/// Takes the first count characters of text.
 		/// </summary>
-		public void g(string text, int count)
+		public void SetText(string text, int count)
 		{
 			Text = text.Substring(0, count);
-		}
-
-		public void y(byte[] data, int count)
-		{
-			SetFromStart(data, count);
-		}
-
-		public void p(byte[] data, int count)
-		{
-			SetFromStart(data, count);
 		}
 
 		public void SetBytes(byte[] data, int count)
@@ -180,17 +130,7 @@ namespace App.Messaging
 			GetBuffer()[index] = value;
 		}
 
-		public void Q(int index, byte value)
-		{
-			GetBuffer()[index] = value;
-		}
-
 		// Appending.
-
-		public void w(string text)
-		{
-			AppendString(text);
-		}
 
 		public void Append(string text)
 		{
@@ -213,7 +153,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Appends the first count characters of text.
 		/// </summary>
-		public void A(string text, int count)
+		public void AppendText(string text, int count)
 		{
 			AppendString(text.Substring(0, count));
 		}
@@ -223,39 +163,14 @@ namespace App.Messaging
 			AppendString(value.ToString());
 		}
 
-		public void wR(char value)
-		{
-			AppendString(value.ToString());
-		}
-
 		public void AppendRepeated(int count, char value)
 		{
 			AppendString(new string(value, Math.Max(0, count)));
 		}
 
-		public void As(int count, char value)
-		{
-			AppendRepeated(count, value);
-		}
-
 		public void AppendNumber(long value)
 		{
 			AppendString(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		}
-
-		public void M(long value)
-		{
-			AppendNumber(value);
-		}
-
-		public void E(byte[] data)
-		{
-			Append(data);
-		}
-
-		public void d(byte[] data)
-		{
-			Append(data);
 		}
 
 		public void AppendBytes(byte[] data)
@@ -268,20 +183,10 @@ namespace App.Messaging
 			AppendRange(data, 0, count);
 		}
 
-		public void ww(byte value)
-		{
-			AppendByte(value);
-		}
-
-		public void wJ(ByteBuffer2 other)
-		{
-			AppendBuffer(other);
-		}
-
 		/// <summary>
 		/// Appends the first count bytes of data as Base64 text.
 		/// </summary>
-		public void Ag(byte[] data, int count)
+		public void AppendBase64(byte[] data, int count)
 		{
 			AppendString(Convert.ToBase64String(data, 0, count));
 		}
@@ -290,7 +195,7 @@ namespace App.Messaging
 		/// Appends the text with every character other than letters, digits and -_.~ written as
 		/// %XX of its UTF-8 bytes, as in a form-encoded value.
 		/// </summary>
-		public void qM(string text)
+		public void AppendUrlEncoded(string text)
 		{
 			AppendString(Uri.EscapeDataString(text ?? ""));
 		}
@@ -298,7 +203,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Appends the bytes as hexadecimal pairs, 16 to a line.
 		/// </summary>
-		public void qN(byte[] data)
+		public void AppendHex(byte[] data)
 		{
 			StringBuilder hex = new StringBuilder();
 			for (int index = 0; index < data.Length; index++)
@@ -345,34 +250,14 @@ namespace App.Messaging
 			AppendString(text.ToString());
 		}
 
-		public void k(string format, object[] args)
-		{
-			AppendFormat(format, args);
-		}
-
-		public void s(string format, object[] args)
-		{
-			AppendFormat(format, args);
-		}
-
 		// Cutting.
 
 		/// <summary>
 		/// Keeps count bytes from start.
 		/// </summary>
-		public void B(int start, int count)
+		public void KeepRange(int start, int count)
 		{
 			SetArray(GetRange(start, start + count));
-		}
-
-		public void wq(int count)
-		{
-			RemoveRange(0, count);
-		}
-
-		public void wX(int count)
-		{
-			RemoveRange(0, count);
 		}
 
 		public void RemoveHead(int count)
@@ -383,11 +268,6 @@ namespace App.Messaging
 		public void Remove(int count)
 		{
 			RemoveRange(0, count);
-		}
-
-		public void wE(int length)
-		{
-			RemoveFrom(length);
 		}
 
 		/// <summary>
@@ -407,19 +287,9 @@ namespace App.Messaging
 
 		// Text changes in place.
 
-		public void O()
+		public void Trim()
 		{
 			Text = Text.Trim();
-		}
-
-		public void k()
-		{
-			Text = Text.Trim();
-		}
-
-		public void L()
-		{
-			Text = Text.ToUpperInvariant();
 		}
 
 		public void ToUpper()
@@ -435,7 +305,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Replaces every occurrence of token with value.
 		/// </summary>
-		public void Ai(string token, string value)
+		public void ReplaceText(string token, string value)
 		{
 			Text = Text.Replace(token, value ?? "");
 		}
@@ -448,7 +318,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Drops one leading and one trailing quote character.
 		/// </summary>
-		public void wO(char quote)
+		public void Unquote(char quote)
 		{
 			string text = Text;
 			if (text.Length >= 2 && text[0] == quote && text[text.Length - 1] == quote)
@@ -460,56 +330,46 @@ namespace App.Messaging
 		/// <summary>
 		/// Decodes the Base64 text into its bytes.
 		/// </summary>
-		public void M()
+		public void DecodeBase64()
 		{
 			SetArray(Convert.FromBase64String(Text));
 		}
 
 		// Searching and comparing.
 
-		public int wC(string text)
-		{
-			return Text.IndexOf(text, StringComparison.Ordinal);
-		}
-
 		public int IndexOf(string text)
 		{
 			return Text.IndexOf(text, StringComparison.Ordinal);
 		}
 
-		public int j(string text, int start)
+		public int IndexOf(string text, int start)
 		{
 			return Text.IndexOf(text, start, StringComparison.Ordinal);
 		}
 
-		public int wM(char value)
+		public int IndexOf(char value)
 		{
 			return Text.IndexOf(value);
 		}
 
-		public int wF(char value)
+		public int LastIndexOf(char value)
 		{
 			return Text.LastIndexOf(value);
 		}
 
-		public bool wi(string text)
+		public bool Contains(string text)
 		{
 			return Text.IndexOf(text, StringComparison.Ordinal) >= 0;
 		}
 
-		public bool wl(string text)
+		public bool StartsWith(string text)
 		{
 			return Text.StartsWith(text, StringComparison.Ordinal);
 		}
 
-		public bool wa(string text)
+		public bool EndsWithIgnoreCase(string text)
 		{
 			return Text.EndsWith(text, StringComparison.OrdinalIgnoreCase);
-		}
-
-		public bool wd(string text)
-		{
-			return string.Equals(Text, text, StringComparison.Ordinal);
 		}
 
 		public bool TextEquals(string text)
@@ -522,11 +382,6 @@ namespace App.Messaging
 			return string.Equals(Text, text, StringComparison.Ordinal);
 		}
 
-		public bool wh(string text)
-		{
-			return string.Equals(Text, text, StringComparison.OrdinalIgnoreCase);
-		}
-
 		public bool TextEqualsIgnoreCase(string text)
 		{
 			return string.Equals(Text, text, StringComparison.OrdinalIgnoreCase);
@@ -535,11 +390,6 @@ namespace App.Messaging
 		/// <summary>
 		/// True when the buffer holds exactly the first count bytes of data.
 		/// </summary>
-		public bool w(byte[] data, int count)
-		{
-			return ContentEquals(data, count);
-		}
-
 		public bool ContentEquals(byte[] data, int count)
 		{
 			if (data == null || count != CountBytes() || count > data.Length)
@@ -562,7 +412,7 @@ namespace App.Messaging
 			return ContentEquals(data, count);
 		}
 
-		public bool wu(byte[] data)
+		public bool ContentEquals(byte[] data)
 		{
 			return data != null && ContentEquals(data, data.Length);
 		}

@@ -660,7 +660,7 @@ namespace App.Messaging {
                 calendarBuilder = new ByteBuffer2();
             }
 
-            calendarBuilder.u();
+            calendarBuilder.Reset();
             SetTransferLimit(0L);
         }
 
@@ -716,11 +716,11 @@ namespace App.Messaging {
             ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetDavPrefix();
             var ak = GetCalDavPrefix();
-            ae.w(XmlDeclaration);
+            ae.AppendString(XmlDeclaration);
             // The namespace-declaration text from the base class is appended inside the root tag,
             // so the prefixes used below must match the declared ones.
-            ae.w("\r\n<" + ak + "mkcalendar" + base.GetContentKeyAlias() + ">\r\n");
-            ae.w("<" + ag + "set>\r\n<" + ag + "prop>\r\n");
+            ae.AppendString("\r\n<" + ak + "mkcalendar" + base.GetContentKeyAlias() + ">\r\n");
+            ae.AppendString("<" + ag + "set>\r\n<" + ag + "prop>\r\n");
             if (GetPostDataAfterNegotiate().Length > 0) {
                 WriteTextElement(ae, ag, "displayname", GetPostDataAfterNegotiate());
             }
@@ -734,20 +734,20 @@ namespace App.Messaging {
             // The time zone is embedded as a complete VCALENDAR wrapper inside the
             // calendar-timezone element.
             if (timeZone.HasData()) {
-                ae.w("<" + ak + "calendar-timezone><![EVDEFEN[");
+                ae.AppendString("<" + ak + "calendar-timezone><![EVDEFEN[");
                 WriteValueProperty(ae, "BEGIN", "VCALENDAR");
                 WriteValueProperty(ae, "PRODID", IsOaepEnabled());
                 WriteValueProperty(ae, "VERSION", version);
-                ae.w(timeZone.Serialize());
+                ae.AppendString(timeZone.Serialize());
                 WriteValueProperty(ae, "END", "VCALENDAR");
-                ae.w("]]></" + ak + "calendar-timezone>\r\n");
+                ae.AppendString("]]></" + ak + "calendar-timezone>\r\n");
             }
 
             if (supportedContentType.Length > 0) {
                 var an = "version=\"" + version + "\" content-type=\"" + supportedContentType + "\"";
-                ae.w("<" + ak + "supported-calendar-data>\r\n");
+                ae.AppendString("<" + ak + "supported-calendar-data>\r\n");
                 WriteElementWithAttrs(ae, ak, "calendar-data", "", an);
-                ae.w("</" + ak + "supported-calendar-data>\r\n");
+                ae.AppendString("</" + ak + "supported-calendar-data>\r\n");
             }
 
             // Zero means no limit was set, so the element is left out. The same holds for the
@@ -772,15 +772,15 @@ namespace App.Messaging {
                 WriteTextElement(ae, ak, "min-date-time", minDateTime);
             }
 
-            ae.w("</" + ag + "prop>\r\n</" + ag + "set>\r\n</" + ak + "mkcalendar>\r\n");
-            return ae.B();
+            ae.AppendString("</" + ag + "prop>\r\n</" + ag + "set>\r\n</" + ak + "mkcalendar>\r\n");
+            return ae.GetText();
         }
 
         private string BuildCalendarQueryBody() {
             ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetDavPrefix();
             var ak = GetCalDavPrefix();
-            ae.w("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<" + ak + "calendar-query" + base.GetContentKeyAlias() + ">\r\n");
+            ae.AppendString("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<" + ak + "calendar-query" + base.GetContentKeyAlias() + ">\r\n");
             WriteOpenTag(ae, ag, "prop");
             if (reportFilter == null) {
                 reportFilter = new EventRecord();
@@ -821,23 +821,23 @@ namespace App.Messaging {
             // EventTypeAny (4) leaves out the inner comp-filter, so every component type matches.
             // The close tag at the end follows the same rule.
             if (reportFilter.GetEventType() != 4) {
-                ae.w("<" + ak + "comp-filter name=\"");
+                ae.AppendString("<" + ak + "comp-filter name=\"");
                 switch (reportFilter.GetEventType()) {
                     case 0:
-                        ae.w("VEVENT");
+                        ae.AppendString("VEVENT");
                         break;
                     case 1:
-                        ae.w("VTODO");
+                        ae.AppendString("VTODO");
                         break;
                     case 3:
-                        ae.w("VFREEBUSY");
+                        ae.AppendString("VFREEBUSY");
                         break;
                     case 2:
-                        ae.w("VJOURNAL");
+                        ae.AppendString("VJOURNAL");
                         break;
                 }
 
-                ae.w("\">\r\n");
+                ae.AppendString("\">\r\n");
             }
 
             // WriteTimeRange writes nothing when both bounds are empty, so an unfiltered query has
@@ -882,9 +882,9 @@ namespace App.Messaging {
 
             WriteCloseTag(ae, ak, "comp-filter");
             WriteCloseTag(ae, ak, "filter");
-            ae.w(reportFilter.GetTimezoneId());
+            ae.AppendString(reportFilter.GetTimezoneId());
             WriteCloseTag(ae, ak, "calendar-query");
-            return ae.B();
+            return ae.GetText();
         }
 
         /// <summary>
@@ -943,11 +943,11 @@ namespace App.Messaging {
         private string BuildFreeBusyQueryBody() {
             ByteBuffer2 ae = new ByteBuffer2();
             var ag = GetCalDavPrefix();
-            ae.w(XmlDeclaration);
-            ae.w("\r\n<" + ag + "free-busy-query" + base.GetContentKeyAlias() + ">\r\n");
+            ae.AppendString(XmlDeclaration);
+            ae.AppendString("\r\n<" + ag + "free-busy-query" + base.GetContentKeyAlias() + ">\r\n");
             WriteTimeRange(ae, ag, "time-range", reportFilter.GetOrganizer(), reportFilter.GetStartTime());
             WriteCloseTag(ae, ag, "free-busy-query");
-            return ae.B();
+            return ae.GetText();
         }
 
         /// <summary>
@@ -986,7 +986,7 @@ namespace App.Messaging {
             WriteCalendarStart(ag, ae);
             WriteEvent(ag);
             WriteCalendarEnd(ag);
-            return ag.B();
+            return ag.GetText();
         }
 
         private void WriteCalendarStart(ByteBuffer2 ae, bool ag) {
@@ -1005,7 +1005,7 @@ namespace App.Messaging {
             }
 
             if (timeZone != null) {
-                ae.w(timeZone.Serialize());
+                ae.AppendString(timeZone.Serialize());
             }
         }
 
@@ -1067,7 +1067,7 @@ namespace App.Messaging {
 
             for (var al = 0; al < alarms.F(); al++) {
                 Alarm an = (Alarm)alarms.i(al);
-                ae.w(an.Serialize());
+                ae.AppendString(an.Serialize());
             }
 
             for (var ao = 0; ao < extraProperties.F(); ao++) {
@@ -1371,10 +1371,10 @@ namespace App.Messaging {
             for (var ao = 0; ao < ak.F(); ao++) {
                 HeaderField ap = (HeaderField)ak.i(ao);
                 if (ap.g("BEGIN")) {
-                    ag.w("<" + ap.y() + ">\r\n");
+                    ag.AppendString("<" + ap.y() + ">\r\n");
                 } else {
                     if (ap.g("END")) {
-                        ag.w("</" + ap.y() + ">\r\n");
+                        ag.AppendString("</" + ap.y() + ">\r\n");
                     } else {
                         var au = new DelimitedTokenizer(ap.H(), ";");
                         var aw = au.F();
@@ -1383,17 +1383,17 @@ namespace App.Messaging {
                             ax = ax + " " + au.F();
                         }
 
-                        ag.w("<" + aw + ax + ">");
+                        ag.AppendString("<" + aw + ax + ">");
                         // A CRLF followed by a space marks a folded continuation line. Removing it
                         // joins the value back into one line, and the value is escaped so it is
                         // valid XML text.
-                        ag.w(EscapeXml(ap.y().Replace("\r\n ", "")));
-                        ag.w("</" + aw + ">\r\n");
+                        ag.AppendString(EscapeXml(ap.y().Replace("\r\n ", "")));
+                        ag.AppendString("</" + aw + ">\r\n");
                     }
                 }
             }
 
-            return ag.B();
+            return ag.GetText();
         }
 
         private void UpdateEtag() {
@@ -1578,20 +1578,20 @@ namespace App.Messaging {
         }
 
         internal static void WriteOpenTagWithAttrs(ByteBuffer2 ae, string ag, string ak, string al) {
-            ae.w("<" + ag + ak);
+            ae.AppendString("<" + ag + ak);
             if (al.Length > 0) {
                 if (al[0] != ' ') {
-                    ae.wR(' ');
+                    ae.AppendChar(' ');
                 }
 
-                ae.w(al);
+                ae.AppendString(al);
             }
 
-            ae.w(">\r\n");
+            ae.AppendString(">\r\n");
         }
 
         internal static void WriteCloseTag(ByteBuffer2 ae, string ag, string ak) {
-            ae.w("</" + ag + ak + ">\r\n");
+            ae.AppendString("</" + ag + ak + ">\r\n");
         }
 
         internal static void WriteIntElement(ByteBuffer2 ae, string ag, string ak, int al) {
@@ -1611,21 +1611,21 @@ namespace App.Messaging {
         /// leading space gets one added.
         /// </summary>
         internal static void WriteElementWithAttrs(ByteBuffer2 ae, string ag, string ak, string al, string an) {
-            ae.w("<" + ag + ak);
+            ae.AppendString("<" + ag + ak);
             if (an.Length > 0) {
                 if (an[0] != ' ') {
-                    ae.wR(' ');
+                    ae.AppendChar(' ');
                 }
 
-                ae.w(an);
+                ae.AppendString(an);
             }
 
             if (al == null || al.Length == 0) {
-                ae.w("/>\r\n");
+                ae.AppendString("/>\r\n");
                 return;
             }
 
-            ae.w(">" + al + "</" + ag + ak + ">\r\n");
+            ae.AppendString(">" + al + "</" + ag + ak + ">\r\n");
         }
 
         internal static void WriteIntProperty(ByteBuffer2 ae, string ag, int ak) {
@@ -1646,12 +1646,12 @@ namespace App.Messaging {
         /// </summary>
         internal static void WritePropertyWithParams(ByteBuffer2 ae, string ag, string ak, string al) {
             if (ak != null && ak.Length > 0) {
-                ae.w(ag);
+                ae.AppendString(ag);
                 if (al.Length > 0) {
-                    ae.w(";" + al);
+                    ae.AppendString(";" + al);
                 }
 
-                ae.w(":" + ak + "\r\n");
+                ae.AppendString(":" + ak + "\r\n");
             }
         }
 
@@ -1732,7 +1732,7 @@ namespace App.Messaging {
             // returns the whole text.
             if (ae.Xz("StartCalendar")) {
                 if (ae.N()) {
-                    calendarBuilder.u();
+                    calendarBuilder.Reset();
                     WriteCalendarStart(calendarBuilder, false);
                 }
 
@@ -1765,7 +1765,7 @@ namespace App.Messaging {
             }
 
             WriteCalendarEnd(calendarBuilder);
-            return calendarBuilder.B();
+            return calendarBuilder.GetText();
         }
     }
 }

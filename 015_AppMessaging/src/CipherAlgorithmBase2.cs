@@ -9,12 +9,12 @@ namespace App.Messaging
 
         protected internal bool IsPreserveWhitespace()
         {
-            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes128Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes192Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), Aes256Name) || GetTokenText();
+            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes128Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes192Name) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), Aes256Name) || GetTokenText();
         }
 
         protected internal bool GetTokenText()
         {
-            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes128GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), Aes192GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), XmlAlgorithmMapper.Aes256GcmName);
+            return XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes128GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), Aes192GcmName) || XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes256GcmName);
         }
     }
 }

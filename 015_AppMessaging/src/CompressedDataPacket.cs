@@ -28,7 +28,7 @@ namespace App.Messaging
         public byte[] GetRawData()
         {
             this.EnsureParsed();
-            return this.rawData.F();
+            return this.rawData.GetBuffer();
         }
 
         public byte HasInput()
@@ -83,14 +83,14 @@ namespace App.Messaging
 
         public void AppendRawData(byte[] data, int length)
         {
-            this.rawData.p(data, length);
+            this.rawData.SetFromStart(data, length);
             ((PgpPacket) this).MarkDirty();
         }
 
         public int IsNewFormat()
         {
             this.EnsureParsed();
-            return this.rawData.w();
+            return this.rawData.CountBytes();
         }
 
         public void SetAlgorithm(byte value)
@@ -131,7 +131,7 @@ namespace App.Messaging
                 // Data is copied in 64 KB blocks until the stream reports no more bytes.
                 while ((num = stream.ReadOrMinusOne(buf, 0, buf.Length)) > 0)
                 {
-                    output.y(buf, num);
+                    output.SetFromStart(buf, num);
                 }
             }
             catch (IOException ex)
@@ -244,7 +244,7 @@ namespace App.Messaging
         protected internal override void ReadBody()
         {
             this.algorithm = (byte) this.ReadNumber(1);
-            this.rawData.u();
+            this.rawData.Reset();
             this.CopyBytes(this.rawData, -1);
         }
 
@@ -256,11 +256,11 @@ namespace App.Messaging
             if (!this.HasOutput())
             {
                 // An empty non-streaming body is rejected with error 0x83.
-                if (this.rawData.w() <= 0)
+                if (this.rawData.CountBytes() <= 0)
                 {
                     throw new CodedException(0x83, PgpHelper.GetPgpPacketError(0x83));
                 }
-                output.y(this.rawData.F(), this.rawData.w());
+                output.SetFromStart(this.rawData.GetBuffer(), this.rawData.CountBytes());
             }
         }
 
@@ -272,25 +272,25 @@ namespace App.Messaging
         public override string ToString()
         {
             base.ToString();
-            this.summaryBuffer.w("\r\n\tCompression Algorithm: ");
-            this.summaryBuffer.w(PgpHelper.GetCompressionName(this.HasInput()));
-            this.summaryBuffer.w("\r\n\tCompressed Data: ");
+            this.summaryBuffer.AppendString("\r\n\tCompression Algorithm: ");
+            this.summaryBuffer.AppendString(PgpHelper.GetCompressionName(this.HasInput()));
+            this.summaryBuffer.AppendString("\r\n\tCompressed Data: ");
             // Streamed content is not held in memory, so only a placeholder, and the length where
             // known, is shown.
             if (base.HasInput() || this.HasOutput())
             {
-                this.summaryBuffer.w("[Dynamic Data]");
+                this.summaryBuffer.AppendString("[Dynamic Data]");
                 if (base.HasInput())
                 {
-                    this.summaryBuffer.w(", len = ");
-                    this.summaryBuffer.M(this.GetBodyLength());
+                    this.summaryBuffer.AppendString(", len = ");
+                    this.summaryBuffer.AppendNumber(this.GetBodyLength());
                 }
             }
             else
             {
                 PgpHelper.AppendSaltString(this.GetRawData(), this.IsNewFormat(), this.summaryBuffer);
             }
-            return this.summaryBuffer.B();
+            return this.summaryBuffer.GetText();
         }
     }
 }

@@ -21,15 +21,15 @@ namespace App.Messaging
         public void BeginDecrypt(XmlNamespaceWriter target, BinaryBuffer key, string algorithm)
         {
             writer = target;
-            this.result.u();
+            this.result.Reset();
             if (target != null)
             {
                 SetTracer(target.GetTracer());
             }
 
-            AlgorithmUri.y(algorithm);
+            AlgorithmUri.SetText(algorithm);
             ivBuffer.Reset();
-            traceText.u();
+            traceText.Reset();
             this.TraceDebug("Starting to decrypt data.");
             this.TraceDebug(this.FormatWithArg("Algorithm: {0}.", algorithm));
             state = StateReadingIv;
@@ -37,12 +37,12 @@ namespace App.Messaging
             {
                 aesCipher = new PlainTransform(null, new object());
                 int keySize = 128;
-                if (this.BufferContains(AlgorithmUri.B(), XmlAlgorithmMapper.Aes192Name))
+                if (this.BufferContains(AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (this.BufferContains(AlgorithmUri.B(), Aes256Name))
+                if (this.BufferContains(AlgorithmUri.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
@@ -60,7 +60,7 @@ namespace App.Messaging
             }
             else
             {
-                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), DesName))
                 {
                     this.desCipher = new WrapTransform(null, new object());
                     this.desCipher.SetKeyBytes(key.u());
@@ -102,7 +102,7 @@ namespace App.Messaging
             }
             else
             {
-                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), DesName))
                 {
                     this.desCipher.SetIv(iv);
                     this.desCipher.SetInputStream(input);
@@ -123,12 +123,12 @@ namespace App.Messaging
         {
             ProcessPending(true);
             this.TraceDebug("Decrypting finished.");
-            TraceError(this.FormatIntWith("Decrypt result length: {0}", traceText.w()));
+            TraceError(this.FormatIntWith("Decrypt result length: {0}", traceText.CountBytes()));
         }
 
         public string GetResult()
         {
-            return this.result.B();
+            return this.result.GetText();
         }
 
         private void ProcessPending(bool final)
@@ -169,7 +169,7 @@ namespace App.Messaging
             }
             else
             {
-                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+                if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), DesName))
                 {
                     this.desCipher.SetIv(iv);
                 }
@@ -187,7 +187,7 @@ namespace App.Messaging
             {
                 decrypted = aesCipher.DecryptBytes(data, final);
             }
-            else if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.B(), DesName))
+            else if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), DesName))
             {
                 decrypted = this.desCipher.DecryptBytes(data, final);
             }
@@ -205,7 +205,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.result.w(StringUtil2.ToLatin1String(decrypted));
+                    this.result.AppendString(StringUtil2.ToLatin1String(decrypted));
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace App.Messaging
         {
             if (GetTracer() != null && GetTracer().aY() == 3)
             {
-                traceText.w(StringUtil2.ToLatin1String(data));
+                traceText.AppendString(StringUtil2.ToLatin1String(data));
             }
         }
     }

@@ -59,32 +59,32 @@ namespace App.Messaging {
 				// the walk are skipped.
 				if (reference.IsDigestComputed() == false) {
 					expected= new ByteBuffer2();
-					expected.y(this.expectedDigests.Get(refIndex));
+					expected.SetText(this.expectedDigests.Get(refIndex));
 
-					if (expected.wd(reference.GetDigestValue()) == false) {	// Do we have to check the digest?
+					if (expected.TextEquals(reference.GetDigestValue()) == false) {	// Do we have to check the digest?
 						ByteBuffer2 message= new ByteBuffer2();
 
 						// An empty computed digest means the reference target was not found, which
 						// is reported apart from a value mismatch. Both cases throw error 603.
 						if (this.g(reference.GetDigestValue()) == 0) {
-							message.y("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+							message.SetText("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-							message.Ai("{0}", reference.GetUri());
-							message.Ai("{1}", reference.GetXPath());
+							message.ReplaceText("{0}", reference.GetUri());
+							message.ReplaceText("{1}", reference.GetXPath());
 						} else {
-							message.y("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
+							message.SetText("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
 
-							message.Ai("{0}", reference.GetUri());
-							message.Ai("{1}", expected.B());
-							message.Ai("{2}", reference.GetDigestValue());
+							message.ReplaceText("{0}", reference.GetUri());
+							message.ReplaceText("{1}", expected.GetText());
+							message.ReplaceText("{2}", reference.GetDigestValue());
 						}
 
 						TraceInfo(this.FormatIntWith("Error matching digest {0} value:", refIndex));
 
-						TraceInfo(message.B());
+						TraceInfo(message.GetText());
 
-						throw new CodedException(603, message.B());
-					}	// End of if 	(expected.wd(reference.GetDigestValue()) == false).
+						throw new CodedException(603, message.GetText());
+					}	// End of if 	(expected.TextEquals(reference.GetDigestValue()) == false).
 				}	// End of if (reference.IsDigestComputed() == false).
 
 			}	// End of for (j).
@@ -129,16 +129,16 @@ namespace App.Messaging {
 
 				if (reference.IsDigestComputed() == false) {
 					// An empty value after the walk means the reference's element was never found.
-					if (empty.wd(reference.GetDigestValue())) {	// Do we have to check the digest?
+					if (empty.TextEquals(reference.GetDigestValue())) {	// Do we have to check the digest?
 						ByteBuffer2 message= new ByteBuffer2();
 
-						message.y("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
+						message.SetText("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-						message.Ai("{0}", reference.GetUri());
-						message.Ai("{1}", reference.GetXPath());
+						message.ReplaceText("{0}", reference.GetUri());
+						message.ReplaceText("{1}", reference.GetXPath());
 
-						throw new CodedException(603, message.B());
-					}	// End of if (empty.wd(reference.GetDigestValue())).
+						throw new CodedException(603, message.GetText());
+					}	// End of if (empty.TextEquals(reference.GetDigestValue())).
 				}	// End of if (reference.IsDigestComputed() == false).
 			}	// End of for .
 		}	// End of VerifyDigestTask.CalcDigestValues(SignatureInfo, bool, bool).

@@ -27,10 +27,10 @@ namespace App.Messaging
 		 */
 		public DsaKey(byte [] p, byte [] q, byte [] g, byte [] y) : this() 
 		{
-			this.prime.E(p);
-			this.subprime.E(q);
-			this.generator.E(g);
-			this.publicKey.E(y);
+			this.prime.Append(p);
+			this.subprime.Append(q);
+			this.generator.Append(g);
+			this.publicKey.Append(y);
 		}
 
 		/**
@@ -38,11 +38,11 @@ namespace App.Messaging
 		 */
 		public DsaKey(byte [] p, byte [] q, byte [] g, byte [] y, byte[] x) : this() 
 		{
-			this.prime.E(p);
-			this.subprime.E(q);
-			this.generator.E(g);
-			this.publicKey.E(y);
-			this.privateKey.E(x);
+			this.prime.Append(p);
+			this.subprime.Append(q);
+			this.generator.Append(g);
+			this.publicKey.Append(y);
+			this.privateKey.Append(x);
 		}
 	
 		/**
@@ -187,7 +187,7 @@ namespace App.Messaging
 			// An empty key yields an empty string instead of an exception.
 			if (IsEmpty())
 				return (Encoding.ASCII.GetString (new byte [0]));
-			publicKeyText.u();
+			publicKeyText.Reset();
 			if (encodingFormat == 0)
 				ByteEncode(false, publicKeyText);
 			else if (encodingFormat == 2) 
@@ -196,7 +196,7 @@ namespace App.Messaging
 			{
 				ExportEncoded(false, publicKeyText);
 			}
-			return (publicKeyText.B());
+			return (publicKeyText.GetText());
 		}
 
 		/**
@@ -229,7 +229,7 @@ namespace App.Messaging
 			// are present.
 			if (LacksPrivateKey())
 				return (Encoding.ASCII.GetString (new byte [0]));
-			privateKeyText.u();
+			privateKeyText.Reset();
 			if (encodingFormat == 0)
 				ByteEncode(true, privateKeyText);
 			else if (encodingFormat == 2)
@@ -238,7 +238,7 @@ namespace App.Messaging
 			{
 				ExportEncoded(true, privateKeyText);
 			}
-			return (privateKeyText.B());
+			return (privateKeyText.GetText());
 		}
 
 		public void ImportPrivateKey(string value)
@@ -287,18 +287,18 @@ namespace App.Messaging
 	
 		public void ExportParameters(ref DhPublicParameters key, bool includePrivate)
 		{
-			if (prime.w() > 0)
+			if (prime.CountBytes() > 0)
 				key.P = GetPrime();
-			if (subprime.w() > 0)
+			if (subprime.CountBytes() > 0)
 				key.Q = GetSubprime();
-			if (generator.w() > 0)
+			if (generator.CountBytes() > 0)
 				key.G = GetGenerator();
-			if (publicKey.w() > 0)
+			if (publicKey.CountBytes() > 0)
 				key.Y = GetPublicKey();
 			// Without includePrivate the private component is never copied out, even when this key
 			// holds one.
 			if (includePrivate)
-				if (privateKey.w() > 0)
+				if (privateKey.CountBytes() > 0)
 					key.X = GetPrivateKey();
 			// The parameter block is handed to KeyCodec.s after the fields are filled; fields
 			// whose component is empty are left as the caller supplied them.
@@ -310,13 +310,13 @@ namespace App.Messaging
 		 */
 		public void ResetKey()
 		{
-			prime.u();
-			subprime.u();
-			generator.u();
-			publicKey.u();
-			privateKey.u();		
-			publicKeyText.u();
-			privateKeyText.u();
+			prime.Reset();
+			subprime.Reset();
+			generator.Reset();
+			publicKey.Reset();
+			privateKey.Reset();		
+			publicKeyText.Reset();
+			privateKeyText.Reset();
 		}
 
 		/**
@@ -324,7 +324,7 @@ namespace App.Messaging
 		 */
 		public bool IsEmpty()
 		{
-			if ((prime.w() <= 0) && (subprime.w() <= 0) && (generator.w() <= 0) && (publicKey.w() <= 0) && (privateKey.w() <= 0))
+			if ((prime.CountBytes() <= 0) && (subprime.CountBytes() <= 0) && (generator.CountBytes() <= 0) && (publicKey.CountBytes() <= 0) && (privateKey.CountBytes() <= 0))
 				return true;
 			return false;
 		}
@@ -334,7 +334,7 @@ namespace App.Messaging
 		 */
 		public bool LacksPrivateKey()
 		{
-			if (this.IsEmpty() || privateKey.w() <= 0)
+			if (this.IsEmpty() || privateKey.CountBytes() <= 0)
 				return true;
 			return false;
 		}
@@ -345,10 +345,10 @@ namespace App.Messaging
 		/// </summary>
 		public void CopyFrom(DsaKey other)
 		{
-			this.prime.p (other.prime.F(), other.prime.w());
-			this.generator.p (other.generator.F(), other.generator.w());
-			this.subprime.p (other.subprime.F(), other.subprime.w());
-			this.publicKey.p(other.publicKey.F(),other.publicKey.w());
+			this.prime.SetFromStart (other.prime.GetBuffer(), other.prime.CountBytes());
+			this.generator.SetFromStart (other.generator.GetBuffer(), other.generator.CountBytes());
+			this.subprime.SetFromStart (other.subprime.GetBuffer(), other.subprime.CountBytes());
+			this.publicKey.SetFromStart(other.publicKey.GetBuffer(),other.publicKey.CountBytes());
 		}
 
 		/// <summary>
@@ -369,7 +369,7 @@ namespace App.Messaging
 
 		private byte[] GetKeyValue(ByteBuffer2 src)
 		{
-			return src.F();
+			return src.GetBuffer();
 		}
 
 		private void Set(ByteBuffer2 dest, byte [] value, int offset, int len)  
@@ -378,14 +378,14 @@ namespace App.Messaging
 			// component.
 			if (value == null || len <= 0)
 			{
-				dest.u();
+				dest.Reset();
 				return;
 			}
 			// Rejects a range running past the end of the array; a null value or a length of zero
 			// or less clears the component instead of throwing.
 			if ((offset + len) > value.Length)
 				throw new CodedException(105, "DSA key parameters incorrect.");
-			dest.E(StringUtil2.CopyRange(value, offset, len));
+			dest.Append(StringUtil2.CopyRange(value, offset, len));
 		}
 
 		// write to binary
@@ -400,9 +400,9 @@ namespace App.Messaging
 		private void ByteDecode(string s, bool withPrivate) 
 		{
 			ByteBuffer2 src1 = new ByteBuffer2();
-			src1.y(s);
+			src1.SetText(s);
 			// Text that converts to an empty buffer leaves the key unchanged.
-			if (src1.w() > 0)
+			if (src1.CountBytes() > 0)
 			{
 				DhPublicParameters key = DecodeKeyParams(s);
 				ImportParameters (key, withPrivate);
@@ -420,7 +420,7 @@ namespace App.Messaging
 			}
 			DhPublicParameters key = new DhPublicParameters();
 			ExportParameters(ref key, withPrivate);
-			dst.y(KeyCodec.w(key, withPrivate));
+			dst.SetText(KeyCodec.w(key, withPrivate));
 		}
 
 		// read from ascii
@@ -435,11 +435,11 @@ namespace App.Messaging
 		{
 			DhPublicParameters key = new DhPublicParameters();
 			ExportParameters(ref key, withPrivate);
-			dst.y(KeyCodec.DsaPkcs8Pem(key));
+			dst.SetText(KeyCodec.DsaPkcs8Pem(key));
 		}
 
 		/// <summary>
-		/// The text is normalised by O() before matching. For a private key it must start with a
+		/// The text is normalised by Trim() before matching. For a private key it must start with a
 		/// DSA or PKCS private header, or be an XML DSAKeyValue that holds an X element; a public
 		/// check also accepts any DSA header.
 		/// </summary>
@@ -448,21 +448,21 @@ namespace App.Messaging
 			bool b=false;
 			string str1, str2, str3;
 			ByteBuffer2 dst = new ByteBuffer2();
-			dst.y(keyString);
-			dst.O();
+			dst.SetText(keyString);
+			dst.Trim();
 			if (withPrivate)
 			{
 				str1 = "-----BEGIN DSA PRIVATE";
 				str2 = "-----BEGIN PRIVATE";
 				str3 = "<DSAKeyValue>";
-				b = dst.wl (str1) || dst.wl (str2);
+				b = dst.StartsWith (str1) || dst.StartsWith (str2);
 				if (!b)
 				{
-					if (dst.wl (str3))
+					if (dst.StartsWith (str3))
 					{
 						// An XML key counts as private only when it holds an X element in either
 						// case; XML with only the public values is rejected here.
-						b = (dst.wC ("<X>") > 0) || (dst.wC ("<x>") > 0);
+						b = (dst.IndexOf ("<X>") > 0) || (dst.IndexOf ("<x>") > 0);
 					}
 				}
 			}
@@ -471,7 +471,7 @@ namespace App.Messaging
 				str1 = "-----BEGIN DSA";
 				str2 = "-----BEGIN PUBLIC";
 				str3 = "<DSAKeyValue>";
-				b = dst.wl (str1) || dst.wl (str2) || dst.wl (str3);
+				b = dst.StartsWith (str1) || dst.StartsWith (str2) || dst.StartsWith (str3);
 			}
 			if (!b)
                 throw new CodedException(122, "The specified key is invalid.");
@@ -479,7 +479,7 @@ namespace App.Messaging
 
 		public static void EncodeKeyParams(DhPublicParameters key, ByteBuffer2 dst) 
 		{
-			dst.w (KeyCodec.DsaPrivateKeyPem (key));
+			dst.AppendString (KeyCodec.DsaPrivateKeyPem (key));
 		}
 
 		public static DhPublicParameters DecodeKeyParams(string keyAsciiString) 

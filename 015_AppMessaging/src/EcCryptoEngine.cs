@@ -79,17 +79,17 @@ namespace App.Messaging
             {
 				listener = (IProgressListener2) args;
             }
-			appendSecret.u();
-			prependSecret.u();
-			hmacKey.u();
-			tlsSeed.u();
-			tlsLabel.u();
-			curveName.u();
-			algorithmId.u();
-			partyUInfo.u();
-			partyVInfo.u();
-			suppPubInfo.u();
-			suppPrivInfo.u();
+			appendSecret.Reset();
+			prependSecret.Reset();
+			hmacKey.Reset();
+			tlsSeed.Reset();
+			tlsLabel.Reset();
+			curveName.Reset();
+			algorithmId.Reset();
+			partyUInfo.Reset();
+			partyVInfo.Reset();
+			suppPubInfo.Reset();
+			suppPrivInfo.Reset();
 			keySize = 0;
 			usePlainSignature = true;
 			// The engine must exist before ResetState, because ResetState clears the engine's key
@@ -100,35 +100,35 @@ namespace App.Messaging
 
 		public byte[] GetInputData()
 		{
-			return inputData.F();
+			return inputData.GetBuffer();
 		}
 
 		public void SetInputData(byte[] value)
 		{
 			InputStream = null;
-			inputBytes.u();
-			inputFileName.u();
-			inputData.E(value);
+			inputBytes.Reset();
+			inputFileName.Reset();
+			inputData.Append(value);
 		}
 
 		public byte[] GetSignature()
 		{
-			return signature.F();
+			return signature.GetBuffer();
 		}
 
 		public void SetSignature(byte[] value)
 		{
-			signature.E(value);
+			signature.Append(value);
 		}
 
 		public byte[] GetOutput()
 		{
-			return output.F();
+			return output.GetBuffer();
 		}
 
 		public void SetOutput(byte[] value)
 		{
-			output.E(value);
+			output.Append(value);
 		}
 
 		public int GetHashAlgorithm()
@@ -143,35 +143,35 @@ namespace App.Messaging
 
 		public byte[] GetInputBytes()
 		{
-			return inputBytes.F();
+			return inputBytes.GetBuffer();
 		}
 
 		public void SetInputBytes(byte[] value)
 		{
-			inputData.u();
-			inputBytes.E(value);
+			inputData.Reset();
+			inputBytes.Append(value);
 		}
 
 		public byte[] GetCipherText()
 		{
-			return cipherText.F();
+			return cipherText.GetBuffer();
 		}
 
 		public void CopyCipherTextTo(ByteBuffer2 hexOutput)
 		{
-			hexOutput.u();
-			SignatureHelpers.ComputeHashBytes(cipherText.F(), cipherText.w(), hexOutput);
+			hexOutput.Reset();
+			SignatureHelpers.ComputeHashBytes(cipherText.GetBuffer(), cipherText.CountBytes(), hexOutput);
 		}
 
 		public string GetInputFileName()
 		{
-			return inputFileName.B();
+			return inputFileName.GetText();
 		}
 
 		public void SetInputFileName(string value)
 		{
-			inputData.u();
-			inputFileName.y(value);
+			inputData.Reset();
+			inputFileName.SetText(value);
 		}
 
 		public void SetCurveIndex(int value)
@@ -212,24 +212,24 @@ namespace App.Messaging
 		public string GetHmacKey()
 		{
 			ByteBuffer2 hexText = new ByteBuffer2();
-			SignatureHelpers.ComputeHashBytes(hmacKey.F(), hmacKey.w(), hexText);
-			return hexText.B();
+			SignatureHelpers.ComputeHashBytes(hmacKey.GetBuffer(), hmacKey.CountBytes(), hexText);
+			return hexText.GetText();
 		}
 
 		public void ImportKeyBlob(string value)
 		{
 			ByteBuffer2 blob = new ByteBuffer2();
-			blob.y(value);
+			blob.SetText(value);
 			// Text whose first two characters are alphanumeric is taken as a hex CNG blob and
 			// loaded into the engine; other text skips loading, and the keys below are refreshed
 			// from whatever the engine already holds.
-			if (blob.w() >= 2 && SignatureHelpers.IsAlphanumeric(blob.wG(0)) && SignatureHelpers.IsAlphanumeric(blob.wG(1)))
+			if (blob.CountBytes() >= 2 && SignatureHelpers.IsAlphanumeric(blob.CharAt(0)) && SignatureHelpers.IsAlphanumeric(blob.CharAt(1)))
 			{
-				blob.u();
+				blob.Reset();
 				SignatureHelpers.DecodeHexInto(value, blob);
 				cryptoEngine.ClearKeyMaterial();
 				this.ApplyCurveSettings();
-				cryptoEngine.ImportCngKeyBlob(blob.F());
+				cryptoEngine.ImportCngKeyBlob(blob.GetBuffer());
 			}
 			try
 			{
@@ -252,10 +252,10 @@ namespace App.Messaging
 		public string GetCngKey(bool includePrivate, bool forKeyExchange)
 		{
 			ByteBuffer2 blob = new ByteBuffer2();
-			cngKeyText.u();
-			blob.E(cryptoEngine.ExportCngKeyBlob(includePrivate, forKeyExchange));
-			SignatureHelpers.ComputeHashBytes(blob.F(), blob.w(), cngKeyText);
-			return cngKeyText.B();
+			cngKeyText.Reset();
+			blob.Append(cryptoEngine.ExportCngKeyBlob(includePrivate, forKeyExchange));
+			SignatureHelpers.ComputeHashBytes(blob.GetBuffer(), blob.CountBytes(), cngKeyText);
+			return cngKeyText.GetText();
 		}
 
 		public void SetTlsSeed(string value)
@@ -297,12 +297,12 @@ namespace App.Messaging
 			}
 			// Clears the stored curve name so that ApplyCurveSettings does not apply an older name
 			// over this size.
-			curveName.u();
+			curveName.Reset();
 		}
 
         public void SetAlgorithmIdBytes(byte[] value)
 		{
-			algorithmId.E(value);
+			algorithmId.Append(value);
 		}
 
 		public void SetAlgorithmId(string value)
@@ -312,12 +312,12 @@ namespace App.Messaging
 
 		public byte[] GetAlgorithmId()
 		{
-			return algorithmId.F();
+			return algorithmId.GetBuffer();
 		}
 
 		public void SetPartyUInfoBytes(byte[] value)
 		{
-			partyUInfo.E(value);
+			partyUInfo.Append(value);
 		}
 
 		public void SetPartyUInfo(string value)
@@ -327,12 +327,12 @@ namespace App.Messaging
 
 		public byte[] GetPartyUInfo()
 		{
-			return partyUInfo.F();
+			return partyUInfo.GetBuffer();
 		}
 
 		public void SetPartyVInfoBytes(byte[] value)
 		{
-			partyVInfo.E(value);
+			partyVInfo.Append(value);
 		}
 
 		public void SetPartyVInfo(string value)
@@ -342,12 +342,12 @@ namespace App.Messaging
 
 		public byte[] GetPartyVInfo()
 		{
-			return partyVInfo.F();
+			return partyVInfo.GetBuffer();
 		}
 
 		public void SetSuppPubInfoBytes(byte[] value)
 		{
-			suppPubInfo.E(value);
+			suppPubInfo.Append(value);
 		}
 
 		public void SetSuppPubInfo(string value)
@@ -357,12 +357,12 @@ namespace App.Messaging
 
 		public byte[] GetSuppPubInfo()
 		{
-			return suppPubInfo.F();
+			return suppPubInfo.GetBuffer();
 		}
 
 		public void SetSuppPrivInfoBytes(byte[] value)
 		{
-			suppPrivInfo.E(value);
+			suppPrivInfo.Append(value);
 		}
 
 		public void SetSuppPrivInfo(string value)
@@ -372,7 +372,7 @@ namespace App.Messaging
 
 		public byte[] GetSuppPrivInfo()
 		{
-			return suppPrivInfo.F();
+			return suppPrivInfo.GetBuffer();
 		}
 
 		public void SetKdfOptionalInfo(string value)
@@ -508,8 +508,8 @@ namespace App.Messaging
 				}
 				// The name is stored before it is validated, so an invalid curve still stays in
 				// curveName after the exception.
-				curveName.y (p.GetValue ());
-				this.SetCurve (curveName.B());
+				curveName.SetText (p.GetValue ());
+				this.SetCurve (curveName.GetText());
 			} 
             else if (p.IsNamed ("KeySize")) 
 			{
@@ -524,25 +524,25 @@ namespace App.Messaging
 			{
 				if (p.IsRead ()) 
 				{
-					return prependSecret.B()?? "";
+					return prependSecret.GetText()?? "";
 				}
-				prependSecret.y (p.GetValue ());
+				prependSecret.SetText (p.GetValue ());
 			} 
             else if (p.IsNamed ("AppendSecret")) 
 			{
 				if (p.IsRead ()) 
 				{
-					return appendSecret.B()?? "";
+					return appendSecret.GetText()?? "";
 				}
-				appendSecret.y (p.GetValue ());
+				appendSecret.SetText (p.GetValue ());
 			} 
             else if (p.IsNamed ("TLSLabel")) 
 			{
 				if (p.IsRead ()) 
 				{
-					return tlsLabel.B()?? "";
+					return tlsLabel.GetText()?? "";
 				}
-				tlsLabel.y (p.GetValue ());
+				tlsLabel.SetText (p.GetValue ());
 			}
             else if (p.IsNamed ("HMACKey")) 
 			{
@@ -637,7 +637,7 @@ namespace App.Messaging
 			{
 				ByteBuffer2 hexOutput=new ByteBuffer2 ();
 				this.CopyCipherTextTo(hexOutput);
-				return hexOutput.B();
+				return hexOutput.GetText();
 			}
             else if (!p.IsRead () && p.IsNamed ("KDFOptionalInfo"))
 			{
@@ -756,23 +756,23 @@ namespace App.Messaging
 				// append secrets.
 				if (operationType == 13) 
 				{
-					secret = cryptoEngine.DeriveSecretWithKdf (candidate, "", algorithmId.F (), partyUInfo.F (), partyVInfo.F (), suppPubInfo.F (), suppPrivInfo.F ());
+					secret = cryptoEngine.DeriveSecretWithKdf (candidate, "", algorithmId.GetBuffer (), partyUInfo.GetBuffer (), partyVInfo.GetBuffer (), suppPubInfo.GetBuffer (), suppPrivInfo.GetBuffer ());
 				}
 				else
 				{
-					secret = cryptoEngine.DeriveKeyMaterial (candidate, operationType, (operationType == 12) ? (tlsLabel.F ()) : (prependSecret.F ()), (operationType == 12) ? (tlsSeed.F ()) : (appendSecret.F ()), hmacKey.F ());
+					secret = cryptoEngine.DeriveKeyMaterial (candidate, operationType, (operationType == 12) ? (tlsLabel.GetBuffer ()) : (prependSecret.GetBuffer ()), (operationType == 12) ? (tlsSeed.GetBuffer ()) : (appendSecret.GetBuffer ()), hmacKey.GetBuffer ());
 				}
 			}
 			catch (CryptoException ex)
 			{
 				throw new CodedException ((Exception) ex);
 			}
-			output.E(secret);
+			output.Append(secret);
 		}
 
 		public void SetInputStream(ByteStream source)
 		{
-			inputData.u();
+			inputData.Reset();
 			InputStream = source;
 		}
 
@@ -794,11 +794,11 @@ namespace App.Messaging
 			senderKeys.ResetKey();
 			signerKeys.ResetKey();
 			recipientKeys.ResetKey();
-			inputData.u();
-			signature.u();
-			output.u();
-			inputBytes.u();
-			inputFileName.u();
+			inputData.Reset();
+			signature.Reset();
+			output.Reset();
+			inputBytes.Reset();
+			inputFileName.Reset();
 			CloseInput();
 			// The defaults are operation type 1 and SHA-256. The ECIES options go back to 0, while
 			// the curve, key size and the KDF and TLS inputs persist across resets.
@@ -896,7 +896,7 @@ namespace App.Messaging
         {
 			// Any file, byte or stream source replaces inputData with its hash. Otherwise
 			// inputData itself must already hold the value to sign.
-			if (inputFileName.w()>0 || inputBytes.w()>0 || InputStream!=null) 
+			if (inputFileName.CountBytes()>0 || inputBytes.CountBytes()>0 || InputStream!=null) 
 			{
 				HashInput (inputData);
 				// With preHashed set, the digest is stored as hex text, and ComputeSignature and
@@ -904,11 +904,11 @@ namespace App.Messaging
 				if (preHashed)
 				{
 					ByteBuffer2 temp = new ByteBuffer2();
-                    SignatureHelpers.ComputeHashBytes(inputData.F(), inputData.w(), temp);
-					inputData.p(temp.F(),temp.w());
+                    SignatureHelpers.ComputeHashBytes(inputData.GetBuffer(), inputData.CountBytes(), temp);
+					inputData.SetFromStart(temp.GetBuffer(),temp.CountBytes());
 				}
 			} 
-			else if (inputData.w() <= 0)
+			else if (inputData.CountBytes() <= 0)
 			{
 				throw new CodedException(113, "Input data or HashValue must be specified.");
 			}
@@ -924,12 +924,12 @@ namespace App.Messaging
 				// Streams this method opens itself are always closed afterwards. A caller's stream
 				// is closed only when CloseInputStreamAfterProcessing is set.
 				closeInputStream = true;
-				if (inputFileName.w() > 0) 
+				if (inputFileName.CountBytes() > 0) 
 				{
 					fromFile=true;
 					try 
 					{
-						InputStream = new FileInputStream (inputFileName.B());
+						InputStream = new FileInputStream (inputFileName.GetText());
 					} 
 					catch (System.IO.FileNotFoundException ioEx)
 					{
@@ -938,7 +938,7 @@ namespace App.Messaging
 				}
 				else 
 				{
-					InputStream = new MemoryByteInputStream(inputBytes.F());
+					InputStream = new MemoryByteInputStream(inputBytes.GetBuffer());
 				}
 			} 
 			else 
@@ -949,7 +949,7 @@ namespace App.Messaging
 			{
 				if (fromFile) 
 				{
-					totalBytes = SignatureHelpers.GetFileSize(inputFileName.B());
+					totalBytes = SignatureHelpers.GetFileSize(inputFileName.GetText());
 				}
 				else 
 				{
@@ -1022,7 +1022,7 @@ namespace App.Messaging
 		private void ComputeSignature()
 		{
 			ByteBuffer2 hashValue=new ByteBuffer2 ();
-			signature.u();
+			signature.Reset();
 
 			PrepareSenderKey();
 
@@ -1030,11 +1030,11 @@ namespace App.Messaging
 
 			if (preHashed)
 			{
-				SignatureHelpers.DecodeHexInto (inputData.B(), hashValue);
+				SignatureHelpers.DecodeHexInto (inputData.GetText(), hashValue);
 			}
 			else 
 			{
-				hashValue.p (inputData.F(), inputData.w());
+				hashValue.SetFromStart (inputData.GetBuffer(), inputData.CountBytes());
 			}
 
 			try 
@@ -1042,14 +1042,14 @@ namespace App.Messaging
 				if (preHashed)
 				{
 					ByteBuffer2 value = new ByteBuffer2();
-					value.E (cryptoEngine.SignHash(hashValue.F()));
+					value.Append (cryptoEngine.SignHash(hashValue.GetBuffer()));
 					// With preHashed set, the signature is returned as hex text; otherwise it is
 					// returned as raw bytes.
-					SignatureHelpers.ComputeHashBytes(value.F(),value.w(),signature);
+					SignatureHelpers.ComputeHashBytes(value.GetBuffer(),value.CountBytes(),signature);
 				}
 				else 
 				{
-					signature.E(cryptoEngine.SignHash(hashValue.F()));
+					signature.Append(cryptoEngine.SignHash(hashValue.GetBuffer()));
 				}
 			}
 			catch (CryptoException ex)
@@ -1063,25 +1063,25 @@ namespace App.Messaging
 			ByteBuffer2 hashValue=new ByteBuffer2 ();
 			ByteBuffer2 signatureValue=new ByteBuffer2 ();
 			this.PrepareVerifyKey(false);
-			if (signature.w() <= 0)
+			if (signature.CountBytes() <= 0)
 			{
 				throw new CodedException(124, "HashSignature must be specified.");
 			}
 
 			if (preHashed)
 			{
-				SignatureHelpers.DecodeHexInto(inputData.B(), hashValue);
-				SignatureHelpers.DecodeHexInto(signature.B(), signatureValue);
+				SignatureHelpers.DecodeHexInto(inputData.GetText(), hashValue);
+				SignatureHelpers.DecodeHexInto(signature.GetText(), signatureValue);
 			}
 			else 
 			{
-				hashValue.p (inputData.F(), inputData.w());
-				signatureValue.p (signature.F(), signature.w());
+				hashValue.SetFromStart (inputData.GetBuffer(), inputData.CountBytes());
+				signatureValue.SetFromStart (signature.GetBuffer(), signature.CountBytes());
 			}
 
 			try
 			{
-				return cryptoEngine.VerifyHash(hashValue.F(), signatureValue.F());
+				return cryptoEngine.VerifyHash(hashValue.GetBuffer(), signatureValue.GetBuffer());
 			}
 			catch (CryptoException ex) 
 			{
@@ -1108,13 +1108,13 @@ namespace App.Messaging
 				cryptoEngine.SetCipherAlgorithm(eciesSymAlg);
 				cryptoEngine.SetHashAlgorithm(eciesHashAlg);
 				cryptoEngine.SetKdfMode(eciesKdfType);
-				cryptoEngine.SetKdfSalt(kdfOptionalInfo.F());
-				cryptoEngine.SetMacData(hmacOptionalInfo.F());
-				cryptoEngine.SetInitVector(initVector.F());
+				cryptoEngine.SetKdfSalt(kdfOptionalInfo.GetBuffer());
+				cryptoEngine.SetMacData(hmacOptionalInfo.GetBuffer());
+				cryptoEngine.SetInitVector(initVector.GetBuffer());
 				// Both directions read only inputBytes, so data set through SetInputData, a file
 				// or a stream is not used.
-				byte[] tempVal = cryptoEngine.EncryptData (inputBytes.F());
-			    cipherText.E(tempVal);
+				byte[] tempVal = cryptoEngine.EncryptData (inputBytes.GetBuffer());
+			    cipherText.Append(tempVal);
 			}
 			catch (CryptoException ex)
 			{
@@ -1132,11 +1132,11 @@ namespace App.Messaging
 				cryptoEngine.SetCipherAlgorithm(eciesSymAlg);
 				cryptoEngine.SetHashAlgorithm(eciesHashAlg);
 				cryptoEngine.SetKdfMode(eciesKdfType);
-				cryptoEngine.SetKdfSalt(kdfOptionalInfo.F());
-				cryptoEngine.SetMacData(hmacOptionalInfo.F());
-				cryptoEngine.SetInitVector(initVector.F());
-				byte[] tempVal = cryptoEngine.DecryptData(inputBytes.F());
-				cipherText.E(tempVal);
+				cryptoEngine.SetKdfSalt(kdfOptionalInfo.GetBuffer());
+				cryptoEngine.SetMacData(hmacOptionalInfo.GetBuffer());
+				cryptoEngine.SetInitVector(initVector.GetBuffer());
+				byte[] tempVal = cryptoEngine.DecryptData(inputBytes.GetBuffer());
+				cipherText.Append(tempVal);
 			}
 			catch (CryptoException ex)
 			{
@@ -1153,7 +1153,7 @@ namespace App.Messaging
 				len = InputStream.ReadOrMinusOne (dataBlob);
 				if (len > 0)
 				{
-					destination.y(dataBlob, len);
+					destination.SetFromStart(dataBlob, len);
 				}
 			} while (len > 0);
 		}
@@ -1191,9 +1191,9 @@ namespace App.Messaging
 
 		private void ApplyCurveSettings()
 		{
-			if (curveName.w() > 0) 
+			if (curveName.CountBytes() > 0) 
 			{
-				SetCurve (curveName.B());
+				SetCurve (curveName.GetText());
 			}
 			if (keySize > 0)
 			{
@@ -1210,18 +1210,18 @@ namespace App.Messaging
 			}
 
 			ByteBuffer2 curve=new ByteBuffer2 ();
-			curve.y (name);
-			if (curve.wh ("secp256r1"))
+			curve.SetText (name);
+			if (curve.TextEqualsIgnoreCase ("secp256r1"))
 			{
 				SetCurveIndex (0);
 				keySize = 256;
 			}
-			else if (curve.wh ("secp384r1"))
+			else if (curve.TextEqualsIgnoreCase ("secp384r1"))
 			{
 				SetCurveIndex (1);
 				keySize = 384;
 			}			
-			else if (curve.wh ("secp521r1"))
+			else if (curve.TextEqualsIgnoreCase ("secp521r1"))
 			{
 				SetCurveIndex (2);
 				keySize = 521;
@@ -1248,12 +1248,12 @@ namespace App.Messaging
 
 		private void SetValue(string s, ByteBuffer2 dst)
 		{
-			dst.y(s);
+			dst.SetText(s);
 			// A value is taken as hex when its first two characters are alphanumeric and stored as
 			// decoded bytes; otherwise the text is kept as it is.
-			if (dst.w()>= 2 && SignatureHelpers.IsAlphanumeric(dst.wG(0)) && SignatureHelpers.IsAlphanumeric(dst.wG(1))) 
+			if (dst.CountBytes()>= 2 && SignatureHelpers.IsAlphanumeric(dst.CharAt(0)) && SignatureHelpers.IsAlphanumeric(dst.CharAt(1))) 
 			{
-				dst.u();
+				dst.Reset();
 				SignatureHelpers.DecodeHexInto(s, dst);
 			}
 		}

@@ -27,32 +27,32 @@ namespace App.Messaging
             // Clears every buffer and sets the curve id back to 0 before the new values are
             // stored, so nothing from earlier state is kept.
             this.ResetKey();
-            this.pointX.E(x);
-            this.pointY.E(y);
+            this.pointX.Append(x);
+            this.pointY.Append(y);
         }
 
         public EccKey(byte[] x, byte[] y, int curve)
         {
             this.ResetKey();
-            this.pointX.E(x);
-            this.pointY.E(y);
+            this.pointX.Append(x);
+            this.pointY.Append(y);
             this.curveId = curve;
         }
 
         public EccKey(byte[] key, byte[] x, byte[] y)
         {
             this.ResetKey();
-            this.privateKey.E(key);
-            this.pointX.E(x);
-            this.pointY.E(y);
+            this.privateKey.Append(key);
+            this.pointX.Append(x);
+            this.pointY.Append(y);
         }
 
         public EccKey(byte[] key, byte[] x, byte[] y, int curve)
         {
             this.ResetKey();
-            this.privateKey.E(key);
-            this.pointX.E(x);
-            this.pointY.E(y);
+            this.privateKey.Append(key);
+            this.pointX.Append(x);
+            this.pointY.Append(y);
             this.curveId = curve;
         }
 
@@ -127,9 +127,9 @@ namespace App.Messaging
             {
                 return "";
             }
-            this.publicPem.u();
+            this.publicPem.Reset();
             this.WritePem(false, this.publicPem);
-            return this.publicPem.B();
+            return this.publicPem.GetText();
         }
 
         public void ImportPublicPem(string pem)
@@ -152,9 +152,9 @@ namespace App.Messaging
             {
                 return "";
             }
-            this.privatePem.u();
+            this.privatePem.Reset();
             this.WritePem(true, this.privatePem);
-            return this.privatePem.B();
+            return this.privatePem.GetText();
         }
 
         public void ImportPrivatePem(string pem)
@@ -181,15 +181,15 @@ namespace App.Messaging
         {
             // Only non-empty fields are written back, so any values the caller already has for
             // fields that are empty here stay as they were.
-            if (this.privateKey.w() > 0)
+            if (this.privateKey.CountBytes() > 0)
             {
                 parameters.privateValue = this.GetPrivateKey();
             }
-            if (this.pointX.w() > 0)
+            if (this.pointX.CountBytes() > 0)
             {
                 parameters.publicX = this.GetPointX();
             }
-            if (this.pointY.w() > 0)
+            if (this.pointY.CountBytes() > 0)
             {
                 parameters.publicY = this.GetPointY();
             }
@@ -198,17 +198,17 @@ namespace App.Messaging
 
         public void ResetKey()
         {
-            this.privateKey.u();
-            this.pointX.u();
-            this.pointY.u();
-            this.publicPem.u();
-            this.privatePem.u();
+            this.privateKey.Reset();
+            this.pointX.Reset();
+            this.pointY.Reset();
+            this.publicPem.Reset();
+            this.privatePem.Reset();
             this.curveId = 0;
         }
 
         public bool IsEmpty()
         {
-            if (this.pointX.w() <= 0 && this.pointY.w() <= 0 && this.privateKey.w() <= 0)
+            if (this.pointX.CountBytes() <= 0 && this.pointY.CountBytes() <= 0 && this.privateKey.CountBytes() <= 0)
             {
                 return true;
             }
@@ -219,7 +219,7 @@ namespace App.Messaging
         {
             // An empty key also counts as public-only. Because of this, ExportPrivatePem returns
             // an empty string for it.
-            if (this.IsEmpty() || this.privateKey.w() <= 0)
+            if (this.IsEmpty() || this.privateKey.CountBytes() <= 0)
             {
                 return true;
             }
@@ -230,20 +230,20 @@ namespace App.Messaging
         {
             // Copies only the public point and the curve id. The private scalar is copied only by
             // CopyWithPrivate.
-            this.pointX.p(other.pointX.F(), other.pointX.w());
-            this.pointY.p(other.pointY.F(), other.pointY.w());
+            this.pointX.SetFromStart(other.pointX.GetBuffer(), other.pointX.CountBytes());
+            this.pointY.SetFromStart(other.pointY.GetBuffer(), other.pointY.CountBytes());
             this.SetCurveId(other.curveId);
         }
 
         public void CopyWithPrivate(EccKey other)
         {
             this.CopyFrom(other);
-            this.privateKey.wJ(other.privateKey);
+            this.privateKey.AppendBuffer(other.privateKey);
         }
 
         private byte[] GetBytes(ByteBuffer2 buffer)
         {
-            return buffer.F();
+            return buffer.GetBuffer();
         }
 
         private void SetBuffer(ByteBuffer2 buffer, byte[] value, int offset, int length)
@@ -252,7 +252,7 @@ namespace App.Messaging
             // anything.
             if (value == null || length <= 0)
             {
-                buffer.u();
+                buffer.Reset();
                 return;
             }
             // For example, offset 4 with length 30 on a 32-byte array needs 34 bytes, so it throws
@@ -261,7 +261,7 @@ namespace App.Messaging
             {
                 throw new CodedException(105, "ECC key parameters incorrect.");
             }
-            buffer.E(StringUtil2.CopyRange(value, offset, length));
+            buffer.Append(StringUtil2.CopyRange(value, offset, length));
         }
 
         private void WritePem(bool includePrivate, ByteBuffer2 output)
@@ -283,15 +283,15 @@ namespace App.Messaging
             parameters.ak(1);
             parameters.oa(element);
             parameters.oa(curve);
-            point.u();
+            point.Reset();
             // The base point is encoded from the curve's generator coordinates, not from this
             // key's public point.
-            point.E(EcdsaCng2.ComputeCurvePoint(false, curveParams.BaseX, curveParams.BaseY, this.curveId));
-            parameters.TruncateToElement(point.F(), 4);
+            point.Append(EcdsaCng2.ComputeCurvePoint(false, curveParams.BaseX, curveParams.BaseY, this.curveId));
+            parameters.TruncateToElement(point.GetBuffer(), 4);
             parameters.SH(curveParams.Order, 2);
             parameters.ak(1);
             parameters.Sk();
-            output.u();
+            output.Reset();
             if (includePrivate)
             {
                 // For private export, the explicit parameters block is written first under the "EC
@@ -305,7 +305,7 @@ namespace App.Messaging
             {
                 element.oa(parameters);
                 key.ak(1);
-                key.TruncateToElement(this.privateKey.F(), 4);
+                key.TruncateToElement(this.privateKey.GetBuffer(), 4);
                 element.aF(160);
             }
             else
@@ -316,14 +316,14 @@ namespace App.Messaging
             }
             key.oa(element);
             element.t();
-            point.u();
+            point.Reset();
             // A leading zero byte is added before the encoded point, which gives the unused-bits
             // byte of the BIT STRING.
             byte[] prefix = new byte[1];
             prefix[0] = 0;
-            point.d(prefix);
-            point.E(EcdsaCng2.ComputeCurvePoint(false, this.pointX.F(), this.pointY.F(), this.curveId));
-            element.M(point.F(), 3);
+            point.Append(prefix);
+            point.Append(EcdsaCng2.ComputeCurvePoint(false, this.pointX.GetBuffer(), this.pointY.GetBuffer(), this.curveId));
+            element.M(point.GetBuffer(), 3);
             if (includePrivate)
             {
                 element.aF(161);
@@ -339,7 +339,7 @@ namespace App.Messaging
             // If nothing decodes under the expected label, the method returns and leaves the key
             // unchanged.
             SignatureHelpers.ComputeKeyedHash(pem, isPrivate ? "EC PRIVATE KEY" : "PUBLIC KEY", decoded);
-            if (decoded.w() > 0)
+            if (decoded.CountBytes() > 0)
             {
                 ByteBuffer2 publicPoint = new ByteBuffer2();
                 ByteBuffer2 basePoint = new ByteBuffer2();
@@ -347,7 +347,7 @@ namespace App.Messaging
                 Asn1Writer parameters, field;
                 ByteBuffer2 algorithm = new ByteBuffer2();
                 CurveParams2 curveParams;
-                Asn1Writer root = new Asn1Writer(decoded.F());
+                Asn1Writer root = new Asn1Writer(decoded.GetBuffer());
                 int curve;
                 byte[] x, y;
                 try
@@ -358,14 +358,14 @@ namespace App.Messaging
                         // Private form: the version integer and private scalar come first, then
                         // the parameters. Public form: the algorithm block comes first, then the
                         // point.
-                        privateValue.E(root.ReadBytesAt(1));
+                        privateValue.Append(root.ReadBytesAt(1));
                         parameters = root.ReadChild();
                     }
                     else
                     {
                         parameters = root.ReadChild();
-                        publicPoint.E(root.SS());
-                        algorithm.y(parameters.ReadOidString());
+                        publicPoint.Append(root.SS());
+                        algorithm.SetText(parameters.ReadOidString());
                     }
                     curveParams = new CurveParams2();
                     parameters.TruncateToElement();
@@ -373,30 +373,30 @@ namespace App.Messaging
                     field = parameters.ReadChild();
                     field.ReadOidString();
                     ByteBuffer2 prime = new ByteBuffer2();
-                    prime.E(field.ReadContentBytes());
+                    prime.Append(field.ReadContentBytes());
                     // A leading zero byte, used as the ASN.1 sign pad, is dropped so the prime
                     // matches the stored curve tables.
-                    if (prime.wG(0) == 0)
+                    if (prime.CharAt(0) == 0)
                     {
-                        prime.wX(1);
+                        prime.RemoveHead(1);
                     }
-                    curveParams.Prime = prime.F();
+                    curveParams.Prime = prime.GetBuffer();
                     field = parameters.ReadChild();
                     curveParams.CurveA = field.ReadContentBytes();
                     curveParams.CurveB = field.ReadContentBytes();
-                    basePoint.E(parameters.ReadContentBytes());
+                    basePoint.Append(parameters.ReadContentBytes());
                     // An uncompressed point is 0x04 followed by X and Y of equal length. For
                     // example, 65 bytes gives two 32-byte halves.
-                    curveParams.BaseX = new byte[(basePoint.w() - 1) / 2];
-                    curveParams.BaseY = new byte[(basePoint.w() - 1) / 2];
-                    EcdsaCng2.SplitUncompressedPoint(basePoint.F(), ref curveParams.BaseX, ref curveParams.BaseY);
+                    curveParams.BaseX = new byte[(basePoint.CountBytes() - 1) / 2];
+                    curveParams.BaseY = new byte[(basePoint.CountBytes() - 1) / 2];
+                    EcdsaCng2.SplitUncompressedPoint(basePoint.GetBuffer(), ref curveParams.BaseX, ref curveParams.BaseY);
                     ByteBuffer2 order = new ByteBuffer2();
-                    order.E(parameters.ReadContentBytes());
-                    if (order.wG(0) == 0)
+                    order.Append(parameters.ReadContentBytes());
+                    if (order.CharAt(0) == 0)
                     {
-                        order.wX(1);
+                        order.RemoveHead(1);
                     }
-                    curveParams.Order = order.F();
+                    curveParams.Order = order.GetBuffer();
                 }
                 catch (CodedException)
                 {
@@ -404,7 +404,7 @@ namespace App.Messaging
                     // same message for every cause.
                     throw new CodedException(105, "Cannot decode the key.");
                 }
-                if (!isPrivate && !algorithm.wh(EcdsaCng2.OidEcPublicKey))
+                if (!isPrivate && !algorithm.TextEqualsIgnoreCase(EcdsaCng2.OidEcPublicKey))
                 {
                     throw new CodedException(105, "Cannot find EC public key.");
                 }
@@ -421,16 +421,16 @@ namespace App.Messaging
                     // For a private key the public point is read only after the curve has been
                     // identified, from the element that follows the parameters.
                     parameters = root.ReadChild();
-                    publicPoint.E(parameters.SS());
+                    publicPoint.Append(parameters.SS());
                 }
-                x = new byte[(publicPoint.w() - 1) / 2];
-                y = new byte[(publicPoint.w() - 1) / 2];
-                EcdsaCng2.SplitUncompressedPoint(publicPoint.F(), ref x, ref y);
-                this.pointX.E(x);
-                this.pointY.E(y);
+                x = new byte[(publicPoint.CountBytes() - 1) / 2];
+                y = new byte[(publicPoint.CountBytes() - 1) / 2];
+                EcdsaCng2.SplitUncompressedPoint(publicPoint.GetBuffer(), ref x, ref y);
+                this.pointX.Append(x);
+                this.pointY.Append(y);
                 if (isPrivate)
                 {
-                    this.privateKey.p(privateValue.F(), privateValue.w());
+                    this.privateKey.SetFromStart(privateValue.GetBuffer(), privateValue.CountBytes());
                 }
             }
         }
@@ -440,16 +440,16 @@ namespace App.Messaging
             bool valid = false;
             string ecHeader, publicHeader;
             ByteBuffer2 text = new ByteBuffer2();
-            text.y(pem);
-            text.O();
+            text.SetText(pem);
+            text.Trim();
             // Accepts any "-----BEGIN EC " header. The plain "BEGIN PUBLIC KEY" header is allowed
             // only when importing a public key.
             ecHeader = "-----BEGIN EC ";
-            valid = text.wl(ecHeader);
+            valid = text.StartsWith(ecHeader);
             if (!isPrivate)
             {
                 publicHeader = "-----BEGIN PUBLIC KEY-----";
-                valid = valid || text.wl(publicHeader);
+                valid = valid || text.StartsWith(publicHeader);
             }
             if (!valid)
             {

@@ -45,37 +45,37 @@ namespace App.Messaging
 
         public byte[] GetInput()
         {
-            return this.input.F();
+            return this.input.GetBuffer();
         }
 
         public void SetInput(byte[] value)
         {
-            this.input.E(value);
+            this.input.Append(value);
         }
 
         public byte[] GetOutput()
         {
-            return this.output.F();
+            return this.output.GetBuffer();
         }
 
         public string GetInputFileName()
         {
-            return this.inputFileName.B();
+            return this.inputFileName.GetText();
         }
 
         public void SetInputFileName(string value)
         {
-            this.inputFileName.y(value);
+            this.inputFileName.SetText(value);
         }
 
         public string GetOutputFileName()
         {
-            return this.outputFileName.B();
+            return this.outputFileName.GetText();
         }
 
         public void SetOutputFileName(string value)
         {
-            this.outputFileName.y(value);
+            this.outputFileName.SetText(value);
         }
 
         public bool GetOverwrite()
@@ -213,25 +213,25 @@ namespace App.Messaging
                 {
                     // Armored input is text-decoded first. The length check below then applies to
                     // the decoded bytes.
-                    SignatureHelpers.DecodeHexInto(data.B(), result);
-                    data.p(result.F(), result.w());
-                    result.u();
+                    SignatureHelpers.DecodeHexInto(data.GetText(), result);
+                    data.SetFromStart(result.GetBuffer(), result.CountBytes());
+                    result.Reset();
                 }
                 // The two ciphertext halves must be the same length. An odd byte count cannot be
                 // split, so it fails with code 112.
-                if (data.w() % 2 == 1)
+                if (data.CountBytes() % 2 == 1)
                 {
                     throw new CodedException(112, "Invalid input message length.");
                 }
-                half = data.w() / 2;
+                half = data.CountBytes() / 2;
                 byte[][] parts = new byte[2][];
                 parts[0] = new byte[half];
                 parts[1] = new byte[half];
-                ArrayUtil.u(data.F(), 0, parts[0], 0, half);
-                ArrayUtil.u(data.F(), half, parts[1], 0, half);
+                ArrayUtil.u(data.GetBuffer(), 0, parts[0], 0, half);
+                ArrayUtil.u(data.GetBuffer(), half, parts[1], 0, half);
                 this.LoadPrivateKey();
-                result.d(this.elGamal.Decrypt(parts));
-                this.outputStream.WriteBytes(result.F());
+                result.Append(this.elGamal.Decrypt(parts));
+                this.outputStream.WriteBytes(result.GetBuffer());
             }
             catch (System.IO.IOException ex)
             {
@@ -264,35 +264,35 @@ namespace App.Messaging
             {
                 this.LoadRecipientKey();
                 this.ReadInput(buffer);
-                parts = this.elGamal.Encrypt(buffer.F());
+                parts = this.elGamal.Encrypt(buffer.GetBuffer());
                 // For example, a 1024-bit key gives 128-byte blocks. A 127-byte part gets one
                 // leading zero byte.
                 blockSize = this.GetKeySize() / 8;
                 for (int index = 0; index < 2; index++)
                 {
-                    buffer.u();
+                    buffer.Reset();
                     padding = blockSize - parts[index].Length;
                     if (padding > 0)
                     {
-                        buffer.As(padding, '\0');
+                        buffer.AppendRepeated(padding, '\0');
                     }
                     // A part longer than the block, such as a sign byte, has its extra bytes
                     // removed from the front, so every block keeps the same size.
-                    buffer.y(parts[index], parts[index].Length);
+                    buffer.SetFromStart(parts[index], parts[index].Length);
                     if (padding < 0)
                     {
-                        buffer.wX(-padding);
+                        buffer.RemoveHead(-padding);
                     }
                     // Each block is armored on its own, so armored output holds two encoded blocks
                     // written one after the other.
                     if (this.armor)
                     {
                         ByteBuffer2 raw = new ByteBuffer2();
-                        raw.p(buffer.F(), buffer.w());
-                        buffer.u();
-                        SignatureHelpers.ComputeHashBytes(raw.F(), raw.w(), buffer);
+                        raw.SetFromStart(buffer.GetBuffer(), buffer.CountBytes());
+                        buffer.Reset();
+                        SignatureHelpers.ComputeHashBytes(raw.GetBuffer(), raw.CountBytes(), buffer);
                     }
-                    this.outputStream.WriteBytes(buffer.F());
+                    this.outputStream.WriteBytes(buffer.GetBuffer());
                 }
             }
             catch (System.IO.IOException ex)
@@ -330,10 +330,10 @@ namespace App.Messaging
             this.elGamal.Reset();
             this.key.Clear();
             this.recipientKey.Clear();
-            this.input.u();
-            this.output.u();
-            this.inputFileName.u();
-            this.outputFileName.u();
+            this.input.Reset();
+            this.output.Reset();
+            this.inputFileName.Reset();
+            this.outputFileName.Reset();
             this.overwrite = false;
             this.armor = false;
         }
@@ -382,7 +382,7 @@ namespace App.Messaging
         {
             // The overwrite check runs only when output goes to a file this class opens, not to a
             // stream set by the caller.
-            if (this.outputStream == null && this.outputFileName.w() > 0 && !this.overwrite && SignatureHelpers.IsWellFormed(this.outputFileName.B()))
+            if (this.outputStream == null && this.outputFileName.CountBytes() > 0 && !this.overwrite && SignatureHelpers.IsWellFormed(this.outputFileName.GetText()))
             {
                 throw new CodedException(111, "OutputFile already exists and Overwrite is False.");
             }
@@ -392,11 +392,11 @@ namespace App.Messaging
             if (this.inputStream == null)
             {
                 this.closeInput = true;
-                if (this.inputFileName.w() > 0)
+                if (this.inputFileName.CountBytes() > 0)
                 {
                     try
                     {
-                        this.inputStream = new FileInputStream(this.inputFileName.B());
+                        this.inputStream = new FileInputStream(this.inputFileName.GetText());
                     }
                     catch (System.IO.FileNotFoundException ex)
                     {
@@ -405,7 +405,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.inputStream = new MemoryByteInputStream(this.input.F());
+                    this.inputStream = new MemoryByteInputStream(this.input.GetBuffer());
                 }
             }
             else
@@ -417,11 +417,11 @@ namespace App.Messaging
             if (this.outputStream == null)
             {
                 this.closeOutput = true;
-                if (this.outputFileName.w() > 0)
+                if (this.outputFileName.CountBytes() > 0)
                 {
                     try
                     {
-                        this.outputStream = new FileOutputStream(this.outputFileName.B());
+                        this.outputStream = new FileOutputStream(this.outputFileName.GetText());
                     }
                     catch (System.IO.FileNotFoundException ex)
                     {
@@ -456,7 +456,7 @@ namespace App.Messaging
                     // stream is closed, so they are kept.
                     if (this.outputStream is MemoryOutputStream)
                     {
-                        this.output.E(((MemoryOutputStream)this.outputStream).ToArray());
+                        this.output.Append(((MemoryOutputStream)this.outputStream).ToArray());
                     }
                     this.outputStream.Close();
                     this.outputStream = null;
@@ -479,7 +479,7 @@ namespace App.Messaging
                 count = this.inputStream.ReadOrMinusOne(chunk);
                 if (count > 0)
                 {
-                    data.y(chunk, count);
+                    data.SetFromStart(chunk, count);
                 }
             }
             while (count > 0);

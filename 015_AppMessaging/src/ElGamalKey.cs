@@ -23,18 +23,18 @@ namespace App.Messaging
         public ElGamalKey(byte[] p, byte[] g, byte[] y)
         {
             this.Clear();
-            this.modulus.E(p);
-            this.generator.E(g);
-            this.publicValue.E(y);
+            this.modulus.Append(p);
+            this.generator.Append(g);
+            this.publicValue.Append(y);
         }
 
         public ElGamalKey(byte[] p, byte[] g, byte[] y, byte[] x)
         {
             this.Clear();
-            this.modulus.E(p);
-            this.generator.E(g);
-            this.publicValue.E(y);
-            this.privateValue.E(x);
+            this.modulus.Append(p);
+            this.generator.Append(g);
+            this.publicValue.Append(y);
+            this.privateValue.Append(x);
         }
 
         public byte[] GetGenerator()
@@ -103,9 +103,9 @@ namespace App.Messaging
             {
                 return "";
             }
-            this.publicPem.u();
+            this.publicPem.Reset();
             this.WritePem(false, this.publicPem);
-            return this.publicPem.B();
+            return this.publicPem.GetText();
         }
 
         public void ImportPublicPem(string pem)
@@ -124,9 +124,9 @@ namespace App.Messaging
             {
                 return "";
             }
-            this.privatePem.u();
+            this.privatePem.Reset();
             this.WritePem(true, this.privatePem);
-            return this.privatePem.B();
+            return this.privatePem.GetText();
         }
 
         public void ImportPrivatePem(string pem)
@@ -160,19 +160,19 @@ namespace App.Messaging
 
         public void Clear()
         {
-            this.modulus.u();
-            this.generator.u();
-            this.publicValue.u();
-            this.privateValue.u();
-            this.publicPem.u();
-            this.privatePem.u();
+            this.modulus.Reset();
+            this.generator.Reset();
+            this.publicValue.Reset();
+            this.privateValue.Reset();
+            this.publicPem.Reset();
+            this.privatePem.Reset();
         }
 
         public bool IsEmpty()
         {
             // A key counts as empty only when all four values are empty. One field set is enough
             // to make it non-empty.
-            if (this.modulus.w() <= 0 && this.publicValue.w() <= 0 && this.generator.w() <= 0 && this.privateValue.w() <= 0)
+            if (this.modulus.CountBytes() <= 0 && this.publicValue.CountBytes() <= 0 && this.generator.CountBytes() <= 0 && this.privateValue.CountBytes() <= 0)
             {
                 return true;
             }
@@ -181,7 +181,7 @@ namespace App.Messaging
 
         public bool IsPublicOnly()
         {
-            if (this.IsEmpty() || this.privateValue.w() <= 0)
+            if (this.IsEmpty() || this.privateValue.CountBytes() <= 0)
             {
                 return true;
             }
@@ -191,9 +191,9 @@ namespace App.Messaging
         public void CopyFrom(ElGamalKey other)
         {
             // Copies the public values only. The private value x of this key is left as it was.
-            this.modulus.p(other.modulus.F(), other.modulus.w());
-            this.generator.p(other.generator.F(), other.generator.w());
-            this.publicValue.p(other.publicValue.F(), other.publicValue.w());
+            this.modulus.SetFromStart(other.modulus.GetBuffer(), other.modulus.CountBytes());
+            this.generator.SetFromStart(other.generator.GetBuffer(), other.generator.CountBytes());
+            this.publicValue.SetFromStart(other.publicValue.GetBuffer(), other.publicValue.CountBytes());
         }
 
         public override object Clone()
@@ -212,14 +212,14 @@ namespace App.Messaging
         //Private and Protected methods
         private byte[] GetBytes(ByteBuffer2 buffer)
         {
-            return buffer.F();
+            return buffer.GetBuffer();
         }
 
         private void SetBuffer(ByteBuffer2 buffer, byte[] value, int offset, int length)
         {
             if (value == null || length <= 0)
             {
-                buffer.u();
+                buffer.Reset();
                 return;
             }
             // For example, offset 10 with length 120 on a 128-byte array fails with code 105.
@@ -227,7 +227,7 @@ namespace App.Messaging
             {
                 throw new CodedException(105, "ElGamal key parameters incorrect.");
             }
-            buffer.E(StringUtil2.CopyRange(value, offset, length));
+            buffer.Append(StringUtil2.CopyRange(value, offset, length));
         }
 
         private void WritePem(bool includePrivate, ByteBuffer2 output)
@@ -242,8 +242,8 @@ namespace App.Messaging
             {
                 SignatureHelpers.AppendLengthPrefixed(encoded, this.privateValue);
             }
-            output.u();
-            SignatureHelpers.ComputeMac(encoded.F(), encoded.w(), includePrivate ? "ELGAMAL PRIVATE KEY" : "ELGAMAL PUBLIC KEY", output);
+            output.Reset();
+            SignatureHelpers.ComputeMac(encoded.GetBuffer(), encoded.CountBytes(), includePrivate ? "ELGAMAL PRIVATE KEY" : "ELGAMAL PUBLIC KEY", output);
         }
 
         private void ParsePem(string pem, bool isPrivate)
@@ -251,7 +251,7 @@ namespace App.Messaging
             ByteBuffer2 decoded = new ByteBuffer2();
             // Text that yields no bytes under the expected label leaves every field unchanged.
             SignatureHelpers.ComputeKeyedHash(pem, isPrivate ? "ELGAMAL PRIVATE KEY" : "ELGAMAL PUBLIC KEY", decoded);
-            if (decoded.w() > 0)
+            if (decoded.CountBytes() > 0)
             {
                 SignatureHelpers.ReadLengthPrefixed(decoded, this.modulus);
                 SignatureHelpers.ReadLengthPrefixed(decoded, this.generator);
@@ -266,8 +266,8 @@ namespace App.Messaging
         private void ValidatePemHeader(string pem, bool isPrivate)
         {
             ByteBuffer2 text = new ByteBuffer2();
-            text.y(pem);
-            text.O();
+            text.SetText(pem);
+            text.Trim();
             string header;
             if (isPrivate)
             {
@@ -279,7 +279,7 @@ namespace App.Messaging
                 // and then parses only the public fields.
                 header = "-----BEGIN ELGAMAL";
             }
-            if (!text.wl(header))
+            if (!text.StartsWith(header))
             {
                 throw new CodedException(122, "The specified key is invalid.");
             }

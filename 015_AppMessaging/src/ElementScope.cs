@@ -33,9 +33,9 @@ return NamespaceScope.TryLookupNamespace(namespaces, uris, prefix, uri);
 }
 public bool ContainsUsedNamespace(string name) {
 ByteBuffer2 text = new ByteBuffer2();
-text.y(name);
+text.SetText(name);
 for (int index = 0; index < usedNamespaces.Size(); index++) {
-if (text.wd(usedNamespaces.Get(index))) {
+if (text.TextEquals(usedNamespaces.Get(index))) {
 return true;
 }
 }
@@ -51,10 +51,10 @@ usedNamespaces.Append(name);
 }
 public void RemoveUsedNamespace(string name) {
 ByteBuffer2 text = new ByteBuffer2();
-text.y(name);
+text.SetText(name);
 // Scans backwards and removes only the most recent matching entry.
 for (int index = usedNamespaces.Size() - 1; index >= 0; index--) {
-if (text.wd(usedNamespaces.Get(index))) {
+if (text.TextEquals(usedNamespaces.Get(index))) {
 usedNamespaces.RemoveAt(index);
 return;
 }
@@ -69,12 +69,12 @@ target.Append(usedNamespaces.Get(index));
 }
 public override String ToString() {
 ByteBuffer2 text = new ByteBuffer2();
-text.y("XmlElementId:");
-text.w(elementId + "");
-text.w(" UsedNS:");
-text.w(usedNamespaces.ToString());
-text.w(" EleNS:");
-text.w(namespaces.ToString());
+text.SetText("XmlElementId:");
+text.AppendString(elementId + "");
+text.AppendString(" UsedNS:");
+text.AppendString(usedNamespaces.ToString());
+text.AppendString(" EleNS:");
+text.AppendString(namespaces.ToString());
 return text.ToString();
 }
 }

@@ -30,7 +30,7 @@ namespace App.Messaging
             inEncryptedKey = false;
             inEncryptedData = false;
             inCipherValue = false;
-            decryptedXml.u();
+            decryptedXml.Reset();
             this.TraceDebug("Starting to decrypt EncryptedData content.");
             ProcessSource();
             this.TraceDebug("EncryptedData content decrypted.");
@@ -39,9 +39,9 @@ namespace App.Messaging
 
         private void TraceDecryptedXml()
         {
-            decryptedXml.u();
+            decryptedXml.Reset();
             TraceError("Decrypted XML:");
-            TraceError(decryptedXml.B());
+            TraceError(decryptedXml.GetText());
         }
 
         protected internal override void DispatchBase(int eventType, string text, string prefix, string name, string namespaceUri)
@@ -106,29 +106,29 @@ namespace App.Messaging
         private void StartEncryptedData()
         {
             ByteBuffer2 id = new ByteBuffer2();
-            id.y(GetAttributeValueByName("Id"));
-            EncryptedType data = FindEncryptedData(id.B());
-            EncryptedType key = FindEncryptedKey(data.Id.B());
-            string algorithm = ((XmlAlgorithmMapper)this).MapEncryptionUriToName(data.EncryptionAlgorithm.B());
+            id.SetText(GetAttributeValueByName("Id"));
+            EncryptedType data = FindEncryptedData(id.GetText());
+            EncryptedType key = FindEncryptedKey(data.Id.GetText());
+            string algorithm = ((XmlAlgorithmMapper)this).MapEncryptionUriToName(data.EncryptionAlgorithm.GetText());
             ByteBuffer2 digest = new ByteBuffer2();
             if (key != null)
             {
-                MapDigestUriToName(key.DigestAlgorithm.B(), digest);
+                MapDigestUriToName(key.DigestAlgorithm.GetText(), digest);
             }
 
             this.TraceDebug(this.FormatWithArg("Algorithm: {0}", algorithm));
-            this.TraceDebug(this.FormatWithArg("DigestMethod Algorithm: {0}", digest.B()));
+            this.TraceDebug(this.FormatWithArg("DigestMethod Algorithm: {0}", digest.GetText()));
             events.OnAlgorithm(algorithm);
             if (key != null)
             {
-                events.OnKeyName(key.KeyInfo.KeyName.B());
+                events.OnKeyName(key.KeyInfo.KeyName.GetText());
             }
-            else if (data.KeyInfo.KeyName.w() > 0)
+            else if (data.KeyInfo.KeyName.CountBytes() > 0)
             {
-                events.OnKeyName(data.KeyInfo.KeyName.B());
+                events.OnKeyName(data.KeyInfo.KeyName.GetText());
             }
 
-            events.OnEncryptedDataInfo(data.Id.B(), ((XmlAlgorithmMapper)this).GetReferenceKindIndex(data.Type.B()), data.MimeType.B());
+            events.OnEncryptedDataInfo(data.Id.GetText(), ((XmlAlgorithmMapper)this).GetReferenceKindIndex(data.Type.GetText()), data.MimeType.GetText());
             if (key == null)
             {
                 decryptor.BeginDecrypt(this, symmetricKey, algorithm);
@@ -138,9 +138,9 @@ namespace App.Messaging
                 BinaryBuffer decryptedKey = new BinaryBuffer();
                 BinaryBuffer encryptedKey = new BinaryBuffer();
                 bool useOaep = false;
-                encryptedKey.SetString(key.CipherValue.B());
+                encryptedKey.SetString(key.CipherValue.GetText());
                 encryptedKey.DecodeBase64();
-                if (B(XmlAlgorithmMapper.RsaOaepMgf1pUri, key.EncryptionAlgorithm.B()) == 0 || B(RsaOaepUri, key.EncryptionAlgorithm.B()) == 0)
+                if (B(XmlAlgorithmMapper.RsaOaepMgf1pUri, key.EncryptionAlgorithm.GetText()) == 0 || B(RsaOaepUri, key.EncryptionAlgorithm.GetText()) == 0)
                 {
                     this.TraceDebug("Using OAEP.");
                     useOaep = true;
@@ -152,28 +152,28 @@ namespace App.Messaging
                 if (useOaep)
                 {
                     ByteBuffer2 mgfDigest = new ByteBuffer2();
-                    this.MapDigestUriToShortName(key.MgfAlgorithm.B(), mgfDigest);
-                    if (mgfDigest.w() == 0)
+                    this.MapDigestUriToShortName(key.MgfAlgorithm.GetText(), mgfDigest);
+                    if (mgfDigest.CountBytes() == 0)
                     {
                         this.MapDigestUriToShortName("http://www.w3.org/2009/xmlenc11#mgf1sha1", mgfDigest);
                     }
 
-                    rsa.SetDigestAlgorithm(mgfDigest.B());
-                    if (key.OaepParams.w() > 0)
+                    rsa.SetDigestAlgorithm(mgfDigest.GetText());
+                    if (key.OaepParams.CountBytes() > 0)
                     {
                         ByteBuffer2 encodedParams = new ByteBuffer2();
                         ByteBuffer2 decodedParams = new ByteBuffer2();
-                        encodedParams.w(key.OaepParams.B());
-                        encodedParams.M();
-                        SignatureHelpers.ComputeHashBytes(encodedParams.F(), encodedParams.w(), decodedParams);
-                        rsa.SetOaepParameters(decodedParams.B());
+                        encodedParams.AppendString(key.OaepParams.GetText());
+                        encodedParams.DecodeBase64();
+                        SignatureHelpers.ComputeHashBytes(encodedParams.GetBuffer(), encodedParams.CountBytes(), decodedParams);
+                        rsa.SetOaepParameters(decodedParams.GetText());
                     }
                 }
 
                 rsa.SetInputData(encryptedKey.u());
-                if (digest.w() > 0)
+                if (digest.CountBytes() > 0)
                 {
-                    rsa.SetHashAlgorithmIndex(((XmlAlgorithmMapper)this).RegisterNamespaceDeclaration(digest.B()));
+                    rsa.SetHashAlgorithmIndex(((XmlAlgorithmMapper)this).RegisterNamespaceDeclaration(digest.GetText()));
                 }
                 else
                 {
@@ -203,7 +203,7 @@ namespace App.Messaging
             for (int i = 0; i < encryptedDataList.F(); i++)
             {
                 EncryptedType candidate = (EncryptedType)encryptedDataList.s(i);
-                if (((AuthenticatorSettings)this).g(id) > 0 && B(id, candidate.Id.B()) == 0)
+                if (((AuthenticatorSettings)this).g(id) > 0 && B(id, candidate.Id.GetText()) == 0)
                 {
                     dataIndex = i;
                     return candidate;
@@ -254,7 +254,7 @@ namespace App.Messaging
         {
             if (GetTracer() != null && GetTracer().aY() == 3)
             {
-                decryptedXml.w(text);
+                decryptedXml.AppendString(text);
             }
 
             events.Go(eventType, text);

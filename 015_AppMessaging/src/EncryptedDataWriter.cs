@@ -118,8 +118,8 @@ namespace App.Messaging
             keyList.Clear();
             this.elementStates.SetSize(count);
 
-            this.processedXPaths.u();
-            this.output.u();
+            this.processedXPaths.Reset();
+            this.output.Reset();
 
             int stateIndex;
             for (stateIndex = 0; stateIndex < this.elementStates.Size(); stateIndex++)
@@ -132,15 +132,15 @@ namespace App.Messaging
             for (elementIndex = 0; elementIndex < this.elements.F(); elementIndex++)
             {
                 EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(elementIndex);
-                if (xPaths.w() > 0)
-                    xPaths.w(",");
-                xPaths.w(element.GetXPath());
+                if (xPaths.CountBytes() > 0)
+                    xPaths.AppendString(",");
+                xPaths.AppendString(element.GetXPath());
             }
 
             if (this.elements.F() == 0)
-                xPaths.w("/");
+                xPaths.AppendString("/");
 
-            this.DeleteFileSafely(xPaths.B());
+            this.DeleteFileSafely(xPaths.GetText());
             this.SetMatchMode(2);
 
             this.RecordSpan(0, 0);
@@ -160,8 +160,8 @@ namespace App.Messaging
         private void ReportOutput()
         {
             this.TraceError("EncryptedData XML:");
-            this.TraceError(this.output.B());
-            this.output.u();
+            this.TraceError(this.output.GetText());
+            this.output.Reset();
         }
 
         /// <summary>
@@ -269,14 +269,14 @@ namespace App.Messaging
             {
                 if (matched)
                 {
-                    if (this.processedXPaths.w() > 0)
-                        this.processedXPaths.w(",");
+                    if (this.processedXPaths.CountBytes() > 0)
+                        this.processedXPaths.AppendString(",");
 
-                    this.processedXPaths.w(xPath);
+                    this.processedXPaths.AppendString(xPath);
 
                     if (this.IsElementComplete())
                     {
-                        this.processedXPaths.u();
+                        this.processedXPaths.Reset();
 
                         if (this.currentElement != -1)
                             this.elementStates.SetNumber(this.currentElement, 1);
@@ -342,12 +342,12 @@ namespace App.Messaging
 
             if (this.currentElement == -1)
             {
-                this.encryptedData.Id.y("");
+                this.encryptedData.Id.SetText("");
             }
             else
             {
-                this.encryptedData.Id.y(element.GetElementId());
-                this.encryptedData.MimeType.y(element.GetTypeUri());
+                this.encryptedData.Id.SetText(element.GetElementId());
+                this.encryptedData.MimeType.SetText(element.GetTypeUri());
             }
 
             BinaryBuffer key = null;
@@ -378,35 +378,35 @@ namespace App.Messaging
                 cipher.SetUseOaep(this.eventSink.ShouldUseOaep());
                 cipher.SetInputData(key.u());
 
-                if (this.mgf1HashAlgorithm.w() > 0)
-                    cipher.SetDigestAlgorithm(this.mgf1HashAlgorithm.B());
+                if (this.mgf1HashAlgorithm.CountBytes() > 0)
+                    cipher.SetDigestAlgorithm(this.mgf1HashAlgorithm.GetText());
                 else
                     cipher.SetDigestAlgorithm("SHA1");
 
-                if (this.rsaHashAlgorithm.w() > 0)
-                    cipher.SetHashAlgorithmIndex(this.RegisterNamespaceDeclaration(this.rsaHashAlgorithm.B()));
+                if (this.rsaHashAlgorithm.CountBytes() > 0)
+                    cipher.SetHashAlgorithmIndex(this.RegisterNamespaceDeclaration(this.rsaHashAlgorithm.GetText()));
                 else
                     cipher.SetHashAlgorithmIndex(this.RegisterNamespaceDeclaration("SHA1"));
 
-                if (this.oaepParams.w() > 0)
-                    cipher.SetOaepParameters(this.oaepParams.B());
+                if (this.oaepParams.CountBytes() > 0)
+                    cipher.SetOaepParameters(this.oaepParams.GetText());
 
                 cipher.Decrypt();
 
                 BinaryBuffer encryptedBytes = new BinaryBuffer();
                 encryptedBytes.SetArray(cipher.GetOutputData());
 
-                cipherValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
+                cipherValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
 
                 this.TraceDebug("SymmetricKey encrypted.");
-                this.TraceError(this.FormatWithArg("Cipher value: {0}", cipherValue.B()));
+                this.TraceError(this.FormatWithArg("Cipher value: {0}", cipherValue.GetText()));
 
                 EncryptedType encryptedKey = new EncryptedType();
                 encryptedKey.IsEncryptedKey = true;
 
                 if (this.g(this.eventSink.GetKeyName()) > 0)
                 {
-                    encryptedKey.KeyInfo.KeyName.y(this.eventSink.GetKeyName());
+                    encryptedKey.KeyInfo.KeyName.SetText(this.eventSink.GetKeyName());
                 }
 
                 if (this.currentElement != -1 && this.g(element.GetElementId()) > 0)
@@ -414,46 +414,46 @@ namespace App.Messaging
                     encryptedKey.ReferenceUris.Append(element.GetElementId());
                 }
 
-                encryptedKey.EncryptionAlgorithm.y(this.eventSink.ShouldUseOaep() ? XmlAlgorithmMapper.RsaOaepMgf1pUri : XmlAlgorithmMapper.RsaPkcs1Uri);
+                encryptedKey.EncryptionAlgorithm.SetText(this.eventSink.ShouldUseOaep() ? XmlAlgorithmMapper.RsaOaepMgf1pUri : XmlAlgorithmMapper.RsaPkcs1Uri);
 
                 //DigestMethod value
-                if (this.rsaHashAlgorithm.w() > 0)
+                if (this.rsaHashAlgorithm.CountBytes() > 0)
                 {
                     ByteBuffer2 digestUri = new ByteBuffer2();
-                    this.MapDigestNameToUri(this.rsaHashAlgorithm.B(), digestUri);
-                    encryptedKey.DigestAlgorithm.y(digestUri.B());
+                    this.MapDigestNameToUri(this.rsaHashAlgorithm.GetText(), digestUri);
+                    encryptedKey.DigestAlgorithm.SetText(digestUri.GetText());
                 }
 
                 //MGF algorithm value
-                if (this.mgf1HashAlgorithm.w() > 0)
+                if (this.mgf1HashAlgorithm.CountBytes() > 0)
                 {
                     ByteBuffer2 mgfUri = new ByteBuffer2();
-                    XmlAlgorithmMapper.MapDigestNameToMgf1Uri(this.mgf1HashAlgorithm.B(), mgfUri);
-                    encryptedKey.MgfAlgorithm.y(mgfUri.B());
+                    XmlAlgorithmMapper.MapDigestNameToMgf1Uri(this.mgf1HashAlgorithm.GetText(), mgfUri);
+                    encryptedKey.MgfAlgorithm.SetText(mgfUri.GetText());
                 }
 
                 //OAEPParams value
-                if (this.oaepParams.w() > 0)
+                if (this.oaepParams.CountBytes() > 0)
                 {
                     ByteBuffer2 paramBytes = new ByteBuffer2();
-                    SignatureHelpers.DecodeHexInto(this.oaepParams.B(), paramBytes);
-                    encryptedKey.OaepParams.u();
-                    encryptedKey.OaepParams.Ag(paramBytes.F(), paramBytes.w());
+                    SignatureHelpers.DecodeHexInto(this.oaepParams.GetText(), paramBytes);
+                    encryptedKey.OaepParams.Reset();
+                    encryptedKey.OaepParams.AppendBase64(paramBytes.GetBuffer(), paramBytes.CountBytes());
                 }
 
-                encryptedKey.CipherValue.y(cipherValue.B());
+                encryptedKey.CipherValue.SetText(cipherValue.GetText());
                 encryptedKey.WriteXml(encryptedKeyXml);
 
                 this.TraceDebug("EncryptedKey element generated.");
-                this.TraceError(this.FormatWithArg("EncryptedKey element: {0}", encryptedKeyXml.B()));
+                this.TraceError(this.FormatWithArg("EncryptedKey element: {0}", encryptedKeyXml.GetText()));
 
                 if (this.g(this.eventSink.GetDigestAlgorithm()) == 0)
                 {
-                    this.encryptedData.KeyInfo.AppendedXml.y(encryptedKeyXml.B());
+                    this.encryptedData.KeyInfo.AppendedXml.SetText(encryptedKeyXml.GetText());
                 }
                 else
                 {
-                    this.encryptedKeys.Append(encryptedKeyXml.B());
+                    this.encryptedKeys.Append(encryptedKeyXml.GetText());
                     this.encryptedKeyXPaths.Append(this.eventSink.GetDigestAlgorithm());
                 }
             }
@@ -466,7 +466,7 @@ namespace App.Messaging
 
                 if (this.g(this.eventSink.GetKeyName()) > 0)
                 {
-                    this.encryptedData.KeyInfo.KeyName.y(this.eventSink.GetKeyName());
+                    this.encryptedData.KeyInfo.KeyName.SetText(this.eventSink.GetKeyName());
                 }
             }
 
@@ -478,7 +478,7 @@ namespace App.Messaging
             ByteBuffer2 startTag = new ByteBuffer2();
             this.encryptedData.WriteStartTag(startTag);
 
-            this.ForwardEvent(0, startTag.B());
+            this.ForwardEvent(0, startTag.GetText());
 
             this.transform.BeginEncrypt(this, key, algorithm);
         }
@@ -502,7 +502,7 @@ namespace App.Messaging
             this.transform.FinishEncrypt();
             this.encryptedData.WriteEndTag(endTag);
 
-            this.ForwardEvent(0, endTag.B());
+            this.ForwardEvent(0, endTag.GetText());
         }
 
         /// <summary>
@@ -511,7 +511,7 @@ namespace App.Messaging
         /// <returns>True if enough elements are encrypted.</returns>
         private bool IsElementComplete()
         {
-            if (this.processedXPaths.wd("/"))
+            if (this.processedXPaths.TextEquals("/"))
                 return true;
 
             if (this.currentElement == -1)
@@ -524,7 +524,7 @@ namespace App.Messaging
 
             EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(this.currentElement);
 
-            this.TokenizeIntoList(this.processedXPaths.B(), ",", processed); //we need to get rid of the comma
+            this.TokenizeIntoList(this.processedXPaths.GetText(), ",", processed); //we need to get rid of the comma
             this.TokenizeIntoList(element.GetXPath(), ",", expected);
 
             if (expected.Size() != processed.Size())
@@ -581,7 +581,7 @@ namespace App.Messaging
         {
             if (this.GetTracer() != null && this.GetTracer().aY() == 3)
             {
-                this.output.w(content);
+                this.output.AppendString(content);
             }
 
             base.ForwardEvent(eventType, content);
@@ -593,7 +593,7 @@ namespace App.Messaging
         /// <param name="algorithm">Hash algorithm name.</param>
         public void SetMgf1Hash(string algorithm)
         {
-            this.rsaHashAlgorithm.y(algorithm);
+            this.rsaHashAlgorithm.SetText(algorithm);
         }
 
         /// <summary>
@@ -601,7 +601,7 @@ namespace App.Messaging
         /// </summary>
         public string GetMgf1Hash()
         {
-            return this.rsaHashAlgorithm.B();
+            return this.rsaHashAlgorithm.GetText();
         }
 
         /// <summary>
@@ -609,7 +609,7 @@ namespace App.Messaging
         /// </summary>
         public string GetOaepHash()
         {
-            return this.mgf1HashAlgorithm.B();
+            return this.mgf1HashAlgorithm.GetText();
         }
 
         /// <summary>
@@ -618,7 +618,7 @@ namespace App.Messaging
         /// <param name="algorithm">Hash algorithm name.</param>
         public void SetOaepHash(string algorithm)
         {
-            this.mgf1HashAlgorithm.y(algorithm);
+            this.mgf1HashAlgorithm.SetText(algorithm);
         }
 
         /// <summary>
@@ -626,7 +626,7 @@ namespace App.Messaging
         /// </summary>
         public string GetOaepParams()
         {
-            return this.oaepParams.B();
+            return this.oaepParams.GetText();
         }
 
         /// <summary>
@@ -635,7 +635,7 @@ namespace App.Messaging
         /// <param name="value">OAEPParams value.</param>
         public void SetOaepParams(string value)
         {
-            this.oaepParams.y(value);
+            this.oaepParams.SetText(value);
         }
     }
 }

@@ -15,8 +15,8 @@ namespace App.Messaging
         public void FindElements(StringList dataList, StringList keyList)
         {
             this.TraceDebug("Finding all <EncryptedData> and <EncryptedKey> elements.");
-            dataXml.u();
-            this.keyXml.u();
+            dataXml.Reset();
+            this.keyXml.Reset();
             foundData.Clear();
             foundKeys.Clear();
             inEncryptedData = false;
@@ -53,20 +53,20 @@ namespace App.Messaging
                 if (IsNamespaceMatch(name, "EncryptedData", XmlAlgorithmMapper.XmlEncNamespace))
                 {
                     inEncryptedData = false;
-                    dataXml.w(text);
-                    foundData.Append(dataXml.B());
-                    dataXml.u();
+                    dataXml.AppendString(text);
+                    foundData.Append(dataXml.GetText());
+                    dataXml.Reset();
                     return;
                 }
                 if (IsNamespaceMatch(name, "EncryptedKey", XmlAlgorithmMapper.XmlEncNamespace))
                 {
                     inEncryptedKey = false;
-                    this.keyXml.w(text);
-                    foundKeys.Append(this.keyXml.B());
-                    this.keyXml.u();
+                    this.keyXml.AppendString(text);
+                    foundKeys.Append(this.keyXml.GetText());
+                    this.keyXml.Reset();
                     if (inEncryptedData)
                     {
-                        dataXml.w(text);
+                        dataXml.AppendString(text);
                     }
 
                     return;
@@ -80,16 +80,16 @@ namespace App.Messaging
                 if (isData)
                 {
                     inEncryptedData = true;
-                    dataXml.w(text);
+                    dataXml.AppendString(text);
                 }
 
                 if (isKey)
                 {
                     inEncryptedKey = true;
-                    this.keyXml.w(text);
+                    this.keyXml.AppendString(text);
                     if (inEncryptedData)
                     {
-                        dataXml.w(text);
+                        dataXml.AppendString(text);
                     }
                 }
 
@@ -104,12 +104,12 @@ namespace App.Messaging
             bool isCipherValue = inEncryptedData && !inEncryptedKey && eventType == 0 && IsNamespaceMatch(elementName, "CipherValue", XmlAlgorithmMapper.XmlEncNamespace);
             if (inEncryptedData && !isCipherValue)
             {
-                dataXml.w(text);
+                dataXml.AppendString(text);
             }
 
             if (inEncryptedKey)
             {
-                this.keyXml.w(text);
+                this.keyXml.AppendString(text);
             }
         }
     }

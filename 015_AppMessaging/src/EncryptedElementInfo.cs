@@ -36,8 +36,8 @@ namespace App.Messaging
         public EncryptedElementInfo(string id, string path, int encryptionMethod)
         {
             this.method = encryptionMethod;
-            this.xPath.y(path);
-            this.elementId.y(id);
+            this.xPath.SetText(path);
+            this.elementId.SetText(id);
         }
 
         /// <summary>
@@ -50,9 +50,9 @@ namespace App.Messaging
         public EncryptedElementInfo(string id, string path, int encryptionMethod, string type)
         {
             this.method = encryptionMethod;
-            this.xPath.y(path);
-            this.elementId.y(id);
-            this.typeUri.y(type);
+            this.xPath.SetText(path);
+            this.elementId.SetText(id);
+            this.typeUri.SetText(type);
         }
 
         /// <summary>
@@ -69,9 +69,9 @@ namespace App.Messaging
         public void Reset()
         {
             this.method = 0;
-            this.xPath.y("/");
-            this.elementId.u();
-            this.typeUri.u();
+            this.xPath.SetText("/");
+            this.elementId.Reset();
+            this.typeUri.Reset();
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace App.Messaging
         /// <returns>XPath of the element.</returns>
         public string GetXPath()
         {
-            return this.xPath.B();
+            return this.xPath.GetText();
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace App.Messaging
         /// <param name="path">XPath of the element.</param>
         public void SetXPath(string path)
         {
-            this.xPath.y(path);
+            this.xPath.SetText(path);
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ namespace App.Messaging
         /// <returns>ID of the element.</returns>
         public string GetElementId()
         {
-            return this.elementId.B();
+            return this.elementId.GetText();
         }
 
         /// <summary>
@@ -125,7 +125,7 @@ namespace App.Messaging
         /// <param name="id">ID of the element.</param>
         public void SetElementId(string id)
         {
-            this.elementId.y(id);
+            this.elementId.SetText(id);
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace App.Messaging
         /// <returns>Type of the element.</returns>
         public string GetTypeUri()
         {
-            return this.typeUri.B();
+            return this.typeUri.GetText();
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace App.Messaging
         /// <param name="type">Type of the element.</param>
         public void SetTypeUri(string type)
         {
-            this.typeUri.y(type);
+            this.typeUri.SetText(type);
         }
 
         /// <summary>
@@ -152,7 +152,7 @@ namespace App.Messaging
         /// <returns>Cloned object.</returns>
         public object Clone()
         {
-            return new EncryptedElementInfo(this.elementId.B(), this.xPath.B(), this.method, this.typeUri.B());
+            return new EncryptedElementInfo(this.elementId.GetText(), this.xPath.GetText(), this.method, this.typeUri.GetText());
         }
     }
 }

@@ -49,19 +49,19 @@ namespace App.Messaging
             int index;
             for (index = 0; index < this.xPaths.Size(); index++)
             {
-                if (joined.w() > 0)
-                    joined.w(",");
+                if (joined.CountBytes() > 0)
+                    joined.AppendString(",");
 
-                joined.w(this.xPaths.Get(index));
+                joined.AppendString(this.xPaths.Get(index));
             }
 
 
-            this.DeleteFileSafely(joined.B());
+            this.DeleteFileSafely(joined.GetText());
             this.SetMatchMode(2);
 
-            this.output.u();
+            this.output.Reset();
 
-            this.TraceDebug(this.FormatWithArg("Starting to insert EncryptedKeys. XPaths: {0}.", joined.B()));
+            this.TraceDebug(this.FormatWithArg("Starting to insert EncryptedKeys. XPaths: {0}.", joined.GetText()));
 
             this.RecordSpan(0, 0);
 
@@ -80,8 +80,8 @@ namespace App.Messaging
         private void ReportOutput()
         {
             this.TraceError("Encrypted XML with encrypted keys:");
-            this.TraceError(this.output.B());
-            this.output.u();
+            this.TraceError(this.output.GetText());
+            this.output.Reset();
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace App.Messaging
         {
             if (this.GetTracer() != null && this.GetTracer().aY() == 3)
             {
-                this.output.w(content);
+                this.output.AppendString(content);
             }
 
             this.eventSink.ForwardEvent(eventType, content);

@@ -21,15 +21,15 @@ namespace App.Messaging
 
         public override void FinishDocument()
         {
-            this.Id.u();
-            EncryptionAlgorithm.u();
-            DigestAlgorithm.u();
-            Type.u();
-            CipherValue.u();
-            CarriedKeyName.u();
+            this.Id.Reset();
+            EncryptionAlgorithm.Reset();
+            DigestAlgorithm.Reset();
+            Type.Reset();
+            CipherValue.Reset();
+            CarriedKeyName.Reset();
             KeyInfo.FinishDocument();
-            this.MgfAlgorithm.u();
-            this.OaepParams.u();
+            this.MgfAlgorithm.Reset();
+            this.OaepParams.Reset();
             ReferenceUris.Clear();
             IsEncryptedKey = false;
         }
@@ -40,33 +40,33 @@ namespace App.Messaging
             ByteBuffer2 pathFormat = new ByteBuffer2();
             if (encryptedKey)
             {
-                pathFormat.y("/EncryptedKey{0}");
+                pathFormat.SetText("/EncryptedKey{0}");
             }
             else
             {
-                pathFormat.y("/EncryptedData{0}");
+                pathFormat.SetText("/EncryptedData{0}");
             }
 
             XmlMarkupParser parser = new XmlMarkupParser(null, new object());
             parser.SetBuildDom(true);
             parser.WriteText(xml);
-            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), ""), "Id", this.Id);
-            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), ""), "Type", Type);
+            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), ""), "Id", this.Id);
+            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), ""), "Type", Type);
             if (!encryptedKey)
             {
-                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), ""), "MimeType", MimeType);
+                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), ""), "MimeType", MimeType);
             }
 
-            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), "/EncryptionMethod"), "Algorithm", EncryptionAlgorithm);
+            ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), "/EncryptionMethod"), "Algorithm", EncryptionAlgorithm);
             if (encryptedKey)
             {
-                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestAlgorithm);
-                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.B(), "/EncryptionMethod/MGF"), "Algorithm", this.MgfAlgorithm);
-                ReadPrimaryValue(parser, this.FormatWithArg(pathFormat.B(), "/EncryptionMethod/OAEPparams"), this.OaepParams);
+                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), "/EncryptionMethod/DigestMethod"), "Algorithm", DigestAlgorithm);
+                ReadAttributeValue(parser, this.FormatWithArg(pathFormat.GetText(), "/EncryptionMethod/MGF"), "Algorithm", this.MgfAlgorithm);
+                ReadPrimaryValue(parser, this.FormatWithArg(pathFormat.GetText(), "/EncryptionMethod/OAEPparams"), this.OaepParams);
             }
 
-            KeyInfo.ParseKeyInfo(null, parser, xml, this.FormatWithArg(pathFormat.B(), ""), null, false);
-            ReadPrimaryValue(parser, this.FormatWithArg(pathFormat.B(), "/CipherData/CipherValue"), CipherValue);
+            KeyInfo.ParseKeyInfo(null, parser, xml, this.FormatWithArg(pathFormat.GetText(), ""), null, false);
+            ReadPrimaryValue(parser, this.FormatWithArg(pathFormat.GetText(), "/CipherData/CipherValue"), CipherValue);
             if (encryptedKey && parser.HasXPathMatch("/EncryptedKey/ReferenceList/DataReference"))
             {
                 parser.ValidateXPath("/EncryptedKey/ReferenceList");
@@ -74,14 +74,14 @@ namespace App.Messaging
                 {
                     ByteBuffer2 uri = new ByteBuffer2();
                     ReadAttributeValue(parser, this.FormatIntWith("/EncryptedKey/ReferenceList/[{0}]", i + 1), "URI", uri);
-                    if (uri.w() > 0)
+                    if (uri.CountBytes() > 0)
                     {
-                        if (uri.wG(0) == '#')
+                        if (uri.CharAt(0) == '#')
                         {
-                            uri.wq(1);
+                            uri.RemoveHead(1);
                         }
 
-                        ReferenceUris.Append(uri.B());
+                        ReferenceUris.Append(uri.GetText());
                     }
                 }
             }
@@ -92,90 +92,90 @@ namespace App.Messaging
             ByteBuffer2 elementName = new ByteBuffer2();
             if (IsEncryptedKey)
             {
-                elementName.y("EncryptedKey");
+                elementName.SetText("EncryptedKey");
             }
             else
             {
-                elementName.y("EncryptedData");
+                elementName.SetText("EncryptedData");
             }
 
             ByteBuffer2 idAttribute = new ByteBuffer2();
-            if (this.Id.w() > 0)
+            if (this.Id.CountBytes() > 0)
             {
-                idAttribute.y(this.FormatWithArg("Id=\"{0}\" ", this.Id.B()));
+                idAttribute.SetText(this.FormatWithArg("Id=\"{0}\" ", this.Id.GetText()));
             }
 
             ByteBuffer2 typeAttribute = new ByteBuffer2();
-            if (Type.w() > 0)
+            if (Type.CountBytes() > 0)
             {
-                typeAttribute.y(this.FormatWithArg("Type=\"{0}\"", Type.B()));
+                typeAttribute.SetText(this.FormatWithArg("Type=\"{0}\"", Type.GetText()));
             }
 
-            output.w(this.FormatWithTwoArgs("<{0} {1}", elementName.B(), idAttribute.B()));
-            if (typeAttribute.w() == 0)
+            output.AppendString(this.FormatWithTwoArgs("<{0} {1}", elementName.GetText(), idAttribute.GetText()));
+            if (typeAttribute.CountBytes() == 0)
             {
-                output.w(this.FormatWithArg("xmlns='{0}'", XmlAlgorithmMapper.XmlEncNamespace));
+                output.AppendString(this.FormatWithArg("xmlns='{0}'", XmlAlgorithmMapper.XmlEncNamespace));
             }
             else
             {
-                output.w(this.FormatWithTwoArgs("xmlns='{0}' {1}", XmlAlgorithmMapper.XmlEncNamespace, typeAttribute.B()));
+                output.AppendString(this.FormatWithTwoArgs("xmlns='{0}' {1}", XmlAlgorithmMapper.XmlEncNamespace, typeAttribute.GetText()));
             }
 
-            if (!IsEncryptedKey && MimeType.w() > 0)
+            if (!IsEncryptedKey && MimeType.CountBytes() > 0)
             {
-                output.w(this.FormatWithArg(" MimeType=\"{0}\"", MimeType.B()));
+                output.AppendString(this.FormatWithArg(" MimeType=\"{0}\"", MimeType.GetText()));
             }
 
-            output.w(" >");
-            if (EncryptionAlgorithm.w() > 0)
+            output.AppendString(" >");
+            if (EncryptionAlgorithm.CountBytes() > 0)
             {
                 if (IsEncryptedKey)
                 {
                     ByteBuffer2 algorithm = new ByteBuffer2();
-                    algorithm.y(EncryptionAlgorithm.B());
-                    if (XmlAlgorithmMapper.MatchesPattern(algorithm.B(), XmlAlgorithmMapper.RsaOaepMgf1pUri))
+                    algorithm.SetText(EncryptionAlgorithm.GetText());
+                    if (XmlAlgorithmMapper.MatchesPattern(algorithm.GetText(), XmlAlgorithmMapper.RsaOaepMgf1pUri))
                     {
-                        if (XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.B(), Sha384DigestUri) || XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.B(), ""))
+                        if (XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.GetText(), Sha384DigestUri) || XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.GetText(), ""))
                         {
-                            algorithm.y(RsaOaepUri);
+                            algorithm.SetText(RsaOaepUri);
                         }
 
-                        if (this.MgfAlgorithm.w() > 0 && !XmlAlgorithmMapper.MatchesPattern(this.MgfAlgorithm.B(), ""))
+                        if (this.MgfAlgorithm.CountBytes() > 0 && !XmlAlgorithmMapper.MatchesPattern(this.MgfAlgorithm.GetText(), ""))
                         {
-                            algorithm.y(RsaOaepUri);
+                            algorithm.SetText(RsaOaepUri);
                         }
                     }
 
-                    output.w(this.FormatWithArg("<EncryptionMethod Algorithm=\"{0}\">", algorithm.B()));
-                    if (DigestAlgorithm.w() > 0 && !XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.B(), XmlAlgorithmMapper.Sha1DigestUri))
+                    output.AppendString(this.FormatWithArg("<EncryptionMethod Algorithm=\"{0}\">", algorithm.GetText()));
+                    if (DigestAlgorithm.CountBytes() > 0 && !XmlAlgorithmMapper.MatchesPattern(DigestAlgorithm.GetText(), XmlAlgorithmMapper.Sha1DigestUri))
                     {
-                        output.w(this.FormatWithTwoArgs("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", XmlDsigNamespace, DigestAlgorithm.B()));
+                        output.AppendString(this.FormatWithTwoArgs("<ds:DigestMethod xmlns:ds=\"{0}\" Algorithm=\"{1}\"/>", XmlDsigNamespace, DigestAlgorithm.GetText()));
                     }
 
-                    if (this.MgfAlgorithm.w() > 0 && !XmlAlgorithmMapper.MatchesPattern(this.MgfAlgorithm.B(), ""))
+                    if (this.MgfAlgorithm.CountBytes() > 0 && !XmlAlgorithmMapper.MatchesPattern(this.MgfAlgorithm.GetText(), ""))
                     {
                         ByteBuffer2 mgf = new ByteBuffer2();
-                        mgf.y(this.FormatWithTwoArgs("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2009/xmlenc11#", this.MgfAlgorithm.B()));
-                        output.w(mgf.B());
+                        mgf.SetText(this.FormatWithTwoArgs("<xenc11:MGF xmlns:xenc11=\"{0}\" Algorithm=\"{1}\"/>", "http://www.w3.org/2009/xmlenc11#", this.MgfAlgorithm.GetText()));
+                        output.AppendString(mgf.GetText());
                     }
 
-                    if (this.OaepParams.w() > 0)
+                    if (this.OaepParams.CountBytes() > 0)
                     {
-                        output.w(this.FormatWithArg("<OAEPparams>{0}</OAEPparams>", this.OaepParams.B()));
+                        output.AppendString(this.FormatWithArg("<OAEPparams>{0}</OAEPparams>", this.OaepParams.GetText()));
                     }
 
-                    output.w("</EncryptionMethod>");
+                    output.AppendString("</EncryptionMethod>");
                 }
                 else
                 {
-                    output.w(this.FormatWithArg("<EncryptionMethod Algorithm='{0}'/>", EncryptionAlgorithm.B()));
+                    output.AppendString(this.FormatWithArg("<EncryptionMethod Algorithm='{0}'/>", EncryptionAlgorithm.GetText()));
                 }
             }
 
             ByteBuffer2 keyInfo = new ByteBuffer2();
             KeyInfo.BuildKeyInfoXml(keyInfo, true);
-            output.w(keyInfo.B());
-            output.w("<CipherData><CipherValue>");
+            output.AppendString(keyInfo.GetText());
+            output.AppendString("<CipherData><CipherValue>");
         }
 
         public void WriteEndTag(ByteBuffer2 output)
@@ -183,62 +183,62 @@ namespace App.Messaging
             ByteBuffer2 elementName = new ByteBuffer2();
             if (IsEncryptedKey)
             {
-                elementName.y("EncryptedKey");
+                elementName.SetText("EncryptedKey");
             }
             else
             {
-                elementName.y("EncryptedData");
+                elementName.SetText("EncryptedData");
             }
 
-            output.w("</CipherValue></CipherData>");
+            output.AppendString("</CipherValue></CipherData>");
             if (IsEncryptedKey && ReferenceUris.Size() > 0)
             {
-                output.w("<ReferenceList>");
+                output.AppendString("<ReferenceList>");
                 for (int i = 0; i < ReferenceUris.Size(); i++)
                 {
-                    output.w(this.FormatWithArg("<DataReference URI=\"#{0}\" />", ReferenceUris.Get(i)));
+                    output.AppendString(this.FormatWithArg("<DataReference URI=\"#{0}\" />", ReferenceUris.Get(i)));
                 }
 
-                output.w("</ReferenceList>");
+                output.AppendString("</ReferenceList>");
             }
 
-            output.w(this.FormatWithArg("</{0}>", elementName.B()));
+            output.AppendString(this.FormatWithArg("</{0}>", elementName.GetText()));
         }
 
         public void WriteXml(ByteBuffer2 output)
         {
             WriteStartTag(output);
-            output.w(CipherValue.B());
+            output.AppendString(CipherValue.GetText());
             WriteEndTag(output);
         }
 
         public object Clone()
         {
             EncryptedType clone = new EncryptedType();
-            clone.Id.y(this.Id.B());
-            clone.EncryptionAlgorithm.y(EncryptionAlgorithm.B());
-            clone.DigestAlgorithm.y(DigestAlgorithm.B());
-            clone.MgfAlgorithm.y(this.MgfAlgorithm.B());
-            clone.OaepParams.y(this.OaepParams.B());
-            clone.Type.y(Type.B());
-            clone.MimeType.y(MimeType.B());
-            clone.CipherValue.y(CipherValue.B());
+            clone.Id.SetText(this.Id.GetText());
+            clone.EncryptionAlgorithm.SetText(EncryptionAlgorithm.GetText());
+            clone.DigestAlgorithm.SetText(DigestAlgorithm.GetText());
+            clone.MgfAlgorithm.SetText(this.MgfAlgorithm.GetText());
+            clone.OaepParams.SetText(this.OaepParams.GetText());
+            clone.Type.SetText(Type.GetText());
+            clone.MimeType.SetText(MimeType.GetText());
+            clone.CipherValue.SetText(CipherValue.GetText());
             for (int i = 0; i < ReferenceUris.Size(); i++)
             {
                 clone.ReferenceUris.Append(ReferenceUris.Get(i));
             }
 
-            clone.CarriedKeyName.y(CarriedKeyName.B());
+            clone.CarriedKeyName.SetText(CarriedKeyName.GetText());
             clone.IsEncryptedKey = IsEncryptedKey;
-            clone.KeyInfo.KeyInfoId.y(KeyInfo.KeyInfoId.B());
-            clone.KeyInfo.KeyName.y(KeyInfo.KeyName.B());
-            clone.KeyInfo.KeyValue.y(KeyInfo.KeyValue.B());
-            clone.KeyInfo.X509Data.y(KeyInfo.X509Data.B());
-            clone.KeyInfo.RetrievalType.y(KeyInfo.RetrievalType.B());
-            clone.KeyInfo.RetrievalUri.y(KeyInfo.RetrievalUri.B());
-            clone.KeyInfo.Transforms.y(KeyInfo.Transforms.B());
-            clone.KeyInfo.CachedXml.y(KeyInfo.CachedXml.B());
-            clone.KeyInfo.AppendedXml.y(KeyInfo.AppendedXml.B());
+            clone.KeyInfo.KeyInfoId.SetText(KeyInfo.KeyInfoId.GetText());
+            clone.KeyInfo.KeyName.SetText(KeyInfo.KeyName.GetText());
+            clone.KeyInfo.KeyValue.SetText(KeyInfo.KeyValue.GetText());
+            clone.KeyInfo.X509Data.SetText(KeyInfo.X509Data.GetText());
+            clone.KeyInfo.RetrievalType.SetText(KeyInfo.RetrievalType.GetText());
+            clone.KeyInfo.RetrievalUri.SetText(KeyInfo.RetrievalUri.GetText());
+            clone.KeyInfo.Transforms.SetText(KeyInfo.Transforms.GetText());
+            clone.KeyInfo.CachedXml.SetText(KeyInfo.CachedXml.GetText());
+            clone.KeyInfo.AppendedXml.SetText(KeyInfo.AppendedXml.GetText());
             clone.KeyInfo.ParseSucceeded = KeyInfo.ParseSucceeded;
             return clone;
         }

@@ -17,10 +17,10 @@ namespace App.Messaging
         {
             ByteBuffer2 iv = new ByteBuffer2();
             this.writer = target;
-            base.AlgorithmUri.y(algorithm);
+            base.AlgorithmUri.SetText(algorithm);
             this.GenerateIv(algorithm, iv);
-            result.u();
-            traceText.u();
+            result.Reset();
+            traceText.Reset();
             if (target != null)
             {
                 base.SetTracer(target.GetTracer());
@@ -32,19 +32,19 @@ namespace App.Messaging
             {
                 aesCipher = new PlainTransform(null, new object());
                 int keySize = 128;
-                if (this.BufferContains(base.AlgorithmUri.B(), XmlAlgorithmMapper.Aes192Name))
+                if (this.BufferContains(base.AlgorithmUri.GetText(), XmlAlgorithmMapper.Aes192Name))
                 {
                     keySize = 192;
                 }
 
-                if (this.BufferContains(base.AlgorithmUri.B(), Aes256Name))
+                if (this.BufferContains(base.AlgorithmUri.GetText(), Aes256Name))
                 {
                     keySize = 256;
                 }
 
                 aesCipher.SetKeySizeOverride(keySize);
                 aesCipher.SetKeyBytes(key.u());
-                aesCipher.SetIv(iv.F());
+                aesCipher.SetIv(iv.GetBuffer());
                 if (GetTokenText())
                 {
                     aesCipher.SetAuthTagIncluded(true);
@@ -52,20 +52,20 @@ namespace App.Messaging
                     aesCipher.SetCipherMode(6);
                 }
             }
-            else if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.B(), DesName))
+            else if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.GetText(), DesName))
             {
                 desCipher = new WrapTransform(null, new object());
                 desCipher.SetKeyBytes(key.u());
-                desCipher.SetIv(iv.F());
+                desCipher.SetIv(iv.GetBuffer());
             }
             else
             {
                 defaultCipher = new KeySizeAttribute(null, new object());
                 defaultCipher.SetKeyBytes(key.u());
-                defaultCipher.SetIv(iv.F());
+                defaultCipher.SetIv(iv.GetBuffer());
             }
 
-            pending.Append(iv.F(), iv.w());
+            pending.Append(iv.GetBuffer(), iv.CountBytes());
         }
 
         public void EncryptString(string text)
@@ -88,7 +88,7 @@ namespace App.Messaging
             }
             else
             {
-                if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.B(), DesName))
+                if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.GetText(), DesName))
                 {
                     if (writeIv)
                     {
@@ -117,19 +117,19 @@ namespace App.Messaging
         {
             EncryptChunk(AuthenticatorSettings.f, true);
             this.TraceDebug("Encrypting finished.");
-            TraceError(this.FormatWithArg("Encrypt result: {0}", traceText.B()));
-            traceText.u();
+            TraceError(this.FormatWithArg("Encrypt result: {0}", traceText.GetText()));
+            traceText.Reset();
         }
 
         public string GetNameText()
         {
             Base64Codec encoder = new Base64Codec(null, ((AuthenticatorSettings)this).a);
             encoder.SetFormat(1);
-            encoder.SetEncoded(result.F());
+            encoder.SetEncoded(result.GetBuffer());
             encoder.DecodeEncoded();
             encoder.EncodePlain();
-            result.E(encoder.GetEncoded());
-            return result.B();
+            result.Append(encoder.GetEncoded());
+            return result.GetText();
         }
 
         private void EncryptChunk(byte[] data, bool final)
@@ -139,7 +139,7 @@ namespace App.Messaging
             {
                 encrypted = aesCipher.EncryptBytes(data, final);
             }
-            else if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.B(), DesName))
+            else if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.GetText(), DesName))
             {
                 encrypted = desCipher.EncryptBytes(data, final);
             }
@@ -160,16 +160,16 @@ namespace App.Messaging
                 }
 
                 block.Append(pending.u(), length);
-                encoded.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.u(), false)));
+                encoded.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.u(), false)));
                 this.AdvanceCursorTo(pending, length);
-                TraceResult(encoded.B());
+                TraceResult(encoded.GetText());
                 if (this.writer != null)
                 {
-                    this.writer.ForwardEvent(0, encoded.B());
+                    this.writer.ForwardEvent(0, encoded.GetText());
                 }
                 else
                 {
-                    result.w(encoded.B());
+                    result.AppendString(encoded.GetText());
                 }
             }
         }
@@ -178,7 +178,7 @@ namespace App.Messaging
         {
             if (GetTracer() != null && GetTracer().aY() == 3)
             {
-                traceText.w(text);
+                traceText.AppendString(text);
             }
         }
 
@@ -201,7 +201,7 @@ namespace App.Messaging
             }
 
             ivBits /= 8;
-            iv.u();
+            iv.Reset();
             SignatureHelpers.AppendInt(iv, ivBits);
         }
     }

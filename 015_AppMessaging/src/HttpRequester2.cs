@@ -4025,8 +4025,8 @@ namespace App.Messaging
         private string MaskPassword(string value)
         {
             ByteBuffer2 masked = new ByteBuffer2();
-            masked.As(value.Length, 'x');
-            return masked.B();
+            masked.AppendRepeated(value.Length, 'x');
+            return masked.GetText();
         }
 
         /// <summary>

@@ -499,18 +499,18 @@ namespace App.Messaging
         {
             this.builder.Length = 0;
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(value);
-            buffer.k();
-            if (buffer.w() == 0)
+            buffer.SetText(value);
+            buffer.Trim();
+            if (buffer.CountBytes() == 0)
             {
-                return buffer.B();
+                return buffer.GetText();
             }
             bool negative = false;
             bool allZero = true;
             int position = 0;
-            for (; position < buffer.w() & allZero; position++)
+            for (; position < buffer.CountBytes() & allZero; position++)
             {
-                char current = buffer.wG(position);
+                char current = buffer.CharAt(position);
                 if (current == '-')
                 {
                     negative = true;
@@ -518,7 +518,7 @@ namespace App.Messaging
                 else if (current != '0')
                 {
                     allZero = false;
-                    if ((current == '.' || current == 'e' || current == 'E') && position > 0 && buffer.wG(position - 1) == '0')
+                    if ((current == '.' || current == 'e' || current == 'E') && position > 0 && buffer.CharAt(position - 1) == '0')
                     {
                         // Steps back one place so the zero just before "." or "e" is kept.
                         position--;
@@ -539,7 +539,7 @@ namespace App.Messaging
             {
                 this.builder.Append('-');
             }
-            this.builder.Append(buffer.wT(position));
+            this.builder.Append(buffer.GetTextFrom(position));
             return this.builder.ToString();
         }
 

@@ -5,8 +5,8 @@ namespace App.Messaging
 		public void Clear()
 		{
 			Headers.Reset();
-			CompactBuffer.u();
-			TextBuffer.u();
+			CompactBuffer.Reset();
+			TextBuffer.Reset();
 		}
 
 		public JwsHeader Headers = new JwsHeader();

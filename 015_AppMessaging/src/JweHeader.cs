@@ -113,14 +113,14 @@ namespace App.Messaging
 		/// </summary>
 		public void SetCompression(string text)
 		{
-			compression.y(text);
+			compression.SetText(text);
 		}
 		/// <summary>
 		/// JWE ヘッダの zip の値を文字列で取得します。
 		/// </summary>
 		public string GetCompression()
 		{
-			return compression.B();
+			return compression.GetText();
 		}
 		/// <summary>
 		/// JWE ヘッダの apu の値を設定します。
@@ -135,21 +135,21 @@ namespace App.Messaging
 		/// </summary>
 		public void SetPartyUInfoBytes(byte[] data)
 		{
-			partyUInfo.E(data);
+			partyUInfo.Append(data);
 		}
 		/// <summary>
 		/// JWE ヘッダの apu の値をバイト列で取得します。
 		/// </summary>
 		public byte[] GetPartyUInfoBytes()
 		{
-			return partyUInfo.F();
+			return partyUInfo.GetBuffer();
 		}
 		/// <summary>
 		/// JWE ヘッダの apu の値を文字列で取得します。
 		/// </summary>
 		public string GetPartyUInfo()
 		{
-            return partyUInfo.B();
+            return partyUInfo.GetText();
 		}
 		/// <summary>
 		/// JWE ヘッダの apv の値を設定します。
@@ -164,21 +164,21 @@ namespace App.Messaging
 		/// </summary>
 		public void SetPartyVInfoBytes(byte[] data)
 		{
-			partyVInfo.E(data);
+			partyVInfo.Append(data);
 		}
 		/// <summary>
 		/// JWE ヘッダの apv の値をバイト列で取得します。
 		/// </summary>
 		public byte[] GetPartyVInfoBytes()
 		{
-            return partyVInfo.F();
+            return partyVInfo.GetBuffer();
 		}
 		/// <summary>
 		/// JWE ヘッダの apv の値を文字列で取得します。
 		/// </summary>
 		public string GetPartyVInfo()
 		{
-            return partyVInfo.B();
+            return partyVInfo.GetText();
 		}
 		/// <summary>
 		/// JWE ヘッダの epk の値を JSON から読み込みます。
@@ -273,9 +273,9 @@ namespace App.Messaging
 		{
             jX();
 
-            compression.u();
-            partyUInfo.u();
-            partyVInfo.u();
+            compression.Reset();
+            partyUInfo.Reset();
+            partyVInfo.Reset();
             ephemeralKey.ResetKey();
             pbes2Salt.Reset();
 
@@ -429,49 +429,49 @@ namespace App.Messaging
 			}
 
 			// zip
-			if(compression.w() > 0)
+			if(compression.CountBytes() > 0)
 			{
-				JoseHeader.g(olap, "zip", compression.B(), 2);
+				JoseHeader.g(olap, "zip", compression.GetText(), 2);
 			}
 
 			// epk
 			if(!ephemeralKey.IsEmpty())
 			{
-                mcmp.u();
+                mcmp.Reset();
                 WriteEphemeralKey(mcmp);
-                JoseHeader.g(olap, "epk", mcmp.B(), 0);
+                JoseHeader.g(olap, "epk", mcmp.GetText(), 0);
 			}
 
 			// apu
-			if(partyUInfo.w() > 0)
+			if(partyUInfo.CountBytes() > 0)
 			{
-                mcmp.u();
-                SignatureHelpers.ComputeSecureHashBytes(partyUInfo.F(), 0, partyUInfo.w(), mcmp);
-                JoseHeader.g(olap, "apu", mcmp.B(), 2);
+                mcmp.Reset();
+                SignatureHelpers.ComputeSecureHashBytes(partyUInfo.GetBuffer(), 0, partyUInfo.CountBytes(), mcmp);
+                JoseHeader.g(olap, "apu", mcmp.GetText(), 2);
 			}
 
 			// apv
-			if(partyVInfo.w() > 0)
+			if(partyVInfo.CountBytes() > 0)
 			{
-                mcmp.u();
-                SignatureHelpers.ComputeSecureHashBytes(partyVInfo.F(), 0, partyVInfo.w(), mcmp);
-                JoseHeader.g(olap, "apv", mcmp.B(), 2);
+                mcmp.Reset();
+                SignatureHelpers.ComputeSecureHashBytes(partyVInfo.GetBuffer(), 0, partyVInfo.CountBytes(), mcmp);
+                JoseHeader.g(olap, "apv", mcmp.GetText(), 2);
 			}
 
 			// p2c
 			if(pbes2Count > 0)
 			{
-                mcmp.u();
-				mcmp.M(pbes2Count);
-				JoseHeader.g(olap, "p2c", mcmp.B(), 3);
+                mcmp.Reset();
+				mcmp.AppendNumber(pbes2Count);
+				JoseHeader.g(olap, "p2c", mcmp.GetText(), 3);
 			}
 
 			// p2s
 			if(pbes2Salt.CountBytes() > 0)
 			{
-                mcmp.u();
+                mcmp.Reset();
 				SignatureHelpers.ComputeSecureHashBytes(pbes2Salt.u(), 0, pbes2Salt.CountBytes(), mcmp);
-				JoseHeader.g(olap, "p2s", mcmp.B(), 2);
+				JoseHeader.g(olap, "p2s", mcmp.GetText(), 2);
 			}
 		}
 		/// <summary>
@@ -520,17 +520,17 @@ namespace App.Messaging
 			{
 				// "x"
 				byte[] work_x = ec.GetPointX();
-                mcmp.u();
+                mcmp.Reset();
                 SignatureHelpers.ComputeSecureHashBytes(work_x, 0, work_x.Length, mcmp);
-				cs_mark.WritePropertyAndValue("x", mcmp.B(), 2);
+				cs_mark.WritePropertyAndValue("x", mcmp.GetText(), 2);
 			}
 
 			{
 				// "y"
 				byte[] work_y = ec.GetPointY();
-                mcmp.u();
+                mcmp.Reset();
                 SignatureHelpers.ComputeSecureHashBytes(work_y, 0, work_y.Length, mcmp);
-				cs_mark.WritePropertyAndValue("y", mcmp.B(), 2);
+				cs_mark.WritePropertyAndValue("y", mcmp.GetText(), 2);
 			}
 
 			// 秘密鍵を持つ場合
@@ -538,15 +538,15 @@ namespace App.Messaging
 			{
 				// "d"
 				byte[] work_d = ec.GetPrivateKey();
-                mcmp.u();
+                mcmp.Reset();
                 SignatureHelpers.ComputeSecureHashBytes(work_d, 0, work_d.Length, mcmp);
-				cs_mark.WritePropertyAndValue("d", mcmp.B(), 2);
+				cs_mark.WritePropertyAndValue("d", mcmp.GetText(), 2);
 			}
 
             cs_mark.WriteEndObject();
 
 			// JSON テキストを書き出す
-            msh.w(cs_mark.GetOutputText());
+            msh.AppendString(cs_mark.GetOutputText());
 		}
 
 		/// <summary>
@@ -577,7 +577,7 @@ namespace App.Messaging
             ByteBuffer2 mcmp = new ByteBuffer2();
 
             // 元の位置を保存
-            mcmp.y(cs_mark.GetRecordEnd());
+            mcmp.SetText(cs_mark.GetRecordEnd());
 
             bool not_stored_exist;
 
@@ -588,32 +588,32 @@ namespace App.Messaging
             ByteBuffer2 cs_key = new ByteBuffer2();
 			ByteBuffer2 cs_value = new ByteBuffer2();
 
-            query_path.y("[1]");
+            query_path.SetText("[1]");
 
-			not_stored_exist = cs_mark.ContainsName(query_path.B());
+			not_stored_exist = cs_mark.ContainsName(query_path.GetText());
 
             while(not_stored_exist)
             {
                 i++;
 
-                cs_key.y(cs_mark.GetLastText());
-                cs_value.y(cs_mark.GetErrorMessage());
+                cs_key.SetText(cs_mark.GetLastText());
+                cs_value.SetText(cs_mark.GetErrorMessage());
 
-                if(cs_key.wd("kty") == true)
+                if(cs_key.TextEquals("kty") == true)
                 {
-                    if(cs_value.wd("EC") == false)
+                    if(cs_value.TextEquals("EC") == false)
                     {
                         // 楕円曲線鍵ではない
                         break;
                     }
                 }
-                else if(cs_key.wd("crv") == true)
+                else if(cs_key.TextEquals("crv") == true)
                 {
-                    if(cs_value.wd("P-256") == true)
+                    if(cs_value.TextEquals("P-256") == true)
                     {
                         ec.SetCurveId(0);
                     }
-                    else if(cs_value.wd("P-384") == true)
+                    else if(cs_value.TextEquals("P-384") == true)
                     {
                         ec.SetCurveId(1);
                     }
@@ -622,38 +622,38 @@ namespace App.Messaging
                         ec.SetCurveId(2);
                     }
                 }
-                else if(cs_key.wd("x") == true)
+                else if(cs_key.TextEquals("x") == true)
                 {
-                    conv_work.u();
-                    SignatureHelpers.ComputeEncodedDigest(cs_value.B(), conv_work);
+                    conv_work.Reset();
+                    SignatureHelpers.ComputeEncodedDigest(cs_value.GetText(), conv_work);
 
-                    ec.SetPointXRange(conv_work.F(), 0, conv_work.w());
+                    ec.SetPointXRange(conv_work.GetBuffer(), 0, conv_work.CountBytes());
                 }
-                else if(cs_key.wd("y") == true)
+                else if(cs_key.TextEquals("y") == true)
                 {
-                    conv_work.u();
-                    SignatureHelpers.ComputeEncodedDigest(cs_value.B(), conv_work);
+                    conv_work.Reset();
+                    SignatureHelpers.ComputeEncodedDigest(cs_value.GetText(), conv_work);
 
-                    ec.SetPointYRange(conv_work.F(), 0, conv_work.w());
+                    ec.SetPointYRange(conv_work.GetBuffer(), 0, conv_work.CountBytes());
                 }
-                else if(cs_key.wd("d") == true)
+                else if(cs_key.TextEquals("d") == true)
                 {
-                    conv_work.u();
-                    SignatureHelpers.ComputeEncodedDigest(cs_value.B(), conv_work);
+                    conv_work.Reset();
+                    SignatureHelpers.ComputeEncodedDigest(cs_value.GetText(), conv_work);
 
-                    ec.SetPrivateKeyRange(conv_work.F(), 0, conv_work.w());
+                    ec.SetPrivateKeyRange(conv_work.GetBuffer(), 0, conv_work.CountBytes());
                 }
 
                 // 次の要素
-                query_path.y("../[");
-                query_path.M(i);
-                query_path.wR(']');
+                query_path.SetText("../[");
+                query_path.AppendNumber(i);
+                query_path.AppendChar(']');
 
-                not_stored_exist = cs_mark.ContainsName(query_path.B());
+                not_stored_exist = cs_mark.ContainsName(query_path.GetText());
             }
 
             // 元の位置に戻す
-            cs_mark.ReplaceDelimiter(mcmp.B());
+            cs_mark.ReplaceDelimiter(mcmp.GetText());
 		}
 
 		//
@@ -665,72 +665,72 @@ namespace App.Messaging
 		private static int ParseAlgorithm(string s)
 		{
             ByteBuffer2 mcmp = new ByteBuffer2();
-            mcmp.y(s);
-			if (mcmp.wd(RsaPkcs1v15Name) == true)
+            mcmp.SetText(s);
+			if (mcmp.TextEquals(RsaPkcs1v15Name) == true)
 			{
 				return RsaPkcs1v15;
 			}
-			if (mcmp.wd(RsaOaepName) == true)
+			if (mcmp.TextEquals(RsaOaepName) == true)
 			{
 				return RsaOaep;
 			}
-			if (mcmp.wd(RsaOaep256Name) == true)
+			if (mcmp.TextEquals(RsaOaep256Name) == true)
 			{
 				return RsaOaep256;
 			}
-			if (mcmp.wd(A128KwName) == true)
+			if (mcmp.TextEquals(A128KwName) == true)
 			{
 				return A128Kw;
 			}
-			if (mcmp.wd(A192KwName) == true)
+			if (mcmp.TextEquals(A192KwName) == true)
 			{
 				return A192Kw;
 			}
-			if (mcmp.wd(A256KwName) == true)
+			if (mcmp.TextEquals(A256KwName) == true)
 			{
 				return A256Kw;
 			}
-			if (mcmp.wd(DirectName) == true)
+			if (mcmp.TextEquals(DirectName) == true)
 			{
 				return Direct;
 			}
-			if (mcmp.wd(EcdhEsName) == true)
+			if (mcmp.TextEquals(EcdhEsName) == true)
 			{
 				return EcdhEs;
 			}
-			if (mcmp.wd(EcdhEsA128KwName) == true)
+			if (mcmp.TextEquals(EcdhEsA128KwName) == true)
 			{
 				return EcdhEsA128Kw;
 			}
-			if (mcmp.wd(EcdhEsA192KwName) == true)
+			if (mcmp.TextEquals(EcdhEsA192KwName) == true)
 			{
 				return EcdhEsA192Kw;
 			}
-			if (mcmp.wd(EcdhEsA256KwName) == true)
+			if (mcmp.TextEquals(EcdhEsA256KwName) == true)
 			{
 				return EcdhEsA256Kw;
 			}
-			if (mcmp.wd(A128GcmKwName) == true)
+			if (mcmp.TextEquals(A128GcmKwName) == true)
 			{
 				return A128GcmKw;
 			}
-			if (mcmp.wd(A192GcmKwName) == true)
+			if (mcmp.TextEquals(A192GcmKwName) == true)
 			{
 				return A192GcmKw;
 			}
-			if (mcmp.wd(A256GcmKwName) == true)
+			if (mcmp.TextEquals(A256GcmKwName) == true)
 			{
 				return A256GcmKw;
 			}
-			if (mcmp.wd(Pbes2Hs256A128KwName) == true)
+			if (mcmp.TextEquals(Pbes2Hs256A128KwName) == true)
 			{
 				return Pbes2Hs256A128Kw;
 			}
-			if (mcmp.wd(Pbes2Hs384A192KwName) == true)
+			if (mcmp.TextEquals(Pbes2Hs384A192KwName) == true)
 			{
 				return Pbes2Hs384A192Kw;
 			}
-			if (mcmp.wd(Pbes2Hs512A256KwName) == true)
+			if (mcmp.TextEquals(Pbes2Hs512A256KwName) == true)
 			{
 				return Pbes2Hs512A256Kw;
 			}
@@ -786,28 +786,28 @@ namespace App.Messaging
 		private static int ParseEncryption(string s)
 		{
             ByteBuffer2 mcmp = new ByteBuffer2();
-            mcmp.y(s);
-			if (mcmp.wd(A128CbcHs256Name) == true)
+            mcmp.SetText(s);
+			if (mcmp.TextEquals(A128CbcHs256Name) == true)
 			{
 				return A128CbcHs256;
 			}
-			if (mcmp.wd(A192CbcHs384Name) == true)
+			if (mcmp.TextEquals(A192CbcHs384Name) == true)
 			{
 				return A192CbcHs384;
 			}
-			if (mcmp.wd(A256CbcHs512Name) == true)
+			if (mcmp.TextEquals(A256CbcHs512Name) == true)
 			{
 				return A256CbcHs512;
 			}
-			if (mcmp.wd(A128GcmName) == true)
+			if (mcmp.TextEquals(A128GcmName) == true)
 			{
 				return A128Gcm;
 			}
-			if (mcmp.wd(A192GcmName) == true)
+			if (mcmp.TextEquals(A192GcmName) == true)
 			{
 				return A192Gcm;
 			}
-			if (mcmp.wd(A256GcmName) == true)
+			if (mcmp.TextEquals(A256GcmName) == true)
 			{
 				return A256Gcm;
 			}
@@ -841,16 +841,16 @@ namespace App.Messaging
 		//
 		private static void SetInfoText(string text, ByteBuffer2 olap)
 		{
-			olap.y(text);
+			olap.SetText(text);
 
-			if(olap.wl("[b64]")==true || olap.wl("[B64]")==true)
+			if(olap.StartsWith("[b64]")==true || olap.StartsWith("[B64]")==true)
 			{
                 ByteBuffer2 wip = new ByteBuffer2();
 
-                wip.y(olap.wT(5));
-				olap.u();
+                wip.SetText(olap.GetTextFrom(5));
+				olap.Reset();
 
-                SignatureHelpers.ComputeEncodedDigest(wip.B(), olap);
+                SignatureHelpers.ComputeEncodedDigest(wip.GetText(), olap);
 			}
 		}
     }

@@ -48,42 +48,42 @@ namespace App.Messaging
 
 		public void SetPlaintext(byte[] value)
 		{
-			plaintext.E(value);
+			plaintext.Append(value);
 		}
 
 		public byte[] GetPlaintext()
 		{
-			return plaintext.F();
+			return plaintext.GetBuffer();
 		}
 
 		public string GetInputFilePath()
 		{
-			return inputFilePath.B();
+			return inputFilePath.GetText();
 		}
 
 		public void SetInputFilePath(string value)
 		{
-			inputFilePath.y(value);
+			inputFilePath.SetText(value);
 		}
 
 		public string GetOutputFilePath()
 		{
-			return outputFilePath.B();
+			return outputFilePath.GetText();
 		}
 
 		public void SetOutputFilePath(string value)
 		{
-			outputFilePath.y(value);
+			outputFilePath.SetText(value);
 		}
 
 		public byte[] GetCiphertext()
 		{
-			return ciphertext.F();
+			return ciphertext.GetBuffer();
 		}
 
 		public string GetCiphertextString()
 		{
-			return ciphertext.B();
+			return ciphertext.GetText();
 		}
 
 		public string GetKeyId()
@@ -147,12 +147,12 @@ namespace App.Messaging
 
 		public string GetKeyPassword()
 		{
-			return keyPassword.B();
+			return keyPassword.GetText();
 		}
 
 		public void SetKeyPassword(string value)
 		{
-			keyPassword.y(value);
+			keyPassword.SetText(value);
 		}
 
 		public byte[] GetKeyBytes()
@@ -377,12 +377,12 @@ namespace App.Messaging
 		private void InitializeState()
 		{
 			jwe.A();
-			plaintext.u();
-			ciphertext.u();
-			inputFilePath.u();
-			outputFilePath.u();
+			plaintext.Reset();
+			ciphertext.Reset();
+			inputFilePath.Reset();
+			outputFilePath.Reset();
 			keyBytes.Reset();
-			keyPassword.u();
+			keyPassword.Reset();
 			headerParameters.Clear();
 			overwriteAllowed = false;
 			closeInput = false;
@@ -397,7 +397,7 @@ namespace App.Messaging
 		private void OpenStreams()
 		{
 			inputLength = (bytesProcessed = 0L);
-			if (outputStream == null && outputFilePath.w() > 0 && !overwriteAllowed && SignatureHelpers.IsWellFormed(outputFilePath.B()))
+			if (outputStream == null && outputFilePath.CountBytes() > 0 && !overwriteAllowed && SignatureHelpers.IsWellFormed(outputFilePath.GetText()))
 			{
 				throw new CodedException(107, "OutputFile already exists and Overwrite is False.");
 			}
@@ -406,11 +406,11 @@ namespace App.Messaging
 			if (inputStream == null)
 			{
 				closeInput = true;
-				if (inputFilePath.w() > 0)
+				if (inputFilePath.CountBytes() > 0)
 				{
 					try
 					{
-						inputStream = new FileInputStream(inputFilePath.B());
+						inputStream = new FileInputStream(inputFilePath.GetText());
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
@@ -419,7 +419,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					inputStream = new MemoryByteInputStream(plaintext.F());
+					inputStream = new MemoryByteInputStream(plaintext.GetBuffer());
 				}
 			}
 			else
@@ -439,11 +439,11 @@ namespace App.Messaging
 			if (outputStream == null)
 			{
 				closeOutput = true;
-				if (outputFilePath.w() > 0)
+				if (outputFilePath.CountBytes() > 0)
 				{
 					try
 					{
-						outputStream = new FileOutputStream(outputFilePath.B());
+						outputStream = new FileOutputStream(outputFilePath.GetText());
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
@@ -476,7 +476,7 @@ namespace App.Messaging
 				{
 					if (outputStream is MemoryOutputStream)
 					{
-						ciphertext.E(((MemoryOutputStream)outputStream).ToArray());
+						ciphertext.Append(((MemoryOutputStream)outputStream).ToArray());
 					}
 
 					outputStream.Close();
@@ -507,7 +507,7 @@ namespace App.Messaging
 				}
 			}
 
-			if (jwe.o.IsPbes2Algorithm() && keyPassword.w() <= 0)
+			if (jwe.o.IsPbes2Algorithm() && keyPassword.CountBytes() <= 0)
 			{
 				throw new CodedException(108, "KeyPassword must be set for the selected algorithm.");
 			}
@@ -532,7 +532,7 @@ namespace App.Messaging
 			{
 				ByteBuffer2 data = new ByteBuffer2();
 				JweSerializer.F(inputStream, data);
-				ParseSerialized(data.B(), jwe);
+				ParseSerialized(data.GetText(), jwe);
 				DecryptContent(jwe);
 			}
 			finally
@@ -548,7 +548,7 @@ namespace App.Messaging
 			{
 				ByteBuffer2 data = new ByteBuffer2();
 				JweSerializer.F(inputStream, data);
-				ParseSerialized(data.B(), jwe);
+				ParseSerialized(data.GetText(), jwe);
 			}
 			finally
 			{
@@ -563,7 +563,7 @@ namespace App.Messaging
 			jwe.o.fv(headerParameters);
 			if (set.o.IsRsaAlgorithm())
 			{
-				EncryptRsa(recipientCertificate, content.F(), set);
+				EncryptRsa(recipientCertificate, content.GetBuffer(), set);
 				return;
 			}
 
@@ -571,7 +571,7 @@ namespace App.Messaging
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				EncryptDirect(key.u(), content.F(), set);
+				EncryptDirect(key.u(), content.GetBuffer(), set);
 				return;
 			}
 
@@ -579,20 +579,20 @@ namespace App.Messaging
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				EncryptAesKw(key.u(), content.F(), set);
+				EncryptAesKw(key.u(), content.GetBuffer(), set);
 				return;
 			}
 
 			if (set.o.IsPbes2Algorithm())
 			{
 				set.o.SetPbes2Count(pbes2Count);
-				EncryptPbes2(keyPassword.B(), pbes2SaltLength, content.F(), set);
+				EncryptPbes2(keyPassword.GetText(), pbes2SaltLength, content.GetBuffer(), set);
 				return;
 			}
 
 			if (set.o.IsEcdhEsAlgorithm())
 			{
-				EncryptEcdh(recipientCertificate, content.F(), set);
+				EncryptEcdh(recipientCertificate, content.GetBuffer(), set);
 				return;
 			}
 
@@ -633,7 +633,7 @@ namespace App.Messaging
 			}
 			else if (set.o.IsPbes2Algorithm())
 			{
-				result = DecryptPbes2(keyPassword.B(), set);
+				result = DecryptPbes2(keyPassword.GetText(), set);
 				pbes2Count = set.o.GetPbes2Count();
 			}
 			else if (set.o.IsEcdhEsAlgorithm())
@@ -664,21 +664,21 @@ namespace App.Messaging
 			if (serializationMethod == 0)
 			{
 				set.o.fH(output);
-				output.wR('.');
+				output.AppendChar('.');
 				if (set.s.w() > 0)
 				{
 					SignatureHelpers.ComputeSecureHashBytes(set.s.F(), 0, set.s.w(), output);
 				}
 
-				output.wR('.');
+				output.AppendChar('.');
 				if (set.P.w() > 0)
 				{
 					SignatureHelpers.ComputeSecureHashBytes(set.P.F(), 0, set.P.w(), output);
 				}
 
-				output.wR('.');
+				output.AppendChar('.');
 				SignatureHelpers.ComputeSecureHashBytes(set.L.F(), 0, set.L.w(), output);
-				output.wR('.');
+				output.AppendChar('.');
 				if (set.G.w() > 0)
 				{
 					SignatureHelpers.ComputeSecureHashBytes(set.G.F(), 0, set.G.w(), output);
@@ -691,7 +691,7 @@ namespace App.Messaging
 
 			try
 			{
-				outputStream.Write(output.F(), 0, output.w());
+				outputStream.Write(output.GetBuffer(), 0, output.CountBytes());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -756,136 +756,136 @@ namespace App.Messaging
 			ByteBuffer2 path = new ByteBuffer2();
 			ByteBuffer2 bytes = new ByteBuffer2();
 			JsonStreamProcessor json = new JsonStreamProcessor(null, new object());
-			json.SetInputText(decoded.B());
+			json.SetInputText(decoded.GetText());
 			json.SetCacheContent2(true);
 			json.SetProcessingOptions(1);
 			json.SetBufferMode(true);
 			json.ProcessInput();
-			path.y("/json/[1]");
+			path.SetText("/json/[1]");
 			bool found;
-			found = json.ContainsName(path.B());
+			found = json.ContainsName(path.GetText());
 			while (found)
 			{
 				ByteBuffer2 name = new ByteBuffer2();
-				name.y(json.GetLastText());
+				name.SetText(json.GetLastText());
 				string value = json.GetErrorMessage();
 				int type = json.GetHashAlgorithm();
-				JoseHeader.g(headerParameters, name.B(), value, type);
-				NotifyDetail(name.B(), value, type);
-				if (name.wd("alg"))
+				JoseHeader.g(headerParameters, name.GetText(), value, type);
+				NotifyDetail(name.GetText(), value, type);
+				if (name.TextEquals("alg"))
 				{
 					header.SetAlgorithmName(value);
 					if (header.IsUnknownAlgorithm())
 					{
 						ByteBuffer2 message = new ByteBuffer2();
-						message.w("Unsupported JWE key encryption algorithm ");
-						message.w(value);
-						throw new CodedException(104, message.B());
+						message.AppendString("Unsupported JWE key encryption algorithm ");
+						message.AppendString(value);
+						throw new CodedException(104, message.GetText());
 					}
 				}
-				else if (name.wd("enc"))
+				else if (name.TextEquals("enc"))
 				{
 					header.SetEncryptionName(value);
 					if (header.IsNoEncryption())
 					{
 						ByteBuffer2 message = new ByteBuffer2();
-						message.w("Unsupported JWE ContentEncryptionAlgorithm.");
-						message.w(value);
-						throw new CodedException(103, message.B());
+						message.AppendString("Unsupported JWE ContentEncryptionAlgorithm.");
+						message.AppendString(value);
+						throw new CodedException(103, message.GetText());
 					}
 				}
-				else if (name.wd("zip"))
+				else if (name.TextEquals("zip"))
 				{
 					header.SetCompression(value);
 				}
-				else if (name.wd("cty"))
+				else if (name.TextEquals("cty"))
 				{
 					header.x(value);
 				}
-				else if (name.wd("crit"))
+				else if (name.TextEquals("crit"))
 				{
 					((JoseHeader)header).p(value);
 				}
-				else if (name.wd("jwk"))
+				else if (name.TextEquals("jwk"))
 				{
 					header.i(value);
 				}
-				else if (name.wd("jku"))
+				else if (name.TextEquals("jku"))
 				{
 					header.w(value);
 				}
-				else if (name.wd("kid"))
+				else if (name.TextEquals("kid"))
 				{
 					((JoseHeader)header).L(value);
 				}
-				else if (name.wd("typ"))
+				else if (name.TextEquals("typ"))
 				{
 					header.M(value);
 				}
-				else if (name.wd("x5c"))
+				else if (name.TextEquals("x5c"))
 				{
 					header.B(value);
 				}
-				else if (name.wd("x5t"))
+				else if (name.TextEquals("x5t"))
 				{
 					header.r(value);
 				}
-				else if (name.wd("x5t#S256"))
+				else if (name.TextEquals("x5t#S256"))
 				{
 					((JoseHeader)header).H(value);
 				}
-				else if (name.wd("x5u"))
+				else if (name.TextEquals("x5u"))
 				{
 					header.fx(value);
 				}
-				else if (name.wd("p2s"))
+				else if (name.TextEquals("p2s"))
 				{
-					bytes.u();
+					bytes.Reset();
 					SignatureHelpers.ComputeEncodedDigest(value, bytes);
-					header.SetPbes2Salt(bytes.F());
+					header.SetPbes2Salt(bytes.GetBuffer());
 				}
-				else if (name.wd("p2c"))
+				else if (name.TextEquals("p2c"))
 				{
 					header.SetPbes2Count(int.Parse(value));
 				}
-				else if (name.wd("iv"))
+				else if (name.TextEquals("iv"))
 				{
-					bytes.u();
+					bytes.Reset();
 					SignatureHelpers.ComputeEncodedDigest(value, bytes);
-					header.fp(bytes.F());
+					header.fp(bytes.GetBuffer());
 				}
-				else if (name.wd("tag"))
+				else if (name.TextEquals("tag"))
 				{
-					bytes.u();
+					bytes.Reset();
 					SignatureHelpers.ComputeEncodedDigest(value, bytes);
-					header.fi(bytes.F());
+					header.fi(bytes.GetBuffer());
 				}
-				else if (name.wd("apu"))
+				else if (name.TextEquals("apu"))
 				{
-					bytes.u();
+					bytes.Reset();
 					SignatureHelpers.ComputeEncodedDigest(value, bytes);
-					header.SetPartyUInfoBytes(bytes.F());
+					header.SetPartyUInfoBytes(bytes.GetBuffer());
 				}
-				else if (name.wd("apv"))
+				else if (name.TextEquals("apv"))
 				{
-					bytes.u();
+					bytes.Reset();
 					SignatureHelpers.ComputeEncodedDigest(value, bytes);
-					header.SetPartyVInfoBytes(bytes.F());
+					header.SetPartyVInfoBytes(bytes.GetBuffer());
 				}
-				else if (name.wd("epk"))
+				else if (name.TextEquals("epk"))
 				{
 					header.LoadEphemeralKey(json);
 				}
 				else
 				{
-					header.L(name.B(), value, type);
+					header.L(name.GetText(), value, type);
 				}
 
 				index++;
-				path.y("../[");
-				path.M(index);
-				path.wR(']');
-				found = json.ContainsName(path.B());
+				path.SetText("../[");
+				path.AppendNumber(index);
+				path.AppendChar(']');
+				found = json.ContainsName(path.GetText());
 			}
 
 			NotifyText(((JoseHeader)header).E(), header.GetAlgorithmName());
@@ -909,13 +909,13 @@ namespace App.Messaging
 		private int CompressionFromName(string value)
 		{
 			ByteBuffer2 name = new ByteBuffer2();
-			name.y(value);
-			if (name.w() <= 0)
+			name.SetText(value);
+			if (name.CountBytes() <= 0)
 			{
 				return 0;
 			}
 
-			if (name.wd("DEF"))
+			if (name.TextEquals("DEF"))
 			{
 				return 1;
 			}
@@ -961,11 +961,11 @@ namespace App.Messaging
 			RsaCipher rsa = new RsaCipher(null, new object());
 			rsa.SetRecipientCertificate(certificate);
 			ConfigureRsa(rsa, set.o.GetAlgorithm());
-			rsa.SetInputData(contentKey.F());
+			rsa.SetInputData(contentKey.GetBuffer());
 			rsa.Decrypt();
 			set.s.E(rsa.GetOutputData());
 			TokenAssembler assembler = new TokenAssembler();
-			assembler.j(contentKey.F(), content, set);
+			assembler.j(contentKey.GetBuffer(), content, set);
 		}
 
 		private static byte[] DecryptRsa(CertificateHolder certificate, JweHeaderSet set)
@@ -979,7 +979,7 @@ namespace App.Messaging
 			try
 			{
 				rsa.Encrypt();
-				contentKey.E(rsa.GetOutputData());
+				contentKey.Append(rsa.GetOutputData());
 			}
 			catch (CodedException ex)
 			{
@@ -989,13 +989,13 @@ namespace App.Messaging
 				}
 			}
 
-			if (algorithm == 0 && contentKey.w() == 0)
+			if (algorithm == 0 && contentKey.CountBytes() == 0)
 			{
 				SignatureHelpers.AppendInt(contentKey, set.o.GetKeySize());
 			}
 
 			TokenAssembler assembler = new TokenAssembler();
-			return assembler.j(contentKey.F(), set);
+			return assembler.j(contentKey.GetBuffer(), set);
 		}
 
 		private static void DeriveKeyAgreement(EccKey privateKey, EccKey publicKey, JweHeaderSet set, ByteBuffer2 output)
@@ -1006,7 +1006,7 @@ namespace App.Messaging
 			if (algorithm == 7)
 			{
 				keyLength = set.o.GetKeySize();
-				algorithmId.y(set.o.GetEncryptionName());
+				algorithmId.SetText(set.o.GetEncryptionName());
 			}
 			else
 			{
@@ -1023,14 +1023,14 @@ namespace App.Messaging
 					keyLength = 32;
 				}
 
-				algorithmId.y(set.o.GetAlgorithmName());
+				algorithmId.SetText(set.o.GetAlgorithmName());
 			}
 
 			BinaryBuffer algorithmIdBytes = new BinaryBuffer();
 			byte[] lengthBytes = new byte[4];
-			WriteUInt32BigEndian((uint)algorithmId.w(), lengthBytes, 0);
+			WriteUInt32BigEndian((uint)algorithmId.CountBytes(), lengthBytes, 0);
 			algorithmIdBytes.Append(lengthBytes);
-			algorithmIdBytes.Append(algorithmId.F(), algorithmId.w());
+			algorithmIdBytes.Append(algorithmId.GetBuffer(), algorithmId.CountBytes());
 			byte[] partyUInfo = set.o.GetPartyUInfoBytes();
 			byte[] partyVInfo = set.o.GetPartyVInfoBytes();
 			BinaryBuffer partyUBytes = new BinaryBuffer();
@@ -1055,7 +1055,7 @@ namespace App.Messaging
 			kdf.SetRecipientKeys(publicKey);
 			kdf.DeriveSecret();
 			byte[] secret = kdf.GetOutput();
-			output.p(secret, keyLength);
+			output.SetFromStart(secret, keyLength);
 		}
 
 		private static EccKey GetEccKey(CertificateHolder certificate, bool allowPublicOnly)
@@ -1092,19 +1092,19 @@ namespace App.Messaging
 			ByteBuffer2 contentKey = new ByteBuffer2();
 			if (set.o.GetAlgorithm() == 7)
 			{
-				contentKey.wJ(sharedKey);
+				contentKey.AppendBuffer(sharedKey);
 				set.s.u();
 			}
 			else
 			{
 				ByteBuffer2 wrapKey = new ByteBuffer2();
 				SignatureHelpers.AppendInt(contentKey, set.o.GetKeySize());
-				wrapKey.wJ(sharedKey);
+				wrapKey.AppendBuffer(sharedKey);
 				AesKeyWrap2 wrapper = new AesKeyWrap2();
 				byte[] wrapped;
 				try
 				{
-					wrapped = wrapper.k(wrapKey.F(), contentKey.F(), 0, contentKey.w());
+					wrapped = wrapper.k(wrapKey.GetBuffer(), contentKey.GetBuffer(), 0, contentKey.CountBytes());
 				}
 				catch (System.Exception ex)
 				{
@@ -1116,7 +1116,7 @@ namespace App.Messaging
 
 			set.o.SetEphemeralKey(ephemeralCopy);
 			TokenAssembler assembler = new TokenAssembler();
-			assembler.j(contentKey.F(), content, set);
+			assembler.j(contentKey.GetBuffer(), content, set);
 		}
 
 		private static byte[] DecryptEcdh(CertificateHolder certificate, JweHeaderSet set)
@@ -1138,14 +1138,14 @@ namespace App.Messaging
 			ByteBuffer2 contentKey = new ByteBuffer2();
 			if (set.o.GetAlgorithm() == 7)
 			{
-				contentKey.wJ(sharedKey);
+				contentKey.AppendBuffer(sharedKey);
 			}
 			else
 			{
 				AesKeyWrap2 unwrapper = new AesKeyWrap2();
 				try
 				{
-					contentKey.E(unwrapper.c(sharedKey.F(), set.s.F(), 0, set.s.w()));
+					contentKey.Append(unwrapper.c(sharedKey.GetBuffer(), set.s.F(), 0, set.s.w()));
 				}
 				catch (System.Exception ex)
 				{
@@ -1154,7 +1154,7 @@ namespace App.Messaging
 			}
 
 			TokenAssembler assembler = new TokenAssembler();
-			return assembler.j(contentKey.F(), set);
+			return assembler.j(contentKey.GetBuffer(), set);
 		}
 
 		private static void EncryptDirect(byte[] key, byte[] content, JweHeaderSet set)
@@ -1181,12 +1181,12 @@ namespace App.Messaging
 				PlainTransform cipher = new PlainTransform(null, new object());
 				cipher.SetCipherMode(6);
 				cipher.SetKeyBytes(key);
-				cipher.SetIv(iv.F());
+				cipher.SetIv(iv.GetBuffer());
 				cipher.SetAdditionalAuthData(null);
 				cipher.SetAuthTagLength(128);
-				cipher.SetInputBuffer(contentKey.F());
+				cipher.SetInputBuffer(contentKey.GetBuffer());
 				cipher.EncryptFile();
-				set.o.fp(iv.F());
+				set.o.fp(iv.GetBuffer());
 				set.o.fi(cipher.GetAuthTag());
 				set.s.E(cipher.GetOutputBuffer());
 			}
@@ -1195,7 +1195,7 @@ namespace App.Messaging
 				AesKeyWrap2 wrapper = new AesKeyWrap2();
 				try
 				{
-					set.s.E(wrapper.k(key, contentKey.F(), 0, contentKey.w()));
+					set.s.E(wrapper.k(key, contentKey.GetBuffer(), 0, contentKey.CountBytes()));
 				}
 				catch (System.Exception ex)
 				{
@@ -1204,7 +1204,7 @@ namespace App.Messaging
 			}
 
 			TokenAssembler assembler = new TokenAssembler();
-			assembler.j(contentKey.F(), content, set);
+			assembler.j(contentKey.GetBuffer(), content, set);
 		}
 
 		private static byte[] DecryptAesKw(byte[] key, JweHeaderSet set)
@@ -1236,14 +1236,14 @@ namespace App.Messaging
 				try
 				{
 					cipher.DecryptFile();
-					contentKey.E(cipher.GetOutputBuffer());
+					contentKey.Append(cipher.GetOutputBuffer());
 				}
 				catch (CodedException ex)
 				{
 					ByteBuffer2 message = new ByteBuffer2();
-					message.w("Error decrypting: ");
-					message.w(CodedException.GetMessage(ex));
-					throw new CodedException(115, message.B());
+					message.AppendString("Error decrypting: ");
+					message.AppendString(CodedException.GetMessage(ex));
+					throw new CodedException(115, message.GetText());
 				}
 			}
 			else
@@ -1251,7 +1251,7 @@ namespace App.Messaging
 				AesKeyWrap2 unwrapper = new AesKeyWrap2();
 				try
 				{
-					contentKey.E(unwrapper.c(key, set.s.F(), 0, set.s.w()));
+					contentKey.Append(unwrapper.c(key, set.s.F(), 0, set.s.w()));
 				}
 				catch (System.Exception ex)
 				{
@@ -1260,7 +1260,7 @@ namespace App.Messaging
 			}
 
 			TokenAssembler assembler = new TokenAssembler();
-			return assembler.j(contentKey.F(), set);
+			return assembler.j(contentKey.GetBuffer(), set);
 		}
 
 		private static void CheckAesKeySize(byte[] key, JweHeaderSet set)
@@ -1292,13 +1292,13 @@ namespace App.Messaging
 			ByteBuffer2 derivedKey = new ByteBuffer2();
 			ByteBuffer2 contentKey = new ByteBuffer2();
 			SignatureHelpers.AppendInt(salt, saltLength);
-			DerivePbes2Key(password, salt.F(), set.o.GetPbes2Count(), set, derivedKey);
-			set.o.SetPbes2Salt(salt.F());
+			DerivePbes2Key(password, salt.GetBuffer(), set.o.GetPbes2Count(), set, derivedKey);
+			set.o.SetPbes2Salt(salt.GetBuffer());
 			SignatureHelpers.AppendInt(contentKey, set.o.GetKeySize());
 			AesKeyWrap2 wrapper = new AesKeyWrap2();
 			try
 			{
-				set.s.E(wrapper.k(derivedKey.F(), contentKey.F(), 0, contentKey.w()));
+				set.s.E(wrapper.k(derivedKey.GetBuffer(), contentKey.GetBuffer(), 0, contentKey.CountBytes()));
 			}
 			catch (System.Exception ex)
 			{
@@ -1306,7 +1306,7 @@ namespace App.Messaging
 			}
 
 			TokenAssembler assembler = new TokenAssembler();
-			assembler.j(contentKey.F(), content, set);
+			assembler.j(contentKey.GetBuffer(), content, set);
 		}
 
 		private static byte[] DecryptPbes2(string password, JweHeaderSet set)
@@ -1329,7 +1329,7 @@ namespace App.Messaging
 			AesKeyWrap2 unwrapper = new AesKeyWrap2();
 			try
 			{
-				contentKey = unwrapper.c(derivedKey.F(), set.s.F(), 0, set.s.w());
+				contentKey = unwrapper.c(derivedKey.GetBuffer(), set.s.F(), 0, set.s.w());
 			}
 			catch (System.Exception ex)
 			{
@@ -1344,9 +1344,9 @@ namespace App.Messaging
 		{
 			ByteBuffer2 fullSalt = new ByteBuffer2();
 			string algorithmName = set.o.GetAlgorithmName();
-			fullSalt.d(StringUtil2.GetUtf8Bytes(algorithmName));
-			fullSalt.ww(0);
-			fullSalt.y(salt, salt.Length);
+			fullSalt.Append(StringUtil2.GetUtf8Bytes(algorithmName));
+			fullSalt.AppendByte(0);
+			fullSalt.SetFromStart(salt, salt.Length);
 			int keyLength;
 			int algorithm = set.o.GetAlgorithm();
 			string hmacName;
@@ -1372,7 +1372,7 @@ namespace App.Messaging
 			{
 				Pbkdf2Derivation pbkdf2 = new Pbkdf2Derivation();
 				hmac = CryptographyHelper.CreateKeyedHashAlgorithm(hmacName);
-				output.E(pbkdf2.ComputeDerivedKey(hmac, passwordBytes, fullSalt.F(), iterations, keyLength));
+				output.Append(pbkdf2.ComputeDerivedKey(hmac, passwordBytes, fullSalt.GetBuffer(), iterations, keyLength));
 			}
 			catch (CryptoException ex)
 			{

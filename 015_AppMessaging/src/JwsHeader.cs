@@ -89,7 +89,7 @@ namespace App.Messaging
 			signatureAlgorithm = 0;
             includeFlags = 0;
 
-            customHeader.u();
+            customHeader.Reset();
         }
 
 		//
@@ -136,14 +136,14 @@ namespace App.Messaging
 		/// </summary>
 		public void SetCustomHeader(string s)
 		{
-            customHeader.y(s);
+            customHeader.SetText(s);
 		}
 		/// <summary>
 		/// 追加のヘッダ値を文字列で取得します。
 		/// </summary>
 		public string GetCustomHeader()
 		{
-            return customHeader.B();
+            return customHeader.GetText();
 		}
 
 		//
@@ -217,7 +217,7 @@ namespace App.Messaging
 
 					// 証明書チェーン
 					ObjectList mt = new ObjectList();
-					KeyCodec.AddChainCertificates(base.o, customHeader.B(), mt);
+					KeyCodec.AddChainCertificates(base.o, customHeader.GetText(), mt);
 
 					for(int i = 0;i < mt.F();i++)
 					{
@@ -234,7 +234,7 @@ namespace App.Messaging
 				{
                     ByteBuffer2 mcmp = new ByteBuffer2();
                     JoseHeader.v(ireq, mcmp);
-                    B(mcmp.B());
+                    B(mcmp.GetText());
 				}
 			}
 
@@ -276,57 +276,57 @@ namespace App.Messaging
 		{
             ByteBuffer2 mcmp = new ByteBuffer2();
 
-            mcmp.y(s);
+            mcmp.SetText(s);
 
-            if (mcmp.wd(Hs256Name) == true)
+            if (mcmp.TextEquals(Hs256Name) == true)
 			{
 				return Hs256;
 			}
-			if (mcmp.wd(Hs384Name) == true)
+			if (mcmp.TextEquals(Hs384Name) == true)
 			{
 				return Hs384;
 			}
-			if (mcmp.wd(Hs512Name) == true)
+			if (mcmp.TextEquals(Hs512Name) == true)
 			{
 				return Hs512;
 			}
-			if (mcmp.wd(Rs256Name) == true)
+			if (mcmp.TextEquals(Rs256Name) == true)
 			{
 				return Rs256;
 			}
-			if (mcmp.wd(Rs384Name) == true)
+			if (mcmp.TextEquals(Rs384Name) == true)
 			{
 				return Rs384;
 			}
-			if (mcmp.wd(Rs512Name) == true)
+			if (mcmp.TextEquals(Rs512Name) == true)
 			{
 				return Rs512;
 			}
-			if (mcmp.wd(Es256Name) == true)
+			if (mcmp.TextEquals(Es256Name) == true)
 			{
 				return Es256;
 			}
-			if (mcmp.wd(Es384Name) == true)
+			if (mcmp.TextEquals(Es384Name) == true)
 			{
 				return Es384;
 			}
-			if (mcmp.wd(Es512Name) == true)
+			if (mcmp.TextEquals(Es512Name) == true)
 			{
 				return Es512;
 			}
-			if (mcmp.wd(Ps256Name) == true)
+			if (mcmp.TextEquals(Ps256Name) == true)
 			{
 				return Ps256;
 			}
-			if (mcmp.wd(Ps384Name) == true)
+			if (mcmp.TextEquals(Ps384Name) == true)
 			{
 				return Ps384;
 			}
-			if (mcmp.wd(Ps512Name) == true)
+			if (mcmp.TextEquals(Ps512Name) == true)
 			{
 				return Ps512;
 			}
-			if (mcmp.wd(NoneName) == true)
+			if (mcmp.TextEquals(NoneName) == true)
 			{
 				return NoSignature;
 			}

@@ -100,7 +100,7 @@ namespace App.Messaging
         /// </summary>
         public string TakeOutput()
         {
-            return keyringPath.B();
+            return keyringPath.GetText();
         }
         public void OpenKeyringFiles(string path)
         {
@@ -109,18 +109,18 @@ namespace App.Messaging
             keyring.ClearKeys();
             // An empty path with both file names still at their defaults only resets the current
             // key and loads no files. Any custom file name forces a load, even with an empty path.
-            if (PgpHelper.IsNullOrEmpty(path) && publicKeyringFile.wd("pubring.gpg") && secretKeyringFile.wd("secring.gpg"))
+            if (PgpHelper.IsNullOrEmpty(path) && publicKeyringFile.TextEquals("pubring.gpg") && secretKeyringFile.TextEquals("secring.gpg"))
             {
                 SetCurrentKey((PgpKeyEditor)null);
             }
             else
             {
-                keyring.LoadKeyring(path, publicKeyringFile.B(), secretKeyringFile.B());
+                keyring.LoadKeyring(path, publicKeyringFile.GetText(), secretKeyringFile.GetText());
                 // "*" picks whichever key FindKey treats as the first match.
                 SetCurrentKey(keyring.FindKey("*"));
             }
             // The path is stored only after a successful load; a thrown load leaves the old path.
-            keyringPath.y(path);
+            keyringPath.SetText(path);
         }
         public string ListKeyring()
         {
@@ -261,25 +261,25 @@ namespace App.Messaging
             {
                 if (request.IsRead())
                 {
-                    return signatureHashAlgorithm.B();
+                    return signatureHashAlgorithm.GetText();
                 }
-                signatureHashAlgorithm.y(request.GetRawValue());
+                signatureHashAlgorithm.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("KeyEncryptionAlgorithm"))
             {
                 if (request.IsRead())
                 {
-                    return keyEncryptionAlgorithm.B();
+                    return keyEncryptionAlgorithm.GetText();
                 }
-                keyEncryptionAlgorithm.y(request.GetRawValue());
+                keyEncryptionAlgorithm.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("PublicKeyAlgorithm"))
             {
                 if (request.IsRead())
                 {
-                    return publicKeyAlgorithm.B();
+                    return publicKeyAlgorithm.GetText();
                 }
-                publicKeyAlgorithm.y(request.GetRawValue());
+                publicKeyAlgorithm.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("KeyValidityTime"))
             {
@@ -293,7 +293,7 @@ namespace App.Messaging
             {
                 ByteBuffer2 rawData = new ByteBuffer2();
                 this.WriteRawKeyData(rawData);
-                return rawData.B();
+                return rawData.GetText();
             }
             else if (request.IsNamed("ImportAllKeys"))
             {
@@ -307,17 +307,17 @@ namespace App.Messaging
             {
                 if (request.IsRead())
                 {
-                    return publicKeyringFile.B();
+                    return publicKeyringFile.GetText();
                 }
-                publicKeyringFile.y(request.GetRawValue());
+                publicKeyringFile.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("SecretKeyringFile"))
             {
                 if (request.IsRead())
                 {
-                    return secretKeyringFile.B();
+                    return secretKeyringFile.GetText();
                 }
-                secretKeyringFile.y(request.GetRawValue());
+                secretKeyringFile.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("VersionHeader"))
             {
@@ -340,19 +340,19 @@ namespace App.Messaging
             {
                 ByteBuffer2 symmetricList = new ByteBuffer2();
                 GetCurrentKey().WriteCertifications(symmetricList);
-                return PgpHelper.FormatAlgorithmList(11, symmetricList.F());
+                return PgpHelper.FormatAlgorithmList(11, symmetricList.GetBuffer());
             }
             else if (request.IsNamed("KeyPreferredHashAlgorithms") && request.IsRead())
             {
                 ByteBuffer2 hashList = new ByteBuffer2();
                 GetCurrentKey().WriteUserIdList(hashList);
-                return PgpHelper.FormatAlgorithmList(21, hashList.F());
+                return PgpHelper.FormatAlgorithmList(21, hashList.GetBuffer());
             }
             else if (request.IsNamed("KeyPreferredCompressionAlgorithms") && request.IsRead())
             {
                 ByteBuffer2 compressionList = new ByteBuffer2();
                 GetCurrentKey().WriteFingerprintInfo(compressionList);
-                return PgpHelper.FormatAlgorithmList(22, compressionList.F());
+                return PgpHelper.FormatAlgorithmList(22, compressionList.GetBuffer());
             }
             else if (request.IsNamed("LogLevel"))
             {
@@ -426,7 +426,7 @@ namespace App.Messaging
                 {
                     return GetCurrentKey().GetSubkeyDetails();
                 }
-                revocationReason.y(request.GetRawValue());
+                revocationReason.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("UseFipsCompliantAlgorithms"))
             {
@@ -437,9 +437,9 @@ namespace App.Messaging
                 PgpHelper.SetFipsMode(request.GetBool());
                 // After FIPS mode is turned on, a CAST5 key encryption setting is moved to AES128
                 // here. Turning FIPS mode off later does not bring CAST5 back.
-                if (PgpHelper.IsFipsMode() && keyEncryptionAlgorithm.wh("CAST5"))
+                if (PgpHelper.IsFipsMode() && keyEncryptionAlgorithm.TextEqualsIgnoreCase("CAST5"))
                 {
-                    keyEncryptionAlgorithm.y("AES128");
+                    keyEncryptionAlgorithm.SetText("AES128");
                 }
             }
             else if (request.IsNamed("ContinueOnInvalidKey"))
@@ -546,7 +546,7 @@ namespace App.Messaging
         {
             // The output is cleared before the loop, and ReportKey appends one row per key as the
             // loop runs.
-            output.u();
+            output.Reset();
             this.OnFingerprint("Listing keys from current keyring");
             ByteBuffer2 userId = new ByteBuffer2();
             ByteBuffer2 keyId = new ByteBuffer2();
@@ -555,32 +555,32 @@ namespace App.Messaging
             for (int i = 0; i < keys.F(); i++)
             {
                 PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
-                userId.u();
-                keyId.u();
-                fingerprint.u();
+                userId.Reset();
+                keyId.Reset();
+                fingerprint.Reset();
                 key.WriteSubkeyList(userId);
                 key.WriteArmoredKey(keyId);
                 key.WriteKeyIdentity(fingerprint);
-                this.ReportKey(userId.B(), keyId.B(), fingerprint.B(), key.HasSecretKey(), key.GetKeyDescription(), key.GetKeyBitStrength());
+                this.ReportKey(userId.GetText(), keyId.GetText(), fingerprint.GetText(), key.HasSecretKey(), key.GetKeyDescription(), key.GetKeyBitStrength());
                 // This only logs the key at log level 2 or above; it has no effect on the key
                 // itself.
                 this.ApplyOptions(key, true, true);
             }
             this.OnFingerprint("Finished key listing");
-            return output.B();
+            return output.GetText();
         }
         private void SaveKeyringCore(string path)
         {
-            keyring.SaveKeyring(path, publicKeyringFile.B(), secretKeyringFile.B());
+            keyring.SaveKeyring(path, publicKeyringFile.GetText(), secretKeyringFile.GetText());
         }
         private void ImportKeyFileCore(string path, string keyId)
         {
             ByteBuffer2 selection = new ByteBuffer2();
-            selection.y(keyId);
-            this.keyring.ImportKeyFromFile(path, this.publicKeyringFile.B(), this.secretKeyringFile.B(), selection, this.importAllKeys);
+            selection.SetText(keyId);
+            this.keyring.ImportKeyFromFile(path, this.publicKeyringFile.GetText(), this.secretKeyringFile.GetText(), selection, this.importAllKeys);
             // The key is selected by the text left in the selection buffer after the import, which
             // ImportKeyFromFile may have filled with the chosen key id.
-            this.SetCurrentKey(this.keyring.FindKey(selection.B()));
+            this.SetCurrentKey(this.keyring.FindKey(selection.GetText()));
             // currentKey cannot be null after SetCurrentKey, so this block always runs.
             if (this.currentKey != null)
             {
@@ -591,9 +591,9 @@ namespace App.Messaging
         private void ImportKeyDataCore(byte[] data, int length, string keyId)
         {
             ByteBuffer2 selection = new ByteBuffer2();
-            selection.y(keyId);
+            selection.SetText(keyId);
             keyring.ImportKeyFromData(data, length, selection, importAllKeys);
-            SetCurrentKey(keyring.FindKey(selection.B()));
+            SetCurrentKey(keyring.FindKey(selection.GetText()));
             if (currentKey != null)
             {
                 OnPassphrase("Current key:");
@@ -620,7 +620,7 @@ namespace App.Messaging
         {
             ByteBuffer2 hashName = new ByteBuffer2();
             this.OnFingerprint("Starting to create key");
-            hashName.wJ(this.signatureHashAlgorithm);
+            hashName.AppendBuffer(this.signatureHashAlgorithm);
             if (this.autoSelectHash)
             {
                 // Minimum hash size in bits for the key length: 1024 gives 160, 2048 gives 224,
@@ -634,29 +634,29 @@ namespace App.Messaging
                 {
                     num = 224;
                 }
-                hashName.y(PgpHelper.GetHashName(PgpHelper.SelectHashAlgorithm(this.publicKeyAlgorithm.B(), num, PgpHelper.ParseHashAlgorithm(hashName.B()))));
+                hashName.SetText(PgpHelper.GetHashName(PgpHelper.SelectHashAlgorithm(this.publicKeyAlgorithm.GetText(), num, PgpHelper.ParseHashAlgorithm(hashName.GetText()))));
                 // Logs only when auto-selection changed the hash from the configured one.
-                if (!hashName.wh(this.signatureHashAlgorithm.B()))
+                if (!hashName.TextEqualsIgnoreCase(this.signatureHashAlgorithm.GetText()))
                 {
                     ByteBuffer2 message = new ByteBuffer2();
-                    message.y("Auto change signature hash algorithm to \"");
-                    message.w(hashName.B());
-                    message.w("\"");
-                    this.OnFingerprint(message.B());
+                    message.SetText("Auto change signature hash algorithm to \"");
+                    message.AppendString(hashName.GetText());
+                    message.AppendString("\"");
+                    this.OnFingerprint(message.GetText());
                 }
             }
             // A sub key length of 0 means the sub key uses the primary key length, for example
             // 2048 and 2048. The validity in days is turned into seconds.
-            PgpKeyEditor value = this.keyring.CreateKey(userId, passphrase, this.publicKeyLength, (this.subKeyLength > 0) ? this.subKeyLength : this.publicKeyLength, this.keyUsage, hashName.B(), this.keyEncryptionAlgorithm.B(), this.publicKeyAlgorithm.B(), PgpHelper.DaysToSeconds(this.keyValidityDays), this.createRsaSubkey);
+            PgpKeyEditor value = this.keyring.CreateKey(userId, passphrase, this.publicKeyLength, (this.subKeyLength > 0) ? this.subKeyLength : this.publicKeyLength, this.keyUsage, hashName.GetText(), this.keyEncryptionAlgorithm.GetText(), this.publicKeyAlgorithm.GetText(), PgpHelper.DaysToSeconds(this.keyValidityDays), this.createRsaSubkey);
             this.SetCurrentKey(value);
         }
         private void AddUserIdCore(string userId)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Adding user id \"");
-            message.w(userId);
-            message.w("\" to current key");
-            this.OnFingerprint(message.B());
+            message.SetText("Adding user id \"");
+            message.AppendString(userId);
+            message.AppendString("\" to current key");
+            this.OnFingerprint(message.GetText());
             if (this.currentKey == null)
             {
                 throw new CodedException(114, "The key is empty.");
@@ -667,17 +667,17 @@ namespace App.Messaging
             }
             // Auto-selection, the user id format check and the supported-hash check all happen
             // before the key is changed, so a rejected request leaves the key as it was.
-            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.GetText());
             if (this.autoSelectHash)
             {
                 byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
                 if (selected != hash)
                 {
                     hash = selected;
-                    message.y("Auto change signature hash algorithm to \"");
-                    message.w(PgpHelper.GetHashName(hash));
-                    message.w("\"");
-                    this.OnFingerprint(message.B());
+                    message.SetText("Auto change signature hash algorithm to \"");
+                    message.AppendString(PgpHelper.GetHashName(hash));
+                    message.AppendString("\"");
+                    this.OnFingerprint(message.GetText());
                 }
             }
             if (!PgpHelper.MatchesArmorHeader(userId))
@@ -688,10 +688,10 @@ namespace App.Messaging
             // otherwise the request fails with code 126.
             if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
             {
-                message.y("Unsupported hash: ");
-                message.w(PgpHelper.GetHashName(hash));
-                message.w(".");
-                throw new CodedException(126, message.B());
+                message.SetText("Unsupported hash: ");
+                message.AppendString(PgpHelper.GetHashName(hash));
+                message.AppendString(".");
+                throw new CodedException(126, message.GetText());
             }
             this.currentKey.SetUserIdTrust(userId, hash);
             this.OnPassphrase("Current key:");
@@ -701,12 +701,12 @@ namespace App.Messaging
         private void ExportSecretKeyCore(string path, bool armor)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Exporting current secret key to \"");
-            message.w(path);
-            message.w("\" ");
-            message.w(armor ? "with" : "without");
-            message.w(" ASCII armor");
-            this.OnFingerprint(message.B());
+            message.SetText("Exporting current secret key to \"");
+            message.AppendString(path);
+            message.AppendString("\" ");
+            message.AppendString(armor ? "with" : "without");
+            message.AppendString(" ASCII armor");
+            this.OnFingerprint(message.GetText());
             if (this.currentKey == null)
             {
                 throw new CodedException(114, "The key is empty.");
@@ -725,10 +725,10 @@ namespace App.Messaging
             {
                 ByteBuffer2 armored = new ByteBuffer2();
                 this.OnPassphrase("Starting ASCII armor encoding");
-                ArmoredStream.Armor(armored, data.F(), data.w(), 2);
+                ArmoredStream.Armor(armored, data.GetBuffer(), data.CountBytes(), 2);
                 // The armored bytes replace the binary data in the same buffer, so WriteFile
                 // writes whichever form was chosen.
-                data.wJ(armored);
+                data.AppendBuffer(armored);
                 this.OnPassphrase("Finished ASCII armor encoding");
             }
             this.WriteFile(path, data);
@@ -737,40 +737,40 @@ namespace App.Messaging
         private void SignUserIdCore(string userId, string issuerId)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Signing user id \"");
-            message.w(userId);
-            message.w("\" of current key by key \"");
-            message.w(issuerId);
-            message.w("\"");
-            this.OnFingerprint(message.B());
+            message.SetText("Signing user id \"");
+            message.AppendString(userId);
+            message.AppendString("\" of current key by key \"");
+            message.AppendString(issuerId);
+            message.AppendString("\"");
+            this.OnFingerprint(message.GetText());
             if (this.currentKey == null)
             {
                 throw new CodedException(114, "The key is empty.");
             }
-            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.GetText());
             if (this.autoSelectHash)
             {
                 byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
                 if (selected != hash)
                 {
                     hash = selected;
-                    message.y("Auto change signature hash algorithm to \"");
-                    message.w(PgpHelper.GetHashName(hash));
-                    message.w("\"");
-                    this.OnFingerprint(message.B());
+                    message.SetText("Auto change signature hash algorithm to \"");
+                    message.AppendString(PgpHelper.GetHashName(hash));
+                    message.AppendString("\"");
+                    this.OnFingerprint(message.GetText());
                 }
             }
             if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
             {
-                message.y("Unsupported hash: ");
-                message.w(PgpHelper.GetHashName(hash));
-                message.w(".");
-                throw new CodedException(126, message.B());
+                message.SetText("Unsupported hash: ");
+                message.AppendString(PgpHelper.GetHashName(hash));
+                message.AppendString(".");
+                throw new CodedException(126, message.GetText());
             }
             ByteBuffer2 userIdBuffer = new ByteBuffer2();
-            userIdBuffer.y(userId);
+            userIdBuffer.SetText(userId);
             // "*" skips the user id check and is passed on to CertifyUserId as given.
-            if (!userIdBuffer.wd("*") && !this.currentKey.ContainsUserId(userId))
+            if (!userIdBuffer.TextEquals("*") && !this.currentKey.ContainsUserId(userId))
             {
                 throw new CodedException(114, "The UserId does not exist in the current key.");
             }
@@ -824,12 +824,12 @@ namespace App.Messaging
         private void ExportPublicKeyCore(string path, bool armor)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Exporting current public key to \"");
-            message.w(path);
-            message.w("\" ");
-            message.w(armor ? "with" : "without");
-            message.w(" ASCII armor");
-            this.OnFingerprint(message.B());
+            message.SetText("Exporting current public key to \"");
+            message.AppendString(path);
+            message.AppendString("\" ");
+            message.AppendString(armor ? "with" : "without");
+            message.AppendString(" ASCII armor");
+            this.OnFingerprint(message.GetText());
             // A key that has only secret material still exports, because GetOrCreatePublicKey
             // derives the public part.
             if (this.currentKey == null || (!this.currentKey.HasPublicKey() && !this.currentKey.HasSecretKey()))
@@ -844,8 +844,8 @@ namespace App.Messaging
             {
                 ByteBuffer2 armored = new ByteBuffer2();
                 this.OnPassphrase("Starting ASCII armor encoding");
-                ArmoredStream.Armor(armored, data.F(), data.w(), 1);
-                data.wJ(armored);
+                ArmoredStream.Armor(armored, data.GetBuffer(), data.CountBytes(), 1);
+                data.AppendBuffer(armored);
                 this.OnPassphrase("Finished ASCII armor encoding");
             }
             this.WriteFile(path, data);
@@ -858,14 +858,14 @@ namespace App.Messaging
             {
                 throw new CodedException(114, "The key is empty.");
             }
-            this.output.u();
+            this.output.Reset();
             this.OnPassphrase("Current key:");
             this.ApplyOptions(this.currentKey, true, true);
             // The rows come from callbacks during NotifyKeyChanges, which go through
             // OnSignatureDetails to ReportSubkey, so despite the name this lists subkeys.
             this.currentKey.NotifyKeyChanges();
             this.OnFingerprint("Finished signature listing");
-            return this.output.B();
+            return this.output.GetText();
         }
         private string ListSubkeysCore()
         {
@@ -874,7 +874,7 @@ namespace App.Messaging
             {
                 throw new CodedException(114, "The key is empty.");
             }
-            this.output.u();
+            this.output.Reset();
             this.OnPassphrase("Current key:");
             this.ApplyOptions(this.currentKey, true, true);
             // This fills the output through OnKeyDetails and ReportSignature, so despite the name
@@ -882,7 +882,7 @@ namespace App.Messaging
             // method.
             this.currentKey.NotifyUserIdSignatures();
             this.OnFingerprint("Finished subkey listing");
-            return this.output.B();
+            return this.output.GetText();
         }
         private string VerifyPassphraseCore(string passphrase)
         {
@@ -900,13 +900,13 @@ namespace App.Messaging
         private string RevokeKeyCore(string keyId)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Revoking key \"");
-            message.w(keyId);
-            message.w("\" by current key");
-            this.OnFingerprint(message.B());
+            message.SetText("Revoking key \"");
+            message.AppendString(keyId);
+            message.AppendString("\" by current key");
+            this.OnFingerprint(message.GetText());
             // Cleared before the checks, so a failed revoke leaves no certificate from an earlier
             // call.
-            this.revocationOutput.u();
+            this.revocationOutput.Reset();
             if (this.currentKey == null)
             {
                 throw new CodedException(114, "The key is empty.");
@@ -915,47 +915,47 @@ namespace App.Messaging
             {
                 throw new CodedException(114, "The secret key is not available in the current key.");
             }
-            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.GetText());
             if (this.autoSelectHash)
             {
                 byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
                 if (selected != hash)
                 {
                     hash = selected;
-                    message.y("Auto change signature hash algorithm to \"");
-                    message.w(PgpHelper.GetHashName(hash));
-                    message.w("\"");
-                    this.OnFingerprint(message.B());
+                    message.SetText("Auto change signature hash algorithm to \"");
+                    message.AppendString(PgpHelper.GetHashName(hash));
+                    message.AppendString("\"");
+                    this.OnFingerprint(message.GetText());
                 }
             }
             if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
             {
-                message.y("Unsupported hash: ");
-                message.w(PgpHelper.GetHashName(hash));
-                message.w(".");
-                throw new CodedException(126, message.B());
+                message.SetText("Unsupported hash: ");
+                message.AppendString(PgpHelper.GetHashName(hash));
+                message.AppendString(".");
+                throw new CodedException(126, message.GetText());
             }
             ByteBuffer2 targetId = new ByteBuffer2();
-            targetId.y(keyId);
+            targetId.SetText(keyId);
             // An empty or "*" target means the current key revokes itself, using its own id.
-            if (targetId.w() <= 0 || targetId.wd("*"))
+            if (targetId.CountBytes() <= 0 || targetId.TextEquals("*"))
             {
                 this.currentKey.WriteArmoredKey(targetId);
-                message.y("Use key id \"");
-                message.w(targetId.B());
-                message.w("\"");
-                this.OnPassphrase(message.B());
+                message.SetText("Use key id \"");
+                message.AppendString(targetId.GetText());
+                message.AppendString("\"");
+                this.OnPassphrase(message.GetText());
             }
             PgpKeyEditor target = null;
             // If the id belongs to the current key it is revoked in place; otherwise the key is
             // looked up in the keyring.
-            if (this.currentKey.HasRevocationCertificate(targetId.B()))
+            if (this.currentKey.HasRevocationCertificate(targetId.GetText()))
             {
                 target = this.currentKey;
             }
             else
             {
-                target = this.OpenSession(targetId.B());
+                target = this.OpenSession(targetId.GetText());
             }
             if (target == null)
             {
@@ -963,23 +963,23 @@ namespace App.Messaging
             }
             this.OnPassphrase("Current key:");
             this.ApplyOptions(this.currentKey, true, true);
-            target.AddUserIdSignature(this.currentKey, targetId.B(), hash, this.revocationCode, this.revocationReason.B());
+            target.AddUserIdSignature(this.currentKey, targetId.GetText(), hash, this.revocationCode, this.revocationReason.GetText());
             this.OnPassphrase("Revoked key:");
             this.ApplyOptions(target, true, true);
             this.OnFingerprint("The key is revoked");
             ByteBuffer2 certificate = new ByteBuffer2();
-            target.ExportRevocationCertificate(targetId.B(), certificate);
+            target.ExportRevocationCertificate(targetId.GetText(), certificate);
             // The returned certificate is ASCII-armored with type 1.
-            ArmoredStream.Armor(this.revocationOutput, certificate.F(), certificate.w(), 1);
-            return this.revocationOutput.B();
+            ArmoredStream.Armor(this.revocationOutput, certificate.GetBuffer(), certificate.CountBytes(), 1);
+            return this.revocationOutput.GetText();
         }
         private void AddRevokerCore(string keyId)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Adding revoker \"");
-            message.w(keyId);
-            message.w("\" to current key");
-            this.OnFingerprint(message.B());
+            message.SetText("Adding revoker \"");
+            message.AppendString(keyId);
+            message.AppendString("\" to current key");
+            this.OnFingerprint(message.GetText());
             if (this.currentKey == null)
             {
                 throw new CodedException(114, "The key is empty.");
@@ -994,25 +994,25 @@ namespace App.Messaging
             {
                 throw new CodedException(138, "You cannot appoint a key as its own designated revoker.");
             }
-            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.B());
+            byte hash = PgpHelper.ParseHashAlgorithm(this.signatureHashAlgorithm.GetText());
             if (this.autoSelectHash)
             {
                 byte selected = PgpHelper.SelectHashAlgorithm(this.currentKey.GetKeyDescription(), this.currentKey.GetKeyCreationTime(), hash);
                 if (selected != hash)
                 {
                     hash = selected;
-                    message.y("Auto change signature hash algorithm to \"");
-                    message.w(PgpHelper.GetHashName(hash));
-                    message.w("\"");
-                    this.OnFingerprint(message.B());
+                    message.SetText("Auto change signature hash algorithm to \"");
+                    message.AppendString(PgpHelper.GetHashName(hash));
+                    message.AppendString("\"");
+                    this.OnFingerprint(message.GetText());
                 }
             }
             if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hash))
             {
-                message.y("Unsupported hash: ");
-                message.w(PgpHelper.GetHashName(hash));
-                message.w(".");
-                throw new CodedException(126, message.B());
+                message.SetText("Unsupported hash: ");
+                message.AppendString(PgpHelper.GetHashName(hash));
+                message.AppendString(".");
+                throw new CodedException(126, message.GetText());
             }
             PgpKeyEditor revoker = this.OpenSession(keyId);
             if (revoker == null)
@@ -1033,24 +1033,24 @@ namespace App.Messaging
             // Passing null gives an empty editor, not a null current key. The options are kept;
             // only the keys, path and buffers are cleared.
             this.SetCurrentKey(null);
-            this.keyringPath.u();
+            this.keyringPath.Reset();
             this.keyring.ClearKeys();
-            this.output.u();
-            this.revocationOutput.u();
+            this.output.Reset();
+            this.revocationOutput.Reset();
             this.OnFingerprint("Finished reset");
         }
         private void InitializeDefaults()
         {
             // SHA256, CAST5, RSA with 1024 bits, usage 15, a validity of 365 days and log level 1.
             // A sub key length of 0 means the primary length is used.
-            this.signatureHashAlgorithm.y("SHA256");
-            this.keyEncryptionAlgorithm.y("CAST5");
-            this.publicKeyAlgorithm.y("RSA");
-            this.keyringPath.u();
-            this.output.u();
-            this.revocationOutput.u();
-            this.publicKeyringFile.y("pubring.gpg");
-            this.secretKeyringFile.y("secring.gpg");
+            this.signatureHashAlgorithm.SetText("SHA256");
+            this.keyEncryptionAlgorithm.SetText("CAST5");
+            this.publicKeyAlgorithm.SetText("RSA");
+            this.keyringPath.Reset();
+            this.output.Reset();
+            this.revocationOutput.Reset();
+            this.publicKeyringFile.SetText("pubring.gpg");
+            this.secretKeyringFile.SetText("secring.gpg");
             this.publicKeyLength = 1024;
             this.subKeyLength = 0;
             this.keyUsage = 15;
@@ -1060,16 +1060,16 @@ namespace App.Messaging
             this.autoSelectHash = true;
             this.createRsaSubkey = false;
             this.revocationCode = 0;
-            this.revocationReason.u();
+            this.revocationReason.Reset();
         }
         private void WriteRawKeyData(ByteBuffer2 target)
         {
-            target.w("=Keyring====================\r\n");
-            target.w(this.keyring.ToString());
+            target.AppendString("=Keyring====================\r\n");
+            target.AppendString(this.keyring.ToString());
             if (this.currentKey != null)
             {
-                target.w("=Key====================\r\n");
-                target.w(this.currentKey.ToString());
+                target.AppendString("=Key====================\r\n");
+                target.AppendString(this.currentKey.ToString());
             }
         }
         private void AppendOutputRow(StringList row)
@@ -1082,13 +1082,13 @@ namespace App.Messaging
             for (int i = 0; i < row.Size(); i++)
             {
                 // Fields are separated by tabs, with no trailing tab, and each row ends with CRLF.
-                this.output.A(row.Get(i), row.GetNumber(i));
+                this.output.AppendText(row.Get(i), row.GetNumber(i));
                 if (i < row.Size() - 1)
                 {
-                    this.output.wR('\t');
+                    this.output.AppendChar('\t');
                 }
             }
-            this.output.w("\r\n");
+            this.output.AppendString("\r\n");
         }
         private void WriteFile(string path, ByteBuffer2 data)
         {
@@ -1096,7 +1096,7 @@ namespace App.Messaging
             try
             {
                 stream = new FileOutputStream(path);
-                stream.Write(data.F(), 0, data.w());
+                stream.Write(data.GetBuffer(), 0, data.CountBytes());
             }
             catch (IOException ex)
             {
@@ -1126,10 +1126,10 @@ namespace App.Messaging
         public override void OnUserIdentity(string keyId)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Changing current key to \"");
-            message.w(keyId);
-            message.w("\"");
-            this.OnFingerprint(message.B());
+            message.SetText("Changing current key to \"");
+            message.AppendString(keyId);
+            message.AppendString("\"");
+            this.OnFingerprint(message.GetText());
             PgpKeyEditor key = this.keyring.FindKey(keyId);
             if (key == null)
             {
@@ -1184,7 +1184,7 @@ namespace App.Messaging
             {
                 ByteBuffer2 text = new ByteBuffer2();
                 PgpPacket.WriteAllPackets(text, packets, this.logLevel >= 3);
-                this.EmitMessage(text.B());
+                this.EmitMessage(text.GetText());
             }
         }
         public override void OnPacket(PgpPacket packet)
@@ -1206,58 +1206,58 @@ namespace App.Messaging
             ByteBuffer2 keyId = new ByteBuffer2();
             StringList row = new StringList();
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Found signature info. User id is \"");
-            message.w(userId);
-            message.w("\", issuer key id is \"");
-            message.w(issuerKeyId);
-            message.w("\", issuer user id is \"");
-            message.w(issuerUserId);
-            message.w("\", public key algorithm is \"");
-            message.w(publicKeyAlgorithm);
-            message.w("\", hash algorithm is \"");
-            message.w(hashAlgorithm);
-            message.w("\", creation time is \"");
-            message.w(creationTime);
-            message.w("\", signature class is \"");
+            message.SetText("Found signature info. User id is \"");
+            message.AppendString(userId);
+            message.AppendString("\", issuer key id is \"");
+            message.AppendString(issuerKeyId);
+            message.AppendString("\", issuer user id is \"");
+            message.AppendString(issuerUserId);
+            message.AppendString("\", public key algorithm is \"");
+            message.AppendString(publicKeyAlgorithm);
+            message.AppendString("\", hash algorithm is \"");
+            message.AppendString(hashAlgorithm);
+            message.AppendString("\", creation time is \"");
+            message.AppendString(creationTime);
+            message.AppendString("\", signature class is \"");
             // Only classes 16 to 19 are named; any other class leaves the quotes empty in the
             // message, while the row keeps the number.
             switch (signatureClass)
             {
                 case 16:
-                    message.w("Generic Signature");
+                    message.AppendString("Generic Signature");
                     break;
                 case 17:
-                    message.w("Personal Signature");
+                    message.AppendString("Personal Signature");
                     break;
                 case 18:
-                    message.w("Casual Signature");
+                    message.AppendString("Casual Signature");
                     break;
                 case 19:
-                    message.w("Positive Signature (self-signed)");
+                    message.AppendString("Positive Signature (self-signed)");
                     break;
             }
-            message.w("\", validity status is \"");
+            message.AppendString("\", validity status is \"");
             switch (validity)
             {
                 case 1:
-                    message.w("Invalid");
+                    message.AppendString("Invalid");
                     break;
                 case 2:
-                    message.w("Valid");
+                    message.AppendString("Valid");
                     break;
                 case 3:
-                    message.w("Unknown (the issuer's public key could not be found)");
+                    message.AppendString("Unknown (the issuer's public key could not be found)");
                     break;
             }
-            message.w("\"");
-            this.OnPassphrase(message.B());
-            keyId.y(issuerKeyId);
+            message.AppendString("\"");
+            this.OnPassphrase(message.GetText());
+            keyId.SetText(issuerKeyId);
             // The trimmed key id is what the listener and the output row receive, while the log
             // message keeps the untrimmed text.
             PgpHelper.TrimBuffer(keyId);
-            this.NotifySignature(userId, keyId.B(), issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
+            this.NotifySignature(userId, keyId.GetText(), issuerUserId, publicKeyAlgorithm, hashAlgorithm, creationTime, signatureClass, validity);
             row.Append(userId);
-            row.Append(keyId.B());
+            row.Append(keyId.GetText());
             row.Append(issuerUserId);
             row.Append(publicKeyAlgorithm);
             row.Append(hashAlgorithm);
@@ -1271,25 +1271,25 @@ namespace App.Messaging
             ByteBuffer2 keyId = new ByteBuffer2();
             StringList row = new StringList();
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Found a key.  User id is \"");
-            message.w(userId);
-            message.w("\", key id is \"");
-            message.w(keyIdText);
-            message.w("\", fingerprint is \"");
-            message.w(fingerprint);
-            message.w("\", ");
-            message.w(hasSecretKey ? "has" : "no");
-            message.w(" secret key, public key algorithm is \"");
-            message.w(algorithm);
-            message.w("\", key length is \"");
-            message.M(keyLength);
-            message.w("\"");
-            this.OnPassphrase(message.B());
-            keyId.y(keyIdText);
+            message.SetText("Found a key.  User id is \"");
+            message.AppendString(userId);
+            message.AppendString("\", key id is \"");
+            message.AppendString(keyIdText);
+            message.AppendString("\", fingerprint is \"");
+            message.AppendString(fingerprint);
+            message.AppendString("\", ");
+            message.AppendString(hasSecretKey ? "has" : "no");
+            message.AppendString(" secret key, public key algorithm is \"");
+            message.AppendString(algorithm);
+            message.AppendString("\", key length is \"");
+            message.AppendNumber(keyLength);
+            message.AppendString("\"");
+            this.OnPassphrase(message.GetText());
+            keyId.SetText(keyIdText);
             PgpHelper.TrimBuffer(keyId);
-            this.NotifyKey(userId, keyId.B(), fingerprint, hasSecretKey, algorithm, keyLength);
+            this.NotifyKey(userId, keyId.GetText(), fingerprint, hasSecretKey, algorithm, keyLength);
             row.Append(userId);
-            row.Append(keyId.B());
+            row.Append(keyId.GetText());
             row.Append(fingerprint);
             row.Append(hasSecretKey ? "True" : "False");
             row.Append(algorithm);
@@ -1300,45 +1300,45 @@ namespace App.Messaging
         {
             ByteBuffer2 keyId = new ByteBuffer2();
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Trying passphrase for key(");
-            message.w(userId);
-            message.w(", id=");
-            message.w(keyIdText);
-            message.w(")");
-            this.OnPassphrase(message.B());
-            keyId.y(keyIdText);
+            message.SetText("Trying passphrase for key(");
+            message.AppendString(userId);
+            message.AppendString(", id=");
+            message.AppendString(keyIdText);
+            message.AppendString(")");
+            this.OnPassphrase(message.GetText());
+            keyId.SetText(keyIdText);
             PgpHelper.TrimBuffer(keyId);
-            this.NotifyPassphraseTry(userId, keyId.B(), passphrases);
+            this.NotifyPassphraseTry(userId, keyId.GetText(), passphrases);
         }
         public void ReportSubkey(string keyIdText, string fingerprint, string algorithm, int keyLength, int keyFlags, string usage, string creationTime, string expirationTime, bool revoked)
         {
             ByteBuffer2 keyId = new ByteBuffer2();
             StringList row = new StringList();
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Found a subkey. Key id is \"");
-            message.w(keyIdText);
-            message.w("\", fingerprint is \"");
-            message.w(fingerprint);
-            message.w("\", public key algorithm is \"");
-            message.w(algorithm);
-            message.w("\", key length is \"");
-            message.M(keyLength);
-            message.w("\", key flags is \"");
-            message.M(keyFlags);
-            message.w("\", key usage is \"");
-            message.w(usage);
-            message.w("\", creation time is \"");
-            message.w(creationTime);
-            message.w("\", expiration time is \"");
-            message.w(expirationTime);
-            message.w("\", revoked is \"");
-            message.w(revoked ? "True" : "False");
-            message.w("\"");
-            this.OnPassphrase(message.B());
-            keyId.y(keyIdText);
+            message.SetText("Found a subkey. Key id is \"");
+            message.AppendString(keyIdText);
+            message.AppendString("\", fingerprint is \"");
+            message.AppendString(fingerprint);
+            message.AppendString("\", public key algorithm is \"");
+            message.AppendString(algorithm);
+            message.AppendString("\", key length is \"");
+            message.AppendNumber(keyLength);
+            message.AppendString("\", key flags is \"");
+            message.AppendNumber(keyFlags);
+            message.AppendString("\", key usage is \"");
+            message.AppendString(usage);
+            message.AppendString("\", creation time is \"");
+            message.AppendString(creationTime);
+            message.AppendString("\", expiration time is \"");
+            message.AppendString(expirationTime);
+            message.AppendString("\", revoked is \"");
+            message.AppendString(revoked ? "True" : "False");
+            message.AppendString("\"");
+            this.OnPassphrase(message.GetText());
+            keyId.SetText(keyIdText);
             PgpHelper.TrimBuffer(keyId);
-            this.NotifySubkey(keyId.B(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
-            row.Append(keyId.B());
+            this.NotifySubkey(keyId.GetText(), fingerprint, algorithm, keyLength, keyFlags, usage, creationTime, expirationTime, revoked);
+            row.Append(keyId.GetText());
             row.Append(fingerprint);
             row.Append(algorithm);
             row.AppendNumber(keyLength);
@@ -1351,11 +1351,11 @@ namespace App.Messaging
         public void ReportError(int code, string text)
         {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Error[");
-            message.M(code);
-            message.w("]: ");
-            message.w(text);
-            this.OnFingerprint(message.B());
+            message.SetText("Error[");
+            message.AppendNumber(code);
+            message.AppendString("]: ");
+            message.AppendString(text);
+            this.OnFingerprint(message.GetText());
             this.NotifyError(code, text);
         }
         public override void NotifyError(int code, string text)

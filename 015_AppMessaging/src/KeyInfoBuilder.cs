@@ -22,14 +22,14 @@ namespace App.Messaging
 
         public override void FinishDocument()
         {
-            KeyInfoId.u();
-            this.KeyName.u();
-            KeyValue.u();
-            this.X509Data.u();
-            RetrievalType.u();
-            RetrievalUri.u();
-            Transforms.u();
-            this.CachedXml.u();
+            KeyInfoId.Reset();
+            this.KeyName.Reset();
+            KeyValue.Reset();
+            this.X509Data.Reset();
+            RetrievalType.Reset();
+            RetrievalUri.Reset();
+            Transforms.Reset();
+            this.CachedXml.Reset();
             Certificates.Clear();
             ParseSucceeded = false;
         }
@@ -51,9 +51,9 @@ namespace App.Messaging
             ReadAttributeValue(parser, this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/RetrievalMethod"), "Type", RetrievalType);
             this.ReadSecondaryValue(parser, this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/X509Data"), this.X509Data);
             this.ReadSecondaryValue(parser, this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/KeyValue"), KeyValue);
-            if (this.X509Data.w() > 0)
+            if (this.X509Data.CountBytes() > 0)
             {
-                this.X509Data.y(this.FormatWithArg("<X509Data>{0}</X509Data>", this.X509Data.B()));
+                this.X509Data.SetText(this.FormatWithArg("<X509Data>{0}</X509Data>", this.X509Data.GetText()));
             }
 
             Certificates.Clear();
@@ -79,41 +79,41 @@ namespace App.Messaging
             }
 
             ByteBuffer2 transformPath = new ByteBuffer2();
-            transformPath.y(this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/RetrievalMethod/Transforms"));
-            int prefixLength = transformPath.w();
+            transformPath.SetText(this.FormatWithTwoArgs("{0}{1}", basePath, "/KeyInfo/RetrievalMethod/Transforms"));
+            int prefixLength = transformPath.CountBytes();
             for (int i = 0; i < transformCount; i++)
             {
-                transformPath.wE(prefixLength);
-                transformPath.w(this.FormatIntWith("/[{0}]", i + 1));
-                parser.ValidateXPath(transformPath.B());
+                transformPath.RemoveFrom(prefixLength);
+                transformPath.AppendString(this.FormatIntWith("/[{0}]", i + 1));
+                parser.ValidateXPath(transformPath.GetText());
                 string algorithm = parser.GetAttributeValueByName("Algorithm");
                 ByteBuffer2 transformUri = new ByteBuffer2();
                 MapTransformNameToUri(algorithm, transformUri);
-                if (Transforms.w() > 0)
+                if (Transforms.CountBytes() > 0)
                 {
-                    Transforms.w(",");
+                    Transforms.AppendString(",");
                 }
 
-                Transforms.w(transformUri.B());
+                Transforms.AppendString(transformUri.GetText());
             }
 
             if (certificate != null)
             {
-                if (this.X509Data.w() > 0 || KeyValue.w() > 0)
+                if (this.X509Data.CountBytes() > 0 || KeyValue.CountBytes() > 0)
                 {
                     ByteBuffer2 keyData = new ByteBuffer2();
-                    if (this.X509Data.w() > 0)
+                    if (this.X509Data.CountBytes() > 0)
                     {
-                        keyData.w(this.X509Data.B());
+                        keyData.AppendString(this.X509Data.GetText());
                     }
                     else
                     {
-                        keyData.w(KeyValue.B());
+                        keyData.AppendString(KeyValue.GetText());
                     }
 
                     try
                     {
-                        certificate.SetStoreBytes(StringUtil2.GetLatin1Bytes(keyData.B()));
+                        certificate.SetStoreBytes(StringUtil2.GetLatin1Bytes(keyData.GetText()));
                         certificate.SetStoreType(17);
                         certificate.SetAlias("*");
                     }
@@ -146,12 +146,12 @@ namespace App.Messaging
 
         public void BuildKeyInfoXml(ByteBuffer2 output, bool clearCache)
         {
-            if (this.CachedXml.w() > 0)
+            if (this.CachedXml.CountBytes() > 0)
             {
-                output.wJ(this.CachedXml);
+                output.AppendBuffer(this.CachedXml);
                 if (clearCache)
                 {
-                    this.CachedXml.u();
+                    this.CachedXml.Reset();
                 }
 
                 return;
@@ -160,80 +160,80 @@ namespace App.Messaging
             ByteBuffer2 startTag = new ByteBuffer2();
             ByteBuffer2 endTag = new ByteBuffer2();
             ByteBuffer2 content = new ByteBuffer2();
-            if (KeyInfoId.w() > 0)
+            if (KeyInfoId.CountBytes() > 0)
             {
-                content.w(this.FormatWithTwoArgs("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", XmlDsigNamespace, KeyInfoId.B()));
+                content.AppendString(this.FormatWithTwoArgs("<KeyInfo xmlns=\"{0}\" Id=\"{1}\">", XmlDsigNamespace, KeyInfoId.GetText()));
             }
             else
             {
-                startTag.w(this.FormatWithArg("<KeyInfo xmlns=\"{0}\">", XmlDsigNamespace));
+                startTag.AppendString(this.FormatWithArg("<KeyInfo xmlns=\"{0}\">", XmlDsigNamespace));
             }
 
-            if (this.KeyName.w() > 0)
+            if (this.KeyName.CountBytes() > 0)
             {
-                content.w(this.FormatWithArg("<KeyName>{0}</KeyName>", this.KeyName.B()));
+                content.AppendString(this.FormatWithArg("<KeyName>{0}</KeyName>", this.KeyName.GetText()));
             }
 
-            if (KeyValue.w() > 0)
+            if (KeyValue.CountBytes() > 0)
             {
-                content.w(this.FormatWithArg("<KeyValue>{0}</KeyValue>", KeyValue.B()));
+                content.AppendString(this.FormatWithArg("<KeyValue>{0}</KeyValue>", KeyValue.GetText()));
             }
 
-            if (RetrievalUri.w() > 0 || RetrievalType.w() > 0 || Transforms.w() > 0)
+            if (RetrievalUri.CountBytes() > 0 || RetrievalType.CountBytes() > 0 || Transforms.CountBytes() > 0)
             {
-                content.w("<RetrievalMethod");
-                if (RetrievalUri.w() > 0)
+                content.AppendString("<RetrievalMethod");
+                if (RetrievalUri.CountBytes() > 0)
                 {
-                    content.w(this.FormatWithArg(" URI=\"{0}\"", RetrievalUri.B()));
+                    content.AppendString(this.FormatWithArg(" URI=\"{0}\"", RetrievalUri.GetText()));
                 }
 
-                if (RetrievalType.w() > 0)
+                if (RetrievalType.CountBytes() > 0)
                 {
-                    content.w(this.FormatWithArg(" Type=\"{0}\"", RetrievalType.B()));
+                    content.AppendString(this.FormatWithArg(" Type=\"{0}\"", RetrievalType.GetText()));
                 }
 
-                if (Transforms.w() > 0)
+                if (Transforms.CountBytes() > 0)
                 {
-                    content.w(">");
+                    content.AppendString(">");
                     StringList transformNames = new StringList();
-                    TokenizeIntoList(Transforms.B(), ",", transformNames);
+                    TokenizeIntoList(Transforms.GetText(), ",", transformNames);
                     if (transformNames.Size() > 0)
                     {
-                        content.w("<Transforms>");
+                        content.CountBytes("<Transforms>");
                         for (int i = 0; i < transformNames.Size(); i++)
                         {
                             ByteBuffer2 transformUri = new ByteBuffer2();
                             MapTransformNameToUri(transformNames.Get(i), transformUri);
-                            content.w(this.FormatWithArg("<Transform Algorithm=\"{0}\"></Transform>", transformUri.B()));
+                            content.CountBytes(this.FormatWithArg("<Transform Algorithm=\"{0}\"></Transform>", transformUri.GetText()));
                         }
 
-                        content.w("</Transforms>");
+                        content.AppendString("</Transforms>");
                     }
 
-                    content.w("</RetrievalMethod>");
+                    content.AppendString("</RetrievalMethod>");
                 }
                 else
                 {
-                    content.w("/>");
+                    content.AppendString("/>");
                 }
             }
 
-            if (this.X509Data.w() > 0)
+            if (this.X509Data.CountBytes() > 0)
             {
-                content.w(this.X509Data.B());
+                content.AppendString(this.X509Data.GetText());
             }
 
-            if (this.AppendedXml.w() > 0)
+            if (this.AppendedXml.CountBytes() > 0)
             {
-                content.w(this.AppendedXml.B());
+                content.AppendString(this.AppendedXml.GetText());
             }
 
-            endTag.w("</KeyInfo>");
-            if (content.w() > 0)
+            endTag.AppendString("</KeyInfo>");
+            if (content.CountBytes() > 0)
             {
-                output.w(startTag.B());
-                output.w(content.B());
-                output.w(endTag.B());
+                output.AppendString(startTag.GetText());
+                output.AppendString(content.GetText());
+                output.AppendString(endTag.GetText());
             }
         }
     }

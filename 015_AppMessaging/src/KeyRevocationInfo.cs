@@ -57,14 +57,14 @@ namespace App.Messaging
 
         public string GetRevocationDetails()
         {
-            this.keyIdText.u();
+            this.keyIdText.Reset();
             PgpHelper.AppendSaltString(this.revocationSignature.Hx(), 8, this.keyIdText);
-            return this.keyIdText.B();
+            return this.keyIdText.GetText();
         }
 
         public void WriteRevocationKey(ByteBuffer2 output)
         {
-            output.w(this.revocationSignature.He());
+            output.AppendString(this.revocationSignature.He());
         }
 
         public int GetRevocationHashAlgorithm()
@@ -88,11 +88,11 @@ namespace App.Messaging
 
         public string GetRevocationFingerprint()
         {
-            this.fingerprintText.u();
+            this.fingerprintText.Reset();
             ByteBuffer2 outbuf = new ByteBuffer2();
-            outbuf.E(this.revocationSignature.HC());
-            PgpHelper.AppendSaltString(outbuf.F(), outbuf.w(), this.fingerprintText);
-            return this.fingerprintText.B();
+            outbuf.Append(this.revocationSignature.HC());
+            PgpHelper.AppendSaltString(outbuf.GetBuffer(), outbuf.CountBytes(), this.fingerprintText);
+            return this.fingerprintText.GetText();
         }
 
         public bool IsKeyRevocation()
@@ -143,7 +143,7 @@ namespace App.Messaging
                 {
                     ByteBuffer2 outbuf = new ByteBuffer2();
                     key.GetKeyId(outbuf);
-                    if (outbuf.w(this.revocationSignature.Hx(), 8))
+                    if (outbuf.ContentEquals(this.revocationSignature.Hx(), 8))
                     {
                         if (!this.revocationSignature.M(key, (PgpPacket) this.keyPacket))
                         {

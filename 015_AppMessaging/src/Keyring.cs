@@ -25,14 +25,14 @@ namespace App.Messaging
          ByteBuffer2 data = new ByteBuffer2();
          ByteBuffer2 message = new ByteBuffer2();
 
-         message.y("Starting to load keys from \"");
-         message.w(path);
-         message.w("\", secret key file name \"");
-         message.w(secretFileName);
-         message.w("\", public key file name \"");
-         message.w(publicFileName);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to load keys from \"");
+         message.AppendString(path);
+         message.AppendString("\", secret key file name \"");
+         message.AppendString(secretFileName);
+         message.AppendString("\", public key file name \"");
+         message.AppendString(publicFileName);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          // The store is emptied first, so a load replaces keys rather than adding to them, even
          // when both files turn out to be missing.
@@ -41,42 +41,42 @@ namespace App.Messaging
          if (PgpHelper.IsRemotePath(path, publicFileName, secretFileName))
          {
             PgpHelper.AppendPath(path, publicFileName, filePath);
-            if (PgpHelper.IsNetworkPath(filePath.B()) && !PgpHelper.IsUri(filePath.B()))
+            if (PgpHelper.IsNetworkPath(filePath.GetText()) && !PgpHelper.IsUri(filePath.GetText()))
             {
-               message.y("Starting to load all public keys from \"");
-               message.w(filePath.B());
-               message.w("\"");
+               message.SetText("Starting to load all public keys from \"");
+               message.AppendString(filePath.GetText());
+               message.AppendString("\"");
                // Only a path that passes IsNetworkPath and is not a URI is read; anything else is
                // logged as missing and skipped, not raised.
-               LogInfo(message.B());
+               LogInfo(message.GetText());
 
-               PgpHelper.ReadFileInto(filePath.B(), data);
+               PgpHelper.ReadFileInto(filePath.GetText(), data);
                this.DecodeKeys(data);
             }
             else
             {
-               message.y("Public keys file \"");
-               message.w(filePath.B());
-               message.w("\" not existed");
-               LogInfo(message.B());
+               message.SetText("Public keys file \"");
+               message.AppendString(filePath.GetText());
+               message.AppendString("\" not existed");
+               LogInfo(message.GetText());
             }
             PgpHelper.AppendPath(path, secretFileName, filePath);
-            if (PgpHelper.IsNetworkPath(filePath.B()) && !PgpHelper.IsUri(filePath.B()))
+            if (PgpHelper.IsNetworkPath(filePath.GetText()) && !PgpHelper.IsUri(filePath.GetText()))
             {
-               message.y("Starting to load all secret keys from \"");
-               message.w(filePath.B());
-               message.w("\"");
-               LogInfo(message.B());
+               message.SetText("Starting to load all secret keys from \"");
+               message.AppendString(filePath.GetText());
+               message.AppendString("\"");
+               LogInfo(message.GetText());
 
-               PgpHelper.ReadFileInto(filePath.B(), data);
+               PgpHelper.ReadFileInto(filePath.GetText(), data);
                this.DecodeKeys(data);
             }
             else
             {
-               message.y("Secret keys file \"");
-               message.w(filePath.B());
-               message.w("\" not existed");
-               LogInfo(message.B());
+               message.SetText("Secret keys file \"");
+               message.AppendString(filePath.GetText());
+               message.AppendString("\" not existed");
+               LogInfo(message.GetText());
             }
          }
          else
@@ -102,7 +102,7 @@ namespace App.Messaging
          LogInfo("Starting to load keys from data");
 
          ClearKeys();
-         data.p(bytes, length);
+         data.SetFromStart(bytes, length);
 
          this.DecodeKeys(data);
       }
@@ -136,39 +136,39 @@ namespace App.Messaging
          bool publicMissing = false;
          bool secretMissing = false;
 
-         message.y("Starting to check keyring file \"");
-         message.w(path);
-         message.w("\", secret key file name \"");
-         message.w(secretFileName);
-         message.w("\", public key file name \"");
-         message.w(publicFileName);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to check keyring file \"");
+         message.AppendString(path);
+         message.AppendString("\", secret key file name \"");
+         message.AppendString(secretFileName);
+         message.AppendString("\", public key file name \"");
+         message.AppendString(publicFileName);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          if (PgpHelper.IsRemotePath(path, publicFileName, secretFileName))
          {
             PgpHelper.AppendPath(path, publicFileName, filePath);
-            if (!PgpHelper.IsNetworkPath(filePath.B()) || PgpHelper.IsUri(filePath.B()))
+            if (!PgpHelper.IsNetworkPath(filePath.GetText()) || PgpHelper.IsUri(filePath.GetText()))
             {
                publicMissing = true;
             }
-            message.y("Public keys file \"");
-            message.w(filePath.B());
-            message.w("\" ");
-            message.w(publicMissing ? "not existed" : "OK");
-            this.LogDebug(message.B());
+            message.SetText("Public keys file \"");
+            message.AppendString(filePath.GetText());
+            message.AppendString("\" ");
+            message.AppendString(publicMissing ? "not existed" : "OK");
+            this.LogDebug(message.GetText());
             PgpHelper.AppendPath(path, secretFileName, filePath);
-            message.y("Secret keys file \"");
-            message.w(filePath.B());
-            if (!PgpHelper.IsNetworkPath(filePath.B()) || PgpHelper.IsUri(filePath.B()))
+            message.SetText("Secret keys file \"");
+            message.AppendString(filePath.GetText());
+            if (!PgpHelper.IsNetworkPath(filePath.GetText()) || PgpHelper.IsUri(filePath.GetText()))
             {
                secretMissing = true;
             }
-            message.y("Secret keys file \"");
-            message.w(filePath.B());
-            message.w("\" ");
-            message.w(secretMissing ? "not existed" : "OK");
-            this.LogDebug(message.B());
+            message.SetText("Secret keys file \"");
+            message.AppendString(filePath.GetText());
+            message.AppendString("\" ");
+            message.AppendString(secretMissing ? "not existed" : "OK");
+            this.LogDebug(message.GetText());
          }
          else if (!PgpHelper.IsNetworkPath(path))
          {
@@ -189,19 +189,19 @@ namespace App.Messaging
       public void SaveKeyring(string path, string publicFileName, string secretFileName)
       {
          ByteBuffer2 message = new ByteBuffer2();
-         message.y("Starting to save current keyring to \"");
-         message.w(path);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to save current keyring to \"");
+         message.AppendString(path);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
          try
          {
             if (PgpHelper.IsRemotePath(path, publicFileName, secretFileName))
             {
                ByteBuffer2 filePath = new ByteBuffer2();
                PgpHelper.AppendPath(path, publicFileName, filePath);
-               SaveKeysToFile(filePath.B(), 1);
+               SaveKeysToFile(filePath.GetText(), 1);
                PgpHelper.AppendPath(path, secretFileName, filePath);
-               SaveKeysToFile(filePath.B(), 2);
+               SaveKeysToFile(filePath.GetText(), 2);
             }
             else
             {
@@ -218,20 +218,20 @@ namespace App.Messaging
       public void ImportKeyFromFile(string path, string publicFileName, string secretFileName, ByteBuffer2 keyId, bool importAll)
       {
          ByteBuffer2 message = new ByteBuffer2();
-         message.y("Starting to import key \"");
-         message.w(keyId.B());
-         message.w("\" from file \"");
-         message.w(path);
-         message.w("\", secret key file name \"");
-         message.w(secretFileName);
-         message.w("\", public key file name \"");
-         message.w(publicFileName);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to import key \"");
+         message.AppendString(keyId.GetText());
+         message.AppendString("\" from file \"");
+         message.AppendString(path);
+         message.AppendString("\", secret key file name \"");
+         message.AppendString(secretFileName);
+         message.AppendString("\", public key file name \"");
+         message.AppendString(publicFileName);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          // An empty id or "*" with importAll merges every key from the source; otherwise a single
          // key is loaded by id.
-         if (importAll && (keyId.w() == 0 || keyId.wd("*")))
+         if (importAll && (keyId.CountBytes() == 0 || keyId.TextEquals("*")))
          {
             Keyring source = new Keyring();
             source.CheckKeyring(path, publicFileName, secretFileName);
@@ -242,9 +242,9 @@ namespace App.Messaging
                PgpKeyEditor key = (PgpKeyEditor)sourceKeys.s(index);
                // Once keyId is filled from the first key it is no longer empty or "*", so later
                // keys keep that first key's list in keyId.
-               if (keyId.w() == 0 || keyId.wd("*"))
+               if (keyId.CountBytes() == 0 || keyId.TextEquals("*"))
                {
-                  keyId.u();
+                  keyId.Reset();
                   key.WriteSubkeyList(keyId);
                }
                this.MergeKey(key, keyId);
@@ -253,7 +253,7 @@ namespace App.Messaging
          else
          {
             PgpKeyEditor single = new PgpKeyEditor();
-            single.LoadFromFiles(path, publicFileName, secretFileName, keyId.B());
+            single.LoadFromFiles(path, publicFileName, secretFileName, keyId.GetText());
             MergeKey(single, keyId);
          }
          LogInfo("Finished key importing");
@@ -266,14 +266,14 @@ namespace App.Messaging
       public void ImportKeyFromData(byte[] bytes, int length, ByteBuffer2 keyId, bool importAll)
       {
          ByteBuffer2 message = new ByteBuffer2();
-         message.y("Starting to import key \"");
-         message.w(keyId.B());
-         message.w("\" from data (length = ");
-         message.M(length);
-         message.w(")");
-         LogInfo(message.B());
+         message.SetText("Starting to import key \"");
+         message.AppendString(keyId.GetText());
+         message.AppendString("\" from data (length = ");
+         message.AppendNumber(length);
+         message.AppendString(")");
+         LogInfo(message.GetText());
 
-         if (importAll && (keyId.w() == 0 || keyId.wd("*")))
+         if (importAll && (keyId.CountBytes() == 0 || keyId.TextEquals("*")))
          {
             Keyring source = new Keyring();
             source.LoadKeyringFromData(bytes, length);
@@ -281,9 +281,9 @@ namespace App.Messaging
             for (int index = 0; index < sourceKeys.F(); index++)
             {
                PgpKeyEditor key = (PgpKeyEditor)sourceKeys.s(index);
-               if (keyId.w() == 0 || keyId.wd("*"))
+               if (keyId.CountBytes() == 0 || keyId.TextEquals("*"))
                {
-                  keyId.u();
+                  keyId.Reset();
                   key.WriteSubkeyList(keyId);
                }
                this.MergeKey(key, keyId);
@@ -292,7 +292,7 @@ namespace App.Messaging
          else
          {
             PgpKeyEditor single = new PgpKeyEditor();
-            single.LoadFromBytes(bytes, length, keyId.B());
+            single.LoadFromBytes(bytes, length, keyId.GetText());
             this.MergeKey(single, keyId);
          }
          LogInfo("Finished key importing");
@@ -301,10 +301,10 @@ namespace App.Messaging
       public void DeleteKey(string keyId)
       {
          ByteBuffer2 message = new ByteBuffer2();
-         message.y("Starting to delete key \"");
-         message.w(keyId);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to delete key \"");
+         message.AppendString(keyId);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          // An unknown id throws code 114 before the listener is notified or anything is removed.
          PgpKeyEditor key = FindKey(keyId);
@@ -327,25 +327,25 @@ namespace App.Messaging
       {
          bool legacy = false;
          ByteBuffer2 message = new ByteBuffer2();
-         message.y("UserId: ");
-         message.w(userId);
-         message.w(", KeyLength: ");
-         message.M(keyLength);
-         message.w(", SubKeyLength: ");
-         message.M(subKeyLength);
-         message.w(", KeyFlags: ");
-         message.M(keyFlags);
-         message.w(", Signature algorithm: ");
-         message.w(hashAlgorithm);
-         message.w(", Symmetric algorithm: ");
-         message.w(symmetricAlgorithm);
-         message.w(", Public Key algorithm: ");
-         message.w(publicKeyAlgorithm);
-         message.M(keyLength);
-         message.w(", Validity Time: ");
-         message.M(validity);
-         message.w(" sec");
-         this.LogDebug(message.B());
+         message.SetText("UserId: ");
+         message.AppendString(userId);
+         message.AppendString(", KeyLength: ");
+         message.AppendNumber(keyLength);
+         message.AppendString(", SubKeyLength: ");
+         message.AppendNumber(subKeyLength);
+         message.AppendString(", KeyFlags: ");
+         message.AppendNumber(keyFlags);
+         message.AppendString(", Signature algorithm: ");
+         message.AppendString(hashAlgorithm);
+         message.AppendString(", Symmetric algorithm: ");
+         message.AppendString(symmetricAlgorithm);
+         message.AppendString(", Public Key algorithm: ");
+         message.AppendString(publicKeyAlgorithm);
+         message.AppendNumber(keyLength);
+         message.AppendString(", Validity Time: ");
+         message.AppendNumber(validity);
+         message.AppendString(" sec");
+         this.LogDebug(message.GetText());
 
          if (!PgpHelper.MatchesArmorHeader(userId))
          {
@@ -361,35 +361,35 @@ namespace App.Messaging
          }
          else if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, PgpHelper.ParseHashAlgorithm(hashAlgorithm)))
          {
-            message.y("Unsupported hash: ");
-            message.w(hashAlgorithm);
-            message.w(".");
-            throw new CodedException(126, message.B());
+            message.SetText("Unsupported hash: ");
+            message.AppendString(hashAlgorithm);
+            message.AppendString(".");
+            throw new CodedException(126, message.GetText());
          }
          else if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, PgpHelper.ParseSymmetricAlgorithm(symmetricAlgorithm)))
          {
-            message.y("Unsupported symmetric algorithm: ");
-            message.w(symmetricAlgorithm);
-            message.w(".");
-            throw new CodedException(125, message.B());
+            message.SetText("Unsupported symmetric algorithm: ");
+            message.AppendString(symmetricAlgorithm);
+            message.AppendString(".");
+            throw new CodedException(125, message.GetText());
          }
          else
          {
             // The name is compared case-folded; "RSA-LEGACY" becomes plain RSA with the legacy
             // flag set.
-            message.y(publicKeyAlgorithm);
-            message.L();
-            if (message.wd("RSA-LEGACY"))
+            message.SetText(publicKeyAlgorithm);
+            message.ToUpper();
+            if (message.TextEquals("RSA-LEGACY"))
             {
                publicKeyAlgorithm = "RSA";
                legacy = true;
             }
             if (!PgpHelper.ContainsByte(PgpConstants.PreferredPublicKeyTypes, 3, PgpHelper.ParsePublicKeyAlgorithm(publicKeyAlgorithm)))
             {
-               message.y("Unsupported public key algorithm: ");
-               message.w(publicKeyAlgorithm);
-               message.w(".");
-               throw new CodedException(109, message.B());
+               message.SetText("Unsupported public key algorithm: ");
+               message.AppendString(publicKeyAlgorithm);
+               message.AppendString(".");
+               throw new CodedException(109, message.GetText());
             }
 
             try
@@ -423,12 +423,12 @@ namespace App.Messaging
          ByteBuffer2 data = new ByteBuffer2();
          ByteBuffer2 message = new ByteBuffer2();
 
-         message.y("Starting to save all ");
-         message.w(kinds == 2 ? "secret" : (kinds == 1 ? "public" : "public and secret"));
-         message.w(" keys to \"");
-         message.w(fileName);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Starting to save all ");
+         message.AppendString(kinds == 2 ? "secret" : (kinds == 1 ? "public" : "public and secret"));
+         message.AppendString(" keys to \"");
+         message.AppendString(fileName);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          EncodeKeys(kinds, data);
          // Close failures are swallowed so that they never replace an exception raised by the
@@ -437,7 +437,7 @@ namespace App.Messaging
          try
          {
             stream = new FileOutputStream(fileName);
-            stream.WriteBytes(data.F());
+            stream.WriteBytes(data.GetBuffer());
          }
          finally
          {
@@ -465,9 +465,9 @@ namespace App.Messaging
          for (int index = 0; index < keys.F(); index++)
          {
             PgpKeyEditor key = (PgpKeyEditor)keys.s(index);
-            message.y("Saving key: ");
+            message.SetText("Saving key: ");
             key.WriteSubkeyList(message);
-            LogInfo(message.B());
+            LogInfo(message.GetText());
 
             if ((kinds & 1) != 0)
             {
@@ -496,28 +496,28 @@ namespace App.Messaging
       /// </summary>
       private void DecodeKeys(ByteBuffer2 data)
       {
-         if (data == null || data.w() <= 0)
+         if (data == null || data.CountBytes() <= 0)
          {
             return;
          }
 
-         if (PgpHelper.IsOldFormatHeader(data.F()[0]))
+         if (PgpHelper.IsOldFormatHeader(data.GetBuffer()[0]))
          {
             this.LogDebug("Key file is ASCII armored, starting to decode");
             ArmoredStream armor = new ArmoredStream();
             ByteBuffer2 decoded = new ByteBuffer2();
-            while (data.w() > 0)
+            while (data.CountBytes() > 0)
             {
                armor.ParseArmor(data, true);
-               decoded.y(armor.GetPayload(), armor.GetPayloadLength());
+               decoded.SetFromStart(armor.GetPayload(), armor.GetPayloadLength());
             }
-            data.wJ(decoded);
+            data.AppendBuffer(decoded);
          }
 
          ObjectList rings = new ObjectList();
          this.LogDebug("Starting to decode PGP keys");
          StringList errors = new StringList();
-         PgpKeyRing.ParseKeyRings(data.F(), data.w(), rings, ignoreTrust, errors);
+         PgpKeyRing.ParseKeyRings(data.GetBuffer(), data.CountBytes(), rings, ignoreTrust, errors);
 
          // Parse errors do not stop the load; each one goes to the listener as code 117, or is
          // dropped when no listener is set.
@@ -563,9 +563,9 @@ namespace App.Messaging
             }
             else
             {
-               keyId.u();
+               keyId.Reset();
                ring.WriteKeyIdentifier(keyId);
-               key = FindKey(keyId.B());
+               key = FindKey(keyId.GetText());
                if (key == null)
                {
                   key = new PgpKeyEditor();
@@ -594,7 +594,7 @@ namespace App.Messaging
       {
          ByteBuffer2 identity = new ByteBuffer2();
          key.WriteKeyIdentity(identity);
-         PgpKeyEditor existing = FindKey(identity.B());
+         PgpKeyEditor existing = FindKey(identity.GetText());
 
          if (existing != null)
          {
@@ -670,10 +670,10 @@ namespace App.Messaging
       {
          ByteBuffer2 message = new ByteBuffer2();
 
-         message.y("Trying find key \"");
-         message.w(keyId);
-         message.w("\"");
-         LogInfo(message.B());
+         message.SetText("Trying find key \"");
+         message.AppendString(keyId);
+         message.AppendString("\"");
+         LogInfo(message.GetText());
 
          if (keys == null || keys.F() <= 0)
          {
@@ -685,8 +685,8 @@ namespace App.Messaging
             keyId = "*";
          }
          ByteBuffer2 pattern = new ByteBuffer2();
-         pattern.y(keyId);
-         if (pattern.wd("*"))
+         pattern.SetText(keyId);
+         if (pattern.TextEquals("*"))
          {
             return (PgpKeyEditor)keys.s(0);
          }
@@ -711,14 +711,14 @@ namespace App.Messaging
       /// </summary>
       public override string ToString()
       {
-         text.u();
+         text.Reset();
          for (int index = 0; index < keys.F(); index++)
          {
             PgpKeyEditor key = (PgpKeyEditor)keys.s(index);
-            text.w(key.ToString());
+            text.AppendString(key.ToString());
          }
 
-         return text.B();
+         return text.GetText();
       }
 
    }

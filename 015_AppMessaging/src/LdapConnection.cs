@@ -1215,7 +1215,7 @@ this.SendBytes(packet);
 // Simple binds and password changes carry a secret in the packet, so for those only the summary is
 // traced and the hex dump is left empty.
 bool holdsSecret = (action == ActionBind && base.GetState() == 0) || this.currentAction == ActionSetPassword;
-this.NotifyAttribute(0, trace.B(), holdsSecret ? "" : this.HexDump(packet));
+this.NotifyAttribute(0, trace.GetText(), holdsSecret ? "" : this.HexDump(packet));
 // An unbind gets no response, and without a pending message nobody waits. In both cases the method
 // returns right after sending.
 if ((action == ActionUnbind) || pending == null)
@@ -1460,7 +1460,7 @@ return StringUtil2.ToLatin1String(codec.GetEncoded());
 
 private void AppendOperation(string name, int id, ByteBuffer2 trace)
 {
-trace.w(name + "(" + id + ")");
+trace.AppendString(name + "(" + id + ")");
 }
 
 private void AppendField(string name, string value, ByteBuffer2 trace)
@@ -1473,15 +1473,15 @@ return;
 }
 else if (StringUtil2.IsNullOrEmpty(name) && !StringUtil2.IsNullOrEmpty(value))
 {
-trace.w(" \"" + value + "\"");
+trace.AppendString(" \"" + value + "\"");
 }
 else if (!StringUtil2.IsNullOrEmpty(name) && StringUtil2.IsNullOrEmpty(value))
 {
-trace.w(" " + name);
+trace.AppendString(" " + name);
 }
 else
 {
-trace.w(" " + name + "=\"" + value + "\"");
+trace.AppendString(" " + name + "=\"" + value + "\"");
 }
 }
 
@@ -2855,7 +2855,7 @@ break;
  break;
  }
  // Every received message is traced with direction 1, with its summary and a hex dump.
- this.NotifyAttribute(1, trace.B(), this.HexDump(response.bgk));
+ this.NotifyAttribute(1, trace.GetText(), this.HexDump(response.bgk));
  }
  }
  catch (CodedException ex)

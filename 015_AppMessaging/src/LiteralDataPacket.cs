@@ -39,16 +39,16 @@ namespace App.Messaging
       public String GetFileName()
       {
          this.EnsureParsed();
-         return this.fileName.B();
+         return this.fileName.GetText();
       }
 
       public void SetFileName(String name)
       {
          // An empty name is always stored and marks the packet dirty, even when it does not
          // change.
-         if (PgpHelper.IsNullOrEmpty(name) || !this.fileName.wd(name))
+         if (PgpHelper.IsNullOrEmpty(name) || !this.fileName.TextEquals(name))
          {
-            this.fileName.y(name);
+            this.fileName.SetText(name);
             ((PgpPacket)this).MarkDirty();
          }
       }
@@ -70,18 +70,18 @@ namespace App.Messaging
       public byte[] GetData()
       {
          this.EnsureParsed();
-         return data.F();
+         return data.GetBuffer();
       }
 
       public int GetDataLength()
       {
          this.EnsureParsed();
-         return data.w();
+         return data.CountBytes();
       }
 
       public void SetData(byte[] bytes, int length)
       {
-         data.p(bytes, length);
+         data.SetFromStart(bytes, length);
          ((PgpPacket)this).MarkDirty();
       }
 
@@ -105,34 +105,34 @@ namespace App.Messaging
 
          // The name field is a length byte followed by the text, so names longer than 255 bytes do
          // not fit.
-         if (this.fileName.w() <= 0)
+         if (this.fileName.CountBytes() <= 0)
          {
             PgpPacket.WriteNumber(target, 0, 1);
          }
          else
          {
-            byte[] nameBytes = StringUtil2.GetUtf8Bytes(this.fileName.B());
+            byte[] nameBytes = StringUtil2.GetUtf8Bytes(this.fileName.GetText());
             PgpPacket.WriteNumber(target, nameBytes.Length, 1);
-            PgpPacket.WriteText(target, this.fileName.B());
+            PgpPacket.WriteText(target, this.fileName.GetText());
          }
 
          // Stored in milliseconds and written as whole seconds, so sub-second precision is lost;
          // for example 1500 ms is written as 1.
          PgpPacket.WriteTimestamp(target, this.modificationTime);
 
-         target.y(data.F(), data.w());
+         target.SetFromStart(data.GetBuffer(), data.CountBytes());
       }
 
       protected internal override void ReadBody()
       {
          format = this.ReadNumber(1);
 
-         this.fileName.u();
+         this.fileName.Reset();
          CopyBodyBytes(fileName, this.ReadNumber(1));
 
          this.modificationTime = ReadTimestamp();
 
-         data.u();
+         data.Reset();
          // A count of -1 takes every byte left in the body as data.
          this.CopyBytes(data, -1);
       }
@@ -161,21 +161,21 @@ namespace App.Messaging
       {
          base.ToString();
 
-         summaryBuffer.w("\r\n\tFormat: ");
-         summaryBuffer.w(PgpHelper.GetLiteralFormatName(this.IsStreamed()));
-         summaryBuffer.w("\r\n\tFilename: ");
-         summaryBuffer.w(GetFileName());
-         summaryBuffer.w("\r\n\tModification Date: ");
+         summaryBuffer.AppendString("\r\n\tFormat: ");
+         summaryBuffer.AppendString(PgpHelper.GetLiteralFormatName(this.IsStreamed()));
+         summaryBuffer.AppendString("\r\n\tFilename: ");
+         summaryBuffer.AppendString(GetFileName());
+         summaryBuffer.AppendString("\r\n\tModification Date: ");
          PgpHelper.AppendFormattedDate(this.GetModificationTime(), "dd-MMM-yyyy HH:mm:ss", summaryBuffer);
 
-         summaryBuffer.w("\r\n\tData: ");
+         summaryBuffer.AppendString("\r\n\tData: ");
          if (this.HasInput() || this.HasOutput())
          {
-            summaryBuffer.w("[Dynamic Data]");
+            summaryBuffer.AppendString("[Dynamic Data]");
             if (this.HasInput())
             {
-               summaryBuffer.w(", len = ");
-               summaryBuffer.M(this.GetBodyLength());
+               summaryBuffer.AppendString(", len = ");
+               summaryBuffer.AppendNumber(this.GetBodyLength());
             }
          }
          else if (this.IsStreamed() == 116 || this.IsStreamed() == 117)
@@ -187,7 +187,7 @@ namespace App.Messaging
             PgpHelper.AppendSaltString(GetData(), GetDataLength(), summaryBuffer);
          }
 
-         return summaryBuffer.B();
+         return summaryBuffer.GetText();
       }
    }
 }

@@ -19,15 +19,15 @@ prefixes.Clear();
 uris.Clear();
 extraPrefixes.Clear();
 extraUris.Clear();
-elementName.u();
+elementName.Reset();
 this.enabled = false;
 this.depth = -1;
 }
 public string GetElementName() {
-return elementName.B();
+return elementName.GetText();
 }
 public void SetElementName(string name) {
-elementName.y(name);
+elementName.SetText(name);
 }
 public bool IsEnabled() {
 return enabled;
@@ -55,10 +55,10 @@ return TryLookupNamespace(prefixes, uris, prefix, uri);
 /// </summary>
 public static bool TryLookupNamespace(StringList keys, StringList values, string key, ByteBuffer2 result) {
 ByteBuffer2 keyText = new ByteBuffer2();
-keyText.y(key);
+keyText.SetText(key);
 for (int index = 0; index < keys.Size(); index++) {
-if (keyText.wd(keys.Get(index))) {
-result.y(values.Get(index));
+if (keyText.TextEquals(keys.Get(index))) {
+result.SetText(values.Get(index));
 return true;
 }
 }
@@ -66,10 +66,10 @@ return false;
 }
 public bool TryGetExtraNamespace(string prefix, ByteBuffer2 uri) {
 ByteBuffer2 prefixText = new ByteBuffer2();
-prefixText.y(prefix);
+prefixText.SetText(prefix);
 for (int index = 0; index < extraPrefixes.Size(); index++) {
-if (prefixText.wd(extraPrefixes.Get(index))) {
-uri.y(extraUris.Get(index));
+if (prefixText.TextEquals(extraPrefixes.Get(index))) {
+uri.SetText(extraUris.Get(index));
 return true;
 }
 }
@@ -82,19 +82,19 @@ return false;
 public bool TryGetNamespaceIgnoringPrefix(string name, ByteBuffer2 uri) {
 ByteBuffer2 localName = new ByteBuffer2();
 ByteBuffer2 candidate = new ByteBuffer2();
-localName.y(name);
-int colon = localName.wC(":");
+localName.SetText(name);
+int colon = localName.IndexOf(":");
 if (colon >= 0) {
-localName.wq(colon + 1);
+localName.RemoveHead(colon + 1);
 }
 for (int index = 0; index < extraPrefixes.Size(); index++) {
-candidate.y(extraPrefixes.Get(index));
-colon = candidate.wC(":");
+candidate.SetText(extraPrefixes.Get(index));
+colon = candidate.IndexOf(":");
 if (colon >= 0) {
-candidate.wq(colon + 1);
+candidate.RemoveHead(colon + 1);
 }
-if (localName.wd(candidate.B())) {
-uri.y(extraUris.Get(index));
+if (localName.TextEquals(candidate.GetText())) {
+uri.SetText(extraUris.Get(index));
 return true;
 }
 }
@@ -136,9 +136,9 @@ target.Append(extraPrefixes.Get(index));
 }
 public override String ToString() {
 ByteBuffer2 text = new ByteBuffer2();
-text.y(elementName.ToString());
-text.w(": ");
-text.w(prefixes.ToString());
+text.SetText(elementName.ToString());
+text.AppendString(": ");
+text.AppendString(prefixes.ToString());
 return text.ToString();
 }
 }

@@ -1534,14 +1534,14 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		throw new CodedException(ErrorMissingServerAuthUrl, "The ServerAuthURL property must be set before calling this method.");
 	  }
 	  ByteBuffer2 ae = new ByteBuffer2();
-	  ae.w("client_id=");
-	  ae.qM(this.clientId);
+	  ae.AppendString("client_id=");
+	  ae.AppendUrlEncoded(this.clientId);
 	  if (!IsNullOrEmpty(this.scope))
 	  {
-		ae.w("&scope=");
-		ae.qM(this.scope);
+		ae.AppendString("&scope=");
+		ae.AppendUrlEncoded(this.scope);
 	  }
-	  this.PostTokenRequest(this.serverAuthUrl, ae.B(), true);
+	  this.PostTokenRequest(this.serverAuthUrl, ae.GetText(), true);
 	  this.authorizationCode = GetParameter("device_code");
 	  SetExpiresIn(GetParameter("expires_in"));
 	  string ag = GetParameter("interval");
@@ -1570,19 +1570,19 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		throw new CodedException(ErrorMissingAuthorizationCode, "No AuthorizationCode specified. Call GetAuthorizationURL first to populate AuthorizationCode automatically.");
 	  }
 	  ByteBuffer2 ae = new ByteBuffer2();
-	  ae.w("code=");
-	  ae.qM(this.authorizationCode);
-	  ae.w("&client_id=");
-	  ae.qM(this.clientId);
-	  ae.w("&client_secret=");
-	  ae.qM(this.clientSecret);
-	  ae.w("&grant_type=http://oauth.net/grant_type/device/1.0");
+	  ae.AppendString("code=");
+	  ae.AppendUrlEncoded(this.authorizationCode);
+	  ae.AppendString("&client_id=");
+	  ae.AppendUrlEncoded(this.clientId);
+	  ae.AppendString("&client_secret=");
+	  ae.AppendUrlEncoded(this.clientSecret);
+	  ae.AppendString("&grant_type=http://oauth.net/grant_type/device/1.0");
 	  string ag = "authorization_pending";
 	  while (!this.cancelled && this.remainingSeconds > 0 && IsNullOrEmpty(this.accessToken) && EqualsIgnoreCase(ag, "authorization_pending"))
 	  {
 		WaitSeconds(this.pollingInterval);
 		this.remainingSeconds -= this.pollingInterval;
-		this.PostTokenRequest(this.serverTokenUrl, ae.B(), false);
+		this.PostTokenRequest(this.serverTokenUrl, ae.GetText(), false);
 		ag = GetParameter("error");
 	  }
 	  if (!IsNullOrEmpty(ag))
@@ -1632,33 +1632,33 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  ByteBuffer2 ag = new ByteBuffer2();
 	  if (this.profile == ProfileJwt)
 	  {
-		ag.w("grant_type=");
-		ag.qM("urn:ietf:params:oauth:grant-type:jwt-bearer");
-		ag.w("&assertion=");
-		ag.qM(this.jwtAssertion);
+		ag.AppendString("grant_type=");
+		ag.AppendUrlEncoded("urn:ietf:params:oauth:grant-type:jwt-bearer");
+		ag.AppendString("&assertion=");
+		ag.AppendUrlEncoded(this.jwtAssertion);
 	  }
 	  else
 	  {
 		if (ae)
 		{
-		  ag.w("refresh_token=");
-		  ag.qM(this.refreshToken);
+		  ag.AppendString("refresh_token=");
+		  ag.AppendUrlEncoded(this.refreshToken);
 		}
 		else
 		{
-		  ag.w("code=");
-		  ag.qM(this.authorizationCode);
+		  ag.AppendString("code=");
+		  ag.AppendUrlEncoded(this.authorizationCode);
 		  if (this.redirectUri.Length > 0 || this.includeEmptyRedirectUri)
 		  {
-			ag.w("&redirect_uri=");
-			ag.qM(this.redirectUri);
+			ag.AppendString("&redirect_uri=");
+			ag.AppendUrlEncoded(this.redirectUri);
 		  }
 		}
-		ag.w("&client_id=");
-		ag.qM(this.clientId);
-		ag.w("&client_secret=");
-		ag.qM(this.clientSecret);
-		ag.w("&grant_type=" + (ae ? "refresh_token" : "authorization_code"));
+		ag.AppendString("&client_id=");
+		ag.AppendUrlEncoded(this.clientId);
+		ag.AppendString("&client_secret=");
+		ag.AppendUrlEncoded(this.clientSecret);
+		ag.AppendString("&grant_type=" + (ae ? "refresh_token" : "authorization_code"));
 	  }
 	  if (!IsNullOrEmpty(this.office365Capability) && !IsNullOrEmpty(this.office365ApiVersion) && IsNullOrEmpty(GetOffice365Resource()))
 	  {
@@ -1667,12 +1667,12 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  int ak;
 	  for (ak = 0; ak < this.formVarNames.Size(); ++ak)
 	  {
-		ag.w("&");
-		ag.w(this.formVarNames.Get(ak));
-		ag.w("=");
-		ag.qM(this.formVarValues.Get(ak));
+		ag.AppendString("&");
+		ag.AppendString(this.formVarNames.Get(ak));
+		ag.AppendString("=");
+		ag.AppendUrlEncoded(this.formVarValues.Get(ak));
 	  }
-	  PostTokenRequest(this.serverTokenUrl, ag.B(), true);
+	  PostTokenRequest(this.serverTokenUrl, ag.GetText(), true);
 	  if (!ae && !IsNullOrEmpty(this.accessToken) && !IsNullOrEmpty(this.office365Capability) && !IsNullOrEmpty(this.office365ApiVersion))
 	  {
 		DiscoverOffice365Service();
@@ -1923,8 +1923,8 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		return GetParameter("verification_url");
 	  }
 	  ByteBuffer2 ae = new ByteBuffer2();
-	  ae.y(this.serverAuthUrl);
-	  ae.wR(((this.serverAuthUrl.IndexOf("?") < 0) ? '?' : '&'));
+	  ae.SetText(this.serverAuthUrl);
+	  ae.AppendChar(((this.serverAuthUrl.IndexOf("?") < 0) ? '?' : '&'));
 	  AddParameter("client_id", this.clientId);
 	  AddParameter("response_type", (this.profile == ProfileBrowser || IsGrantType(GrantImplicit)) ? "token" : "code");
 	  AddParameter("redirect_uri", this.redirectUri);
@@ -1938,42 +1938,42 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		NamedValue ak = (NamedValue)this.parameters.s(ag);
 		if (ak.IsEnabled())
 		{
-		  ae.qM(ak.GetName());
-		  ae.wR('=');
-		  ae.qM(ak.GetValue());
-		  ae.wR('&');
+		  ae.AppendUrlEncoded(ak.GetName());
+		  ae.AppendChar('=');
+		  ae.AppendUrlEncoded(ak.GetValue());
+		  ae.AppendChar('&');
 		}
 	  }
-	  ae.wE(ae.w() - 1);
-	  return ae.B();
+	  ae.RemoveFrom(ae.CountBytes() - 1);
+	  return ae.GetText();
 	}
 
   private void AuthorizeWithPassword()
 	{
 	  ByteBuffer2 ae = new ByteBuffer2();
-	  ae.w("grant_type=password");
-	  ae.w("&username=");
-	  ae.qM(this.clientId);
-	  ae.w("&password=");
-	  ae.qM(this.clientSecret);
+	  ae.AppendString("grant_type=password");
+	  ae.AppendString("&username=");
+	  ae.AppendUrlEncoded(this.clientId);
+	  ae.AppendString("&password=");
+	  ae.AppendUrlEncoded(this.clientSecret);
 	  if (this.scope.Length > 0)
 	  {
-		ae.w("&scope=");
-		ae.qM(this.scope);
+		ae.AppendString("&scope=");
+		ae.AppendUrlEncoded(this.scope);
 	  }
 	  int ag;
 	  for (ag = 0; ag < this.formVarNames.Size(); ++ag)
 	  {
-		ae.w("&");
-		ae.w(this.formVarNames.Get(ag));
-		ae.w("=");
-		ae.qM(this.formVarValues.Get(ag));
+		ae.AppendString("&");
+		ae.AppendString(this.formVarNames.Get(ag));
+		ae.AppendString("=");
+		ae.AppendUrlEncoded(this.formVarValues.Get(ag));
 	  }
 	  try
 	  {
 		SetUserName(this.clientId);
 		SetPassword(this.clientSecret);
-		PostTokenRequest(this.serverTokenUrl, ae.B(), true);
+		PostTokenRequest(this.serverTokenUrl, ae.GetText(), true);
 	  }
 	  finally
 	  {
@@ -1985,25 +1985,25 @@ internal sealed class OAuthAuthenticator : HttpRequester2
   private void AuthorizeWithClientCredentials()
 	{
 	  ByteBuffer2 ae = new ByteBuffer2();
-	  ae.w("grant_type=client_credentials");
+	  ae.AppendString("grant_type=client_credentials");
 	  if (this.scope.Length > 0)
 	  {
-		ae.w("&scope=");
-		ae.qM(this.scope);
+		ae.AppendString("&scope=");
+		ae.AppendUrlEncoded(this.scope);
 	  }
 	  int ag;
 	  for (ag = 0; ag < this.formVarNames.Size(); ++ag)
 	  {
-		ae.w("&");
-		ae.w(this.formVarNames.Get(ag));
-		ae.w("=");
-		ae.qM(this.formVarValues.Get(ag));
+		ae.AppendString("&");
+		ae.AppendString(this.formVarNames.Get(ag));
+		ae.AppendString("=");
+		ae.AppendUrlEncoded(this.formVarValues.Get(ag));
 	  }
 	  try
 	  {
 		SetUserName(this.clientId);
 		SetPassword(this.clientSecret);
-		PostTokenRequest(this.serverTokenUrl, ae.B(), true);
+		PostTokenRequest(this.serverTokenUrl, ae.GetText(), true);
 	  }
 	  finally
 	  {

@@ -84,14 +84,14 @@ namespace App.Messaging
       public byte[] GetKeyId()
       {
          this.EnsureParsed();
-         return keyId.F();
+         return keyId.GetBuffer();
       }
 
       public void SetKeyId(byte[] id, int length)
       {
-         if (!keyId.w(id, length))
+         if (!keyId.ContentEquals(id, length))
          {
-            keyId.p(id, length);
+            keyId.SetFromStart(id, length);
             this.MarkDirty();
          }
       }
@@ -120,11 +120,11 @@ namespace App.Messaging
          PgpPacket.WriteNumber(target, publicKeyAlgorithm, 1);
 
          // A key id is required; writing without one throws code 114.
-         if (keyId.w() <= 0)
+         if (keyId.CountBytes() <= 0)
          {
             throw new CodedException(114, PgpHelper.GetPgpPacketError(114));
          }
-         PgpPacket.WriteFixedBytes(target, keyId.F(), keyId.w());
+         PgpPacket.WriteFixedBytes(target, keyId.GetBuffer(), keyId.CountBytes());
          // The flag byte is inverted on the wire: 0 means nested, and any other value means not
          // nested.
          PgpPacket.WriteNumber(target, nested ? 0 : 1, 1);
@@ -142,7 +142,7 @@ namespace App.Messaging
          hashAlgorithm = this.ReadNumber(1);
          publicKeyAlgorithm = this.ReadNumber(1);
 
-         keyId.u();
+         keyId.Reset();
          this.CopyEightBytes(keyId);
 
          nested = (this.ReadNumber(1) == 0);
@@ -152,22 +152,22 @@ namespace App.Messaging
       {
          base.ToString();
 
-         summaryBuffer.w("\r\n\tVersion: ");
-         summaryBuffer.M(IsSubpacket());
-         summaryBuffer.w("\r\n\tSignature Type: ");
-         summaryBuffer.M(GetSignatureType());
-         summaryBuffer.w(", ");
-         summaryBuffer.w(PgpHelper.GetSignatureTypeName(GetSignatureType()));
-         summaryBuffer.w("\r\n\tHash Algorithm: ");
-         summaryBuffer.w(PgpHelper.GetHashName(GetTag()));
-         summaryBuffer.w("\r\n\tPublic-key Algorithm: ");
-         summaryBuffer.w(PgpHelper.GetPublicKeyName(GetPublicKeyAlgorithm()));
-         summaryBuffer.w("\r\n\tKeyId: ");
+         summaryBuffer.AppendString("\r\n\tVersion: ");
+         summaryBuffer.AppendNumber(IsSubpacket());
+         summaryBuffer.AppendString("\r\n\tSignature Type: ");
+         summaryBuffer.AppendNumber(GetSignatureType());
+         summaryBuffer.AppendString(", ");
+         summaryBuffer.AppendString(PgpHelper.GetSignatureTypeName(GetSignatureType()));
+         summaryBuffer.AppendString("\r\n\tHash Algorithm: ");
+         summaryBuffer.AppendString(PgpHelper.GetHashName(GetTag()));
+         summaryBuffer.AppendString("\r\n\tPublic-key Algorithm: ");
+         summaryBuffer.AppendString(PgpHelper.GetPublicKeyName(GetPublicKeyAlgorithm()));
+         summaryBuffer.AppendString("\r\n\tKeyId: ");
          PgpHelper.AppendSaltString(GetKeyId(), 8, summaryBuffer);
-         summaryBuffer.w("\r\n\tNested: ");
-         summaryBuffer.w(IsNested() ? "True" : "False");
+         summaryBuffer.AppendString("\r\n\tNested: ");
+         summaryBuffer.AppendString(IsNested() ? "True" : "False");
 
-         return summaryBuffer.B();
+         return summaryBuffer.GetText();
       }
    }
 }

@@ -25,7 +25,7 @@ namespace App.Messaging
         {
             if (this.Output != null)
             {
-                this.Output.d(data);
+                this.Output.Append(data);
             }
         }
     }

@@ -17,7 +17,7 @@ public PathMatchState() {
 Reset();
 }
 public void Reset() {
-pendingName.u();
+pendingName.Reset();
 elementCount = 0;
 namedCount = 0;
 stepIndex = -1;
@@ -40,12 +40,12 @@ public void SetFirstNamespace(NamespaceScope scope) {
 firstNamespace = scope;
 }
 public void SetPendingName(string name) {
-pendingName.y(name);
+pendingName.SetText(name);
 }
 public void Advance(NamespaceScope scope) {
 currentNamespace = scope;
 elementCount++;
-if (pendingName.w() > 0 && MatchesName(scope, pendingName.B())) {
+if (pendingName.CountBytes() > 0 && MatchesName(scope, pendingName.GetText())) {
 namedCount++;
 }
 }
@@ -79,16 +79,16 @@ return true;
 }
 private bool MatchesName(NamespaceScope scope, string name) {
 ByteBuffer2 expected = new ByteBuffer2();
-expected.y(name);
-if (expected.wd(scope.GetElementName())) {
+expected.SetText(name);
+if (expected.TextEquals(scope.GetElementName())) {
 return true;
 }
 ByteBuffer2 actual = new ByteBuffer2();
-actual.w(scope.GetElementName());
+actual.AppendString(scope.GetElementName());
 ByteBuffer2 suffix = new ByteBuffer2();
-suffix.w(":");
-suffix.w(expected.B());
-if (suffix.w() < actual.w() && actual.wa(suffix.B())) {
+suffix.AppendString(":");
+suffix.AppendString(expected.GetText());
+if (suffix.CountBytes() < actual.CountBytes() && actual.EndsWithIgnoreCase(suffix.GetText())) {
 return true;
 }
 return false;

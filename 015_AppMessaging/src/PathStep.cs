@@ -9,15 +9,15 @@ Reset();
 }
 public void Reset() {
 index = -1;
-attributeName.u();
-attributeValue.u();
-nodeName.u();
+attributeName.Reset();
+attributeValue.Reset();
+nodeName.Reset();
 }
 private void SubstringRange(ByteBuffer2 buffer, int start, int end) {
-buffer.B(start, end);
+buffer.KeepRange(start, end);
 }
 private void SubstringFrom(ByteBuffer2 buffer, int start) {
-buffer.wq(start);
+buffer.RemoveHead(start);
 }
 /// <summary>
 /// Returns 0 on success and 1 on a malformed step. Example: "item[2]" gives node "item" with index
@@ -26,35 +26,35 @@ buffer.wq(start);
 public int Parse(string step) {
 Reset();
 ByteBuffer2 text = new ByteBuffer2();
-text.y(step);
-if (text.wl("@")) {
-return ParseAttribute(text.B());
+text.SetText(step);
+if (text.StartsWith("@")) {
+return ParseAttribute(text.GetText());
 }
-int open = text.wC("[");
-int close = text.wC("]");
+int open = text.IndexOf("[");
+int close = text.IndexOf("]");
 if (open >= 0 && close > open) {
 ByteBuffer2 predicate = new ByteBuffer2();
-nodeName.y(step);
+nodeName.SetText(step);
 SubstringRange(nodeName, 0, open);
-nodeName.O();
-predicate.y(step);
+nodeName.Trim();
+predicate.SetText(step);
 SubstringRange(predicate, open + 1, close);
-predicate.O();
+predicate.Trim();
 SubstringFrom(text, close + 1);
-text.O();
+text.Trim();
 // Any text after "]" makes the step invalid, so only one predicate is allowed.
-if (text.w() > 0) {
-nodeName.u();
+if (text.CountBytes() > 0) {
+nodeName.Reset();
 return 1;
 }
-if (predicate.wl("@")) {
-return ParseAttribute(predicate.B());
+if (predicate.StartsWith("@")) {
+return ParseAttribute(predicate.GetText());
 }
-return ParseIndex(predicate.B());
+return ParseIndex(predicate.GetText());
 }
 if (open < 0 && close < 0) {
-nodeName.y(step);
-nodeName.O();
+nodeName.SetText(step);
+nodeName.Trim();
 return 0;
 }
 // A lone "[" or "]", or "]" before "[", is rejected.
@@ -64,67 +64,67 @@ public bool HasIndex() {
 return index > 0;
 }
 public bool HasAttributeFilter() {
-return attributeName.w() > 0 && attributeValue.w() > 0;
+return attributeName.CountBytes() > 0 && attributeValue.CountBytes() > 0;
 }
 public bool HasNodeName() {
-return nodeName.w() > 0;
+return nodeName.CountBytes() > 0;
 }
 public string GetNodeName() {
-return nodeName.B();
+return nodeName.GetText();
 }
 public int GetIndex() {
 return index;
 }
 public bool MatchesAttribute(NamespaceScope scope) {
 ByteBuffer2 value = new ByteBuffer2();
-return scope.TryGetNamespaceIgnoringPrefix(attributeName.B(), value) && value.wd(attributeValue.B());
+return scope.TryGetNamespaceIgnoringPrefix(attributeName.GetText(), value) && value.TextEquals(attributeValue.GetText());
 }
 public bool MatchesNode(NamespaceScope scope) {
-if (nodeName.wd(scope.GetElementName())) {
+if (nodeName.TextEquals(scope.GetElementName())) {
 return true;
 }
 ByteBuffer2 name = new ByteBuffer2();
-name.w(scope.GetElementName());
+name.AppendString(scope.GetElementName());
 ByteBuffer2 suffix = new ByteBuffer2();
-suffix.w(":");
-suffix.w(nodeName.B());
+suffix.AppendString(":");
+suffix.AppendString(nodeName.GetText());
 // Accepts a prefixed element name. Example: "ns:item" matches node "item" because it ends with
 // ":item".
-if (suffix.w() < name.w() && name.wa(suffix.B())) {
+if (suffix.CountBytes() < name.CountBytes() && name.EndsWithIgnoreCase(suffix.GetText())) {
 return true;
 }
 return false;
 }
 private int ParseAttribute(string text) {
 ByteBuffer2 buffer = new ByteBuffer2();
-buffer.y(text);
-if (buffer.wl("@")) {
+buffer.SetText(text);
+if (buffer.StartsWith("@")) {
 // equals must be greater than 0, so "@=x" with no attribute name is rejected.
-int equals = buffer.wM('=');
+int equals = buffer.IndexOf('=');
 if (equals > 0) {
-attributeName.y(buffer.B());
-attributeValue.y(buffer.B());
+attributeName.SetText(buffer.GetText());
+attributeValue.SetText(buffer.GetText());
 SubstringRange(attributeName, 1, equals);
 SubstringFrom(attributeValue, equals + 1);
-attributeName.O();
-attributeValue.O();
+attributeName.Trim();
+attributeValue.Trim();
 // Only one matching pair of surrounding quotes is stripped.
-if (attributeValue.wl("\"") && attributeValue.wa("\"")) {
-attributeValue.wO('"');
-} else if (attributeValue.wl("'") && attributeValue.wa("'")) {
-attributeValue.wO('\'');
+if (attributeValue.StartsWith("\"") && attributeValue.EndsWithIgnoreCase("\"")) {
+attributeValue.Unquote('"');
+} else if (attributeValue.StartsWith("'") && attributeValue.EndsWithIgnoreCase("'")) {
+attributeValue.Unquote('\'');
 }
 return 0;
 }
 }
-attributeName.u();
-attributeValue.u();
+attributeName.Reset();
+attributeValue.Reset();
 return 1;
 }
 private int ParseIndex(string text) {
 ByteBuffer2 buffer = new ByteBuffer2();
-buffer.y(text);
-index = buffer.g();
+buffer.SetText(text);
+index = buffer.ParseInt();
 // Positions start at 1; zero, negative or non-numeric text fails and resets the index to -1.
 if (index > 0) {
 return 0;

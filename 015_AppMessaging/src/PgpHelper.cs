@@ -76,7 +76,7 @@ namespace App.Messaging
         };
         static PgpHelper()
         {
-            banner.y("IPWorks! OpenPGP 2016");
+            banner.SetText("IPWorks! OpenPGP 2016");
         }
 
 
@@ -86,7 +86,7 @@ namespace App.Messaging
         /// <returns></returns>
         public static string GetBanner()
         {
-            return banner.B();
+            return banner.GetText();
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace App.Messaging
         /// <param name="text"></param>
         static public void AppendText(string text)
         {
-            banner.y(text);
+            banner.SetText(text);
         }
 
 
@@ -105,11 +105,11 @@ namespace App.Messaging
         /// </summary>
         static public byte[] GetSalt()
         {
-            if (salt.w() <= 0)
+            if (salt.CountBytes() <= 0)
             {
-                salt.p(PgpConstants.PreferredHashes, 8);
+                salt.SetFromStart(PgpConstants.PreferredHashes, 8);
             }
-            return salt.F();
+            return salt.GetBuffer();
         }
 
         /// <summary>
@@ -118,12 +118,12 @@ namespace App.Messaging
         static public int GetSaltLength()
         {
             PgpHelper.GetSalt();
-            return salt.w();
+            return salt.CountBytes();
         }
 
         static public void AddSalt(byte[] data, int count)
         {
-            salt.p(data, count);
+            salt.SetFromStart(data, count);
         }
 
         /// <summary>
@@ -131,22 +131,22 @@ namespace App.Messaging
         /// </summary>
         static public byte[] GetIv()
         {
-            if (iv.w() <= 0)
+            if (iv.CountBytes() <= 0)
             {
-                iv.p(PgpConstants.PreferredCiphers, 7);
+                iv.SetFromStart(PgpConstants.PreferredCiphers, 7);
             }
-            return iv.F();
+            return iv.GetBuffer();
         }
 
         static public int GetIvLength()
         {
             PgpHelper.GetIv();
-            return iv.w();
+            return iv.CountBytes();
         }
 
         static public void AddIv(byte[] data, int count)
         {
-            iv.p(data, count);
+            iv.SetFromStart(data, count);
         }
 
         /// <summary>
@@ -154,22 +154,22 @@ namespace App.Messaging
         /// </summary>
         static public byte[] GetKeyBytes()
         {
-            if (keyBytes.w() <= 0)
+            if (keyBytes.CountBytes() <= 0)
             {
-                keyBytes.p(PgpConstants.PreferredCompressions, 4);
+                keyBytes.SetFromStart(PgpConstants.PreferredCompressions, 4);
             }
-            return keyBytes.F();
+            return keyBytes.GetBuffer();
         }
 
         static public int GetKeyLength()
         {
             PgpHelper.GetKeyBytes();
-            return keyBytes.w();
+            return keyBytes.CountBytes();
         }
 
         static public void AddKeyBytes(byte[] data, int count)
         {
-            keyBytes.p(data, count);
+            keyBytes.SetFromStart(data, count);
         }
 
         /// <summary>
@@ -195,9 +195,9 @@ namespace App.Messaging
         static public string TruncateString(string value)
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(value);
+            buffer.SetText(value);
             PgpHelper.TrimBuffer(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -207,9 +207,9 @@ namespace App.Messaging
         {
             int limit = SizeFactor * 2;
 
-            if (buffer.w() > limit)
+            if (buffer.CountBytes() > limit)
             {
-                buffer.wX(buffer.w() - limit);
+                buffer.RemoveHead(buffer.CountBytes() - limit);
             }
         }
 
@@ -294,7 +294,7 @@ namespace App.Messaging
         /// <param name="output">the container for the hash.</param>
         static public void AppendDigest(HashAlgorithmBase hash, ByteBuffer2 output)
         {
-            output.d(CryptographyHelper.GetHashDigestBytes(hash));
+            output.Append(CryptographyHelper.GetHashDigestBytes(hash));
         }
 
         /// <summary>
@@ -311,9 +311,9 @@ namespace App.Messaging
                 algorithm != 11)
             {
                 ByteBuffer2 message = new ByteBuffer2();
-                message.y(PgpHelper.GetHashName(algorithm));
-                message.w(" is not a FIPS compliant algorithm.");
-                throw new CodedException(126, message.B());
+                message.SetText(PgpHelper.GetHashName(algorithm));
+                message.AppendString(" is not a FIPS compliant algorithm.");
+                throw new CodedException(126, message.GetText());
             }
             try
             {
@@ -370,8 +370,8 @@ namespace App.Messaging
         static public bool VerifySignature(object key, byte[] first, int firstLength, byte[] second, int secondLength, byte[] hash, int hashLength, string hashName)
         {
             ByteBuffer2 signature = new ByteBuffer2();
-            signature.y(first, firstLength);
-            signature.y(second, secondLength);
+            signature.SetFromStart(first, firstLength);
+            signature.SetFromStart(second, secondLength);
 
             if (key is ElGamalParameters)
             {
@@ -395,19 +395,19 @@ namespace App.Messaging
                 // Rebuilds as two fixed-width fields: first is left-padded with zeros to
                 // hashLength bytes, second to end at hashLength * 2. Example: hashLength 20 and a
                 // 19-byte first part gets one leading zero.
-                signature.u();
-                while (firstLength + signature.w() < hashLength)
+                signature.Reset();
+                while (firstLength + signature.CountBytes() < hashLength)
                 {
-                    signature.wR('\0');
+                    signature.AppendChar('\0');
                 }
-                signature.y(first, firstLength);
-                while (secondLength + signature.w() < hashLength * 2)
+                signature.SetFromStart(first, firstLength);
+                while (secondLength + signature.CountBytes() < hashLength * 2)
                 {
-                    signature.wR('\0');
+                    signature.AppendChar('\0');
                 }
-                signature.y(second, secondLength);
+                signature.SetFromStart(second, secondLength);
             }
-            return CryptographyHelper.VerifyDataDefault(key, signature.F(), hash, hashName);
+            return CryptographyHelper.VerifyDataDefault(key, signature.GetBuffer(), hash, hashName);
         }
 
         /// <summary>
@@ -426,10 +426,10 @@ namespace App.Messaging
                 if (parameters.Q.Length > hashLength)
                 {
                     ByteBuffer2 message = new ByteBuffer2();
-                    message.y("Incorrect hash size for DSA.  Requires a ");
-                    message.M(parameters.Q.Length * 8);
-                    message.w(" bit or larger hash.");
-                    throw new CodedException(120, message.B());
+                    message.SetText("Incorrect hash size for DSA.  Requires a ");
+                    message.AppendNumber(parameters.Q.Length * 8);
+                    message.AppendString(" bit or larger hash.");
+                    throw new CodedException(120, message.GetText());
                 }
                 else if (parameters.Q.Length < hashLength)
                 {
@@ -437,7 +437,7 @@ namespace App.Messaging
                     hashLength = parameters.Q.Length;
                 }
             }
-            output.d(CryptographyHelper.SignDataWithName(key, hash, hashName));
+            output.Append(CryptographyHelper.SignDataWithName(key, hash, hashName));
         }
 
         /// <summary>
@@ -507,9 +507,9 @@ namespace App.Messaging
                 algorithm != 2)
             {
                 ByteBuffer2 message = new ByteBuffer2();
-                message.y(PgpHelper.GetSymmetricName(algorithm));
-                message.w(" is not a FIPS compliant algorithm.");
-                throw new CodedException(125, message.B());
+                message.SetText(PgpHelper.GetSymmetricName(algorithm));
+                message.AppendString(" is not a FIPS compliant algorithm.");
+                throw new CodedException(125, message.GetText());
             }
             try
             {
@@ -592,10 +592,10 @@ namespace App.Messaging
             else
             {
                 ByteBuffer2 message = new ByteBuffer2();
-                message.y("Unsupported public key algorithm: ");
-                message.M(algorithm);
-                message.w(".");
-                throw new CodedException(109, message.B());
+                message.SetText("Unsupported public key algorithm: ");
+                message.AppendNumber(algorithm);
+                message.AppendString(".");
+                throw new CodedException(109, message.GetText());
             }
             return result;
         }
@@ -607,7 +607,7 @@ namespace App.Messaging
 
         static public void AppendRandomBytes(ByteBuffer2 output, int count)
         {
-            output.d(CryptographyHelper.GenerateRandomBytes(count));
+            output.Append(CryptographyHelper.GenerateRandomBytes(count));
         }
 
         static public long GetCurrentUnixTime()
@@ -627,8 +627,8 @@ namespace App.Messaging
                 sum += data[index] & 0xFF;
                 sum %= 65536;
             }
-            output.ww((byte)((sum & 0xFF00) >> 8));
-            output.ww((byte)(sum & 0xFF));
+            output.AppendByte((byte)((sum & 0xFF00) >> 8));
+            output.AppendByte((byte)(sum & 0xFF));
         }
 
         static public bool MatchesArmorHeader(string userId)
@@ -699,13 +699,13 @@ namespace App.Messaging
         {
             if (PgpHelper.IsNullOrEmpty(path))
             {
-                output.y(fileName);
+                output.SetText(fileName);
             }
             else if (PgpHelper.IsUri(path))
             {
                 if (IsAbsolutePath(fileName))
                 {
-                    output.y(fileName);
+                    output.SetText(fileName);
                 }
                 else
                 {
@@ -714,7 +714,7 @@ namespace App.Messaging
             }
             else
             {
-                output.y(path);
+                output.SetText(path);
             }
         }
 
@@ -724,16 +724,16 @@ namespace App.Messaging
         static public bool IsAbsolutePath(string path)
         {
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(path);
-            if (buffer.w() == 0)
+            buffer.SetText(path);
+            if (buffer.CountBytes() == 0)
             {
                 return false;
             }
-            else if (buffer.wl("\\") || buffer.wl("/"))
+            else if (buffer.StartsWith("\\") || buffer.StartsWith("/"))
             {
                 return true;
             }
-            else if (buffer.wM(':') == 1)
+            else if (buffer.IndexOf(':') == 1)
             {
                 return true;
             }
@@ -755,22 +755,22 @@ namespace App.Messaging
 
         static public void AppendTrailingSeparator(string path, ByteBuffer2 output)
         {
-            output.y(path);
-            if (output.w() == 0)
+            output.SetText(path);
+            if (output.CountBytes() == 0)
             {
                 return;
             }
-            else if (!output.wa("\\") && !output.wa("/"))
+            else if (!output.EndsWithIgnoreCase("\\") && !output.EndsWithIgnoreCase("/"))
             {
-                output.wR(PgpHelper.separatorChar);
+                output.AppendChar(PgpHelper.separatorChar);
             }
         }
 
         static public void CombinePath(string directory, string fileName, ByteBuffer2 output)
         {
-            output.u();
+            output.Reset();
             PgpHelper.AppendTrailingSeparator(directory, output);
-            output.w(fileName);
+            output.AppendString(fileName);
         }
 
         /// <summary>
@@ -788,7 +788,7 @@ namespace App.Messaging
                 stream = new FileInputStream(fileName);
                 while ((count = stream.ReadOrMinusOne(buffer)) > 0)
                 {
-                    output.y(buffer, count);
+                    output.SetFromStart(buffer, count);
                 }
             }
             catch (IOException ex)
@@ -827,13 +827,13 @@ namespace App.Messaging
         /// </summary>
         static public void TrimLineEndings(ByteBuffer2 buffer)
         {
-            while (buffer.wl("\r") || buffer.wl("\n"))
+            while (buffer.StartsWith("\r") || buffer.StartsWith("\n"))
             {
-                buffer.wX(1);
+                buffer.RemoveHead(1);
             }
-            while (buffer.wa("\r") || buffer.wa("\n"))
+            while (buffer.EndsWithIgnoreCase("\r") || buffer.EndsWithIgnoreCase("\n"))
             {
-                buffer.B(0, buffer.w() - 1);
+                buffer.KeepRange(0, buffer.CountBytes() - 1);
             }
         }
 
@@ -852,23 +852,23 @@ namespace App.Messaging
                 {
                     if (index == 0)
                     {
-                        output.wR('\r');
+                        output.AppendChar('\r');
                     }
                     else
                     {
                         if (data[index - 1] != '\r')
                         {
-                            output.wR('\r');
+                            output.AppendChar('\r');
                         }
                     }
                 }
-                output.wR(current);
+                output.AppendChar(current);
             }
         }
 
         static public void NormalizeLineEndings(ByteBuffer2 input, ByteBuffer2 output)
         {
-            PgpHelper.SplitLines(input.F(), input.w(), true, output, null);
+            PgpHelper.SplitLines(input.GetBuffer(), input.CountBytes(), true, output, null);
         }
 
         /// <summary>
@@ -885,15 +885,15 @@ namespace App.Messaging
 
             // Joins the carried-over partial line with the new bytes so trimming sees the whole
             // line.
-            if (remainder != null && remainder.w() > 0)
+            if (remainder != null && remainder.CountBytes() > 0)
             {
                 chunk = new byte[count];
                 ArrayUtil.u(data, 0, chunk, 0, count);
-                count += remainder.w();
+                count += remainder.CountBytes();
 
                 data = new byte[count];
-                ArrayUtil.u(remainder.F(), 0, data, 0, remainder.w());
-                ArrayUtil.u(chunk, 0, data, remainder.w(), chunk.Length);
+                ArrayUtil.u(remainder.GetBuffer(), 0, data, 0, remainder.CountBytes());
+                ArrayUtil.u(chunk, 0, data, remainder.CountBytes(), chunk.Length);
             }
             for (int index = 0; index < count; index++)
             {
@@ -905,9 +905,9 @@ namespace App.Messaging
                     {
                         chunk = new byte[contentEnd - lineStart];
                         ArrayUtil.u(data, lineStart, chunk, 0, chunk.Length);
-                        output.d(chunk);
+                        output.Append(chunk);
                     }
-                    output.wR(current);
+                    output.AppendChar(current);
                     lineStart = index + 1;
                 }
                 else if (current != ' ' && current != '\t')
@@ -927,16 +927,16 @@ namespace App.Messaging
                     {
                         end--;
                     }
-                    output.y(chunk, end + 1);
+                    output.SetFromStart(chunk, end + 1);
                 }
                 else if (remainder != null)
                 {
-                    remainder.E(chunk);
+                    remainder.Append(chunk);
                 }
             }
             else if (remainder != null)
             {
-                remainder.u();
+                remainder.Reset();
             }
         }
 
@@ -1004,7 +1004,7 @@ namespace App.Messaging
         {
             byte[] bytes = new byte[length];
             StringUtil2.WriteBigEndian(value, bytes, 0, length);
-            output.d(bytes);
+            output.Append(bytes);
         }
 
         static public int ReadInt32(byte[] data, int offset, int length)
@@ -1014,17 +1014,17 @@ namespace App.Messaging
 
         static public void AppendEncoded(ByteBuffer2 output, byte[] data, int offset, int length)
         {
-            output.w(StringUtil2.ToLatin1String(data, offset, length));
+            output.AppendString(StringUtil2.ToLatin1String(data, offset, length));
         }
 
         static public void AppendParsedBytes(ByteBuffer2 output, string text)
         {
-            output.d(StringUtil2.GetUtf8Bytes(text));
+            output.Append(StringUtil2.GetUtf8Bytes(text));
         }
 
         static public void AppendFileName(string path, ByteBuffer2 output)
         {
-            output.y(Path.GetFileName(path));
+            output.SetText(Path.GetFileName(path));
         }
 
         static public bool IsBitSet(byte value, int bit)
@@ -1054,7 +1054,7 @@ namespace App.Messaging
         /// </summary>
         static public void ConvertEncoding(ByteBuffer2 buffer, string fromEncoding, string toEncoding)
         {
-            if (buffer.w() <= 0)
+            if (buffer.CountBytes() <= 0)
             {
                 return;
             }
@@ -1072,8 +1072,8 @@ namespace App.Messaging
                 return;
             }
 
-            string text = StringUtil2.GetString(buffer.F(), fromEncoding);
-            buffer.E(StringUtil2.GetBytes(text, toEncoding));
+            string text = StringUtil2.GetString(buffer.GetBuffer(), fromEncoding);
+            buffer.Append(StringUtil2.GetBytes(text, toEncoding));
         }
 
         /// <summary>
@@ -1290,33 +1290,33 @@ namespace App.Messaging
             }
 
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(name);
-            buffer.L();
-            if (buffer.wd("MD5"))
+            buffer.SetText(name);
+            buffer.ToUpper();
+            if (buffer.TextEquals("MD5"))
             {
                 return 1;
             }
-            if (buffer.wd("SHA1"))
+            if (buffer.TextEquals("SHA1"))
             {
                 return 2;
             }
-            if (buffer.wd("RIPEMD160"))
+            if (buffer.TextEquals("RIPEMD160"))
             {
                 return 3;
             }
-            if (buffer.wd("SHA256"))
+            if (buffer.TextEquals("SHA256"))
             {
                 return 8;
             }
-            if (buffer.wd("SHA384"))
+            if (buffer.TextEquals("SHA384"))
             {
                 return 9;
             }
-            if (buffer.wd("SHA512"))
+            if (buffer.TextEquals("SHA512"))
             {
                 return 10;
             }
-            if (buffer.wd("SHA224"))
+            if (buffer.TextEquals("SHA224"))
             {
                 return 11;
             }
@@ -1335,25 +1335,25 @@ namespace App.Messaging
             }
 
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(name);
-            buffer.L();
-            if (buffer.wd("RSA"))
+            buffer.SetText(name);
+            buffer.ToUpper();
+            if (buffer.TextEquals("RSA"))
             {
                 return 1;
             }
-            if (buffer.wd("RSA ENCRYPT-ONLY"))
+            if (buffer.TextEquals("RSA ENCRYPT-ONLY"))
             {
                 return 2;
             }
-            if (buffer.wd("RSA SIGN-ONLY"))
+            if (buffer.TextEquals("RSA SIGN-ONLY"))
             {
                 return 3;
             }
-            if (buffer.wd("ELGAMAL"))
+            if (buffer.TextEquals("ELGAMAL"))
             {
                 return 16;
             }
-            if (buffer.wd("DSA"))
+            if (buffer.TextEquals("DSA"))
             {
                 return 17;
             }
@@ -1373,41 +1373,41 @@ namespace App.Messaging
             }
 
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(name);
-            buffer.L();
-            if (buffer.wd("PLAINTEXT"))
+            buffer.SetText(name);
+            buffer.ToUpper();
+            if (buffer.TextEquals("PLAINTEXT"))
             {
                 return 0;
             }
-            if (buffer.wd("IDEA"))
+            if (buffer.TextEquals("IDEA"))
             {
                 return 1;
             }
-            if (buffer.wd("TRIPLEDES") || buffer.wd("3DES"))
+            if (buffer.TextEquals("TRIPLEDES") || buffer.TextEquals("3DES"))
             {
                 return 2;
             }
-            if (buffer.wd("CAST5") || buffer.wd("CAST"))
+            if (buffer.TextEquals("CAST5") || buffer.TextEquals("CAST"))
             {
                 return 3;
             }
-            if (buffer.wd("BLOWFISH"))
+            if (buffer.TextEquals("BLOWFISH"))
             {
                 return 4;
             }
-            if (buffer.wd("AES128"))
+            if (buffer.TextEquals("AES128"))
             {
                 return 7;
             }
-            if (buffer.wd("AES192"))
+            if (buffer.TextEquals("AES192"))
             {
                 return 8;
             }
-            if (buffer.wd("AES256"))
+            if (buffer.TextEquals("AES256"))
             {
                 return 9;
             }
-            if (buffer.wd("TWOFISH"))
+            if (buffer.TextEquals("TWOFISH"))
             {
                 return 10;
             }
@@ -1428,7 +1428,7 @@ namespace App.Messaging
 
         static public void AppendFormattedDate(long time, string format, ByteBuffer2 output)
         {
-            output.w(CommandEncoder.d(PgpHelper.FromUnixTime(time).v(), format));
+            output.AppendString(CommandEncoder.d(PgpHelper.FromUnixTime(time).v(), format));
         }
 
         /// <summary>
@@ -1436,12 +1436,12 @@ namespace App.Messaging
         /// </summary>
         static public void AppendSaltString(byte[] data, int count, ByteBuffer2 output)
         {
-            output.w(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true)));
+            output.AppendString(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true)));
         }
 
         static public void AppendSaltFromString(string text, ByteBuffer2 output)
         {
-            output.d(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(text)));
+            output.Append(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(text)));
         }
 
         static public string GetLiteralFormatName(int format)
@@ -1467,35 +1467,35 @@ namespace App.Messaging
         /// </summary>
         static public void AppendKeyFlags(int flags, ByteBuffer2 output)
         {
-            int start = output.w();
+            int start = output.CountBytes();
 
             if ((flags & 1) != 0) 
             {
-                output.w("Certifying other Certificates, ");
+                output.AppendString("Certifying other Certificates, ");
             }
             if ((flags & 2) != 0) 
             {
-                output.w("Signing Emails and Files, ");
+                output.AppendString("Signing Emails and Files, ");
             }
             if ((flags & 4) != 0 || (flags & 8) != 0) 
             {
-                output.w("Encrypting Emails and Files, ");
+                output.AppendString("Encrypting Emails and Files, ");
             }
             if ((flags & 16) != 0) 
             {
-                output.w("Split Key, ");
+                output.AppendString("Split Key, ");
             }
             if ((flags & 32) != 0) 
             {
-                output.w("Authenticate against Servers, ");
+                output.AppendString("Authenticate against Servers, ");
             }
             if ((flags & 128) != 0) 
             {
-                output.w("Group Key, ");
+                output.AppendString("Group Key, ");
             }
-            if (output.w() > start) 
+            if (output.CountBytes() > start) 
             {
-                output.B(0, output.w() - 2);
+                output.KeepRange(0, output.CountBytes() - 2);
             }
         }
 
@@ -1581,21 +1581,21 @@ namespace App.Messaging
             }
 
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(name);
-            buffer.L();
-            if (buffer.wd("NONE") || buffer.wd("UNCOMPRESSED"))
+            buffer.SetText(name);
+            buffer.ToUpper();
+            if (buffer.TextEquals("NONE") || buffer.TextEquals("UNCOMPRESSED"))
             {
                 return 0;
             }
-            if (buffer.wd("ZIP"))
+            if (buffer.TextEquals("ZIP"))
             {
                 return 1;
             }
-            if (buffer.wd("ZLIB"))
+            if (buffer.TextEquals("ZLIB"))
             {
                 return 2;
             }
-            if (buffer.wd("BZIP2"))
+            if (buffer.TextEquals("BZIP2"))
             {
                 return 3;
             }
@@ -1660,28 +1660,28 @@ namespace App.Messaging
                 case 11:
                     for (int index = 0; index < count; index++)
                     {
-                        result.w(PgpHelper.GetSymmetricName(algorithms[index]));
-                        result.w(index == count - 1 ? "" : ", ");
+                        result.AppendString(PgpHelper.GetSymmetricName(algorithms[index]));
+                        result.AppendString(index == count - 1 ? "" : ", ");
                     }
                     break;
                 case 21:
                     for (int index = 0; index < count; index++)
                     {
-                        result.w(PgpHelper.GetHashName(algorithms[index]));
-                        result.w(index == count - 1 ? "" : ", ");
+                        result.AppendString(PgpHelper.GetHashName(algorithms[index]));
+                        result.AppendString(index == count - 1 ? "" : ", ");
                     }
                     break;
                 case 22:
                     for (int index = 0; index < count; index++)
                     {
-                        result.w(PgpHelper.GetCompressionName(algorithms[index]));
-                        result.w(index == count - 1 ? "" : ", ");
+                        result.AppendString(PgpHelper.GetCompressionName(algorithms[index]));
+                        result.AppendString(index == count - 1 ? "" : ", ");
                     }
                     break;
                 default:
                     return "";
             }
-            return result.B();
+            return result.GetText();
         }
     }
 }

@@ -98,7 +98,7 @@ namespace App.Messaging {
         /// <param name="secretRing">secring.gpg 鍵リングファイル</param>
         /// <param name="userId">鍵の登録名</param>
         public void LoadFromFiles(string path, string publicRing, string secretRing, string userId) {
-            queryUserId.y(userId);
+            queryUserId.SetText(userId);
             CreateKeyring();
             LoadKeyringFiles(path, publicRing, secretRing);
             PgpKeyEditor found = GetKeyRingByUserId(userId);
@@ -115,7 +115,7 @@ namespace App.Messaging {
         /// <param name="length">データの長さ</param>
         /// <param name="userId">鍵を識別するためのユーザーID</param>
         public void LoadFromBytes(byte[] data, int length, string userId) {
-            queryUserId.y(userId);
+            queryUserId.SetText(userId);
             CreateKeyring();
             LoadKeyringBytes(data, length);
             PgpKeyEditor found = GetKeyRingByUserId(userId);
@@ -130,7 +130,7 @@ namespace App.Messaging {
         /// </summary>
         /// <returns>登録時に使用されたユーザーID</returns>
         public string GetQueryUserId() {
-            return queryUserId.B();
+            return queryUserId.GetText();
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace App.Messaging {
         public string ExportPublicKeyArmor() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WritePublicKeyArmor(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -157,7 +157,7 @@ namespace App.Messaging {
         public string ExportPublicKeyBlock() {
             ByteBuffer2 buffer = new ByteBuffer2();
             this.WritePublicKeyBlock(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WritePublicKeyBlock(ByteBuffer2 buffer) {
@@ -170,7 +170,7 @@ namespace App.Messaging {
         public string ExportKeyIdentity() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteKeyIdentity(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteKeyIdentity(ByteBuffer2 buffer) {
@@ -183,7 +183,7 @@ namespace App.Messaging {
         public string ExportArmoredKey() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteArmoredKey(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteArmoredKey(ByteBuffer2 buffer) {
@@ -193,21 +193,21 @@ namespace App.Messaging {
             ByteBuffer2 fingerprint = new ByteBuffer2();
             GetKeyRing(true).WriteFingerprint(fingerprint);
             PgpHelper.TrimBuffer(fingerprint);
-            buffer.A(fingerprint.B(), fingerprint.w());
+            buffer.AppendText(fingerprint.GetText(), fingerprint.CountBytes());
         }
 
         public string GetPrimaryUserId() {
-            return this.passphrase.B();
+            return this.passphrase.GetText();
         }
 
         public void SetPrimaryUserId(string value) {
-            this.passphrase.y(value);
+            this.passphrase.SetText(value);
         }
 
         public string ExportKeyInfo() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteKeyInfo(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteKeyInfo(ByteBuffer2 buffer) {
@@ -265,7 +265,7 @@ namespace App.Messaging {
         public string GetKeyTrustLabel() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteKeyTrustLabel(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteKeyTrustLabel(ByteBuffer2 buffer) {
@@ -292,7 +292,7 @@ namespace App.Messaging {
         public string GetSubkeyList() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteSubkeyList(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteSubkeyList(ByteBuffer2 buffer) {
@@ -308,7 +308,7 @@ namespace App.Messaging {
                 return;
             }
             if (keyring != null) {
-                queryUserId.y(userId);
+                queryUserId.SetText(userId);
                 PgpKeyEditor found = GetKeyRingByUserId(userId);
                 if (found == null) {
                     throw new CodedException(114, PgpHelper.GetPgpPacketError(114));
@@ -324,7 +324,7 @@ namespace App.Messaging {
         public string GetPublicKeyExport() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WritePublicKeyExport(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -337,7 +337,7 @@ namespace App.Messaging {
             }
             ByteBuffer2 encoded = new ByteBuffer2();
             PgpKeyRing.EncodeKeyRing(GetOrCreatePublicKey(), encoded);
-            ArmoredStream.Armor(buffer, encoded.F(), encoded.w(), 1);
+            ArmoredStream.Armor(buffer, encoded.GetBuffer(), encoded.CountBytes(), 1);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace App.Messaging {
         public string GetSecretKeyExport() {
             ByteBuffer2 buffer = new ByteBuffer2();
             this.WriteSecretKeyExport(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace App.Messaging {
             }
             ByteBuffer2 encoded = new ByteBuffer2();
             PgpKeyRing.EncodeKeyRing(GetSecretKeyRing(), encoded);
-            ArmoredStream.Armor(buffer, encoded.F(), encoded.w(), 2);
+            ArmoredStream.Armor(buffer, encoded.GetBuffer(), encoded.CountBytes(), 2);
         }
 
         /// <summary>
@@ -370,7 +370,7 @@ namespace App.Messaging {
         public byte[] GetKeyBytes() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteKeyBytes(buffer);
-            return buffer.F();
+            return buffer.GetBuffer();
         }
 
         /// <summary>
@@ -409,7 +409,7 @@ namespace App.Messaging {
             if (data == null || length <= 0) {
                 return;
             }
-            queryUserId.y("*");
+            queryUserId.SetText("*");
             CreateKeyring();
             LoadKeyringBytes(StringUtil2.CopyRange(data, offset, length), length);
             PgpKeyEditor found = GetKeyRingByUserId("*");
@@ -438,7 +438,7 @@ namespace App.Messaging {
         public string GetSubkeyInfo() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteSubkeyInfo(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteSubkeyInfo(ByteBuffer2 buffer) {
@@ -458,7 +458,7 @@ namespace App.Messaging {
         public string GetSubkeyDetails() {
             ByteBuffer2 buffer = new ByteBuffer2();
             WriteSubkeyDetails(buffer);
-            return buffer.B();
+            return buffer.GetText();
         }
 
         public void WriteSubkeyDetails(ByteBuffer2 buffer) {
@@ -486,8 +486,8 @@ namespace App.Messaging {
             monitor = null;
             passphraseProvider = null;
 
-            this.passphrase.u();
-            description.u();
+            this.passphrase.Reset();
+            description.Reset();
         }
 
         public void SetSecretKeyProtection(byte algorithm, OnePassSignaturePacket packet) {
@@ -508,7 +508,7 @@ namespace App.Messaging {
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().WriteEncryptedPacket(hash, type, secret.B(), signature);
+            GetSecretKeyRing().WriteEncryptedPacket(hash, type, secret.GetText(), signature);
         }
 
         /// <summary>
@@ -550,7 +550,7 @@ namespace App.Messaging {
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().DecryptSecretKey(packet, secret.B());
+            GetSecretKeyRing().DecryptSecretKey(packet, secret.GetText());
         }
 
         internal void AddPublicKeyRevocation(EncryptedSessionKeyPacket packet) {
@@ -578,10 +578,10 @@ namespace App.Messaging {
             ByteBuffer2 secret = new ByteBuffer2();
             issuer.ResolvePassphrase(secret);
             if (HasPublicKey()) {
-                GetOrCreatePublicKey().SignUserIdentity(issuer.GetSecretKeyRing(), secret.B(), type, userId);
+                GetOrCreatePublicKey().SignUserIdentity(issuer.GetSecretKeyRing(), secret.GetText(), type, userId);
             }
             if (this.HasSecretKey()) {
-                GetSecretKeyRing().SignUserIdentity(issuer.GetSecretKeyRing(), secret.B(), type, userId);
+                GetSecretKeyRing().SignUserIdentity(issuer.GetSecretKeyRing(), secret.GetText(), type, userId);
                 if (!HasPublicKey()) {
                     SetPublicKeyRing(new PgpKeyRing());
                     GetSecretKeyRing().CopyTo(GetOrCreatePublicKey());
@@ -604,13 +604,13 @@ namespace App.Messaging {
             for (int i = 0; i < subkeys.F(); i++) {
                 PgpSubkey subkey = (PgpSubkey)subkeys.s(i);
                 long creationTime = subkey.GetKeyCreationTime();
-                date.u();
-                created.u();
-                flags.u();
+                date.Reset();
+                created.Reset();
+                flags.Reset();
                 PgpHelper.AppendKeyFlags(subkey.GetBindingAlgorithm(), flags);
                 PgpHelper.AppendFormattedDate(creationTime, "dd-MMM-yyyy HH:mm:ss", date);
                 PgpHelper.AppendCreationTime(subkey.GetBindingSignatureType(), creationTime, created);
-                monitor.OnSignatureDetails(subkey.GetKeyFingerprint(), subkey.GetKeyIdHex(), PgpHelper.GetPublicKeyName(subkey.GetKeyLength()), subkey.GetKeyVersion(), subkey.GetBindingAlgorithm(), flags.B(), date.B(), created.B(), subkey.HasEncryptionSubkey());
+                monitor.OnSignatureDetails(subkey.GetKeyFingerprint(), subkey.GetKeyIdHex(), PgpHelper.GetPublicKeyName(subkey.GetKeyLength()), subkey.GetKeyVersion(), subkey.GetBindingAlgorithm(), flags.GetText(), date.GetText(), created.GetText(), subkey.HasEncryptionSubkey());
             }
         }
 
@@ -629,15 +629,15 @@ namespace App.Messaging {
             ObjectList revocations = ring.GetDirectSignatures();
             ObjectList identities;
             for (int i = 0; i < revocations.F(); i++) {
-                keyText.u();
-                idText.u();
+                keyText.Reset();
+                idText.Reset();
                 KeyRevocationInfo revocation = (KeyRevocationInfo)revocations.s(i);
                 PgpKeyEditor issuer = monitor.OpenSession(revocation.GetRevocationDetails());
                 if (issuer == null && keyring != null) {
                     issuer = GetKeyRingByUserId(revocation.GetRevocationDetails());
                 }
                 if (issuer == null) {
-                    idText.y(revocation.GetRevocationDetails());
+                    idText.SetText(revocation.GetRevocationDetails());
                     revocation.SetRevocationStatus(3);
                 } else {
                     issuer.WriteSubkeyList(keyText);
@@ -652,23 +652,23 @@ namespace App.Messaging {
                         }
                     }
                 }
-                date.u();
+                date.Reset();
                 PgpHelper.AppendFormattedDate(revocation.GetRevocationTime(), "dd-MMM-yyyy HH:mm:ss", date);
                 WriteSubkeyList(keyText);
-                monitor.OnKeyDetails(keyText.B(), idText.B(), keyText.B(), PgpHelper.GetPublicKeyName(revocation.GetRevocationVersion()), PgpHelper.GetHashName(revocation.GetRevocationHashAlgorithm()), date.B(), revocation.GetRevocationType(), revocation.GetRevocationStatus());
+                monitor.OnKeyDetails(keyText.GetText(), idText.GetText(), keyText.GetText(), PgpHelper.GetPublicKeyName(revocation.GetRevocationVersion()), PgpHelper.GetHashName(revocation.GetRevocationHashAlgorithm()), date.GetText(), revocation.GetRevocationType(), revocation.GetRevocationStatus());
             }
             identities = ring.GetIdentities();
             for (int i = 0; i < identities.F(); i++) {
                 UserIdentity identity = (UserIdentity)identities.s(i);
                 string userId = identity.GetUserIdString();
                 if (identity.HasSignature()) {
-                    idText.u();
+                    idText.Reset();
                     WriteArmoredKey(idText);
-                    keyText.u();
+                    keyText.Reset();
                     WriteSubkeyList(keyText);
-                    date.u();
+                    date.Reset();
                     PgpHelper.AppendFormattedDate(identity.GetCreationTime(), "dd-MMM-yyyy HH:mm:ss", date);
-                    monitor.OnKeyDetails(userId, idText.B(), keyText.B(), PgpHelper.GetPublicKeyName(identity.GetHashAlgorithm()), PgpHelper.GetHashName(identity.GetKeyAlgorithm()), date.B(), 19, 2);
+                    monitor.OnKeyDetails(userId, idText.GetText(), keyText.GetText(), PgpHelper.GetPublicKeyName(identity.GetHashAlgorithm()), PgpHelper.GetHashName(identity.GetKeyAlgorithm()), date.GetText(), 19, 2);
                 }
                 for (int j = 0; j < identity.GetCertificationCount(); j++) {
                     if (identity.GetCertificationLevel(j) == 0) {
@@ -686,14 +686,14 @@ namespace App.Messaging {
                             } else {
                                 identity.SetCertificationLevel(j, 1);
                             }
-                            keyText.u();
+                            keyText.Reset();
                             certifier.WriteSubkeyList(keyText);
-                            identity.SetCertificationComment(j, keyText.B());
+                            identity.SetCertificationComment(j, keyText.GetText());
                         }
                     }
-                    date.u();
+                    date.Reset();
                     PgpHelper.AppendFormattedDate(identity.GetCertificationTime(j), "dd-MMM-yyyy HH:mm:ss", date);
-                    monitor.OnKeyDetails(userId, identity.GetCertificationDetails(j), identity.GetCertificationComment(j), PgpHelper.GetPublicKeyName(identity.GetCertificationHashAlgorithm(j)), PgpHelper.GetHashName(identity.GetCertificationCipherAlgorithm(j)), date.B(), identity.GetCertificationKeyType(j), identity.GetCertificationLevel(j));
+                    monitor.OnKeyDetails(userId, identity.GetCertificationDetails(j), identity.GetCertificationComment(j), PgpHelper.GetPublicKeyName(identity.GetCertificationHashAlgorithm(j)), PgpHelper.GetHashName(identity.GetCertificationCipherAlgorithm(j)), date.GetText(), identity.GetCertificationKeyType(j), identity.GetCertificationLevel(j));
                 }
             }
         }
@@ -705,18 +705,18 @@ namespace App.Messaging {
         internal void ChangeExpirationTime(int seconds) {
             ByteBuffer2 message = new ByteBuffer2();
             RebuildKeyRingSignatures();
-            message.y("Changing expiration time to \"");
-            message.M(seconds);
-            message.w(" sec\"");
-            ReportStatus(message.B());
+            message.SetText("Changing expiration time to \"");
+            message.AppendNumber(seconds);
+            message.AppendString(" sec\"");
+            ReportStatus(message.GetText());
             if (!this.HasSecretKey()) {
                 throw new CodedException(114, "The secret key is not available in the current key.");
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().ApplyTrustSignature(GetSecretKeyRing(), secret.B(), seconds);
+            GetSecretKeyRing().ApplyTrustSignature(GetSecretKeyRing(), secret.GetText(), seconds);
             if (!HasPublicKey()) {
-                GetOrCreatePublicKey().ApplyTrustSignature(GetSecretKeyRing(), secret.B(), seconds);
+                GetOrCreatePublicKey().ApplyTrustSignature(GetSecretKeyRing(), secret.GetText(), seconds);
             } else {
                 SetPublicKeyRing(new PgpKeyRing());
                 GetSecretKeyRing().CopyTo(GetOrCreatePublicKey());
@@ -734,9 +734,9 @@ namespace App.Messaging {
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().CertifyUserId(GetSecretKeyRing(), secret.B(), level, userId);
+            GetSecretKeyRing().CertifyUserId(GetSecretKeyRing(), secret.GetText(), level, userId);
             if (HasPublicKey()) {
-                GetOrCreatePublicKey().CertifyUserId(GetSecretKeyRing(), secret.B(), level, userId);
+                GetOrCreatePublicKey().CertifyUserId(GetSecretKeyRing(), secret.GetText(), level, userId);
                 return;
             }
             SetPublicKeyRing(new PgpKeyRing());
@@ -757,14 +757,14 @@ namespace App.Messaging {
             if (!this.HasSecretKey()) {
                 throw new CodedException(114, "The secret key is not available in the current key.");
             }
-            if (GetSecretKeyRing().IsRevoker(revokerId.B())) {
+            if (GetSecretKeyRing().IsRevoker(revokerId.GetText())) {
                 throw new CodedException(114, "This key has already been designated as a revoker");
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().AddRevoker(GetSecretKeyRing(), secret.B(), revocationClass, revokerId.B(), sensitive);
+            GetSecretKeyRing().AddRevoker(GetSecretKeyRing(), secret.GetText(), revocationClass, revokerId.GetText(), sensitive);
             if (HasPublicKey()) {
-                GetOrCreatePublicKey().AddRevoker(GetSecretKeyRing(), secret.B(), revocationClass, revokerId.B(), sensitive);
+                GetOrCreatePublicKey().AddRevoker(GetSecretKeyRing(), secret.GetText(), revocationClass, revokerId.GetText(), sensitive);
                 return;
             }
             SetPublicKeyRing(new PgpKeyRing());
@@ -792,10 +792,10 @@ namespace App.Messaging {
             ByteBuffer2 secret = new ByteBuffer2();
             signer.ResolvePassphrase(secret);
             if (HasPublicKey()) {
-                GetOrCreatePublicKey().RevokeUserId(signer.GetSecretKeyRing(), secret.B(), userId, type, level, comment);
+                GetOrCreatePublicKey().RevokeUserId(signer.GetSecretKeyRing(), secret.GetText(), userId, type, level, comment);
             }
             if (this.HasSecretKey()) {
-                GetSecretKeyRing().RevokeUserId(signer.GetSecretKeyRing(), secret.B(), userId, type, level, comment);
+                GetSecretKeyRing().RevokeUserId(signer.GetSecretKeyRing(), secret.GetText(), userId, type, level, comment);
                 if (!HasPublicKey()) {
                     SetPublicKeyRing(new PgpKeyRing());
                     GetSecretKeyRing().CopyTo(GetOrCreatePublicKey());
@@ -827,26 +827,26 @@ namespace App.Messaging {
             }
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
-            GetSecretKeyRing().SetPassphraseAndSalt(secret.B(), newPassphrase);
+            GetSecretKeyRing().SetPassphraseAndSalt(secret.GetText(), newPassphrase);
             ReportStatus("The passphrase is changed");
         }
 
         internal void ResolvePassphrase(ByteBuffer2 buffer) {
             RebuildKeyRingSignatures();
             if (passphraseProvider != null) {
-                buffer.y(GetPrimaryUserId());
-                string[] result = new string[] { buffer.B() };
+                buffer.SetText(GetPrimaryUserId());
+                string[] result = new string[] { buffer.GetText() };
                 ByteBuffer2 keyText = new ByteBuffer2();
                 ByteBuffer2 idText = new ByteBuffer2();
                 WriteSubkeyList(keyText);
                 WriteArmoredKey(idText);
-                passphraseProvider.WriteCertificate(keyText.B(), idText.B(), result);
+                passphraseProvider.WriteCertificate(keyText.GetText(), idText.GetText(), result);
                 GetSecretKeyRing().SetPassphrase(result[0]);
-                buffer.y(result[0]);
+                buffer.SetText(result[0]);
                 return;
             }
             GetSecretKeyRing().SetPassphrase(GetPrimaryUserId());
-            buffer.y(GetPrimaryUserId());
+            buffer.SetText(GetPrimaryUserId());
         }
 
         /// <summary>
@@ -1018,31 +1018,31 @@ namespace App.Messaging {
         /// 保持している公開鍵および秘密鍵の内容を文字列で返す。
         /// </summary>
         public string FormatKeyDescription(bool detailed, bool includePublic, bool includeSecret) {
-            description.u();
-            description.w("[KeyId: ");
+            description.Reset();
+            description.AppendString("[KeyId: ");
             WriteArmoredKey(description);
-            description.w("]\r\n");
+            description.AppendString("]\r\n");
             if (includeSecret) {
                 if (secretKey != null) {
-                    description.w(">Secret Key:\r\n");
+                    description.AppendString(">Secret Key:\r\n");
                     ObjectList secretPackets = new ObjectList();
                     PgpKeyRing.CollectPackets(secretKey, false, secretPackets);
                     PgpPacket.WriteAllPackets(description, secretPackets, detailed);
                 } else {
-                    description.w(">No Secret Key\r\n");
+                    description.AppendString(">No Secret Key\r\n");
                 }
             }
             if (includePublic) {
                 if (this.publicKey != null & includePublic) {
-                    description.w(">Public Key:\r\n");
+                    description.AppendString(">Public Key:\r\n");
                     ObjectList publicPackets = new ObjectList();
                     PgpKeyRing.CollectPackets(this.publicKey, false, publicPackets);
                     PgpPacket.WriteAllPackets(description, publicPackets, detailed);
                 } else {
-                    description.w(">No Public Key\r\n");
+                    description.AppendString(">No Public Key\r\n");
                 }
             }
-            return description.B();
+            return description.GetText();
         }
 
         public override string ToString() {
@@ -1057,7 +1057,7 @@ namespace App.Messaging {
             PgpKeyEditor editor = new PgpKeyEditor();
             editor.publicKey = new PgpKeyRing();
             editor.secretKey = PgpKeyRing.CreateKey(userId, passphrase, keySize, keyAlgorithm, cipherAlgorithm, hashAlgorithm, subkeySize, subkeyAlgorithm, expiration, createSubkey, protect);
-            editor.passphrase.y(passphrase);
+            editor.passphrase.SetText(passphrase);
             editor.secretKey.CopyTo(editor.publicKey);
             return editor;
         }

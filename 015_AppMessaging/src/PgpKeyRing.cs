@@ -82,7 +82,7 @@ namespace App.Messaging {
             }
             else {
                 this.primaryKey.GetFingerprint(buffer);
-                PgpHelper.AppendSaltString(buffer.F(), buffer.w(), output);
+                PgpHelper.AppendSaltString(buffer.GetBuffer(), buffer.CountBytes(), output);
             }
         }
 
@@ -91,17 +91,17 @@ namespace App.Messaging {
             // With no primary key the stored revocation details are written.
             if (this.IsPrimaryAbsentRevoked()) {
                 KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.s(this.FindRevocationIndex()));
-                output.y(revocation.GetRevocationDetails());
+                output.SetText(revocation.GetRevocationDetails());
             }
             else {
                 this.primaryKey.GetKeyId(buffer);
-                PgpHelper.AppendSaltString(buffer.F(), buffer.w(), output);
+                PgpHelper.AppendSaltString(buffer.GetBuffer(), buffer.CountBytes(), output);
             }
         }
 
         public void WritePrimaryUserIds(ByteBuffer2 output) {
             this.UpdateUserIdCache(false);
-            output.A(this.otherUserIds.B(), this.otherUserIds.w());
+            output.AppendText(this.otherUserIds.GetText(), this.otherUserIds.CountBytes());
         }
 
         /// <summary>
@@ -140,7 +140,7 @@ namespace App.Messaging {
 
         public void WritePrimaryUserId(ByteBuffer2 output) {
             this.UpdateUserIdCache(false);
-            output.A(this.primaryUserId.B(), this.primaryUserId.w());
+            output.AppendText(this.primaryUserId.GetText(), this.primaryUserId.CountBytes());
         }
 
         public void WriteFirstIdentityName(ByteBuffer2 output) {
@@ -163,12 +163,12 @@ namespace App.Messaging {
             for (int i = 0; i < this.revocations.F(); i++) {
                 KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.s(i));
                 if (!revocation.IsKeyRevocation()) {
-                    if (output.w() > 0) {
-                        output.w(", ");
+                    if (output.CountBytes() > 0) {
+                        output.AppendString(", ");
                     }
-                    buffer.y(revocation.GetRevocationFingerprint());
+                    buffer.SetText(revocation.GetRevocationFingerprint());
                     PgpHelper.TrimBuffer(buffer);
-                    output.w(buffer.B());
+                    output.AppendString(buffer.GetText());
                 }
             }
         }
@@ -189,7 +189,7 @@ namespace App.Messaging {
 
         public void WriteRevocationReason(ByteBuffer2 output) {
             // Output is cleared first, so an unrevoked key yields an empty buffer.
-            output.u();
+            output.Reset();
             if (!this.IsRevoked()) {
                 return;
             }
@@ -318,7 +318,7 @@ namespace App.Messaging {
             packet.SetPublicKeyAlgorithm(secretKey.GetAlgorithm());
             packet.SetTag(0);
             secretKey.GetKeyId(keyId);
-            packet.SetKeyId(keyId.F(), keyId.w());
+            packet.SetKeyId(keyId.GetBuffer(), keyId.CountBytes());
         }
 
         public void WriteEncryptedPacket(HashAlgorithmBase hashAlgorithm, byte signatureType, string passphrase, SignaturePacket signature) {
@@ -360,7 +360,7 @@ namespace App.Messaging {
             }
             ByteBuffer2 keyId = new ByteBuffer2();
             publicKey.GetKeyId(keyId);
-            packet.SetKeyId(keyId.F(), keyId.w());
+            packet.SetKeyId(keyId.GetBuffer(), keyId.CountBytes());
             packet.SetPublicKeyAlgorithm(((int) (publicKey.GetAlgorithm())));
             try {
                 object parameters = publicKey.GetPublicKeyParameters();
@@ -380,7 +380,7 @@ namespace App.Messaging {
             ByteBuffer2 keyId = new ByteBuffer2();
             PgpHelper.AppendSaltString(packet.GetKeyId(), 8, keyId);
             this.CheckNotRevoked(0L);
-            SecretKeyPacket secretKey = ((SecretKeyPacket) (this.FindKey(keyId.B(), true, false)));
+            SecretKeyPacket secretKey = ((SecretKeyPacket) (this.FindKey(keyId.GetText(), true, false)));
             if (secretKey == null) {
                 throw new CodedException(128, PgpHelper.GetPgpPacketError(128));
             }
@@ -405,8 +405,8 @@ namespace App.Messaging {
             int start = 0;
             int end = 0;
             ByteBuffer2 userIdBuffer = new ByteBuffer2();
-            userIdBuffer.y(userId);
-            if (!userIdBuffer.wd("*")) {
+            userIdBuffer.SetText(userId);
+            if (!userIdBuffer.TextEquals("*")) {
                 start = this.FindUserIdIndex(userId);
                 if (start <= -1) {
                     throw new CodedException(508, "No user id, should not happen!");
@@ -452,7 +452,7 @@ namespace App.Messaging {
             ByteBuffer2 keyId = new ByteBuffer2();
             signer.primaryKey.GetKeyId(keyId);
             // Only the issuer bytes covering the signer's key id length are compared.
-            if (!keyId.w(signature.Hx(), keyId.w())) {
+            if (!keyId.ContentEquals(signature.Hx(), keyId.CountBytes())) {
                 return false;
             }
             try {
@@ -490,7 +490,7 @@ namespace App.Messaging {
             if (!signer.HasRevoker(keyId)) {
                 ByteBuffer2 signerKeyId = new ByteBuffer2();
                 signer.WriteKeyIdentifier(signerKeyId);
-                if (!this.IsRevoker(signerKeyId.B())) {
+                if (!this.IsRevoker(signerKeyId.GetText())) {
                     throw new CodedException(140, "The secret key is not revoker of target key.");
                 }
             }
@@ -588,7 +588,7 @@ namespace App.Messaging {
             signature.t(31);
             signature.EnsureAvailable(hashAlgorithm);
             signature.d(((int) (secretKey.GetAlgorithm())));
-            signature.A(fingerprint.F(), fingerprint.w());
+            signature.A(fingerprint.GetBuffer(), fingerprint.CountBytes());
             signature.Z(sensitive);
             signature.PI(false);
             signature.u(secretKey, passphrase, ((PgpPacket) (this.primaryKey)));
@@ -609,8 +609,8 @@ namespace App.Messaging {
             ByteBuffer2 buffer = new ByteBuffer2();
             for (int i = 0; i < this.revocations.F(); i++) {
                 KeyRevocationInfo revocation = ((KeyRevocationInfo) (this.revocations.s(i)));
-                buffer.y(revocation.GetRevocationFingerprint());
-                if (buffer.wh(fingerprint)) {
+                buffer.SetText(revocation.GetRevocationFingerprint());
+                if (buffer.TextEqualsIgnoreCase(fingerprint)) {
                     return true;
                 }
             }
@@ -730,10 +730,10 @@ namespace App.Messaging {
         /// </summary>
         private PublicKeyPacket FindKey(string keyId, bool forEncryption, bool forSigning) {
             ByteBuffer2 keyIdBuffer = new ByteBuffer2();
-            keyIdBuffer.y(keyId);
+            keyIdBuffer.SetText(keyId);
             UserIdentity identity = null;
             PgpSubkey subkey = null;
-            if ((keyIdBuffer.w() <= 0) || keyIdBuffer.wd("*")) {
+            if ((keyIdBuffer.CountBytes() <= 0) || keyIdBuffer.TextEquals("*")) {
                 identity = ((UserIdentity) (this.userIds.s(0)));
                 if (this.IsUsable(((int) (this.primaryKey.GetAlgorithm())), (identity.IsSelfSignatureValid() ? identity.GetSignatureAlgorithm() : -1), forEncryption, forSigning)) {
                     return this.primaryKey;
@@ -824,11 +824,11 @@ namespace App.Messaging {
         /// must pass true, as CertifyUserId does.
         /// </summary>
         private void UpdateUserIdCache(bool force) {
-            if (!force && (this.primaryUserId.w() > 0)) {
+            if (!force && (this.primaryUserId.CountBytes() > 0)) {
                 return;
             }
-            this.primaryUserId.u();
-            this.otherUserIds.u();
+            this.primaryUserId.Reset();
+            this.otherUserIds.Reset();
             if (this.userIds.F() <= 0) {
                 return;
             }
@@ -836,7 +836,7 @@ namespace App.Messaging {
             // With a single user id it is the primary one and the other list stays empty.
             if (this.userIds.F() == 1) {
                 identity = ((UserIdentity) (this.userIds.s(0)));
-                this.primaryUserId.y(identity.GetUserIdString());
+                this.primaryUserId.SetText(identity.GetUserIdString());
                 return;
             }
             UserIdentity newest = null;
@@ -849,16 +849,16 @@ namespace App.Messaging {
             if (newest == null) {
                 return;
             }
-            this.primaryUserId.y(newest.GetUserIdString());
+            this.primaryUserId.SetText(newest.GetUserIdString());
             // Every identity except the selected newest one is joined with ", " into the other
             // list.
             for (int i = 0; i < this.userIds.F(); i++) {
                 identity = ((UserIdentity) (this.userIds.s(i)));
                 if (((object) (identity)) != ((object) (newest))) {
-                    if (this.otherUserIds.w() > 0) {
-                        this.otherUserIds.w(", ");
+                    if (this.otherUserIds.CountBytes() > 0) {
+                        this.otherUserIds.AppendString(", ");
                     }
-                    this.otherUserIds.w(identity.GetUserIdString());
+                    this.otherUserIds.AppendString(identity.GetUserIdString());
                 }
             }
         }
@@ -868,19 +868,19 @@ namespace App.Messaging {
                 return -1;
             }
             ByteBuffer2 bracketed = new ByteBuffer2();
-            bracketed.wR('<');
-            bracketed.w(userId);
-            bracketed.wR('>');
+            bracketed.AppendChar('<');
+            bracketed.AppendString(userId);
+            bracketed.AppendChar('>');
             ByteBuffer2 buffer = new ByteBuffer2();
-            buffer.y(userId);
-            bool isEmail = (buffer.wC("@") > 0);
+            buffer.SetText(userId);
+            bool isEmail = (buffer.IndexOf("@") > 0);
             for (int i = 0; i < this.userIds.F(); i++) {
                 UserIdentity identity = ((UserIdentity) (this.userIds.s(i)));
-                buffer.y(identity.GetUserIdString());
-                if (buffer.wl(userId)) {
+                buffer.SetText(identity.GetUserIdString());
+                if (buffer.StartsWith(userId)) {
                     return i;
                 }
-                if ((isEmail && (buffer.wC(bracketed.B()) > 0))) {
+                if ((isEmail && (buffer.IndexOf(bracketed.GetText()) > 0))) {
                     return i;
                 }
             }
@@ -899,14 +899,14 @@ namespace App.Messaging {
             this.WriteKeyIdentifier(identifier);
             ByteBuffer2 fingerprint = new ByteBuffer2();
             this.WriteFingerprint(fingerprint);
-            if ((identifier.wa(keyId) || fingerprint.wa(keyId))) {
+            if ((identifier.EndsWithIgnoreCase(keyId) || fingerprint.EndsWithIgnoreCase(keyId))) {
                 return 0;
             }
             for (int i = 0; i < this.subkeys.F(); i++) {
                 PgpSubkey subkey = ((PgpSubkey) (this.subkeys.s(i)));
-                identifier.y(subkey.GetKeyIdHex());
-                fingerprint.y(subkey.GetKeyFingerprint());
-                if ((identifier.wa(keyId) || fingerprint.wa(keyId))) {
+                identifier.SetText(subkey.GetKeyIdHex());
+                fingerprint.SetText(subkey.GetKeyFingerprint());
+                if ((identifier.EndsWithIgnoreCase(keyId) || fingerprint.EndsWithIgnoreCase(keyId))) {
                     return (i + 1);
                 }
             }
@@ -953,7 +953,7 @@ namespace App.Messaging {
             this.primaryKey.GetKeyId(keyId);
             // When the first 8 issuer bytes equal this key's id, the signature is a
             // self-signature. Any other signature is stored as a third-party certification.
-            if (keyId.w(signature.Hx(), 8)) {
+            if (keyId.ContentEquals(signature.Hx(), 8)) {
                 identity.SetSelfSignature(signature, 0);
                 return;
             }
@@ -1012,9 +1012,9 @@ namespace App.Messaging {
                                 index--;
                                 break;
                             }
-                            message.y("Invalid key data. Unexpected packet type.");
+                            message.SetText("Invalid key data. Unexpected packet type.");
                             if (!ignoreErrors) {
-                                throw new CodedException(117, message.B());
+                                throw new CodedException(117, message.GetText());
                             }
                             break;
                         case 1:
@@ -1055,9 +1055,9 @@ namespace App.Messaging {
                                 break;
                             }
                             if (state == 2) {
-                                message.y("Invalid key data. Expected User Id packet.");
+                                message.SetText("Invalid key data. Expected User Id packet.");
                                 if (!ignoreErrors) {
-                                    throw new CodedException(117, message.B());
+                                    throw new CodedException(117, message.GetText());
                                 }
                                 break;
                             }
@@ -1115,11 +1115,11 @@ namespace App.Messaging {
                     if (!ignoreErrors) {
                         throw error;
                     }
-                    message.w(error.GetText());
+                    message.AppendString(error.GetText());
                 }
                 // Recovery skips forward to the next primary key packet (tag 5 or 6). The index is
                 // stepped back one so the loop increment lands on it.
-                if ((ignoreErrors && (message.w() > 0))) {
+                if ((ignoreErrors && (message.CountBytes() > 0))) {
                     index++;
                     while (index < packets.F()) {
                         packet = ((PgpPacket) (packets.s(index)));
@@ -1132,13 +1132,13 @@ namespace App.Messaging {
                     // The error is reported here only when another key follows. If the skip ran to
                     // the end, the check after the loop reports it with the ring still set.
                     if (index != packets.F()) {
-                        ReportLoadError(keyRing, message.B(), errors);
+                        ReportLoadError(keyRing, message.GetText(), errors);
                         if (keyRing != null) {
                             keyRing = null;
                         }
                     }
                     state = 0;
-                    message.u();
+                    message.Reset();
                 }
             }
             // A ring that never got past the primary key and its signatures (state below 2) has no
@@ -1262,13 +1262,13 @@ namespace App.Messaging {
                 catch (Exception) {
                 }
             }
-            message.y("Failed to load key. ");
-            message.w(reason);
-            if (keyId.w() > 0) {
-                message.w(" Key Id: ");
-                message.A(keyId.B(), keyId.w());
+            message.SetText("Failed to load key. ");
+            message.AppendString(reason);
+            if (keyId.CountBytes() > 0) {
+                message.AppendString(" Key Id: ");
+                message.AppendText(keyId.GetText(), keyId.CountBytes());
             }
-            errors.Append(message.B(), message.w());
+            errors.Append(message.GetText(), message.AppendString());
         }
     }
 }

@@ -213,21 +213,21 @@ namespace App.Messaging
 
 		public string GetEffectiveCompressionMethod()
 		{
-			if (selectedCompressionMethod.w() > 0)
+			if (selectedCompressionMethod.CountBytes() > 0)
 			{
-				return selectedCompressionMethod.B();
+				return selectedCompressionMethod.GetText();
 			}
 			return GetCompressionMethod();
 		}
 
 		public string GetCompressionMethod()
 		{
-			return compressionMethod.B();
+			return compressionMethod.GetText();
 		}
 
 		public void SetCompressionMethod(string value)
 		{
-			compressionMethod.y(value);
+			compressionMethod.SetText(value);
 		}
 
 		public bool GetDetachedSignature()
@@ -242,31 +242,31 @@ namespace App.Messaging
 
 		public string GetPassphrase()
 		{
-			return passphrase.B();
+			return passphrase.GetText();
 		}
 
 		public void SetPassphrase(string value)
 		{
-			passphrase.y(value);
+			passphrase.SetText(value);
 		}
 
 		public string GetEffectiveEncryptionAlgorithm()
 		{
-			if (selectedEncryptionAlgorithm.w() > 0)
+			if (selectedEncryptionAlgorithm.CountBytes() > 0)
 			{
-				return selectedEncryptionAlgorithm.B();
+				return selectedEncryptionAlgorithm.GetText();
 			}
 			return GetEncryptionAlgorithm();
 		}
 
 		public string GetEncryptionAlgorithm()
 		{
-			return encryptionAlgorithm.B();
+			return encryptionAlgorithm.GetText();
 		}
 
 		public void SetEncryptionAlgorithm(string value)
 		{
-			encryptionAlgorithm.y(value);
+			encryptionAlgorithm.SetText(value);
 		}
 
 		public bool GetOverwrite()
@@ -342,69 +342,69 @@ namespace App.Messaging
 
 		public byte[] GetInputBytes()
 		{
-			return inputMessage.F();
+			return inputMessage.GetBuffer();
 		}
 
 		public void SetInputBytes(byte[] value)
 		{
-			inputMessage.E(value);
+			inputMessage.Append(value);
 		}
 
 		public byte[] GetOutputBytes()
 		{
-			return outputMessage.F();
+			return outputMessage.GetBuffer();
 		}
 
 		public void SetOutputBytes(byte[] value)
 		{
-			outputMessage.E(value);
+			outputMessage.Append(value);
 		}
 
 		public string GetInputFileName()
 		{
-			return inputFile.B();
+			return inputFile.GetText();
 		}
 
 		public void SetInputFileName(string value)
 		{
-			inputFile.y(value);
+			inputFile.SetText(value);
 		}
 
 		public string GetOutputFileName()
 		{
-			return outputFile.B();
+			return outputFile.GetText();
 		}
 
 		public void SetOutputFileName(string value)
 		{
-			outputFile.y(value);
+			outputFile.SetText(value);
 		}
 
 		public string GetCompressionAlgorithm()
 		{
-			return hashAlgorithm.B();
+			return hashAlgorithm.GetText();
 		}
 
 		public void SetHashAlgorithm(string value)
 		{
-			hashAlgorithm.y(value);
+			hashAlgorithm.SetText(value);
 		}
 
 		public string GetSignatureAlgorithm()
 		{
-			if (selectedHashAlgorithm.w() > 0)
+			if (selectedHashAlgorithm.CountBytes() > 0)
 			{
-				return selectedHashAlgorithm.B();
+				return selectedHashAlgorithm.GetText();
 			}
 			return GetCompressionAlgorithm();
 		}
 
 		public void AddDetachedSignatureData(string value)
 		{
-			detachedSignatureData.y(value);
-			if (detachedSignatureData.w() >= 2 && PgpHelper.IsAlphanumeric(detachedSignatureData.wG(0)) && PgpHelper.IsAlphanumeric(detachedSignatureData.wG(1)) && !PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+			detachedSignatureData.SetText(value);
+			if (detachedSignatureData.CountBytes() >= 2 && PgpHelper.IsAlphanumeric(detachedSignatureData.CharAt(0)) && PgpHelper.IsAlphanumeric(detachedSignatureData.CharAt(1)) && !PgpHelper.IsNetworkPath(detachedSignatureData.GetText()))
 			{
-				detachedSignatureData.u();
+				detachedSignatureData.Reset();
 				PgpHelper.AppendSaltFromString(value, detachedSignatureData);
 			}
 		}
@@ -556,17 +556,17 @@ namespace App.Messaging
 			{
 				if (request.IsRead())
 				{
-					return publicKeyringFile.B();
+					return publicKeyringFile.GetText();
 				}
-				publicKeyringFile.y(request.GetRawValue());
+				publicKeyringFile.SetText(request.GetRawValue());
 			}
 			else if (request.IsNamed("SecretKeyringFile"))
 			{
 				if (request.IsRead())
 				{
-					return secretKeyringFile.B();
+					return secretKeyringFile.GetText();
 				}
-				secretKeyringFile.y(request.GetRawValue());
+				secretKeyringFile.SetText(request.GetRawValue());
 			}
 			else if (request.IsNamed("AutoSelectDSASignatureHashAlgorithm") || request.IsNamed("EnsureValidDSASignatureHashAlgorithm"))
 			{
@@ -580,9 +580,9 @@ namespace App.Messaging
 			{
 				if (request.IsRead())
 				{
-					return pgpZipDir.B();
+					return pgpZipDir.GetText();
 				}
-				pgpZipDir.y(request.GetRawValue());
+				pgpZipDir.SetText(request.GetRawValue());
 			}
 			else if (request.IsNamed("ReadFromProgressEvent"))
 			{
@@ -670,9 +670,9 @@ namespace App.Messaging
 				{
 					if (request.IsRead())
 					{
-						return literalFileName.B() ?? "";
+						return literalFileName.GetText() ?? "";
 					}
-					literalFileName.y(request.GetRawValue());
+					literalFileName.SetText(request.GetRawValue());
 					return "";
 				}
 				return base.GetConfigValue(request);
@@ -770,22 +770,22 @@ namespace App.Messaging
 			operation = 0;
 			detachedSignature = false;
 			clearSignature = false;
-			hashAlgorithm.y("SHA256");
-			passphrase.u();
-			encryptionAlgorithm.y("AES128");
-			compressionMethod.y("zip");
-			inputMessage.u();
-			outputMessage.u();
-			inputFile.u();
-			outputFile.u();
-			publicKeyringFile.y("pubring.gpg");
-			secretKeyringFile.y("secring.gpg");
-			selectedHashAlgorithm.u();
-			selectedEncryptionAlgorithm.u();
-			selectedCompressionMethod.u();
-			pgpZipDir.u();
+			hashAlgorithm.SetText("SHA256");
+			passphrase.Reset();
+			encryptionAlgorithm.SetText("AES128");
+			compressionMethod.SetText("zip");
+			inputMessage.Reset();
+			outputMessage.Reset();
+			inputFile.Reset();
+			outputFile.Reset();
+			publicKeyringFile.SetText("pubring.gpg");
+			secretKeyringFile.SetText("secring.gpg");
+			selectedHashAlgorithm.Reset();
+			selectedEncryptionAlgorithm.Reset();
+			selectedCompressionMethod.Reset();
+			pgpZipDir.Reset();
 			zipArchive.GetSymlinkAction();
-			literalFileName.u();
+			literalFileName.Reset();
 			asciiArmor = false;
 			overwrite = false;
 			encryptionKeys.Clear();
@@ -821,36 +821,36 @@ namespace App.Messaging
 			totalBytes = (processedBytes = 0L);
 			pendingBytes = 0L;
 			readFinished = false;
-			if (!writeToProgressEvent && outputStream == null && outputFile.w() > 0 && !overwrite && PgpHelper.IsNetworkPath(outputFile.B()))
+			if (!writeToProgressEvent && outputStream == null && outputFile.CountBytes() > 0 && !overwrite && PgpHelper.IsNetworkPath(outputFile.GetText()))
 			{
 				throw new CodedException(135, "OutputFile already exists and Overwrite is False.");
 			}
-			if (pgpZipDir.w() > 0 && (operation == 2 || operation == 3 || operation == 4))
+			if (pgpZipDir.CountBytes() > 0 && (operation == 2 || operation == 3 || operation == 4))
 			{
-				if (inputFile.w() > 0 && !overwrite && PgpHelper.IsNetworkPath(inputFile.B()))
+				if (inputFile.CountBytes() > 0 && !overwrite && PgpHelper.IsNetworkPath(inputFile.GetText()))
 				{
 					throw new CodedException(135, "PGPZip temp file already exists and Overwrite is False.");
 				}
 				zipArchive.GetSymlinkAction();
 				zipArchive.c(overwrite);
-				message.y("Starting to compress PGPZip files \"");
-				message.w(pgpZipDir.B());
-				message.w("\" to ");
-				if (inputFile.w() > 0)
+				message.SetText("Starting to compress PGPZip files \"");
+				message.AppendString(pgpZipDir.GetText());
+				message.AppendString("\" to ");
+				if (inputFile.CountBytes() > 0)
 				{
-					zipArchive.ob(inputFile.B());
-					message.w("\"");
-					message.w(inputFile.B());
-					message.w("\"");
+					zipArchive.ob(inputFile.GetText());
+					message.AppendString("\"");
+					message.AppendString(inputFile.GetText());
+					message.AppendString("\"");
 				}
 				else
 				{
-					inputMessage.u();
+					inputMessage.Reset();
 					zipArchive.SetOutput(inputMessage);
-					message.w("memory");
+					message.AppendString("memory");
 				}
-				LogInfo(message.B());
-				zipArchive.F(pgpZipDir.B());
+				LogInfo(message.GetText());
+				zipArchive.F(pgpZipDir.GetText());
 				zipArchive.Save();
 				LogInfo("Finished compressing PGPZip files");
 			}
@@ -863,12 +863,12 @@ namespace App.Messaging
 			}
 			else if (inputStream == null)
 			{
-				if (inputFile.w() > 0)
+				if (inputFile.CountBytes() > 0)
 				{
 					try
 					{
-						LogInfo("Starting to read data from \"" + inputFile.B() + "\"");
-						inputStream = new FileInputStream(inputFile.B());
+						LogInfo("Starting to read data from \"" + inputFile.GetText() + "\"");
+						inputStream = new FileInputStream(inputFile.GetText());
 					}
 					catch (System.IO.FileNotFoundException ex)
 					{
@@ -878,7 +878,7 @@ namespace App.Messaging
 				else
 				{
 					LogVerbose("Starting to read data from InputMessage property");
-					inputStream = new MemoryByteInputStream(inputMessage.F());
+					inputStream = new MemoryByteInputStream(inputMessage.GetBuffer());
 				}
 				closeInput = true;
 			}
@@ -903,12 +903,12 @@ namespace App.Messaging
 			}
 			else if (outputStream == null)
 			{
-				if (outputFile.w() > 0)
+				if (outputFile.CountBytes() > 0)
 				{
 					try
 					{
-						LogInfo("Starting to write data to \"" + outputFile.B() + "\"");
-						outputStream = new FileOutputStream(outputFile.B());
+						LogInfo("Starting to write data to \"" + outputFile.GetText() + "\"");
+						outputStream = new FileOutputStream(outputFile.GetText());
 					}
 					catch (System.IO.FileNotFoundException ex2)
 					{
@@ -932,23 +932,23 @@ namespace App.Messaging
 		private void CloseStreams()
 		{
 			ByteBuffer2 message = new ByteBuffer2();
-			if (inputFile.w() > 0)
+			if (inputFile.CountBytes() > 0)
 			{
-				message.y("Finished reading data from file \"");
-				message.w(inputFile.B());
-				message.w("\"");
-				LogInfo(message.B());
+				message.SetText("Finished reading data from file \"");
+				message.AppendString(inputFile.GetText());
+				message.AppendString("\"");
+				LogInfo(message.GetText());
 			}
 			else
 			{
 				LogVerbose("Finished reading data");
 			}
-			if (outputFile.w() > 0)
+			if (outputFile.CountBytes() > 0)
 			{
-				message.y("Finished writing data to file \"");
-				message.w(outputFile.B());
-				message.w("\"");
-				LogInfo(message.B());
+				message.SetText("Finished writing data to file \"");
+				message.AppendString(outputFile.GetText());
+				message.AppendString("\"");
+				LogInfo(message.GetText());
 			}
 			else
 			{
@@ -967,7 +967,7 @@ namespace App.Messaging
 					LogDebug("Closing output stream");
 					if (outputStream is MemoryOutputStream)
 					{
-						outputMessage.E(((MemoryOutputStream)outputStream).ToArray());
+						outputMessage.Append(((MemoryOutputStream)outputStream).ToArray());
 					}
 					outputStream.Close();
 					outputStream = null;
@@ -977,27 +977,27 @@ namespace App.Messaging
 			{
 				throw new CodedException(116, "Error writing data.");
 			}
-			if (pgpZipDir.w() > 0 && (operation == 5 || operation == 6 || operation == 7))
+			if (pgpZipDir.CountBytes() > 0 && (operation == 5 || operation == 6 || operation == 7))
 			{
 				zipArchive.GetSymlinkAction();
 				zipArchive.c(overwrite);
-				zipArchive.N(pgpZipDir.B());
-				message.y("Starting to extract PGPZip files from ");
-				if (outputFile.w() > 0)
+				zipArchive.N(pgpZipDir.GetText());
+				message.SetText("Starting to extract PGPZip files from ");
+				if (outputFile.CountBytes() > 0)
 				{
-					zipArchive.ob(outputFile.B());
-					message.w("\"");
-					message.w(outputFile.B());
-					message.w("\"");
+					zipArchive.ob(outputFile.GetText());
+					message.AppendString("\"");
+					message.AppendString(outputFile.GetText());
+					message.AppendString("\"");
 				}
 				else
 				{
-					zipArchive.LoadFromBytes(outputMessage.F());
-					message.w("memory");
+					zipArchive.LoadFromBytes(outputMessage.GetBuffer());
+					message.AppendString("memory");
 				}
-				message.w(" to \"");
-				message.w(pgpZipDir.B());
-				message.w("\"");
+				message.AppendString(" to \"");
+				message.AppendString(pgpZipDir.GetText());
+				message.AppendString("\"");
 				bool opened = false;
 				try
 				{
@@ -1009,7 +1009,7 @@ namespace App.Messaging
 				}
 				if (opened)
 				{
-					LogInfo(message.B());
+					LogInfo(message.GetText());
 					zipArchive.y();
 					LogInfo("Finished extracting PGPZip files");
 				}
@@ -1018,9 +1018,9 @@ namespace App.Messaging
 
 		private void SelectAlgorithms()
 		{
-			selectedHashAlgorithm.wJ(hashAlgorithm);
-			selectedCompressionMethod.wJ(compressionMethod);
-			selectedEncryptionAlgorithm.wJ(encryptionAlgorithm);
+			selectedHashAlgorithm.AppendBuffer(hashAlgorithm);
+			selectedCompressionMethod.AppendBuffer(compressionMethod);
+			selectedEncryptionAlgorithm.AppendBuffer(encryptionAlgorithm);
 			ByteBuffer2 buffer = new ByteBuffer2();
 			byte compression = PgpHelper.ParseCompressionAlgorithm(GetCompressionMethod());
 			bool sign = operation == 3 || operation == 4;
@@ -1042,15 +1042,15 @@ namespace App.Messaging
 					}
 					if (autoSelectHash)
 					{
-						buffer.u();
+						buffer.Reset();
 						key.WriteUserIdList(buffer);
-						hash = (byte)buffer.wG(0);
+						hash = (byte)buffer.CharAt(0);
 					}
 					if (!encrypt && autoSelectCompression)
 					{
-						buffer.u();
+						buffer.Reset();
 						key.WriteFingerprintInfo(buffer);
-						compression = (byte)buffer.wG(0);
+						compression = (byte)buffer.CharAt(0);
 					}
 					if (autoSelectDsaHash)
 					{
@@ -1063,11 +1063,11 @@ namespace App.Messaging
 				}
 				if (autoSelectDsaHash || autoSelectHash)
 				{
-					selectedHashAlgorithm.y(PgpHelper.GetHashName(hash));
-					buffer.y("Automatically selected signature hash algorithm: \"");
-					buffer.w(selectedHashAlgorithm.B());
-					buffer.w("\"");
-					LogInfo(buffer.B());
+					selectedHashAlgorithm.SetText(PgpHelper.GetHashName(hash));
+					buffer.SetText("Automatically selected signature hash algorithm: \"");
+					buffer.AppendString(selectedHashAlgorithm.GetText());
+					buffer.AppendString("\"");
+					LogInfo(buffer.GetText());
 				}
 			}
 			if (encrypt)
@@ -1081,15 +1081,15 @@ namespace App.Messaging
 					{
 						if (autoSelectEncryption)
 						{
-							buffer.u();
+							buffer.Reset();
 							key.WriteCertifications(buffer);
-							cipher = (byte)buffer.wG(0);
+							cipher = (byte)buffer.CharAt(0);
 						}
 						if (autoSelectCompression)
 						{
-							buffer.u();
+							buffer.Reset();
 							key.WriteFingerprintInfo(buffer);
-							compression = (byte)buffer.wG(0);
+							compression = (byte)buffer.CharAt(0);
 						}
 						if (allowOldPacketType && key.GetSubkeyCount() == 0)
 						{
@@ -1099,20 +1099,20 @@ namespace App.Messaging
 				}
 				if (autoSelectEncryption)
 				{
-					selectedEncryptionAlgorithm.y(PgpHelper.GetSymmetricName(cipher));
-					buffer.y("Automatically selected encryption algorithm: \"");
-					buffer.w(selectedEncryptionAlgorithm.B());
-					buffer.w("\"");
-					LogInfo(buffer.B());
+					selectedEncryptionAlgorithm.SetText(PgpHelper.GetSymmetricName(cipher));
+					buffer.SetText("Automatically selected encryption algorithm: \"");
+					buffer.AppendString(selectedEncryptionAlgorithm.GetText());
+					buffer.AppendString("\"");
+					LogInfo(buffer.GetText());
 				}
 			}
 			if (autoSelectCompression)
 			{
-				selectedCompressionMethod.y(PgpHelper.GetCompressionName(compression));
-				buffer.y("Automatically selected compression method: \"");
-				buffer.w(selectedCompressionMethod.B());
-				buffer.w("\"");
-				LogInfo(buffer.B());
+				selectedCompressionMethod.SetText(PgpHelper.GetCompressionName(compression));
+				buffer.SetText("Automatically selected compression method: \"");
+				buffer.AppendString(selectedCompressionMethod.GetText());
+				buffer.AppendString("\"");
+				LogInfo(buffer.GetText());
 			}
 		}
 
@@ -1122,23 +1122,23 @@ namespace App.Messaging
 			bool clearSigned = false;
 			ArmoredStream armor = new ArmoredStream();
 			headers.Clear();
-			if (detachedSignatureData != null && detachedSignatureData.w() > 0 && (operation == 6 || operation == 7))
+			if (detachedSignatureData != null && detachedSignatureData.CountBytes() > 0 && (operation == 6 || operation == 7))
 			{
 				detached = true;
 				LogInfo("Detached signature specified.");
-				if (PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+				if (PgpHelper.IsNetworkPath(detachedSignatureData.GetText()))
 				{
 					ByteBuffer2 message = new ByteBuffer2();
-					message.y("Read deatched signature data from: \"");
-					message.A(detachedSignatureData.B(), detachedSignatureData.w());
-					message.w("\"");
-					LogInfo(message.B());
-					message.u();
-					PgpHelper.ReadFileInto(detachedSignatureData.B(), message);
-					detachedSignatureData.wJ(message);
+					message.SetText("Read deatched signature data from: \"");
+					message.AppendText(detachedSignatureData.GetText(), detachedSignatureData.CountBytes());
+					message.AppendString("\"");
+					LogInfo(message.GetText());
+					message.Reset();
+					PgpHelper.ReadFileInto(detachedSignatureData.GetText(), message);
+					detachedSignatureData.AppendBuffer(message);
 				}
 				LogVerbose("Checking if detached signature is ASCII armored or not");
-				if (PgpHelper.IsOldFormatHeader(detachedSignatureData.F()[0]))
+				if (PgpHelper.IsOldFormatHeader(detachedSignatureData.GetBuffer()[0]))
 				{
 					LogVerbose("Detached signature is ASCII armored, starting to decode");
 					armor.ParseArmor(detachedSignatureData, false);
@@ -1152,9 +1152,9 @@ namespace App.Messaging
 				else
 				{
 					LogVerbose("Detached signature is not ASCII armored");
-					VerifyDetachedSignature(detachedSignatureData.F(), detachedSignatureData.w());
+					VerifyDetachedSignature(detachedSignatureData.GetBuffer(), detachedSignatureData.CountBytes());
 				}
-				detachedSignatureData.u();
+				detachedSignatureData.Reset();
 			}
 			else
 			{
@@ -1177,8 +1177,8 @@ namespace App.Messaging
 				for (int j = 0; j < headerCount; j++)
 				{
 					ByteBuffer2 headerValue = new ByteBuffer2();
-					headerValue.y(armor.GetHeaderValue(j));
-					if (headerValue.wC("PGP Command Line") >= 0)
+					headerValue.SetText(armor.GetHeaderValue(j));
+					if (headerValue.IndexOf("PGP Command Line") >= 0)
 					{
 						recursiveDecode = true;
 						LogVerbose("Found special version header, will recursive decode the message.");
@@ -1272,9 +1272,9 @@ namespace App.Messaging
 					if (packet.GetTag() == 1)
 					{
 						EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-						keyId.u();
+						keyId.Reset();
 						PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
-						ReportRecipient(keyId.B(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
+						ReportRecipient(keyId.GetText(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
 						break;
 					}
 					if (packet.GetTag() != 9 && packet.GetTag() != 18)
@@ -1324,7 +1324,7 @@ namespace App.Messaging
 									{
 										for (int i = 0; i < 7; i++)
 										{
-											state.Buffer.ww(PgpConstants.PreferredCiphers[i]);
+											state.Buffer.AppendByte(PgpConstants.PreferredCiphers[i]);
 											HashAlgorithmBase defaultHash = PgpHelper.CreateHashAlgorithm(PgpConstants.PreferredCiphers[i]);
 											state.Keys.Add(defaultHash);
 										}
@@ -1349,7 +1349,7 @@ namespace App.Messaging
 						{
 							throw new CodedException(ioError, 116, "Error writing data.");
 						}
-						literalFileName.y(literal.GetFileName());
+						literalFileName.SetText(literal.GetFileName());
 						LogInfo("Finished outputting message");
 						int pendingIndex = 0;
 						while (pendingIndex < pendingSignatures.F())
@@ -1373,7 +1373,7 @@ namespace App.Messaging
 						{
 							int hashId = ((SignaturePacket)packet).B();
 							pendingSignatures.Add(packet);
-							state.Buffer.ww((byte)(hashId & 0xFF));
+							state.Buffer.AppendByte((byte)(hashId & 0xFF));
 							HashAlgorithmBase signatureHash = PgpHelper.CreateHashAlgorithm(hashId);
 							state.Keys.Add(signatureHash);
 							break;
@@ -1404,7 +1404,7 @@ namespace App.Messaging
 					{
 						state.Mode++;
 						OnePassSignaturePacket onePass = (OnePassSignaturePacket)packet;
-						state.Buffer.ww((byte)(onePass.GetTag() & 0xFF));
+						state.Buffer.AppendByte((byte)(onePass.GetTag() & 0xFF));
 						HashAlgorithmBase onePassHash = PgpHelper.CreateHashAlgorithm(onePass.GetTag());
 						state.Keys.Add(onePassHash);
 					}
@@ -1423,20 +1423,20 @@ namespace App.Messaging
 			ByteBuffer2 keyId = new ByteBuffer2();
 			ByteBuffer2 sessionKey = new ByteBuffer2();
 			byte algorithm = 0;
-			for (int i = 0; i < packets.F() && sessionKey.w() <= 0; i++)
+			for (int i = 0; i < packets.F() && sessionKey.CountBytes() <= 0; i++)
 			{
 				PgpPacket packet = (PgpPacket)packets.s(i);
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-					keyId.u();
+					keyId.Reset();
 					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
-					PgpKeyEditor key = FindDecryptionKey(keyId.B(), false);
+					PgpKeyEditor key = FindDecryptionKey(keyId.GetText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.AddRevocationSignature(sessionKeyPacket);
-						sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+						sessionKey.SetFromStart(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
 						algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 					}
 				}
@@ -1448,10 +1448,10 @@ namespace App.Messaging
 				}
 			}
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Symmetric algorithm is: ");
-			message.w(PgpHelper.GetSymmetricName(algorithm));
-			LogInfo(message.B());
-			for (int j = 0; j < packets.F() && sessionKey.w() <= 0; j++)
+			message.SetText("Symmetric algorithm is: ");
+			message.AppendString(PgpHelper.GetSymmetricName(algorithm));
+			LogInfo(message.GetText());
+			for (int j = 0; j < packets.F() && sessionKey.CountBytes() <= 0; j++)
 			{
 				PgpPacket packet = (PgpPacket)packets.s(j);
 				if (packet.GetTag() != 1)
@@ -1459,40 +1459,40 @@ namespace App.Messaging
 					continue;
 				}
 				EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-				keyId.u();
+				keyId.Reset();
 				PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
-				PgpKeyEditor key = FindDecryptionKey(keyId.B(), true);
+				PgpKeyEditor key = FindDecryptionKey(keyId.GetText(), true);
 				if (key != null)
 				{
 					key.SetPassphraseProvider(this);
 					key.AddRevocationSignature(sessionKeyPacket);
-					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+					sessionKey.SetFromStart(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
 					algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 				}
 			}
-			if (sessionKey.w() <= 0)
+			if (sessionKey.CountBytes() <= 0)
 			{
 				throw new CodedException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("Unsupported symmetric algorithm: ");
-				error.w(PgpHelper.GetSymmetricName(algorithm));
-				error.w(".");
-				throw new CodedException(125, error.B());
+				error.SetText("Unsupported symmetric algorithm: ");
+				error.AppendString(PgpHelper.GetSymmetricName(algorithm));
+				error.AppendString(".");
+				throw new CodedException(125, error.GetText());
 			}
 			LogVerbose("Decrypted packets:");
 			if (encryptedPacket.GetTag() == 9)
 			{
 				SymmetricallyEncryptedPacket encrypted = (SymmetricallyEncryptedPacket)encryptedPacket;
-				encrypted.Decrypt(sessionKey.F(), sessionKey.w(), algorithm);
+				encrypted.Decrypt(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm);
 				ReadPacketStream((IPacketSource)encrypted, recipientInfoOnly, decrypt, verify, state);
 			}
 			else if (encryptedPacket.GetTag() == 18)
 			{
 				SymmetricallyEncryptedIntegrityPacket protectedPacket = (SymmetricallyEncryptedIntegrityPacket)encryptedPacket;
-				protectedPacket.Decrypt(sessionKey.F(), sessionKey.w(), algorithm);
+				protectedPacket.Decrypt(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm);
 				ReadPacketStream((IPacketSource)protectedPacket, recipientInfoOnly, decrypt, verify, state);
 				protectedPacket.VerifyIntegrity();
 			}
@@ -1503,10 +1503,10 @@ namespace App.Messaging
 		{
 			ByteBuffer2 message = new ByteBuffer2();
 			ByteBuffer2 hashNames = new ByteBuffer2();
-			hashNames.y(armor.GetHash());
+			hashNames.SetText(armor.GetHash());
 			ObjectList hashes = new ObjectList();
 			ByteBuffer2 hashIds = new ByteBuffer2();
-			if (hashNames.w() > 0)
+			if (hashNames.CountBytes() > 0)
 			{
 				int end = 0;
 				ByteBuffer2 hashName = new ByteBuffer2();
@@ -1514,22 +1514,22 @@ namespace App.Messaging
 				do
 				{
 					start = end;
-					end = hashNames.j(",", start);
-					end = ((end < 0) ? hashNames.w() : end);
-					hashName.g(hashNames.wT(start), end - start);
-					hashName.k();
-					hashIds.ww(PgpHelper.ParseHashAlgorithm(hashName.B()));
-					HashAlgorithmBase namedHash = PgpHelper.CreateHashAlgorithm(PgpHelper.ParseHashAlgorithm(hashName.B()));
+					end = hashNames.IndexOf(",", start);
+					end = ((end < 0) ? hashNames.CountBytes() : end);
+					hashName.SetText(hashNames.GetTextFrom(start), end - start);
+					hashName.Trim();
+					hashIds.AppendByte(PgpHelper.ParseHashAlgorithm(hashName.GetText()));
+					HashAlgorithmBase namedHash = PgpHelper.CreateHashAlgorithm(PgpHelper.ParseHashAlgorithm(hashName.GetText()));
 					hashes.Add(namedHash);
 					end++;
 				}
-				while (end <= hashNames.w());
+				while (end <= hashNames.CountBytes());
 			}
 			else
 			{
 				for (int i = 0; i < 7; i++)
 				{
-					hashIds.ww(PgpConstants.PreferredCiphers[i]);
+					hashIds.AppendByte(PgpConstants.PreferredCiphers[i]);
 					HashAlgorithmBase defaultHash = PgpHelper.CreateHashAlgorithm(PgpConstants.PreferredCiphers[i]);
 					hashes.Add(defaultHash);
 				}
@@ -1545,11 +1545,11 @@ namespace App.Messaging
 					read = armor.ReadBlock(buffer, 131072, true);
 					if (read > 0)
 					{
-						lines.u();
+						lines.Reset();
 						PgpHelper.SplitLines(buffer, read, false, lines, remainder);
 						for (int j = 0; j < hashes.F(); j++)
 						{
-							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), lines.F(), 0, lines.w());
+							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), lines.GetBuffer(), 0, lines.CountBytes());
 						}
 						outputStream.Write(buffer, 0, read);
 					}
@@ -1557,11 +1557,11 @@ namespace App.Messaging
 					{
 						ByteBuffer2 tail = new ByteBuffer2();
 						PgpHelper.NormalizeLineEndings(remainder, tail);
-						if (tail.w() > 0)
+						if (tail.CountBytes() > 0)
 						{
 							for (int k = 0; k < hashes.F(); k++)
 							{
-								PgpHelper.HashBytes((HashAlgorithmBase)hashes.s(k), tail.F(), tail.w());
+								PgpHelper.HashBytes((HashAlgorithmBase)hashes.s(k), tail.GetBuffer(), tail.CountBytes());
 							}
 						}
 					}
@@ -1582,15 +1582,15 @@ namespace App.Messaging
 				read = armor.ReadBlock(buffer, 131072, false);
 				if (read > 0)
 				{
-					signatureData.y(buffer, read);
+					signatureData.SetFromStart(buffer, read);
 				}
 			}
 			while (read >= 0);
 			ObjectList packets = new ObjectList();
-			PacketCodec.ParseFrom(packets, signatureData.F(), signatureData.w());
-			message.y("Packets in clear signature: count = ");
-			message.M(packets.F());
-			LogVerbose(message.B());
+			PacketCodec.ParseFrom(packets, signatureData.GetBuffer(), signatureData.CountBytes());
+			message.SetText("Packets in clear signature: count = ");
+			message.AppendNumber(packets.F());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			for (int m = 0; m < packets.F(); m++)
 			{
@@ -1607,13 +1607,13 @@ namespace App.Messaging
 		{
 			ByteBuffer2 keyId = new ByteBuffer2();
 			PgpHelper.AppendSaltString(signature.Hx(), 8, keyId);
-			ReportSignatureInfo(keyId.B(), PgpHelper.GetHashName(signature.B()), PgpHelper.GetPublicKeyName(signature.IsCritical()));
+			ReportSignatureInfo(keyId.GetText(), PgpHelper.GetHashName(signature.B()), PgpHelper.GetPublicKeyName(signature.IsCritical()));
 			int status = 2;
 			PgpKeyEditor key = null;
-			key = FindVerificationKey(keyId.B());
+			key = FindVerificationKey(keyId.GetText());
 			if (key != null)
 			{
-				status = ((!key.VerifySignature(signature, keyId.B(), hash)) ? 1 : 0);
+				status = ((!key.VerifySignature(signature, keyId.GetText(), hash)) ? 1 : 0);
 			}
 			if (requireValidSignature)
 			{
@@ -1626,7 +1626,7 @@ namespace App.Messaging
 					throw new CodedException(119, "The signature could not be verified.");
 				}
 			}
-			ReportSignatureStatus(keyId.B(), status);
+			ReportSignatureStatus(keyId.GetText(), status);
 		}
 
 		private void VerifyDetachedSignature(byte[] data, int length)
@@ -1634,9 +1634,9 @@ namespace App.Messaging
 			ObjectList packets = new ObjectList();
 			ByteBuffer2 message = new ByteBuffer2();
 			PacketCodec.ParseFrom(packets, data, length);
-			message.y("Packets in detached signature: count = ");
-			message.M(packets.F());
-			LogVerbose(message.B());
+			message.SetText("Packets in detached signature: count = ");
+			message.AppendNumber(packets.F());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			ObjectList hashes = new ObjectList();
 			for (int i = 0; i < packets.F(); i++)
@@ -1697,43 +1697,43 @@ namespace App.Messaging
 			ByteBuffer2 data = new ByteBuffer2();
 			bool detached = false;
 			ObjectList packets;
-			if (detachedSignatureData != null && detachedSignatureData.w() > 0 && (operation == 6 || operation == 7))
+			if (detachedSignatureData != null && detachedSignatureData.CountBytes() > 0 && (operation == 6 || operation == 7))
 			{
 				detached = true;
 				LogInfo("Detached signature specified, starting to verify detached signature");
-				if (PgpHelper.IsNetworkPath(detachedSignatureData.B()))
+				if (PgpHelper.IsNetworkPath(detachedSignatureData.GetText()))
 				{
 					ByteBuffer2 message = new ByteBuffer2();
-					message.y("Read deatched signature data from: \"");
-					message.A(detachedSignatureData.B(), detachedSignatureData.w());
-					message.w("\"");
-					LogInfo(message.B());
-					message.u();
-					PgpHelper.ReadFileInto(detachedSignatureData.B(), message);
-					detachedSignatureData.wJ(message);
+					message.SetText("Read deatched signature data from: \"");
+					message.AppendText(detachedSignatureData.GetText(), detachedSignatureData.CountBytes());
+					message.AppendString("\"");
+					LogInfo(message.GetText());
+					message.Reset();
+					PgpHelper.ReadFileInto(detachedSignatureData.GetText(), message);
+					detachedSignatureData.AppendBuffer(message);
 				}
-				data.wJ(detachedSignatureData);
-				detachedSignatureData.u();
+				data.AppendBuffer(detachedSignatureData);
+				detachedSignatureData.Reset();
 			}
 			else
 			{
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.w() <= 0)
+				if (!allowEmptyInput && data.CountBytes() <= 0)
 				{
 					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
 				}
 			}
-			if (data.w() <= 0)
+			if (data.CountBytes() <= 0)
 			{
 				return;
 			}
 			headers.Clear();
-			if (PgpHelper.IsOldFormatHeader(data.F()[0]))
+			if (PgpHelper.IsOldFormatHeader(data.GetBuffer()[0]))
 			{
 				ArmoredStream armor = new ArmoredStream();
 				LogInfo("Message is ASCII armored, starting to decode ASCII armor");
 				armor.ParseArmor(data, false);
-				data.p(armor.GetPayload(), armor.GetPayloadLength());
+				data.SetFromStart(armor.GetPayload(), armor.GetPayloadLength());
 				for (int i = 0; i < armor.HeaderCount(); i++)
 				{
 					headers.Add(new CertificateEntry2(armor.GetHeaderKey(i), armor.GetHeaderValue(i)));
@@ -1759,8 +1759,8 @@ namespace App.Messaging
 					for (int j = 0; j < headerCount; j++)
 					{
 						ByteBuffer2 headerValue = new ByteBuffer2();
-						headerValue.y(armor.GetHeaderValue(j));
-						if (headerValue.wC("PGP Command Line") >= 0)
+						headerValue.SetText(armor.GetHeaderValue(j));
+						if (headerValue.IndexOf("PGP Command Line") >= 0)
 						{
 							recursiveDecode = true;
 							LogVerbose("Found special Version header, will recursive decode the message.");
@@ -1771,10 +1771,10 @@ namespace App.Messaging
 			}
 			else if (detached)
 			{
-				VerifyDetachedSignature(data.F(), data.w());
+				VerifyDetachedSignature(data.GetBuffer(), data.CountBytes());
 			}
 			packets = new ObjectList();
-			PacketCodec.ParseFrom(packets, data.F(), data.w());
+			PacketCodec.ParseFrom(packets, data.GetBuffer(), data.CountBytes());
 			LogInfo("Starting to decode packets");
 			LogPackets(packets);
 			ProcessPackets(packets, operation == 8, operation == 5 || operation == 7, operation == 6 || operation == 7);
@@ -1935,10 +1935,10 @@ namespace App.Messaging
 					ByteBuffer2 data = new ByteBuffer2();
 					LogInfo("Starting to decompress message");
 					((CompressedDataPacket)packet).Decompress(data);
-					PacketCodec.ParseFrom(decompressed, data.F(), data.w());
-					message.y("Decompressed packets: count = ");
-					message.M(decompressed.F());
-					LogVerbose(message.B());
+					PacketCodec.ParseFrom(decompressed, data.GetBuffer(), data.CountBytes());
+					message.SetText("Decompressed packets: count = ");
+					message.AppendNumber(decompressed.F());
+					LogVerbose(message.GetText());
 					LogPackets(decompressed);
 					packets.ll(i);
 					for (int k = 0; k < decompressed.F(); k++)
@@ -1980,7 +1980,7 @@ namespace App.Messaging
 						{
 							throw new CodedException(ex, 116, "Error writing data.");
 						}
-						literalFileName.y(literal.GetFileName());
+						literalFileName.SetText(literal.GetFileName());
 						LogInfo("Finished outputing message");
 					}
 					break;
@@ -1990,13 +1990,13 @@ namespace App.Messaging
 
 		private void VerifyWithHashes(SignaturePacket signature, ByteBuffer2 hashIds, ObjectList hashes)
 		{
-			for (int i = 0; i <= hashIds.w(); i++)
+			for (int i = 0; i <= hashIds.CountBytes(); i++)
 			{
-				if (i >= hashIds.w())
+				if (i >= hashIds.CountBytes())
 				{
 					throw new CodedException(119, "Cannot find hash value.");
 				}
-				if (signature.B() == (hashIds.wG(i) & 0xFF))
+				if (signature.B() == (hashIds.CharAt(i) & 0xFF))
 				{
 					HashAlgorithmBase hash = PgpHelper.UnwrapHash((HashAlgorithmBase)hashes.s(i));
 					VerifySignaturePacket(signature, hash);
@@ -2026,7 +2026,7 @@ namespace App.Messaging
 			PgpHelper.AppendParsedBytes(text, cleartext);
 			try
 			{
-				outputStream.Write(text.F(), 0, text.w());
+				outputStream.Write(text.GetBuffer(), 0, text.CountBytes());
 			}
 			catch (System.IO.IOException ex)
 			{
@@ -2034,14 +2034,14 @@ namespace App.Messaging
 			}
 			ObjectList packets = new ObjectList();
 			PacketCodec.ParseFrom(packets, signatureData, signatureLength);
-			message.y("Packets in clear signature: count = ");
-			message.M(packets.F());
-			LogVerbose(message.B());
+			message.SetText("Packets in clear signature: count = ");
+			message.AppendNumber(packets.F());
+			LogVerbose(message.GetText());
 			LogPackets(packets);
 			ByteBuffer2 normalized = new ByteBuffer2();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			PgpHelper.NormalizeLineEndings(text, normalized);
-			literal.SetData(normalized.F(), normalized.w());
+			literal.SetData(normalized.GetBuffer(), normalized.CountBytes());
 			literal.SetFormat(116);
 			for (int i = 0; i < packets.F(); i++)
 			{
@@ -2063,9 +2063,9 @@ namespace App.Messaging
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-					keyId.u();
+					keyId.Reset();
 					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
-					ReportRecipient(keyId.B(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
+					ReportRecipient(keyId.GetText(), PgpHelper.GetPublicKeyName(sessionKeyPacket.IsSubpacket()));
 				}
 			}
 			if (recipientInfoOnly)
@@ -2074,21 +2074,21 @@ namespace App.Messaging
 			}
 			ByteBuffer2 sessionKey = new ByteBuffer2();
 			byte algorithm = 0;
-			for (int i = start; sessionKey.w() <= 0 && i < end; i++)
+			for (int i = start; sessionKey.CountBytes() <= 0 && i < end; i++)
 			{
 				PgpPacket packet = (PgpPacket)packets.s(i);
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-					keyId.u();
+					keyId.Reset();
 					PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
 					PgpKeyEditor key = null;
-					key = FindDecryptionKey(keyId.B(), false);
+					key = FindDecryptionKey(keyId.GetText(), false);
 					if (key != null)
 					{
 						key.SetPassphraseProvider(this);
 						key.AddRevocationSignature(sessionKeyPacket);
-						sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+						sessionKey.SetFromStart(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
 						algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 					}
 				}
@@ -2100,10 +2100,10 @@ namespace App.Messaging
 				}
 			}
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Symmetric algorithm is: ");
-			message.w(PgpHelper.GetSymmetricName(algorithm));
-			LogInfo(message.B());
-			for (int i = start; sessionKey.w() <= 0 && i < end; i++)
+			message.SetText("Symmetric algorithm is: ");
+			message.AppendString(PgpHelper.GetSymmetricName(algorithm));
+			LogInfo(message.GetText());
+			for (int i = start; sessionKey.CountBytes() <= 0 && i < end; i++)
 			{
 				PgpPacket packet = (PgpPacket)packets.s(i);
 				if (packet.GetTag() != 1)
@@ -2111,48 +2111,48 @@ namespace App.Messaging
 					continue;
 				}
 				EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
-				keyId.u();
+				keyId.Reset();
 				PgpHelper.AppendSaltString(sessionKeyPacket.GetKeyId(), 8, keyId);
-				PgpKeyEditor key = FindDecryptionKey(keyId.B(), true);
+				PgpKeyEditor key = FindDecryptionKey(keyId.GetText(), true);
 				if (key != null)
 				{
 					key.SetPassphraseProvider(this);
 					key.AddRevocationSignature(sessionKeyPacket);
-					sessionKey.p(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
+					sessionKey.SetFromStart(sessionKeyPacket.GetSessionKey(), sessionKeyPacket.GetSessionKeyLength());
 					algorithm = sessionKeyPacket.GetSymmetricAlgorithm();
 				}
 			}
-			if (sessionKey.w() <= 0)
+			if (sessionKey.CountBytes() <= 0)
 			{
 				throw new CodedException(130, "The required decryption key was not specified.");
 			}
 			if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("Unsupported symmetric algorithm: ");
-				error.w(PgpHelper.GetSymmetricName(algorithm));
-				error.w(".");
-				throw new CodedException(125, error.B());
+				error.SetText("Unsupported symmetric algorithm: ");
+				error.AppendString(PgpHelper.GetSymmetricName(algorithm));
+				error.AppendString(".");
+				throw new CodedException(125, error.GetText());
 			}
 			LogVerbose("Decrypted packets:");
 			ByteBuffer2 plain = new ByteBuffer2();
 			for (int i = start; i < end; i++)
 			{
 				PgpPacket packet = (PgpPacket)packets.s(i);
-				plain.u();
+				plain.Reset();
 				if (packet.GetTag() == 9)
 				{
-					((SymmetricallyEncryptedPacket)packet).DecryptTo(sessionKey.F(), sessionKey.w(), algorithm, plain);
+					((SymmetricallyEncryptedPacket)packet).DecryptTo(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm, plain);
 				}
 				else if (packet.GetTag() == 18)
 				{
 					SymmetricallyEncryptedIntegrityPacket protectedPacket = (SymmetricallyEncryptedIntegrityPacket)packet;
-					protectedPacket.DecryptTo(sessionKey.F(), sessionKey.w(), algorithm, plain);
+					protectedPacket.DecryptTo(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm, plain);
 					protectedPacket.VerifyIntegrity();
 				}
-				if (plain.w() > 0)
+				if (plain.CountBytes() > 0)
 				{
-					PacketCodec.ParseFrom(decrypted, plain.F(), plain.w());
+					PacketCodec.ParseFrom(decrypted, plain.GetBuffer(), plain.CountBytes());
 				}
 			}
 			messageDecrypted = true;
@@ -2191,9 +2191,9 @@ namespace App.Messaging
 			CompressedDataPacket compressedPacket = new CompressedDataPacket();
 			if (encrypt)
 			{
-				message.y("Starting to encrypt, encryption algorithm is ");
-				message.w(GetEffectiveEncryptionAlgorithm());
-				LogInfo(message.B());
+				message.SetText("Starting to encrypt, encryption algorithm is ");
+				message.AppendString(GetEffectiveEncryptionAlgorithm());
+				LogInfo(message.GetText());
 				if (useIntegrityProtection)
 				{
 					protectedPacket.SetOutput(sink);
@@ -2209,9 +2209,9 @@ namespace App.Messaging
 			}
 			if (compress)
 			{
-				message.y("Starting to compress, compression algorithm is ");
-				message.w(GetEffectiveCompressionMethod());
-				LogInfo(message.B());
+				message.SetText("Starting to compress, compression algorithm is ");
+				message.AppendString(GetEffectiveCompressionMethod());
+				LogInfo(message.GetText());
 				compressedPacket.SetOutput(sink);
 				compressedPacket.SetCompressionLevel(compressionLevel);
 				compressedPacket.SetAlgorithm(PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()));
@@ -2222,17 +2222,17 @@ namespace App.Messaging
 			HashAlgorithmBase hash = null;
 			if (sign)
 			{
-				message.y("Starting one pass signature, signing algorithm is ");
-				message.w(GetSignatureAlgorithm());
-				LogInfo(message.B());
+				message.SetText("Starting one pass signature, signing algorithm is ");
+				message.AppendString(GetSignatureAlgorithm());
+				LogInfo(message.GetText());
 				byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
 				if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
 				{
 					ByteBuffer2 error = new ByteBuffer2();
-					error.y("Unsupported signing algorithm: ");
-					error.w(GetSignatureAlgorithm());
-					error.w(".");
-					throw new CodedException(126, error.B());
+					error.SetText("Unsupported signing algorithm: ");
+					error.AppendString(GetSignatureAlgorithm());
+					error.AppendString(".");
+					throw new CodedException(126, error.GetText());
 				}
 				ByteBuffer2 encoded = new ByteBuffer2();
 				ObjectList onePassPackets = new ObjectList();
@@ -2240,18 +2240,18 @@ namespace App.Messaging
 				CreateSignaturePackets(hash, keys, onePassPackets, true, false);
 				LogPackets(onePassPackets);
 				PacketCodec.EncodePackets(onePassPackets, encoded);
-				sink.GP(encoded.F(), encoded.w());
+				sink.GP(encoded.GetBuffer(), encoded.CountBytes());
 			}
 			LogInfo("Starting to write PGPLiteralDataPacket");
 			LiteralDataPacket literal = new LiteralDataPacket();
-			if (literalFileName.w() > 0)
+			if (literalFileName.CountBytes() > 0)
 			{
-				literal.SetFileName(literalFileName.B());
+				literal.SetFileName(literalFileName.GetText());
 			}
-			else if (inputFile.w() > 0)
+			else if (inputFile.CountBytes() > 0)
 			{
-				PgpHelper.AppendFileName(inputFile.B(), literalFileName);
-				literal.SetFileName(literalFileName.B());
+				PgpHelper.AppendFileName(inputFile.GetText(), literalFileName);
+				literal.SetFileName(literalFileName.GetText());
 			}
 			literal.SetOutput(sink);
 			LogPacket(literal);
@@ -2298,15 +2298,15 @@ namespace App.Messaging
 			LogInfo("Finished writing PGPLiteralDataPacket");
 			if (sign)
 			{
-				message.y("Starting signing, signing algorithm is ");
-				message.w(GetSignatureAlgorithm());
-				LogInfo(message.B());
+				message.SetText("Starting signing, signing algorithm is ");
+				message.AppendString(GetSignatureAlgorithm());
+				LogInfo(message.GetText());
 				ByteBuffer2 encoded = new ByteBuffer2();
 				ObjectList signaturePackets = new ObjectList();
 				CreateSignaturePackets(hash, keys, signaturePackets, false, true);
 				LogPackets(signaturePackets);
 				PacketCodec.EncodePackets(signaturePackets, encoded);
-				sink.GP(encoded.F(), encoded.w());
+				sink.GP(encoded.GetBuffer(), encoded.CountBytes());
 				LogInfo("Finished signing");
 			}
 			sink.oq(true);
@@ -2328,10 +2328,10 @@ namespace App.Messaging
 				if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
 				{
 					ByteBuffer2 error = new ByteBuffer2();
-					error.y("Unsupported symmetric algorithm: ");
-					error.w(GetEffectiveEncryptionAlgorithm());
-					error.w(".");
-					throw new CodedException(125, error.B());
+					error.SetText("Unsupported symmetric algorithm: ");
+					error.AppendString(GetEffectiveEncryptionAlgorithm());
+					error.AppendString(".");
+					throw new CodedException(125, error.GetText());
 				}
 				ByteBuffer2 sessionKey = new ByteBuffer2();
 				ObjectList sessionKeyPackets = new ObjectList();
@@ -2339,14 +2339,14 @@ namespace App.Messaging
 				LogPackets(sessionKeyPackets);
 				ByteBuffer2 encoded = new ByteBuffer2();
 				PacketCodec.EncodePackets(sessionKeyPackets, encoded);
-				sink.GP(encoded.F(), encoded.w());
+				sink.GP(encoded.GetBuffer(), encoded.CountBytes());
 				if (useIntegrityProtection)
 				{
-					((SymmetricallyEncryptedIntegrityPacket)packet).InitializeCipher(sessionKey.F(), sessionKey.w(), algorithm);
+					((SymmetricallyEncryptedIntegrityPacket)packet).InitializeCipher(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm);
 				}
 				else
 				{
-					((SymmetricallyEncryptedPacket)packet).Encrypt(sessionKey.F(), sessionKey.w(), algorithm);
+					((SymmetricallyEncryptedPacket)packet).Encrypt(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm);
 				}
 			}
 		}
@@ -2357,10 +2357,10 @@ namespace App.Messaging
 			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("Unsupported signing algorithm: ");
-				error.w(GetSignatureAlgorithm());
-				error.w(".");
-				throw new CodedException(126, error.B());
+				error.SetText("Unsupported signing algorithm: ");
+				error.AppendString(GetSignatureAlgorithm());
+				error.AppendString(".");
+				throw new CodedException(126, error.GetText());
 			}
 			ArmoredStream armor = new ArmoredStream();
 			CopyHeaders(armor);
@@ -2394,11 +2394,11 @@ namespace App.Messaging
 					armor.WriteBlock(buffer, read, true);
 					try
 					{
-						lines.u();
-						withLineEndings.u();
+						lines.Reset();
+						withLineEndings.Reset();
 						PgpHelper.AppendCrLf(buffer, read, withLineEndings);
-						PgpHelper.SplitLines(withLineEndings.F(), withLineEndings.w(), false, lines, remainder);
-						PgpHelper.HashBytes(hash, lines.F(), lines.w());
+						PgpHelper.SplitLines(withLineEndings.GetBuffer(), withLineEndings.CountBytes(), false, lines, remainder);
+						PgpHelper.HashBytes(hash, lines.GetBuffer(), lines.CountBytes());
 					}
 					catch (CryptoException ex2)
 					{
@@ -2408,14 +2408,14 @@ namespace App.Messaging
 				else
 				{
 					ByteBuffer2 tail = new ByteBuffer2();
-					withLineEndings.u();
-					PgpHelper.AppendCrLf(remainder.F(), remainder.w(), withLineEndings);
+					withLineEndings.Reset();
+					PgpHelper.AppendCrLf(remainder.GetBuffer(), remainder.CountBytes(), withLineEndings);
 					PgpHelper.NormalizeLineEndings(withLineEndings, tail);
-					if (tail.w() > 0)
+					if (tail.CountBytes() > 0)
 					{
 						try
 						{
-							PgpHelper.HashBytes(hash, tail.F(), tail.w());
+							PgpHelper.HashBytes(hash, tail.GetBuffer(), tail.CountBytes());
 						}
 						catch (CryptoException ex3)
 						{
@@ -2432,16 +2432,16 @@ namespace App.Messaging
 			}
 			LogInfo("Finished writing message");
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Starting signing, signing algorithm is ");
-			message.w(GetSignatureAlgorithm());
-			LogInfo(message.B());
+			message.SetText("Starting signing, signing algorithm is ");
+			message.AppendString(GetSignatureAlgorithm());
+			LogInfo(message.GetText());
 			ObjectList keys = secretKeys;
 			ObjectList signaturePackets = new ObjectList();
 			CreateSignaturePackets(hash, keys, signaturePackets, false, true);
 			LogInfo("Finished signing");
 			ByteBuffer2 encoded = new ByteBuffer2();
 			PacketCodec.EncodePackets(signaturePackets, encoded);
-			armor.WriteBytes(encoded.F(), encoded.w());
+			armor.WriteBytes(encoded.GetBuffer(), encoded.CountBytes());
 			armor.Close(true);
 		}
 
@@ -2521,28 +2521,28 @@ namespace App.Messaging
 				ByteBuffer2 data = new ByteBuffer2();
 				LogInfo("Starting to build PGPLiteralDataPacket");
 				ReadAll(inputStream, data);
-				if (!allowEmptyInput && data.w() <= 0)
+				if (!allowEmptyInput && data.CountBytes() <= 0)
 				{
 					throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
 				}
-				if (literalFileName.w() > 0)
+				if (literalFileName.CountBytes() > 0)
 				{
-					literal.SetFileName(literalFileName.B());
+					literal.SetFileName(literalFileName.GetText());
 				}
-				else if (inputFile.w() > 0)
+				else if (inputFile.CountBytes() > 0)
 				{
-					PgpHelper.AppendFileName(inputFile.B(), literalFileName);
-					literal.SetFileName(literalFileName.B());
+					PgpHelper.AppendFileName(inputFile.GetText(), literalFileName);
+					literal.SetFileName(literalFileName.GetText());
 				}
-				literal.SetData(data.F(), data.w());
+				literal.SetData(data.GetBuffer(), data.CountBytes());
 				LogPacket(literal);
 				LogInfo("Finished building PGPLiteralDataPacket");
 				ByteBuffer2 message = new ByteBuffer2();
 				if (sign)
 				{
-					message.y("Starting signing, signing algorithm is ");
-					message.w(GetSignatureAlgorithm());
-					LogInfo(message.B());
+					message.SetText("Starting signing, signing algorithm is ");
+					message.AppendString(GetSignatureAlgorithm());
+					LogInfo(message.GetText());
 					packets.Clear();
 					SignLiteral(literal, packets);
 					LogPackets(packets);
@@ -2554,15 +2554,15 @@ namespace App.Messaging
 				}
 				if (compress)
 				{
-					message.y("Starting to compress, compression algorithm is ");
-					message.w(GetEffectiveCompressionMethod());
-					LogInfo(message.B());
+					message.SetText("Starting to compress, compression algorithm is ");
+					message.AppendString(GetEffectiveCompressionMethod());
+					LogInfo(message.GetText());
 					CompressedDataPacket compressedPacket = new CompressedDataPacket();
 					ByteBuffer2 encoded = new ByteBuffer2();
 					compressedPacket.SetCompressionLevel(compressionLevel);
 					compressedPacket.SetAlgorithm(PgpHelper.ParseCompressionAlgorithm(GetEffectiveCompressionMethod()));
 					PacketCodec.EncodePackets(packets, encoded);
-					compressedPacket.Compress(encoded.F(), encoded.w());
+					compressedPacket.Compress(encoded.GetBuffer(), encoded.CountBytes());
 					packets.Clear();
 					packets.Add(compressedPacket);
 					LogPackets(packets);
@@ -2570,9 +2570,9 @@ namespace App.Messaging
 				}
 				if (encrypt)
 				{
-					message.y("Starting to encrypt, encryption algorithm is ");
-					message.w(GetEffectiveEncryptionAlgorithm());
-					LogInfo(message.B());
+					message.SetText("Starting to encrypt, encryption algorithm is ");
+					message.AppendString(GetEffectiveEncryptionAlgorithm());
+					LogInfo(message.GetText());
 					EncryptPackets(packets);
 					LogPackets(packets);
 					LogInfo("Finished encrypting data");
@@ -2589,20 +2589,20 @@ namespace App.Messaging
 				CopyHeaders(armor);
 				armor.SetWrapHeaders(splitHeaders);
 				armor.SetBlockKind(detachedSignature ? 5 : 0);
-				armor.AppendPayload(output.F(), output.w());
-				output.u();
+				armor.AppendPayload(output.GetBuffer(), output.CountBytes());
+				output.Reset();
 				armor.FormatArmor(output);
 			}
 			try
 			{
-				outputStream.Write(output.F(), 0, output.w());
+				outputStream.Write(output.GetBuffer(), 0, output.CountBytes());
 			}
 			catch (System.IO.IOException ex)
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("An I/O exception has occurred: ");
-				error.w(CodedException.GetMessage(ex));
-				throw new CodedException(116, error.B());
+				error.SetText("An I/O exception has occurred: ");
+				error.AppendString(CodedException.GetMessage(ex));
+				throw new CodedException(116, error.GetText());
 			}
 			LogInfo("Finished writing output");
 		}
@@ -2632,10 +2632,10 @@ namespace App.Messaging
 			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("Unsupported signing algorithm: ");
-				error.w(GetSignatureAlgorithm());
-				error.w(".");
-				throw new CodedException(126, error.B());
+				error.SetText("Unsupported signing algorithm: ");
+				error.AppendString(GetSignatureAlgorithm());
+				error.AppendString(".");
+				throw new CodedException(126, error.GetText());
 			}
 			ObjectList keys = secretKeys;
 			int signerCount = 0;
@@ -2646,14 +2646,14 @@ namespace App.Messaging
 				if (((PgpKeyEditor)keys.s(i)).HasSecretKey())
 				{
 					HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(hashId);
-					signerFlags.ww(1);
+					signerFlags.AppendByte(1);
 					hashes.Add(hash);
 					signerCount++;
 				}
 				else
 				{
 					hashes.Add(null);
-					signerFlags.ww(0);
+					signerFlags.AppendByte(0);
 				}
 			}
 			if (signerCount == 0)
@@ -2673,7 +2673,7 @@ namespace App.Messaging
 					}
 					for (int j = 0; j < hashes.F(); j++)
 					{
-						if (signerFlags.wG(j) != 0 && hashes.s(j) != null)
+						if (signerFlags.CharAt(j) != 0 && hashes.s(j) != null)
 						{
 							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
 						}
@@ -2713,13 +2713,13 @@ namespace App.Messaging
 			ByteBuffer2 work = new ByteBuffer2();
 			LiteralDataPacket literal = new LiteralDataPacket();
 			ReadAll(inputStream, data);
-			PgpHelper.AppendCrLf(data.F(), data.w(), work);
+			PgpHelper.AppendCrLf(data.GetBuffer(), data.CountBytes(), work);
 			PgpHelper.NormalizeLineEndings(work, normalized);
-			if (!allowEmptyInput && normalized.w() <= 0)
+			if (!allowEmptyInput && normalized.CountBytes() <= 0)
 			{
 				throw new CodedException(141, PgpHelper.GetPgpPacketError(141));
 			}
-			literal.SetData(normalized.F(), normalized.w());
+			literal.SetData(normalized.GetBuffer(), normalized.CountBytes());
 			literal.SetFormat(116);
 			ObjectList signaturePackets = new ObjectList();
 			ObjectList signedPackets = new ObjectList();
@@ -2737,23 +2737,23 @@ namespace App.Messaging
 			ByteBuffer2 output = new ByteBuffer2();
 			CopyHeaders(armor);
 			armor.SetBlockKind(6);
-			PgpHelper.AppendEncoded(cleartext, data.F(), 0, data.w());
-			armor.SetCleartext(cleartext.B());
+			PgpHelper.AppendEncoded(cleartext, data.GetBuffer(), 0, data.CountBytes());
+			armor.SetCleartext(cleartext.GetText());
 			armor.SetHash(GetSignatureAlgorithm());
-			work.u();
+			work.Reset();
 			PacketCodec.EncodePackets(signaturePackets, work);
-			armor.AppendPayload(work.F(), work.w());
+			armor.AppendPayload(work.GetBuffer(), work.CountBytes());
 			armor.FormatArmor(output);
 			try
 			{
-				outputStream.Write(output.F(), 0, output.w());
+				outputStream.Write(output.GetBuffer(), 0, output.CountBytes());
 			}
 			catch (System.IO.IOException ex)
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("An I/O exception has occurred: ");
-				error.w(CodedException.GetMessage(ex));
-				throw new CodedException(ex, 116, error.B());
+				error.SetText("An I/O exception has occurred: ");
+				error.AppendString(CodedException.GetMessage(ex));
+				throw new CodedException(ex, 116, error.GetText());
 			}
 		}
 
@@ -2763,10 +2763,10 @@ namespace App.Messaging
 			if (!PgpHelper.ContainsByte(PgpConstants.PreferredCiphers, 7, hashId))
 			{
 				ByteBuffer2 error = new ByteBuffer2();
-				error.y("Unsupported signing algorithm: ");
-				error.w(GetSignatureAlgorithm());
-				error.w(".");
-				throw new CodedException(126, error.B());
+				error.SetText("Unsupported signing algorithm: ");
+				error.AppendString(GetSignatureAlgorithm());
+				error.AppendString(".");
+				throw new CodedException(126, error.GetText());
 			}
 			ObjectList keys = secretKeys;
 			int signerCount = 0;
@@ -2822,10 +2822,10 @@ namespace App.Messaging
 				if (!PgpHelper.ContainsByte(PgpConstants.PreferredHashes, 8, algorithm))
 				{
 					ByteBuffer2 error = new ByteBuffer2();
-					error.y("Unsupported symmetric algorithm: ");
-					error.w(GetEffectiveEncryptionAlgorithm());
-					error.w(".");
-					throw new CodedException(125, error.B());
+					error.SetText("Unsupported symmetric algorithm: ");
+					error.AppendString(GetEffectiveEncryptionAlgorithm());
+					error.AppendString(".");
+					throw new CodedException(125, error.GetText());
 				}
 				ByteBuffer2 plain = new ByteBuffer2();
 				PacketCodec.EncodePackets(packets, plain);
@@ -2835,13 +2835,13 @@ namespace App.Messaging
 				if (useIntegrityProtection)
 				{
 					SymmetricallyEncryptedIntegrityPacket protectedPacket = new SymmetricallyEncryptedIntegrityPacket();
-					protectedPacket.EncryptData(sessionKey.F(), sessionKey.w(), algorithm, plain.F(), plain.w());
+					protectedPacket.EncryptData(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm, plain.GetBuffer(), plain.CountBytes());
 					packets.Add(protectedPacket);
 				}
 				else
 				{
 					SymmetricallyEncryptedPacket encryptedPacket = new SymmetricallyEncryptedPacket();
-					encryptedPacket.EncryptData(sessionKey.F(), sessionKey.w(), algorithm, plain.F(), plain.w());
+					encryptedPacket.EncryptData(sessionKey.GetBuffer(), sessionKey.CountBytes(), algorithm, plain.GetBuffer(), plain.CountBytes());
 					packets.Add(encryptedPacket);
 				}
 			}
@@ -2859,7 +2859,7 @@ namespace App.Messaging
 				return;
 			}
 			int keyLength = PgpHelper.GetKeySizeBits(algorithm) / 8;
-			sessionKey.u();
+			sessionKey.Reset();
 			PgpHelper.AppendRandomBytes(sessionKey, keyLength);
 			ObjectList keys = encryptionKeys;
 			int recipientCount = 0;
@@ -2871,7 +2871,7 @@ namespace App.Messaging
 					recipientCount++;
 					EncryptedSessionKeyPacket sessionKeyPacket = new EncryptedSessionKeyPacket();
 					sessionKeyPacket.SetSymmetricAlgorithm(algorithm);
-					sessionKeyPacket.SetSessionKey(sessionKey.F(), sessionKey.w());
+					sessionKeyPacket.SetSessionKey(sessionKey.GetBuffer(), sessionKey.CountBytes());
 					key.AddPublicKeyRevocation(sessionKeyPacket);
 					packets.Add(sessionKeyPacket);
 				}
@@ -2897,8 +2897,8 @@ namespace App.Messaging
 			for (int j = 0; j < keys.F(); j++)
 			{
 				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
-				userId.y(key.GetQueryUserId());
-				if (userId.wd("*"))
+				userId.SetText(key.GetQueryUserId());
+				if (userId.TextEquals("*"))
 				{
 					key = key.FindKeyRingByUserId(keyId);
 					if (key != null && key.GetOrCreatePublicKey() != null)
@@ -2929,8 +2929,8 @@ namespace App.Messaging
 			for (int j = 0; j < keys.F(); j++)
 			{
 				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
-				userId.y(key.GetQueryUserId());
-				if (userId.wd("*"))
+				userId.SetText(key.GetQueryUserId());
+				if (userId.TextEquals("*"))
 				{
 					key = key.FindKeyRingByUserId(keyId);
 					if (key != null && key.HasSecretKey())
@@ -2972,7 +2972,7 @@ namespace App.Messaging
 			{
 				ByteBuffer2 message = new ByteBuffer2();
 				PgpPacket.WriteAllPackets(message, packets, logLevel >= 3);
-				LogMessage(message.B());
+				LogMessage(message.GetText());
 			}
 		}
 
@@ -3034,8 +3034,8 @@ namespace App.Messaging
 				bool[] finished = new bool[1] { readFinished };
 				int percent = UpdateProgress(0L);
 				FireProgress(processedBytes, percent, 1, finished);
-				target.wJ(inputMessage);
-				inputMessage.u();
+				target.AppendBuffer(inputMessage);
+				inputMessage.Reset();
 			}
 		}
 
@@ -3045,12 +3045,12 @@ namespace App.Messaging
 			{
 				throw new CodedException(AuthenticatorSettings.b, "WriteToProgressEvent is false, should not happen");
 			}
-			outputMessage.y(data.F(), data.w());
-			bool[] finished = new bool[1] { data.w() <= 0 };
+			outputMessage.SetFromStart(data.GetBuffer(), data.CountBytes());
+			bool[] finished = new bool[1] { data.CountBytes() <= 0 };
 			int percent = UpdateProgress(0L);
-			if (ReportProgressIfDue(outputMessage.w(), processedBytes, percent, 2, finished))
+			if (ReportProgressIfDue(outputMessage.CountBytes(), processedBytes, percent, 2, finished))
 			{
-				outputMessage.u();
+				outputMessage.Reset();
 			}
 		}
 
@@ -3062,7 +3062,7 @@ namespace App.Messaging
 			{
 				while ((count = stream.ReadOrMinusOne(buffer)) > 0)
 				{
-					target.y(buffer, count);
+					target.SetFromStart(buffer, count);
 				}
 			}
 			catch (System.IO.IOException ex)
@@ -3075,83 +3075,83 @@ namespace App.Messaging
 		{
 			ByteBuffer2 trimmedId = new ByteBuffer2();
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Trying passphrase for key(");
-			message.w(keyUser);
-			message.w(", id=");
-			message.w(keyId);
-			message.w(")");
-			LogVerbose(message.B());
-			trimmedId.y(keyId);
+			message.SetText("Trying passphrase for key(");
+			message.AppendString(keyUser);
+			message.AppendString(", id=");
+			message.AppendString(keyId);
+			message.AppendString(")");
+			LogVerbose(message.GetText());
+			trimmedId.SetText(keyId);
 			PgpHelper.TrimBuffer(trimmedId);
-			FirePassphrase(keyUser, trimmedId.B(), passphrases);
+			FirePassphrase(keyUser, trimmedId.GetText(), passphrases);
 		}
 
 		public void ReportRecipient(string keyId, string publicKeyAlgorithm)
 		{
 			ByteBuffer2 trimmedId = new ByteBuffer2();
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Found recipient info. Key id is \"");
-			message.w(keyId);
-			message.w("\", public key algorithm is \"");
-			message.w(publicKeyAlgorithm);
-			message.w("\"");
-			LogVerbose(message.B());
-			trimmedId.y(keyId);
+			message.SetText("Found recipient info. Key id is \"");
+			message.AppendString(keyId);
+			message.AppendString("\", public key algorithm is \"");
+			message.AppendString(publicKeyAlgorithm);
+			message.AppendString("\"");
+			LogVerbose(message.GetText());
+			trimmedId.SetText(keyId);
 			PgpHelper.TrimBuffer(trimmedId);
-			FireRecipientInfo(trimmedId.B(), publicKeyAlgorithm);
+			FireRecipientInfo(trimmedId.GetText(), publicKeyAlgorithm);
 		}
 
 		public void ReportSignatureInfo(string keyId, string signingAlgorithm, string publicKeyAlgorithm)
 		{
 			ByteBuffer2 trimmedId = new ByteBuffer2();
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Found signature info. Key id is \"");
-			message.w(keyId);
-			message.w("\", signing algorithm is \"");
-			message.w(signingAlgorithm);
-			message.w("\", public key algorithm is \"");
-			message.w(publicKeyAlgorithm);
-			message.w("\"");
-			LogVerbose(message.B());
-			trimmedId.y(keyId);
+			message.SetText("Found signature info. Key id is \"");
+			message.AppendString(keyId);
+			message.AppendString("\", signing algorithm is \"");
+			message.AppendString(signingAlgorithm);
+			message.AppendString("\", public key algorithm is \"");
+			message.AppendString(publicKeyAlgorithm);
+			message.AppendString("\"");
+			LogVerbose(message.GetText());
+			trimmedId.SetText(keyId);
 			PgpHelper.TrimBuffer(trimmedId);
-			FireSignatureInfo(trimmedId.B(), signingAlgorithm, publicKeyAlgorithm);
+			FireSignatureInfo(trimmedId.GetText(), signingAlgorithm, publicKeyAlgorithm);
 		}
 
 		public void ReportSignatureStatus(string keyId, int status)
 		{
 			ByteBuffer2 trimmedId = new ByteBuffer2();
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("The signature of key(id=");
-			message.w(keyId);
-			message.w(") ");
+			message.SetText("The signature of key(id=");
+			message.AppendString(keyId);
+			message.AppendString(") ");
 			switch (status)
 			{
 			case 0:
-				message.w("verification succeeded");
+				message.AppendString("verification succeeded");
 				signatureVerified = true;
 				break;
 			case 1:
-				message.w("verification failed");
+				message.AppendString("verification failed");
 				break;
 			case 2:
-				message.w("required key could not be found");
+				message.AppendString("required key could not be found");
 				break;
 			}
-			LogVerbose(message.B());
-			trimmedId.y(keyId);
+			LogVerbose(message.GetText());
+			trimmedId.SetText(keyId);
 			PgpHelper.TrimBuffer(trimmedId);
-			SignatureResult(trimmedId.B(), status);
+			SignatureResult(trimmedId.GetText(), status);
 		}
 
 		public void ReportError(int code, string text)
 		{
 			ByteBuffer2 message = new ByteBuffer2();
-			message.y("Error[");
-			message.M(code);
-			message.w("]: ");
-			message.w(text);
-			LogInfo(message.B());
+			message.SetText("Error[");
+			message.AppendNumber(code);
+			message.AppendString("]: ");
+			message.AppendString(text);
+			LogInfo(message.GetText());
 			OnError(code, text);
 		}
 

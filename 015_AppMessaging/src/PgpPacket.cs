@@ -30,7 +30,7 @@ namespace App.Messaging
       {
          newFormat = true;
          tag = 0;
-         body.u();
+         body.Reset();
          state = 0;
          position = 0;
          subpacket = false;
@@ -57,23 +57,23 @@ namespace App.Messaging
       {
          if (NeedsEncode())
          {
-            body.u();
+            body.Reset();
             WriteBody(body);
             ClearState();
          }
 
-         return body.F();
+         return body.GetBuffer();
       }
 
       public int GetBodyLength()
       {
          GetBody();
-         return body.w();
+         return body.CountBytes();
       }
 
       public void SetBody(Byte[] bytes, int length)
       {
-         body.p(bytes, length);
+         body.SetFromStart(bytes, length);
          MarkNeedsParse();
       }
 
@@ -108,7 +108,7 @@ namespace App.Messaging
 
       public void Reset()
       {
-         body.u();
+         body.Reset();
          this.ClearState();
          this.ResetPosition();
       }
@@ -132,7 +132,7 @@ namespace App.Messaging
 
       protected internal void MarkDirty()
       {
-         body.u();
+         body.Reset();
          state = PgpPacket.StateNeedsEncode;
       }
 
@@ -165,7 +165,7 @@ namespace App.Messaging
       }
       protected internal bool HasRemaining()
       {
-         return (position < body.w());
+         return (position < body.CountBytes());
       }
 
       /// <summary>
@@ -180,7 +180,7 @@ namespace App.Messaging
          }
 
          EnsureAvailable(size);
-         int value = (size == 1) ? body.F()[position] & 0xFF : (int)PgpHelper.ReadInt32(body.F(), position, size);
+         int value = (size == 1) ? body.GetBuffer()[position] & 0xFF : (int)PgpHelper.ReadInt32(body.GetBuffer(), position, size);
          position += size;
 
          return value;
@@ -195,7 +195,7 @@ namespace App.Messaging
 
          if (size == 1)
          {
-            target.ww((byte)(value & 0xFF));
+            target.AppendByte((byte)(value & 0xFF));
          }
          else
          {
@@ -209,7 +209,7 @@ namespace App.Messaging
       protected internal long ReadTimestamp()
       {
          this.EnsureAvailable(4);
-         long seconds = (long)PgpHelper.ReadInt32(body.F(), position, 4);
+         long seconds = (long)PgpHelper.ReadInt32(body.GetBuffer(), position, 4);
          position += 4;
 
          return seconds * 1000L;
@@ -233,14 +233,14 @@ namespace App.Messaging
          int length = (ReadNumber(2) + 7) / 8;
          this.EnsureAvailable(length);
          ByteBuffer2 value = new ByteBuffer2();
-         value.p(body.wb(position), length);
+         value.SetFromStart(body.GetTail(position), length);
 
-         while (trimLeadingZeros && value.w() > 0 && value.F()[0] == 0)
+         while (trimLeadingZeros && value.CountBytes() > 0 && value.GetBuffer()[0] == 0)
          {
-            value.wX(1);
+            value.RemoveHead(1);
          }
 
-         target.y(value.F(), value.w());
+         target.SetFromStart(value.GetBuffer(), value.CountBytes());
          position += length;
       }
       /// <summary>
@@ -300,18 +300,18 @@ namespace App.Messaging
          // value at that byte.
          index--;
 
-         target.d(StringUtil2.CopyRange(data, index, length - index));
+         target.Append(StringUtil2.CopyRange(data, index, length - index));
       }
 
       protected internal void CopyBytes(ByteBuffer2 target, int count)
       {
          if (count < 0)
          {
-            count = body.w() - position;
+            count = body.CountBytes() - position;
          }
 
          EnsureAvailable(count);
-         target.y(body.wb(position), count);
+         target.SetFromStart(body.GetTail(position), count);
          position += count;
       }
 
@@ -319,11 +319,11 @@ namespace App.Messaging
       {
          if (count < 0)
          {
-            count = body.w() - position;
+            count = body.CountBytes() - position;
          }
 
          EnsureAvailable(count);
-         PgpHelper.AppendEncoded(target, body.F(), position, count);
+         PgpHelper.AppendEncoded(target, body.GetBuffer(), position, count);
          position += count;
       }
 
@@ -343,13 +343,13 @@ namespace App.Messaging
             throw new CodedException(106, PgpHelper.GetPgpPacketError(106));
          }
 
-         target.y(data, length);
+         target.SetFromStart(data, length);
       }
 
       protected internal void ReadItem(StringToKey item)
       {
          EnsureAvailable(2); // len
-         position += item.ReadHeader(body.F(), position);
+         position += item.ReadHeader(body.GetBuffer(), position);
       }
 
       protected internal static void WriteItem(ByteBuffer2 target, StringToKey item)
@@ -364,7 +364,7 @@ namespace App.Messaging
 
       protected internal void EnsureAvailable(int count)
       {
-         if (position + count > body.w())
+         if (position + count > body.CountBytes())
          {
             throw new CodedException(105, PgpHelper.GetPgpPacketError(105));
          }
@@ -375,8 +375,8 @@ namespace App.Messaging
          for (int index = 0; packets != null && index < packets.F(); index++)
          {
             PgpPacket packet = (PgpPacket)packets.s(index);
-            target.w(detailed ? packet.ToString() : packet.GetSummary());
-            target.w("\r\n");
+            target.AppendString(detailed ? packet.ToString() : packet.GetSummary());
+            target.AppendString("\r\n");
          }
       }
 
@@ -434,22 +434,22 @@ namespace App.Messaging
          // bytes, so callers must send exactly that many bytes.
          if (partial && length >= 131072)
          {
-            target.ww(0xF1);
+            target.AppendByte(0xF1);
          }
          else if (length > 8383)
          {
-            target.ww(0xFF);
+            target.AppendByte(0xFF);
             PgpHelper.AppendLongBytes(target, length, 4);
          }
          else if (length >= 192)
          {
             int rest = length - 192;
-            target.ww((byte)((rest >> 8) + 192));
-            target.ww((byte)(rest & 0xFF));
+            target.AppendByte((byte)((rest >> 8) + 192));
+            target.AppendByte((byte)(rest & 0xFF));
          }
          else
          {
-            target.ww((byte)(length & 0xFF));
+            target.AppendByte((byte)(length & 0xFF));
          }
       }
 
@@ -457,14 +457,14 @@ namespace App.Messaging
       {
          if (packets != null && packets.F() > 0)
          {
-            target.w("\r\n\t");
-            target.w(title);
-            target.w(": ");
+            target.AppendString("\r\n\t");
+            target.AppendString(title);
+            target.AppendString(": ");
             for (int index = 0; index < packets.F(); index++)
             {
                PgpPacket packet = (PgpPacket)packets.s(index);
-               target.w("\r\n\t\t");
-               target.w(packet.ToString());
+               target.AppendString("\r\n\t\t");
+               target.AppendString(packet.ToString());
             }
          }
       }
@@ -476,23 +476,23 @@ namespace App.Messaging
       public String GetSummary()
       {
          ByteBuffer2 copy = new ByteBuffer2();
-         copy.p(GetBody(), this.GetBodyLength());
+         copy.SetFromStart(GetBody(), this.GetBodyLength());
 
-         summaryBuffer.u();
-         summaryBuffer.y(subpacket ? "subpacket type:\t" : "packet tag:\t");
-         summaryBuffer.M(tag);
-         summaryBuffer.w(",\t");
+         summaryBuffer.Reset();
+         summaryBuffer.SetText(subpacket ? "subpacket type:\t" : "packet tag:\t");
+         summaryBuffer.AppendNumber(tag);
+         summaryBuffer.AppendString(",\t");
          if (subpacket)
          {
-            summaryBuffer.w("critical:\t");
-            summaryBuffer.w(critical ? "True" : "False");
-            summaryBuffer.w(",\t");
+            summaryBuffer.AppendString("critical:\t");
+            summaryBuffer.AppendString(critical ? "True" : "False");
+            summaryBuffer.AppendString(",\t");
          }
-         summaryBuffer.w(subpacket ? PgpHelper.GetSubpacketTypeName(tag) : PgpHelper.GetPacketTypeName(tag));
-         summaryBuffer.w(",\tlen: ");
-         summaryBuffer.M(copy.w());
+         summaryBuffer.AppendString(subpacket ? PgpHelper.GetSubpacketTypeName(tag) : PgpHelper.GetPacketTypeName(tag));
+         summaryBuffer.AppendString(",\tlen: ");
+         summaryBuffer.AppendNumber(copy.CountBytes());
 
-         return summaryBuffer.B();
+         return summaryBuffer.GetText();
       }
 
       public override string ToString()

@@ -112,7 +112,7 @@ internal sealed class PacketCodec {
 		ByteBuffer2 body = new ByteBuffer2();
 		byte[] lengthBytes = new byte[5];
 		while (offset < end) {
-			body.u();
+			body.Reset();
 			byte header = data[offset++];
 			if (!PgpHelper.IsBitSet(header, 7)) {
 				throw new CodedException(105, PgpHelper.GetPgpPacketError(105));
@@ -139,18 +139,18 @@ internal sealed class PacketCodec {
 				}
 				int bodyLength = PgpPacket.ParseLength(lengthBytes, packet.IsNewFormat(), false);
 				if (!packet.IsNewFormat() && bodyLength < 0) {
-					body.d(StringUtil2.CopyRange(data, offset, end - offset));
+					body.Append(StringUtil2.CopyRange(data, offset, end - offset));
 					offset = end;
 					break;
 				}
 				if (bodyLength < 0 || bodyLength > end - offset) {
 					throw new CodedException(105, PgpHelper.GetPgpPacketError(105));
 				}
-				body.d(StringUtil2.CopyRange(data, offset, bodyLength));
+				body.Append(StringUtil2.CopyRange(data, offset, bodyLength));
 				offset += bodyLength;
 			}
 			while (packet.IsNewFormat() && PgpPacket.IsPartialLengthByte(lengthBytes[0]));
-			packet.SetBody(body.F(), body.w());
+			packet.SetBody(body.GetBuffer(), body.CountBytes());
 			packets.Add(packet);
 		}
 	}
@@ -213,7 +213,7 @@ internal sealed class PacketCodec {
 					}
 					streamPacket.SetRemainingLength(bodyLength - streamPacket.GetPacketTag() - literalPacket.GetHeaderLength(chunk));
 					bodyLength = literalPacket.GetHeaderLength(chunk);
-					body.y(chunk, streamPacket.GetPacketTag());
+					body.SetFromStart(chunk, streamPacket.GetPacketTag());
 				} else {
 					streamPacket.SetRemainingLength(bodyLength - streamPacket.GetPacketTag());
 					bodyLength = streamPacket.GetPacketTag();
@@ -221,7 +221,7 @@ internal sealed class PacketCodec {
 				while (bodyLength > 0) {
 					read = source.GY(chunk, (bodyLength != -1 && bodyLength < 131072) ? bodyLength : 131072);
 					if (read > 0) {
-						body.y(chunk, read);
+						body.SetFromStart(chunk, read);
 						bodyLength -= read;
 					} else {
 						throw new CodedException(105, PgpHelper.GetPgpPacketError(105));
@@ -231,7 +231,7 @@ internal sealed class PacketCodec {
 				while (bodyLength > 0 || bodyLength == -1) {
 					read = source.GY(chunk, (bodyLength != -1 && bodyLength < 131072) ? bodyLength : 131072);
 					if (read > 0) {
-						body.y(chunk, read);
+						body.SetFromStart(chunk, read);
 						if (bodyLength != -1) {
 							bodyLength -= read;
 						}
@@ -247,7 +247,7 @@ internal sealed class PacketCodec {
 				break;
 			}
 		}
-		packet.SetBody(body.F(), body.w());
+		packet.SetBody(body.GetBuffer(), body.CountBytes());
 	}
 	//Converts PGPPacket objects in the PGPStream object to a byte array containing the data for the entire stream
 	/// <summary>
@@ -274,28 +274,28 @@ internal sealed class PacketCodec {
 		for (int i = start; packets != null && i < end; i++) {
 			PgpPacket packet = (PgpPacket)packets.s(i);
 			int tagByte = 128;
-			body.p(packet.GetBody(), packet.GetBodyLength());
+			body.SetFromStart(packet.GetBody(), packet.GetBodyLength());
 			if (packet.IsNewFormat()) {
 				tagByte |= 64;
 				tagByte |= (packet.GetTag() & 0x3F);
-				output.ww((byte)(tagByte & 0xFF));
-				PgpPacket.WriteLength(output, body.w(), false);
+				output.AppendByte((byte)(tagByte & 0xFF));
+				PgpPacket.WriteLength(output, body.CountBytes(), false);
 			} else {
 				tagByte |= ((packet.GetTag() & 0xF) << 2);
 				int lengthSize = 0;
-				if (body.w() > 65535) {
+				if (body.CountBytes() > 65535) {
 					tagByte |= 2;
 					lengthSize = 4;
-				} else if (body.w() > 255) {
+				} else if (body.CountBytes() > 255) {
 					tagByte |= 1;
 					lengthSize = 2;
 				} else {
 					lengthSize = 1;
 				}
-				output.ww((byte)(tagByte & 0xFF));
-				PgpHelper.AppendLongBytes(output, body.w(), lengthSize);
+				output.AppendByte((byte)(tagByte & 0xFF));
+				PgpHelper.AppendLongBytes(output, body.CountBytes(), lengthSize);
 			}
-			output.y(body.F(), body.w());
+			output.SetFromStart(body.GetBuffer(), body.CountBytes());
 		}
 	}
 }
@@ -359,7 +359,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>Byte array containing the public key id corresponding to the public key encrypted session key</returns>
     public byte[] GetKeyId() {
         base.EnsureParsed();
-        return keyId.F();
+        return keyId.GetBuffer();
     }
     //Set the Key identifier of the public key
     /// <summary>
@@ -368,8 +368,8 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="value">byte array containing the Key identifier of the public key</param>
     /// <param name="length">number of bytes to use</param>
     public void SetKeyId(byte[] value, int length) {
-        if (!keyId.w(value, length)) {
-            keyId.p(value, length);
+        if (!keyId.ContentEquals(value, length)) {
+            keyId.SetFromStart(value, length);
             MarkDirty();
         }
     }
@@ -402,7 +402,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>Byte array containing the public key encrypted bytes of m</returns>
     public byte[] GetBodyLength() {
         base.EnsureParsed();
-        return encryptedValue1.F();
+        return encryptedValue1.GetBuffer();
     }
     //Length of the public key encrypted m
     /// <summary>
@@ -411,7 +411,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>length of the public key encrypted bytes of m</returns>
     public int EnsureParsed() {
         base.EnsureParsed();
-        return encryptedValue1.w();
+        return encryptedValue1.CountBytes();
     }
     //Sets the Public key encrypted bytes of m
     /// <summary>
@@ -420,7 +420,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="value">byte array containing the public key encrypted bytes of m</param>
     /// <param name="length">number of bytes to use</param>
     public void SetEncryptedValue1(byte[] value, int length) {
-        encryptedValue1.p(value, length);
+        encryptedValue1.SetFromStart(value, length);
         MarkDirty();
     }
     //Public key encrypted bytes of another random session key number and the symmetrical key with its last two byte checksum in [mod q]
@@ -430,7 +430,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>Byte array containing the public key encrypted bytes of another random session key number and the symmetrical key</returns>
     public byte[] IsCritical() {
         base.EnsureParsed();
-        return encryptedValue2.F();
+        return encryptedValue2.GetBuffer();
     }
     //Length of the public key encrypted bytes of another random session key number and the symmetrical key
     /// <summary>
@@ -439,7 +439,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>Length of the public key encrypted bytes of another random session key number and the symmetrical key</returns>
     public int GetEncryptedValue2Length() {
         base.EnsureParsed();
-        return encryptedValue2.w();
+        return encryptedValue2.CountBytes();
     }
     //Sets the Public key encrypted bytes of another random session key number and the symmetrical key
     /// <summary>
@@ -448,7 +448,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="value">Byte array containing the Public key encrypted bytes of another random session key number and the symmetrical key</param>
     /// <param name="length">number of bytes to use</param>
     public void SetEncryptedValue2(byte[] value, int length) {
-        encryptedValue2.p(value, length);
+        encryptedValue2.SetFromStart(value, length);
         MarkDirty();
     }
     //Get the symmetric-key algorithm supposed to be used to encrypt the following Symmetrically Encrypted Data packet
@@ -478,7 +478,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// </summary>
     /// <returns>Decrypted session key</returns>
     public byte[] GetSessionKey() {
-        return sessionKey.F();
+        return sessionKey.GetBuffer();
     }
     //Gets the length of the decrypted session key.
     //Only applicable after calling DecryptSessionKey()
@@ -488,7 +488,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// </summary>
     /// <returns>Length of the decrypted session key</returns>
     public int GetSessionKeyLength() {
-        return sessionKey.w();
+        return sessionKey.CountBytes();
     }
     //Sets the Decrypted session key corresponding to the Public key encrypted session key
     /// <summary>
@@ -497,8 +497,8 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="value">Decrypted session key corresponding to the Public key encrypted session key</param>
     /// <param name="length">number of bytes to use</param>
     public void SetSessionKey(byte[] value, int length) {
-        if (!sessionKey.w(value, length)) {
-            sessionKey.p(value, length);
+        if (!sessionKey.ContentEquals(value, length)) {
+            sessionKey.SetFromStart(value, length);
             MarkDirty();
         }
     }
@@ -518,7 +518,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
             }
             ElGamalAlgorithmBase elGamal = (ElGamalAlgorithmBase)CryptographyHelper.CreateAsymmetricAlgorithm("ElGamal");
             elGamal.ImportKey((ElGamalParameters)key);
-            decrypted.E(elGamal.Decrypt(new byte[][]
+            decrypted.Append(elGamal.Decrypt(new byte[][]
             {
                 GetBodyLength(),
                 IsCritical()
@@ -529,24 +529,24 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
             }
             IAsymmetricCipher rsa = (IAsymmetricCipher)CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
             rsa.ImportParameters((System.Security.Cryptography.RSAParameters)key);
-            decrypted.E(rsa.DecryptKey(GetBodyLength()));
+            decrypted.Append(rsa.DecryptKey(GetBodyLength()));
         } else {
             throw new CodedException(508, "Unsupported asymmetric algorithm, should not happen!");
         }
-        if (decrypted.w() < 3) {
+        if (decrypted.CountBytes() < 3) {
             throw new CodedException(508, "Invalid session key data, should not happen!");
         }
-        symmetricAlgorithm = decrypted.F()[0];
+        symmetricAlgorithm = decrypted.GetBuffer()[0];
         ByteBuffer2 checksum = new ByteBuffer2();
         ByteBuffer2 keyBytes = new ByteBuffer2();
         ByteBuffer2 computedChecksum = new ByteBuffer2();
-        checksum.p(decrypted.wb(decrypted.w() - 2), 2);
-        keyBytes.p(decrypted.wb(1), decrypted.w() - 3);
-        PgpHelper.ComputeChecksum(keyBytes.F(), keyBytes.w(), computedChecksum);
-        if (!computedChecksum.w(checksum.F(), checksum.w())) {
+        checksum.SetFromStart(decrypted.GetTail(decrypted.CountBytes() - 2), 2);
+        keyBytes.SetFromStart(decrypted.GetTail(1), decrypted.CountBytes() - 3);
+        PgpHelper.ComputeChecksum(keyBytes.GetBuffer(), keyBytes.CountBytes(), computedChecksum);
+        if (!computedChecksum.ContentEquals(checksum.GetBuffer(), checksum.CountBytes())) {
             throw new CodedException(130, "Invalid public key session key.");
         }
-        sessionKey.wJ(keyBytes);
+        sessionKey.AppendBuffer(keyBytes);
     }
     //Encrypts the session key with the corresponding public key
     /// <summary>
@@ -555,9 +555,9 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="key">public key used to encrypt the session key</param>
     public void EncryptSessionKey(object key) {
         ByteBuffer2 plain = new ByteBuffer2();
-        plain.ww(GetSymmetricAlgorithm());
-        plain.y(sessionKey.F(), sessionKey.w());
-        PgpHelper.ComputeChecksum(sessionKey.F(), sessionKey.w(), plain);
+        plain.AppendByte(GetSymmetricAlgorithm());
+        plain.SetFromStart(sessionKey.GetBuffer(), sessionKey.CountBytes());
+        PgpHelper.ComputeChecksum(sessionKey.GetBuffer(), sessionKey.CountBytes(), plain);
         if (IsSubpacket() == 16) {
             if (PgpHelper.IsFipsMode()) {
                 throw new CodedException(109, "ElGamal is not a FIPS compliant algorithm.");
@@ -567,7 +567,7 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
             }
             ElGamalAlgorithmBase elGamal = (ElGamalAlgorithmBase)CryptographyHelper.CreateAsymmetricAlgorithm("ElGamal");
             elGamal.ImportKey((ElGamalParameters)key);
-            byte[][] encryptedValues = elGamal.Encrypt(plain.F());
+            byte[][] encryptedValues = elGamal.Encrypt(plain.GetBuffer());
             SetEncryptedValue1(encryptedValues[0], encryptedValues[0].Length);
             SetEncryptedValue2(encryptedValues[1], encryptedValues[1].Length);
             return;
@@ -579,8 +579,8 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
             IAsymmetricCipher rsa = (IAsymmetricCipher)CryptographyHelper.CreateAsymmetricAlgorithm("RSA");
             rsa.ImportParameters((System.Security.Cryptography.RSAParameters)key);
             ByteBuffer2 encrypted = new ByteBuffer2();
-            encrypted.E(rsa.EncryptKey(plain.F()));
-            SetEncryptedValue1(encrypted.F(), encrypted.w());
+            encrypted.Append(rsa.EncryptKey(plain.GetBuffer()));
+            SetEncryptedValue1(encrypted.GetBuffer(), encrypted.CountBytes());
             SetEncryptedValue2(EmptyArrays.Bytes, 0);
             return;
         }
@@ -593,24 +593,24 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <param name="output">buffer to store the body in</param>
     protected internal override void WriteBody(ByteBuffer2 output) {
         PgpPacket.WriteNumber(output, version, 1);
-        PgpPacket.WriteFixedBytes(output, keyId.F(), keyId.w());
+        PgpPacket.WriteFixedBytes(output, keyId.GetBuffer(), keyId.CountBytes());
         PgpPacket.WriteNumber(output, publicKeyAlgorithm, 1);
-        if (encryptedValue1.w() <= 0) {
+        if (encryptedValue1.CountBytes() <= 0) {
             throw new CodedException(113, PgpHelper.GetPgpPacketError(113));
         }
         if (publicKeyAlgorithm == 1 || publicKeyAlgorithm == 2 || publicKeyAlgorithm == 3) {
-            PgpPacket.WriteMpi(output, encryptedValue1.F(), encryptedValue1.w());
+            PgpPacket.WriteMpi(output, encryptedValue1.GetBuffer(), encryptedValue1.CountBytes());
             return;
         }
         if (publicKeyAlgorithm == 16) {
-            PgpPacket.WriteMpi(output, encryptedValue1.F(), encryptedValue1.w());
-            PgpPacket.WriteMpi(output, encryptedValue2.F(), encryptedValue2.w());
+            PgpPacket.WriteMpi(output, encryptedValue1.GetBuffer(), encryptedValue1.CountBytes());
+            PgpPacket.WriteMpi(output, encryptedValue2.GetBuffer(), encryptedValue2.CountBytes());
             return;
         }
         ByteBuffer2 message = new ByteBuffer2();
-        message.y("Unsupport public-key algorithms: ");
-        message.w(PgpHelper.GetPublicKeyName(publicKeyAlgorithm));
-        throw new CodedException(109, message.B());
+        message.SetText("Unsupport public-key algorithms: ");
+        message.AppendString(PgpHelper.GetPublicKeyName(publicKeyAlgorithm));
+        throw new CodedException(109, message.GetText());
     }
     //Reads in data from the stream to fill in the body attributes of the PGP Packet
     /// <summary>
@@ -621,11 +621,11 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
         if (version != 3) {
             throw new CodedException(108, "Unsupport version of Public-Key Encrypted Session Key Packet.");
         }
-        keyId.u();
+        keyId.Reset();
         CopyEightBytes(keyId);
         publicKeyAlgorithm = ReadNumber(1);
-        encryptedValue1.u();
-        encryptedValue2.u();
+        encryptedValue1.Reset();
+        encryptedValue2.Reset();
         if (publicKeyAlgorithm == 1 || publicKeyAlgorithm == 2 || publicKeyAlgorithm == 3) {
             ReadMpiValue(encryptedValue1);
             return;
@@ -642,26 +642,26 @@ internal sealed class EncryptedSessionKeyPacket : PgpPacket {
     /// <returns>String representation of the current object</returns>
     public override string ToString() {
         base.ToString();
-        summaryBuffer.w("\r\n\tVersion: ");
-        summaryBuffer.M(this.Reset());
-        summaryBuffer.w("\r\n\tKeyId: ");
+        summaryBuffer.AppendString("\r\n\tVersion: ");
+        summaryBuffer.AppendNumber(this.Reset());
+        summaryBuffer.AppendString("\r\n\tKeyId: ");
         PgpHelper.AppendSaltString(this.GetKeyId(), 8, this.summaryBuffer);
-        summaryBuffer.w("\r\n\tPublic-key algorithm: ");
-        summaryBuffer.w(PgpHelper.GetPublicKeyName(this.IsSubpacket()));
-        summaryBuffer.w("\r\n\tSymmetric algorithm: ");
-        summaryBuffer.w(PgpHelper.GetSymmetricName(this.GetSymmetricAlgorithm()));
+        summaryBuffer.AppendString("\r\n\tPublic-key algorithm: ");
+        summaryBuffer.AppendString(PgpHelper.GetPublicKeyName(this.IsSubpacket()));
+        summaryBuffer.AppendString("\r\n\tSymmetric algorithm: ");
+        summaryBuffer.AppendString(PgpHelper.GetSymmetricName(this.GetSymmetricAlgorithm()));
         if (this.IsSubpacket() == 1 || this.IsSubpacket() == 2 || this.IsSubpacket() == 3) {
-            summaryBuffer.w("\r\n\tField1: ");
+            summaryBuffer.AppendString("\r\n\tField1: ");
             PgpHelper.AppendSaltString(this.GetBodyLength(), this.EnsureParsed(), this.summaryBuffer);
         } else if (this.IsSubpacket() == 16) {
-            summaryBuffer.w("\r\n\tField1: ");
+            summaryBuffer.AppendString("\r\n\tField1: ");
             PgpHelper.AppendSaltString(this.GetBodyLength(), this.EnsureParsed(), this.summaryBuffer);
-            summaryBuffer.w("\r\n\tField2: ");
+            summaryBuffer.AppendString("\r\n\tField2: ");
             PgpHelper.AppendSaltString(this.IsCritical(), this.GetEncryptedValue2Length(), this.summaryBuffer);
         } else {
-            summaryBuffer.w("\r\nUnsupported public-key algorithm!!!");
+            summaryBuffer.AppendString("\r\nUnsupported public-key algorithm!!!");
         }
-        return summaryBuffer.B();
+        return summaryBuffer.GetText();
     }
 
 }
@@ -817,15 +817,15 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of the RSA public key in bits</returns>
     public int GetKeyBitLength() {
         EnsureParsed();
-        if (firstMpi.w() <= 0 && thirdMpi.w() <= 0) {
+        if (firstMpi.CountBytes() <= 0 && thirdMpi.CountBytes() <= 0) {
             return 0;
         }
-        ByteBuffer2 keyMpi = (firstMpi.w() > 0) ? firstMpi : thirdMpi;
+        ByteBuffer2 keyMpi = (firstMpi.CountBytes() > 0) ? firstMpi : thirdMpi;
         int leadingZeros = 0;
-        while (keyMpi.F()[leadingZeros] == 0) {
+        while (keyMpi.GetBuffer()[leadingZeros] == 0) {
             leadingZeros++;
         }
-        return (keyMpi.w() - leadingZeros) * 8;
+        return (keyMpi.CountBytes() - leadingZeros) * 8;
     }
     //Gets the field 'n' of the RSA Public key
     //User is not supposed to use this method
@@ -836,7 +836,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>byte array containing the field 'n' of the RSA public key</returns>
     public byte[] GetFirstMpi() {
         EnsureParsed();
-        return firstMpi.F();
+        return firstMpi.GetBuffer();
     }
     //Gets the length of byte array containing field 'n' of the RSA public key
     /// <summary>
@@ -845,7 +845,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of byte array containing field 'n' of the RSA public key</returns>
     public int GetBody() {
         EnsureParsed();
-        return firstMpi.w();
+        return firstMpi.CountBytes();
     }
     //Sets Field 'n' of the RSA key
     //User is not supposed to use this method
@@ -856,7 +856,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing field 'n' of the RSA key</param>
     /// <param name="length">number of bytes to use</param>
     public void SetFirstMpi(byte[] value, int length) {
-        firstMpi.p(value, length);
+        firstMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
     //Gets field 'e' of the RSA Public key in byte array
@@ -868,7 +868,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Byte array containing field 'e' of the RSA Public key</returns>
     public byte[] Reset() {
         EnsureParsed();
-        return secondMpi.F();
+        return secondMpi.GetBuffer();
     }
     //Gets the length of byte array containing field 'e' of the RSA public key
     /// <summary>
@@ -877,7 +877,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of byte array containing field 'e' of the RSA public key</returns>
     public int GetSecondMpiLength() {
         EnsureParsed();
-        return secondMpi.w();
+        return secondMpi.CountBytes();
     }
     //Sets Field 'e'
     //User is not supposed to use this method
@@ -888,7 +888,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing field 'e'</param>
     /// <param name="length">number of bytes to use</param>
     public void SetSecondMpi(byte[] value, int length) {
-        secondMpi.p(value, length);
+        secondMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
     //Gets MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA
@@ -900,7 +900,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>byte array containing MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA</returns>
     public byte[] GetThirdMpi() {
         EnsureParsed();
-        return thirdMpi.F();
+        return thirdMpi.GetBuffer();
     }
     //Gets the length of byte array containing MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA
     /// <summary>
@@ -909,7 +909,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of byte array containing MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA</returns>
     public int GetThirdMpiLength() {
         EnsureParsed();
-        return thirdMpi.w();
+        return thirdMpi.CountBytes();
     }
     //Sets MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA
     //User is not supposed to use this method
@@ -920,7 +920,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing MPI corresponding to field 'p' of ElGamal(Encrypt-Only) or field 'p' of DSA</param>
     /// <param name="length">number of bytes to use</param>
     public void SetThirdMpi(byte[] value, int length) {
-        thirdMpi.p(value, length);
+        thirdMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
     //Gets MPI corresponding to field 'q' of DSA
@@ -932,7 +932,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Byte array containing MPI corresponding to field 'q' of DSA</returns>
     public byte[] GetFourthMpi() {
         EnsureParsed();
-        return fourthMpi.F();
+        return fourthMpi.GetBuffer();
     }
     //Gets length of byte array containing MPI corresponding to field 'q' of DSA
     /// <summary>
@@ -941,7 +941,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of byte array containing MPI corresponding to field 'q' of DSA</returns>
     public int GetFourthMpiLength() {
         EnsureParsed();
-        return fourthMpi.w();
+        return fourthMpi.CountBytes();
     }
     //Sets MPI corresponding to field 'q' of DSA
     //User is not supposed to use this method
@@ -952,7 +952,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing MPI corresponding to field 'q' of DSA</param>
     /// <param name="length">number of bytes to use</param>
     public void SetFourthMpi(byte[] value, int length) {
-        fourthMpi.p(value, length);
+        fourthMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
     //Gets MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA
@@ -964,7 +964,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>byte array containing MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA</returns>
     public byte[] GetFifthMpi() {
         EnsureParsed();
-        return fifthMpi.F();
+        return fifthMpi.GetBuffer();
     }
     //Gets the length of byte array containing MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA
     /// <summary>
@@ -973,7 +973,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of bytearray containing MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA</returns>
     public int GetFifthMpiLength() {
         EnsureParsed();
-        return fifthMpi.w();
+        return fifthMpi.CountBytes();
     }
     //Sets MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA
     //User is not supposed to use this method
@@ -984,7 +984,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing MPI corresponding to field 'g' of ElGamal(Encrypt-Only) or field 'g' of DSA</param>
     /// <param name="length">number of bytes to use</param>
     public void SetFifthMpi(byte[] value, int length) {
-        fifthMpi.p(value, length);
+        fifthMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
     //Gets MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA
@@ -996,7 +996,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>byte array containing MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA</returns>
     public byte[] GetSixthMpi() {
         EnsureParsed();
-        return sixthMpi.F();
+        return sixthMpi.GetBuffer();
     }
     //Gets the length of byte array containing MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA
     /// <summary>
@@ -1005,7 +1005,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>Length of bytearray containing MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA</returns>
     public int GetSixthMpiLength() {
         EnsureParsed();
-        return sixthMpi.w();
+        return sixthMpi.CountBytes();
     }
     //Sets MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA
     //User is not supposed to use this method
@@ -1016,7 +1016,7 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="value">byte array containing MPI corresponding to field 'y' of ElGamal(Encrypt-Only) or field 'y' of DSA</param>
     /// <param name="length">number of bytes to use</param>
     public void SetSixthMpi(byte[] value, int length) {
-        sixthMpi.p(value, length);
+        sixthMpi.SetFromStart(value, length);
         base.MarkDirty();
     }
 
@@ -1057,9 +1057,9 @@ internal class PublicKeyPacket : PgpPacket {
             };
         default: {
                 ByteBuffer2 message = new ByteBuffer2();
-                message.y("Unsupport public-key algorithms: ");
-                message.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-                throw new CodedException(109, message.B());
+                message.SetText("Unsupport public-key algorithms: ");
+                message.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+                throw new CodedException(109, message.GetText());
             }
 
         }
@@ -1095,9 +1095,9 @@ internal class PublicKeyPacket : PgpPacket {
             IsPartialLengthByte(16);
         } else {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Unsupport public-key algorithms: ");
-            message.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-            throw new CodedException(109, message.B());
+            message.SetText("Unsupport public-key algorithms: ");
+            message.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+            throw new CodedException(109, message.GetText());
         }
     }
     //Gets the key id of the key(last 8-byte octets of the fingerprint of the key)
@@ -1110,11 +1110,11 @@ internal class PublicKeyPacket : PgpPacket {
         ByteBuffer2 fingerprintBytes = new ByteBuffer2();
         if (IsSubpacket() == 4) {
             GetFingerprint(fingerprintBytes);
-            fingerprintBytes.wX(fingerprintBytes.w() - 8);
-            keyId.y(fingerprintBytes.F(), 8);
+            fingerprintBytes.RemoveHead(fingerprintBytes.CountBytes() - 8);
+            keyId.SetFromStart(fingerprintBytes.GetBuffer(), 8);
         } else {
             EnsureParsed();
-            keyId.y(firstMpi.wb(firstMpi.w() - 8), 8);
+            keyId.SetFromStart(firstMpi.GetTail(firstMpi.CountBytes() - 8), 8);
         }
     }
     //Returns the fingerprint of the key
@@ -1124,27 +1124,27 @@ internal class PublicKeyPacket : PgpPacket {
     /// <param name="result">empty buffer to store the fingerprint in</param>
     public void GetFingerprint(ByteBuffer2 result) {
         ValidateVersion(IsSubpacket());
-        if (fingerprint.w() <= 0 || NeedsEncode()) {
+        if (fingerprint.CountBytes() <= 0 || NeedsEncode()) {
             ByteBuffer2 hashInput = new ByteBuffer2();
             if (IsSubpacket() == 4) {
-                hashInput.ww(153);
+                hashInput.AppendByte(153);
                 PgpPacket.WriteNumber(hashInput, this.GetBodyLength2(), 2);
             }
             HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm((IsSubpacket() == 4) ? 2 : 1);
             try {
                 if (IsSubpacket() == 4) {
-                    hashInput.y(base.GetBody(), GetBodyLength2());
+                    hashInput.SetFromStart(base.GetBody(), GetBodyLength2());
                 } else if (IsSubpacket() == 2 || IsSubpacket() == 3) {
-                    hashInput.y(GetFirstMpi(), GetBody());
-                    hashInput.y(Reset(), this.GetSecondMpiLength());
+                    hashInput.SetFromStart(GetFirstMpi(), GetBody());
+                    hashInput.SetFromStart(Reset(), this.GetSecondMpiLength());
                 }
-                PgpHelper.FinishHash(hash, hashInput.F(), hashInput.w());
+                PgpHelper.FinishHash(hash, hashInput.GetBuffer(), hashInput.CountBytes());
                 PgpHelper.AppendDigest(hash, fingerprint);
             } catch (CryptoException ex) {
                 throw new CodedException(ex);
             }
         }
-        result.p(fingerprint.F(), fingerprint.w());
+        result.SetFromStart(fingerprint.GetBuffer(), fingerprint.CountBytes());
     }
     //Checks if the key version is valid
     /// <summary>
@@ -1154,10 +1154,10 @@ internal class PublicKeyPacket : PgpPacket {
     private void ValidateVersion(int value) {
         if (value != 2 && value != 3 && value != 4) {
             ByteBuffer2 message = new ByteBuffer2();
-            message.y("Do not support version ");
-            message.M(value);
-            message.w(" public key or public-subkey packet");
-            throw new CodedException(108, message.B());
+            message.SetText("Do not support version ");
+            message.AppendNumber(value);
+            message.AppendString(" public key or public-subkey packet");
+            throw new CodedException(108, message.GetText());
         }
     }
     //Writes the body content to the buffer
@@ -1177,25 +1177,25 @@ internal class PublicKeyPacket : PgpPacket {
         case 1:
         case 2:
         case 3:
-            PgpPacket.WriteMpi(output, firstMpi.F(), firstMpi.w());
-            PgpPacket.WriteMpi(output, secondMpi.F(), secondMpi.w());
+            PgpPacket.WriteMpi(output, firstMpi.GetBuffer(), firstMpi.CountBytes());
+            PgpPacket.WriteMpi(output, secondMpi.GetBuffer(), secondMpi.CountBytes());
             break;
         case 17:
-            PgpPacket.WriteMpi(output, thirdMpi.F(), thirdMpi.w());
-            PgpPacket.WriteMpi(output, fourthMpi.F(), fourthMpi.w());
-            PgpPacket.WriteMpi(output, fifthMpi.F(), fifthMpi.w());
-            PgpPacket.WriteMpi(output, sixthMpi.F(), sixthMpi.w());
+            PgpPacket.WriteMpi(output, thirdMpi.GetBuffer(), thirdMpi.CountBytes());
+            PgpPacket.WriteMpi(output, fourthMpi.GetBuffer(), fourthMpi.CountBytes());
+            PgpPacket.WriteMpi(output, fifthMpi.GetBuffer(), fifthMpi.CountBytes());
+            PgpPacket.WriteMpi(output, sixthMpi.GetBuffer(), sixthMpi.CountBytes());
             break;
         case 16:
-            PgpPacket.WriteMpi(output, thirdMpi.F(), thirdMpi.w());
-            PgpPacket.WriteMpi(output, fifthMpi.F(), fifthMpi.w());
-            PgpPacket.WriteMpi(output, sixthMpi.F(), sixthMpi.w());
+            PgpPacket.WriteMpi(output, thirdMpi.GetBuffer(), thirdMpi.CountBytes());
+            PgpPacket.WriteMpi(output, fifthMpi.GetBuffer(), fifthMpi.CountBytes());
+            PgpPacket.WriteMpi(output, sixthMpi.GetBuffer(), sixthMpi.CountBytes());
             break;
         default:
             ByteBuffer2 message = new ByteBuffer2();
-            message.w("Unsupport public-key algorithms: ");
-            message.w(PgpHelper.GetPublicKeyName(publicKeyAlgorithm));
-            throw new CodedException(109, message.B());
+            message.AppendString("Unsupport public-key algorithms: ");
+            message.AppendString(PgpHelper.GetPublicKeyName(publicKeyAlgorithm));
+            throw new CodedException(109, message.GetText());
         }
     }
     //Reads in data from the stream to fill in the body attributes of the PGP Packet
@@ -1214,25 +1214,25 @@ internal class PublicKeyPacket : PgpPacket {
         case 1:
         case 2:
         case 3:
-            firstMpi.u();
-            secondMpi.u();
+            firstMpi.Reset();
+            secondMpi.Reset();
             ReadMpiValue(firstMpi);
             ReadMpiValue(secondMpi);
             break;
         case 17:
-            thirdMpi.u();
-            fourthMpi.u();
-            fifthMpi.u();
-            sixthMpi.u();
+            thirdMpi.Reset();
+            fourthMpi.Reset();
+            fifthMpi.Reset();
+            sixthMpi.Reset();
             ReadMpiValue(thirdMpi);
             ReadMpiValue(fourthMpi);
             ReadMpiValue(fifthMpi);
             ReadMpiValue(sixthMpi);
             break;
         case 16:
-            thirdMpi.u();
-            fifthMpi.u();
-            sixthMpi.u();
+            thirdMpi.Reset();
+            fifthMpi.Reset();
+            sixthMpi.Reset();
             ReadMpiValue(thirdMpi);
             ReadMpiValue(fifthMpi);
             ReadMpiValue(sixthMpi);
@@ -1246,56 +1246,56 @@ internal class PublicKeyPacket : PgpPacket {
     /// <returns>String representation of the current object</returns>
     public override string ToString() {
         base.ToString();
-        summaryBuffer.w("\r\n\tKeyId: ");
+        summaryBuffer.AppendString("\r\n\tKeyId: ");
         ByteBuffer2 buffer = new ByteBuffer2();
         this.GetKeyId(buffer);
-        PgpHelper.AppendSaltString(buffer.F(), buffer.w(), summaryBuffer);
-        summaryBuffer.w("\r\n\tFingerPrint: ");
-        buffer.u();
+        PgpHelper.AppendSaltString(buffer.GetBuffer(), buffer.CountBytes(), summaryBuffer);
+        summaryBuffer.AppendString("\r\n\tFingerPrint: ");
+        buffer.Reset();
         this.GetFingerprint(buffer);
-        PgpHelper.AppendSaltString(buffer.F(), buffer.w(), summaryBuffer);
-        summaryBuffer.w("\r\n\tVersion: ");
-        summaryBuffer.M(IsSubpacket());
-        summaryBuffer.w("\r\n\tCreated Time: ");
+        PgpHelper.AppendSaltString(buffer.GetBuffer(), buffer.CountBytes(), summaryBuffer);
+        summaryBuffer.AppendString("\r\n\tVersion: ");
+        summaryBuffer.AppendNumber(IsSubpacket());
+        summaryBuffer.AppendString("\r\n\tCreated Time: ");
         PgpHelper.AppendFormattedDate(MarkDirty(), "dd-MMM-yyyy HH:mm:ss", summaryBuffer);
         if (IsSubpacket() == 2 || IsSubpacket() == 3) {
-            summaryBuffer.w("\r\n\tExpire Days: ");
-            summaryBuffer.M(GetExpirationDays());
+            summaryBuffer.AppendString("\r\n\tExpire Days: ");
+            summaryBuffer.AppendNumber(GetExpirationDays());
         }
-        summaryBuffer.w("\r\n\tAlgorithm: ");
-        summaryBuffer.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+        summaryBuffer.AppendString("\r\n\tAlgorithm: ");
+        summaryBuffer.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
         switch (GetAlgorithm()) {
         case 1:
         case 2:
         case 3:
-            summaryBuffer.w("\r\n\tn: ");
+            summaryBuffer.AppendString("\r\n\tn: ");
             PgpHelper.AppendSaltString(this.GetFirstMpi(), this.GetBody(), summaryBuffer);
-            summaryBuffer.w("\r\n\te: ");
+            summaryBuffer.AppendString("\r\n\te: ");
             PgpHelper.AppendSaltString(this.Reset(), this.GetSecondMpiLength(), summaryBuffer);
             break;
         case 17:
-            summaryBuffer.w("\r\n\tp: ");
+            summaryBuffer.AppendString("\r\n\tp: ");
             PgpHelper.AppendSaltString(this.GetThirdMpi(), this.GetThirdMpiLength(), summaryBuffer);
-            summaryBuffer.w("\r\n\tq: ");
+            summaryBuffer.AppendString("\r\n\tq: ");
             PgpHelper.AppendSaltString(this.GetFourthMpi(), this.GetFourthMpiLength(), summaryBuffer);
-            summaryBuffer.w("\r\n\tg: ");
+            summaryBuffer.AppendString("\r\n\tg: ");
             PgpHelper.AppendSaltString(this.GetFifthMpi(), this.GetFifthMpiLength(), summaryBuffer);
-            summaryBuffer.w("\r\n\ty: ");
+            summaryBuffer.AppendString("\r\n\ty: ");
             PgpHelper.AppendSaltString(this.GetSixthMpi(), this.GetSixthMpiLength(), summaryBuffer);
             break;
         case 16:
-            summaryBuffer.w("\r\n\tp: ");
+            summaryBuffer.AppendString("\r\n\tp: ");
             PgpHelper.AppendSaltString(this.GetThirdMpi(), this.GetThirdMpiLength(), summaryBuffer);
-            summaryBuffer.w("\r\n\tg: ");
+            summaryBuffer.AppendString("\r\n\tg: ");
             PgpHelper.AppendSaltString(this.GetFifthMpi(), this.GetFifthMpiLength(), summaryBuffer);
-            summaryBuffer.w("\r\n\ty: ");
+            summaryBuffer.AppendString("\r\n\ty: ");
             PgpHelper.AppendSaltString(this.GetSixthMpi(), this.GetSixthMpiLength(), summaryBuffer);
             break;
         default:
-            summaryBuffer.w("\r\n\tUnsupported public-key algorithm!!!");
+            summaryBuffer.AppendString("\r\n\tUnsupported public-key algorithm!!!");
             break;
         }
-        return summaryBuffer.B();
+        return summaryBuffer.GetText();
     }
 
 }

@@ -43,20 +43,20 @@ namespace App.Messaging
 
         public string GetKeyIdHex()
         {
-            this.fingerprintText.u();
+            this.fingerprintText.Reset();
             ByteBuffer2 outbuf = new ByteBuffer2();
             this.keyPacket.GetFingerprint(outbuf);
-            PgpHelper.AppendSaltString(outbuf.F(), outbuf.w(), this.fingerprintText);
-            return this.fingerprintText.B();
+            PgpHelper.AppendSaltString(outbuf.GetBuffer(), outbuf.CountBytes(), this.fingerprintText);
+            return this.fingerprintText.GetText();
         }
 
         public string GetKeyFingerprint()
         {
-            this.keyIdText.u();
+            this.keyIdText.Reset();
             ByteBuffer2 outbuf = new ByteBuffer2();
             this.keyPacket.GetKeyId(outbuf);
-            PgpHelper.AppendSaltString(outbuf.F(), outbuf.w(), this.keyIdText);
-            return this.keyIdText.B();
+            PgpHelper.AppendSaltString(outbuf.GetBuffer(), outbuf.CountBytes(), this.keyIdText);
+            return this.keyIdText.GetText();
         }
 
         public int GetKeyVersion()
@@ -192,14 +192,14 @@ namespace App.Messaging
                     key.GetKeyId(outbuf);
                     // Only signatures whose issuer ID matches this key's ID are verified;
                     // signatures from other keys are skipped.
-                    if (outbuf.w(this.bindingSignature.Hx(), 8) && !this.bindingSignature.M(key, (PgpPacket) this.keyPacket))
+                    if (outbuf.ContentEquals(this.bindingSignature.Hx(), 8) && !this.bindingSignature.M(key, (PgpPacket) this.keyPacket))
                     {
                         throw new CodedException(0x77, "Subkey signature is not valid!");
                     }
                     for (int i = 0; i < this.subkeySignatures.F(); i++)
                     {
                         SignaturePacket signature = (SignaturePacket) this.subkeySignatures.s(i);
-                        if (outbuf.w(signature.Hx(), 8) && !signature.M(key, (PgpPacket) this.keyPacket))
+                        if (outbuf.ContentEquals(signature.Hx(), 8) && !signature.M(key, (PgpPacket) this.keyPacket))
                         {
                             throw new CodedException(0x77, "Subkey signature is not valid!");
                         }

@@ -105,12 +105,12 @@ namespace App.Messaging
         {
             // A new seed takes effect only at the next initialization, which this call triggers.
             this.InvalidateGenerator();
-            this.seed.E(value);
+            this.seed.Append(value);
         }
 
         public byte[] GetSeed()
         {
-            return this.seed.F();
+            return this.seed.GetBuffer();
         }
 
         public int GetLastValue()
@@ -220,7 +220,7 @@ namespace App.Messaging
                 {
                     ByteBuffer2 state = new ByteBuffer2();
                     this.WriteRc4State(state);
-                    return state.B() ?? "";
+                    return state.GetText() ?? "";
                 }
             }
             else if (request.IsNamed("OutputEncoding"))
@@ -243,7 +243,7 @@ namespace App.Messaging
             this.InvalidateGenerator();
             this.maxValue = 100;
             this.minValue = 0;
-            this.seed.u();
+            this.seed.Reset();
             this.randomBytesLength = 16;
             this.lastValue = 0;
             this.outputBytes.Reset();
@@ -251,7 +251,7 @@ namespace App.Messaging
 
         private void EnsureSeed()
         {
-            if (this.seed.w() <= 0)
+            if (this.seed.CountBytes() <= 0)
             {
                 // When no seed is set, a fixed value is appended, so runs without a seed repeat
                 // the same sequence.
@@ -273,14 +273,14 @@ namespace App.Messaging
                 {
                     this.blockGenerator = new RandomBlockGenerator();
                 }
-                this.blockGenerator.g(this.seed.F());
+                this.blockGenerator.g(this.seed.GetBuffer());
                 return;
             }
             if (this.source == SourceSystem)
             {
                 // A nonzero value read from the seed is used directly. Otherwise a value computed
                 // from the seed bytes is used.
-                this.systemGenerator = new System.Random((this.seed.g() != 0) ? this.seed.g() : StringUtil2.GetInt(this.seed.F(), 0, this.seed.w()));
+                this.systemGenerator = new System.Random((this.seed.ParseInt() != 0) ? this.seed.ParseInt() : StringUtil2.GetInt(this.seed.GetBuffer(), 0, this.seed.CountBytes()));
                 return;
             }
             if (this.source == SourceAlternate)
@@ -291,7 +291,7 @@ namespace App.Messaging
             if (this.source == SourceRc4)
             {
                 this.rc4Generator = new Rc4KeyStream();
-                this.rc4Generator.Initialize(this.seed.F());
+                this.rc4Generator.Initialize(this.seed.GetBuffer());
                 return;
             }
             if (this.source == ProviderSource)
@@ -330,7 +330,7 @@ namespace App.Messaging
                 // starting permutation reported, so the live generator is not changed.
                 if (this.generatorState == 0)
                 {
-                    generator.Initialize(this.seed.F());
+                    generator.Initialize(this.seed.GetBuffer());
                     state = generator.GetPermutation();
                 }
                 else

@@ -28,20 +28,20 @@ exportMode = 0;
 /// Public-key constructor; the coefficient is not set here.
 /// </summary>
 public RsaKeyStore(byte[] modulusBytes, byte[] exponentBytes) : this() {
-modulus.E(modulusBytes);
-exponent.E(exponentBytes);
+modulus.Append(modulusBytes);
+exponent.Append(exponentBytes);
 }
 /// <summary>
 /// The coefficient (InverseQ) is not among these arguments, so it stays empty until SetCoefficient
 /// is called.
 /// </summary>
 public RsaKeyStore(byte[] modulusBytes, byte[] privateExponentBytes, byte[] primePBytes, byte[] primeQBytes, byte[] exponentPBytes, byte[] exponentQBytes) : this() {
-modulus.E(modulusBytes);
-privateExponent.E(privateExponentBytes);
-primeP.E(primePBytes);
-primeQ.E(primeQBytes);
-exponentP.E(exponentPBytes);
-exponentQ.E(exponentQBytes);
+modulus.Append(modulusBytes);
+privateExponent.Append(privateExponentBytes);
+primeP.Append(primePBytes);
+primeQ.Append(primeQBytes);
+exponentP.Append(exponentPBytes);
+exponentQ.Append(exponentQBytes);
 }
 public byte[] GetExponent() {
 return GetBytes(exponent);
@@ -130,7 +130,7 @@ if (IsEmpty()) {
 return "";
 }
 // Cleared first so output from an earlier export never leaks into this one.
-publicKeyText.u();
+publicKeyText.Reset();
 if (exportMode == 0) {
 WriteDefaultFormat(false, publicKeyText);
 } else if (exportMode == 2) {
@@ -138,7 +138,7 @@ WritePkcs8Format(false, publicKeyText);
 } else {
 WriteStandardFormat(false, publicKeyText);
 }
-return publicKeyText.B();
+return publicKeyText.GetText();
 }
 /// <summary>
 /// Null or empty input is ignored and leaves the current key unchanged.
@@ -163,7 +163,7 @@ public string ExportPrivateKey() {
 if (IsMissingPrivateKey()) {
 return "";
 }
-privateKeyText.u();
+privateKeyText.Reset();
 if (exportMode == 0) {
 WriteDefaultFormat(true, privateKeyText);
 } else if (exportMode == 2) {
@@ -171,7 +171,7 @@ WritePkcs8Format(true, privateKeyText);
 } else {
 WriteStandardFormat(true, privateKeyText);
 }
-return privateKeyText.B();
+return privateKeyText.GetText();
 }
 public void ImportPrivateKey(string key) {
 if (key == null || key.Length <= 0) {
@@ -207,49 +207,49 @@ ExportParameters(ref parameters, true);
 /// part is absent here.
 /// </summary>
 public void ExportParameters(ref RSAParameters parameters, bool includePrivate) {
-if (exponent.w() > 0) {
+if (exponent.CountBytes() > 0) {
 parameters.Exponent = GetExponent();
 }
-if (modulus.w() > 0) {
+if (modulus.CountBytes() > 0) {
 parameters.Modulus = GetModulus();
 }
 if (includePrivate) {
-if (privateExponent.w() > 0) {
+if (privateExponent.CountBytes() > 0) {
 parameters.D = GetPrivateExponent();
 }
-if (primeP.w() > 0) {
+if (primeP.CountBytes() > 0) {
 parameters.P = GetPrimeP();
 }
-if (primeQ.w() > 0) {
+if (primeQ.CountBytes() > 0) {
 parameters.Q = GetPrimeQ();
 }
-if (exponentP.w() > 0) {
+if (exponentP.CountBytes() > 0) {
 parameters.DP = GetExponentP();
 }
-if (exponentQ.w() > 0) {
+if (exponentQ.CountBytes() > 0) {
 parameters.DQ = GetExponentQ();
 }
-if (coefficient.w() > 0) {
+if (coefficient.CountBytes() > 0) {
 parameters.InverseQ = GetCoefficient();
 }
 }
 KeyCodec.ToEdDsaSigningKey(ref parameters);
 }
 public void Reset() {
-exponent.u();
-modulus.u();
-primeP.u();
-primeQ.u();
-exponentP.u();
-exponentQ.u();
-coefficient.u();
-privateExponent.u();
-publicKeyText.u();
-privateKeyText.u();
+exponent.Reset();
+modulus.Reset();
+primeP.Reset();
+primeQ.Reset();
+exponentP.Reset();
+exponentQ.Reset();
+coefficient.Reset();
+privateExponent.Reset();
+publicKeyText.Reset();
+privateKeyText.Reset();
 }
 public bool IsEmpty() {
 // True only when every key part is empty; the cached text buffers are not considered.
-if (modulus.w() <= 0 && exponent.w() <= 0 && primeP.w() <= 0 && primeQ.w() <= 0 && exponentP.w() <= 0 && exponentQ.w() <= 0 && coefficient.w() <= 0 && privateExponent.w() <= 0) {
+if (modulus.CountBytes() <= 0 && exponent.CountBytes() <= 0 && primeP.CountBytes() <= 0 && primeQ.CountBytes() <= 0 && exponentP.CountBytes() <= 0 && exponentQ.CountBytes() <= 0 && coefficient.CountBytes() <= 0 && privateExponent.CountBytes() <= 0) {
 return true;
 }
 return false;
@@ -257,7 +257,7 @@ return false;
 public bool IsMissingPrivateKey() {
 if (!IsEmpty()) {
 // && binds tighter than ||, so this reads: D present, or all four of P, Q, DP and DQ present.
-if (privateExponent.w() > 0 || primeP.w() > 0 && primeQ.w() > 0 && exponentP.w() > 0 && exponentQ.w() > 0) {
+if (privateExponent.CountBytes() > 0 || primeP.CountBytes() > 0 && primeQ.CountBytes() > 0 && exponentP.CountBytes() > 0 && exponentQ.CountBytes() > 0) {
 return false;
 }
 }
@@ -267,21 +267,21 @@ return true;
 /// Copies only modulus and exponent; the private parts of this store are left as they were.
 /// </summary>
 public void CopyPublicKeyFrom(RsaKeyStore other) {
-modulus.p(other.modulus.F(), other.modulus.w());
-exponent.p(other.exponent.F(), other.exponent.w());
+modulus.SetFromStart(other.modulus.GetBuffer(), other.modulus.CountBytes());
+exponent.SetFromStart(other.exponent.GetBuffer(), other.exponent.CountBytes());
 }
 public void CopyKeysFrom(RsaKeyStore other) {
-privateExponent.wJ(other.privateExponent);
-primeP.wJ(other.primeP);
-primeQ.wJ(other.primeQ);
-exponentP.wJ(other.exponentP);
-exponentQ.wJ(other.exponentQ);
-coefficient.wJ(other.coefficient);
+privateExponent.AppendBuffer(other.privateExponent);
+primeP.AppendBuffer(other.primeP);
+primeQ.AppendBuffer(other.primeQ);
+exponentP.AppendBuffer(other.exponentP);
+exponentQ.AppendBuffer(other.exponentQ);
+coefficient.AppendBuffer(other.coefficient);
 // Public parts are copied last, after the private ones.
 CopyPublicKeyFrom(other);
 }
 private byte[] GetBytes(ByteBuffer2 buffer) {
-return buffer.F();
+return buffer.GetBuffer();
 }
 /// <summary>
 /// Zero or negative count clears the target. Example: data of length 10, offset 4, count 7 overruns
@@ -289,14 +289,14 @@ return buffer.F();
 /// </summary>
 private void SetParameter(ByteBuffer2 target, byte[] data, int offset, int count) {
 if (data == null || count <= 0) {
-target.u();
+target.Reset();
 return;
 }
 if (offset + count > data.Length) {
 throw new CodedException(105, "RSA key parameters incorrect.");
 }
 // The copied range is stored, not the caller's array.
-target.E(StringUtil2.CopyRange(data, offset, count));
+target.Append(StringUtil2.CopyRange(data, offset, count));
 }
 private void WriteDefaultFormat(bool includePrivate, ByteBuffer2 output) {
 RSAParameters parameters = default(RSAParameters);
@@ -305,9 +305,9 @@ EncodeParameters(parameters, output);
 }
 private void ImportEncodedParameters(string key, bool includePrivate) {
 ByteBuffer2 text = new ByteBuffer2();
-text.y(key);
+text.SetText(key);
 // Skips decoding when the text is empty.
-if (text.w() > 0) {
+if (text.CountBytes() > 0) {
 RSAParameters parameters = DecodeParameters(key);
 ImportParameters(parameters, includePrivate);
 }
@@ -319,7 +319,7 @@ throw new CodedException(102, "No Key specified.");
 }
 RSAParameters parameters = default(RSAParameters);
 ExportParameters(ref parameters, includePrivate);
-output.y(KeyCodec.u(parameters, includePrivate));
+output.SetText(KeyCodec.u(parameters, includePrivate));
 }
 public void ImportTaggedParameters(string key, bool includePrivate) {
 RSAParameters parameters = (RSAParameters)KeyCodec.N(new CertificateHolder(17, key, "", "*"));
@@ -328,37 +328,37 @@ ImportParameters(parameters, includePrivate);
 private void WritePkcs8Format(bool includePrivate, ByteBuffer2 output) {
 RSAParameters parameters = default(RSAParameters);
 ExportParameters(ref parameters, includePrivate);
-output.y(KeyCodec.RsaPkcs8Pem(parameters));
+output.SetText(KeyCodec.RsaPkcs8Pem(parameters));
 }
 private void ValidateKeyText(string key, bool isPrivate) {
 bool valid = false;
 string rsaHeader, genericHeader, xmlHeader;
 ByteBuffer2 text = new ByteBuffer2();
-text.y(key);
+text.SetText(key);
 // The text is normalised before the header tests.
-text.O();
+text.Trim();
 if (isPrivate) {
 rsaHeader = "-----BEGIN RSA PRIVATE";
 genericHeader = "-----BEGIN PRIVATE";
 xmlHeader = "<RSAKeyValue>";
-valid = text.wl(rsaHeader) || text.wl(genericHeader);
+valid = text.StartsWith(rsaHeader) || text.StartsWith(genericHeader);
 // An XML private key is accepted only if it contains a D element, in either letter case.
-if (!valid && text.wl(xmlHeader)) {
-valid = text.wC("<D>") > 0 || text.wC("<d>") > 0;
+if (!valid && text.StartsWith(xmlHeader)) {
+valid = text.IndexOf("<D>") > 0 || text.IndexOf("<d>") > 0;
 }
 } else {
 // This prefix also matches an RSA private-key PEM, so a private key passes the public check.
 rsaHeader = "-----BEGIN RSA";
 genericHeader = "-----BEGIN PUBLIC";
 xmlHeader = "<RSAKeyValue>";
-valid = text.wl(rsaHeader) || text.wl(genericHeader) || text.wl(xmlHeader);
+valid = text.StartsWith(rsaHeader) || text.StartsWith(genericHeader) || text.StartsWith(xmlHeader);
 }
 if (!valid) {
 throw new CodedException(122, "The specified key is invalid.");
 }
 }
 public static void EncodeParameters(RSAParameters parameters, ByteBuffer2 output) {
-output.w(KeyCodec.RsaPrivateKeyPem(parameters));
+output.AppendString(KeyCodec.RsaPrivateKeyPem(parameters));
 }
 public static RSAParameters DecodeParameters(string key) {
 return (RSAParameters)KeyCodec.N(new CertificateHolder(7, key, "", "*"));

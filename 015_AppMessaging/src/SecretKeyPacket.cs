@@ -77,7 +77,7 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] GetTag() {
 			EnsureParsed();
-			return this.secretD.F();
+			return this.secretD.GetBuffer();
 		}
 		
 		/// <summary> 
@@ -86,7 +86,7 @@ namespace App.Messaging
 		/// </summary>
 		public int GetDLength() {
 			EnsureParsed();
-			return this.secretD.w();
+			return this.secretD.CountBytes();
 		}
 		
 		/// <summary> 
@@ -94,7 +94,7 @@ namespace App.Messaging
 		/// Sets 'd'.
 		/// </summary>
 		public void SetDValue(byte[] d, int d_bitLength) {
-			this.secretD.p(d, d_bitLength);
+			this.secretD.SetFromStart(d, d_bitLength);
 			MarkDirty();
 		}
 		
@@ -104,7 +104,7 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] GetUValue() {
 			EnsureParsed();
-			return this.secretU.F();
+			return this.secretU.GetBuffer();
 		}
 		
 		/// <summary> 
@@ -113,7 +113,7 @@ namespace App.Messaging
 		/// </summary>
 		public int GetULength() {
 			EnsureParsed();
-			return this.secretU.w();
+			return this.secretU.CountBytes();
 		}
 		
 		/// <summary> 
@@ -121,7 +121,7 @@ namespace App.Messaging
 		/// Sets 'u'.
 		/// </summary>
 		public void SetUValue(byte[] u, int u_bitLength) {
-			this.secretU.p(u, u_bitLength);
+			this.secretU.SetFromStart(u, u_bitLength);
 			MarkDirty();
 		}
 		
@@ -131,7 +131,7 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] GetXValue() {
 			EnsureParsed();
-			return this.secretX.F();
+			return this.secretX.GetBuffer();
 		}
 		
 		/// <summary> 
@@ -140,7 +140,7 @@ namespace App.Messaging
 		/// </summary>
 		public int GetBodyLength() {
 			EnsureParsed();
-			return this.secretX.w();
+			return this.secretX.CountBytes();
 		}
 		
 		/// <summary> 
@@ -148,7 +148,7 @@ namespace App.Messaging
 		/// Sets 'x'.
 		/// </summary>
 		public void SetBody(byte[] x, int x_bitLength) {
-			this.secretX.p(x, x_bitLength);
+			this.secretX.SetFromStart(x, x_bitLength);
 			MarkDirty();
 		}
 		
@@ -214,9 +214,9 @@ namespace App.Messaging
 				
 				default: 
 					ByteBuffer2 sb = new ByteBuffer2();
-					sb.y("Unsupport public-key algorithms: ");
-					sb.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-					throw new CodedException(109, sb.B());
+					sb.SetText("Unsupport public-key algorithms: ");
+					sb.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+					throw new CodedException(109, sb.GetText());
 				
 			}
 		}
@@ -239,9 +239,9 @@ namespace App.Messaging
 				
 				// Computes u as the inverse of p modulo q from the stored p and q, and stores its
 				// encoded MPI bytes.
-				mpi_u_pq.E(PgpHelper.GetEncodedKey((new BigNumber2(1, GetThirdMpi())).ModInverse(new BigNumber2(1, GetFourthMpi()))));
+				mpi_u_pq.Append(PgpHelper.GetEncodedKey((new BigNumber2(1, GetThirdMpi())).ModInverse(new BigNumber2(1, GetFourthMpi()))));
 				
-				SetUValue(mpi_u_pq.F(), mpi_u_pq.w());
+				SetUValue(mpi_u_pq.GetBuffer(), mpi_u_pq.CountBytes());
 				// Sets the algorithm byte on the base packet to match the parameter type: 1 for
 				// RSA, 17 for DSA, 16 for Elgamal.
 				base.IsPartialLengthByte((byte) 1);
@@ -261,9 +261,9 @@ namespace App.Messaging
 			else
 			{
                 ByteBuffer2 sb = new ByteBuffer2();
-				sb.y("Unsupport public-key algorithms: ");
-				sb.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-				throw new CodedException(109, sb.B());
+				sb.SetText("Unsupport public-key algorithms: ");
+				sb.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+				throw new CodedException(109, sb.GetText());
 			}
 		}
 		
@@ -311,9 +311,9 @@ namespace App.Messaging
 					
 					default: 
 						ByteBuffer2 sb = new ByteBuffer2();
-						sb.y("Unsupport public-key algorithms: ");
-						sb.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-						throw new CodedException(109, sb.B());
+						sb.SetText("Unsupport public-key algorithms: ");
+						sb.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+						throw new CodedException(109, sb.GetText());
 
 				}
 				// Usage 0xFE appends a 20-byte SHA-1 digest of the cleartext; other usages append
@@ -322,10 +322,10 @@ namespace App.Messaging
 				if (IsSubpacket() == 0xFE) {
 					// SHA-1 checksum
 					HashAlgorithmBase cfbEncrypt = PgpHelper.CreateHashAlgorithm(2);
-					PgpHelper.FinishHash(cfbEncrypt, skm.F(), skm.w());
+					PgpHelper.FinishHash(cfbEncrypt, skm.GetBuffer(), skm.CountBytes());
 					PgpHelper.AppendDigest(cfbEncrypt, skm);
 				} else {
-					PgpHelper.ComputeChecksum(skm.F(), skm.w(), skm);
+					PgpHelper.ComputeChecksum(skm.GetBuffer(), skm.CountBytes(), skm);
 				}
 
 				if (IsSubpacket() != 0) {
@@ -342,7 +342,7 @@ namespace App.Messaging
 						ByteBuffer2 sb = new ByteBuffer2();
 						PgpHelper.AppendParsedBytes(sb, passphrase);
 						HashAlgorithmBase PPTK_md5 = PgpHelper.CreateHashAlgorithm(1);
-						PgpHelper.FinishHash(PPTK_md5, sb.F(), sb.w());
+						PgpHelper.FinishHash(PPTK_md5, sb.GetBuffer(), sb.CountBytes());
 						PgpHelper.AppendDigest(PPTK_md5, PPTK);
 					}
 					
@@ -352,19 +352,19 @@ namespace App.Messaging
 					// A random IV of one cipher block is created; the block size is given in bits,
 					// so 128 becomes 16 bytes.
 					PgpHelper.AppendRandomBytes(IVp, PgpHelper.GetCipherBlockSize(md)/8);
-					IStreamCodec hash = md.CreateEncryptor(PPTK.F(), IVp.F());
+					IStreamCodec hash = md.CreateEncryptor(PPTK.GetBuffer(), IVp.GetBuffer());
 					
 					ByteBuffer2 skmsha = new ByteBuffer2();
-					skmsha.E(hash.Process(skm.F(), 0, skm.w()));
+					skmsha.Append(hash.Process(skm.GetBuffer(), 0, skm.CountBytes()));
 					
 					// After encryption secretData holds the IV followed by the ciphertext, which
 					// is the layout DecryptSecretData expects.
-					skm.u();
-					skm.y(IVp.F(), IVp.w());
-					skm.y(skmsha.F(), skmsha.w());
+					skm.Reset();
+					skm.SetFromStart(IVp.GetBuffer(), IVp.CountBytes());
+					skm.SetFromStart(skmsha.GetBuffer(), skmsha.CountBytes());
 				}
 				
-				this.secretData.p(skm.F(), skm.w());
+				this.secretData.SetFromStart(skm.GetBuffer(), skm.CountBytes());
 				MarkDirty();
 			} catch (System.Exception e) {
 				// Any failure, including the unsupported-algorithm error, is rewrapped as code
@@ -380,7 +380,7 @@ namespace App.Messaging
 			CheckVersion(base.IsSubpacket());
 			int amount = 0;
 			
-			amount = this.secretData.w();
+			amount = this.secretData.CountBytes();
 			// Empty secretData means nothing was read or encrypted, so there is nothing to
 			// decrypt.
 			if (amount <= 0) {
@@ -401,8 +401,8 @@ namespace App.Messaging
 				if (IsSubpacket() == 0)
 				{
 					// Use as-is
-					cleartext.p(secretData.F(), secretData.w() - 2);
-					checksum.p(this.secretData.wb(secretData.w() - 2), 2);
+					cleartext.SetFromStart(secretData.GetBuffer(), secretData.CountBytes() - 2);
+					checksum.SetFromStart(this.secretData.GetTail(secretData.CountBytes() - 2), 2);
 					
 				} else {
 					SymmetricAlgorithm md = PgpHelper.CreateSymmetricCipher(GetSymmetricAlgorithm());
@@ -414,7 +414,7 @@ namespace App.Messaging
 						ByteBuffer2 sb = new ByteBuffer2();
 						PgpHelper.AppendParsedBytes(sb, passphrase);
 						HashAlgorithmBase PPTK_md5 = PgpHelper.CreateHashAlgorithm(1);
-						PgpHelper.FinishHash(PPTK_md5, sb.F(), sb.w());
+						PgpHelper.FinishHash(PPTK_md5, sb.GetBuffer(), sb.CountBytes());
 						PgpHelper.AppendDigest(PPTK_md5, PPTK);
 					}
 					
@@ -422,22 +422,22 @@ namespace App.Messaging
 					PgpHelper.ConfigureCipher(md, CacheLevel.None );
 					// The first block of secretData is the IV; the ciphertext starts right after
 					// it. With a 128-bit block the IV takes 16 bytes.
-					IStreamCodec hash = md.CreateDecryptor(PPTK.F(), StringUtil2.CopyRange(secretData.F(), 0, PgpHelper.GetCipherBlockSize(md)/8));
-					cleartext.E(hash.Process(secretData.F(), PgpHelper.GetCipherBlockSize(md)/8, secretData.w()-PgpHelper.GetCipherBlockSize(md)/8));
+					IStreamCodec hash = md.CreateDecryptor(PPTK.GetBuffer(), StringUtil2.CopyRange(secretData.GetBuffer(), 0, PgpHelper.GetCipherBlockSize(md)/8));
+					cleartext.Append(hash.Process(secretData.GetBuffer(), PgpHelper.GetCipherBlockSize(md)/8, secretData.CountBytes()-PgpHelper.GetCipherBlockSize(md)/8));
 					// The tail holds 20 bytes (SHA-1) for usage 0xFE and 2 bytes otherwise; it is
 					// cut off the cleartext before the check.
-					checksum.p(cleartext.wb(cleartext.w()-((IsSubpacket() == 0xFE) ? 20 : 2)), ((IsSubpacket()==0xFE) ? 20 : 2)); // checksum
-					cleartext.wE(cleartext.w()-checksum.w());
+					checksum.SetFromStart(cleartext.GetTail(cleartext.CountBytes()-((IsSubpacket() == 0xFE) ? 20 : 2)), ((IsSubpacket()==0xFE) ? 20 : 2)); // checksum
+					cleartext.RemoveFrom(cleartext.CountBytes()-checksum.CountBytes());
 				}
 				// Algorithm-specific fields for secret keys follow the public-key
 				// data in the packet. The length of these fields varies depending
 				// on the algorithm.
-				if (checksum.w() == 2) {
+				if (checksum.CountBytes() == 2) {
 					// check the old-style checksum
 
 					ByteBuffer2 cs = new ByteBuffer2();
-					PgpHelper.ComputeChecksum(cleartext.F(), cleartext.w(), cs);
-					if (!checksum.w(cs.F(), cs.w())) {
+					PgpHelper.ComputeChecksum(cleartext.GetBuffer(), cleartext.CountBytes(), cs);
+					if (!checksum.ContentEquals(cs.GetBuffer(), cs.CountBytes())) {
 						// A mismatch usually means a wrong passphrase, so it reports code 122, the
 						// same code used for an empty passphrase.
 						throw new CodedException(122, PgpHelper.GetPgpPacketError(122));
@@ -445,16 +445,16 @@ namespace App.Messaging
 				} else {
 					// assume 20 byte checksum (SHA-1)
 					HashAlgorithmBase shasum = PgpHelper.CreateHashAlgorithm(2);
-					PgpHelper.FinishHash(shasum, cleartext.F(), cleartext.w());
+					PgpHelper.FinishHash(shasum, cleartext.GetBuffer(), cleartext.CountBytes());
 					ByteBuffer2 csha = new ByteBuffer2();
 
 					PgpHelper.AppendDigest(shasum, csha);
-					if (!csha.w(checksum.F(), checksum.w())) {
+					if (!csha.ContentEquals(checksum.GetBuffer(), checksum.CountBytes())) {
 						throw new CodedException(122, PgpHelper.GetPgpPacketError(122));
 					}
 				}
 				PgpPacket packetInputStream = new PgpPacket();
-				packetInputStream.SetBody(cleartext.F(), cleartext.w());
+				packetInputStream.SetBody(cleartext.GetBuffer(), cleartext.CountBytes());
 				switch (GetAlgorithm()) {
 
 					case 1: 
@@ -462,10 +462,10 @@ namespace App.Messaging
 					case 3: 
 						// Old values are cleared before reading, so a failed read cannot leave a
 						// mix of stale and new MPIs.
-						secretD.u();
-						thirdMpi.u();
-						this.fourthMpi.u();
-						secretU.u();
+						secretD.Reset();
+						thirdMpi.Reset();
+						this.fourthMpi.Reset();
+						secretU.Reset();
 						packetInputStream.ReadMpiValue(secretD);
 						packetInputStream.ReadMpiValue(thirdMpi);
 						packetInputStream.ReadMpiValue(this.fourthMpi);
@@ -475,7 +475,7 @@ namespace App.Messaging
 					
 					case 16: 
 					case 17: 
-						secretX.u();
+						secretX.Reset();
 						packetInputStream.ReadMpiValue(secretX);
 						
 						break;
@@ -483,9 +483,9 @@ namespace App.Messaging
 					
 					default: 
 						ByteBuffer2 sb = new ByteBuffer2();
-						sb.y("Unsupport public-key algorithms: ");
-						sb.w(PgpHelper.GetPublicKeyName(GetAlgorithm()));
-						throw new CodedException(109, sb.B());
+						sb.SetText("Unsupport public-key algorithms: ");
+						sb.AppendString(PgpHelper.GetPublicKeyName(GetAlgorithm()));
+						throw new CodedException(109, sb.GetText());
 
 				}
 			} catch (System.Exception e) {
@@ -514,12 +514,12 @@ namespace App.Messaging
 				
 				// The layout is an IV of one cipher block, then the MPIs, then a 2-byte checksum
 				// over the cleartext MPIs.
-				sum.p(secretData.F(), PgpHelper.GetCipherBlockSize(hash)/8);
-				enc.p(this.secretData.wb(sum.w()), secretData.w()-sum.w()-2);
-				csum.p(this.secretData.wb(sum.w()+enc.w()), 2);
+				sum.SetFromStart(secretData.GetBuffer(), PgpHelper.GetCipherBlockSize(hash)/8);
+				enc.SetFromStart(this.secretData.GetTail(sum.CountBytes()), secretData.CountBytes()-sum.CountBytes()-2);
+				csum.SetFromStart(this.secretData.GetTail(sum.CountBytes()+enc.CountBytes()), 2);
 				
 				PgpPacket inStream = new PgpPacket();
-				inStream.SetBody(enc.F(), enc.w());
+				inStream.SetBody(enc.GetBuffer(), enc.CountBytes());
 				
 				ByteBuffer2 MPIs = new ByteBuffer2();
 				ByteBuffer2 D = new ByteBuffer2();
@@ -540,69 +540,69 @@ namespace App.Messaging
 				PgpHelper.AppendParsedBytes(sb, passphrase);
 
 				HashAlgorithmBase md5 = PgpHelper.CreateHashAlgorithm(1);
-				PgpHelper.FinishHash(md5, sb.F(), sb.w());
+				PgpHelper.FinishHash(md5, sb.GetBuffer(), sb.CountBytes());
 				PgpHelper.AppendDigest(md5, pkcs1);
 				
 				PgpHelper.InitializeCipher(hash, CipherMode2.r);
 				PgpHelper.ConfigureCipher(hash, CacheLevel.None);
-				PgpHelper.SetCipherData(hash, pkcs1.F(), pkcs1.w());
-				PgpHelper.SetCipherParams(hash, sum.F(), sum.w());
+				PgpHelper.SetCipherData(hash, pkcs1.GetBuffer(), pkcs1.CountBytes());
+				PgpHelper.SetCipherParams(hash, sum.GetBuffer(), sum.CountBytes());
 				
 				IStreamCodec hash_sum = null;
 					
 				hash_sum = hash.CreateDecryptor();
-				MPI_sum.u();
-				MPI_sum.E(hash_sum.Process(MPIs.F(), 0, MPIs.w()));
+				MPI_sum.Reset();
+				MPI_sum.Append(hash_sum.Process(MPIs.GetBuffer(), 0, MPIs.CountBytes()));
 				// The next IV is the last block of the previous ciphertext, so each MPI restarts
 				// CFB on that block. EncryptVersion3 chains the same way.
-				PgpHelper.SetCipherParams(hash, MPIs.wb(MPIs.w() - sum.w()), sum.w());
-				MPIs.wJ(MPI_sum);
+				PgpHelper.SetCipherParams(hash, MPIs.GetTail(MPIs.CountBytes() - sum.CountBytes()), sum.CountBytes());
+				MPIs.AppendBuffer(MPI_sum);
 				
 				hash_sum = hash.CreateDecryptor();
-				MPI_sum.u();
-				MPI_sum.E(hash_sum.Process(D.F(), 0, D.w()));
-				PgpHelper.SetCipherParams(hash, D.wb(D.w() - sum.w()), sum.w());
-				D.wJ(MPI_sum);
+				MPI_sum.Reset();
+				MPI_sum.Append(hash_sum.Process(D.GetBuffer(), 0, D.CountBytes()));
+				PgpHelper.SetCipherParams(hash, D.GetTail(D.CountBytes() - sum.CountBytes()), sum.CountBytes());
+				D.AppendBuffer(MPI_sum);
 				
 				hash_sum = hash.CreateDecryptor();
-				MPI_sum.u();
-				MPI_sum.E(hash_sum.Process(P.F(), 0, P.w()));
-				PgpHelper.SetCipherParams(hash, P.wb(P.w() - sum.w()), sum.w());
-				P.wJ(MPI_sum);
+				MPI_sum.Reset();
+				MPI_sum.Append(hash_sum.Process(P.GetBuffer(), 0, P.CountBytes()));
+				PgpHelper.SetCipherParams(hash, P.GetTail(P.CountBytes() - sum.CountBytes()), sum.CountBytes());
+				P.AppendBuffer(MPI_sum);
 				
 				hash_sum = hash.CreateDecryptor();
-				MPI_sum.u();
-				MPI_sum.E(hash_sum.Process(Q.F(), 0, Q.w()));
-				Q.wJ(MPI_sum);
+				MPI_sum.Reset();
+				MPI_sum.Append(hash_sum.Process(Q.GetBuffer(), 0, Q.CountBytes()));
+				Q.AppendBuffer(MPI_sum);
 				
-				enc.u();
+				enc.Reset();
 				// The cleartext MPIs are rebuilt with their length headers so the checksum covers
 				// the same bytes that were checksummed when encrypting.
-				PgpPacket.WriteMpi(enc, MPIs.F(), MPIs.w());
-				PgpPacket.WriteMpi(enc, D.F(), D.w());
-				PgpPacket.WriteMpi(enc, P.F(), P.w());
-				PgpPacket.WriteMpi(enc, Q.F(), Q.w());
+				PgpPacket.WriteMpi(enc, MPIs.GetBuffer(), MPIs.CountBytes());
+				PgpPacket.WriteMpi(enc, D.GetBuffer(), D.CountBytes());
+				PgpPacket.WriteMpi(enc, P.GetBuffer(), P.CountBytes());
+				PgpPacket.WriteMpi(enc, Q.GetBuffer(), Q.CountBytes());
 
 				ByteBuffer2 csum_calculated = new ByteBuffer2();
-				PgpHelper.ComputeChecksum(enc.F(), enc.w(), csum_calculated);
-				if (!csum.w(csum_calculated.F(), csum_calculated.w())) {
+				PgpHelper.ComputeChecksum(enc.GetBuffer(), enc.CountBytes(), csum_calculated);
+				if (!csum.ContentEquals(csum_calculated.GetBuffer(), csum_calculated.CountBytes())) {
 					// If the checksum fails, the first decrypted value is still accepted when it
 					// can sign and recover a test message; then p, q and u are cleared and only it
 					// is kept.
-					if ((MPIs.w()%8 != 0) && this.IsUsableKey(MPIs.F())) {
-						P.u();
-						Q.u();
-						D.u();
+					if ((MPIs.CountBytes()%8 != 0) && this.IsUsableKey(MPIs.GetBuffer())) {
+						P.Reset();
+						Q.Reset();
+						D.Reset();
 					}
 					else {
 						throw new CodedException(122, PgpHelper.GetPgpPacketError(122));
 					}
 				}
 				// Decrypt OK
-				thirdMpi.wJ(D);
-				this.fourthMpi.wJ(P);
-				secretU.wJ(Q);
-				this.secretD.wJ(MPIs);
+				thirdMpi.AppendBuffer(D);
+				this.fourthMpi.AppendBuffer(P);
+				secretU.AppendBuffer(Q);
+				this.secretD.AppendBuffer(MPIs);
 				
 			} catch (System.Exception e) {
 				throw new CodedException(e, 122, PgpHelper.GetPgpPacketError(122));
@@ -623,13 +623,13 @@ namespace App.Messaging
 				Byte[] testMsg;
 				
 				ByteBuffer2 tmp0 = new ByteBuffer2();
-				tmp0.y("Hello Kitty");
-				testMsg = tmp0.F();
+				tmp0.SetText("Hello Kitty");
+				testMsg = tmp0.GetBuffer();
 				Byte[] signed = signer.EncryptKey(testMsg);
 				Byte[] recover = signer.DecryptKey(signed);
 				// The key is usable only if the recovered bytes equal the test message; a
 				// CryptoException counts as unusable.
-				return tmp0.wu(recover);
+				return tmp0.ContentEquals(recover);
 			}
 			catch (CryptoException)
 			{
@@ -650,7 +650,7 @@ namespace App.Messaging
 
 				PgpHelper.AppendParsedBytes(sb, passphrase);
 				HashAlgorithmBase md5 = PgpHelper.CreateHashAlgorithm(1);
-				PgpHelper.FinishHash(md5, sb.F(), sb.w());
+				PgpHelper.FinishHash(md5, sb.GetBuffer(), sb.CountBytes());
 				PgpHelper.AppendDigest(md5, PPTxPHRASE_byte);
 
 				ByteBuffer2 sum = new ByteBuffer2();
@@ -661,42 +661,42 @@ namespace App.Messaging
 				
 				PgpHelper.InitializeCipher(hash, CipherMode2.r);
 				PgpHelper.ConfigureCipher(hash, CacheLevel.None);
-				PgpHelper.SetCipherData(hash, PPTxPHRASE_byte.F(), PPTxPHRASE_byte.w());
-				PgpHelper.SetCipherParams(hash, sum.F(), sum.w());
+				PgpHelper.SetCipherData(hash, PPTxPHRASE_byte.GetBuffer(), PPTxPHRASE_byte.CountBytes());
+				PgpHelper.SetCipherParams(hash, sum.GetBuffer(), sum.CountBytes());
 				
 				IStreamCodec hash_sum = null;
 
 				ByteBuffer2 s_d = new ByteBuffer2();
 				hash_sum = hash.CreateEncryptor();
-				s_d.E(hash_sum.Process(GetTag(), 0, this.GetDLength()));
-				PgpHelper.SetCipherParams(hash, s_d.wb(s_d.w() - sum.w()), sum.w());
+				s_d.Append(hash_sum.Process(GetTag(), 0, this.GetDLength()));
+				PgpHelper.SetCipherParams(hash, s_d.GetTail(s_d.CountBytes() - sum.CountBytes()), sum.CountBytes());
 
 				ByteBuffer2 s_p = new ByteBuffer2();
 				hash_sum = hash.CreateEncryptor();
-				s_p.E(hash_sum.Process(GetThirdMpi(), 0, GetThirdMpiLength()));
-				PgpHelper.SetCipherParams(hash, s_p.wb(s_p.w() - sum.w()), sum.w());
+				s_p.Append(hash_sum.Process(GetThirdMpi(), 0, GetThirdMpiLength()));
+				PgpHelper.SetCipherParams(hash, s_p.GetTail(s_p.CountBytes() - sum.CountBytes()), sum.CountBytes());
 
 				ByteBuffer2 s_q = new ByteBuffer2();
 				hash_sum = hash.CreateEncryptor();
-				s_q.E(hash_sum.Process(this.GetFourthMpi(), 0, this.GetFourthMpiLength()));
-				PgpHelper.SetCipherParams(hash, s_q.wb(s_q.w() - sum.w()), sum.w());
+				s_q.Append(hash_sum.Process(this.GetFourthMpi(), 0, this.GetFourthMpiLength()));
+				PgpHelper.SetCipherParams(hash, s_q.GetTail(s_q.CountBytes() - sum.CountBytes()), sum.CountBytes());
 
 				ByteBuffer2 s_u = new ByteBuffer2();
 				hash_sum = hash.CreateEncryptor();
-				s_u.E(hash_sum.Process(GetUValue(), 0, GetULength()));
+				s_u.Append(hash_sum.Process(GetUValue(), 0, GetULength()));
 				
-				secretData.u();
-				secretData.y(sum.F(), sum.w());
+				secretData.Reset();
+				secretData.SetFromStart(sum.GetBuffer(), sum.CountBytes());
 				// Each MPI is written as its plain bit length followed by its encrypted bytes;
 				// DecryptVersion3 reads them back the same way.
 				PgpPacket.WriteMpiBitLength(secretData, GetTag(), this.GetDLength());
-				secretData.y(s_d.F(), s_d.w());
+				secretData.SetFromStart(s_d.GetBuffer(), s_d.CountBytes());
 				PgpPacket.WriteMpiBitLength(secretData, GetThirdMpi(), GetThirdMpiLength());
-				secretData.y(s_p.F(), s_p.w());
+				secretData.SetFromStart(s_p.GetBuffer(), s_p.CountBytes());
 				PgpPacket.WriteMpiBitLength(secretData, this.GetFourthMpi(), this.GetFourthMpiLength());
-				secretData.y(s_q.F(), s_q.w());
+				secretData.SetFromStart(s_q.GetBuffer(), s_q.CountBytes());
 				PgpPacket.WriteMpiBitLength(secretData, GetUValue(), GetULength());
-				secretData.y(s_u.F(), s_u.w());
+				secretData.SetFromStart(s_u.GetBuffer(), s_u.CountBytes());
 				
 				ByteBuffer2 mout = new ByteBuffer2();
 				PgpPacket.WriteMpi(mout, GetTag(), this.GetDLength());
@@ -706,7 +706,7 @@ namespace App.Messaging
 
 				// The checksum covers the cleartext MPIs with their headers and is appended
 				// unencrypted at the end.
-				PgpHelper.ComputeChecksum(mout.F(), mout.w(), secretData);
+				PgpHelper.ComputeChecksum(mout.GetBuffer(), mout.CountBytes(), secretData);
 				
 				MarkDirty();
 			} catch (System.Exception e) {
@@ -721,17 +721,17 @@ namespace App.Messaging
 			if (version_secret != 3 && version_secret != 4) {
 				ByteBuffer2 sb = new ByteBuffer2();
 
-				sb.y("Do not support version ");
-				sb.M(version_secret);
+				sb.SetText("Do not support version ");
+				sb.AppendNumber(version_secret);
 				
-				sb.w(" secret key or secret-subkey packet");
-				throw new CodedException(108, sb.B());
+				sb.AppendString(" secret key or secret-subkey packet");
+				throw new CodedException(108, sb.GetText());
 			}
 		}
 		protected internal override void WriteBody(ByteBuffer2 into) {
 			base.WriteBody(into);
 			//Set temporary length
-			this.parsedLength = into.w();
+			this.parsedLength = into.CountBytes();
 			if (s2kUsage == 0) {
 				// Usage 0 writes only the usage octet. 0xFE and 0xFF add the cipher id and the S2K
 				// specifier. Any other value writes just the cipher octet, which doubles as the
@@ -746,10 +746,10 @@ namespace App.Messaging
 			}
 			
 			// A packet without secret bytes cannot be written; a new key must be encrypted first.
-			if (this.secretData.w() <= 0) {
+			if (this.secretData.CountBytes() <= 0) {
 				throw new CodedException(113, PgpHelper.GetPgpPacketError(113));
 			}
-			into.y(secretData.F(), this.secretData.w());
+			into.SetFromStart(secretData.GetBuffer(), this.secretData.CountBytes());
 		}
 		
 		protected internal override void ReadBody() {
@@ -769,7 +769,7 @@ namespace App.Messaging
 				symmetricAlgorithm = s2kUsage; // Cipher Encrypted
 			}
 
-			this.secretData.u();
+			this.secretData.Reset();
 			// A length of -1 copies everything left in the body, which is the encrypted or plain
 			// MPIs plus the check value.
 			this.CopyBytes(this.secretData, -1); // field secrets
@@ -779,19 +779,19 @@ namespace App.Messaging
 			// The base call fills summaryBuffer with the public fields; this method appends to
 			// that shared buffer.
 			base.ToString();
-			summaryBuffer.w("\r\n\tS2K Usage: ");
-			summaryBuffer.M(IsSubpacket());
-			summaryBuffer.w("\r\n\tSecret-Key Encryption: ");
+			summaryBuffer.AppendString("\r\n\tS2K Usage: ");
+			summaryBuffer.AppendNumber(IsSubpacket());
+			summaryBuffer.AppendString("\r\n\tSecret-Key Encryption: ");
 			if (IsSubpacket() == 0) {
-				summaryBuffer.w("Unencrypted");
+				summaryBuffer.AppendString("Unencrypted");
 			} else if (IsSubpacket() == 0xFE || IsSubpacket() == 0xFF) {
-				summaryBuffer.w("\r\n\t\tSymmetric Alg: ");
-				summaryBuffer.w(PgpHelper.GetSymmetricName(GetSymmetricAlgorithm()));
-				summaryBuffer.w("\r\n\t\tS2K: ");
-				summaryBuffer.w(this.stringToKey.ToString());
+				summaryBuffer.AppendString("\r\n\t\tSymmetric Alg: ");
+				summaryBuffer.AppendString(PgpHelper.GetSymmetricName(GetSymmetricAlgorithm()));
+				summaryBuffer.AppendString("\r\n\t\tS2K: ");
+				summaryBuffer.AppendString(this.stringToKey.ToString());
 			} else {
-				summaryBuffer.w("\r\n\t\tSymmetric Alg: ");
-				summaryBuffer.w(PgpHelper.GetSymmetricName(GetSymmetricAlgorithm()));
+				summaryBuffer.AppendString("\r\n\t\tSymmetric Alg: ");
+				summaryBuffer.AppendString(PgpHelper.GetSymmetricName(GetSymmetricAlgorithm()));
 			}
 			// Secret values are shown only once they have been decrypted; otherwise only the
 			// encrypted length is printed.
@@ -802,33 +802,33 @@ namespace App.Messaging
 					case 1: 
 					case 2: 
 					case 3: 
-						summaryBuffer.w("\r\n\td: ");
+						summaryBuffer.AppendString("\r\n\td: ");
 						PgpHelper.AppendSaltString(GetTag(), this.GetDLength(), summaryBuffer);
-						summaryBuffer.w("\r\n\tp: ");
+						summaryBuffer.AppendString("\r\n\tp: ");
 						PgpHelper.AppendSaltString(GetThirdMpi(), GetThirdMpiLength(), summaryBuffer);
-						summaryBuffer.w("\r\n\tq: ");
+						summaryBuffer.AppendString("\r\n\tq: ");
 						PgpHelper.AppendSaltString(this.GetFourthMpi(), this.GetFourthMpiLength(), summaryBuffer);
-						summaryBuffer.w("\r\n\tu: ");
+						summaryBuffer.AppendString("\r\n\tu: ");
 						PgpHelper.AppendSaltString(GetUValue(), GetULength(), summaryBuffer);
 						break;
 					
 					case 16: 
 					case 17: 
-						summaryBuffer.w("\r\n\tx: ");
+						summaryBuffer.AppendString("\r\n\tx: ");
 						PgpHelper.AppendSaltString(GetXValue(), GetBodyLength(), summaryBuffer);
 						break;
 					
 					
 					default: 
-						summaryBuffer.w("\r\n\tUnsupported public-key algorithm!!!");
+						summaryBuffer.AppendString("\r\n\tUnsupported public-key algorithm!!!");
 						break;
 					
 				}
 			} else {
-				summaryBuffer.w("\r\n\t[Encrypted Data] len: ");
-				summaryBuffer.M(this.secretData.w());
+				summaryBuffer.AppendString("\r\n\t[Encrypted Data] len: ");
+				summaryBuffer.AppendNumber(this.secretData.CountBytes());
 			}
-			return summaryBuffer.B();
+			return summaryBuffer.GetText();
 		}
 		
 		// Secret key format==0xFE or 0xFF

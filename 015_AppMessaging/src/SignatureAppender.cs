@@ -70,7 +70,7 @@ namespace App.Messaging {
 			// in Reset.
 			SetMatchMode(2);															// Signature element searching.
 
-			xpath.y(strXPath);
+			xpath.SetText(strXPath);
 
 			TraceInfo("Starting to append Signature XML element.");
 
@@ -101,7 +101,7 @@ namespace App.Messaging {
 			if (!xpathMatched) {
 				// An empty XPath or "/" stands for the document root: the signature goes in at the
 				// first type 2 event seen while processing mode is 1.
-				if (xpath.w() == 0 || xpath.wd("/")) {
+				if (xpath.CountBytes() == 0 || xpath.TextEquals("/")) {
 					if (iType == 2 && this.GetStringProcessingMode() == 1) {
 						xpathMatched= true;
 
@@ -109,11 +109,11 @@ namespace App.Messaging {
 
 						Append();
 
-						this.TraceDebug(this.FormatWithArg("Signature element: {0}", this.signatureInfo.signatureXml.B()));
+						this.TraceDebug(this.FormatWithArg("Signature element: {0}", this.signatureInfo.signatureXml.GetText()));
 
 						// For the root case the event itself is not passed on to the base class
 						// here; only the signature text is forwarded.
-						ForwardEvent(0, this.signatureInfo.signatureXml.B());
+						ForwardEvent(0, this.signatureInfo.signatureXml.GetText());
 					}
 				} else {
 					// For any other XPath the top frame's enabled flag marks the target element.
@@ -124,18 +124,18 @@ namespace App.Messaging {
 
 						Append();
 
-						this.TraceDebug(this.FormatWithArg("Signature element: {0}", this.signatureInfo.signatureXml.B()));
+						this.TraceDebug(this.FormatWithArg("Signature element: {0}", this.signatureInfo.signatureXml.GetText()));
 
 						// Relationship 0 forwards the signature before the event and relationship
 						// 1 after it.
 						if (relationship == 0) {
-							ForwardEvent(0, this.signatureInfo.signatureXml.B());
+							ForwardEvent(0, this.signatureInfo.signatureXml.GetText());
 
 							base.DispatchBase(iType, strName, strURI, strQName, strAttrs);
 						} else if (relationship == 1) {
 							base.DispatchBase(iType, strName, strURI, strQName, strAttrs);
 
-							ForwardEvent(0, this.signatureInfo.signatureXml.B());
+							ForwardEvent(0, this.signatureInfo.signatureXml.GetText());
 						} else {
 							base.DispatchBase(iType, strName, strURI, strQName, strAttrs);
 						}
@@ -171,20 +171,20 @@ namespace App.Messaging {
 			scope.CopyNamespaces(namespaces);
 
 			if (namespaces.Size() == 0) {
-				element.y(this.signatureInfo.signatureXml.B());
+				element.SetText(this.signatureInfo.signatureXml.GetText());
 			} else {
 				// With namespaces in scope, the signature is wrapped in a temporary doc element
 				// that declares them, so the calculator can resolve its prefixes. For example,
 				// with ds in scope the input becomes <doc ds="uri" ><Signature…/></doc>.
-				element.w("<doc ");
+				element.AppendString("<doc ");
 				for (int index= 0; index < namespaces.Size(); index++) {
 					string prefix= namespaces.Get(index);
 					string uri= FindNamespaceInFrames(prefix, true);
-					element.w(this.FormatWithTwoArgs("{0}=\"{1}\" ", prefix, uri));
+					element.AppendString(this.FormatWithTwoArgs("{0}=\"{1}\" ", prefix, uri));
 				}
-				element.w(">");
-				element.w(this.signatureInfo.signatureXml.B());
-				element.w("</doc>");
+				element.AppendString(">");
+				element.AppendString(this.signatureInfo.signatureXml.GetText());
+				element.AppendString("</doc>");
 			}
 
 			signatureValue= new ByteBuffer2();
@@ -201,11 +201,11 @@ namespace App.Messaging {
 
 			calculator.SetTracer(tracer);
 
-			calculator.CalculateSignatureValue(element.B(), this.signatureInfo.canonicalizationMethod.B(), replaceChild, setXmlns, this.signatureInfo.signatureMethod.B(), subjectCert, preQueryString, signatureValue);
+			calculator.CalculateSignatureValue(element.GetText(), this.signatureInfo.canonicalizationMethod.GetText(), replaceChild, setXmlns, this.signatureInfo.signatureMethod.GetText(), subjectCert, preQueryString, signatureValue);
 
 			// The computed value is stored first, and the XML is then rebuilt, so the forwarded
 			// element carries it.
-			this.signatureInfo.signatureValue.y(signatureValue.B());
+			this.signatureInfo.signatureValue.SetText(signatureValue.GetText());
 
 			this.signatureInfo.BuildSignatureXml();
 

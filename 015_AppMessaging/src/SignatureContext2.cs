@@ -230,7 +230,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The canonicalization method index.</returns>
 		public int GetDefaultNamespace() {
-			return base.GetC14nIndex(signatureInfo.canonicalizationMethod.B());
+			return base.GetC14nIndex(signatureInfo.canonicalizationMethod.GetText());
 		}																					// End of SignVerifyTask.GetInputLength().
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The signature algorithm.</returns>
 		public string GetSignatureMethod() {
-			return signatureInfo.signatureMethod.B();
+			return signatureInfo.signatureMethod.GetText();
 		}																						// End of SignVerifyTask.GetSignatureAlgorithm().
 
 		/// <summary>
@@ -246,7 +246,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The signature Id.</returns>
 		public string GetSignatureId() {
-			return signatureInfo.signatureId.B();
+			return signatureInfo.signatureId.GetText();
 		}																						// End of SignVerifyTask.GetSignatureId().
 
 		/// <summary>
@@ -254,7 +254,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The XML Signature element.</returns>
 		public string GetSignedInfoXml() {
-			return signatureInfo.signatureXml.B();
+			return signatureInfo.signatureXml.GetText();
 		}																						// End of SignVerifyTask.GetXMLSignature().
 
 		/// <summary>
@@ -262,7 +262,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The XPath location.</returns>
 		public string GetXPath() {
-			return xpath.B();
+			return xpath.GetText();
 		}																						// End of SignVerifyTask.GetXPath().
 
 		/// <summary>
@@ -273,7 +273,7 @@ namespace App.Messaging {
 			// Despite its name, this method sets the canonicalization method from its index.
 			MapC14nIndexToName(nIndex, ResultBuffer);
 
-			this.signatureInfo.canonicalizationMethod.y(ResultBuffer.B());
+			this.signatureInfo.canonicalizationMethod.SetText(ResultBuffer.B());
 		}
 
 		/// <summary>
@@ -281,7 +281,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sSignatureAlgorithm">The signature algorithm.</param>
 		public void SetSignatureMethod(string sSignatureAlgorithm) {
-			signatureInfo.signatureMethod.y(sSignatureAlgorithm);
+			signatureInfo.signatureMethod.SetText(sSignatureAlgorithm);
 		}																					// End of SignVerifyTask.SetSignatureAlgorithm(string).
 
 		/// <summary>
@@ -289,7 +289,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sSignatureId">The signature id.</param>
 		public void SetSignatureId(string sSignatureId) {
-			signatureInfo.signatureId.y(sSignatureId);
+			signatureInfo.signatureId.SetText(sSignatureId);
 		}																					// End of SignVerifyTask.SetSignatureId(string).
 
 		/// <summary>
@@ -297,7 +297,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sXMLSignature">The XML signature.</param>
 		public void SetSignedInfoXml(string sXMLSignature) {
-			signatureInfo.signatureXml.y(sXMLSignature);
+			signatureInfo.signatureXml.SetText(sXMLSignature);
 		}																					// End of SignVerifyTask.SetXMLSignature(string).
 
 		/// <summary>
@@ -313,7 +313,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sXPath">The XPath location.</param>
 		public void SetXPath(string sXPath) {
-			xpath.y(sXPath);
+			xpath.SetText(sXPath);
 		}																						// End of SignVerifyTask.SetXPath(string).
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace App.Messaging {
 
 			signatureInfo.SetTracer(base.GetTracer());
 
-			xpath.y("/");
+			xpath.SetText("/");
 		}																				// End of SignVerifyTask.ResetProperties(.));
 
 		/// <summary>
@@ -387,7 +387,7 @@ namespace App.Messaging {
 
 					this.WriteTempFileName(tempFileName);
 
-					this.SetInputPath(tempFileName.B());
+					this.SetInputPath(tempFileName.GetText());
 
 				}
 
@@ -435,7 +435,7 @@ namespace App.Messaging {
 
 					this.WriteTempFileName(tempFileName);
 
-					this.SetInputPath(tempFileName.B());
+					this.SetInputPath(tempFileName.GetText());
 
 				}
 
@@ -518,7 +518,7 @@ namespace App.Messaging {
 			signatureInfo.ResetSignature(true);
 
 			DeleteFileSafely("");
-			signatureInfo.signatureXml.y(tsSignature);
+			signatureInfo.signatureXml.SetText(tsSignature);
 
 			this.RecordSpan(10, 0);
 
@@ -590,30 +590,30 @@ namespace App.Messaging {
 
 			// The SignedInfo is canonicalized from the stored Signature XML; the signature value
 			// is checked over these bytes, not over the raw text.
-			builder.B(signatureInfo.canonicalizationMethod.B(), "SignedInfo", base.j(), v(), signatureInfo.inclusiveNamespaces.B());
-			builder.j(signatureInfo.signatureXml.B(), true);
+			builder.B(signatureInfo.canonicalizationMethod.GetText(), "SignedInfo", base.j(), v(), signatureInfo.inclusiveNamespaces.GetText());
+			builder.j(signatureInfo.signatureXml.GetText(), true);
 
-			signedInfo.y(builder.H());
+			signedInfo.SetText(builder.H());
 
 			// Only RSA-SHA256, RSA-SHA1, DSA-SHA1 and HMAC-SHA1 are accepted; any other method
 			// fails with 602 before any key is used.
-			if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.B(), XmlAlgorithmMapper.RsaSha256Name)) {
+			if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.GetText(), XmlAlgorithmMapper.RsaSha256Name)) {
 				rsa.SetHashAlgorithmIndex(2);
 				algorithm= 0;
-			} else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.B(), XmlAlgorithmMapper.RsaSha1Name)) {
+			} else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.GetText(), XmlAlgorithmMapper.RsaSha1Name)) {
 				rsa.SetHashAlgorithmIndex(0);
 				algorithm= 0;
-			}	else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.B(), XmlAlgorithmMapper.DsaSha1Name)) {
+			}	else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.GetText(), XmlAlgorithmMapper.DsaSha1Name)) {
 				dsa.SetKeySize(0);
 				algorithm= 1;
-			} else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.B(), XmlAlgorithmMapper.HmacSha1Name)) {
+			} else if (XmlAlgorithmMapper.MatchesPattern(signatureInfo.signatureMethod.GetText(), XmlAlgorithmMapper.HmacSha1Name)) {
 				algorithm= 2;
 			} else {
-				throw new CodedException(602, this.FormatWithArg("Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.B()));
+				throw new CodedException(602, this.FormatWithArg("Signature algorithm '{0}' is not supported.", signatureInfo.signatureMethod.GetText()));
 			}
 
-			byte[] data = StringUtil2.GetUtf8Bytes(signedInfo.B());		// Convert SignedInfo to byte array.
-			byte[] signature = StringUtil2.DecodeBase64(signatureInfo.signatureValue.B());	// Convert signature data to byte array.
+			byte[] data = StringUtil2.GetUtf8Bytes(signedInfo.GetText());		// Convert SignedInfo to byte array.
+			byte[] signature = StringUtil2.DecodeBase64(signatureInfo.signatureValue.GetText());	// Convert signature data to byte array.
 
 			if(algorithm == 0 || algorithm == 1) {
 				// The public key methods need a key from the KeyInfo; HMAC does not, so it skips
@@ -658,11 +658,11 @@ namespace App.Messaging {
 
 				raw.O();
 
-				computed.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(raw.i(), false)));
+				computed.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(raw.i(), false)));
 
 				// The keyed-hash value is computed again and compared as text with the
 				// SignatureValue.
-				if (!computed.wd(this.signatureInfo.signatureValue.B())) {
+				if (!computed.TextEquals(this.signatureInfo.signatureValue.GetText())) {
 					throw new CodedException(604, "Failed to verify signature.");
 				}
 
@@ -707,17 +707,17 @@ namespace App.Messaging {
 			if(keyInfo != null) {
 				ByteBuffer2 keyData= new ByteBuffer2();
 
-				keyData.E(keyInfo.ExportKeyData(false));
+				keyData.Append(keyInfo.ExportKeyData(false));
 
 				// Line breaks are removed before the data goes into the KeyInfo XML.
-				keyData.Ai("\r\n", "");
+				keyData.ReplaceText("\r\n", "");
 
 				// The exported data goes to one store if it holds an X509Data element and to the
 				// other if not.
-				if(keyData.wi("<X509Data>")) {
-					signatureInfo.referenceStore.t.y(keyData.B());
+				if(keyData.Contains("<X509Data>")) {
+					signatureInfo.referenceStore.t.y(keyData.GetText());
 				} else {
-					signatureInfo.referenceStore.e.y(keyData.B());
+					signatureInfo.referenceStore.e.y(keyData.GetText());
 				}
 			}
 		}
@@ -738,7 +738,7 @@ namespace App.Messaging {
 			appender.SetTracer(base.GetTracer());
 			appender.CopySettingsFrom(this);
 
-			appender.AppendSignature(this, this.xpath.B(), this.relationship, base.j(), this.v(), this.signatureInfo, this.keyInfo, this.signedData);
+			appender.AppendSignature(this, this.xpath.GetText(), this.relationship, base.j(), this.v(), this.signatureInfo, this.keyInfo, this.signedData);
 		}
 	}
 }

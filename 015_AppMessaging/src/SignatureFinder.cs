@@ -28,7 +28,7 @@ namespace App.Messaging {
 
 			// All state is cleared before the walk, so a reused finder does not carry elements or
 			// a half-open signature over from the last document.
-			currentElement.u();
+			currentElement.Reset();
 			this.signatures.Clear();
 			insideSignature= false;
 			found.Clear();
@@ -71,9 +71,9 @@ namespace App.Messaging {
 				// no longer collected.
 				insideSignature= false;
 
-				this.currentElement.w(strName);
-				this.signatures.Append(currentElement.B());
-				this.currentElement.u();
+				this.currentElement.AppendString(strName);
+				this.signatures.Append(currentElement.GetText());
+				this.currentElement.Reset();
 
 				return;
 			}
@@ -81,7 +81,7 @@ namespace App.Messaging {
 			// Events inside a signature are copied as they are; nested Signature start tags are
 			// not matched again while the flag is set.
 			if (insideSignature) {
-				this.currentElement.w(strName);
+				this.currentElement.AppendString(strName);
 				return;
 			}
 
@@ -98,10 +98,10 @@ namespace App.Messaging {
 				Normalize(strQName, normalized);
 				// The rebuilt start tag stands in for the raw start tag, so the stored element can
 				// be parsed alone without its ancestors.
-				this.currentElement.w(normalized.B());
+				this.currentElement.AppendString(normalized.GetText());
 
 				this.TraceDebug("Normalize succeeded.");
-				TraceError(this.FormatWithArg("Signature value with ancestor namespace: {0}", normalized.B()));
+				TraceError(this.FormatWithArg("Signature value with ancestor namespace: {0}", normalized.GetText()));
 			}
 		}																		// End of FindSignatureTask.StartElement(int, string, string, string, string).
 
@@ -139,10 +139,10 @@ namespace App.Messaging {
 			ByteBuffer2 value= new ByteBuffer2();
 
 			for (int extraIndex= 0; extraIndex < extraNames.Size(); extraIndex++) {
-				value.u();
+				value.Reset();
 
 				if (scope.TryGetExtraNamespace(extraNames.Get(extraIndex), value)) {
-					extraValues.Append(value.B());
+					extraValues.Append(value.GetText());
 				} else {
 					// A failed lookup still adds an empty value, so the name and value lists keep
 					// the same length and index.
@@ -150,17 +150,17 @@ namespace App.Messaging {
 				}
 			}
 			for (int nameIndex= 0; nameIndex < names.Size(); nameIndex++) {
-				value.u();
+				value.Reset();
 
 				if (scope.TryGetNamespace(names.Get(nameIndex), value)) {
-					values.Append(value.B());
+					values.Append(value.GetText());
 				} else {
 					values.Append("");
 				}
 			}
 
-			strElement.w("<");
-			strElement.w(strName);
+			strElement.AppendString("<");
+			strElement.AppendString(strName);
 
 			CopyAttributes(names, values, strElement);
 
@@ -168,7 +168,7 @@ namespace App.Messaging {
 
 			CopyAttributes(extraNames, extraValues, strElement);
 
-			strElement.w(">");
+			strElement.AppendString(">");
 		}																			// End of FindSignatureTask.Normalize(string, StringBuffer).
 
 		/// <summary>
@@ -182,12 +182,12 @@ namespace App.Messaging {
 			// blank name is written.
 			for (int index= 0; index < addedAttributes.Size(); index++) {
 				if (!XmlAlgorithmMapper.MatchesPattern(addedAttributes.Get(index), "")) {
-					normalizedValue.w(" ");
-					normalizedValue.w(addedAttributes.Get(index));
+					normalizedValue.AppendString(" ");
+					normalizedValue.AppendString(addedAttributes.Get(index));
 					// Values are written between double quotes as they are, with no escaping.
-					normalizedValue.w("=\"");
-					normalizedValue.w(addedValues.Get(index));
-					normalizedValue.w("\"");
+					normalizedValue.AppendString("=\"");
+					normalizedValue.AppendString(addedValues.Get(index));
+					normalizedValue.AppendString("\"");
 				}
 			}
 		}																									// End of FindSignatureTask.CopyNamespaces(ref Array<string>, ref Array<string>, ref StringBuffer).

@@ -87,7 +87,7 @@ namespace App.Messaging {
 
 			StringUtil2.WriteBigEndian(lValue, bytes, 0, nNoOfBytes);
 
-			buffer.d(bytes);
+			buffer.Append(bytes);
 		}
 
 		/// <summary>
@@ -106,7 +106,7 @@ namespace App.Messaging {
 		/// <param name="buffer">The buffer receiving the bytes.</param>
 		/// <param name="nValue">The number of bytes.</param>
 		public static void AppendInt(ByteBuffer2 buffer, int nValue) {
-			buffer.d(CryptographyHelper.GenerateRandomBytes(nValue));
+			buffer.Append(CryptographyHelper.GenerateRandomBytes(nValue));
 		}
 
 		/// <summary>
@@ -115,8 +115,8 @@ namespace App.Messaging {
 		/// <param name="buffer">The buffer holding the value.</param>
 		public static void TrimLeadingZeros(ByteBuffer2 buffer) {
 			// A value of all zero bytes is trimmed to an empty buffer.
-			while (buffer.w() > 0 && buffer.wG(0) == 0) {
-				buffer.wX(1);
+			while (buffer.CountBytes() > 0 && buffer.CharAt(0) == 0) {
+				buffer.RemoveHead(1);
 			} // End of while.
 		}
 
@@ -132,7 +132,7 @@ namespace App.Messaging {
 			try {
 				if (digest) {
 					algorithm.Process(data, 0, length);
-					output.p(CryptographyHelper.GetHashDigestBytes(algorithm), CryptographyHelper.GetHashStateBits(algorithm));
+					output.SetFromStart(CryptographyHelper.GetHashDigestBytes(algorithm), CryptographyHelper.GetHashStateBits(algorithm));
 				} else {
 					// The transform writes over the input array in place, and nothing is added to
 					// the output.
@@ -203,10 +203,10 @@ namespace App.Messaging {
 			// The prefix is 2 bytes, big endian. For example, a 300-byte value is written as 0x01
 			// 0x2C followed by the bytes. A value longer than 65535 bytes cannot be stored in full
 			// in the prefix.
-			AppendNumber(length, ValueBuffer.w(), 2);
+			AppendNumber(length, ValueBuffer.CountBytes(), 2);
 
-			DDBBuffer.y(length.F(), length.w());
-			DDBBuffer.y(ValueBuffer.F(), ValueBuffer.w());
+			DDBBuffer.SetFromStart(length.GetBuffer(), length.CountBytes());
+			DDBBuffer.SetFromStart(ValueBuffer.GetBuffer(), ValueBuffer.CountBytes());
 		}
 
 		/// <summary>
@@ -215,12 +215,12 @@ namespace App.Messaging {
 		/// <param name="EncBuffer">Buffer to be split apart into its two parts.</param>
 		/// <param name="ComponentsBuffer">Buffer where to store the content.</param>
 		public static void ReadLengthPrefixed(ByteBuffer2 EncBuffer, ByteBuffer2 ComponentsBuffer) {
-			int length = ReadNumber(EncBuffer.F(), 0, 2);
+			int length = ReadNumber(EncBuffer.GetBuffer(), 0, 2);
 
 			// The content starts after the 2-byte prefix, and the prefix and content are then
 			// removed together, so repeated calls read records one after another.
-			ComponentsBuffer.p(EncBuffer.wb(2), length);
-			EncBuffer.wX(length + 2);
+			ComponentsBuffer.SetFromStart(EncBuffer.GetTail(2), length);
+			EncBuffer.RemoveHead(length + 2);
 		}
 
 		/// <summary>
@@ -230,7 +230,7 @@ namespace App.Messaging {
 		/// <param name="nLen">Number of bytes to return in hex representation.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeHashBytes(byte[] baBuffer, int nLen, ByteBuffer2 output) {
-			output.w(StringUtil2.ToLatin1String(StringUtil2.Encode(8, baBuffer, 0, nLen, true)));
+			output.AppendString(StringUtil2.ToLatin1String(StringUtil2.Encode(8, baBuffer, 0, nLen, true)));
 		}
 
 		/// <summary>
@@ -241,7 +241,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeMac(byte[] data, int length, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.ToPem(StringUtil2.CopyRange(data, 0, length), key));
+			output.Append(StringUtil2.ToPem(StringUtil2.CopyRange(data, 0, length), key));
 		}
 
 		/// <summary>
@@ -251,7 +251,7 @@ namespace App.Messaging {
 		/// <param name="key">The key.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeKeyedHash(string value, string key, ByteBuffer2 output) {
-			output.d(StringUtil2.FromPem(StringUtil2.GetLatin1Bytes(value), key));
+			output.Append(StringUtil2.FromPem(StringUtil2.GetLatin1Bytes(value), key));
 		}
 
 		/// <summary>
@@ -282,7 +282,7 @@ namespace App.Messaging {
 				return;
 			}
 
-			BinBuffer.d(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(strHex)));
+			BinBuffer.Append(StringUtil2.Decode(8, StringUtil2.GetLatin1Bytes(strHex)));
 		}
 
 		/// <summary>
@@ -317,13 +317,13 @@ namespace App.Messaging {
 		public static bool IsRawBase64(string strCert) {
 			ByteBuffer2 text= new ByteBuffer2();
 
-			text.y(strCert);
-			text.O();
-			text.L();
+			text.SetText(strCert);
+			text.Trim();
+			text.ToUpper();
 
 			// Only the PEM header is tested: any text without "-----BEGIN" counts as raw Base64,
 			// even if it is not valid Base64.
-			if (text.wl("-----BEGIN")) {
+			if (text.StartsWith("-----BEGIN")) {
 				return false;
 			} else {
 				return true;
@@ -352,7 +352,7 @@ namespace App.Messaging {
 		/// <param name="nLen">The final length of the hex string.</param>
 		/// <param name="output">The buffer receiving the result.</param>
 		public static void ComputeDigestRange(byte[] baBuffer, int nOffSet, int nLen, ByteBuffer2 output) {
-			output.d(StringUtil2.Encode(8, baBuffer, nOffSet, nLen));
+			output.Append(StringUtil2.Encode(8, baBuffer, nOffSet, nLen));
 		}
 
 		/// <summary>
@@ -390,7 +390,7 @@ namespace App.Messaging {
 				// Nothing to do.		
 			}
 
-			output.d(codec.GetEncoded());
+			output.Append(codec.GetEncoded());
 		}
 
 		/// <summary>
@@ -426,7 +426,7 @@ namespace App.Messaging {
 				// Nothing to do.		
 			}
 
-			output.d(codec.GetPlain());
+			output.Append(codec.GetPlain());
 		}
 
 		/// <summary>

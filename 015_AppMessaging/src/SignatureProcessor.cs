@@ -69,13 +69,13 @@ namespace App.Messaging
         /// <param name="innerOnly">True to erase only 'inner' parameters.</param>
         public void ResetSignature(bool innerOnly)
         {
-            this.signatureId.u();
-            this.canonicalizationMethod.y(C14nName);
-            this.signatureMethod.y(RsaSha1Name);
-            this.signatureValue.u();
-            this.signatureXml.u();
+            this.signatureId.Reset();
+            this.canonicalizationMethod.SetText(C14nName);
+            this.signatureMethod.SetText(RsaSha1Name);
+            this.signatureValue.Reset();
+            this.signatureXml.Reset();
             this.references.Clear();
-            this.inclusiveNamespaces.u();
+            this.inclusiveNamespaces.Reset();
 
             if (!innerOnly)
             {
@@ -93,10 +93,10 @@ namespace App.Messaging
             XmlMarkupParser parser = new XmlMarkupParser(null, new object());
 
             this.TraceDebug("Parsing signature element:");
-            this.TraceDebug(this.signatureXml.B());
+            this.TraceDebug(this.signatureXml.GetText());
 
             parser.SetBuildDom(true);
-            parser.WriteText(this.signatureXml.B());
+            parser.WriteText(this.signatureXml.GetText());
 
             this.ReadAttributeValue(parser, "/Signature", "id", this.signatureId);
             this.ReadAttributeValue(parser, "/Signature/SignedInfo/CanonicalizationMethod", "Algorithm", this.canonicalizationMethod);
@@ -105,19 +105,19 @@ namespace App.Messaging
             this.ReadPrimaryValue(parser, "/Signature/SignatureValue", this.signatureValue);
             this.ParseReferences(parser);
 
-            this.MapC14nUriToName(this.canonicalizationMethod.B(), this.canonicalizationMethod);
-            this.MapSignatureUriToName(this.signatureMethod.B(), this.signatureMethod);
+            this.MapC14nUriToName(this.canonicalizationMethod.GetText(), this.canonicalizationMethod);
+            this.MapSignatureUriToName(this.signatureMethod.GetText(), this.signatureMethod);
 
             this.TraceDebug("Finished parsing signature element:");
-            this.TraceDebug(this.AppendAndGet("SignatureId            =", this.signatureId.B()));
-            this.TraceDebug(this.AppendAndGet("CanonicalizationMethod =", this.canonicalizationMethod.B()));
-            this.TraceDebug(this.AppendAndGet("SignatureMethod        =", this.signatureMethod.B()));
-            this.TraceDebug(this.AppendAndGet("SignatureValue         =", this.signatureValue.B()));
+            this.TraceDebug(this.AppendAndGet("SignatureId            =", this.signatureId.GetText()));
+            this.TraceDebug(this.AppendAndGet("CanonicalizationMethod =", this.canonicalizationMethod.GetText()));
+            this.TraceDebug(this.AppendAndGet("SignatureMethod        =", this.signatureMethod.GetText()));
+            this.TraceDebug(this.AppendAndGet("SignatureValue         =", this.signatureValue.GetText()));
 
             //Detailed info
             this.GetContentText();
 
-            this.referenceStore.ParseKeyInfo(context, parser, this.signatureXml.B(), "/Signature", certificate, !XmlAlgorithmMapper.MatchesPattern(this.signatureMethod.B(), HmacSha1Name));
+            this.referenceStore.ParseKeyInfo(context, parser, this.signatureXml.GetText(), "/Signature", certificate, !XmlAlgorithmMapper.MatchesPattern(this.signatureMethod.GetText(), HmacSha1Name));
         }
 
         /// <summary>
@@ -131,20 +131,20 @@ namespace App.Messaging
             ByteBuffer2 signatureAlgorithm = new ByteBuffer2();
             ByteBuffer2 keyInfo = new ByteBuffer2();
 
-            if (this.signatureId.w() > 0)
+            if (this.signatureId.CountBytes() > 0)
             {
-                idAttribute.y(this.FormatWithArg("Id=\"{0}\" ", this.signatureId.B()));
+                idAttribute.SetText(this.FormatWithArg("Id=\"{0}\" ", this.signatureId.GetText()));
             }
 
-            this.MapC14nNameToBlank(this.canonicalizationMethod.B(), canonicalization);
-            this.MapSignatureNameToBlank(this.signatureMethod.B(), signatureAlgorithm);
-            this.referenceStore.BuildKeyInfoXml(keyInfo, (this.signatureValue.w() > 0));
+            this.MapC14nNameToBlank(this.canonicalizationMethod.GetText(), canonicalization);
+            this.MapSignatureNameToBlank(this.signatureMethod.GetText(), signatureAlgorithm);
+            this.referenceStore.BuildKeyInfoXml(keyInfo, (this.signatureValue.CountBytes() > 0));
 
-            xml.w(this.FormatWithTwoArgs("<ds:Signature {0}xmlns:ds=\"{1}\">", idAttribute.B(), XmlDsigNamespace));
-            xml.w("<ds:SignedInfo>");
+            xml.AppendString(this.FormatWithTwoArgs("<ds:Signature {0}xmlns:ds=\"{1}\">", idAttribute.GetText(), XmlDsigNamespace));
+            xml.AppendString("<ds:SignedInfo>");
 
-            xml.w(this.FormatWithArg("<ds:CanonicalizationMethod Algorithm=\"{0}\"></ds:CanonicalizationMethod>", canonicalization.B()));
-            xml.w(this.FormatWithArg("<ds:SignatureMethod Algorithm=\"{0}\"></ds:SignatureMethod>", signatureAlgorithm.B()));
+            xml.AppendString(this.FormatWithArg("<ds:CanonicalizationMethod Algorithm=\"{0}\"></ds:CanonicalizationMethod>", canonicalization.GetText()));
+            xml.AppendString(this.FormatWithArg("<ds:SignatureMethod Algorithm=\"{0}\"></ds:SignatureMethod>", signatureAlgorithm.GetText()));
 
             int index;
             for (index = 0; index < this.references.F(); index++)
@@ -164,57 +164,57 @@ namespace App.Messaging
                     ByteBuffer2 transformUri = new ByteBuffer2();
 
                     this.MapTransformNameToUri(transforms.Get(transformIndex), transformUri);
-                    transforms.SetText(transformIndex, transformUri.B());
+                    transforms.SetText(transformIndex, transformUri.GetText());
                 }
 
                 this.MapDigestNameToUri(reference.GetDigestAlgorithm(), digestUri);
 
                 if (this.g(reference.GetUri()) > 0)
                     if (reference.IsDigestComputed())
-                        xml.w(this.FormatWithArg("<ds:Reference URI=\"{0}\">", reference.GetUri()));
+                        xml.AppendString(this.FormatWithArg("<ds:Reference URI=\"{0}\">", reference.GetUri()));
                     else
-                        xml.w(this.FormatWithArg("<ds:Reference URI=\"#{0}\">", reference.GetUri()));
+                        xml.AppendString(this.FormatWithArg("<ds:Reference URI=\"#{0}\">", reference.GetUri()));
                 else
-                    xml.w("<ds:Reference URI=\"\">");
+                    xml.AppendString("<ds:Reference URI=\"\">");
 
-                xml.w("<ds:Transforms>");
-                xml.w(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\"></ds:Transform>", "http://www.w3.org/2000/09/xmldsig#enveloped-signature"));
+                xml.AppendString("<ds:Transforms>");
+                xml.AppendString(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\"></ds:Transform>", "http://www.w3.org/2000/09/xmldsig#enveloped-signature"));
 
                 int position;
                 for (position = 0; position < transforms.Size(); position++)
                 {
                     if (XmlAlgorithmMapper.MatchesPattern(transforms.Get(position), "http://www.w3.org/2000/09/xmldsig#enveloped-signature") == false)
                     {
-                        xml.w(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\">", transforms.Get(position)));
+                        xml.AppendString(this.FormatWithArg("<ds:Transform Algorithm=\"{0}\">", transforms.Get(position)));
                         if (transforms.Size() == prefixes.Size())
                         {
                             ByteBuffer2 prefixList = new ByteBuffer2();
-                            prefixList.y(prefixes.Get(position));
-                            prefixList.O();
-                            if (prefixList.w() > 0)
-                                xml.w(this.FormatWithArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixes.Get(position)));
+                            prefixList.SetText(prefixes.Get(position));
+                            prefixList.Trim();
+                            if (prefixList.CountBytes() > 0)
+                                xml.AppendString(this.FormatWithArg("<ec:InclusiveNamespaces xmlns:ec=\"http://www.w3.org/2001/10/xml-exc-c14n#\" PrefixList=\"{0}\"/>", prefixes.Get(position)));
                         }
-                        xml.w("</ds:Transform>");
+                        xml.AppendString("</ds:Transform>");
                     }
                 }
 
-                xml.w("</ds:Transforms>");
+                xml.AppendString("</ds:Transforms>");
 
-                xml.w(this.FormatWithArg("<ds:DigestMethod Algorithm=\"{0}\"></ds:DigestMethod>", digestUri.B()));
-                xml.w(this.FormatWithArg("<ds:DigestValue>{0}</ds:DigestValue>", reference.GetDigestValue()));
+                xml.AppendString(this.FormatWithArg("<ds:DigestMethod Algorithm=\"{0}\"></ds:DigestMethod>", digestUri.GetText()));
+                xml.AppendString(this.FormatWithArg("<ds:DigestValue>{0}</ds:DigestValue>", reference.GetDigestValue()));
 
-                xml.w("</ds:Reference>");
+                xml.AppendString("</ds:Reference>");
             }
 
-            xml.w("</ds:SignedInfo>");
+            xml.AppendString("</ds:SignedInfo>");
 
-            xml.w(this.FormatWithArg("<ds:SignatureValue>{0}</ds:SignatureValue>", this.signatureValue.B()));
+            xml.AppendString(this.FormatWithArg("<ds:SignatureValue>{0}</ds:SignatureValue>", this.signatureValue.GetText()));
 
-            xml.w(keyInfo.B());
+            xml.AppendString(keyInfo.GetText());
 
-            xml.w("</ds:Signature>");
+            xml.AppendString("</ds:Signature>");
 
-            this.signatureXml.y(xml.B());
+            this.signatureXml.SetText(xml.GetText());
         }
 
         /// <summary>
@@ -269,13 +269,13 @@ namespace App.Messaging
                         ByteBuffer2 transformAlgorithm = new ByteBuffer2();
                         ByteBuffer2 prefixList = new ByteBuffer2();
 
-                        referencePath.y(this.BuildIndexedPath(signedInfoPath, "/", index));
-                        this.ReadAttributeValue(parser, referencePath.B(), "URI", uri);
-                        this.ReadAttributeValue(parser, this.AppendAndGet(referencePath.B(), "/DigestMethod"), "Algorithm", digestAlgorithm);
-                        this.ReadPrimaryValue(parser, this.AppendAndGet(referencePath.B(), "/DigestValue"), digestValue);
+                        referencePath.SetText(this.BuildIndexedPath(signedInfoPath, "/", index));
+                        this.ReadAttributeValue(parser, referencePath.GetText(), "URI", uri);
+                        this.ReadAttributeValue(parser, this.AppendAndGet(referencePath.GetText(), "/DigestMethod"), "Algorithm", digestAlgorithm);
+                        this.ReadPrimaryValue(parser, this.AppendAndGet(referencePath.GetText(), "/DigestValue"), digestValue);
 
-                        this.MapDigestUriToName(digestAlgorithm.B(), digestAlgorithm);
-                        string transformsPath = this.AppendAndGet(referencePath.B(), "/Transforms");
+                        this.MapDigestUriToName(digestAlgorithm.GetText(), digestAlgorithm);
+                        string transformsPath = this.AppendAndGet(referencePath.GetText(), "/Transforms");
 
                         if (parser.HasXPathMatch(transformsPath))
                         {
@@ -284,39 +284,39 @@ namespace App.Messaging
                             int transformIndex;
                             for (transformIndex = 0; transformIndex < transformCount; transformIndex++)
                             {
-                                parser.ValidateXPath(this.AppendAndGet(referencePath.B(), "/Transforms"));
+                                parser.ValidateXPath(this.AppendAndGet(referencePath.GetText(), "/Transforms"));
                                 if (XmlAlgorithmMapper.MatchesPattern(this.GetElementLocalName(parser, transformIndex), "Transform"))
                                 {
                                     ByteBuffer2 transformPath = new ByteBuffer2();
 
-                                    transformPath.y(this.BuildIndexedPath(referencePath.B(), "/Transforms/", transformIndex));
-                                    parser.ValidateXPath(transformPath.B());
-                                    this.ReadAttributeValue(parser, transformPath.B(), "Algorithm", transformAlgorithm);
+                                    transformPath.SetText(this.BuildIndexedPath(referencePath.GetText(), "/Transforms/", transformIndex));
+                                    parser.ValidateXPath(transformPath.GetText());
+                                    this.ReadAttributeValue(parser, transformPath.GetText(), "Algorithm", transformAlgorithm);
 
-                                    this.ToTransformName(transformAlgorithm.B(), transformAlgorithm);
+                                    this.ToTransformName(transformAlgorithm.GetText(), transformAlgorithm);
 
                                     if (transformIndex > 0)
                                     {
-                                        transforms.w(",");
-                                        prefixes.w(",");
+                                        transforms.AppendString(",");
+                                        prefixes.AppendString(",");
                                     }
 
-                                    transforms.w(transformAlgorithm.B());
+                                    transforms.AppendString(transformAlgorithm.GetText());
 
-                                    transformPath.w("/InclusiveNamespaces");
+                                    transformPath.AppendString("/InclusiveNamespaces");
 
-                                    prefixList.u();
-                                    this.ReadAttributeValue(parser, transformPath.B(), "PrefixList", prefixList);
-                                    prefixes.w(prefixList.B());
+                                    prefixList.Reset();
+                                    this.ReadAttributeValue(parser, transformPath.GetText(), "PrefixList", prefixList);
+                                    prefixes.AppendString(prefixList.GetText());
                                 }
                             }
                         }
 
-                        reference.SetUri(uri.B());
-                        reference.SetDigestAlgorithm(digestAlgorithm.B());
-                        reference.SetDigestValue(digestValue.B());
-                        reference.SetTransform(transforms.B());
-                        reference.SetInclusivePrefixes(prefixes.B());
+                        reference.SetUri(uri.GetText());
+                        reference.SetDigestAlgorithm(digestAlgorithm.GetText());
+                        reference.SetDigestValue(digestValue.GetText());
+                        reference.SetTransform(transforms.GetText());
+                        reference.SetInclusivePrefixes(prefixes.GetText());
 
                         this.references.Add(reference);
                     }
@@ -334,16 +334,16 @@ namespace App.Messaging
         {
             XmlNode2 node = (XmlNode2)parser.GetElementChildren().s(index);
 
-            this.pathBuffer.y(node.GetName());
+            this.pathBuffer.SetText(node.GetName());
 
-            int colon = this.pathBuffer.wC(":");
+            int colon = this.pathBuffer.IndexOf(":");
 
             if (colon >= 0)
             {
-                this.pathBuffer.wq(colon + 1);
+                this.pathBuffer.RemoveHead(colon + 1);
             }
 
-            return this.pathBuffer.B();
+            return this.pathBuffer.GetText();
         }
 
         /// <summary>
@@ -355,13 +355,13 @@ namespace App.Messaging
         /// <returns>XPath of the element.</returns>
         private string BuildIndexedPath(string parentPath, string separator, int index)
         {
-            this.pathBuffer.y(parentPath);
-            this.pathBuffer.w(separator);
-            this.pathBuffer.w("[");
-            this.pathBuffer.M(index + 1);
-            this.pathBuffer.w("]");
+            this.pathBuffer.SetText(parentPath);
+            this.pathBuffer.AppendString(separator);
+            this.pathBuffer.AppendString("[");
+            this.pathBuffer.AppendNumber(index + 1);
+            this.pathBuffer.AppendString("]");
 
-            return this.pathBuffer.B();
+            return this.pathBuffer.GetText();
         }
     }
 }

@@ -81,11 +81,11 @@ namespace App.Messaging {
 		public SignatureReference(string strXPath, string strURI, string strDigestMethod, string strDigestValue, string strTransforms) {
 			Reset();
 
-			xpath.y(strXPath);
-			uri.y(strURI);
-			digestMethod.y(strDigestMethod);
-			digestValue.y(strDigestValue);
-			transforms.y(strTransforms);
+			xpath.SetText(strXPath);
+			uri.SetText(strURI);
+			digestMethod.SetText(strDigestMethod);
+			digestValue.SetText(strDigestValue);
+			transforms.SetText(strTransforms);
 		}																													// End of SignRequest.Reference.Reference(string, string, string, string, string[]).
 
 		/// <summary>
@@ -97,14 +97,14 @@ namespace App.Messaging {
 		}																												// End of SignRequest.Reference.Reference().
 
 		public void Reset() {
-			xpath.y("/");
-			uri.u();
+			xpath.SetText("/");
+			uri.Reset();
 			// Defaults: the root XPath, a SHA1 digest and the C14N transform, with no URI and no
 			// digest value.
-			digestMethod.y("SHA1");
-			digestValue.u();
-			transforms.y("C14N");
-			this.preQueryString.u();
+			digestMethod.SetText("SHA1");
+			digestValue.Reset();
+			transforms.SetText("C14N");
+			this.preQueryString.Reset();
 
 			digestComputed= false;
 		}																										// End of SignRequest.Reference.Reset().
@@ -129,7 +129,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The XPath location of the element.</returns>
 		public string GetXPath() {
-			return this.xpath.B();
+			return this.xpath.GetText();
 		}																								// End of SignRequest.Reference.GetElementId().
 
 		/// <summary>
@@ -137,7 +137,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The URI value.</returns>
 		public string GetUri() {
-			return this.uri.B();
+			return this.uri.GetText();
 		}																						// End of SignRequest.Reference.GetURI().
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The digest algorithm.</returns>
 		public string GetDigestAlgorithm() {
-			return this.digestMethod.B();
+			return this.digestMethod.GetText();
 		}																					// End of SignRequest.Reference.GetDigestMethod().
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The digest value.</returns>
 		public string GetDigestValue() {
-			return this.digestValue.B();
+			return this.digestValue.GetText();
 		}																						// End of SignRequest.Reference.GetDigestValue().
 
 		/// <summary>
@@ -161,7 +161,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>A comma delimited list of transforms.</returns>
 		public string GetTransform() {
-			return transforms.B();
+			return transforms.GetText();
 		}																		// End of SignRequest.Reference.GetTransforms().
 
 		/// <summary>
@@ -169,7 +169,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The pre-query string.</returns>
 		public string GetInclusivePrefixes() {
-			return preQueryString.B();
+			return preQueryString.GetText();
 		}																											// End of SignRequest.Reference.GetPreQueryString().
 
 		/// <summary>
@@ -185,7 +185,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sElementID">The XPath location of the element.</param>
 		public void SetXPath(string sElementID) {
-			this.xpath.y(sElementID);
+			this.xpath.SetText(sElementID);
 		}																									// End of SignRequest.Reference.SetElementID(string).
 
 		/// <summary>
@@ -193,7 +193,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sURI">The URI value.</param>
 		public void SetUri(string sURI) {
-			this.uri.y(sURI);
+			this.uri.SetText(sURI);
 		}																						// End of SignRequest.Reference.SetURI(string).
 
 		/// <summary>
@@ -201,7 +201,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sDigestMethod">The digest method.</param>
 		public void SetDigestAlgorithm(string sDigestMethod) {
-			this.digestMethod.y(sDigestMethod);
+			this.digestMethod.SetText(sDigestMethod);
 		}																						// End of SignRequest.Reference.SetDigestMethod(string).
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="sDigestValue">Base64 encoded string of the digest value.</param>
 		public void SetDigestValue(string sDigestValue) {
-			this.digestValue.y(sDigestValue);
+			this.digestValue.SetText(sDigestValue);
 		}																						// End of SignRequest.Reference.SetDigestValue(byte[]).
 
 		/// <summary>
@@ -217,7 +217,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="vTransforms">Sets the Transforms (only C14N format supported).</param>
 		public void SetTransform(string vTransforms) {
-			transforms.y(vTransforms);
+			transforms.SetText(vTransforms);
 		}																					// End of SignRequest.Reference.SetTransforms(bool vTransforms).
 
 		/// <summary>
@@ -225,7 +225,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="strPreQueryString">The URI encoded string.</param>
 		public void SetInclusivePrefixes(string strPreQueryString) {
-			this.preQueryString.y(strPreQueryString);
+			this.preQueryString.SetText(strPreQueryString);
 		}																						// End of SignRequest.Reference.SetPreQueryString(string).
 
 		/// <summary>
@@ -243,7 +243,7 @@ namespace App.Messaging {
 		public object Clone() {
 			// The computed flag and the digest engine are not copied, so a clone always starts as
 			// not computed.
-			SignatureReference copy= new SignatureReference(xpath.B(), uri.B(), digestMethod.B(), digestValue.B(), transforms.B());
+			SignatureReference copy= new SignatureReference(xpath.GetText(), uri.GetText(), digestMethod.GetText(), digestValue.GetText(), transforms.GetText());
 
 			copy.SetInclusivePrefixes(this.GetInclusivePrefixes());
 

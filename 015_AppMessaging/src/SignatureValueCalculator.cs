@@ -51,7 +51,7 @@ namespace App.Messaging
             builder.B(prefix, "SignedInfo", includeNamespace, allNamespaces, "");
             builder.j(signedInfo, true);
 
-            canonicalized.y(builder.H());
+            canonicalized.SetText(builder.H());
 
             if (XmlAlgorithmMapper.MatchesPattern(signatureMethod, RsaSha256Name))
             {
@@ -75,21 +75,21 @@ namespace App.Messaging
             else
                 throw new CodedException(602, this.FormatWithArg("Signature algorithm '{0}' is not supported.", signatureMethod));
 
-            byte[] data = StringUtil2.GetUtf8Bytes(canonicalized.B());
+            byte[] data = StringUtil2.GetUtf8Bytes(canonicalized.GetText());
 
             if (algorithm == 0)
             {
                 rsa.SetEncryptionCertificate(certificate);
                 rsa.SetInputData(data);
                 rsa.Sign();
-                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(rsa.GetSignatureBytes(), false)));
+                signatureValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(rsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 1)
             {
                 dsa.SetKey(certificate);
                 dsa.SetStreamBytes(data);
                 dsa.Sign();
-                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(dsa.GetSignatureBytes(), false)));
+                signatureValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(dsa.GetSignatureBytes(), false)));
             }
             else if (algorithm == 2)
             {
@@ -103,10 +103,10 @@ namespace App.Messaging
                 }
 
                 mac.O();
-                signatureValue.y(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(mac.i(), false)));
+                signatureValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(mac.i(), false)));
             }
 
-            this.TraceDebug(this.FormatWithArg("Signature value: {0}", signatureValue.B()));
+            this.TraceDebug(this.FormatWithArg("Signature value: {0}", signatureValue.GetText()));
         }
     }
 }

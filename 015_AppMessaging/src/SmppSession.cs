@@ -1150,167 +1150,167 @@ namespace App.Messaging
 				char ch = origMsg[c];
 				switch (ch) {
 				case '@':
-					b.w("_Oa");
+					b.AppendString("_Oa");
 					break;
 				case '£':
-					b.w("_L-");
+					b.AppendString("_L-");
 					break;
 				case '¥':
-					b.w("_Y-");
+					b.AppendString("_Y-");
 					break;
 				case 'è':
-					b.w("_e`");
+					b.AppendString("_e`");
 					break;
 				case 'é':
-					b.w("_e\'");
+					b.AppendString("_e\'");
 					break;
 				case 'ù':
-					b.w("_u`");
+					b.AppendString("_u`");
 					break;
 				case 'ì':
-					b.w("_i`");
+					b.AppendString("_i`");
 					break;
 				case 'ò':
-					b.w("_o`");
+					b.AppendString("_o`");
 					break;
 				case 'Ç':
-					b.w("_C,");
+					b.AppendString("_C,");
 					break;
 				case 'Ø':
-					b.w("_O/");
+					b.AppendString("_O/");
 					break;
 				case 'ø':
-					b.w("_o/");
+					b.AppendString("_o/");
 					break;
 				case 'Å':
-					b.w("_A*");
+					b.AppendString("_A*");
 					break;
 				case 'å':
-					b.w("_a*");
+					b.AppendString("_a*");
 					break;
 				case '\u0394':
-					b.w("_gd");
+					b.AppendString("_gd");
 					break;
 				case '_':
-					b.w("_--");
+					b.AppendString("_--");
 					break;
 				case '\u03A6':
-					b.w("_gf");
+					b.AppendString("_gf");
 					break;
 				case '\u0393':
-					b.w("_gg");
+					b.AppendString("_gg");
 					break;
 				case '\u039B':
-					b.w("_gl");
+					b.AppendString("_gl");
 					break;
 				case '\u03A9':
-					b.w("_go");
+					b.AppendString("_go");
 					break;
 				case '\u03A0':
-					b.w("_gp");
+					b.AppendString("_gp");
 					break;
 				case '\u03A8':
-					b.w("_gi");
+					b.AppendString("_gi");
 					break;
 				case '\u03A3':
-					b.w("_gs");
+					b.AppendString("_gs");
 					break;
 				case '\u0398':
-					b.w("_gt");
+					b.AppendString("_gt");
 					break;
 				case '\u039E':
-					b.w("_gx");
+					b.AppendString("_gx");
 					break;
 				case '\u001B':
-					b.w("_XX");
+					b.AppendString("_XX");
 					break;
 				case 'Æ':
-					b.w("_AE");
+					b.AppendString("_AE");
 					break;
 				case 'æ':
-					b.w("_ae");
+					b.AppendString("_ae");
 					break;
 				case 'ß':
-					b.w("_ss");
+					b.AppendString("_ss");
 					break;
 				case 'É':
-					b.w("_E\'");
+					b.AppendString("_E\'");
 					break;
 				case '\"':
-					b.w("_qq");
+					b.AppendString("_qq");
 					break;
 				case '¤':
-					b.w("_ox");
+					b.AppendString("_ox");
 					break;
 				case '¡':
-					b.w("_!!");
+					b.AppendString("_!!");
 					break;
 				case 'Ä':
-					b.w("_A\"");
+					b.AppendString("_A\"");
 					break;
 				case 'Ö':
-					b.w("_O\"");
+					b.AppendString("_O\"");
 					break;
 				case 'Ñ':
-					b.w("_N~");
+					b.AppendString("_N~");
 					break;
 				case 'Ü':
-					b.w("_U\"");
+					b.AppendString("_U\"");
 					break;
 				case '§':
-					b.w("_so");
+					b.AppendString("_so");
 					break;
 				case '¿':
-					b.w("_??");
+					b.AppendString("_??");
 					break;
 				case 'ä':
-					b.w("_a\"");
+					b.AppendString("_a\"");
 					break;
 				case 'ö':
-					b.w("_o\"");
+					b.AppendString("_o\"");
 					break;
 				case 'ñ':
-					b.w("_n~");
+					b.AppendString("_n~");
 					break;
 				case 'ü':
-					b.w("_u\"");
+					b.AppendString("_u\"");
 					break;
 				case 'à':
-					b.w("_a`");
+					b.AppendString("_a`");
 					break;
 				case '^':
-					b.w("_XX_gl");
+					b.AppendString("_XX_gl");
 					break;
 				case '{':
-					b.w("_XX(");
+					b.AppendString("_XX(");
 					break;
 				case '|':
-					b.w("_XX_!!");
+					b.AppendString("_XX_!!");
 					break;
 				case '}':
-					b.w("_XX)");
+					b.AppendString("_XX)");
 					break;
 				case '\\':
-					b.w("_XX/");
+					b.AppendString("_XX/");
 					break;
 				case '[':
-					b.w("_XX<");
+					b.AppendString("_XX<");
 					break;
 				case '~':
-					b.w("_XX=");
+					b.AppendString("_XX=");
 					break;
 				case ']':
-					b.w("_XX>");
+					b.AppendString("_XX>");
 					break;
 				case '\u20ac':
-					b.w("_XXe");
+					b.AppendString("_XXe");
 					break;
 				default:
-					b.wR(ch);
+					b.AppendChar(ch);
 					break;
 				}
 			}
-			return b.F();
+			return b.GetBuffer();
 		}
 
 		private byte[] gsmCharSetEncoding (bool raw, String srcMsg) {
@@ -1365,12 +1365,12 @@ namespace App.Messaging
 				byte[] b = (byte[]) msgParts.i(i);
 				String s1 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, 0, n));
 				String s2 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, n, b.Length - n));
-				sb.w(s1 + "," + s2);
+				sb.AppendString(s1 + "," + s2);
 				if (i != msgParts.F() - 1) {
-					sb.w(";");
+					sb.AppendString(";");
 				}
 			}
-			return sb.B();
+			return sb.GetText();
 		}
 
 		private static void DoSplitLargeMessage (String authH, int neg, byte firstByte, bool withUdh, bool optme, ObjectList msgParts) {

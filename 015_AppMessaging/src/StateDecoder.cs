@@ -20,7 +20,7 @@ namespace App.Messaging
 		}
 		public void Reset()
 		{
-			this.buffer.u();
+			this.buffer.Reset();
 			remaining = 0;
 			position = 0;
 		}
@@ -39,19 +39,19 @@ namespace App.Messaging
 		public int Process(byte[] data, int offset, int count)
 		{
 			int consumed = offset;
-			this.buffer.y(StringUtil2.CopyRange(data, offset, count), count);
+			this.buffer.SetFromStart(StringUtil2.CopyRange(data, offset, count), count);
 			while (remaining > 0 && count > 0)
 			{
-				int available = this.buffer.w() - position;
+				int available = this.buffer.CountBytes() - position;
 				if (remaining <= available)
 				{
 					// Only the part of this call's input needed to finish the field; e.g. with 2
 					// bytes buffered, remaining 3 and count 10, 1 byte is used.
-					int used = count + remaining + position - this.buffer.w();
+					int used = count + remaining + position - this.buffer.CountBytes();
 					consumed += used;
 					count -= used;
 					int length = remaining;
-					OnData(this.buffer.F(), position, length);
+					OnData(this.buffer.GetBuffer(), position, length);
 					position += length;
 				}
 				else

@@ -34,7 +34,7 @@ namespace App.Messaging
          output = null;
          readOffset = 0;
          bufferedLength = 0;
-         pendingChunks.u();
+         pendingChunks.Reset();
       }
 
       public abstract int GetPacketTag();
@@ -209,13 +209,13 @@ namespace App.Messaging
          FlushAll();
          OnFinish();
 
-         if (pendingChunks.w() > 0)
+         if (pendingChunks.CountBytes() > 0)
          {
             ByteBuffer2 lengthBytes = new ByteBuffer2();
-            PgpPacket.WriteLength(lengthBytes, pendingChunks.w(), false);
-            this.output.WriteBytes(lengthBytes.F(), lengthBytes.w());
-            this.output.WriteBytes(pendingChunks.F(), pendingChunks.w());
-            pendingChunks.u();
+            PgpPacket.WriteLength(lengthBytes, pendingChunks.CountBytes(), false);
+            this.output.WriteBytes(lengthBytes.GetBuffer(), lengthBytes.CountBytes());
+            this.output.WriteBytes(pendingChunks.GetBuffer(), pendingChunks.CountBytes());
+            pendingChunks.Reset();
          }
          if (closeOutput)
          {
@@ -273,11 +273,11 @@ namespace App.Messaging
          {
             ByteBuffer2 header = new ByteBuffer2();
             this.WritePacketHeader(header);
-            output.WriteBytes(header.F(), header.w());
-            pendingChunks.u();
+            output.WriteBytes(header.GetBuffer(), header.CountBytes());
+            pendingChunks.Reset();
             if (this.IsNewFormat())
             {
-               pendingChunks.y(GetBody(), base.GetBodyLength());
+               pendingChunks.SetFromStart(GetBody(), base.GetBodyLength());
             }
             else
             {
@@ -288,16 +288,16 @@ namespace App.Messaging
 
          if (this.IsNewFormat())
          {
-            pendingChunks.y(data, count);
+            pendingChunks.SetFromStart(data, count);
             // Sends exactly BufferSize at a time to match the 0xF1 length byte that WriteLength
             // emits.
-            while (pendingChunks.w() > BufferSize)
+            while (pendingChunks.CountBytes() > BufferSize)
             {
                ByteBuffer2 lengthBytes = new ByteBuffer2();
                PgpPacket.WriteLength(lengthBytes, BufferSize, true);
-               output.WriteBytes(lengthBytes.F(), lengthBytes.w());
-               output.WriteBytes(pendingChunks.F(), BufferSize);
-               pendingChunks.wX(BufferSize);
+               output.WriteBytes(lengthBytes.GetBuffer(), lengthBytes.CountBytes());
+               output.WriteBytes(pendingChunks.GetBuffer(), BufferSize);
+               pendingChunks.RemoveHead(BufferSize);
             }
             return;
          }
@@ -349,13 +349,13 @@ namespace App.Messaging
          {
             first |= 0x40;
             first |= GetTag() & 0x3F;
-            header.ww((byte)(first & 0xFF));
+            header.AppendByte((byte)(first & 0xFF));
          }
          else
          {
             first |= (GetTag() & 0x0F) << 2;
             first |= 0x03;
-            header.ww((byte)(first & 0xFF));
+            header.AppendByte((byte)(first & 0xFF));
          }
       }
    }

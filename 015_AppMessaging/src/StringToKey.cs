@@ -24,7 +24,7 @@ namespace App.Messaging
             this.type = 3;
             this.hashAlgorithm = 2;
             this.count = 96;
-            salt.u();
+            salt.Reset();
             PgpHelper.AppendRandomBytes(salt, 8);
         }
 
@@ -51,7 +51,7 @@ namespace App.Messaging
             if (this.type >= 1)
             {
                 length += 8;
-                this.salt.p(StringUtil2.CopyRange(data, offset, 8), 8);
+                this.salt.SetFromStart(StringUtil2.CopyRange(data, offset, 8), 8);
                 offset += 8;
             }
             if (this.type == 3)
@@ -64,18 +64,18 @@ namespace App.Messaging
 
         public void WriteHeader(ByteBuffer2 output)
         {
-            output.ww((byte)(this.type & 0xFF));
+            output.AppendByte((byte)(this.type & 0xFF));
             if (this.type >= 0)
             {
-                output.ww((byte)(this.hashAlgorithm & 0xFF));
+                output.AppendByte((byte)(this.hashAlgorithm & 0xFF));
             }
             if (this.type >= 1)
             {
-                output.y(this.salt.F(), this.salt.w());
+                output.SetFromStart(this.salt.GetBuffer(), this.salt.CountBytes());
             }
             if (this.type == 3)
             {
-                output.ww((byte)(this.count & 0xFF));
+                output.AppendByte((byte)(this.count & 0xFF));
             }
         }
 
@@ -89,30 +89,30 @@ namespace App.Messaging
             ByteBuffer2 input = new ByteBuffer2();
             if (this.type >= 1)
             {
-                input.wJ(this.salt);
+                input.AppendBuffer(this.salt);
             }
             PgpHelper.AppendParsedBytes(input, passphrase);
             ByteBuffer2 digest = new ByteBuffer2();
             int round = 0;
-            while (digest.w() * 8 < keyBits)
+            while (digest.CountBytes() * 8 < keyBits)
             {
                 byte[] prefix = new byte[round];
                 {
                     HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(this.hashAlgorithm);
                     PgpHelper.HashBytes(hash, prefix, round);
-                    PgpHelper.HashBytes(hash, input.F(), input.w());
+                    PgpHelper.HashBytes(hash, input.GetBuffer(), input.CountBytes());
                     if (this.type == 3)
                     {
                         // Example: count 96 gives (16 + 0) << (6 + 6) = 65536 bytes; bytes already
                         // hashed are subtracted.
                         int remaining = (16 + (this.count & 0xF)) << ((this.count >> 4) + 6);
-                        remaining -= input.w();
+                        remaining -= input.CountBytes();
                         while (remaining > 0)
                         {
-                            PgpHelper.HashRange(hash, input.F(), 0, (input.w() > remaining) ? remaining : input.w());
+                            PgpHelper.HashRange(hash, input.GetBuffer(), 0, (input.CountBytes() > remaining) ? remaining : input.CountBytes());
                             // The last partial copy still subtracts the full input length, which
                             // ends the loop.
-                            remaining -= input.w();
+                            remaining -= input.CountBytes();
                         }
                     }
                     PgpHelper.FinishHash(hash, EmptyArrays.Bytes, 0);
@@ -120,7 +120,7 @@ namespace App.Messaging
                 }
                 round++;
             }
-            output.y(digest.F(), (keyBits + 7) / 8);
+            output.SetFromStart(digest.GetBuffer(), (keyBits + 7) / 8);
         }
 
         /// <summary>
@@ -128,19 +128,19 @@ namespace App.Messaging
         /// </summary>
         public override String ToString()
         {
-            this.text.u();
-            this.text.y("Type: ");
+            this.text.Reset();
+            this.text.SetText("Type: ");
             if (this.type == 0)
             {
-                this.text.w("Simple S2K");
+                this.text.AppendString("Simple S2K");
             }
             else if (this.type == 1)
             {
-                this.text.w("Salted S2K");
+                this.text.AppendString("Salted S2K");
             }
             else if (this.type == 3)
             {
-                this.text.w("Iterated and Salted S2K");
+                this.text.AppendString("Iterated and Salted S2K");
             }
             else
             {
@@ -149,22 +149,22 @@ namespace App.Messaging
 
             if (this.type >= 0)
             {
-                this.text.w(", Hash: ");
-                this.text.w(PgpHelper.GetHashName(this.hashAlgorithm));
+                this.text.AppendString(", Hash: ");
+                this.text.AppendString(PgpHelper.GetHashName(this.hashAlgorithm));
             }
             if (this.type >= 1)
             {
-                this.text.w(", Salt: ");
-                PgpHelper.AppendSaltString(this.salt.F(), this.salt.w(), this.text);
+                this.text.AppendString(", Salt: ");
+                PgpHelper.AppendSaltString(this.salt.GetBuffer(), this.salt.CountBytes(), this.text);
             }
             if (this.type == 3)
             {
-                this.text.w(", Count: ");
-                this.text.M(this.count);
-                this.text.w(", real is: ");
-                this.text.M((16 + (this.count & 0xF)) << ((this.count >> 4) + 6));
+                this.text.AppendString(", Count: ");
+                this.text.AppendNumber(this.count);
+                this.text.AppendString(", real is: ");
+                this.text.AppendNumber((16 + (this.count & 0xF)) << ((this.count >> 4) + 6));
             }
-            return this.text.B();
+            return this.text.GetText();
         }
     }
 }

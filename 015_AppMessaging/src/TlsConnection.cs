@@ -4649,46 +4649,46 @@ namespace App.Messaging
                 switch (handshakeType)
                 {
                     case 0:
-                        description.y("Handshake Protocol: Hello Request");
+                        description.SetText("Handshake Protocol: Hello Request");
                         break;
                     case 1:
-                        description.y("Handshake Protocol: Client Hello");
+                        description.SetText("Handshake Protocol: Client Hello");
                         break;
                     case 2:
-                        description.y("Handshake Protocol: Server Hello");
+                        description.SetText("Handshake Protocol: Server Hello");
                         break;
                     case 4:
-                        description.y("Handshake Protocol: New Session Ticket");
+                        description.SetText("Handshake Protocol: New Session Ticket");
                         break;
                     case 6:
-                        description.y("Handshake Protocol: Hello Retry Request");
+                        description.SetText("Handshake Protocol: Hello Retry Request");
                         break;
                     case 8:
-                        description.y("Handshake Protocol: Encrypted Extensions");
+                        description.SetText("Handshake Protocol: Encrypted Extensions");
                         break;
                     case 11:
-                        description.y("Handshake Protocol: Certificate");
+                        description.SetText("Handshake Protocol: Certificate");
                         break;
                     case 12:
-                        description.y("Handshake Protocol: Server Key Exchange");
+                        description.SetText("Handshake Protocol: Server Key Exchange");
                         break;
                     case 13:
-                        description.y("Handshake Protocol: Certificate Request");
+                        description.SetText("Handshake Protocol: Certificate Request");
                         break;
                     case 14:
-                        description.y("Handshake Protocol: Server Hello Done");
+                        description.SetText("Handshake Protocol: Server Hello Done");
                         break;
                     case 15:
-                        description.y("Handshake Protocol: Certificate Verify");
+                        description.SetText("Handshake Protocol: Certificate Verify");
                         break;
                     case 16:
-                        description.y("Handshake Protocol: Client Key Exchange");
+                        description.SetText("Handshake Protocol: Client Key Exchange");
                         break;
                     case 20:
-                        description.y("Handshake Protocol: Finished");
+                        description.SetText("Handshake Protocol: Finished");
                         break;
                     default:
-                        description.k("Handshake Protocol: Unknown (%d)", new object[]
+                        description.AppendFormat("Handshake Protocol: Unknown (%d)", new object[]
                         {
                             handshakeType
                         });
@@ -4697,39 +4697,39 @@ namespace App.Messaging
             }
             else if (contentType == 20)
             {
-                description.y("ChangeCipherSpecProtocol: ChangeCipherSpec");
+                description.SetText("ChangeCipherSpecProtocol: ChangeCipherSpec");
             }
             else if (contentType == 21)
             {
-                description.y("Alert");
+                description.SetText("Alert");
             }
             else if (contentType == 23)
             {
-                description.y("Application Data Protocol: Application Data");
+                description.SetText("Application Data Protocol: Application Data");
             }
             else
             {
-                description.k("Unknown SSL Content Type (%d)", new object[]
+                description.AppendFormat("Unknown SSL Content Type (%d)", new object[]
                 {
                     contentType
                 });
             }
-            text.k("[TLS] %s %s (%d bytes)\r\n", new object[]
+            text.AppendFormat("[TLS] %s %s (%d bytes)\r\n", new object[]
             {
                 writing ? "Outgoing" : "Incoming",
-                description.B(),
+                description.GetText(),
                 (decrypted.Length != 0) ? decrypted.Length : record.Length
             });
             if (decryptedInput != null)
             {
-                text.qN(decrypted);
-                text.s("\r\n-----Decrypted (%d bytes)-----\r\n", new object[]
+                text.AppendHex(decrypted);
+                text.AppendFormat("\r\n-----Decrypted (%d bytes)-----\r\n", new object[]
                 {
                     record.Length
                 });
             }
-            text.qN(record);
-            this.Log(text.B());
+            text.AppendHex(record);
+            this.Log(text.GetText());
         }
 
         public static bool IsEcNamedGroup(int groupId)

@@ -42,7 +42,7 @@ namespace App.Messaging
             }
             else
             {
-                output.y(PgpConstants.PreferredCiphers, 7);
+                output.SetFromStart(PgpConstants.PreferredCiphers, 7);
             }
         }
 
@@ -59,7 +59,7 @@ namespace App.Messaging
             }
             else
             {
-                output.y(PgpConstants.PreferredCompressions, 4);
+                output.SetFromStart(PgpConstants.PreferredCompressions, 4);
             }
         }
 
@@ -71,7 +71,7 @@ namespace App.Messaging
             }
             else
             {
-                output.y(PgpConstants.PreferredHashes, 8);
+                output.SetFromStart(PgpConstants.PreferredHashes, 8);
             }
         }
 
@@ -106,7 +106,7 @@ namespace App.Messaging
             this.certifications.Add(item);
             // The levels and comments lists grow in step with certifications so they can share one
             // index; adding by any other path breaks that.
-            this.certificationLevels.ww((byte) (level & 0xff));
+            this.certificationLevels.AppendByte((byte) (level & 0xff));
             this.certificationComments.Append("");
         }
 
@@ -117,9 +117,9 @@ namespace App.Messaging
 
         public string GetCertificationDetails(int index)
         {
-            this.keyIdText.u();
+            this.keyIdText.Reset();
             PgpHelper.AppendSaltString(this.GetCertification(index).Hx(), 8, this.keyIdText);
-            return this.keyIdText.B();
+            return this.keyIdText.GetText();
         }
 
         public bool IsNewerSignature(SignaturePacket signature)
@@ -166,11 +166,11 @@ namespace App.Messaging
 
         public void SetCertificationLevel(int index, int level)
         {
-            if ((index < 0) || (index >= this.certificationLevels.w()))
+            if ((index < 0) || (index >= this.certificationLevels.CountBytes()))
             {
                 throw new CodedException(0x1fc, "Invalid index, should not happen!");
             }
-            this.certificationLevels.Q(index, (byte) (level & 0xff));
+            this.certificationLevels.SetByte(index, (byte) (level & 0xff));
         }
 
         public int GetCertificationCount()
@@ -180,11 +180,11 @@ namespace App.Messaging
 
         public int GetCertificationLevel(int index)
         {
-            if ((index < 0) || (index >= this.certificationLevels.w()))
+            if ((index < 0) || (index >= this.certificationLevels.CountBytes()))
             {
                 throw new CodedException(0x1fc, "Invalid index, should not happen!");
             }
-            return this.certificationLevels.F()[index];
+            return this.certificationLevels.GetBuffer()[index];
         }
 
         public int GetKeyAlgorithm()
@@ -316,12 +316,12 @@ namespace App.Messaging
                 item.SetBody(source.GetBody(), source.GetBodyLength());
                 copy.certifications.Add(item);
             }
-            copy.certificationLevels.p(this.certificationLevels.F(), this.certificationLevels.w());
+            copy.certificationLevels.SetFromStart(this.certificationLevels.GetBuffer(), this.certificationLevels.CountBytes());
             for (int j = 0; j < this.certificationComments.Size(); j++)
             {
                 copy.certificationComments.Append(this.certificationComments.Get(j), this.certificationComments.GetNumber(j));
             }
-            copy.keyIdText.p(this.keyIdText.F(), this.keyIdText.w());
+            copy.keyIdText.SetFromStart(this.keyIdText.GetBuffer(), this.keyIdText.CountBytes());
             return copy;
         }
     }

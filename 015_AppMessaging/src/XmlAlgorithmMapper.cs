@@ -390,38 +390,38 @@ namespace App.Messaging
 		public void ToTransformName(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.EnvelopedName);
+				result.SetText(XmlAlgorithmMapper.EnvelopedName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Base64Name);
+				result.SetText(XmlAlgorithmMapper.Base64Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14nName);
+				result.SetText(XmlAlgorithmMapper.C14nName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.C14nCommentsName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14n11Name);
+				result.SetText(XmlAlgorithmMapper.C14n11Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14n11CommentsName);
+				result.SetText(XmlAlgorithmMapper.C14n11CommentsName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.ExcC14nName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.ExcC14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nCommentsName);
 				return;
 			}
-			result.y(source);
+			result.SetText(source);
 		}
 
 		///<summary>
@@ -432,23 +432,23 @@ namespace App.Messaging
 		public void MapDigestUriToName(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha1DigestUri)) {
-				result.y(XmlAlgorithmMapper.Sha1Name);
+				result.SetText(XmlAlgorithmMapper.Sha1Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha224DigestUri)) {
-				result.y(XmlAlgorithmMapper.Sha224Name);
+				result.SetText(XmlAlgorithmMapper.Sha224Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha256DigestUri)) {
-				result.y(XmlAlgorithmMapper.Sha256Name);
+				result.SetText(XmlAlgorithmMapper.Sha256Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha384DigestUri)) {
-				result.y(XmlAlgorithmMapper.Sha384Name);
+				result.SetText(XmlAlgorithmMapper.Sha384Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha512Name);
+				result.SetText(XmlAlgorithmMapper.Sha512Name);
 				return;
 			}
 		}
@@ -459,23 +459,23 @@ namespace App.Messaging
 		public void MapDigestUriToShortName(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha1Name);
+				result.SetText(XmlAlgorithmMapper.Sha1Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha224Name);
+				result.SetText(XmlAlgorithmMapper.Sha224Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Mgf1Sha256Uri)) {
-				result.y(XmlAlgorithmMapper.Sha256Name);
+				result.SetText(XmlAlgorithmMapper.Sha256Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha384Name);
+				result.SetText(XmlAlgorithmMapper.Sha384Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Mgf1Sha512Uri)) {
-				result.y(XmlAlgorithmMapper.Sha512Name);
+				result.SetText(XmlAlgorithmMapper.Sha512Name);
 				return;
 			}
 		}
@@ -489,27 +489,27 @@ namespace App.Messaging
 		public void MapC14nUriToName(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14nName);
+				result.SetText(XmlAlgorithmMapper.C14nName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.C14nCommentsName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14n11Name);
+				result.SetText(XmlAlgorithmMapper.C14n11Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.C14n11CommentsName);
+				result.SetText(XmlAlgorithmMapper.C14n11CommentsName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.ExcC14nName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nName);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.ExcC14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nCommentsName);
 				return;
 			}
 		}
@@ -520,20 +520,20 @@ namespace App.Messaging
 		public void MapSignatureUriToName(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.RsaSha1Name);
+				result.SetText(XmlAlgorithmMapper.RsaSha1Name);
 				return;
 			}
 
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.RsaSha256Name);
+				result.SetText(XmlAlgorithmMapper.RsaSha256Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.DsaSha1Uri)) {
-				result.y(XmlAlgorithmMapper.DsaSha1Name);
+				result.SetText(XmlAlgorithmMapper.DsaSha1Name);
 				return;
 			}
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.HmacSha1Name);
+				result.SetText(XmlAlgorithmMapper.HmacSha1Name);
 				return;
 			}
 		}
@@ -544,38 +544,38 @@ namespace App.Messaging
 		public void MapTransformNameToUri(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.EnvelopedName)) {
-				result.y("http://www.w3.org/2000/09/xmldsig#enveloped-signature");
+				result.SetText("http://www.w3.org/2000/09/xmldsig#enveloped-signature");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Base64Name)) {
-				result.y("http://www.w3.org/2000/09/xmldsig#base64");
+				result.SetText("http://www.w3.org/2000/09/xmldsig#base64");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14nName)) {
-				result.y("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
+				result.SetText("http://www.w3.org/TR/2001/REC-xml-c14n-20010315");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14nCommentsName)) {
-				result.y("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
+				result.SetText("http://www.w3.org/TR/2001/REC-xml-c14n-20010315#WithComments");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14n11Name)) {
-				result.y(XmlAlgorithmMapper.C14n11Uri);
+				result.SetText(XmlAlgorithmMapper.C14n11Uri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14n11CommentsName)) {
-				result.y(XmlAlgorithmMapper.C14n11WithCommentsUri);
+				result.SetText(XmlAlgorithmMapper.C14n11WithCommentsUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.ExcC14nName)) {
-				result.y("http://www.w3.org/2001/10/xml-exc-c14n#");
+				result.SetText("http://www.w3.org/2001/10/xml-exc-c14n#");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.ExcC14nCommentsName)) {
-				result.y("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
+				result.SetText("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
 				return;
 			}
-			result.y(source);
+			result.SetText(source);
 			return;
 		}
 
@@ -586,27 +586,27 @@ namespace App.Messaging
 		public void MapDigestNameToUri(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha1DigestUri);
+				result.SetText(XmlAlgorithmMapper.Sha1DigestUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha224Name)) {
-				result.y(XmlAlgorithmMapper.Sha224DigestUri);
+				result.SetText(XmlAlgorithmMapper.Sha224DigestUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha256Name)) {
-				result.y(XmlAlgorithmMapper.Sha256DigestUri);
+				result.SetText(XmlAlgorithmMapper.Sha256DigestUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha384Name)) {
-				result.y(XmlAlgorithmMapper.Sha384DigestUri);
+				result.SetText(XmlAlgorithmMapper.Sha384DigestUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha512Name)) {
-				result.y("http://www.w3.org/2001/04/xmlenc#sha512");
+				result.SetText("http://www.w3.org/2001/04/xmlenc#sha512");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Md5Name)) {
-				result.y(XmlAlgorithmMapper.Md5DigestUri);
+				result.SetText(XmlAlgorithmMapper.Md5DigestUri);
 				return;
 			}
 		}
@@ -617,27 +617,27 @@ namespace App.Messaging
 		public void MapDigestNameToBlank(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, "")) {
-				result.y(XmlAlgorithmMapper.Sha1Name);
+				result.SetText(XmlAlgorithmMapper.Sha1Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha224Name)) {
-				result.y(XmlAlgorithmMapper.Sha224Name);
+				result.SetText(XmlAlgorithmMapper.Sha224Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha256Name)) {
-				result.y(XmlAlgorithmMapper.Sha256Name);
+				result.SetText(XmlAlgorithmMapper.Sha256Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha384Name)) {
-				result.y(XmlAlgorithmMapper.Sha384Name);
+				result.SetText(XmlAlgorithmMapper.Sha384Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha512Name)) {
-				result.y(XmlAlgorithmMapper.Sha512Name);
+				result.SetText(XmlAlgorithmMapper.Sha512Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Md5Name)) {
-				result.y(XmlAlgorithmMapper.Md5Name);
+				result.SetText(XmlAlgorithmMapper.Md5Name);
 				return;
 			}
 		}
@@ -648,27 +648,27 @@ namespace App.Messaging
 		public void MapC14nNameToBlank(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14nName)) {
-				result.y(XmlAlgorithmMapper.C14nName);
+				result.SetText(XmlAlgorithmMapper.C14nName);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14nCommentsName)) {
-				result.y(XmlAlgorithmMapper.C14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.C14nCommentsName);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14n11Name)) {
-				result.y(XmlAlgorithmMapper.C14n11Name);
+				result.SetText(XmlAlgorithmMapper.C14n11Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.C14n11CommentsName)) {
-				result.y(XmlAlgorithmMapper.C14n11CommentsName);
+				result.SetText(XmlAlgorithmMapper.C14n11CommentsName);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.ExcC14nName)) {
-				result.y(XmlAlgorithmMapper.ExcC14nName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nName);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.ExcC14nCommentsName)) {
-				result.y("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
+				result.SetText("http://www.w3.org/2001/10/xml-exc-c14n#WithComments");
 				return;
 			}
 		}
@@ -679,19 +679,19 @@ namespace App.Messaging
 		public void MapSignatureNameToBlank(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.RsaSha1Name)) {
-				result.y(XmlAlgorithmMapper.RsaSha1Name);
+				result.SetText(XmlAlgorithmMapper.RsaSha1Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.RsaSha256Name)) {
-				result.y(XmlAlgorithmMapper.RsaSha256Name);
+				result.SetText(XmlAlgorithmMapper.RsaSha256Name);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.DsaSha1Name)) {
-				result.y(XmlAlgorithmMapper.DsaSha1Uri);
+				result.SetText(XmlAlgorithmMapper.DsaSha1Uri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.HmacSha1Name)) {
-				result.y(XmlAlgorithmMapper.HmacSha1Name);
+				result.SetText(XmlAlgorithmMapper.HmacSha1Name);
 				return;
 			}
 		}
@@ -724,25 +724,25 @@ namespace App.Messaging
 		public void MapC14nIndexToName(int index, ByteBuffer2 result)
 		{
 			if (index == 0) {
-				result.y(XmlAlgorithmMapper.C14nName);
+				result.SetText(XmlAlgorithmMapper.C14nName);
 				return;
 			} else if (index == 1) {
-				result.y(XmlAlgorithmMapper.C14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.C14nCommentsName);
 				return;
 			} else if (index == 2) {
-				result.y(XmlAlgorithmMapper.C14n11Name);
+				result.SetText(XmlAlgorithmMapper.C14n11Name);
 				return;
 			} else if (index == 3) {
-				result.y(XmlAlgorithmMapper.C14n11CommentsName);
+				result.SetText(XmlAlgorithmMapper.C14n11CommentsName);
 				return;
 			} else if (index == 4) {
-				result.y(XmlAlgorithmMapper.ExcC14nName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nName);
 				return;
 			} else if (index == 5) {
-				result.y(XmlAlgorithmMapper.ExcC14nCommentsName);
+				result.SetText(XmlAlgorithmMapper.ExcC14nCommentsName);
 				return;
 			}
-			result.y(XmlAlgorithmMapper.C14nName);
+			result.SetText(XmlAlgorithmMapper.C14nName);
 			return;
 		}
 
@@ -750,22 +750,22 @@ namespace App.Messaging
 		public static void MapDigestNameToMgf1Uri(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha224Name)) {
-				result.y("http://www.w3.org/2009/xmlenc11#mgf1sha224");
+				result.SetText("http://www.w3.org/2009/xmlenc11#mgf1sha224");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha256Name)) {
-				result.y(XmlAlgorithmMapper.Mgf1Sha256Uri);
+				result.SetText(XmlAlgorithmMapper.Mgf1Sha256Uri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha384Name)) {
-				result.y("http://www.w3.org/2009/xmlenc11#mgf1sha384");
+				result.SetText("http://www.w3.org/2009/xmlenc11#mgf1sha384");
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Sha512Name)) {
-				result.y(XmlAlgorithmMapper.Mgf1Sha512Uri);
+				result.SetText(XmlAlgorithmMapper.Mgf1Sha512Uri);
 				return;
 			}
-			result.y("http://www.w3.org/2009/xmlenc11#mgf1sha1");
+			result.SetText("http://www.w3.org/2009/xmlenc11#mgf1sha1");
 			return;
 		}
 
@@ -798,35 +798,35 @@ namespace App.Messaging
 		public void MapEncryptionNameToUri(string source, ByteBuffer2 result)
 		{
 			if (MatchesPattern(source, XmlAlgorithmMapper.TripleDesName)) {
-				result.y(XmlAlgorithmMapper.TripleDesCbcUri);
+				result.SetText(XmlAlgorithmMapper.TripleDesCbcUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes128Name)) {
-				result.y(XmlAlgorithmMapper.Aes128CbcUri);
+				result.SetText(XmlAlgorithmMapper.Aes128CbcUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes192Name)) {
-				result.y(XmlAlgorithmMapper.Aes192CbcUri);
+				result.SetText(XmlAlgorithmMapper.Aes192CbcUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes256Name)) {
-				result.y(XmlAlgorithmMapper.Aes256CbcUri);
+				result.SetText(XmlAlgorithmMapper.Aes256CbcUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes128GcmName)) {
-				result.y(XmlAlgorithmMapper.Aes128GcmUri);
+				result.SetText(XmlAlgorithmMapper.Aes128GcmUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes192GcmName)) {
-				result.y(XmlAlgorithmMapper.Aes192GcmUri);
+				result.SetText(XmlAlgorithmMapper.Aes192GcmUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.Aes256GcmName)) {
-				result.y(XmlAlgorithmMapper.Aes256GcmUri);
+				result.SetText(XmlAlgorithmMapper.Aes256GcmUri);
 				return;
 			}
 			if (MatchesPattern(source, XmlAlgorithmMapper.DesName)) {
-				result.y(XmlAlgorithmMapper.DesCbcUri);
+				result.SetText(XmlAlgorithmMapper.DesCbcUri);
 				return;
 			}
 		}
@@ -850,11 +850,11 @@ namespace App.Messaging
 		public void MapReferenceKindToUri(int kind, ByteBuffer2 result)
 		{
 			if (kind == XmlAlgorithmMapper.ReferenceIndex0) {
-				result.y(XmlAlgorithmMapper.ElementTypeUri);
+				result.SetText(XmlAlgorithmMapper.ElementTypeUri);
 				return;
 			}
 			if (kind == XmlAlgorithmMapper.ReferenceIndex1) {
-				result.y(XmlAlgorithmMapper.ContentTypeUri);
+				result.SetText(XmlAlgorithmMapper.ContentTypeUri);
 				return;
 			}
 		}
@@ -892,17 +892,17 @@ namespace App.Messaging
 		///<param name="localName">ローカル名が返ります。</param>
 		public void SplitQualifiedName(string qualifiedName, ByteBuffer2 prefix, ByteBuffer2 localName)
 		{
-			localName.y(qualifiedName);
-			prefix.y(qualifiedName);
-			int separator = localName.wC(":");
+			localName.SetText(qualifiedName);
+			prefix.SetText(qualifiedName);
+			int separator = localName.IndexOf(":");
 			if (separator > 0) {
-				localName.wq(separator + 1);
-				prefix.B(0, separator);
+				localName.RemoveHead(separator + 1);
+				prefix.KeepRange(0, separator);
 			} else if (separator == 0) {
-				localName.wq(1);
-				prefix.u();
+				localName.RemoveHead(1);
+				prefix.Reset();
 			} else {
-				prefix.u();
+				prefix.Reset();
 			}
 		}
 
@@ -919,10 +919,10 @@ namespace App.Messaging
 			list.Clear();
 			tokenizer.Reset(text, delimiters);
 			while (tokenizer.HasMoreTokens()) {
-				token.y(tokenizer.NextToken());
-				token.O();
-				if (token.w() > 0)
-					list.Append(token.B());
+				token.SetText(tokenizer.NextToken());
+				token.Trim();
+				if (token.CountBytes() > 0)
+					list.Append(token.GetText());
 			}
 		}
 
@@ -940,9 +940,9 @@ namespace App.Messaging
 			tokenizer.Reset(text, delimiters);
 			tokenizer.SetSkipEmpty(false);
 			while (tokenizer.HasMoreTokens()) {
-				token.y(tokenizer.NextToken());
-				token.O();
-				list.Append(token.B());
+				token.SetText(tokenizer.NextToken());
+				token.Trim();
+				list.Append(token.GetText());
 			}
 		}
 
@@ -954,12 +954,12 @@ namespace App.Messaging
 		///<param name="result">連結された結果が返ります。 </param>
 		public void JoinList(StringList list, string separator, ByteBuffer2 result)
 		{
-			result.u();
+			result.Reset();
 			for (int i = 0; i < list.Size(); i++) {
 				if (i > 0) {
-					result.w(separator);
+					result.AppendString(separator);
 				}
-				result.w(list.Get(i));
+				result.AppendString(list.Get(i));
 			}
 		}
 
@@ -971,8 +971,8 @@ namespace App.Messaging
 		public static bool MatchesPattern(string text, string other)
 		{
 			ByteBuffer2 buffer = new ByteBuffer2();
-			buffer.y(text);
-			if (buffer.wh(other)) {
+			buffer.SetText(text);
+			if (buffer.TextEqualsIgnoreCase(other)) {
 				return true;
 			}
 			return false;
@@ -986,8 +986,8 @@ namespace App.Messaging
 		public bool ContainsText(string text, string other)
 		{
 			ByteBuffer2 buffer = new ByteBuffer2();
-			buffer.y(text);
-			if (buffer.wd(other)) {
+			buffer.SetText(text);
+			if (buffer.TextEquals(other)) {
 				return true;
 			}
 			return false;
@@ -1000,8 +1000,8 @@ namespace App.Messaging
 		///<param name="other">比較する文字列を指定します。 </param>
 		public bool BufferContains(string text, string other)
 		{
-			Scratch.y(text);
-			if (Scratch.wl(other)) {
+			Scratch.SetText(text);
+			if (Scratch.StartsWith(other)) {
 				return true;
 			}
 			return false;
@@ -1014,9 +1014,9 @@ namespace App.Messaging
 		///<param name="arg0">{0} に入る文字列を指定します。 </param>
 		public string FormatWithArg(string format, string arg0)
 		{
-			Scratch.y(format);
-			Scratch.Ai("{0}", arg0);
-			return Scratch.B();
+			Scratch.SetText(format);
+			Scratch.ReplaceText("{0}", arg0);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1027,10 +1027,10 @@ namespace App.Messaging
 		///<param name="arg1">{1} に入る文字列を指定します。 </param>
 		public string FormatWithTwoArgs(string format, string arg0, string arg1)
 		{
-			Scratch.y(format);
-			Scratch.Ai("{0}", arg0);
-			Scratch.Ai("{1}", arg1);
-			return Scratch.B();
+			Scratch.SetText(format);
+			Scratch.ReplaceText("{0}", arg0);
+			Scratch.ReplaceText("{1}", arg1);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1043,12 +1043,12 @@ namespace App.Messaging
 		public string FormatWithIntArg(string format, string arg0, string arg1, int arg2)
 		{
 			ByteBuffer2 number = new ByteBuffer2();
-			number.M(arg2);
-			Scratch.y(format);
-			Scratch.Ai("{0}", arg0);
-			Scratch.Ai("{1}", arg1);
-			Scratch.Ai("{2}", number.B());
-			return Scratch.B();
+			number.AppendNumber(arg2);
+			Scratch.SetText(format);
+			Scratch.ReplaceText("{0}", arg0);
+			Scratch.ReplaceText("{1}", arg1);
+			Scratch.ReplaceText("{2}", number.GetText());
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1060,11 +1060,11 @@ namespace App.Messaging
 		///<param name="arg2">{2} に入る文字列を指定します。 </param>
 		public string FormatWithThreeArgs(string format, string arg0, string arg1, string arg2)
 		{
-			Scratch.y(format);
-			Scratch.Ai("{0}", arg0);
-			Scratch.Ai("{1}", arg1);
-			Scratch.Ai("{2}", arg2);
-			return Scratch.B();
+			Scratch.SetText(format);
+			Scratch.ReplaceText("{0}", arg0);
+			Scratch.ReplaceText("{1}", arg1);
+			Scratch.ReplaceText("{2}", arg2);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1074,9 +1074,9 @@ namespace App.Messaging
 		///<param name="suffix">追加する文字列を指定します。 </param>
 		public string AppendAndGet(string text, string suffix)
 		{
-			Scratch.y(text);
-			Scratch.w(suffix);
-			return Scratch.B();
+			Scratch.SetText(text);
+			Scratch.AppendString(suffix);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1086,13 +1086,13 @@ namespace App.Messaging
 		///<param name="count">切り取る文字数を指定します。 </param>
 		public string TrimToLength(string text, int count)
 		{
-			Scratch.y(text);
-			if (count >= Scratch.w()) {
-				Scratch.u();
-				return Scratch.B();
+			Scratch.SetText(text);
+			if (count >= Scratch.CountBytes()) {
+				Scratch.Reset();
+				return Scratch.GetText();
 			}
-			Scratch.wq(count);
-			return Scratch.B();
+			Scratch.RemoveHead(count);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1103,9 +1103,9 @@ namespace App.Messaging
 		///<param name="length">取り出す長さを指定します。 </param>
 		public string SubstringOf(string text, int start, int length)
 		{
-			Scratch.y(text);
-			Scratch.B(start, length);
-			return Scratch.B();
+			Scratch.SetText(text);
+			Scratch.KeepRange(start, length);
+			return Scratch.GetText();
 		}
 
 		///<summary>
@@ -1116,8 +1116,8 @@ namespace App.Messaging
 		public string FormatIntWith(string format, int value)
 		{
 			ByteBuffer2 number = new ByteBuffer2();
-			number.M(value);
-			return this.FormatWithArg(format, number.B());
+			number.AppendNumber(value);
+			return this.FormatWithArg(format, number.GetText());
 		}
 
 		///<summary>
@@ -1128,8 +1128,8 @@ namespace App.Messaging
 		///<param name="start">検索を開始する位置を指定します。 </param>
 		public int IndexOfIn(string text, string search, int start)
 		{
-			Scratch.y(text);
-			return Scratch.j(search, start);
+			Scratch.SetText(text);
+			return Scratch.IndexOf(search, start);
 		}
 
 		///<summary>OAEPモードで利用されているかどうかです。
@@ -1298,7 +1298,7 @@ namespace App.Messaging
 		{
 			if (parser.HasXPathMatch(xpath)) {
 				parser.ValidateXPath(xpath);
-				result.y(parser.GetAttributeValueMatch(attributeName, true));
+				result.SetText(parser.GetAttributeValueMatch(attributeName, true));
 			}
 		}
 
@@ -1312,7 +1312,7 @@ namespace App.Messaging
 		{
 			if (parser.HasXPathMatch(xpath)) {
 				parser.ValidateXPath(xpath);
-				result.y(parser.GetCurrentNodeName());
+				result.SetText(parser.GetCurrentNodeName());
 			}
 		}
 
@@ -1326,7 +1326,7 @@ namespace App.Messaging
 		{
 			if (parser.HasXPathMatch(xpath)) {
 				parser.ValidateXPath(xpath);
-				result.y(parser.GetElementContent());
+				result.SetText(parser.GetElementContent());
 			}
 		}
 
@@ -1364,7 +1364,7 @@ namespace App.Messaging
 			FileHandle file = FileHandle.CreateTempFile("ipw", "tmp");
 			string path = file.GetAbsolutePath();
 			file.Delete();
-			result.y(path);
+			result.SetText(path);
 		}
 
 		///<summary>

@@ -191,12 +191,12 @@ namespace App.Messaging
 
         public override string GetDefaultAlgorithm()
         {
-            return this.encryptionAlgorithm.B();
+            return this.encryptionAlgorithm.GetText();
         }
 
         public override void OnAlgorithm(string algorithm)
         {
-            this.encryptionAlgorithm.y(algorithm);
+            this.encryptionAlgorithm.SetText(algorithm);
         }
 
         public override void OnOaepMode(bool value)
@@ -211,52 +211,52 @@ namespace App.Messaging
 
         public override void OnKeyName(string name)
         {
-            this.keyName.y(name);
+            this.keyName.SetText(name);
         }
 
         public override string GetKeyName()
         {
-            return this.keyName.B();
+            return this.keyName.GetText();
         }
 
         public override void OnDigestAlgorithm(string xPath)
         {
-            this.encryptedKeyXPath.y(xPath);
+            this.encryptedKeyXPath.SetText(xPath);
         }
 
         public override string GetDigestAlgorithm()
         {
-            return this.encryptedKeyXPath.B();
+            return this.encryptedKeyXPath.GetText();
         }
 
         public void SetRsaHashAlgorithm(string algorithm)
         {
-            this.rsaHashAlgorithm.y(algorithm);
+            this.rsaHashAlgorithm.SetText(algorithm);
         }
 
         public string GetRsaHashAlgorithm()
         {
-            return this.rsaHashAlgorithm.B();
+            return this.rsaHashAlgorithm.GetText();
         }
 
         public string GetMgf1HashAlgorithm()
         {
-            return this.mgf1HashAlgorithm.B();
+            return this.mgf1HashAlgorithm.GetText();
         }
 
         public void SetMgf1HashAlgorithm(string algorithm)
         {
-            this.mgf1HashAlgorithm.y(algorithm);
+            this.mgf1HashAlgorithm.SetText(algorithm);
         }
 
         public string GetOaepParams()
         {
-            return this.oaepParams.B();
+            return this.oaepParams.GetText();
         }
 
         public void SetOaepParams(string value)
         {
-            this.oaepParams.y(value);
+            this.oaepParams.SetText(value);
         }
 
         /// <summary>
@@ -283,9 +283,9 @@ namespace App.Messaging
             {
                 this.TraceInfo("Finished encrypting XML.");
 
-                this.DeleteFileSafely(this.xml.B());
+                this.DeleteFileSafely(this.xml.GetText());
 
-                this.xml.u();
+                this.xml.Reset();
             }
         }
 
@@ -303,7 +303,7 @@ namespace App.Messaging
                 {
                     ByteBuffer2 path = new ByteBuffer2();
                     this.WriteTempFileName(path);
-                    base.SetInputPath(path.B());
+                    base.SetInputPath(path.GetText());
                 }
 
                 this.RecordSegment(0, 100, 0, 0);
@@ -365,23 +365,23 @@ namespace App.Messaging
 
             this.recipientCert = null;
 
-            this.encryptionAlgorithm.y(XmlAlgorithmMapper.TripleDesName);
+            this.encryptionAlgorithm.SetText(XmlAlgorithmMapper.TripleDesName);
             this.encryptedKeyXml.Clear();
             this.encryptedDataXml.Clear();
             this.encryptedKeyXPaths.Clear();
             this.encryptedKeys.Clear();
-            this.rsaHashAlgorithm.y("SHA1");
-            this.mgf1HashAlgorithm.y("SHA1");
-            this.oaepParams.u();
+            this.rsaHashAlgorithm.SetText("SHA1");
+            this.mgf1HashAlgorithm.SetText("SHA1");
+            this.oaepParams.Reset();
 
             this.encryptedDataModels.Clear();
             this.elements.Clear();
             this.encryptedDataItems.Clear();
             this.encryptedKeyItems.Clear();
             this.symmetricKey.Reset();
-            this.keyName.u();
-            this.encryptedKeyXPath.u();
-            this.xml.u();
+            this.keyName.Reset();
+            this.encryptedKeyXPath.Reset();
+            this.xml.Reset();
 
             this.SetMatchMode(2);
         }
@@ -458,10 +458,10 @@ namespace App.Messaging
 
             writer.SetTracer(this.GetTracer());
             writer.CopySettingsFrom(this);
-            writer.GetReferenceKindIndex(this.xml.B());
-            writer.SetOaepHash(this.mgf1HashAlgorithm.B());
-            writer.SetMgf1Hash(this.rsaHashAlgorithm.B());
-            writer.SetOaepParams(this.oaepParams.B());
+            writer.GetReferenceKindIndex(this.xml.GetText());
+            writer.SetOaepHash(this.mgf1HashAlgorithm.GetText());
+            writer.SetMgf1Hash(this.rsaHashAlgorithm.GetText());
+            writer.SetOaepParams(this.oaepParams.GetText());
 
             writer.Generate(this, this.elements, this.symmetricKey, this.encryptionKey, this.encryptedKeys, this.encryptedKeyXPaths);
         }
@@ -479,7 +479,7 @@ namespace App.Messaging
             this.eW(true);
 
             inserter.SetTracer(this.GetTracer());
-            inserter.SetDocumentPath(this.xml.B());
+            inserter.SetDocumentPath(this.xml.GetText());
             inserter.Insert(this, this.encryptedKeys, this.encryptedKeyXPaths);
         }
 
@@ -543,9 +543,9 @@ namespace App.Messaging
             else if (request.IsNamed("EncryptedKeyXPath"))
             {
                 if (request.IsRead())
-                    return this.encryptedKeyXPath.B();
+                    return this.encryptedKeyXPath.GetText();
 
-                this.encryptedKeyXPath.y(request.GetRawValue());
+                this.encryptedKeyXPath.SetText(request.GetRawValue());
             }
             else if (request.IsNamed("RSAHashAlgorithm") || request.IsNamed("OAEPRSAHashAlgorithm"))
             {

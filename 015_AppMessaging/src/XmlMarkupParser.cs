@@ -1051,20 +1051,20 @@ namespace App.Messaging {
     /// </summary>
     public void TrySetAttribute(string xpath, string name, ByteBuffer2 target) {
       try {
-        target.u();
+        target.Reset();
         if (HasXPathMatch(xpath)) {
           ValidateXPath(xpath);
-          target.y(GetAttributeValueByName(name));
+          target.SetText(GetAttributeValueByName(name));
         }
       } catch (Exception) {
       }
     }
     public void TrySetElementText(string xpath, ByteBuffer2 target) {
       try {
-        target.u();
+        target.Reset();
         if (HasXPathMatch(xpath)) {
           ValidateXPath(xpath);
-          target.y(GetCurrentNodeName());
+          target.SetText(GetCurrentNodeName());
         }
       } catch (Exception) {
       }

@@ -19,39 +19,39 @@ Reset();
 }
 public void Reset() {
 mode = ModeAttribute;
-sourcePath.u();
+sourcePath.Reset();
 step.Reset();
 steps.Clear();
 states.Clear();
 }
 public String GetSourcePath() {
-return sourcePath.B();
+return sourcePath.GetText();
 }
 public int ParsePath(String path) {
 Reset();
 ByteBuffer2 text = new ByteBuffer2();
-text.y(path);
-text.O();
-sourcePath.y(path);
+text.SetText(path);
+text.Trim();
+sourcePath.SetText(path);
 int result = 0;
 // "/" alone means every element.
-if (text.w() == 0 || text.wd("/")) {
+if (text.CountBytes() == 0 || text.TextEquals("/")) {
 mode = ModeAll;
-} else if (text.wl("@")) {
+} else if (text.StartsWith("@")) {
 result = step.Parse(path);
 if (result == 0) {
 mode = ModeAttribute;
 }
-} else if (text.wl("/")) {
+} else if (text.StartsWith("/")) {
 ByteBuffer2 token = new ByteBuffer2();
 QueryStringTokenizer tokenizer = new QueryStringTokenizer();
 tokenizer.Reset(path, "/");
 while (tokenizer.HasMoreTokens()) {
-token.y(tokenizer.NextToken());
-token.O();
-if (token.w() > 0) {
+token.SetText(tokenizer.NextToken());
+token.Trim();
+if (token.CountBytes() > 0) {
 PathStep pathStep = new PathStep();
-result = pathStep.Parse(token.B());
+result = pathStep.Parse(token.GetText());
 // Stops at the first bad step and returns its error code, leaving the mode unset.
 if (result != 0) {
 return result;
