@@ -403,11 +403,11 @@ namespace App.Messaging {
 
             ByteBuffer5 collected = new ByteBuffer5();
             while (!reader.IsEndOfData()) {
-                collected.E(reader.ReadOctetContent());
+                collected.AppendBytes(reader.ReadOctetContent());
             }
 
             reader.SkipEndOfContents();
-            return collected.B();
+            return collected.ToArray();
         }
 
         internal string ReadIpAddressAt(int index) {

@@ -1194,7 +1194,7 @@ namespace App.Messaging
 						bitCount++;
 						if (bitCount == 8)
 						{
-							buffer.x(current);
+							buffer.Append(current);
 							current = 0;
 							bitCount = 0;
 						}
@@ -1209,9 +1209,9 @@ namespace App.Messaging
 				{
 					current |= (byte)(1 << 7 - j);
 				}
-				buffer.x(current);
+				buffer.Append(current);
 			}
-			return buffer.B();
+			return buffer.ToArray();
 		}
 
 		/// <summary>
@@ -1229,13 +1229,13 @@ namespace App.Messaging
 				{
 					if ((data[i] & 1 << 7 - j) > 0)
 					{
-						bits.k(1);
+						bits.WriteByte(1);
 					}
 					else
 					{
-						bits.k(0);
+						bits.WriteByte(0);
 					}
-					if (BitStringCodec.decodeTree.E(bits.B(), text))
+					if (BitStringCodec.decodeTree.E(bits.ToArray(), text))
 					{
 						// A fresh buffer starts collecting the next code once the current one has
 						// matched.

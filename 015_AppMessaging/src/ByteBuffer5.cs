@@ -6,27 +6,9 @@ namespace App.Messaging
 	/// </summary>
 	internal sealed class ByteBuffer5 : ByteBuffer
 	{
-		public ByteBuffer5 x()
-		{
-			Reset();
-			return this;
-		}
-
 		public void Clear()
 		{
 			Reset();
-		}
-
-		public ByteBuffer5 x(byte value)
-		{
-			AppendByte(value);
-			return this;
-		}
-
-		public ByteBuffer5 k(int value)
-		{
-			AppendByte((byte)value);
-			return this;
 		}
 
 		public void WriteByte(int value)
@@ -40,19 +22,7 @@ namespace App.Messaging
 			return this;
 		}
 
-		public ByteBuffer5 E(byte[] data)
-		{
-			Append(data);
-			return this;
-		}
-
-		public ByteBuffer5 i(byte[] data)
-		{
-			Append(data);
-			return this;
-		}
-
-		public ByteBuffer5 j(byte[] data)
+		public ByteBuffer5 AppendBytes(byte[] data)
 		{
 			Append(data);
 			return this;
@@ -79,49 +49,21 @@ namespace App.Messaging
 			Append(data, offset, count);
 		}
 
-		public ByteBuffer5 t(string text)
-		{
-			AppendString(text);
-			return this;
-		}
-
-		public ByteBuffer5 O(string text)
-		{
-			SetString(text);
-			return this;
-		}
-
-		public ByteBuffer5 Q(byte[] data)
-		{
-			SetArray(data);
-			return this;
-		}
-
 		public void SetBytes(byte[] data)
 		{
 			SetArray(data);
 		}
 
-		public ByteBuffer5 Q(int start, int end)
+		public ByteBuffer5 DropRange(int start, int end)
 		{
 			RemoveRange(start, end);
 			return this;
 		}
 
-		public ByteBuffer5 Z(int start)
+		public ByteBuffer5 TruncateAt(int start)
 		{
 			RemoveFrom(start);
 			return this;
-		}
-
-		public byte[] B()
-		{
-			return ToArray();
-		}
-
-		public byte[] c()
-		{
-			return ToArray();
 		}
 
 		public byte[] GetBytes()
@@ -129,76 +71,16 @@ namespace App.Messaging
 			return ToArray();
 		}
 
-		public byte[] M(int start, int end)
-		{
-			return GetRange(start, end);
-		}
-
-		public byte[] Di(int start)
-		{
-			return GetTail(start);
-		}
-
-		public int F()
-		{
-			return CountBytes();
-		}
-
-		public byte DO(int index)
-		{
-			return GetByte(index);
-		}
-
-		public int Dj(byte[] pattern)
-		{
-			return Find(pattern);
-		}
-
-		public int E(byte[] pattern, int start)
-		{
-			return FindFrom(pattern, start);
-		}
-
-		public int DQ(byte[] pattern)
-		{
-			return FindLast(pattern);
-		}
-
-		public string E()
-		{
-			return GetString2();
-		}
-
-		public string p()
-		{
-			return GetString2();
-		}
-
 		public string GetText()
 		{
 			return GetString2();
-		}
-
-		public static bool x(byte[] left, byte[] right)
-		{
-			return ArraysEqual(left, right);
-		}
-
-		public static bool i(byte[] data, byte[] prefix)
-		{
-			return StartsWith(data, prefix);
-		}
-
-		public static int k(byte[] data, byte[] pattern)
-		{
-			return IndexOf(data, pattern);
 		}
 
 		/// <summary>
 		/// True when count bytes of left from leftOffset equal those of right from rightOffset
 		/// (false when either is too short).
 		/// </summary>
-		public static bool w(byte[] left, int leftOffset, byte[] right, int rightOffset, int count)
+		public static bool RegionMatches(byte[] left, int leftOffset, byte[] right, int rightOffset, int count)
 		{
 			if (left == null || right == null || leftOffset + count > left.Length || rightOffset + count > right.Length)
 			{

@@ -651,7 +651,7 @@ namespace App.Messaging
 		internal void ImportFromBytes(byte[] data, string certPassword)
 		{
 			IKeyStore store = OpenStore();
-			if (ByteBuffer5.i(data, StringUtilities.ToBytes("-----BEGIN PKCS7-----")))
+			if (ByteBuffer5.StartsWith(data, StringUtilities.ToBytes("-----BEGIN PKCS7-----")))
 			{
 				PfxStore pkcs7Store = new PfxStore();
 				pkcs7Store.Open(12, data, "");

@@ -241,7 +241,7 @@ namespace App.Messaging {
             }
             if (first == null || second == null)
                 return false;
-            return ByteBuffer5.x(CryptoHelper.StripLeadingZero(first), CryptoHelper.StripLeadingZero(second));
+            return ByteBuffer5.ArraysEqual(CryptoHelper.StripLeadingZero(first), CryptoHelper.StripLeadingZero(second));
         }
         public static bool IsSupportedOid(string oid) {
             return StringUtilities.EqualsIgnoreCase(oid, OidPrime256v1) || StringUtilities.EqualsIgnoreCase(oid, OidSecp384r1) || StringUtilities.EqualsIgnoreCase(oid, OidSecp521r1);
@@ -861,11 +861,11 @@ namespace App.Messaging {
                 return value;
             if (value.Length < length) {
                 ByteBuffer5 buffer = new ByteBuffer5();
-                while ((buffer.F() + value.Length) < length) {
-                    buffer.x((byte)0);
+                while ((buffer.CountBytes() + value.Length) < length) {
+                    buffer.Append((byte)0);
                 }
-                buffer.E(value);
-                return buffer.B();
+                buffer.AppendBytes(value);
+                return buffer.ToArray();
             }
             while ((value.Length != 0) && (value[0] == 0x00) && (value.Length > length))
                 value = CryptoHelper.StripLeadingZero(value);

@@ -609,7 +609,7 @@ namespace App.Messaging {
 		}
 		public static byte[] DeriveKeyBytes(byte[] secret, byte[] info, int length) {
 			ByteBuffer5 buffer = new ByteBuffer5();
-			return buffer.B();
+			return buffer.ToArray();
 		}
 		public static EcPoint DecodePublicPoint(byte[] encoded, string curveName) {
 			if (encoded == null) {

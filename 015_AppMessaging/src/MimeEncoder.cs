@@ -69,11 +69,11 @@ namespace App.Messaging
         /// </summary>
         private static int AppendFolded(ByteBuffer5 buffer, byte[] bytes, int lineLength, int maxLength)
         {
-            buffer.E(bytes);
+            buffer.AppendBytes(bytes);
             lineLength += bytes.Length;
             if (lineLength > maxLength)
             {
-                int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.Space), buffer.DQ(ByteConstants.Tab));
+                int breakIndex = System.Math.Max(buffer.FindLast(ByteConstants.Space), buffer.FindLast(ByteConstants.Tab));
                 if (breakIndex < 0)
                 {
                     return lineLength;
@@ -84,7 +84,7 @@ namespace App.Messaging
                 // line already ends there, so nothing is folded.
                 for (index = breakIndex - 1; index > 0; index--)
                 {
-                    byte current = buffer.DO(index);
+                    byte current = buffer.GetByte(index);
                     if (current == 10 || current == 13)
                     {
                         return lineLength;
@@ -96,10 +96,10 @@ namespace App.Messaging
                     }
                 }
 
-                byte[] tail = buffer.Di(breakIndex);
+                byte[] tail = buffer.GetTail(breakIndex);
                 // Cuts the buffer at the break, inserts ByteConstants.CrLf, then puts the tail back,
                 // so the tail starts the new line and becomes its length.
-                buffer.Z(breakIndex).E(ByteConstants.CrLf).E(tail);
+                buffer.TruncateAt(breakIndex).AppendBytes(ByteConstants.CrLf).AppendBytes(tail);
                 lineLength = tail.Length;
             }
 
@@ -110,13 +110,13 @@ namespace App.Messaging
         {
             // Finds the start of the current line as two bytes past the last ByteConstants.CrLf; a
             // result of 1 means no R was found (-1 + 2), so the line starts at 0.
-            int lineStart = buffer.DQ(ByteConstants.CrLf) + 2;
+            int lineStart = buffer.FindLast(ByteConstants.CrLf) + 2;
             if (lineStart == 1)
             {
                 lineStart = 0;
             }
 
-            int lineLength = buffer.F() - lineStart;
+            int lineLength = buffer.CountBytes() - lineStart;
             // Plain ASCII and m runs are written unencoded, word by word, so folding can only
             // break at whitespace.
             if (charset.Equals("") || charset.Equals(m))
@@ -159,7 +159,7 @@ namespace App.Messaging
             }
             else
             {
-                encoded.Q(ByteConstants.Space);
+                encoded.SetArray(ByteConstants.Space);
             }
 
             byte[] prefix = ToBytes("=?" + charset + "?B?");
@@ -176,8 +176,8 @@ namespace App.Messaging
                 // position instead; if it is still short, a nearly full line is assumed.
                 if (available < 16)
                 {
-                    int breakIndex = System.Math.Max(buffer.DQ(ByteConstants.Space), buffer.DQ(ByteConstants.Tab));
-                    available = maxLength - (buffer.F() - breakIndex);
+                    int breakIndex = System.Math.Max(buffer.FindLast(ByteConstants.Space), buffer.FindLast(ByteConstants.Tab));
+                    available = maxLength - (buffer.CountBytes() - breakIndex);
                 }
 
                 if (available < 16)
@@ -211,9 +211,9 @@ namespace App.Messaging
                     encoded.Append(ByteConstants.CrLf, 0, ByteConstants.CrLf.Length);
                 }
 
-                lineLength = AppendFolded(buffer, encoded.B(), lineLength, maxLength);
+                lineLength = AppendFolded(buffer, encoded.ToArray(), lineLength, maxLength);
                 position = end;
-                encoded.Q(ByteConstants.Space);
+                encoded.SetArray(ByteConstants.Space);
             }
         }
 
@@ -225,7 +225,7 @@ namespace App.Messaging
         public static string EncodeWords(string header, string text, int maxLength, string charset)
         {
             ByteBuffer5 buffer = new ByteBuffer5();
-            buffer.t(header);
+            buffer.AppendString(header);
             string pending = "";
             string word = "";
             string currentCharset = "";
@@ -303,7 +303,7 @@ namespace App.Messaging
 
             pending += word;
             EncodeSegment(buffer, pending.ToString(), activeCharset, previousCharset, maxLength);
-            return ToText(buffer.B());
+            return ToText(buffer.ToArray());
         }
 
         /// <summary>
@@ -444,20 +444,20 @@ namespace App.Messaging
             byte[] dot = ToBytes(".");
             byte[] lineDot = ToBytes("\n.");
             ByteBuffer5 result = new ByteBuffer5();
-            if (body.Dj(dot) == 0)
+            if (body.Find(dot) == 0)
             {
-                result.E(dot).E(dot);
+                result.AppendBytes(dot).AppendBytes(dot);
                 position = 1;
             }
 
             int found;
-            while ((found = body.E(lineDot, position)) >= 0)
+            while ((found = body.FindFrom(lineDot, position)) >= 0)
             {
-                result.E(body.M(position, found)).E(lineDot).E(dot);
+                result.AppendBytes(body.GetRange(position, found)).AppendBytes(lineDot).AppendBytes(dot);
                 position = found + 2;
             }
 
-            return result.E(body.M(position, body.F()));
+            return result.AppendBytes(body.GetRange(position, body.CountBytes()));
         }
         #endregion
         #region Methods

@@ -40,20 +40,20 @@ namespace App.Messaging
 				{
 					throw new MailException(305, "Could not read file (" + file.GetName() + ").");
 				}
-				data = buffer.B();
+				data = buffer.ToArray();
 			}
 			beginMarker = StringUtilities.ToBytes("-----BEGIN PKCS7-----");
 			endMarker = StringUtilities.ToBytes("-----END PKCS7-----");
 			// PEM-style text: strip the markers and surrounding CR/LF, then decode the body
 			// between them; otherwise data is taken as binary.
-			if (ByteBuffer5.w(beginMarker, 0, data, 0, beginMarker.Length))
+			if (ByteBuffer5.RegionMatches(beginMarker, 0, data, 0, beginMarker.Length))
 			{
 				int start = beginMarker.Length;
 				while (start < data.Length && (data[start] == 13 || data[start] == 10))
 				{
 					start++;
 				}
-				int end = ByteBuffer5.k(data, endMarker);
+				int end = ByteBuffer5.IndexOf(data, endMarker);
 				if (end < 0)
 				{
 					throw new MailException(0, "Cannot find '-----END PKCS7-----' in the P7B file.");

@@ -1491,8 +1491,8 @@ namespace App.Messaging
 			responseLength = length;
 			responseEncoding = encoding;
 			responseText = null;
-			lineBuffer.x();
-			lineBuffer.j(ijh.i());
+			lineBuffer.Reset();
+			lineBuffer.AppendBytes(ijh.i());
 			this.SetSendEnabled(true);
 			while (responseText == null)
 			{
@@ -1770,7 +1770,7 @@ namespace App.Messaging
 					negotiatedProtocol = "";
 					this.connectionState = 1;
 					this.proxyState = 0;
-					lineBuffer.x();
+					lineBuffer.Reset();
 					this.t(null);
 					connectionImpl.SetFlagEighteen(true);
 				}
@@ -2403,17 +2403,17 @@ namespace App.Messaging
 				if (lineComplete)
 				{
 					headerBuffer.Append(data, 0, data.Length);
-					int end = headerBuffer.F();
-					if (headerBuffer.DO(end - 1) == '\r')
+					int end = headerBuffer.CountBytes();
+					if (headerBuffer.GetByte(end - 1) == '\r')
 					{
 						end--;
 						length--;
 					}
-					statusLine = headerBuffer.M(0, end);
+					statusLine = headerBuffer.GetRange(0, end);
 				}
 				else
 				{
-					headerBuffer.i(data);
+					headerBuffer.AppendBytes(data);
 				}
 			}
 			else if (lineComplete)
@@ -2568,7 +2568,7 @@ namespace App.Messaging
 
 		private void HandleDigestResponse(byte[] data, bool lineComplete)
 		{
-			lineBuffer.i(data);
+			lineBuffer.AppendBytes(data);
 			if (!lineComplete && connectionImpl.GetFlagSeven())
 			{
 				return;
@@ -2583,7 +2583,7 @@ namespace App.Messaging
 			switch (this.proxyState)
 			{
 			case 1:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
 				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
@@ -2607,7 +2607,7 @@ namespace App.Messaging
 						break;
 					}
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				if (statusCode[0] == '2')
 				{
 					this.proxyState = 6;
@@ -2621,7 +2621,7 @@ namespace App.Messaging
 				}
 				break;
 			case 2:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				if (line.Length == 0)
 				{
 					if (chunked)
@@ -2662,7 +2662,7 @@ namespace App.Messaging
 			case 7:
 				try
 				{
-					this.contentLength = System.Int32.Parse(lineBuffer.E().Trim(), System.Globalization.NumberStyles.HexNumber);
+					this.contentLength = System.Int32.Parse(lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
 					bytesReceived = 0;
 					if (this.contentLength == 0)
 					{
@@ -2709,7 +2709,7 @@ namespace App.Messaging
 				this.proxyState = 5;
 				break;
 			case 5:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
 				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
@@ -2717,23 +2717,23 @@ namespace App.Messaging
 				if (statusCode[0] != '2')
 				{
 					Process(false, false);
-					RaiseError(ErrorFirewall, headerBuffer.E());
+					RaiseError(ErrorFirewall, headerBuffer.GetText());
 					string errorMessage = "Firewall error after digest authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + statusText;
 					throw new MailException(ErrorFirewall, errorMessage);
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				this.proxyState = 6;
 				connectionImpl.SetFlagSeven(savedSingleLineMode);
 				connectionImpl.SetPayload(savedSendBuffer);
 				this.OnTunnelEstablished();
 				break;
 			}
-			lineBuffer.x();
+			lineBuffer.Reset();
 		}
 
 		private void HandleNtlmResponse(byte[] data, bool lineComplete)
 		{
-			lineBuffer.i(data);
+			lineBuffer.AppendBytes(data);
 			if (!lineComplete)
 			{
 				return;
@@ -2750,7 +2750,7 @@ namespace App.Messaging
 			default:
 				return;
 			case 1:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
 				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
@@ -2774,11 +2774,11 @@ namespace App.Messaging
 						break;
 					}
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				this.proxyState = statusCode[0] == '2' ? 5 : 2;
 				return;
 			case 2:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				headerName = HeaderParser2.ParseName(line);
 				headerValue = HeaderParser2.ParseValue(line);
 				if (StringHelper.EqualsIgnoreCase(headerName, "Content-Length"))
@@ -2791,7 +2791,7 @@ namespace App.Messaging
 					string scheme = GetNegotiateScheme();
 					if (headerValue.Length > scheme.Length + 1)
 					{
-						headerBuffer.O(StringHelper.Substring(headerValue, scheme.Length + 1));
+						headerBuffer.SetString(StringHelper.Substring(headerValue, scheme.Length + 1));
 					}
 				}
 				else if (StringHelper.EqualsIgnoreCase(headerName, "Transfer-Encoding") && headerValue.Length > 0 && StringHelper.EqualsIgnoreCase(headerValue, "Chunked"))
@@ -2802,15 +2802,15 @@ namespace App.Messaging
 				{
 					this.proxyState = chunked ? 6 : 3;
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				if (this.proxyState != 3 || this.contentLength != 0)
 				{
 					return;
 				}
 				goto case 3;
 			case 3:
-				bytesReceived += lineBuffer.F() + 2;
-				lineBuffer.x();
+				bytesReceived += lineBuffer.CountBytes() + 2;
+				lineBuffer.Reset();
 				if (bytesReceived < this.contentLength)
 				{
 					return;
@@ -2820,7 +2820,7 @@ namespace App.Messaging
 					this.proxyState = 6;
 					return;
 				}
-				string token = CreateNtlmResponse(GetNegotiateScheme(), firewallSettings.O(), firewallSettings.u(), GetRemoteHost(), headerBuffer.E());
+				string token = CreateNtlmResponse(GetNegotiateScheme(), firewallSettings.O(), firewallSettings.u(), GetRemoteHost(), headerBuffer.GetText());
 				string request = "CONNECT " + GetRemoteHost() + ":" + GetRemotePort() + " HTTP/1.0\r\nProxy-Authorization: " + GetNegotiateScheme() + " " + token + "\r\nProxy-Connection: Keep-Alive\r\n" + GetUserAgentHeader() + "\r\n";
 				SendFirewallBytes(StringUtilities.ToBytes(request));
 				chunked = false;
@@ -2828,16 +2828,16 @@ namespace App.Messaging
 				this.proxyState = 4;
 				return;
 			case 6:
-				if (lineBuffer.F() > 0)
+				if (lineBuffer.CountBytes() > 0)
 				{
-					this.contentLength = System.Int32.Parse(lineBuffer.E().Trim(), System.Globalization.NumberStyles.HexNumber);
+					this.contentLength = System.Int32.Parse(lineBuffer.GetText().Trim(), System.Globalization.NumberStyles.HexNumber);
 					bytesReceived = 0;
 					this.proxyState = 3;
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				return;
 			case 4:
-				line = lineBuffer.E();
+				line = lineBuffer.GetText();
 				firstSpace = line.IndexOf(" ");
 				secondSpace = line.IndexOf(" ", firstSpace + 1);
 				statusCode = StringHelper.Substring(line, firstSpace + 1, secondSpace);
@@ -2845,15 +2845,15 @@ namespace App.Messaging
 				if (statusCode[0] != '2')
 				{
 					Process(false, false);
-					RaiseError(ErrorFirewall, headerBuffer.E());
+					RaiseError(ErrorFirewall, headerBuffer.GetText());
 					string errorMessage = "Firewall error after NTLM authentication. Expected a status code beginning with 2 but got: " + statusCode + " " + statusText;
 					throw new MailException(ErrorFirewall, errorMessage);
 				}
-				lineBuffer.x();
+				lineBuffer.Reset();
 				this.proxyState = 5;
 				return;
 			case 5:
-				lineBuffer.x();
+				lineBuffer.Reset();
 				if (lineComplete && data.Length == 0)
 				{
 					this.OnTunnelEstablished();
@@ -3225,13 +3225,13 @@ namespace App.Messaging
 						{
 						case 1:
 							connectionImpl.SetPayload(PlatformInfo.ija);
-							headerBuffer.x();
+							headerBuffer.Reset();
 							statusLine = null;
 							SendHttpConnect();
 							break;
 						case 8:
 							connectionImpl.SetFlagSeven(true);
-							headerBuffer.x();
+							headerBuffer.Reset();
 							statusLine = null;
 							digestAuth.ClearSession();
 							this.SendDigestConnect();
@@ -3239,7 +3239,7 @@ namespace App.Messaging
 						case 4:
 						case 5:
 							connectionImpl.SetFlagSeven(true);
-							headerBuffer.x();
+							headerBuffer.Reset();
 							statusLine = null;
 							this.SendNtlmConnect();
 							break;
@@ -3290,18 +3290,18 @@ namespace App.Messaging
 			{
 				if (responseText == null)
 				{
-					lineBuffer.i(data);
-					if (lineComplete || (responseLength > 0 && lineBuffer.F() >= responseLength))
+					lineBuffer.AppendBytes(data);
+					if (lineComplete || (responseLength > 0 && lineBuffer.CountBytes() >= responseLength))
 					{
 						if (responseEncoding == null)
 						{
-							responseText = lineBuffer.p();
+							responseText = lineBuffer.GetText();
 						}
 						else
 						{
-							responseText = StringUtilities.GetString(lineBuffer.B(), responseEncoding);
+							responseText = StringUtilities.GetString(lineBuffer.ToArray(), responseEncoding);
 						}
-						lineBuffer.x();
+						lineBuffer.Reset();
 						this.SetSendEnabled(false);
 					}
 				}
@@ -3583,20 +3583,20 @@ namespace App.Messaging
 			{
 				if (data != null && data.Length != 0)
 				{
-					pendingData.E(data);
+					pendingData.AppendBytes(data);
 				}
-				while (pendingData.F() >= pendingRecvSize && pendingData.F() > 0)
+				while (pendingData.CountBytes() >= pendingRecvSize && pendingData.CountBytes() > 0)
 				{
 					if (pendingRecvSize > 0)
 					{
-						byte[] chunk = pendingData.M(0, pendingRecvSize);
-						pendingData = pendingData.Q(0, pendingRecvSize);
+						byte[] chunk = pendingData.GetRange(0, pendingRecvSize);
+						pendingData = pendingData.DropRange(0, pendingRecvSize);
 						RaiseDataReceived(chunk, false);
 					}
 					else
 					{
-						data = pendingData.B();
-						pendingData.x();
+						data = pendingData.ToArray();
+						pendingData.Reset();
 						RaiseDataReceived(data, lineComplete);
 					}
 				}

@@ -1257,7 +1257,7 @@ internal sealed class ProfileStore
                   while ((count = (reader.ReadOrMinusOne(chunk))) > 0){
                     buffer.Append(chunk, 0, count);
                   }
-                  parser.FeedChars(StringUtilities.ToText(buffer.B()));
+                  parser.FeedChars(StringUtilities.ToText(buffer.ToArray()));
                   parser.SelectOrThrow("/MelmeTroGlobalProfile/");
 
                   // Child positions are 1-based, and the selection is reset to the root after each

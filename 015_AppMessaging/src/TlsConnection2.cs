@@ -3924,7 +3924,7 @@ namespace App.Messaging
                     }
                     if (hashId >= 0 && signatureId >= 0)
                     {
-                        buffer.E(new byte[]
+                        buffer.AppendBytes(new byte[]
                         {
                             (byte)hashId,
                             (byte)signatureId
@@ -3932,7 +3932,7 @@ namespace App.Messaging
                     }
                 }
             }
-            return buffer.B();
+            return buffer.ToArray();
         }
 
         internal static bool HasSignatureAlgorithm(string algorithms, string hash, string signature)

@@ -206,7 +206,7 @@ namespace App.Messaging
 				if (!this.IsConnected())
 				{
 					this.SetSendEnabled(false);
-					this.ReadBuffer.x();
+					this.ReadBuffer.Reset();
 					this.Process(true, true);
 				}
 			}
@@ -539,14 +539,14 @@ namespace App.Messaging
 			byte[] terminator = this.GetSendBuffer();
 			if (terminator.Length != 0)
 			{
-				num = this.ReadBuffer.Dj(terminator);
+				num = this.ReadBuffer.Find(terminator);
 				num2 = terminator.Length;
 			}
 			if (!(num == -1) && capture)
 			{
-				byte[] array = this.ReadBuffer.c();
+				byte[] array = this.ReadBuffer.ToArray();
 				this.ResponseText = this.DecodeText(array, 0, num);
-				this.ReadBuffer.Q(0, num + num2);
+				this.ReadBuffer.DropRange(0, num + num2);
 			}
 			return !(num == -1);
 		}
@@ -556,7 +556,7 @@ namespace App.Messaging
 			((PlatformInfo)this).E();
 			this.ResponseText = null;
 			// A reply already sitting in the buffer is taken without reading from the socket.
-			if (this.ReadBuffer.F() > 0 && this.TryReceive())
+			if (this.ReadBuffer.CountBytes() > 0 && this.TryReceive())
 			{
 				return;
 			}
@@ -592,7 +592,7 @@ namespace App.Messaging
 			{
 				((PlatformInfo)this).E();
 				this.ResponseText = null;
-				if (this.ReadBuffer.F() <= 0 || !this.TryReceive())
+				if (this.ReadBuffer.CountBytes() <= 0 || !this.TryReceive())
 				{
 					this.SetSendEnabled(true);
 					((ArchiveEntryBase)this).NN();
@@ -610,18 +610,18 @@ namespace App.Messaging
 		{
 			// When the buffer is empty and the chunk is complete, the whole chunk is taken as the
 			// reply without searching for a terminator.
-			if (this.ReadBuffer.F() == 0 && complete)
+			if (this.ReadBuffer.CountBytes() == 0 && complete)
 			{
 				this.ResponseText = this.DecodeText(data, 0, data.Length);
 				this.SetSendEnabled(false);
 				return;
 			}
-			this.ReadBuffer.i(data);
+			this.ReadBuffer.AppendBytes(data);
 			if (complete)
 			{
 				// On a complete chunk, the terminator is appended so the buffered data can always
 				// be split off as a reply.
-				this.ReadBuffer.t(StringUtilities.ToText(this.GetSendBuffer()));
+				this.ReadBuffer.AppendString(StringUtilities.ToText(this.GetSendBuffer()));
 			}
 			if (this.TryReceive())
 			{

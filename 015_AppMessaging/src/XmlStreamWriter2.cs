@@ -119,7 +119,7 @@ namespace App.Messaging
 		
 		public byte[] GetBuffer()
 		{
-			return buffer.B();
+			return buffer.ToArray();
 		}
 		
 		public int GetElementCount()
@@ -167,7 +167,7 @@ namespace App.Messaging
 			catch(MailException)
 			{
 			}
-			buffer.x();
+			buffer.Reset();
 			elementStack.u();
 			state = 0;
 			depth = 0;
@@ -657,7 +657,7 @@ namespace App.Messaging
 				}
 			}
 			else {
-				buffer.E(data);
+				buffer.AppendBytes(data);
 			}
 		}
 		
