@@ -626,7 +626,7 @@ namespace App.Messaging {
                                 if  (blockKind != 3 && blockKind != 4)  {
                                     break;
                                 }
-                                // wC returns the position of "/", so any match after the start
+                                // IndexOf returns the position of "/", so any match after the start
                                 // gives kind 3.
                                 blockKind = (line.IndexOf ("/") > 0) ? (3) : (4);
                                 break;

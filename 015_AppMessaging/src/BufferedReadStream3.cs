@@ -118,7 +118,7 @@ namespace App.Messaging
         {
             // Positions are reset first, so bufferLength stays 0, read as end of data, when
             // nothing new arrives. source.oe is called only when buffer.CountBytes() is not positive. At
-            // most 131072 bytes are copied per fill, and that amount is then passed to buffer.wX.
+            // most 131072 bytes are copied per fill, and that amount is then passed to buffer.RemoveHead.
             readPos = 0;
             bufferLength = 0;
             if (buffer.CountBytes() <= 0)
