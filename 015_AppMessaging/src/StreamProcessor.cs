@@ -1258,7 +1258,7 @@ internal sealed class TreeFileWriter
 		ByteStream k = null;
 		try
 		{
-			k = (ByteStream)FileHandle.OpenByteStream(fn, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
+			k = FileHandle.OpenByteStream(fn, FileMode.Create, FileAccess.ReadWrite, FileShare.Read);
 			WriteSignature(k);
 			XmlNode2 rod = p.DocumentRoot;
 			
@@ -1383,7 +1383,7 @@ internal sealed class TreeFileReader
 		ByteStream k = null;
 		try
 		{
-			k = (ByteStream) FileHandle.OpenByteStream(fn, FileMode.Open, FileAccess.Read, FileShare.Read);
+			k = FileHandle.OpenByteStream(fn, FileMode.Open, FileAccess.Read, FileShare.Read);
 			
 		}
 		catch(Exception e)
