@@ -20,13 +20,13 @@ namespace App.Messaging
         public static readonly byte[] f = new byte[0];
         public static readonly byte[] EmptyBytes = new byte[0];
         public static readonly byte[] EmptyData = new byte[0];
-        public static readonly byte[] csv = new byte[] { 13 };
+        public static readonly byte[] CarriageReturn = new byte[] { 13 };
         public static readonly byte[] l = new byte[] { 10 };
         public static readonly byte[] LineFeed = new byte[] { 10 };
         public static readonly byte[] CrLf = new byte[] { 13, 10 };
-        public static readonly byte[] csw = new byte[] { 13, 10 };
+        public static readonly byte[] LineBreak = new byte[] { 13, 10 };
         /// <summary>A blank line: the end of a header block.</summary>
-        public static readonly byte[] csx = new byte[] { 13, 10, 13, 10 };
+        public static readonly byte[] BlankLine = new byte[] { 13, 10, 13, 10 };
         public static readonly byte[] HeaderSeparator = new byte[] { 13, 10, 13, 10 };
         public static readonly byte[] EndOfDataMarker = new byte[] { 13, 10, 13, 10 };
 
@@ -41,11 +41,6 @@ namespace App.Messaging
         private static bool fipsMode;
 
         /// <summary>FIPS compliant mode: algorithms that are not FIPS approved are refused.</summary>
-        public static bool ctb
-        {
-            get { return fipsMode; }
-        }
-
         public static bool FipsMode
         {
             get { return fipsMode; }
@@ -151,11 +146,6 @@ namespace App.Messaging
             this.pendingError = error;
         }
 
-        public void XR(CodedException error)
-        {
-            this.pendingError = error;
-        }
-
         public void y()
         {
             this.pendingError = null;
@@ -201,7 +191,7 @@ namespace App.Messaging
 
         // ---- charset, mode, security API ----
 
-        public string qK()
+        public string GetCharset()
         {
             return this.charset;
         }

@@ -109,7 +109,7 @@ internal sealed class Base64EncodeStream:ByteStream
     }
     private void AppendLineBreak()
     {
-        output[length++]=AuthenticatorSettings.csv[0];
+        output[length++]=AuthenticatorSettings.CarriageReturn[0];
         output[length++]=AuthenticatorSettings.l[0];
         lineLength=0;
     }

@@ -559,7 +559,7 @@ namespace App.Messaging {
                 connection.SetTcpNoDelay(this.GetTcpNoDelay());
                 connection.SetUseHttpPolicyFileMethod(this.GetUseHttpPolicyFileMethod());
                 connection.XX(this.O());
-                connection.k(this.qK());
+                connection.k(this.GetCharset());
                 ((BaseCodec)connection).SetRecipientCertPath(((BaseCodec)this).GetLevel());
                 connection.ReadText(((BaseCodec)this).IsOaepEnabled());
                 connection.SetBindAsTransmitter(base.GetResponse());

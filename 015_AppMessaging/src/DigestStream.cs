@@ -146,7 +146,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				if (micAlgorithm == 2 && !AuthenticatorSettings.ctb)
+				if (micAlgorithm == 2 && !AuthenticatorSettings.FipsMode)
 				{
 					hashEngine = new HashEngine("md5");
 				}

@@ -261,7 +261,7 @@ namespace App.Messaging
 
         private void PrepareConnection()
         {
-            channel.XR(null);
+            channel.SetPendingError(null);
             if (useTcp)
             {
                 if (!channel.GetSourceAddress())
@@ -680,7 +680,7 @@ namespace App.Messaging
                     }
                     catch (CodedException ex)
                     {
-                        XR(ex);
+                        SetPendingError(ex);
                     }
                 }
                 Platform.PulseAll(base.a);

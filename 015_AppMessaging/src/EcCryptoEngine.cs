@@ -580,7 +580,7 @@ namespace App.Messaging
 				}
 				// The engine is rebuilt only when the flag really changes, which drops the loaded
 				// key material and any engine options set so far.
-				if (AuthenticatorSettings.ctb != p.GetBool ()) 
+				if (AuthenticatorSettings.FipsMode != p.GetBool ()) 
 				{
 					base.ApplySetting (p);
 					cryptoEngine = CreateEngine();
@@ -1262,7 +1262,7 @@ namespace App.Messaging
 		{
 			if (allowed == false) 
 			{
-                if (AuthenticatorSettings.ctb == true)
+                if (AuthenticatorSettings.FipsMode == true)
 				{
                     throw new CodedException(101, "This operation is not supported in FIPS compliance mode.");
 				}

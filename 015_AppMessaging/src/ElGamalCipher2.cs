@@ -166,7 +166,7 @@ namespace App.Messaging
                 }
                 // The algorithm object is created again only when the FIPS setting really changes,
                 // so a backend picked under the old setting is not kept.
-                if (AuthenticatorSettings.ctb != request.GetBool())
+                if (AuthenticatorSettings.FipsMode != request.GetBool())
                 {
                     base.GetProperty(request);
                     this.elGamal = (ElGamalAlgorithm)SignatureHelpers.ParseCertificate("elgamal");

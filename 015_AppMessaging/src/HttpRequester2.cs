@@ -2017,7 +2017,7 @@ namespace App.Messaging
                         {
                             LogVerbose("\r\n", RequestBody);
                         }
-                        Send(AuthenticatorSettings.csw, 1);
+                        Send(AuthenticatorSettings.LineBreak, 1);
                     }
                 }
                 return;
@@ -2539,7 +2539,7 @@ namespace App.Messaging
                 case StateHeaders:
                     if (length > 0)
                     {
-                        responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.csw);
+                        responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.LineBreak);
                         string headerLine = StringUtil2.ToLatin1String(data, 0, length);
                         string headerName = HeaderParser.ExtractName(headerLine);
                         string headerValue = HeaderParser.ExtractValue(headerLine);
@@ -2682,7 +2682,7 @@ namespace App.Messaging
                     {
                         if (length > 0)
                         {
-                            responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.csw);
+                            responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.LineBreak);
                             string footerLine = StringUtil2.ToLatin1String(data, 0, length);
                             string footerName = HeaderParser.ExtractName(footerLine);
                             string footerValue = HeaderParser.ExtractValue(footerLine);
@@ -2903,7 +2903,7 @@ namespace App.Messaging
                 string name = (string)((ObjectList)eventData).s(0);
                 string value = (string)((ObjectList)eventData).s(1);
                 byte[] headerBytes = StringUtil2.GetUtf8Bytes(name + ":" + value);
-                responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.csw);
+                responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.LineBreak);
                 if (logLevel >= 3) {
                     LogVerbose((StringUtil2.DecodeUtf8(headerBytes)), ResponseHeaders);
                 }
@@ -3087,7 +3087,7 @@ namespace App.Messaging
             bool lastResponse = GetLastResponse();
             base.SetUsePlatformClient(false);
             base.SetSingleLineMode(lineMode);
-            SetLineTerminator(lineMode ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+            SetLineTerminator(lineMode ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
             connection.SetMaxReadLength((int)count);
             base.SetUsePlatformClient(lastResponse);
         }
@@ -3821,7 +3821,7 @@ namespace App.Messaging
         {
             urlEncoder.SetUrlSafe('/', !isQuery);
             urlEncoder.SetUrlSafe('=', isQuery);
-            urlEncoder.SetPlain(StringUtil2.GetBytes(value, qK()));
+            urlEncoder.SetPlain(StringUtil2.GetBytes(value, GetCharset()));
             urlEncoder.EncodePlain();
             return StringUtil2.ToLatin1String(urlEncoder.GetEncoded());
         }

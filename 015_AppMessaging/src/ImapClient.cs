@@ -244,7 +244,7 @@ namespace App.Messaging {
             storeCommand = "";
             storeFlags = "";
             includeHeaders = false;
-            SetLineTerminator(AuthenticatorSettings.csw);
+            SetLineTerminator(AuthenticatorSettings.LineBreak);
             codec.SetOverwrite(true);
 
             try {
@@ -580,7 +580,7 @@ namespace App.Messaging {
                             OpenTargetFile(0);
                         }
                     } catch (CodedException ex) {
-                        XR(ex);
+                        SetPendingError(ex);
                         y(ex);
                     }
 
@@ -605,7 +605,7 @@ namespace App.Messaging {
                             OpenTargetFile(0);
                         }
                     } catch (CodedException ex) {
-                        XR(ex);
+                        SetPendingError(ex);
                         y(ex);
                     }
 
@@ -1134,7 +1134,7 @@ namespace App.Messaging {
                         }
 
                         connection.SetMaxReadLength(0);
-                        SetLineTerminator(AuthenticatorSettings.csw);
+                        SetLineTerminator(AuthenticatorSettings.LineBreak);
                     }
                 }
 
@@ -1738,9 +1738,9 @@ namespace App.Messaging {
             for (int index = 0; index < lines.Length; ++index) {
                 if (includeHeaders && HasPendingData()) {
                     try {
-                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.s()), AuthenticatorSettings.csw);
+                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.s()), AuthenticatorSettings.LineBreak);
                     } catch (CodedException ex) {
-                        XR(ex);
+                        SetPendingError(ex);
                         y(ex);
                     }
 
@@ -1768,9 +1768,9 @@ namespace App.Messaging {
 
             if (includeHeaders && HasPendingData()) {
                 try {
-                    WriteChunkWithSuffix(AuthenticatorSettings.f, AuthenticatorSettings.csw);
+                    WriteChunkWithSuffix(AuthenticatorSettings.f, AuthenticatorSettings.LineBreak);
                 } catch (CodedException ex) {
-                    XR(ex);
+                    SetPendingError(ex);
                     y(ex);
                 }
 
@@ -1828,7 +1828,7 @@ namespace App.Messaging {
                 }
             } catch (CodedException ex) {
                 y(ex);
-                XR(ex);
+                SetPendingError(ex);
                 return;
             }
 
@@ -1839,7 +1839,7 @@ namespace App.Messaging {
             if (appendNewLine) {
                 byte[] extended = new byte[data.Length + 2];
                 ArrayUtil.u(data, 0, extended, 0, data.Length);
-                ArrayUtil.u(AuthenticatorSettings.csw, 0, extended, data.Length, 2);
+                ArrayUtil.u(AuthenticatorSettings.LineBreak, 0, extended, data.Length, 2);
                 data = extended;
                 line = line + "\r\n";
             }
@@ -1848,7 +1848,7 @@ namespace App.Messaging {
                 try {
                     WriteChunkWithSuffix(data, AuthenticatorSettings.f);
                 } catch (CodedException ex) {
-                    XR(ex);
+                    SetPendingError(ex);
                     y(ex);
                 }
             }
@@ -1916,7 +1916,7 @@ namespace App.Messaging {
                         OpenTargetFile(0);
                     }
                 } catch (CodedException ex) {
-                    XR(ex);
+                    SetPendingError(ex);
                     y(ex);
                 }
             }
@@ -2025,7 +2025,7 @@ namespace App.Messaging {
                 OnStatusText(1, base.received);
                 OnStatusText(0, literal);
                 SendLine(literal);
-                SendAndWait(AuthenticatorSettings.csw);
+                SendAndWait(AuthenticatorSettings.LineBreak);
             }
 
             while (readResponse) {
@@ -2456,7 +2456,7 @@ namespace App.Messaging {
                         command = "";
                         criteria = searchCriteria;
                         if (sortCriteria.Length > 0) {
-                            string charset = qK();
+                            string charset = GetCharset();
                             if (charset.Length == 0) {
                                 charset = "UTF-8";
                             }
@@ -2814,7 +2814,7 @@ namespace App.Messaging {
                 RequireSelected();
                 searchResult = "";
                 String criteriaList = (GetSortCriteria().StartsWith(OpenParen) ? "" : OpenParen) + sortCriteria + (GetSortCriteria().EndsWith(CloseParen) ? "" : CloseParen);
-                String charset = qK().Length > 0 ? qK() : "UTF-8";
+                String charset = GetCharset().Length > 0 ? GetCharset() : "UTF-8";
                 String searchKeys = GetMessageSet().Length > 0 ? messageSet : searchCriteria.Length > 0 ? searchCriteria : "ALL";
                 subAction = ActionSort;
                 RunCommand(useUids ? "UID SORT" : "SORT", criteriaList + " " + charset + " " + searchKeys);

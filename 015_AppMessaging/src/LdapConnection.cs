@@ -2747,12 +2747,12 @@ break;
  {
  if ((this.extendedName.Length != 0) && !ByteBuffer4.ArrayEquals(this.extendedName, StartTlsOid))
  {
- this.XR(new CodedException(336, "Protocol error."));
+ this.SetPendingError(new CodedException(336, "Protocol error."));
  }
  else if (this.resultCode != 0)
  {
  string message = "Cannot establish secure connection. Server error code [" + this.resultCode + "]";
- this.XR(new CodedException(336, message));
+ this.SetPendingError(new CodedException(336, message));
  }
  else
  {
@@ -2776,7 +2776,7 @@ break;
  this.resultCode = 336;
  this.resultDescription = "unknown response type: " + op.A() + ".";
  this.AppendField(this.resultDescription, null, trace);
- this.XR(new CodedException(336, "LDAP protocol error. " + this.resultDescription));
+ this.SetPendingError(new CodedException(336, "LDAP protocol error. " + this.resultDescription));
  this.y(((AuthenticatorSettings)this).o);
  break;
  }

@@ -553,9 +553,9 @@ namespace App.Messaging {
 
 		public string GetPartText(int index) {
 			try {
-				// Decodes the stored bytes into text using the value from qK on the builder's
+				// Decodes the stored bytes into text using the value from GetCharset on the builder's
 				// AuthenticatorSettings view.
-				return StringEncoder.B(((InlineImage)this.builder.GetInlineImages()[index]).F(), ((AuthenticatorSettings)this.builder).qK());
+				return StringEncoder.B(((InlineImage)this.builder.GetInlineImages()[index]).F(), ((AuthenticatorSettings)this.builder).GetCharset());
 			}
 			catch (CodedException e) {
 				throw new AdapterException(e);

@@ -618,7 +618,7 @@ namespace App.Messaging
 			inPre = false;
 			baseUrl = "";
 			parser.FinishDocument();
-			parser.SetPreservePrefixes(((AuthenticatorSettings)this).qK());
+			parser.SetPreservePrefixes(((AuthenticatorSettings)this).GetCharset());
 			try
 			{
 				if (sourceHtml.Length > 0 || inputStream != null)

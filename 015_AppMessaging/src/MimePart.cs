@@ -93,7 +93,7 @@ namespace App.Messaging {
 			this.owner = message;
 			if (message != null) {
 				this.SetEncoded(message.ResetState());
-				this.Charset = message.qK();
+				this.Charset = message.GetCharset();
 			}
 		}
 		public bool IsEncoded() {
@@ -397,7 +397,7 @@ namespace App.Messaging {
 				this.owner.WritePart(this, asText);
 				this.IsDataReady = true;
 				if (StringUtil2.IsNullOrEmpty(this.Charset)) {
-					this.Charset = this.owner.qK();
+					this.Charset = this.owner.GetCharset();
 				}
 				this.owner = null;
 				this.DataPosition = 0L;

@@ -322,7 +322,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 					// Form values are converted with this instance's charset before being added as
 					// parts. Content id, encoding index and transfer encoding are cleared so each
 					// field goes out as plain text.
-					formVar.SetData(StringUtil2.GetBytes(formVar.u(), this.qK()));
+					formVar.SetData(StringUtil2.GetBytes(formVar.u(), this.GetCharset()));
 					if (formVar.O())
 						formVar.SetContentId("");
 					

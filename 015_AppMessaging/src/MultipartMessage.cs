@@ -802,12 +802,12 @@ namespace App.Messaging
 		/// </summary>
 		internal void ParseMessage(ByteStream stream, long length)
 		{
-			BoundaryScanner scanner = new BoundaryScanner(new ProgressReportingStream(stream, length, 0, 100, this, base.a), AuthenticatorSettings.csx);
+			BoundaryScanner scanner = new BoundaryScanner(new ProgressReportingStream(stream, length, 0, 100, this, base.a), AuthenticatorSettings.BlankLine);
 			if (this.headerData.Length == 0)
 			{
 				ByteBuffer4 sb = new ByteBuffer4();
 				sb.AssignAll(scanner.ReadAllBytes());
-				sb.Append(AuthenticatorSettings.csw);
+				sb.Append(AuthenticatorSettings.LineBreak);
 				this.headerData = sb.ToArray();
 			}
 			
@@ -863,7 +863,7 @@ namespace App.Messaging
 				while (maxParts == -1 || parts.F() < maxParts)
 				{
 					scanner.SetCheckTerminator(false);
-					scanner.SetBoundary(AuthenticatorSettings.csx);
+					scanner.SetBoundary(AuthenticatorSettings.BlankLine);
 					// Reads the rest of the boundary line. A line starting with "--" is the
 					// closing boundary; a line starting with CRLF means headers follow directly.
 					byte[] skipped = scanner.ReadAllBytes();
@@ -875,9 +875,9 @@ namespace App.Messaging
 					{
 						skipped = scanner.ReadAllBytes();
 						
-						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.csw))
+						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.LineBreak))
 						{
-							ByteBuffer4 sb = new ByteBuffer4(AuthenticatorSettings.csw);
+							ByteBuffer4 sb = new ByteBuffer4(AuthenticatorSettings.LineBreak);
 							sb.Append(skipped);
 							skipped = sb.ToArray();
 						}
@@ -889,13 +889,13 @@ namespace App.Messaging
 					}
 					
 					MimePart p = CreateNewPart();
-					if (ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.csw))
+					if (ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.LineBreak))
 					{
 						ByteBuffer4 sb = new ByteBuffer4();
 						// Drops the leading CRLF and terminates the header block with one, so
 						// ReadPartHeaders sees a complete header section.
 						sb.Assign(skipped, 2, skipped.Length - 2);
-						sb.Append(AuthenticatorSettings.csw);
+						sb.Append(AuthenticatorSettings.LineBreak);
 						this.headerData = sb.ToArray();
 					}
 					else
@@ -1179,7 +1179,7 @@ namespace App.Messaging
 			{
 				if (this.writeLeadingCrlf)
 				{
-					WriteBytes(stream, AuthenticatorSettings.csw);
+					WriteBytes(stream, AuthenticatorSettings.LineBreak);
 				}
 				
 				byte[] boundaryStr = StringUtil2.GetLatin1Bytes("--" + GetBoundary());
@@ -1198,13 +1198,13 @@ namespace App.Messaging
 				for (int i = 0; i < this.parts.F(); i++)
 				{
 					MimePart p = this.GetPart(i);
-					WriteBytes(stream, AuthenticatorSettings.csw);
+					WriteBytes(stream, AuthenticatorSettings.LineBreak);
 					WriteBytes(stream, StringUtil2.GetLatin1Bytes(BuildHeaderText(p)));
-					WriteBytes(stream, AuthenticatorSettings.csw);
+					WriteBytes(stream, AuthenticatorSettings.LineBreak);
 					
 					WritePartAt(stream, i);
 					
-					WriteBytes(stream, AuthenticatorSettings.csw);
+					WriteBytes(stream, AuthenticatorSettings.LineBreak);
 					WriteBytes(stream, boundaryStr);
 				}
 				

@@ -388,7 +388,7 @@ namespace App.Messaging {
 			return Attributes;
 		}
 		internal static void DeriveBcryptKey(string passphrase, string kdfName, byte[] salt, int rounds, byte[] key, byte[] iv) {
-			if (AuthenticatorSettings.ctb) {
+			if (AuthenticatorSettings.FipsMode) {
 				throw new CryptoException("OpenSSH formatted keys are not supported in FIPS compliance mode.");
 			}
 			if (StringUtil2.EqualsIgnoreCase(kdfName, "bcrypt")) {

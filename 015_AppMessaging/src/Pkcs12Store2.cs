@@ -336,7 +336,7 @@ byte[] key = derivation.DeriveKey(pbeParameters.Parameters.Value, keyBits / 8);
 byte[] iv = derivation.DeriveIv(pbeParameters.Parameters.Value, 8);
 if (algorithmOid.Equals("1.2.840.113549.1.12.1.1") || algorithmOid.Equals("1.2.840.113549.1.12.1.2"))
 {
-if (AuthenticatorSettings.ctb)
+if (AuthenticatorSettings.FipsMode)
 {
 throw new CryptoException("Error decrypting. RC4 is not supported in FIPS compliance mode.");
 }

@@ -82,7 +82,7 @@ namespace App.Messaging {
 			if(initArgs is IPop3Listener) {
 				listener=(IPop3Listener)initArgs;
 			}
-			UH(AuthenticatorSettings.csw);
+			UH(AuthenticatorSettings.LineBreak);
 			try {
 				Ug(DefaultPort);
 			}
@@ -494,7 +494,7 @@ namespace App.Messaging {
 								OpenTargetFile(0);
 							}
 							catch(CodedException ex) {
-								XR(ex);
+								SetPendingError(ex);
 								y(ex);
 							}
 						}
@@ -955,7 +955,7 @@ namespace App.Messaging {
 					OpenTargetFile(0);
 				}
 				catch(CodedException ex) {
-					XR(ex);
+					SetPendingError(ex);
 					y(ex);
 				}
 			}
@@ -989,14 +989,14 @@ namespace App.Messaging {
 
 				if(includeHeaders) {
 					try {
-						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
 					}
 					catch(CodedException ex) {
-						XR(ex);
+						SetPendingError(ex);
 						y(ex);
 					}
 					if(messageBody!=null && populateMessageText) {
-						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
 					}
 				}
 
@@ -1047,7 +1047,7 @@ namespace App.Messaging {
 								}
 							}
 							catch(CodedException ex) {
-								XR(ex);
+								SetPendingError(ex);
 								y(ex);
 							}
 						}
@@ -1113,14 +1113,14 @@ namespace App.Messaging {
 				}
 
 				try {
-					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
 				}
 				catch(CodedException ex) {
-					XR(ex);
+					SetPendingError(ex);
 					y(ex);
 				}
 				if(messageBody!=null && populateMessageText) {
-					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.csw : AuthenticatorSettings.f);
+					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
 				}
 
 				//If CTE translation was set, decode first:

@@ -158,8 +158,8 @@ namespace App.Messaging
             try
             {
                 // The text is turned into bytes by StringEncoder.L, using the value the document
-                // returns from qK(), and then loaded like the byte overloads.
-                this.document.LoadFromBytes(StringEncoder.L(value, this.document.qK()));
+                // returns from GetCharset(), and then loaded like the byte overloads.
+                this.document.LoadFromBytes(StringEncoder.L(value, this.document.GetCharset()));
             }
             catch (CodedException ex)
             {

@@ -178,10 +178,10 @@ namespace App.Messaging {
             // for a 10-byte file with a BOM, 7 bytes are decoded starting at offset 3.
             if (ByteBuffer4.StartsWith(bq, Utf8Bom)) {
                 // this is utf-8 with a UTF-8 byte order mark, remove it
-                ParseText(StringUtil2.GetString(bq, Utf8Bom.Length, bq.Length - Utf8Bom.Length, qK()), true);
+                ParseText(StringUtil2.GetString(bq, Utf8Bom.Length, bq.Length - Utf8Bom.Length, GetCharset()), true);
             }
             else {
-                ParseText(StringUtil2.GetString(bq, qK()), true);
+                ParseText(StringUtil2.GetString(bq, GetCharset()), true);
             }
         }
 

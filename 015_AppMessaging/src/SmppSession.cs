@@ -1819,7 +1819,7 @@ namespace App.Messaging
 					try {
 						if (lastCommandStatus != 0) {
 							String msg = "SMPP protocol error: " + ErrToString(lastCommandStatus) + ".";
-							XR(new CodedException(620, msg));
+							SetPendingError(new CodedException(620, msg));
 						}
 						else if (mIsWaitingResponse && lastCommandId == expectedResponseId && seq == sequenceNumber - 1) {
 							lastResponseSequence = seq;
@@ -1843,7 +1843,7 @@ namespace App.Messaging
 								else {
 									WritePdu(5 | ResponseFlag, seq, 0, outPdu);
 								}
-								XR(null);
+								SetPendingError(null);
 							}
 							finally {
 								SetEsmClass(savedEsmClass);
@@ -1858,7 +1858,7 @@ namespace App.Messaging
 						}
 					}
 					catch (CodedException fe) {
-						XR(fe);
+						SetPendingError(fe);
 					}
 					readState = 0;
 					receivedCount = 0;
@@ -2295,11 +2295,11 @@ namespace App.Messaging
 			switch (a) {
 			case 98:
 				mIsWaitingResponse = false;
-				XR(new CodedException(620, message.Reset() + ": " + message.ErrorMessage()));
+				SetPendingError(new CodedException(620, message.Reset() + ": " + message.ErrorMessage()));
 				break;
 			case 99:
 				mIsWaitingResponse = false;
-				XR(new CodedException(620, "Nack error: " + message.ReadStringValue()));
+				SetPendingError(new CodedException(620, "Nack error: " + message.ReadStringValue()));
 				break;
 			case 20: {
 				int partSeq = 0;

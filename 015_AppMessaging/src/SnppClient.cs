@@ -40,7 +40,7 @@ namespace App.Messaging
                 this.listener = (IPagerListener)owner;
             }
 
-            this.UH(AuthenticatorSettings.csw);
+            this.UH(AuthenticatorSettings.LineBreak);
 
             this.TL(true);
 

@@ -723,7 +723,7 @@ namespace App.Messaging
             catch (CodedException ex)
             {
                 this.SetPostData(AuthenticatorSettings.f);
-                this.XR(ex);
+                this.SetPendingError(ex);
                 return;
             }
             finally

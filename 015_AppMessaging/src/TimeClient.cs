@@ -190,7 +190,7 @@ namespace App.Messaging {
 			}
 			catch (System.Exception exception) {
 				string message = "Could not set system time: " + CodedException.GetMessage(exception);
-				XR(new CodedException(700, message));
+				SetPendingError(new CodedException(700, message));
 			}
 			this.utcTime = utc.ToString("MM/dd/yyyy HH:mm:ss");
 			if (this.returnSecondsFraction) {

@@ -590,7 +590,7 @@ namespace App.Messaging {
       try {
         DetectEncoding(stream);
         k(this.documentEncoding);
-        System.IO.StreamReader reader = new System.IO.StreamReader((Stream)stream, System.Text.Encoding.GetEncoding(qK()));
+        System.IO.StreamReader reader = new System.IO.StreamReader((Stream)stream, System.Text.Encoding.GetEncoding(GetCharset()));
         char[] chunk = new char[4096];
         int count = 0;
         while ((count = reader.Read(chunk, 0, (chunk.Length))) > 0) {
@@ -611,7 +611,7 @@ namespace App.Messaging {
         ByteStream input = new FileContentStream(path);
         DetectEncoding(input);
         k(this.documentEncoding);
-        reader = Platform.CreateReaderWithEncoding((ByteStream)(Stream)new BufferedInput((Stream)input), qK());
+        reader = Platform.CreateReaderWithEncoding((ByteStream)(Stream)new BufferedInput((Stream)input), GetCharset());
         char[] chunk = new char[10000];
         int count = 0;
         while ((count = reader.Read(chunk, 0, (chunk.Length))) > 0) {
@@ -893,7 +893,7 @@ namespace App.Messaging {
       lastValue = "";
       lastXPath = "";
       lastXPathNode = null;
-      this.XR(null);
+      this.SetPendingError(null);
     }
     /// <summary>
     /// Flushes trailing text and checks the document ended cleanly: no unclosed elements, a DOM
