@@ -158,7 +158,7 @@ namespace App.Messaging
 				// footer is compared on the last block before that block is decrypted.
 				Authenticator.Transform(Buffer, start, BufferLength-start, Buffer, start);
 				if(lastBlock) {
-					Authenticator.ProcessBlock(PlatformInfo.iir, 0, 0);
+					Authenticator.ProcessBlock(PlatformInfo.EmptyBytes, 0, 0);
 					byte[] mac = CryptoHelper.s(Authenticator);
 					for(int index=0; index<Footer.Length; index++) {
 						if(Footer[index] != mac[index]) { // ? <= hmac fail  (Unable to authenticate content)

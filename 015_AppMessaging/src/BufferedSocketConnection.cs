@@ -137,7 +137,7 @@ namespace App.Messaging
 
 		public bool GetAutoProcess()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return AutoProcess;
 			}
@@ -145,7 +145,7 @@ namespace App.Messaging
 
 		public void SetAutoProcess(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				AutoProcess = value;
 				if (value)
@@ -182,7 +182,7 @@ namespace App.Messaging
 
 		public void SetLineMode(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				lineMode = value;
 				if (AutoProcess)
@@ -194,7 +194,7 @@ namespace App.Messaging
 
 		public byte[] GetDelimiters()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return delimiters;
 			}
@@ -202,7 +202,7 @@ namespace App.Messaging
 
 		public void SetDelimiters(byte[] value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				delimiters = value;
 				if (AutoProcess)
@@ -213,14 +213,14 @@ namespace App.Messaging
 		}
 		public int GetBlockSize()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return blockSize;
 			}
 		}
 		public void SetBlockSize(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				// Clamped to RingBuffer.Length - 1, the largest amount the ring can hold.
 				if (value >= RingBuffer.Length)
@@ -236,14 +236,14 @@ namespace App.Messaging
 		}
 		public int GetReadLimit()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return readLimit;
 			}
 		}
 		public void SetReadLimit(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				readLimit = value;
 				if (AutoProcess)
@@ -337,7 +337,7 @@ namespace App.Messaging
 
 		public void Open(bool connect)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				// An existing socket means connected or still connecting. Either way the caller
 				// must close it first, because a second connect is refused.
@@ -415,7 +415,7 @@ namespace App.Messaging
 		 */
 		public void Send(byte[] data, int offset, int count)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (CurrentSocket == null)
 				{
@@ -436,7 +436,7 @@ namespace App.Messaging
 		{
 			// A non-blocking send fails with ErrorWouldBlock unless an operation was flagged as
 			// pending. The flag is cleared by each send.
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (!OperationPending && !blocking)
 				{
@@ -649,7 +649,7 @@ namespace App.Messaging
 
 		protected bool IsConnectedState()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return ConnectionState == 1;
 			}
@@ -657,7 +657,7 @@ namespace App.Messaging
 
 		protected void ResetConnection()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (ActiveStream != null)
 				{
@@ -679,7 +679,7 @@ namespace App.Messaging
 		{
 			if (connectMode == 0)
 			{
-				PlatformUtils.PulseAllWaiters(ijk);
+				PlatformUtils.PulseAllWaiters(SyncRoot);
 			}
 			Host.r(0);
 			OnFailed(null);
@@ -697,7 +697,7 @@ namespace App.Messaging
 				((PlatformInfo)Host).e = error;
 			}
 			OnFailed(error);
-			PlatformUtils.PulseAllWaiters(ijk);
+			PlatformUtils.PulseAllWaiters(SyncRoot);
 		}
 
 		/// <summary>
@@ -791,7 +791,7 @@ namespace App.Messaging
 			// Such callers only wake waiters, and the running pump picks up the new data.
 			if (pumping || (Host.iep != null && Thread.CurrentThread != Host.iep))
 			{
-				PlatformUtils.PulseAllWaiters(ijk);
+				PlatformUtils.PulseAllWaiters(SyncRoot);
 				return;
 			}
 			pumping = true;
@@ -889,7 +889,7 @@ namespace App.Messaging
 		private long GetReceiveRate()
 		{
 			long now, rate;
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				now = Clock.j();
 				if (now - rateWindowStart > 60000L)
@@ -1012,12 +1012,12 @@ namespace App.Messaging
 
 		public void SetStreamMode(bool close)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				streamBuffered = true;
 				streamPending = false;
 				ActiveStream = null;
-				PlatformUtils.PulseAllWaiters(ijk);
+				PlatformUtils.PulseAllWaiters(SyncRoot);
 			}
 			// A close here only marks the state as 2 (closing). The actual disconnect happens when
 			// a forced pump finds the buffer empty.
@@ -1077,7 +1077,7 @@ namespace App.Messaging
 
 		public void DetachStream()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (ActiveStream != null)
 				{

@@ -67,7 +67,7 @@ namespace App.Messaging
 
 		internal bool IsProviderAvailable()
 		{
-			if (PlatformInfo.G)
+			if (PlatformInfo.UsePlatformProvider)
 			{
 				return !SkipInitialization;
 			}

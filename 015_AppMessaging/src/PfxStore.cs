@@ -25,7 +25,7 @@ namespace App.Messaging
 					throw new MailException(PlatformInfo.a, "Could not open file (" + file.GetName() + ").");
 				}
 				ByteBuffer5 buffer = new ByteBuffer5();
-				byte[] chunk = new byte[PlatformInfo.X];
+				byte[] chunk = new byte[PlatformInfo.DefaultBufferSize];
 				int read = 0;
 				try
 				{

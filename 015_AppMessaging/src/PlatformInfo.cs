@@ -1,45 +1,21 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// The root of the socket and certificate components under the names these classes use: the
-	/// shared lock (ijk), the pending error (e), the error event (hm, L), the event sink (u) and
-	/// the platform constants (EmptyBytes and CrLf come from AuthenticatorSettings; the proxy line
-	/// breaks, the file error codes, the buffer size, and the platform security provider and FIPS
-	/// flags that AuthenticatorSettings keeps).
+	/// The root of the socket and certificate components: the pending error (e), the error event
+	/// (ReportMailError), the event sink (SetEventSink), the file error codes and the buffer size;
+	/// the shared lock, the byte constants and the platform security provider and FIPS flags are
+	/// AuthenticatorSettings'.
 	/// </summary>
 	internal class PlatformInfo : AuthenticatorSettings
 	{
-		public static readonly byte[] iir = AuthenticatorSettings.EmptyBytes;
-
-		/// <summary>The line break that ends a proxy request's header block.</summary>
-		public static readonly byte[] ijb = AuthenticatorSettings.CrLf;
-
-		/// <summary>The delimiter a proxy reply is read by: lines end at LF.</summary>
-		public static readonly byte[] ija = AuthenticatorSettings.LineFeed;
-
 		/// <summary>A file cannot be opened or does not exist.</summary>
 		public new const int a = 303;
 
 		/// <summary>A file or stream cannot be written.</summary>
-		public const int K = 304;
+		public const int FileWriteError = 304;
 
 		/// <summary>The size of the buffers files and streams are copied through.</summary>
-		public const int X = 16384;
-
-		public const int DefaultBufferSize = X;
-
-		/// <summary>Whether the platform's own security provider is used.</summary>
-		public static bool G
-		{
-			get { return UsePlatformProvider; }
-			set { UsePlatformProvider = value; }
-		}
-
-		/// <summary>FIPS compliant mode.</summary>
-		public static bool ijf
-		{
-			get { return FipsMode; }
-		}
+		public const int DefaultBufferSize = 16384;
 
 		public static void SetUseNativeApi(bool value)
 		{
@@ -60,29 +36,19 @@ namespace App.Messaging
 		{
 		}
 
-		protected internal object ijk
-		{
-			get { return SyncRoot; }
-		}
-
 		/// <summary>Clears the pending error before a new wait.</summary>
-		public void E()
+		public void ClearError()
 		{
 			e = null;
 		}
 
 		/// <summary>Reports the error through the error event and carries on.</summary>
-		public void L(MailException error)
+		public void ReportMailError(MailException error)
 		{
-			hm(error.ErrorCodeValue(), error.Message);
+			CC(error.ErrorCodeValue(), error.Message);
 		}
 
-		public void hm(int code, string message)
-		{
-			CC(code, message);
-		}
-
-		public void u(object sink)
+		public void SetEventSink(object sink)
 		{
 			eventSink = sink;
 		}

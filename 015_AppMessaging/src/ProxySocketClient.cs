@@ -64,7 +64,7 @@ namespace App.Messaging
 		private static string[] Socks4Errors = new string[] {"", "Request rejected or failed.", "Request rejected because SOCKS server cannot connect to identd on the client.", "Request rejected because the client program and identd report different user-ids."};
 		private static byte[] wildcardBytes = StringUtilities.ToBytes("*");
 		private bool sendEnabled = true;
-		private byte[] sendBuffer = PlatformInfo.iir;
+		private byte[] sendBuffer = PlatformInfo.EmptyBytes;
 		private int maxLineLength = 2048;
 		private int connectionState;
 		private int proxyState;
@@ -82,16 +82,16 @@ namespace App.Messaging
 		private string kerberosSpn = "";
 		protected internal qiP firewallSettings = new qiP();
 		private int remotePort;
-		private byte[] firewallData = PlatformInfo.iir;
+		private byte[] firewallData = PlatformInfo.EmptyBytes;
 		private bool savedSingleLineMode;
-		private byte[] savedSendBuffer = PlatformInfo.iir;
+		private byte[] savedSendBuffer = PlatformInfo.EmptyBytes;
 		private DigestAuthenticator2 digestAuth = new DigestAuthenticator2();
 		protected internal bool useSystemSspi;
 		protected internal bool extendedProtection;
 		private string proxyExceptions = "";
 		private ByteBuffer5 lineBuffer = new ByteBuffer5();
 		private ByteBuffer5 headerBuffer = new ByteBuffer5();
-		private byte[] statusLine = PlatformInfo.iir;
+		private byte[] statusLine = PlatformInfo.EmptyBytes;
 		protected internal bool closeStreamAfterTransfer = true;
 		private bool autoSend = true;
 		protected internal int firewallPortValue;
@@ -175,7 +175,7 @@ namespace App.Messaging
 			this.proxyState = 0;
 			connectMode = 0;
 			sendEnabled = true;
-			sendBuffer = PlatformInfo.iir;
+			sendBuffer = PlatformInfo.EmptyBytes;
 			this.maxLineLength = 2048;
 			singleLineMode = false;
 			this.remotePort = 0;
@@ -192,9 +192,9 @@ namespace App.Messaging
 			this.firewallPortValue = 0;
 			kerberosSpn = "";
 			firewallSettings = new qiP();
-			firewallData = PlatformInfo.iir;
+			firewallData = PlatformInfo.EmptyBytes;
 			savedSingleLineMode = false;
-			savedSendBuffer = PlatformInfo.iir;
+			savedSendBuffer = PlatformInfo.EmptyBytes;
 			digestAuth = new DigestAuthenticator2();
 			proxyExceptions = "";
 			lineBuffer = new ByteBuffer5();
@@ -202,7 +202,7 @@ namespace App.Messaging
 			this.contentLength = 0;
 			bytesReceived = 0;
 			chunked = false;
-			statusLine = PlatformInfo.iir;
+			statusLine = PlatformInfo.EmptyBytes;
 			firewallListener = false;
 			fireFromMainThread = false;
 			outputStream = null;
@@ -1321,7 +1321,7 @@ namespace App.Messaging
 				{
 					throw new MailException(223, "SSLCert must have a private key.");
 				}
-				if (PlatformInfo.G && certificate.GetNativeHandle() == System.IntPtr.Zero)
+				if (PlatformInfo.UsePlatformProvider && certificate.GetNativeHandle() == System.IntPtr.Zero)
 				{
 					throw new MailException(281, "SSLCert must have an X509 certificate.");
 				}
@@ -1335,10 +1335,10 @@ namespace App.Messaging
 			{
 				if (StringHelper.EqualsIgnoreCase(provider, "Internal"))
 				{
-					PlatformInfo.G = false;
+					PlatformInfo.UsePlatformProvider = false;
 					return;
 				}
-				PlatformInfo.G = true;
+				PlatformInfo.UsePlatformProvider = true;
 				SslProviderName = StringUtilities.NullToEmpty(provider);
 			}
 		}
@@ -1561,7 +1561,7 @@ namespace App.Messaging
 				{
 					if (data == null)
 					{
-						firewallData = PlatformInfo.iir;
+						firewallData = PlatformInfo.EmptyBytes;
 						return;
 					}
 					firewallData = new byte[count];
@@ -2022,7 +2022,7 @@ namespace App.Messaging
 				}
 				try
 				{
-					byte[] buffer = new byte[this.GetOutBufferSize() == 0 ? PlatformInfo.X : this.GetOutBufferSize()];
+					byte[] buffer = new byte[this.GetOutBufferSize() == 0 ? PlatformInfo.DefaultBufferSize : this.GetOutBufferSize()];
 					int read = - 1;
 					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
 					{
@@ -2158,12 +2158,12 @@ namespace App.Messaging
 
 		internal void SendWithFlags(byte[] data, int flags)
 		{
-			SendChunkedRange(data, 0, data.Length, flags, PlatformInfo.X);
+			SendChunkedRange(data, 0, data.Length, flags, PlatformInfo.DefaultBufferSize);
 		}
 
 		internal void SendRangeWithFlags(byte[] data, int offset, int count, int flags)
 		{
-			SendChunkedRange(data, offset, count, flags, PlatformInfo.X);
+			SendChunkedRange(data, offset, count, flags, PlatformInfo.DefaultBufferSize);
 		}
 
 		public int GetBytesTransferred()
@@ -2208,7 +2208,7 @@ namespace App.Messaging
 				pendingRecvSize = size;
 				if (!flushingPending)
 				{
-					DeliverPendingData(PlatformInfo.iir, false);
+					DeliverPendingData(PlatformInfo.EmptyBytes, false);
 				}
 			}
 		}
@@ -2392,7 +2392,7 @@ namespace App.Messaging
 			{
 				SendFirewallBytes(firewallData);
 			}
-			SendFirewallBytes(PlatformInfo.ijb);
+			SendFirewallBytes(PlatformInfo.CrLf);
 		}
 
 		private void HandleHttpConnectResponse(byte[] data, bool lineComplete)
@@ -2631,7 +2631,7 @@ namespace App.Messaging
 					}
 					this.proxyState = 3;
 					connectionImpl.SetFlagSeven(false);
-					connectionImpl.SetPayload(PlatformInfo.iir);
+					connectionImpl.SetPayload(PlatformInfo.EmptyBytes);
 					if (this.contentLength == 0)
 					{
 						this.proxyState = 4;
@@ -2667,7 +2667,7 @@ namespace App.Messaging
 					if (this.contentLength == 0)
 					{
 						connectionImpl.SetFlagSeven(false);
-						connectionImpl.SetPayload(PlatformInfo.iir);
+						connectionImpl.SetPayload(PlatformInfo.EmptyBytes);
 						this.proxyState = 4;
 					}
 					else
@@ -2702,7 +2702,7 @@ namespace App.Messaging
 				goto case 4;
 			case 4:
 				digestAuth.SetCredentials(firewallSettings.O(), firewallSettings.u());
-				digestAuth.SetRequest("CONNECT", firewallSettings.g(), PlatformInfo.iir);
+				digestAuth.SetRequest("CONNECT", firewallSettings.g(), PlatformInfo.EmptyBytes);
 				string authorization = digestAuth.BuildAuthorizationHeader();
 				string request = "CONNECT " + GetRemoteHost() + ":" + GetRemotePort() + " HTTP/1.0\r\nContent-Length: 0\r\nProxy-Connection: Keep-Alive\r\nPragma: no-cache\r\nProxy-Authorization: " + authorization + "\r\n" + GetUserAgentHeader() + "\r\n";
 				SendFirewallBytes(StringUtilities.ToBytes(request));
@@ -3224,7 +3224,7 @@ namespace App.Messaging
 						switch (firewallSettings.k())
 						{
 						case 1:
-							connectionImpl.SetPayload(PlatformInfo.ija);
+							connectionImpl.SetPayload(PlatformInfo.LineFeed);
 							headerBuffer.Reset();
 							statusLine = null;
 							SendHttpConnect();
@@ -3244,18 +3244,18 @@ namespace App.Messaging
 							this.SendNtlmConnect();
 							break;
 						case 2:
-							connectionImpl.SetPayload(PlatformInfo.iir);
+							connectionImpl.SetPayload(PlatformInfo.EmptyBytes);
 							connectionImpl.SetRank(8);
 							SendSocks4Request();
 							break;
 						case 6:
-							connectionImpl.SetPayload(PlatformInfo.iir);
+							connectionImpl.SetPayload(PlatformInfo.EmptyBytes);
 							connectionImpl.SetRank(8);
 							SendSocks4aRequest();
 							break;
 						case 3:
 							this.proxyState = 1;
-							connectionImpl.SetPayload(PlatformInfo.iir);
+							connectionImpl.SetPayload(PlatformInfo.EmptyBytes);
 							connectionImpl.SetRank(2);
 							this.SendSocks5Greeting();
 							break;
@@ -3534,7 +3534,7 @@ namespace App.Messaging
 					{
 					case 1:
 						this.sslState = 2;
-						connectionImpl.SetPayload(PlatformInfo.ijb);
+						connectionImpl.SetPayload(PlatformInfo.CrLf);
 						connectionImpl.SetFlagEighteen(true);
 						return;
 					case 2:

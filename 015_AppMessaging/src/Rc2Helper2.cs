@@ -10,7 +10,7 @@ namespace App.Messaging
     {
         public static byte[] Encrypt(byte[] data, byte[] key, byte[] iv, int keySize)
         {
-            if (PlatformInfo.ijf)
+            if (PlatformInfo.FipsMode)
             {
                 throw new CipherException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
             }
@@ -21,7 +21,7 @@ namespace App.Messaging
         }
         public static byte[] Decrypt(byte[] data, byte[] key, byte[] iv, int keySize)
         {
-            if (PlatformInfo.ijf)
+            if (PlatformInfo.FipsMode)
             {
                 throw new CipherException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
             }
@@ -36,7 +36,7 @@ namespace App.Messaging
         /// </summary>
         public static void EncryptStream(byte[] prefix, ByteStream2 input, ByteStream2 output, byte[] key, byte[] iv, int keySize, DigestBase[] digests)
         {
-            if (PlatformInfo.ijf)
+            if (PlatformInfo.FipsMode)
             {
                 throw new CipherException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
             }
@@ -98,7 +98,7 @@ namespace App.Messaging
         /// </summary>
         public static void DecryptStream(ByteStream2 input, ByteStream2 output, byte[] key, byte[] iv, int keySize)
         {
-            if (PlatformInfo.ijf)
+            if (PlatformInfo.FipsMode)
             {
                 throw new CipherException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
             }
@@ -123,7 +123,7 @@ namespace App.Messaging
         }
         public static int GetBlockSize(byte[] key, byte[] iv, int keySize)
         {
-            if (PlatformInfo.ijf)
+            if (PlatformInfo.FipsMode)
             {
                 throw new CipherException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
             }

@@ -193,7 +193,7 @@ namespace App.Messaging
 				}
 				catch (IOException ex)
 				{
-					throw new MailException(PlatformInfo.K, ex.Message);
+					throw new MailException(PlatformInfo.FileWriteError, ex.Message);
 				}
 			}
 			this.x(data, offset, count, mode);
@@ -327,7 +327,7 @@ namespace App.Messaging
 			}
 			catch (IOException)
 			{
-				MailException e = new MailException(PlatformInfo.K, "Cannot open/write file \"" + this.TargetPath + "\".");
+				MailException e = new MailException(PlatformInfo.FileWriteError, "Cannot open/write file \"" + this.TargetPath + "\".");
 				// ErrorAction 0 throws, 1 reports the error through L and carries on, and any
 				// other value ignores it. In the last two cases outputFile may stay null, and
 				// later writes then do nothing.
@@ -365,7 +365,7 @@ namespace App.Messaging
 				catch (IOException)
 				{
 					this.CloseStreams();
-					throw new MailException(PlatformInfo.K, "Cannot write to local stream.");
+					throw new MailException(PlatformInfo.FileWriteError, "Cannot write to local stream.");
 				}
 			}
 			if (this.outputFile != null)
@@ -381,7 +381,7 @@ namespace App.Messaging
 				catch (IOException)
 				{
 					this.CloseStreams();
-					throw new MailException(PlatformInfo.K, "Cannot write file \"" + this.TargetPath + "\".");
+					throw new MailException(PlatformInfo.FileWriteError, "Cannot write file \"" + this.TargetPath + "\".");
 				}
 			}
 		}
@@ -501,7 +501,7 @@ namespace App.Messaging
 
 		private void CopyStream(ByteStream2 source, int mode, ByteStream2 target)
 		{
-			byte[] array = new byte[(this.GetOutBufferSize() == 0) ? PlatformInfo.X : this.GetOutBufferSize()];
+			byte[] array = new byte[(this.GetOutBufferSize() == 0) ? PlatformInfo.DefaultBufferSize : this.GetOutBufferSize()];
 			for (;;)
 			{
 				int num;
