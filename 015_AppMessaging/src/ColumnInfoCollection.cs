@@ -97,18 +97,12 @@ namespace App.Messaging
 			return GetItem(index).GetSchemaName();
 		}
 
-		/// <summary>
-		/// Despite the name, this gives the catalog name of the column at index.
-		/// </summary>
-		public string IndexOf(int index)
+		public string CatalogNameAt(int index)
 		{
 			return GetItem(index).GetCatalogName();
 		}
 
-		/// <summary>
-		/// Despite the name, this gives the ordinal of the column at index and removes nothing.
-		/// </summary>
-		public int Remove(int index)
+		public int OrdinalAt(int index)
 		{
 			return GetItem(index).GetOrdinal();
 		}

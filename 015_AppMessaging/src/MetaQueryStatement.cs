@@ -174,9 +174,9 @@ internal  sealed class MetaQueryStatement : StatementBase
         // Generation rule of Constraint Id: Constraint type + Table name + Column name
         string constraintId = "pk_" + tableName + "_" + columnName;
         parameters.Add(new EvdeFen.Sql.QueryParameter("p0", 16, constraintId)); // Id varchar(200)
-        // The table key is built from columns.IndexOf, SchemaNameAt and TableNameAt, not from the
+        // The table key is built from columns.CatalogNameAt, SchemaNameAt and TableNameAt, not from the
         // tableName argument.
-        parameters.Add(new EvdeFen.Sql.QueryParameter("p1", 16, MetaQueryStatement.MakeKey(new string[] {columns.IndexOf(i), columns.SchemaNameAt(i), columns.TableNameAt(i)}))); // TableName varchar(200)
+        parameters.Add(new EvdeFen.Sql.QueryParameter("p1", 16, MetaQueryStatement.MakeKey(new string[] {columns.CatalogNameAt(i), columns.SchemaNameAt(i), columns.TableNameAt(i)}))); // TableName varchar(200)
         parameters.Add(new EvdeFen.Sql.QueryParameter("p2", 16, constraintId)); // ConstraintName varchar(200)
         parameters.Add(new EvdeFen.Sql.QueryParameter("p3", 16, "PRIMARY KEY")); // ConstraintType varchar (40)
         this.ExecuteStatement(dataAccess, sql, parameters);
@@ -187,7 +187,7 @@ internal  sealed class MetaQueryStatement : StatementBase
         parameters.Clear();
         parameters.Add(new EvdeFen.Sql.QueryParameter("p0", 16, constraintId)); // Id varchar(200)
         parameters.Add(new EvdeFen.Sql.QueryParameter("p1", 16, constraintId)); // ConstraintId varchar(200)
-        parameters.Add(new EvdeFen.Sql.QueryParameter("p2", 16, MetaQueryStatement.MakeKey(new string[] {columns.IndexOf(i), columns.SchemaNameAt(i), columns.TableNameAt(i), columns.ColumnNameAt(i)}))); // ColumnId varchar(200)
+        parameters.Add(new EvdeFen.Sql.QueryParameter("p2", 16, MetaQueryStatement.MakeKey(new string[] {columns.CatalogNameAt(i), columns.SchemaNameAt(i), columns.TableNameAt(i), columns.ColumnNameAt(i)}))); // ColumnId varchar(200)
         this.ExecuteStatement(dataAccess, sql, parameters);
       }
     }
@@ -200,13 +200,13 @@ internal  sealed class MetaQueryStatement : StatementBase
     EvdeFen.Sql.QueryParameterCollection parameters = new EvdeFen.Sql.QueryParameterCollection();
     // Id and ParentId share their first three parts, so a column row links to its parent through
     // the key prefix.
-    parameters.Add(new EvdeFen.Sql.QueryParameter("p0", 16, MetaQueryStatement.MakeKey(new string[] {columns.IndexOf(index), columns.SchemaNameAt(index), columns.TableNameAt(index), columns.ColumnNameAt(index)}))); // Id varchar(200)
-    parameters.Add(new EvdeFen.Sql.QueryParameter("p1", 16, MetaQueryStatement.MakeKey(new string[] {columns.IndexOf(index), columns.SchemaNameAt(index), columns.TableNameAt(index)}))); // ParentId varchar(200)
-    parameters.Add(new EvdeFen.Sql.QueryParameter("p2", 16, columns.IndexOf(index))); // CatalogName varchar(200)
+    parameters.Add(new EvdeFen.Sql.QueryParameter("p0", 16, MetaQueryStatement.MakeKey(new string[] {columns.CatalogNameAt(index), columns.SchemaNameAt(index), columns.TableNameAt(index), columns.ColumnNameAt(index)}))); // Id varchar(200)
+    parameters.Add(new EvdeFen.Sql.QueryParameter("p1", 16, MetaQueryStatement.MakeKey(new string[] {columns.CatalogNameAt(index), columns.SchemaNameAt(index), columns.TableNameAt(index)}))); // ParentId varchar(200)
+    parameters.Add(new EvdeFen.Sql.QueryParameter("p2", 16, columns.CatalogNameAt(index))); // CatalogName varchar(200)
     parameters.Add(new EvdeFen.Sql.QueryParameter("p3", 16, columns.SchemaNameAt(index))); // SchemaName varchar(200)
     parameters.Add(new EvdeFen.Sql.QueryParameter("p4", 16, columns.ColumnNameAt(index))); // ColumnName varchar(200)
     // Type code 11 marks int parameters and 16 marks varchar, matching the column definitions.
-    parameters.Add(new EvdeFen.Sql.QueryParameter("p5", 11, columns.Remove(index))); // Ordinal int
+    parameters.Add(new EvdeFen.Sql.QueryParameter("p5", 11, columns.OrdinalAt(index))); // Ordinal int
     parameters.Add(new EvdeFen.Sql.QueryParameter("p6", 11, columns.IsNullableAt(index))); // IsNullable int
     parameters.Add(new EvdeFen.Sql.QueryParameter("p7", 16, MetaQueryStatement.GetDataTypeName(columns.DataTypeAt(index), "varchar"))); // DataType varchar(200)
     parameters.Add(new EvdeFen.Sql.QueryParameter("p8", 11, MetaQueryStatement.IsAutoIncrement(index, columns))); // IsDbGenerated int
