@@ -101,7 +101,7 @@ internal sealed class Asn1Writer
 
 	private ObjectList children;
 
-	protected internal byte[] Buffer = AuthenticatorSettings.f;
+	protected internal byte[] Buffer = AuthenticatorSettings.Empty;
 
 	internal bool DefiniteLength = true;
 
@@ -124,7 +124,7 @@ internal sealed class Asn1Writer
 	internal void Reset()
 	{
 		output = new MemoryOutputStream();
-		this.Buffer = AuthenticatorSettings.f;
+		this.Buffer = AuthenticatorSettings.Empty;
 		explicitTag = 0;
 		Parent = null;
 		Position = 0;

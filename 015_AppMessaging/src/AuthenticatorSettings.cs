@@ -17,7 +17,7 @@ namespace App.Messaging
     /// </remarks>
     internal class AuthenticatorSettings : IDisposable
     {
-        public static readonly byte[] f = new byte[0];
+        public static readonly byte[] Empty = new byte[0];
         public static readonly byte[] EmptyBytes = new byte[0];
         public static readonly byte[] EmptyData = new byte[0];
         public static readonly byte[] CarriageReturn = new byte[] { 13 };
@@ -34,7 +34,7 @@ namespace App.Messaging
         public static readonly int b = CodedException.DefaultErrorCode;
 
         /// <summary>Whether the platform's own security API (Windows) is there.</summary>
-        public static readonly bool T = Environment.OSVersion.Platform == PlatformID.Win32NT;
+        public static readonly bool IsWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
 
         public static bool UsePlatformProvider;
 
@@ -67,7 +67,7 @@ namespace App.Messaging
             return false;
         }
 
-        public static string Q(int value)
+        public static string ToInvariantString(int value)
         {
             return value.ToString(CultureInfo.InvariantCulture);
         }

@@ -15,9 +15,9 @@ namespace App.Messaging
 		/// <summary>The format (see the class summary).</summary>
 		public int Format = 1;
 
-		private byte[] plain = AuthenticatorSettings.f;
+		private byte[] plain = AuthenticatorSettings.Empty;
 
-		private byte[] encoded = AuthenticatorSettings.f;
+		private byte[] encoded = AuthenticatorSettings.Empty;
 
 		private bool lineBreaks = true;
 
@@ -87,7 +87,7 @@ namespace App.Messaging
 
 		public void SetPlain(byte[] data)
 		{
-			plain = data ?? AuthenticatorSettings.f;
+			plain = data ?? AuthenticatorSettings.Empty;
 		}
 
 		public byte[] GetPlain()
@@ -97,7 +97,7 @@ namespace App.Messaging
 
 		public void SetEncoded(byte[] data)
 		{
-			encoded = data ?? AuthenticatorSettings.f;
+			encoded = data ?? AuthenticatorSettings.Empty;
 		}
 
 		public byte[] GetEncoded()

@@ -30,7 +30,7 @@ namespace App.Messaging {
         private bool isNew = true;
         private bool loaded;
         private int dnFormat = 0;
-        private bool useInternalApi = !AuthenticatorSettings.T;
+        private bool useInternalApi = !AuthenticatorSettings.IsWindows;
         private bool persistPfxKey = true;
         private string options = "";
         public const string KeyTypeRsa = "RSA_RSA";
@@ -949,7 +949,7 @@ namespace App.Messaging {
         }
 
         public bool UsesInternalApi() {
-            return useInternalApi || !AuthenticatorSettings.T;
+            return useInternalApi || !AuthenticatorSettings.IsWindows;
         }
 
         public override Object Clone() {

@@ -65,7 +65,7 @@ namespace App.Messaging
         /// <summary>
         /// Buffer for retrieving selected archive image.
         /// </summary>
-        private byte[] archiveImage = AuthenticatorSettings.f;
+        private byte[] archiveImage = AuthenticatorSettings.Empty;
 
         /// <summary>
         /// Comment of the current gzip entry.
@@ -205,7 +205,7 @@ namespace App.Messaging
         {
             if (archiveImage == null)
             {
-                return AuthenticatorSettings.f;
+                return AuthenticatorSettings.Empty;
             }
             return archiveImage;
         }
@@ -890,7 +890,7 @@ namespace App.Messaging
             mode = ModeDefault;
             SetInputStream(null);
             archiveData = null;
-            archiveImage = AuthenticatorSettings.f;
+            archiveImage = AuthenticatorSettings.Empty;
             comment = "";
             fileName = "";
             outputFileName = "";

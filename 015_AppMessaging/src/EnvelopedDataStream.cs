@@ -87,7 +87,7 @@ namespace App.Messaging
 			RandomFiller randomFiller = new RandomFiller();
 			randomFiller.y(iv);
 			randomFiller.y(contentKey);
-			oaepLabel = AuthenticatorSettings.f;
+			oaepLabel = AuthenticatorSettings.Empty;
 			if (pUseOaep || !pUseBuiltInRsa)
 			{
 				for (int i = 0; i < pCertificateCount; i++)

@@ -380,7 +380,7 @@ namespace App.Messaging {
             }
             finally {
                 SetOverrideMethod("");
-                SetPostData(AuthenticatorSettings.f);
+                SetPostData(AuthenticatorSettings.Empty);
             }
 
             if (ParseStatusCode(GetStatusLine()).Equals("200")) {
@@ -489,7 +489,7 @@ namespace App.Messaging {
                 base.Post(ae);
             }
             finally {
-                SetPostData(AuthenticatorSettings.f);
+                SetPostData(AuthenticatorSettings.Empty);
             }
         }
 
@@ -742,7 +742,7 @@ namespace App.Messaging {
                 Perform(2);
             }
             finally {
-                SetPostData(AuthenticatorSettings.f);
+                SetPostData(AuthenticatorSettings.Empty);
                 SetOverrideMethod("");
                 parseMode = 0;
             }

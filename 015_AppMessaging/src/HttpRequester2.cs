@@ -324,7 +324,7 @@ namespace App.Messaging
 
         protected internal string defaultScheme = "http";
 
-        private byte[] postData = AuthenticatorSettings.f;
+        private byte[] postData = AuthenticatorSettings.Empty;
 
         private string range = "";
 
@@ -358,7 +358,7 @@ namespace App.Messaging
 
         private int compressionFormat = -1;
 
-        private byte[] decodeBuffer = AuthenticatorSettings.f;
+        private byte[] decodeBuffer = AuthenticatorSettings.Empty;
 
         private ByteBuffer4 gzipHeaderBuffer = new ByteBuffer4();
 
@@ -444,7 +444,7 @@ namespace App.Messaging
             port = DefaultHttpPort;
             initialPort = DefaultHttpPort;
             defaultScheme = "http";
-            postData = AuthenticatorSettings.f;
+            postData = AuthenticatorSettings.Empty;
             range = "";
             contentType = "";
             responseContentType = "";
@@ -465,7 +465,7 @@ namespace App.Messaging
             inflater = null;
             compressionFormat = -1;
             decodedBuffer = null;
-            decodeBuffer = AuthenticatorSettings.f;
+            decodeBuffer = AuthenticatorSettings.Empty;
             gzipHeaderParsed = false;
             gzipHeaderBuffer = new ByteBuffer4();
             absoluteUri = false;
@@ -788,11 +788,11 @@ namespace App.Messaging
         /// </summary>
         private string GetAutoProxyHost(string urlScheme)
         {
-            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.T))
+            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.IsWindows))
             {
                 return "";
             }
-            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.T), ";");
+            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.IsWindows), ";");
             while (entries.j())
             {
                 string entry = entries.F();
@@ -826,11 +826,11 @@ namespace App.Messaging
         /// </summary>
         private int GetAutoProxyPort(string urlScheme)
         {
-            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.T))
+            if (!ProxySettings.IsAutoDetectAvailable(AuthenticatorSettings.IsWindows))
             {
                 return 0;
             }
-            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.T), ";");
+            PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.IsWindows), ";");
             int result = 0;
             while (entries.j())
             {
@@ -1603,8 +1603,8 @@ namespace App.Messaging
                                         {
                                             try
                                             {
-                                                WriteData(buffer, 0, read, AuthenticatorSettings.f);
-                                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.f);
+                                                WriteData(buffer, 0, read, AuthenticatorSettings.Empty);
+                                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
                                             }
                                             catch (CodedException ex)
                                             {
@@ -1873,7 +1873,7 @@ namespace App.Messaging
 
             base.SetSingleLineMode(false);
 
-            SetLineTerminator(AuthenticatorSettings.f);
+            SetLineTerminator(AuthenticatorSettings.Empty);
 
             uploading = false;
             try
@@ -2168,7 +2168,7 @@ namespace App.Messaging
                         bodyMode = BodyMemory;
                         base.SetSingleLineMode(false);
                         ProcessBytes(StringUtil2.GetBytes(statusLine + "\r\n", GetErrorEncoding()), false);
-                        SetLineTerminator(AuthenticatorSettings.f);
+                        SetLineTerminator(AuthenticatorSettings.Empty);
                         base.SetUsePlatformClient(true);
                         while (GetSourceAddress() && responseState == StateBody)
                         {
@@ -2261,7 +2261,7 @@ namespace App.Messaging
                 if (code.Equals("303") || (code.Equals("302") && getOn302Redirect))
                 {
                     currentAction = ActionGet;
-                    postData = AuthenticatorSettings.f;
+                    postData = AuthenticatorSettings.Empty;
                     if (closeStreamAfterTransfer && sourceStream != null)
                     {
                         try
@@ -2770,11 +2770,11 @@ namespace App.Messaging
                             {
                                 try
                                 {
-                                    WriteData(data, 0, length, AuthenticatorSettings.f);
+                                    WriteData(data, 0, length, AuthenticatorSettings.Empty);
                                     if (!authChallenged)
                                     {
                                         // do not fire data-in when challenged for authentication
-                                        this.OnChunk(1, transferredBytes, AuthenticatorSettings.f);
+                                        this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
                                     }
                                 }
                                 catch (CodedException ex)
@@ -3010,11 +3010,11 @@ namespace App.Messaging
                     {
                         try
                         {
-                            WriteData(content, 0, length, AuthenticatorSettings.f);
+                            WriteData(content, 0, length, AuthenticatorSettings.Empty);
                             if (!authChallenged)
                             {
                                 // do not fire data-in when challenged for authentication
-                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.f);
+                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
                             }
                         }
                         catch (CodedException ex)
@@ -3087,7 +3087,7 @@ namespace App.Messaging
             bool lastResponse = GetLastResponse();
             base.SetUsePlatformClient(false);
             base.SetSingleLineMode(lineMode);
-            SetLineTerminator(lineMode ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
+            SetLineTerminator(lineMode ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
             connection.SetMaxReadLength((int)count);
             base.SetUsePlatformClient(lastResponse);
         }
@@ -3133,7 +3133,7 @@ namespace App.Messaging
 				scheme = defaultScheme;
 				host = "";
 			}
-            postData = AuthenticatorSettings.f;
+            postData = AuthenticatorSettings.Empty;
             url = path = contentType = responseContentType = accept = fromAddress = ifModifiedSince = referer = pragma = extraHeaders = statusLine = sourceFilePath = base.targetFilePath = overrideMethod = redirectLocation = range = lastMethod = "";
             digest.Initialize();
             proxyDigest.Initialize();
@@ -3157,7 +3157,7 @@ namespace App.Messaging
             inflater = null;
             compressionFormat = -1;
             decodedBuffer = null;
-            decodeBuffer = AuthenticatorSettings.f;
+            decodeBuffer = AuthenticatorSettings.Empty;
             gzipHeaderParsed = false;
             gzipHeaderBuffer.Reset();
         }
@@ -4698,7 +4698,7 @@ namespace App.Messaging
 			XmlMarkupParser parser = new XmlMarkupParser(null, ((AuthenticatorSettings)this).a);
 			parser.SetBuildDom(true);
 
-			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.f, (object)null));
+			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.Empty, (object)null));
 
 			string messageId = StringUtil2.NewGuid();
 			string contextId = StringUtil2.NewGuid();

@@ -1103,7 +1103,7 @@ namespace App.Messaging {
                             OnProgressStep(1);
                         }
 
-                        SetLineTerminator(AuthenticatorSettings.f);
+                        SetLineTerminator(AuthenticatorSettings.Empty);
                         lock (a)
                         {
                             int readCount = 0;
@@ -1768,7 +1768,7 @@ namespace App.Messaging {
 
             if (includeHeaders && HasPendingData()) {
                 try {
-                    WriteChunkWithSuffix(AuthenticatorSettings.f, AuthenticatorSettings.LineBreak);
+                    WriteChunkWithSuffix(AuthenticatorSettings.Empty, AuthenticatorSettings.LineBreak);
                 } catch (CodedException ex) {
                     SetPendingError(ex);
                     y(ex);
@@ -1791,7 +1791,7 @@ namespace App.Messaging {
             try {
                 codec.DecodeEncoded();
             } catch (CodedException) {
-                return AuthenticatorSettings.f;
+                return AuthenticatorSettings.Empty;
             }
 
             return codec.GetPlain();
@@ -1846,7 +1846,7 @@ namespace App.Messaging {
 
             if (HasPendingData()) {
                 try {
-                    WriteChunkWithSuffix(data, AuthenticatorSettings.f);
+                    WriteChunkWithSuffix(data, AuthenticatorSettings.Empty);
                 } catch (CodedException ex) {
                     SetPendingError(ex);
                     y(ex);

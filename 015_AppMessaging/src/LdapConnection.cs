@@ -121,13 +121,13 @@ private string matchedDn = "";
 private string filter = "";
 private bool returnAttributeValues = true;
 private int searchScope = 2;
-private Asn1Writer receiveBuffer = new Asn1Writer(AuthenticatorSettings.f);
+private Asn1Writer receiveBuffer = new Asn1Writer(AuthenticatorSettings.Empty);
 private string sortControlText = "";
 private Asn1Writer sortControl = new Asn1Writer();
-private byte[] pageCookie = AuthenticatorSettings.f;
+private byte[] pageCookie = AuthenticatorSettings.Empty;
 private Asn1Writer pagingControl = new Asn1Writer();
-private byte[] extendedName = AuthenticatorSettings.f;
-private byte[] extendedValue = AuthenticatorSettings.f;
+private byte[] extendedName = AuthenticatorSettings.Empty;
+private byte[] extendedValue = AuthenticatorSettings.Empty;
 private ObjectList responseControlOids = new ObjectList();
 private ObjectList responseControlValues = new ObjectList();
 private ObjectList requestControlOids = new ObjectList();
@@ -188,14 +188,14 @@ returnAttributeValues = true;
 searchScope = 2;
 sizeLimit = 0;
 timeLimit = 0;
-receiveBuffer = new Asn1Writer(AuthenticatorSettings.f);
+receiveBuffer = new Asn1Writer(AuthenticatorSettings.Empty);
 sortControlText = "";
 this.sortControl = new Asn1Writer();
 pageSize = 0;
-pageCookie = AuthenticatorSettings.f;
+pageCookie = AuthenticatorSettings.Empty;
 pagingControl = new Asn1Writer();
-extendedName = AuthenticatorSettings.f;
-extendedValue = AuthenticatorSettings.f;
+extendedName = AuthenticatorSettings.Empty;
+extendedValue = AuthenticatorSettings.Empty;
 ignoreUnidentifiedPackets = false;
 responseControlOids = new ObjectList();
 responseControlValues = new ObjectList();
@@ -689,7 +689,7 @@ public void SetReceiving(bool enabled)
 this.SetUsePlatformClient(enabled);
 if (this.GetLastResponse())
 {
-this.ProcessBytes(AuthenticatorSettings.f, false);
+this.ProcessBytes(AuthenticatorSettings.Empty, false);
 }
 }
 
@@ -710,7 +710,7 @@ this.RH();
 if (this.em == 2)
 {
 this.extendedName = StartTlsOid;
-this.extendedValue = AuthenticatorSettings.f;
+this.extendedValue = AuthenticatorSettings.Empty;
 this.sslState = SslStarting;
 this.SetReceiving(true);
 try
@@ -809,7 +809,7 @@ this.currentAction = action;
 this.matchedDn = "";
 this.resultDescription = "";
 this.resultCode = 0;
-this.pageCookie = AuthenticatorSettings.f;
+this.pageCookie = AuthenticatorSettings.Empty;
 try
 {
 switch (action)
@@ -921,7 +921,7 @@ this.Oa();
 
 private void PrepareSaslToken()
 {
-string challenge = StringUtil2.ToBase64(this.saslToken == null ? AuthenticatorSettings.f : this.saslToken);
+string challenge = StringUtil2.ToBase64(this.saslToken == null ? AuthenticatorSettings.Empty : this.saslToken);
 string authzId = "u:" + this.GetBaseDn();
 string response = null;
 int mechanism = base.GetState();
@@ -1674,7 +1674,7 @@ if (attribute == null)
 return;
 }
 Asn1Writer values = attribute.ReadChildAt(1);
-byte[] first = AuthenticatorSettings.f;
+byte[] first = AuthenticatorSettings.Empty;
 try
 {
 first = values.ReadBytesAt(0);
@@ -2073,7 +2073,7 @@ values.r(0);
 while (tokens.j())
 {
 string oid = tokens.F();
-byte[] value = AuthenticatorSettings.f;
+byte[] value = AuthenticatorSettings.Empty;
 // An OID without a following token gets an empty value.
 if (tokens.j())
 {
@@ -2204,7 +2204,7 @@ this.sortControl.Sk();
  {
  this.pageSize = size;
  // Changing the page size drops any cookie, so paging starts again from the first page.
- this.pageCookie = AuthenticatorSettings.f;
+ this.pageCookie = AuthenticatorSettings.Empty;
  this.BuildPagingControl();
  }
 
@@ -2391,7 +2391,7 @@ catch (CodedException)
 }
 }
 // A control without a value gets an empty array.
-controlValue = value != null ? control.ReadBytesAt(position) : AuthenticatorSettings.f;
+controlValue = value != null ? control.ReadBytesAt(position) : AuthenticatorSettings.Empty;
 }
 catch (CodedException)
 {
@@ -2731,7 +2731,7 @@ break;
  }
  catch (CodedException)
  {
- this.extendedName = AuthenticatorSettings.f;
+ this.extendedName = AuthenticatorSettings.Empty;
  }
  try
  {
@@ -2739,7 +2739,7 @@ break;
  }
  catch (CodedException)
  {
- this.extendedValue = AuthenticatorSettings.f;
+ this.extendedValue = AuthenticatorSettings.Empty;
  }
  // During StartTLS the extended response is used internally and is not forwarded to the listener.
  // A different response name or a non-zero result code fails the handshake with code 336.
@@ -2760,7 +2760,7 @@ break;
  this.sslState = SslEstablished;
  }
  // The StartTLS name and value are cleared so they do not leak into a later extended operation.
- this.extendedName = this.extendedValue = AuthenticatorSettings.f;
+ this.extendedName = this.extendedValue = AuthenticatorSettings.Empty;
  }
  else
  {
@@ -2799,7 +2799,7 @@ break;
  case 101:
  // The cookie is cleared before the controls are read. A response without a paged results control
  // then counts as the last page.
- this.pageCookie = AuthenticatorSettings.f;
+ this.pageCookie = AuthenticatorSettings.Empty;
  try
  {
  this.ReadResponseControls(response.ReadChildAt(2));
@@ -2833,7 +2833,7 @@ break;
  this.continuingPage = false;
  }
  }
- this.pageCookie = AuthenticatorSettings.f;
+ this.pageCookie = AuthenticatorSettings.Empty;
  this.BuildPagingControl();
  if (((BaseCodec)this).S != null)
  {

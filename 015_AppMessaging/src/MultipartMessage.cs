@@ -30,8 +30,8 @@ namespace App.Messaging
 			this.includeHeaders = false;
 			this.allowBlankLine = false;
 			
-			headerData = AuthenticatorSettings.f;
-			sourceData = AuthenticatorSettings.f;
+			headerData = AuthenticatorSettings.Empty;
+			sourceData = AuthenticatorSettings.Empty;
 			totalSize = 0;
 			progressPercent = 0;
 			
@@ -424,7 +424,7 @@ namespace App.Messaging
 			{
 			}
 			
-			return AuthenticatorSettings.f;
+			return AuthenticatorSettings.Empty;
 		}
 		
 				public void SetPartBytesRange(byte[] data, int offset, int length)
@@ -434,7 +434,7 @@ namespace App.Messaging
 		
 		public void SetPartBytes(byte[] data)
 		{
-			this.rootPart.Data = data ?? AuthenticatorSettings.f;
+			this.rootPart.Data = data ?? AuthenticatorSettings.Empty;
 		}
 		
 						public void SetPartBodyRange(int index, byte[] data, int offset, int length)
@@ -900,7 +900,7 @@ namespace App.Messaging
 					}
 					else
 					{
-						headerData = AuthenticatorSettings.f;
+						headerData = AuthenticatorSettings.Empty;
 					}
 					
 					ReadPartHeaders(p);
@@ -1414,7 +1414,7 @@ namespace App.Messaging
 		private string boundaryPrefix = "boundary";
 		private int maxParts = 100;
 		private bool dontQuoteBoundary, includeHeaders, allowBlankLine;
-		private byte[] headerData = AuthenticatorSettings.f, sourceData = AuthenticatorSettings.f;
+		private byte[] headerData = AuthenticatorSettings.Empty, sourceData = AuthenticatorSettings.Empty;
 		private long totalSize;
 		private int progressPercent;
 		private bool dontFoldHeaders, ignoreInvalidQp;

@@ -773,7 +773,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
   public override void Reinitialize()
 	{
 	  ResetFields();
-	  this.SetPostData(AuthenticatorSettings.f);
+	  this.SetPostData(AuthenticatorSettings.Empty);
 	  this.Perform(4);
 	}
 
@@ -790,7 +790,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  CodedException ae = null;
 	  try
 	  {
-		this.SetPostData(AuthenticatorSettings.f);
+		this.SetPostData(AuthenticatorSettings.Empty);
 		this.SetUrl(this.tokenInfoUrl + "?access_token=" + GetPagerId());
 		this.Perform(1);
 	  }
@@ -1226,7 +1226,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		if (ae.IsRead())
 		{
-		  return AuthenticatorSettings.Q(this.grantType);
+		  return AuthenticatorSettings.ToInvariantString(this.grantType);
 		}
 		this.grantType = ae.GetInt();
 		if (this.grantType < GrantAuthorizationCode || this.grantType > GrantClientCredentials)

@@ -884,7 +884,7 @@ namespace App.Messaging {
 
 		/*<summary>Returns the message body.</summary>*/
 		public byte[] GetBodyBytes() {
-			return messageBody!=null ? messageBody.ToArray() : AuthenticatorSettings.f;
+			return messageBody!=null ? messageBody.ToArray() : AuthenticatorSettings.Empty;
 		}
 
 		/*<summary>Returns the message subject from the retrieved headers.</summary>*/
@@ -989,14 +989,14 @@ namespace App.Messaging {
 
 				if(includeHeaders) {
 					try {
-						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
+						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
 					}
 					catch(CodedException ex) {
 						SetPendingError(ex);
 						y(ex);
 					}
 					if(messageBody!=null && populateMessageText) {
-						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
+						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
 					}
 				}
 
@@ -1113,14 +1113,14 @@ namespace App.Messaging {
 				}
 
 				try {
-					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
+					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
 				}
 				catch(CodedException ex) {
 					SetPendingError(ex);
 					y(ex);
 				}
 				if(messageBody!=null && populateMessageText) {
-					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.f);
+					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
 				}
 
 				//If CTE translation was set, decode first:

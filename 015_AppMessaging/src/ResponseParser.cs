@@ -135,7 +135,7 @@ namespace App.Messaging {
             // the content type is set and the parser is reset.
             SetTransferLimit(-1);
             errorPath = "";
-            SetPostData(AuthenticatorSettings.f);
+            SetPostData(AuthenticatorSettings.Empty);
             Perform(4);
             SetContentType("text/xml");
             parser.GetLevel();

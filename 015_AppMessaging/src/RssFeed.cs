@@ -361,7 +361,7 @@ namespace App.Messaging
     private string xmlProlog = "";
 
 
-    private byte[] content = AuthenticatorSettings.f;
+    private byte[] content = AuthenticatorSettings.Empty;
 
 
     private int version;
@@ -819,7 +819,7 @@ namespace App.Messaging
     {
         this.channel.Reset();
         items.Clear();
-        content = AuthenticatorSettings.f;
+        content = AuthenticatorSettings.Empty;
         version = 3;
         namespaces.Clear();
         parser.FlushDocument();

@@ -493,7 +493,7 @@ namespace App.Messaging
 					}
 				}
 				Certificate certificate = null;
-				byte[] certificateBytes = holder == null ? AuthenticatorSettings.f : holder.GetRawCertBytes();
+				byte[] certificateBytes = holder == null ? AuthenticatorSettings.Empty : holder.GetRawCertBytes();
 				if (certificateBytes != null && certificateBytes.Length != 0)
 				{
 					certificate = new Certificate();

@@ -108,7 +108,7 @@ namespace App.Messaging
 					return new byte[]{27, (byte) (i & 0xFF)};
 				}
 			}
-			return AuthenticatorSettings.f;
+			return AuthenticatorSettings.Empty;
 		}
 
 		private string userId = "";
@@ -137,9 +137,9 @@ namespace App.Messaging
 
 		private string lastResponse = "";
 
-		private byte[] readBuffer = AuthenticatorSettings.f;
+		private byte[] readBuffer = AuthenticatorSettings.Empty;
 
-		private byte[] responseBuffer = AuthenticatorSettings.f;
+		private byte[] responseBuffer = AuthenticatorSettings.Empty;
 
 		private byte[] headerBuffer = new byte[16];
 
@@ -169,7 +169,7 @@ namespace App.Messaging
 
 		private bool sendSubmitPdu = true;
 
-		private byte[] udhHeader = AuthenticatorSettings.f;
+		private byte[] udhHeader = AuthenticatorSettings.Empty;
 
 		private ByteBuffer4 cimdBuffer = new ByteBuffer4();
 
@@ -997,7 +997,7 @@ namespace App.Messaging
 			else if (protocolMode == 1) {
 				return SendCommand(cmd, b);
 			}
-			return AuthenticatorSettings.f;
+			return AuthenticatorSettings.Empty;
 		}
 
 		protected internal BinaryFrame SendRequest (int cmd, BinaryFrame body) {
@@ -1409,7 +1409,7 @@ namespace App.Messaging
 			CheckProtocol(-1);
 			byte[] mbB = gsmCharSetEncoding(raw, s);
 			String ret = "";
-			udhHeader = AuthenticatorSettings.f;
+			udhHeader = AuthenticatorSettings.Empty;
 			int neg = protocolMode == 1 ? raw ? staticMaxSmsLength / 2 : staticMaxSmsLength : maxSmsLength;
 			if (splitLargeMessages && sendSubmitPdu && mbB.Length > neg) {
 				int alt = 0;
@@ -1742,7 +1742,7 @@ namespace App.Messaging
 		}
 
 		private void InitSMPP () {
-			UH(AuthenticatorSettings.f);
+			UH(AuthenticatorSettings.Empty);
 			OnLock(10);
 			this.SetHost("");
 			SetPort3(2775);
@@ -2215,7 +2215,7 @@ namespace App.Messaging
 			else {
 				SendWOWaitingCommand(pd);
 			}
-			return AuthenticatorSettings.f;
+			return AuthenticatorSettings.Empty;
 		}
 
 		private CimdMessage SendCommandAndRecvResp (int c, bool b) {
