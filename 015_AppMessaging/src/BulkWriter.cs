@@ -199,7 +199,7 @@ namespace App.Messaging
 					}
 					else
 					{
-						result.t(ExecuteBatch(command, metadata, array));
+						result.Merge(ExecuteBatch(command, metadata, array));
 					}
 					// The timestamp is taken from the raw result-set value, not the converted
 					// parameter value.
@@ -230,15 +230,15 @@ namespace App.Messaging
 						{
 							Logger.Log(BaseDataAccess.LogLevel, "", "Can not collect the max time value from the invalid time check column.");
 						}
-						// A null F is replaced by whatever the current row holds; after that, only
+						// A null Plan is replaced by whatever the current row holds; after that, only
 						// a later DateValue replaces it.
-						if (result.F == null)
+						if (result.Plan == null)
 						{
-							result.F = dateValue;
+							result.Plan = dateValue;
 						}
-						else if (dateValue != null && dateValue.CompareTo(result.F) > 0)
+						else if (dateValue != null && dateValue.CompareTo(result.Plan) > 0)
 						{
-							result.F = dateValue;
+							result.Plan = dateValue;
 						}
 					}
 					if (options.hia != null)
@@ -253,14 +253,14 @@ namespace App.Messaging
 					// 200 and so on; the remainder is flushed after the loop.
 					if (options.R && num > 0 && num3 % num == 0)
 					{
-						result.t(this.FlushBatch(dbDataAdapter, table));
+						result.Merge(this.FlushBatch(dbDataAdapter, table));
 					}
 					// Commits every aa rows. The next row then opens a fresh transaction.
 					if (options.hib && num2 > 0 && num3 % num2 == 0)
 					{
 						if (options.R)
 						{
-							result.t(this.FlushBatch(dbDataAdapter, table));
+							result.Merge(this.FlushBatch(dbDataAdapter, table));
 						}
 						CommitTransaction(ref dbTransaction);
 						if (Logger != null)
@@ -273,7 +273,7 @@ namespace App.Messaging
 				// the transaction.
 				if (options.R)
 				{
-					result.t(this.FlushBatch(dbDataAdapter, table));
+					result.Merge(this.FlushBatch(dbDataAdapter, table));
 				}
 				if (options.hib)
 				{
@@ -288,7 +288,7 @@ namespace App.Messaging
 					.Append(Environment.NewLine);
 				// The message carries the count of rows read so far, which includes the failing
 				// row.
-				result.e = new Exception(errorText.ToString(), ex2);
+				result.Error = new Exception(errorText.ToString(), ex2);
 				if (options.hib)
 				{
 					try
@@ -306,7 +306,7 @@ namespace App.Messaging
 					Logger.Log(0, "", errorText.ToString());
 				}
 				// Rethrown after rollback. A rollback failure is only appended to the logged text.
-				throw result.e;
+				throw result.Error;
 			}
 			finally
 			{
@@ -354,7 +354,7 @@ namespace App.Messaging
 			ResultTable result = new ResultTable();
 			try
 			{
-				result.M = adapter.Update(table);
+				result.RowCount = adapter.Update(table);
 			}
 			catch (Exception ex)
 			{
@@ -446,7 +446,7 @@ namespace App.Messaging
 				command.Parameters[i].Value = values[i];
 			}
 			ResultTable result = new ResultTable();
-			result.M = command.ExecuteNonQuery();
+			result.RowCount = command.ExecuteNonQuery();
 			return result;
 		}
 	}

@@ -781,19 +781,19 @@ namespace App.Messaging {
     ItemList<DataRow2> dataSet = new ItemList<DataRow2>();
 
     DataRow2 row = RecordFactory.CreateEmptyRecord();
-    row.SetAttributeValue(LastRecordMaxTimeColumn, statistics.F == null ? null : statistics.F.Format(""));
-    row.SetAttributeValue(AffectedRowsColumn, "" + statistics.M);
+    row.SetAttributeValue(LastRecordMaxTimeColumn, statistics.Plan == null ? null : statistics.Plan.Format(""));
+    row.SetAttributeValue(AffectedRowsColumn, "" + statistics.RowCount);
 
-    if (statistics.e != null) {
+    if (statistics.Error != null) {
       row.SetAttributeValue(LastErrorCodeColumn, "");
-      row.SetAttributeValue(LastErrorMessageColumn, StringUtil.GetExceptionMessage(statistics.e));
+      row.SetAttributeValue(LastErrorMessageColumn, StringUtil.GetExceptionMessage(statistics.Error));
     }
 
     dataSet.Add(row);
 
     PagedResultSet result = new PagedResultSet(sqlSelect, connection, null);
     result.ReplaceRows(dataSet);
-    result.SetRowsAffected(statistics.M);
+    result.SetRowsAffected(statistics.RowCount);
     result.SetBareNames(false);
     result.SetTableAliasUse(true);
     result.SetCachePages(false);

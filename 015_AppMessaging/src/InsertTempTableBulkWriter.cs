@@ -43,7 +43,7 @@ namespace App.Messaging
 					{
 						Logger.Log(BaseDataAccess.LogLevel, "[Insert Temporary Table Mode] ", "{0} row(s) is inserted into the temporary table {1}", new string[2]
 						{
-							(result == null) ? "0" : ("" + result.M),
+							(result == null) ? "0" : ("" + result.RowCount),
 							sqlTable.GetFullName('[', ']')
 						});
 					}
@@ -52,7 +52,7 @@ namespace App.Messaging
 					{
 						Logger.Log(BaseDataAccess.LogLevel, "[Insert Temporary Table Mode] ", "{0} row(s) is inserted into the table {1}.", new string[2]
 						{
-							(result == null) ? "0" : ("" + result.M),
+							(result == null) ? "0" : ("" + result.RowCount),
 							table.GetFullName('['
 							, ']')
 						});

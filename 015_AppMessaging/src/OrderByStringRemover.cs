@@ -117,12 +117,6 @@ namespace App.Messaging {
             RowCount = 0;
         }
 
-        // the names the bulk writers and the cache statement use
-        public DateValue F { get { return Plan; } set { Plan = value; } }
-        public int M { get { return RowCount; } set { RowCount = value; } }
-        public Exception e { get { return Error; } set { Error = value; } }
-        public void t(ResultTable m) { Merge(m); }
-        
         /// <summary>
         /// Row counts add up, and a later non-null error replaces an earlier one. Plan is never
         /// merged.

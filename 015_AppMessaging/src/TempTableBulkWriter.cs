@@ -49,7 +49,7 @@ namespace App.Messaging
 					{
 						Logger.Log(BaseDataAccess.LogLevel, "[Temporary Table Mode] ", "{0} row(s) is inserted into the temporary table {1}", new string[2]
 						{
-							(result == null) ? "0" : ("" + result.M),
+							(result == null) ? "0" : ("" + result.RowCount),
 							sqlTable.GetFullName('[', ']')
 						});
 					}
@@ -71,7 +71,7 @@ namespace App.Messaging
 				{
 					Logger.Log(BaseDataAccess.LogLevel, "[Temporary Table Mode] ", "{0} row(s) is inserted/updated into the table {1}.", new string[2]
 					{
-						(result == null) ? "0" : ("" + result.M),
+						(result == null) ? "0" : ("" + result.RowCount),
 						table.GetFullName('['
 						, ']')
 					});
