@@ -230,15 +230,15 @@ namespace App.Messaging
 						{
 							Logger.Log(BaseDataAccess.LogLevel, "", "Can not collect the max time value from the invalid time check column.");
 						}
-						// A null Plan is replaced by whatever the current row holds; after that, only
+						// A null LastRecordMaxTime is replaced by whatever the current row holds; after that, only
 						// a later DateValue replaces it.
-						if (result.Plan == null)
+						if (result.LastRecordMaxTime == null)
 						{
-							result.Plan = dateValue;
+							result.LastRecordMaxTime = dateValue;
 						}
-						else if (dateValue != null && dateValue.CompareTo(result.Plan) > 0)
+						else if (dateValue != null && dateValue.CompareTo(result.LastRecordMaxTime) > 0)
 						{
-							result.Plan = dateValue;
+							result.LastRecordMaxTime = dateValue;
 						}
 					}
 					if (options.hia != null)

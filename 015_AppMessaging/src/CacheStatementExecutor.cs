@@ -781,7 +781,7 @@ namespace App.Messaging {
     ItemList<DataRow2> dataSet = new ItemList<DataRow2>();
 
     DataRow2 row = RecordFactory.CreateEmptyRecord();
-    row.SetAttributeValue(LastRecordMaxTimeColumn, statistics.Plan == null ? null : statistics.Plan.Format(""));
+    row.SetAttributeValue(LastRecordMaxTimeColumn, statistics.LastRecordMaxTime == null ? null : statistics.LastRecordMaxTime.Format(""));
     row.SetAttributeValue(AffectedRowsColumn, "" + statistics.RowCount);
 
     if (statistics.Error != null) {

@@ -109,7 +109,7 @@ namespace App.Messaging {
     }
 
     internal class ResultTable {
-        public DateValue Plan;
+        public DateValue LastRecordMaxTime;
         public int RowCount;
         public Exception Error;
 
@@ -118,7 +118,7 @@ namespace App.Messaging {
         }
 
         /// <summary>
-        /// Row counts add up, and a later non-null error replaces an earlier one. Plan is never
+        /// Row counts add up, and a later non-null error replaces an earlier one. LastRecordMaxTime is never
         /// merged.
         /// </summary>
         public void Merge(ResultTable m) {
