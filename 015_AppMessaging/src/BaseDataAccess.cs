@@ -728,13 +728,13 @@ namespace App.Messaging
 			DbOption dbOption = GetDbOption();
 			// Option 4 is a delete transfer and needs bulkdelete. Otherwise bulkinsert is needed.
 			// A null capability string allows both.
-			if (options.p(4))
+			if (options.HasAction(4))
 			{
-				options.R = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkdelete") > -1;
+				options.BulkMode = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkdelete") > -1;
 			}
 			else
 			{
-				options.R = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkinsert") > -1;
+				options.BulkMode = dbOption.SqlCap == null || StringUtil.IndexOfIgnoreCase(dbOption.SqlCap, "bulkinsert") > -1;
 			}
 			ValidateTransferMode(((TableSynchronizer)rowTransformer).DefaultMode, options);
 			return rowTransformer.Transform(results, table, options);
@@ -2244,9 +2244,9 @@ namespace App.Messaging
 		/// </summary>
 		protected internal void ValidateTransferMode(int defaultMode, ResultOptions options)
 		{
-			if (options.p(2))
+			if (options.HasAction(2))
 			{
-				switch (options.P == 0 ? defaultMode : options.P)
+				switch (options.WriteMode == 0 ? defaultMode : options.WriteMode)
 				{
 				case 2:
 					if (!SupportsDml(DmlUpsertFlag))
@@ -2275,17 +2275,17 @@ namespace App.Messaging
 					break;
 				}
 			}
-			if (options.p(4) && !SupportsDml(DmlDeleteFlag))
+			if (options.HasAction(4) && !SupportsDml(DmlDeleteFlag))
 			{
 				throw new Exception("The 'GET DELETE' transfer mode can not be proceed, it require delete capability.");
 			}
-			if (options.ag != 0)
+			if (options.BackupPolicy != 0)
 			{
-				if (options.p(1) && options.H(1) && !SupportsDdl(DdlAlterFlag | DdlDropFlag))
+				if (options.HasAction(1) && options.HasSchemaPolicy(1) && !SupportsDdl(DdlAlterFlag | DdlDropFlag))
 				{
 					throw new Exception("The 'RENAME BACKUP MANAGER' can not be proceed, it requires drop table and rename table capabilities.");
 				}
-				if (options.p(2) && options.j(1))
+				if (options.HasAction(2) && options.HasDataPolicy(1))
 				{
 					if (!SupportsDdl(DdlCreateFlag | DdlDropFlag) || !SupportsDml(DmlInsertFlag))
 					{

@@ -12,7 +12,7 @@ namespace App.Messaging
 	internal abstract class BulkWriter
 	{
 		/// <summary>
-		/// When true, the adapter's UpdateBatchSize is set to options.ay so cached rows go to the
+		/// When true, the adapter's UpdateBatchSize is set to options.BatchSize so cached rows go to the
 		/// server in groups. When false, the adapter keeps its default.
 		/// </summary>
 		protected bool BatchUpdates;
@@ -43,28 +43,28 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Writes every row of rows. With options.R set, rows are cached in table and flushed
-		/// through a DbDataAdapter every options.ay rows; otherwise each row runs command directly.
+		/// Writes every row of rows. With options.BulkMode set, rows are cached in table and flushed
+		/// through a DbDataAdapter every options.BatchSize rows; otherwise each row runs command directly.
 		/// Returns the affected counts and, when a timestamp column is named, the latest timestamp
 		/// seen. table and the adapter are disposed on every path; command stays with the caller.
 		/// </summary>
 		protected internal ResultTable WriteRows(DbCommand command, DataTable table, IResultSet rows, ColumnInfo[] targetColumns, ResultOptions options)
 		{
 			ResultTable result = new ResultTable();
-			int num = options.ay;
-			int num2 = options.aa;
-			// The commit interval options.aa is raised to at least the batch size, so a commit
-			// never falls inside a pending batch. For example, ay=500 and aa=200 gives a commit
+			int num = options.BatchSize;
+			int num2 = options.TransactionSize;
+			// The commit interval options.TransactionSize is raised to at least the batch size, so a commit
+			// never falls inside a pending batch. For example, BatchSize=500 and TransactionSize=200 gives a commit
 			// every 500 rows. Zero or less means a single commit at the end.
 			if (num2 > 0 && num2 < num)
 			{
 				num2 = num;
 			}
 			ColumnInfo[] metadata = rows.GetMetadata();
-			int timestampIndex = ResolveTimestampColumn(metadata, options.Y, options.B);
-			// The length check runs only under p(2), with target columns known, and when the query
+			int timestampIndex = ResolveTimestampColumn(metadata, options.TimeCheckColumn, options.CaseSensitive);
+			// The length check runs only under HasAction(2), with target columns known, and when the query
 			// processor says so (SQLite, which keeps text of any length, does not).
-			bool checkSize = options.p(2) && targetColumns != null && targetColumns.Length != 0 && Connection.GetQueryProcessor().SupportsBatchInsert();
+			bool checkSize = options.HasAction(2) && targetColumns != null && targetColumns.Length != 0 && Connection.GetQueryProcessor().SupportsBatchInsert();
 			DbTransaction dbTransaction = null;
 			DbDataAdapter dbDataAdapter = null;
 			string text = Connection.GetQueryProcessor().GetProviderName();
@@ -75,7 +75,7 @@ namespace App.Messaging
 				dbDataAdapter = ProviderFactoryLoader.LoadProviderFactory(text).CreateDataAdapter();
 			}
 			dbDataAdapter.InsertCommand = command;
-			Connection.SetCommandTimeout(dbDataAdapter.InsertCommand, options.am);
+			Connection.SetCommandTimeout(dbDataAdapter.InsertCommand, options.CommandTimeout);
 			if (BatchUpdates)
 			{
 				dbDataAdapter.UpdateBatchSize = num;
@@ -92,11 +92,11 @@ namespace App.Messaging
 				while (rows.Next())
 				{
 					num3++;
-					if (num3 % 100 > 0 && options.hia != null && !StatementRegistry.IsPinned(options.hia))
+					if (num3 % 100 > 0 && options.QueryID != null && !StatementRegistry.IsPinned(options.QueryID))
 					{
 						throw new Exception("Operation interrupted.");
 					}
-					if (options.hib)
+					if (options.EnableTransaction)
 					{
 						// The transaction is opened on the first row, and again on the first row
 						// after each interval commit, so an empty result set never opens one.
@@ -144,7 +144,7 @@ namespace App.Messaging
 						{
 							if (!array2[i].HasValue)
 							{
-								array2[i] = SqlStatementHelper.FindColumnIndex(targetColumns, columnInfo.GetColumnAlias(), options.B);
+								array2[i] = SqlStatementHelper.FindColumnIndex(targetColumns, columnInfo.GetColumnAlias(), options.CaseSensitive);
 							}
 							if (array2[i].Value > -1)
 							{
@@ -153,9 +153,9 @@ namespace App.Messaging
 								if (text2.Length > columnInfo2.GetColumnSize())
 								{
 									bool flag;
-									// Under j(2) the text is cut to the column size; otherwise it
+									// Under HasDataPolicy(2) the text is cut to the column size; otherwise it
 									// is sent at full length and the database decides.
-									if (options.j(2))
+									if (options.HasDataPolicy(2))
 									{
 										value = StringHelper.Substring(text2, 0, columnInfo2.GetColumnSize());
 										flag = true;
@@ -193,7 +193,7 @@ namespace App.Messaging
 						}
 						array[i] = value;
 					}
-					if (options.R)
+					if (options.BulkMode)
 					{
 						AddRow(table, metadata, array);
 					}
@@ -241,24 +241,24 @@ namespace App.Messaging
 							result.LastRecordMaxTime = dateValue;
 						}
 					}
-					if (options.hia != null)
+					if (options.QueryID != null)
 					{
-						StatementRegistry.AddUsage(options.hia, 1L);
+						StatementRegistry.AddUsage(options.QueryID, 1L);
 					}
 					if (Logger != null)
 					{
 						Logger.Log(BaseDataAccess.LogLevel, "", ErrorMessages6.FormatMessage("Prepared Parameters: {0}.", parameterText.ToString()));
 					}
-					// Flushes every ay cached rows. For example, ay=100 flushes after rows 100,
+					// Flushes every BatchSize cached rows. For example, BatchSize=100 flushes after rows 100,
 					// 200 and so on; the remainder is flushed after the loop.
-					if (options.R && num > 0 && num3 % num == 0)
+					if (options.BulkMode && num > 0 && num3 % num == 0)
 					{
 						result.Merge(this.FlushBatch(dbDataAdapter, table));
 					}
-					// Commits every aa rows. The next row then opens a fresh transaction.
-					if (options.hib && num2 > 0 && num3 % num2 == 0)
+					// Commits every TransactionSize rows. The next row then opens a fresh transaction.
+					if (options.EnableTransaction && num2 > 0 && num3 % num2 == 0)
 					{
-						if (options.R)
+						if (options.BulkMode)
 						{
 							result.Merge(this.FlushBatch(dbDataAdapter, table));
 						}
@@ -271,11 +271,11 @@ namespace App.Messaging
 				}
 				// The last partial batch is flushed before the final commit, so it lands inside
 				// the transaction.
-				if (options.R)
+				if (options.BulkMode)
 				{
 					result.Merge(this.FlushBatch(dbDataAdapter, table));
 				}
-				if (options.hib)
+				if (options.EnableTransaction)
 				{
 					CommitTransaction(ref dbTransaction);
 				}
@@ -289,7 +289,7 @@ namespace App.Messaging
 				// The message carries the count of rows read so far, which includes the failing
 				// row.
 				result.Error = new Exception(errorText.ToString(), ex2);
-				if (options.hib)
+				if (options.EnableTransaction)
 				{
 					try
 					{
@@ -423,12 +423,12 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// j(4) passes BaseDataAccess.NullDateValue to the conversion; otherwise 0 is passed.
+		/// HasDataPolicy(4) passes BaseDataAccess.NullDateValue to the conversion; otherwise 0 is passed.
 		/// </summary>
 		protected internal object ConvertValue(object value, ColumnInfo column, ResultOptions options)
 		{
 			int num = 0;
-			if (options.j(4))
+			if (options.HasDataPolicy(4))
 			{
 				num = BaseDataAccess.NullDateValue;
 			}

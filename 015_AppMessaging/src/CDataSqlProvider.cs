@@ -206,44 +206,44 @@ internal class CDataSqlProvider : BaseDataAccess, IRowTransformer {
   /// The options.
   /// </param>
   public override ResultTable Transform(IResultSet resultSet, SqlTable table, ResultOptions options) {
-    // Works on the copy returned by options.y(), so the caller's options object is never modified.
-    ResultOptions settings = options.y();
-    if (settings.p(1)) {
+    // Works on the copy returned by options.Clone(), so the caller's options object is never modified.
+    ResultOptions settings = options.Clone();
+    if (settings.HasAction(1)) {
       // The backup mode is turned off when the driver lacks the DDL capability checked as 6, and
       // this is logged.
-      if (settings.H(1) && settings.ag != 0 && !SupportsDdl(6)) {
-        settings.ag = 0;
+      if (settings.HasSchemaPolicy(1) && settings.BackupPolicy != 0 && !SupportsDdl(6)) {
+        settings.BackupPolicy = 0;
         this.LogMessage(BaseDataAccess.LogLevel, "", "The 'RENAME BACKUP MANAGER' is disabled, because it requires drop table and rename table capabilities.", new string[0]);
       }
 
-      if (settings.H(32)) {
+      if (settings.HasSchemaPolicy(32)) {
         //Disable the column data type alteration
-        settings.O &= -33;
+        settings.SchemaPolicy &= -33;
         this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
       }
     }
 
-    if (settings.n > 1) {
-      if (settings.p(2)) {
-        if (settings.j(1) && settings.ag != 0 && !SupportsDdl(7)) {
-          settings.ag = 0;
+    if (settings.Actions > 1) {
+      if (settings.HasAction(2)) {
+        if (settings.HasDataPolicy(1) && settings.BackupPolicy != 0 && !SupportsDdl(7)) {
+          settings.BackupPolicy = 0;
           this.LogMessage(BaseDataAccess.LogLevel, "", "The 'ROWS BACKUP MANAGER' is disabled, because it requires create table, drop table and rename table capabilities.", new string[0]);
         }
 
         // Any write mode other than 0 falls back to 0 unless the provider name is
         // System.Data.CData.Snowflake.
-        if (settings.P != 0 && !StringUtil.EqualsIgnoreCase("System.Data.CData.Snowflake", GetProviderName())) {
-          this.LogMessage(BaseDataAccess.LogLevel, "", "The write mode [{0}] is disabled and changed to default write mode because the {1} provider only supports 'INSERT' mode.", new string[]{"" + settings.P, GetProviderName()});
-          settings.P = 0;
+        if (settings.WriteMode != 0 && !StringUtil.EqualsIgnoreCase("System.Data.CData.Snowflake", GetProviderName())) {
+          this.LogMessage(BaseDataAccess.LogLevel, "", "The write mode [{0}] is disabled and changed to default write mode because the {1} provider only supports 'INSERT' mode.", new string[]{"" + settings.WriteMode, GetProviderName()});
+          settings.WriteMode = 0;
         }
       }
 
-      // The value in aa is taken from the original options only when the driver reported
+      // The value in TransactionSize is taken from the original options only when the driver reported
       // transaction support, and is 0 otherwise.
       if (GetDbOption().SupportTransaction) {
-        settings.aa = options.aa;
+        settings.TransactionSize = options.TransactionSize;
       } else {
-        settings.aa = 0;
+        settings.TransactionSize = 0;
       }
     }
 

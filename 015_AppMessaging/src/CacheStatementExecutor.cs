@@ -120,12 +120,12 @@ namespace App.Messaging {
         throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", new object[] { Query.GetOriginal() });
       }
     }else if (cacheQuery is EvdeFen.Sql.SqlGetDeletedStatement || (cacheQuery is EvdeFen.Sql.SqlSelectStatement && ((EvdeFen.Sql.SqlSelectStatement)cacheQuery).GetTables().Size() == 1 && !(cacheQuery is EvdeFen.Sql.SqlSelectIntoStatement))) {
-      if (ExecutionSettings.ay < 1) {
-        throw new Exception(ErrorFactory2.j("Invalid batch size: [{0}]", new object[] { ExecutionSettings.ay }));
+      if (ExecutionSettings.BatchSize < 1) {
+        throw new Exception(ErrorFactory2.j("Invalid batch size: [{0}]", new object[] { ExecutionSettings.BatchSize }));
       }
-      if (ExecutionSettings.hib) {
-        if (ExecutionSettings.aa < -1) {
-          throw new Exception(ErrorFactory2.j("Invalid transaction size: [{0}]", new object[] { ExecutionSettings.aa }));
+      if (ExecutionSettings.EnableTransaction) {
+        if (ExecutionSettings.TransactionSize < -1) {
+          throw new Exception(ErrorFactory2.j("Invalid transaction size: [{0}]", new object[] { ExecutionSettings.TransactionSize }));
         }
       }
     } else {
@@ -254,58 +254,58 @@ namespace App.Messaging {
 
       if (!cacheStatement.IsSchemaOnly()) {
         if(cacheQuery is EvdeFen.Sql.SqlQueryStatement) {
-          ExecutionSettings.n = 3;
-          ExecutionSettings.P = 0;
+          ExecutionSettings.Actions = 3;
+          ExecutionSettings.WriteMode = 0;
         } else if (cacheQuery is EvdeFen.Sql.SqlGetDeletedStatement) {
-          ExecutionSettings.n = 4;
+          ExecutionSettings.Actions = 4;
         } else {
-          ExecutionSettings.n = 0;
+          ExecutionSettings.Actions = 0;
         }
       } else {
-        ExecutionSettings.n = 1;
+        ExecutionSettings.Actions = 1;
       }
 
       if (!cacheStatement.IsKeepSchema() && schema.AlterSchema) {
-        ExecutionSettings.O = 58;
+        ExecutionSettings.SchemaPolicy = 58;
       } else {
-        ExecutionSettings.O = 0;
+        ExecutionSettings.SchemaPolicy = 0;
       }
       if (cacheStatement.IsDropExisting() || schema.DropExisting) {
-        ExecutionSettings.O |= 1;
+        ExecutionSettings.SchemaPolicy |= 1;
       }
 
-      ExecutionSettings.V = 0;
+      ExecutionSettings.DataPolicy = 0;
       if (cacheStatement.IsTruncate() || schema.WithTruncate) {
-        ExecutionSettings.V |= 1;
+        ExecutionSettings.DataPolicy |= 1;
       }
       if(schema.AutoTruncateStrings) {
-        ExecutionSettings.V |= 2;
+        ExecutionSettings.DataPolicy |= 2;
       }
       if (schema.ReplaceInvalidDatesWithNull) {
-        ExecutionSettings.V |= 4;
+        ExecutionSettings.DataPolicy |= 4;
       }
 
       if (schema.StoreUpperCaseIdentifiers) {
-        ExecutionSettings.z = 1;
+        ExecutionSettings.StoreIdentifierCase = 1;
       } else if (schema.StoreLowerCaseIdentifiers) {
-        ExecutionSettings.z = 2;
+        ExecutionSettings.StoreIdentifierCase = 2;
       } else {
-        ExecutionSettings.z = 0;
+        ExecutionSettings.StoreIdentifierCase = 0;
       }
-      ExecutionSettings.B = false;
+      ExecutionSettings.CaseSensitive = false;
 
       // Batch & Transaction
-      ExecutionSettings.ay = schema.BatchSize;
-      ExecutionSettings.aa = schema.TransactionSize;
-      ExecutionSettings.am = schema.CommandTimeout;
-      ExecutionSettings.hia = null;
+      ExecutionSettings.BatchSize = schema.BatchSize;
+      ExecutionSettings.TransactionSize = schema.TransactionSize;
+      ExecutionSettings.CommandTimeout = schema.CommandTimeout;
+      ExecutionSettings.QueryID = null;
 
-      ExecutionSettings.A = !schema.ColumnNameIncludeVowels;
-      ExecutionSettings.aI = schema.ColumnNameMaxSize;
+      ExecutionSettings.SkipVowels = !schema.ColumnNameIncludeVowels;
+      ExecutionSettings.ColumnNameMaxSize = schema.ColumnNameMaxSize;
 
-      ExecutionSettings.hib = StringUtil.IsNullOrEmpty(cacheStatement.GetTransactionId());
-      ExecutionSettings.ag = schema.DisableBackup ? 0 : 1;
-      ExecutionSettings.aE = schema.LongTextSize;
+      ExecutionSettings.EnableTransaction = StringUtil.IsNullOrEmpty(cacheStatement.GetTransactionId());
+      ExecutionSettings.BackupPolicy = schema.DisableBackup ? 0 : 1;
+      ExecutionSettings.LongTextSize = schema.LongTextSize;
     }
   }
 
@@ -568,12 +568,12 @@ namespace App.Messaging {
     EvdeFen.Sql.SqlQueryStatement queryStatement = (EvdeFen.Sql.SqlQueryStatement)cacheStatement.GetCacheStatement();
 
     int behavior = Behavior;
-    if (ExecutionSettings.n <= 1) {
+    if (ExecutionSettings.Actions <= 1) {
       behavior = 2;
     }
 
     ColumnInfoCollection map = null;
-    bool filterColumns = ExecutionSettings.p(1);
+    bool filterColumns = ExecutionSettings.HasAction(1);
     if (filterColumns) {
       EvdeFen.Sql.SqlTable table = queryStatement.GetTable();
       string key = StringUtil.ToLower(table.GetFullName());
@@ -590,8 +590,8 @@ namespace App.Messaging {
     EvdeFen.Sql.IResultSet expandedResult = ExecuteQuery(sql, Parameters, behavior);
 
     // filter the metaData
-    if (filterColumns || ExecutionSettings.aE > 0) {
-      expandedResult = new MetadataResultSet(expandedResult, map, ExecutionSettings.aE);
+    if (filterColumns || ExecutionSettings.LongTextSize > 0) {
+      expandedResult = new MetadataResultSet(expandedResult, map, ExecutionSettings.LongTextSize);
     }
 
     ITransformListener listener = GetCacheState(cache);
@@ -654,10 +654,10 @@ namespace App.Messaging {
     }
   }
   private string RegisterStatement() {
-    if (StringUtil.IsNullOrEmpty(ExecutionSettings.hia)) {
+    if (StringUtil.IsNullOrEmpty(ExecutionSettings.QueryID)) {
       string key = StatementRegistry.GetOrCreate(this, DateValue.Now());
       StatementRegistry.SetPinned(key, true);
-      ExecutionSettings.hia = key;
+      ExecutionSettings.QueryID = key;
       return key;
     }
     return null;
@@ -705,15 +705,15 @@ namespace App.Messaging {
   private ITransformListener GetCacheState(IRowTransformer cache) {
     ITransformListener cacheState = state;
 
-    bool filtered = ExecutionSettings.aI > 0 || ExecutionSettings.A;
+    bool filtered = ExecutionSettings.ColumnNameMaxSize > 0 || ExecutionSettings.SkipVowels;
     bool hasDataContext = cache is CDataSqlProvider;
 
     if (filtered || hasDataContext) {
       ColumnTransform identifierNormalizer = new ColumnTransform();
       if (filtered) {
         // change the column size to the maximum column size
-        identifierNormalizer.SetOffset(ExecutionSettings.aI);
-        identifierNormalizer.SetReverse(ExecutionSettings.A);
+        identifierNormalizer.SetOffset(ExecutionSettings.ColumnNameMaxSize);
+        identifierNormalizer.SetReverse(ExecutionSettings.SkipVowels);
       }
 
       if (hasDataContext) {

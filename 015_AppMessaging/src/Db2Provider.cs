@@ -107,11 +107,11 @@ namespace App.Messaging {
         public override  ResultTable Transform(EvdeFen.Sql.IResultSet resultSet, EvdeFen.Sql.SqlTable table, ResultOptions options) {
             // The options are copied so that clearing the flag does not change the caller's
             // object.
-            ResultOptions effectiveOptions = options.Copy();
-            if (effectiveOptions.HasOperation(1) && effectiveOptions.HasFlag(32)) {
+            ResultOptions effectiveOptions = options.Clone();
+            if (effectiveOptions.HasAction(1) && effectiveOptions.HasSchemaPolicy(32)) {
                 // Clears bit 32 (-33 is every bit but 32) so column data types are never altered
                 // by operation 1.
-                effectiveOptions.Flags &= -33;
+                effectiveOptions.SchemaPolicy &= -33;
                 this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
             }
             return base.Transform(resultSet, table, effectiveOptions);

@@ -19,10 +19,10 @@ namespace App.Messaging
 				lock (Connection.GetNativeConnection())
 				{
 					dbCommand = PrepareCommand(table, rows.GetMetadata(), out var dataTable);
-					ResultOptions writeOptions = options.y();
-					if (writeOptions.aa < 0)
+					ResultOptions writeOptions = options.Clone();
+					if (writeOptions.TransactionSize < 0)
 					{
-						writeOptions.aa = 0;
+						writeOptions.TransactionSize = 0;
 					}
 					result = WriteRows(dbCommand, dataTable, rows, targetColumns, writeOptions);
 				}

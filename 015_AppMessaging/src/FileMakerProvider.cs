@@ -54,10 +54,10 @@ namespace App.Messaging {
             return base.BuildStatementSql(statement);
         }
         public override ResultTable Transform(EvdeFen.Sql.IResultSet resultSet, EvdeFen.Sql.SqlTable table, ResultOptions options) {
-            ResultOptions effectiveOptions = options.Copy();
-            if (effectiveOptions.HasOperation(1) && effectiveOptions.HasFlag(32)) {
+            ResultOptions effectiveOptions = options.Clone();
+            if (effectiveOptions.HasAction(1) && effectiveOptions.HasSchemaPolicy(32)) {
                 //Turns off alter support for column types.
-                effectiveOptions.Flags &= -33;
+                effectiveOptions.SchemaPolicy &= -33;
                 this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
             }
             return base.Transform(resultSet, table, effectiveOptions);

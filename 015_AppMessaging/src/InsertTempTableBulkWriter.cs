@@ -33,10 +33,10 @@ namespace App.Messaging
 					// Drops any leftover staging table before creating it.
 					sqlTable = RecreateTempTable(sqlTable, rows.GetMetadata(), true);
 					dbCommand = PrepareCommand(sqlTable, rows.GetMetadata(), out var dataTable);
-					ResultOptions writeOptions = options.y();
-					if (writeOptions.aa < 0)
+					ResultOptions writeOptions = options.Clone();
+					if (writeOptions.TransactionSize < 0)
 					{
-						writeOptions.aa = 0;
+						writeOptions.TransactionSize = 0;
 					}
 					result = WriteRows(dbCommand, dataTable, rows, targetColumns, writeOptions);
 					if (Logger != null)
@@ -155,11 +155,11 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Chooses between copying into the existing target and renaming staging into its place,
-		/// under one connection transaction when hib is set.
+		/// under one connection transaction when EnableTransaction is set.
 		/// </summary>
 		private void MoveToTargetTable(SqlTable tempTable, SqlTable table, ColumnInfo[] columns, ResultOptions options)
 		{
-			if (options.hib)
+			if (options.EnableTransaction)
 			{
 				Connection.BeginTransaction();
 			}
@@ -178,9 +178,9 @@ namespace App.Messaging
 				bool flag = array != null && array.Length != 0;
 				if (flag)
 				{
-					// p(1) with H(1) drops the target so staging is renamed in its place. p(2)
-					// with j(1) empties it and keeps its schema.
-					if (options.p(1) && options.H(1))
+					// HasAction(1) with HasSchemaPolicy(1) drops the target so staging is renamed in its place. HasAction(2)
+					// with HasDataPolicy(1) empties it and keeps its schema.
+					if (options.HasAction(1) && options.HasSchemaPolicy(1))
 					{
 						SqlStatementHelper.DropTable(Connection, table);
 						flag = false;
@@ -190,7 +190,7 @@ namespace App.Messaging
 								, ']') });
 						}
 					}
-					else if (options.p(2) && options.j(1))
+					else if (options.HasAction(2) && options.HasDataPolicy(1))
 					{
 						SqlStatementHelper.DeleteAllRows(Connection, table);
 						if (Logger != null)
@@ -202,9 +202,9 @@ namespace App.Messaging
 				}
 				if (flag)
 				{
-					if (options.p(1))
+					if (options.HasAction(1))
 					{
-						// Under p(1), the target schema is synced against the existing columns
+						// Under HasAction(1), the target schema is synced against the existing columns
 						// before the copy.
 						Schema.SyncSchema(table, columns, array, options);
 					}
@@ -242,14 +242,14 @@ namespace App.Messaging
 						});
 					}
 				}
-				if (options.hib)
+				if (options.EnableTransaction)
 				{
 					Connection.CommitTransaction();
 				}
 			}
 			catch (Exception ex)
 			{
-				if (options.hib)
+				if (options.EnableTransaction)
 				{
 					Connection.RollbackTransaction();
 				}

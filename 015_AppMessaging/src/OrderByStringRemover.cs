@@ -157,90 +157,57 @@ namespace App.Messaging {
         public const int Secondary = 1;
         public const int Tertiary  = 2;
 
-        public int PrimaryFlags;
-        public int Depth;
-        public int ExtraFlags;
-        public int SecondaryFlags;
-        public bool Enabled;
-        public int RetryCount;
+        public int Actions;
+        public int WriteMode;
+        public int DataPolicy;
+        public int SchemaPolicy;
+        public bool BulkMode;
+        public int StoreIdentifierCase;
         public int BatchSize;
-        public int TimeoutSeconds;
-        public int LockTimeoutMs;
-        public string Prefix;
-        public string Suffix;
-        public bool Verbose;
-        public int MaxDepth;
-        public bool UseCache;
-        public int Level;
-        public bool Strict;
-        public bool Pooled;
-        public int Limit;
+        public int TransactionSize;
+        public int CommandTimeout;
+        public string TimeCheckColumn;
+        public string QueryID;
+        public bool CaseSensitive;
+        public int ColumnNameMaxSize;
+        public bool EnableTransaction;
+        public int BackupPolicy;
+        public bool SkipVowels;
+        public bool KeepState;
+        public int LongTextSize;
         public ResultOptions() { 
             // 3 sets bits 1 and 2. 58 below sets bits 2, 8, 16 and 32.
-            PrimaryFlags = 3;
-            Depth = 0;
-            ExtraFlags = 0;
-            SecondaryFlags = 58;
-            Enabled = false;
-            RetryCount = 0;
+            Actions = 3;
+            WriteMode = 0;
+            DataPolicy = 0;
+            SchemaPolicy = 58;
+            BulkMode = false;
+            StoreIdentifierCase = 0;
             BatchSize = 100;
-            TimeoutSeconds = -1;
-            LockTimeoutMs = 300;
-            Prefix = null;
-            Suffix = null;
-            Verbose = false;
-            MaxDepth = -1;
-            UseCache = true;
-            Level = 1;
-            Strict = false;
-            Pooled = true;
-            Limit = -1;
+            TransactionSize = -1;
+            CommandTimeout = 300;
+            TimeCheckColumn = null;
+            QueryID = null;
+            CaseSensitive = false;
+            ColumnNameMaxSize = -1;
+            EnableTransaction = true;
+            BackupPolicy = 1;
+            SkipVowels = false;
+            KeepState = true;
+            LongTextSize = -1;
         }
         
-        // the names the cache, dialect and data-access code use: the operations to run (n, p),
-        // the transfer mode (P), the schema-change flags (O, H), the row flags (V, j), bulk
-        // support (R), batch and transaction size (ay, aa), command timeout (am), identifier case
-        // (z), backup (ag), column name and long text limits (aI, aE), and the switches for
-        // case-sensitive names (B), shortened names (A), transactions (hib), kept state (W), the
-        // timestamp column (Y) and the statement id (hia)
-        public int n { get { return PrimaryFlags; } set { PrimaryFlags = value; } }
-        public int P { get { return Depth; } set { Depth = value; } }
-        public int O { get { return SecondaryFlags; } set { SecondaryFlags = value; } }
-        public int Flags { get { return SecondaryFlags; } set { SecondaryFlags = value; } }
-        public int V { get { return ExtraFlags; } set { ExtraFlags = value; } }
-        public bool R { get { return Enabled; } set { Enabled = value; } }
-        public int ay { get { return BatchSize; } set { BatchSize = value; } }
-        public int aa { get { return TimeoutSeconds; } set { TimeoutSeconds = value; } }
-        public int am { get { return LockTimeoutMs; } set { LockTimeoutMs = value; } }
-        public int z { get { return RetryCount; } set { RetryCount = value; } }
-        public int ag { get { return Level; } set { Level = value; } }
-        public int aI { get { return MaxDepth; } set { MaxDepth = value; } }
-        public int aE { get { return Limit; } set { Limit = value; } }
-        public bool B { get { return Verbose; } set { Verbose = value; } }
-        public bool A { get { return Strict; } set { Strict = value; } }
-        public bool hib { get { return UseCache; } set { UseCache = value; } }
-        public bool W { get { return Pooled; } set { Pooled = value; } }
-        public string Y { get { return Prefix; } set { Prefix = value; } }
-        public string hia { get { return Suffix; } set { Suffix = value; } }
-        public bool p(int val) { return HasPrimaryFlag(val); }
-        public bool HasOperation(int val) { return HasPrimaryFlag(val); }
-        public bool H(int val) { return HasSecondaryFlag(val); }
-        public bool HasFlag(int val) { return HasSecondaryFlag(val); }
-        public bool j(int val) { return HasExtraFlag(val); }
-        public ResultOptions y() { return Clone(); }
-        public ResultOptions Copy() { return Clone(); }
-
-        public bool HasPrimaryFlag(int val) {
+        public bool HasAction(int val) {
             // True if any bit of val is set, so a combined mask tests "any", not "all".
-            return (PrimaryFlags & val) > 0;
+            return (Actions & val) > 0;
         }
         
-        public bool HasSecondaryFlag(int val) {
-            return (SecondaryFlags & val) > 0;
+        public bool HasSchemaPolicy(int val) {
+            return (SchemaPolicy & val) > 0;
         }
         
-        public bool HasExtraFlag(int val) {
-            return (ExtraFlags & val) > 0;
+        public bool HasDataPolicy(int val) {
+            return (DataPolicy & val) > 0;
         }
 
         /// <summary>
@@ -249,24 +216,24 @@ namespace App.Messaging {
         /// </summary>
         public ResultOptions Clone() {
             ResultOptions cf = new ResultOptions();
-            cf.PrimaryFlags = this.PrimaryFlags;
-            cf.Depth = this.Depth;
-            cf.ExtraFlags = this.ExtraFlags;
-            cf.SecondaryFlags = this.SecondaryFlags;
-            cf.Enabled = this.Enabled;
-            cf.RetryCount = this.RetryCount;
+            cf.Actions = this.Actions;
+            cf.WriteMode = this.WriteMode;
+            cf.DataPolicy = this.DataPolicy;
+            cf.SchemaPolicy = this.SchemaPolicy;
+            cf.BulkMode = this.BulkMode;
+            cf.StoreIdentifierCase = this.StoreIdentifierCase;
             cf.BatchSize = this.BatchSize;
-            cf.TimeoutSeconds = this.TimeoutSeconds;
-            cf.LockTimeoutMs = this.LockTimeoutMs;
-            cf.Prefix = this.Prefix;
-            cf.Suffix = this.Suffix;
-            cf.Verbose = this.Verbose;
-            cf.MaxDepth = this.MaxDepth;
-            cf.UseCache = this.UseCache;
-            cf.Level = this.Level;
-            cf.Strict = this.Strict;
-            cf.Pooled = this.Pooled;
-            cf.Limit = this.Limit;
+            cf.TransactionSize = this.TransactionSize;
+            cf.CommandTimeout = this.CommandTimeout;
+            cf.TimeCheckColumn = this.TimeCheckColumn;
+            cf.QueryID = this.QueryID;
+            cf.CaseSensitive = this.CaseSensitive;
+            cf.ColumnNameMaxSize = this.ColumnNameMaxSize;
+            cf.EnableTransaction = this.EnableTransaction;
+            cf.BackupPolicy = this.BackupPolicy;
+            cf.SkipVowels = this.SkipVowels;
+            cf.KeepState = this.KeepState;
+            cf.LongTextSize = this.LongTextSize;
 
             return cf;
         }

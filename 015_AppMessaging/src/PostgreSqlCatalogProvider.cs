@@ -112,13 +112,13 @@ namespace App.Messaging
       }
       public override ResultTable Transform(EvdeFen.Sql.IResultSet ae, EvdeFen.Sql.SqlTable ag, ResultOptions ak)
       {
-			ResultOptions al = ak.y();
+			ResultOptions al = ak.Clone();
 			// When both option checks hold, flag bit 32 is cleared (-33 is every bit but 32),
 			// which turns off column type alteration for this transform. The caller's options
-			// object is not the one changed; a copy from y() is.
-			if (al.p(1) && al.H(32))
+			// object is not the one changed; a copy from Clone() is.
+			if (al.HasAction(1) && al.HasSchemaPolicy(32))
 			{
-				al.O &= -33;
+				al.SchemaPolicy &= -33;
 				this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", (string[]) null);
 			}
 			return base.Transform(ae, ag, al);

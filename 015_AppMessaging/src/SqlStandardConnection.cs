@@ -71,15 +71,15 @@ namespace App.Messaging {
     }
     
     /// <summary>
-    /// Works on the copy returned by y(), so clearing flag 32 here never changes the caller's cfg
+    /// Works on the copy returned by Clone(), so clearing flag 32 here never changes the caller's cfg
     /// object.
     /// </summary>
     public override ResultTable Transform(IResultSet resultSet, SqlTable tableDef, ResultOptions cfg) {
-      ResultOptions qeConfig = cfg.y();
+      ResultOptions qeConfig = cfg.Clone();
       // When both checks hold, bit 32 is cleared and the change is logged at TertiaryStatus. Any
-      // other value of O passes to the base unchanged.
-      if (qeConfig.p(1) && qeConfig.H(32)) {
-        qeConfig.O &= (~32);
+      // other value of SchemaPolicy passes to the base unchanged.
+      if (qeConfig.HasAction(1) && qeConfig.HasSchemaPolicy(32)) {
+        qeConfig.SchemaPolicy &= (~32);
         LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
       }
       return base.Transform(resultSet, tableDef, qeConfig);

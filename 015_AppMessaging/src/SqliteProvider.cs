@@ -157,17 +157,17 @@ internal class SqliteProvider : BaseDataAccess {
   }
 
   public override ResultTable Transform(EvdeFen.Sql.IResultSet resultSet, EvdeFen.Sql.SqlTable table, ResultOptions options) {
-    ResultOptions settings = options.y();
-    if (settings.p(1)) {
-      if (settings.H(32)) {
+    ResultOptions settings = options.Clone();
+    if (settings.HasAction(1)) {
+      if (settings.HasSchemaPolicy(32)) {
         //Sqlite cannot modify data types, disable it
-        settings.O &= -33;
+        settings.SchemaPolicy &= -33;
         this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
       }
 
-      if (settings.H(16)) {
+      if (settings.HasSchemaPolicy(16)) {
         //Sqlite cannot modify column size, disable it
-        settings.O &= -17;
+        settings.SchemaPolicy &= -17;
         this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column size alteration is disabled.", null);
       }
     }

@@ -54,24 +54,24 @@ namespace App.Messaging
 
     public override ResultTable Transform(IResultSet resultSet, SqlTable table, ResultOptions options)
     {
-      // Flags are cleared on the value returned by y() before it is handed on, so later code sees
+      // Flags are cleared on the value returned by Clone() before it is handed on, so later code sees
       // the narrowed options.
-      ResultOptions effectiveOptions = options.y();
+      ResultOptions effectiveOptions = options.Clone();
       // Flag 1 turns off column type and size changes on this path; each cleared flag is logged so
       // the skipped alteration is visible.
-      if (effectiveOptions.p(1))
+      if (effectiveOptions.HasAction(1))
       {
-        if (effectiveOptions.H(32))
+        if (effectiveOptions.HasSchemaPolicy(32))
         {
           // Masking with -33 clears only bit 32 and keeps every other option bit; for example 0x31
           // becomes 0x11.
-          effectiveOptions.O &= -33;
+          effectiveOptions.SchemaPolicy &= -33;
           this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column data type alteration is disabled.", null);
         }
-        if (effectiveOptions.H(16))
+        if (effectiveOptions.HasSchemaPolicy(16))
         {
           // Masking with -17 clears only bit 16; for example 0x11 becomes 0x01.
-          effectiveOptions.O &= -17;
+          effectiveOptions.SchemaPolicy &= -17;
           this.LogMessage(BaseDataAccess.TertiaryStatus, "", "The column size alteration is disabled.", null);
         }
       }

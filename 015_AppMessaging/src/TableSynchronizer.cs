@@ -7,7 +7,7 @@ namespace App.Messaging {
 	/// <summary>
 	/// Reconciles a cache table's columns with an incoming result set, then hands the rows to a
 	/// bulk writer chosen from the transfer mode. A SyncState lives across Transform calls only
-	/// while options.W is set.
+	/// while options.KeepState is set.
 	/// </summary>
 	internal class TableSynchronizer : IRowTransformer {
 
@@ -48,7 +48,7 @@ namespace App.Messaging {
 		}
 
 		/// <summary>
-		/// A mode of 0 in options.P means "use DefaultMode", so DefaultMode should be one of the
+		/// A mode of 0 in options.WriteMode means "use DefaultMode", so DefaultMode should be one of the
 		/// four mode constants, or CreateWriter throws.
 		/// </summary>
 		public TableSynchronizer(BaseDataAccess context, ILogger logger, int mode) {
@@ -79,30 +79,30 @@ namespace App.Messaging {
 		 /// <returns>Returns the transfer result.</returns>
 		 ///
 		public virtual ResultTable Transform(IResultSet resultSet, SqlTable table, ResultOptions options) {
-			// State is created lazily and kept between calls while options.W is set, so the
+			// State is created lazily and kept between calls while options.KeepState is set, so the
 			// columns synced in one call are reused by later calls.
 			if (State == null) {
     			State = new SyncState();
     		}
     		ResultTable result = new ResultTable();
-    		// Column sync runs only when options.p(1) is set. Without it, State.CachedColumns
+    		// Column sync runs only when options.HasAction(1) is set. Without it, State.CachedColumns
     		// keeps its earlier value, and TransferRows needs that value to be non-null.
     		try {
-    			if (options.p(1)) {
+    			if (options.HasAction(1)) {
     				State.CachedColumns = this.SyncColumns(State, table, resultSet.GetMetadata(), options);
     			}
-    			// Rows move only when options.n is above 1. Otherwise an empty ResultTable is returned
+    			// Rows move only when options.Actions is above 1. Otherwise an empty ResultTable is returned
     			// after any schema work.
-    			if (options.n > 1) {
+    			if (options.Actions > 1) {
     				result = TransferRows(resultSet, table, options);
     			}
     		} catch (System.Exception) {
     			State = null;
     			throw;
     		}
-    		// When the transfer is not continued (W false), the backup is dropped and the state is
+    		// When the transfer is not continued (KeepState false), the backup is dropped and the state is
     		// discarded. The backup is therefore kept only across calls that share one run.
-    		if (!options.W) {
+    		if (!options.KeepState) {
     			if (State.Backup != null) {
     				State.Backup.DropBackupTable(table);
     				State.Backup = null;
@@ -125,17 +125,17 @@ namespace App.Messaging {
 			// Mode 4 (replace) never truncates first. Truncation happens only for a table that
 			// already existed before this run, since a freshly created table is already empty.
 			int mode = DefaultMode;
-			int effectiveMode = options.P == 0 ? mode : options.P;
+			int effectiveMode = options.WriteMode == 0 ? mode : options.WriteMode;
 			try {
-				if (4 != effectiveMode && options.j(1) && State.TableExists && !State.TableCreated) {
+				if (4 != effectiveMode && options.HasDataPolicy(1) && State.TableExists && !State.TableCreated) {
 					PrepareTable(State, table, options);
 				}
 				// Mode optimization applies only to the bulk-write action and only when no
-				// explicit mode was given in options.P.
-				if (options.p(2) && options.P == 0) {
+				// explicit mode was given in options.WriteMode.
+				if (options.HasAction(2) && options.WriteMode == 0) {
 					mode = OptimizeMode(Logger, table, State, mode);
 				}
-				// CreateWriter picks the writer from options.P when it is non-zero, so an explicit
+				// CreateWriter picks the writer from options.WriteMode when it is non-zero, so an explicit
 				// mode overrides the optimized one.
 				BulkWriter writer = this.CreateWriter(options, mode);
 				writer.SetSchema(this);
@@ -186,7 +186,7 @@ namespace App.Messaging {
     		} catch (System.Exception) {
     			cacheColumns = null;
     		}
-    		int mode = options.P == 0 ? DefaultMode : options.P;
+    		int mode = options.WriteMode == 0 ? DefaultMode : options.WriteMode;
     		bool exists = cacheColumns != null && cacheColumns.Length != 0;
     		// Replace mode never alters the table. It only records whether the table exists and
     		// computes the column view that the writer should use.
@@ -194,10 +194,10 @@ namespace App.Messaging {
     			state.TableExists = exists;
     			return SelectColumns(sourceColumns, cacheColumns, options);
     		}
-    		// H(1) asks for a fresh table. With ag == 0 the table is dropped outright. Otherwise
+    		// HasSchemaPolicy(1) asks for a fresh table. With BackupPolicy == 0 the table is dropped outright. Otherwise
     		// it is kept aside as a rename backup so a failed transfer can restore it.
-    		if (exists && options.H(1)) {
-    			if (options.ag == 0) {
+    		if (exists && options.HasSchemaPolicy(1)) {
+    			if (options.BackupPolicy == 0) {
     				if (Context.SupportsDdl(4)) {
     					DropTable(table);
     					exists = false;
@@ -268,9 +268,9 @@ namespace App.Messaging {
 		 /// <param name="options">The transfer options.</param>
 		 ///
 		 protected internal void PrepareTable(SyncState state, SqlTable table, ResultOptions options) {
-			// A copy backup is taken only when ag is non-zero. Unlike the rename backup, the
+			// A copy backup is taken only when BackupPolicy is non-zero. Unlike the rename backup, the
 			// original table stays in place so its rows can be deleted.
-			if (options.ag != 0) {
+			if (options.BackupPolicy != 0) {
     			if (state.Backup == null) {
     				state.Backup = new CopyBackup(Context, Logger);
     			}
@@ -394,7 +394,7 @@ namespace App.Messaging {
     		}
     		// The changes are applied in order: adds, then renames and type or size changes, then
     		// drops. Any failed DDL aborts the remaining changes by rethrowing.
-    		MatchResult match = MatchColumns(sourceColumns, cacheColumns, options.B);
+    		MatchResult match = MatchColumns(sourceColumns, cacheColumns, options.CaseSensitive);
     		bool changed = false;
     		foreach (ColumnInfo column in match.NewColumns) {
     			if (Logger != null) {
@@ -402,9 +402,9 @@ namespace App.Messaging {
     					column.GetColumnAlias()
     				});
     			}
-    			// Without H(2), new source columns are treated as a schema error instead of being
+    			// Without HasSchemaPolicy(2), new source columns are treated as a schema error instead of being
     			// added.
-    			if (!options.H(2)) {
+    			if (!options.HasSchemaPolicy(2)) {
     				throw ErrorFactory2.E("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
     			}
     			try {
@@ -437,7 +437,7 @@ namespace App.Messaging {
     				}
     				// When the rename is not allowed, the loop skips to the next diff, so any type
     				// or size change in the same diff is also left unapplied.
-    				if (!options.H(8)) {
+    				if (!options.HasSchemaPolicy(8)) {
     					if (Logger == null) {
     						continue;
     					}
@@ -474,7 +474,7 @@ namespace App.Messaging {
     						diff.Target.GetDataType() + ""
     					});
     				}
-    				if (!options.H(32)) {
+    				if (!options.HasSchemaPolicy(32)) {
     					if (Logger != null) {
     						Logger.Log(BaseDataAccess.TertiaryStatus, "", "Skip the data type alteration for column [{0}].", new string[] {
     							diff.Target.GetColumnName()
@@ -507,7 +507,7 @@ namespace App.Messaging {
     						diff.Target.GetColumnSize() + ""
     					});
     				}
-    				if (!options.H(16)) {
+    				if (!options.HasSchemaPolicy(16)) {
     					if (Logger != null) {
     						Logger.Log(BaseDataAccess.TertiaryStatus, "", "Skip the column size alteration for column [{0}].", new string[] {
     							diff.Target.GetColumnName()
@@ -534,7 +534,7 @@ namespace App.Messaging {
     				}
     			}
     		}
-    		// Only columns with H(4) set are dropped. Dropping sets "changed", so a re-read of
+    		// Only columns with HasSchemaPolicy(4) set are dropped. Dropping sets "changed", so a re-read of
     		// the columns follows it.
     		foreach (ColumnInfo column in match.DroppedColumns) {
     			if (Logger != null) {
@@ -542,7 +542,7 @@ namespace App.Messaging {
     					column.GetColumnName()
     				});
     			}
-    			if (!options.H(4)) {
+    			if (!options.HasSchemaPolicy(4)) {
     				if (Logger != null) {
     					Logger.Log(BaseDataAccess.TertiaryStatus, "", "Skip the drop column operation for column [{0}].", new string[] {
     						column.GetColumnName()
@@ -937,8 +937,8 @@ namespace App.Messaging {
 		 /// <param name="mode">The transfer action.</param>
 		 /// <returns><see cref="BulkWriter"/></returns>
 		private BulkWriter CreateWriter(ResultOptions options, int mode) {
-			if (options.p(2)) {
-				switch (options.P == 0 ? mode : options.P) {
+			if (options.HasAction(2)) {
+				switch (options.WriteMode == 0 ? mode : options.WriteMode) {
 					case 1:
 						return new TempTableBulkWriter(Context, Logger);
 					case 2:
@@ -950,7 +950,7 @@ namespace App.Messaging {
 					default:
 						throw new System.Exception("Unable the transfer rows because the 'Bulk Write Mode' is not supported.");
 				}
-			} else if (options.p(4)) {
+			} else if (options.HasAction(4)) {
 				return new DeleteBulkWriter(Context, Logger);
 			} else {
 				throw new System.Exception("Unable the transfer rows because the 'Bulk Transfer Action' is not supported.");
@@ -971,12 +971,12 @@ namespace App.Messaging {
 			if (cacheColumns == null || cacheColumns.Length == 0) {
 				return sourceColumns;
 			}
-			MatchResult match = MatchColumns(sourceColumns, cacheColumns, options.B);
+			MatchResult match = MatchColumns(sourceColumns, cacheColumns, options.CaseSensitive);
 			// This builds the column view that the writer would see after SyncSchema, without
 			// running any DDL. It is used in replace mode, where the table is not altered.
 			ColumnInfoCollection columns = new ColumnInfoCollection(cacheColumns);
 			foreach (ColumnInfo column in match.NewColumns) {
-				if (!options.H(2)) {
+				if (!options.HasSchemaPolicy(2)) {
 					throw ErrorFactory2.E("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
 				}
 				// New columns are appended to the end of the view, so they come after all existing
@@ -985,7 +985,7 @@ namespace App.Messaging {
 			}
 			foreach (ColumnDiff diff in match.ChangedColumns) {
 				if (diff.HasFlag(4)) {
-					if (!options.H(8)) {
+					if (!options.HasSchemaPolicy(8)) {
 						continue;
 					}
 					ColumnInfo target = diff.Target;
@@ -1000,7 +1000,7 @@ namespace App.Messaging {
     				}
     			}
     			if (diff.HasFlag(2)) {
-    				if (options.H(32)) {
+    				if (options.HasSchemaPolicy(32)) {
     					ColumnInfo target = diff.Target;
     					int index = columns.IndexOf(target);
     					if (index > -1) {
@@ -1010,7 +1010,7 @@ namespace App.Messaging {
     							target.GetIsReadonly(), target.GetIsKey(), target.GetIsAutoIncrement(), target.GetDescription(), target.GetReference()));
     					}
     				}
-    			} else if (diff.HasFlag(1) && options.H(16)) {
+    			} else if (diff.HasFlag(1) && options.HasSchemaPolicy(16)) {
     				ColumnInfo target = diff.Target;
     				int index = columns.IndexOf(target);
     				if (index > -1) {
@@ -1024,7 +1024,7 @@ namespace App.Messaging {
     		// Dropped columns leave the view only when dropping is allowed. Otherwise they stay
     		// and receive NULL.
     		foreach (ColumnInfo column in match.DroppedColumns) {
-    			if (options.H(4)) {
+    			if (options.HasSchemaPolicy(4)) {
     				columns.Remove(column);
     			}
     		}

@@ -37,12 +37,12 @@ namespace App.Messaging
 							'[', ']') });
 					}
 					dbCommand = PrepareCommand(sqlTable, rows.GetMetadata(), out var dataTable);
-					ResultOptions writeOptions = options.y();
-					// A negative aa defaults to 500 batches per commit. For example, ay=200
+					ResultOptions writeOptions = options.Clone();
+					// A negative TransactionSize defaults to 500 batches per commit. For example, BatchSize=200
 					// commits every 100000 rows.
-					if (writeOptions.aa < 0)
+					if (writeOptions.TransactionSize < 0)
 					{
-						writeOptions.aa = writeOptions.ay * 500;
+						writeOptions.TransactionSize = writeOptions.BatchSize * 500;
 					}
 					result = WriteRows(dbCommand, dataTable, rows, targetColumns, writeOptions);
 					if (Logger != null)
@@ -53,9 +53,9 @@ namespace App.Messaging
 							sqlTable.GetFullName('[', ']')
 						});
 					}
-					// The merge runs in its own connection-level transaction when hib is set,
+					// The merge runs in its own connection-level transaction when EnableTransaction is set,
 					// after WriteRows has committed its own.
-					MergeRows(sqlTable, table, options.hib);
+					MergeRows(sqlTable, table, options.EnableTransaction);
 					if (Logger != null)
 					{
 						Logger.Log(BaseDataAccess.LogLevel, "[Temporary Table Mode] ", "Merge rows from table {0} to {1}", new string[2]

@@ -21,11 +21,11 @@ namespace App.Messaging
 				lock (Connection.GetNativeConnection())
 				{
 					dbCommand = PrepareCommand(table, rows.GetMetadata(), out var dataTable);
-					ResultOptions writeOptions = options.y();
-					// A negative aa becomes 0, which means one commit at the end.
-					if (writeOptions.aa < 0)
+					ResultOptions writeOptions = options.Clone();
+					// A negative TransactionSize becomes 0, which means one commit at the end.
+					if (writeOptions.TransactionSize < 0)
 					{
-						writeOptions.aa = 0;
+						writeOptions.TransactionSize = 0;
 					}
 					result = WriteRows(dbCommand, dataTable, rows, targetColumns, writeOptions);
 				}
