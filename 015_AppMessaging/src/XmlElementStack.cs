@@ -7,22 +7,22 @@ namespace App.Messaging
 	{
 		private readonly ObjectList3 items = new ObjectList3();
 
-		public int Q()
+		public int Size()
 		{
 			return items.Size();
 		}
 
-		public bool t()
+		public bool IsEmpty()
 		{
 			return items.Size() == 0;
 		}
 
-		public void u()
+		public void Clear()
 		{
 			items.Clear();
 		}
 
-		public void y(object item)
+		public void Push(object item)
 		{
 			items.Add(item);
 		}
@@ -30,17 +30,17 @@ namespace App.Messaging
 		/// <summary>
 		/// Removes the innermost element.
 		/// </summary>
-		public void y()
+		public void Pop()
 		{
 			items.RemoveAt(items.Size() - 1);
 		}
 
-		public object M()
+		public object Peek()
 		{
 			return items[items.Size() - 1];
 		}
 
-		public object H(int index)
+		public object Get(int index)
 		{
 			return items[index];
 		}

@@ -124,7 +124,7 @@ namespace App.Messaging
 		
 		public int GetElementCount()
 		{
-			return elementStack.Q();
+			return elementStack.Size();
 		}
 		
 		/// <summary>
@@ -168,7 +168,7 @@ namespace App.Messaging
 			{
 			}
 			buffer.Reset();
-			elementStack.u();
+			elementStack.Clear();
 			state = 0;
 			depth = 0;
 			hasOutput = false;
@@ -182,14 +182,14 @@ namespace App.Messaging
 		{
 			MailException pending = null;
 			try {
-				while(elementStack.Q()>0) {
+				while(elementStack.Size()>0) {
 					WriteEndElement();
 				}
 			} catch(MailException e) {
 				pending = e;
 			}
 			CloseOutput();
-			elementStack.u();
+			elementStack.Clear();
 			state = 0;
 			depth = 0;
 			if(pending!=null) {
@@ -230,10 +230,10 @@ namespace App.Messaging
 			XmlOpenElement element = new XmlOpenElement(prefix[0], localName[0], namespaceUri);
 			// The first element on an empty stack gets a default namespace entry for the empty
 			// prefix and URI, marked as already written.
-			if(elementStack.t()) {
+			if(elementStack.IsEmpty()) {
 				element.j("","").g(true);
 			}
-			elementStack.y(element);
+			elementStack.Push(element);
 			
 			// Declares the namespace on this element only when no open element already maps this
 			// prefix to this URI.
@@ -247,7 +247,7 @@ namespace App.Messaging
 		public void WriteEndElement()
 		{
 			Transition(2);
-			elementStack.y();
+			elementStack.Pop();
 		}
 		
 		public void WriteElementString(String name, String namespaceUri, String text)
@@ -274,7 +274,7 @@ namespace App.Messaging
 			}
 			else if(IsNamespaceDeclaration(prefix, localName)) {
 				if(FindNamespace(localName[0], value, true)==null) {
-					((XmlOpenElement)elementStack.M()).j(localName[0], value);
+					((XmlOpenElement)elementStack.Peek()).j(localName[0], value);
 				}
 				else {
 					// This attribute is mapping the same namespace so skip it.
@@ -288,10 +288,10 @@ namespace App.Messaging
 				// prefix already bound to another URI on this element throws.
 				if(!this.IsNullOrEmpty(prefix[0]) || !this.IsNullOrEmpty(namespaceUri)) {
 					if(IsNullOrEmpty(prefix[0])) {
-						prefix[0] = ((XmlOpenElement)elementStack.M()).T;
+						prefix[0] = ((XmlOpenElement)elementStack.Peek()).T;
 					}
 					if(FindNamespace(prefix[0], namespaceUri, false)==null) {
-						((XmlOpenElement)elementStack.M()).j(prefix[0], namespaceUri);
+						((XmlOpenElement)elementStack.Peek()).j(prefix[0], namespaceUri);
 					}
 				}
 			}
@@ -468,11 +468,11 @@ namespace App.Messaging
 				}
 			}
 			
-			if(elementStack.t()) {
+			if(elementStack.IsEmpty()) {
 				current = null;
 			}
 			else {
-				current = (XmlOpenElement) elementStack.M();
+				current = (XmlOpenElement) elementStack.Peek();
 			}
 			
 			//*******************************************
@@ -487,7 +487,7 @@ namespace App.Messaging
 					depth++;
 					break;
 				case 2: // Close Elem
-					if(elementStack.t()) {
+					if(elementStack.IsEmpty()) {
 						throw new MailException(ErrorInvalidOperation, "No elements are currently open.");
 					}
 					// When the element has no content yet it is closed as " />" and no end tag is
@@ -503,7 +503,7 @@ namespace App.Messaging
 					}
 					break;
 				case 4: // Write Content
-					if(elementStack.t()) {
+					if(elementStack.IsEmpty()) {
 						throw new MailException(ErrorInvalidOperation, "Can't write content text here.");
 					}
 					if(state == 1 || state == 3) { // In element or attribute
@@ -558,7 +558,7 @@ namespace App.Messaging
 			int index;
 			NamespaceEntry entry;
 			
-			element = (XmlOpenElement) elementStack.M();
+			element = (XmlOpenElement) elementStack.Peek();
 			for(index=0; index<element.f.Size(); index++) {
 				entry = (NamespaceEntry) element.f.Get(index);
 				if(!entry.E()) {
@@ -585,8 +585,8 @@ namespace App.Messaging
 			XmlOpenElement element;
 			NamespaceEntry entry;
 			
-			for(index=0; index<elementStack.Q(); index++) {
-				element = (XmlOpenElement) elementStack.H(index);
+			for(index=0; index<elementStack.Size(); index++) {
+				element = (XmlOpenElement) elementStack.Get(index);
 				entry = element.B(prefix);
 				if(entry!=null) {
 					if(entry.d(namespaceUri)) {
@@ -609,7 +609,7 @@ namespace App.Messaging
 		{
 			if(!hasOutput) return;
 			
-			if(!elementStack.t() && ((XmlOpenElement) elementStack.M()).A) {
+			if(!elementStack.IsEmpty() && ((XmlOpenElement) elementStack.Peek()).A) {
 				return;
 			}
 			
