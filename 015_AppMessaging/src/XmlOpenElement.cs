@@ -1,20 +1,20 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// An element an XML writer has open: its prefix (T), local name and namespace, the namespace
-	/// declarations made on it (f, NamespaceEntry), and whether it holds text (A).
+	/// An element an XML writer has open: its prefix, local name and namespace, the namespace
+	/// declarations made on it (Declarations, NamespaceEntry), and whether it holds text (HasText).
 	/// </summary>
 	internal sealed class XmlOpenElement
 	{
-		internal string T;
-		internal bool A;
-		internal ObjectList3 f = new ObjectList3();
+		internal string Prefix;
+		internal bool HasText;
+		internal ObjectList3 Declarations = new ObjectList3();
 		private readonly string localName;
 		private readonly string namespaceUri;
 
 		public XmlOpenElement(string prefix, string localName, string namespaceUri)
 		{
-			T = prefix ?? "";
+			Prefix = prefix ?? "";
 			this.localName = localName ?? "";
 			this.namespaceUri = namespaceUri ?? "";
 		}
@@ -22,21 +22,21 @@ namespace App.Messaging
 		/// <summary>
 		/// Declares the prefix for the namespace on this element.
 		/// </summary>
-		public NamespaceEntry j(string prefix, string uri)
+		public NamespaceEntry Declare(string prefix, string uri)
 		{
 			NamespaceEntry entry = new NamespaceEntry(uri, prefix);
-			f.Add(entry);
+			Declarations.Add(entry);
 			return entry;
 		}
 
 		/// <summary>
 		/// The declaration of the prefix on this element, or null.
 		/// </summary>
-		public NamespaceEntry B(string prefix)
+		public NamespaceEntry FindDeclaration(string prefix)
 		{
-			for (int index = 0; index < f.Size(); index++)
+			for (int index = 0; index < Declarations.Size(); index++)
 			{
-				NamespaceEntry entry = (NamespaceEntry)f.Get(index);
+				NamespaceEntry entry = (NamespaceEntry)Declarations.Get(index);
 				if (entry.g().Equals(prefix ?? ""))
 				{
 					return entry;
@@ -48,9 +48,9 @@ namespace App.Messaging
 		/// <summary>
 		/// The name as written in the end tag.
 		/// </summary>
-		public string bR()
+		public string GetQualifiedName()
 		{
-			return T.Length > 0 ? T + ":" + localName : localName;
+			return Prefix.Length > 0 ? Prefix + ":" + localName : localName;
 		}
 	}
 }

@@ -231,14 +231,14 @@ namespace App.Messaging
 			// The first element on an empty stack gets a default namespace entry for the empty
 			// prefix and URI, marked as already written.
 			if(elementStack.IsEmpty()) {
-				element.j("","").g(true);
+				element.Declare("","").g(true);
 			}
 			elementStack.Push(element);
 			
 			// Declares the namespace on this element only when no open element already maps this
 			// prefix to this URI.
 			if(FindNamespace(prefix[0], namespaceUri, true)==null) {
-				element.j(prefix[0], namespaceUri);
+				element.Declare(prefix[0], namespaceUri);
 			}
 			
 			this.WriteText("<"+name);
@@ -274,7 +274,7 @@ namespace App.Messaging
 			}
 			else if(IsNamespaceDeclaration(prefix, localName)) {
 				if(FindNamespace(localName[0], value, true)==null) {
-					((XmlOpenElement)elementStack.Peek()).j(localName[0], value);
+					((XmlOpenElement)elementStack.Peek()).Declare(localName[0], value);
 				}
 				else {
 					// This attribute is mapping the same namespace so skip it.
@@ -288,10 +288,10 @@ namespace App.Messaging
 				// prefix already bound to another URI on this element throws.
 				if(!this.IsNullOrEmpty(prefix[0]) || !this.IsNullOrEmpty(namespaceUri)) {
 					if(IsNullOrEmpty(prefix[0])) {
-						prefix[0] = ((XmlOpenElement)elementStack.Peek()).T;
+						prefix[0] = ((XmlOpenElement)elementStack.Peek()).Prefix;
 					}
 					if(FindNamespace(prefix[0], namespaceUri, false)==null) {
-						((XmlOpenElement)elementStack.Peek()).j(prefix[0], namespaceUri);
+						((XmlOpenElement)elementStack.Peek()).Declare(prefix[0], namespaceUri);
 					}
 				}
 			}
@@ -499,7 +499,7 @@ namespace App.Messaging
 					else {
 						depth--;
 						WriteIndent();
-						WriteText("</"+current.bR()+">");
+						WriteText("</"+current.GetQualifiedName()+">");
 					}
 					break;
 				case 4: // Write Content
@@ -511,7 +511,7 @@ namespace App.Messaging
 					}
 					// Marks the element as holding text so no indentation is added inside it,
 					// which would change its content.
-					current.A = true;
+					current.HasText = true;
 					break;
 				case 3: // Write attribute
 					if(state != 1 && state != 3) { // Can only write attr while creating an element
@@ -528,7 +528,7 @@ namespace App.Messaging
 					if(state == 1 || state == 3) { // In element or attribute
 						CloseStartTag(false);
 					}
-					current.A = true;
+					current.HasText = true;
 					break;
 				case 7: // Write XML declaration
 					if(state != 0 && state != 2) {
@@ -540,7 +540,7 @@ namespace App.Messaging
 						CloseStartTag(false);
 					}
 					if(current!=null) {
-						current.A = true;
+						current.HasText = true;
 					}
 					break;
 			}
@@ -559,8 +559,8 @@ namespace App.Messaging
 			NamespaceEntry entry;
 			
 			element = (XmlOpenElement) elementStack.Peek();
-			for(index=0; index<element.f.Size(); index++) {
-				entry = (NamespaceEntry) element.f.Get(index);
+			for(index=0; index<element.Declarations.Size(); index++) {
+				entry = (NamespaceEntry) element.Declarations.Get(index);
 				if(!entry.E()) {
 					entry.g(true);
 					this.WriteText(" xmlns");
@@ -587,7 +587,7 @@ namespace App.Messaging
 			
 			for(index=0; index<elementStack.Size(); index++) {
 				element = (XmlOpenElement) elementStack.Get(index);
-				entry = element.B(prefix);
+				entry = element.FindDeclaration(prefix);
 				if(entry!=null) {
 					if(entry.d(namespaceUri)) {
 						return entry;
@@ -609,7 +609,7 @@ namespace App.Messaging
 		{
 			if(!hasOutput) return;
 			
-			if(!elementStack.IsEmpty() && ((XmlOpenElement) elementStack.Peek()).A) {
+			if(!elementStack.IsEmpty() && ((XmlOpenElement) elementStack.Peek()).HasText) {
 				return;
 			}
 			
