@@ -120,8 +120,8 @@ namespace App.Messaging
 				for (int index = 0; index < y.Size(); index++)
 				{
 					NamespaceEntry entry = (NamespaceEntry)y.Get(index);
-					if (entry.g().Equals(prefix))
-						return entry.y();
+					if (entry.GetPrefix().Equals(prefix))
+						return entry.GetUri();
 				}
 			}
 			if (parent == null)

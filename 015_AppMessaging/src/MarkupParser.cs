@@ -267,7 +267,7 @@ namespace App.Messaging
 
         public void SetDefaultNamespace( string uri )
         {
-            defaultNamespace.c( uri );
+            defaultNamespace.SetUri( uri );
         }
 
         public void SetIgnoreBadAttributePrefixes( bool value )
@@ -1268,7 +1268,7 @@ namespace App.Messaging
                     for ( int i = 0; i < scope.Size(); i++ )
                     {
                         NamespaceEntry ns = (NamespaceEntry)scope.Get( i );
-                        OnNamespaceEnd( ns.y() );
+                        OnNamespaceEnd( ns.GetUri() );
                     }
             }
             PopNamespaceScope();  // pop namespace set
@@ -1387,7 +1387,7 @@ namespace App.Messaging
                 }
                 throw error;
             }
-            return ns.y();
+            return ns.GetUri();
         }
 
         /// <summary>
@@ -1409,7 +1409,7 @@ namespace App.Messaging
                 }
                 throw error;
             }
-            return ns.y();
+            return ns.GetUri();
         }
 
         private QualifiedName LookupName( string fullName )
@@ -1484,7 +1484,7 @@ namespace App.Messaging
                     for ( int j = 0; j < scope.Size(); j++ )
                     {
                         NamespaceEntry ns = (NamespaceEntry)scope.Get( j );
-                        if ( prefix.Equals( ns.g() ) )
+                        if ( prefix.Equals( ns.GetPrefix() ) )
                             return ns;
                     }
             }

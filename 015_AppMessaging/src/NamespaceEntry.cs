@@ -16,32 +16,32 @@ namespace App.Messaging
 			prefix = namespacePrefix ?? "";
 		}
 
-		public string y()
+		public string GetUri()
 		{
 			return uri;
 		}
 
-		public void c(string namespaceUri)
+		public void SetUri(string namespaceUri)
 		{
 			uri = namespaceUri ?? "";
 		}
 
-		public string g()
+		public string GetPrefix()
 		{
 			return prefix;
 		}
 
-		public bool d(string namespaceUri)
+		public bool HasUri(string namespaceUri)
 		{
 			return uri.Equals(namespaceUri ?? "");
 		}
 
-		public bool E()
+		public bool IsWritten()
 		{
 			return written;
 		}
 
-		public void g(bool value)
+		public void SetWritten(bool value)
 		{
 			written = value;
 		}

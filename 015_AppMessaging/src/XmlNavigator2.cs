@@ -326,12 +326,12 @@ namespace App.Messaging
 
 		public string GetNamespacePrefix(int index)
 		{
-			return parser.GetNamespaceAt(index).g();
+			return parser.GetNamespaceAt(index).GetPrefix();
 		}
 
 		public string GetNamespaceUri(int index)
 		{
-			return parser.GetNamespaceAt(index).y();
+			return parser.GetNamespaceAt(index).GetUri();
 		}
 
 		// ---- events ----

@@ -37,7 +37,7 @@ namespace App.Messaging
 			for (int index = 0; index < Declarations.Size(); index++)
 			{
 				NamespaceEntry entry = (NamespaceEntry)Declarations.Get(index);
-				if (entry.g().Equals(prefix ?? ""))
+				if (entry.GetPrefix().Equals(prefix ?? ""))
 				{
 					return entry;
 				}

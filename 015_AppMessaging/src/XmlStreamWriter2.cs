@@ -231,7 +231,7 @@ namespace App.Messaging
 			// The first element on an empty stack gets a default namespace entry for the empty
 			// prefix and URI, marked as already written.
 			if(elementStack.IsEmpty()) {
-				element.Declare("","").g(true);
+				element.Declare("","").SetWritten(true);
 			}
 			elementStack.Push(element);
 			
@@ -561,14 +561,14 @@ namespace App.Messaging
 			element = (XmlOpenElement) elementStack.Peek();
 			for(index=0; index<element.Declarations.Size(); index++) {
 				entry = (NamespaceEntry) element.Declarations.Get(index);
-				if(!entry.E()) {
-					entry.g(true);
+				if(!entry.IsWritten()) {
+					entry.SetWritten(true);
 					this.WriteText(" xmlns");
-					if(entry.g().Length>0) {
-						this.WriteText(":"+entry.g());
+					if(entry.GetPrefix().Length>0) {
+						this.WriteText(":"+entry.GetPrefix());
 					}
 					this.WriteText("=");
-					this.WriteQuoted(entry.y());
+					this.WriteQuoted(entry.GetUri());
 				}
 			}
 			this.WriteText(empty ? " />" : ">");
@@ -589,11 +589,11 @@ namespace App.Messaging
 				element = (XmlOpenElement) elementStack.Get(index);
 				entry = element.FindDeclaration(prefix);
 				if(entry!=null) {
-					if(entry.d(namespaceUri)) {
+					if(entry.HasUri(namespaceUri)) {
 						return entry;
 					}
 					if(index==0 && !allowRemap) {
-						String message = "The prefix \""+prefix+"\" cannot be mapped to namespace \""+namespaceUri+"\" because it has already been mapped to \""+entry.y()+"\".";
+						String message = "The prefix \""+prefix+"\" cannot be mapped to namespace \""+namespaceUri+"\" because it has already been mapped to \""+entry.GetUri()+"\".";
 						throw new MailException(ErrorInvalidOperation, message);
 					}
 					return null;
