@@ -1,15 +1,15 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// The name parts of an element or attribute: prefix (x), local name (o), namespace URI (G)
-	/// and the name as written (dvl, prefix:local).
+	/// The name parts of an element or attribute: Prefix, LocalName, NamespaceUri
+	/// and the name as written (Name, prefix:local).
 	/// </summary>
 	internal sealed class ElementInfo
 	{
-		internal string x = "";
-		internal string o = "";
-		internal string G = "";
-		internal string dvl = "";
+		internal string Prefix = "";
+		internal string LocalName = "";
+		internal string NamespaceUri = "";
+		internal string Name = "";
 
 		public ElementInfo()
 		{
@@ -20,24 +20,24 @@ namespace App.Messaging
 		/// </summary>
 		public ElementInfo(string name)
 		{
-			o = name ?? "";
-			dvl = o;
+			LocalName = name ?? "";
+			Name = LocalName;
 		}
 
 		public ElementInfo(string prefix, string localName, string uri)
 		{
-			x = prefix ?? "";
-			o = localName ?? "";
-			G = uri ?? "";
-			dvl = fJ();
+			Prefix = prefix ?? "";
+			LocalName = localName ?? "";
+			NamespaceUri = uri ?? "";
+			Name = GetQualifiedName();
 		}
 
 		public ElementInfo(string prefix, string localName, string uri, string name)
 		{
-			x = prefix ?? "";
-			o = localName ?? "";
-			G = uri ?? "";
-			dvl = name ?? "";
+			Prefix = prefix ?? "";
+			LocalName = localName ?? "";
+			NamespaceUri = uri ?? "";
+			Name = name ?? "";
 		}
 
 		/// <summary>
@@ -47,47 +47,47 @@ namespace App.Messaging
 		{
 			if (source != null)
 			{
-				x = source.x;
-				o = source.o;
-				G = source.G;
-				dvl = source.dvl;
+				Prefix = source.Prefix;
+				LocalName = source.LocalName;
+				NamespaceUri = source.NamespaceUri;
+				Name = source.Name;
 			}
 		}
 
 		/// <summary>
 		/// The prefix; the written name follows.
 		/// </summary>
-		public void B(string prefix)
+		public void SetPrefix(string prefix)
 		{
-			x = prefix ?? "";
-			dvl = fJ();
+			Prefix = prefix ?? "";
+			Name = GetQualifiedName();
 		}
 
 		/// <summary>
 		/// The local name; the written name follows.
 		/// </summary>
-		public void O(string localName)
+		public void SetLocalName(string localName)
 		{
-			o = localName ?? "";
-			dvl = fJ();
+			LocalName = localName ?? "";
+			Name = GetQualifiedName();
 		}
 
 		/// <summary>
 		/// prefix:local, or the local name alone when there is no prefix.
 		/// </summary>
-		public string fJ()
+		public string GetQualifiedName()
 		{
-			return x.Length > 0 ? x + ":" + o : o;
+			return Prefix.Length > 0 ? Prefix + ":" + LocalName : LocalName;
 		}
 
 		/// <summary>
 		/// Whether the name is this one: as written, or as the local name when it has no prefix.
 		/// </summary>
-		public bool j(string name)
+		public bool Matches(string name)
 		{
-			if (name.Equals(dvl) || name.Equals(fJ()))
+			if (name.Equals(Name) || name.Equals(GetQualifiedName()))
 				return true;
-			return name.IndexOf(':') < 0 && name.Equals(o);
+			return name.IndexOf(':') < 0 && name.Equals(LocalName);
 		}
 	}
 }

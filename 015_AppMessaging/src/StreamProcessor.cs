@@ -1523,7 +1523,7 @@ internal sealed class TreeFileReader
 		string text = this.ReadString(InputReader);
 		ElementInfo tribute = this.CreateElementInfo(p, tag, text);
 		string trd = this.ReadString(InputReader);
-		return new XmlAttribute2(tribute.o, tribute.G, tribute.x, trd);
+		return new XmlAttribute2(tribute.LocalName, tribute.NamespaceUri, tribute.Prefix, trd);
 	}
 
 

@@ -332,8 +332,8 @@ namespace App.Messaging {
           System.Collections.IEnumerator enumerator = (elementInfos.GetEnumerator());
           while (enumerator.MoveNext()) {
             ElementInfo info = (ElementInfo)enumerator.Current;
-            if (info.x.Equals(prefix) && info.G.Equals("")) {
-              info.G = uri;
+            if (info.Prefix.Equals(prefix) && info.NamespaceUri.Equals("")) {
+              info.NamespaceUri = uri;
             }
           }
         } else {
@@ -1287,7 +1287,7 @@ namespace App.Messaging {
           } catch (CodedException) {
             info = new ElementInfo(attributeName);
           }
-          AddAttribute(info.o, info.G, info.x, GetTextValue());
+          AddAttribute(info.LocalName, info.NamespaceUri, info.Prefix, GetTextValue());
         }
       // Resets per-attribute state. valueBuffered must be cleared or the entity buffer of this
       // value would leak into the next attribute.
@@ -1314,7 +1314,7 @@ namespace App.Messaging {
         } else {
           info = new ElementInfo(preservePrefixes ? tagName : StripPrefix(tagName));
         }
-        OnElementStart(info.G, info.o, tagName, selfClosing);
+        OnElementStart(info.NamespaceUri, info.LocalName, tagName, selfClosing);
         if (buildDom) {
           // The node takes the current Attributes and NamespaceDeclarations lists themselves. This
           // is why a new attribute list is made for each tag.
@@ -1381,7 +1381,7 @@ namespace App.Messaging {
           }
         }
         parent = (CurrentNode == null) ? null : CurrentNode.GetParent();
-        OnElementEnd(info.G, info.o, name, selfClosing);
+        OnElementEnd(info.NamespaceUri, info.LocalName, name, selfClosing);
         if (buildDom && parent != null) {
           CurrentNode = parent;
         }
@@ -1489,7 +1489,7 @@ namespace App.Messaging {
         } catch (Exception) {
           throw new CodedException(UnbalancedElementError, UnbalancedTagMessage + name);
         }
-        if (info.dvl.Equals(name)) {
+        if (info.Name.Equals(name)) {
           elementInfos.Pop();
         } else {
           info = CreateElementInfo(name);

@@ -94,49 +94,49 @@ namespace App.Messaging
 		public string GetName()
 		{
 			// Element名取得
-			return data.dvl;
+			return data.Name;
 		}
 
 		// 値の取得
 		public string GetValue()
 		{
-			return data.G;
+			return data.NamespaceUri;
 		}
 
 		// 値を設定
 		public void SetValue(string value)
 		{
-			EnsureData().G = value;
+			EnsureData().NamespaceUri = value;
 		}
 
 		public string GetPrefix()
 		{
 			// Prefixの取得
-			return data.x;
+			return data.Prefix;
 		}
 
 		public void SetPrefix(string prefix)
 		{
 			// Prefixを設定
-			EnsureData().B(prefix);
+			EnsureData().SetPrefix(prefix);
 		}
 
 		public string GetFullName()
 		{
 			// 完全名の取得
-			return data.fJ();
+			return data.GetQualifiedName();
 		}
 
 		// Local Nameの取得
 		public string GetLocalName()
 		{
-			return data.o;
+			return data.LocalName;
 		}
 
 		// Local Nameを設定
 		public void SetLocalName(string localName)
 		{
-			EnsureData().O(localName);
+			EnsureData().SetLocalName(localName);
 		}
 
 		public string GetPath()
@@ -442,7 +442,7 @@ namespace App.Messaging
 			// ノード名（名前空間を含む）またはワイルドカードによるノードのチェック
 			if (name.Length == 0 || name.Equals("*"))
 				return true;
-			return data.j(name);
+			return data.Matches(name);
 		}
 
 		// 数字のみで構成されているかのチェック
