@@ -115,8 +115,8 @@ namespace Tests
 			foreach (object item in node.ilr)
 			{
 				AttributeNode attribute = (AttributeNode)item;
-				if (attribute.r() == name)
-					return attribute.g();
+				if (attribute.GetName() == name)
+					return attribute.GetValue();
 			}
 			return null;
 		}

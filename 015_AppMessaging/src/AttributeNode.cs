@@ -1,46 +1,31 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// One attribute read by MarkupParser: local name (iln), namespace URI, prefix and value (B).
+	/// One attribute read by MarkupParser: local name, namespace URI, prefix and value.
 	/// </summary>
 	internal sealed class AttributeNode
 	{
-		internal string iln;
-		internal string B;
+		internal string LocalName;
+		internal string Value;
 		private string namespaceUri;
 		private string prefix;
 
 		public AttributeNode(string localName, string uri, string namePrefix, string value)
 		{
-			iln = localName;
+			LocalName = localName;
 			namespaceUri = uri;
 			prefix = namePrefix;
-			B = value;
-		}
-
-		public string r()
-		{
-			return iln;
-		}
-
-		public string g()
-		{
-			return B;
-		}
-
-		public string Q()
-		{
-			return prefix;
+			Value = value;
 		}
 
 		public string GetName()
 		{
-			return iln;
+			return LocalName;
 		}
 
 		public string GetValue()
 		{
-			return B;
+			return Value;
 		}
 
 		public string GetPrefix()

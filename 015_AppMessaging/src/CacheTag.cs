@@ -47,8 +47,8 @@ namespace App.Messaging
 			IReadable attributes = element.ilr.Iterator ();
 			while (attributes.HasValue ()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject ();
-				string name = attribute.r ();
-				string value = attribute.g ();
+				string name = attribute.GetName ();
+				string value = attribute.GetValue ();
 				if (name.Equals ("duration")) {
 					try {
 						// Duration is in minutes, and -1 means unset.

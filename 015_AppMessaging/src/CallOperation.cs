@@ -93,8 +93,8 @@ namespace App.Messaging
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-				string attrName = attribute.r();
-				string attrValue = attribute.g();
+				string attrName = attribute.GetName();
+				string attrValue = attribute.GetValue();
 				if (!MirorelHelpers.IsEmpty(attrValue))
 				{
 					if (attrName.ToLower().StartsWith("op"))

@@ -25,8 +25,8 @@ namespace App.Messaging
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-				string attrName = attribute.r();
-				string attrValue = attribute.g();
+				string attrName = attribute.GetName();
+				string attrValue = attribute.GetValue();
 				if (attrName.Equals("value"))
 				{
 					valueParam = new FormatString(attrValue, node);

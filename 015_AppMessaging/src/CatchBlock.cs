@@ -18,8 +18,8 @@ namespace App.Messaging
 				while (reader.HasValue())
 				{
 					AttributeNode attribute = (AttributeNode)reader.GetValueObject();
-					string text = attribute.r();
-					string text2 = attribute.g();
+					string text = attribute.GetName();
+					string text2 = attribute.GetValue();
 					if (text.Equals("code"))
 					{
 						this.codeFormat = new FormatString(text2, this.node);

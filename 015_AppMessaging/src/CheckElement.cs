@@ -14,8 +14,8 @@ namespace App.Messaging
 			while (reader.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)reader.GetValueObject();
-				string text = attribute.r();
-				string text2 = attribute.g();
+				string text = attribute.GetName();
+				string text2 = attribute.GetValue();
 				bool flag = StringHelper.EqualsIgnoreCase(text, "attr");
 				if (flag)
 				{

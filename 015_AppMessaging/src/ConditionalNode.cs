@@ -82,8 +82,8 @@ namespace App.Messaging
 			while (n.HasValue())
 			{
 				AttributeNode u = (AttributeNode)n.GetValueObject();
-				string o = u.r();
-				string p = u.g();
+				string o = u.GetName();
+				string p = u.GetValue();
 				if (StringHelper.EqualsIgnoreCase(o, "attr"))
 				{
 					attributeRef = new FormatString(p, sourceNode);

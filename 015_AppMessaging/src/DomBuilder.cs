@@ -39,9 +39,9 @@ namespace App.Messaging
 			for (int index = 0; index < node.ilr.Size(); index++)
 			{
 				AttributeNode attribute = (AttributeNode)node.ilr.Get(index);
-				string prefix = attribute.Q();
-				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.r() : prefix + ":" + attribute.r());
-				writer.Write(attribute.g() ?? "");
+				string prefix = attribute.GetPrefix();
+				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.GetName() : prefix + ":" + attribute.GetName());
+				writer.Write(attribute.GetValue() ?? "");
 			}
 			writer.Write(node.GetChildCount());
 			for (int index = 0; index < node.GetChildCount(); index++)

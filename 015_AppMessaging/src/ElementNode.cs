@@ -141,9 +141,9 @@ namespace App.Messaging
 			for (int index = 0; index < ilr.Size(); index++)
 			{
 				AttributeNode attribute = (AttributeNode)ilr.Get(index);
-				if (prefix.Length > 0 && !attribute.iln.Equals(prefix))
+				if (prefix.Length > 0 && !attribute.LocalName.Equals(prefix))
 					continue;
-				if (attribute.Q().Equals(attributeName) && attribute.g().Equals(attributeValue))
+				if (attribute.GetPrefix().Equals(attributeName) && attribute.GetValue().Equals(attributeValue))
 					return true;
 			}
 			return false;

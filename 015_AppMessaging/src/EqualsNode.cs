@@ -19,8 +19,8 @@ namespace App.Messaging
 			while (o.HasValue())
 			{
 				AttributeNode w = (AttributeNode)o.GetValueObject();
-				string p = w.r();
-				string u = w.g();
+				string p = w.GetName();
+				string u = w.GetValue();
 				if (StringHelper.EqualsIgnoreCase(p, "attr"))
 				{
 					attributeRef = new FormatString(u, sourceNode);

@@ -17,8 +17,8 @@ namespace App.Messaging
 			while (l.HasValue())
 			{
 				AttributeNode p = (AttributeNode)l.GetValueObject();
-				string n = p.r();
-				string o = p.g();
+				string n = p.GetName();
+				string o = p.GetValue();
 				if (StringHelper.EqualsIgnoreCase(n, "attr"))
 				{
 					attributeRef = new FormatString(o, sourceNode);

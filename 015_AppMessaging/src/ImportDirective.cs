@@ -19,8 +19,8 @@ namespace App.Messaging
             for (IReadable attributes = context.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-                string attributeName = attribute.r();
-                string attributeValue = attribute.g();
+                string attributeName = attribute.GetName();
+                string attributeValue = attribute.GetValue();
                 if (StringHelper.EqualsIgnoreCase(attributeName, "lib"))
                 {
                     library = new FormatString(attributeValue, context);

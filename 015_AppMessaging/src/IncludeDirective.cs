@@ -17,8 +17,8 @@ namespace App.Messaging
             for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-                string attributeName = attribute.r();
-                string attributeValue = attribute.g();
+                string attributeName = attribute.GetName();
+                string attributeValue = attribute.GetValue();
                 if (attributeName.ToLower().StartsWith("file") || attributeName.ToLower().StartsWith("document"))
                 {
                     fileName = new FormatString(attributeValue, node);

@@ -16,8 +16,8 @@ namespace App.Messaging
             for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-                string attributeName = attribute.r();
-                string attributeValue = attribute.g();
+                string attributeName = attribute.GetName();
+                string attributeValue = attribute.GetValue();
                 // Attribute names are matched by lowercase prefix, so "file", "FileName" and
                 // "document1" are all accepted. If more than one is given, the last one wins.
                 if (!attributeName.ToLower().StartsWith("file") && !attributeName.ToLower().StartsWith("document"))

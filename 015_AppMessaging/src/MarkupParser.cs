@@ -376,12 +376,12 @@ namespace App.Messaging
 
         internal string GetAttributeName( int index )
         {
-            return ( (AttributeNode)Attributes.Get( index ) ).r();
+            return ( (AttributeNode)Attributes.Get( index ) ).GetName();
         }
 
         internal string GetAttributeValue( int index )
         {
-            return ( (AttributeNode)Attributes.Get( index ) ).g();
+            return ( (AttributeNode)Attributes.Get( index ) ).GetValue();
         }
 
         /// <summary>
@@ -393,8 +393,8 @@ namespace App.Messaging
             for ( int i = 0; i < Attributes.Size(); i++ )
             {
                 AttributeNode attribute = (AttributeNode)Attributes.Get( i );
-                if ( attribute.r().Equals( name ) )
-                    return attribute.g();
+                if ( attribute.GetName().Equals( name ) )
+                    return attribute.GetValue();
             }
             if ( errorOnEmptyAttr )
                 throw new MailException( ErrAttributeMissing, "Attribute does not exist." );
@@ -534,12 +534,12 @@ namespace App.Messaging
 
         public string GetAttributeNameAt( int index )
         {
-            return ( (AttributeNode)GetAttributeList().Get( index ) ).r();
+            return ( (AttributeNode)GetAttributeList().Get( index ) ).GetName();
         }
 
         public string GetAttributeValueAt( int index )
         {
-            return ( (AttributeNode)GetAttributeList().Get( index ) ).g();
+            return ( (AttributeNode)GetAttributeList().Get( index ) ).GetValue();
         }
 
         internal void AddAttribute( string name, string uri, string prefix, string value )

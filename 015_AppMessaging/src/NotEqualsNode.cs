@@ -19,8 +19,8 @@ namespace App.Messaging
 			while (p.HasValue())
 			{
 				AttributeNode y = (AttributeNode)p.GetValueObject();
-				string u = y.r();
-				string w = y.g();
+				string u = y.GetName();
+				string w = y.GetValue();
 				if (StringHelper.EqualsIgnoreCase(u, "attr"))
 				{
 					attributeRef = new FormatString(w, sourceNode);

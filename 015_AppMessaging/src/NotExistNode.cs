@@ -17,8 +17,8 @@ namespace App.Messaging
 			while (l.HasValue())
 			{
 				AttributeNode w = (AttributeNode)l.GetValueObject();
-				string p = w.r();
-				string u = w.g();
+				string p = w.GetName();
+				string u = w.GetValue();
 				if (StringHelper.EqualsIgnoreCase(p, "attr"))
 				{
 					attributeRef = new FormatString(u, sourceNode);

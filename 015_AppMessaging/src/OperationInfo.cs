@@ -925,8 +925,8 @@ namespace App.Messaging
 				{
 					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
-					string name = attribute.r().ToLower();
-					string value = attribute.g();
+					string name = attribute.GetName().ToLower();
+					string value = attribute.GetValue();
 
 					if (name.StartsWith("desc"))
 						Description = value;
@@ -962,7 +962,7 @@ namespace App.Messaging
 						RestrictUser = value;
 					else if (StringHelper.EqualsIgnoreCase(name, "restrictrole"))
 						RestrictRole = value;
-					else if (attribute.Q().Equals("other"))
+					else if (attribute.GetPrefix().Equals("other"))
 						this.OtherValues.L(name, value);
 				}
 
@@ -978,10 +978,10 @@ namespace App.Messaging
 				{
 					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
-					string name = attribute.r().ToLower();
-					string value = attribute.g();
+					string name = attribute.GetName().ToLower();
+					string value = attribute.GetValue();
 
-					if (attribute.Q().ToLower().Equals("other"))
+					if (attribute.GetPrefix().ToLower().Equals("other"))
 						option.Cache.L(name, value);
 					else if (name.StartsWith("desc"))
 						option.Prefix = value;
@@ -1052,9 +1052,9 @@ namespace App.Messaging
 				{
 					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
-					string name = attribute.r().ToLower();
-					string kind = attribute.Q().ToLower();
-					string value = attribute.g();
+					string name = attribute.GetName().ToLower();
+					string kind = attribute.GetPrefix().ToLower();
+					string value = attribute.GetValue();
 
 					if (kind.Equals("other"))
 						option.Cache.L(name, value);
@@ -1139,8 +1139,8 @@ namespace App.Messaging
 				{
 					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
-					string name = attribute.r().ToLower();
-					string value = attribute.g();
+					string name = attribute.GetName().ToLower();
+					string value = attribute.GetValue();
 
 					if (name.StartsWith("pref"))
 						declaration.Prefix = value;
@@ -1164,9 +1164,9 @@ namespace App.Messaging
 				{
 					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
 
-					string name = attribute.r().ToLower();
-					string kind = attribute.Q().ToLower();
-					string value = attribute.g();
+					string name = attribute.GetName().ToLower();
+					string kind = attribute.GetPrefix().ToLower();
+					string value = attribute.GetValue();
 
 					if (kind.Equals("other"))
 						output.Cache.L(name, value);

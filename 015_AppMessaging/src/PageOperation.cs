@@ -59,8 +59,8 @@ namespace App.Messaging {
 			IReadable attributes = element.ilr.Iterator();
 			while (attributes.HasValue()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-				string name = attribute.r();
-				string value = attribute.g();
+				string name = attribute.GetName();
+				string value = attribute.GetValue();
 				if (name.ToLower().StartsWith("user")) {
 					this.users = new FormatString(value, this.node);
 				}

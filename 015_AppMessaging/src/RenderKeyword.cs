@@ -114,8 +114,8 @@ namespace App.Messaging
 				string mvalue;
 
 
-				mlabel= mago.r();
-				mvalue= mago.g();
+				mlabel= mago.GetName();
+				mvalue= mago.GetValue();
 
 				if (StringHelper.EqualsIgnoreCase(mlabel,"item"))
 				{
@@ -430,8 +430,8 @@ namespace App.Messaging
 				string mvalue;
 
 
-				mlabel= mago.r();
-				mvalue= mago.g();
+				mlabel= mago.GetName();
+				mvalue= mago.GetValue();
 
 				if (StringHelper.EqualsIgnoreCase(mlabel,"templatedata"))
 				{

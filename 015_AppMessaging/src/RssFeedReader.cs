@@ -497,8 +497,8 @@ namespace App.Messaging
           // their own text.
           for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
             AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
-                string attName = MesCurrNodeAtt.iln;
-                string attValue = MesCurrNodeAtt.B;
+                string attName = MesCurrNodeAtt.LocalName;
+                string attValue = MesCurrNodeAtt.Value;
               
                 if(feedType == AtomFeed && MesElementName.Equals("atom:content") && 
                   attName.Equals("type") && 
@@ -513,8 +513,8 @@ namespace App.Messaging
           // skipped.
           for (int MesCurrNodeAttI = 0; flag1 && (MesCurrNodeAttI < MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
             AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
-                string attName = MesCurrNodeAtt.iln;
-                string attValue = MesCurrNodeAtt.B;
+                string attName = MesCurrNodeAtt.LocalName;
+                string attValue = MesCurrNodeAtt.Value;
 
                 if(attName != null && attValue != null){
                 
@@ -619,8 +619,8 @@ namespace App.Messaging
       private void ParseInfo(DataRecord mesMesTmpData, ElementNode mesitem){
         for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (mesitem.ilr.Size()); MesCurrNodeAttI++) {
             AttributeNode MesCurrNodeAtt = (AttributeNode) (mesitem.ilr.Get(MesCurrNodeAttI));
-            string attName = MesCurrNodeAtt.iln;
-            string attValue = MesCurrNodeAtt.B;
+            string attName = MesCurrNodeAtt.LocalName;
+            string attValue = MesCurrNodeAtt.Value;
 
             mesMesTmpData.SetAttr("info:operation@" + attName, attValue);
         }
@@ -662,8 +662,8 @@ namespace App.Messaging
 
         for(ind=0; ind < attributes.Size(); ind++){
           attribute = (AttributeNode)(attributes.Get(ind));
-          if( attribute.r().Equals(MesAttName) ){
-            MesMetaValues.L(MesPrefix + "@" + MesAttName, attribute.g());
+          if( attribute.GetName().Equals(MesAttName) ){
+            MesMetaValues.L(MesPrefix + "@" + MesAttName, attribute.GetValue());
             break;
           }
         }

@@ -960,10 +960,10 @@ namespace App.Messaging {
 								foreach (object item in childNode.ilr) {
 									if (item is AttributeNode) {
 										AttributeNode attribute = (AttributeNode)item;
-										if (StringUtil.EqualsIgnoreCase("attr", attribute.r())) {
-											attributeName = attribute.g();
-										} else if (StringUtil.EqualsIgnoreCase("value", attribute.r())) {
-											attributeValue = attribute.g();
+										if (StringUtil.EqualsIgnoreCase("attr", attribute.GetName())) {
+											attributeName = attribute.GetValue();
+										} else if (StringUtil.EqualsIgnoreCase("value", attribute.GetName())) {
+											attributeValue = attribute.GetValue();
 										}
 									}
 								}

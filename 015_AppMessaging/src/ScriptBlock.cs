@@ -58,9 +58,9 @@ namespace App.Messaging
             {
                 AttributeNode m = (AttributeNode)attributes.GetValueObject();
 
-                string key = m.r();
+                string key = m.GetName();
 
-                string value = m.g();
+                string value = m.GetValue();
 
                 if (StringHelper.EqualsIgnoreCase(key, "method"))
                 {

@@ -29,8 +29,8 @@ namespace App.Messaging
 			while (i.HasValue())
 			{
 				AttributeNode o = (AttributeNode)i.GetValueObject();
-				string k = o.r();
-				string l = o.g();
+				string k = o.GetName();
+				string l = o.GetValue();
 				if (StringHelper.EqualsIgnoreCase(k, "value"))
 				{
 					valueFormat = new FormatString(l, element);

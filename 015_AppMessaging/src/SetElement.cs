@@ -35,8 +35,8 @@ namespace App.Messaging
 			while (x.HasValue())
 			{
 				AttributeNode ae = (AttributeNode)x.GetValueObject();
-				string y = ae.r();
-				string z = ae.g();
+				string y = ae.GetName();
+				string z = ae.GetValue();
 				if (y.Equals("item"))
 				{
 					i = z;

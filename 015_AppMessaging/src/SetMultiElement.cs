@@ -27,8 +27,8 @@ namespace App.Messaging
 			while (o.HasValue())
 			{
 				AttributeNode v = (AttributeNode)o.GetValueObject();
-				string p = v.r();
-				string u = v.g();
+				string p = v.GetName();
+				string u = v.GetValue();
 				if (p.Equals("item"))
 				{
 					g = u;

@@ -19,13 +19,13 @@ namespace App.Messaging
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-				string name = attribute.r();
+				string name = attribute.GetName();
 				if (StringHelper.EqualsIgnoreCase(name, "code"))
-					code = new FormatString(attribute.g(), node);
+					code = new FormatString(attribute.GetValue(), node);
 				else if (name.ToLower().StartsWith("desc"))
-					description = new FormatString(attribute.g(), node);
+					description = new FormatString(attribute.GetValue(), node);
 				else if (StringHelper.EqualsIgnoreCase(name, "details"))
-					details = new FormatString(attribute.g(), node);
+					details = new FormatString(attribute.GetValue(), node);
 				else
 					throw new ScriptException(ToText(), "Unknown attribute " + name + ".", node);
 			}

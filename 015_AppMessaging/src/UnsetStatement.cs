@@ -21,11 +21,11 @@ namespace App.Messaging
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
-				string name = attribute.r();
+				string name = attribute.GetName();
 				if (StringHelper.EqualsIgnoreCase(name, "item"))
-					item = new FormatString(attribute.g(), node);
+					item = new FormatString(attribute.GetValue(), node);
 				else if (StringHelper.EqualsIgnoreCase(name, "attr"))
-					attr = new FormatString(attribute.g(), node);
+					attr = new FormatString(attribute.GetValue(), node);
 				else
 					throw new ScriptException(ToText(), "Unknown attribute " + name + ".", node);
 			}

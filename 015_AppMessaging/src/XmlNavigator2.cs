@@ -142,7 +142,7 @@ namespace App.Messaging
 
 		public string RQ(int index)
 		{
-			return Attribute(index).r();
+			return Attribute(index).GetName();
 		}
 
 		public string GetAttributeLocalName(int index)
@@ -152,7 +152,7 @@ namespace App.Messaging
 
 		public string RL(int index)
 		{
-			return Attribute(index).g();
+			return Attribute(index).GetValue();
 		}
 
 		public string GetAttributeValue(int index)
@@ -162,7 +162,7 @@ namespace App.Messaging
 
 		public string RE(int index)
 		{
-			return Attribute(index).Q();
+			return Attribute(index).GetPrefix();
 		}
 
 		public string GetAttributePrefix(int index)

@@ -141,7 +141,7 @@ namespace App.Messaging
                     IReadable attributes = e.ilr.Iterator();
                     while (attributes.HasValue())
                     {
-                        if (((AttributeNode)attributes.GetValueObject()).r().ToLower().StartsWith("op"))
+                        if (((AttributeNode)attributes.GetValueObject()).GetName().ToLower().StartsWith("op"))
                         {
                             hasOperation = true;
                             break;
@@ -1007,8 +1007,8 @@ namespace App.Messaging
             while (attributes.HasValue())
             {
                 AttributeNode p = (AttributeNode)attributes.GetValueObject();
-                string n = p.r();
-                string o = p.g();
+                string n = p.GetName();
+                string o = p.GetValue();
                 if (n.Equals("from") || n.StartsWith("in"))
                 {
                     this.fromFormat = new FormatString(o, this.node);
