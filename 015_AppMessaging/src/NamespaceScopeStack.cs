@@ -13,13 +13,13 @@ namespace App.Messaging
 
 		public NamespaceScopeStack()
 		{
-			B();
+			Reset();
 		}
 
 		/// <summary>
 		/// Back to the bottom scope alone.
 		/// </summary>
-		public void B()
+		public void Reset()
 		{
 			scopes.Clear();
 			List<XmlAttribute> bottom = new List<XmlAttribute>();
@@ -31,7 +31,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Opens a scope (an element starts).
 		/// </summary>
-		public void y()
+		public void PushScope()
 		{
 			scopes.Add(new List<XmlAttribute>());
 		}
@@ -39,7 +39,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Adds a declaration to the innermost scope.
 		/// </summary>
-		public void w(XmlAttribute declaration)
+		public void Declare(XmlAttribute declaration)
 		{
 			scopes[scopes.Count - 1].Add(declaration);
 		}
@@ -47,7 +47,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The declarations of the innermost scope.
 		/// </summary>
-		public List<XmlAttribute> L()
+		public List<XmlAttribute> GetInnermostScope()
 		{
 			return scopes[scopes.Count - 1];
 		}
@@ -55,7 +55,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Closes the innermost scope; the bottom scope stays.
 		/// </summary>
-		public void i()
+		public void PopScope()
 		{
 			if (scopes.Count > 1)
 			{
@@ -66,7 +66,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The declaration of the prefix that is in force (the innermost one), or null.
 		/// </summary>
-		public XmlAttribute d(string prefix)
+		public XmlAttribute Lookup(string prefix)
 		{
 			for (int scope = scopes.Count - 1; scope >= 0; scope--)
 			{

@@ -337,7 +337,7 @@ namespace App.Messaging {
             }
           }
         } else {
-          namespaceScopes.w(entry);
+          namespaceScopes.Declare(entry);
         }
       }
     }
@@ -425,7 +425,7 @@ namespace App.Messaging {
       entityStart = 0;
       entityEnd = 0;
       OpenElements.Clear();
-      namespaceScopes.B();
+      namespaceScopes.Reset();
       DocumentRoot = null;
       CurrentNode = null;
       Attributes.Clear();
@@ -1242,7 +1242,7 @@ namespace App.Messaging {
       tokenStart = position;
       attributeName = "";
       if (elementStackEnabled) {
-        namespaceScopes.y();
+        namespaceScopes.PushScope();
         OpenElements.k(tagName);
       }
     }
@@ -1270,7 +1270,7 @@ namespace App.Messaging {
         if (collectNamespaces) {
           NamespaceDeclarations.Add(declaration);
         }
-        namespaceScopes.w(declaration);
+        namespaceScopes.Declare(declaration);
         for (int index = 0; index < Attributes.F(); index++) {
           XmlAttribute2 attribute = (XmlAttribute2)(Attributes.s(index));
           if (attribute != null && prefix.Equals(attribute.GetPrefix())) {
@@ -1392,7 +1392,7 @@ namespace App.Messaging {
             throw new CodedException(UnbalancedElementError, UnbalancedTagMessage + name);
           }
           OpenElements.ll(OpenElements.F() - 1);
-          List<XmlAttribute> scope = namespaceScopes.L();
+          List<XmlAttribute> scope = namespaceScopes.GetInnermostScope();
           if (scope != null) {
             XmlAttribute declaration = null;
             for (int index = 0; index < scope.Count; index++) {
@@ -1400,7 +1400,7 @@ namespace App.Messaging {
               OnNamespaceEnd(declaration.GetValue());
             }
           }
-          namespaceScopes.i();
+          namespaceScopes.PopScope();
         }
       } else {
         OnElementEnd("", preservePrefixes ? name : StripPrefix(name), name, selfClosing);
@@ -1516,7 +1516,7 @@ namespace App.Messaging {
     /// declared in scope. Depending on the option it throws or reports and returns "".
     /// </summary>
     private string LookupElementNamespace(string prefix) {
-      XmlAttribute declaration = namespaceScopes.d(prefix);
+      XmlAttribute declaration = namespaceScopes.Lookup(prefix);
       if (declaration == null) {
         string message = "Unknown element prefix (can't find namespace).";
         if (!IsIgnoreBadElementPrefixes()) {
@@ -1536,7 +1536,7 @@ namespace App.Messaging {
       if (prefix == null || prefix.Length == 0) {
         return "";
       }
-      XmlAttribute declaration = namespaceScopes.d(prefix);
+      XmlAttribute declaration = namespaceScopes.Lookup(prefix);
       if (declaration == null) {
         string message = "Unknown attribute prefix (can't find namespace).";
         if (!IsIgnoreBadAttributePrefixes()) {
