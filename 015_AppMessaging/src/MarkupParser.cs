@@ -235,8 +235,8 @@ namespace App.Messaging
                         QualifiedName name = (QualifiedName)PlatformUtils.GetEntry(QualifiedNames, key);
                         // Only names with an empty namespace are changed. Names already bound to
                         // another URI keep it.
-                        if (name.B.Equals(prefix) && name.F.Equals(""))
-                            name.F = uri;
+                        if (name.Prefix.Equals(prefix) && name.NamespaceUri.Equals(""))
+                            name.NamespaceUri = uri;
                     }
                 }
                 else
@@ -1181,7 +1181,7 @@ namespace App.Messaging
                 {
                     name = new QualifiedName(attributeName);
                 }
-                AddAttribute( name.a, name.F, name.B, token.ToString() );
+                AddAttribute( name.LocalName, name.NamespaceUri, name.Prefix, token.ToString() );
             }
             attributeName = "";
             token.SetLength( 0 );
@@ -1216,7 +1216,7 @@ namespace App.Messaging
             // enables the literal-text handling of '<' inside script content.
             if ( elementName.Length == 6 && StringHelper.EqualsIgnoreCase( elementName, "SCRIPT" ) )
                 inScript = true;
-            OnElementOpened( name.F, name.a, this.elementName, selfClosing );
+            OnElementOpened( name.NamespaceUri, name.LocalName, this.elementName, selfClosing );
             if ( buildDom )
                 this.RootNode = new ElementNode( RootNode, name, Attributes, Namespaces, tagStart, CharPosition, this, LineNumber );
             this.Attributes = new ObjectList3();
@@ -1239,7 +1239,7 @@ namespace App.Messaging
                 name = new QualifiedName( text );
             if ( inScript && StringHelper.EqualsIgnoreCase( text, "SCRIPT" ) )
                 inScript = false;
-            OnElementClosed( name.F, name.a, text, selfClosing );
+            OnElementClosed( name.NamespaceUri, name.LocalName, text, selfClosing );
             if ( buildDom && RootNode != null )
             {
                 RootNode.S = CharPosition;
@@ -1349,9 +1349,9 @@ namespace App.Messaging
             QualifiedName name = LookupName( fullName );
             if ( name != null )
             {
-                string uri = GetElementNamespace( name.B );
-                if ( uri != name.F )
-                    name = GetOrAddName( fullName, name.B, name.a, uri );
+                string uri = GetElementNamespace( name.Prefix );
+                if ( uri != name.NamespaceUri )
+                    name = GetOrAddName( fullName, name.Prefix, name.LocalName, uri );
             }
             else
             {
@@ -1496,9 +1496,9 @@ namespace App.Messaging
             QualifiedName name = LookupName( fullName );
             if ( name != null )
             {
-                string uri = GetAttributeNamespace( name.B );
-                if ( uri != name.F )
-                    name = GetOrAddName( fullName, name.B, name.a, uri );
+                string uri = GetAttributeNamespace( name.Prefix );
+                if ( uri != name.NamespaceUri )
+                    name = GetOrAddName( fullName, name.Prefix, name.LocalName, uri );
             }
             else
             {

@@ -35,11 +35,6 @@ namespace App.Messaging
 		/// </remarks>
 		public String FullName; // Convenience property for Prefix and LocalName combined.
 
-		// the short names MarkupParser reads them under
-		internal String B { get { return Prefix; } set { Prefix = value; } }
-		internal String F { get { return NamespaceUri; } set { NamespaceUri = value; } }
-		internal String a { get { return LocalName; } set { LocalName = value; } }
-		
 		public QualifiedName()
 		{
 			this.LocalName=(""); Prefix=(""); NamespaceUri=(""); FullName=("");
