@@ -1875,23 +1875,23 @@ namespace App.Messaging
         private bool AdvanceActive()
         {
 
-            while (this.active.O() == false)
+            while (this.active.IsEmpty() == false)
             {
 
                 // A reader that still yields a value goes back to the active queue and stops the
                 // search. An exhausted reader is rewound without reparsing (SetFlag(false)) and
                 // moves to pending, so it restarts for the next value of the reader it depends on.
-                ISqlVisitor tableReader = this.active.s();
+                ISqlVisitor tableReader = this.active.Dequeue();
 
                 if (tableReader.IsDistinct())
                 {
-                    this.active.A(tableReader);
+                    this.active.Enqueue(tableReader);
                     return true;
                 }
 
                 tableReader.SetFlag(false);
 
-                this.pending.A(tableReader);
+                this.pending.Enqueue(tableReader);
 
             }
 
@@ -1904,15 +1904,15 @@ namespace App.Messaging
 
             // With nothing pending, an active reader must step forward. If none can, this source
             // row is exhausted.
-            if (this.pending.O() && !AdvanceActive())
+            if (this.pending.IsEmpty() && !AdvanceActive())
             {
                 return false;
             }
 
-            while (this.pending.L() > 0)
+            while (this.pending.Count() > 0)
             {
 
-                ISqlVisitor tableReader = this.pending.s();
+                ISqlVisitor tableReader = this.pending.Dequeue();
 
                 // A pending reader with no values cannot form a row. It is rewound and kept
                 // pending while an active reader steps instead.
@@ -1921,12 +1921,12 @@ namespace App.Messaging
 
                     tableReader.SetFlag(false);
 
-                    this.pending.A(tableReader);
+                    this.pending.Enqueue(tableReader);
 
                     return AdvanceActive();
 
                 }
-                this.active.A(tableReader);
+                this.active.Enqueue(tableReader);
 
             }
 
@@ -1943,8 +1943,8 @@ namespace App.Messaging
 
             bool hasRow = this.source.Next();
 
-            this.pending.B();
-            this.active.B();
+            this.pending.Clear();
+            this.active.Clear();
 
             // Every table reader is fully reset, so its parsed content is discarded and it is
             // queued to parse the new source row. They are queued in reverse array order.
@@ -1953,7 +1953,7 @@ namespace App.Messaging
 
                 this.tableReaders[r].SetFlag(true);
 
-                this.pending.A(this.tableReaders[r]);
+                this.pending.Enqueue(this.tableReaders[r]);
 
             }
 

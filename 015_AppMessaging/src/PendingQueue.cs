@@ -3,34 +3,34 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
     /// <summary>
-    /// A first-in first-out queue: A adds an item at the end, s takes the first one out, O tells
-    /// whether it is empty, L gives the count and B empties it.
+    /// A first-in first-out queue: Enqueue adds an item at the end, Dequeue takes the first one
+    /// out, IsEmpty tells whether it is empty, Count gives the count and Clear empties it.
     /// </summary>
     internal sealed class PendingQueue<T>
     {
         private Queue<T> items = new Queue<T>();
 
-        public void A(T item)
+        public void Enqueue(T item)
         {
             items.Enqueue(item);
         }
 
-        public T s()
+        public T Dequeue()
         {
             return items.Dequeue();
         }
 
-        public bool O()
+        public bool IsEmpty()
         {
             return items.Count == 0;
         }
 
-        public int L()
+        public int Count()
         {
             return items.Count;
         }
 
-        public void B()
+        public void Clear()
         {
             items.Clear();
         }
