@@ -331,31 +331,31 @@ namespace App.Messaging
                 return key;
             }
             /// <summary>
-            /// When E returns a key, the new key is spliced into the chain right after it, ahead of
-            /// whatever followed. Otherwise its next link comes from g.
+            /// When LowerKey returns a key, the new key is spliced into the chain right after it, ahead of
+            /// whatever followed. Otherwise its next link comes from HigherKey.
             /// </summary>
             public void Add(IEvaluationContext row) {
                 ISortKey key = BuildKey(row);
-                ISortKey existing = this.E(key);
+                ISortKey existing = this.LowerKey(key);
                 if (existing != null) {
                     ISortKey following = existing.GetNext();
                     existing.SetNext(key);
                     key.SetNext(following);
                 } else {
-                    key.SetNext(g(key));
+                    key.SetNext(HigherKey(key));
                 }
                 Add(key, row);
             }
             /// <summary>
             /// Positions a walk; nothing is removed. leftKeys becomes a head node pointing at the
-            /// result of c, and rightKeys gets no successor.
+            /// result of CeilingKey, and rightKeys gets no successor.
             /// </summary>
             public void Remove(IEvaluationContext row) {
                 if (Count == 0) {
                     return;
                 }
                 SetBounds(row);
-                ISortKey first = this.c(leftKeys);
+                ISortKey first = this.CeilingKey(leftKeys);
                 leftKeys.SetNext(first);
                 rightKeys.SetNext(null);
                 cursorKey = leftKeys;

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
     /// <summary>
-    /// A map kept in key order that also finds the neighbours of a key: E gives the greatest key
-    /// below it, g the least key above it and c the least key at or above it (default when none).
+    /// A map kept in key order that also finds the neighbours of a key: LowerKey gives the greatest
+    /// key below it, HigherKey the least key above it and CeilingKey the least key at or above it
+    /// (default when none).
     /// </summary>
     internal class SortedBucketMap<K, V> : SortedList<K, V>
     {
@@ -12,13 +13,13 @@ namespace App.Messaging
         {
         }
 
-        public K E(K key)
+        public K LowerKey(K key)
         {
             int i = FirstIndexNotBelow(key) - 1;
             return i >= 0 ? Keys[i] : default(K);
         }
 
-        public K g(K key)
+        public K HigherKey(K key)
         {
             int i = FirstIndexNotBelow(key);
             if (i < Count && Comparer.Compare(Keys[i], key) == 0)
@@ -28,7 +29,7 @@ namespace App.Messaging
             return i < Count ? Keys[i] : default(K);
         }
 
-        public K c(K key)
+        public K CeilingKey(K key)
         {
             int i = FirstIndexNotBelow(key);
             return i < Count ? Keys[i] : default(K);
