@@ -431,13 +431,13 @@ namespace App.Messaging
 
 		public DataRow2[] QueryItems(string opId, DataRow2 inputItem)
 		{
-			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.i(), opId);
+			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.Peek(), opId);
 			return this.RunQuery(loc, inputItem, null);
 		}
 
 		public DataRow2[] QueryItemsWithOutput(string opid, DataRow2 inputitem, DataRow2 outputitem)
 		{
-			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.i(), opid);
+			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.Peek(), opid);
 			return this.RunQuery(loc, inputitem, outputitem);
 		}
 
@@ -543,13 +543,13 @@ namespace App.Messaging
 
 		public DataRow2[] QueryItems(CachedQuery path, DataRow2 inputItem)
 		{
-			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.i(), path);
+			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.Peek(), path);
 			return this.RunQuery(loc, inputItem, null);
 		}
 
 		public DataRow2[] QueryItemsWithOutput(CachedQuery path, DataRow2 inputitem, DataRow2 outputitem)
 		{
-			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.i(), path);
+			FeedTransform loc = new FeedTransform(this.context, (string)this.context.Scope.Peek(), path);
 			return this.RunQuery(loc, inputitem, outputitem);
 		}
 

@@ -29,9 +29,9 @@ namespace App.Messaging
 				Entity = context.GetRootMeta();
 			}
 			httpMethod = Entity.Get("data:httpmethod");
-			if (context.responseState.ScriptStack.p() > 0)
+			if (context.responseState.ScriptStack.Count() > 0)
 			{
-				ScriptBlock block = (ScriptBlock)context.responseState.ScriptStack.i();
+				ScriptBlock block = (ScriptBlock)context.responseState.ScriptStack.Peek();
 				if (block != null)
 				{
 					base.CurrentResourceType = block.GetInfo();

@@ -85,11 +85,11 @@ namespace App.Messaging
             {
                 // Nesting deeper than 200 includes is treated as a circular reference. The limit
                 // is checked before pushing, so up to 201 levels can be active.
-                if (request.responseState.ScriptStack.p() > 200)
+                if (request.responseState.ScriptStack.Count() > 200)
                 {
                     throw new ScriptException(directive.ToText(), "Unable to include file because scripts circular references.", directive.node);
                 }
-                request.responseState.ScriptStack.p(source.GetRows());
+                request.responseState.ScriptStack.Push(source.GetRows());
                 try
                 {
                     source.Filter(request);
@@ -99,7 +99,7 @@ namespace App.Messaging
                     // The pop sits in finally so the depth is restored even when the included
                     // script throws. Without it, later includes in the same request would fail the
                     // limit early.
-                    request.responseState.ScriptStack.x();
+                    request.responseState.ScriptStack.Pop();
                 }
             }
         }

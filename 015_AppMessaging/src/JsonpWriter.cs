@@ -50,9 +50,9 @@ namespace App.Messaging
             {
                 this.Parameters = e.GetRootMeta();
             }
-            if (e.responseState.ScriptStack.p() > 0)
+            if (e.responseState.ScriptStack.Count() > 0)
             {
-                ScriptBlock g = (ScriptBlock)e.responseState.ScriptStack.i();
+                ScriptBlock g = (ScriptBlock)e.responseState.ScriptStack.Peek();
                 if (g != null)
                 {
                     this.operationInfo = g.GetInfo();

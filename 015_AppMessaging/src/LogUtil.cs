@@ -766,7 +766,7 @@ namespace App.Messaging
 			int lastOperator = -1;
 			ValueStack operands = new ValueStack();
 			ValueStack operators = new ValueStack();
-			operators.p(SentinelPrecedence);
+			operators.Push(SentinelPrecedence);
 
 			Tokenizer tokenizer = new Tokenizer(text, compileMode);
 			int current = SentinelPrecedence;
@@ -781,10 +781,10 @@ namespace App.Messaging
 					switch (tokenType)
 					{
 						case Tokenizer.OperandToken:
-							operands.p(new ValueExpression(tokenizer.GetPosition(), token, compileMode));
+							operands.Push(new ValueExpression(tokenizer.GetPosition(), token, compileMode));
 							break;
 						case Tokenizer.StringToken:
-							operands.p(new StringExpression(tokenizer.GetPosition(), token, compileMode));
+							operands.Push(new StringExpression(tokenizer.GetPosition(), token, compileMode));
 							break;
 						case Tokenizer.OperatorToken:
 							current = GetOperator(token, previousType, current);
@@ -810,12 +810,12 @@ namespace App.Messaging
 								// The loop has popped one value too many, either an operator that
 								// stops the reduction or a paren or sentinel, so it is pushed back
 								// before the new operator.
-								operators.p(top);
-								operators.p(current);
+								operators.Push(top);
+								operators.Push(current);
 							}
 							else if (current == OpenParen)
 							{
-								operators.p(current);
+								operators.Push(current);
 							}
 							else if (current == CloseParen)
 							{
@@ -858,12 +858,12 @@ namespace App.Messaging
 				throw new ExpressionException(tokenizer.GetPosition(), StringUtil.GetExceptionMessage(ex));
 			}
 
-			if (operands.p() != 1)
+			if (operands.Count() != 1)
 			{
 				throw new ExpressionException(-1, "Invalid expression");
 			}
 
-			Expression result = (Expression)operands.x();
+			Expression result = (Expression)operands.Pop();
 			result.resultIndex = lastOperator;
 			return result;
 		}
@@ -921,7 +921,7 @@ namespace App.Messaging
 
 		private static int PopInt(ValueStack stack)
 		{
-			return (int)stack.x();
+			return (int)stack.Pop();
 		}
 
 		private static int GetOperator(String token, int previousType, int previousOperator)
@@ -1094,26 +1094,26 @@ namespace App.Messaging
 
 		private static void Reduce(ValueStack operands, int op, int expressionMode)
 		{
-			if (operands.p() < 1)
+			if (operands.Count() < 1)
 			{
 				throw new ExpressionException(-1, "Missing operands for " + GetOperatorText(op) + ".");
 			}
 			// The first value popped is the right-hand operand. BinaryExpression takes (op, right,
 			// left) in that order.
-			Expression operand = (Expression)operands.x();
+			Expression operand = (Expression)operands.Pop();
 			if (op == UnaryNegate || op == LogicalNot || op == BitwiseNot)
 			{
-				operands.p(new UnaryExpression(op, operand, expressionMode));
+				operands.Push(new UnaryExpression(op, operand, expressionMode));
 				return;
 			}
 
-			if (operands.p() < 1)
+			if (operands.Count() < 1)
 			{
 				throw new ExpressionException(-1, "Missing operands for " + GetOperatorText(op) + ".");
 			}
 
-			Expression other = (Expression)operands.x();
-			operands.p(new BinaryExpression(op, operand, other, expressionMode));
+			Expression other = (Expression)operands.Pop();
+			operands.Push(new BinaryExpression(op, operand, other, expressionMode));
 		}
 		
 		/** Tests whether the specified value is a <code>double</code> or an 

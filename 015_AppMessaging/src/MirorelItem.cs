@@ -43,7 +43,7 @@ namespace App.Messaging
 
 			if (name.Equals("script"))
 			{
-				string scriptPath = MirorelHelpers.ToForwardSlashes(MirorelHelpers.GetAbsolutePath(((ScriptBlock)context.responseState.ScriptStack.i()).GetSourcePath()));
+				string scriptPath = MirorelHelpers.ToForwardSlashes(MirorelHelpers.GetAbsolutePath(((ScriptBlock)context.responseState.ScriptStack.Peek()).GetSourcePath()));
 				IRecordView recordView = ContextProvider.GetDefaultContext();
 				result = scriptPath;
 				if (recordView != null)

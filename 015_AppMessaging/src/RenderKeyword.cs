@@ -499,7 +499,7 @@ namespace App.Messaging
 
 			IRowSource target_script= thisObj.LoadTargetScript(mctx);
 
-			if (mctx.responseState.ScriptStack.p()>200)
+			if (mctx.responseState.ScriptStack.Count()>200)
 			{
 				throw new ScriptException(thisObj.ToText(),"Unable to render template because scripts circular references.",thisObj.node);
 			}
@@ -565,7 +565,7 @@ namespace App.Messaging
 					new_ctx.items.L(ni.itemName,ni);
 				}
 			}
-			mctx.responseState.ScriptStack.p(target_script.GetRows());
+			mctx.responseState.ScriptStack.Push(target_script.GetRows());
 			try
 			{
 				target_script.Filter(new_ctx);
@@ -625,7 +625,7 @@ namespace App.Messaging
 				}
 			}
 			finally{
-			mctx.responseState.ScriptStack.x();
+			mctx.responseState.ScriptStack.Pop();
 			try
 			{
 				thisObj.RunFinally(mctx);

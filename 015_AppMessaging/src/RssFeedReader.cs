@@ -309,8 +309,8 @@ namespace App.Messaging
 
         // Headers are appended in index order, so the clone keeps the original header order.
         int ind = 0;
-        for(ind = 0; ind < MesOb.Headers.p(); ind++)
-          MesNewMessage.Headers.p(MesOb.Headers.F(ind));
+        for(ind = 0; ind < MesOb.Headers.Count(); ind++)
+          MesNewMessage.Headers.Push(MesOb.Headers.Get(ind));
 
         // Every parameter key is copied with its current value into the clone's own map, so later
         // additions to either map do not show in the other.

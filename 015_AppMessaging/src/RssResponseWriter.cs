@@ -247,9 +247,9 @@ namespace App.Messaging
 				this.rssNode = i.GetRootMeta();
 			}
 
-			if (i.responseState.ScriptStack.p() > 0)
+			if (i.responseState.ScriptStack.Count() > 0)
 			{
-				ScriptBlock l = (ScriptBlock)i.responseState.ScriptStack.i();
+				ScriptBlock l = (ScriptBlock)i.responseState.ScriptStack.Peek();
 
 				if (l != null)
 				{

@@ -65,7 +65,7 @@ namespace App.Messaging
 			{
 				if (sourceKey != null)
 				{
-					e.Scope.p(sourceKey);
+					e.Scope.Push(sourceKey);
 				}
 				if (rootElement != null)
 				{
@@ -76,7 +76,7 @@ namespace App.Messaging
 			{
 				if (sourceKey != null)
 				{
-					e.Scope.x();
+					e.Scope.Pop();
 				}
 			}
 		}

@@ -357,7 +357,7 @@ namespace App.Messaging {
 		/// </summary>
 		public void CompileToOutput(string path, string transformPath, string target) {
 			RequestContext context=((CallFacade)(object)Executor).GetContext();
-			string fullPath=MirorelHelpers.CombinePath(context, (string)context.Scope.i(), path);
+			string fullPath=MirorelHelpers.CombinePath(context, (string)context.Scope.Peek(), path);
 			ScriptCompiler compiler=new ScriptCompiler(fullPath);
 			compiler.SetPreserveWhitespace(true);
 			compiler.SetTransformPath(transformPath);

@@ -14,20 +14,10 @@ namespace App.Messaging
 			items.Add(value);
 		}
 
-		public void p(object value)
-		{
-			Push(value);
-		}
-
 		/// <summary>The top value, null when empty.</summary>
 		public object Peek()
 		{
 			return items.Count == 0 ? null : items[items.Count - 1];
-		}
-
-		public object i()
-		{
-			return Peek();
 		}
 
 		/// <summary>Removes and returns the top value, null when empty.</summary>
@@ -38,11 +28,6 @@ namespace App.Messaging
 			object value = items[items.Count - 1];
 			items.RemoveAt(items.Count - 1);
 			return value;
-		}
-
-		public object x()
-		{
-			return Pop();
 		}
 
 		/// <summary>The directory of the script running now (the top of a path stack).</summary>
@@ -62,11 +47,6 @@ namespace App.Messaging
 			return items.Count;
 		}
 
-		public int p()
-		{
-			return items.Count;
-		}
-
 		public int GetCount()
 		{
 			return items.Count;
@@ -78,11 +58,6 @@ namespace App.Messaging
 		}
 
 		public object Get(int index)
-		{
-			return items[index];
-		}
-
-		public object F(int index)
 		{
 			return items[index];
 		}

@@ -509,7 +509,7 @@ namespace App.Messaging
             }
             try
             {
-                r.SetAttr("_path", (string)g.Scope.i());
+                r.SetAttr("_path", (string)g.Scope.Peek());
                 CallFacade v = new CallFacade(g, n, o, p, this);
                 ExecuteQuery(e, v);
             }
@@ -567,7 +567,7 @@ namespace App.Messaging
 
         public override void SetActive(RequestContext e, bool g)
         {
-            e.responseState.ScriptStack.p((object)loader.GetRows());
+            e.responseState.ScriptStack.Push((object)loader.GetRows());
             e.EnsureItem("_input").LinkTo(inputRecord);
             this.aggregatedValues = new ObjectList3();
             try
@@ -587,7 +587,7 @@ namespace App.Messaging
             finally
             {
                 e.PopCallback();
-                e.responseState.ScriptStack.x();
+                e.responseState.ScriptStack.Pop();
             }
         }
 
@@ -731,7 +731,7 @@ namespace App.Messaging
             this.parentTarget = e.PeekCallback();
             this.outputItem = e.PeekMeta();
             this.parentContext = e;
-            this.parentContext.responseState.ScriptStack.p((object)this.loader.GetRows());
+            this.parentContext.responseState.ScriptStack.Push((object)this.loader.GetRows());
             if (g)
             {
                 responseStream = e.OutputStream;
@@ -771,7 +771,7 @@ namespace App.Messaging
                 {
                     this.parentContext.PopMeta();
                 }
-                this.parentContext.responseState.ScriptStack.x();
+                this.parentContext.responseState.ScriptStack.Pop();
                 if (g)
                 {
                     e.OutputStream = l.OutputStream;
