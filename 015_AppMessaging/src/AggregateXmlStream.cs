@@ -164,9 +164,9 @@ namespace App.Messaging
 			{
 				PendingCount = 0;
 				ItemList2<XmlTreeBuilder> children = CurrentNode.GetChildren();
-				for (int index = 0; index < children.k(); index++)
+				for (int index = 0; index < children.Size(); index++)
 				{
-					FlushNode(children.u(index));
+					FlushNode(children.Get(index));
 				}
 				// Resetting after the walk drops records already written, so each one is emitted
 				// only once.
@@ -197,9 +197,9 @@ namespace App.Messaging
 				}
 			}
 			ItemList2<XmlTreeBuilder> children = node.GetChildren();
-			for (int index = 0; index < children.k(); index++)
+			for (int index = 0; index < children.Size(); index++)
 			{
-				FlushNode(children.u(index));
+				FlushNode(children.Get(index));
 			}
 			Writer.ExitNode();
 			base.FlushItems();
@@ -276,7 +276,7 @@ namespace App.Messaging
 					{
 						path = path + "[" + count + "]";
 						ItemList2<XmlElementPath> children = element.GetChildren();
-						if (children.k() == 0)
+						if (children.Size() == 0)
 						{
 							SetValue(path, element.GetValues().Get(0));
 							WriteAttributes(path, element);

@@ -26,24 +26,24 @@ class ChainedResultSet : IResultSet {
     }
 
     private IResultSet NextResultSet() {
-        if (currentIndex + 1 < resultSets.k()) {
+        if (currentIndex + 1 < resultSets.Size()) {
             // Moves currentIndex forward and returns the result now current; at the last result it
             // returns null and currentIndex stays put.
-            return resultSets.u(currentIndex++ + 1);
+            return resultSets.Get(currentIndex++ + 1);
         }
         return null;
     }
 
     private IResultSet PreviousResultSet() {
         if (currentIndex - 1 >= 0) {
-            return resultSets.u(currentIndex-- - 1);
+            return resultSets.Get(currentIndex-- - 1);
         }
         return null;
     }
 
     public bool Previous() {
         try {
-            bool moved = resultSets.u(currentIndex).Previous();
+            bool moved = resultSets.Get(currentIndex).Previous();
             if (!moved) {
                 // Steps back through earlier results until one yields a row; empty ones are
                 // skipped.
@@ -67,7 +67,7 @@ class ChainedResultSet : IResultSet {
     public bool Next() {
         try {
             // With no results added, Next returns false instead of indexing an empty list.
-            bool moved = resultSets.k() > 0 && resultSets.u(currentIndex).Next();
+            bool moved = resultSets.Size() > 0 && resultSets.Get(currentIndex).Next();
             if (!moved) {
                 do {
                     IResultSet next = NextResultSet();
@@ -89,7 +89,7 @@ class ChainedResultSet : IResultSet {
     public bool Absolute(int row) {
         try {
             // The row number goes only to the current result, not across the whole chain.
-            bool moved = resultSets.u(currentIndex).Absolute(row);
+            bool moved = resultSets.Get(currentIndex).Absolute(row);
             if (moved) {
                 rowIndex = row;
             }
@@ -114,12 +114,12 @@ class ChainedResultSet : IResultSet {
     {
         ColumnInfo[] columns;
         try {
-            if (resultSets.k() <= 0) {
+            if (resultSets.Size() <= 0) {
                 // No results gives empty metadata instead of an error.
                 columns = new MetaInfo[0];
                 return columns;
             }
-            columns = resultSets.u(currentIndex).GetMetadata();
+            columns = resultSets.Get(currentIndex).GetMetadata();
         } catch (Exception ex) {
             throw new MirorelException("WrapperResultSet", MailException.GetMessage(ex));
         }
@@ -132,7 +132,7 @@ class ChainedResultSet : IResultSet {
             throw new MirorelException("WrapperResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
         }
         try {
-            return resultSets.u(currentIndex).GetValue(column);
+            return resultSets.Get(currentIndex).GetValue(column);
         } catch (Exception ex) {
             throw new MirorelException("WrapperResultSet", MailException.GetMessage(ex));
         }
@@ -144,7 +144,7 @@ class ChainedResultSet : IResultSet {
             throw new MirorelException("WrapperResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
         }
         try {
-            return resultSets.u(currentIndex).GetValue(column, dataType);
+            return resultSets.Get(currentIndex).GetValue(column, dataType);
         } catch (Exception ex) {
             throw new MirorelException("WrapperResultSet", MailException.GetMessage(ex));
         }
@@ -152,12 +152,12 @@ class ChainedResultSet : IResultSet {
 
     public int GetColumnCount()
     {
-        return resultSets.u(currentIndex).GetColumnCount();
+        return resultSets.Get(currentIndex).GetColumnCount();
     }
 
     public int GetRowsAffected()
     {
-        return resultSets.u(currentIndex).GetRowsAffected();
+        return resultSets.Get(currentIndex).GetRowsAffected();
     }
 
     public void AddNextPageWatcher(INextPageWatcher watcher)

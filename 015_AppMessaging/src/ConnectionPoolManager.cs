@@ -523,9 +523,9 @@ namespace App.Messaging
 		private ValidationException ParseJsonError()
 		{
 			ValidationException error = null;
-			for (int i = 0; i < ErrorRules.k(); i++)
+			for (int i = 0; i < ErrorRules.Size(); i++)
 			{
-				ValidationException err = ErrorRules.u(i);
+				ValidationException err = ErrorRules.Get(i);
 				if (jsonParser.HasPath(err.GetValue()))
 				{
 					jsonParser.MoveTo(err.GetValue());
@@ -549,9 +549,9 @@ namespace App.Messaging
 				}
 			}
 
-			for (int i = 0; i < PlatformErrorPaths.k(); i++)
+			for (int i = 0; i < PlatformErrorPaths.Size(); i++)
 			{
-				String xpath = PlatformErrorPaths.u(i);
+				String xpath = PlatformErrorPaths.Get(i);
 				if (jsonParser.HasPath(xpath))
 				{
 					jsonParser.MoveTo(xpath);
@@ -572,9 +572,9 @@ namespace App.Messaging
 				}
 			}
 
-			for (int i = 0; i < ErrorMessagePaths.k(); i++)
+			for (int i = 0; i < ErrorMessagePaths.Size(); i++)
 			{
-				String xpath = ErrorMessagePaths.u(i);
+				String xpath = ErrorMessagePaths.Get(i);
 				if (jsonParser.HasPath(xpath))
 				{
 					jsonParser.MoveTo(xpath);
@@ -646,9 +646,9 @@ namespace App.Messaging
 		private ValidationException ParseXmlError()
 		{
 			ValidationException error = null;
-			for (int i = 0; i < ErrorRules.k(); i++)
+			for (int i = 0; i < ErrorRules.Size(); i++)
 			{
-				ValidationException err = ErrorRules.u(i);
+				ValidationException err = ErrorRules.Get(i);
 				if (xmlParser.jT(err.GetValue()))
 				{
 					xmlParser.jX(err.GetValue());
@@ -672,9 +672,9 @@ namespace App.Messaging
 				}
 			}
 
-			for (int i = 0; i < PlatformErrorPaths.k(); i++)
+			for (int i = 0; i < PlatformErrorPaths.Size(); i++)
 			{
-				String xpath = PlatformErrorPaths.u(i);
+				String xpath = PlatformErrorPaths.Get(i);
 				String xp = xpath;
 				String staggedPath = null;
 				if (xpath.IndexOf('@') > -1 && xpath.IndexOf('@') < xpath.Length - 1)
@@ -712,9 +712,9 @@ namespace App.Messaging
 				}
 			}
 
-			for (int i = 0; i < ErrorMessagePaths.k(); i++)
+			for (int i = 0; i < ErrorMessagePaths.Size(); i++)
 			{
-				String xpath = ErrorMessagePaths.u(i);
+				String xpath = ErrorMessagePaths.Get(i);
 				if (xmlParser.jT(xpath))
 				{
 					String xp = xpath;

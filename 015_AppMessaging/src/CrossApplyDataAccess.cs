@@ -1318,7 +1318,7 @@ namespace App.Messaging
 
             public int GetRowCount()
             {
-                return rows.k();
+                return rows.Size();
             }
 
             public bool MoveNext()
@@ -1347,7 +1347,7 @@ namespace App.Messaging
                     return null;
                 }
 
-                ItemList2<System.String> row = rows.u(this.position);
+                ItemList2<System.String> row = rows.Get(this.position);
 
                 name = StringUtil.ToLower(name);
 
@@ -1356,9 +1356,9 @@ namespace App.Messaging
 
                     int fieldIndex = (int)this.headerIndexes.c(name);
 
-                    if (fieldIndex >= 0 && fieldIndex < row.k())
+                    if (fieldIndex >= 0 && fieldIndex < row.Size())
                     {
-                        return row.u(fieldIndex);
+                        return row.Get(fieldIndex);
                     }
 
                 }
@@ -1393,7 +1393,7 @@ namespace App.Messaging
             {
                 this.headerRead = true;
 
-                if (this.currentRow != null && this.currentRow.k() > 0)
+                if (this.currentRow != null && this.currentRow.Size() > 0)
                 {
                     rows.Add(this.currentRow);
                 }
@@ -1464,16 +1464,16 @@ namespace App.Messaging
             }
 
             position++;
-            return position < this.values.k();
+            return position < this.values.Size();
 
         }
 
         public System.String GetAlias(System.String name)
         {
             // The column name is ignored because each row carries a single value.
-            if (this.values != null && position >= 0 && position < this.values.k())
+            if (this.values != null && position >= 0 && position < this.values.Size())
             {
-                return this.values.u(position);
+                return this.values.Get(position);
             }
             return null;
         }

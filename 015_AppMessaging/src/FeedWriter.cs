@@ -117,12 +117,12 @@ namespace App.Messaging
 				}
 			}
 
-			for (int index = 0; index < keyFields.k(); index++)
+			for (int index = 0; index < keyFields.Size(); index++)
 			{
-				string key = keyFields.u(index);
+				string key = keyFields.Get(index);
 				if (key != null && key.IndexOf(':') > -1)
 				{
-					keyFields.B(StringHelper.Substring(key, key.IndexOf(':') + 1), index);
+					keyFields.Set(StringHelper.Substring(key, key.IndexOf(':') + 1), index);
 				}
 			}
 
@@ -156,9 +156,9 @@ namespace App.Messaging
 			KeyBuffer.Append("(");
 			KeyValues = "";
 			int keyCount = 0;
-			for (int index = 0; index < keyFields.k(); index++)
+			for (int index = 0; index < keyFields.Size(); index++)
 			{
-				if (keyFields.u(index) != null)
+				if (keyFields.Get(index) != null)
 				{
 					keyCount++;
 				}
@@ -166,9 +166,9 @@ namespace App.Messaging
 
 			if (keyCount > 0)
 			{
-				for (int index = 0; index < keyFields.k(); index++)
+				for (int index = 0; index < keyFields.Size(); index++)
 				{
-					string key = keyFields.u(index);
+					string key = keyFields.Get(index);
 					if (key != null)
 					{
 						string value = record.Get(key);
@@ -579,9 +579,9 @@ namespace App.Messaging
 				entryBuffer.Append(FeedWriterBase.Indent2 + "<category term=\"" + ContainerName + "." + MirorelHelpers.XmlEncode(ResourceName) + "\" scheme=\"").Append(GetSchemeNamespace()).Append("\"/>\n");
 			}
 			bool hasKey = false;
-			for (int index = 0; index < keyFields.k() && !hasKey; index++)
+			for (int index = 0; index < keyFields.Size() && !hasKey; index++)
 			{
-				hasKey = !MirorelHelpers.IsEmpty(keyFields.u(index)) && !MirorelHelpers.IsEmpty(record.Get(keyFields.u(index)));
+				hasKey = !MirorelHelpers.IsEmpty(keyFields.Get(index)) && !MirorelHelpers.IsEmpty(record.Get(keyFields.Get(index)));
 			}
 			if (hasKey)
 			{

@@ -200,18 +200,18 @@ namespace App.Messaging {
                     }
                 }
                 bool found = false;
-                for (int i = 0; !found && i < node.GetChildren().k(); i++) {
+                for (int i = 0; !found && i < node.GetChildren().Size(); i++) {
                     // When the current node has the kind set on "[" and its child has the kind set
                     // on "{", the same segment is tried inside every element. The results are
                     // joined with commas.
-                    if (node.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && node.GetChildren().u(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode) {
+                    if (node.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && node.GetChildren().Get(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode) {
                         // The comma is added before the element is searched, so an element with no
                         // match still leaves a separator behind.
                         bool needsSeparator = result != null && result.Length > 0;
                         if (needsSeparator) {
                             result += ",";
                         }
-                        string itemValue = this.FindValue(node.GetChildren().u(i), segments, index);
+                        string itemValue = this.FindValue(node.GetChildren().Get(i), segments, index);
                         bool hasItem = itemValue != null;
                         if (hasItem) {
                             bool hasResult = result != null;
@@ -222,12 +222,12 @@ namespace App.Messaging {
                             }
                         }
                     } else {
-                        bool nameMatches = name.Equals(node.GetChildren().u(i).GetName());
+                        bool nameMatches = name.Equals(node.GetChildren().Get(i).GetName());
                         // found stops the loop at the first child whose name matches. With "*",
                         // that is simply the first child.
                         if (nameMatches || name.Equals("*")) {
                             found = true;
-                            node = node.GetChildren().u(i);
+                            node = node.GetChildren().Get(i);
                             node = this.SelectIndex(node, indexText);
                             // On the last segment the matched node is formatted and returned
                             // directly, and nothing is accumulated.
@@ -266,7 +266,7 @@ namespace App.Messaging {
             if (isLast) {
                 // last() is the final child. An offset counts back from it: with 5 children,
                 // "last()-2" gives position 4 - 2 = 2.
-                position = node.GetChildren().k() - 1;
+                position = node.GetChildren().Size() - 1;
                 bool hasOffset = indexText.Length > 6;
                 if (hasOffset) {
                     try {
@@ -285,7 +285,7 @@ namespace App.Messaging {
             }
             // Negative results, for example from an offset larger than the count, are rejected
             // here together with positions past the end.
-            bool outOfRange = position < 0 || position >= node.GetChildren().k();
+            bool outOfRange = position < 0 || position >= node.GetChildren().Size();
             if (outOfRange) {
                 throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
             }
@@ -318,7 +318,7 @@ namespace App.Messaging {
             bool isArray = kind == NodeKinds<JsonNode>.ArrayNode;
             if (isArray) {
                 result = ((result == null) ? "" : result);
-                bool hasItems = node.GetChildren().k() > 0;
+                bool hasItems = node.GetChildren().Size() > 0;
                 if (hasItems) {
                     kind = node.GetChild(0).GetNodeType();
                     if (kind == NodeKinds<JsonNode>.ValueNode) {

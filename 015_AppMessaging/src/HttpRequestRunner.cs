@@ -1000,11 +1000,11 @@ namespace App.Messaging {
 					if (validateURL.IndexOf('?') > 0 && validateURL.Length > validateURL.IndexOf('?')) {
 						expectedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(validateURL, validateURL.IndexOf('?') + 1), "&"));
 
-						for (int l = 0; l < expectedPairs.k(); l++) {
-							if (!StringUtil.IsNullOrEmpty(expectedPairs.u(l))) {
-								expectedPairs.B(StringUtil.UrlDecode((string)expectedPairs[l]), l);
+						for (int l = 0; l < expectedPairs.Size(); l++) {
+							if (!StringUtil.IsNullOrEmpty(expectedPairs.Get(l))) {
+								expectedPairs.Set(StringUtil.UrlDecode((string)expectedPairs[l]), l);
 							} else {
-								expectedPairs.r(l);
+								expectedPairs.RemoveAt(l);
 							}
 						}
 
@@ -1013,11 +1013,11 @@ namespace App.Messaging {
 					if (messageURL.IndexOf('?') > 0 && messageURL.Length > messageURL.IndexOf('?')) {
 						submittedPairs = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(messageURL, messageURL.IndexOf('?') + 1), "&"));
 
-						for (int l = 0; l < submittedPairs.k(); l++) {
-							if (!StringUtil.IsNullOrEmpty(submittedPairs.u(l))) {
-								submittedPairs.B(StringUtil.UrlDecode((string)submittedPairs[l]), l);
+						for (int l = 0; l < submittedPairs.Size(); l++) {
+							if (!StringUtil.IsNullOrEmpty(submittedPairs.Get(l))) {
+								submittedPairs.Set(StringUtil.UrlDecode((string)submittedPairs[l]), l);
 							} else {
-								submittedPairs.r(l);
+								submittedPairs.RemoveAt(l);
 							}
 						}
 
@@ -1028,14 +1028,14 @@ namespace App.Messaging {
 						throw new WrappedException2("The submitted url does not match the expected url.\r\nSubmitted " + config.GetUrl() + ".\r\nExpected " + validateURL + ".\r\nLines: " + requestStart + "-" + responseStart);
 					}
 
-					if (submittedPairs.k() != expectedPairs.k()) {
+					if (submittedPairs.Size() != expectedPairs.Size()) {
 						throw new WrappedException2("The number of submitted parameters does not match the expected parameters.\r\nSubmitted " + config.GetUrl() + ".\r\nExpected " + validateURL + ".\r\nLines: " + requestStart + "-" + responseStart);
 					}
 
 					StringBuilder sbMessageURL = new StringBuilder();
-					for (int n = 0; n < expectedPairs.k(); n++) {
-						if (!submittedPairs.Contains(expectedPairs.u(n))) {
-							sbMessageURL.Append((sbMessageURL.Length > 0 ? "&" : "") + expectedPairs.u(n));
+					for (int n = 0; n < expectedPairs.Size(); n++) {
+						if (!submittedPairs.Contains(expectedPairs.Get(n))) {
+							sbMessageURL.Append((sbMessageURL.Length > 0 ? "&" : "") + expectedPairs.Get(n));
 						}
 					}
 

@@ -1873,22 +1873,22 @@ namespace App.Messaging {
 					string submittedBase = this.url;
 					if (expectedUrl.IndexOf('?') > 0 && expectedUrl.Length > expectedUrl.IndexOf('?')) {
 						expectedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(expectedUrl, expectedUrl.IndexOf('?') + 1), "&"));
-						for (int i = 0; i < expectedParams.k(); i++) {
-							if (!StringUtil.IsNullOrEmpty(expectedParams.u(i))) {
-								expectedParams.B(StringUtil.UrlDecode((string)expectedParams[i]), i);
+						for (int i = 0; i < expectedParams.Size(); i++) {
+							if (!StringUtil.IsNullOrEmpty(expectedParams.Get(i))) {
+								expectedParams.Set(StringUtil.UrlDecode((string)expectedParams[i]), i);
 							} else {
-								expectedParams.r(i);
+								expectedParams.RemoveAt(i);
 							}
 						}
 						expectedBase = StringHelper.Substring(expectedUrl, 0, expectedUrl.IndexOf('?'));
 					}
 					if (this.url.IndexOf('?') > 0 && this.url.Length > this.url.IndexOf('?')) {
 						submittedParams = StringUtil.ToItemList2(StringUtil.Split(StringHelper.Substring(this.url, this.url.IndexOf('?') + 1), "&"));
-						for (int i = 0; i < submittedParams.k(); i++) {
-							if (!StringUtil.IsNullOrEmpty(submittedParams.u(i))) {
-								submittedParams.B(StringUtil.UrlDecode((string)submittedParams[i]), i);
+						for (int i = 0; i < submittedParams.Size(); i++) {
+							if (!StringUtil.IsNullOrEmpty(submittedParams.Get(i))) {
+								submittedParams.Set(StringUtil.UrlDecode((string)submittedParams[i]), i);
 							} else {
-								submittedParams.r(i);
+								submittedParams.RemoveAt(i);
 							}
 						}
 						submittedBase = StringHelper.Substring(this.url, 0, this.url.IndexOf('?'));
@@ -1906,13 +1906,13 @@ namespace App.Messaging {
 							"]"
 						}));
 					}
-					if (submittedParams.k() != expectedParams.k()) {
+					if (submittedParams.Size() != expectedParams.Size()) {
 						throw new WrappedException2("The number of submitted parameters does not match the expected parameters.\r\nSubmitted " + this.url + ".\r\nExpected " + expectedUrl);
 					}
 					TextBuilder missing = new TextBuilder();
-					for (int i = 0; i < expectedParams.k(); i++) {
-						if (!submittedParams.Contains(expectedParams.u(i))) {
-							_ = missing.Append(((missing.Length > 0) ? "&" : "") + expectedParams.u(i));
+					for (int i = 0; i < expectedParams.Size(); i++) {
+						if (!submittedParams.Contains(expectedParams.Get(i))) {
+							_ = missing.Append(((missing.Length > 0) ? "&" : "") + expectedParams.Get(i));
 						}
 					}
 					if (missing.Length > 0) {

@@ -13,11 +13,6 @@ namespace App.Messaging
 			return base.Count;
 		}
 
-		public int k()
-		{
-			return base.Count;
-		}
-
 		public int Size()
 		{
 			return base.Count;
@@ -26,11 +21,6 @@ namespace App.Messaging
 		public int GetCount()
 		{
 			return base.Count;
-		}
-
-		public T u(int index)
-		{
-			return (T)this[index];
 		}
 
 		public T Get(int index)
@@ -46,19 +36,9 @@ namespace App.Messaging
 		/// <summary>
 		/// Puts item at index in place of the one there.
 		/// </summary>
-		public void B(T item, int index)
+		public void Set(T item, int index)
 		{
 			this[index] = item;
-		}
-
-		public void k(int index)
-		{
-			RemoveAt(index);
-		}
-
-		public void r(int index)
-		{
-			RemoveAt(index);
 		}
 
 		public T TakeAt(int index)
@@ -66,14 +46,6 @@ namespace App.Messaging
 			T item = (T)this[index];
 			RemoveAt(index);
 			return item;
-		}
-
-		/// <summary>
-		/// Removes the first item equal to item.
-		/// </summary>
-		public void Q(T item)
-		{
-			Remove(item);
 		}
 	}
 }

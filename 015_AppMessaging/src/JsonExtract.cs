@@ -226,17 +226,17 @@ namespace App.Messaging
 			else
 			{
 				bool flag = false;
-				for (int i = 0; !flag && i < route.GetChildren().k(); i++)
+				for (int i = 0; !flag && i < route.GetChildren().Size(); i++)
 				{
 					// When the current node is of kind J and this child is of kind S, the child is
 					// searched with the same step, and results are joined with commas.
-					if (route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && route.GetChildren().u(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode)
+					if (route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && route.GetChildren().Get(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode)
 					{
 						if (result != null && result.Length > 0)
 						{
 							result += ",";
 						}
-						var v = GetValue(route.GetChildren().u(i), paths, index);
+						var v = GetValue(route.GetChildren().Get(i), paths, index);
 
 						if (v != null)
 						{
@@ -250,12 +250,12 @@ namespace App.Messaging
 							}
 						}
 					}
-					else if (path.Equals(route.GetChildren().u(i).GetName()) || path.Equals("*"))
+					else if (path.Equals(route.GetChildren().Get(i).GetName()) || path.Equals("*"))
 					{
 						// Only the first matching child is followed, and "*" takes the first
 						// child.
 						flag = true;
-						route = route.GetChildren().u(i);
+						route = route.GetChildren().Get(i);
 						route = GetRoute(route, position);
 
 						if (index == paths.Length - 1)
@@ -296,7 +296,7 @@ namespace App.Messaging
 				{
 					// last()-n counts back from the final child, so with 5 children last()-1 gives
 					// index 3.
-					index = route.GetChildren().k() - 1;
+					index = route.GetChildren().Size() - 1;
 					if (position.Length > 6)
 					{
 						try
@@ -322,7 +322,7 @@ namespace App.Messaging
 				}
 
 				// Out-of-range positions throw, and Evaluate turns that into null.
-				if (index < 0 || index >= route.GetChildren().k())
+				if (index < 0 || index >= route.GetChildren().Size())
 				{
 					throw new MirorelException("JSON_EXTRACT", "Invalid index value specified.");
 				}
@@ -368,7 +368,7 @@ namespace App.Messaging
 				{
 					result = "";
 				}
-				if (route.GetChildren().k() > 0)
+				if (route.GetChildren().Size() > 0)
 				{
 					if (route.GetChild(0).GetNodeType() == NodeKinds<JsonNode>.ValueNode)
 					{

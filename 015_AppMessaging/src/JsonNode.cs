@@ -44,7 +44,7 @@ namespace App.Messaging {
         public override JsonNode Clone(JsonNode source)
         {
             JsonNode copy = new JsonNode(source.GetNodeType(), source.GetName(), source.GetValue(), source.GetValueType());
-            for (int index = 0; index < source.GetChildren().k(); index++)
+            for (int index = 0; index < source.GetChildren().Size(); index++)
             {
                 copy.AddChild(Clone(source.GetChild(index)));
             }
@@ -53,7 +53,7 @@ namespace App.Messaging {
 
         public void WriteTo(string indent, TextBuilder builder, bool pretty)
         {
-            bool hasChildren = this.GetChildren().k() > 0;
+            bool hasChildren = this.GetChildren().Size() > 0;
             string newLine = pretty ? "\r\n" : "";
             if (builder.Length > 0)
             {
@@ -119,7 +119,7 @@ namespace App.Messaging {
             }
             else
             {
-                for (int index = 0; index < this.GetChildren().k(); index++)
+                for (int index = 0; index < this.GetChildren().Size(); index++)
                 {
                     if (index > 0)
                     {
@@ -148,12 +148,12 @@ namespace App.Messaging {
             }
         }
     
-        public int GetChildCount() { return GetChildren().k(); }
+        public int GetChildCount() { return GetChildren().Size(); }
 
         public ObjectList3 CopyChildren()
         {
             ObjectList3 children = new ObjectList3();
-            for (int index = 0; index < GetChildren().k(); index++)
+            for (int index = 0; index < GetChildren().Size(); index++)
             {
                 children.Add(GetChild(index));
             }

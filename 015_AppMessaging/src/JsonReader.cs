@@ -363,7 +363,7 @@ namespace App.Messaging
 		/// </summary>
 		public int GetChildCount()
 		{
-			return Current().GetChildren().k();
+			return Current().GetChildren().Size();
 		}
 
 		/// <summary>
@@ -401,7 +401,7 @@ namespace App.Messaging
 
 		private static int IndexOfChild(JsonNode parent, JsonNode child)
 		{
-			for (int index = 0; index < parent.GetChildren().k(); index++)
+			for (int index = 0; index < parent.GetChildren().Size(); index++)
 			{
 				if (parent.GetChild(index) == child)
 					return index;
@@ -501,14 +501,14 @@ namespace App.Messaging
 			if (!int.TryParse(inside, NumberStyles.Integer, CultureInfo.InvariantCulture, out position))
 				return null;
 			position -= indexBase;
-			if (position < 0 || position >= node.GetChildren().k())
+			if (position < 0 || position >= node.GetChildren().Size())
 				return null;
 			return node.GetChild(position);
 		}
 
 		private static JsonNode ChildByName(JsonNode node, string name)
 		{
-			for (int index = 0; index < node.GetChildren().k(); index++)
+			for (int index = 0; index < node.GetChildren().Size(); index++)
 			{
 				if (node.GetChild(index).GetName() == name)
 					return node.GetChild(index);

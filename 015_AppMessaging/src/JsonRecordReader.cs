@@ -2025,8 +2025,8 @@ namespace App.Messaging
                     values.Add((object)null);
                     values.Add((object)value);
                     record.SetAt((object)values, column);
-                    this.PendingIndexes.r(pendingPosition);
-                    if (this.PendingIndexes.k() == 0)
+                    this.PendingIndexes.RemoveAt(pendingPosition);
+                    if (this.PendingIndexes.Size() == 0)
                     {
                         this.UsingPendingIndexes = false;
                     }

@@ -214,7 +214,7 @@ namespace App.Messaging
 							{
 								// An existing root that already has children keeps them, and the
 								// new value is dropped.
-								if (currentNode.GetChildren().k() == 0)
+								if (currentNode.GetChildren().Size() == 0)
 								{
 									currentNode.SetNodeType(nodeType);
 									currentNode.SetValue(nodeValue);
@@ -229,7 +229,7 @@ namespace App.Messaging
 						{
 							bool found = false;
 							int foundIndex = -1;
-							for (int childIndex = 0; !found && childIndex < currentNode.GetChildren().k(); childIndex++)
+							for (int childIndex = 0; !found && childIndex < currentNode.GetChildren().Size(); childIndex++)
 							{
 								if (currentNode.GetChild(childIndex).GetName().Equals(name))
 								{
@@ -267,7 +267,7 @@ namespace App.Messaging
 								{
 									// The first value is kept, unless replaceExisting clears the
 									// children and stores the new value.
-									if (currentNode.GetChildren().k() == 0)
+									if (currentNode.GetChildren().Size() == 0)
 									{
 										currentNode.SetNodeType(nodeType);
 										currentNode.SetValue(nodeValue);
@@ -358,7 +358,7 @@ namespace App.Messaging
 					{
 						bool found = false;
 						int foundIndex = -1;
-						for (int childIndex = 0; !found && childIndex < node.GetChildren().k(); childIndex++)
+						for (int childIndex = 0; !found && childIndex < node.GetChildren().Size(); childIndex++)
 						{
 							if (node.GetChild(childIndex).GetName().Equals(name))
 							{
@@ -376,7 +376,7 @@ namespace App.Messaging
 					{
 						for (int level = 0; level < indexes.Length; level++)
 						{
-							if (indexes[level] < node.GetChildren().k())
+							if (indexes[level] < node.GetChildren().Size())
 							{
 								node = node.GetChild(indexes[level]);
 							}
@@ -462,7 +462,7 @@ namespace App.Messaging
 		/// </summary>
 		private void PadChildren(JsonNode parent, int count, int nodeType)
 		{
-			for (int index = parent.GetChildren().k(); index < count; index++)
+			for (int index = parent.GetChildren().Size(); index < count; index++)
 			{
 				JsonNode filler = new JsonNode(nodeType, "", null, NodeKinds<JsonNode>.NullValue);
 				parent.AddChild(filler);
@@ -503,7 +503,7 @@ namespace App.Messaging
 
 				// Index equal to the child count means the element is new and is appended; a
 				// smaller index reuses the existing element.
-				if (indexes[level] == currentNode.GetChildren().k())
+				if (indexes[level] == currentNode.GetChildren().Size())
 				{
 					if (level == indexes.Length - 1)
 					{
@@ -538,7 +538,7 @@ namespace App.Messaging
 					{
 						if (isLast)
 						{
-							if (currentNode.GetChildren().k() == 0)
+							if (currentNode.GetChildren().Size() == 0)
 							{
 								currentNode.SetNodeType(NodeKinds<JsonNode>.ValueNode);
 								currentNode.SetValue(value);

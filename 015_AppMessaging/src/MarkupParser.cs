@@ -966,7 +966,7 @@ namespace App.Messaging
         {
             // With no ignored prefixes configured, every tag qualifies. Once any are added, a name
             // must start with one of them.
-            if ( ignoredPrefixes != null && ignoredPrefixes.k() > 0 )
+            if ( ignoredPrefixes != null && ignoredPrefixes.Size() > 0 )
             {
                 string value = text.ToString();
                 foreach ( string prefix in ignoredPrefixes )

@@ -510,8 +510,8 @@ namespace App.Messaging {
                               list.Add(null); // Put null in the first item.
                               list.Add(value);
                               this.SetValueAt(list, index);
-                              pendingIndices.r(pending);
-                              if(pendingIndices.k() == 0) {
+                              pendingIndices.RemoveAt(pending);
+                              if(pendingIndices.Size() == 0) {
                                    hasPendingIndices = false;
                               }
                          }

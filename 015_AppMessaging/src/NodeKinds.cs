@@ -55,9 +55,9 @@ namespace App.Messaging {
             this.children = new ItemList2<TNode>();
             if (children != null)
             {
-                for (int index = 0; index < children.k(); index++)
+                for (int index = 0; index < children.Size(); index++)
                 {
-                    TNode copy = this.Clone(children.u(index));
+                    TNode copy = this.Clone(children.Get(index));
                     this.children.Add(copy);
                 }
             }
@@ -70,7 +70,7 @@ namespace App.Messaging {
 
         public TNode GetChild(int index)
         {
-            return this.children.u(index);
+            return this.children.Get(index);
         }
 
         public void AddChild(TNode child)
@@ -80,7 +80,7 @@ namespace App.Messaging {
 
         public void RemoveChild(int index)
         {
-            this.GetChildren().r(index);
+            this.GetChildren().RemoveAt(index);
         }
 
         public void ClearChildren()

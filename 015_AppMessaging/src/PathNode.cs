@@ -47,10 +47,10 @@ namespace App.Messaging
 			// Only nested nodes are marked; the root never groups its children.
 			if (parent != null && !groupSiblings)
 			{
-				int count = this.GetChildren().k();
+				int count = this.GetChildren().Size();
 				// A child whose name differs from the previous child's turns on sibling grouping
 				// for this node, and it stays on.
-				if (count > 0 && (!(this.GetChildren().u(count - 1).GetName().Equals(child.GetName()))))
+				if (count > 0 && (!(this.GetChildren().Get(count - 1).GetName().Equals(child.GetName()))))
 				{
 					SetGroupSiblings(true);
 				}

@@ -37,11 +37,11 @@ namespace App.Messaging {
 				{
 					// The first code becomes the overall code. Codes and messages are paired by
 					// position.
-					errorCode = errorCodes.u(0);
-					for (int count = errorMessages.k() > errorCodes.k() ? errorMessages.k() : errorCodes.k(), index = 0; index < count; index++)
+					errorCode = errorCodes.Get(0);
+					for (int count = errorMessages.Size() > errorCodes.Size() ? errorMessages.Size() : errorCodes.Size(), index = 0; index < count; index++)
 					{
-						string code = index < errorCodes.k() ? errorCodes.u(index) : DefaultErrorCode;
-						string message = index < errorMessages.k() ? errorMessages.u(index) : "";
+						string code = index < errorCodes.Size() ? errorCodes.Get(index) : DefaultErrorCode;
+						string message = index < errorMessages.Size() ? errorMessages.Get(index) : "";
 						// Each entry ends with a period and a space. For example, code "42" with
 						// message "Bad" gives "[42] Bad. ", and "Bad." gives "[42] Bad. ".
 						sb.Append("[" + code + "] " + message + (message.EndsWith(".") ? " " : ". "));
@@ -93,7 +93,7 @@ namespace App.Messaging {
 			// replaces an earlier one.
 			if (RetryMatchPaths != null && RetryMatchPaths.Contains(path))
 			{
-				ValidationException rule = RetryRules.u(RetryMatchPaths.IndexOf(path));
+				ValidationException rule = RetryRules.Get(RetryMatchPaths.IndexOf(path));
 				if (StringUtil.EqualsIgnoreCase(rule.GetOperator(), "CONTAINS"))
 				{
 					if (value.IndexOf(rule.GetSubject()) > -1)
@@ -156,7 +156,7 @@ namespace App.Messaging {
 
 			// Message and code paths share one root path, the longest common prefix of both lists,
 			// so only elements under that root are examined.
-			if (ErrorMessagePaths != null && ErrorMessagePaths.k() > 0)
+			if (ErrorMessagePaths != null && ErrorMessagePaths.Size() > 0)
 			{
 				rootPath = CommonPrefix(null, ErrorMessagePaths);
 				if (ErrorCodePaths != null)
@@ -277,29 +277,29 @@ namespace App.Messaging {
 		/// </summary>
 		public void EndScope()
 		{
-			contexts.u(index).FinishContext();
-			contexts.r(index);
+			contexts.Get(index).FinishContext();
+			contexts.RemoveAt(index);
 			index--;
 		}
 
 		public bool IsCurrentEmpty()
 		{
-			return contexts.u(index).IsEmpty();
+			return contexts.Get(index).IsEmpty();
 		}
 
 		public int GetCurrentState()
 		{
-			return contexts.u(index).GetState();
+			return contexts.Get(index).GetState();
 		}
 
 		public string GetCurrentName()
 		{
-			return contexts.u(index).GetName();
+			return contexts.Get(index).GetName();
 		}
 
 		public string RenderCurrent()
 		{
-			return contexts.u(index).ToString();
+			return contexts.Get(index).ToString();
 		}
 
 		/// <summary>
@@ -310,7 +310,7 @@ namespace App.Messaging {
 		{
 			for (int i = 0; i <= index; i++)
 			{
-				contexts.u(i).AddArrayItem(name);
+				contexts.Get(i).AddArrayItem(name);
 			}
 		}
 
@@ -318,7 +318,7 @@ namespace App.Messaging {
 		{
 			for (int i = 0; i <= index; i++)
 			{
-				contexts.u(i).EndArray();
+				contexts.Get(i).EndArray();
 			}
 		}
 
@@ -326,7 +326,7 @@ namespace App.Messaging {
 		{
 			for (int i = 0; i <= index; i++)
 			{
-				contexts.u(i).BeginObject(text);
+				contexts.Get(i).BeginObject(text);
 			}
 		}
 
@@ -334,7 +334,7 @@ namespace App.Messaging {
 		{
 			for (int i = 0; i <= index; i++)
 			{
-				contexts.u(i).EndObject();
+				contexts.Get(i).EndObject();
 			}
 		}
 
@@ -342,7 +342,7 @@ namespace App.Messaging {
 		{
 			for (int i = 0; i <= index; i++)
 			{
-				contexts.u(i).AddProperty(name, value);
+				contexts.Get(i).AddProperty(name, value);
 			}
 		}
 	}

@@ -147,15 +147,15 @@ namespace App.Messaging
 		/// Returns true if there are finished rows waiting to be taken </summary>
 		public bool HasRootRows()
 		{
-			return rootRows.k() > 0;
+			return rootRows.Size() > 0;
 		}
 
 		/// <summary>
 		/// Removes and returns the next finished row </summary>
 		public ObjectList3 DequeueRootRow()
 		{
-			ObjectList3 row = rootRows.u(0);
-			rootRows.k(0);
+			ObjectList3 row = rootRows.Get(0);
+			rootRows.RemoveAt(0);
 			return row;
 		}
 
@@ -180,7 +180,7 @@ namespace App.Messaging
 			{
 				// At the top level, the columns of the row just finished are kept under "" before
 				// the new path gets its own list.
-				if (!IsInNestedNode() && currentColumns.k() > 0)
+				if (!IsInNestedNode() && currentColumns.Size() > 0)
 				{
 					nodeColumns.A("", currentColumns); // remember the columns of the previous row
 				}
@@ -217,9 +217,9 @@ namespace App.Messaging
 				// Columns governed by the node being left no longer count as pending nulls.
 				foreach (int column in currentColumns)
 				{
-					nullColumnIndexes.Q(column);
+					nullColumnIndexes.Remove(column);
 				}
-				if (nullColumnIndexes.k() == 0)
+				if (nullColumnIndexes.Size() == 0)
 				{
 					this.hasPendingNulls = false; // no more null indices left to assign
 				}
@@ -357,11 +357,11 @@ namespace App.Messaging
 				}
 				if (!IsInNestedNode())
 				{
-					for (int index = 0; index < rootRows.k(); index++)
+					for (int index = 0; index < rootRows.Size(); index++)
 					{
-						if (column < rootRows.u(index).Size())
+						if (column < rootRows.Get(index).Size())
 						{
-							rootRows.u(index).SetAt(null, column);
+							rootRows.Get(index).SetAt(null, column);
 						}
 					}
 				}
@@ -375,9 +375,9 @@ namespace App.Messaging
 			// been taken yet.
 			if (!IsInNestedNode())
 			{
-				for (int index = 0; index < rootRows.k(); index++)
+				for (int index = 0; index < rootRows.Size(); index++)
 				{
-					SetRowValue(rootRows.u(index), column, value, false);
+					SetRowValue(rootRows.Get(index), column, value, false);
 				}
 			}
 		}
@@ -417,8 +417,8 @@ namespace App.Messaging
 					}
 					if (trackNulls)
 					{
-						nullColumnIndexes.r(nullIndex);
-						if (nullColumnIndexes.k() == 0)
+						nullColumnIndexes.RemoveAt(nullIndex);
+						if (nullColumnIndexes.Size() == 0)
 						{
 							this.hasPendingNulls = false;
 							return;
@@ -475,7 +475,7 @@ namespace App.Messaging
 		/// However since multiple paths are possible each path will have a record of expanding to the longer size. </summary>
 		private void CollectRows(PathNode node, ItemList2<ObjectList3> rows, ItemList2<ObjectList3> siblingRows)
 		{
-			int childCount = node.GetChildren().k();
+			int childCount = node.GetChildren().Size();
 			if (childCount > 0)
 			{
 				// When children have different names, each run of same-named children forms a
@@ -483,28 +483,28 @@ namespace App.Messaging
 				if (node.IsGroupSiblings())
 				{
 					ItemList2<ObjectList3> groupRows = new ItemList2<ObjectList3>();
-					string groupName = node.GetChildren().u(0).GetName();
+					string groupName = node.GetChildren().Get(0).GetName();
 					int groupCount;
 					for (int childIndex = 0; childIndex < childCount; childIndex++)
 					{
-						PathNode child = node.GetChildren().u(childIndex);
+						PathNode child = node.GetChildren().Get(childIndex);
 						if (!groupName.Equals(child.GetName()))
 						{
 							siblingRows = groupRows;
 							groupRows = new ItemList2<ObjectList3>();
 							groupName = child.GetName();
 						}
-						int firstNew = groupRows.k();
+						int firstNew = groupRows.Size();
 						this.CollectRows(child, groupRows, siblingRows);
-						for (int rowIndex = firstNew; rowIndex < groupRows.k(); rowIndex++)
+						for (int rowIndex = firstNew; rowIndex < groupRows.Size(); rowIndex++)
 						{
-							this.FillHoles(groupRows.u(rowIndex), node.GetValues(), node.GetName());
+							this.FillHoles(groupRows.Get(rowIndex), node.GetValues(), node.GetName());
 						}
 					}
-					groupCount = groupRows.k();
+					groupCount = groupRows.Size();
 					for (int index = 0; index < groupCount; index++)
 					{
-						rows.Add(groupRows.u(index));
+						rows.Add(groupRows.Get(index));
 					}
 					groupRows.Clear();
 				}
@@ -512,11 +512,11 @@ namespace App.Messaging
 				{
 					for (int childIndex = 0; childIndex < childCount; childIndex++)
 					{
-						int firstNew = rows.k();
-						this.CollectRows(node.GetChildren().u(childIndex), rows, siblingRows);
-						for (int rowIndex = firstNew; rowIndex < rows.k(); rowIndex++)
+						int firstNew = rows.Size();
+						this.CollectRows(node.GetChildren().Get(childIndex), rows, siblingRows);
+						for (int rowIndex = firstNew; rowIndex < rows.Size(); rowIndex++)
 						{
-							this.FillHoles(rows.u(rowIndex), node.GetValues(), node.GetName());
+							this.FillHoles(rows.Get(rowIndex), node.GetValues(), node.GetName());
 						}
 					}
 				}
@@ -525,9 +525,9 @@ namespace App.Messaging
 			{
 				// A leaf with no children of its own gets one copy of each row from the previous
 				// group, with its own values filling its columns.
-				for (int count = siblingRows.k(), index = 0; index < count; index++)
+				for (int count = siblingRows.Size(), index = 0; index < count; index++)
 				{
-					rows.Add(FillHolesCopy(siblingRows.u(index), node.GetValues(), node.GetName()));
+					rows.Add(FillHolesCopy(siblingRows.Get(index), node.GetValues(), node.GetName()));
 				}
 			}
 			else if (outputMode == AttributeOutputMode) // nested structure, do not add a row if empty
@@ -570,12 +570,12 @@ namespace App.Messaging
 			ItemList2<int> holes = nodeColumns.r(path);
 			if (holes != null)
 			{
-				int holeCount = holes.k();
+				int holeCount = holes.Size();
 				// The list grows up to the highest hole, because holes can lie beyond both the row
 				// and the template.
-				if (holeCount > 0 && holes.u(holeCount - 1) >= result.Size()) // another size candidate; the last holes might extend beyond the table or template sizes
+				if (holeCount > 0 && holes.Get(holeCount - 1) >= result.Size()) // another size candidate; the last holes might extend beyond the table or template sizes
 				{
-					result.SetSize(holes.u(holeCount - 1) + 1);
+					result.SetSize(holes.Get(holeCount - 1) + 1);
 				}
 				foreach (int hole in holes)
 				{
@@ -608,10 +608,10 @@ namespace App.Messaging
 			ItemList2<int> holes = nodeColumns.r(path);
 			if (holes != null)
 			{
-				int holeCount = holes.k();
-				if (holeCount > 0 && holes.u(holeCount - 1) >= destination.Size())
+				int holeCount = holes.Size();
+				if (holeCount > 0 && holes.Get(holeCount - 1) >= destination.Size())
 				{
-					destination.SetSize(holes.u(holeCount - 1) + 1);
+					destination.SetSize(holes.Get(holeCount - 1) + 1);
 				}
 				foreach (int hole in holes)
 				{

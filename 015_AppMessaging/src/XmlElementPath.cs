@@ -73,7 +73,7 @@ namespace App.Messaging {
 		/// </summary>
 		public void AddValue(String value) {
 			if (currentIndex >= 0) {
-				currentValues.u(currentIndex).SetText(value);
+				currentValues.Get(currentIndex).SetText(value);
 
 				if (repeatMode == 1) {
 					values.Add(value);
@@ -95,7 +95,7 @@ namespace App.Messaging {
 		/// </summary>
 		public String GetFirstValue() {
 			if (currentIndex >= 0) {
-				return currentValues.u(0).ToString();
+				return currentValues.Get(0).ToString();
 			}
 			else {
 				return values.Get(0);
@@ -109,7 +109,7 @@ namespace App.Messaging {
 		}
 		public void AddAttribute(String name, String value) {
 			if (currentIndex >= 0) {
-				currentValues.u(currentIndex).AddAttribute(name, value);
+				currentValues.Get(currentIndex).AddAttribute(name, value);
 
 				if (repeatMode == 1) {
 					attributeNames.Add(name);
@@ -157,16 +157,16 @@ namespace App.Messaging {
 		/// Must pair with BeginRepeat; with no repeat open, currentIndex is -1.
 		/// </summary>
 		public void EndRepeat() {
-			currentValues.u(currentIndex).Release();
-			currentValues.r(currentIndex);
+			currentValues.Get(currentIndex).Release();
+			currentValues.RemoveAt(currentIndex);
 			currentIndex--;
 		}
 		public void AddRepeatChild(String content) {
-			currentValues.u(currentIndex).AddChild(content);
+			currentValues.Get(currentIndex).AddChild(content);
 			repeatMode++;
 		}
 		public void MoveRepeatUp() {
-			currentValues.u(currentIndex).MoveUp();
+			currentValues.Get(currentIndex).MoveUp();
 		}
 		public void Reset() {
 			path = "";

@@ -34,8 +34,8 @@ namespace App.Messaging {
         /// The top cursor is released before removal, which resets the nodes it points to.
         /// </summary>
         public void Pop() {
-            writerList.u(writerIndex).Release();
-            writerList.r(writerIndex);
+            writerList.Get(writerIndex).Release();
+            writerList.RemoveAt(writerIndex);
             writerIndex--;
         }
         /// <summary>
@@ -47,11 +47,11 @@ namespace App.Messaging {
                 return false;
             }
 
-            return writerList.u(writerIndex).IsEmpty();
+            return writerList.Get(writerIndex).IsEmpty();
         }
         public bool ContainsName(String xpath) {
             for (int i = 0; i <= writerIndex; i++) {
-                if (writerList.u(i).GetName().Equals(xpath)) {
+                if (writerList.Get(i).GetName().Equals(xpath)) {
                     return true;
                 }
             }
@@ -59,36 +59,36 @@ namespace App.Messaging {
             return false;
         }
         public String CurrentName() {
-            return writerList.u(writerIndex).GetName();
+            return writerList.Get(writerIndex).GetName();
 
         }
         public String CurrentXml() {
-            return writerList.u(writerIndex).ToString();
+            return writerList.Get(writerIndex).ToString();
         }
         public void AddChildAt(String nodeName, int index) {
-            writerList.u(index).AddChild(nodeName);
+            writerList.Get(index).AddChild(nodeName);
         }
         public void AddChildToAll(String nodeName) {
             for (int i = 0; i <= writerIndex; i++) {
-                writerList.u(i).AddChild(nodeName);
+                writerList.Get(i).AddChild(nodeName);
             }
         }
         public void MoveUpAll() {
             for (int i = 0; i <= writerIndex; i++) {
-                writerList.u(i).MoveUp();
+                writerList.Get(i).MoveUp();
             }
         }
         public void SetAttributeAll(String name, String value) {
             for (int i = 0; i <= writerIndex; i++) {
-                writerList.u(i).AddAttribute(name, value);
+                writerList.Get(i).AddAttribute(name, value);
             }
         }
         public void SetAttributeAt(String name, String value, int index) {
-            writerList.u(index).AddAttribute(name, value);
+            writerList.Get(index).AddAttribute(name, value);
         }
         public void SetTextAll(String content) {
             for (int i = 0; i <= writerIndex; i++) {
-                writerList.u(i).SetText(content);
+                writerList.Get(i).SetText(content);
             }
         }
         /// <summary>

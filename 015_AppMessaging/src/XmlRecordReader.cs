@@ -1608,10 +1608,10 @@ namespace App.Messaging {
             // Restores the fragment path to its length before this element. An empty stack is left
             // unchanged.
             if (inFragment) {
-                int last = this.CollectionStack.k() - 1;
+                int last = this.CollectionStack.Size() - 1;
                 if (last >= 0) {
-                    this.fragmentPath.SetLength(this.CollectionStack.u(last));
-                    this.CollectionStack.r(last);
+                    this.fragmentPath.SetLength(this.CollectionStack.Get(last));
+                    this.CollectionStack.RemoveAt(last);
                 }
             }
 
@@ -1709,8 +1709,8 @@ namespace App.Messaging {
                     values.Add((string)null);
                     values.Add(value);
                     record.SetAt((object)values, position);
-                    PendingIndexes.r(pending);
-                    if (PendingIndexes.k() == 0) {
+                    PendingIndexes.RemoveAt(pending);
+                    if (PendingIndexes.Size() == 0) {
                         HasPendingIndexes = false;
                     }
                 } else {

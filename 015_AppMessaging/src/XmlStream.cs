@@ -1124,11 +1124,11 @@ namespace App.Messaging
                                 // segment. The attributes saved at the previous start are copied
                                 // onto it.
                                 nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
-                                if (attributeNames.k() > 0)
+                                if (attributeNames.Size() > 0)
                                 {
-                                    for (int index = 0; index < attributeNames.k(); index++)
+                                    for (int index = 0; index < attributeNames.Size(); index++)
                                     {
-                                        nodeStack.SetAttributeAt(attributeNames.u(index), attributeValues.u(index), nodeStack.GetCount() - 1);
+                                        nodeStack.SetAttributeAt(attributeNames.Get(index), attributeValues.Get(index), nodeStack.GetCount() - 1);
                                     }
                                 }
                                 // A match clears pendingPaths, which ends per-path tracking for
@@ -1149,11 +1149,11 @@ namespace App.Messaging
                                 {
                                     nodeStack.Push(previousPath);
                                     nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
-                                    if (attributeNames.k() > 0)
+                                    if (attributeNames.Size() > 0)
                                     {
-                                        for (int index = 0; index < attributeNames.k(); index++)
+                                        for (int index = 0; index < attributeNames.Size(); index++)
                                         {
-                                            nodeStack.SetAttributeAt(attributeNames.u(index), attributeValues.u(index), nodeStack.GetCount() - 1);
+                                            nodeStack.SetAttributeAt(attributeNames.Get(index), attributeValues.Get(index), nodeStack.GetCount() - 1);
                                         }
                                     }
                                     pendingPaths = null;
@@ -1169,11 +1169,11 @@ namespace App.Messaging
                                     {
                                         nodeStack.Push(indexedPath);
                                         nodeStack.AddChildAt(StringHelper.Substring(CurrentName, CurrentName.LastIndexOf('/') + 1), nodeStack.GetCount() - 1);
-                                        if (attributeNames.k() > 0)
+                                        if (attributeNames.Size() > 0)
                                         {
-                                            for (int index = 0; index < attributeNames.k(); index++)
+                                            for (int index = 0; index < attributeNames.Size(); index++)
                                             {
-                                                nodeStack.SetAttributeAt(attributeNames.u(index), attributeValues.u(index), nodeStack.GetCount() - 1);
+                                                nodeStack.SetAttributeAt(attributeNames.Get(index), attributeValues.Get(index), nodeStack.GetCount() - 1);
                                             }
                                         }
                                         pendingPaths = null;

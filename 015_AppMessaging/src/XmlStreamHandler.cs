@@ -39,7 +39,7 @@ namespace App.Messaging {
 			ItemList2<String> results = FindValues(_path);
 
 			if (results != null) {
-				i = results.k();
+				i = results.Size();
 			}
 
 			return i;
@@ -51,8 +51,8 @@ namespace App.Messaging {
 		public String GetValueAt(String _path, int _found) {
 			ItemList2<String> results = FindValues(_path);
 
-			if (results != null && _found >= 0 && _found < results.k()) {
-				return results.u(_found);
+			if (results != null && _found >= 0 && _found < results.Size()) {
+				return results.Get(_found);
 			}
 
 			return null;

@@ -74,7 +74,7 @@ namespace App.Messaging {
 		}
 
 		public int GetElementCount() {
-			return parsedBeans.k();
+			return parsedBeans.Size();
 		}
 
 		public XmlElementPath GetRootElement() {
@@ -86,7 +86,7 @@ namespace App.Messaging {
 		}
 
 		public XmlElementPath GetElementAt(int index) {
-			return parsedBeans.u(index);
+			return parsedBeans.Get(index);
 		}
 
 		/// <summary>
@@ -234,8 +234,8 @@ namespace App.Messaging {
 		/// ancestor of the one sought.
 		/// </summary>
 		private bool containsParsedBean(ItemList2<XmlElementPath> beans, String elementPath) {
-			for (int i = beans.k() - 1; i >= 0; i--) {
-				XmlElementPath bean = beans.u(i);
+			for (int i = beans.Size() - 1; i >= 0; i--) {
+				XmlElementPath bean = beans.Get(i);
 
 				if (bean.GetName().Equals(elementPath)) {
 					String firstValue = bean.GetFirstValue();

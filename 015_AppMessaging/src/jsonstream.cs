@@ -477,7 +477,7 @@ namespace App.Messaging {
 			// Without a repeat element, fixed column names are required; with one and no name
 			// element, the repeat element supplies the names.
 			if (StringUtil.IsNullOrEmpty (ColumnRepeatElement)) {
-				if (ColumnNames.k () == 0) {
+				if (ColumnNames.Size () == 0) {
 					throw new MirorelException ("JsonStreamRow", "Either a ColumnRepeatElement or the Column Name Vector must be specified.");
 				}
 			} else if (StringUtil.IsNullOrEmpty (ColumnNameElement)) {
@@ -489,7 +489,7 @@ namespace App.Messaging {
 			ObjectStack.Reset();
 			ColumnStack.Reset();
 			// Column names given up front skip detection entirely.
-			if (ColumnNames.k () > 0) {
+			if (ColumnNames.Size () > 0) {
 				HasColumns = true;
 			}
 			Reader.Config ("FireEventsOnBrackets=True");
@@ -557,7 +557,7 @@ namespace App.Messaging {
 
 		public void SetColumnNames (ItemList2<String> val) {
 			ColumnNames = val;
-			if (ColumnNames != null && ColumnNames.k () > 0) {
+			if (ColumnNames != null && ColumnNames.Size () > 0) {
 				HasColumns = true;
 			}
 		}
@@ -849,12 +849,12 @@ namespace App.Messaging {
 				if (nameStack.IsRoot () || nameStack.IsCurrentEmpty ()) {
 					// A position outside the known names means the row has more values than there
 					// are columns.
-					if (RepeatIndex < 0 || RepeatIndex >= ColumnNames.k ()) {
-						throw new MirorelException ("JsonStreamRow", "Invalid column index (" + RepeatIndex + ") for the identified columns (size = " + ColumnNames.k () + ").");
+					if (RepeatIndex < 0 || RepeatIndex >= ColumnNames.Size ()) {
+						throw new MirorelException ("JsonStreamRow", "Invalid column index (" + RepeatIndex + ") for the identified columns (size = " + ColumnNames.Size () + ").");
 					}
 					// Each value is stored under its path plus position and the column name at
 					// that position.
-					ColumnStack.AddColumnWithPrefix (path + "[" + RepeatIndex + "]", ColumnNames.u (RepeatIndex), val);
+					ColumnStack.AddColumnWithPrefix (path + "[" + RepeatIndex + "]", ColumnNames.Get (RepeatIndex), val);
 					return true;
 				}
 			}
