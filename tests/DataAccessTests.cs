@@ -54,7 +54,7 @@ namespace Tests
 				for (int j = 0; j < block.GetChildCount(); j++)
 				{
 					ElementNode node = block.GetChildAt(j);
-					if (node.ilx is SetElement && AttributeValue(node, "attr") == "repeatelementxpath")
+					if (node.ScriptBuilder is SetElement && AttributeValue(node, "attr") == "repeatelementxpath")
 						repeatPath = AttributeValue(node, "value");
 				}
 			}
@@ -112,7 +112,7 @@ namespace Tests
 
 		private static string AttributeValue(ElementNode node, string name)
 		{
-			foreach (object item in node.ilr)
+			foreach (object item in node.AttributeList)
 			{
 				AttributeNode attribute = (AttributeNode)item;
 				if (attribute.GetName() == name)

@@ -34,7 +34,7 @@ namespace App.Messaging
 		{
 			element = node;
 			tagName = Descriptor.GetNodeName (node);
-			sourcePath = element.ily.ino;
+			sourcePath = element.Parser.ino;
 			OperationFactory.CreateOperation (element.GetParent ());
 			
 			// The tag must sit directly inside a script element, because only script output can be
@@ -44,7 +44,7 @@ namespace App.Messaging
 			}
 			
 			int count = 0;
-			IReadable attributes = element.ilr.Iterator ();
+			IReadable attributes = element.AttributeList.Iterator ();
 			while (attributes.HasValue ()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject ();
 				string name = attribute.GetName ();

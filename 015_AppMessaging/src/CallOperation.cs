@@ -84,12 +84,12 @@ namespace App.Messaging
 			hasEmitted = false;
 			contextNode = node;
 			keywordName = CallDescriptor.GetNodeName(node);
-			version = contextNode.V;
-			workingDirectory = contextNode.ily.inp;
-			sourceFile = contextNode.ily.ino;
+			version = contextNode.StartLine;
+			workingDirectory = contextNode.Parser.inp;
+			sourceFile = contextNode.Parser.ino;
 			processErrorHandlers = new ObjectList3();
 			metaParam = new FormatString("_meta", contextNode);
-			IReadable attributes = node.ilr.Iterator();
+			IReadable attributes = node.AttributeList.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
@@ -611,7 +611,7 @@ namespace App.Messaging
 					IReadable children = contextNode.GetChildren().Iterator();
 					while (children.HasValue())
 					{
-						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 						if (child != null)
 						{
 							child.Append(context);
@@ -1084,41 +1084,41 @@ namespace App.Messaging
 		/// </summary>
 		public void WriteExpression(ElementNode node)
 		{
-			if (node.ilx is CatchBlock)
+			if (node.ScriptBuilder is CatchBlock)
 			{
 				contextNode.RemoveChild(node);
-				processErrorHandlers.Append(node.ilx);
+				processErrorHandlers.Append(node.ScriptBuilder);
 			}
 			else
 			{
-				if (node.ilx is ElseBlock)
+				if (node.ScriptBuilder is ElseBlock)
 				{
 					contextNode.RemoveChild(node);
-					elseNode = (ElseBlock)node.ilx;
+					elseNode = (ElseBlock)node.ScriptBuilder;
 				}
 				else
 				{
-					if (node.ilx is FirstBlock)
+					if (node.ScriptBuilder is FirstBlock)
 					{
 						contextNode.RemoveChild(node);
-						firstNode = (FirstBlock)node.ilx;
+						firstNode = (FirstBlock)node.ScriptBuilder;
 					}
 					else
 					{
-						if (node.ilx is LastOperation)
+						if (node.ScriptBuilder is LastOperation)
 						{
 							contextNode.RemoveChild(node);
-							lastNode = (LastOperation)node.ilx;
+							lastNode = (LastOperation)node.ScriptBuilder;
 						}
 						else
 						{
-							if (node.ilx is FinallyBlock)
+							if (node.ScriptBuilder is FinallyBlock)
 							{
 								// Only one finally block is allowed per call; a second one fails
 								// at parse time.
 								if (finallyNode == null)
 								{
-									finallyNode = (FinallyBlock)node.ilx;
+									finallyNode = (FinallyBlock)node.ScriptBuilder;
 								}
 								else
 								{
@@ -1306,7 +1306,7 @@ namespace App.Messaging
 					IReadable childNodes = children.Iterator();
 					while (childNodes.HasValue())
 					{
-						IScriptBuilder child = (IScriptBuilder)((ElementNode)childNodes.GetValueObject()).ilx;
+						IScriptBuilder child = (IScriptBuilder)((ElementNode)childNodes.GetValueObject()).ScriptBuilder;
 						if (child != null)
 						{
 							child.AppendClause(writer);

@@ -21,7 +21,7 @@ namespace App.Messaging
 			{
 				throw new ScriptException(ToText(), ToText() + " cannot be within " + node.GetParent().GetFullName() + ".", node);
 			}
-			IReadable attributes = node.ilr.Iterator();
+			IReadable attributes = node.AttributeList.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
@@ -89,11 +89,11 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(node.V);
+			context.SetStatusCode(node.StartLine);
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 				if (child != null)
 				{
 					child.Append(context);
@@ -172,7 +172,7 @@ namespace App.Messaging
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 				if (child != null)
 				{
 					child.AppendClause(writer);

@@ -14,7 +14,7 @@ namespace App.Messaging
 			{
 				int num = 0;
 				this.codeFormat = new FormatString("*", this.node);
-				IReadable reader = this.node.ilr.Iterator();
+				IReadable reader = this.node.AttributeList.Iterator();
 				while (reader.HasValue())
 				{
 					AttributeNode attribute = (AttributeNode)reader.GetValueObject();
@@ -43,7 +43,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(this.node.V);
+			context.SetStatusCode(this.node.StartLine);
 			bool flag = this.pendingException != null;
 			if (flag)
 			{
@@ -56,7 +56,7 @@ namespace App.Messaging
 						IReadable reader = this.node.GetChildren().Iterator();
 						while (reader.HasValue())
 						{
-							IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+							IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ScriptBuilder;
 							bool flag3 = builder != null;
 							if (flag3)
 							{
@@ -189,7 +189,7 @@ namespace App.Messaging
 			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ScriptBuilder;
 				bool flag2 = child != null;
 				if (flag2)
 				{

@@ -10,7 +10,7 @@ namespace App.Messaging
 			this.tagName = CheckElement.Definition.GetNodeName(node);
 			this.elseNode = null;
 			int num = 0;
-			IReadable reader = this.sourceNode.ilr.Iterator();
+			IReadable reader = this.sourceNode.AttributeList.Iterator();
 			while (reader.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)reader.GetValueObject();

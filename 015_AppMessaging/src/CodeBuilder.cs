@@ -160,7 +160,7 @@ namespace App.Messaging
 		{
 			if (node == null)
 				return this;
-			return Comment(node.GetFullName() + " (line " + node.V + ")");
+			return Comment(node.GetFullName() + " (line " + node.StartLine + ")");
 		}
 
 		// ---- variables ----

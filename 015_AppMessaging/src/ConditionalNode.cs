@@ -78,7 +78,7 @@ namespace App.Messaging
 			keywordName = IfDefinition.GetNodeName(i);
 			elseNode = null;
 			int l = 0;
-			IReadable n = sourceNode.ilr.Iterator();
+			IReadable n = sourceNode.AttributeList.Iterator();
 			while (n.HasValue())
 			{
 				AttributeNode u = (AttributeNode)n.GetValueObject();
@@ -123,13 +123,13 @@ namespace App.Messaging
 		public virtual void Append(RequestContext i)
 		{
 			i.NotifyObserver();
-			i.SetStatusCode(sourceNode.V);
+			i.SetStatusCode(sourceNode.StartLine);
 			if (EvaluateCondition(i))
 			{
 				IReadable l = sourceNode.GetChildren().Iterator();
 				while (l.HasValue())
 				{
-					IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;
+					IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ScriptBuilder;
 					if (n != null)
 					{
 						n.Append(i);
@@ -315,10 +315,10 @@ namespace App.Messaging
 
 		public void WriteExpression(ElementNode i)
 		{
-			if (i.ilx is ElseBlock)
+			if (i.ScriptBuilder is ElseBlock)
 			{
 				sourceNode.RemoveChild(i);
-				elseNode = (ElseBlock)i.ilx;
+				elseNode = (ElseBlock)i.ScriptBuilder;
 			}
 			return;
 		}
@@ -377,7 +377,7 @@ namespace App.Messaging
 			IReadable l = sourceNode.GetChildren().Iterator();
 			while (l.HasValue())
 			{
-				IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ilx;
+				IScriptBuilder n = (IScriptBuilder)((ElementNode)l.GetValueObject()).ScriptBuilder;
 				if (n != null)
 				{
 					n.AppendClause(i);

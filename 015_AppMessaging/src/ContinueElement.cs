@@ -8,7 +8,7 @@ namespace App.Messaging
 		{
 			this.node = node;
 			this.tagName = ContinueElement.Definition.GetNodeName(node);
-			bool flag = node.ilr != null && node.ilr.Size() != 0;
+			bool flag = node.AttributeList != null && node.AttributeList.Size() != 0;
 			if (flag)
 			{
 				throw new ScriptException(this.ToText(), this.ToText() + " should not have any attributes.", this.node);
@@ -18,7 +18,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(this.node.V);
+			context.SetStatusCode(this.node.StartLine);
 			throw new BreakException(this.node);
 		}
 

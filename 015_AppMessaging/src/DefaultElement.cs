@@ -19,11 +19,11 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(this.node.V);
+			context.SetStatusCode(this.node.StartLine);
 			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
-				IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+				IScriptBuilder builder = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ScriptBuilder;
 				bool flag = builder != null;
 				if (flag)
 				{
@@ -56,7 +56,7 @@ namespace App.Messaging
 			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)reader.GetValueObject()).ScriptBuilder;
 				bool flag = child != null;
 				if (flag)
 				{

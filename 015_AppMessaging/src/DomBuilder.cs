@@ -35,10 +35,10 @@ namespace App.Messaging
 		{
 			writer.Write(node.GetFullName());
 			writer.Write(node.GetText());
-			writer.Write(node.ilr.Size());
-			for (int index = 0; index < node.ilr.Size(); index++)
+			writer.Write(node.AttributeList.Size());
+			for (int index = 0; index < node.AttributeList.Size(); index++)
 			{
-				AttributeNode attribute = (AttributeNode)node.ilr.Get(index);
+				AttributeNode attribute = (AttributeNode)node.AttributeList.Get(index);
 				string prefix = attribute.GetPrefix();
 				writer.Write(string.IsNullOrEmpty(prefix) ? attribute.GetName() : prefix + ":" + attribute.GetName());
 				writer.Write(attribute.GetValue() ?? "");

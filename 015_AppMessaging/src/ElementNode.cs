@@ -2,8 +2,8 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// One element of the tree MarkupParser builds: its name, attribute and namespace lists, the
-	/// text read inside it, the source offsets and line, the script builder made for it (ilx) and
-	/// the parser it came from (ily). Children are kept as a linked list.
+	/// text read inside it, the source offsets and line, the script builder made for it
+	/// (ScriptBuilder) and the parser it came from (Parser). Children are kept as a linked list.
 	/// </summary>
 	internal sealed class ElementNode
 	{
@@ -17,35 +17,35 @@ namespace App.Messaging
 		private QualifiedName name;
 
 		// attributes (AttributeNode) and namespace declarations (NamespaceEntry)
-		internal ObjectList3 ilr;
-		internal ObjectList3 y;
+		internal ObjectList3 AttributeList;
+		internal ObjectList3 NamespaceList;
 
 		// the text inside the element
-		internal TextBuilder n = new TextBuilder();
+		internal TextBuilder TextContent = new TextBuilder();
 
 		// raw offsets: start of the start tag, end of the element, start and end of the content
-		internal int t;
-		internal int S;
-		internal int ils;
-		internal int ilt;
+		internal int TagStart;
+		internal int ElementEnd;
+		internal int ContentStart;
+		internal int ContentEnd;
 
 		// line of the start tag
-		internal int V;
+		internal int StartLine;
 
 		// the script builder made for this element, and the parser (document) it came from
-		internal object ilx;
-		internal MarkupParser ily;
+		internal object ScriptBuilder;
+		internal MarkupParser Parser;
 
 		public ElementNode(ElementNode parentNode, QualifiedName qualifiedName, ObjectList3 attributes, ObjectList3 namespaces, int tagStart, int contentStart, MarkupParser document, int line)
 		{
 			parent = parentNode;
 			name = qualifiedName;
-			ilr = attributes;
-			y = namespaces;
-			t = tagStart;
-			ils = contentStart;
-			ily = document;
-			V = line;
+			AttributeList = attributes;
+			NamespaceList = namespaces;
+			TagStart = tagStart;
+			ContentStart = contentStart;
+			Parser = document;
+			StartLine = line;
 		}
 
 		public ElementNode(ElementNode parentNode, string namespaceUri, string fullName, string prefix, string localName, ObjectList3 attributes, ObjectList3 namespaces, int tagStart, int contentStart, MarkupParser document, int line)
@@ -96,7 +96,7 @@ namespace App.Messaging
 
 		public string GetText()
 		{
-			return n.ToString();
+			return TextContent.ToString();
 		}
 
 		// ---- attributes and namespaces ----
@@ -105,7 +105,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return ilr;
+				return AttributeList;
 			}
 		}
 
@@ -115,11 +115,11 @@ namespace App.Messaging
 		/// </summary>
 		public string LookupNamespace(string prefix)
 		{
-			if (y != null)
+			if (NamespaceList != null)
 			{
-				for (int index = 0; index < y.Size(); index++)
+				for (int index = 0; index < NamespaceList.Size(); index++)
 				{
-					NamespaceEntry entry = (NamespaceEntry)y.Get(index);
+					NamespaceEntry entry = (NamespaceEntry)NamespaceList.Get(index);
 					if (entry.GetPrefix().Equals(prefix))
 						return entry.GetUri();
 				}
@@ -138,9 +138,9 @@ namespace App.Messaging
 				prefix = attributeName.Substring(0, colon);
 				attributeName = attributeName.Substring(colon + 1);
 			}
-			for (int index = 0; index < ilr.Size(); index++)
+			for (int index = 0; index < AttributeList.Size(); index++)
 			{
-				AttributeNode attribute = (AttributeNode)ilr.Get(index);
+				AttributeNode attribute = (AttributeNode)AttributeList.Get(index);
 				if (prefix.Length > 0 && !attribute.LocalName.Equals(prefix))
 					continue;
 				if (attribute.GetPrefix().Equals(attributeName) && attribute.GetValue().Equals(attributeValue))
@@ -155,7 +155,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return ilx;
+				return ScriptBuilder;
 			}
 		}
 
@@ -163,7 +163,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return ilx;
+				return ScriptBuilder;
 			}
 		}
 
@@ -171,7 +171,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return V;
+				return StartLine;
 			}
 		}
 
@@ -179,7 +179,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return V;
+				return StartLine;
 			}
 		}
 
@@ -187,7 +187,7 @@ namespace App.Messaging
 		{
 			get
 			{
-				return ily;
+				return Parser;
 			}
 		}
 

@@ -23,12 +23,12 @@ namespace App.Messaging
 			tagName = ElseDefinition.GetNodeName(element);
 			// Makes sure the parent's operation exists before its type is checked below.
 			OperationFactory.CreateOperation(node.GetParent());
-			if (!(node.GetParent().ilx is ConditionalNode) && !(node.GetParent().ilx is MatchElement) && !(node.GetParent().ilx is CallOperation) && !(node.GetParent().ilx is PageOperation))
+			if (!(node.GetParent().ScriptBuilder is ConditionalNode) && !(node.GetParent().ScriptBuilder is MatchElement) && !(node.GetParent().ScriptBuilder is CallOperation) && !(node.GetParent().ScriptBuilder is PageOperation))
 			{
 				throw new ScriptException(ToText(), ToText() + " can not be used here.", node);
 			}
 
-			if (element.ilr != null && element.ilr.Size() != 0)
+			if (element.AttributeList != null && element.AttributeList.Size() != 0)
 			{
 				throw new ScriptException(ToText(), ToText() + " should not have any attributes.", node);
 			}
@@ -37,11 +37,11 @@ namespace App.Messaging
 		{
 			context.NotifyObserver();
 			// Children are run in document order; child elements without an operation are skipped.
-			context.SetStatusCode(this.node.V);
+			context.SetStatusCode(this.node.StartLine);
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);
+				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ScriptBuilder);
 				if (child != null)
 				{
 					child.Append(context);
@@ -70,7 +70,7 @@ namespace App.Messaging
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ilx);
+				IScriptBuilder child = (IScriptBuilder)(((ElementNode)(children.GetValueObject())).ScriptBuilder);
 				if (child != null)
 				{
 					child.AppendClause(builder);

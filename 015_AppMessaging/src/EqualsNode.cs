@@ -15,7 +15,7 @@ namespace App.Messaging
 			elseNode = null;
 			int l = 0;
 			string n = null;
-			IReadable o = sourceNode.ilr.Iterator();
+			IReadable o = sourceNode.AttributeList.Iterator();
 			while (o.HasValue())
 			{
 				AttributeNode w = (AttributeNode)o.GetValueObject();

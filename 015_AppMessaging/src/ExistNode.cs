@@ -13,7 +13,7 @@ namespace App.Messaging
 			sourceNode = i;
 			keywordName = ExistDefinition.GetNodeName(i);
 			elseNode = null;
-			IReadable l = sourceNode.ilr.Iterator();
+			IReadable l = sourceNode.AttributeList.Iterator();
 			while (l.HasValue())
 			{
 				AttributeNode p = (AttributeNode)l.GetValueObject();

@@ -48,7 +48,7 @@ namespace App.Messaging
 			}
 			string[] parts = SplitName(name);
 			ElementNode node = new ElementNode(parent, "", name, parts[0], parts[1], attributes, new ObjectList3(), 0, 0, parser, 0);
-			node.n.Append(text);
+			node.TextContent.Append(text);
 			count = ReadCount(reader);
 			for (int index = 0; index < count; index++)
 				node.AppendChild(ReadNode(reader, parser, node));

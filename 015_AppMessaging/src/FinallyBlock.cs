@@ -19,11 +19,11 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.SetStatusCode(node.V);
+			e.SetStatusCode(node.StartLine);
 			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
-				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ScriptBuilder;
 				if (g != null)
 				{
 					g.Append(e);
@@ -52,7 +52,7 @@ namespace App.Messaging
 			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
-				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ScriptBuilder;
 				if (g != null)
 				{
 					g.AppendClause(e);

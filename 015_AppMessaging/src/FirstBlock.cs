@@ -9,11 +9,11 @@ namespace App.Messaging
 			node = e;
 			keywordName = FirstDefinition.GetNodeName(e);
 			OperationFactory.CreateOperation(node.GetParent());
-			if ((!(node.GetParent().ilx is CallOperation)) && (!(node.GetParent().ilx is ItemEnumerator)))
+			if ((!(node.GetParent().ScriptBuilder is CallOperation)) && (!(node.GetParent().ScriptBuilder is ItemEnumerator)))
 			{
 				throw new ScriptException(ToText(), ToText() + " can only be within " + KeywordMatcher.Qualify(ToText(), "call") + " or " + KeywordMatcher.Qualify(ToText(), "enum") + ".", node);
 			}
-			if ((e.ilr != null) && (e.ilr.Size() != 0))
+			if ((e.AttributeList != null) && (e.AttributeList.Size() != 0))
 			{
 				throw new ScriptException(ToText(), ToText() + " should not have any attributes.", node);
 			}
@@ -22,11 +22,11 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.SetStatusCode(node.V);
+			e.SetStatusCode(node.StartLine);
 			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
-				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ScriptBuilder;
 				if (g != null)
 				{
 					g.Append(e);
@@ -55,7 +55,7 @@ namespace App.Messaging
 			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
-				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ilx;
+				IScriptBuilder g = (IScriptBuilder)((ElementNode)i.GetValueObject()).ScriptBuilder;
 				if (g != null)
 				{
 					g.AppendClause(e);

@@ -12,11 +12,11 @@ namespace App.Messaging
         {
             context = node;
             name = ImportDescriptor.GetNodeName(node);
-            baseDirectory = context.ily.inp;
+            baseDirectory = context.Parser.inp;
             OperationFactory.CreateOperation(node.GetParent());
             // Each attribute must be lib, prefix or ns; any other name stops construction with a
             // ScriptException. A repeated attribute overwrites the earlier value.
-            for (IReadable attributes = context.ilr.Iterator(); attributes.HasValue();)
+            for (IReadable attributes = context.AttributeList.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.GetName();

@@ -12,9 +12,9 @@ namespace App.Messaging
         {
             node = element;
             name = Descriptor.GetNodeName(element);
-            this.baseDirectory = node.ily.inp;
+            this.baseDirectory = node.Parser.inp;
             bool resolveLocal = false;
-            for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
+            for (IReadable attributes = node.AttributeList.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.GetName();
@@ -56,7 +56,7 @@ namespace App.Messaging
                 IRowSource source = LoadSource(null, fileName.ToString(), true);
                 if (source != null)
                 {
-                    node.GetParent().ilx = source.GetRows();
+                    node.GetParent().ScriptBuilder = source.GetRows();
                 }
             }
         }
@@ -68,7 +68,7 @@ namespace App.Messaging
                 return;
             }
             request.NotifyObserver();
-            request.SetStatusCode(node.V);
+            request.SetStatusCode(node.StartLine);
             RunInclude(this, request);
         }
 

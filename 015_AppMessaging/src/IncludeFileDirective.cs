@@ -12,8 +12,8 @@ namespace App.Messaging
         {
             node = element;
             name = Descriptor.GetNodeName(element);
-            this.baseDirectory = node.ily.inp;
-            for (IReadable attributes = node.ilr.Iterator(); attributes.HasValue();)
+            this.baseDirectory = node.Parser.inp;
+            for (IReadable attributes = node.AttributeList.Iterator(); attributes.HasValue();)
             {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string attributeName = attribute.GetName();
@@ -32,7 +32,7 @@ namespace App.Messaging
         public void Append(RequestContext request)
         {
             request.NotifyObserver();
-            request.SetStatusCode(node.V);
+            request.SetStatusCode(node.StartLine);
             IncludeFileDirective.IncludeContents(this, request);
         }
 

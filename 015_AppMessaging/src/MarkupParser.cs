@@ -529,7 +529,7 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return Attributes;
-            return currentNode.ilr;
+            return currentNode.AttributeList;
         }
 
         public string GetAttributeNameAt( int index )
@@ -753,14 +753,14 @@ namespace App.Messaging
         {
             if ( currentNode == null || RawBuffer == null )
                 return "";
-            return SliceRaw( currentNode.t, currentNode.S );
+            return SliceRaw( currentNode.TagStart, currentNode.ElementEnd );
         }
 
         public string GetRawContent()
         {
             if ( currentNode == null || RawBuffer == null )
                 return "";
-            return SliceRaw( currentNode.ils, currentNode.ilt );
+            return SliceRaw( currentNode.ContentStart, currentNode.ContentEnd );
         }
 
         public string SliceRaw( int start, int end )
@@ -821,7 +821,7 @@ namespace App.Messaging
         {
             if ( currentNode == null )
                 return "";
-            return currentNode.n.ToString();
+            return currentNode.TextContent.ToString();
         }
 
         public string GetCurrentXPath()
@@ -888,8 +888,8 @@ namespace App.Messaging
             if ( node != null )
             {
                 currentNode = node;
-                Attributes = currentNode.ilr;
-                Namespaces = currentNode.y;
+                Attributes = currentNode.AttributeList;
+                Namespaces = currentNode.NamespaceList;
                 if (resolveXPathOnSet)
                     path = node.GetPath();
                 currentXPath = path;
@@ -1006,7 +1006,7 @@ namespace App.Messaging
                         // When a tree is being built, text is also appended to the open node's
                         // source text, so path lookups can return it later.
                         if (buildDom && RootNode != null)
-                            RootNode.n.Append( text );
+                            RootNode.TextContent.Append( text );
                         break;
                     }
                 case 1:  // whitespace
@@ -1035,7 +1035,7 @@ namespace App.Messaging
                             string text = StringUtilities.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
-                                RootNode.n.Append( text );
+                                RootNode.TextContent.Append( text );
                         }
                         if ( end < this.data.Length )
                             OnWhitespace( StringUtilities.Substring( this.data, end ) );
@@ -1057,7 +1057,7 @@ namespace App.Messaging
                             string text = StringUtilities.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
-                                RootNode.n.Append( text );
+                                RootNode.TextContent.Append( text );
                         }
                         // The trailing whitespace is carried over as the new data buffer, so it
                         // can join the next text or be reported as whitespace later. For this
@@ -1224,9 +1224,9 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Reports the end of an element. Node ranges are set before moving up to the parent: S is
-        /// the position after '&gt;', and ilt is the start of the end tag, or the content start for
-        /// a self-closing element.
+        /// Reports the end of an element. Node ranges are set before moving up to the parent:
+        /// ElementEnd is the position after '&gt;', and ContentEnd is the start of the end tag, or the
+        /// content start for a self-closing element.
         /// </summary>
         private void CloseElement( bool selfClosing )
         {
@@ -1242,11 +1242,11 @@ namespace App.Messaging
             OnElementClosed( name.NamespaceUri, name.LocalName, text, selfClosing );
             if ( buildDom && RootNode != null )
             {
-                RootNode.S = CharPosition;
+                RootNode.ElementEnd = CharPosition;
                 if ( selfClosing )
-                    RootNode.ilt = RootNode.ils;
+                    RootNode.ContentEnd = RootNode.ContentStart;
                 else
-                    RootNode.ilt = tagStart;
+                    RootNode.ContentEnd = tagStart;
                 if ( RootNode.GetParent() != null )
                 {
                     RootNode.GetParent().AppendChild( RootNode );
@@ -1334,7 +1334,7 @@ namespace App.Messaging
         {
             OnEvdefen( token.ToString().Trim(), data.ToString() );  // EVDEFEN
             if ( buildDom && token.ToString().Equals( "EVDEFEN" ) && RootNode != null )
-                RootNode.n.Append( this.data );
+                RootNode.TextContent.Append( this.data );
             token.SetLength( 0 );
             data.SetLength( 0 );
         }

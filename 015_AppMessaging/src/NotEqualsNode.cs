@@ -15,7 +15,7 @@ namespace App.Messaging
 			elseNode = null;
 			int l = 0;
 			string o = null;
-			IReadable p = sourceNode.ilr.Iterator();
+			IReadable p = sourceNode.AttributeList.Iterator();
 			while (p.HasValue())
 			{
 				AttributeNode y = (AttributeNode)p.GetValueObject();

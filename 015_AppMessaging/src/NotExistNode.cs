@@ -13,7 +13,7 @@ namespace App.Messaging
 			sourceNode = i;
 			keywordName = NotExistDefinition.GetNodeName(i);
 			elseNode = null;
-			IReadable l = sourceNode.ilr.Iterator();
+			IReadable l = sourceNode.AttributeList.Iterator();
 			while (l.HasValue())
 			{
 				AttributeNode w = (AttributeNode)l.GetValueObject();

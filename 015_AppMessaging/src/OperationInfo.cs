@@ -921,9 +921,9 @@ namespace App.Messaging
 
 			if (localName.Equals("info"))
 			{
-				for (int index = 0; index < element.ilr.Size(); index++)
+				for (int index = 0; index < element.AttributeList.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
+					AttributeNode attribute = (AttributeNode) element.AttributeList.Get(index);
 
 					string name = attribute.GetName().ToLower();
 					string value = attribute.GetValue();
@@ -974,9 +974,9 @@ namespace App.Messaging
 			{
 				QueryOptions option = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.Size(); index++)
+				for (int index = 0; index < element.AttributeList.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
+					AttributeNode attribute = (AttributeNode) element.AttributeList.Get(index);
 
 					string name = attribute.GetName().ToLower();
 					string value = attribute.GetValue();
@@ -1048,9 +1048,9 @@ namespace App.Messaging
 			{
 				QueryOptions option = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.Size(); index++)
+				for (int index = 0; index < element.AttributeList.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
+					AttributeNode attribute = (AttributeNode) element.AttributeList.Get(index);
 
 					string name = attribute.GetName().ToLower();
 					string kind = attribute.GetPrefix().ToLower();
@@ -1135,9 +1135,9 @@ namespace App.Messaging
 			{
 				XmlNamespaceDecl declaration = new XmlNamespaceDecl();
 
-				for (int index = 0; index < element.ilr.Size(); index++)
+				for (int index = 0; index < element.AttributeList.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
+					AttributeNode attribute = (AttributeNode) element.AttributeList.Get(index);
 
 					string name = attribute.GetName().ToLower();
 					string value = attribute.GetValue();
@@ -1160,9 +1160,9 @@ namespace App.Messaging
 			{
 				QueryOptions output = new QueryOptions();
 
-				for (int index = 0; index < element.ilr.Size(); index++)
+				for (int index = 0; index < element.AttributeList.Size(); index++)
 				{
-					AttributeNode attribute = (AttributeNode) element.ilr.Get(index);
+					AttributeNode attribute = (AttributeNode) element.AttributeList.Get(index);
 
 					string name = attribute.GetName().ToLower();
 					string kind = attribute.GetPrefix().ToLower();

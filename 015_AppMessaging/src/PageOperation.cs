@@ -41,7 +41,7 @@ namespace App.Messaging {
 		public PageOperation(ElementNode element) {
 			this.node = element;
 			this.keywordName = Keyword.GetNodeName(element);
-			this.sourcePath = node.ily.ino;
+			this.sourcePath = node.Parser.ino;
 			
 			this.elseBlock = null;
 			
@@ -51,12 +51,12 @@ namespace App.Messaging {
 			}
 			else {
 				OperationFactory.CreateOperation(element.GetParent());
-				if (!((element.GetParent().ilx is ScriptBlock))) {
+				if (!((element.GetParent().ScriptBuilder is ScriptBlock))) {
 					throw new ScriptException(this.ToText(), this.ToText() + " can only appear at the top of the script.", element);
 				}
 			}
 			
-			IReadable attributes = element.ilr.Iterator();
+			IReadable attributes = element.AttributeList.Iterator();
 			while (attributes.HasValue()) {
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
 				string name = attribute.GetName();
@@ -108,7 +108,7 @@ namespace App.Messaging {
 				if (this.IsAuthorized(context)) {
 					IReadable children = node.GetChildren().Iterator();
 					while (children.HasValue()) {
-						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+						IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 						if (child != null) {
 							child.Append(context);
 						}
@@ -389,9 +389,9 @@ namespace App.Messaging {
 		/// </summary>
 		/// <param name="element">The element to attach.</param>
 		public void WriteExpression(ElementNode element) {
-			if (element.ilx is ElseBlock) {
+			if (element.ScriptBuilder is ElseBlock) {
 				this.node.RemoveChild(element);
-				this.elseBlock = (ElseBlock)element.ilx;
+				this.elseBlock = (ElseBlock)element.ScriptBuilder;
 			}
 		}
 
@@ -500,7 +500,7 @@ namespace App.Messaging {
 			
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue()) {
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 				if (child != null) {
 					child.AppendClause(builder);
 				}

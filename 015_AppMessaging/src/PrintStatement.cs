@@ -22,7 +22,7 @@ namespace App.Messaging
 		/// <summary>Adds text read after the print was made.</summary>
 		public void AppendText(string text)
 		{
-			node.n.Append(text);
+			node.TextContent.Append(text);
 			content = null;
 		}
 
@@ -40,7 +40,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(node.V);
+			context.SetStatusCode(node.StartLine);
 			string text = EvaluateContent(this, context);
 			if (context.OutputStream == null || string.IsNullOrEmpty(text))
 				return;

@@ -104,7 +104,7 @@ namespace App.Messaging
 			this.node= mparentNode;
 			this.name= Definition.GetNodeName(mparentNode);
 
-			IReadable me= this.node.ilr.Iterator();
+			IReadable me= this.node.AttributeList.Iterator();
 
 			while (me.HasValue())
 			{
@@ -146,7 +146,7 @@ namespace App.Messaging
 		public void Append(RequestContext mctx)
 		{
 			mctx.NotifyObserver();
-			mctx.SetStatusCode(this.node.V);
+			mctx.SetStatusCode(this.node.StartLine);
 			PushKeyword.ApplyPush(this,mctx);
 		}
 
@@ -282,7 +282,7 @@ namespace App.Messaging
 
 			while (me.HasValue())
 			{
-				IScriptBuilder mtoken= (IScriptBuilder)((ElementNode)me.GetValueObject()).ilx;
+				IScriptBuilder mtoken= (IScriptBuilder)((ElementNode)me.GetValueObject()).ScriptBuilder;
 				if (mtoken!=null)
 				{
 					mtoken.Append(mctx);
@@ -352,7 +352,7 @@ namespace App.Messaging
 
 				while (me.HasValue())
 				{
-					IScriptBuilder mtoken= (IScriptBuilder)((ElementNode)me.GetValueObject()).ilx;
+					IScriptBuilder mtoken= (IScriptBuilder)((ElementNode)me.GetValueObject()).ScriptBuilder;
 					if (mtoken!=null)
 					{
 						mtoken.AppendClause(mcompiler);
@@ -416,11 +416,11 @@ namespace App.Messaging
 		{
 			this.node= mparentNode;
 			this.name= Definition.GetNodeName(mparentNode);
-			this.workingDirectory= this.node.ily.inp;
+			this.workingDirectory= this.node.Parser.inp;
 
 			this.catches= new ObjectList3();
 
-			IReadable me= mparentNode.ilr.Iterator();
+			IReadable me= mparentNode.AttributeList.Iterator();
 
 			while (me.HasValue())
 			{
@@ -483,7 +483,7 @@ namespace App.Messaging
 		public void Append(RequestContext mctx)
 		{
 			mctx.NotifyObserver();
-			mctx.SetStatusCode(this.node.V);
+			mctx.SetStatusCode(this.node.StartLine);
 			RenderKeyword.RenderTemplate(this,mctx);
 		}
 
@@ -768,18 +768,18 @@ namespace App.Messaging
 		}
 		public void WriteExpression(ElementNode mnode)
 		{
-			if (mnode.ilx is CatchBlock)
+			if (mnode.ScriptBuilder is CatchBlock)
 			{
 				this.node.RemoveChild(mnode);
-				this.catches.Append(mnode.ilx);
+				this.catches.Append(mnode.ScriptBuilder);
 
 				return;
 			}
-			else if (mnode.ilx is FinallyBlock)
+			else if (mnode.ScriptBuilder is FinallyBlock)
 			{
 				if (this.finallyClause==null)
 				{
-					this.finallyClause= (FinallyBlock)mnode.ilx;
+					this.finallyClause= (FinallyBlock)mnode.ScriptBuilder;
 				}
 				else {
 					throw new ScriptException(KeywordMatcher.Qualify(this.ToText(),"script"),KeywordMatcher.Qualify(this.ToText(),"finally")+" can not be repeated within a "+KeywordMatcher.Qualify(this.ToText(),"script")+" section.",this.node);

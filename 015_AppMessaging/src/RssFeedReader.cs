@@ -480,7 +480,7 @@ namespace App.Messaging
           }
           else MesElementName = MesParentType + MesCurrentNode.GetName();
          
-          string MesCurrentVarValue = MesCurrentNode.n.ToString();            
+          string MesCurrentVarValue = MesCurrentNode.TextContent.ToString();            
 
          
           MesCurrentVarName = MesElementName + "_";
@@ -495,8 +495,8 @@ namespace App.Messaging
           // This first pass only decides whether the element is a value holder. Atom content of
           // type application/xml and elements flagged null="true" store neither attributes nor
           // their own text.
-          for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
+          for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (MesCurrentNode.AttributeList.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.AttributeList.Get(MesCurrNodeAttI));
                 string attName = MesCurrNodeAtt.LocalName;
                 string attValue = MesCurrNodeAtt.Value;
               
@@ -511,8 +511,8 @@ namespace App.Messaging
 
           // Attributes are stored as "element@attribute", and pairs with a null name or value are
           // skipped.
-          for (int MesCurrNodeAttI = 0; flag1 && (MesCurrNodeAttI < MesCurrentNode.ilr.Size()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.ilr.Get(MesCurrNodeAttI));
+          for (int MesCurrNodeAttI = 0; flag1 && (MesCurrNodeAttI < MesCurrentNode.AttributeList.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (MesCurrentNode.AttributeList.Get(MesCurrNodeAttI));
                 string attName = MesCurrNodeAtt.LocalName;
                 string attValue = MesCurrNodeAtt.Value;
 
@@ -596,10 +596,10 @@ namespace App.Messaging
           // Error code and message elements in the service namespace are captured instead of being
           // stored as data.
           if (StringHelper.EqualsIgnoreCase(MesNodeName,"ecode") && StringHelper.EqualsIgnoreCase(MesNodeNamespace,"http://www.melmetro.com/ns?MirorelOps/v2/")){
-            errorCode = MesCurrentNode.n.ToString();
+            errorCode = MesCurrentNode.TextContent.ToString();
             return;
           } else if (StringHelper.EqualsIgnoreCase(MesNodeName, "emessage") && StringHelper.EqualsIgnoreCase(MesNodeNamespace, "http://www.melmetro.com/ns?MirorelOps/v2/")){
-            errorMessage = MesCurrentNode.n.ToString();
+            errorMessage = MesCurrentNode.TextContent.ToString();
             return;
           }else if ( MesCurrentNode.GetParent() != null && MesCurrentNode.GetParent().GetName().Equals(this.containerName) ){
             DataRecord MesTmpData = script.PeekMeta();
@@ -617,8 +617,8 @@ namespace App.Messaging
       }
 
       private void ParseInfo(DataRecord mesMesTmpData, ElementNode mesitem){
-        for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (mesitem.ilr.Size()); MesCurrNodeAttI++) {
-            AttributeNode MesCurrNodeAtt = (AttributeNode) (mesitem.ilr.Get(MesCurrNodeAttI));
+        for (int MesCurrNodeAttI = 0; MesCurrNodeAttI < (mesitem.AttributeList.Size()); MesCurrNodeAttI++) {
+            AttributeNode MesCurrNodeAtt = (AttributeNode) (mesitem.AttributeList.Get(MesCurrNodeAttI));
             string attName = MesCurrNodeAtt.LocalName;
             string attValue = MesCurrNodeAtt.Value;
 
@@ -637,13 +637,13 @@ namespace App.Messaging
       
                 string MesPrefix = "info:"+MesCurrChildNode.GetName();
 
-                AddMetaValue("name", MesCurrChildNode.ilr, "", qry, MesPrefix);
-                AddMetaValue("description", MesCurrChildNode.ilr, "", qry, MesPrefix);
-                AddMetaValue("default", MesCurrChildNode.ilr, "", qry, MesPrefix);
+                AddMetaValue("name", MesCurrChildNode.AttributeList, "", qry, MesPrefix);
+                AddMetaValue("description", MesCurrChildNode.AttributeList, "", qry, MesPrefix);
+                AddMetaValue("default", MesCurrChildNode.AttributeList, "", qry, MesPrefix);
                 // Missing metadata attributes fall back to defaults: an empty string for name,
                 // description and default, "string" for xs:type and "false" for key.
-                AddMetaValue("xs:type", MesCurrChildNode.ilr, "string", qry, MesPrefix);
-                AddMetaValue("key", MesCurrChildNode.ilr, "false", qry, MesPrefix);
+                AddMetaValue("xs:type", MesCurrChildNode.AttributeList, "string", qry, MesPrefix);
+                AddMetaValue("key", MesCurrChildNode.AttributeList, "false", qry, MesPrefix);
 
                 IReadable MesKeys = qry.y() ;
                 while(MesKeys.HasValue()){

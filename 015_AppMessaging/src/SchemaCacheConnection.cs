@@ -951,13 +951,13 @@ namespace App.Messaging {
 			if (compiler.rootNode != null) {
 				for (int i = 0; i < compiler.rootNode.GetChildCount(); i++) {
 					ElementNode blockNode = compiler.rootNode.GetChildAt(i);
-					if (blockNode != null && blockNode.ilx is ScriptBlock) {
+					if (blockNode != null && blockNode.ScriptBuilder is ScriptBlock) {
 						for (int j = 0; j < blockNode.GetChildCount(); j++) {
 							ElementNode childNode = blockNode.GetChildAt(j);
-							if (childNode != null && childNode.ilx is SetElement) {
+							if (childNode != null && childNode.ScriptBuilder is SetElement) {
 								String attributeName = null;
 								String attributeValue = null;
-								foreach (object item in childNode.ilr) {
+								foreach (object item in childNode.AttributeList) {
 									if (item is AttributeNode) {
 										AttributeNode attribute = (AttributeNode)item;
 										if (StringUtil.EqualsIgnoreCase("attr", attribute.GetName())) {

@@ -39,20 +39,20 @@ namespace App.Messaging
         {
             scriptNode = node;
             this.tagName = ScriptTerms.GetNodeName(node);
-            this.sourcePath = scriptNode.ily.ino;
+            this.sourcePath = scriptNode.Parser.ino;
 
             if (scriptNode.GetParent() != null)
             {
                 OperationFactory.CreateOperation(scriptNode.GetParent());
 
-                if (!(scriptNode.GetParent().ilx is ScriptBlock))
+                if (!(scriptNode.GetParent().ScriptBuilder is ScriptBlock))
                 {
                     throw new ScriptException(this.ToText(), this.ToText() + " can not be used here.", scriptNode);
                 }
             }
 
             int i = 0;
-            IReadable attributes = scriptNode.ilr.Iterator();
+            IReadable attributes = scriptNode.AttributeList.Iterator();
 
             while (attributes.HasValue())
             {
@@ -133,7 +133,7 @@ namespace App.Messaging
 
             context.NotifyObserver();
 
-            context.SetStatusCode(scriptNode.V);
+            context.SetStatusCode(scriptNode.StartLine);
 
             Run(this, context);
         }
@@ -433,9 +433,9 @@ namespace App.Messaging
                         {
                             ElementNode nextElem = (ElementNode)children.GetValueObject();
 
-                            if (nextElem.ilx is PrintStatement)
+                            if (nextElem.ScriptBuilder is PrintStatement)
                             {
-                                PrintStatement print = (PrintStatement)nextElem.ilx;
+                                PrintStatement print = (PrintStatement)nextElem.ScriptBuilder;
                                 print.IsLiteral = true;
                                 string text = PrintStatement.EvaluateContent(print, null);
                                 script2.Append(text);
@@ -497,7 +497,7 @@ namespace App.Messaging
 
             while (children.HasValue())
             {
-                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 
                 if (sourceElement != null)
                 {
@@ -555,9 +555,9 @@ namespace App.Messaging
             {
                 ElementNode parentNode = scriptNode.GetParent();
 
-                if (parentNode.ilx != null && parentNode.ilx is ScriptBlock)
+                if (parentNode.ScriptBuilder != null && parentNode.ScriptBuilder is ScriptBlock)
                 {
-                    ScriptBlock scriptElem = (ScriptBlock)parentNode.ilx;
+                    ScriptBlock scriptElem = (ScriptBlock)parentNode.ScriptBuilder;
 
                     scriptElem.AppendIncludes(list, type);
                 }
@@ -577,9 +577,9 @@ namespace App.Messaging
 
             ObjectList3 elements = scriptNode.GetChildren();
 
-            if (this.cache == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
+            if (this.cache == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ScriptBuilder is ScriptBlock)
             {
-                return ((ScriptBlock)((ElementNode)elements.Get(0)).ilx).GetCache();
+                return ((ScriptBlock)((ElementNode)elements.Get(0)).ScriptBuilder).GetCache();
             }
 
             return this.cache;
@@ -591,9 +591,9 @@ namespace App.Messaging
             {
                 ObjectList3 elements = scriptNode.GetChildren();
 
-                if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
+                if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ScriptBuilder is ScriptBlock)
                 {
-                    return ((ScriptBlock)((ElementNode)elements.Get(0)).ilx).GetInfo();
+                    return ((ScriptBlock)((ElementNode)elements.Get(0)).ScriptBuilder).GetInfo();
                 }
 
                 string st = "";
@@ -629,19 +629,19 @@ namespace App.Messaging
 
         public void WriteExpression(ElementNode node)
         {
-            if (node.ilx is CatchBlock)
+            if (node.ScriptBuilder is CatchBlock)
             {
                 this.scriptNode.RemoveChild(node);
 
-                this.catchBlocks.Append(node.ilx);
+                this.catchBlocks.Append(node.ScriptBuilder);
                 return;
             }
-            if (node.ilx is InfoCommand)
+            if (node.ScriptBuilder is InfoCommand)
             {
                 // First pass info...
                 if (this.info == null)
                 {
-                    this.info = ((InfoCommand)node.ilx).GetResult();
+                    this.info = ((InfoCommand)node.ScriptBuilder).GetResult();
 
                     if (this.info != null && (!MirorelHelpers.IsEmpty(this.info.RestrictUser) || !MirorelHelpers.IsEmpty(this.info.RestrictRole)))
                     {
@@ -656,19 +656,19 @@ namespace App.Messaging
                 this.scriptNode.RemoveChild(node);
                 return;
             }
-            if (node.ilx is ScriptBlock)
+            if (node.ScriptBuilder is ScriptBlock)
             {
-                ScriptBlock m = (ScriptBlock)node.ilx;
+                ScriptBlock m = (ScriptBlock)node.ScriptBuilder;
 
                 this.Children.Append(m);
                 return;
             }
-            if (node.ilx is CacheTag)
+            if (node.ScriptBuilder is CacheTag)
             {
                 // First pass caches...
                 if (this.cache == null)
                 {
-                    this.cache = (CacheTag)node.ilx;
+                    this.cache = (CacheTag)node.ScriptBuilder;
                 }
                 else
                 {
@@ -678,18 +678,18 @@ namespace App.Messaging
                 this.scriptNode.RemoveChild(node);
                 return;
             }
-            if (node.ilx is PageOperation)
+            if (node.ScriptBuilder is PageOperation)
             {
-                AddDirective((PageOperation)node.ilx);
+                AddDirective((PageOperation)node.ScriptBuilder);
 
                 this.scriptNode.RemoveChild(node);
                 return;
             }
-            if (node.ilx is FinallyBlock)
+            if (node.ScriptBuilder is FinallyBlock)
             {
                 if (this.finallyBlock == null)
                 {
-                    this.finallyBlock = (FinallyBlock)node.ilx;
+                    this.finallyBlock = (FinallyBlock)node.ScriptBuilder;
                 }
                 else
                 {
@@ -699,9 +699,9 @@ namespace App.Messaging
                 this.scriptNode.RemoveChild(node);
                 return;
             }
-            if (node.ilx is IncludeDirective)
+            if (node.ScriptBuilder is IncludeDirective)
             {
-                IncludeDirective op_code = (IncludeDirective)node.ilx;
+                IncludeDirective op_code = (IncludeDirective)node.ScriptBuilder;
                 string type = op_code.GetLanguage();
 
                 if (type != null)
@@ -727,9 +727,9 @@ namespace App.Messaging
         {
             ObjectList3 elements = scriptNode.GetChildren();
 
-            if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ilx is ScriptBlock)
+            if (this.info == null && elements.Size() == 1 && ((ElementNode)elements.Get(0)).ScriptBuilder is ScriptBlock)
             {
-                return (ScriptBlock)((ElementNode)elements.Get(0)).ilx;
+                return (ScriptBlock)((ElementNode)elements.Get(0)).ScriptBuilder;
             }
 
             return null;
@@ -1017,7 +1017,7 @@ namespace App.Messaging
 
                 while (children.HasValue())
                 {
-                    IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                    IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 
                     if (sourceElement != null)
                     {
@@ -1060,7 +1060,7 @@ namespace App.Messaging
 
             while (children.HasValue())
             {
-                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 
                 if (sourceElement != null)
                 {
@@ -1097,7 +1097,7 @@ namespace App.Messaging
 
             while (children.HasValue())
             {
-                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                IScriptBuilder sourceElement = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 
                 if (sourceElement != null)
                 {

@@ -258,11 +258,11 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.Append(e);
+				l.TextContent.Append(e);
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 				printParent = i;
-				currentPrint = (PrintStatement)l.ilx;
+				currentPrint = (PrintStatement)l.ScriptBuilder;
 			}
 			catch (MirorelException n)
 			{
@@ -352,7 +352,7 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.Append("<!" + e + ">");
+				l.TextContent.Append("<!" + e + ">");
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 			}
@@ -388,7 +388,7 @@ namespace App.Messaging
 							   , -1
 							   , parser
 							   , parser.LineNumber);
-				l.n.Append("<?" + e + "?>");
+				l.TextContent.Append("<?" + e + "?>");
 				OperationFactory.CreateOperation(l);
 				i.AppendChild(l);
 			}
@@ -499,7 +499,7 @@ namespace App.Messaging
 		{
 			parser.SelectOrThrow("/");
 			rootNode = parser.RootNode;
-			rootElement = (ScriptBlock)rootNode.ilx;
+			rootElement = (ScriptBlock)rootNode.ScriptBuilder;
 		}
 
 

@@ -5,15 +5,15 @@ namespace App.Messaging
 		private static string FormatLocation(ElementNode el)
 		{
 			string text = "";
-			bool flag = el != null && el.ily.ino != null;
+			bool flag = el != null && el.Parser.ino != null;
 			if (flag)
 			{
 				text = string.Concat(new object[]
 				{
 					"\n File: ",
-					MirorelHelpers.GetFileName(el.ily.ino),
+					MirorelHelpers.GetFileName(el.Parser.ino),
 					"\n Line: ",
-					el.V - el.ily.ys
+					el.StartLine - el.Parser.ys
 				});
 			}
 			return text;
@@ -21,11 +21,11 @@ namespace App.Messaging
 
 		internal ScriptException(string code, string message, ElementNode el) : base(code, message, ScriptException.FormatLocation(el))
 		{
-			bool flag = el != null && el.ily != null;
+			bool flag = el != null && el.Parser != null;
 			if (flag)
 			{
-				this.fileName = MirorelHelpers.GetFileName(el.ily.ino);
-				this.LineNumber = el.V - el.ily.ys;
+				this.fileName = MirorelHelpers.GetFileName(el.Parser.ino);
+				this.LineNumber = el.StartLine - el.Parser.ys;
 			}
 			this.elementNode = el;
 		}

@@ -25,7 +25,7 @@ namespace App.Messaging
 			element = e;
 			name = SelectDescriptor.GetNodeName(e);
 			int g = 0;
-			IReadable i = element.ilr.Iterator();
+			IReadable i = element.AttributeList.Iterator();
 			while (i.HasValue())
 			{
 				AttributeNode o = (AttributeNode)i.GetValueObject();
@@ -63,7 +63,7 @@ namespace App.Messaging
 		{
 			bool found = false;
 			e.NotifyObserver();
-			e.SetStatusCode(element.V);
+			e.SetStatusCode(element.StartLine);
 			//Get the keyword if exists look for the switch keyword and check the clauses
 			//set vars and return if found
 
@@ -78,9 +78,9 @@ namespace App.Messaging
 					while (i.HasValue())
 					{
 						ElementNode k = (ElementNode)i.GetValueObject();
-						if (k.ilx is CaseClause)
+						if (k.ScriptBuilder is CaseClause)
 						{
-							CaseClause l = (CaseClause)k.ilx;
+							CaseClause l = (CaseClause)k.ScriptBuilder;
 							if (l.Matches(wm, e))
 							{
 								try
@@ -140,10 +140,10 @@ namespace App.Messaging
 
 		public void WriteExpression(ElementNode e)
 		{
-			if (e.ilx is DefaultElement)
+			if (e.ScriptBuilder is DefaultElement)
 			{
 				element.RemoveChild(e);
-				defaultElement = (DefaultElement)e.ilx;
+				defaultElement = (DefaultElement)e.ScriptBuilder;
 			}
 		}
 
@@ -212,11 +212,11 @@ namespace App.Messaging
 			while (i.HasValue())
 			{
 				ElementNode u = (ElementNode)i.GetValueObject();
-				if (u.ilx is CaseClause)
+				if (u.ScriptBuilder is CaseClause)
 				{
 
 					//clause
-					((CaseClause)u.ilx).EmitCase(e, mch, n2);
+					((CaseClause)u.ScriptBuilder).EmitCase(e, mch, n2);
 				}
 			}
 			e.IndentOut().Write("}").NewLine();

@@ -31,7 +31,7 @@ namespace App.Messaging
 			string o = null; // ns
 			string r = null; //copyfrom
 			int w = 0;
-			IReadable x = element.ilr.Iterator();
+			IReadable x = element.AttributeList.Iterator();
 			while (x.HasValue())
 			{
 				AttributeNode ae = (AttributeNode)x.GetValueObject();
@@ -112,7 +112,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.SetStatusCode(element.V);
+			e.SetStatusCode(element.StartLine);
 			Apply(this, e);
 		}
 
@@ -212,7 +212,7 @@ namespace App.Messaging
 					IReadable o = element.GetChildren().Iterator();
 					while (o.HasValue())
 					{
-						IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;
+						IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ScriptBuilder;
 						if (r != null)
 						{
 							r.Append(e);
@@ -283,7 +283,7 @@ namespace App.Messaging
 				IReadable o = element.GetChildren().Iterator();
 				while (o.HasValue())
 				{
-					IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ilx;
+					IScriptBuilder r = (IScriptBuilder)((ElementNode)o.GetValueObject()).ScriptBuilder;
 					if (r != null)
 					{
 						r.AppendClause(e);

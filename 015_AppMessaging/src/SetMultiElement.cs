@@ -23,7 +23,7 @@ namespace App.Messaging
 			string i = element.GetText();
 			string l = null;
 			int n = 0;
-			IReadable o = element.ilr.Iterator();
+			IReadable o = element.AttributeList.Iterator();
 			while (o.HasValue())
 			{
 				AttributeNode v = (AttributeNode)o.GetValueObject();
@@ -56,7 +56,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.SetStatusCode(element.V);
+			e.SetStatusCode(element.StartLine);
 			ExecuteAll(this, e);
 		}
 

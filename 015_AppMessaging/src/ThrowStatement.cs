@@ -15,7 +15,7 @@ namespace App.Messaging
 		{
 			node = element;
 			tagName = Descriptor.GetNodeName(element);
-			IReadable attributes = node.ilr.Iterator();
+			IReadable attributes = node.AttributeList.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
@@ -34,7 +34,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(node.V);
+			context.SetStatusCode(node.StartLine);
 			string errorCode = code == null ? ToText() : code.Evaluate(context);
 			string message = description == null ? "" : description.Evaluate(context);
 			if (details == null)

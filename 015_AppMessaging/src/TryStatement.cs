@@ -22,30 +22,30 @@ namespace App.Messaging
 		/// <summary>Catch and finally children are taken out of the body.</summary>
 		public void WriteExpression(ElementNode child)
 		{
-			if (child.ilx is CatchBlock)
+			if (child.ScriptBuilder is CatchBlock)
 			{
 				node.RemoveChild(child);
-				catchBlocks.Add(child.ilx);
+				catchBlocks.Add(child.ScriptBuilder);
 			}
-			else if (child.ilx is FinallyBlock)
+			else if (child.ScriptBuilder is FinallyBlock)
 			{
 				if (finallyBlock != null)
 					throw new ScriptException(ToText(), KeywordMatcher.Qualify(ToText(), "finally") + " can not be repeated within a " + ToText() + " section.", node);
 				node.RemoveChild(child);
-				finallyBlock = (FinallyBlock)child.ilx;
+				finallyBlock = (FinallyBlock)child.ScriptBuilder;
 			}
 		}
 
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(node.V);
+			context.SetStatusCode(node.StartLine);
 			try
 			{
 				IReadable children = node.GetChildren().Iterator();
 				while (children.HasValue())
 				{
-					IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+					IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 					if (child != null)
 						child.Append(context);
 				}
@@ -91,7 +91,7 @@ namespace App.Messaging
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{
-				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+				IScriptBuilder child = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
 				if (child != null)
 					child.AppendClause(builder);
 			}

@@ -17,7 +17,7 @@ namespace App.Messaging
 		{
 			node = element;
 			tagName = Descriptor.GetNodeName(element);
-			IReadable attributes = node.ilr.Iterator();
+			IReadable attributes = node.AttributeList.Iterator();
 			while (attributes.HasValue())
 			{
 				AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
@@ -36,7 +36,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(node.V);
+			context.SetStatusCode(node.StartLine);
 			string name = attr.Evaluate(context);
 			string itemName = item == null ? null : item.Evaluate(context);
 			int dot = name.IndexOf('.');

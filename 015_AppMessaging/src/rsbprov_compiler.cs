@@ -9,7 +9,7 @@ namespace App.Messaging
         {
             IScriptBuilder q = null;
             string l = e.GetName();
-            if (e.ilx != null)
+            if (e.ScriptBuilder != null)
             {
                 return null;
             }
@@ -138,7 +138,7 @@ namespace App.Messaging
                 else if (PushKeyword.Definition.Matches(l))
                 {
                     bool hasOperation = false;
-                    IReadable attributes = e.ilr.Iterator();
+                    IReadable attributes = e.AttributeList.Iterator();
                     while (attributes.HasValue())
                     {
                         if (((AttributeNode)attributes.GetValueObject()).GetName().ToLower().StartsWith("op"))
@@ -190,10 +190,10 @@ namespace App.Messaging
                 {
                     throw new ScriptException("mirorel:parse", "Could not recognize the keyword '" + l + "'. Please verify the keyword name.", e);
                 }
-                e.ilx = q;
-                if (e.GetParent() != null && e.GetParent().ilx is IExpressionWriter)
+                e.ScriptBuilder = q;
+                if (e.GetParent() != null && e.GetParent().ScriptBuilder is IExpressionWriter)
                 {
-                    ((IExpressionWriter)e.GetParent().ilx).WriteExpression(e);
+                    ((IExpressionWriter)e.GetParent().ScriptBuilder).WriteExpression(e);
                 }
             }
             else
@@ -340,11 +340,11 @@ namespace App.Messaging
             this.node = e;
             this.text = Keyword.GetNodeName(e);
             OperationFactory.CreateOperation(this.node.GetParent());
-            if (!(this.node.GetParent().ilx is CallOperation) && !(this.node.GetParent().ilx is ItemEnumerator))
+            if (!(this.node.GetParent().ScriptBuilder is CallOperation) && !(this.node.GetParent().ScriptBuilder is ItemEnumerator))
             {
                 throw new ScriptException(this.ToText(), this.ToText() + " can only be within " + KeywordMatcher.Qualify(this.ToText(), "call") + " or " + KeywordMatcher.Qualify(this.ToText(), "enum") + ".", this.node);
             }
-            if (e.ilr != null && e.ilr.Size() != 0)
+            if (e.AttributeList != null && e.AttributeList.Size() != 0)
             {
                 throw new ScriptException(this.ToText(), this.ToText() + " should not have any attributes.", this.node);
             }
@@ -353,11 +353,11 @@ namespace App.Messaging
         public void Append(RequestContext e)
         {
             e.NotifyObserver();
-            e.SetStatusCode(this.node.V);
+            e.SetStatusCode(this.node.StartLine);
             IReadable children = this.node.GetChildren().Iterator();
             while (children.HasValue())
             {
-                IScriptBuilder a = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                IScriptBuilder a = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
                 if (a != null)
                 {
                     a.Append(e);
@@ -386,7 +386,7 @@ namespace App.Messaging
             IReadable children = this.node.GetChildren().Iterator();
             while (children.HasValue())
             {
-                IScriptBuilder m = (IScriptBuilder)((ElementNode)children.GetValueObject()).ilx;
+                IScriptBuilder m = (IScriptBuilder)((ElementNode)children.GetValueObject()).ScriptBuilder;
                 if (m != null)
                 {
                     m.AppendClause(e);
@@ -1003,7 +1003,7 @@ namespace App.Messaging
         {
             this.node = g;
             this.name = MapStatement.Keyword.GetNodeName(g);
-            IReadable attributes = this.node.ilr.Iterator();
+            IReadable attributes = this.node.AttributeList.Iterator();
             while (attributes.HasValue())
             {
                 AttributeNode p = (AttributeNode)attributes.GetValueObject();
@@ -1048,7 +1048,7 @@ namespace App.Messaging
         public void Append(RequestContext g)
         {
             g.NotifyObserver();
-            g.SetStatusCode(this.node.V);
+            g.SetStatusCode(this.node.StartLine);
             MapStatement.Map(this, g);
         }
 
