@@ -110,9 +110,9 @@ namespace App.Messaging
 				}
 				if (ExpandAttributes)
 				{
-					for (int count = Parser.d(), index = 0; index < count; index++)
+					for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
 					{
-						CurrentNode.AddAttribute(Parser.RQ(index), Parser.RL(index));
+						CurrentNode.AddAttribute(Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
 					}
 				}
 			}

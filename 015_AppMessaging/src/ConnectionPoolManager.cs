@@ -437,9 +437,9 @@ namespace App.Messaging
 				else if (contentType.IndexOf("xml", StringComparison.Ordinal) > -1)
 				{
 					xmlParser = new XmlNavigator2();
-					xmlParser.H(true);
-					xmlParser.jo("CacheContent=False");
-					xmlParser.jo("Charset=" + charset);
+					xmlParser.SetBuildDom(true);
+					xmlParser.SetConfig("CacheContent=False");
+					xmlParser.SetConfig("Charset=" + charset);
 				}
 			}
 
@@ -462,7 +462,7 @@ namespace App.Messaging
 				}
 				else if (xmlParser != null)
 				{
-					xmlParser.jQ((dataAsString));
+					xmlParser.Parse((dataAsString));
 				}
 				else
 				{
@@ -649,10 +649,10 @@ namespace App.Messaging
 			for (int i = 0; i < ErrorRules.Size(); i++)
 			{
 				ValidationException err = ErrorRules.Get(i);
-				if (xmlParser.jT(err.GetValue()))
+				if (xmlParser.HasPath(err.GetValue()))
 				{
-					xmlParser.jX(err.GetValue());
-					String tagValue = StringUtil.UnquoteToken(xmlParser.xx(), true);
+					xmlParser.MoveTo(err.GetValue());
+					String tagValue = StringUtil.UnquoteToken(xmlParser.GetText(), true);
 					if (StringUtil.EqualsIgnoreCase(err.GetOperator(), "CONTAINS"))
 					{
 						if (!tagValue.Contains(err.GetSubject()))
@@ -683,17 +683,17 @@ namespace App.Messaging
 					staggedPath = StringHelper.Substring(xpath, (xpath.IndexOf('@') + 1));
 				}
 
-				if (xmlParser.jT(xp))
+				if (xmlParser.HasPath(xp))
 				{
-					xmlParser.jX(xp);
+					xmlParser.MoveTo(xp);
 					var boxedData = "";
 					if (staggedPath != null)
 					{
-						boxedData = StringUtil.XmlDecode(xmlParser.jH(staggedPath));
+						boxedData = StringUtil.XmlDecode(xmlParser.GetAttribute(staggedPath));
 					}
 					else
 					{
-						boxedData = StringUtil.XmlDecode(xmlParser.xx());
+						boxedData = StringUtil.XmlDecode(xmlParser.GetText());
 					}
 
 					if (!StringUtil.IsNullOrEmpty(boxedData))
@@ -715,7 +715,7 @@ namespace App.Messaging
 			for (int i = 0; i < ErrorMessagePaths.Size(); i++)
 			{
 				String xpath = ErrorMessagePaths.Get(i);
-				if (xmlParser.jT(xpath))
+				if (xmlParser.HasPath(xpath))
 				{
 					String xp = xpath;
 					String staggedPath = null;
@@ -725,17 +725,17 @@ namespace App.Messaging
 						staggedPath = StringHelper.Substring(xpath, (xpath.IndexOf('@') + 1));
 					}
 
-					if (xmlParser.jT(xp))
+					if (xmlParser.HasPath(xp))
 					{
-						xmlParser.jX(xp);
+						xmlParser.MoveTo(xp);
 						var res = "";
 						if (staggedPath != null)
 						{
-							res = StringUtil.XmlDecode(xmlParser.jH(staggedPath));
+							res = StringUtil.XmlDecode(xmlParser.GetAttribute(staggedPath));
 						}
 						else
 						{
-							res = StringUtil.XmlDecode(xmlParser.xx());
+							res = StringUtil.XmlDecode(xmlParser.GetText());
 						}
 
 						if ((!StringUtil.IsNullOrEmpty(res) && !SeenMessages.Contains(res)))

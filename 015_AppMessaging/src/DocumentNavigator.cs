@@ -2052,7 +2052,7 @@ namespace App.Messaging
 		/// </summary>
 		public virtual String GetChildValue(int index)
 		{
-			return ((XmlNavigator2)Document).GetChildType(index);
+			return ((XmlNavigator2)Document).GetChildText(index);
 		}
 
 		/// <summary>

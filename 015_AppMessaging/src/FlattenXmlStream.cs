@@ -145,19 +145,19 @@ namespace App.Messaging
 			{
 				return;
 			}
-			int count = Parser.d();
+			int count = Parser.GetAttributeCount();
 			for (int index = 0; index < count; index++)
 			{
 				string key;
 				if (PathStack.CurrentCount() > 0 && Path.Length > Writer.GetCurrentPath().Length && KnownPaths.ContainsKey(Path.ToString()))
 				{
-					key = Path2.ToString() + "[" + PathStack.CurrentCount() + "]@" + Parser.RQ(index);
+					key = Path2.ToString() + "[" + PathStack.CurrentCount() + "]@" + Parser.GetAttributeLocalName(index);
 				}
 				else
 				{
-					key = Path2.ToString() + "@" + Parser.RQ(index);
+					key = Path2.ToString() + "@" + Parser.GetAttributeLocalName(index);
 				}
-				EmitAttribute(key, Parser.RQ(index), Parser.RL(index));
+				EmitAttribute(key, Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
 			}
 		}
 

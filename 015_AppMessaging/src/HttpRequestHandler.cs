@@ -246,14 +246,14 @@ namespace App.Messaging
 					{
 					XmlNavigator2 actual = new XmlNavigator2();
 					XmlNavigator2 expected = new XmlNavigator2();
-					actual.jo("ResolveXPathOnSet=false");
-					expected.jo("ResolveXPathOnSet=false");
-					actual.jQ(base.PostData);
-					expected.jQ(expectedRequest);
+					actual.SetConfig("ResolveXPathOnSet=false");
+					expected.SetConfig("ResolveXPathOnSet=false");
+					actual.Parse(base.PostData);
+					expected.Parse(expectedRequest);
 					// Both documents are positioned on their root element before the recursive
 					// comparison starts.
-					actual.jX("/[1]");
-					expected.jX("/[1]");
+					actual.MoveTo("/[1]");
+					expected.MoveTo("/[1]");
 					CompareNodes(actual, expected, caseSensitive);
 					}
 				else if (validationType.ToLower().Equals("text"))
@@ -299,52 +299,52 @@ namespace App.Messaging
 		/// </summary>
 		private void CompareNodes(XmlNavigator2 actual, XmlNavigator2 expected, bool caseSensitive)
 			{
-			if (!caseSensitive && !expected.L().ToLower().Equals(actual.L().ToLower()) || caseSensitive && !expected.L().Equals(actual.L()))
+			if (!caseSensitive && !expected.GetNodeName().ToLower().Equals(actual.GetNodeName().ToLower()) || caseSensitive && !expected.GetNodeName().Equals(actual.GetNodeName()))
 				{
-				throw new WrappedException2("Element names do not match. Expected " + expected.L() + " but found " + actual.L());
+				throw new WrappedException2("Element names do not match. Expected " + expected.GetNodeName() + " but found " + actual.GetNodeName());
 				}
-			if (!caseSensitive && !expected.v().ToLower().Equals(actual.v().ToLower()) || caseSensitive && !expected.v().Equals(actual.v()))
+			if (!caseSensitive && !expected.GetPrefix().ToLower().Equals(actual.GetPrefix().ToLower()) || caseSensitive && !expected.GetPrefix().Equals(actual.GetPrefix()))
 				{
-				throw new WrappedException2("Prefixes do not match. For element " + expected.L() + " expected prefix " + expected.v() + " but found " + actual.v());
+				throw new WrappedException2("Prefixes do not match. For element " + expected.GetNodeName() + " expected prefix " + expected.GetPrefix() + " but found " + actual.GetPrefix());
 				}
-			if (expected.A() != actual.A())
+			if (expected.GetChildCount() != actual.GetChildCount())
 				{
-				throw new WrappedException2("Children count does not match for element " + expected.L() + ".");
+				throw new WrappedException2("Children count does not match for element " + expected.GetNodeName() + ".");
 				}
-			if (expected.d() != actual.d())
+			if (expected.GetAttributeCount() != actual.GetAttributeCount())
 				{
-				throw new WrappedException2("Attribute count does not match for element " + expected.L() + ".");
+				throw new WrappedException2("Attribute count does not match for element " + expected.GetNodeName() + ".");
 				}
-			for (int i = 0; i < expected.d(); i++)
+			for (int i = 0; i < expected.GetAttributeCount(); i++)
 				{
-				if (caseSensitive && !expected.RQ(i).Equals(actual.RQ(i)) || !caseSensitive && !expected.RQ(i).ToLower().Equals(actual.RQ(i).ToLower()))
+				if (caseSensitive && !expected.GetAttributeLocalName(i).Equals(actual.GetAttributeLocalName(i)) || !caseSensitive && !expected.GetAttributeLocalName(i).ToLower().Equals(actual.GetAttributeLocalName(i).ToLower()))
 					{
-					throw new WrappedException2("Attributes do not match for element " + expected.L() + ". Expected attribute named " + expected.RQ(i) + " but instead found " + actual.RQ(i) + ".");
+					throw new WrappedException2("Attributes do not match for element " + expected.GetNodeName() + ". Expected attribute named " + expected.GetAttributeLocalName(i) + " but instead found " + actual.GetAttributeLocalName(i) + ".");
 					}
-				if (caseSensitive && !expected.RE(i).Equals(actual.RE(i)) || !caseSensitive && !expected.RE(i).ToLower().Equals(actual.RE(i).ToLower()))
+				if (caseSensitive && !expected.GetAttributePrefix(i).Equals(actual.GetAttributePrefix(i)) || !caseSensitive && !expected.GetAttributePrefix(i).ToLower().Equals(actual.GetAttributePrefix(i).ToLower()))
 					{
-					throw new WrappedException2("Attribute prefixes do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected prefix " + expected.RE(i) + " but instead found " + actual.RE(i) + ".");
+					throw new WrappedException2("Attribute prefixes do not match for element " + expected.GetNodeName() + " attribute " + expected.GetAttributeLocalName(i) + ". Expected prefix " + expected.GetAttributePrefix(i) + " but instead found " + actual.GetAttributePrefix(i) + ".");
 					}
-				if (!expected.RL(i).Equals(actual.RL(i)))
+				if (!expected.GetAttributeValue(i).Equals(actual.GetAttributeValue(i)))
 					{
-					throw new WrappedException2("Attribute values do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected value " + expected.RL(i) + " but instead found " + actual.RL(i) + ".");
+					throw new WrappedException2("Attribute values do not match for element " + expected.GetNodeName() + " attribute " + expected.GetAttributeLocalName(i) + ". Expected value " + expected.GetAttributeValue(i) + " but instead found " + actual.GetAttributeValue(i) + ".");
 					}
 				}
 			// An expected value of "*" accepts any element value.
-			if (expected.xx() != "*" && !expected.xx().Equals(actual.xx()))
+			if (expected.GetText() != "*" && !expected.GetText().Equals(actual.GetText()))
 				{
-				throw new WrappedException2("Element values do not match. Expected element " + expected.L() + " to have value " + expected.xx() + ", but instead found " + actual.xx() + ".");
+				throw new WrappedException2("Element values do not match. Expected element " + expected.GetNodeName() + " to have value " + expected.GetText() + ", but instead found " + actual.GetText() + ".");
 				}
-			for (int i = 0; i < expected.A(); i++)
+			for (int i = 0; i < expected.GetChildCount(); i++)
 				{
 				// The path is captured before descending so both navigators can be returned to the
 				// parent before the next child is compared.
-				string path = expected.M();
-				expected.jX(path + "/[" + (i + 1) + "]");
-				actual.jX(path + "/[" + (i + 1) + "]");
+				string path = expected.GetXPath();
+				expected.MoveTo(path + "/[" + (i + 1) + "]");
+				actual.MoveTo(path + "/[" + (i + 1) + "]");
 				CompareNodes(actual, expected, caseSensitive);
-				expected.jX(path);
-				actual.jX(path);
+				expected.MoveTo(path);
+				actual.MoveTo(path);
 				}
 			}
 

@@ -1161,16 +1161,16 @@ namespace App.Messaging {
 						XmlNavigator2 systemData = new XmlNavigator2();
 						XmlNavigator2 testData = new XmlNavigator2();
 
-						systemData.jo("ResolveXPathOnSet=false");
-						testData.jo("ResolveXPathOnSet=false");
+						systemData.SetConfig("ResolveXPathOnSet=false");
+						testData.SetConfig("ResolveXPathOnSet=false");
 
-						systemData.jQ(requestBody);
-						testData.jQ(requestString);
+						systemData.Parse(requestBody);
+						testData.Parse(requestString);
 
 						// Both documents are positioned on their root element before the recursive
 						// comparison.
-						systemData.jX("/[1]");
-						testData.jX("/[1]");
+						systemData.MoveTo("/[1]");
+						testData.MoveTo("/[1]");
 
 						try {
 							CompareXml(systemData, testData, caseSensitive, ignoreOrder);
@@ -1265,79 +1265,79 @@ namespace App.Messaging {
 		}
 
 		private void CompareXml(XmlNavigator2 systemData, XmlNavigator2 testData, bool caseSensitive, bool ignoreOrder) {
-			if (!caseSensitive && !testData.L().ToLower().Equals(systemData.L().ToLower())
-				|| caseSensitive && !testData.L().Equals(systemData.L())) {
-				throw new WrappedException2("Element names do not match. Expected " + testData.L() + " but found " + systemData.L());
+			if (!caseSensitive && !testData.GetNodeName().ToLower().Equals(systemData.GetNodeName().ToLower())
+				|| caseSensitive && !testData.GetNodeName().Equals(systemData.GetNodeName())) {
+				throw new WrappedException2("Element names do not match. Expected " + testData.GetNodeName() + " but found " + systemData.GetNodeName());
 			}
 
-			if (!caseSensitive && !testData.v().ToLower().Equals(systemData.v().ToLower())
-				|| caseSensitive && !testData.v().Equals(systemData.v())) {
-				throw new WrappedException2("Prefixes do not match. For element " + testData.L() + " expected prefix " + testData.v() + " but found " + systemData.v());
+			if (!caseSensitive && !testData.GetPrefix().ToLower().Equals(systemData.GetPrefix().ToLower())
+				|| caseSensitive && !testData.GetPrefix().Equals(systemData.GetPrefix())) {
+				throw new WrappedException2("Prefixes do not match. For element " + testData.GetNodeName() + " expected prefix " + testData.GetPrefix() + " but found " + systemData.GetPrefix());
 			}
 
-			if (testData.A() != systemData.A()) {
-				throw new WrappedException2("Children count does not match for element " + testData.L() + ".");
+			if (testData.GetChildCount() != systemData.GetChildCount()) {
+				throw new WrappedException2("Children count does not match for element " + testData.GetNodeName() + ".");
 			}
 
-			if (testData.d() != systemData.d()) {
-				throw new WrappedException2("Attribute count does not match for element " + testData.L() + ".");
+			if (testData.GetAttributeCount() != systemData.GetAttributeCount()) {
+				throw new WrappedException2("Attribute count does not match for element " + testData.GetNodeName() + ".");
 			}
 
-			for (int q = 0; q < testData.d(); q++) {
-				if (caseSensitive && !testData.RQ(q).Equals(systemData.RQ(q))
-					|| !caseSensitive && !testData.RQ(q).ToLower().Equals(systemData.RQ(q).ToLower())) {
-					throw new WrappedException2("Attributes do not match for element " + testData.L() + ". Expected attribute named " + testData.RQ(q) + " but instead found " + systemData.RQ(q) + ".");
+			for (int q = 0; q < testData.GetAttributeCount(); q++) {
+				if (caseSensitive && !testData.GetAttributeLocalName(q).Equals(systemData.GetAttributeLocalName(q))
+					|| !caseSensitive && !testData.GetAttributeLocalName(q).ToLower().Equals(systemData.GetAttributeLocalName(q).ToLower())) {
+					throw new WrappedException2("Attributes do not match for element " + testData.GetNodeName() + ". Expected attribute named " + testData.GetAttributeLocalName(q) + " but instead found " + systemData.GetAttributeLocalName(q) + ".");
 				}
 
-				if (caseSensitive && !testData.RE(q).Equals(systemData.RE(q))
-					|| !caseSensitive && !testData.RE(q).ToLower().Equals(systemData.RE(q).ToLower())) {
-					throw new WrappedException2("Attribute prefixes do not match for element " + testData.L() + " attribute " + testData.RQ(q) + ". Expected prefix " + testData.RE(q) + " but instead found " + systemData.RE(q) + ".");
+				if (caseSensitive && !testData.GetAttributePrefix(q).Equals(systemData.GetAttributePrefix(q))
+					|| !caseSensitive && !testData.GetAttributePrefix(q).ToLower().Equals(systemData.GetAttributePrefix(q).ToLower())) {
+					throw new WrappedException2("Attribute prefixes do not match for element " + testData.GetNodeName() + " attribute " + testData.GetAttributeLocalName(q) + ". Expected prefix " + testData.GetAttributePrefix(q) + " but instead found " + systemData.GetAttributePrefix(q) + ".");
 				}
 
 				// Attribute values are always compared case-sensitively, even when CaseInsensitive
 				// is set.
-				if (!testData.RL(q).Equals(systemData.RL(q))) {
-					throw new WrappedException2("Attribute values do not match for element " + testData.L() + " attribute " + testData.RQ(q) + ". Expected value " + testData.RL(q) + " but instead found " + systemData.RL(q) + ".");
+				if (!testData.GetAttributeValue(q).Equals(systemData.GetAttributeValue(q))) {
+					throw new WrappedException2("Attribute values do not match for element " + testData.GetNodeName() + " attribute " + testData.GetAttributeLocalName(q) + ". Expected value " + testData.GetAttributeValue(q) + " but instead found " + systemData.GetAttributeValue(q) + ".");
 				}
 			}
 
 			// An expected element value of "*" matches any submitted value.
-			if (!testData.xx().Equals("*") && !testData.xx().Equals(systemData.xx())) {
-				throw new WrappedException2("Element values do not match. Expected element " + testData.L() + " to have value " + testData.xx() + ", but instead found " + systemData.xx() + ".");
+			if (!testData.GetText().Equals("*") && !testData.GetText().Equals(systemData.GetText())) {
+				throw new WrappedException2("Element values do not match. Expected element " + testData.GetNodeName() + " to have value " + testData.GetText() + ", but instead found " + systemData.GetText() + ".");
 			}
 
-			for (int r = 0; r < testData.A(); r++) {
-				string strTestOriginal = testData.M();
-				string strSystemOriginal = systemData.M();
-				testData.jX(strTestOriginal + "/[" + (r + 1) + "]");
+			for (int r = 0; r < testData.GetChildCount(); r++) {
+				string strTestOriginal = testData.GetXPath();
+				string strSystemOriginal = systemData.GetXPath();
+				testData.MoveTo(strTestOriginal + "/[" + (r + 1) + "]");
 				// The child count is read while still positioned on the parent, before moving to
 				// the child.
-				int intSystemCount = systemData.A();
-				systemData.jX(strSystemOriginal + "/[" + (r + 1) + "]");
+				int intSystemCount = systemData.GetChildCount();
+				systemData.MoveTo(strSystemOriginal + "/[" + (r + 1) + "]");
 
 				// With IgnoreOrder, a child whose name differs at the same position is searched
 				// for among all submitted siblings, and the first match by name is used.
-				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(systemData.L(), testData.L())) {
+				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(systemData.GetNodeName(), testData.GetNodeName())) {
 					bool found = false;
 					for (int s = 0; s < intSystemCount; s++) {
-						systemData.jX(strSystemOriginal + "/[" + (s + 1) + "]");
+						systemData.MoveTo(strSystemOriginal + "/[" + (s + 1) + "]");
 
-						if (StringUtil.EqualsIgnoreCase(systemData.L(), testData.L())) {
+						if (StringUtil.EqualsIgnoreCase(systemData.GetNodeName(), testData.GetNodeName())) {
 							found = true;
 							break;
 						}
 					}
 
 					if (!found) {
-						throw new WrappedException2("Element name not found in submitted xml. Expected " + testData.L() + " but could not find it.");
+						throw new WrappedException2("Element name not found in submitted xml. Expected " + testData.GetNodeName() + " but could not find it.");
 					}
 				}
 
 				CompareXml(systemData, testData, caseSensitive, ignoreOrder);
 				// Both navigators are put back on the parent after each recursive call, so the
 				// next iteration builds its child path from the right node.
-				testData.jX(strTestOriginal);
-				systemData.jX(strSystemOriginal);
+				testData.MoveTo(strTestOriginal);
+				systemData.MoveTo(strSystemOriginal);
 			}
 		}
 

@@ -2012,12 +2012,12 @@ namespace App.Messaging {
 					if (requestType.ToLower().Equals("xml")) {
 						XmlNavigator2 submittedXml = new XmlNavigator2();
 						XmlNavigator2 expectedXml = new XmlNavigator2();
-						submittedXml.jo("ResolveXPathOnSet=false");
-						expectedXml.jo("ResolveXPathOnSet=false");
-						submittedXml.jQ(this.postData);
-						expectedXml.jQ(expected);
-						submittedXml.jX("/[1]");
-						expectedXml.jX("/[1]");
+						submittedXml.SetConfig("ResolveXPathOnSet=false");
+						expectedXml.SetConfig("ResolveXPathOnSet=false");
+						submittedXml.Parse(this.postData);
+						expectedXml.Parse(expected);
+						submittedXml.MoveTo("/[1]");
+						expectedXml.MoveTo("/[1]");
 						this.CompareXml(submittedXml, expectedXml, caseSensitive, ignoreOrder);
 					} else {
 						if (requestType.ToLower().Equals("text")) {
@@ -2085,54 +2085,54 @@ namespace App.Messaging {
 		}
 		private void CompareXml(XmlNavigator2 submitted, XmlNavigator2 expected, bool caseSensitive, bool ignoreOrder)
 		{
-			if (!caseSensitive && !expected.L().ToLower().Equals(submitted.L().ToLower()) || (caseSensitive && !expected.L().Equals(submitted.L()))) {
-				throw new WrappedException2("Element names do not match. Expected " + expected.L() + " but found " + submitted.L());
+			if (!caseSensitive && !expected.GetNodeName().ToLower().Equals(submitted.GetNodeName().ToLower()) || (caseSensitive && !expected.GetNodeName().Equals(submitted.GetNodeName()))) {
+				throw new WrappedException2("Element names do not match. Expected " + expected.GetNodeName() + " but found " + submitted.GetNodeName());
 			}
-			if (!caseSensitive && !expected.v().ToLower().Equals(submitted.v().ToLower()) || (caseSensitive && !expected.v().Equals(submitted.v()))) {
-				throw new WrappedException2("Prefixes do not match. For element " + expected.L() + " expected prefix " + expected.v() + " but found " + submitted.v());
+			if (!caseSensitive && !expected.GetPrefix().ToLower().Equals(submitted.GetPrefix().ToLower()) || (caseSensitive && !expected.GetPrefix().Equals(submitted.GetPrefix()))) {
+				throw new WrappedException2("Prefixes do not match. For element " + expected.GetNodeName() + " expected prefix " + expected.GetPrefix() + " but found " + submitted.GetPrefix());
 			}
-			if (expected.A() != submitted.A()) {
-				throw new WrappedException2("Children count does not match for element " + expected.L() + ".");
+			if (expected.GetChildCount() != submitted.GetChildCount()) {
+				throw new WrappedException2("Children count does not match for element " + expected.GetNodeName() + ".");
 			}
-			if (expected.d() != submitted.d()) {
-				throw new WrappedException2("Attribute count does not match for element " + expected.L() + ".");
+			if (expected.GetAttributeCount() != submitted.GetAttributeCount()) {
+				throw new WrappedException2("Attribute count does not match for element " + expected.GetNodeName() + ".");
 			}
-			for (int i = 0; i < expected.d(); i++) {
-				if (!caseSensitive && !expected.RQ(i).ToLower().Equals(submitted.RQ(i).ToLower()) || (caseSensitive && !expected.RQ(i).Equals(submitted.RQ(i)))) {
-					throw new WrappedException2("Attributes do not match for element " + expected.L() + ". Expected attribute named " + expected.RQ(i) + " but instead found " + submitted.RQ(i) + ".");
+			for (int i = 0; i < expected.GetAttributeCount(); i++) {
+				if (!caseSensitive && !expected.GetAttributeLocalName(i).ToLower().Equals(submitted.GetAttributeLocalName(i).ToLower()) || (caseSensitive && !expected.GetAttributeLocalName(i).Equals(submitted.GetAttributeLocalName(i)))) {
+					throw new WrappedException2("Attributes do not match for element " + expected.GetNodeName() + ". Expected attribute named " + expected.GetAttributeLocalName(i) + " but instead found " + submitted.GetAttributeLocalName(i) + ".");
 				}
-				if (!caseSensitive && !expected.RE(i).ToLower().Equals(submitted.RE(i).ToLower()) || (caseSensitive && !expected.RE(i).Equals(submitted.RE(i)))) {
-					throw new WrappedException2("Attribute prefixes do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected prefix " + expected.RE(i) + " but instead found " + submitted.RE(i) + ".");
+				if (!caseSensitive && !expected.GetAttributePrefix(i).ToLower().Equals(submitted.GetAttributePrefix(i).ToLower()) || (caseSensitive && !expected.GetAttributePrefix(i).Equals(submitted.GetAttributePrefix(i)))) {
+					throw new WrappedException2("Attribute prefixes do not match for element " + expected.GetNodeName() + " attribute " + expected.GetAttributeLocalName(i) + ". Expected prefix " + expected.GetAttributePrefix(i) + " but instead found " + submitted.GetAttributePrefix(i) + ".");
 				}
-				if (!expected.RL(i).Equals(submitted.RL(i))) {
-					throw new WrappedException2("Attribute values do not match for element " + expected.L() + " attribute " + expected.RQ(i) + ". Expected value " + expected.RL(i) + " but instead found " + submitted.RL(i) + ".");
+				if (!expected.GetAttributeValue(i).Equals(submitted.GetAttributeValue(i))) {
+					throw new WrappedException2("Attribute values do not match for element " + expected.GetNodeName() + " attribute " + expected.GetAttributeLocalName(i) + ". Expected value " + expected.GetAttributeValue(i) + " but instead found " + submitted.GetAttributeValue(i) + ".");
 				}
 			}
-			if (!expected.xx().Equals("*") && !expected.xx().Equals(submitted.xx())) {
-				throw new WrappedException2("Element values do not match. Expected element " + expected.L() + " to have value " + expected.xx() + ", but instead found " + submitted.xx() + ".");
+			if (!expected.GetText().Equals("*") && !expected.GetText().Equals(submitted.GetText())) {
+				throw new WrappedException2("Element values do not match. Expected element " + expected.GetNodeName() + " to have value " + expected.GetText() + ", but instead found " + submitted.GetText() + ".");
 			}
-			for (int i = 0; i < expected.A(); i++) {
-				string expectedPath = expected.M();
-				string submittedPath = submitted.M();
-				expected.jX(expectedPath + "/[" + (i + 1) + "]");
-				int childCount = submitted.A();
-				submitted.jX(submittedPath + "/[" + (i + 1) + "]");
-				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(submitted.L(), expected.L())) {
+			for (int i = 0; i < expected.GetChildCount(); i++) {
+				string expectedPath = expected.GetXPath();
+				string submittedPath = submitted.GetXPath();
+				expected.MoveTo(expectedPath + "/[" + (i + 1) + "]");
+				int childCount = submitted.GetChildCount();
+				submitted.MoveTo(submittedPath + "/[" + (i + 1) + "]");
+				if (ignoreOrder && !StringUtil.EqualsIgnoreCase(submitted.GetNodeName(), expected.GetNodeName())) {
 					bool found = false;
 					for (int j = 0; j < childCount; j++) {
-						submitted.jX(submittedPath + "/[" + (j + 1) + "]");
-						if (StringUtil.EqualsIgnoreCase(submitted.L(), expected.L())) {
+						submitted.MoveTo(submittedPath + "/[" + (j + 1) + "]");
+						if (StringUtil.EqualsIgnoreCase(submitted.GetNodeName(), expected.GetNodeName())) {
 							found = true;
 							break;
 						}
 					}
 					if (!found) {
-						throw new WrappedException2("Element name not found in submitted xml. Expected " + expected.L() + " but could not find it.");
+						throw new WrappedException2("Element name not found in submitted xml. Expected " + expected.GetNodeName() + " but could not find it.");
 					}
 				}
 				this.CompareXml(submitted, expected, caseSensitive, ignoreOrder);
-				expected.jX(expectedPath);
-				submitted.jX(submittedPath);
+				expected.MoveTo(expectedPath);
+				submitted.MoveTo(submittedPath);
 			}
 		}
 		private string BuildMultipartFields(PropertyMap fields)

@@ -738,13 +738,13 @@ namespace App.Messaging {
                     jsonReader.BL("/");
                 }
             } else if (response.StartsWith("<")) {
-                xmlNavigator.xB();
-                xmlNavigator.H(true);
-                xmlNavigator.jQ(response);
-                xmlNavigator.jX("/");
-                for (int i = 0; i < (xmlNavigator.A()); ++i) {
-                    string name = TrimQuotes((string)(xmlNavigator.jb(i)));
-                    string value = TrimQuotes((string)(xmlNavigator.jU(i)));
+                xmlNavigator.FlushAndReset();
+                xmlNavigator.SetBuildDom(true);
+                xmlNavigator.Parse(response);
+                xmlNavigator.MoveTo("/");
+                for (int i = 0; i < (xmlNavigator.GetChildCount()); ++i) {
+                    string name = TrimQuotes((string)(xmlNavigator.GetChildName(i)));
+                    string value = TrimQuotes((string)(xmlNavigator.GetChildText(i)));
                     parameters.Add(new NamedSetting(name, value, false));
                 }
             } else {

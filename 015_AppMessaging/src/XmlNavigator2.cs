@@ -4,10 +4,11 @@ using System.Globalization;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A streaming XML reader: text is fed in pieces (s) or whole (jQ), and the handler gets its
-	/// events (elements, text, sections) as soon as the markup is read. During an element start
-	/// the element's attributes can be read (d, RQ, RL, RE). With the tree built (H(true), the
-	/// default) the document can be navigated afterwards by path (jX, jT) and the selected
+	/// A streaming XML reader: text is fed in pieces (Feed) or whole (Parse), and the handler gets
+	/// its events (elements, text, sections) as soon as the markup is read. During an element start
+	/// the element's attributes can be read (GetAttributeCount, GetAttributeLocalName,
+	/// GetAttributeValue, GetAttributePrefix). With the tree built (SetBuildDom(true), the
+	/// default) the document can be navigated afterwards by path (MoveTo, HasPath) and the selected
 	/// element read (name, prefix, text, attributes, children). The parsing is MarkupParser's.
 	/// </summary>
 	internal sealed class XmlNavigator2
@@ -31,22 +32,12 @@ namespace App.Messaging
 		// ---- settings ----
 
 		/// <summary>Whether the element tree is kept for navigation.</summary>
-		public void H(bool value)
-		{
-			parser.SetBuildDom(value);
-		}
-
 		public void SetBuildDom(bool value)
 		{
 			parser.SetBuildDom(value);
 		}
 
 		/// <summary>Whether end tags are checked against the open elements.</summary>
-		public void RH(bool value)
-		{
-			parser.SetBalanceCheck(value);
-		}
-
 		public void SetValidate(bool value)
 		{
 			parser.SetBalanceCheck(value);
@@ -57,7 +48,7 @@ namespace App.Messaging
 		/// references in text and attribute values are decoded) and DisableEvalEntityEvent are
 		/// kept here; the others are the parser's.
 		/// </summary>
-		public string jo(string setting)
+		public string SetConfig(string setting)
 		{
 			ConfigParser request = new ConfigParser(setting);
 			if (request.IsNamed("StringProcessingOptions"))
@@ -77,29 +68,19 @@ namespace App.Messaging
 			return parser.Config(setting);
 		}
 
-		public string SetConfig(string setting)
-		{
-			return jo(setting);
-		}
-
 		// ---- input ----
 
-		public void s(char[] buffer, int offset, int count)
+		public void Feed(char[] buffer, int offset, int count)
 		{
 			parser.FeedBuffer(buffer, offset, count);
 		}
 
 		/// <summary>Parses a whole document, then selects its root when the tree is kept.</summary>
-		public void jQ(string text)
+		public void Parse(string text)
 		{
 			parser.ResetParser();
 			parser.FeedChars(text ?? "");
 			Finish();
-		}
-
-		public void Parse(string text)
-		{
-			jQ(text);
 		}
 
 		/// <summary>Parses the document in a file.</summary>
@@ -118,21 +99,16 @@ namespace App.Messaging
 		}
 
 		/// <summary>Reports the text still buffered and starts over.</summary>
-		public void xB()
+		public void FlushAndReset()
 		{
 			parser.FlushAndReset(true);
 		}
 
 		// ---- attributes of the current element ----
 
-		public int d()
-		{
-			return parser.GetAttributeCount();
-		}
-
 		public int GetAttributeCount()
 		{
-			return d();
+			return parser.GetAttributeCount();
 		}
 
 		private AttributeNode Attribute(int index)
@@ -140,89 +116,54 @@ namespace App.Messaging
 			return (AttributeNode)parser.Attributes.Get(index);
 		}
 
-		public string RQ(int index)
+		public string GetAttributeLocalName(int index)
 		{
 			return Attribute(index).GetName();
 		}
 
-		public string GetAttributeLocalName(int index)
-		{
-			return RQ(index);
-		}
-
-		public string RL(int index)
+		public string GetAttributeValue(int index)
 		{
 			return Attribute(index).GetValue();
 		}
 
-		public string GetAttributeValue(int index)
-		{
-			return RL(index);
-		}
-
-		public string RE(int index)
+		public string GetAttributePrefix(int index)
 		{
 			return Attribute(index).GetPrefix();
 		}
 
-		public string GetAttributePrefix(int index)
-		{
-			return RE(index);
-		}
-
 		public string GetAttributeName(int index)
 		{
-			string prefix = RE(index);
-			return string.IsNullOrEmpty(prefix) ? RQ(index) : prefix + ":" + RQ(index);
+			string prefix = GetAttributePrefix(index);
+			return string.IsNullOrEmpty(prefix) ? GetAttributeLocalName(index) : prefix + ":" + GetAttributeLocalName(index);
 		}
 
 		/// <summary>The value of the current element's attribute with this name, "" when missing.</summary>
-		public string jH(string name)
-		{
-			for (int index = 0; index < d(); index++)
-			{
-				if (RQ(index).Equals(name) || GetAttributeName(index).Equals(name))
-					return RL(index);
-			}
-			return "";
-		}
-
 		public string GetAttribute(string name)
 		{
-			return jH(name);
+			for (int index = 0; index < GetAttributeCount(); index++)
+			{
+				if (GetAttributeLocalName(index).Equals(name) || GetAttributeName(index).Equals(name))
+					return GetAttributeValue(index);
+			}
+			return "";
 		}
 
 		// ---- navigation ----
 
 		/// <summary>Selects the element at a path; an unknown path fails.</summary>
-		public void jX(string path)
+		public void MoveTo(string path)
 		{
 			parser.SelectOrThrow(path);
 		}
 
-		public void MoveTo(string path)
-		{
-			jX(path);
-		}
-
-		public bool jT(string path)
+		public bool HasPath(string path)
 		{
 			return parser.NodeExists(path);
 		}
 
-		public bool HasPath(string path)
-		{
-			return jT(path);
-		}
-
-		public string M()
-		{
-			return parser.GetCurrentXPath();
-		}
-
 		public string GetXPath()
 		{
-			return M();
+			return parser.GetCurrentXPath();
 		}
 
 		private ElementNode Current()
@@ -232,24 +173,14 @@ namespace App.Messaging
 			return parser.currentNode;
 		}
 
-		public string L()
+		public string GetNodeName()
 		{
 			return Current().GetName();
 		}
 
-		public string GetNodeName()
-		{
-			return L();
-		}
-
-		public string v()
-		{
-			return Current().GetPrefix();
-		}
-
 		public string GetPrefix()
 		{
-			return v();
+			return Current().GetPrefix();
 		}
 
 		public string GetNamespaceUri()
@@ -263,14 +194,9 @@ namespace App.Messaging
 		}
 
 		/// <summary>The text inside the current element.</summary>
-		public string xx()
-		{
-			return Current().GetText();
-		}
-
 		public string GetText()
 		{
-			return xx();
+			return Current().GetText();
 		}
 
 		/// <summary>The current element as written; needs CacheContent.</summary>
@@ -279,34 +205,19 @@ namespace App.Messaging
 			return parser.GetRawMarkup();
 		}
 
-		public int A()
+		public int GetChildCount()
 		{
 			return Current().GetChildCount();
 		}
 
-		public int GetChildCount()
-		{
-			return A();
-		}
-
-		public string jb(int index)
+		public string GetChildName(int index)
 		{
 			return Current().GetChildAt(index).GetName();
 		}
 
-		public string GetChildName(int index)
-		{
-			return jb(index);
-		}
-
-		public string jU(int index)
+		public string GetChildText(int index)
 		{
 			return Current().GetChildAt(index).GetText();
-		}
-
-		public string GetChildType(int index)
-		{
-			return jU(index);
 		}
 
 		public string GetChildNamespace(int index)

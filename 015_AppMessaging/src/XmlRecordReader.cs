@@ -450,13 +450,13 @@ namespace App.Messaging {
         /// <param name="includeAll">True to include all columns, false to include only mapped ones.</param>
         public void ConfigureParser(PropertyMap columns, ItemList<string> paths, bool includeAll) {
             Parser = new XmlNavigator2((IXmlHandler)this);
-            Parser.H(false);
-            Parser.RH(false);
-            Parser.jo("CacheContent=False");
-            Parser.jo("Charset=" + charset);
-            Parser.jo("StringProcessingOptions=1");
-            Parser.jo("DisableEvalEntityEvent=True");
-            Parser.jo("PreserveWhitespace=" + preserveWhitespace.ToString());
+            Parser.SetBuildDom(false);
+            Parser.SetValidate(false);
+            Parser.SetConfig("CacheContent=False");
+            Parser.SetConfig("Charset=" + charset);
+            Parser.SetConfig("StringProcessingOptions=1");
+            Parser.SetConfig("DisableEvalEntityEvent=True");
+            Parser.SetConfig("PreserveWhitespace=" + preserveWhitespace.ToString());
             this.includeAllColumns = includeAll;
             // Translate XML paths to internal paths.
             columnMap = BuildMapCore(columns, (PropertyMap)null, true);
@@ -509,7 +509,7 @@ namespace App.Messaging {
                         "Invalid XML markup. Expected xml, but instead found [{0}].", new object[] { this.expectedRoot });
             }
             try {
-                Parser.s(buffer, offset, length);
+                Parser.Feed(buffer, offset, length);
             } catch (System.Exception ex) {
                 // Parser errors that mention invalid XML are given a fixed message. All other
                 // errors are wrapped unchanged.
@@ -532,7 +532,7 @@ namespace App.Messaging {
                         "Invalid XML markup. Expected xml, but instead found [{0}].", new object[] { this.expectedRoot });
             }
             try {
-                Parser.jQ(xml);
+                Parser.Parse(xml);
             } catch (System.Exception ex) {
                 if (StringUtil.GetExceptionMessage(ex).Contains("Invalid XML")) {
                     throw ResponseErrorMessages.CreateException("500",
@@ -596,7 +596,7 @@ namespace App.Messaging {
         public void SetPreserveWhitespace(bool value) {
             preserveWhitespace = value;
             if (Parser != null) {
-                Parser.jo("PreserveWhitespace=" + value.ToString());
+                Parser.SetConfig("PreserveWhitespace=" + value.ToString());
             }
         }
 
@@ -693,7 +693,7 @@ namespace App.Messaging {
         }
 
         public void ApplyCharset(string value) {
-            Parser.jo("Charset=" + value);
+            Parser.SetConfig("Charset=" + value);
         }
 
         public void SetRecordSink(IRecordSink sink) {
@@ -1186,7 +1186,7 @@ namespace App.Messaging {
                 // back to that same slot before it lowers the level.
                 this.elementLevel++;
                 // Get element's attribute count
-                AttributeCount = Parser.d();
+                AttributeCount = Parser.GetAttributeCount();
                 // Save length prior to new elements
                 PlainPathStarts[elementLevel] = PlainPath.Length;
                 // Add element to path
@@ -1282,9 +1282,9 @@ namespace App.Messaging {
                     string column = null;
                     // The indexed, plain and joined-value keys are built for each attribute,
                     // because the column maps may be keyed by any of these forms.
-                    string indexedKey = (trackIndexes ? IndexedPath.ToString() : path) + "@" + Parser.RQ(index);
-                    string plainKey = path + "@" + Parser.RQ(index);
-                    string typedKey = hasTypeMap ? typedPath + "@" + Parser.RQ(index) : "";
+                    string indexedKey = (trackIndexes ? IndexedPath.ToString() : path) + "@" + Parser.GetAttributeLocalName(index);
+                    string plainKey = path + "@" + Parser.GetAttributeLocalName(index);
+                    string typedKey = hasTypeMap ? typedPath + "@" + Parser.GetAttributeLocalName(index) : "";
                     if (hasColumnMap && columnMap.ContainsKey(indexedKey)) {
                         // Mapped attributes found outside a row are stored per column and added to
                         // every row later. Inside a row, the indexed key becomes the column.
@@ -1293,7 +1293,7 @@ namespace App.Messaging {
                             if (!RepeatedValues.ContainsKey(column)) {
                                 RepeatedValues.A(column, new ItemList2<string>());
                             }
-                            RepeatedValues.r(column).Add(Parser.RL(index));
+                            RepeatedValues.r(column).Add(Parser.GetAttributeValue(index));
                             column = null;
                         } else {
                             column = indexedKey;
@@ -1309,26 +1309,26 @@ namespace App.Messaging {
                         }
                         if (InCollapse) {
                             if (CollapsedValues.ContainsKey(column)) {
-                                CollapsedValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
+                                CollapsedValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                CollapsedValues.A(column, new TextBuilder(Parser.RL(index)));
+                                CollapsedValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         } else if (InRepeatList) {
                             if (ListValues.ContainsKey(column)) {
-                                ListValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
+                                ListValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                ListValues.A(column, new TextBuilder(Parser.RL(index)));
+                                ListValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         } else {
                             if (TypedValues.ContainsKey(column)) {
-                                TypedValues.r(column).Append(this.listSeparator).Append(Parser.RL(index));
+                                TypedValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                TypedValues.A(column, new TextBuilder(Parser.RL(index)));
+                                TypedValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         }
                         column = null;
                     } else if ((includeAllColumns || inFragment) && InRepeatList) {
-                        column = BuildColumnName("/") + "@" + Parser.RQ(index);
+                        column = BuildColumnName("/") + "@" + Parser.GetAttributeLocalName(index);
                         if (UsePrefix && !StringUtil.IsNullOrEmpty(CurrentPrefix)) {
                             column = this.CurrentPrefix + ":" + column;
                         }
@@ -1337,17 +1337,17 @@ namespace App.Messaging {
                     if (column != null) {
                         if (inFragment) {
                             if (mode == XmlMode) {
-                                this.AddFragmentValue(fragmentPath.ToString() + "@" + Parser.RQ(index),
-                                        Parser.RL(index));
+                                this.AddFragmentValue(fragmentPath.ToString() + "@" + Parser.GetAttributeLocalName(index),
+                                        Parser.GetAttributeValue(index));
                             }
                         } else {
-                            this.SetValue(column, Parser.RL(index));
+                            this.SetValue(column, Parser.GetAttributeValue(index));
                         }
                     }
                     // Records the attribute filter that matched a mapped path. OnElementEnd then
                     // appends it to the path to find the column.
                     if (hasAttributeFilters) {
-                        String filter = "[@" + Parser.RQ(index) + "=" + Parser.RL(index) + "]";
+                        String filter = "[@" + Parser.GetAttributeLocalName(index) + "=" + Parser.GetAttributeValue(index) + "]";
                         indexedKey = (trackIndexes ? IndexedPath.ToString() : path) + filter;
                         plainKey = path + filter;
                         if (columnMap.ContainsKey(indexedKey) || columnMap.ContainsKey(plainKey)) {
@@ -1802,7 +1802,7 @@ namespace App.Messaging {
         /// Decodes entity references in the text.
         /// </summary>
         protected internal string UnescapeText(string text) {
-            return Parser.jH(text);
+            return Parser.GetAttribute(text);
         }
         public static string XmlKeyword = "xml";
         public static string JsonKeyword = "json";

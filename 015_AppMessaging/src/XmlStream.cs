@@ -112,13 +112,13 @@ namespace App.Messaging
         public virtual void ConfigurePaths(ItemList<string> paths)
         {
             Parser = new XmlNavigator2((IXmlHandler)this);
-            Parser.H(false);
-            Parser.RH(false);
-            Parser.jo("CacheContent=False");
-            Parser.jo("Charset=" + Encoding);
-            Parser.jo("StringProcessingOptions=1");
-            Parser.jo("DisableEvalEntityEvent=True");
-            Parser.jo("PreserveWhitespace=" + preserveWhitespace.ToString());
+            Parser.SetBuildDom(false);
+            Parser.SetValidate(false);
+            Parser.SetConfig("CacheContent=False");
+            Parser.SetConfig("Charset=" + Encoding);
+            Parser.SetConfig("StringProcessingOptions=1");
+            Parser.SetConfig("DisableEvalEntityEvent=True");
+            Parser.SetConfig("PreserveWhitespace=" + preserveWhitespace.ToString());
             // With no paths given, "/" is used, so the root element becomes the item.
             if (paths.Size() == 0)
             {
@@ -160,7 +160,7 @@ namespace App.Messaging
 
         public void Finish()
         {
-            Parser.xB();
+            Parser.FlushAndReset();
         }
 
         public void WriteChunk(char[] chars, int offset, int count)
@@ -174,7 +174,7 @@ namespace App.Messaging
             }
             try
             {
-                Parser.s(chars, offset, count);
+                Parser.Feed(chars, offset, count);
             }
             catch (Exception ex)
             {
@@ -195,7 +195,7 @@ namespace App.Messaging
             }
             try
             {
-                Parser.jQ(text);
+                Parser.Parse(text);
             }
             catch (Exception ex)
             {
@@ -284,7 +284,7 @@ namespace App.Messaging
             preserveWhitespace = value;
             if (Parser != null)
             {
-                Parser.jo("PreserveWhitespace=" + value.ToString());
+                Parser.SetConfig("PreserveWhitespace=" + value.ToString());
             }
         }
 
@@ -556,10 +556,10 @@ namespace App.Messaging
         /// </summary>
         protected internal virtual void EmitAttributes()
         {
-            for (int count = Parser.d(), index = 0; index < count; index++)
+            for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
             {
-                string path = Path.ToString() + "@" + Parser.RQ(index);
-                this.EmitAttribute(path, Parser.RQ(index), Parser.RL(index));
+                string path = Path.ToString() + "@" + Parser.GetAttributeLocalName(index);
+                this.EmitAttribute(path, Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
             }
         }
 
@@ -897,9 +897,9 @@ namespace App.Messaging
                         nodeStack.AddChildToAll(name);
                         if (ExpandAttributes)
                         {
-                            for (int count = Parser.d(), index = 0; index < count; index++)
+                            for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
                             {
-                                nodeStack.SetAttributeAll(Parser.RQ(index), Parser.RL(index));
+                                nodeStack.SetAttributeAll(Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
                             }
                         }
                     }
@@ -1189,10 +1189,10 @@ namespace App.Messaging
                     {
                         attributeNames.Clear();
                         attributeValues.Clear();
-                        for (int count = Parser.d(), index = 0; index < count; index++)
+                        for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
                         {
-                            attributeNames.Add(Parser.RQ(index));
-                            attributeValues.Add(Parser.RL(index));
+                            attributeNames.Add(Parser.GetAttributeLocalName(index));
+                            attributeValues.Add(Parser.GetAttributeValue(index));
                         }
                     }
                     if (matched && currentCursor != null)
@@ -1234,11 +1234,11 @@ namespace App.Messaging
                         {
                             attributeNames.Clear();
                             attributeValues.Clear();
-                            for (int count = Parser.d(), index = 0; index < count; index++)
+                            for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
                             {
-                                currentCursor.AddAttribute(Parser.RQ(index), Parser.RL(index));
-                                attributeNames.Add(Parser.RQ(index));
-                                attributeValues.Add(Parser.RL(index));
+                                currentCursor.AddAttribute(Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
+                                attributeNames.Add(Parser.GetAttributeLocalName(index));
+                                attributeValues.Add(Parser.GetAttributeValue(index));
                             }
                         }
                     }
@@ -1246,10 +1246,10 @@ namespace App.Messaging
                     {
                         attributeNames.Clear();
                         attributeValues.Clear();
-                        for (int count = Parser.d(), index = 0; index < count; index++)
+                        for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
                         {
-                            attributeNames.Add(Parser.RQ(index));
-                            attributeValues.Add(Parser.RL(index));
+                            attributeNames.Add(Parser.GetAttributeLocalName(index));
+                            attributeValues.Add(Parser.GetAttributeValue(index));
                         }
                     }
                 }
@@ -1258,9 +1258,9 @@ namespace App.Messaging
                     nodeStack.AddChildToAll(name);
                     if (ExpandAttributes)
                     {
-                        for (int count = Parser.d(), index = 0; index < count; index++)
+                        for (int count = Parser.GetAttributeCount(), index = 0; index < count; index++)
                         {
-                            nodeStack.SetAttributeAll(Parser.RQ(index), Parser.RL(index));
+                            nodeStack.SetAttributeAll(Parser.GetAttributeLocalName(index), Parser.GetAttributeValue(index));
                         }
                     }
                 }

@@ -18,11 +18,11 @@ namespace App.Messaging {
 		/// </summary>
 		public bool TryLoad(String _file) {
 			request = new XmlNavigator2(this);
-			request.H(false);
-			request.RH(false);
-			request.jo("CacheContent=false");
-			request.jo("CheckPendingException=false");
-			request.jQ(_file);
+			request.SetBuildDom(false);
+			request.SetValidate(false);
+			request.SetConfig("CacheContent=false");
+			request.SetConfig("CheckPendingException=false");
+			request.Parse(_file);
 			return errorBuffer.Length == 0;
 		}
 
