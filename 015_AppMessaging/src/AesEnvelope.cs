@@ -160,7 +160,7 @@ namespace App.Messaging {
 									string key = StringUtil.ToLower(ownerTable.GetValidName());
 
 									if (asteriskInfo.ContainsKey(key)) {
-										ColumnInfoCollection actualColumnList = asteriskInfo.r(key);
+										ColumnInfoCollection actualColumnList = asteriskInfo.Get(key);
 
 										for (int j = 0; j < actualColumnList.GetCount(); j++) {
 											sqlCollection.Add(new EvdeFen.Sql.SqlGeneralColumn(ownerTable, actualColumnList.ColumnAliasAt(j)));
@@ -182,7 +182,7 @@ namespace App.Messaging {
 													continue;
 												}
 
-												ColumnInfoCollection columnList = asteriskInfo.r(str);
+												ColumnInfoCollection columnList = asteriskInfo.Get(str);
 
 												if (columnList.GetCount() != 0) {
 													EvdeFen.Sql.ColumnInfo firstColumn = columnList.ColumnAt(0);
@@ -322,7 +322,7 @@ namespace App.Messaging {
 				}
 
 				aliases.Add(str);
-				tableColumns.A(str, column);
+				tableColumns.Put(str, column);
 				// The rebuilt table carries the expanded subquery while keeping the original name,
 				// alias, joins and cross apply.
 				table = new EvdeFen.Sql.SqlTable(source.GetCatalog(), source.GetSchema(), source.GetName(), source.GetAlias(), source.GetJoin(), source.GetNestedJoin(), select, source.GetTableValueFunction(), source.GetCrossApply());
@@ -336,7 +336,7 @@ namespace App.Messaging {
 				}
 
 				if (columnMap != null && columnMap.ContainsKey(str2)) {
-					ColumnInfoCollection columnInfos = columnMap.r(str2);
+					ColumnInfoCollection columnInfos = columnMap.Get(str2);
 					EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> sqlCollection = new EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>();
 
 					for (int i = 0; i < columnInfos.GetCount(); i++) {
@@ -365,7 +365,7 @@ namespace App.Messaging {
 					}
 
 					aliases.Add(StringUtil.ToLower(source.GetAlias()));
-					tableColumns.A(StringUtil.ToLower(source.GetAlias()), sqlCollection);
+					tableColumns.Put(StringUtil.ToLower(source.GetAlias()), sqlCollection);
 					// Cross-apply columns are registered after the base table, so they follow its
 					// columns in a bare * expansion.
 					AddCrossApplyColumns(source, tableColumns, aliases);
@@ -385,14 +385,14 @@ namespace App.Messaging {
 				join = new EvdeFen.Sql.SqlJoin(join.GetJoinType(), joined, join.GetCondition(), join.IsEach(), join.HasOuter());
 				table = new EvdeFen.Sql.SqlTable(table.GetCatalog(), table.GetSchema(), table.GetName(), table.GetAlias(), join, table.GetNestedJoin(), table.GetQuery(), table.GetTableValueFunction(), table.GetCrossApply());
 
-				if (joinColumns.x() > 0) {
+				if (joinColumns.GetCount() > 0) {
 					using (ItemEnumerator2<string> enumerator = joinAliases.Iterate()) {
 						while (enumerator.MoveNext()) {
 							string str4 = enumerator.s;
-							EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> value = joinColumns.r(str4);
+							EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> value = joinColumns.Get(str4);
 
 							if (!tableColumns.ContainsKey(str4)) {
-								tableColumns.A(str4, value);
+								tableColumns.Put(str4, value);
 								aliases.Add(str4);
 							}
 						}
@@ -420,7 +420,7 @@ namespace App.Messaging {
 			}
 
 			aliases.Add(StringUtil.ToLower(crossApply.GetAlias()));
-			tableColumns.A(StringUtil.ToLower(crossApply.GetAlias()), columns);
+			tableColumns.Put(StringUtil.ToLower(crossApply.GetAlias()), columns);
 		}
 
 		private static EvdeFen.Sql.SqlQueryStatement ExpandStatement(EvdeFen.Sql.SqlQueryStatement statement, KeyValueMap<string, ColumnInfoCollection> columnMap, StatementBase owner) {
@@ -448,7 +448,7 @@ namespace App.Messaging {
 					columnMap = owner.GetColumnMap();
 				}
 
-				if (columnMap == null || columnMap.x() <= 0) {
+				if (columnMap == null || columnMap.GetCount() <= 0) {
 					return statement;
 				} else {
 					// Tables must be expanded before the select list, because that step fills
@@ -474,17 +474,17 @@ namespace App.Messaging {
 								}
 
 								if (tableColumns.ContainsKey(key)) {
-									foreach (EvdeFen.Sql.SqlColumn item3 in tableColumns.r(key)) {
+									foreach (EvdeFen.Sql.SqlColumn item3 in tableColumns.Get(key)) {
 										sqlCollection.Add(item3);
 									}
 								}
-							} else if (tableColumns.x() > 0) {
+							} else if (tableColumns.GetCount() > 0) {
 								// A bare * emits every registered alias's columns in FROM order.
 								using (ItemEnumerator2<string> enumerator2 = aliases.Iterate()) {
 									while (enumerator2.MoveNext()) {
 										string key2 = enumerator2.s;
 
-										foreach (EvdeFen.Sql.SqlColumn item5 in tableColumns.r(key2)) {
+										foreach (EvdeFen.Sql.SqlColumn item5 in tableColumns.Get(key2)) {
 											sqlCollection.Add(item5);
 										}
 									}
@@ -630,7 +630,7 @@ namespace App.Messaging {
 								string str3 = tableName.ToLower();
 
 								if (!result.ContainsKey(str3)) {
-									result.A(str3, columns);
+									result.Put(str3, columns);
 								}
 							}
 

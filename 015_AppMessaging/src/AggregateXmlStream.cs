@@ -187,13 +187,13 @@ namespace App.Messaging
 			}
 			// Joined columns are written after the walk, so each holds every repeated value of the
 			// record, not only the first.
-			if (joined.x() > 0)
+			if (joined.GetCount() > 0)
 			{
-				IReadable keys = joined.F();
+				IReadable keys = joined.GetKeys();
 				while (keys.HasValue())
 				{
 					string key = (string) keys.GetValueObject();
-					SetValue(key, (joined.r(key)).ToString());
+					SetValue(key, (joined.Get(key)).ToString());
 				}
 			}
 			ItemList2<XmlTreeBuilder> children = node.GetChildren();
@@ -214,7 +214,7 @@ namespace App.Messaging
 		{
 			// Paths absent from the index map get -1, which takes the first branch only if
 			// XmlTreeBuilder.Absent equals -1.
-			int kind = indexes.ContainsKey(element.GetName()) ? indexes.r(element.GetName()) : -1;
+			int kind = indexes.ContainsKey(element.GetName()) ? indexes.Get(element.GetName()) : -1;
 			if (kind == XmlTreeBuilder.Absent)
 			{
 				SetValue(path, element.GetFirstValue());
@@ -236,19 +236,19 @@ namespace App.Messaging
 				{
 					// Without KeepValues a single element becomes one aggregated column holding
 					// its first value and its children are skipped.
-					aggregatedKeys.A(path, "");
+					aggregatedKeys.Put(path, "");
 					SetValue(path, element.GetFirstValue());
 					return;
 				}
 			}
 			else if (kind == XmlTreeBuilder.Repeated)
 			{
-				aggregatedKeys.A(path, "");
+				aggregatedKeys.Put(path, "");
 				if (!joined.ContainsKey(path))
 				{
-					joined.A(path, new TextBuilder());
+					joined.Put(path, new TextBuilder());
 				}
-				TextBuilder text = joined.r(path);
+				TextBuilder text = joined.Get(path);
 				// Values are separated by CRLF only when joinLines is set; otherwise they are
 				// concatenated directly.
 				if (joinLines && text.Length > 0)
@@ -263,12 +263,12 @@ namespace App.Messaging
 					int count = 0;
 					if (!counters.ContainsKey(path))
 					{
-						counters.A(path, count);
+						counters.Put(path, count);
 					}
 					else
 					{
-						count = counters.r(path) + 1;
-						counters.A(path, count);
+						count = counters.Get(path) + 1;
+						counters.Put(path, count);
 					}
 					// A negative limit means no cap; a limit of 3 writes [0] to [2] and drops
 					// later occurrences from indexed columns while still joining them.
@@ -284,7 +284,7 @@ namespace App.Messaging
 						}
 						if (!KeepValues)
 						{
-							aggregatedKeys.A(path, "");
+							aggregatedKeys.Put(path, "");
 							SetValue(path, element.GetFirstValue());
 							return;
 						}

@@ -2388,7 +2388,7 @@ namespace App.Messaging
 				{
 					string name = names.s;
 					string value = connection.GetConnectionProperty(name);
-					properties.A(StringUtil.ToLower(name), value);
+					properties.Put(StringUtil.ToLower(name), value);
 				}
 			}
 			connectionString = BuildConnectionString(properties);
@@ -2419,7 +2419,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				properties.L(name, value);
+				properties.Put(name, value);
 			}
 		}
 

@@ -172,7 +172,7 @@ namespace App.Messaging {
             BatchOperationManager.CheckBatchKeys(parser, this.connection);
             if (sqlStatement != null)
             {
-                this.checkedStatements.A(sqlStatement, "true");
+                this.checkedStatements.Put(sqlStatement, "true");
             }
         }
 

@@ -11,13 +11,13 @@
  	{
  		public override void ResetState()
  		{
- 			SelectQueryExpander.SplitColumns.A("productcategories", new string[] { "BrandCode"});
- 			SelectQueryExpander.SplitColumns.A("productoptionitems", new string[] { "BrandCode"});
-			SelectQueryExpander.SplitColumns.A("productselectoptions", new string[] { "BrandCode"});
+ 			SelectQueryExpander.SplitColumns.Put("productcategories", new string[] { "BrandCode"});
+ 			SelectQueryExpander.SplitColumns.Put("productoptionitems", new string[] { "BrandCode"});
+			SelectQueryExpander.SplitColumns.Put("productselectoptions", new string[] { "BrandCode"});
 
-			SelectQueryExpander.SplitColumns.A("productoptiongroupitems", new string[] { "BrandCode"});
-			SelectQueryExpander.SplitColumns.A("productnameoptiongroups", new string[] { "BrandCode"});
-			SelectQueryExpander.SplitColumns.A("productmembergroupprices", new string[] { "BrandCode"});
+			SelectQueryExpander.SplitColumns.Put("productoptiongroupitems", new string[] { "BrandCode"});
+			SelectQueryExpander.SplitColumns.Put("productnameoptiongroups", new string[] { "BrandCode"});
+			SelectQueryExpander.SplitColumns.Put("productmembergroupprices", new string[] { "BrandCode"});
  		}
 	}
  }

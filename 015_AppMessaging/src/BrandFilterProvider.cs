@@ -18,7 +18,7 @@ using EvdeFen.Sql;
 
 			 if (StringHelper.EqualsIgnoreCase(tableName, "productselectoptions") || StringHelper.EqualsIgnoreCase(tableName, "productcategories") || StringHelper.EqualsIgnoreCase(tableName, "productoptionitems") || StringHelper.EqualsIgnoreCase(tableName, "productoptiongroupitems") || StringHelper.EqualsIgnoreCase(tableName, "productmembergroupprices") || StringHelper.EqualsIgnoreCase(tableName, "productnameoptiongroups"))
 			 {
-				 if (this.filters.r("brandcode") == null || !this.IsFilterOperator(this.filters.r("brandcode").GetComparison()))
+				 if (this.filters.Get("brandcode") == null || !this.IsFilterOperator(this.filters.Get("brandcode").GetComparison()))
 					 requirements.Add(new JoinRequirement("BrandCode", "products", "BrandCode"));
 			 }
 

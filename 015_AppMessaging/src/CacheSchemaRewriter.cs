@@ -82,7 +82,7 @@ namespace App.Messaging {
 						string key = table.GetName().ToLower();
 
 						if (!_cacheTables.Contains(key)) {
-							_cacheTables.A(key, new EvdeFen.Sql.SqlTable(null, _cacheCatalog, newTableName, null, null, null, null, null));
+							_cacheTables.Put(key, new EvdeFen.Sql.SqlTable(null, _cacheCatalog, newTableName, null, null, null, null, null));
 						}
 					}
 				}else {
@@ -128,9 +128,9 @@ namespace App.Messaging {
 				}
 
 				if (_renamedColumnMap.ContainsKey(tableName)) {
-					KeyValueMap<string, string> column2ColumnMap = _renamedColumnMap.r(tableName);
+					KeyValueMap<string, string> column2ColumnMap = _renamedColumnMap.Get(tableName);
 					if (column2ColumnMap.ContainsKey(column.GetColumnName())) {
-						columnName = column2ColumnMap.r(column.GetColumnName());
+						columnName = column2ColumnMap.Get(column.GetColumnName());
 					}
 				}
 
@@ -179,20 +179,20 @@ namespace App.Messaging {
 			KeyValueMap<string, KeyValueMap<string, string>> table2AllConflictedColumnsMap = new KeyValueMap<string, KeyValueMap<string, string>>();
 
 			// find out all claimed columns
-			if (tableColumnMap != null && tableColumnMap.x() > 0) {
-				IReadable it = tableColumnMap.F();
+			if (tableColumnMap != null && tableColumnMap.GetCount() > 0) {
+				IReadable it = tableColumnMap.GetKeys();
 				while (it.HasValue()) {
 					string table = (string)it.GetValueObject();
-					ColumnInfoCollection columns = tableColumnMap.r(table);
+					ColumnInfoCollection columns = tableColumnMap.Get(table);
 					List<string> conflictedColumns = new List<string>();
 					KeyValueMap<string, string> column2ColumnMap = new KeyValueMap<string, string>();
-					table2AllConflictedColumnsMap.A(table, column2ColumnMap);
+					table2AllConflictedColumnsMap.Put(table, column2ColumnMap);
 
 					for (int i = 0; i < columns.GetCount(); i++) {
 						EvdeFen.Sql.ColumnInfo columnInfo = columns.ColumnAt(i);
 						string newColumnName = GetUnItentifiedColumn(conflictedColumns, columnInfo.GetColumnName(), _maxColumnSize, _ignoreVowels);
 						conflictedColumns.Add(newColumnName);
-						column2ColumnMap.A(columnInfo.GetColumnName(), newColumnName);
+						column2ColumnMap.Put(columnInfo.GetColumnName(), newColumnName);
 					}
 				}
 			}
@@ -214,26 +214,26 @@ namespace App.Messaging {
 					KeyValueMap<string, string> column2ColumnMap;
 					if (!table2CachedColumnsMap.ContainsKey(tableName)) {
 						columnList = new List<string>();
-						table2CachedColumnsMap.A(tableName, columnList);
+						table2CachedColumnsMap.Put(tableName, columnList);
 						if (!table2AllConflictedColumnsMap.ContainsKey(tableName)) {
 							column2ColumnMap = new KeyValueMap<string, string>();
-							table2AllConflictedColumnsMap.A(tableName, column2ColumnMap);
+							table2AllConflictedColumnsMap.Put(tableName, column2ColumnMap);
 						} else {
-							column2ColumnMap = table2AllConflictedColumnsMap.r(tableName);
+							column2ColumnMap = table2AllConflictedColumnsMap.Get(tableName);
 						}
 					} else {
-						columnList = table2CachedColumnsMap.r(tableName);
-						column2ColumnMap = table2AllConflictedColumnsMap.r(tableName);
+						columnList = table2CachedColumnsMap.Get(tableName);
+						column2ColumnMap = table2AllConflictedColumnsMap.Get(tableName);
 					}
 
 					if (column.HasAlias() && _keepSchema) {
 						string newColumnName = GetUnItentifiedColumn(columnList, column.GetAlias(), _maxColumnSize, _ignoreVowels);
 						columnList.Add(newColumnName);
-						column2ColumnMap.A(column.GetAlias(), newColumnName);
+						column2ColumnMap.Put(column.GetAlias(), newColumnName);
 					}else if (!column2ColumnMap.Contains(column.GetColumnName())) {
 						string newColumnName = GetUnItentifiedColumn(columnList, column.GetColumnName(), _maxColumnSize, _ignoreVowels);
 						columnList.Add(newColumnName);
-						column2ColumnMap.A(column.GetColumnName(), newColumnName);
+						column2ColumnMap.Put(column.GetColumnName(), newColumnName);
 					}
 				}
 			}

@@ -363,7 +363,7 @@ namespace App.Messaging {
       EvdeFen.Sql.IDataAccess transaction = Connection.GetDataAccessFor(true);
       transaction.Connect();
       transaction.BeginTransaction();
-      OpenTransactions.A(key, transaction);
+      OpenTransactions.Put(key, transaction);
     }
     if (Logger != null) {
       Logger.Log(3, "", "The transaction '" + transactionId + "' is opened.");
@@ -400,13 +400,13 @@ namespace App.Messaging {
       EvdeFen.Sql.IDataAccess transaction;
       string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
-        transaction = OpenTransactions.r(key);
+        transaction = OpenTransactions.Get(key);
       } else {
         throw ErrorFactory2.E("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
       }
       transaction.CommitTransaction();
       transaction.Disconnect();
-      OpenTransactions.k(key);
+      OpenTransactions.RemoveKey(key);
     }
     if (Logger != null) {
       Logger.Log(3, "", "The transaction '" + transactionId + "' is committed.");
@@ -443,13 +443,13 @@ namespace App.Messaging {
       EvdeFen.Sql.IDataAccess transaction;
       string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
-        transaction = OpenTransactions.r(key);
+        transaction = OpenTransactions.Get(key);
       } else {
         throw ErrorFactory2.E("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
       }
       transaction.RollbackTransaction();
       transaction.Disconnect();
-      OpenTransactions.k(key);
+      OpenTransactions.RemoveKey(key);
     }
     if (Logger != null) {
       Logger.Log(3, "", "The transaction '" + transactionId + "' is rollbacked.");
@@ -578,9 +578,9 @@ namespace App.Messaging {
       EvdeFen.Sql.SqlTable table = queryStatement.GetTable();
       string key = StringUtil.ToLower(table.GetFullName());
       if (!tableColumns.ContainsKey(key)) {
-        tableColumns.A(key, new ColumnInfoCollection(Connection.GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName())));
+        tableColumns.Put(key, new ColumnInfoCollection(Connection.GetColumns(table.GetCatalog(), table.GetSchema(), table.GetName())));
       }
-      map = tableColumns.r(key);
+      map = tableColumns.Get(key);
     }
 
     EvdeFen.Sql.SqlBuilder builder = EvdeFen.Sql.SqlBuilder.CreateBuilder();
@@ -696,7 +696,7 @@ namespace App.Messaging {
       string key = StringUtil.ToUpperCase(transactionId);
       lock (OpenTransactions) {
         if (OpenTransactions.ContainsKey(key)) {
-          return OpenTransactions.r(key);
+          return OpenTransactions.Get(key);
         }
       }
     }

@@ -94,7 +94,7 @@ namespace App.Messaging {
 
 					ColumnInfo[] columns = GetActiveDataAccess().GetColumns(catalog, schema, name);
 					if (columns != null && columns.Length > 0) {
-						map.A(tbl.GetName().ToLower(), new ColumnInfoCollection(columns));
+						map.Put(tbl.GetName().ToLower(), new ColumnInfoCollection(columns));
 					}
 				}
 
@@ -154,7 +154,7 @@ namespace App.Messaging {
 		private IResultSet ExecuteSelect() {
 			GetColumnMap();
 			// Without the column schema, wildcards cannot be expanded, so execution stops here.
-			if (columnMap == null || columnMap.x() == 0) {
+			if (columnMap == null || columnMap.GetCount() == 0) {
 				throw ErrorFactory2.E("ExecutionException", "Unable to get schema.");
 			}
 
@@ -288,7 +288,7 @@ namespace App.Messaging {
 							if (StringUtil.EqualsIgnoreCase(name, JsonFunctions[j])) {
 								string alias = StringUtil.ToLower(aFormulas.GetAlias());
 								FormulaEvaluator fx = FormulaEvaluator.Create(connection, s, aFormulas, s.GetTableName(), null, null);
-								formulas.A(alias, fx);
+								formulas.Put(alias, fx);
 							}
 						}
 					}
@@ -299,7 +299,7 @@ namespace App.Messaging {
 				string alias = StringUtil.ToLower(aName);
 
 				if (formulas.ContainsKey(alias)) {
-					return formulas.r(alias);
+					return formulas.Get(alias);
 				}
 
 				return null;

@@ -17,7 +17,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.stores.ContainsKey(this.cacheKey))
 				{
-					CachingDataAccess.stores.r(this.cacheKey).Acquire();
+					CachingDataAccess.stores.Get(this.cacheKey).Acquire();
 				}
 			}
 		}
@@ -39,7 +39,7 @@ namespace App.Messaging
 			string text = this.GetCacheKey();
 			// The first lookup is made without the lock for speed; a miss is rechecked under the
 			// lock so two callers cannot create two stores for one key.
-			SchemaCache schemaCache = CachingDataAccess.stores.r(text);
+			SchemaCache schemaCache = CachingDataAccess.stores.Get(text);
 			if (schemaCache != null)
 			{
 				return schemaCache;
@@ -48,14 +48,14 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.stores.ContainsKey(text))
 				{
-					schemaCache = CachingDataAccess.stores.r(text);
+					schemaCache = CachingDataAccess.stores.Get(text);
 				}
 				else
 				{
 					// A new store is bound to the connection's current catalog and schema and to
 					// the duration read at construction.
 					schemaCache = new SchemaCache(this.connection.GetCatalogName(), this.connection.GetSchemaName(), this.cacheDuration);
-					CachingDataAccess.stores.A(text, schemaCache);
+					CachingDataAccess.stores.Put(text, schemaCache);
 				}
 			}
 			return schemaCache;
@@ -741,23 +741,23 @@ namespace App.Messaging
 				// store held only here is moved to the new key as is.
 				if (!this.cacheKey.Equals(text) && CachingDataAccess.stores.ContainsKey(this.cacheKey))
 				{
-					SchemaCache schemaCache = CachingDataAccess.stores.r(this.cacheKey);
+					SchemaCache schemaCache = CachingDataAccess.stores.Get(this.cacheKey);
 					if (schemaCache.GetRefCount() > 1)
 					{
 						schemaCache.Release();
 						if (CachingDataAccess.stores.ContainsKey(text))
 						{
-							CachingDataAccess.stores.r(text).Acquire();
+							CachingDataAccess.stores.Get(text).Acquire();
 						}
 						else
 						{
-							CachingDataAccess.stores.A(text, schemaCache.Snapshot());
+							CachingDataAccess.stores.Put(text, schemaCache.Snapshot());
 						}
 					}
 					else
 					{
-						CachingDataAccess.stores.k(this.cacheKey);
-						CachingDataAccess.stores.A(text, schemaCache);
+						CachingDataAccess.stores.RemoveKey(this.cacheKey);
+						CachingDataAccess.stores.Put(text, schemaCache);
 					}
 					this.cacheKey = text;
 				}
@@ -773,7 +773,7 @@ namespace App.Messaging
 			{
 				if (CachingDataAccess.stores.ContainsKey(this.cacheKey))
 				{
-					CachingDataAccess.stores.r(this.cacheKey).Release();
+					CachingDataAccess.stores.Get(this.cacheKey).Release();
 				}
 			}
 		}

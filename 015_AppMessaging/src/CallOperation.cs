@@ -542,12 +542,12 @@ namespace App.Messaging
 				if (operation.outputParam != null && operation.outputReference != null)
 				{
 					string outputItem = MirorelHelpers.NormalizeItemName(operation.outputParam.Evaluate(context));
-					context.GetItems().L(outputItem, operation.outputReference);
+					context.GetItems().Put(outputItem, operation.outputReference);
 				}
 				if (operation.metaParam != null && operation.metaOutputReference != null)
 				{
 					string metaItem = MirorelHelpers.NormalizeItemName(operation.metaParam.Evaluate(context));
-					context.GetItems().L(metaItem, operation.metaOutputReference);
+					context.GetItems().Put(metaItem, operation.metaOutputReference);
 				}
 				// Raised last so that every scope and item cleanup above has already run.
 				if (operation.pendingException != null)
@@ -1016,14 +1016,14 @@ namespace App.Messaging
 				// The result record is linked to the caller's output record and temporarily bound
 				// under the output name. RunOperation's finally restores the caller's record.
 				resultContext.LinkTo(outputReference);
-				context.GetItems().L(outputItem, resultContext);
+				context.GetItems().Put(outputItem, resultContext);
 			}
 			if (metaParam != null)
 			{
 				string metaItem = MirorelHelpers.NormalizeItemName(metaParam.Evaluate(context));
 				metaOutputReference = context.EnsureItem(metaItem);
 				metaReference.LinkTo(metaOutputReference);
-				context.GetItems().L(metaItem, metaReference);
+				context.GetItems().Put(metaItem, metaReference);
 			}
 			if (feedName != null || isPaged)
 			{
@@ -1137,7 +1137,7 @@ namespace App.Messaging
 			{
 				ConnectionOptions options = MirorelHelpers.ParseMirorelName(feedName);
 				context.EnsureItem("_feeds").AppendAttr(options.Scheme, cacheKey);
-				context.Values.L(cacheKey, savedFeeds);
+				context.Values.Put(cacheKey, savedFeeds);
 			}
 		}
 		public string ToText()

@@ -169,7 +169,7 @@ namespace App.Messaging {
 
               // An unqualified column uses defaultInfo; a table alias is looked up lower-cased in
               // tableInfos.
-              ColumnInfoCollection info = StringUtil.IsNullOrEmpty(auxStr) ? defaultInfo : tableInfos.r(auxStr.ToLower());
+              ColumnInfoCollection info = StringUtil.IsNullOrEmpty(auxStr) ? defaultInfo : tableInfos.Get(auxStr.ToLower());
 
               if (info != null)
               {

@@ -66,7 +66,7 @@ namespace App.Messaging
 					{
 						KeyValueMap<string, SchemaEntry> hashTable = (KeyValueMap<string, SchemaEntry>)m_haschSchemaData.Clone();
 
-						hashTable.k(strKeySchema);
+						hashTable.RemoveKey(strKeySchema);
 
 						m_haschSchemaData = hashTable;
 
@@ -141,7 +141,7 @@ namespace App.Messaging
 
 			if (m_haschSchemaData.ContainsKey(strKeySchema))
 			{
-				schemaProperty = m_haschSchemaData.r(strKeySchema);
+				schemaProperty = m_haschSchemaData.Get(strKeySchema);
 			}
 			return schemaProperty;
 		}
@@ -154,12 +154,12 @@ namespace App.Messaging
 		{
 			ItemList<SchemaEntry> dbSchemaList = new ItemList<SchemaEntry>();
 
-			IReadable ie = m_haschSchemaData.F();
+			IReadable ie = m_haschSchemaData.GetKeys();
 
 			while (ie.HasValue())
 			{
 				string strKeySchema = (string)ie.GetValueObject();
-				dbSchemaList.Add(m_haschSchemaData.r(strKeySchema));
+				dbSchemaList.Add(m_haschSchemaData.Get(strKeySchema));
 			}
 			return dbSchemaList;
 		}
@@ -179,14 +179,14 @@ namespace App.Messaging
 
 				if (!m_haschSchemaData.ContainsKey(strKeySchema))
 				{
-					m_haschSchemaData.A(strKeySchema,
+					m_haschSchemaData.Put(strKeySchema,
 						new SchemaEntry((SchemaInfo)columnInfo));
 				}
 				else
 				{
-					m_haschSchemaData.k(strKeySchema);
+					m_haschSchemaData.RemoveKey(strKeySchema);
 
-					m_haschSchemaData.A(strKeySchema, new SchemaEntry((SchemaInfo)columnInfo));
+					m_haschSchemaData.Put(strKeySchema, new SchemaEntry((SchemaInfo)columnInfo));
 				}
 			}
 			else
@@ -200,7 +200,7 @@ namespace App.Messaging
 				if (m_haschSchemaData.ContainsKey(stKeySchema))
 				{
 					schemaProperty
-						= m_haschSchemaData.r(stKeySchema);
+						= m_haschSchemaData.Get(stKeySchema);
 				}
 				else
 				{
@@ -209,7 +209,7 @@ namespace App.Messaging
 					schemaProperty
 						= new SchemaEntry(new SchemaInfo(m_strCatalog, strSchema, (PropertyMap)null));
 
-					m_haschSchemaData.A(stKeySchema, schemaProperty);
+					m_haschSchemaData.Put(stKeySchema, schemaProperty);
 				}
 
 				// プロパティを保存します.

@@ -63,13 +63,13 @@ namespace App.Messaging
 				// schemas under it.
 				if (!m_hashDBProperty.ContainsKey(strKeyCatalog))
 				{
-					m_hashDBProperty.A(strKeyCatalog, new CatalogEntry(strDBObjectList[i]));
+					m_hashDBProperty.Put(strKeyCatalog, new CatalogEntry(strDBObjectList[i]));
 				}
 				else
 				{
-					m_hashDBProperty.k(strKeyCatalog);
+					m_hashDBProperty.RemoveKey(strKeyCatalog);
 
-					m_hashDBProperty.A(strKeyCatalog, new CatalogEntry(strDBObjectList[i]));
+					m_hashDBProperty.Put(strKeyCatalog, new CatalogEntry(strDBObjectList[i]));
 				}
 			}
 		}
@@ -102,7 +102,7 @@ namespace App.Messaging
 						// drops to Partial because the list is now missing one entry.
 						KeyValueMap<string, CatalogEntry> hashTable = (KeyValueMap<string, CatalogEntry>)m_hashDBProperty.Clone();
 
-						hashTable.k(strKeyCatalog);
+						hashTable.RemoveKey(strKeyCatalog);
 
 						m_hashDBProperty = hashTable;
 
@@ -149,7 +149,7 @@ namespace App.Messaging
 
 			if (m_hashDBProperty.ContainsKey(strKeyCatalog))
 			{
-				dbProperty = m_hashDBProperty.r(strKeyCatalog);
+				dbProperty = m_hashDBProperty.Get(strKeyCatalog);
 			}
 			return dbProperty;
 		}
@@ -162,12 +162,12 @@ namespace App.Messaging
 		{
 			ItemList<CatalogEntry> dbPropertyList = new ItemList<CatalogEntry>();
 
-			IReadable ie = m_hashDBProperty.F();
+			IReadable ie = m_hashDBProperty.GetKeys();
 
 			while (ie.HasValue())
 			{
 				string strKeyCatalog = (string)ie.GetValueObject();
-				dbPropertyList.Add(m_hashDBProperty.r(strKeyCatalog));
+				dbPropertyList.Add(m_hashDBProperty.Get(strKeyCatalog));
 			}
 			return dbPropertyList;
 		}
@@ -186,14 +186,14 @@ namespace App.Messaging
 
 			if (m_hashDBProperty.ContainsKey(strKeyCatalog))
 			{
-				dbProperty = m_hashDBProperty.r(strKeyCatalog);
+				dbProperty = m_hashDBProperty.Get(strKeyCatalog);
 			}
 			else
 			{
 				// Creates the catalog on first store and keeps the caller's spelling as the name,
 				// while the key is upper-cased.
 				dbProperty = new CatalogEntry(strCatalog);
-				m_hashDBProperty.A(strKeyCatalog, dbProperty);
+				m_hashDBProperty.Put(strKeyCatalog, dbProperty);
 			}
 
 			// プロパティを保存します.

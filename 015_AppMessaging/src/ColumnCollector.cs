@@ -47,9 +47,9 @@ private static void CollectFromCondition( ItemList<EvdeFen.Sql.SqlColumn> column
 // sides. For a.Id = b.ID neither column is added. Unmatched right columns are added first, then
 // unmatched left ones.
 ItemList<EvdeFen.Sql.SqlColumn> leftColumns = new ItemList<EvdeFen.Sql.SqlColumn>( );ItemList<EvdeFen.Sql.SqlColumn> rightColumns = new ItemList<EvdeFen.Sql.SqlColumn>( );CollectFromExpression(leftColumns,condition.GetLeft());CollectFromExpression(rightColumns,condition.GetRight());KeyValueMap<string,EvdeFen.Sql.SqlColumn> leftByName = new KeyValueMap<string,EvdeFen.Sql.SqlColumn>( );KeyValueMap<string,EvdeFen.Sql.SqlColumn> matchedByName = new KeyValueMap<string,EvdeFen.Sql.SqlColumn>( );foreach( EvdeFen.Sql.SqlColumn leftColumn in leftColumns )
-{string name = leftColumn.GetColumnName().ToLower();leftByName.A(name,leftColumn);}
+{string name = leftColumn.GetColumnName().ToLower();leftByName.Put(name,leftColumn);}
 foreach( EvdeFen.Sql.SqlColumn rightColumn in rightColumns )
-{string name = rightColumn.GetColumnName().ToLower();if(leftByName.ContainsKey(name)){matchedByName.A(name,rightColumn);}else{columns.Add(rightColumn);}
+{string name = rightColumn.GetColumnName().ToLower();if(leftByName.ContainsKey(name)){matchedByName.Put(name,rightColumn);}else{columns.Add(rightColumn);}
 }
 foreach( EvdeFen.Sql.SqlColumn leftColumn in leftColumns )
 {string name = leftColumn.GetColumnName().ToLower();if(!matchedByName.ContainsKey(name)){columns.Add(leftColumn);}
@@ -71,7 +71,7 @@ public static string GetOrCreate( StatementBase statement,DateValue owner)
 /// 017's statements (a REPLICATE run) register under their connection's id the same way.
 /// </summary>
 public static string GetOrCreate( EvdeFen.Sql.IDataStatement statement,string connectionId,DateValue owner)
-{lock(entries){RegistryEntry entry = FindByStatement(statement);if(entry==null){entry = new RegistryEntry(statement,connectionId,owner);entries.A(entry.Id,entry);}
+{lock(entries){RegistryEntry entry = FindByStatement(statement);if(entry==null){entry = new RegistryEntry(statement,connectionId,owner);entries.Put(entry.Id,entry);}
 return entry.Id;}
 }
 /// <summary>
@@ -81,7 +81,7 @@ return entry.Id;}
 /// </summary>
 public static RegistryEntry[] FindEntries( string signature,string id)
 {lock(entries){ItemList<RegistryEntry> found = new ItemList<RegistryEntry>( );if(!StringUtil.IsNullOrEmpty(id)){RegistryEntry entry = GetEntry(id);if(entry!=null&&(signature==null||StringUtil.EqualsIgnoreCase(entry.Signature,signature))){found.Add(entry.Clone());}
-}else{IReadable keys = entries.F();while(keys.HasValue()){RegistryEntry candidate = entries.r((string)keys.GetValueObject());if(signature==null||StringUtil.EqualsIgnoreCase(signature,candidate.Signature)){if(id==null||StringUtil.EqualsIgnoreCase(id,candidate.Id)){found.Add(candidate.Clone());}
+}else{IReadable keys = entries.GetKeys();while(keys.HasValue()){RegistryEntry candidate = entries.Get((string)keys.GetValueObject());if(signature==null||StringUtil.EqualsIgnoreCase(signature,candidate.Signature)){if(id==null||StringUtil.EqualsIgnoreCase(id,candidate.Id)){found.Add(candidate.Clone());}
 }
 }
 }
@@ -103,18 +103,18 @@ public static void AddUsage( string id,long count)
 }
 }
 public static void Remove( string id)
-{lock(entries){if(entries.ContainsKey(id)){entries.k(id);}
+{lock(entries){if(entries.ContainsKey(id)){entries.RemoveKey(id);}
 }
 }
 /// <summary>
 /// Takes no lock of its own. GetOrCreate calls it while already holding the entries lock.
 /// </summary>
 public static RegistryEntry FindByStatement( EvdeFen.Sql.IDataStatement statement)
-{IReadable keys = entries.F();while(keys.HasValue()){RegistryEntry entry = entries.r((string)keys.GetValueObject());if(statement==entry.GetStatement()){return entry;}
+{IReadable keys = entries.GetKeys();while(keys.HasValue()){RegistryEntry entry = entries.Get((string)keys.GetValueObject());if(statement==entry.GetStatement()){return entry;}
 }
 return null;}
 private static RegistryEntry GetEntry( string id)
-{lock(entries){if(entries.ContainsKey(id)){return entries.r(id);}
+{lock(entries){if(entries.ContainsKey(id)){return entries.Get(id);}
 return null;}
 }
 public StatementRegistry( ){}private static KeyValueMap<string,RegistryEntry> entries = new KeyValueMap<string,RegistryEntry>();}
@@ -211,7 +211,7 @@ public ConnectionBase GetLog( ){return this.log;}
 /// Only string sources are looked up. Any other source, or a name that is not registered, yields
 /// null.
 /// </summary>
-protected internal CachedQuery FindCachedQuery( ){CachedQuery query = null;if(this.source is string){if(DataAccessRegistry.AdditionalStatementTypes!=null&&DataAccessRegistry.AdditionalStatementTypes.ContainsKey((string)this.source)){query = (CachedQuery)PlatformUtils.CreateInstance(DataAccessRegistry.AdditionalStatementTypes.r((string)this.source));}
+protected internal CachedQuery FindCachedQuery( ){CachedQuery query = null;if(this.source is string){if(DataAccessRegistry.AdditionalStatementTypes!=null&&DataAccessRegistry.AdditionalStatementTypes.ContainsKey((string)this.source)){query = (CachedQuery)PlatformUtils.CreateInstance(DataAccessRegistry.AdditionalStatementTypes.Get((string)this.source));}
 }
 return query;}
 }
@@ -237,7 +237,7 @@ else{this.queryId = "";}
 public override  void  Flush(   ){this.slot = AcquireSlot(this.log,this.queryId);try{ResolvedObjectName name = this.executor.ResolveObjectName((string)this.source);if(name!=null){PropertyMap options = this.parameters;if(options==null){options = new PropertyMap( );}
 // When parameters were supplied, the slot key is written into the caller's own map, not into a
 // copy.
-options.L("iterator@key",System.Convert.ToString(this.slot));this.iterator = this.executor.BuildResult(this.connection,name,options,this.eventTarget);}
+options.Put("iterator@key",System.Convert.ToString(this.slot));this.iterator = this.executor.BuildResult(this.connection,name,options,this.eventTarget);}
 if(this.iterator!=null){this.iterator.SetOverflowPolicy(1);this.iterator.SetTimeoutSeconds(-1);if(this.eventTarget is ISizeLimited){this.iterator.SetStateListener((ISizeLimited)this.eventTarget);}
 }
 }
@@ -250,7 +250,7 @@ finally{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot
 }
 public static ItemList<string> ListIteratorKeys( EvdeFen.Sql.IDataConnection connection)
 {string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("CoreException","Unknown connection: _userconnection is not defined");}
-lock(slotPools){if(slotPools.ContainsKey(userConnection)){return slotPools.r(userConnection).TakeReleased();}
+lock(slotPools){if(slotPools.ContainsKey(userConnection)){return slotPools.Get(userConnection).TakeReleased();}
 }
 return new ItemList<string>( );}
 /// <summary>
@@ -264,13 +264,13 @@ private static int AcquireSlot( EvdeFen.Sql.IDataConnection connection,string qu
 {Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("mirorel:pageresult:acquire page","Unknown connection: _userconnection is not defined");}
 // One semaphore exists per user connection and query id, sized by MaxThreads (default 5). Its size
 // is fixed when it is first created.
-string key = userConnection + ":" + queryId;IteratorSlotPool pool;lock(semaphores){if(!semaphores.ContainsKey(key)){int maxThreads = GetMaxThreads(connection);semaphore = new Semaphore(maxThreads,maxThreads);semaphores.A(key,semaphore);}
-else{semaphore = semaphores.r(key);}
+string key = userConnection + ":" + queryId;IteratorSlotPool pool;lock(semaphores){if(!semaphores.ContainsKey(key)){int maxThreads = GetMaxThreads(connection);semaphore = new Semaphore(maxThreads,maxThreads);semaphores.Put(key,semaphore);}
+else{semaphore = semaphores.Get(key);}
 }
 // Slot pools are keyed by the user connection alone, so all queries on one connection share slot
 // numbers.
-lock(slotPools){if(!slotPools.ContainsKey(userConnection)){pool = new IteratorSlotPool();slotPools.A(userConnection,pool);}
-else{pool = slotPools.r(userConnection);}
+lock(slotPools){if(!slotPools.ContainsKey(userConnection)){pool = new IteratorSlotPool();slotPools.Put(userConnection,pool);}
+else{pool = slotPools.Get(userConnection);}
 }
 // Waits at most 120000 ms, which is two minutes. A timeout throws, and no pool slot is taken in
 // that case.
@@ -279,26 +279,26 @@ catch(Exception error){throw ErrorFactory2.E("mirorel:iterator","Failed to acqui
 if(!acquired){throw ErrorFactory2.E("mirorel:iterator","Timeout when acquiring iterator semaphore.");}
 return pool.Acquire();}
 private static void ReleaseSlot( EvdeFen.Sql.IDataConnection connection,string queryId,int slot)
-{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");string key = userConnection + ":" + queryId;lock(semaphores){if(semaphores.ContainsKey(key)){semaphore = semaphores.r(key);}
+{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");string key = userConnection + ":" + queryId;lock(semaphores){if(semaphores.ContainsKey(key)){semaphore = semaphores.Get(key);}
 }
-lock(slotPools){if(slotPools.ContainsKey(userConnection)){slotPools.r(userConnection).Release(slot);}
+lock(slotPools){if(slotPools.ContainsKey(userConnection)){slotPools.Get(userConnection).Release(slot);}
 }
 // The semaphore is released after the slot is returned. If the key was removed meanwhile, only the
 // slot is returned.
 if(semaphore!=null){semaphore.Release(1);}
 }
 public static  void  ReleaseAllIterators( EvdeFen.Sql.IDataConnection connection)
-{string userConnection = connection.GetConnectionProperty("_userconnection");lock(semaphores){IReadable keys = semaphores.F();while(keys.HasValue()){string key = (string)keys.GetValueObject();if(key.StartsWith(userConnection+":")){semaphores.k(key);}
+{string userConnection = connection.GetConnectionProperty("_userconnection");lock(semaphores){IReadable keys = semaphores.GetKeys();while(keys.HasValue()){string key = (string)keys.GetValueObject();if(key.StartsWith(userConnection+":")){semaphores.RemoveKey(key);}
 }
 }
-lock(slotPools){IReadable poolKeys = slotPools.F();while(poolKeys.HasValue()){string key = (string)poolKeys.GetValueObject();if(key.StartsWith(userConnection+":")){slotPools.r(key).Reset();}
+lock(slotPools){IReadable poolKeys = slotPools.GetKeys();while(poolKeys.HasValue()){string key = (string)poolKeys.GetValueObject();if(key.StartsWith(userConnection+":")){slotPools.Get(key).Reset();}
 }
 }
 }
 public static  void  RemoveIteratorKey( EvdeFen.Sql.IDataConnection connection,string queryId)
-{string userConnection = connection.GetConnectionProperty("_userconnection");string key = userConnection + ":" + queryId;lock(semaphores){if(semaphores.ContainsKey(key)){semaphores.k(key);}
+{string userConnection = connection.GetConnectionProperty("_userconnection");string key = userConnection + ":" + queryId;lock(semaphores){if(semaphores.ContainsKey(key)){semaphores.RemoveKey(key);}
 }
-lock(slotPools){if(slotPools.ContainsKey(userConnection)){slotPools.r(userConnection).ReleaseReserved();}
+lock(slotPools){if(slotPools.ContainsKey(userConnection)){slotPools.Get(userConnection).ReleaseReserved();}
 }
 }
 private static KeyValueMap<string,IteratorSlotPool> slotPools = new KeyValueMap<string,IteratorSlotPool>();private static KeyValueMap<string,Semaphore> semaphores = new KeyValueMap<string,Semaphore>();}

@@ -53,11 +53,11 @@ namespace App.Messaging {
 				string key = StringUtil.ToLower(actualTable.GetFullName() + "[" + originalColName + "]");
 				string newColName;
 				if (_conflictedColumnList.ContainsKey(key)) {
-					newColName = _conflictedColumnList.r(key);
+					newColName = _conflictedColumnList.Get(key);
 				}
 				else {
 					newColName = TrimColumnName(_conflictedColumnList, actualTable, originalColName, _maxColumnSize, _ignoreVowels);
-					_conflictedColumnList.A(key, newColName);
+					_conflictedColumnList.Put(key, newColName);
 				}
 
 				SqlGeneralColumn newCol;
@@ -158,10 +158,10 @@ namespace App.Messaging {
 		private static bool IsConflict(KeyValueMap<string, string> conflictedColumnList, SqlTable table, string newColumnName) {
 			if (conflictedColumnList != null) {
 				string tablePrefix = StringUtil.ToLower(table.GetFullName() + "[");
-				IReadable it = conflictedColumnList.F();
+				IReadable it = conflictedColumnList.GetKeys();
 				while (it.HasValue()) {
 					string key = (string)it.GetValueObject();
-					if (StringUtil.EqualsIgnoreCase(newColumnName, conflictedColumnList.r(key)) && key.Length > tablePrefix.Length) {
+					if (StringUtil.EqualsIgnoreCase(newColumnName, conflictedColumnList.Get(key)) && key.Length > tablePrefix.Length) {
 						string tablePrefixInKey = key.Substring(0, tablePrefix.Length);
 						if (StringUtil.EqualsIgnoreCase(tablePrefix, tablePrefixInKey)) {
 							return true;

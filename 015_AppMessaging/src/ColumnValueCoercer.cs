@@ -134,7 +134,7 @@ namespace App.Messaging
                 // Columns are looked up by the lower-cased resolved table name, and the table from
                 // GetResolvedTable is used without a null check.
                 ColumnInfoCollection resultSetInfo =
-                  connection.ResolveStatementColumns( _statement ).r( sqlTable.GetName().ToLower() );
+                  connection.ResolveStatementColumns( _statement ).Get( sqlTable.GetName().ToLower() );
 
                 String former1 = this.ConvertNumber(resultSetInfo, sqlColumn.GetColumnName(),
                                       (String)sqlValue, latter, former);

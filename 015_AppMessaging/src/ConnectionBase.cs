@@ -669,8 +669,8 @@ namespace App.Messaging
         connectionString = "Data Source=" + location;
       }
       PropertyMap cacheProperties = new PropertyMap();
-      cacheProperties.L("providername", providerName);
-      cacheProperties.L("connectionstring", connectionString);
+      cacheProperties.Put("providername", providerName);
+      cacheProperties.Put("connectionstring", connectionString);
       return dataAccessManager.CreateDataAccess(providerName, cacheProperties);
     }
 

@@ -146,7 +146,7 @@ namespace App.Messaging {
       // add settings from map with cacheoptions/syncoptions as the key
       foreach (string prefix in new string[] { "cacheoptions", "syncoptions" }) {
         if (options.ContainsKey(prefix)) {
-          ParsePairs(options.r(prefix), map);
+          ParsePairs(options.Get(prefix), map);
         }
       }
 
@@ -328,7 +328,7 @@ namespace App.Messaging {
           }
           else {
             if (!map.ContainsKey(name)) {
-              map.A(name, ntok.Value == null ? "" : ntok.Value);
+              map.Put(name, ntok.Value == null ? "" : ntok.Value);
             }
           }
         }
@@ -357,7 +357,7 @@ namespace App.Messaging {
             value = ntok.Value;
           }
           if (!map.ContainsKey(key)) {
-            map.A(key, StringUtil.TrimToEmpty(value));
+            map.Put(key, StringUtil.TrimToEmpty(value));
           }
         }
       }
@@ -407,7 +407,7 @@ namespace App.Messaging {
       string lower = name.ToLower();
       string value = null;
       if (map.ContainsKey(lower)) {
-        value = map.r(lower);
+        value = map.Get(lower);
       }
       if (value == null) {
         return def;

@@ -36,7 +36,7 @@ return instance;
 public ConnectionPool2 GetPool(string key){
 ConnectionPool2 pool=null;
 if(key!=null && pools.ContainsKey(key)) {
-pool = pools.r(key);
+pool = pools.Get(key);
 }
 return pool;
 }
@@ -47,11 +47,11 @@ ConnectionPool2 pool=null;
 // Reads go unlocked; writers build a full copy and swap the reference, so readers never see a map
 // being changed.
 if(pools.ContainsKey(key)){
-pool=pools.r(key);
+pool=pools.Get(key);
 }else{
 lock(syncRoot){
 if(pools.ContainsKey(key)){
-pool=pools.r(key);
+pool=pools.Get(key);
 }else{
 PropertyMap settings = ParseConnectionString(connectionString);
 settings= MergeProperties(settings,extra);
@@ -60,7 +60,7 @@ PoolOptions options = ParsePoolOptions(settings);
 if(options.EnablePooling) {
 pool=new ConnectionPool2(name,key,connectionString,settings,options);
 KeyValueMap<string,ConnectionPool2> copy = CopyPools(null);
-copy.A(key,pool);
+copy.Put(key,pool);
 pools = copy;
 }
 }
@@ -73,10 +73,10 @@ props= MergeProperties(props,extra);
 PooledConnection connection = new PooledConnection(name);
 connection.SetDefaultCatalog(connectionString);
 connection.SetDefaultSchema(key);
-IReadable names=props.y();
+IReadable names=props.GetKeys();
 while(names.HasValue()){
 string prop=(string)names.GetValueObject(); 
-object value= props.c(prop); 
+object value= props.Get(prop); 
 connection.SetProperty(prop,value);
 }
 if(providerTypes!=null){
@@ -106,7 +106,7 @@ else if(pooled.GetState()!=PooledConnection.StateClosed) pooled.CloseAndReset();
 }
 public void ClearAll(){
 lock(pools){
-IReadable keys=pools.F();
+IReadable keys=pools.GetKeys();
 while(keys.HasValue()){                      
 string key=(string)keys.GetValueObject();                        
 ClearPool(key)          ;
@@ -116,7 +116,7 @@ ClearPool(key)          ;
 public void ClearPool(string key){
 if(key == null) return;
 lock(syncRoot){
-if(pools.ContainsKey(key)){    ConnectionPool2 pool = pools.r(key);
+if(pools.ContainsKey(key)){    ConnectionPool2 pool = pools.Get(key);
 // The pool is shut down before its removal so no new connection is handed out, then its idle
 // connections are closed.
 pool.Shutdown();
@@ -129,10 +129,10 @@ pools = CopyPools(key);             pool.DrainIdleConnections();
 /// </summary>
 private static KeyValueMap<string,ConnectionPool2> CopyPools(string skipKey){
 KeyValueMap<string,ConnectionPool2> copy = new KeyValueMap<string,ConnectionPool2>();
-IReadable keys = pools.F();
+IReadable keys = pools.GetKeys();
 while(keys.HasValue()) {
 string existing = ((string)keys.GetValueObject());
-if(!existing.Equals(skipKey)) copy.A(existing,pools.r(existing));
+if(!existing.Equals(skipKey)) copy.Put(existing,pools.Get(existing));
 }
 return copy;
 }
@@ -149,17 +149,17 @@ foreach (object item in pools.Values)
 /// Extra properties with empty values are ignored; non-string values add only their hash code, so
 /// different values can collide.
 /// </summary>
-internal static string BuildPoolKey(string connectionString,PropertyMap extra){ if(extra==null || extra.u()==0) return connectionString; KeyBuilder builder=new KeyBuilder(); IReadable keys = extra.y(); while(keys.HasValue()) { string key = (string)keys.GetValueObject(); object value = extra.c(key); if( value!=null && !"".Equals(value)) { if(value is string) { builder.Append(key); builder.Append((string)value); } else { builder.Append(key); builder.Append(""+value.GetHashCode());} } } return connectionString+builder.Finish(); }
+internal static string BuildPoolKey(string connectionString,PropertyMap extra){ if(extra==null || extra.Size()==0) return connectionString; KeyBuilder builder=new KeyBuilder(); IReadable keys = extra.GetKeys(); while(keys.HasValue()) { string key = (string)keys.GetValueObject(); object value = extra.Get(key); if( value!=null && !"".Equals(value)) { if(value is string) { builder.Append(key); builder.Append((string)value); } else { builder.Append(key); builder.Append(""+value.GetHashCode());} } } return connectionString+builder.Finish(); }
 internal static PoolOptions ParsePoolOptions(PropertyMap settings){
 // Without useconnectionpooling=true, a pool of size 1 with pooling disabled is returned.
-if(!StringUtil.ParseBool((string)settings.c(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);
+if(!StringUtil.ParseBool((string)settings.Get(UseConnectionPoolingKey),false)) return new PoolOptions(1,1,0,0,0,false);
 // Times are given in seconds and stored as milliseconds, e.g. poolwaittime 60 becomes 60000; min
 // defaults to 1, max to 100.
-int minSize=StringUtil.ParseInt( (string)settings.c(PoolMinSizeKey),1),
-maxSize=StringUtil.ParseInt( (string)settings.c(PoolMaxSizeKey),100),
-lifetime=StringUtil.ParseInt( (string)settings.c(ConnectionLifetimeKey) ,0)*1000,
-idleTimeout=StringUtil.ParseInt( (string)settings.c(PoolIdleTimeoutKey),0)*1000,
-waitTime=StringUtil.ParseInt( (string)settings.c(PoolWaitTimeKey),60)*1000;
+int minSize=StringUtil.ParseInt( (string)settings.Get(PoolMinSizeKey),1),
+maxSize=StringUtil.ParseInt( (string)settings.Get(PoolMaxSizeKey),100),
+lifetime=StringUtil.ParseInt( (string)settings.Get(ConnectionLifetimeKey) ,0)*1000,
+idleTimeout=StringUtil.ParseInt( (string)settings.Get(PoolIdleTimeoutKey),0)*1000,
+waitTime=StringUtil.ParseInt( (string)settings.Get(PoolWaitTimeKey),60)*1000;
 // Keeps min no larger than max, e.g. min 10 and max 5 gives 5 and 5.
 if(minSize>maxSize) minSize = maxSize;
 return new PoolOptions(minSize,maxSize,idleTimeout,lifetime,waitTime,true);
@@ -167,12 +167,12 @@ return new PoolOptions(minSize,maxSize,idleTimeout,lifetime,waitTime,true);
 /// <summary>
 /// Only keys present in extra are kept; the defaults value wins when both have the key.
 /// </summary>
-private PropertyMap MergeProperties(PropertyMap defaults,PropertyMap extra){ if(extra==null)return defaults; IReadable keys=extra.y(); PropertyMap merged=new PropertyMap();
-while(keys.HasValue()){ string key = (string)keys.GetValueObject(); if(defaults.ContainsKey(key))merged.L(key,defaults.c(key));else merged.L(key,extra.c(key));}
+private PropertyMap MergeProperties(PropertyMap defaults,PropertyMap extra){ if(extra==null)return defaults; IReadable keys=extra.GetKeys(); PropertyMap merged=new PropertyMap();
+while(keys.HasValue()){ string key = (string)keys.GetValueObject(); if(defaults.ContainsKey(key))merged.Put(key,defaults.Get(key));else merged.Put(key,extra.Get(key));}
 return merged;}
-private static PropertyMap ParseConnectionString(string connectionString){ PropertyMap result=new PropertyMap(); PropertyMap parsed=ProviderHelper.ParseNameValues(connectionString); IReadable keys=parsed.y();
+private static PropertyMap ParseConnectionString(string connectionString){ PropertyMap result=new PropertyMap(); PropertyMap parsed=ProviderHelper.ParseNameValues(connectionString); IReadable keys=parsed.GetKeys();
 // Spaces are stripped from key names, so "Pool Max Size" becomes "PoolMaxSize".
-while(keys.HasValue()){ string key = (string)keys.GetValueObject(); object value = parsed.c(key);key=key.Replace(" ",string.Empty);result.L(key,value);}
+while(keys.HasValue()){ string key = (string)keys.GetValueObject(); object value = parsed.Get(key);key=key.Replace(" ",string.Empty);result.Put(key,value);}
 return result;}
 }
 }

@@ -184,11 +184,11 @@ namespace App.Messaging
 			PooledConnection connection = new PooledConnection(name);
 			connection.SetDefaultCatalog(connectionString);
 			connection.SetDefaultSchema(key);
-			IReadable names = settings.y();
+			IReadable names = settings.GetKeys();
 			while (names.HasValue())
 			{
 				string property = (string)names.GetValueObject();
-				connection.SetProperty(property, settings.c(property));
+				connection.SetProperty(property, settings.Get(property));
 			}
 			if (providerTypes != null)
 			{

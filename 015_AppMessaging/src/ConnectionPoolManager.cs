@@ -138,8 +138,8 @@ namespace App.Messaging
 		{
 			KeyValueMap<string, string> statistics = new KeyValueMap<string, string>();
 			ConnectionBucket pool = GetHttpClientPool(poolName);
-			statistics.A("idlecount", StringUtil.IntToString(pool.GetIdleCount()));
-			statistics.A("totalcount", StringUtil.IntToString(pool.GetTotalCount()));
+			statistics.Put("idlecount", StringUtil.IntToString(pool.GetIdleCount()));
+			statistics.Put("totalcount", StringUtil.IntToString(pool.GetTotalCount()));
 			return statistics;
 		}
 
@@ -149,11 +149,11 @@ namespace App.Messaging
 			{
 				if (httpClientPool.ContainsKey(connectionKey))
 				{
-					return (httpClientPool.r(connectionKey));
+					return (httpClientPool.Get(connectionKey));
 				}
 
 				ConnectionBucket pool = new ConnectionBucket(connectionKey, DEFAULT_EXPIRATION, MAX_IDLE_COUNT);
-				httpClientPool.A(connectionKey, pool);
+				httpClientPool.Put(connectionKey, pool);
 				return pool;
 			}
 		}

@@ -81,7 +81,7 @@ namespace App.Messaging
 				pattern = "*";
 			}
 			ObjectList3 names = new ObjectList3();
-			IReadable keys = this.context.GetItems().y();
+			IReadable keys = this.context.GetItems().GetKeys();
 			while (keys.HasValue())
 			{
 				string key = (string)keys.GetValueObject();

@@ -14,11 +14,11 @@ namespace App.Messaging
 
         public void AddMapping(EvdeFen.Sql.SqlTable table, ColumnNode column, FlaggedList conditions, bool joinCondition)
         {
-            ItemList<KeyValuePair<ColumnNode, FlaggedList>> list = mappings.r(table);
+            ItemList<KeyValuePair<ColumnNode, FlaggedList>> list = mappings.Get(table);
             if (list == null)
             {
                 list = new ItemList<KeyValuePair<ColumnNode, FlaggedList>>();
-                mappings.A(table, list);
+                mappings.Put(table, list);
             }
             list.Add(new KeyValuePair<ColumnNode, FlaggedList>(column, conditions));
         }
@@ -28,7 +28,7 @@ namespace App.Messaging
         /// </summary>
         public GroupedColumns<ColumnNode, FlaggedList> ResolveMap(EvdeFen.Sql.SqlTable table, int columnOffset)
         {
-            ItemList<KeyValuePair<ColumnNode, FlaggedList>> list = mappings.r(table);
+            ItemList<KeyValuePair<ColumnNode, FlaggedList>> list = mappings.Get(table);
             if (list == null)
             {
                 return null;

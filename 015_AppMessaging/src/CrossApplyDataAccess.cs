@@ -1354,7 +1354,7 @@ namespace App.Messaging
                 if (this.headerIndexes.ContainsKey(name))
                 {
 
-                    int fieldIndex = (int)this.headerIndexes.c(name);
+                    int fieldIndex = (int)this.headerIndexes.Get(name);
 
                     if (fieldIndex >= 0 && fieldIndex < row.Size())
                     {
@@ -1374,7 +1374,7 @@ namespace App.Messaging
                 // through StringUtil.ToLower.
                 if (this.headerRead == false)
                 {
-                    this.headerIndexes.L(StringUtil.ToLower(value), this.headerIndexes.u());
+                    this.headerIndexes.Put(StringUtil.ToLower(value), this.headerIndexes.Size());
                     return;
                 }
 

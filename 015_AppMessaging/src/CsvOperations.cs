@@ -145,7 +145,7 @@ namespace App.Messaging
 				if (validate) {
 					ValidateColumnName(StringHelper.Substring(map, prefix.Length - 1), columns, map);
 				}
-				mapperMap.L(StringHelper.Substring(map, prefix.Length - 1), context.GetValue(map));
+				mapperMap.Put(StringHelper.Substring(map, prefix.Length - 1), context.GetValue(map));
 			}
 			return mapperMap;
 		}
@@ -254,9 +254,9 @@ namespace App.Messaging
                 }
             } else {
                 Object ro = m.ContainsKey(r) ?
-                    m.c(r) : ParseValue(r);
+                    m.Get(r) : ParseValue(r);
                 Object so = m.ContainsKey(s) ?
-                    m.c(s) : ParseValue(s);
+                    m.Get(s) : ParseValue(s);
                 if (ro is double && so is double) {
                     c = ((double) ro).CompareTo((double) so);
                 } else if (ro is DateTime && so is DateTime) {
@@ -265,10 +265,10 @@ namespace App.Messaging
                     c = r.CompareTo(s);
                 }
                 if (!m.ContainsKey(r)) {
-                    m.L(r, ro);
+                    m.Put(r, ro);
                 }
                 if (!m.ContainsKey(s)) {
-                    m.L(s, so);
+                    m.Put(s, so);
                 }
             }
             return c;

@@ -193,11 +193,11 @@ namespace App.Messaging
 					name = "c" + (i + 1);
 				}
 				if (num_map.ContainsKey(name)) {
-					headers.Add(name + num_map.c(name));
-					num_map.L(name, CsvOperations.UnboxInt(num_map.c(name)) + 1);
+					headers.Add(name + num_map.Get(name));
+					num_map.Put(name, CsvOperations.UnboxInt(num_map.Get(name)) + 1);
 				} else {
 					headers.Add(name);
-					num_map.L(name, 1);
+					num_map.Put(name, 1);
 				}
 			}
 			return headers;

@@ -111,7 +111,7 @@ namespace App.Messaging
         public ItemList<DataRow2> ReadMetadata(string g, bool n)
         {
             PropertyMap infoParams = new PropertyMap();
-            infoParams.L("@info", "1");
+            infoParams.Put("@info", "1");
             QueryRequest p = QueryRequest.Create(this.ResolveResourcePath(g, n), infoParams);
             RequestContext2 z = this.GetQueryExecutor();
             RowBatch ae = new RowBatch();
@@ -128,7 +128,7 @@ namespace App.Messaging
         public ItemList<DataRow2> DescribeQuery(string g)
         {
             PropertyMap n = new PropertyMap();
-            n.L("@info", "1");
+            n.Put("@info", "1");
             return this.ExecuteQueryRows(null, null, 0, g, n, 1, RecordState.Invalid);
         }
 
@@ -403,7 +403,7 @@ namespace App.Messaging
                             return new AffectedRowsResultSet(0);
                         }
                         bn = new KeyValueMap<string, ColumnInfoCollection>();
-                        bn.A(ae.GetName().ToLower(), bp);
+                        bn.Put(ae.GetName().ToLower(), bp);
                         aw = SqlMetadataVisitor.CreateParser(bp, ae.GetName(), false);
                     }
                     else
@@ -442,7 +442,7 @@ namespace App.Messaging
                             }
                             else
                             {
-                                aw = SqlMetadataVisitor.CreateFilteredParser(bn.r(bw.ToLower()), bw, true, z.GetStatement());
+                                aw = SqlMetadataVisitor.CreateFilteredParser(bn.Get(bw.ToLower()), bw, true, z.GetStatement());
                             }
                         }
                         else
@@ -621,7 +621,7 @@ namespace App.Messaging
                     }
                     else
                     {
-                        ao = SqlMetadataVisitor.CreateFilteredParser(au.r(bw.ToLower()), bw, true, z.GetStatement()).GetSelect();
+                        ao = SqlMetadataVisitor.CreateFilteredParser(au.Get(bw.ToLower()), bw, true, z.GetStatement()).GetSelect();
                     }
                 }
                 else if (ProviderHelper.IsStoredProcedureQuery(g, ConnectionHandle))
@@ -630,7 +630,7 @@ namespace App.Messaging
                     if (bx.Count() > 0)
                     {
                         au = new KeyValueMap<string, ColumnInfoCollection>();
-                        au.A(ae.GetName().ToLower(), bx);
+                        au.Put(ae.GetName().ToLower(), bx);
                         ao = SqlMetadataVisitor.CreateParser(bx, ae.GetName(), false).GetSelect();
                     }
                     else
@@ -843,7 +843,7 @@ namespace App.Messaging
             if (DefaultInfoParameters == null)
             {
                 DefaultInfoParameters = new PropertyMap();
-                DefaultInfoParameters.L("@info", "1");
+                DefaultInfoParameters.Put("@info", "1");
             }
             return DefaultInfoParameters;
         }

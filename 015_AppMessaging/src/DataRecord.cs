@@ -114,7 +114,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				IReadable names = source.attrs.GetAttributes().y();
+				IReadable names = source.attrs.GetAttributes().GetKeys();
 				while (names.HasValue())
 				{
 					string name = (string)names.GetValueObject();
@@ -126,13 +126,13 @@ namespace App.Messaging
 			}
 			if (source.namespaces != null)
 			{
-				IReadable prefixes = source.namespaces.y();
+				IReadable prefixes = source.namespaces.GetKeys();
 				while (prefixes.HasValue())
 				{
 					object prefix = prefixes.GetValueObject();
 					if (overwrite || !GetNamespaces().ContainsKey(prefix))
 					{
-						GetNamespaces().L(prefix, source.namespaces.c(prefix));
+						GetNamespaces().Put(prefix, source.namespaces.Get(prefix));
 					}
 				}
 			}
@@ -389,10 +389,10 @@ namespace App.Messaging
 					attrs.CollectMatching(options, matching, recursive);
 				}
 			}
-			string[] ordered = new string[matching.u()];
+			string[] ordered = new string[matching.Size()];
 			int[] order = new int[ordered.Length];
 			int count = 0;
-			IReadable keys = matching.y();
+			IReadable keys = matching.GetKeys();
 			while (keys.HasValue())
 			{
 				string name = (string)keys.GetValueObject();
@@ -637,7 +637,7 @@ namespace App.Messaging
 		/// </summary>
 		public virtual void ClearValue(string prefix, string uri)
 		{
-			GetNamespaces().L(prefix, uri);
+			GetNamespaces().Put(prefix, uri);
 		}
 
 		public virtual void ApplyAttr(string prefix, string uri)
@@ -663,7 +663,7 @@ namespace App.Messaging
 		/// </summary>
 		public virtual string GetRawValue(string prefix)
 		{
-			return (string)GetNamespaces().c(prefix);
+			return (string)GetNamespaces().Get(prefix);
 		}
 
 		public string GetNamespaceUri(string prefix)

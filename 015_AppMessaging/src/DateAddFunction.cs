@@ -41,40 +41,40 @@ namespace App.Messaging
 		static DateAddFunction()
 		{
 			datePartMap = new PropertyMap();
-			datePartMap.L("year", 0);
-			datePartMap.L("yy", 0);
-			datePartMap.L("yyyy", 0);
-			datePartMap.L("quarter", 1);
-			datePartMap.L("qq", 1);
-			datePartMap.L("q", 1);
-			datePartMap.L("month", 2);
-			datePartMap.L("mm", 2);
-			datePartMap.L("m", 2);
-			datePartMap.L("dayofyear", 3);
-			datePartMap.L("dy", 3);
-			datePartMap.L("y", 3);
-			datePartMap.L("day", 4);
-			datePartMap.L("dd", 4);
-			datePartMap.L("d", 4);
-			datePartMap.L("week", 5);
-			datePartMap.L("wk", 5);
-			datePartMap.L("ww", 5);
-			datePartMap.L("weekday", 6);
-			datePartMap.L("dw", 6);
-			datePartMap.L("hour", 7);
-			datePartMap.L("hh", 7);
-			datePartMap.L("minute", 8);
-			datePartMap.L("mi", 8);
-			datePartMap.L("n", 8);
-			datePartMap.L("second", 9);
-			datePartMap.L("ss", 9);
-			datePartMap.L("s", 9);
-			datePartMap.L("millisecond", 10);
-			datePartMap.L("ms", 10);
-			datePartMap.L("microsecond", 11);
-			datePartMap.L("mcs", 11);
-			datePartMap.L("nanosecond", 12);
-			datePartMap.L("ns", 12);
+			datePartMap.Put("year", 0);
+			datePartMap.Put("yy", 0);
+			datePartMap.Put("yyyy", 0);
+			datePartMap.Put("quarter", 1);
+			datePartMap.Put("qq", 1);
+			datePartMap.Put("q", 1);
+			datePartMap.Put("month", 2);
+			datePartMap.Put("mm", 2);
+			datePartMap.Put("m", 2);
+			datePartMap.Put("dayofyear", 3);
+			datePartMap.Put("dy", 3);
+			datePartMap.Put("y", 3);
+			datePartMap.Put("day", 4);
+			datePartMap.Put("dd", 4);
+			datePartMap.Put("d", 4);
+			datePartMap.Put("week", 5);
+			datePartMap.Put("wk", 5);
+			datePartMap.Put("ww", 5);
+			datePartMap.Put("weekday", 6);
+			datePartMap.Put("dw", 6);
+			datePartMap.Put("hour", 7);
+			datePartMap.Put("hh", 7);
+			datePartMap.Put("minute", 8);
+			datePartMap.Put("mi", 8);
+			datePartMap.Put("n", 8);
+			datePartMap.Put("second", 9);
+			datePartMap.Put("ss", 9);
+			datePartMap.Put("s", 9);
+			datePartMap.Put("millisecond", 10);
+			datePartMap.Put("ms", 10);
+			datePartMap.Put("microsecond", 11);
+			datePartMap.Put("mcs", 11);
+			datePartMap.Put("nanosecond", 12);
+			datePartMap.Put("ns", 12);
 		}
 
 		public override object Evaluate(object[] args)
@@ -90,7 +90,7 @@ namespace App.Messaging
 			int datePart = -1;
 			if (DateAddFunction.datePartMap.ContainsKey(partName))
 			{
-				datePart = (int)DateAddFunction.datePartMap.c(partName);
+				datePart = (int)DateAddFunction.datePartMap.Get(partName);
 			}
 			switch (datePart)
 			{

@@ -21,7 +21,7 @@ SqlColumn column=(SqlColumn)left;
 if(tableColumns==null) tableColumns=connection.ResolveStatementColumns(_statement);
 SqlTable table=_statement.GetResolvedTable(column.GetTable()==null?null:column.GetTable().GetAlias());	
 // Table names are looked up lower-cased, so the map keys must be lower-case.
-ColumnInfoCollection columns=tableColumns.r(table.GetName().ToLower());
+ColumnInfoCollection columns=tableColumns.Get(table.GetName().ToLower());
 if(columns!=null && columns.FindColumnIndex(column.GetColumnName(),column.GetAlias())!=-1 && columns.ColumnByName(column.GetColumnName()).GetDataType()==5){
 SqlValueExpression value=(SqlValueExpression)right;
 ComparisonType comp=criteria.GetOperator();

@@ -32,48 +32,48 @@ namespace App.Messaging
 		static DatePartFunction()
 		{
 			partMap = new PropertyMap();
-			partMap.L("year", (object)0);
-			partMap.L("yy", (object)0);
-			partMap.L("yyyy", (object)0);
-			partMap.L("quarter", (object)1);
-			partMap.L("qq", (object)1);
-			partMap.L("q", (object)1);
-			partMap.L("month", (object)2);
-			partMap.L("mm", (object)2);
-			partMap.L("m", (object)2);
-			partMap.L("dayofyear", (object)3);
-			partMap.L("dy", (object)3);
-			partMap.L("y", (object)3);
-			partMap.L("day", (object)4);
-			partMap.L("dd", (object)4);
-			partMap.L("d", (object)4);
-			partMap.L("week", (object)5);
-			partMap.L("wk", (object)5);
-			partMap.L("ww", (object)5);
-			partMap.L("weekday", (object)6);
-			partMap.L("dw", (object)6);
-			partMap.L("hour", (object)7);
-			partMap.L("hh", (object)7);
-			partMap.L("minute", (object)8);
-			partMap.L("mi", (object)8);
-			partMap.L("n", (object)8);
-			partMap.L("second", (object)9);
-			partMap.L("ss", (object)9);
-			partMap.L("s", (object)9);
-			partMap.L("millisecond", (object)MillisecondPart);
-			partMap.L("ms", (object)MillisecondPart);
-			partMap.L("microsecond", (object)MicrosecondPart);
-			partMap.L("mcs", (object)MicrosecondPart);
-			partMap.L("nanosecond", (object)NanosecondPart);
-			partMap.L("ns", (object)NanosecondPart);
-			partMap.L("tzoffset", (object)TzOffsetPart);
-			partMap.L("tz", (object)TzOffsetPart);
-			partMap.L("iso_week", (object)IsoWeekPart);
-			partMap.L("isowk", (object)IsoWeekPart);
-			partMap.L("isoww", (object)IsoWeekPart);
-			partMap.L("isoweek", (object)IsoWeekPart);
-			partMap.L("isodow", (object)IsoDayOfWeekPart);
-			partMap.L("isoyear", (object)IsoYearPart);
+			partMap.Put("year", (object)0);
+			partMap.Put("yy", (object)0);
+			partMap.Put("yyyy", (object)0);
+			partMap.Put("quarter", (object)1);
+			partMap.Put("qq", (object)1);
+			partMap.Put("q", (object)1);
+			partMap.Put("month", (object)2);
+			partMap.Put("mm", (object)2);
+			partMap.Put("m", (object)2);
+			partMap.Put("dayofyear", (object)3);
+			partMap.Put("dy", (object)3);
+			partMap.Put("y", (object)3);
+			partMap.Put("day", (object)4);
+			partMap.Put("dd", (object)4);
+			partMap.Put("d", (object)4);
+			partMap.Put("week", (object)5);
+			partMap.Put("wk", (object)5);
+			partMap.Put("ww", (object)5);
+			partMap.Put("weekday", (object)6);
+			partMap.Put("dw", (object)6);
+			partMap.Put("hour", (object)7);
+			partMap.Put("hh", (object)7);
+			partMap.Put("minute", (object)8);
+			partMap.Put("mi", (object)8);
+			partMap.Put("n", (object)8);
+			partMap.Put("second", (object)9);
+			partMap.Put("ss", (object)9);
+			partMap.Put("s", (object)9);
+			partMap.Put("millisecond", (object)MillisecondPart);
+			partMap.Put("ms", (object)MillisecondPart);
+			partMap.Put("microsecond", (object)MicrosecondPart);
+			partMap.Put("mcs", (object)MicrosecondPart);
+			partMap.Put("nanosecond", (object)NanosecondPart);
+			partMap.Put("ns", (object)NanosecondPart);
+			partMap.Put("tzoffset", (object)TzOffsetPart);
+			partMap.Put("tz", (object)TzOffsetPart);
+			partMap.Put("iso_week", (object)IsoWeekPart);
+			partMap.Put("isowk", (object)IsoWeekPart);
+			partMap.Put("isoww", (object)IsoWeekPart);
+			partMap.Put("isoweek", (object)IsoWeekPart);
+			partMap.Put("isodow", (object)IsoDayOfWeekPart);
+			partMap.Put("isoyear", (object)IsoYearPart);
 		}
 
 		public override object Evaluate(object[] args)
@@ -120,7 +120,7 @@ namespace App.Messaging
 			int part = -1;
 			if (partMap.ContainsKey(datePart))
 			{
-				part = (int)partMap.c(datePart);
+				part = (int)partMap.Get(datePart);
 			}
 			switch (part)
 			{

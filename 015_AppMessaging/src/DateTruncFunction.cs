@@ -26,32 +26,32 @@ namespace App.Messaging
 		static DateTruncFunction()
 		{
 			partMap = new PropertyMap();
-			partMap.L("CC", (object)0);
-			partMap.L("SCC", (object)0);
-			partMap.L("SYYYY", (object)1);
-			partMap.L("YYYY", (object)1);
-			partMap.L("YEAR", (object)1);
-			partMap.L("SYEAR", (object)1);
-			partMap.L("YYY", (object)1);
-			partMap.L("YY", (object)1);
-			partMap.L("Y", (object)1);
-			partMap.L("Q", (object)2);
-			partMap.L("MONTH", (object)3);
-			partMap.L("MON", (object)3);
-			partMap.L("MM", (object)3);
-			partMap.L("RM", (object)3);
-			partMap.L("WW", (object)6);
-			partMap.L("W", (object)7);
-			partMap.L("DDD", (object)4);
-			partMap.L("DD", (object)4);
-			partMap.L("J", (object)4);
-			partMap.L("DAY", (object)5);
-			partMap.L("DY", (object)5);
-			partMap.L("D", (object)5);
-			partMap.L("HH", (object)8);
-			partMap.L("HH12", (object)8);
-			partMap.L("HH24", (object)8);
-			partMap.L("MI", (object)9);
+			partMap.Put("CC", (object)0);
+			partMap.Put("SCC", (object)0);
+			partMap.Put("SYYYY", (object)1);
+			partMap.Put("YYYY", (object)1);
+			partMap.Put("YEAR", (object)1);
+			partMap.Put("SYEAR", (object)1);
+			partMap.Put("YYY", (object)1);
+			partMap.Put("YY", (object)1);
+			partMap.Put("Y", (object)1);
+			partMap.Put("Q", (object)2);
+			partMap.Put("MONTH", (object)3);
+			partMap.Put("MON", (object)3);
+			partMap.Put("MM", (object)3);
+			partMap.Put("RM", (object)3);
+			partMap.Put("WW", (object)6);
+			partMap.Put("W", (object)7);
+			partMap.Put("DDD", (object)4);
+			partMap.Put("DD", (object)4);
+			partMap.Put("J", (object)4);
+			partMap.Put("DAY", (object)5);
+			partMap.Put("DY", (object)5);
+			partMap.Put("D", (object)5);
+			partMap.Put("HH", (object)8);
+			partMap.Put("HH12", (object)8);
+			partMap.Put("HH24", (object)8);
+			partMap.Put("MI", (object)9);
 		}
 
 		public override object Evaluate(object[] args)
@@ -70,7 +70,7 @@ namespace App.Messaging
 			int part = -1;
 			if (partMap.ContainsKey(datePart))
 			{
-				part = (int)partMap.c(datePart);
+				part = (int)partMap.Get(datePart);
 			}
 			switch (part)
 			{

@@ -62,17 +62,17 @@ namespace App.Messaging
             IEvaluationContext context = GetParent() != null && GetParent().IsWindowed() ? ((ColumnFlagNode)GetParent()).GetRowSource() : emptyContext;
             if (!seenValues.ContainsKey(context.GetIdentity()))
             {
-                seenValues.A(context.GetIdentity(), new KeyValueMap<object, object>());
+                seenValues.Put(context.GetIdentity(), new KeyValueMap<object, object>());
             }
 
-            KeyValueMap<object, object> seen = seenValues.r(context.GetIdentity());
+            KeyValueMap<object, object> seen = seenValues.Get(context.GetIdentity());
             if (seen.ContainsKey(value.GetRawValue()))
             {
                 return nullResult;
             }
 
             // Only the key matters; the stored value is just a placeholder.
-            seen.A(value.GetRawValue(), nullResult);
+            seen.Put(value.GetRawValue(), nullResult);
             return value;
         }
 

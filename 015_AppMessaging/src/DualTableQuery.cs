@@ -52,7 +52,7 @@ namespace App.Messaging
             KeyValueMap<string, ColumnInfoCollection> colMaps = new KeyValueMap<string, ColumnInfoCollection>();
             if (StringHelper.EqualsIgnoreCase(tableName, "DUAL"))
             {
-                colMaps.A(tableName.ToLower(), CreateDualColumns(dropSchema, dropCatalog, tableName.ToLower()));
+                colMaps.Put(tableName.ToLower(), CreateDualColumns(dropSchema, dropCatalog, tableName.ToLower()));
             }
             return colMaps;
         }

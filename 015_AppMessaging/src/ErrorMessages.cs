@@ -171,87 +171,87 @@ namespace App.Messaging
 		{
 			// Entries that map a message to itself give English text in the alternate language
 			// too.
-			messages.A(InvalidParameterValue, InvalidParameterValue);
-			messages.A(StringToDateFailed, StringToDateFailed);
-			messages.A(XPathError, XPathError);
-			messages.A(InvalidPath, InvalidPath);
-			messages.A(InvalidExpressionSyntax, InvalidExpressionSyntax);
-			messages.A(NotNumeric, NotNumeric);
-			messages.A(NullParametersMessage, NullParametersMessage);
+			messages.Put(InvalidParameterValue, InvalidParameterValue);
+			messages.Put(StringToDateFailed, StringToDateFailed);
+			messages.Put(XPathError, XPathError);
+			messages.Put(InvalidPath, InvalidPath);
+			messages.Put(InvalidExpressionSyntax, InvalidExpressionSyntax);
+			messages.Put(NotNumeric, NotNumeric);
+			messages.Put(NullParametersMessage, NullParametersMessage);
 			// This entry's text differs from the constant: the alternate language gets "{0} -
 			// {1}", while other languages get "{0} to {1}".
-			messages.A(ParameterRangeMessage, "You must set {0} - {1} parameters.");
-			messages.A(CannotConvertMessage, CannotConvertMessage);
+			messages.Put(ParameterRangeMessage, "You must set {0} - {1} parameters.");
+			messages.Put(CannotConvertMessage, CannotConvertMessage);
 			
 			// The Japanese entries below are keyed by the English constants. A constant without an
 			// entry is looked up but has nothing mapped to it here.
-			messages.A(OneParameterRequired, "1つのパラメータを設定する必要があります。");
-			messages.A(TwoParametersRequired, "2つのパラメータを設定する必要があります。");
-			messages.A(ThreeParametersRequired, "3つのパラメータを設定する必要があります。");
-			messages.A(FourParametersRequired, "4つのパラメータを設定する必要があります。");
-			messages.A(FiveParametersRequired, "5つのパラメータを設定する必要があります。");
-			messages.A(SevenParametersRequired, "7つのパラメータを設定する必要があります。");
-			messages.A(EightParametersRequired, "8つのパラメータを設定する必要があります。");
-			messages.A(AtLeastOneParameterRequired, "少なくとも1つのパラメータを設定する必要があります。");
+			messages.Put(OneParameterRequired, "1つのパラメータを設定する必要があります。");
+			messages.Put(TwoParametersRequired, "2つのパラメータを設定する必要があります。");
+			messages.Put(ThreeParametersRequired, "3つのパラメータを設定する必要があります。");
+			messages.Put(FourParametersRequired, "4つのパラメータを設定する必要があります。");
+			messages.Put(FiveParametersRequired, "5つのパラメータを設定する必要があります。");
+			messages.Put(SevenParametersRequired, "7つのパラメータを設定する必要があります。");
+			messages.Put(EightParametersRequired, "8つのパラメータを設定する必要があります。");
+			messages.Put(AtLeastOneParameterRequired, "少なくとも1つのパラメータを設定する必要があります。");
 			// This literal equals AtLeastTwoParametersRequired exactly and serves as its key.
 			// Changing either one alone breaks the lookup.
-			messages.A("You must set at least two parameters.", "少なくとも2つのパラメータを設定する必要があります。");
-			messages.A(TwoParametersOnly, "最大で2つのパラメータを設定することができます。");
-			messages.A(AtMostThreeParameters, "最大で3つのパラメータを設定することができます。");
-			messages.A(NumberToConvertRequired, "変換する数値を設定する必要があります。");
-			messages.A(PositiveLengthRequired, "長さの値に正数を設定する必要があります。");
-			messages.A(PositiveDecimalRequired, "小数のパラメータの値に正数を設定する必要があります。");
-			messages.A(IntegerStartRequired, "開始位置の値に整数を指定する必要があります。");
-			messages.A(IntegerLengthRequired, "長さの値に整数を指定する必要があります。");
-			messages.A(PositiveRepeatCountRequired, "繰り返して集計するために正数を設定する必要があります。");
-			messages.A(PositiveCountRequired, "集計する値に正数を設定する必要があります。");
-			messages.A(PositiveCharCountRequired, "集計する文字の値に正数を設定する必要があります。");
+			messages.Put("You must set at least two parameters.", "少なくとも2つのパラメータを設定する必要があります。");
+			messages.Put(TwoParametersOnly, "最大で2つのパラメータを設定することができます。");
+			messages.Put(AtMostThreeParameters, "最大で3つのパラメータを設定することができます。");
+			messages.Put(NumberToConvertRequired, "変換する数値を設定する必要があります。");
+			messages.Put(PositiveLengthRequired, "長さの値に正数を設定する必要があります。");
+			messages.Put(PositiveDecimalRequired, "小数のパラメータの値に正数を設定する必要があります。");
+			messages.Put(IntegerStartRequired, "開始位置の値に整数を指定する必要があります。");
+			messages.Put(IntegerLengthRequired, "長さの値に整数を指定する必要があります。");
+			messages.Put(PositiveRepeatCountRequired, "繰り返して集計するために正数を設定する必要があります。");
+			messages.Put(PositiveCountRequired, "集計する値に正数を設定する必要があります。");
+			messages.Put(PositiveCharCountRequired, "集計する文字の値に正数を設定する必要があります。");
 
-			messages.A(YearInvalid, "年の値が無効です。");
-			messages.A(MonthInvalid, "月の値が無効です。");
-			messages.A(DayInvalid, "日付の値が無効です。");
-			messages.A(DatePartNull, "datepartの値をnullにすることはできません。");
-			messages.A(InvalidDateTimeString, "値は有効な日時文字列ではありません！");
-			messages.A(TzOffsetUnsupported, "TZoffsetはまだサポートされていません。");
-			messages.A(PositiveLengthRequired, "長さの値に正数を指定する必要があります。");
-			messages.A(NoParametersAccepted, "引数はありません。");
-			messages.A(InvalidDatePartString, "datepartの文字列が無効です！");
-			messages.A(DateFirstOutOfRange, "datefirstパラメータの値は、1～7間の整数値である必要があります。");
-			messages.A(HourInvalid, "時間の値が無効です。");
-			messages.A(SecondsInvalid, "秒の値が無効です。");
-			messages.A(MinutesInvalid, "分の値が無効です。");
-			messages.A(FractionInvalid, "小数部分の値が無効です。");
-			messages.A(PrecisionInvalid, "有効桁数の値が無効です。");
-			messages.A(HourInvalid, "時間の値が無効です。");
-			messages.A(MillisecondsInvalid, "ミリ秒の値が無効です！");
-			messages.A(StartDateInvalid, "start_dateは有効な日付ではありません。");
-			messages.A(MonthToAddNotInteger, "month_to_addは整数値である必要があります。");
-			messages.A(HourRangeInvalid, HourRangeInvalid);
-			messages.A(MinuteRangeInvalid, MinuteRangeInvalid);
-			messages.A(SecondRangeInvalid, SecondRangeInvalid);
-			messages.A(PrecisionRangeInvalid, PrecisionRangeInvalid);
+			messages.Put(YearInvalid, "年の値が無効です。");
+			messages.Put(MonthInvalid, "月の値が無効です。");
+			messages.Put(DayInvalid, "日付の値が無効です。");
+			messages.Put(DatePartNull, "datepartの値をnullにすることはできません。");
+			messages.Put(InvalidDateTimeString, "値は有効な日時文字列ではありません！");
+			messages.Put(TzOffsetUnsupported, "TZoffsetはまだサポートされていません。");
+			messages.Put(PositiveLengthRequired, "長さの値に正数を指定する必要があります。");
+			messages.Put(NoParametersAccepted, "引数はありません。");
+			messages.Put(InvalidDatePartString, "datepartの文字列が無効です！");
+			messages.Put(DateFirstOutOfRange, "datefirstパラメータの値は、1～7間の整数値である必要があります。");
+			messages.Put(HourInvalid, "時間の値が無効です。");
+			messages.Put(SecondsInvalid, "秒の値が無効です。");
+			messages.Put(MinutesInvalid, "分の値が無効です。");
+			messages.Put(FractionInvalid, "小数部分の値が無効です。");
+			messages.Put(PrecisionInvalid, "有効桁数の値が無効です。");
+			messages.Put(HourInvalid, "時間の値が無効です。");
+			messages.Put(MillisecondsInvalid, "ミリ秒の値が無効です！");
+			messages.Put(StartDateInvalid, "start_dateは有効な日付ではありません。");
+			messages.Put(MonthToAddNotInteger, "month_to_addは整数値である必要があります。");
+			messages.Put(HourRangeInvalid, HourRangeInvalid);
+			messages.Put(MinuteRangeInvalid, MinuteRangeInvalid);
+			messages.Put(SecondRangeInvalid, SecondRangeInvalid);
+			messages.Put(PrecisionRangeInvalid, PrecisionRangeInvalid);
 
-			messages.A(InvalidDateTimeProvided, "値は有効な日時文字列ではありません。[{0}]が提供されています。");
-			messages.A(YearUnsupported, "年はまだサポートされていません。");
-			messages.A(QuarterUnsupported, "四半期はまだサポートされていません。");
-			messages.A(MonthUnsupported, "月はまだサポートされていません。");
-			messages.A(DayOfYearUnsupported, "年間積算日はまだサポートされていません。");
-			messages.A(WeekUnsupported, "週はまだサポートされていません。");
-			messages.A(WeekdayUnsupported, "曜日はまだサポートされていません。");
-			messages.A(MicrosecondUnsupported, "マイクロ秒はまだサポートされていません。");
-			messages.A(NanosecondUnsupported, "ナノ秒はまだサポートされていません。");
-			messages.A(InvalidDatePartStringFormat, "datepartの文字列が無効です。[{0}]。");
+			messages.Put(InvalidDateTimeProvided, "値は有効な日時文字列ではありません。[{0}]が提供されています。");
+			messages.Put(YearUnsupported, "年はまだサポートされていません。");
+			messages.Put(QuarterUnsupported, "四半期はまだサポートされていません。");
+			messages.Put(MonthUnsupported, "月はまだサポートされていません。");
+			messages.Put(DayOfYearUnsupported, "年間積算日はまだサポートされていません。");
+			messages.Put(WeekUnsupported, "週はまだサポートされていません。");
+			messages.Put(WeekdayUnsupported, "曜日はまだサポートされていません。");
+			messages.Put(MicrosecondUnsupported, "マイクロ秒はまだサポートされていません。");
+			messages.Put(NanosecondUnsupported, "ナノ秒はまだサポートされていません。");
+			messages.Put(InvalidDatePartStringFormat, "datepartの文字列が無効です。[{0}]。");
 
-			messages.A(WrongIntervalSpecified, WrongIntervalSpecified);
-			messages.A(InvalidNegateTypes, InvalidNegateTypes);
-			messages.A(DateFormatUnsupported, DateFormatUnsupported);
-			messages.A(ParameterNotNumeric, ParameterNotNumeric);
-			messages.A(InvalidUri, InvalidUri);
-			messages.A(CannotCastToLong, CannotCastToLong);
-			messages.A(CannotCastToInteger, CannotCastToInteger);
-			messages.A(CannotCastToShort, CannotCastToShort);
-			messages.A(WrongAggregateParameters, WrongAggregateParameters);
-			messages.A(DateBeforeGregorianCutover, DateBeforeGregorianCutover);
+			messages.Put(WrongIntervalSpecified, WrongIntervalSpecified);
+			messages.Put(InvalidNegateTypes, InvalidNegateTypes);
+			messages.Put(DateFormatUnsupported, DateFormatUnsupported);
+			messages.Put(ParameterNotNumeric, ParameterNotNumeric);
+			messages.Put(InvalidUri, InvalidUri);
+			messages.Put(CannotCastToLong, CannotCastToLong);
+			messages.Put(CannotCastToInteger, CannotCastToInteger);
+			messages.Put(CannotCastToShort, CannotCastToShort);
+			messages.Put(WrongAggregateParameters, WrongAggregateParameters);
+			messages.Put(DateBeforeGregorianCutover, DateBeforeGregorianCutover);
 		}
 
 		/// <summary>Gets the localized message.
@@ -266,7 +266,7 @@ namespace App.Messaging
 			// other code gets the message back unchanged.
 			if (languageCode.Equals(Localizer.AlternateLanguage))
 			{
-				string temp = messages.r(message);
+				string temp = messages.Get(message);
 				// A table result that the IsNullOrEmpty check rejects leaves the original message in place.
 				if (!StringUtil.IsNullOrEmpty(temp))
 				{

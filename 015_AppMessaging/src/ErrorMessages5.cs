@@ -46,7 +46,7 @@ using EvdeFen.Sql;
  			string result = message;
  			if (language.Equals(Localizer.AlternateLanguage))
  			{
- 				string translated = this.translations.r(message);
+ 				string translated = this.translations.Get(message);
  				if (!StringUtil.IsNullOrEmpty(translated))
  				{
  					result = translated;

@@ -65,12 +65,12 @@ namespace App.Messaging
                     {
                         obj = sinkVar.GetValue(name);
                     }
-                    hashtable.A(name, obj);
+                    hashtable.Put(name, obj);
                 }
 
                 if (nextpageToken != null && nextpageToken.Length > 0)
                 {
-                    hashtable.A("rows@next", new PageInfo(nextpageToken));
+                    hashtable.Put("rows@next", new PageInfo(nextpageToken));
                     m_bMultiPage = true;
                 }
             }
@@ -126,9 +126,9 @@ namespace App.Messaging
             for (int i = 0; i < metadata.Length; i++)
             {
                 string alias = metadata[i].GetColumnAlias();
-                stringIntHashTable.L(alias.ToLower(), i);
+                stringIntHashTable.Put(alias.ToLower(), i);
             }
-            stringIntHashTable.L("rows@next", metadata.Length);
+            stringIntHashTable.Put("rows@next", metadata.Length);
             if (!m_bMultiPage)
             {
                 for (int i = 0; i < metadata.Length; i++)
@@ -158,8 +158,8 @@ namespace App.Messaging
             bool flag = false;
             while (qIResultSet.Next())
             {
-                dataRow = new ObjectList3(stringIntHashTable.u());
-                dataRow.SetSize(stringIntHashTable.u());
+                dataRow = new ObjectList3(stringIntHashTable.Size());
+                dataRow.SetSize(stringIntHashTable.Size());
                 workItem.SetHashtable(stringIntHashTable);
 
                 for (int j = 0; j < metadata.Length; j++)
@@ -169,7 +169,7 @@ namespace App.Messaging
                 }
                 if (!flag && this.m_sToken != null)
                 {
-                    dataRow.Set((int)stringIntHashTable.c("rows@next"), this.m_sToken);
+                    dataRow.Set((int)stringIntHashTable.Get("rows@next"), this.m_sToken);
                     flag = true;
                 }
                 workItem.SetArrayList(dataRow);
@@ -179,7 +179,7 @@ namespace App.Messaging
             qIResultSet.Close();
             if (!flag && this.m_sToken != null && dataRow != null)
             {
-                dataRow.Set((int)stringIntHashTable.c("rows@next"), this.m_sToken);
+                dataRow.Set((int)stringIntHashTable.Get("rows@next"), this.m_sToken);
             }
         }
 

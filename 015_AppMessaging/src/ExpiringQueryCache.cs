@@ -18,7 +18,7 @@ namespace App.Messaging {
 		public bool IsFresh(string key) {
 			// A key counts as fresh when it has no expiry or its expiry has already passed. A
 			// future expiry returns false. An empty key is always fresh.
-			if (!StringUtil.IsNullOrEmpty(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.c(key) > Clock.j()) {
+			if (!StringUtil.IsNullOrEmpty(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.Get(key) > Clock.j()) {
 				return false;
 			}
 			return true;
@@ -32,7 +32,7 @@ namespace App.Messaging {
 				}
 				long curTime = Clock.j();
 				// The duration is in seconds: 60 stores a time 60000 ms from now.
-				expirations.L(key, (curTime + duration * 1000));
+				expirations.Put(key, (curTime + duration * 1000));
 			}
 		}
 

@@ -42,7 +42,7 @@ namespace App.Messaging
 				string operationName = Entity.GetAttr("_opname", false);
 				if (operationName != null)
 				{
-					base.CurrentResourceType = (OperationInfo)context.responseState.Operations.c(operationName);
+					base.CurrentResourceType = (OperationInfo)context.responseState.Operations.Get(operationName);
 				}
 			}
 
@@ -85,11 +85,11 @@ namespace App.Messaging
 					{
 						mapped = columns[index];
 					}
-					SelectMap.L(mapped.ToLower(), columns[index]);
+					SelectMap.Put(mapped.ToLower(), columns[index]);
 				}
 			}
 
-			UseRawNames = SelectMap.u() <= 0 && FeedWriterBase.HasWildcardSelect(base.CurrentResourceType);
+			UseRawNames = SelectMap.Size() <= 0 && FeedWriterBase.HasWildcardSelect(base.CurrentResourceType);
 			if (base.CurrentResourceType != null && !UseRawNames)
 			{
 				for (int index = 0; index < base.CurrentResourceType.Attributes.Size(); index++)
@@ -102,7 +102,7 @@ namespace App.Messaging
 						hint = alias;
 					}
 					string schema = attribute.Schema;
-					FieldMap.L(alias.ToLower(), new FieldMapping(hint, schema));
+					FieldMap.Put(alias.ToLower(), new FieldMapping(hint, schema));
 					if (attribute.IsGrouped)
 					{
 						keyFields.Add(alias);
@@ -493,7 +493,7 @@ namespace App.Messaging
 			{
 				return new FieldMapping("", "");
 			}
-			return (FieldMapping)FieldMap.c(name);
+			return (FieldMapping)FieldMap.Get(name);
 		}
 
 		protected internal string GetMappedName(string name)
@@ -502,7 +502,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			return ((FieldMapping)FieldMap.c(name)).Name;
+			return ((FieldMapping)FieldMap.Get(name)).Name;
 		}
 
 		protected internal string GetMappedType(string name)
@@ -511,7 +511,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			return ((FieldMapping)FieldMap.c(name)).Type;
+			return ((FieldMapping)FieldMap.Get(name)).Type;
 		}
 
 		private void OpenFeed(RequestContext context, DataRecord record)
@@ -716,11 +716,11 @@ namespace App.Messaging
 			}
 			entryBuffer.Append(FeedWriterBase.Indent2).Append("<content type=\"application/xml\">\n");
 			entryBuffer.Append(FeedWriterBase.Indent3).Append("<m:properties>\n");
-			IReadable names = UseRawNames ? record.FindAttrs((string)null).Iterator() : FieldMap.y();
+			IReadable names = UseRawNames ? record.FindAttrs((string)null).Iterator() : FieldMap.GetKeys();
 			while (names.HasValue())
 			{
 				string name = (string)names.GetValueObject();
-				if (SelectMap.u() > 0)
+				if (SelectMap.Size() > 0)
 				{
 					string mapped = GetMappedName(name).ToLower();
 					if (SelectMap.ContainsKey("*"))

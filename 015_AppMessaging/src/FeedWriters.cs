@@ -108,7 +108,7 @@ namespace App.Messaging {
                         name = option.Alias;
                     }
                     string type = option.Schema;
-                    this.FieldMap.L(key.ToLower(), new FeedWriter.FieldMapping(name, type));
+                    this.FieldMap.Put(key.ToLower(), new FeedWriter.FieldMapping(name, type));
                 }
             }
         }
@@ -314,13 +314,13 @@ namespace App.Messaging {
                 fields = record.ListAttrs(null, false).Iterator();
             }
             else {
-                fields = FieldMap.y();
+                fields = FieldMap.GetKeys();
             }
             while (fields.HasValue()) {
                 string field = ((string)(fields.GetValueObject()));
                 FeedWriter.FieldMapping mapping = this.GetFieldMapping(field);
                 string fieldKey = StringUtil.ToLower(mapping.Name);
-                if (this.SelectMap.u() > 0) {
+                if (this.SelectMap.Size() > 0) {
                     if ((this.SelectMap.ContainsKey("*") == false)) {
                         if ((this.SelectMap.ContainsKey(fieldKey) == false)) {
                             continue;

@@ -107,7 +107,7 @@ namespace App.Messaging
             int u = -1;
             if (m_settings.FlattenArrays != null && m_settings.FlattenArrays.ContainsKey(file))
             {
-                u = m_settings.FlattenArrays.r(file);
+                u = m_settings.FlattenArrays.Get(file);
             }
             if (u == -1)
             {
@@ -232,7 +232,7 @@ namespace App.Messaging
                 {
                     string path = property[0].Trim().ToLower();
                     string limitTxt = property[1].Trim();
-                    o.A(path, StringUtil.ParseInt(limitTxt, 0));
+                    o.Put(path, StringUtil.ParseInt(limitTxt, 0));
                 }
                 catch (Exception)
                 {

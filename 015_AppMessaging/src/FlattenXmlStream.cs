@@ -36,7 +36,7 @@ namespace App.Messaging
 			ApplyFilter(map, false);
 			if (this.HasMappings)
 			{
-				IReadable keys = Mappings.y();
+				IReadable keys = Mappings.GetKeys();
 				while (keys.HasValue())
 				{
 					string key = (string) keys.GetValueObject();
@@ -68,7 +68,7 @@ namespace App.Messaging
 							}
 							// Maps the key without "[0]" to the mapped key, so a value met at the
 							// unindexed path is written under its "[0]" mapping.
-							FirstIndexAliases.A(alias + attribute, key + attribute);
+							FirstIndexAliases.Put(alias + attribute, key + attribute);
 						}
 					}
 				}
@@ -171,7 +171,7 @@ namespace App.Messaging
 			string key = Path2.ToString();
 			if (HasFirstIndexAlias && FirstIndexAliases.ContainsKey(key))
 			{
-				key = FirstIndexAliases.r(key);
+				key = FirstIndexAliases.Get(key);
 			}
 			if (this.HasIndexedKeys)
 			{
@@ -180,7 +180,7 @@ namespace App.Messaging
 				{
 					// Indexed mappings are written in addition to the plain key, so one value may
 					// fill both columns.
-					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.c(indexedKey), OmitValue ? null : Buffer.ToString());
+					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.Get(indexedKey), OmitValue ? null : Buffer.ToString());
 				}
 			}
 			if (indexedOnly)
@@ -189,7 +189,7 @@ namespace App.Messaging
 			}
 			if (HasIndexedPaths && Mappings.ContainsKey(key))
 			{
-				Writer.AddColumnWithPrefix(key, (string) Mappings.c(key), OmitValue ? null : Buffer.ToString());
+				Writer.AddColumnWithPrefix(key, (string) Mappings.Get(key), OmitValue ? null : Buffer.ToString());
 				// An aliased key containing "[" is also passed on to the indexed handling of the
 				// base stream.
 				if (key.IndexOf("[") > 0)
@@ -211,7 +211,7 @@ namespace App.Messaging
 		{
 			if (HasFirstIndexAlias && FirstIndexAliases.ContainsKey(key))
 			{
-				key = FirstIndexAliases.r(key);
+				key = FirstIndexAliases.Get(key);
 			}
 			if (this.HasIndexedKeys)
 			{
@@ -220,12 +220,12 @@ namespace App.Messaging
 				string indexedKey = StringHelper.Substring(key, 0, key.LastIndexOf('@')) + "[" + PathStack.CurrentCount() + "]@" + name;
 				if (Mappings.ContainsKey(indexedKey))
 				{
-					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.c(indexedKey), value);
+					Writer.AddColumnWithPrefix(indexedKey, (string) Mappings.Get(indexedKey), value);
 				}
 			}
 			if (HasIndexedPaths && Mappings.ContainsKey(key))
 			{
-				Writer.AddColumnWithPrefix(key, (string) Mappings.c(key), value);
+				Writer.AddColumnWithPrefix(key, (string) Mappings.Get(key), value);
 				if (key.IndexOf("[") > 0)
 				{
 					base.EmitAttributeValue(Path.ToString() + "@" + name, name, value, true);

@@ -95,7 +95,7 @@ namespace App.Messaging {
                             normalized.SetLength(0);
                             normalized.Append("/*");
                         }
-                        pathCache.A(path, normalized.ToString());
+                        pathCache.Put(path, normalized.ToString());
                     }
                 }
             }
@@ -120,7 +120,7 @@ namespace App.Messaging {
             } else {
                 // The path is lowercased because OnStartToken lowercases every property name. Name
                 // matching is therefore case-insensitive.
-                string[] segments = StringUtil.SplitNonEmpty(pathCache.r(path).ToLower(), true, "/");
+                string[] segments = StringUtil.SplitNonEmpty(pathCache.Get(path).ToLower(), true, "/");
                 string value = null;
                 try {
                     value = this.FindValue(this.root, segments, 0);

@@ -166,11 +166,11 @@ namespace App.Messaging
                               index = index > -1 ? index : metadata.FindColumnIndex(tableAlias, columnName, columnAlias);
                               // A miss is cached as well, so a column absent from the result is
                               // looked up once and afterwards always reads as null.
-                              cache.A(column, index);
+                              cache.Put(column, index);
                         }
                         else
                         {
-                              index = cache.r(column);
+                              index = cache.Get(column);
                         }
                   }
 

@@ -29,7 +29,7 @@ namespace App.Messaging
 
             if (formulas.ContainsKey(key))
             {
-                return formulas.r(key);
+                return formulas.Get(key);
             }
 
             return null;
@@ -41,7 +41,7 @@ namespace App.Messaging
 
             if (values.ContainsKey(key))
             {
-                return values.r(key);
+                return values.Get(key);
             }
 
             return null;
@@ -131,12 +131,12 @@ namespace App.Messaging
 
                             if (tableColumns.ContainsKey(key))
                             {
-                                metadata = tableColumns.r(key);
+                                metadata = tableColumns.Get(key);
                             }
                             else
                             {
                                 metadata = connection.FindColumns(catalog, schema, tableName);
-                                tableColumns.A(key, metadata);
+                                tableColumns.Put(key, metadata);
                             }
                         }
 
@@ -203,12 +203,12 @@ namespace App.Messaging
 
                         // The key is the source column's alias in upper case, which CreateFormula
                         // later matches.
-                        formulas.A(column.GetAlias().ToUpper(), FormulaEvaluator.Create(connection, statement, formula, tableName, metadata, functionMode));
+                        formulas.Put(column.GetAlias().ToUpper(), FormulaEvaluator.Create(connection, statement, formula, tableName, metadata, functionMode));
                     }
                     else
                     if (column is SqlConstantColumn)
                     {
-                        values.A(column.GetAlias().ToUpper(), column.Evaluate());
+                        values.Put(column.GetAlias().ToUpper(), column.Evaluate());
                     }
                     else
                     if (column is SqlSubQueryColumn)
@@ -496,18 +496,18 @@ namespace App.Messaging
 
                         if (tableColumns.ContainsKey(key))
                         {
-                            columns = tableColumns.r(key);
+                            columns = tableColumns.Get(key);
                         }
                         else
                         {
                             columns = new ColumnInfoCollection();
-                            tableColumns.A(key, columns);
+                            tableColumns.Put(key, columns);
                             string internalName = info.GetExtraInfo("InternalTableName");
 
                             if (!StringUtil.IsNullOrEmpty(internalName))
                             {
                                 string internalKey = internalName.ToLower();
-                                tableColumns.A(internalKey, columns);
+                                tableColumns.Put(internalKey, columns);
                             }
                         }
 

@@ -21,143 +21,143 @@ namespace App.Messaging
 				functions = new KeyValueMap<string, IFunction>();
 
 				//math functions
-				functions.A("ABS", new AbsFunction());
-				functions.A("EXPR", new ExpressionFunction());
-				functions.A("SUBSTRING", new SubstringFunction());
-				functions.A("JSON_EXTRACT", new JsonExtract());
-				functions.A("JSON_AVG", new JsonAvg());
-				functions.A("JSON_COUNT", new JsonCount());
-				functions.A("JSON_MAX", new JsonMax());
-				functions.A("JSON_MIN", new MinFunction2());
-				functions.A("JSON_SUM", new SumFunction2());
+				functions.Put("ABS", new AbsFunction());
+				functions.Put("EXPR", new ExpressionFunction());
+				functions.Put("SUBSTRING", new SubstringFunction());
+				functions.Put("JSON_EXTRACT", new JsonExtract());
+				functions.Put("JSON_AVG", new JsonAvg());
+				functions.Put("JSON_COUNT", new JsonCount());
+				functions.Put("JSON_MAX", new JsonMax());
+				functions.Put("JSON_MIN", new MinFunction2());
+				functions.Put("JSON_SUM", new SumFunction2());
 				//string functions
-				functions.A("CONCAT", new ConcatFunction());
-				functions.A("UPPER", new UpperFunction2());
-				functions.A("ASCII", new AsciiFunction());
-				functions.A("CHAR", new CharFunction());
-				functions.A("CHARINDEX", new CharIndexFunction());
-				functions.A("INDEXOF", new IndexOf());
-				functions.A("CONTAINS", new ContainsFunction());
-				functions.A("LEN", new LengthFunction());
-				functions.A("LTRIM", new TrimLeftFunction());
-				functions.A("NCHAR", new CharFromCodeFunction());
-				functions.A("SOUNDEX", new SoundexFunction());
-				functions.A("SPACE", new SpaceFunction());
-				functions.A("TRIM", new TrimFunction2());
-				functions.A("RTRIM", new TrimRightFunction());
-				functions.A("UNICODE", new UnicodeFunction2());
-				functions.A("PATINDEX", new PatternIndexFunction());
-				functions.A("STR", new StrFunction());
-				functions.A("QUOTENAME", new QuoteNameFunction());
-				functions.A("STUFF", new StuffFunction());
-				functions.A("REPLACE", new ReplaceFunction());
-				functions.A("FORMAT", new Format());
-				functions.A("REPLICATE", new RepeatFunction());
-				functions.A("LEFT", new LeftFunction());
-				functions.A("REVERSE", new ReverseFunction());
-				functions.A("RIGHT", new RightFunction());
-				functions.A("LOWER", new LowerFunction());
-				functions.A("STARTSWITH", new StartsWithFunction());
-				functions.A("ENDSWITH", new EndsWithFunction());
+				functions.Put("CONCAT", new ConcatFunction());
+				functions.Put("UPPER", new UpperFunction2());
+				functions.Put("ASCII", new AsciiFunction());
+				functions.Put("CHAR", new CharFunction());
+				functions.Put("CHARINDEX", new CharIndexFunction());
+				functions.Put("INDEXOF", new IndexOf());
+				functions.Put("CONTAINS", new ContainsFunction());
+				functions.Put("LEN", new LengthFunction());
+				functions.Put("LTRIM", new TrimLeftFunction());
+				functions.Put("NCHAR", new CharFromCodeFunction());
+				functions.Put("SOUNDEX", new SoundexFunction());
+				functions.Put("SPACE", new SpaceFunction());
+				functions.Put("TRIM", new TrimFunction2());
+				functions.Put("RTRIM", new TrimRightFunction());
+				functions.Put("UNICODE", new UnicodeFunction2());
+				functions.Put("PATINDEX", new PatternIndexFunction());
+				functions.Put("STR", new StrFunction());
+				functions.Put("QUOTENAME", new QuoteNameFunction());
+				functions.Put("STUFF", new StuffFunction());
+				functions.Put("REPLACE", new ReplaceFunction());
+				functions.Put("FORMAT", new Format());
+				functions.Put("REPLICATE", new RepeatFunction());
+				functions.Put("LEFT", new LeftFunction());
+				functions.Put("REVERSE", new ReverseFunction());
+				functions.Put("RIGHT", new RightFunction());
+				functions.Put("LOWER", new LowerFunction());
+				functions.Put("STARTSWITH", new StartsWithFunction());
+				functions.Put("ENDSWITH", new EndsWithFunction());
 
 				//new extension functions
-				functions.A("XML_EXTRACT", new XmlExtractFunction2());
-				functions.A("TOSTRING", new ToStringFunction2());
+				functions.Put("XML_EXTRACT", new XmlExtractFunction2());
+				functions.Put("TOSTRING", new ToStringFunction2());
 
 				//date-time functions
-				functions.A("CURRENT_TIMESTAMP", new CurrentTimestampFunction());
-				functions.A("DATEFROMPARTS", new DateFromPartsFunction());
-				functions.A("DATENAME", new DateNameFunction());
-				functions.A("DATEPART", new DatePartFunction());
-				functions.A("DATETIME2FROMPARTS", new DateTime2FromPartsFunction());
-				functions.A("EOMONTH", new EomonthFunction());
-				functions.A("SMALLDATETIMEFROMPARTS", new SmallDateTimeFunction());
-				functions.A("ISDATE", new IsDate());
-				functions.A("SYSUTCDATETIME", new SysUtcDateTimeFunction());
+				functions.Put("CURRENT_TIMESTAMP", new CurrentTimestampFunction());
+				functions.Put("DATEFROMPARTS", new DateFromPartsFunction());
+				functions.Put("DATENAME", new DateNameFunction());
+				functions.Put("DATEPART", new DatePartFunction());
+				functions.Put("DATETIME2FROMPARTS", new DateTime2FromPartsFunction());
+				functions.Put("EOMONTH", new EomonthFunction());
+				functions.Put("SMALLDATETIMEFROMPARTS", new SmallDateTimeFunction());
+				functions.Put("ISDATE", new IsDate());
+				functions.Put("SYSUTCDATETIME", new SysUtcDateTimeFunction());
 				//add a few more (start)
-				functions.A("DATETIMEFROMPARTS", new DateTimeFromPartsFunction());
-				functions.A("SYSUTCDATETIME", new SysUtcDateTimeFunction());
-				functions.A("TIMEFROMPARTS", new TimeFromPartsFunction2());
+				functions.Put("DATETIMEFROMPARTS", new DateTimeFromPartsFunction());
+				functions.Put("SYSUTCDATETIME", new SysUtcDateTimeFunction());
+				functions.Put("TIMEFROMPARTS", new TimeFromPartsFunction2());
 				//add a few more (end)
 
 				//keep the simple date functions
-				functions.A("YEAR", new YearFunction2());
-				functions.A("MONTH", new MonthFunction());
-				functions.A("DAY", new DayFunction());
-				functions.A("DATEDIFF", new DateDiffFunction());
-				functions.A("DATEADD", new DateAddFunction());
+				functions.Put("YEAR", new YearFunction2());
+				functions.Put("MONTH", new MonthFunction());
+				functions.Put("DAY", new DayFunction());
+				functions.Put("DATEDIFF", new DateDiffFunction());
+				functions.Put("DATEADD", new DateAddFunction());
 
-				functions.A("FROM_UNIXTIME", new FromUnixTime());
+				functions.Put("FROM_UNIXTIME", new FromUnixTime());
 
 				//math expressions
-				functions.A("ACOS", new AcosFunction());
-				functions.A("ASIN", new AsinFunction());
-				functions.A("ATAN", new AtanFunction());
-				functions.A("ATN2", new Atan2Function());
-				functions.A("CEILING", new CeilingFunction());
-				functions.A("COS", new CosFunction());
-				functions.A("COT", new CotFunction());
-				functions.A("DEGREES", new DegreesFunction());
-				functions.A("EXP", new ExpFunction());
-				functions.A("FLOOR", new Floor2());
-				functions.A("LOG", new LogFunction());
-				functions.A("LOG10", new Log10Function());
-				functions.A("PI", new PiFunction());
-				functions.A("POWER", new PowerFunction());
-				functions.A("RADIANS", new RadiansFunction());
-				functions.A("RAND", new RandomFunction());
-				functions.A("ROUND", new RoundFunction());
-				functions.A("SIGN", new SignFunction());
-				functions.A("SIN", new SinFunction());
-				functions.A("SQRT", new SqrtFunction());
-				functions.A("SQUARE", new SquareFunction());
-				functions.A("TAN", new TanFunction());
+				functions.Put("ACOS", new AcosFunction());
+				functions.Put("ASIN", new AsinFunction());
+				functions.Put("ATAN", new AtanFunction());
+				functions.Put("ATN2", new Atan2Function());
+				functions.Put("CEILING", new CeilingFunction());
+				functions.Put("COS", new CosFunction());
+				functions.Put("COT", new CotFunction());
+				functions.Put("DEGREES", new DegreesFunction());
+				functions.Put("EXP", new ExpFunction());
+				functions.Put("FLOOR", new Floor2());
+				functions.Put("LOG", new LogFunction());
+				functions.Put("LOG10", new Log10Function());
+				functions.Put("PI", new PiFunction());
+				functions.Put("POWER", new PowerFunction());
+				functions.Put("RADIANS", new RadiansFunction());
+				functions.Put("RAND", new RandomFunction());
+				functions.Put("ROUND", new RoundFunction());
+				functions.Put("SIGN", new SignFunction());
+				functions.Put("SIN", new SinFunction());
+				functions.Put("SQRT", new SqrtFunction());
+				functions.Put("SQUARE", new SquareFunction());
+				functions.Put("TAN", new TanFunction());
 
 				//add a few more (start)
-				functions.A("CURRENT_DATE", new CurrentDateFunction());
-				functions.A("GETDATE", new GetDate());
-				functions.A("GETUTCDATE", new GetUtcDate());
-				functions.A("SYSDATETIME", new SysDateTimeFunction());
-				functions.A("STRTODATE", new StringToDateFunction());
+				functions.Put("CURRENT_DATE", new CurrentDateFunction());
+				functions.Put("GETDATE", new GetDate());
+				functions.Put("GETUTCDATE", new GetUtcDate());
+				functions.Put("SYSDATETIME", new SysDateTimeFunction());
+				functions.Put("STRTODATE", new StringToDateFunction());
 				//end
 
-				functions.A("HEX", new Hex());
+				functions.Put("HEX", new Hex());
 
-				functions.A("FDQUARTER", new FirstDayOfQuarter());
-				functions.A("LDQUARTER", new AddQuartersFunction());
-				functions.A("FDMONTH", new FirstDayOfMonth());
-				functions.A("LDMONTH", new AddMonthsFunction());
-				functions.A("FDWEEK", new FirstDayOfWeek());
-				functions.A("LDWEEK", new WeekStartFunction());
-				functions.A("NEGATE", new NegateFunction());
-				functions.A("QUARTER", new QuarterFunction());
-				functions.A("MOD", new ModFunction());
-				functions.A("WEEK", new WeekFunction());
-				functions.A("HOUR", new Hour());
-				functions.A("MINUTE", new MinuteFunction());
-				functions.A("SECOND", new SecondFunction());
-				functions.A("DAYOFWEEK", new DayOfWeekFunction());
-				functions.A("DAYOFMONTH", new DayOfMonthFunction());
-				functions.A("DAYOFYEAR", new DayOfYearFunction());
+				functions.Put("FDQUARTER", new FirstDayOfQuarter());
+				functions.Put("LDQUARTER", new AddQuartersFunction());
+				functions.Put("FDMONTH", new FirstDayOfMonth());
+				functions.Put("LDMONTH", new AddMonthsFunction());
+				functions.Put("FDWEEK", new FirstDayOfWeek());
+				functions.Put("LDWEEK", new WeekStartFunction());
+				functions.Put("NEGATE", new NegateFunction());
+				functions.Put("QUARTER", new QuarterFunction());
+				functions.Put("MOD", new ModFunction());
+				functions.Put("WEEK", new WeekFunction());
+				functions.Put("HOUR", new Hour());
+				functions.Put("MINUTE", new MinuteFunction());
+				functions.Put("SECOND", new SecondFunction());
+				functions.Put("DAYOFWEEK", new DayOfWeekFunction());
+				functions.Put("DAYOFMONTH", new DayOfMonthFunction());
+				functions.Put("DAYOFYEAR", new DayOfYearFunction());
 
-				functions.A("LOCATE", new LocateFunction());
-				functions.A("ATAN2", new Atan2AliasFunction());
-				functions.A("CHAR_LENGTH", new CharLengthFunction());
-				functions.A("OCTET_LENGTH", new ByteLengthFunction());
-				functions.A("DATE_FORMAT", new DateFormatFunction());
-				functions.A("TRUNC", new TruncFunction());
-				functions.A("DATE_TRUNC", new DateTruncFunction());
+				functions.Put("LOCATE", new LocateFunction());
+				functions.Put("ATAN2", new Atan2AliasFunction());
+				functions.Put("CHAR_LENGTH", new CharLengthFunction());
+				functions.Put("OCTET_LENGTH", new ByteLengthFunction());
+				functions.Put("DATE_FORMAT", new DateFormatFunction());
+				functions.Put("TRUNC", new TruncFunction());
+				functions.Put("DATE_TRUNC", new DateTruncFunction());
 
-				functions.A("DATE", new DateFunction());
+				functions.Put("DATE", new DateFunction());
 
-				functions.A("FILESIZE", new FileSize());
-				functions.A("FILEMODIFIEDTIME", new FileModifiedTime());
+				functions.Put("FILESIZE", new FileSize());
+				functions.Put("FILEMODIFIEDTIME", new FileModifiedTime());
 
-				functions.A("TO_DAYS", new ToDaysFunction());
+				functions.Put("TO_DAYS", new ToDaysFunction());
 
-				functions.A("LAST_WEEK", new LastWeekFunction());
-				functions.A("LAST_MONTH", new LastMonthFunction());
-				functions.A("LAST_YEAR", new LastYearFunction());
+				functions.Put("LAST_WEEK", new LastWeekFunction());
+				functions.Put("LAST_MONTH", new LastMonthFunction());
+				functions.Put("LAST_YEAR", new LastYearFunction());
 			}
 
 			return functions;

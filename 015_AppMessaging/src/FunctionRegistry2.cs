@@ -42,11 +42,11 @@ namespace App.Messaging {
         public static void RegisterBuiltins()
         {
             localFunctions = FunctionRegistry.GetFunctions();
-            localFunctions.A("CASE", new CaseFunction());
-            localFunctions.A("CAST", new CastFunction());
-            localFunctions.A("ISNULL", new IsNullFunction());
-            localFunctions.A("SCOPE_IDENTITY", new ScopeIdentityFunction());
-            localFunctions.A("SYSTEM_VARIABLE", new SystemVariableFunction());
+            localFunctions.Put("CASE", new CaseFunction());
+            localFunctions.Put("CAST", new CastFunction());
+            localFunctions.Put("ISNULL", new IsNullFunction());
+            localFunctions.Put("SCOPE_IDENTITY", new ScopeIdentityFunction());
+            localFunctions.Put("SYSTEM_VARIABLE", new SystemVariableFunction());
             serverSideFunctions = new KeyValueMap<string, IFunction>();
             // Names from configuration are upper-cased and de-duplicated, so lookups made later
             // with ToUpper match them.
@@ -56,7 +56,7 @@ namespace App.Messaging {
                 string text = configAsStringArray[i].ToUpper();
                 if (!serverSideFunctions.ContainsKey(text))
                 {
-                    serverSideFunctions.A(text, CreateServerSideFunction(text));
+                    serverSideFunctions.Put(text, CreateServerSideFunction(text));
                 }
             }
             // The mode string drives FindFunction and ResolveFunctionCore. Apart from the default
@@ -94,10 +94,10 @@ namespace App.Messaging {
             string key = text.ToUpper();
             if (function.IsServerSideFunction())
             {
-                serverSideFunctions.A(key, function);
+                serverSideFunctions.Put(key, function);
                 return;
             }
-            localFunctions.A(key, function);
+            localFunctions.Put(key, function);
         }
 
         public void RegisterContextual(IFunction function)
@@ -112,7 +112,7 @@ namespace App.Messaging {
             {
                 this.contextFunctions = new KeyValueMap<string, IFunction>();
             }
-            this.contextFunctions.A(key, function);
+            this.contextFunctions.Put(key, function);
         }
 
         public void SetAllowRegistered(bool allow)
@@ -167,7 +167,7 @@ namespace App.Messaging {
             {
                 this.registeredFunctions = new KeyValueMap<string, IFunction>();
             }
-            this.registeredFunctions.A(key, function);
+            this.registeredFunctions.Put(key, function);
         }
 
         public static void SetParentResolver(IFunctionResolver resolver)
@@ -263,14 +263,14 @@ namespace App.Messaging {
             {
                 if (FunctionRegistry2.localFunctions.ContainsKey(key))
                 {
-                    return FunctionRegistry2.localFunctions.r(key);
+                    return FunctionRegistry2.localFunctions.Get(key);
                 }
             }
             else if (kind == 2)
             {
                 if (FunctionRegistry2.serverSideFunctions.ContainsKey(key))
                 {
-                    return FunctionRegistry2.serverSideFunctions.r(key);
+                    return FunctionRegistry2.serverSideFunctions.Get(key);
                 }
             }
             else if (kind == 0)
@@ -282,40 +282,40 @@ namespace App.Messaging {
                 {
                     if (FunctionRegistry2.localFunctions.ContainsKey(key))
                     {
-                        return FunctionRegistry2.localFunctions.r(key);
+                        return FunctionRegistry2.localFunctions.Get(key);
                     }
                     if (FunctionRegistry2.serverSideFunctions.ContainsKey(key))
                     {
-                        return FunctionRegistry2.serverSideFunctions.r(key);
+                        return FunctionRegistry2.serverSideFunctions.Get(key);
                     }
                 }
                 else if (FunctionRegistry2.sourceResolvesFunctions.Equals("Disable"))
                 {
                     if (FunctionRegistry2.localFunctions.ContainsKey(key))
                     {
-                        return FunctionRegistry2.localFunctions.r(key);
+                        return FunctionRegistry2.localFunctions.Get(key);
                     }
                 }
                 else
                 {
                     if (FunctionRegistry2.serverSideFunctions.ContainsKey(key))
                     {
-                        return FunctionRegistry2.serverSideFunctions.r(key);
+                        return FunctionRegistry2.serverSideFunctions.Get(key);
                     }
                     if (FunctionRegistry2.localFunctions.ContainsKey(key))
                     {
-                        return FunctionRegistry2.localFunctions.r(key);
+                        return FunctionRegistry2.localFunctions.Get(key);
                     }
                 }
             }
             IFunction function = null;
             if (this.contextFunctions != null && this.contextFunctions.ContainsKey(key))
             {
-                function = this.contextFunctions.r(key);
+                function = this.contextFunctions.Get(key);
             }
             if (function == null && this.allowRegistered && this.registeredFunctions != null && this.registeredFunctions.ContainsKey(key))
             {
-                function = this.registeredFunctions.r(key);
+                function = this.registeredFunctions.Get(key);
             }
             // A contextual function takes precedence over a registered one. A server-side function
             // is hidden from a local lookup, but a local one is still returned for a server-side
@@ -526,7 +526,7 @@ namespace App.Messaging {
             int dataType = -99;
             if (FunctionRegistry2.localFunctions.ContainsKey(name))
             {
-                IFunction function = FunctionRegistry2.localFunctions.r(name);
+                IFunction function = FunctionRegistry2.localFunctions.Get(name);
                 if (function != null && function.GetReturnDataType() != -99)
                 {
                     dataType = function.GetReturnDataType();

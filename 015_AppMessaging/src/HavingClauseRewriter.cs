@@ -127,7 +127,7 @@ namespace App.Messaging {
             foreach(SqlColumn col in diffs) {
                 // Maps each added column to a plain column named by its alias, so the outer filter
                 // refers to the inner result instead of re-aggregating.
-                replacements.A(col, new SqlGeneralColumn(col.GetAlias(), col.GetColumnName()));
+                replacements.Put(col, new SqlGeneralColumn(col.GetAlias(), col.GetColumnName()));
             }
             SqlConditionNode critClause = ReplaceColumnRefs(havingCriteria, replacements); // critClause
             // Set criteria clause to HAVING clause with simple, non-aggregated column

@@ -155,7 +155,7 @@ namespace App.Messaging
 		protected internal string BuildQueryString(PropertyMap data)
 		{
 			TextBuilder buf = new TextBuilder();
-			var keys = data.y();
+			var keys = data.GetKeys();
 			while (keys.HasValue())
 			{
 				var key = (string)(keys.GetValueObject());
@@ -166,7 +166,7 @@ namespace App.Messaging
 
 				buf.Append(key);
 				buf.Append("=");
-				buf.Append(StringUtil.UrlEncode((string)data.c(key)));
+				buf.Append(StringUtil.UrlEncode((string)data.Get(key)));
 			}
 
 			return buf.ToString();
@@ -193,7 +193,7 @@ namespace App.Messaging
 				for (int i = 0; i < cookiesList.Length; i++)
 				{
 					string theCookie = cookiesList[i];
-					Cookies.L(StringHelper.Substring(theCookie, 7), this.Settings.GetValue(theCookie));
+					Cookies.Put(StringHelper.Substring(theCookie, 7), this.Settings.GetValue(theCookie));
 				}
 			}
 
@@ -225,7 +225,7 @@ namespace App.Messaging
 					var curValue = c.GetValueAt("header:value", i);
 					HeaderNames[i] = curName;
 					HeaderValues[i] = curValue;
-					Headers.L(curName, curValue);
+					Headers.Put(curName, curValue);
 				}
 			}
 
@@ -336,7 +336,7 @@ namespace App.Messaging
 
 		public void AddFormField(string name, string value)
 		{
-			FormFields.L(name, value);
+			FormFields.Put(name, value);
 		}
 
 		public void SetCallback(IHttpEventSink port)
@@ -346,7 +346,7 @@ namespace App.Messaging
 
 		public void AddHeader(string name, string value)
 		{
-			Headers.L(name, value);
+			Headers.Put(name, value);
 		}
 
 		public string Get()
@@ -747,7 +747,7 @@ namespace App.Messaging
 
 		public void AddCookie(string name, string value)
 		{
-			Cookies.L(name, value);
+			Cookies.Put(name, value);
 		}
 
 		public int GetTimeout()
@@ -784,7 +784,7 @@ namespace App.Messaging
 		{
 			if (PostData == null || PostData.Equals(""))
 			{
-				if (FormFields.u() > 0)
+				if (FormFields.Size() > 0)
 				{
 					return BuildQueryString(this.FormFields);
 				}

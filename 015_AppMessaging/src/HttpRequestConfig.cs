@@ -528,7 +528,7 @@ namespace App.Messaging
 
 		public void AddCookie(string name, string value)
 		{
-			this.cookies.A(name, value);
+			this.cookies.Put(name, value);
 		}
 
 		public IList<string> GetExtraLines()
@@ -739,14 +739,14 @@ namespace App.Messaging
 		{
 			if (this.headers.ContainsKey(name))
 			{
-				return (string)this.headers.c(name);
+				return (string)this.headers.Get(name);
 			}
 			return null;
 		}
 
 		public void AddHeader(string name, string value)
 		{
-			this.headers.L(name, value);
+			this.headers.Put(name, value);
 		}
 
 		public bool GetFollowRedirects()

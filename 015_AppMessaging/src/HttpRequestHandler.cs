@@ -938,7 +938,7 @@ namespace App.Messaging
 		private string BuildMultipartFields(PropertyMap fields)
 			{
 			TextBuilder builder = new TextBuilder();
-			IReadable iterator = fields.y();
+			IReadable iterator = fields.GetKeys();
 			while (iterator.HasValue())
 				{
 				string name = (string)iterator.GetValueObject();
@@ -948,7 +948,7 @@ namespace App.Messaging
 					CreateBoundary();
 					}
 				builder.Append(header);
-				builder.Append(StringUtil.UrlEncode((string)fields.c(name)));
+				builder.Append(StringUtil.UrlEncode((string)fields.Get(name)));
 				builder.Append('\n');
 				builder.Append(StringUtil.GetString(ResponseData, Charset));
 				builder.Append('\n');

@@ -164,11 +164,11 @@ namespace App.Messaging {
 		}
 
 		public void SetFormField(string key, string value) {
-			formFields.L(key, value);
+			formFields.Put(key, value);
 		}
 
 		public void SetFormFile(string key, byte[] buf) {
-			formFields.L(key, buf);
+			formFields.Put(key, buf);
 		}
 
 		public string ExecuteCommand(string command) {
@@ -215,7 +215,7 @@ namespace App.Messaging {
 		}
 
 		public string GetContentTypeHeader() {
-			object val = responseHeaders.c("content-type");
+			object val = responseHeaders.Get("content-type");
 
 			if (val is string) {
 				return (string)val;
@@ -250,7 +250,7 @@ namespace App.Messaging {
 			// With no string body, the form fields are returned URL-encoded, which shows what a
 			// POST would send.
 			if (requestBody == null || requestBody.Equals("")) {
-				if (formFields.u() > 0) {
+				if (formFields.Size() > 0) {
 					return UrlEncode(formFields);
 				}
 			}
@@ -714,14 +714,14 @@ namespace App.Messaging {
 				}
 
 				if (config.GetCookies() != null) {
-					IReadable keys = config.GetCookies().F();
+					IReadable keys = config.GetCookies().GetKeys();
 					while (keys.HasValue()) {
 						string key = (string)keys.GetValueObject();
-						http.SetCookie(key, config.GetCookies().r(key));
+						http.SetCookie(key, config.GetCookies().Get(key));
 					}
 				}
 
-				if (config.GetHeaders() != null && config.GetHeaders().u() > 0) {
+				if (config.GetHeaders() != null && config.GetHeaders().Size() > 0) {
 					string headers = BuildHeaderLines();
 					// Drops the trailing \r\n of the last header line; "A: 1\r\nB: 2\r\n" becomes
 					// "A: 1\r\nB: 2".
@@ -1051,10 +1051,10 @@ namespace App.Messaging {
 				if (headersStart > -1 || headersEnd > -1) {
 					if (headersEnd > headersEnd - 1 && headersEnd - 1 > -1 && headersEnd <= lines.Length) {
 						KeyValueMap<string, string> sentHeaders = new KeyValueMap<string, string>();
-						IReadable keys = config.GetHeaders().y();
+						IReadable keys = config.GetHeaders().GetKeys();
 						while (keys.HasValue()) {
 							string sDataLocation = (string)keys.GetValueObject();
-							sentHeaders.A(sDataLocation, (string)config.GetHeaders().c(sDataLocation));
+							sentHeaders.Put(sDataLocation, (string)config.GetHeaders().Get(sDataLocation));
 						}
 
 						for (int num = headersStart - 1; num < headersEnd; num++) {
@@ -1062,8 +1062,8 @@ namespace App.Messaging {
 							string headerLineKey = StringHelper.Substring(headerLine, 0, headerLine.IndexOf(":"));
 							string headerLineValue = StringHelper.Substring(headerLine, headerLine.IndexOf(":") + 1).Trim();
 
-							if (sentHeaders.ContainsKey(headerLineKey) && !sentHeaders.r(headerLineKey).Equals(headerLineValue)) {
-								throw new WrappedException2("The request header (" + headerLineKey + ") value does not match: \r\nExpected: " + headerLineValue + "\r\nActual: " + sentHeaders.r(headerLineKey));
+							if (sentHeaders.ContainsKey(headerLineKey) && !sentHeaders.Get(headerLineKey).Equals(headerLineValue)) {
+								throw new WrappedException2("The request header (" + headerLineKey + ") value does not match: \r\nExpected: " + headerLineValue + "\r\nActual: " + sentHeaders.Get(headerLineKey));
 							}
 						}
 					} else {
@@ -1344,10 +1344,10 @@ namespace App.Messaging {
 		private string BuildMultipartFields(PropertyMap values) {
 			StringBuilder sb = new StringBuilder();
 
-			IReadable keys = values.y();
+			IReadable keys = values.GetKeys();
 			while (keys.HasValue()) {
 				string sDataLocation = (string)keys.GetValueObject();
-				object objValue = values.c(sDataLocation);
+				object objValue = values.Get(sDataLocation);
 
 				// byte[] values are sent base64-style with a transfer-encoding header; strings are
 				// sent as they are.
@@ -1381,7 +1381,7 @@ namespace App.Messaging {
 				int prevSize = boundaryBytes.Length;
 				val = Resize(val, prevSize);
 				CopyInto(boundaryBytes, val, 0);
-				if (formFields != null && formFields.u() > 0) {
+				if (formFields != null && formFields.Size() > 0) {
 					// add other parameters.
 					byte[] temp = StringUtil.GetBytes(BuildMultipartFields(formFields), charset);
 					prevSize = val.Length;
@@ -1414,7 +1414,7 @@ namespace App.Messaging {
 			int prevSize = boundaryBytes.Length;
 			val = Resize(val, prevSize);
 			CopyInto(boundaryBytes, val, 0);
-			if (formFields != null && formFields.u() > 0) {
+			if (formFields != null && formFields.Size() > 0) {
 				// add other parameters.
 				byte[] temp = StringUtil.GetBytes(BuildMultipartFields(formFields), charset);
 				prevSize = val.Length;
@@ -1439,10 +1439,10 @@ namespace App.Messaging {
 		private string BuildHeaderLines() {
 			StringBuilder sb = new StringBuilder();
 
-			IReadable keys = config.GetHeaders().y();
+			IReadable keys = config.GetHeaders().GetKeys();
 			while (keys.HasValue()) {
 				string sDataLocation = (string)keys.GetValueObject();
-				string headerValue = (string)config.GetHeaders().c(sDataLocation);
+				string headerValue = (string)config.GetHeaders().Get(sDataLocation);
 
 				sb.Append(sDataLocation);
 				sb.Append(": ");
@@ -2011,28 +2011,28 @@ namespace App.Messaging {
 			// A repeated cookie name turns the single string into a list holding every value in
 			// arrival order.
 			if (cookies.ContainsKey(key)) {
-				if (cookies.c(key) is ObjectList3) {
-					((ObjectList3)cookies.c(key)).Add(temp);
+				if (cookies.Get(key) is ObjectList3) {
+					((ObjectList3)cookies.Get(key)).Add(temp);
 				} else {
 					ObjectList3 temp2 = new ObjectList3();
-					temp2.Add((string)cookies.c(key));
+					temp2.Add((string)cookies.Get(key));
 					temp2.Add(temp);
 
 					cookies.Remove(key);
-					cookies.L(key, temp2);
+					cookies.Put(key, temp2);
 				}
 			} else {
-				cookies.L(key, temp);
+				cookies.Put(key, temp);
 			}
 		}
 
 		private static string UrlEncode(PropertyMap data) {
 			StringBuilder sb = new StringBuilder();
 
-			IReadable keys = data.y();
+			IReadable keys = data.GetKeys();
 			while (keys.HasValue()) {
 				string key = (string)keys.GetValueObject();
-				object value = data.c(key);
+				object value = data.Get(key);
 
 				if (sb.Length > 0) {
 					sb.Append("&");
@@ -2191,9 +2191,9 @@ namespace App.Messaging {
 				// repeated headers are joined: "a" then "b" gives "a,b" under the lower-case name.
 				if (!StringUtil.EqualsIgnoreCase(key, "Set-Cookie")) {
 					if (this.owner.responseHeaders.ContainsKey(key.ToLower())) {
-						value = this.owner.responseHeaders.c(key.ToLower()) + "," + value;
+						value = this.owner.responseHeaders.Get(key.ToLower()) + "," + value;
 					}
-					this.owner.responseHeaders.L(key.ToLower(), value);
+					this.owner.responseHeaders.Put(key.ToLower(), value);
 				}
 			}
 

@@ -115,7 +115,7 @@ namespace App.Messaging {
 			this.cacheKey = key;
 			lock (HttpRequester.connectionCache) {
 				if (HttpRequester.connectionCache.ContainsKey(key)) {
-					this.cachedConnection = HttpRequester.connectionCache.r(key);
+					this.cachedConnection = HttpRequester.connectionCache.Get(key);
 					if (!this.cachedConnection.connection.IsConnected()) {
 						this.connected = false;
 						this.cachedConnection = null;
@@ -144,7 +144,7 @@ namespace App.Messaging {
 					if (settings != null) {
 						this.Configure(settings);
 					}
-					HttpRequester.connectionCache.A(key, this.cachedConnection);
+					HttpRequester.connectionCache.Put(key, this.cachedConnection);
 					this.config = null;
 				}
 			}
@@ -283,19 +283,19 @@ namespace App.Messaging {
 		}
 		public void AddQueryField(string name, string value)
 		{
-			this.formFields.L(name, value);
+			this.formFields.Put(name, value);
 		}
 		public void AddQueryBytes(string name, byte[] value)
 		{
-			this.formFields.L(name, value);
+			this.formFields.Put(name, value);
 		}
 		public void AddPostField(string name, string value)
 		{
-			this.headers.L(name, value);
+			this.headers.Put(name, value);
 		}
 		public void AddCookie(string name, string value)
 		{
-			this.cookies.A(name, value);
+			this.cookies.Put(name, value);
 		}
 		public void ClearCookies()
 		{
@@ -304,7 +304,7 @@ namespace App.Messaging {
 		}
 		public int GetCookieCount()
 		{
-			return this.cookies.x();
+			return this.cookies.GetCount();
 		}
 		public string GetOption(string option)
 		{
@@ -387,7 +387,7 @@ namespace App.Messaging {
 		public string GetResponseCharset()
 		{
 			this.ParseResponseHeaders();
-			object value = this.responseHeaders.c("content-type");
+			object value = this.responseHeaders.Get("content-type");
 			if (value is string) {
 				return (string)value;
 			}
@@ -420,7 +420,7 @@ namespace App.Messaging {
 		public string GetPostDataText()
 		{
 			if (this.postData == null || this.postData.Equals("")) {
-				if (this.formFields.u() > 0) {
+				if (this.formFields.Size() > 0) {
 					return HttpRequester.BuildQueryString(this.formFields);
 				}
 			}
@@ -636,11 +636,11 @@ namespace App.Messaging {
 		{
 			ItemList2<string> keys = new ItemList2<string>();
 			lock (HttpRequester.connectionCache) {
-				IReadable iterator = HttpRequester.connectionCache.F();
+				IReadable iterator = HttpRequester.connectionCache.GetKeys();
 				string keyPrefix = prefix + ":";
 				while (iterator.HasValue()) {
 					string key = (string)iterator.GetValueObject();
-					HttpRequester.CachedConnection entry = HttpRequester.connectionCache.r(key);
+					HttpRequester.CachedConnection entry = HttpRequester.connectionCache.Get(key);
 					if (key.StartsWith(keyPrefix) || entry.IsExpired()) {
 						keys.Add(key);
 					}
@@ -856,7 +856,7 @@ namespace App.Messaging {
 				for (int i = 0; i < nameCount; i++) {
 					string name = settings.GetValueAt("header:name", i);
 					string value = settings.GetValueAt("header:value", i);
-					this.headers.L(name, value);
+					this.headers.Put(name, value);
 				}
 			}
 		}
@@ -1039,7 +1039,7 @@ namespace App.Messaging {
 			int count = settings.GetCount("cookiename");
 			count = ((count >= settings.GetCount("cookievalue")) ? count : settings.GetCount("cookievalue"));
 			for (int i = 0; i < count; i++) {
-				this.cookies.A(settings.GetValueAt("cookiename", i), settings.GetValueAt("cookievalue", i));
+				this.cookies.Put(settings.GetValueAt("cookiename", i), settings.GetValueAt("cookievalue", i));
 			}
 			this.ApplyHeaders(settings);
 			this.connection.SetTimeout(StringUtil.ParseInt(settings.GetValue("timeout"), 60));
@@ -1134,13 +1134,13 @@ namespace App.Messaging {
 				if (!StringUtil.IsNullOrEmpty(this.contentType)) {
 					this.connection.SetContentType(this.contentType);
 				}
-				IReadable cookieNames = this.cookies.F();
-				if (this.cookies.x() > 0) {
+				IReadable cookieNames = this.cookies.GetKeys();
+				if (this.cookies.GetCount() > 0) {
 					this.connection.ResetHeaders();
 				}
 				while (cookieNames.HasValue()) {
 					string cookieName = (string)cookieNames.GetValueObject();
-					this.connection.SetCookie(cookieName, this.cookies.r(cookieName));
+					this.connection.SetCookie(cookieName, this.cookies.Get(cookieName));
 				}
 				if (StringHelper.EqualsIgnoreCase(method, "post")) {
 					string mode = this.postMode;
@@ -1151,12 +1151,12 @@ namespace App.Messaging {
 						}
 					}
 				}
-				if (this.headers != null && this.headers.u() > 0) {
+				if (this.headers != null && this.headers.Size() > 0) {
 					TextBuilder headerText = new TextBuilder();
-					IReadable headerNames = this.headers.y();
+					IReadable headerNames = this.headers.GetKeys();
 					while (headerNames.HasValue()) {
 						string headerName = (string)headerNames.GetValueObject();
-						string headerValue = (string)this.headers.c(headerName);
+						string headerValue = (string)this.headers.Get(headerName);
 						_ = headerText.Append(headerName).Append(": ");
 						_ = StringUtil.IsNullOrEmpty(headerValue) ? headerText.Append("\"\"") : headerText.Append(headerValue);
 						_ = headerText.Append("\r\n");
@@ -1193,7 +1193,7 @@ namespace App.Messaging {
 									int offset = this.boundaryBytes.Length;
 									body = this.Resize(body, offset);
 									this.CopyInto(this.boundaryBytes, body, 0);
-									if (this.formFields != null && this.formFields.u() > 0) {
+									if (this.formFields != null && this.formFields.Size() > 0) {
 										byte[] fieldBytes = StringUtil.GetBytes(this.BuildMultipartFields(this.formFields), this.textEncoding);
 										offset = body.Length;
 										body = this.Resize(body, body.Length + fieldBytes.Length);
@@ -1237,7 +1237,7 @@ namespace App.Messaging {
 										int offset = this.boundaryBytes.Length;
 										parts = this.Resize(parts, offset);
 										this.CopyInto(this.boundaryBytes, parts, 0);
-										if (this.formFields != null && this.formFields.u() > 0) {
+										if (this.formFields != null && this.formFields.Size() > 0) {
 											byte[] fieldBytes = StringUtil.GetBytes(this.BuildMultipartFields(this.formFields), this.textEncoding);
 											offset = parts.Length;
 											parts = this.Resize(parts, parts.Length + fieldBytes.Length);
@@ -1436,7 +1436,7 @@ namespace App.Messaging {
 		}
 		private void ParseResponseHeaders()
 		{
-			if (this.responseHeaders.u() == 0) {
+			if (this.responseHeaders.Size() == 0) {
 				if (!StringUtil.IsNullOrEmpty(this.connection.GetReceivedHeaders())) {
 					string[] lines = StringUtil.Split(this.connection.GetReceivedHeaders(), "\r\n");
 					for (int i = 0; i < lines.Length; i++) {
@@ -1447,9 +1447,9 @@ namespace App.Messaging {
 							name = StringHelper.Substring(name, 0, name.IndexOf(": "));
 							if (!StringHelper.EqualsIgnoreCase(name, "Set-Cookie")) {
 								if (this.responseHeaders.ContainsKey(name.ToLower())) {
-									value = this.responseHeaders.c(name.ToLower()) + "," + value;
+									value = this.responseHeaders.Get(name.ToLower()) + "," + value;
 								}
-								this.responseHeaders.L(name.ToLower(), value);
+								this.responseHeaders.Put(name.ToLower(), value);
 							}
 						}
 					}
@@ -1928,23 +1928,23 @@ namespace App.Messaging {
 					if (requestHeadersEnd > requestHeadersEnd - 1 && requestHeadersEnd - 1 > -1 && requestHeadersEnd <= lines.Length) {
 						KeyValueMap<string, string> actualHeaders = new KeyValueMap<string, string>();
 						if (!StringUtil.IsNullOrEmpty(this.acceptHeader)) {
-							actualHeaders.A("Accept", this.acceptHeader);
+							actualHeaders.Put("Accept", this.acceptHeader);
 						}
 						if (!StringUtil.IsNullOrEmpty(this.contentType)) {
-							actualHeaders.A("Content-Type", this.contentType);
+							actualHeaders.Put("Content-Type", this.contentType);
 						}
-						IReadable headerNames = this.headers.y();
+						IReadable headerNames = this.headers.GetKeys();
 						while (headerNames.HasValue()) {
 							string headerName = (string)headerNames.GetValueObject();
-							actualHeaders.A(headerName, (string)this.headers.c(headerName));
+							actualHeaders.Put(headerName, (string)this.headers.Get(headerName));
 						}
 						for (int i = requestHeadersStart - 1; i < requestHeadersEnd; i++) {
 							string line = lines[i];
 							string name = StringHelper.Substring(line, 0, line.IndexOf(":"));
 							string expectedValue = StringHelper.Substring(line, line.IndexOf(":") + 1).Trim();
 							if (actualHeaders.ContainsKey(name)) {
-								if (!actualHeaders.r(name).Equals(expectedValue)) {
-									throw new WrappedException2("The request header (" + name + ") value does not match: \r\nExpected: " + expectedValue + "\r\nActual: " + actualHeaders.r(name));
+								if (!actualHeaders.Get(name).Equals(expectedValue)) {
+									throw new WrappedException2("The request header (" + name + ") value does not match: \r\nExpected: " + expectedValue + "\r\nActual: " + actualHeaders.Get(name));
 								}
 							} else {
 								throw new WrappedException2("The request header was not found in the request: " + name);
@@ -1974,7 +1974,7 @@ namespace App.Messaging {
 							try {
 								string name = StringHelper.Substring(line, 0, line.IndexOf(": "));
 								string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
-								this.responseHeaders.L(name.ToLower(), value);
+								this.responseHeaders.Put(name.ToLower(), value);
 								this.connection.AddReceivedHeader(name.ToLower(), value);
 							} catch (System.Exception) {
 								throw new WrappedException2("There is a problem with the test. Please make sure the ResponseHeaders are specified properly.");
@@ -2138,10 +2138,10 @@ namespace App.Messaging {
 		private string BuildMultipartFields(PropertyMap fields)
 		{
 			TextBuilder builder = new TextBuilder();
-			IReadable names = fields.y();
+			IReadable names = fields.GetKeys();
 			while (names.HasValue()) {
 				string name = (string)names.GetValueObject();
-				object value = fields.c(name);
+				object value = fields.Get(name);
 				string partHeader = "Content-Disposition: form-data; name=\"" + name + "\"\r\n" + ((value is byte[]) ? "Content-Transfer-Encoding: base64\r\n" : "") + "\r\n";
 				if (StringUtil.IsNullOrEmpty(this.boundary)) {
 					this.CreateBoundary();
@@ -2160,8 +2160,8 @@ namespace App.Messaging {
 				if (HttpRequester.connectionCache.ContainsKey(key)) {
 					HttpRequester.CachedConnection entry = null;
 					lock (HttpRequester.connectionCache) {
-						entry = HttpRequester.connectionCache.r(key);
-						HttpRequester.connectionCache.k(key);
+						entry = HttpRequester.connectionCache.Get(key);
+						HttpRequester.connectionCache.RemoveKey(key);
 					}
 					if (entry != null) {
 						if (entry.connection != null) {
@@ -2185,10 +2185,10 @@ namespace App.Messaging {
 		private static string BuildQueryString(PropertyMap fields)
 		{
 			TextBuilder builder = new TextBuilder();
-			IReadable names = fields.y();
+			IReadable names = fields.GetKeys();
 			while (names.HasValue()) {
 				string name = (string)names.GetValueObject();
-				object value = fields.c(name);
+				object value = fields.Get(name);
 				if (builder.Length > 0) {
 					_ = builder.Append("&");
 				}
@@ -2342,17 +2342,17 @@ namespace App.Messaging {
 					cookie += "; secure";
 				}
 				if (this.owner.responseCookies.ContainsKey(name)) {
-					if (this.owner.responseCookies.c(name) is ObjectList3) {
-						((ObjectList3)this.owner.responseCookies.c(name)).Add(cookie);
+					if (this.owner.responseCookies.Get(name) is ObjectList3) {
+						((ObjectList3)this.owner.responseCookies.Get(name)).Add(cookie);
 					} else {
 						ObjectList3 values = new ObjectList3();
-						values.Add((string)this.owner.responseCookies.c(name));
+						values.Add((string)this.owner.responseCookies.Get(name));
 						values.Add(cookie);
 						this.owner.responseCookies.Remove(name);
-						this.owner.responseCookies.L(name, values);
+						this.owner.responseCookies.Put(name, values);
 					}
 				} else {
-					this.owner.responseCookies.L(name, cookie);
+					this.owner.responseCookies.Put(name, cookie);
 				}
 				this.AfterEvent();
 			}

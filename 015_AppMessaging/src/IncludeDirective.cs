@@ -118,7 +118,7 @@ namespace App.Messaging
             string path = MirorelHelpers.CombinePath(null, baseDirectory, fileName.ToString());
             if (cache.ContainsKey(path))
             {
-                return (string)cache.c(path);
+                return (string)cache.Get(path);
             }
             string content = null;
             try
@@ -129,7 +129,7 @@ namespace App.Messaging
             {
                 throw new ScriptException(ToText(), "Unable to read the file specified in include." + MailException.GetMessage(exception), node);
             }
-            cache.L(path, content);
+            cache.Put(path, content);
             return content;
         }
 
@@ -144,7 +144,7 @@ namespace App.Messaging
                 // this directive.
                 if (cache.ContainsKey(cacheKey))
                 {
-                    return (IRowSource)cache.c(cacheKey);
+                    return (IRowSource)cache.Get(cacheKey);
                 }
                 if (path != null && !path.Equals(""))
                 {
@@ -218,7 +218,7 @@ namespace App.Messaging
                     }
                     if (source != null)
                     {
-                        cache.L(cacheKey, source);
+                        cache.Put(cacheKey, source);
                         return source;
                     }
                 }

@@ -105,7 +105,7 @@ namespace App.Messaging {
             SqlGeneralColumn sqlColumn = (SqlGeneralColumn)sqlExpression;
             string fname = sqlColumn.GetTableName();
 
-            ColumnInfoCollection resultSetInfo = StringUtil.IsNullOrEmpty(fname) ? defaultInfo : tableInfos.r(
+            ColumnInfoCollection resultSetInfo = StringUtil.IsNullOrEmpty(fname) ? defaultInfo : tableInfos.Get(
                                                                              fname.ToLower());
 
             if (resultSetInfo != null)

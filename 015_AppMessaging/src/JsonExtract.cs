@@ -129,7 +129,7 @@ namespace App.Messaging
 							newXPath.SetLength(0);
 							newXPath.Append("/*");
 						}
-						xpathCache.A(pathExpression, newXPath.ToString());
+						xpathCache.Put(pathExpression, newXPath.ToString());
 					}
 				}
 			}
@@ -153,7 +153,7 @@ namespace App.Messaging
 
 			// Steps are lowercased to match OnStartToken, which lowercases member names, so
 			// matching ignores case.
-			string[] paths = StringUtil.SplitNonEmpty(xpathCache.r(pathExpression).ToLower(), true, "/");
+			string[] paths = StringUtil.SplitNonEmpty(xpathCache.Get(pathExpression).ToLower(), true, "/");
 			string result = null;
 			try
 			{

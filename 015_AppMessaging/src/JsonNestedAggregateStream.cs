@@ -32,11 +32,11 @@ namespace App.Messaging {
             base.RecordArrayKeys(map);
             if (this.hasColumnMap)
             {
-                this.pendingColumns = new PropertyMap(this.columnMap.u());
-                IReadable keys = this.columnMap.y();
+                this.pendingColumns = new PropertyMap(this.columnMap.Size());
+                IReadable keys = this.columnMap.GetKeys();
                 while (keys.HasValue())
                 {
-                    this.pendingColumns.L((string)keys.GetValueObject(), "");
+                    this.pendingColumns.Put((string)keys.GetValueObject(), "");
                 }
                 this.trackPendingColumns = true;
                 return;
@@ -162,7 +162,7 @@ namespace App.Messaging {
                         // written to the scope's mapped column and the scope ends.
                         if (this.writer.IsCurrentEmpty())
                         {
-                            this.table.AddColumnWithPrefix(this.writer.GetCurrentName(), (string)this.columnMap.c(this.writer.GetCurrentName()), this.writer.RenderCurrent());
+                            this.table.AddColumnWithPrefix(this.writer.GetCurrentName(), (string)this.columnMap.Get(this.writer.GetCurrentName()), this.writer.RenderCurrent());
                             this.writer.EndScope();
                         }
                     }
@@ -171,7 +171,7 @@ namespace App.Messaging {
                         this.writer.EndObjectAll();
                         if (this.writer.IsCurrentEmpty())
                         {
-                            this.table.AddColumnWithPrefix(this.writer.GetCurrentName(), (string)this.columnMap.c(this.writer.GetCurrentName()), this.writer.RenderCurrent());
+                            this.table.AddColumnWithPrefix(this.writer.GetCurrentName(), (string)this.columnMap.Get(this.writer.GetCurrentName()), this.writer.RenderCurrent());
                             this.writer.EndScope();
                         }
                     }
@@ -215,7 +215,7 @@ namespace App.Messaging {
                     string key = this.KeyBuffer.ToString() + "[" + this.reader.GetIndexAt(depth) + "]";
                     if (this.columnMap.ContainsKey(key))
                     {
-                        this.table.AddColumnWithPrefix(key, (string)this.columnMap.c(key), this.valueIsNull ? null : this.valueBuffer.ToString());
+                        this.table.AddColumnWithPrefix(key, (string)this.columnMap.Get(key), this.valueIsNull ? null : this.valueBuffer.ToString());
                     }
                 }
                 return;
@@ -235,7 +235,7 @@ namespace App.Messaging {
                         this.pendingColumns.Remove(key);
                     }
                 }
-                if (this.pendingColumns.u() == 0)
+                if (this.pendingColumns.Size() == 0)
                 {
                     this.pendingColumns = null;
                     this.trackPendingColumns = false;

@@ -225,10 +225,10 @@ namespace App.Messaging
             // Configure must run again after filter, repeat or alias paths change.
             this.hasFilterPaths = this.filterPaths.y() > 0;
             this.hasRepeatPaths = this.repeatPaths.y() > 0;
-            this.hasColumnMap = this.columnMap != null && this.columnMap.u() > 0;
-            this.hasPathAliases = this.pathAliases != null && this.pathAliases.u() > 0;
-            this.hasNodeAliases = this.nodeAliases != null && this.nodeAliases.u() > 0;
-            this.hasArrayAliases = this.arrayAliases != null && this.arrayAliases.u() > 0;
+            this.hasColumnMap = this.columnMap != null && this.columnMap.Size() > 0;
+            this.hasPathAliases = this.pathAliases != null && this.pathAliases.Size() > 0;
+            this.hasNodeAliases = this.nodeAliases != null && this.nodeAliases.Size() > 0;
+            this.hasArrayAliases = this.arrayAliases != null && this.arrayAliases.Size() > 0;
             // When node aliases capture JSON text, string processing is left off so the raw text
             // reaches OnValue, which then unquotes the value itself. In every other case option 3
             // is set, unless raw processing was requested.
@@ -545,7 +545,7 @@ namespace App.Messaging
             {
                 return new PropertyMap(1);
             }
-            int capacity = source.u() * 2;
+            int capacity = source.Size() * 2;
             for (int index = 0; index < JsonRecordReader.HashSizes.Length; index++)
             {
                 if (JsonRecordReader.HashSizes[index] > capacity)
@@ -555,18 +555,18 @@ namespace App.Messaging
                 }
             }
             PropertyMap result = new PropertyMap(capacity);
-            IReadable keys = source.y();
+            IReadable keys = source.GetKeys();
             while (keys.HasValue())
             {
                 string key = (string)keys.GetValueObject();
-                string value = (string)source.c((object)key);
+                string value = (string)source.Get((object)key);
                 string converted = this.ConvertPath(key, keepTrailingIndex);
                 // Values are column names. When two source keys normalize to the same path, the
                 // map keeps whichever entry its setter leaves in place.
-                result.L((object)converted, (object)(lowerCase ? value.ToLower() : value));
+                result.Put((object)converted, (object)(lowerCase ? value.ToLower() : value));
                 if (indexedPaths != null && key.IndexOf("[0]") > 0)
                 {
-                    indexedPaths.L((object)converted, (object)key);
+                    indexedPaths.Put((object)converted, (object)key);
                 }
             }
             return result;
@@ -714,31 +714,31 @@ namespace App.Messaging
         /// </summary>
         private PropertyMap BuildColumnMap()
         {
-            IReadable keys = this.ColumnIndexes.y();
+            IReadable keys = this.ColumnIndexes.GetKeys();
             while (keys.HasValue())
             {
                 string path = (string)keys.GetValueObject();
-                int index = (int)this.ColumnIndexes.c((object)path);
+                int index = (int)this.ColumnIndexes.Get((object)path);
                 string name;
                 if (this.hasColumnMap && this.columnMap.ContainsKey((object)path))
                 {
-                    name = (string)this.columnMap.c((object)path);
+                    name = (string)this.columnMap.Get((object)path);
                 }
                 else if (this.hasPathAliases && this.pathAliases.ContainsKey((object)path))
                 {
-                    name = (string)this.pathAliases.c((object)path);
+                    name = (string)this.pathAliases.Get((object)path);
                 }
                 else if (this.hasNodeAliases && this.nodeAliases.ContainsKey((object)path))
                 {
-                    name = (string)this.nodeAliases.c((object)path);
+                    name = (string)this.nodeAliases.Get((object)path);
                 }
                 else if (this.hasArrayAliases && this.arrayAliases.ContainsKey((object)path))
                 {
-                    name = (string)this.arrayAliases.c((object)path);
+                    name = (string)this.arrayAliases.Get((object)path);
                 }
                 else if (this.autoGenerateNames && this.generatedNames.ContainsKey((object)path))
                 {
-                    name = (string)this.generatedNames.c((object)path);
+                    name = (string)this.generatedNames.Get((object)path);
                 }
                 else
                 {
@@ -764,13 +764,13 @@ namespace App.Messaging
                 {
                     // A name already bound to a different column index gets a "dupe:" prefix. This
                     // keeps two paths that map to the same name from sharing one column.
-                    while (!name.StartsWith("dupe:") && this.resolvedColumns.ContainsKey((object)name) && (int)this.resolvedColumns.c((object)name) != index)
+                    while (!name.StartsWith("dupe:") && this.resolvedColumns.ContainsKey((object)name) && (int)this.resolvedColumns.Get((object)name) != index)
                     {
                         name = "dupe:" + name;
                     }
                     if (!this.resolvedColumns.ContainsKey((object)name))
                     {
-                        this.resolvedColumns.L((object)name, (object)index);
+                        this.resolvedColumns.Put((object)name, (object)index);
                     }
                 }
             }
@@ -790,22 +790,22 @@ namespace App.Messaging
             }
             for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
-                IReadable keys = this.pendingValues.F();
+                IReadable keys = this.pendingValues.GetKeys();
                 while (keys.HasValue())
                 {
                     string path = (string)keys.GetValueObject();
-                    foreach (string value in this.pendingValues.r(path))
+                    foreach (string value in this.pendingValues.Get(path))
                     {
                         this.SetRecordValue((ObjectList3)this.CompletedRecords.Get(recordIndex), path, value);
                     }
                 }
                 if (this.hasArrayAliases)
                 {
-                    keys = this.ValueLists.F();
+                    keys = this.ValueLists.GetKeys();
                     while (keys.HasValue())
                     {
                         string path = (string)keys.GetValueObject();
-                        this.SetRecordValue((ObjectList3)this.CompletedRecords.Get(recordIndex), path, this.ValueLists.r(path).ToString());
+                        this.SetRecordValue((ObjectList3)this.CompletedRecords.Get(recordIndex), path, this.ValueLists.Get(path).ToString());
                     }
                 }
             }
@@ -852,13 +852,13 @@ namespace App.Messaging
                     // are cleared before copying.
                     row.ClearAttribute("*");
                     DataRow2 values = this.RecordFactory.CreateItem();
-                    IReadable keys = columns.y();
+                    IReadable keys = columns.GetKeys();
                     ObjectList3 record = (ObjectList3)this.CompletedRecords.Get(recordIndex);
                     int count = record.Size();
                     while (keys.HasValue())
                     {
                         string name = (string)keys.GetValueObject();
-                        int column = (int)columns.c((object)name);
+                        int column = (int)columns.Get((object)name);
                         // Records grow only as far as their highest set column, so columns added
                         // later may lie beyond an older record.
                         if (column < count)
@@ -933,13 +933,13 @@ namespace App.Messaging
                 }
                 else
                 {
-                    IReadable keys = columns.y();
+                    IReadable keys = columns.GetKeys();
                     ObjectList3 record = (ObjectList3)this.CompletedRecords.Get(recordIndex);
                     int count = record.Size();
                     while (keys.HasValue())
                     {
                         string name = (string)keys.GetValueObject();
-                        int column = (int)columns.c((object)name);
+                        int column = (int)columns.Get((object)name);
                         if (column < count)
                         {
                             if (record.Get(column) is ObjectList3)
@@ -1263,7 +1263,7 @@ namespace App.Messaging
                             string key = this.GetRelativeName();
                             if (!this.collectedKeys.ContainsKey(key) && (key.Length != 1 || key[0] != this.pathSeparator))
                             {
-                                this.collectedKeys.A(key, this.InRecord);
+                                this.collectedKeys.Put(key, this.InRecord);
                             }
                         }
                     }
@@ -1332,7 +1332,7 @@ namespace App.Messaging
                     {
                         this.hasNodeAliases = true;
                         this.Parser.Config("StringProcessingOptions=0");
-                        this.nodeAliases.L((object)this.LocalPath.ToString(), (object)this.GetRelativeName());
+                        this.nodeAliases.Put((object)this.LocalPath.ToString(), (object)this.GetRelativeName());
                     }
                 }
                 // Capture starts at a node alias matched by local path or by repeat path, and only
@@ -1616,7 +1616,7 @@ namespace App.Messaging
                         columnName = this.CollectOrResolve(this.columnMap, fullPath, isArrayValue);
                         if (this.emitElementOrder)
                         {
-                            orderName = (string)this.columnMap.c((object)fullPath);
+                            orderName = (string)this.columnMap.Get((object)fullPath);
                         }
                     }
                 }
@@ -1629,7 +1629,7 @@ namespace App.Messaging
                         columnName = this.CollectOrResolve(this.pathAliases, localPath, isArrayValue);
                         if (this.emitElementOrder)
                         {
-                            orderName = (string)this.pathAliases.c((object)localPath);
+                            orderName = (string)this.pathAliases.Get((object)localPath);
                         }
                     }
                 }
@@ -1640,9 +1640,9 @@ namespace App.Messaging
                         string aliasKey = this.currentAliasPath;
                         if (!StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) && this.arrayAliases.ContainsKey((object)this.RepeatPathBuffer.ToString()))
                         {
-                            aliasKey = (string)this.arrayAliases.c((object)this.RepeatPathBuffer.ToString());
+                            aliasKey = (string)this.arrayAliases.Get((object)this.RepeatPathBuffer.ToString());
                         }
-                        else if (StringUtil.IsNullOrEmpty((string)this.arrayAliases.c((object)this.currentAliasPath)))
+                        else if (StringUtil.IsNullOrEmpty((string)this.arrayAliases.Get((object)this.currentAliasPath)))
                         {
                             aliasKey = localPath;
                         }
@@ -1652,31 +1652,31 @@ namespace App.Messaging
                             {
                                 if (this.SingleValueLists.ContainsKey(aliasKey))
                                 {
-                                    this.SingleValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
+                                    this.SingleValueLists.Get(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                                 }
                                 else
                                 {
-                                    this.SingleValueLists.A(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
+                                    this.SingleValueLists.Put(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
                                 }
                             }
                             else if (this.InRecord)
                             {
                                 if (this.RecordValueLists.ContainsKey(aliasKey))
                                 {
-                                    this.RecordValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
+                                    this.RecordValueLists.Get(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                                 }
                                 else
                                 {
-                                    this.RecordValueLists.A(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
+                                    this.RecordValueLists.Put(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
                                 }
                             }
                             else if (this.ValueLists.ContainsKey(aliasKey))
                             {
-                                this.ValueLists.r(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
+                                this.ValueLists.Get(aliasKey).Append(this.valueSeparator).Append(this.CurrentValue.ToString());
                             }
                             else
                             {
-                                this.ValueLists.A(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
+                                this.ValueLists.Put(aliasKey, new TextBuilder(this.CurrentValue.ToString()));
                             }
                         }
                     }
@@ -1686,7 +1686,7 @@ namespace App.Messaging
                     columnName = this.CollectOrResolve(this.columnMap, fullPath + "[" + this.Parser.GetIndexAt(level) + "]", isArrayValue);
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)(fullPath + "[" + this.Parser.GetIndexAt(level) + "]"));
+                        orderName = (string)this.columnMap.Get((object)(fullPath + "[" + this.Parser.GetIndexAt(level) + "]"));
                     }
                 }
                 else if (isArrayValue && this.hasColumnMap && this.columnMap.ContainsKey((object)(localPath + "[" + this.Parser.GetIndexAt(level) + "]")))
@@ -1694,7 +1694,7 @@ namespace App.Messaging
                     columnName = this.CollectOrResolve(this.columnMap, localPath + "[" + this.Parser.GetIndexAt(level) + "]", isArrayValue);
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)(localPath + "[" + this.Parser.GetIndexAt(level) + "]"));
+                        orderName = (string)this.columnMap.Get((object)(localPath + "[" + this.Parser.GetIndexAt(level) + "]"));
                     }
                 }
                 else if (this.InSingleObject && this.hasColumnMap && this.columnMap.ContainsKey((object)localPath))
@@ -1702,7 +1702,7 @@ namespace App.Messaging
                     columnName = localPath;
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)localPath);
+                        orderName = (string)this.columnMap.Get((object)localPath);
                     }
                 }
                 else if (this.InRecord && this.hasColumnMap && !StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) && this.columnMap.ContainsKey((object)this.RepeatPathBuffer.ToString()))
@@ -1710,7 +1710,7 @@ namespace App.Messaging
                     columnName = this.RepeatPathBuffer.ToString();
                     if (this.emitElementOrder)
                     {
-                        orderName = (string)this.columnMap.c((object)this.RepeatPathBuffer.ToString());
+                        orderName = (string)this.columnMap.Get((object)this.RepeatPathBuffer.ToString());
                     }
                 }
                 else if (this.autoGenerateNames && this.InRecord && !this.capturingNode && (!this.lastToken.Equals("}") || this.lastName.Equals("[")))
@@ -1753,11 +1753,11 @@ namespace App.Messaging
                             {
                                 // Indexed push mode gives each array position its own column, for
                                 // example "path_3" named "name_3".
-                                this.generatedNames.L((object)(columnName + this.pathSeparator + this.Parser.GetIndexAt(level)), (object)(generatedName + this.pathSeparator + this.Parser.GetIndexAt(level)));
+                                this.generatedNames.Put((object)(columnName + this.pathSeparator + this.Parser.GetIndexAt(level)), (object)(generatedName + this.pathSeparator + this.Parser.GetIndexAt(level)));
                             }
                             else
                             {
-                                this.generatedNames.L((object)columnName, (object)generatedName);
+                                this.generatedNames.Put((object)columnName, (object)generatedName);
                             }
                         }
                         if (this.emitElementOrder)
@@ -1877,16 +1877,16 @@ namespace App.Messaging
         {
             if (!this.InRecord)
             {
-                string name = (string)map.c((object)path);
+                string name = (string)map.Get((object)path);
                 if (!this.pendingValues.ContainsKey(name))
                 {
-                    this.pendingValues.A(name, new ItemList2<string>());
+                    this.pendingValues.Put(name, new ItemList2<string>());
                 }
                 else if (isArrayValue && this.pushMode == JsonRecordReader.PushModeDelimited)
                 {
-                    this.pendingValues.r(name).Clear();
+                    this.pendingValues.Get(name).Clear();
                 }
-                this.pendingValues.r(name).Add((object)this.CurrentValue.ToString());
+                this.pendingValues.Get(name).Add((object)this.CurrentValue.ToString());
                 return null;
             }
             return path;
@@ -1937,12 +1937,12 @@ namespace App.Messaging
         /// </summary>
         private void SetRecordValue(ObjectList3 record, string name, string value)
         {
-            object existingIndex = this.ColumnIndexes.c((object)name);
+            object existingIndex = this.ColumnIndexes.Get((object)name);
             int column;
             if (existingIndex == null)
             {
-                column = this.ColumnIndexes.u();
-                this.ColumnIndexes.L((object)name, (object)column);
+                column = this.ColumnIndexes.Size();
+                this.ColumnIndexes.Put((object)name, (object)column);
             }
             else
             {
@@ -2079,11 +2079,11 @@ namespace App.Messaging
                 // is stored, then emptied for the next record.
                 if (this.hasArrayAliases)
                 {
-                    IReadable keys = this.RecordValueLists.F();
+                    IReadable keys = this.RecordValueLists.GetKeys();
                     while (keys.HasValue())
                     {
                         string key = (string)keys.GetValueObject();
-                        this.AddValue(key, this.RecordValueLists.r(key).ToString());
+                        this.AddValue(key, this.RecordValueLists.Get(key).ToString());
                     }
                     this.RecordValueLists.Clear();
                 }
@@ -2098,7 +2098,7 @@ namespace App.Messaging
                 // a list of both.
                 if (this.NestedRecords.Size() > 0)
                 {
-                    this.CurrentRecord.SetSize(this.ColumnIndexes.u());
+                    this.CurrentRecord.SetSize(this.ColumnIndexes.Size());
                     if (this.emitRepeatName)
                     {
                         this.AddValue(this.repeatName, this.recordName);
@@ -2161,7 +2161,7 @@ namespace App.Messaging
                     {
                         if (StringUtil.IsNullOrEmpty(this.RepeatMatchedPath) || !(this.RecordPath + "/*").Equals(this.RepeatMatchedPath))
                         {
-                            this.CurrentRecord.SetSize(this.ColumnIndexes.u());
+                            this.CurrentRecord.SetSize(this.ColumnIndexes.Size());
                             if (this.emitRepeatName)
                             {
                                 this.AddValue(this.repeatName, this.recordName);
@@ -2180,11 +2180,11 @@ namespace App.Messaging
             {
                 if (this.hasArrayAliases)
                 {
-                    IReadable keys = this.SingleValueLists.F();
+                    IReadable keys = this.SingleValueLists.GetKeys();
                     while (keys.HasValue())
                     {
                         string key = (string)keys.GetValueObject();
-                        this.AddValue(key, this.SingleValueLists.r(key).ToString());
+                        this.AddValue(key, this.SingleValueLists.Get(key).ToString());
                     }
                     this.SingleValueLists.Clear();
                 }

@@ -122,7 +122,7 @@ namespace App.Messaging {
             this.table.Reset();
             // columnMap may already be set by RecordArrayKeys, so the flags are worked out again
             // here.
-            this.hasColumnMap = this.columnMap != null && this.columnMap.u() > 0;
+            this.hasColumnMap = this.columnMap != null && this.columnMap.Size() > 0;
             this.hasWildcardPaths = this.wildcardPaths != null && this.wildcardPaths.y() > 0;
         }
 
@@ -224,7 +224,7 @@ namespace App.Messaging {
             // The map is normalized using the helper's lowerCaseColumnNames setting, which is
             // separate from the table's SetLowerCaseNames.
             this.columnMap = this.NormalizeColumnMap(map, this.lowerCaseColumnNames);
-            this.hasColumnMap = (map != null && map.u() > 0);
+            this.hasColumnMap = (map != null && map.Size() > 0);
         }
 
         public void SetEmitArrayPaths(bool emit)
@@ -255,7 +255,7 @@ namespace App.Messaging {
         public virtual void SetNameElements(PropertyMap map)
         {
             this.nameElementMap = this.NormalizeColumnMap(map, this.lowerCaseColumnNames);
-            this.hasNameElements = (map != null && map.u() > 0);
+            this.hasNameElements = (map != null && map.Size() > 0);
         }
 
         public void SetTrackRepeatPath(bool track)
@@ -403,7 +403,7 @@ namespace App.Messaging {
                         }
                         if (this.hasNameElements && this.nameElementMap.ContainsKey(path))
                         {
-                            this.table.AddColumnWithPrefix(path, (string)this.nameElementMap.c(path), token);
+                            this.table.AddColumnWithPrefix(path, (string)this.nameElementMap.Get(path), token);
                         }
                     }
                     else if (this.hasWildcardPaths && this.wildcardPaths.Contains(path))
@@ -423,7 +423,7 @@ namespace App.Messaging {
                         }
                         if (this.hasNameElements && this.nameElementMap.ContainsKey(path))
                         {
-                            this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.c(path), this.reader.GetNameAt(this.reader.GetNameStackDepth() - 2));
+                            this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.Get(path), this.reader.GetNameAt(this.reader.GetNameStackDepth() - 2));
                         }
                     }
                 }
@@ -594,7 +594,7 @@ namespace App.Messaging {
             string path = this.currentPath.ToString();
             if (this.hasColumnMap && this.columnMap.ContainsKey(path))
             {
-                this.table.AddColumnWithPrefix(path, (string)this.columnMap.c(path), this.valueIsNull ? null : this.valueBuffer.ToString());
+                this.table.AddColumnWithPrefix(path, (string)this.columnMap.Get(path), this.valueIsNull ? null : this.valueBuffer.ToString());
                 return;
             }
             if (this.hasNameElements && this.table.GetCurrentPath().EndsWith("/*") && this.nameElementMap.ContainsKey(this.table.GetCurrentPath() + "/*"))
@@ -606,11 +606,11 @@ namespace App.Messaging {
                     this.table.EnterNode(path);
                     entered = true;
                 }
-                this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.c(path), name);
+                this.table.AddColumnWithPrefix(path + "[nameElement]", (string)this.nameElementMap.Get(path), name);
                 // The mapped value is added only when a column map has been set.
                 if (this.columnMap != null && this.columnMap.ContainsKey(path))
                 {
-                    this.table.AddColumnWithPrefix(path, (string)this.columnMap.c(path), this.valueIsNull ? null : this.valueBuffer.ToString());
+                    this.table.AddColumnWithPrefix(path, (string)this.columnMap.Get(path), this.valueIsNull ? null : this.valueBuffer.ToString());
                 }
                 if (entered)
                 {

@@ -173,7 +173,7 @@ namespace App.Messaging {
             }
             // Capacity is the first prime above twice the entry count. Example: 7 entries give 14,
             // so 23. Beyond 401 the doubled count is used as it is.
-            int capacity = map.u() * 2;
+            int capacity = map.Size() * 2;
             for (int index = 0; index < JsonStreamHelper.Primes.Length; index++)
             {
                 if (JsonStreamHelper.Primes[index] > capacity)
@@ -183,13 +183,13 @@ namespace App.Messaging {
                 }
             }
             PropertyMap result = new PropertyMap(capacity);
-            IReadable keys = map.y();
+            IReadable keys = map.GetKeys();
             while (keys.HasValue())
             {
                 string key = (string)keys.GetValueObject();
-                string column = (string)map.c(key);
+                string column = (string)map.Get(key);
                 string path = JsonStreamHelper.NormalizePath(key);
-                result.L(path, lowerCase ? column.ToLower() : column);
+                result.Put(path, lowerCase ? column.ToLower() : column);
             }
             return result;
         }

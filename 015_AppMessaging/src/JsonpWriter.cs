@@ -63,7 +63,7 @@ namespace App.Messaging
                 string i = this.Parameters.GetAttr("_opname", false);
                 if (i != null)
                 {
-                    this.operationInfo = (OperationInfo)e.responseState.Operations.c(i);
+                    this.operationInfo = (OperationInfo)e.responseState.Operations.Get(i);
                 }
             }
             this.LoadColumns();
@@ -96,7 +96,7 @@ namespace App.Messaging
                 string k = (string)this.columnNames.Get(g);
                 if (this.columnTypes.ContainsKey(k))
                 {
-                    i = (string)this.columnTypes.c(k);
+                    i = (string)this.columnTypes.Get(k);
                 }
                 this.Buffer.Append("\"");
                 this.Buffer.Append(this.EscapeJson(i));
@@ -160,7 +160,7 @@ namespace App.Messaging
                     this.columnNames.Add(k);
                     if (i.Schema != null && i.Schema.Length > 0)
                     {
-                        this.columnTypes.L(k, i.Schema);
+                        this.columnTypes.Put(k, i.Schema);
                     }
                 }
             }
@@ -178,7 +178,7 @@ namespace App.Messaging
                         this.columnNames.Add(ae);
                         if (!this.columnTypes.ContainsKey(ae))
                         {
-                            this.columnTypes.L(ae, l.Get(z));
+                            this.columnTypes.Put(ae, l.Get(z));
                         }
                     }
                 }

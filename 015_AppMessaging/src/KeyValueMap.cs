@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A typed map in the manner of a hashtable. A, Put, Set and Add store (replacing an existing
-	/// value); r, Get and get give the value or the type's default when the key is missing.
-	/// The key walks (F, GetKeys, KeyReader and the like) go over a copy of the keys, so the map
+	/// A typed map in the manner of a hashtable. Put, Set and Add store (replacing an existing
+	/// value); Get and get give the value or the type's default when the key is missing.
+	/// The key walks (GetKeys, KeyReader and the like) go over a copy of the keys, so the map
 	/// may be changed during the walk.
 	/// </summary>
 	public class KeyValueMap<K, V> : Dictionary<K, V>
@@ -16,11 +16,6 @@ namespace App.Messaging
 
 		public KeyValueMap(IDictionary<K, V> source) : base(source)
 		{
-		}
-
-		public void A(K key, V value)
-		{
-			this[key] = value;
 		}
 
 		public new void Add(K key, V value)
@@ -38,21 +33,16 @@ namespace App.Messaging
 			this[key] = value;
 		}
 
-		public V r(K key)
+		public V Get(K key)
 		{
 			V value;
 			TryGetValue(key, out value);
 			return value;
 		}
 
-		public V Get(K key)
-		{
-			return r(key);
-		}
-
 		public V get(K key)
 		{
-			return r(key);
+			return Get(key);
 		}
 
 		public bool Contains(K key)
@@ -60,19 +50,9 @@ namespace App.Messaging
 			return ContainsKey(key);
 		}
 
-		public void k(K key)
-		{
-			Remove(key);
-		}
-
 		public void RemoveKey(K key)
 		{
 			Remove(key);
-		}
-
-		public int x()
-		{
-			return Count;
 		}
 
 		public int GetCount()
@@ -85,54 +65,49 @@ namespace App.Messaging
 			return Count;
 		}
 
-		public ICollection<K> c()
+		public ICollection<K> GetKeyCollection()
 		{
 			return base.Keys;
 		}
 
-		public ICollection<V> p()
+		public ICollection<V> GetValueCollection()
 		{
 			return base.Values;
 		}
 
-		public IReadable F()
+		public IReadable GetKeys()
 		{
 			return new SnapshotReader(base.Keys);
 		}
 
-		public IReadable GetKeys()
-		{
-			return F();
-		}
-
 		public IReadable KeyReader()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		public IReadable GetKeyEnumerator()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		public IReadable EnumerateKeys()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		public IReadable GetKeyIterator()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		public IReadable AsReadable()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		public new IReadable Keys()
 		{
-			return F();
+			return GetKeys();
 		}
 
 		/// <summary>

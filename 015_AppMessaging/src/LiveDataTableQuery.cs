@@ -64,7 +64,7 @@ namespace App.Messaging
             KeyValueMap<string, ColumnInfoCollection> colMaps = new KeyValueMap<string, ColumnInfoCollection>();
             if (!StringUtil.IsNullOrEmpty(tableName))
             {
-                colMaps.A(tableName.ToLower(), new ColumnInfoCollection(columns));
+                colMaps.Put(tableName.ToLower(), new ColumnInfoCollection(columns));
             }
             return colMaps;
         }

@@ -11,7 +11,7 @@ namespace App.Messaging
 			translations = new KeyValueMap<string, string>();
 			// Only this one message has a translation; any other text falls through Compose
 			// unchanged.
-			translations.A("The url must begin with http:// or https://", "URLは http:// または https:// から始まる必要があります。");
+			translations.Put("The url must begin with http:// or https://", "URLは http:// または https:// から始まる必要があります。");
 			}
 
 		public string Compose(string language, string text)
@@ -21,7 +21,7 @@ namespace App.Messaging
 			// translation exists, so untranslated keys come back as given.
 			if (language.Equals(Localizer.AlternateLanguage))
 				{
-				string translated = translations.r(text);
+				string translated = translations.Get(text);
 				if (!StringUtil.IsNullOrEmpty(translated))
 					{
 					result = translated;

@@ -91,7 +91,7 @@ namespace App.Messaging
 				String upperKey = resolved.ToUpper();
 				if (instances.ContainsKey(upperKey))
 				{
-					logger = (Logger)instances.c(upperKey);
+					logger = (Logger)instances.Get(upperKey);
 					logger.refCount++;
 					if (level > logger.maxLevel)
 					{
@@ -106,7 +106,7 @@ namespace App.Messaging
 					// maxSize reuse the existing value.
 					logger.maxFileSize = StringUtil.ParseSize(maxSize);
 					logger.refCount = 1;
-					instances.L(upperKey, logger);
+					instances.Put(upperKey, logger);
 				}
 			}
 			return logger;
@@ -132,7 +132,7 @@ namespace App.Messaging
 				String upperKey = resolved.ToUpper();
 				if (instances.ContainsKey(upperKey))
 				{
-					logger = (Logger)instances.c(upperKey);
+					logger = (Logger)instances.Get(upperKey);
 				}
 				else
 				{
@@ -151,7 +151,7 @@ namespace App.Messaging
 		{ lock (instances) {
 			if (!StringUtil.IsNullOrEmpty(name) && instances.ContainsKey(name))
 			{
-				Logger logger = (Logger)instances.c(name);
+				Logger logger = (Logger)instances.Get(name);
 				logger.refCount--;
 				if (logger != null && logger.refCount == 0)
 				{

@@ -35,8 +35,8 @@ namespace App.Messaging {
                IReadable keys = MirorelHelpers.GetBasicResult(source.nameIndex);
                while(keys.HasValue()) {
                     string name = (string) keys.GetValueObject();
-                    int index = (int) source.nameIndex.c(name);
-                    names.L(name, (object) index);
+                    int index = (int) source.nameIndex.Get(name);
+                    names.Put(name, (object) index);
                }
                ObjectList3 copyValues;
                copyValues = copy.GetValues();
@@ -58,10 +58,10 @@ namespace App.Messaging {
                if(other == null) {
                     return;
                }
-               if(other.nameIndex == null || other.nameIndex.u() <= 0) {
+               if(other.nameIndex == null || other.nameIndex.Size() <= 0) {
                     return;
                }
-               if(nameIndex == null || nameIndex.u() <= 0) {
+               if(nameIndex == null || nameIndex.Size() <= 0) {
                     if(nameIndex == null) {
                          nameIndex = new PropertyMap();
                     }
@@ -71,8 +71,8 @@ namespace App.Messaging {
                     IReadable keys = MirorelHelpers.GetBasicResult(other.nameIndex);
                     while(keys.HasValue()) {
                          object key = keys.GetValueObject();
-                         object index = other.nameIndex.c(key);
-                         nameIndex.L(key, index);
+                         object index = other.nameIndex.Get(key);
+                         nameIndex.Put(key, index);
                     }
                     if(other.values != null) {
                          if(this.values == null) {
@@ -100,7 +100,7 @@ namespace App.Messaging {
                else {
                     // The array is sized to whichever is larger, the name count or the value
                     // count, so every index that has a value gets a place.
-                    int count = other.nameIndex.u();
+                    int count = other.nameIndex.Size();
                     if(other.values != null && other.values.Size() > count) {
                          count = other.values.Size();
                     }
@@ -111,7 +111,7 @@ namespace App.Messaging {
                     while(keys.HasValue()) {
                          string name = (string) keys.GetValueObject();
                          if(name != null) {
-                              int index = (int) other.nameIndex.c(name);
+                              int index = (int) other.nameIndex.Get(name);
                               // A name whose index is past that range has no value to carry over,
                               // so it is merged later with a null value.
                               if(index < count) {
@@ -177,7 +177,7 @@ namespace App.Messaging {
           /// in mixed case could no longer be found through the lowercase lookup.
           /// </summary>
           public void SetCaseSensitive(bool value) {
-               if(value == false && nameIndex.u() > 0) {
+               if(value == false && nameIndex.Size() > 0) {
                     throw new MirorelException("MIRORELItem", "An item that already has attributes cannot be changed from case-sensitive to case-insensitive.");
                }
                caseSensitive = value;
@@ -193,7 +193,7 @@ namespace App.Messaging {
 
           public int GetIndexOf(string name) {
                if(this.nameIndex.ContainsKey(name)) {
-                    return (int) this.nameIndex.c(name);
+                    return (int) this.nameIndex.Get(name);
                }
                else {
                     return -1;
@@ -413,7 +413,7 @@ namespace App.Messaging {
                          }
                     }
                     if((prefixMatches == true) & (nameMatches == true) && !(options.Realm)) {
-                         result.L(fullName, "");
+                         result.Put(fullName, "");
                     }
                }
           }
@@ -429,7 +429,7 @@ namespace App.Messaging {
           /// </summary>
           public int FindIndexCase(string name, bool exactOnly) {
                int index = -1;
-               if(nameIndex.u() <= 0 || name == null || name.Length <= 0) {
+               if(nameIndex.Size() <= 0 || name == null || name.Length <= 0) {
                     return index;
                }
                index = FindIndexExact(name);
@@ -447,11 +447,11 @@ namespace App.Messaging {
           /// and the first hit wins.
           /// </summary>
           private int FindIndexExact(string name) {
-               object index = nameIndex.c(name);
+               object index = nameIndex.Get(name);
                if(index == null && name.IndexOf(':') == -1) {
                     for(int i = 0; i < prefixes.Size(); i++) {
                          string prefix = (string) prefixes.Get(i);
-                         index = nameIndex.c(prefix + ":" + name);
+                         index = nameIndex.Get(prefix + ":" + name);
                          if(index != null) {
                               break;
                          }
@@ -486,7 +486,7 @@ namespace App.Messaging {
                if(index == -1) {
                     // New names take the next index, past every slot and every index in use.
                     index = NextIndex();
-                    nameIndex.L(name, index);
+                    nameIndex.Put(name, index);
                     this.SetValueAt(value, index);
                     // Store even the null values, so the item can restore its requested attributes to null.
                     if(value == null) {
@@ -599,7 +599,7 @@ namespace App.Messaging {
                int index = FindIndex(name);
                if(index == -1) {
                     index = NextIndex();
-                    nameIndex.L(name, index);
+                    nameIndex.Put(name, index);
                }
                SetValueAt(value, index);
           }
@@ -631,7 +631,7 @@ namespace App.Messaging {
                int next = this.values.Size();
                IReadable keys = MirorelHelpers.GetBasicResult(nameIndex);
                while(keys.HasValue()) {
-                    int used = (int) nameIndex.c(keys.GetValueObject()) + 1;
+                    int used = (int) nameIndex.Get(keys.GetValueObject()) + 1;
                     if(used > next) {
                          next = used;
                     }

@@ -466,8 +466,8 @@ namespace App.Messaging {
 
                for(int i = 0; i < copy.responseState.Trailers.Size(); i++) {
                     string key = (string) source.responseState.Trailers.Get(i);
-                    if(source.items.c(key) != null) {
-                         copy.items.L(key, source.items.c(key));
+                    if(source.items.Get(key) != null) {
+                         copy.items.Put(key, source.items.Get(key));
                     }
                }
                return copy;

@@ -46,22 +46,22 @@ namespace App.Messaging
 			DefaultOptions = new ModeOptions(0x10101);
 			// 0x20202 is ReadAsEmpty | UpdateToEmpty | InsertAsEmpty.
 			EmptyOptions = new ModeOptions(0x20202);
-			modeByName.A(ReadAsNull, 65536);
-			modeByName.A(ModeOptions.ReadAsEmpty, 131072);
-			modeByName.A(ModeOptions.UpdateToNull, 256);
-			modeByName.A(UpdateToEmpty, 512);
-			modeByName.A(IgnoreInUpdate, 1024);
-			modeByName.A(ModeOptions.InsertAsNull, 1);
-			modeByName.A(InsertAsEmpty, 2);
-			modeByName.A(ModeOptions.IgnoreInInsert, 4);
-			nameByMode.A(65536, ReadAsNull);
-			nameByMode.A(131072, ModeOptions.ReadAsEmpty);
-			nameByMode.A(256, ModeOptions.UpdateToNull);
-			nameByMode.A(512, UpdateToEmpty);
-			nameByMode.A(1024, IgnoreInUpdate);
-			nameByMode.A(1, ModeOptions.InsertAsNull);
-			nameByMode.A(2, InsertAsEmpty);
-			nameByMode.A(4, ModeOptions.IgnoreInInsert);
+			modeByName.Put(ReadAsNull, 65536);
+			modeByName.Put(ModeOptions.ReadAsEmpty, 131072);
+			modeByName.Put(ModeOptions.UpdateToNull, 256);
+			modeByName.Put(UpdateToEmpty, 512);
+			modeByName.Put(IgnoreInUpdate, 1024);
+			modeByName.Put(ModeOptions.InsertAsNull, 1);
+			modeByName.Put(InsertAsEmpty, 2);
+			modeByName.Put(ModeOptions.IgnoreInInsert, 4);
+			nameByMode.Put(65536, ReadAsNull);
+			nameByMode.Put(131072, ModeOptions.ReadAsEmpty);
+			nameByMode.Put(256, ModeOptions.UpdateToNull);
+			nameByMode.Put(512, UpdateToEmpty);
+			nameByMode.Put(1024, IgnoreInUpdate);
+			nameByMode.Put(1, ModeOptions.InsertAsNull);
+			nameByMode.Put(2, InsertAsEmpty);
+			nameByMode.Put(4, ModeOptions.IgnoreInInsert);
 		}
 
 		private ModeOptions(int value)
@@ -82,9 +82,9 @@ namespace App.Messaging
             // Array order must match Parse: read default, then update, then insert.
             return Parse(value, new int[3]
             {
-                modeByName.r(ModeOptions.ReadAsEmpty),
-                modeByName.r(UpdateToEmpty),
-                modeByName.r(InsertAsEmpty) });
+                modeByName.Get(ModeOptions.ReadAsEmpty),
+                modeByName.Get(UpdateToEmpty),
+                modeByName.Get(InsertAsEmpty) });
         }
 
         /// <summary>
@@ -98,9 +98,9 @@ namespace App.Messaging
 			}
             return Parse(value, new int[3]
             {
-                modeByName.r(ReadAsNull),
-                modeByName.r(ModeOptions.UpdateToNull),
-                modeByName.r(ModeOptions.InsertAsNull)
+                modeByName.Get(ReadAsNull),
+                modeByName.Get(ModeOptions.UpdateToNull),
+                modeByName.Get(ModeOptions.InsertAsNull)
         });
         }
 
@@ -177,7 +177,7 @@ namespace App.Messaging
 			{
 				throw ErrorFactory2.E("ConnectionException", "Unknown mode encountered: [{0}]", mode);
 			}
-			bits |= modeByName.r(key);
+			bits |= modeByName.Get(key);
 		}
 
 		private int ReadBits()
@@ -200,17 +200,17 @@ namespace App.Messaging
         /// </summary>
         public string GetReadName()
 		{
-			return nameByMode.r(bits & 0xFF0000);
+			return nameByMode.Get(bits & 0xFF0000);
 		}
 
 		public string GetUpdateName()
 		{
-			return nameByMode.r(bits & 0xFF00);
+			return nameByMode.Get(bits & 0xFF00);
 		}
 
 		public string GetInsertName()
 		{
-			return nameByMode.r(bits & 0xFF);
+			return nameByMode.Get(bits & 0xFF);
 		}
 	}
 }

@@ -844,10 +844,10 @@ namespace App.Messaging {
                 requestConfig.SetContentType(requestContentType);
             }
             if (headers != null) {
-                IReadable headerKeys = headers.y();
+                IReadable headerKeys = headers.GetKeys();
                 while (headerKeys.HasValue()) {
                     string key = headerKeys.GetValueObject().ToString();
-                    requestConfig.x(key, headers.c(key).ToString());
+                    requestConfig.x(key, headers.Get(key).ToString());
                 }
             }
             if (StringUtil.IsNullOrEmpty(url)) {
@@ -938,7 +938,7 @@ namespace App.Messaging {
                         string value;
                         // Override keys are matched against the encoded parameter name.
                         if (overrides.ContainsKey((object)name)) {
-                            value = (string)(overrides.c(name));
+                            value = (string)(overrides.Get(name));
                             overridden.Add((object)name);
                         } else {
                             value = UrlEncoder.t(setting.GetValue());
@@ -947,13 +947,13 @@ namespace App.Messaging {
                         body.Append("&");
                     }
                 }
-                IReadable overrideKeys = overrides.y();
+                IReadable overrideKeys = overrides.GetKeys();
                 while (overrideKeys.HasValue()) {
                     string key = (string)(overrideKeys.GetValueObject());
                     if (!(overridden.Contains((object)key))) {
                         body.Append(key);
                         body.Append("=");
-                        body.Append((string)(overrides.c(key)));
+                        body.Append((string)(overrides.Get(key)));
                         body.Append("&");
                     }
                 }
@@ -1046,11 +1046,11 @@ namespace App.Messaging {
             TextBuilder builder = new TextBuilder();
             builder.Append(url);
             builder.Append(((url.IndexOf("?")) < 0) ? "?" : "&");
-            if (query.u() > 0) {
-                IReadable keys = query.y();
+            if (query.Size() > 0) {
+                IReadable keys = query.GetKeys();
                 while (keys.HasValue()) {
                     object key = keys.GetValueObject();
-                    string value = (string)(query.c(key));
+                    string value = (string)(query.Get(key));
                     if (key.Equals("token") || key.Equals("oauth_token")) {
                         if (value.Equals("fromresponse")) {
                             value = accessToken;
@@ -1114,10 +1114,10 @@ namespace App.Messaging {
             if (useBasicAuth) {
                 requestConfig.SetAuthentication("Basic " + StringUtil.UrlDecode(consumerKey + ":" + consumerSecret));
             }
-            IReadable keys = extraParameters.y();
+            IReadable keys = extraParameters.GetKeys();
             while (keys.HasValue()) {
                 string key = (string)(keys.GetValueObject());
-                body.Append("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.c(key))));
+                body.Append("&" + key + "=" + StringUtil.UrlEncode((string)(extraParameters.Get(key))));
             }
             runner.SetRequestBody(body.ToString());
             requestConfig.SetContentType("application/x-www-form-urlencoded");

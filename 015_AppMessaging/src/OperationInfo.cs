@@ -646,13 +646,13 @@ namespace App.Messaging
 				record.WriteAttr("info:restrictuser", RestrictUser);
 				record.WriteAttr("info:restrictrole", RestrictRole);
 
-				IReadable otherKeys = this.OtherValues.y();
+				IReadable otherKeys = this.OtherValues.GetKeys();
 
 				while (otherKeys.HasValue())
 				{
 					string otherKey = (string) otherKeys.GetValueObject();
 
-					string otherValue = (string)this.OtherValues.c(otherKey);
+					string otherValue = (string)this.OtherValues.Get(otherKey);
 					record.WriteAttr("other:" + otherKey, otherValue);
 				}
 
@@ -697,13 +697,13 @@ namespace App.Messaging
 						else
 							record.WriteAttr("info:default", null);
 
-						IReadable otherKeys = attribute.Cache.y();
+						IReadable otherKeys = attribute.Cache.GetKeys();
 
 						while (otherKeys.HasValue())
 						{
 							string otherKey = (string) otherKeys.GetValueObject();
 
-							string otherValue = (string)attribute.Cache.c(otherKey);
+							string otherValue = (string)attribute.Cache.Get(otherKey);
 							record.WriteAttr("other:" + otherKey, otherValue);
 						}
 
@@ -741,13 +741,13 @@ namespace App.Messaging
 						else
 							record.WriteAttr("info:default", null);
 
-						IReadable otherKeys = input.Cache.y();
+						IReadable otherKeys = input.Cache.GetKeys();
 
 						while (otherKeys.HasValue())
 						{
 							string otherKey = (string) otherKeys.GetValueObject();
 
-							string otherValue = (string)input.Cache.c(otherKey);
+							string otherValue = (string)input.Cache.Get(otherKey);
 							record.WriteAttr("other:" + otherKey, otherValue);
 						}
 
@@ -824,13 +824,13 @@ namespace App.Messaging
 									record.WriteAttr("info:ns", "http://www.melmetro.com/ns?MirorelOps/v2/anonymous/");
 							}
 
-							IReadable otherKeys = output.Cache.y();
+							IReadable otherKeys = output.Cache.GetKeys();
 
 							while (otherKeys.HasValue())
 							{
 								string otherKey = (string) otherKeys.GetValueObject();
 
-								string otherValue = (string)output.Cache.c(otherKey);
+								string otherValue = (string)output.Cache.Get(otherKey);
 								record.WriteAttr("other:" + otherKey, otherValue);
 							}
 
@@ -963,7 +963,7 @@ namespace App.Messaging
 					else if (StringHelper.EqualsIgnoreCase(name, "restrictrole"))
 						RestrictRole = value;
 					else if (attribute.GetPrefix().Equals("other"))
-						this.OtherValues.L(name, value);
+						this.OtherValues.Put(name, value);
 				}
 
 				return;
@@ -982,7 +982,7 @@ namespace App.Messaging
 					string value = attribute.GetValue();
 
 					if (attribute.GetPrefix().ToLower().Equals("other"))
-						option.Cache.L(name, value);
+						option.Cache.Put(name, value);
 					else if (name.StartsWith("desc"))
 						option.Prefix = value;
 					else if (name.StartsWith("nam"))
@@ -1057,7 +1057,7 @@ namespace App.Messaging
 					string value = attribute.GetValue();
 
 					if (kind.Equals("other"))
-						option.Cache.L(name, value);
+						option.Cache.Put(name, value);
 					else if (name.StartsWith("desc"))
 						option.Prefix = value;
 					else if (name.StartsWith("nam"))
@@ -1169,7 +1169,7 @@ namespace App.Messaging
 					string value = attribute.GetValue();
 
 					if (kind.Equals("other"))
-						output.Cache.L(name, value);
+						output.Cache.Put(name, value);
 					else if (name.StartsWith("desc"))
 						output.Prefix = value;
 					else if (name.Equals("name"))
@@ -2348,7 +2348,7 @@ namespace App.Messaging
 							if (separator + 1 < part.Length)
 								value = StringHelper.Substring(part, separator + 1).Trim();
 
-							options.A(key.ToLower(), value);
+							options.Put(key.ToLower(), value);
 						}
 					}
 				}
@@ -2362,7 +2362,7 @@ namespace App.Messaging
 		public string GetCompileOption(string name)
 		{
 			if (compileOptions != null && !MirorelHelpers.IsEmpty(name) && compileOptions.ContainsKey(name.ToLower()))
-				return compileOptions.r(name.ToLower());
+				return compileOptions.Get(name.ToLower());
 
 			return null;
 		}

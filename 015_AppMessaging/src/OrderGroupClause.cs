@@ -78,9 +78,9 @@ namespace App.Messaging
             aal.SetChildren(oldChild, newChild);
             if (oldChild != null && columnSpecMap != null && columnSpecMap.ContainsKey(oldChild))
             {
-                SqlOrderSpec spec = columnSpecMap.r(oldChild);
-                columnSpecMap.k(oldChild);
-                columnSpecMap.A(newChild, spec);
+                SqlOrderSpec spec = columnSpecMap.Get(oldChild);
+                columnSpecMap.RemoveKey(oldChild);
+                columnSpecMap.Put(newChild, spec);
             }
         }
 
@@ -195,7 +195,7 @@ namespace App.Messaging
                 return;
             }
 
-            SqlOrderSpec spec = columnSpecMap.r(column);
+            SqlOrderSpec spec = columnSpecMap.Get(column);
             aal.Remove(column);
             orderSpecs.Remove(spec);
             if (orderSpecs.Size() == 0)

@@ -335,7 +335,7 @@ namespace App.Messaging {
 			
 			// Setup full logged in user for all things which are protected.
 			if (authorized == true && !MirorelHelpers.IsEmpty(user)) {
-				((MirorelItem)context.items.c("_mirorel")).DefaultUser = user;
+				((MirorelItem)context.items.Get("_mirorel")).DefaultUser = user;
 			}
 			
 			// Ask the client for credentials.

@@ -186,10 +186,10 @@ namespace App.Messaging {
         return new PropertyMap();
       }
       PropertyMap newParams = new PropertyMap();
-      IReadable iter = args.y();
+      IReadable iter = args.GetKeys();
       while (iter.HasValue()) {
         object key = iter.GetValueObject();
-        newParams.L(key, args.c(key));
+        newParams.Put(key, args.Get(key));
       }
       return newParams;
     }
@@ -485,11 +485,11 @@ namespace App.Messaging {
       }
       PropertyMap newArgs = new PropertyMap();
       if (rq != null) {
-        newArgs.L(PageProviderBase.PageTokenKey, rq);
+        newArgs.Put(PageProviderBase.PageTokenKey, rq);
       }
       ItemList<string> li = IteratorPageRequest.ListIteratorKeys(base.connection);
       if (li != null) {
-        newArgs.L(PageProviderBase.IteratorIdKey, li);
+        newArgs.Put(PageProviderBase.IteratorIdKey, li);
       }
       QueryRequest closeRsd = QueryRequest.Create("sys_resultset_close.rsd", newArgs);
       RequestContext2 rsds = sourceFactory.GetQueryExecutor();
@@ -581,7 +581,7 @@ namespace App.Messaging {
           lock (block) {
             base.lastTimestamp = Clock.j();
             PropertyMap newArgs = PageProviderBase.CopyParameters(base.parameters);
-            newArgs.L(PageProviderBase.NextRowsKey, tokenValue);
+            newArgs.Put(PageProviderBase.NextRowsKey, tokenValue);
             block.nextToken = null;
             block.token = tokenValue;
             block.startTicks = Clock.j();
@@ -695,7 +695,7 @@ namespace App.Messaging {
       }
       if (!StringUtil.IsNullOrEmpty(nextToken)) {
         args = PageProviderBase.CopyParameters(parameters);
-        args.L(PageProviderBase.NextRowsKey, nextToken);
+        args.Put(PageProviderBase.NextRowsKey, nextToken);
         lastToken = nextToken;
       } else {
         args = parameters;
@@ -758,7 +758,7 @@ namespace App.Messaging {
         }
       }
       if (rq != null) {
-        newArgs.L(PageProviderBase.PageTokenKey, rq);
+        newArgs.Put(PageProviderBase.PageTokenKey, rq);
       }
       QueryRequest closeRsd = QueryRequest.Create("sys_resultset_close.rsd", newArgs);
       RequestContext2 rsds = sourceFactory.GetQueryExecutor();

@@ -328,10 +328,10 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                                 qualifiedKey = tableAlias.ToLower() + "." + columnKey;
                             }
                             if (!positions.ContainsKey(qualifiedKey)) {
-                                positions.L(qualifiedKey, position);
+                                positions.Put(qualifiedKey, position);
                             }
                         } else if (!positions.ContainsKey(columnKey)) {
-                            positions.L(columnKey, position);
+                            positions.Put(columnKey, position);
                         }
                         position++;
                     }
@@ -371,7 +371,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                             }
                         }
                         if (lookupName != null) {
-                            found = positions.c(lookupName.ToLower());
+                            found = positions.Get(lookupName.ToLower());
                         }
                     }
                 } else if (column is SqlConstantColumn) {
@@ -379,7 +379,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                     // evaluated locally.
                     string constantAlias = column.GetAlias();
                     if (constantAlias != null) {
-                        found = positions.c(constantAlias.ToLower());
+                        found = positions.Get(constantAlias.ToLower());
                     }
                 } else if (column is SqlFormulaColumn) {
                     if (meta != null && meta.Formula != null && meta.EvaluateFormula) {
@@ -394,11 +394,11 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
                         }
                         // This call has no null check, so a formula column reaching here needs an
                         // alias.
-                        found = positions.c(formulaAlias.ToLower());
+                        found = positions.Get(formulaAlias.ToLower());
                     }
                 } else if (column is SqlSubQueryColumn) {
                     string subQueryAlias = column.GetAlias();
-                    found = positions.c(subQueryAlias.ToLower());
+                    found = positions.Get(subQueryAlias.ToLower());
                 }
             }
             // Any column left unmatched, including every column when the source had no metadata,

@@ -30,19 +30,19 @@ base.Open();
 internal ConnectionPool2 GetPool(){return pool;}
 public PropertyMap GetConnectionProperties(){
 PropertyMap result=new PropertyMap();
-IReadable keys=properties.F();
+IReadable keys=properties.GetKeys();
 while(keys.HasValue()){string key=((string)keys.GetValueObject()); 
-result.L(key,properties.r(key));
+result.Put(key,properties.Get(key));
 }
 return result;
 }
 public void SetConnectionProperties(PropertyMap values){
 // Replaces all properties rather than merging, then notifies the watcher once.
 properties.Clear();
-IReadable keys=values.y();
+IReadable keys=values.GetKeys();
 while(keys.HasValue()){
 string key=((string)keys.GetValueObject()); 
-properties.A(key,values.c(key)) ;
+properties.Put(key,values.Get(key)) ;
 }
 PropertyWatcher.RefreshFingerprint(false);
 }

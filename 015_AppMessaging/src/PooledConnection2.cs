@@ -239,11 +239,11 @@ namespace App.Messaging
             {
                 // The old session is read here before it is replaced below, so its settings carry
                 // over to the new session.
-                IReadable enumerator = this.session.properties.F();
+                IReadable enumerator = this.session.properties.GetKeys();
                 while (enumerator.HasValue())
                 {
                     string text = (string)enumerator.GetValueObject();
-                    this.properties.L(text, this.session.properties.r(text));
+                    this.properties.Put(text, this.session.properties.Get(text));
                 }
                 ConnectionPool.GetInstance().ReleaseConn(this.session);
                 this.session = null;

@@ -203,7 +203,7 @@ namespace App.Messaging
        protected internal override string BuildConnectionString(KeyValueMap<string, string> ae)
        {
 			TextBuilder ag = new TextBuilder();
-			string  ak = ae.r("host");
+			string  ak = ae.Get("host");
 			// Host and port are required and throw if missing. Database, user and password are
 			// added only when given. For example, host "h" and port "5432" give
 			// "Host=h;Port=5432;".
@@ -212,23 +212,23 @@ namespace App.Messaging
 				throw new MirorelException(GetProviderName(), "You must provide a server to connect.");
 			}
 			ag.Append("Host=").Append(ak).Append(";");
-			string  al = ae.r("port");
+			string  al = ae.Get("port");
 			if (al == null || al.Length <= 0)
 			{
 				throw new MirorelException( GetProviderName(), "To connect please provide a value for port.");
 			}
 			ag.Append("Port=").Append(al).Append(";");
-			string  an = ae.r("database");
+			string  an = ae.Get("database");
 			if (an != null && an.Length > 0)
 			{
 				ag.Append("Database=").Append(an).Append(";");
 			}
-			string  ao = ae.r("userid");
+			string  ao = ae.Get("userid");
 			if (ao != null && ao.Length > 0)
 			{
 				ag.Append("UserName=").Append(ao).Append(";");
 			}
-			string ap = ae.r("password");
+			string ap = ae.Get("password");
 			if (ap != null && ap.Length > 0)
 			{
 				ag.Append("Password=").Append(ap).Append(";");

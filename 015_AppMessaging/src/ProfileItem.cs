@@ -36,7 +36,7 @@ namespace App.Messaging
 			DataRecord extra = this.context.CreateItem();
 			this.context.Run(ProfileScriptName, input, this, output, extra);
 			// A name the script did not return comes back as null.
-			return (string)(this.profileValues.c(name));
+			return (string)(this.profileValues.Get(name));
 		}
 		public override void WriteAttr(string name, string value)
 		{
@@ -82,7 +82,7 @@ namespace App.Messaging
 			catch (Exception)
 			{
 			}
-			IReadable keys = this.profileValues.y();
+			IReadable keys = this.profileValues.GetKeys();
 			while (keys.HasValue())
 			{
 				string key = (string)(keys.GetValueObject());
@@ -108,7 +108,7 @@ namespace App.Messaging
 				string value = result.Get(name);
 				// The "profile:" prefix is removed, so "profile:email" is stored as "email".
 				name = StringHelper.Substring(name, "profile:".Length);
-				this.profileValues.L(name, value);
+				this.profileValues.Put(name, value);
 			}
 		}
 	}

@@ -3,7 +3,7 @@ using System.Collections;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A Hashtable of named values. L, Put and Set store; c, Get and Lookup give null for a
+	/// A Hashtable of named values. Put and Set store; Get and Lookup give null for a
 	/// missing key. The key walks go over a copy of the keys, so the map may be changed during
 	/// the walk.
 	/// </summary>
@@ -21,11 +21,6 @@ namespace App.Messaging
 		{
 		}
 
-		public void L(object key, object value)
-		{
-			this[key] = value;
-		}
-
 		public void Put(object key, object value)
 		{
 			this[key] = value;
@@ -36,11 +31,6 @@ namespace App.Messaging
 			this[key] = value;
 		}
 
-		public object c(object key)
-		{
-			return this[key];
-		}
-
 		public object Get(object key)
 		{
 			return this[key];
@@ -49,11 +39,6 @@ namespace App.Messaging
 		public object Lookup(object key)
 		{
 			return this[key];
-		}
-
-		public int u()
-		{
-			return base.Count;
 		}
 
 		public int Size()
@@ -71,49 +56,44 @@ namespace App.Messaging
 			return base.Count;
 		}
 
-		public IReadable y()
+		public IReadable GetKeys()
 		{
 			return new SnapshotReader(base.Keys);
 		}
 
 		public IReadable EnumerateKeys()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		public IReadable KeyReader()
 		{
-			return y();
-		}
-
-		public IReadable GetKeys()
-		{
-			return y();
+			return GetKeys();
 		}
 
 		public IReadable KeyIterator()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		public IReadable GetKeyEnumerator()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		public IReadable GetKeyIterator()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		public IReadable AsReadable()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		public new IReadable Keys()
 		{
-			return y();
+			return GetKeys();
 		}
 
 		/// <summary>

@@ -84,24 +84,24 @@ namespace App.Messaging {
             Db2Shared = new Db2Dialect2();
             MariaDbShared = new MariaDbProvider();
             jetShared = new JetDialect();
-            providers.A("redshift".ToUpper(), new RedshiftProviderDialect());
-            providers.A("System.Data.CData.Redshift".ToUpper(), new RedshiftDialect());
-            providers.A("System.Data.SqlClient".ToUpper(), sqlServerShared);
-            providers.A("Community.CsharpSqlite.SQLiteClient.SqliteConnection".ToUpper(), SharedCsharpSqlite);
-            providers.A("System.Data.SQLite".ToUpper(), SharedSystemDataSqlite);
-            providers.A("MySql.Data.MySqlClient".ToUpper(), MySqlShared);
-            providers.A("System.Data.CData.MySQL".ToUpper(), CDataMySqlShared);
-            providers.A("Oracle.DataAccess.Client".ToUpper(), OracleDataAccessShared);
+            providers.Put("redshift".ToUpper(), new RedshiftProviderDialect());
+            providers.Put("System.Data.CData.Redshift".ToUpper(), new RedshiftDialect());
+            providers.Put("System.Data.SqlClient".ToUpper(), sqlServerShared);
+            providers.Put("Community.CsharpSqlite.SQLiteClient.SqliteConnection".ToUpper(), SharedCsharpSqlite);
+            providers.Put("System.Data.SQLite".ToUpper(), SharedSystemDataSqlite);
+            providers.Put("MySql.Data.MySqlClient".ToUpper(), MySqlShared);
+            providers.Put("System.Data.CData.MySQL".ToUpper(), CDataMySqlShared);
+            providers.Put("Oracle.DataAccess.Client".ToUpper(), OracleDataAccessShared);
             // This key is registered twice. Whichever instance the map keeps for a repeated key
             // decides which Oracle provider CreateProvider clones for this name.
-            providers.A("System.Data.OracleClient".ToUpper(), GenericOracleClient);
-            providers.A("System.Data.OracleClient".ToUpper(), OracleClientShared);
-            providers.A("Microsoft.ACE.OLEDB.12.0".ToUpper(), AceOleDbShared);
-            providers.A("Microsoft.Jet.OLEDB.4.0".ToUpper(), jetShared);
-            providers.A("Npgsql".ToUpper(), NpgsqlShared);
-            providers.A("IBM.Data.DB2".ToUpper(), Db2Shared);
-            providers.A("org.mariadb.jdbc.Driver".ToUpper(), MariaDbShared);
-            providers.A("System.Data.CData.PostgreSQL".ToUpper(), new PostgreSqlDialect());
+            providers.Put("System.Data.OracleClient".ToUpper(), GenericOracleClient);
+            providers.Put("System.Data.OracleClient".ToUpper(), OracleClientShared);
+            providers.Put("Microsoft.ACE.OLEDB.12.0".ToUpper(), AceOleDbShared);
+            providers.Put("Microsoft.Jet.OLEDB.4.0".ToUpper(), jetShared);
+            providers.Put("Npgsql".ToUpper(), NpgsqlShared);
+            providers.Put("IBM.Data.DB2".ToUpper(), Db2Shared);
+            providers.Put("org.mariadb.jdbc.Driver".ToUpper(), MariaDbShared);
+            providers.Put("System.Data.CData.PostgreSQL".ToUpper(), new PostgreSqlDialect());
         }
 
         /// <summary>
@@ -367,7 +367,7 @@ namespace App.Messaging {
         /// a NamedSqliteDialect, and every other name gets a GenericDialect. A null name throws.
         /// </summary>
         public static ProviderBase CreateProvider(string name) {
-            ProviderBase provider = providers.r(name.ToUpper());
+            ProviderBase provider = providers.Get(name.ToUpper());
             if (provider != null) {
                 provider = provider.CreateInstance();
             } else if (name.StartsWith("System.Data.CData.")) {

@@ -150,8 +150,8 @@ namespace App.Messaging {
 		private BaseDataAccess OpenConnection(string providerName, string connString) {
 			PropertyMap connDetails = new PropertyMap();
 
-			connDetails.L("providername", providerName);
-			connDetails.L("connectionstring", connString);
+			connDetails.Put("providername", providerName);
+			connDetails.Put("connectionstring", connString);
 
 			return (BaseDataAccess) GetDataAccessManager().CreateDataAccess(providerName, connDetails);
 		}

@@ -49,7 +49,7 @@ namespace App.Messaging {
                     requestLimitOptimization = true;
                 }
                 else {
-                    J.A(EvdeFen.Sql.OperationRank.Offset, new ItemList<object>());
+                    J.Put(EvdeFen.Sql.OperationRank.Offset, new ItemList<object>());
                 }
             }
             // Adding a sentinel under Where marks WHERE as partly unsupported, which blocks a
@@ -58,7 +58,7 @@ namespace App.Messaging {
                         && (this.J.ContainsKey(EvdeFen.Sql.OperationRank.Where) == false))) {
                 ItemList<object> complexWhere = new ItemList<object>();
                 complexWhere.Add(WhereSentinel.WhereMarker);
-                J.A(EvdeFen.Sql.OperationRank.Where, complexWhere);
+                J.Put(EvdeFen.Sql.OperationRank.Where, complexWhere);
             }
             AddUnsupportedElements(unsupportedClauseElements);
             // Items reported as select-list or HAVING are moved to a lower rank when their
@@ -89,7 +89,7 @@ namespace App.Messaging {
             ItemList<object> opList = this.GetRankElements(operationRank);
             if ((opList == null)) {
                 opList = new ItemList<object>();
-                J.A(operationRank, opList);
+                J.Put(operationRank, opList);
             }
             opList.Add(op);
         }
@@ -101,7 +101,7 @@ namespace App.Messaging {
         private void UpdateMinimumRank()
         {
             EvdeFen.Sql.OperationRank highestRank = EvdeFen.Sql.OperationRank.Full;
-            foreach (EvdeFen.Sql.OperationRank rank in J.c()) {
+            foreach (EvdeFen.Sql.OperationRank rank in J.GetKeyCollection()) {
                 if ((highestRank.CompareTo(rank) > 0)) {
                     highestRank = rank;
                 }
@@ -220,7 +220,7 @@ namespace App.Messaging {
         
         private void ReclassifyRank(EvdeFen.Sql.OperationRank operationRank)
         {
-            ItemList<object> opList = this.J.r(operationRank);
+            ItemList<object> opList = this.J.Get(operationRank);
             if ((opList == null)) {
                 return;
             }
@@ -389,7 +389,7 @@ namespace App.Messaging {
             if ((this.J.ContainsKey(operationRank) == false)) {
                 return null;
             }
-            return this.J.r(operationRank);
+            return this.J.Get(operationRank);
         }
         
         public EvdeFen.Sql.ResultInfo GetResultInfo()

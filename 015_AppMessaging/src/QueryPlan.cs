@@ -284,7 +284,7 @@ namespace App.Messaging
                         qt = qt.ToLower();
                         if (tables.ContainsKey(qt))
                         {
-                            var found = tables.r(qt);
+                            var found = tables.Get(qt);
                             // More than one metadata entry under the same key throws as an
                             // ambiguous column.
                             if (found.Size() > 1)
@@ -733,7 +733,7 @@ namespace App.Messaging
         {
             // Throws or returns whatever the map's r gives for a missing index. Index 0 is read by
             // Prepare.
-            return tableMap.r(n);
+            return tableMap.Get(n);
         }
 
         /// <summary>
@@ -745,7 +745,7 @@ namespace App.Messaging
             {
                 tableMap = new KeyValueMap<int, ItemList<EvdeFen.Sql.SqlTable>>();
             }
-            tableMap.A(n, x);
+            tableMap.Put(n, x);
         }
 
         /// <summary>
@@ -758,7 +758,7 @@ namespace App.Messaging
             if (planner == null)
             {
                 planner = new QueryPushdownPlanner(m1, m2, parameterContext.GetStatement());
-                planner.PlanPushdown(GetRoots(), tableMap.r(0));
+                planner.PlanPushdown(GetRoots(), tableMap.Get(0));
             }
         }
 
@@ -947,7 +947,7 @@ namespace App.Messaging
                         // The first column with a given key wins. Later duplicates are dropped.
                         if (!unique.ContainsKey(colN))
                         {
-                            unique.A(colN, EDI);
+                            unique.Put(colN, EDI);
                             ol.Add(o);
                         }
                     }

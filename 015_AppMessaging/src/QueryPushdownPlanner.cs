@@ -79,7 +79,7 @@ namespace App.Messaging {
                                 EvdeFen.Sql.SqlTable table2 = iterator2.s;
                                 string orderBy = this.BuildOrderBy(current, table2, builder);
                                 if ((orderBy != null)) {
-                                    orderByMap.A(table2, orderBy);
+                                    orderByMap.Put(table2, orderBy);
                                     // The ORDER BY is now carried in the map, so it is removed
                                     // from the criteria and the index is stepped back to revisit
                                     // the shifted item.
@@ -108,10 +108,10 @@ namespace App.Messaging {
                                         // exact result is recorded too, so IsAlwaysFalse can later
                                         // skip the fetch.
                                         if (cond.IsUnknown()) {
-                                            condMap.A(table, cond);
+                                            condMap.Put(table, cond);
                                         }
                                         else if ((cond.IsFalse() && cond.IsExactMatch())) {
-                                            condMap.A(table, cond);
+                                            condMap.Put(table, cond);
                                             // Keep condition in where clause (for informational purposes).
                                         }
                                         else {
@@ -241,11 +241,11 @@ namespace App.Messaging {
                 string tableAlias = table.GetAlias().ToUpper();
                 EvdeFen.Sql.QueryParameterCollection contextParams;
                 if (tableParameters.ContainsKey(tableAlias)) {
-                    contextParams = tableParameters.r(tableAlias);
+                    contextParams = tableParameters.Get(tableAlias);
                 }
                 else {
                     contextParams = new EvdeFen.Sql.QueryParameterCollection();
-                    tableParameters.A(tableAlias, contextParams);
+                    tableParameters.Put(tableAlias, contextParams);
                 }
                 contextParams.Add(param);
             }
@@ -424,7 +424,7 @@ namespace App.Messaging {
                     EvdeFen.Sql.SqlTable table = iterator9.s;
                     // Per-table conditions are joined with AND, and an empty condition adds
                     // nothing, so the text starts with WHERE only if some table has one.
-                    ConditionResult cond = (this.conditionMap.ContainsKey(table) ? this.conditionMap.r(table) : null);
+                    ConditionResult cond = (this.conditionMap.ContainsKey(table) ? this.conditionMap.Get(table) : null);
                     string condString = (((cond != null) 
                                 && (cond.GetSql() != null)) ? cond.GetSql() : "");
                     if ((condString.Length > 0)) {
@@ -435,7 +435,7 @@ namespace App.Messaging {
             }
             // Only the first table's ORDER BY is used, and the list must not be empty.
             EvdeFen.Sql.SqlTable primaryTable = tables.Get(0);
-            string orderBy = (orderByMap.ContainsKey(primaryTable) ? orderByMap.r(primaryTable) : "");
+            string orderBy = (orderByMap.ContainsKey(primaryTable) ? orderByMap.Get(primaryTable) : "");
             if ((orderBy.Length > 0)) {
                 subAndWhere.Append(orderBy);
             }
@@ -468,7 +468,7 @@ namespace App.Messaging {
         {
             string tableAlias = primaryTable.GetAlias().ToUpper();
             if (tableParameters.ContainsKey(tableAlias)) {
-                return tableParameters.r(tableAlias);
+                return tableParameters.Get(tableAlias);
             }
             else {
                 return null;
@@ -480,7 +480,7 @@ namespace App.Messaging {
         /// </summary>
         public bool IsAlwaysFalse(EvdeFen.Sql.SqlTable primaryTable)
         {
-            ConditionResult cond = (this.conditionMap.ContainsKey(primaryTable) ? this.conditionMap.r(primaryTable) : null);
+            ConditionResult cond = (this.conditionMap.ContainsKey(primaryTable) ? this.conditionMap.Get(primaryTable) : null);
             return ((cond != null) 
                         && cond.IsFalse());
         }

@@ -295,13 +295,13 @@ namespace App.Messaging {
 							ExpressionBase node2 = this.BuildExpressionNode(parameter, formula.GetAlias(), null, null, subselect, from);
 							CollectUsedTables(node2, usedTables2);
 						}
-						if (usedTables2.x() > 1) {
+						if (usedTables2.GetCount() > 1) {
 							throw new Exception("Statement clause with server-side function is not supported: " + SqlBuilder.CreateBuilder().BuildExpr(formula));
 						}
 						SqlTable underlyingTable = null;
 						// This takes the first and only entry; when no argument names a table,
 						// underlyingTable stays null.
-						foreach (SqlTable usedTable in usedTables2.p()) {
+						foreach (SqlTable usedTable in usedTables2.GetValueCollection()) {
 							underlyingTable = usedTable;
 							break;
 						}
@@ -356,7 +356,7 @@ namespace App.Messaging {
 				if (table != null) {
 					string usedTableAlias = table.GetAlias();
 					if (usedTableAlias != null && !StringHelper.EqualsIgnoreCase(usedTableAlias, ColumnExpressionBase.ConstMarker)) {
-						usedTables.A(usedTableAlias.ToUpper(), table);
+						usedTables.Put(usedTableAlias.ToUpper(), table);
 					}
 				}
 			}
@@ -417,7 +417,7 @@ namespace App.Messaging {
 				if (!IdentifierComparison.IsNullOrEmptyName(table.GetAlias())) {
 					// Aliases are lower-cased on both sides so the ContainsKey test below ignores
 					// case.
-					usedTables.A(table.GetAlias().ToLower(), table);
+					usedTables.Put(table.GetAlias().ToLower(), table);
 				}
 				SqlJoin join = table.GetJoin();
 				table = join == null ? null : join.GetTable();
@@ -431,7 +431,7 @@ namespace App.Messaging {
 						alias = alias.ToLower();
 					}
 					if (usedTables.ContainsKey(alias)) {
-						table = usedTables.r(alias);
+						table = usedTables.Get(alias);
 						if (IdentifierComparison.EqualsIgnoreCase(tbl.GetName(), table.GetName())) {
 							continue;
 						}
@@ -632,7 +632,7 @@ namespace App.Messaging {
 				foreach (SqlOrderSpec orderSpec in orderBy) {
 					ExpressionBase orderNode = this.BuildExpressionNode(orderSpec.GetExpr(), null, orderByPo, null, false, sources);
 					orderByPo.SetChildren((ExpressionBase)null, orderNode);
-					orderSpecMap.A(orderNode, orderSpec);
+					orderSpecMap.Put(orderNode, orderSpec);
 				}
 				// The first expansion substitutes select-list aliases and positions and resolves
 				// the results. The second pass, with null columns, only collects the nodes that
@@ -769,7 +769,7 @@ namespace App.Messaging {
 					}
 				}
 			}
-			if (aggregated || toGroupBy.x() > 0) {
+			if (aggregated || toGroupBy.GetCount() > 0) {
 				CheckCovered(orderBy, toGroupBy, "ORDER BY");
 			}
 			CheckCovered(usedInExpr, toGroupBy, "HAVING");
@@ -781,10 +781,10 @@ namespace App.Messaging {
 			for (ExpressionNode current = finish; current is ExpressionBase && current.GetParent() != null; current = current.GetParent()) {
 				finish = (ExpressionBase)current;
 			}
-			list.A(finish, finish);
+			list.Put(finish, finish);
 		}
 		private static void CheckCovered(KeyValueMap<ExpressionBase, ExpressionBase> nodesToCheck, KeyValueMap<ExpressionBase, ExpressionBase> trueNodes, string clause) {
-			foreach (ExpressionBase trueNode in nodesToCheck.c()) {
+			foreach (ExpressionBase trueNode in nodesToCheck.GetKeyCollection()) {
 				if (!((ExpressionNode)trueNode).IsWindowed() && !IsCovered(trueNode, trueNodes)) {
 					ThrowNotInGroupBy(trueNode.GetName2(), clause);
 				}
@@ -796,7 +796,7 @@ namespace App.Messaging {
 		/// leaf that matches nothing is not covered.
 		/// </summary>
 		private static bool IsCovered(ExpressionNode node, KeyValueMap<ExpressionBase, ExpressionBase> list) {
-			foreach (ExpressionNode tn in list.c()) {
+			foreach (ExpressionNode tn in list.GetKeyCollection()) {
 				if (node.IsSameAs(tn)) {
 					return true;
 				}

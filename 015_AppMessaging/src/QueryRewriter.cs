@@ -117,7 +117,7 @@ namespace App.Messaging {
             /// <param name="columns">Referenced remote columns</param>
             public void AddMapping(EvdeFen.Sql.SqlExpression expr, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
             {
-                this.mappings.A(expr, columns);
+                this.mappings.Put(expr, columns);
             }
             
             /// Returns referenced local columns for a given remote column
@@ -130,7 +130,7 @@ namespace App.Messaging {
                 if ((this.mappings.Contains(searchColumn) == false)) {
                     return null;
                 }
-                return this.mappings.r(searchColumn);
+                return this.mappings.Get(searchColumn);
             }
             
             private KeyValueMap<EvdeFen.Sql.SqlExpression, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>> mappings = new KeyValueMap<EvdeFen.Sql.SqlExpression, EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn>>();

@@ -534,9 +534,9 @@ namespace App.Messaging
 			for (int i= 0; i<new_ctx.responseState.Trailers.Size(); i++)
 			{
 				string key= (string)mctx.responseState.Trailers.Get(i);
-				if (mctx.items.c(key)!=null)
+				if (mctx.items.Get(key)!=null)
 				{
-					new_ctx.items.L(key,mctx.items.c(key));
+					new_ctx.items.Put(key,mctx.items.Get(key));
 				}
 			}
 			newrenderItem= new_ctx.EnsureItem("_input");
@@ -562,7 +562,7 @@ namespace App.Messaging
 				for (int i= 0; i<queryFor.Size(); i++)
 				{
 					DataRecord ni= mctx.CreateNamedItem((string)queryFor.Get(i));
-					new_ctx.items.L(ni.itemName,ni);
+					new_ctx.items.Put(ni.itemName,ni);
 				}
 			}
 			mctx.responseState.ScriptStack.Push(target_script.GetRows());
@@ -1075,7 +1075,7 @@ namespace App.Messaging
 				string mopName= xitem.GetAttr("_opname",false);
 				if (mopName!=null)
 				{
-					this.operation= (OperationInfo)mctx.responseState.Operations.c(mopName);
+					this.operation= (OperationInfo)mctx.responseState.Operations.Get(mopName);
 				}
 				if (this.operation!=null)
 				{

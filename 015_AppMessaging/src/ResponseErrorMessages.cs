@@ -35,7 +35,7 @@ namespace App.Messaging
 			// to the message as given.
 			if (language.Equals(Localizer.AlternateLanguage))
 			{
-				string translated = translations.r(message);
+				string translated = translations.Get(message);
 				if (!StringUtil.IsNullOrEmpty(translated))
 				{
 					result = translated;

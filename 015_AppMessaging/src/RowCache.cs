@@ -19,13 +19,13 @@ internal class RowCache {
                 RemoveRow(position);
             }
             CachedRow row = new CachedRow(this, values);
-            rows.A(position, row);
+            rows.Put(position, row);
         }
     }
 
     public void RemoveRow(int position) {
         if (HasRow(position)) {
-            rows.k(position);
+            rows.RemoveKey(position);
         }
     }
 
@@ -38,7 +38,7 @@ internal class RowCache {
 
     public CachedRow GetRow(int position) {
         if (HasRow(position)) {
-            return rows.r(position);
+            return rows.Get(position);
         }
         return null;
     }

@@ -221,9 +221,9 @@ namespace App.Messaging
                 RowSet bucket = BuildStoreKey(row);
                 int hash = bucket.GetHashCode();
                 if (!ContainsKey(hash)) {
-                    A(hash, bucket);
+                    Put(hash, bucket);
                 } else {
-                    bucket = r(hash);
+                    bucket = Get(hash);
                 }
                 bucket.AddRow(row);
                 matchCount++;
@@ -238,7 +238,7 @@ namespace App.Messaging
                 }
                 int hash = BuildLookupKey(row).GetHashCode();
                 if (ContainsKey(hash)) {
-                    currentBucket = r(hash);
+                    currentBucket = Get(hash);
                     currentBucket.ResetCursor();
                     return;
                 }

@@ -314,10 +314,10 @@ namespace App.Messaging
 
         // Every parameter key is copied with its current value into the clone's own map, so later
         // additions to either map do not show in the other.
-        IReadable MesKeys = MesOb.Parameters.y() ;
+        IReadable MesKeys = MesOb.Parameters.GetKeys() ;
         while(MesKeys.HasValue()){
             object key = MesKeys.GetValueObject() ;
-            MesNewMessage.Parameters.L(key, MesOb.Parameters.c(key)) ;
+            MesNewMessage.Parameters.Put(key, MesOb.Parameters.Get(key)) ;
         }
      
         // Trailers are added to the clone's freshly created list rather than sharing the source
@@ -645,11 +645,11 @@ namespace App.Messaging
                 AddMetaValue("xs:type", MesCurrChildNode.AttributeList, "string", qry, MesPrefix);
                 AddMetaValue("key", MesCurrChildNode.AttributeList, "false", qry, MesPrefix);
 
-                IReadable MesKeys = qry.y() ;
+                IReadable MesKeys = qry.GetKeys() ;
                 while(MesKeys.HasValue()){
 
                     string key = (string)MesKeys.GetValueObject() ;
-                    string value = (string)qry.c(key) ;
+                    string value = (string)qry.Get(key) ;
                     mesMesTmpData.SetAttr(key, value) ;
                 }
               }
@@ -663,14 +663,14 @@ namespace App.Messaging
         for(ind=0; ind < attributes.Size(); ind++){
           attribute = (AttributeNode)(attributes.Get(ind));
           if( attribute.GetName().Equals(MesAttName) ){
-            MesMetaValues.L(MesPrefix + "@" + MesAttName, attribute.GetValue());
+            MesMetaValues.Put(MesPrefix + "@" + MesAttName, attribute.GetValue());
             break;
           }
         }
 
         // ind reaches the attribute count only when the loop finished without a match, which is
         // when the default is stored.
-        if( ind >= attributes.Size()) MesMetaValues.L(MesPrefix + "@" + MesAttName, MesDefaultValue);
+        if( ind >= attributes.Size()) MesMetaValues.Put(MesPrefix + "@" + MesAttName, MesDefaultValue);
 
       }
       public void WriteFooter(string MesPIX)  {}
@@ -692,7 +692,7 @@ namespace App.Messaging
         // Only entity replacements named EVDEFEN are kept, under the name of the current root
         // node.
         if( MesName.Equals("EVDEFEN") ){
-          evdefenValues.L(this.parser.RootNode.GetName(), MesReplacementText);
+          evdefenValues.Put(this.parser.RootNode.GetName(), MesReplacementText);
         }
       }
 
@@ -1195,7 +1195,7 @@ internal sealed class ProfileStore
                 for (int index = 0; index < names.Length; index++)
                 {
                     string name = names[index];
-                    values.L(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
+                    values.Put(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
                 }
 
                 SaveProfile(values);
@@ -1218,7 +1218,7 @@ internal sealed class ProfileStore
                 for (int index = 0; index < names.Length; index++)
                 {
                     string name = names[index];
-                    values.L(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
+                    values.Put(StringHelper.Substring(name,"profile:".Length), e.GetValue(name));
                 }
 
                 SaveProfile(values);
@@ -1269,7 +1269,7 @@ internal sealed class ProfileStore
                       string value = parser.GetNodeSourceText();
                       // Names are stored in lower case, so lookups through GetValue do not depend
                       // on case.
-                      profile.L(name.ToLower(), value);
+                      profile.Put(name.ToLower(), value);
                       parser.SelectOrThrow("/MelmeTroGlobalProfile/");
                   }
   
@@ -1291,17 +1291,17 @@ internal sealed class ProfileStore
     }
 
       public string GetValue(string name){
-        return (string)LoadProfile().c(name.ToLower());
+        return (string)LoadProfile().Get(name.ToLower());
       }
 
 
     private void WriteResults(RequestContext3 e){
 
       PropertyMap values = LoadProfile();
-      IReadable keys = values.y() ;
+      IReadable keys = values.GetKeys() ;
       while(keys.HasValue()){
         string key = (string)keys.GetValueObject() ;
-        e.SetField("profile:" + key, (string)values.c(key));
+        e.SetField("profile:" + key, (string)values.Get(key));
       }
       e.PushResults();
     }
@@ -1315,12 +1315,12 @@ internal sealed class ProfileStore
             {
                 string o = "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>\n";
                 o += "<MelmeTroGlobalProfile xmlns=\"http://www.melmetro.com/ns?Profile/v2/\">\n";
-                IReadable keys = values.y() ;
+                IReadable keys = values.GetKeys() ;
                 while(keys.HasValue()){
                     string key = (string)keys.GetValueObject() ;
                     // Values are XML-encoded, while keys are written as element names exactly as
                     // given.
-                    o += "<" + key + ">" + MirorelHelpers.XmlEncode((string)values.c(key)) + "</" + key + ">\n";
+                    o += "<" + key + ">" + MirorelHelpers.XmlEncode((string)values.Get(key)) + "</" + key + ">\n";
                 }
 
                 o += "</MelmeTroGlobalProfile>";

@@ -81,13 +81,13 @@ namespace App.Messaging
 			buffer.Append("xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\" ");
 			buffer.Append("xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005\" ");
 			buffer.Append("xmlns:dc=\"http://purl.org/dc/elements/1.1/\" ");
-			namespaces.L("mirorel", "xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\"");
+			namespaces.Put("mirorel", "xmlns:mirorel=\"http://www.melmetro.example/ns?MirorelOps/v2/\"");
 
 			buffer.Append("xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\" ");
-			namespaces.L("x", "xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\"");
+			namespaces.Put("x", "xmlns:x=\"http://www.melmetro.example/ns?MirorelOps/v2/anonymous/\"");
 
-			namespaces.L("ls", "xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005");
-			namespaces.L("dc", "xmlns:dc=\"http://purl.org/dc/elements/1.1/\"");
+			namespaces.Put("ls", "xmlns:ls=\"http://www.microsoft.com/schemas/rss/core/2005");
+			namespaces.Put("dc", "xmlns:dc=\"http://purl.org/dc/elements/1.1/\"");
 
 			if ((i != null) && (rssNode == null))
 			{
@@ -103,12 +103,12 @@ namespace App.Messaging
 				{
 					//get the namespace prefix from the key
 					string key = (string)sKeys.GetValueObject();
-					string scheme = (string)ns.c(key);
+					string scheme = (string)ns.Get(key);
 
 					namespaceDecl.Build(key, scheme);
-					if (namespaces.c(key) == null)
+					if (namespaces.Get(key) == null)
 					{
-						namespaces.L(key, namespaceDecl.Declaration);
+						namespaces.Put(key, namespaceDecl.Declaration);
 						buffer.Append(" " + namespaceDecl.Declaration);
 					}
 				}
@@ -261,7 +261,7 @@ namespace App.Messaging
 				string m2 = rssNode.GetAttr("_opname", false);
 				if (m2 != null)
 				{
-					this.operationInfo = (OperationInfo)i.responseState.Operations.c(m2);
+					this.operationInfo = (OperationInfo)i.responseState.Operations.Get(m2);
 				}
 			}
 		}

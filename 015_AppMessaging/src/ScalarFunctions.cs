@@ -202,40 +202,40 @@ namespace App.Messaging
 		static DateAddFunction2()
 		{
 			datePartCodes = new PropertyMap();
-			datePartCodes.L("year", 0);
-			datePartCodes.L("yy", 0);
-			datePartCodes.L("yyyy", 0);
-			datePartCodes.L("quarter", 1);
-			datePartCodes.L("qq", 1);
-			datePartCodes.L("q", 1);
-			datePartCodes.L("month", 2);
-			datePartCodes.L("mm", 2);
-			datePartCodes.L("m", 2);
-			datePartCodes.L("dayofyear", 3);
-			datePartCodes.L("dy", 3);
-			datePartCodes.L("y", 3);
-			datePartCodes.L("day", 4);
-			datePartCodes.L("dd", 4);
-			datePartCodes.L("d", 4);
-			datePartCodes.L("week", 5);
-			datePartCodes.L("wk", 5);
-			datePartCodes.L("ww", 5);
-			datePartCodes.L("weekday", 6);
-			datePartCodes.L("dw", 6);
-			datePartCodes.L("hour", 7);
-			datePartCodes.L("hh", 7);
-			datePartCodes.L("minute", 8);
-			datePartCodes.L("mi", 8);
-			datePartCodes.L("n", 8);
-			datePartCodes.L("second", 9);
-			datePartCodes.L("ss", 9);
-			datePartCodes.L("s", 9);
-			datePartCodes.L("millisecond", 10);
-			datePartCodes.L("ms", 10);
-			datePartCodes.L("microsecond", 11);
-			datePartCodes.L("mcs", 11);
-			datePartCodes.L("nanosecond", 12);
-			datePartCodes.L("ns", 12);
+			datePartCodes.Put("year", 0);
+			datePartCodes.Put("yy", 0);
+			datePartCodes.Put("yyyy", 0);
+			datePartCodes.Put("quarter", 1);
+			datePartCodes.Put("qq", 1);
+			datePartCodes.Put("q", 1);
+			datePartCodes.Put("month", 2);
+			datePartCodes.Put("mm", 2);
+			datePartCodes.Put("m", 2);
+			datePartCodes.Put("dayofyear", 3);
+			datePartCodes.Put("dy", 3);
+			datePartCodes.Put("y", 3);
+			datePartCodes.Put("day", 4);
+			datePartCodes.Put("dd", 4);
+			datePartCodes.Put("d", 4);
+			datePartCodes.Put("week", 5);
+			datePartCodes.Put("wk", 5);
+			datePartCodes.Put("ww", 5);
+			datePartCodes.Put("weekday", 6);
+			datePartCodes.Put("dw", 6);
+			datePartCodes.Put("hour", 7);
+			datePartCodes.Put("hh", 7);
+			datePartCodes.Put("minute", 8);
+			datePartCodes.Put("mi", 8);
+			datePartCodes.Put("n", 8);
+			datePartCodes.Put("second", 9);
+			datePartCodes.Put("ss", 9);
+			datePartCodes.Put("s", 9);
+			datePartCodes.Put("millisecond", 10);
+			datePartCodes.Put("ms", 10);
+			datePartCodes.Put("microsecond", 11);
+			datePartCodes.Put("mcs", 11);
+			datePartCodes.Put("nanosecond", 12);
+			datePartCodes.Put("ns", 12);
 		}
 
 		#region ElementFormatterBase Members
@@ -288,7 +288,7 @@ namespace App.Messaging
 			int partCode = -1;
 			if (datePartCodes.ContainsKey(datePart))
 			{
-				partCode = (int)datePartCodes.c(datePart);
+				partCode = (int)datePartCodes.Get(datePart);
 			}
 
 			switch (partCode)
@@ -372,40 +372,40 @@ namespace App.Messaging
 		static DateDiffFunction2()
 		{
 			datePartCodes = new PropertyMap();
-			datePartCodes.L("year", 0);
-			datePartCodes.L("yy", 0);
-			datePartCodes.L("yyyy", 0);
-			datePartCodes.L("quarter", 1);
-			datePartCodes.L("qq", 1);
-			datePartCodes.L("q", 1);
-			datePartCodes.L("month", 2);
-			datePartCodes.L("mm", 2);
-			datePartCodes.L("m", 2);
-			datePartCodes.L("dayofyear", 3);
-			datePartCodes.L("dy", 3);
-			datePartCodes.L("y", 3);
-			datePartCodes.L("day", 4);
-			datePartCodes.L("dd", 4);
-			datePartCodes.L("d", 4);
-			datePartCodes.L("week", 5);
-			datePartCodes.L("wk", 5);
-			datePartCodes.L("ww", 5);
-			datePartCodes.L("weekday", 6);
-			datePartCodes.L("dw", 6);
-			datePartCodes.L("hour", 7);
-			datePartCodes.L("hh", 7);
-			datePartCodes.L("minute", 8);
-			datePartCodes.L("mi", 8);
-			datePartCodes.L("n", 8);
-			datePartCodes.L("second", 9);
-			datePartCodes.L("ss", 9);
-			datePartCodes.L("s", 9);
-			datePartCodes.L("millisecond", 10);
-			datePartCodes.L("ms", 10);
-			datePartCodes.L("microsecond", 11);
-			datePartCodes.L("mcs", 11);
-			datePartCodes.L("nanosecond", 12);
-			datePartCodes.L("ns", 12);
+			datePartCodes.Put("year", 0);
+			datePartCodes.Put("yy", 0);
+			datePartCodes.Put("yyyy", 0);
+			datePartCodes.Put("quarter", 1);
+			datePartCodes.Put("qq", 1);
+			datePartCodes.Put("q", 1);
+			datePartCodes.Put("month", 2);
+			datePartCodes.Put("mm", 2);
+			datePartCodes.Put("m", 2);
+			datePartCodes.Put("dayofyear", 3);
+			datePartCodes.Put("dy", 3);
+			datePartCodes.Put("y", 3);
+			datePartCodes.Put("day", 4);
+			datePartCodes.Put("dd", 4);
+			datePartCodes.Put("d", 4);
+			datePartCodes.Put("week", 5);
+			datePartCodes.Put("wk", 5);
+			datePartCodes.Put("ww", 5);
+			datePartCodes.Put("weekday", 6);
+			datePartCodes.Put("dw", 6);
+			datePartCodes.Put("hour", 7);
+			datePartCodes.Put("hh", 7);
+			datePartCodes.Put("minute", 8);
+			datePartCodes.Put("mi", 8);
+			datePartCodes.Put("n", 8);
+			datePartCodes.Put("second", 9);
+			datePartCodes.Put("ss", 9);
+			datePartCodes.Put("s", 9);
+			datePartCodes.Put("millisecond", 10);
+			datePartCodes.Put("ms", 10);
+			datePartCodes.Put("microsecond", 11);
+			datePartCodes.Put("mcs", 11);
+			datePartCodes.Put("nanosecond", 12);
+			datePartCodes.Put("ns", 12);
 		}
 
 		#region ElementFormatterBase Members
@@ -446,7 +446,7 @@ namespace App.Messaging
 			int partCode = -1;
 			if (datePartCodes.ContainsKey(datePart))
 			{
-				partCode = (int)datePartCodes.c(datePart);
+				partCode = (int)datePartCodes.Get(datePart);
 			}
 
 			switch (partCode)
@@ -567,42 +567,42 @@ namespace App.Messaging
 		static DateNameFunction2()
 		{
 			datePartCodes = new PropertyMap();
-			datePartCodes.L("year", 0);
-			datePartCodes.L("yy", 0);
-			datePartCodes.L("yyyy", 0);
-			datePartCodes.L("quarter", 1);
-			datePartCodes.L("qq", 1);
-			datePartCodes.L("q", 1);
-			datePartCodes.L("month", 2);
-			datePartCodes.L("mm", 2);
-			datePartCodes.L("m", 2);
-			datePartCodes.L("dayofyear", 3);
-			datePartCodes.L("dy", 3);
-			datePartCodes.L("y", 3);
-			datePartCodes.L("day", 4);
-			datePartCodes.L("dd", 4);
-			datePartCodes.L("d", 4);
-			datePartCodes.L("week", 5);
-			datePartCodes.L("wk", 5);
-			datePartCodes.L("ww", 5);
-			datePartCodes.L("weekday", 6);
-			datePartCodes.L("dw", 6);
-			datePartCodes.L("hour", 7);
-			datePartCodes.L("hh", 7);
-			datePartCodes.L("minute", 8);
-			datePartCodes.L("mi", 8);
-			datePartCodes.L("n", 8);
-			datePartCodes.L("second", 9);
-			datePartCodes.L("ss", 9);
-			datePartCodes.L("s", 9);
-			datePartCodes.L("millisecond", 10);
-			datePartCodes.L("ms", 10);
-			datePartCodes.L("microsecond", 11);
-			datePartCodes.L("mcs", 11);
-			datePartCodes.L("nanosecond", 12);
-			datePartCodes.L("ns", 12);
-			datePartCodes.L("tzoffset", 13);
-			datePartCodes.L("tz", 13);
+			datePartCodes.Put("year", 0);
+			datePartCodes.Put("yy", 0);
+			datePartCodes.Put("yyyy", 0);
+			datePartCodes.Put("quarter", 1);
+			datePartCodes.Put("qq", 1);
+			datePartCodes.Put("q", 1);
+			datePartCodes.Put("month", 2);
+			datePartCodes.Put("mm", 2);
+			datePartCodes.Put("m", 2);
+			datePartCodes.Put("dayofyear", 3);
+			datePartCodes.Put("dy", 3);
+			datePartCodes.Put("y", 3);
+			datePartCodes.Put("day", 4);
+			datePartCodes.Put("dd", 4);
+			datePartCodes.Put("d", 4);
+			datePartCodes.Put("week", 5);
+			datePartCodes.Put("wk", 5);
+			datePartCodes.Put("ww", 5);
+			datePartCodes.Put("weekday", 6);
+			datePartCodes.Put("dw", 6);
+			datePartCodes.Put("hour", 7);
+			datePartCodes.Put("hh", 7);
+			datePartCodes.Put("minute", 8);
+			datePartCodes.Put("mi", 8);
+			datePartCodes.Put("n", 8);
+			datePartCodes.Put("second", 9);
+			datePartCodes.Put("ss", 9);
+			datePartCodes.Put("s", 9);
+			datePartCodes.Put("millisecond", 10);
+			datePartCodes.Put("ms", 10);
+			datePartCodes.Put("microsecond", 11);
+			datePartCodes.Put("mcs", 11);
+			datePartCodes.Put("nanosecond", 12);
+			datePartCodes.Put("ns", 12);
+			datePartCodes.Put("tzoffset", 13);
+			datePartCodes.Put("tz", 13);
 		}
 
 		public string Describe()
@@ -637,7 +637,7 @@ namespace App.Messaging
 			int partCode = -1;
 			if (datePartCodes.ContainsKey(args[0].ToLower()))
 			{
-				partCode = (int)datePartCodes.c(args[0].ToLower());
+				partCode = (int)datePartCodes.Get(args[0].ToLower());
 			}
 
 			switch (partCode)
@@ -713,45 +713,45 @@ namespace App.Messaging
 		static DatePartFunction2()
 		{
 			datePartCodes = new PropertyMap();
-			datePartCodes.L("year", 0);
-			datePartCodes.L("yy", 0);
-			datePartCodes.L("yyyy", 0);
-			datePartCodes.L("quarter", 1);
-			datePartCodes.L("qq", 1);
-			datePartCodes.L("q", 1);
-			datePartCodes.L("month", 2);
-			datePartCodes.L("mm", 2);
-			datePartCodes.L("m", 2);
-			datePartCodes.L("dayofyear", 3);
-			datePartCodes.L("dy", 3);
-			datePartCodes.L("y", 3);
-			datePartCodes.L("day", 4);
-			datePartCodes.L("dd", 4);
-			datePartCodes.L("d", 4);
-			datePartCodes.L("week", 5);
-			datePartCodes.L("wk", 5);
-			datePartCodes.L("ww", 5);
-			datePartCodes.L("weekday", 6);
-			datePartCodes.L("dw", 6);
-			datePartCodes.L("hour", 7);
-			datePartCodes.L("hh", 7);
-			datePartCodes.L("minute", 8);
-			datePartCodes.L("mi", 8);
-			datePartCodes.L("n", 8);
-			datePartCodes.L("second", 9);
-			datePartCodes.L("ss", 9);
-			datePartCodes.L("s", 9);
-			datePartCodes.L("millisecond", 10);
-			datePartCodes.L("ms", 10);
-			datePartCodes.L("microsecond", 11);
-			datePartCodes.L("mcs", 11);
-			datePartCodes.L("nanosecond", 12);
-			datePartCodes.L("ns", 12);
-			datePartCodes.L("tzoffset", 13);
-			datePartCodes.L("tz", 13);
-			datePartCodes.L("iso_week", 14);
-			datePartCodes.L("isowk", 14);
-			datePartCodes.L("isoww", 14);
+			datePartCodes.Put("year", 0);
+			datePartCodes.Put("yy", 0);
+			datePartCodes.Put("yyyy", 0);
+			datePartCodes.Put("quarter", 1);
+			datePartCodes.Put("qq", 1);
+			datePartCodes.Put("q", 1);
+			datePartCodes.Put("month", 2);
+			datePartCodes.Put("mm", 2);
+			datePartCodes.Put("m", 2);
+			datePartCodes.Put("dayofyear", 3);
+			datePartCodes.Put("dy", 3);
+			datePartCodes.Put("y", 3);
+			datePartCodes.Put("day", 4);
+			datePartCodes.Put("dd", 4);
+			datePartCodes.Put("d", 4);
+			datePartCodes.Put("week", 5);
+			datePartCodes.Put("wk", 5);
+			datePartCodes.Put("ww", 5);
+			datePartCodes.Put("weekday", 6);
+			datePartCodes.Put("dw", 6);
+			datePartCodes.Put("hour", 7);
+			datePartCodes.Put("hh", 7);
+			datePartCodes.Put("minute", 8);
+			datePartCodes.Put("mi", 8);
+			datePartCodes.Put("n", 8);
+			datePartCodes.Put("second", 9);
+			datePartCodes.Put("ss", 9);
+			datePartCodes.Put("s", 9);
+			datePartCodes.Put("millisecond", 10);
+			datePartCodes.Put("ms", 10);
+			datePartCodes.Put("microsecond", 11);
+			datePartCodes.Put("mcs", 11);
+			datePartCodes.Put("nanosecond", 12);
+			datePartCodes.Put("ns", 12);
+			datePartCodes.Put("tzoffset", 13);
+			datePartCodes.Put("tz", 13);
+			datePartCodes.Put("iso_week", 14);
+			datePartCodes.Put("isowk", 14);
+			datePartCodes.Put("isoww", 14);
 		}
 
 		public string Describe()
@@ -822,7 +822,7 @@ namespace App.Messaging
 			int partCode = -1;
 			if (datePartCodes.ContainsKey(datePart))
 			{
-				partCode = (int)datePartCodes.c(datePart);
+				partCode = (int)datePartCodes.Get(datePart);
 			}
 
 			switch (partCode)

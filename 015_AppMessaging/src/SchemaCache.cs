@@ -340,7 +340,7 @@ namespace App.Messaging
 			{
 				if (m_hashColumnData.ContainsKey(key))
 				{
-					return (ColumnInfo[])m_hashColumnData.r(key).value;
+					return (ColumnInfo[])m_hashColumnData.Get(key).value;
 				}
 				else
 				{
@@ -359,7 +359,7 @@ namespace App.Messaging
 				// "C\0S\0\0" becomes the prefix "C\0S\0".
 				strExpression = StringHelper.Substring(strExpression, 0, strExpression.Length - 1);
 
-				IReadable myEnumerator = m_hashColumnData.F();
+				IReadable myEnumerator = m_hashColumnData.GetKeys();
 
 				while (myEnumerator.HasValue())
 				{
@@ -372,7 +372,7 @@ namespace App.Messaging
 							resultList = new ArrayList();
 						}
 
-						CacheEntry cacheInfo = m_hashColumnData.r(key2);
+						CacheEntry cacheInfo = m_hashColumnData.Get(key2);
 
 						foreach (ColumnInfo o in (ColumnInfo[])cacheInfo.value)
 						{
@@ -414,7 +414,7 @@ namespace App.Messaging
 
 			if (m_hashProcedureParamData.ContainsKey(key))
 			{
-				return ( SpParameterInfo[] )m_hashProcedureParamData.r(key).value;
+				return ( SpParameterInfo[] )m_hashProcedureParamData.Get(key).value;
 			}
 			else
 			{
@@ -442,7 +442,7 @@ namespace App.Messaging
 
 			if (m_hashIndexInfoData.ContainsKey(key))
 			{
-				return (IndexInfo[])m_hashIndexInfoData.r(key).value;
+				return (IndexInfo[])m_hashIndexInfoData.Get(key).value;
 			}
 			else
 			{
@@ -689,7 +689,7 @@ namespace App.Messaging
 							// walking the old map without a lock never see it change.
 							KeyValueMap<string, CacheEntry> h = (KeyValueMap<string, CacheEntry>)m_hashColumnData.Clone();
 
-							h.k(keyColumn);
+							h.RemoveKey(keyColumn);
 
 							m_hashColumnData = h;
 						}
@@ -708,7 +708,7 @@ namespace App.Messaging
 						{
 							KeyValueMap<string, CacheEntry> h = (KeyValueMap<string, CacheEntry>)m_hashIndexInfoData.Clone();
 
-							h.k(keyIndex);
+							h.RemoveKey(keyIndex);
 
 							m_hashIndexInfoData = h;
 						}
@@ -726,7 +726,7 @@ namespace App.Messaging
 						{
 							KeyValueMap<string, CacheEntry> h = (KeyValueMap<string, CacheEntry>)m_hashProcedureParamData.Clone();
 
-							h.k(keyProcedure);
+							h.RemoveKey(keyProcedure);
 
 							m_hashProcedureParamData = h;
 						}
@@ -753,11 +753,11 @@ namespace App.Messaging
 				{
 					if (!m_syncObjects.ContainsKey(key))
 					{
-						m_syncObjects.A(key, new Object());
+						m_syncObjects.Put(key, new Object());
 					}
 				}
 			}
-			return m_syncObjects.r(key);
+			return m_syncObjects.Get(key);
 		}
 
 		//
@@ -834,7 +834,7 @@ namespace App.Messaging
 			// seconds times 1000.
 			ci.timestamp = Clock.j();
 
-			m_hashColumnData.A(strKey, ci);
+			m_hashColumnData.Put(strKey, ci);
 		}
 
 		//
@@ -849,7 +849,7 @@ namespace App.Messaging
 			ci.value = ar;
 			ci.timestamp = Clock.j();
 
-			m_hashIndexInfoData.A(strKey, ci);
+			m_hashIndexInfoData.Put(strKey, ci);
 		}
 
 		//
@@ -864,7 +864,7 @@ namespace App.Messaging
 			ci.value = strProcedureParameterList;
 			ci.timestamp = Clock.j();
 
-			m_hashProcedureParamData.A(strKey, ci);
+			m_hashProcedureParamData.Put(strKey, ci);
 		}
 
 		//

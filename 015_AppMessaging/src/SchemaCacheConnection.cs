@@ -288,13 +288,13 @@ namespace App.Messaging {
 								bool isHidden = false;
 								bool include;
 								String description;
-								if (operation.OtherValues != null && operation.OtherValues.u() > 0) {
-									IReadable keys = operation.OtherValues.y();
+								if (operation.OtherValues != null && operation.OtherValues.Size() > 0) {
+									IReadable keys = operation.OtherValues.GetKeys();
 									// The loop exits only when the keys reader reports no value,
 									// so HasValue must advance it.
 									while (keys.HasValue()) {
 										String key = (String)keys.GetValueObject();
-										String value = (String)operation.OtherValues.c(key);
+										String value = (String)operation.OtherValues.Get(key);
 										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
 											isHidden = StringUtil.ParseBool(value, false);
 										}
@@ -470,7 +470,7 @@ namespace App.Messaging {
 							} else {
 								value = scriptInfo.GetValue(setName);
 							}
-							settings.A(key, value);
+							settings.Put(key, value);
 						}
 					} catch (System.Exception) {
 					}
@@ -544,7 +544,7 @@ namespace App.Messaging {
 			// The result is cached in the query settings under @scriptinfo, so later calls for the
 			// same query skip resolution.
 			if (settings != null && settings.ContainsKey(SchemaCacheConnection.ScriptInfoKey)) {
-				scriptInfo = (DataRow2)settings.r(SchemaCacheConnection.ScriptInfoKey);
+				scriptInfo = (DataRow2)settings.Get(SchemaCacheConnection.ScriptInfoKey);
 			} else {
 				SqlParser parser = query.GetQuery();
 				int commandType = query.GetCommandType();
@@ -575,7 +575,7 @@ namespace App.Messaging {
 						settings = new KeyValueMap<string, object>();
 						query.SetSettings(settings);
 					}
-					settings.A(SchemaCacheConnection.ScriptInfoKey, scriptInfo);
+					settings.Put(SchemaCacheConnection.ScriptInfoKey, scriptInfo);
 				}
 			}
 			return scriptInfo;
@@ -795,11 +795,11 @@ namespace App.Messaging {
 								}
 								bool isHidden = false;
 								ItemList<string> extra = new ItemList<string>();
-								if (operation.OtherValues != null && operation.OtherValues.u() > 0) {
-									IReadable keys = operation.OtherValues.y();
+								if (operation.OtherValues != null && operation.OtherValues.Size() > 0) {
+									IReadable keys = operation.OtherValues.GetKeys();
 									while (keys.HasValue()) {
 										String key = (String)keys.GetValueObject();
-										String value = (String)operation.OtherValues.c(key);
+										String value = (String)operation.OtherValues.Get(key);
 										if (StringUtil.EqualsIgnoreCase("IsHidden", key)) {
 											isHidden = StringUtil.ParseBool(value, false);
 										}
@@ -822,7 +822,7 @@ namespace App.Messaging {
 									String schemaName = schemaInfo.GetSchemaName();
 									String tableType = tableKind == SortOrder2.Descending ? "TABLE" : "VIEW";
 									TableInfo tableInfo = new TableInfo(catalogName, schemaName, tableName, tableType, properties, description, isHidden, extra);
-									knownTables.A(GetTableKey(tableInfo), tableInfo);
+									knownTables.Put(GetTableKey(tableInfo), tableInfo);
 									if (include) {
 										tableList.Add(tableInfo);
 									}
@@ -848,7 +848,7 @@ namespace App.Messaging {
 						// script beats an underlying table of the same name.
 						if (!knownTables.ContainsKey(GetTableKey(nextTable))) {
 							tables.Add(nextTable);
-							knownTables.A(GetTableKey(nextTable), nextTable);
+							knownTables.Put(GetTableKey(nextTable), nextTable);
 						}
 					}
 				}
@@ -938,11 +938,11 @@ namespace App.Messaging {
 				scriptInfo.SetAttributeValue("mirorel:methods", operation.Methods);
 				scriptInfo.SetAttributeValue("mirorel:properties", operation.Properties);
 				scriptInfo.SetAttributeValue("mirorel:description", operation.Description);
-				if (operation.OtherValues != null && operation.OtherValues.u() > 0) {
-					IReadable keys = operation.OtherValues.y();
+				if (operation.OtherValues != null && operation.OtherValues.Size() > 0) {
+					IReadable keys = operation.OtherValues.GetKeys();
 					while (keys.HasValue()) {
 						String key = (String)keys.GetValueObject();
-						scriptInfo.SetAttributeValue("other:" + key, (String)operation.OtherValues.c(key));
+						scriptInfo.SetAttributeValue("other:" + key, (String)operation.OtherValues.Get(key));
 					}
 				}
 			}

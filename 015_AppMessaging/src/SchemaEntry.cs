@@ -58,11 +58,11 @@ namespace App.Messaging
 			{
 				hash.Remove(strTable);
 
-				hash.L(strTable, strInfo);
+				hash.Put(strTable, strInfo);
 			}
 			else
 			{
-				hash.L(strTable, strInfo);
+				hash.Put(strTable, strInfo);
 			}
 		}
 
@@ -76,11 +76,11 @@ namespace App.Messaging
 
 			if (strName == null)
 			{
-				IReadable ie = hash.y();
+				IReadable ie = hash.GetKeys();
 
 				while (ie.HasValue())
 				{
-					infoList.Add(hash.c(ie.GetValueObject()));
+					infoList.Add(hash.Get(ie.GetValueObject()));
 				}
 			}
 			else
@@ -88,7 +88,7 @@ namespace App.Messaging
 				string strNameN = SchemaCache.NormalizeKey(strName);
 				if (hash.ContainsKey(strNameN))
 				{
-					infoList.Add(hash.c(strNameN));
+					infoList.Add(hash.Get(strNameN));
 				}
 			}
 

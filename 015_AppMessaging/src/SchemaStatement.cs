@@ -52,7 +52,7 @@ namespace App.Messaging
             {
                 SqlParser sqlParser = SqlParser.Parse("SELECT * FROM " + text);
                 // Column lookup is keyed by the lower-cased table name.
-                ColumnInfoCollection columns = Connection.ResolveStatementColumns(sqlParser.GetStatement()).r(state.GetTableName().ToLower());
+                ColumnInfoCollection columns = Connection.ResolveStatementColumns(sqlParser.GetStatement()).Get(state.GetTableName().ToLower());
                 TextBuilder builder = new TextBuilder();
                 for (int i = 0; i < columns.GetCount(); i++)
                 {
@@ -69,7 +69,7 @@ namespace App.Messaging
                 string text2 = "SELECT " + builder.ToString() + " FROM " + text + " ";
                 ReplaceQuery(SqlParser.Parse(text2));
                 KeyValueMap<string, ColumnInfoCollection> columnMap = new KeyValueMap<string, ColumnInfoCollection>();
-                columnMap.A(state.GetTableName().ToLower(), columns);
+                columnMap.Put(state.GetTableName().ToLower(), columns);
                 SqlMetadataVisitor visitor = new SqlMetadataVisitor(Connection, null, null, null, state.GetTableName(), columnMap);
                 Query.GetSelect().Accept(visitor);
                 ItemList<DataRow2> results = state.LoadResults();
@@ -80,7 +80,7 @@ namespace App.Messaging
                     for (int j = 0; j < Query.GetSelect().GetColumns().Size(); j++)
                     {
                         SqlColumn sqlColumn = Query.GetSelect().GetColumns().Get(j);
-                        indexes.L(sqlColumn.GetColumnName().ToLower(), j);
+                        indexes.Put(sqlColumn.GetColumnName().ToLower(), j);
                     }
                     using (ItemEnumerator2<DataRow2> enumerator = results.Iterate())
                     {

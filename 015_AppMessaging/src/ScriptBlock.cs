@@ -151,9 +151,9 @@ namespace App.Messaging
             {
                 block.info.Title = MirorelHelpers.GetFileName(block.sourcePath);
             }
-            if (context.responseState.Operations.c(MirorelHelpers.GetFileName(block.sourcePath)) == null)
+            if (context.responseState.Operations.Get(MirorelHelpers.GetFileName(block.sourcePath)) == null)
             {
-                context.responseState.Operations.L(MirorelHelpers.GetFileName(block.sourcePath), block.info);
+                context.responseState.Operations.Put(MirorelHelpers.GetFileName(block.sourcePath), block.info);
             }
 
             bool flag = true;
@@ -562,9 +562,9 @@ namespace App.Messaging
                     scriptElem.AppendIncludes(list, type);
                 }
             }
-            if (this.includes.c(type) != null)
+            if (this.includes.Get(type) != null)
             {
-                list.Append((string)this.includes.c(type));
+                list.Append((string)this.includes.Get(type));
             }
         }
 
@@ -712,11 +712,11 @@ namespace App.Messaging
                     {
                         if (this.includes.ContainsKey(type))
                         {
-                            this.includes.L(type, (string)this.includes.c(type) + script);
+                            this.includes.Put(type, (string)this.includes.Get(type) + script);
                         }
                         else
                         {
-                            this.includes.L(type, script);
+                            this.includes.Put(type, script);
                         }
                     }
                 }

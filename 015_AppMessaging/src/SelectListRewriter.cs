@@ -106,7 +106,7 @@ namespace App.Messaging {
         /// </summary>
         protected SqlExpression SubstituteColumns(SqlExpression expr, KeyValueMap<SqlColumn, SqlColumn> replacements) {
             if(expr is SqlColumn && replacements.ContainsKey((SqlColumn)expr)) {
-                return replacements.r((SqlColumn)expr);
+                return replacements.Get((SqlColumn)expr);
             } else if(expr is SqlValueExpression || expr is SqlSubQueryExpression) {
                 return expr;
             } else if(expr is SqlFormulaColumn) {

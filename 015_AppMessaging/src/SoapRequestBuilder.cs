@@ -12,14 +12,14 @@ namespace App.Messaging
 		private PropertyMap namespaces = new PropertyMap();
         private XmlDocumentBuilder builder = new XmlDocumentBuilder();
         public void AddSoapNamespace() {
-            namespaces.L("xmlns:soap", "http://schemas.xmlsoap.org/soap/envelope/");
+            namespaces.Put("xmlns:soap", "http://schemas.xmlsoap.org/soap/envelope/");
         }
         public string BuildEnvelope() {
             AddSoapNamespace();
-            IReadable kEnum = namespaces.y();
+            IReadable kEnum = namespaces.GetKeys();
             while (kEnum.HasValue()) {
                 string key = (string) kEnum.GetValueObject();
-                builder.AddValue("soap:Envelope@" + key, (string) namespaces.c(key));
+                builder.AddValue("soap:Envelope@" + key, (string) namespaces.Get(key));
             }
             for (int i = 0; i < headerNames.Size(); i++) {
                 builder.AddValue("soap:Envelope/soap:Header/" + (string) headerNames.Get(i),
@@ -32,7 +32,7 @@ namespace App.Messaging
             return builder.ToString();
         }
         public void AddNamespace(string key, string val) {
-            namespaces.L(key, val);
+            namespaces.Put(key, val);
         }
         public void AddHeader(string key, string val) {
             headerNames.Add(key);

@@ -420,7 +420,7 @@ using EvdeFen.Sql;
 				// the keys of the tableColumns map.
 				string tableKey = StringUtil.ToUpperCase(general.GetTable().GetAlias());
 				if (this.tableColumns.ContainsKey(tableKey)) {
-					SqlColumn source = this.FindByAlias(selected, this.tableColumns.r(tableKey));
+					SqlColumn source = this.FindByAlias(selected, this.tableColumns.Get(tableKey));
 					// Sources without a table are left alone, because a qualified column could not
 					// be built from them.
 					if (source != null && source.GetTable() != null) {

@@ -31,7 +31,7 @@ namespace App.Messaging
             {
                 if (ContainsKey(r1))
                 {
-                    return r(r1);
+                    return Get(r1);
                 }
             }
             return null;
@@ -52,7 +52,7 @@ namespace App.Messaging
             {
                 // An existing key is overwritten or rejected according to the map's A. Only A is
                 // used for every write.
-                A(r1, i);
+                Put(r1, i);
             }
         }
 
@@ -61,7 +61,7 @@ namespace App.Messaging
         /// </summary>
         public bool HasEntries()
         {
-            return (x() > 0) ? true : false;
+            return (GetCount() > 0) ? true : false;
         }
         
         private static object syncRoot = new object();

@@ -210,9 +210,9 @@ internal class SqliteProvider : BaseDataAccess {
   protected internal override string BuildConnectionString(KeyValueMap<string, string> properties) {
     // The database key takes precedence over datasource, and an empty value is rejected like a
     // missing one.
-    string database = properties.r("database");
+    string database = properties.Get("database");
     if (database == null) {
-      database = properties.r("datasource");
+      database = properties.Get("datasource");
     }
 
     if (database == null || database.Length <= 0) {

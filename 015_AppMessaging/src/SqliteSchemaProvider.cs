@@ -220,10 +220,10 @@ namespace App.Messaging
     protected internal override string BuildConnectionString(KeyValueMap<string, string> properties)
     {
       // "database" wins when both keys are set; "datasource" is only a fallback.
-      string database = properties.r("database");
+      string database = properties.Get("database");
       if (database == null)
       {
-        database = properties.r("datasource");
+        database = properties.Get("datasource");
       }
       // An empty value is rejected the same way as a missing one, before any file check.
       if (database == null || database.Length <= 0)

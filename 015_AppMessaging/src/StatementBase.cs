@@ -345,16 +345,16 @@ namespace App.Messaging
             {
                 if (value == null)
                 {
-                    contextValues.k(key);
+                    contextValues.RemoveKey(key);
                 }
                 else
                 {
-                    contextValues.A(key, value);
+                    contextValues.Put(key, value);
                 }
             }
             else
             {
-                contextValues.A(key, value);
+                contextValues.Put(key, value);
             }
         }
 
@@ -365,7 +365,7 @@ namespace App.Messaging
                 string key = name.ToLower();
                 if (contextValues.ContainsKey(key))
                 {
-                    return contextValues.r(key);
+                    return contextValues.Get(key);
                 }
             }
             return null;

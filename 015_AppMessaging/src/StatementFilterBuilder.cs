@@ -55,7 +55,7 @@ using System;
  					else if (colInfo.GetDataType() == 3)
  						st.ColumnName = StringUtil.ToLower(st.ColumnName);
  						
- 					this.filters.A(GetFilterName(colInfo), new FilterCriterion(colInfo.GetColumnName(), st.ColumnName, ComparisonType.EQUAL, colInfo));
+ 					this.filters.Put(GetFilterName(colInfo), new FilterCriterion(colInfo.GetColumnName(), st.ColumnName, ComparisonType.EQUAL, colInfo));
  				}
  			}
  		}
@@ -107,7 +107,7 @@ using System;
                      // from and to fields.
                      if (comparison == ComparisonType.EQUAL)
  					{
- 						filters.A(fromField, new FilterCriterion(column.GetColumnName(), MakeShopOAuthConnection.FormatDateValue(date, column), comparison, column));
+ 						filters.Put(fromField, new FilterCriterion(column.GetColumnName(), MakeShopOAuthConnection.FormatDateValue(date, column), comparison, column));
  						filterName = toField;
  					}
                  	else if (comparison == ComparisonType.BIGGER)
@@ -140,7 +140,7 @@ using System;
 
                  if (comparison == ComparisonType.EQUAL)
  				{
- 					filters.A(fromField, new FilterCriterion(fromField, value, comparison, column));
+ 					filters.Put(fromField, new FilterCriterion(fromField, value, comparison, column));
  					filterName = toField;
  				}
                  else if (comparison == ComparisonType.BIGGER)
@@ -168,7 +168,7 @@ using System;
  			if (date != null)
  				value = MakeShopOAuthConnection.FormatDateValue(date, column);
 
-			this.filters.A(filterName, new FilterCriterion(column.GetColumnName(), value, comparison, column));
+			this.filters.Put(filterName, new FilterCriterion(column.GetColumnName(), value, comparison, column));
  			return result;
  		}
  
@@ -208,7 +208,7 @@ using System;
  						// "other:orders" holds "ascending;descending" API values; order 0 picks
  						// the first.
  						string sortOrder = (int)orderSpec.GetOrder() == 0 ? orderValues[0] : orderValues[1];
- 						this.filters.A("sort_order", new FilterCriterion("sort_order", sortOrder, ComparisonType.EQUAL, (ColumnInfo)null));
+ 						this.filters.Put("sort_order", new FilterCriterion("sort_order", sortOrder, ComparisonType.EQUAL, (ColumnInfo)null));
  						found = true;
  						applied = true;
  					}
@@ -225,21 +225,21 @@ using System;
  		{
  			// Order SELECTs always send cmd=get and, when no start, end or order number filter is
  			// given, start six months before now.
- 			if (StringUtil.EqualsIgnoreCase(resolvedStatement, TableRegistry.h.r("orders").r("SELECT")))
+ 			if (StringUtil.EqualsIgnoreCase(resolvedStatement, TableRegistry.h.Get("orders").Get("SELECT")))
  			{
- 				filters.A("cmd", new FilterCriterion("cmd", "get", ComparisonType.EQUAL, (ColumnInfo)null));
+ 				filters.Put("cmd", new FilterCriterion("cmd", "get", ComparisonType.EQUAL, (ColumnInfo)null));
  				if(!filters.ContainsKey("start") && !filters.ContainsKey("end") && !filters.ContainsKey("ordernum"))
  				{
  					ColumnInfo dateInfo = schema.ColumnByName("Date");
  					DateValue date = DateValue.Now();
  					date.AddMonths(-6);
- 					filters.A("start", new FilterCriterion("Date", MakeShopOAuthConnection.FormatDateValue(date, dateInfo), ComparisonType.EQUAL, dateInfo));
+ 					filters.Put("start", new FilterCriterion("Date", MakeShopOAuthConnection.FormatDateValue(date, dateInfo), ComparisonType.EQUAL, dateInfo));
  				}
  			}
 
  			// Every column the registry lists as required for this statement must already be the
  			// column of some filter, or the statement is rejected with all missing names listed.
- 			ItemList<string> array = TableRegistry.fvz.r(resolvedStatement);
+ 			ItemList<string> array = TableRegistry.fvz.Get(resolvedStatement);
  			if (array != null)
  			{
  				TextBuilder sb = new TextBuilder();
@@ -265,11 +265,11 @@ using System;
  		
  		private bool HasFilterForColumn(string columnName)
  		{
- 			IReadable keys = filters.F();
+ 			IReadable keys = filters.GetKeys();
  			while (keys.HasValue())
  			{
  				string key = (string)keys.GetValueObject();
- 				if (StringUtil.EqualsIgnoreCase(filters.r(key).GetColumnName(), columnName))
+ 				if (StringUtil.EqualsIgnoreCase(filters.Get(key).GetColumnName(), columnName))
  					return true;
  			}
  			return false;

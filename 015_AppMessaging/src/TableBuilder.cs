@@ -168,7 +168,7 @@ namespace App.Messaging
 		{
 			if (nodeColumns.ContainsKey(path))
 			{
-				currentColumns = nodeColumns.r(path);
+				currentColumns = nodeColumns.Get(path);
 				// Entering the path that is already current only switches the column list and
 				// builds no new node.
 				if (currentNode.GetName().Equals(path))
@@ -182,10 +182,10 @@ namespace App.Messaging
 				// the new path gets its own list.
 				if (!IsInNestedNode() && currentColumns.Size() > 0)
 				{
-					nodeColumns.A("", currentColumns); // remember the columns of the previous row
+					nodeColumns.Put("", currentColumns); // remember the columns of the previous row
 				}
 				currentColumns = new ItemList2<int>();
-				nodeColumns.A(path, currentColumns);
+				nodeColumns.Put(path, currentColumns);
 			}
 			PathNode node = new PathNode();
 			node.SetName(path);
@@ -233,7 +233,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				currentColumns = nodeColumns.r(currentNode.GetName());
+				currentColumns = nodeColumns.Get(currentNode.GetName());
 			}
 		}
 
@@ -285,24 +285,24 @@ namespace App.Messaging
 					}
 				}
 				columnName = candidate;
-				column = columns.u();
+				column = columns.Size();
 				PutColumnIndex(path, column); // for performance in case of many columns
 				PutColumn(columnName, column);
 				// The column count is capped at 250000, and the check comes after the column has
 				// already been registered.
-				if (columns.u() > 250000)
+				if (columns.Size() > 250000)
 				{
 					throw new MirorelException("OutputNode", "Too many columns have been identified.  Please ensure your path is set correctly based on the file structure.");
 				}
 				currentColumns.Add(column); // new column governed by this routine
 				if (recordSourceMap)
 				{
-					pathByColumn.A(this.lowerCaseNames ? columnName.ToLower() : columnName, path);
+					pathByColumn.Put(this.lowerCaseNames ? columnName.ToLower() : columnName, path);
 				}
 			}
 			else
 			{
-				column = columnIndexes.r(path);
+				column = columnIndexes.Get(path);
 			}
 			SetNodeValue(currentNode, column, value);
 		}
@@ -315,12 +315,12 @@ namespace App.Messaging
 				// The shared maps are locked only while writing; the reads elsewhere take no lock.
 				lock (columns)
 				{
-					columns.L(this.lowerCaseNames ? columnName.ToLower() : columnName, column);
+					columns.Put(this.lowerCaseNames ? columnName.ToLower() : columnName, column);
 				}
 			}
 			else
 			{
-				columns.L(this.lowerCaseNames ? columnName.ToLower() : columnName, column);
+				columns.Put(this.lowerCaseNames ? columnName.ToLower() : columnName, column);
 			}
 		}
 
@@ -332,12 +332,12 @@ namespace App.Messaging
 			{
 				lock (columnIndexes)
 				{
-					columnIndexes.A(path, column);
+					columnIndexes.Put(path, column);
 				}
 			}
 			else
 			{
-				columnIndexes.A(path, column);
+				columnIndexes.Put(path, column);
 			}
 		}
 
@@ -350,7 +350,7 @@ namespace App.Messaging
 		{
 			if (columnIndexes.ContainsKey(path))
 			{
-				int column = columnIndexes.r(path);
+				int column = columnIndexes.Get(path);
 				if (column < currentNode.GetValues().Size())
 				{
 					currentNode.GetValues().SetAt(null, column);
@@ -567,7 +567,7 @@ namespace App.Messaging
 			{
 				result.SetSize(templateSize);
 			}
-			ItemList2<int> holes = nodeColumns.r(path);
+			ItemList2<int> holes = nodeColumns.Get(path);
 			if (holes != null)
 			{
 				int holeCount = holes.Size();
@@ -605,7 +605,7 @@ namespace App.Messaging
 			{
 				destination.SetSize(templateSize);
 			}
-			ItemList2<int> holes = nodeColumns.r(path);
+			ItemList2<int> holes = nodeColumns.Get(path);
 			if (holes != null)
 			{
 				int holeCount = holes.Size();

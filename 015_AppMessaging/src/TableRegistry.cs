@@ -34,40 +34,40 @@ namespace App.Messaging
 					// becomes non-null.
 					TableRegistry.TableSettings = new KeyValueMap<string, KeyValueMap<string, string>>();
 					KeyValueMap<string, string> tableEndpoints = new KeyValueMap<string, string>();
-					tableEndpoints.A("SELECT", "member/search/");
-					tableEndpoints.A("INSERT", "member/entry/");
-					tableEndpoints.A("UPDATE", "member/modify/");
-					tableEndpoints.A("DELETE", "member/delete/");
-					tableEndpoints.A("ACCESSSCODE", "membersaccesscode");
-					TableRegistry.TableSettings.A("members", tableEndpoints);
+					tableEndpoints.Put("SELECT", "member/search/");
+					tableEndpoints.Put("INSERT", "member/entry/");
+					tableEndpoints.Put("UPDATE", "member/modify/");
+					tableEndpoints.Put("DELETE", "member/delete/");
+					tableEndpoints.Put("ACCESSSCODE", "membersaccesscode");
+					TableRegistry.TableSettings.Put("members", tableEndpoints);
 					tableEndpoints = new KeyValueMap<string, string>();
-					tableEndpoints.A("SELECT", "orderinfo/");
-					tableEndpoints.A("ACCESSSCODE", "ordersaccesscode");
-					TableRegistry.TableSettings.A("orders", tableEndpoints);
+					tableEndpoints.Put("SELECT", "orderinfo/");
+					tableEndpoints.Put("ACCESSSCODE", "ordersaccesscode");
+					TableRegistry.TableSettings.Put("orders", tableEndpoints);
 					// All order sub-tables share one endpoint map, so changing it changes every
 					// one of them.
-					TableRegistry.TableSettings.A("orderdeliveries", tableEndpoints);
-					TableRegistry.TableSettings.A("orderdeliverycarriages", tableEndpoints);
-					TableRegistry.TableSettings.A("orderdeliverynotes", tableEndpoints);
-					TableRegistry.TableSettings.A("orderdeliverylineitems", tableEndpoints);
-					TableRegistry.TableSettings.A("ordernotes", tableEndpoints);
-					TableRegistry.TableSettings.A("orderlineitems", tableEndpoints);
+					TableRegistry.TableSettings.Put("orderdeliveries", tableEndpoints);
+					TableRegistry.TableSettings.Put("orderdeliverycarriages", tableEndpoints);
+					TableRegistry.TableSettings.Put("orderdeliverynotes", tableEndpoints);
+					TableRegistry.TableSettings.Put("orderdeliverylineitems", tableEndpoints);
+					TableRegistry.TableSettings.Put("ordernotes", tableEndpoints);
+					TableRegistry.TableSettings.Put("orderlineitems", tableEndpoints);
 					tableEndpoints = new KeyValueMap<string, string>();
-					tableEndpoints.A("SELECT", "product/search/");
-					tableEndpoints.A("ACCESSSCODE", "productsaccesscode");
-					TableRegistry.TableSettings.A("products", tableEndpoints);
+					tableEndpoints.Put("SELECT", "product/search/");
+					tableEndpoints.Put("ACCESSSCODE", "productsaccesscode");
+					TableRegistry.TableSettings.Put("products", tableEndpoints);
 					// Likewise all product sub-tables share the products map.
-					TableRegistry.TableSettings.A("productcategories", tableEndpoints);
-					TableRegistry.TableSettings.A("productoptionitems", tableEndpoints);
-					TableRegistry.TableSettings.A("productmembergroupprices", tableEndpoints);
-					TableRegistry.TableSettings.A("productselectoptions", tableEndpoints);
-					TableRegistry.TableSettings.A("productoptiongroupitems", tableEndpoints);
-					TableRegistry.TableSettings.A("productnameoptiongroups", tableEndpoints);
+					TableRegistry.TableSettings.Put("productcategories", tableEndpoints);
+					TableRegistry.TableSettings.Put("productoptionitems", tableEndpoints);
+					TableRegistry.TableSettings.Put("productmembergroupprices", tableEndpoints);
+					TableRegistry.TableSettings.Put("productselectoptions", tableEndpoints);
+					TableRegistry.TableSettings.Put("productoptiongroupitems", tableEndpoints);
+					TableRegistry.TableSettings.Put("productnameoptiongroups", tableEndpoints);
 					TableRegistry.Endpoints = new KeyValueMap<string, string>();
-					TableRegistry.Endpoints.A("productuploadoperations", "webftp/");
-					TableRegistry.Endpoints.A("memberauthenticationconfirm", "member/confirm/");
-					TableRegistry.Endpoints.A("orderstatuschange", "orderinfo/");
-					TableRegistry.Endpoints.A("deliverystatuschange", "orderinfo/");
+					TableRegistry.Endpoints.Put("productuploadoperations", "webftp/");
+					TableRegistry.Endpoints.Put("memberauthenticationconfirm", "member/confirm/");
+					TableRegistry.Endpoints.Put("orderstatuschange", "orderinfo/");
+					TableRegistry.Endpoints.Put("deliverystatuschange", "orderinfo/");
 				}
 				finally
 				{
@@ -80,9 +80,9 @@ namespace App.Messaging
 		{
 			tableName = StringUtil.ToLower(tableName);
 			string result;
-			if (TableRegistry.TableSettings.ContainsKey(tableName) && TableRegistry.TableSettings.r(tableName).ContainsKey(operation))
+			if (TableRegistry.TableSettings.ContainsKey(tableName) && TableRegistry.TableSettings.Get(tableName).ContainsKey(operation))
 			{
-				result = TableRegistry.TableSettings.r(tableName).r(operation);
+				result = TableRegistry.TableSettings.Get(tableName).Get(operation);
 			}
 			else
 			{
@@ -144,15 +144,15 @@ namespace App.Messaging
 			columns.Add("homeaddress1");
 			columns.Add("homeprefecture");
 			columns.Add("homeprefecturecode");
-			TableRegistry.requiredColumnsByEndpoint.A("member/entry/", columns);
+			TableRegistry.requiredColumnsByEndpoint.Put("member/entry/", columns);
 		}
 
 		private static void InitializeAccessCodes()
 		{
 			TableRegistry.AccessCodeMap = new KeyValueMap<string, string>();
-			TableRegistry.AccessCodeMap.A("ordersaccesscode", "");
-			TableRegistry.AccessCodeMap.A("membersaccesscode", "member/auth/");
-			TableRegistry.AccessCodeMap.A("productsaccesscode", "product/auth/");
+			TableRegistry.AccessCodeMap.Put("ordersaccesscode", "");
+			TableRegistry.AccessCodeMap.Put("membersaccesscode", "member/auth/");
+			TableRegistry.AccessCodeMap.Put("productsaccesscode", "product/auth/");
 		}
 	}
 }

@@ -108,11 +108,11 @@ namespace App.Messaging
 					this.AddColumnMapping(nameMap, columnName, merged, false);
 				}
 			}
-			foreach (string name in nameMap.c())
+			foreach (string name in nameMap.GetKeyCollection())
 			{
 				if (!this.mergedColumns.ContainsKey(name))
 				{
-					this.mergedColumns.A(name, nameMap.r(name));
+					this.mergedColumns.Put(name, nameMap.Get(name));
 				}
 			}
 		}
@@ -126,7 +126,7 @@ namespace App.Messaging
 				{
 					return;
 				}
-				list = map.r(key);
+				list = map.Get(key);
 				using (ItemEnumerator2<ColumnInfo> enumerator = list.Iterate())
 				{
 					while (enumerator.MoveNext())
@@ -142,7 +142,7 @@ namespace App.Messaging
 			else
 			{
 				list = new ItemList<ColumnInfo>();
-				map.A(key, list);
+				map.Put(key, list);
 			}
 			list.Add(column);
 		}
@@ -207,7 +207,7 @@ namespace App.Messaging
 			}
 			if (this.seenRows != null)
 			{
-				this.seenRows.A(this.GetRowKey(row), UnionResultSet.RowMarker);
+				this.seenRows.Put(this.GetRowKey(row), UnionResultSet.RowMarker);
 			}
 			return row;
 		}

@@ -197,7 +197,7 @@ namespace App.Messaging
 							// Feeds are looked up by the attribute's value. The first feed
 							// provides the header and the rest provide the rows, so a single feed
 							// yields only the header and footer.
-							ObjectList3 feeds = (ObjectList3)(context.Values.c(record.Get(attrName)));
+							ObjectList3 feeds = (ObjectList3)(context.Values.Get(record.Get(attrName)));
 							if (feeds == null || feeds.Size() == 0)
 							{
 								throw new ScriptException("mirorel:format", "No feed url found in :" + attrName, node);

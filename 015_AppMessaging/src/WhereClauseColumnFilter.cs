@@ -22,7 +22,7 @@ if(!_clause.Equals(CLAUSE_TYPE.CRITERIA)||!(column is SqlGeneralColumn))return b
 string tableName=StringUtil.ToLower(table.GetName());
 // Tables without column metadata are left alone, so their columns are never removed.
 if(tableColumns.ContainsKey(tableName)){
-ColumnInfo info=tableColumns.r(tableName).ColumnByName( column.GetColumnName() );
+ColumnInfo info=tableColumns.Get(tableName).ColumnByName( column.GetColumnName() );
 bool valid=false;
 if(info!=null){ 
 // A column counts as filterable if it is a key or its IsValidInWhere extra info parses as true; an

@@ -136,7 +136,7 @@ namespace App.Messaging {
 		}
 		public void AddChild(XmlElementPath child) {
 			children.Add(child);
-			childrenCount.A(child.GetName(), 0);
+			childrenCount.Put(child.GetName(), 0);
 		}
 		public bool HasChild(String childPath) {
 			return childrenCount.ContainsKey(childPath);

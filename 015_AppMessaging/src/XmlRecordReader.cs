@@ -491,10 +491,10 @@ namespace App.Messaging {
             fixedValuesApplied = false;
             hasCollapsePaths = collapsePaths.y() > 0;
             hasWildcardPaths = wildcardPaths.y() > 0;
-            hasColumnMap = (columnMap != null && columnMap.u() > 0);
-            hasAliasMap = (aliasMap != null && (aliasMap).u() > 0);
-            this.hasCollapseMap = (collapseMap != null && collapseMap.u() > 0);
-            hasTypeMap = (typeMap != null && typeMap.u() > 0);
+            hasColumnMap = (columnMap != null && columnMap.Size() > 0);
+            hasAliasMap = (aliasMap != null && (aliasMap).Size() > 0);
+            this.hasCollapseMap = (collapseMap != null && collapseMap.Size() > 0);
+            hasTypeMap = (typeMap != null && typeMap.Size() > 0);
         }
 
         /// <summary>
@@ -785,14 +785,14 @@ namespace App.Messaging {
             if (map == null) {
                 return result;
             }
-            IReadable keys = map.y();
+            IReadable keys = map.GetKeys();
             while (keys.HasValue()) {
                 string key = (string)keys.GetValueObject();
-                string column = (string)map.c(key);
+                string column = (string)map.Get(key);
                 string path = NormalizePath(key);
-                result.L(path, column);
+                result.Put(path, column);
                 if (lookup != null && key.IndexOf("[0]") > 0) {
-                    lookup.L(path, key);
+                    lookup.Put(path, key);
                 }
 
                 if (detectFilters) {
@@ -822,19 +822,19 @@ namespace App.Messaging {
         /// Creates a map of output column names to positions for faster writing.
         /// </summary>
         private PropertyMap BuildColumnIndex() {
-            IReadable keys = AttributeIndex.y();
+            IReadable keys = AttributeIndex.GetKeys();
             while (keys.HasValue()) {
                 string key = (string)keys.GetValueObject();
-                int position = (int)AttributeIndex.c(key);
+                int position = (int)AttributeIndex.Get(key);
                 string name;
                 if (hasColumnMap && columnMap.ContainsKey(key)) {
-                    name = (string)columnMap.c(key);
+                    name = (string)columnMap.Get(key);
                 } else if (hasAliasMap && aliasMap.ContainsKey(key)) {
-                    name = (string)aliasMap.c(key);
+                    name = (string)aliasMap.Get(key);
                 } else if (hasCollapseMap && collapseMap.ContainsKey(key)) {
-                    name = (string)collapseMap.c(key);
+                    name = (string)collapseMap.Get(key);
                 } else if (hasTypeMap && typeMap.ContainsKey(key)) {
-                    name = (string)typeMap.c(key);
+                    name = (string)typeMap.Get(key);
                 } else {
                     name = key;
                 }
@@ -865,7 +865,7 @@ namespace App.Messaging {
                 }
                 // Cross reference to index
                 if (!columnIndex.ContainsKey(name)) {
-                    columnIndex.L(name, position);
+                    columnIndex.Put(name, position);
                 }
             }
             return columnIndex;
@@ -882,18 +882,18 @@ namespace App.Messaging {
             }
             IReadable keys;
             for (int row = 0; row < Records.Size(); row++) {
-                keys = RepeatedValues.F();
+                keys = RepeatedValues.GetKeys();
                 while (keys.HasValue()) {
                     string column = (string)keys.GetValueObject();
-                    foreach (string value in RepeatedValues.r(column)) {
+                    foreach (string value in RepeatedValues.Get(column)) {
                         AddValue((ObjectList3)Records.Get(row), column, value);
                     }
                 }
                 if (hasTypeMap) {
-                    keys = TypedValues.F();
+                    keys = TypedValues.GetKeys();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
-                        AddValue((ObjectList3)Records.Get(row), column, TypedValues.r(column).ToString());
+                        AddValue((ObjectList3)Records.Get(row), column, TypedValues.Get(column).ToString());
                     }
                 }
             }
@@ -933,12 +933,12 @@ namespace App.Messaging {
                 } else {
                     item.ClearAttribute("*");
                     DataRow2 values = ItemContext.CreateItem();
-                    IReadable keys = columns.y();
+                    IReadable keys = columns.GetKeys();
                     ObjectList3 record = (ObjectList3)this.Records.Get(row);
                     int count = record.Size();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
-                        int position = (int)columns.c(column);
+                        int position = (int)columns.Get(column);
                         if (position < count) {
                             if (record.Get(position) is ObjectList3) {
                                 values.SetValueList(column, (ObjectList3)record.Get(position));
@@ -962,15 +962,15 @@ namespace App.Messaging {
             }
             // Positions added to the column index are copied back into AttributeIndex, so later
             // batches keep the same layout.
-            if (columns.u() > AttributeIndex.u()) {
-                IReadable names = columns.y();
+            if (columns.Size() > AttributeIndex.Size()) {
+                IReadable names = columns.GetKeys();
                 while (names.HasValue()) {
                     string name = (string)names.GetValueObject();
                     // So long as column is not null
-                    if (columns.c(name) != null) {
-                        int position = (int)columns.c(name);
-                        if (position >= AttributeIndex.u()) {
-                            AttributeIndex.L(name, position);
+                    if (columns.Get(name) != null) {
+                        int position = (int)columns.Get(name);
+                        if (position >= AttributeIndex.Size()) {
+                            AttributeIndex.Put(name, position);
                         }
                     }
                 }
@@ -1006,12 +1006,12 @@ namespace App.Messaging {
                     item.SetArrayList((ObjectList3)this.Records.Get(row));
                     item.SetHashtable(columns);
                 } else {
-                    IReadable keys = columns.y();
+                    IReadable keys = columns.GetKeys();
                     ObjectList3 values = (ObjectList3)this.Records.Get(row);
                     int count = values.Size();
                     while (keys.HasValue()) {
                         string column = (string)keys.GetValueObject();
-                        int position = (int)columns.c(column);
+                        int position = (int)columns.Get(column);
                         if (position < count) {
                             if (values.Get(position) is ObjectList3) {
                                 item.SetValueList(column, (ObjectList3)values.Get(position));
@@ -1069,11 +1069,11 @@ namespace App.Messaging {
             // restart for each new parent.
             PropertyMap counts = siblingCounts.Get(ElementDepth - 1);
             if (counts.ContainsKey(name)) {
-                index = (int)counts.c(name);
+                index = (int)counts.Get(name);
                 index++;
-                counts.L(name, index);
+                counts.Put(name, index);
             } else {
-                counts.L(name, index); // start at 0
+                counts.Put(name, index); // start at 0
             }
             CurrentIndex = index;
             // The first sibling (index 0) adds no bracket, so only repeats get a suffix. For
@@ -1174,7 +1174,7 @@ namespace App.Messaging {
                 if (skipEmptyRoot && includeAllColumns) {
                     string parentPath = trackIndexes ? IndexedPath.ToString() : PlainPath.ToString();
                     if (!emptyRootPaths.Contains(parentPath)) {
-                        emptyRootPaths.L(parentPath, "");
+                        emptyRootPaths.Put(parentPath, "");
                     }
                 }
                 string wildcardPath = "";
@@ -1289,11 +1289,11 @@ namespace App.Messaging {
                         // Mapped attributes found outside a row are stored per column and added to
                         // every row later. Inside a row, the indexed key becomes the column.
                         if (!InRepeatList) {
-                            column = (string)columnMap.c(indexedKey);
+                            column = (string)columnMap.Get(indexedKey);
                             if (!RepeatedValues.ContainsKey(column)) {
-                                RepeatedValues.A(column, new ItemList2<string>());
+                                RepeatedValues.Put(column, new ItemList2<string>());
                             }
-                            RepeatedValues.r(column).Add(Parser.GetAttributeValue(index));
+                            RepeatedValues.Get(column).Add(Parser.GetAttributeValue(index));
                             column = null;
                         } else {
                             column = indexedKey;
@@ -1304,26 +1304,26 @@ namespace App.Messaging {
                         column = typedKey;
                         // When the joined-value mapping has an empty name, the plain key is used
                         // as the column, so that indexed siblings join into one column.
-                        if (StringUtil.IsNullOrEmpty((string)typeMap.c(typedKey))) {
+                        if (StringUtil.IsNullOrEmpty((string)typeMap.Get(typedKey))) {
                             column = plainKey;
                         }
                         if (InCollapse) {
                             if (CollapsedValues.ContainsKey(column)) {
-                                CollapsedValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
+                                CollapsedValues.Get(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                CollapsedValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
+                                CollapsedValues.Put(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         } else if (InRepeatList) {
                             if (ListValues.ContainsKey(column)) {
-                                ListValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
+                                ListValues.Get(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                ListValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
+                                ListValues.Put(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         } else {
                             if (TypedValues.ContainsKey(column)) {
-                                TypedValues.r(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
+                                TypedValues.Get(column).Append(this.listSeparator).Append(Parser.GetAttributeValue(index));
                             } else {
-                                TypedValues.A(column, new TextBuilder(Parser.GetAttributeValue(index)));
+                                TypedValues.Put(column, new TextBuilder(Parser.GetAttributeValue(index)));
                             }
                         }
                         column = null;
@@ -1396,58 +1396,58 @@ namespace App.Messaging {
                 if (hasColumnMap && columnMap.ContainsKey(keyPath)) {
                     column = CollectRepeatedValue(this.columnMap, keyPath);
                     if (captureOrder) {
-                        orderPath = (string)columnMap.c(keyPath);
+                        orderPath = (string)columnMap.Get(keyPath);
                     }
                 } else if (hasAliasMap && aliasMap.ContainsKey(plainPath)) {
                     column = CollectRepeatedValue(this.aliasMap, plainPath);
                     if (captureOrder) {
-                        orderPath = (string)aliasMap.c(plainPath);
+                        orderPath = (string)aliasMap.Get(plainPath);
                     }
                 } else if (hasTypeMap && (typeMap.ContainsKey(typedPath) || (typeMap.ContainsKey(plainPath) && !indexedKeyMap.ContainsKey(plainPath)))) {
                     column = typedPath;
-                    if (StringUtil.IsNullOrEmpty((string)typeMap.c(typedPath))) {
+                    if (StringUtil.IsNullOrEmpty((string)typeMap.Get(typedPath))) {
                         column = plainPath;
                     }
                     if (InCollapse) {
                         if (CollapsedValues.ContainsKey(column)) {
-                            CollapsedValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
+                            CollapsedValues.Get(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
-                            CollapsedValues.A(column, new TextBuilder(CurrentText.ToString()));
+                            CollapsedValues.Put(column, new TextBuilder(CurrentText.ToString()));
                         }
                     } else if (InRepeatList) {
                         if (ListValues.ContainsKey(column)) {
-                            ListValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
+                            ListValues.Get(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
-                            ListValues.A(column, new TextBuilder(CurrentText.ToString()));
+                            ListValues.Put(column, new TextBuilder(CurrentText.ToString()));
                         }
                     } else {
                         if (TypedValues.ContainsKey(column)) {
-                            TypedValues.r(column).Append(this.listSeparator).Append(CurrentText.ToString());
+                            TypedValues.Get(column).Append(this.listSeparator).Append(CurrentText.ToString());
                         } else {
-                            TypedValues.A(column, new TextBuilder(CurrentText.ToString()));
+                            TypedValues.Put(column, new TextBuilder(CurrentText.ToString()));
                         }
                     }
                     column = null;
                 } else if (hasColumnMap && InCollapse && columnMap.ContainsKey(plainPath)) {
                     column = plainPath;
                     if (captureOrder) {
-                        orderPath = (string)columnMap.c(plainPath);
+                        orderPath = (string)columnMap.Get(plainPath);
                     }
                 } else if (hasColumnMap && InRepeatList && !StringUtil.IsNullOrEmpty(RepeatPattern) && columnMap.ContainsKey(AttributePath.ToString())) {
                     column = AttributePath.ToString();
                     if (captureOrder) {
-                        orderPath = (string)columnMap.c(AttributePath.ToString());
+                        orderPath = (string)columnMap.Get(AttributePath.ToString());
                     }
                 } else if (hasAttributeFilters && (columnMap.ContainsKey(keyPath + attributeFilter) || (columnMap.ContainsKey(plainPath + attributeFilter)))) {
                     if (columnMap.ContainsKey(keyPath + attributeFilter)) {
                         column = CollectRepeatedValue(this.columnMap, keyPath + attributeFilter);
                         if (captureOrder) {
-                            orderPath = (string)columnMap.c(keyPath + attributeFilter);
+                            orderPath = (string)columnMap.Get(keyPath + attributeFilter);
                         }
                     } else {
                         column = CollectRepeatedValue(this.columnMap, plainPath + attributeFilter);
                         if (captureOrder) {
-                            orderPath = (string)columnMap.c(plainPath + attributeFilter);
+                            orderPath = (string)columnMap.Get(plainPath + attributeFilter);
                         }
                     }
                 } else if (includeAllColumns && InRepeatList) {
@@ -1486,16 +1486,16 @@ namespace App.Messaging {
                 // Closing the row root first flushes joined values into the row, then adds the
                 // row, or one row for each nested record.
                 if (InRepeatList && plainPath.Equals(ListRootPath)) {
-                    IReadable keys = this.ListValues.F();
+                    IReadable keys = this.ListValues.GetKeys();
                     while (keys.HasValue()) {
                         string key = (string)keys.GetValueObject();
-                        this.SetValue(key, this.ListValues.r(key).ToString());
+                        this.SetValue(key, this.ListValues.Get(key).ToString());
                     }
                     this.ListValues.Clear();
                     this.InRepeatList = false;
                     if (this.PendingRecords.Size() > 0) {
                         // Create additional rows.
-                        this.CurrentRecord.SetSize((int)this.AttributeIndex.u());
+                        this.CurrentRecord.SetSize((int)this.AttributeIndex.Size());
                         if (emitRepeatName) {
                             this.SetValue(repeatNameColumn, this.repeatElementName);
                         }
@@ -1548,7 +1548,7 @@ namespace App.Messaging {
                         // become an extra row.
                         if (StringUtil.IsNullOrEmpty(this.RepeatPattern)
                                 || !(this.ListRootPath + "/*").Equals(this.RepeatPattern)) {
-                            this.CurrentRecord.SetSize(AttributeIndex.u());
+                            this.CurrentRecord.SetSize(AttributeIndex.Size());
                             if (this.emitRepeatName) {
                                 this.SetValue(this.repeatNameColumn, this.repeatElementName);
                             }
@@ -1572,10 +1572,10 @@ namespace App.Messaging {
                 } else if (this.InCollapse && plainPath.Equals(this.CollapseRootPath)) {
                     // Closing a nested row root flushes its joined values into the nested row,
                     // then queues the row for the parent row.
-                    IReadable keys = this.CollapsedValues.F();
+                    IReadable keys = this.CollapsedValues.GetKeys();
                     while (keys.HasValue()) {
                         string key = (string)keys.GetValueObject();
-                        this.SetValue(key, this.CollapsedValues.r(key).ToString());
+                        this.SetValue(key, this.CollapsedValues.Get(key).ToString());
                     }
                     this.CollapsedValues.Clear();
                     this.InCollapse = false;
@@ -1668,11 +1668,11 @@ namespace App.Messaging {
         /// </summary>
         private string CollectRepeatedValue(PropertyMap map, string path) {
             if (!InRepeatList) {
-                string column = (string)map.c(path);
+                string column = (string)map.Get(path);
                 if (!RepeatedValues.ContainsKey(column)) {
-                    RepeatedValues.A(column, new ItemList2<string>());
+                    RepeatedValues.Put(column, new ItemList2<string>());
                 }
-                RepeatedValues.r(column).Add(this.CurrentText.ToString());
+                RepeatedValues.Get(column).Add(this.CurrentText.ToString());
                 return null;
             }
             return path;
@@ -1688,11 +1688,11 @@ namespace App.Messaging {
         }
 
         private void AddValue(ObjectList3 record, string column, string value) {
-            object stored = AttributeIndex.c(column);
+            object stored = AttributeIndex.Get(column);
             int position;
             if (stored == null) {
-                position = AttributeIndex.u();
-                AttributeIndex.L(column, position);
+                position = AttributeIndex.Size();
+                AttributeIndex.Put(column, position);
             } else {
                 position = (int)stored;
             }
@@ -1769,9 +1769,9 @@ namespace App.Messaging {
                     if (!(at >= 0)) {
                         if (mode == XmlMode) {
                             if (collapseMap.ContainsKey(plainPath)) {
-                                this.SetValue((string)collapseMap.c(plainPath), fragmentBuilder.ToString());
+                                this.SetValue((string)collapseMap.Get(plainPath), fragmentBuilder.ToString());
                             } else {
-                                this.SetValue((string)collapseMap.c(attributePath), fragmentBuilder.ToString());
+                                this.SetValue((string)collapseMap.Get(attributePath), fragmentBuilder.ToString());
                             }
                             this.fragmentBuilder.Clear();
                         }

@@ -154,7 +154,7 @@ namespace App.Messaging
             pathDepth = -1;
             // These flags are recomputed here because Mappings may have been set before the paths
             // were.
-            this.HasMappings = Mappings != null && Mappings.u() > 0;
+            this.HasMappings = Mappings != null && Mappings.Size() > 0;
             HasWildcards = WildcardPaths != null && WildcardPaths.y() > 0;
         }
 
@@ -252,10 +252,10 @@ namespace App.Messaging
         protected internal void ApplyFilter(PropertyMap filter, bool removeZeroIndex)
         {
             Mappings = BuildMap(filter, LowerValues, removeZeroIndex);
-            this.HasMappings = filter != null && filter.u() > 0;
+            this.HasMappings = filter != null && filter.Size() > 0;
             if (this.HasMappings)
             {
-                IReadable keys = Mappings.y();
+                IReadable keys = Mappings.GetKeys();
                 while (keys.HasValue())
                 {
                     string key = (string)keys.GetValueObject();
@@ -376,7 +376,7 @@ namespace App.Messaging
                 CurrentPath = Path.ToString();
                 if (!KnownPaths.Contains(CurrentPath))
                 {
-                    KnownPaths.L(CurrentPath, "");
+                    KnownPaths.Put(CurrentPath, "");
                 }
                 string path = null;
                 // The root item node is entered once, when the document element starts and Path is
@@ -400,7 +400,7 @@ namespace App.Messaging
                 else if (HasWildcards && Writer.GetCurrentPath().Equals(path) && path.EndsWith("/*"))
                 {
                     path = StringHelper.Substring(path, 0, path.Length - 1) + WildcardSuffix;
-                    KnownPaths.L(path, "");
+                    KnownPaths.Put(path, "");
                 }
                 this.PushPath("/" + name);
                 path = Path.ToString();
@@ -577,7 +577,7 @@ namespace App.Messaging
             string path = Path.ToString();
             if (this.HasMappings && Mappings.ContainsKey(path))
             {
-                Writer.AddColumnWithPrefix(path, (string)Mappings.c(path), OmitValue ? null : Buffer.ToString());
+                Writer.AddColumnWithPrefix(path, (string)Mappings.Get(path), OmitValue ? null : Buffer.ToString());
                 return;
             }
             if (EmitValues && !skipDefault && Writer.IsInNestedNode())
@@ -604,7 +604,7 @@ namespace App.Messaging
             string alias = null;
             if (this.HasMappings && Mappings.ContainsKey(path))
             {
-                Writer.AddColumnWithPrefix(path, (string)Mappings.c(path), value);
+                Writer.AddColumnWithPrefix(path, (string)Mappings.Get(path), value);
                 return;
             }
             if (EmitValues && !skipDefault && Writer.IsInNestedNode())
@@ -760,11 +760,11 @@ namespace App.Messaging
             base.SetFilterPaths(filter);
             if (HasMappings)
             {
-                pendingPaths = new PropertyMap(Mappings.u());
-                IReadable keys = Mappings.y();
+                pendingPaths = new PropertyMap(Mappings.Size());
+                IReadable keys = Mappings.GetKeys();
                 while (keys.HasValue())
                 {
-                    pendingPaths.L((string)keys.GetValueObject(), "");
+                    pendingPaths.Put((string)keys.GetValueObject(), "");
                 }
                 hasPending = true;
             }
@@ -779,10 +779,10 @@ namespace App.Messaging
             // Zero indexes are kept here, because "[0]" and "[n]" distinguish positions in the
             // aggregate filter.
             aggregateFilter = BuildMap(filter, LowerValues, false);
-            hasAggregateFilter = aggregateFilter != null && aggregateFilter.u() > 0;
+            hasAggregateFilter = aggregateFilter != null && aggregateFilter.Size() > 0;
             if (hasAggregateFilter)
             {
-                IReadable keys = aggregateFilter.y();
+                IReadable keys = aggregateFilter.GetKeys();
                 while (keys.HasValue())
                 {
                     string path = (string)keys.GetValueObject();
@@ -813,7 +813,7 @@ namespace App.Messaging
                             // Records an alias pairing the index-free path with the path minus a
                             // trailing "[0]", both with the attribute appended. Lookups use it to
                             // translate path keys before matching filters.
-                            FirstIndexAliases.A(plainPath + attribute, path + attribute);
+                            FirstIndexAliases.Put(plainPath + attribute, path + attribute);
                         }
                     }
                 }
@@ -867,7 +867,7 @@ namespace App.Messaging
                         string keyPath = Path2.ToString();
                         if (hasZeroIndex && FirstIndexAliases.ContainsKey(keyPath))
                         {
-                            keyPath = FirstIndexAliases.r(keyPath);
+                            keyPath = FirstIndexAliases.Get(keyPath);
                         }
                         if (aggregateFilter.ContainsKey(keyPath))
                         {
@@ -935,13 +935,13 @@ namespace App.Messaging
                     {
                         if (collected.ContainsKey(nodeStack.CurrentName()))
                         {
-                            collected.r(nodeStack.CurrentName()).Add(nodeStack.CurrentXml());
+                            collected.Get(nodeStack.CurrentName()).Add(nodeStack.CurrentXml());
                         }
                         else
                         {
                             ItemList2<string> values = new ItemList2<string>();
                             values.Add(nodeStack.CurrentXml());
-                            collected.A(nodeStack.CurrentName(), values);
+                            collected.Put(nodeStack.CurrentName(), values);
                         }
                         nodeStack.Pop();
                     }
@@ -952,18 +952,18 @@ namespace App.Messaging
                     currentCursor.MoveUp();
                     if (collected.ContainsKey(currentCursor.GetName()))
                     {
-                        collected.r(currentCursor.GetName()).Add(currentCursor.ToString());
+                        collected.Get(currentCursor.GetName()).Add(currentCursor.ToString());
                     }
                     else if (repeatedPaths.ContainsKey(currentCursor.GetName()))
                     {
                         ItemList2<string> values = new ItemList2<string>();
                         values.Add(currentCursor.ToString());
-                        collected.A(currentCursor.GetName(), values);
+                        collected.Put(currentCursor.GetName(), values);
                     }
                 }
                 // Gathered fragments are written when the item element closes, while its row is
                 // still open. The base class exits the row afterwards.
-                if (Writer.IsInNestedNode() && collected.x() > 0 && Path.ToString().Equals(Writer.GetCurrentPath()))
+                if (Writer.IsInNestedNode() && collected.GetCount() > 0 && Path.ToString().Equals(Writer.GetCurrentPath()))
                 {
                     FlushCollected();
                 }
@@ -980,7 +980,7 @@ namespace App.Messaging
         /// </summary>
         protected internal override void FlushItems()
         {
-            if (Writer.IsInNestedNode() && collected.x() > 0)
+            if (Writer.IsInNestedNode() && collected.GetCount() > 0)
             {
                 FlushCollected();
             }
@@ -997,7 +997,7 @@ namespace App.Messaging
                 string keyPath = Path2.ToString();
                 if (FirstIndexAliases.ContainsKey(keyPath))
                 {
-                    keyPath = FirstIndexAliases.r(keyPath);
+                    keyPath = FirstIndexAliases.Get(keyPath);
                 }
                 if (repeatedPaths.ContainsKey(keyPath))
                 {
@@ -1014,17 +1014,17 @@ namespace App.Messaging
         /// </summary>
         private void FlushCollected()
         {
-            IReadable keys = collected.F();
+            IReadable keys = collected.GetKeys();
             while (keys.HasValue())
             {
                 string path = (string)keys.GetValueObject();
-                ItemList2<string> values = collected.r(path);
+                ItemList2<string> values = collected.Get(path);
                 TextBuilder text = new TextBuilder();
                 foreach (string value in values)
                 {
                     text.Append(value);
                 }
-                Writer.AddColumnWithPrefix(path, (string)Mappings.c(path), text.ToString());
+                Writer.AddColumnWithPrefix(path, (string)Mappings.Get(path), text.ToString());
             }
             collected.Clear();
         }
@@ -1043,7 +1043,7 @@ namespace App.Messaging
                 // counts as seen.
                 if (HasFirstIndexAlias && FirstIndexAliases.ContainsKey(keyPath))
                 {
-                    keyPath = FirstIndexAliases.r(keyPath);
+                    keyPath = FirstIndexAliases.Get(keyPath);
                 }
                 if (HasIndexedKeys)
                 {
@@ -1059,7 +1059,7 @@ namespace App.Messaging
                 }
                 // Once every mapped path has been met, pending tracking is switched off for the
                 // rest of the stream.
-                if (pendingPaths.u() == 0)
+                if (pendingPaths.Size() == 0)
                 {
                     pendingPaths = null;
                     hasPending = false;
@@ -1069,7 +1069,7 @@ namespace App.Messaging
 
         private void FlushCursor(string namespaceUri, string name, string qualifiedName, bool isEmpty)
         {
-            if (hasPending && repeatedPaths.x() > 0 && currentCursor != null && collected.ContainsKey(currentCursor.GetName()))
+            if (hasPending && repeatedPaths.GetCount() > 0 && currentCursor != null && collected.ContainsKey(currentCursor.GetName()))
             {
                 string path;
                 if (Path2.Length > 0)
@@ -1086,14 +1086,14 @@ namespace App.Messaging
                 // the cursor is released.
                 if (!currentCursor.GetName().Equals(path) && collected.ContainsKey(currentCursor.GetName()))
                 {
-                    ItemList2<string> values = collected.r(currentCursor.GetName());
+                    ItemList2<string> values = collected.Get(currentCursor.GetName());
                     TextBuilder text = new TextBuilder();
                     foreach (string value in values)
                     {
                         text.Append(value);
                     }
-                    Writer.AddColumnWithPrefix(currentCursor.GetName(), (string)Mappings.c(currentCursor.GetName()), text.ToString());
-                    collected.k(currentCursor.GetName());
+                    Writer.AddColumnWithPrefix(currentCursor.GetName(), (string)Mappings.Get(currentCursor.GetName()), text.ToString());
+                    collected.RemoveKey(currentCursor.GetName());
                     currentCursor.Release();
                     currentCursor = null;
                 }
@@ -1141,7 +1141,7 @@ namespace App.Messaging
                         {
                             if (HasFirstIndexAlias && FirstIndexAliases.ContainsKey(previousPath))
                             {
-                                previousPath = FirstIndexAliases.r(previousPath);
+                                previousPath = FirstIndexAliases.Get(previousPath);
                             }
                             if (Mappings.ContainsKey(previousPath))
                             {
@@ -1206,7 +1206,7 @@ namespace App.Messaging
                     string keyPath = Path2.ToString();
                     if (FirstIndexAliases.ContainsKey(keyPath))
                     {
-                        keyPath = FirstIndexAliases.r(keyPath);
+                        keyPath = FirstIndexAliases.Get(keyPath);
                     }
                     if (Mappings.ContainsKey(keyPath) && !KnownPaths.ContainsKey(Path.ToString()))
                     {
@@ -1215,13 +1215,13 @@ namespace App.Messaging
                         // becomes the first entry in collected.
                         if (PathStack.CurrentCount() > 0 && !repeatedPaths.ContainsKey(keyPath))
                         {
-                            repeatedPaths.A(keyPath, Writer.GetCurrentPath());
+                            repeatedPaths.Put(keyPath, Writer.GetCurrentPath());
                             Writer.ClearColumnValue(keyPath);
                             if (currentCursor != null)
                             {
                                 ItemList2<string> values = new ItemList2<string>();
                                 values.Add(currentCursor.ToString());
-                                collected.A(currentCursor.GetName(), values);
+                                collected.Put(currentCursor.GetName(), values);
                                 currentCursor.Reset();
                             }
                             pendingPaths = null;
@@ -1369,7 +1369,7 @@ namespace App.Messaging
             }
             // The capacity is the first listed prime above twice the count, for example 7 keys
             // give 14, which becomes 23. Above 401 it stays at twice the count.
-            int capacity = source.u() * 2;
+            int capacity = source.Size() * 2;
             for (int index = 0; index < HashPrimes.Length; index++)
             {
                 if (HashPrimes[index] > capacity)
@@ -1379,13 +1379,13 @@ namespace App.Messaging
                 }
             }
             PropertyMap map = new PropertyMap(capacity);
-            IReadable keys = source.y();
+            IReadable keys = source.GetKeys();
             while (keys.HasValue())
             {
                 string key = (string)keys.GetValueObject();
-                string value = (string)source.c(key);
+                string value = (string)source.Get(key);
                 string cleanKey = CleanPath(key, removeZeroIndex);
-                map.L(cleanKey, lowerValues ? value.ToLower() : value);
+                map.Put(cleanKey, lowerValues ? value.ToLower() : value);
             }
             return map;
         }

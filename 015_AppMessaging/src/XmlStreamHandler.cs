@@ -60,7 +60,7 @@ namespace App.Messaging {
 
 		public ItemList2<String> FindValues(String _path) {
 			if (attributes.ContainsKey(_path)) {
-				return attributes.r(_path);
+				return attributes.Get(_path);
 			}
 
 			return null;
@@ -92,12 +92,12 @@ namespace App.Messaging {
 					String currentElement = pathBuffer.ToString();
 
 					if (attributes.ContainsKey(currentElement)) {
-						attributes.r(currentElement).Add(captureBuffer.ToString());
+						attributes.Get(currentElement).Add(captureBuffer.ToString());
 					}
 					else {
 						ItemList2<String> newValues = new ItemList2<String>();
 						newValues.Add(captureBuffer.ToString());
-						attributes.A(currentElement, newValues);
+						attributes.Put(currentElement, newValues);
 					}
 				}
 				finally {

@@ -66,7 +66,7 @@ namespace App.Messaging {
 
 		public int GetIndex(String xpath) {
 			if (xpathHits.ContainsKey(xpath)) {
-				return xpathHits.r(xpath);
+				return xpathHits.Get(xpath);
 			}
 			else {
 				return -1;
@@ -98,15 +98,15 @@ namespace App.Messaging {
 			int currentState = -1;
 
 			if (xpathHits.ContainsKey(elementPath)) {
-				currentState = xpathHits.r(elementPath);
+				currentState = xpathHits.Get(elementPath);
 			}
 			else {
 				currentState = Absent;
-				xpathHits.A(elementPath, Absent);
+				xpathHits.Put(elementPath, Absent);
 			}
 
-			if (parsedBeansCount.ContainsKey(elementPath) && currentState <= parsedBeansCount.r(elementPath)) {
-				if (parsedBeansCount.r(elementPath) == Absent) {
+			if (parsedBeansCount.ContainsKey(elementPath) && currentState <= parsedBeansCount.Get(elementPath)) {
+				if (parsedBeansCount.Get(elementPath) == Absent) {
 					// An earlier sibling with this path is switched to repeat form so its first
 					// value is kept as XML with the new one.
 					if (containsParsedBean(parsedBeans, elementPath)) {
@@ -116,23 +116,23 @@ namespace App.Messaging {
 						}
 
 						currentState = Repeated;
-						xpathHits.A(elementPath, Repeated);
-						parsedBeansCount.A(elementPath, Repeated);
+						xpathHits.Put(elementPath, Repeated);
+						parsedBeansCount.Put(elementPath, Repeated);
 					}
 				}
 				else if (lastParsedBean == null || lastParsedBean.HasChild(elementPath)) {
 					currentState = Repeated;
-					xpathHits.A(elementPath, Repeated);
-					parsedBeansCount.A(elementPath, Repeated);
+					xpathHits.Put(elementPath, Repeated);
+					parsedBeansCount.Put(elementPath, Repeated);
 				}
 			}
 			else {
-				parsedBeansCount.A(elementPath, currentState);
+				parsedBeansCount.Put(elementPath, currentState);
 			}
 
-			if (lastParsedBean != null && parsedBeansCount.ContainsKey(lastParsedBean.GetName()) && parsedBeansCount.r(lastParsedBean.GetName()) == Absent) {
-				xpathHits.A(lastParsedBean.GetName(), Single);
-				parsedBeansCount.A(lastParsedBean.GetName(), Single);
+			if (lastParsedBean != null && parsedBeansCount.ContainsKey(lastParsedBean.GetName()) && parsedBeansCount.Get(lastParsedBean.GetName()) == Absent) {
+				xpathHits.Put(lastParsedBean.GetName(), Single);
+				parsedBeansCount.Put(lastParsedBean.GetName(), Single);
 			}
 
 			XmlElementPath parsedBean = new XmlElementPath(elementPath, name);

@@ -266,7 +266,7 @@ namespace App.Messaging {
 		public override void RecordArrayKeys (PropertyMap value) {
 			base.RecordArrayKeys (value);
 			if (hasColumnMap) {
-				IReadable enumerator = columnMap.y();
+				IReadable enumerator = columnMap.GetKeys();
 				while (enumerator.HasValue()) {
 					string str = (string)enumerator.GetValueObject();
 					// A key ending in "]" names one array member, e.g. "/a/b[0]".
@@ -346,13 +346,13 @@ namespace App.Messaging {
 				int id = reader.GetNameStackDepth () - 1;
 				xpath = KeyBuffer.ToString () + "[" + reader.GetIndexAt (id) + "]";
 				if (columnMap.ContainsKey (xpath)) {
-					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString());
+					table.AddColumnWithPrefix (xpath, (string) columnMap.Get (xpath), valueIsNull ? null : valueBuffer.ToString());
 				}
 			}
 			if (HasIndexedKeys) {
 				xpath = KeyBuffer.ToString ();
 				if (columnMap.ContainsKey (xpath)) {
-					table.AddColumnWithPrefix (xpath, (string) columnMap.c (xpath), valueIsNull ? null : valueBuffer.ToString ());
+					table.AddColumnWithPrefix (xpath, (string) columnMap.Get (xpath), valueIsNull ? null : valueBuffer.ToString ());
 					// Indexed keys deeper than the current path are also passed to the base
 					// handler; shorter ones stop here.
 					if (xpath.IndexOf ("[") > 0 && xpath.Length != currentPath.Length) {
@@ -493,7 +493,7 @@ namespace App.Messaging {
 				HasColumns = true;
 			}
 			Reader.Config ("FireEventsOnBrackets=True");
-			HasColumnMap = this.ColumnMap != null && this.ColumnMap.u() > 0;
+			HasColumnMap = this.ColumnMap != null && this.ColumnMap.Size() > 0;
 		}
 
 		public void ParseText (String xmlStr) {
@@ -552,7 +552,7 @@ namespace App.Messaging {
 
 		public void SetColumnLookup (PropertyMap map) {
 			ColumnLookup = map;
-			HasColumnLookup = ColumnLookup != null && ColumnLookup.u() > 0;
+			HasColumnLookup = ColumnLookup != null && ColumnLookup.Size() > 0;
 		}
 
 		public void SetColumnNames (ItemList2<String> val) {
@@ -570,7 +570,7 @@ namespace App.Messaging {
 			// The map is passed through Q before it is stored, but HasColumnMap is computed from
 			// the map passed in.
 			this.ColumnMap = NormalizeColumnMap (value, this.lowerCaseColumnNames);
-			HasColumnMap = value != null && value.u() > 0;
+			HasColumnMap = value != null && value.Size() > 0;
 		}
 
 		public void SetTrackColumns (bool isAttr) {
@@ -831,7 +831,7 @@ namespace App.Messaging {
 					// give "p:id".
 					String nodeName = ValueBuffer.ToString();
 					if (HasColumnLookup && ColumnLookup.ContainsKey((Object) nodeName)) {
-						nodeName = (String) ColumnLookup.c(nodeName);
+						nodeName = (String) ColumnLookup.Get(nodeName);
 					} else if (!StringUtil.IsNullOrEmpty(columnPrefix)) {
 						nodeName = columnPrefix + ":" + nodeName;
 					}
@@ -843,7 +843,7 @@ namespace App.Messaging {
 					return true;
 				}
 			} else if (HasColumnMap && this.ColumnMap.ContainsKey((Object) path)) {
-				ColumnStack.AddColumnWithPrefix (path, (String) this.ColumnMap.c (path), val);
+				ColumnStack.AddColumnWithPrefix (path, (String) this.ColumnMap.Get (path), val);
 				return true;
 			} else if (ColumnStack.IsInNestedNode ()) {
 				if (nameStack.IsRoot () || nameStack.IsCurrentEmpty ()) {

@@ -742,9 +742,9 @@ namespace App.Messaging
             for (int n = 0; n < l.responseState.Trailers.Size(); n++)
             {
                 string p = (string)this.parentContext.responseState.Trailers.Get(n);
-                if (this.parentContext.items.c(p) != null)
+                if (this.parentContext.items.Get(p) != null)
                 {
-                    l.items.L(p, this.parentContext.items.c(p));
+                    l.items.Put(p, this.parentContext.items.Get(p));
                 }
             }
             if (this.urlParts[1] != null)
@@ -1089,7 +1089,7 @@ namespace App.Messaging
                         else
                         {
                             state = readingKey;
-                            g.mapping.L(key, token);
+                            g.mapping.Put(key, token);
                             token = "";
                         }
                     }
@@ -1100,7 +1100,7 @@ namespace App.Messaging
                     {
                         throw new ScriptException(g.ToText(), "Invalid map string.", g.node);
                     }
-                    g.mapping.L(key, token);
+                    g.mapping.Put(key, token);
                 }
                 else if (state == readingValue)
                 {
@@ -1108,7 +1108,7 @@ namespace App.Messaging
                 }
             }
             bool o = false;
-            IReadable ak = g.mapping.y();
+            IReadable ak = g.mapping.GetKeys();
             while (ak.HasValue())
             {
                 if (o)
@@ -1116,7 +1116,7 @@ namespace App.Messaging
                     throw new ScriptException(g.ToText(), "The map can have only one mapping if an aggregate map (foo:* -> bar:*) is used.", g.node);
                 }
                 string al = (string)ak.GetValueObject();
-                string an = (string)g.mapping.c(al);
+                string an = (string)g.mapping.Get(al);
                 int ao = al.IndexOf('*');
                 int ap = an.IndexOf('*');
                 if (ap != -1)

@@ -50,7 +50,7 @@ namespace MelmeTro.core
 			foreach (string key in ((System.Collections.Generic.Dictionary<string, string>)parsed).Keys)
 			{
 				if (!table.ContainsKey(key))
-					table.Put(key, parsed.r(key));
+					table.Put(key, parsed.Get(key));
 			}
 		}
 
@@ -77,12 +77,12 @@ namespace MelmeTro.core
 			if (defaults != null)
 			{
 				foreach (string key in ((System.Collections.Generic.Dictionary<string, string>)defaults.pairs).Keys)
-					config.AddPair(key, defaults.pairs.r(key));
+					config.AddPair(key, defaults.pairs.Get(key));
 			}
 			foreach (string prefix in new string[] { "cacheoptions", "syncoptions" })
 			{
 				if (settings.ContainsKey(prefix))
-					ParsePairs(settings.r(prefix), config.pairs);
+					ParsePairs(settings.Get(prefix), config.pairs);
 			}
 			Load(config, settings, config.pairs);
 			config.SkipDeleted |= defaults != null && defaults.SkipDeleted;
@@ -100,7 +100,7 @@ namespace MelmeTro.core
 		{
 			key = key.ToLower();
 			if (!pairs.ContainsKey(key))
-				pairs.A(key, value);
+				pairs.Put(key, value);
 		}
 	}
 }
