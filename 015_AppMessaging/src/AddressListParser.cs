@@ -18,11 +18,11 @@ namespace App.Messaging
     /// </summary>
     public static void ReplaceEntries(ObjectList list, string addresses, int scope)
     {
-      for (int index = list.F() - 1; index >= 0; index--)
+      for (int index = list.Size() - 1; index >= 0; index--)
       {
-        if (((ObjectReference) list.s(index)).GetScope() == scope)
+        if (((ObjectReference) list.Get(index)).GetScope() == scope)
         {
-          list.ll(index);
+          list.RemoveAt(index);
         }
       }
       AddressListParser parser = new AddressListParser(addresses);
@@ -35,9 +35,9 @@ namespace App.Messaging
     public static string JoinDisplayNames(ObjectList list, int scope)
     {
       TextBuffer2 text = new TextBuffer2();
-      for (int index = 0; index < list.F(); index++)
+      for (int index = 0; index < list.Size(); index++)
       {
-        ObjectReference entry = (ObjectReference) list.i(index);
+        ObjectReference entry = (ObjectReference) list.Get(index);
         if (entry.GetScope() == scope)
         {
           if (text.Length != 0)

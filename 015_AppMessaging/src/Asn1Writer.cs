@@ -1589,12 +1589,12 @@ internal sealed class Asn1Writer
 	{
 		ObjectList buffs = new ObjectList();
 		buffs.Add(content);
-		if (buffs.F() > 0)
+		if (buffs.Size() > 0)
 		{
 			do
 			{
-				byte[] buffer = (byte[])buffs.s(0);
-				buffs.ll(0);
+				byte[] buffer = (byte[])buffs.Get(0);
+				buffs.RemoveAt(0);
 				try
 				{
 					Asn1Writer message = new Asn1Writer(buffer);
@@ -1667,7 +1667,7 @@ internal sealed class Asn1Writer
 					return false;
 				}
 			}
-			while (buffs.F() > 0);
+			while (buffs.Size() > 0);
 		}
 		return true;
 	}
@@ -1717,10 +1717,10 @@ internal sealed class Asn1Writer
 	{
 		ObjectList pending = new ObjectList();
 		pending.Add(this);
-		while (pending.F() > 0)
+		while (pending.Size() > 0)
 		{
-			Asn1Writer next = (Asn1Writer)pending.s(pending.F() - 1);
-			pending.ll(pending.F() - 1);
+			Asn1Writer next = (Asn1Writer)pending.Get(pending.Size() - 1);
+			pending.RemoveAt(pending.Size() - 1);
 			next.ParseConstructed();
 			for (int count = next.GetChildCount() - 1; count >= 0; count--)
 			{
@@ -1733,7 +1733,7 @@ internal sealed class Asn1Writer
 	{
 		if (this.children != null)
 		{
-			return this.children.F();
+			return this.children.Size();
 		}
 		return 0;
 	}
@@ -1741,7 +1741,7 @@ internal sealed class Asn1Writer
 	/// <summary>Get a parsed child element.</summary>
 	public Asn1Writer GetChild(int index)
 	{
-		return (Asn1Writer)this.children.s(index);
+		return (Asn1Writer)this.children.Get(index);
 	}
 
 	/// <summary>Finds a parsed child with the given tag.</summary>
@@ -2067,12 +2067,12 @@ internal sealed class Asn1Writer
 	/// </summary>
 	private int PopPosition()
 	{
-		if (this.openPositions.F() <= 0)
+		if (this.openPositions.Size() <= 0)
 		{
 			throw new CodedException(445, "Asn encoding error.");
 		}
-		int value = (int)this.openPositions.x();
-		this.openPositions.ll(this.openPositions.F() - 1);
+		int value = (int)this.openPositions.GetLast();
+		this.openPositions.RemoveAt(this.openPositions.Size() - 1);
 		return (value);
 	}
 

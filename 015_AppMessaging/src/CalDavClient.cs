@@ -1065,13 +1065,13 @@ namespace App.Messaging {
                 extraProperties = new ObjectList();
             }
 
-            for (var al = 0; al < alarms.F(); al++) {
-                Alarm an = (Alarm)alarms.i(al);
+            for (var al = 0; al < alarms.Size(); al++) {
+                Alarm an = (Alarm)alarms.Get(al);
                 ae.AppendString(an.Serialize());
             }
 
-            for (var ao = 0; ao < extraProperties.F(); ao++) {
-                IcalProperty ap = (IcalProperty)extraProperties.i(ao);
+            for (var ao = 0; ao < extraProperties.Size(); ao++) {
+                IcalProperty ap = (IcalProperty)extraProperties.Get(ao);
                 WritePropertyWithParams(ae, ap.GetName(), ap.GetValue(), ap.GetParameters());
             }
 
@@ -1232,14 +1232,14 @@ namespace App.Messaging {
                 if (ae.GetNodePrefix().Equals("VALARM")) {
                     Alarm ap = new Alarm();
                     ap.ReadFrom(ae, ag + "/[" + ao + "]");
-                    alarms.k(ap);
+                    alarms.Put(ap);
                 } else {
                     if (ae.GetNodePrefix().Equals("FREEBUSY")) {
                         var au = ae.GetCurrentNodeName();
                         var aw = ae.GetAttributeValueByName("FBTYPE");
                         // Each FREEBUSY line is stored as an FBTYPE/value pair and also reported
                         // through the header callback.
-                        freeBusy.k(new NameValuePair4(aw, au));
+                        freeBusy.Put(new NameValuePair4(aw, au));
                         RaiseHeaderEvent(aw, au);
                         Tc();
                     } else {
@@ -1421,16 +1421,16 @@ namespace App.Messaging {
             savedAlarms = new ObjectList();
             savedFreeBusy = new ObjectList();
             savedExtraProperties = new ObjectList();
-            for (var ag = 0; alarms != null && ag < alarms.F(); ag++) {
-                savedAlarms.k(Alarm.CopyOf(alarms.s(ag)));
+            for (var ag = 0; alarms != null && ag < alarms.Size(); ag++) {
+                savedAlarms.Put(Alarm.CopyOf(alarms.Get(ag)));
             }
 
-            for (var ak = 0; freeBusy != null && ak < freeBusy.F(); ak++) {
-                savedFreeBusy.k(NameValuePair4.FromObject(freeBusy.s(ak)));
+            for (var ak = 0; freeBusy != null && ak < freeBusy.Size(); ak++) {
+                savedFreeBusy.Put(NameValuePair4.FromObject(freeBusy.Get(ak)));
             }
 
-            for (var al = 0; extraProperties != null && al < extraProperties.F(); al++) {
-                savedExtraProperties.k(IcalProperty.CopyOf(extraProperties.s(al)));
+            for (var al = 0; extraProperties != null && al < extraProperties.Size(); al++) {
+                savedExtraProperties.Put(IcalProperty.CopyOf(extraProperties.Get(al)));
             }
 
             savedTimeZone = VTimeZoneData.FromObject(timeZone);

@@ -482,8 +482,8 @@ namespace App.Messaging {
             if (extensions == null) GetExtensions();  //retrieve from keystore and place in member
 
             if (extensions != null) {
-                for (int i = 0; i < extensions.F(); i++) {
-                    BinaryAttachment extension = (BinaryAttachment)extensions.i(i);
+                for (int i = 0; i < extensions.Size(); i++) {
+                    BinaryAttachment extension = (BinaryAttachment)extensions.Get(i);
                     if (oid.Equals(extension.GetFileName())) {
                         value = extension.GetData();
                         break;
@@ -498,8 +498,8 @@ namespace App.Messaging {
 
             if (extensions == null) GetExtensions();  //retrieve from keystore and place in member
             if (extensions != null) {
-                for (int i = 0; i < extensions.F(); i++) {
-                    BinaryAttachment extension = (BinaryAttachment)extensions.i(i);
+                for (int i = 0; i < extensions.Size(); i++) {
+                    BinaryAttachment extension = (BinaryAttachment)extensions.Get(i);
                     if (oid.Equals(extension.GetFileName())) {
                         extension.SetData(value);
                         return;
@@ -626,9 +626,9 @@ namespace App.Messaging {
             if (buf.Length>0) stack.Add(buf.ToString());
 
             StringBuilder list = new StringBuilder();
-            for (int i=stack.F()-1; i >= 0; i--)
+            for (int i=stack.Size()-1; i >= 0; i--)
             {
-                string sscn = stack.s(i).ToString().Trim();
+                string sscn = stack.Get(i).ToString().Trim();
                 if (!StringUtil2.IsNullOrEmpty(sscn)) {
                     if (sscn.StartsWith("S="))
                         sscn = "ST=" + StringUtil2.Substring(sscn, 2);
@@ -795,10 +795,10 @@ namespace App.Messaging {
             else {
                 if (extensions == null) GetExtensions(); //retrieve from keystore and place in member
                 if (extensions != null) {
-                    for (int i = 0; i < extensions.F(); i++) {
-                        BinaryAttachment extension = (BinaryAttachment)extensions.i(i);
+                    for (int i = 0; i < extensions.Size(); i++) {
+                        BinaryAttachment extension = (BinaryAttachment)extensions.Get(i);
                         if ("2.5.29.15".Equals(extension.GetFileName())) {
-                            extensions.ll(i);
+                            extensions.RemoveAt(i);
                             return;
                         }
                     }

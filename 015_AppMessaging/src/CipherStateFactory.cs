@@ -182,7 +182,7 @@ namespace App.Messaging
 				{
 					if (!suite.IsAnonymous())
 					{
-						chosen.k(suite);
+						chosen.Put(suite);
 					}
 				}
 			}
@@ -193,24 +193,24 @@ namespace App.Messaging
 					CipherStateFactory suite = Find(GetCipherSuiteId(listed));
 					if (suite != null)
 					{
-						chosen.k(suite);
+						chosen.Put(suite);
 					}
 				}
 			}
 			ObjectList kept = new ObjectList();
-			for (int index = 0; index < chosen.F(); index++)
+			for (int index = 0; index < chosen.Size(); index++)
 			{
-				CipherStateFactory suite = (CipherStateFactory)chosen.i(index);
+				CipherStateFactory suite = (CipherStateFactory)chosen.Get(index);
 				if ((suite.IsExportCipher() && !weakKeysAllowed) || suite.version > maxVersion || (protocolFlags == 12288 && suite.version < 772))
 				{
 					continue;
 				}
-				kept.k(suite.id);
+				kept.Put(suite.id);
 			}
-			int[] ids = new int[kept.F()];
+			int[] ids = new int[kept.Size()];
 			for (int index = 0; index < ids.Length; index++)
 			{
-				ids[index] = (int)kept.i(index);
+				ids[index] = (int)kept.Get(index);
 			}
 			return ids;
 		}
@@ -224,7 +224,7 @@ namespace App.Messaging
 		public static CipherStateFactory ChooseServerSuite(int[] offered, CertificateHolder localCertificate, ObjectList groups, string names, bool clientAuthRequired, bool weakKeysAllowed, bool tls13)
 		{
 			int keyType = localCertificate == null ? 0 : localCertificate.GetKeyType();
-			bool hasGroups = groups != null && groups.F() > 0;
+			bool hasGroups = groups != null && groups.Size() > 0;
 			foreach (int suiteId in offered)
 			{
 				CipherStateFactory suite = Find(suiteId);
@@ -275,9 +275,9 @@ namespace App.Messaging
 		/// <summary>Whether any of the suites uses an elliptic curve key exchange.</summary>
 		public static bool AnyEcSuite(ObjectList suites)
 		{
-			for (int index = 0; index < suites.F(); index++)
+			for (int index = 0; index < suites.Size(); index++)
 			{
-				if (IsEcSuite((int)suites.i(index)))
+				if (IsEcSuite((int)suites.Get(index)))
 				{
 					return true;
 				}

@@ -901,12 +901,12 @@ namespace App.Messaging
 
             string[] error = new string[1];
             HeaderParser.ParseIntoWithError(fields, text, error);
-            if (error[0] != null || fields.F() == 0)
+            if (error[0] != null || fields.Size() == 0)
                 return false;
 
-            for (int fieldIndex = 0; fieldIndex < fields.F(); fieldIndex++)
+            for (int fieldIndex = 0; fieldIndex < fields.Size(); fieldIndex++)
             {
-                String value = ((CertificateEntry2)fields.i(fieldIndex)).GetName();
+                String value = ((CertificateEntry2)fields.Get(fieldIndex)).GetName();
                 for (int charIndex = 0; charIndex < value.Length; charIndex++)
                 {
                     char ch = value[charIndex];

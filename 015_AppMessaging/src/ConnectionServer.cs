@@ -354,7 +354,7 @@ namespace App.Messaging {
             try {
                 // Pumps events until every connection has been queued for removal, or connections
                 // have been removed so that the counts meet.
-                while (this.pendingRemovals.F() < Platform.Count(this.connections)) {
+                while (this.pendingRemovals.Size() < Platform.Count(this.connections)) {
                     this.WaitForTimeout();
                 }
                 // The keys are enumerated over a clone, because closing a connection can remove it
@@ -724,7 +724,7 @@ namespace App.Messaging {
                 this.RaiseDisconnected((string)connectionId, code, description);
                 lock (base.a) {
                     if (this.pendingRemovals.Contains(connectionId)) {
-                        this.pendingRemovals.la(connectionId);
+                        this.pendingRemovals.Remove(connectionId);
                     }
                     this.connections.Remove(connectionId);
                 }

@@ -63,7 +63,7 @@ namespace App.Messaging
 					int equals = part.IndexOf('=');
 					if (equals > 0)
 					{
-						result.k(new ContentTypeParam(part.Substring(0, equals).Trim(), part.Substring(equals + 1).Trim()));
+						result.Put(new ContentTypeParam(part.Substring(0, equals).Trim(), part.Substring(equals + 1).Trim()));
 					}
 					piece.Length = 0;
 					continue;
@@ -76,9 +76,9 @@ namespace App.Messaging
 		/// <summary>The value of the named parameter, or "" when the list has none.</summary>
 		public static string FindValue(ObjectList parameters, string parameterName)
 		{
-			for (int index = 0; index < parameters.F(); index++)
+			for (int index = 0; index < parameters.Size(); index++)
 			{
-				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
+				ContentTypeParam parameter = (ContentTypeParam)parameters.Get(index);
 				if (parameter.HasName(parameterName))
 				{
 					return parameter.GetValue();

@@ -174,12 +174,12 @@ namespace App.Messaging
         public string GetRecordText(int index, string field)
         {
             ObjectList list = GetPort();
-            if (index < 0 || index >= list.F())
+            if (index < 0 || index >= list.Size())
             {
                 string message = "Invalid record index (out of range).";
                 throw new CodedException(CodeInvalidIndex, message);
             }
-            return StringUtil2.ToLatin1String(((DnsResourceRecord)list.i(index)).GetFieldBytesByName(field));
+            return StringUtil2.ToLatin1String(((DnsResourceRecord)list.Get(index)).GetFieldBytesByName(field));
         }
 
         public void SetRecordType(int type)

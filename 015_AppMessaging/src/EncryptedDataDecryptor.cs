@@ -200,9 +200,9 @@ namespace App.Messaging
 
         private EncryptedType FindEncryptedData(string id)
         {
-            for (int i = 0; i < encryptedDataList.F(); i++)
+            for (int i = 0; i < encryptedDataList.Size(); i++)
             {
-                EncryptedType candidate = (EncryptedType)encryptedDataList.s(i);
+                EncryptedType candidate = (EncryptedType)encryptedDataList.Get(i);
                 if (((AuthenticatorSettings)this).g(id) > 0 && B(id, candidate.Id.GetText()) == 0)
                 {
                     dataIndex = i;
@@ -210,10 +210,10 @@ namespace App.Messaging
                 }
             }
 
-            if (dataIndex + 1 < encryptedDataList.F())
+            if (dataIndex + 1 < encryptedDataList.Size())
             {
                 dataIndex++;
-                return (EncryptedType)encryptedDataList.s(dataIndex);
+                return (EncryptedType)encryptedDataList.Get(dataIndex);
             }
 
             return null;
@@ -223,17 +223,17 @@ namespace App.Messaging
         {
             if (((AuthenticatorSettings)this).g(dataId) == 0)
             {
-                if (keyIndex + 1 < this.encryptedKeyList.F())
+                if (keyIndex + 1 < this.encryptedKeyList.Size())
                 {
                     keyIndex++;
-                    return (EncryptedType)this.encryptedKeyList.s(keyIndex);
+                    return (EncryptedType)this.encryptedKeyList.Get(keyIndex);
                 }
             }
             else
             {
-                for (int i = 0; i < this.encryptedKeyList.F(); i++)
+                for (int i = 0; i < this.encryptedKeyList.Size(); i++)
                 {
-                    EncryptedType candidate = (EncryptedType)this.encryptedKeyList.s(i);
+                    EncryptedType candidate = (EncryptedType)this.encryptedKeyList.Get(i);
                     if (candidate.ReferenceUris.IndexOf(dataId) != -1)
                     {
                         return candidate;

@@ -111,7 +111,7 @@ namespace App.Messaging
             this.encrypting = false;
             this.encryptionMethod = -1;
 
-            int count = this.elements.F();
+            int count = this.elements.Size();
 
             this.elementStates.Clear();
             keyXPathList.Clear();
@@ -129,15 +129,15 @@ namespace App.Messaging
 
             ByteBuffer2 xPaths = new ByteBuffer2();
             int elementIndex;
-            for (elementIndex = 0; elementIndex < this.elements.F(); elementIndex++)
+            for (elementIndex = 0; elementIndex < this.elements.Size(); elementIndex++)
             {
-                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(elementIndex);
+                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.Get(elementIndex);
                 if (xPaths.CountBytes() > 0)
                     xPaths.AppendString(",");
                 xPaths.AppendString(element.GetXPath());
             }
 
-            if (this.elements.F() == 0)
+            if (this.elements.Size() == 0)
                 xPaths.AppendString("/");
 
             this.DeleteFileSafely(xPaths.GetText());
@@ -174,9 +174,9 @@ namespace App.Messaging
         {
             int index;
 
-            for (index = 0; index < this.elements.F(); index++)
+            for (index = 0; index < this.elements.Size(); index++)
             {
-                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(index);
+                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.Get(index);
 
                 StringList parts = new StringList();
                 this.TokenizeIntoList(element.GetXPath(), ",", parts);
@@ -219,7 +219,7 @@ namespace App.Messaging
 
             if (index != -1)
             {
-                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(index);
+                EncryptedElementInfo element = (EncryptedElementInfo)this.elements.Get(index);
                 method = element.GetIndex();
             }
 
@@ -332,7 +332,7 @@ namespace App.Messaging
             this.eventSink.OnDigestAlgorithm("");
 
             if (this.currentElement != -1)
-                element = (EncryptedElementInfo)this.elements.s(this.currentElement);
+                element = (EncryptedElementInfo)this.elements.Get(this.currentElement);
 
             //Encryption method
             string algorithm = this.eventSink.GetDefaultAlgorithm();
@@ -522,7 +522,7 @@ namespace App.Messaging
 
             StringList found = new StringList();
 
-            EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(this.currentElement);
+            EncryptedElementInfo element = (EncryptedElementInfo)this.elements.Get(this.currentElement);
 
             this.TokenizeIntoList(this.processedXPaths.GetText(), ",", processed); //we need to get rid of the comma
             this.TokenizeIntoList(element.GetXPath(), ",", expected);
@@ -564,7 +564,7 @@ namespace App.Messaging
                 if (this.elementStates.GetNumber(index) == 0)
                 {
                     //encrypted XML fail
-                    EncryptedElementInfo element = (EncryptedElementInfo)this.elements.s(index);
+                    EncryptedElementInfo element = (EncryptedElementInfo)this.elements.Get(index);
                     throw new CodedException(610, this.FormatWithArg("Failed to encrypt data: Cannot find XMLElement: \"{0}\".", element.GetXPath()));
                 }
             }

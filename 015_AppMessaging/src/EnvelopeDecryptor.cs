@@ -365,13 +365,13 @@ namespace App.Messaging
 			bool isMatch = false;
 			ObjectList rdnss = certificate.Name.n.w;
 
-			for (int i = 0; i < rdnss.F(); i++) {
-				ObjectList atvs = ((RelativeDistinguishedName)rdnss.s(i)).w;
-				bool isRdnMatch = atvs.F() > 0;
+			for (int i = 0; i < rdnss.Size(); i++) {
+				ObjectList atvs = ((RelativeDistinguishedName)rdnss.Get(i)).w;
+				bool isRdnMatch = atvs.Size() > 0;
 
 				// Get the RDN of the object.
-				for (int j = 0; j < atvs.F(); j++) {
-					AttributeTypeAndValue atv = (AttributeTypeAndValue)atvs.s(j);
+				for (int j = 0; j < atvs.Size(); j++) {
+					AttributeTypeAndValue atv = (AttributeTypeAndValue)atvs.Get(j);
 					string id = atv.AttributeType.o;
 					string value = "";
 					if (atv.AttributeValue.x == 30)
@@ -420,8 +420,8 @@ namespace App.Messaging
 				} else {
 					bool certSDNHasSKI = true;
 					bool certSDNHasSN = true;
-					for ( int i = 0; i < keys.F(); i++ ) {
-						CertificateHolder key = (CertificateHolder)keys.s( i );
+					for ( int i = 0; i < keys.Size(); i++ ) {
+						CertificateHolder key = (CertificateHolder)keys.Get( i );
 						if ( certSDNHasSKI ) {
 							// Stop testing once a key with an SKI is found.
 							certSDNHasSKI = StringUtil2.IsNullOrEmpty( key.GetSerialNumberHex() );
@@ -510,15 +510,15 @@ namespace App.Messaging
                             ((SignerInfo)(object)envelopedData.SignerInfos.H(r)).Issuer,
                             this.oidNames, issuerSDN);
 						recipientIndex = r;
-						recipientCertIndex = keys.F() - 1;
+						recipientCertIndex = keys.Size() - 1;
 					} else if ( certSDNBytes != null && certSDNBytes.Length > 0 &&
 						BytesEqual(serialNumber, certSDNBytes) ) {
 						singularCertFound = true;
 						recipientIndex = r;
-						recipientCertIndex = keys.F() - 1;
+						recipientCertIndex = keys.Size() - 1;
 					} else {
-						for ( int m = 0; m < keys.F(); m++ ) {
-							CertificateHolder rsaPrivateKey = (CertificateHolder)keys.s( m );
+						for ( int m = 0; m < keys.Size(); m++ ) {
+							CertificateHolder rsaPrivateKey = (CertificateHolder)keys.Get( m );
 							string keyID = rsaPrivateKey.GetSerialNumberHex();
 							keyID = keyID.Length % 2 == 1 ? "0" + keyID : keyID;
 
@@ -598,7 +598,7 @@ namespace App.Messaging
 				byte[] encryptedContentKey = recipientInfo1.SignatureAlgorithm.w;
 
 				// Find the certificate that is used to decrypt the session key.
-				CertificateHolder cert = (CertificateHolder)keys.s( recipientCertIndex );
+				CertificateHolder cert = (CertificateHolder)keys.Get( recipientCertIndex );
 
 				// The decrypted session key.
 				byte[] decryptBytes = null;

@@ -160,12 +160,12 @@ namespace App.Messaging
                     serialHex = serialHex.Length % 2 == 1 ? "0" + serialHex : serialHex;
                     ObjectList names = ((SignerInfo)data.SignerInfos.GetChild(recipientIndex)).Issuer.H.n.w;
                     string issuer = "";
-                    for (int nameIndex = 0; nameIndex < names.F(); nameIndex++)
+                    for (int nameIndex = 0; nameIndex < names.Size(); nameIndex++)
                     {
-                        ObjectList attributes = ((RelativeDistinguishedName)names.s(nameIndex)).w;
-                        for (int attributeIndex = 0; attributeIndex < attributes.F(); attributeIndex++)
+                        ObjectList attributes = ((RelativeDistinguishedName)names.Get(nameIndex)).w;
+                        for (int attributeIndex = 0; attributeIndex < attributes.Size(); attributeIndex++)
                         {
-                            AttributeTypeAndValue attribute = ((AttributeTypeAndValue)attributes.s(attributeIndex));
+                            AttributeTypeAndValue attribute = ((AttributeTypeAndValue)attributes.Get(attributeIndex));
                             string type = attribute.AttributeType.o;
                             string value = "";
                             // Tag 0x1E is BMPString, which is decoded as UTF-16BE.

@@ -70,9 +70,9 @@ namespace App.Messaging
 		{
 			TextBuffer2 builder = new TextBuffer2("<item");
 			ObjectList attributes = node.attributes;
-			for (int index = 0; index < attributes.F(); index++)
+			for (int index = 0; index < attributes.Size(); index++)
 			{
-				XmlAttribute attribute = (XmlAttribute)attributes.i(index);
+				XmlAttribute attribute = (XmlAttribute)attributes.Get(index);
 				if (attribute.GetName().Length > 0)
 				{
 					builder.Append(" xmlns:" + attribute.GetName() + "=\"" + attribute.GetValue() + "\"");
@@ -291,15 +291,15 @@ namespace App.Messaging
 		public override object Clone()
 		{
 			FeedItem copy = new FeedItem();
-			for (int index = 0; index < F(); index++)
+			for (int index = 0; index < Size(); index++)
 			{
-				if (i(index) is System.ICloneable)
+				if (Get(index) is System.ICloneable)
 				{
-					copy.Add(((RssElement)i(index)).Clone());
+					copy.Add(((RssElement)Get(index)).Clone());
 				}
 				else
 				{
-					copy.Add(i(index));
+					copy.Add(Get(index));
 				}
 			}
 			copy.SetTrailer(trailer);

@@ -172,21 +172,21 @@ namespace App.Messaging {
             return Namespaces;
         }
         public int GetPagerId() {
-            return Namespaces.F();
+            return Namespaces.Size();
         }
         public void AddNamespace(XmlAttribute ae) {
             Namespaces.Add(ae);
         }
         public void RemoveNamespace(String ae) {
-            for (int ag = 0; ag < Namespaces.F(); ag++) {
-                if (((XmlAttribute)Namespaces.i(ag)).GetName().Equals(ae)) {
-                    Namespaces.ll(ag);
+            for (int ag = 0; ag < Namespaces.Size(); ag++) {
+                if (((XmlAttribute)Namespaces.Get(ag)).GetName().Equals(ae)) {
+                    Namespaces.RemoveAt(ag);
                 }
             }
         }
         protected internal virtual void EnsureDavNamespace() {
-            for (int ae = 0; ae < Namespaces.F(); ae++) {
-                XmlAttribute ag = (XmlAttribute)Namespaces.s(ae);
+            for (int ae = 0; ae < Namespaces.Size(); ae++) {
+                XmlAttribute ag = (XmlAttribute)Namespaces.Get(ae);
                 if (DavNamespace.Equals(ag.GetValue())) {
                     return;
                 }
@@ -199,8 +199,8 @@ namespace App.Messaging {
             EnsureDavNamespace();
 
             try {
-                for (int ag = 0; ag < Namespaces.F(); ag++) {
-                    XmlAttribute ak = (XmlAttribute)Namespaces.i(ag);
+                for (int ag = 0; ag < Namespaces.Size(); ag++) {
+                    XmlAttribute ak = (XmlAttribute)Namespaces.Get(ag);
                     ae.Append(" " + ak.ToString());
                 }
             }
@@ -211,15 +211,15 @@ namespace App.Messaging {
         }
         public DavProperty GetProperty(int ae) {
             EnsureProperty(ae);
-            return (DavProperty)properties.i(ae);
+            return (DavProperty)properties.Get(ae);
         }
         internal void EnsureProperty(int ae) {
-            if (ae < 0 || ae >= properties.F()) {
+            if (ae < 0 || ae >= properties.Size()) {
                 throw new CodedException(202, "Invalid DAVPropertyIndex.");
             }
 
-            if (properties.i(ae) == null) {
-                properties.k(new DavCredentials(), ae);
+            if (properties.Get(ae) == null) {
+                properties.Put(new DavCredentials(), ae);
             }
         }
         internal void GetPostDataAfterNegotiate() {
@@ -229,14 +229,14 @@ namespace App.Messaging {
             return properties;
         }
         public int GetPropertyCount() {
-            return properties.F();
+            return properties.Size();
         }
         internal void ResizeProperties(int ae) {
-            if (ae <= properties.F()) {
-                properties.r(ae);
+            if (ae <= properties.Size()) {
+                properties.SetCount(ae);
             } else {
-                for (int ag = properties.F(); ag < ae; ag++) {
-                    properties.k(new DavProperty());
+                for (int ag = properties.Size(); ag < ae; ag++) {
+                    properties.Put(new DavProperty());
                 }
 
             }
@@ -245,26 +245,26 @@ namespace App.Messaging {
             properties.Add(ae);
         }
         public void RemoveProperty(int ae) {
-            properties.ll(ae);
+            properties.RemoveAt(ae);
         }
         public DavCredentials GetResource(int ae) {
             EnsureResource(ae);
-            return (DavCredentials)resources.i(ae);
+            return (DavCredentials)resources.Get(ae);
         }
         private void EnsureResource(int ae) {
             if (ae < 0 || ae >= GetResourceCount()) {
                 throw new CodedException(202, "Invalid DAVResourceIndex.");
             }
 
-            if (resources.i(ae) == null) {
-                resources.k(new DavCredentials(), ae);
+            if (resources.Get(ae) == null) {
+                resources.Put(new DavCredentials(), ae);
             }
         }
         public ObjectList GetResources() {
             return resources;
         }
         public int GetResourceCount() {
-            return resources.F();
+            return resources.Size();
         }
         protected internal override String GetContentText(ConfigRequest ae) {
             if (ae.IsNamed("MaxResources")) {
@@ -279,14 +279,14 @@ namespace App.Messaging {
             else if (ae.IsNamed("IsDir") && ae.IsRead()) {
                 int ak = ae.GetIndex();
                 EnsureResource(ak);
-                return ((DavCredentials)resources.s(ak)).GetUseSsl().ToString() ?? "";
+                return ((DavCredentials)resources.Get(ak)).GetUseSsl().ToString() ?? "";
             }
             else {
                 return base.GetContentText(ae);
             }
         }
         public int FindPropertyIndex(String ae) {
-            for (int ag = 0; ag < properties.F(); ag++) {
+            for (int ag = 0; ag < properties.Size(); ag++) {
                 if (StringUtil2.EqualsIgnoreCase(ae, GetProperty(ag).GetValue())) {
                     return ag;
                 }
@@ -294,7 +294,7 @@ namespace App.Messaging {
             return -1;
         }
         public int FindEmptyPropertyIndex() {
-            for (int ae = 0; ae < properties.F(); ae++) {
+            for (int ae = 0; ae < properties.Size(); ae++) {
                 if (StringUtil2.EqualsIgnoreCase("", GetProperty(ae).GetValue())) {
                     return ae;
                 }
@@ -305,7 +305,7 @@ namespace App.Messaging {
             int ak = FindPropertyIndex(ae);
 
             if (ak == -1) {
-                for (int al = 0; al < properties.F(); al++) {
+                for (int al = 0; al < properties.Size(); al++) {
                     al = FindEmptyPropertyIndex();
                     if (al == -1) {
                         break;
@@ -318,7 +318,7 @@ namespace App.Messaging {
             }
 
             if (ak == -1) {
-                properties.k(new DavProperty(DavNamespace, ae, 0, "", ag, ""));
+                properties.Put(new DavProperty(DavNamespace, ae, 0, "", ag, ""));
             }
             else {
                 GetProperty(ak).SetValue(ae);
@@ -329,7 +329,7 @@ namespace App.Messaging {
             Namespaces.Add(new XmlAttribute(ag, ae));
         }
         public String GetPropertyValue(String ae) {
-            for (int ag = 0; ag < properties.F(); ag++) {
+            for (int ag = 0; ag < properties.Size(); ag++) {
                 if (GetProperty(ag).GetValue().Equals(ae)) {
                     return GetProperty(ag).GetType();
                 }
@@ -633,11 +633,11 @@ namespace App.Messaging {
         protected internal virtual String GetDavPrefix() {
             String ae = "";
 
-            for (int ag = 0; ag < Namespaces.F(); ag++) {
-                XmlAttribute ak = (XmlAttribute)Namespaces.s(ag);
+            for (int ag = 0; ag < Namespaces.Size(); ag++) {
+                XmlAttribute ak = (XmlAttribute)Namespaces.Get(ag);
 
                 if (ak.GetValue().Equals(DavNamespace) && ak.GetName().Length > 0 && !ak.GetName().Equals(XmlnsPrefix)) {
-                    ae = ((XmlAttribute)Namespaces.s(ag)).GetName() + ":";
+                    ae = ((XmlAttribute)Namespaces.Get(ag)).GetName() + ":";
                 }
             }
             return ae;
@@ -649,13 +649,13 @@ namespace App.Messaging {
             String ag = GetDavPrefix();
             ae.Append("<" + ag + PropFindElement + GetContentKeyAlias() + ">");
 
-            if (properties.F() == 0) {
+            if (properties.Size() == 0) {
                 ae.Append("<" + ag + AllPropElement + "/>");
             }
             else {
                 ae.Append("<" + ag + "prop>");
 
-                for (int ak = 0; ak < properties.F(); ak++) {
+                for (int ak = 0; ak < properties.Size(); ak++) {
                     DavProperty al = GetProperty(ak);
 
                     ae.Append("<")
@@ -670,8 +670,8 @@ namespace App.Messaging {
             return ae.ToString();
         }
         private String GetNamespacePrefix(String ae) {
-            for (int ag = 0; ag < Namespaces.F(); ag++) {
-                XmlAttribute ak = (XmlAttribute)Namespaces.s(ag);
+            for (int ag = 0; ag < Namespaces.Size(); ag++) {
+                XmlAttribute ak = (XmlAttribute)Namespaces.Get(ag);
 
                 if (ak.GetValue().Equals(ae) && !ak.GetName().Equals(XmlnsPrefix))
                     return ak.GetName() + ":";
@@ -688,7 +688,7 @@ namespace App.Messaging {
 
             Boolean ak = false;
 
-            for (int al = 0; al < properties.F(); al++) {
+            for (int al = 0; al < properties.Size(); al++) {
                 int an = GetProperty(al).GetOrder();
 
                 if (an != 0) {
@@ -734,7 +734,7 @@ namespace App.Messaging {
             SetUrl(ae);
             SetPostData(StringUtil2.GetLatin1Bytes(ak));
             parseMode = 1;
-            properties.r(0);
+            properties.SetCount(0);
             Namespaces.Clear();
             parser.FinishDocument();
 
@@ -849,9 +849,9 @@ namespace App.Messaging {
             }
         }
         public virtual void OnResourceFound(String ae, String ag, String ak, String al, String an, String ao, Boolean ap) {
-            if (maxResources == -1 || (maxResources > 0 && resources.F() < maxResources)) {
+            if (maxResources == -1 || (maxResources > 0 && resources.Size() < maxResources)) {
                 DavCredentials au = new DavCredentials(ae, ag, ak, al, an, ao, ap);
-                resources.k(au);
+                resources.Put(au);
             }
 
             if (events != null) {
@@ -920,9 +920,9 @@ namespace App.Messaging {
         private string BuildNamespaceAttributes() {
             TextBuffer2 ae = new TextBuffer2();
 
-            for (int ag = 0; ag < namespacePrefixes.F(); ag++) {
+            for (int ag = 0; ag < namespacePrefixes.Size(); ag++) {
                 try {
-                    ae.Append("").Append((String)namespacePrefixes.i(ag)).Append("=\"").Append((String)namespaceUris.i(ag)).Append("\"");
+                    ae.Append("").Append((String)namespacePrefixes.Get(ag)).Append("=\"").Append((String)namespaceUris.Get(ag)).Append("\"");
                 }
                 catch (Exception ak) {
                 }
@@ -1117,11 +1117,11 @@ namespace App.Messaging {
                                     DavProperty ax = client.GetProperty(aw);
                                     String be = "";
 
-                                    for (int bf = 0; bf < elementAttributes.F(); bf++) {
+                                    for (int bf = 0; bf < elementAttributes.Size(); bf++) {
                                         if (bf > 0) {
                                             be += " ";
                                         }
-                                        XmlAttribute2 bo = (XmlAttribute2)elementAttributes.s(bf);
+                                        XmlAttribute2 bo = (XmlAttribute2)elementAttributes.Get(bf);
                                         be = be + bo.GetPrefix() + ":" + bo.GetLocalName() + "=\"" + bo.GetRawValue() + "\"";
                                     }
                                     elementAttributes.Clear();
@@ -1232,19 +1232,19 @@ namespace App.Messaging {
             int ao = namespacePrefixes.IndexOf(ae);
 
             if (ao < 0) {
-                namespacePrefixes.k(ae);
-                namespaceUris.k(ag);
+                namespacePrefixes.Put(ae);
+                namespaceUris.Put(ag);
             }
             else {
-                namespaceUris.k(ag, ao);
+                namespaceUris.Put(ag, ao);
             }
         }
         public override void OnNamespaceEnd(String ae) {
             int ag = namespacePrefixes.IndexOf(ae);
 
             if (ag > -1) {
-                namespacePrefixes.ll(ag);
-                namespaceUris.ll(ag);
+                namespacePrefixes.RemoveAt(ag);
+                namespaceUris.RemoveAt(ag);
             }
         }
         public override void OnText(String ae) {

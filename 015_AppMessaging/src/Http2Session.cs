@@ -100,9 +100,9 @@ namespace App.Messaging
 		{
 			streamId += 2;
 			encoder.Headers.Clear();
-			for (int index = 0; index + 1 < headers.F(); index += 2)
+			for (int index = 0; index + 1 < headers.Size(); index += 2)
 			{
-				encoder.Headers.Add(new HeaderField((string)headers.s(index), (string)headers.s(index + 1)));
+				encoder.Headers.Add(new HeaderField((string)headers.Get(index), (string)headers.Get(index + 1)));
 			}
 			HeadersFrame frame = new HeadersFrame(encoder);
 			frame.SetStreamId(streamId);

@@ -664,9 +664,9 @@ namespace App.Messaging
         /// </summary>
         public int IndexOfCookie(HttpCookieEntry cookie)
         {
-            for (int index = 0; index < cookies.F(); index++)
+            for (int index = 0; index < cookies.Size(); index++)
             {
-                if (cookie.Equals(cookies.i(index)))
+                if (cookie.Equals(cookies.Get(index)))
                 {
                     return index;
                 }
@@ -681,17 +681,17 @@ namespace App.Messaging
         {
             // Cookies are dropped when the host or port changes, unless
             // DontClearCookiesOnUrlChange is set. Only cookies whose check passes are kept.
-            if (keepCookiesOnUrlChange || cookies.F() == 0)
+            if (keepCookiesOnUrlChange || cookies.Size() == 0)
             {
                 return;
             }
             ObjectList kept = new ObjectList();
-            for (int index = 0; index < cookies.F(); index++)
+            for (int index = 0; index < cookies.Size(); index++)
             {
-                HttpCookieEntry cookie = (HttpCookieEntry)cookies.s(index);
+                HttpCookieEntry cookie = (HttpCookieEntry)cookies.Get(index);
                 if (cookie.IsUserDefined())
                 {
-                    kept.k((object)cookie);
+                    kept.Put((object)cookie);
                 }
             }
             cookies = kept;
@@ -706,11 +706,11 @@ namespace App.Messaging
             int index = IndexOfCookie(cookie);
             if (index == -1)
             {
-                cookies.k((object)cookie);
+                cookies.Put((object)cookie);
             }
             else
             {
-                cookies.k((object)cookie, index);
+                cookies.Put((object)cookie, index);
             }
         }
 
@@ -1119,10 +1119,10 @@ namespace App.Messaging
                 headers.Append("Cookie: ").Append(cookieHeader).Append("\r\n");
                 cookieHeader = "";
             }
-            else if (cookies.F() > 0)
+            else if (cookies.Size() > 0)
             {
                 headers.Append("Cookie: ").Append(this.GetCookie(0).ToString());
-                for (int count = cookies.F(), index = 1; index < count; index++)
+                for (int count = cookies.Size(), index = 1; index < count; index++)
                 {
                     headers.Append("; ").Append(this.GetCookie(index).ToString());
                 }
@@ -1230,9 +1230,9 @@ namespace App.Messaging
                 HeaderParser.ParseInto(parsed, headerLines);
                 bool masked = false;
                 TextBuffer2 result;
-                for (int index = 0; index < parsed.F(); index++)
+                for (int index = 0; index < parsed.Size(); index++)
                 {
-                    CertificateEntry2 header = (CertificateEntry2)parsed.s(index);
+                    CertificateEntry2 header = (CertificateEntry2)parsed.Get(index);
                     for (int fieldIndex = 0; fieldIndex < fields.Length; fieldIndex++)
                     {
                         if (header.NameEquals(fields[fieldIndex]))
@@ -1249,9 +1249,9 @@ namespace App.Messaging
                 }
                 result = new TextBuffer2();
                 result.Append(firstLine);
-                for (int index = 0; index < parsed.F(); index++)
+                for (int index = 0; index < parsed.Size(); index++)
                 {
-                    CertificateEntry2 header = (CertificateEntry2)parsed.s(index);
+                    CertificateEntry2 header = (CertificateEntry2)parsed.Get(index);
                     result.Append(header.GetName());
                     result.Append(": ");
                     result.Append(header.GetValue());
@@ -1325,9 +1325,9 @@ namespace App.Messaging
 
             {
                 headerText = "";
-                for (int index = 0; index < headerList.F(); index = index + 2)
+                for (int index = 0; index < headerList.Size(); index = index + 2)
                 {
-                    headerText = headerText + (string)headerList.s(index) + ": " + (string)headerList.s(index + 1) + "\r\n";
+                    headerText = headerText + (string)headerList.Get(index) + ": " + (string)headerList.Get(index + 1) + "\r\n";
                 }
                 // The bytes are replaced with a readable "name: value" version of what was sent,
                 // for logging and SentHeaders.
@@ -2900,8 +2900,8 @@ namespace App.Messaging
             // ":status" pseudo-header sets statusLine through HandleResponseHeader.
             if (eventType == 0)
             { // headers
-                string name = (string)((ObjectList)eventData).s(0);
-                string value = (string)((ObjectList)eventData).s(1);
+                string name = (string)((ObjectList)eventData).Get(0);
+                string value = (string)((ObjectList)eventData).Get(1);
                 byte[] headerBytes = StringUtil2.GetUtf8Bytes(name + ":" + value);
                 responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.LineBreak);
                 if (logLevel >= 3) {
@@ -4459,7 +4459,7 @@ namespace App.Messaging
 
         public int GetCookieCount()
         {
-            return cookies.F();
+            return cookies.Size();
         }
 
         /// <summary>
@@ -4468,7 +4468,7 @@ namespace App.Messaging
         public HttpCookieEntry GetCookie(int index)
         {
             EnsureCookie(index);
-            return (HttpCookieEntry)cookies.i(index);
+            return (HttpCookieEntry)cookies.Get(index);
         }
 
         /// <summary>
@@ -4477,13 +4477,13 @@ namespace App.Messaging
         /// </summary>
         internal void EnsureCookie(int index)
         {
-            if (index < 0 || index >= cookies.F())
+            if (index < 0 || index >= cookies.Size())
             {
                 throw new CodedException(ErrorInvalidCookieIndex, "Invalid cookie index.");
             }
-            if (cookies.i(index) == null)
+            if (cookies.Get(index) == null)
             {
-                cookies.k(new HttpCookieEntry(), index);
+                cookies.Put(new HttpCookieEntry(), index);
             }
         }
 
@@ -4497,7 +4497,7 @@ namespace App.Messaging
 
         public void RemoveCookie(int index)
         {
-            cookies.ll(index);
+            cookies.RemoveAt(index);
         }
 
         public ObjectList GetRequestHeaderList()
@@ -4507,7 +4507,7 @@ namespace App.Messaging
 
         public int GetRequestHeaderCount()
         {
-            return requestHeaders.F();
+            return requestHeaders.Size();
         }
 
         public string GetOverrideMethod()
@@ -4676,13 +4676,13 @@ namespace App.Messaging
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedProofToken/EncryptedKey/CipherData/CipherValue");
             string result = ((AuthenticatorSettings)kerberosClient).L("DecryptIssuedKey=" + parser.GetCurrentNodeName());
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-			result = result + ";" + ((XmlAttribute2)parser.GetAttributeList().s(0)).GetRawValue();
+			result = result + ";" + ((XmlAttribute2)parser.GetAttributeList().Get(0)).GetRawValue();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
 			result = result + ";" + parser.GetCurrentNodeName();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
 			result = result + ";" + parser.GetCurrentNodeName();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-			return result + ";" + ((XmlAttribute2)parser.GetAttributeList().s(0)).GetRawValue();
+			return result + ";" + ((XmlAttribute2)parser.GetAttributeList().Get(0)).GetRawValue();
         }
 
 		/// <summary>
@@ -4764,13 +4764,13 @@ namespace App.Messaging
             string result = StringUtil2.ToBase64(ntlm.UnsealMessage(cipher, 0, secure));
 
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken");
-			result = result + ";" + ((XmlAttribute2)parser.GetAttributeList().s(0)).GetRawValue();
+			result = result + ";" + ((XmlAttribute2)parser.GetAttributeList().Get(0)).GetRawValue();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/RequestedSecurityToken/SecurityContextToken/Identifier");
 			result = result + ";" + parser.GetCurrentNodeName();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/Lifetime/Expires");
 			result = result + ";" + parser.GetCurrentNodeName();
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse");
-            return result + ";" + ((XmlAttribute2)parser.GetAttributeList().s(0)).GetRawValue();
+            return result + ";" + ((XmlAttribute2)parser.GetAttributeList().Get(0)).GetRawValue();
         }
 
         public void LogInfo(string message)
@@ -5323,17 +5323,17 @@ namespace App.Messaging
             // entry, unless that header was dropped at the limit. MaxHeaders -1 means no limit.
             if (name.Length == 0)
 			{
-                if (!headerDropped && (maxHeaders == -1 || requestHeaders.F() <= maxHeaders))
+                if (!headerDropped && (maxHeaders == -1 || requestHeaders.Size() <= maxHeaders))
 				{
-                    ((CertificateEntry2)requestHeaders.x()).AppendValue(value);
+                    ((CertificateEntry2)requestHeaders.GetLast()).AppendValue(value);
 				}
 			}
 			else
 			{
-                headerDropped = maxHeaders != -1 && requestHeaders.F() >= maxHeaders;
+                headerDropped = maxHeaders != -1 && requestHeaders.Size() >= maxHeaders;
                 if (!headerDropped)
 				{
-                    requestHeaders.k((object)new CertificateEntry2(name, value));
+                    requestHeaders.Put((object)new CertificateEntry2(name, value));
 				}
 			}
             NotifyHeader(name, value);
@@ -5386,11 +5386,11 @@ namespace App.Messaging
             int index = IndexOfCookie(cookie);
             if (index != -1)
             {
-                cookies.k((object)cookie, index);
+                cookies.Put((object)cookie, index);
             }
-            else if (maxCookies == -1 || cookies.F() < maxCookies)
+            else if (maxCookies == -1 || cookies.Size() < maxCookies)
             {
-                cookies.k((object)cookie);
+                cookies.Put((object)cookie);
             }
 
             NotifyCookie(cookie.GetName(), cookie.GetValue(), cookie.GetExpires(), cookie.GetDomain(), cookie.GetPath(), cookie.IsSecure());

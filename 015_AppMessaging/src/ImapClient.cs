@@ -752,17 +752,17 @@ namespace App.Messaging {
 
         public ObjectReference GetRecipient(int index) {
             EnsureRecipient(index);
-            return (ObjectReference) recipients.i(index);
+            return (ObjectReference) recipients.Get(index);
         }
 
         internal void EnsureRecipient(int index) {
-            if (index < 0 || index >= recipients.F())
+            if (index < 0 || index >= recipients.Size())
             {
                 throw new CodedException(202, "Invalid RecipientIndex.");
             }
 
-            if (recipients.i(index) == null) {
-                recipients.k(new ObjectReference(), index);
+            if (recipients.Get(index) == null) {
+                recipients.Put(new ObjectReference(), index);
             }
         }
 
@@ -779,16 +779,16 @@ namespace App.Messaging {
         }
 
         public int GetRecipientCount2() {
-            return recipients.F();
+            return recipients.Size();
         }
 
         public void SetRecipientCount(int count) {
             if (count >= 0) {
-                if (count <= recipients.F()) {
-                    recipients.r(count);
+                if (count <= recipients.Size()) {
+                    recipients.SetCount(count);
                 }
                 else {
-                    for (int index = recipients.F(); index < count; ++index) {
+                    for (int index = recipients.Size(); index < count; ++index) {
                         recipients.Add(new ObjectReference());
                     }
                 }
@@ -800,7 +800,7 @@ namespace App.Messaging {
         }
 
         public int GetMessageInfoCount() {
-            return messageInfos.F();
+            return messageInfos.Size();
         }
 
         public ObjectList GetMessageParts() {
@@ -808,22 +808,22 @@ namespace App.Messaging {
         }
 
         public int GetMessagePartCount() {
-            return messageParts.F();
+            return messageParts.Size();
         }
 
         public ServerEntry GetMailboxEntry(int index) {
             EnsureMailbox(index);
-            return (ServerEntry) mailboxes.i(index);
+            return (ServerEntry) mailboxes.Get(index);
         }
 
         internal void EnsureMailbox(int index) {
-            if (index < 0 || index >= mailboxes.F())
+            if (index < 0 || index >= mailboxes.Size())
             {
                 throw new CodedException(202, "Invalid MailboxIndex.");
             }
 
-            if (mailboxes.i(index) == null) {
-                mailboxes.k(new ServerEntry(), index);
+            if (mailboxes.Get(index) == null) {
+                mailboxes.Put(new ServerEntry(), index);
             }
         }
 
@@ -832,16 +832,16 @@ namespace App.Messaging {
         }
 
         public int GetMailboxCount() {
-            return mailboxes.F();
+            return mailboxes.Size();
         }
 
         public void SetMailboxCount(int count) {
             if (count >= 0) {
-                if (count <= mailboxes.F()) {
-                    mailboxes.r(count);
+                if (count <= mailboxes.Size()) {
+                    mailboxes.SetCount(count);
                 }
                 else {
-                    for (int index = mailboxes.F(); index < count; ++index) {
+                    for (int index = mailboxes.Size(); index < count; ++index) {
                         mailboxes.Add(new ServerEntry());
                     }
                 }
@@ -1341,9 +1341,9 @@ namespace App.Messaging {
 
             SExpressionReader reader = new SExpressionReader(list, true);
             String token = reader.ReadToken(false);
-            result.k(ParseAddress(token));
+            result.Put(ParseAddress(token));
             while ((token = reader.ReadToken(false)).Length > 0) {
-                result.k(ParseAddress(token));
+                result.Put(ParseAddress(token));
             }
 
             return result;
@@ -1357,22 +1357,22 @@ namespace App.Messaging {
             messageSender = FormatAddressList(reader.ReadToken(false));
             messageReplyTo = FormatAddressList(reader.ReadToken(false));
             ObjectList toList = ParseAddressList(reader.ReadToken(false));
-            for (int index = 0; index < toList.F(); ++index) {
-                ObjectReference recipient = (ObjectReference) toList.i(index);
+            for (int index = 0; index < toList.Size(); ++index) {
+                ObjectReference recipient = (ObjectReference) toList.Get(index);
                 recipient.SetScope(0);
                 recipients.Add(recipient);
             }
 
             ObjectList ccList = ParseAddressList(reader.ReadToken(false));
-            for (int index = 0; index < ccList.F(); ++index) {
-                ObjectReference recipient = (ObjectReference) ccList.i(index);
+            for (int index = 0; index < ccList.Size(); ++index) {
+                ObjectReference recipient = (ObjectReference) ccList.Get(index);
                 recipient.SetScope(1);
                 recipients.Add(recipient);
             }
 
             ObjectList bccList = ParseAddressList(reader.ReadToken(false));
-            for (int index = 0; index < bccList.F(); ++index) {
-                ObjectReference recipient = (ObjectReference) bccList.i(index);
+            for (int index = 0; index < bccList.Size(); ++index) {
+                ObjectReference recipient = (ObjectReference) bccList.Get(index);
                 recipient.SetScope(2);
                 recipients.Add(recipient);
             }
@@ -1611,8 +1611,8 @@ namespace App.Messaging {
                         }
                         else if (StringUtil2.EqualsIgnoreCase(headerName, "Content-Type")) {
                             ObjectList parameters = ContentTypeParam.ParseList(parser.GetValue(index));
-                            for (int position = 0; position < parameters.F(); ++position) {
-                                ContentTypeParam parameter = (ContentTypeParam) parameters.i(position);
+                            for (int position = 0; position < parameters.Size(); ++position) {
+                                ContentTypeParam parameter = (ContentTypeParam) parameters.Get(position);
                                 if (parameter.HasName("charset")) {
                                     partCharset = parameter.GetValue();
                                 }
@@ -2509,7 +2509,7 @@ namespace App.Messaging {
                     case 10:
                     {
                         RequireSelected();
-                        string appendText = (messageHeaders.F() > 0 ? BuildHeaderText(true) + "\r\n" : "") + GetDecodedText();
+                        string appendText = (messageHeaders.Size() > 0 ? BuildHeaderText(true) + "\r\n" : "") + GetDecodedText();
                         flagList = null;
                         if (messageFlags != null && messageFlags.Length > 0) {
                             flagList = WrapInParens(messageFlags);
@@ -2824,8 +2824,8 @@ namespace App.Messaging {
 
         internal String BuildHeaderText(bool fold) {
             String text = "";
-            for (int index = 0; index < messageHeaders.F(); ++index) {
-                CertificateEntry2 header = (CertificateEntry2) messageHeaders.i(index);
+            for (int index = 0; index < messageHeaders.Size(); ++index) {
+                CertificateEntry2 header = (CertificateEntry2) messageHeaders.Get(index);
                 if (fold) {
                     text = text + ArticleFormatter.FoldHeader(header.GetName() + ": ", header.GetValue(), 72) + "\r\n";
                 }
@@ -2922,12 +2922,12 @@ namespace App.Messaging {
 
         private void AddHeader(String name, String value, bool unchanged) {
             if (name.Length == 0) {
-                if (headerLimit == -1 || messageHeaders.F() <= headerLimit) {
-                    ((CertificateEntry2) messageHeaders.x()).AppendContinuation(value, unchanged);
+                if (headerLimit == -1 || messageHeaders.Size() <= headerLimit) {
+                    ((CertificateEntry2) messageHeaders.GetLast()).AppendContinuation(value, unchanged);
                 }
             }
-            else if (headerLimit == -1 || messageHeaders.F() < headerLimit) {
-                messageHeaders.k(new CertificateEntry2(name, value));
+            else if (headerLimit == -1 || messageHeaders.Size() < headerLimit) {
+                messageHeaders.Put(new CertificateEntry2(name, value));
             }
 
             RaiseFolderEvent(name, value);
@@ -2949,7 +2949,7 @@ namespace App.Messaging {
         public void AddMailboxEntry(String name, String delimiter, String flags) {
             if (mailboxLimit == -1 || (mailboxLimit > 0 && GetMailboxCount() < mailboxLimit)) {
                 ServerEntry entry = new ServerEntry(name, delimiter, flags);
-                mailboxes.k(entry);
+                mailboxes.Put(entry);
             }
 
             if (events != null) {
@@ -2960,7 +2960,7 @@ namespace App.Messaging {
         public void AddMessageEntry(String id, String subject, String date, String from, String flags, long size, String gmailId, String threadId, String labels) {
             if (messageInfoLimit == -1 || (messageInfoLimit > 0 && GetMessageInfoCount() < messageInfoLimit)) {
                 DirectoryEntryInfo info = new DirectoryEntryInfo(id, subject, date, from, flags, size, gmailId, threadId, labels);
-                messageInfos.k(info);
+                messageInfos.Put(info);
             }
 
             if (events != null && !suppressEvents) {
@@ -2971,7 +2971,7 @@ namespace App.Messaging {
         public void AddPartEntry(String partNumber, long size, String contentType, String fileName, String encoding, String parameters, String multipartType, String contentId, String disposition) {
             if (messagePartLimit == -1 || (messagePartLimit > 0 && GetMessagePartCount() < messagePartLimit)) {
                 SearchResultRecord part = new SearchResultRecord(partNumber, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition);
-                messageParts.k(part);
+                messageParts.Put(part);
             }
 
             if (events != null && !suppressEvents) {

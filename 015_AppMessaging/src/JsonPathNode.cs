@@ -422,17 +422,17 @@ namespace App.Messaging
             if (kind == 0 || kind == 1)
             {
                 frames.Add(new ContainerFrame(kind));
-                current = (ContainerFrame)frames.s(frames.F() - 1);
+                current = (ContainerFrame)frames.Get(frames.Size() - 1);
             }
         }
 
         public void Pop()
         {
-            if (frames.F() > 0)
+            if (frames.Size() > 0)
             {
-                frames.ll(frames.F() - 1);
+                frames.RemoveAt(frames.Size() - 1);
                 // Popping the last frame marks the writer as finished with state 4.
-                current = frames.F() > 0 ? (ContainerFrame)frames.s(frames.F() - 1) : null;
+                current = frames.Size() > 0 ? (ContainerFrame)frames.Get(frames.Size() - 1) : null;
                 if (current == null)
                 {
                     state = 4;
@@ -460,7 +460,7 @@ namespace App.Messaging
         /// </summary>
         public bool IsIdle()
         {
-            return current == null && frames.F() == 0 && state == 0;
+            return current == null && frames.Size() == 0 && state == 0;
         }
 
         public void Reset()

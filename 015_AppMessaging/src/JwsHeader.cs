@@ -219,9 +219,9 @@ namespace App.Messaging
 					ObjectList mt = new ObjectList();
 					KeyCodec.AddChainCertificates(base.o, customHeader.GetText(), mt);
 
-					for(int i = 0;i < mt.F();i++)
+					for(int i = 0;i < mt.Size();i++)
 					{
-						fL(StringUtil2.ToLatin1String(((CertificateHolder)mt.s(i)).GetCertificateData()));
+						fL(StringUtil2.ToLatin1String(((CertificateHolder)mt.Get(i)).GetCertificateData()));
 					}
 				}
 			}

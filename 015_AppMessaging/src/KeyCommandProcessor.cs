@@ -552,9 +552,9 @@ namespace App.Messaging
             ByteBuffer2 keyId = new ByteBuffer2();
             ByteBuffer2 fingerprint = new ByteBuffer2();
             ObjectList keys = keyring.GetKeys();
-            for (int i = 0; i < keys.F(); i++)
+            for (int i = 0; i < keys.Size(); i++)
             {
-                PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+                PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
                 userId.Reset();
                 keyId.Reset();
                 fingerprint.Reset();

@@ -87,7 +87,7 @@ namespace App.Messaging
             this.DecodeKeys(data);
          }
          // An empty result is logged only; loading nothing is not an error.
-         if (keys.F() <= 0)
+         if (keys.Size() <= 0)
          {
             this.LogDebug("No key found in keyring");
          }
@@ -237,9 +237,9 @@ namespace App.Messaging
             source.CheckKeyring(path, publicFileName, secretFileName);
             source.LoadKeyring(path, publicFileName, secretFileName);
             ObjectList sourceKeys = source.GetKeys();
-            for (int index = 0; index < sourceKeys.F(); index++)
+            for (int index = 0; index < sourceKeys.Size(); index++)
             {
-               PgpKeyEditor key = (PgpKeyEditor)sourceKeys.s(index);
+               PgpKeyEditor key = (PgpKeyEditor)sourceKeys.Get(index);
                // Once keyId is filled from the first key it is no longer empty or "*", so later
                // keys keep that first key's list in keyId.
                if (keyId.CountBytes() == 0 || keyId.TextEquals("*"))
@@ -278,9 +278,9 @@ namespace App.Messaging
             Keyring source = new Keyring();
             source.LoadKeyringFromData(bytes, length);
             ObjectList sourceKeys = source.GetKeys();
-            for (int index = 0; index < sourceKeys.F(); index++)
+            for (int index = 0; index < sourceKeys.Size(); index++)
             {
-               PgpKeyEditor key = (PgpKeyEditor)sourceKeys.s(index);
+               PgpKeyEditor key = (PgpKeyEditor)sourceKeys.Get(index);
                if (keyId.CountBytes() == 0 || keyId.TextEquals("*"))
                {
                   keyId.Reset();
@@ -462,9 +462,9 @@ namespace App.Messaging
       {
          ObjectList rings = new ObjectList();
          ByteBuffer2 message = new ByteBuffer2();
-         for (int index = 0; index < keys.F(); index++)
+         for (int index = 0; index < keys.Size(); index++)
          {
-            PgpKeyEditor key = (PgpKeyEditor)keys.s(index);
+            PgpKeyEditor key = (PgpKeyEditor)keys.Get(index);
             message.SetText("Saving key: ");
             key.WriteSubkeyList(message);
             LogInfo(message.GetText());
@@ -543,15 +543,15 @@ namespace App.Messaging
       /// </summary>
       private void CombineKeys(ObjectList rings)
       {
-         if (rings == null || rings.F() <= 0)
+         if (rings == null || rings.Size() <= 0)
          {
             return;
          }
 
          ByteBuffer2 keyId = new ByteBuffer2();
-         for (int index = 0; index < rings.F(); index++)
+         for (int index = 0; index < rings.Size(); index++)
          {
-            PgpKeyRing ring = (PgpKeyRing)rings.s(index);
+            PgpKeyRing ring = (PgpKeyRing)rings.Get(index);
 
             PgpKeyEditor key = null;
             if (ring.IsPrimaryAbsentRevoked())
@@ -675,7 +675,7 @@ namespace App.Messaging
          message.AppendString("\"");
          LogInfo(message.GetText());
 
-         if (keys == null || keys.F() <= 0)
+         if (keys == null || keys.Size() <= 0)
          {
             return null;
          }
@@ -688,12 +688,12 @@ namespace App.Messaging
          pattern.SetText(keyId);
          if (pattern.TextEquals("*"))
          {
-            return (PgpKeyEditor)keys.s(0);
+            return (PgpKeyEditor)keys.Get(0);
          }
 
-         for (int index = 0; index < keys.F(); index++)
+         for (int index = 0; index < keys.Size(); index++)
          {
-            PgpKeyEditor key = (PgpKeyEditor)keys.s(index);
+            PgpKeyEditor key = (PgpKeyEditor)keys.Get(index);
             if (key.HasRevocationCertificate(keyId) || key.ContainsUserId(keyId))
             {
                this.LogDebug("Key is found");
@@ -712,9 +712,9 @@ namespace App.Messaging
       public override string ToString()
       {
          text.Reset();
-         for (int index = 0; index < keys.F(); index++)
+         for (int index = 0; index < keys.Size(); index++)
          {
-            PgpKeyEditor key = (PgpKeyEditor)keys.s(index);
+            PgpKeyEditor key = (PgpKeyEditor)keys.Get(index);
             text.AppendString(key.ToString());
          }
 

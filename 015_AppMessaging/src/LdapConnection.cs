@@ -239,11 +239,11 @@ public string SetTargetFile(string name)
 {
 int i = 0;
 // The first attribute with the given name wins. Unknown names return an empty string.
-while (i < this.attributes.F())
+while (i < this.attributes.Size())
 {
-if (((DirectoryAttribute) this.attributes.i(i)).GetStringValue().Equals(name))
+if (((DirectoryAttribute) this.attributes.Get(i)).GetStringValue().Equals(name))
 {
-string value = this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.i(i), false));
+string value = this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.Get(i), false));
 return value;
 }
 i += 1;
@@ -440,17 +440,17 @@ this.ExecuteAction(ActionSearch);
 ObjectList groups = new ObjectList();
 string primaryGroupId = this.SetTargetFile("primaryGroupID");
 int i = 0;
-while(i < this.attributes.F())
+while(i < this.attributes.Size())
 {
-if (((DirectoryAttribute) this.attributes.i(i)).GetStringValue().Equals("memberOf"))
+if (((DirectoryAttribute) this.attributes.Get(i)).GetStringValue().Equals("memberOf"))
 {
-groups.Add(this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.i(i), false)));
+groups.Add(this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.Get(i), false)));
 i += 1;
 // Further values of memberOf follow as nameless attributes. The first named attribute after them
 // ends the list.
-while (i < this.attributes.F() && ((DirectoryAttribute) this.attributes.i(i)).GetStringValue().Equals(""))
+while (i < this.attributes.Size() && ((DirectoryAttribute) this.attributes.Get(i)).GetStringValue().Equals(""))
 {
-groups.Add(this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.i(i), false)));
+groups.Add(this.DecodeValue(this.GetAttributeBytes((DirectoryAttribute) this.attributes.Get(i), false)));
 i += 1;
 }
 break;
@@ -458,13 +458,13 @@ break;
 i += 1;
 }
 i = 0;
-while(i < groups.F())
+while(i < groups.Size())
 {
 this.attributes.Clear();
 // The search base becomes the group's parent. For example, "CN=G,OU=X,DC=y" gives "OU=X,DC=y". A
 // DN without a comma is used as it is, since IndexOf returns -1 and the cut starts at 0.
-this.baseDn = ((string)groups.s(i)).Substring(((string)groups.s(i)).IndexOf(",") + 1);
-this.filter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue((string)groups.s(i)) + "))";
+this.baseDn = ((string)groups.Get(i)).Substring(((string)groups.Get(i)).IndexOf(",") + 1);
+this.filter = "(&(objectclass=group)(distinguishedName=" + EscapeFilterValue((string)groups.Get(i)) + "))";
 this.ExecuteAction(ActionSearch);
 this.NotifyUserEntry(this.SetTargetFile("name"), this.SetTargetFile("description"), this.SetTargetFile("distinguishedName"));
 i += 1;
@@ -979,8 +979,8 @@ private void WriteRequest(int action, MessageBuffer pending)
 {
 ByteBuffer2 trace = new ByteBuffer2();
 // Response controls from the previous request are cleared before a new one is sent.
-this.responseControlOids.r(0);
-this.responseControlValues.r(0);
+this.responseControlOids.SetCount(0);
+this.responseControlValues.SetCount(0);
 Asn1Writer message = new Asn1Writer();
 Asn1Writer operation = new Asn1Writer();
 Asn1Writer list = new Asn1Writer();
@@ -1061,9 +1061,9 @@ if (this.continuingPage)
 this.AppendField("size", this.pageSize + "", trace);
 this.AppendField("pageCookie", this.ToBase64(this.pageCookie), trace);
 int i = 0;
-while(i < this.pagedAttributeNames.F())
+while(i < this.pagedAttributeNames.Size())
 {
-list.ax(this.EncodeValue((string) this.pagedAttributeNames.s(i)));
+list.ax(this.EncodeValue((string) this.pagedAttributeNames.Get(i)));
 i += 1;
 }
 }
@@ -1181,20 +1181,20 @@ controls.oa(this.pagingControl);
 controls.oa(this.sortControl);
 }
 }
-if (this.requestControlOids.F() > 0)
+if (this.requestControlOids.Size() > 0)
 {
 if (controls == null)
 {
 controls = new Asn1Writer();
 }
 int i = 0;
-for (; i < this.requestControlOids.F(); i++)
+for (; i < this.requestControlOids.Size(); i++)
 {
 Asn1Writer control = new Asn1Writer();
-control.ax((byte[]) this.requestControlOids.i(i));
+control.ax((byte[]) this.requestControlOids.Get(i));
 // User request controls are always sent as non-critical. An empty value is left out.
 control.ai(false);
-byte[] value = (byte[]) this.requestControlValues.i(i);
+byte[] value = (byte[]) this.requestControlValues.Get(i);
 if (value.Length != 0)
 {
 control.ax(value);
@@ -1684,7 +1684,7 @@ catch (CodedException)
 }
 // maxAttributes of -1 means no limit. Once the limit is reached, values are still read and skipped
 // so the parse stays in step.
-if ((this.maxAttributes == -1) || (this.attributes.F() < this.maxAttributes))
+if ((this.maxAttributes == -1) || (this.attributes.Size() < this.maxAttributes))
 {
 this.attributes.Add(new DirectoryAttribute(this, this.DecodeValue(attribute.ReadBytesAt(0)), first, 0));
 }
@@ -1696,7 +1696,7 @@ if (value == null)
 {
 break;
 }
-if ((this.maxAttributes != -1) && (this.attributes.F() >= this.maxAttributes))
+if ((this.maxAttributes != -1) && (this.attributes.Size() >= this.maxAttributes))
 {
 continue;
 }
@@ -1716,13 +1716,13 @@ i += 1;
 public DirectoryAttribute GetAttribute(int index)
 {
 this.CheckAttributeIndex(index);
-return (DirectoryAttribute) this.attributes.i(index);
+return (DirectoryAttribute) this.attributes.Get(index);
 }
 
 internal void CheckAttributeIndex(int index)
 {
 // Valid indexes are 0 to count - 1. Anything else throws code 202.
-if ((index < 0) || (index >= this.attributes.F()))
+if ((index < 0) || (index >= this.attributes.Size()))
 {
 throw new CodedException(202, "Invalid LDAPAttributeIndex.");
 }
@@ -1743,7 +1743,7 @@ return this.attributes;
 /// <returns>Number of attributes.</returns>
 public int GetAttributeCount()
 {
-return this.attributes.F();
+return this.attributes.Size();
 }
 
 private void SetAttributeCount(int count)
@@ -1753,7 +1753,7 @@ if (count < 0)
 {
 throw new CodedException(202, "Invalid LDAPAttributeCount.");
 }
-this.attributes.r(count);
+this.attributes.SetCount(count);
 }
 
 /// <summary>
@@ -1773,7 +1773,7 @@ this.attributes.Add(attribute);
 /// <param name="index">An attribute index.</param>
 public void RemoveAttribute(int index)
 {
-this.attributes.ll(index);
+this.attributes.RemoveAt(index);
 }
 
 /// <summary>
@@ -1784,18 +1784,18 @@ this.attributes.ll(index);
 public StringValue GetReference(int index)
 {
 this.CheckReferenceIndex(index);
-return (StringValue) this.references.i(index);
+return (StringValue) this.references.Get(index);
 }
 
 internal void CheckReferenceIndex(int index)
 {
-if ((index < 0) || (index >= this.references.F()))
+if ((index < 0) || (index >= this.references.Size()))
 {
 throw new CodedException(202, "Invalid LDAPReferenceIndex.");
 }
-else if (this.references.i(index) == null)
+else if (this.references.Get(index) == null)
 {
-this.references.k(new StringValue(), index);
+this.references.Put(new StringValue(), index);
 }
 }
 
@@ -1814,7 +1814,7 @@ return this.references;
 /// <returns>Number of search references.</returns>
 public int GetReferenceCount()
 {
-return this.references.F();
+return this.references.Size();
 }
 
 /// <summary>
@@ -2068,7 +2068,7 @@ PathSplitter tokens = new PathSplitter(text);
 Base64Codec codec = new Base64Codec(null, ((AuthenticatorSettings) this).a);
 codec.SetFormat(8);
 // Parsing replaces the existing lists.
-oids.r(0);
+oids.SetCount(0);
 values.r(0);
 while (tokens.j())
 {
@@ -2081,7 +2081,7 @@ codec.SetEncoded(StringUtil2.GetLatin1Bytes(tokens.F()));
 codec.Perform(1);
 value = codec.GetPlain();
 }
-oids.k(StringUtil2.GetLatin1Bytes(oid));
+oids.Put(StringUtil2.GetLatin1Bytes(oid));
 values.k(value);
 }
 }
@@ -2095,7 +2095,7 @@ TextBuffer2 text = new TextBuffer2();
 Base64Codec codec = new Base64Codec(null, ((AuthenticatorSettings) this).a);
 codec.SetFormat(8);
 int i = 0;
-while(i < oids.F())
+while(i < oids.Size())
 {
 codec.SetPlain((byte[]) values.i(i));
 codec.Perform(2);
@@ -2103,7 +2103,7 @@ if (i > 0)
 {
 text.Append(' ');
 }
-text.Append(StringUtil2.ToLatin1String((byte[]) oids.i(i)));
+text.Append(StringUtil2.ToLatin1String((byte[]) oids.Get(i)));
 text.Append(' ');
 byte[] encoded = codec.GetEncoded();
 // An empty value is written as "-" so the OID and value tokens stay paired.
@@ -2411,8 +2411,8 @@ i += 1;
 continue;
 }
 }
-this.responseControlOids.k(oid);
-this.responseControlValues.k(controlValue);
+this.responseControlOids.Put(oid);
+this.responseControlValues.Put(controlValue);
 }
 catch (CodedException)
 {

@@ -204,7 +204,7 @@ namespace App.Messaging
 				}
 				MultipartMessage alternative = null;
 				MultipartMessage message = new MultipartMessage(null, ((AuthenticatorSettings)this).a);
-				int num = 1 + inlineImages.F() + attachments.F() + resources.F();
+				int num = 1 + inlineImages.Size() + attachments.Size() + resources.Size();
 				if (num == 1 && htmlBody.Length == 0)
 				{
 					Pq(textBody.ToString());
@@ -279,7 +279,7 @@ namespace App.Messaging
 						{
 							message.SetContentType(outerContentType);
 						}
-						else if (inlineImages.F() > 0)
+						else if (inlineImages.Size() > 0)
 						{
 							message.SetContentType("multipart/related");
 						}
@@ -288,14 +288,14 @@ namespace App.Messaging
 							message.SetContentType("multipart/mixed");
 						}
 						int partIndex = 1;
-						for (int j = 0; j < inlineImages.F(); j++)
+						for (int j = 0; j < inlineImages.Size(); j++)
 						{
 							string text2 = GetInlineImage(j).p();
 							text2 = ResolvePath(text2);
 							byte[] array = GetInlineImage(j).F();
 							if (array != null && array.Length != 0)
 							{
-								message.SetPartBodyBytes(partIndex, ((InlineImage)inlineImages.i(j)).F());
+								message.SetPartBodyBytes(partIndex, ((InlineImage)inlineImages.Get(j)).F());
 								message.SetPartContentType(partIndex, "image/bmp");
 							}
 							else
@@ -311,15 +311,15 @@ namespace App.Messaging
 						for (int k = 0; k < GetAttachmentCount(); k++)
 						{
 							ObjectList parts = message.GetParts();
-							AttachmentPart attachment = (AttachmentPart)attachments.s(k);
+							AttachmentPart attachment = (AttachmentPart)attachments.Get(k);
 							if (overrideFilename)
 							{
 								attachment.SetFileName(attachment.GetName());
 							}
-							parts.k(attachment, partIndex);
+							parts.Put(attachment, partIndex);
 							partIndex++;
 						}
-						for (int index = 0; index < resources.F(); index++)
+						for (int index = 0; index < resources.Size(); index++)
 						{
 							string text4 = GetResourceFileName(index);
 							string text5 = GetResourceContentId(index, text4);
@@ -477,9 +477,9 @@ namespace App.Messaging
 				int num = request.GetIndex();
 				if (request.IsRead())
 				{
-					return ((AttachmentPart)attachments.s(num)).GetContentType();
+					return ((AttachmentPart)attachments.Get(num)).GetContentType();
 				}
-				((AttachmentPart)attachments.s(num)).SetContentType(request.GetRawValue());
+				((AttachmentPart)attachments.Get(num)).SetContentType(request.GetRawValue());
 			}
 			else if (request.IsNamed("MessageTextEncoding"))
 			{
@@ -510,9 +510,9 @@ namespace App.Messaging
 				int num2 = request.GetIndex();
 				if (request.IsRead())
 				{
-					return ((AttachmentPart)attachments.s(num2)).GetEncodingIndex() + "";
+					return ((AttachmentPart)attachments.Get(num2)).GetEncodingIndex() + "";
 				}
-				((AttachmentPart)attachments.s(num2)).SetEncodingIndex(request.GetInt());
+				((AttachmentPart)attachments.Get(num2)).SetEncodingIndex(request.GetInt());
 			}
 			return "";
 		}
@@ -545,18 +545,18 @@ namespace App.Messaging
 		public AttachmentPart GetAttachment(int index)
 		{
 			EnsureAttachment(index);
-			return (AttachmentPart)attachments.i(index);
+			return (AttachmentPart)attachments.Get(index);
 		}
 
 		internal void EnsureAttachment(int index)
 		{
-			if (index < 0 || index >= attachments.F())
+			if (index < 0 || index >= attachments.Size())
 			{
 				throw new CodedException(202, "Invalid AttachmentIndex.");
 			}
-			if (attachments.i(index) == null)
+			if (attachments.Get(index) == null)
 			{
-				attachments.k(new AttachmentPart(), index);
+				attachments.Put(new AttachmentPart(), index);
 			}
 		}
 
@@ -566,14 +566,14 @@ namespace App.Messaging
 		/// <returns>An integer representing the number of attachments.</returns>
 		public int GetAttachmentCount()
 		{
-			return attachments.F();
+			return attachments.Size();
 		}
 
 		private void SetAttachmentCount(int count)
 		{
 			if (count >= 0)
 			{
-				attachments.r(count);
+				attachments.SetCount(count);
 			}
 		}
 
@@ -694,18 +694,18 @@ namespace App.Messaging
 		public InlineImage GetInlineImage(int index)
 		{
 			EnsureInlineImage(index);
-			return (InlineImage)inlineImages.i(index);
+			return (InlineImage)inlineImages.Get(index);
 		}
 
 		internal void EnsureInlineImage(int index)
 		{
-			if (index < 0 || index >= inlineImages.F())
+			if (index < 0 || index >= inlineImages.Size())
 			{
 				throw new CodedException(202, "Inavlid ImageIndex.");
 			}
-			if (inlineImages.i(index) == null)
+			if (inlineImages.Get(index) == null)
 			{
-				inlineImages.k(new InlineImage(), index);
+				inlineImages.Put(new InlineImage(), index);
 			}
 		}
 
@@ -788,9 +788,9 @@ namespace App.Messaging
 
 		private int FindResource(string fileName, ObjectList list)
 		{
-			for (int i = 0; i < list.F(); i++)
+			for (int i = 0; i < list.Size(); i++)
 			{
-				if (((ResourceItem)list.i(i)).x().Equals(fileName))
+				if (((ResourceItem)list.Get(i)).x().Equals(fileName))
 				{
 					return i;
 				}
@@ -801,7 +801,7 @@ namespace App.Messaging
 		private string GetOrAddContentId(int index, ObjectList list, string fileName)
 		{
 			fileName = StringUtil2.Decode(3, fileName);
-			if (index == -1 || index >= list.F())
+			if (index == -1 || index >= list.Size())
 			{
 				index = FindResource(fileName, list);
 			}
@@ -820,12 +820,12 @@ namespace App.Messaging
 				{
 					list.Add(new InlineImage(fileName, MakeContentId(fileName), "application/binary"));
 				}
-				index = list.F() - 1;
+				index = list.Size() - 1;
 			}
-			string text2 = ((InlineImage)list.i(index)).B();
+			string text2 = ((InlineImage)list.Get(index)).B();
 			if (text2 == null)
 			{
-				((InlineImage)list.i(index)).H(text2 = MakeContentId(fileName));
+				((InlineImage)list.Get(index)).H(text2 = MakeContentId(fileName));
 			}
 			return text2;
 		}
@@ -842,12 +842,12 @@ namespace App.Messaging
 
 		private string GetResourceFileName(int index)
 		{
-			return ((ResourceItem)resources.i(index)).x();
+			return ((ResourceItem)resources.Get(index)).x();
 		}
 
 		private string GetResourceContentType(int index)
 		{
-			return ((ResourceItem)resources.i(index)).F();
+			return ((ResourceItem)resources.Get(index)).F();
 		}
 
 		/// <summary>

@@ -17,8 +17,8 @@ namespace App.Messaging
         private string charsetName, language;
 
         static MimeCodec() {
-            DefaultCharsets.k("");
-            DefaultCharsets.k(StringUtil2.UsAscii);
+            DefaultCharsets.Put("");
+            DefaultCharsets.Put(StringUtil2.UsAscii);
         }
 
         /// <summary>
@@ -60,17 +60,17 @@ namespace App.Messaging
                 case 0:
                     // In mode 0 both fields are null, which the getters report as empty strings.
                     language = charsetName = null;
-                    charsets.k("");
-                    charsets.k(StringUtil2.UsAscii);
+                    charsets.Put("");
+                    charsets.Put(StringUtil2.UsAscii);
                     break;
                 case 1:
                     // In mode 1 the language comes from StringUtil2.Iso2022Jp and is also added as a third
                     // known charset.
                     language = StringUtil2.Iso2022Jp;
                     charsetName = "";
-                    charsets.k("");
-                    charsets.k(StringUtil2.UsAscii);
-                    charsets.k(StringUtil2.Iso2022Jp);
+                    charsets.Put("");
+                    charsets.Put(StringUtil2.UsAscii);
+                    charsets.Put(StringUtil2.Iso2022Jp);
                     break;
             }
         }

@@ -124,8 +124,8 @@ namespace App.Messaging {
 		public void ParseDispositionParams(string text) {
 			this.DispositionParams = "";
 			ObjectList parameters = ContentTypeParam.ParseList(text);
-			for (int index = 0; index < parameters.F(); index++) {
-				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
+			for (int index = 0; index < parameters.Size(); index++) {
+				ContentTypeParam parameter = (ContentTypeParam)parameters.Get(index);
 				if (parameter.HasName("filename")) {
 					this.FileName = HeaderParser.Unfold(parameter.GetValue());
 					this.FileName = this.SanitizeIfRequired(this.FileName);
@@ -198,8 +198,8 @@ namespace App.Messaging {
 			this.ContentTypeParams = "";
 			this.Charset = "";
 			ObjectList parameters = ContentTypeParam.ParseList(text);
-			for (int index = 0; index < parameters.F(); index++) {
-				ContentTypeParam parameter = (ContentTypeParam)parameters.i(index);
+			for (int index = 0; index < parameters.Size(); index++) {
+				ContentTypeParam parameter = (ContentTypeParam)parameters.Get(index);
 				if (parameter.HasName("name")) {
 					this.Name = HeaderParser.Unfold(parameter.GetValue());
 				}
@@ -283,8 +283,8 @@ namespace App.Messaging {
 		public void ApplyHeadersFiltered(ObjectList headers, bool apply, bool keepMimeVersion) {
 			this.IgnoredHeaders.Clear();
 			this.Headers.Clear();
-			for (int index = 0; index < headers.F(); index++) {
-				CertificateEntry2 header = (CertificateEntry2)headers.i(index);
+			for (int index = 0; index < headers.Size(); index++) {
+				CertificateEntry2 header = (CertificateEntry2)headers.Get(index);
 				bool keep = true;
 				if (header.NameEquals("Content-Type")) {
 					if (apply) {
@@ -313,12 +313,12 @@ namespace App.Messaging {
 					this.Headers.Add(header);
 				}
 				else {
-					this.IgnoredHeaders.k((object)header);
+					this.IgnoredHeaders.Put((object)header);
 				}
 			}
 		}
 		public ObjectList GetHeaders() {
-			if (this.Headers.F() == 0) {
+			if (this.Headers.Size() == 0) {
 				this.BuildHeaders();
 			}
 			return this.Headers;
@@ -495,7 +495,7 @@ namespace App.Messaging {
 			this.Headers.Clear();
 			string contentId = this.GetContentId();
 			if (contentId.Length > 0) {
-				this.Headers.k((object)new CertificateEntry2("Content-Id", contentId));
+				this.Headers.Put((object)new CertificateEntry2("Content-Id", contentId));
 			}
 			string disposition = this.GetContentDisposition();
 			if (disposition.Length > 0) {
@@ -503,7 +503,7 @@ namespace App.Messaging {
 				if (dispositionValue.Length > 0) {
 					disposition = disposition + "; " + dispositionValue;
 				}
-				this.Headers.k((object)new CertificateEntry2("Content-Disposition", disposition));
+				this.Headers.Put((object)new CertificateEntry2("Content-Disposition", disposition));
 			}
 			string contentType = this.GetContentType();
 			if (contentType.Length > 0) {
@@ -511,15 +511,15 @@ namespace App.Messaging {
 				if (contentTypeValue.Length > 0) {
 					contentType = contentType + "; " + contentTypeValue;
 				}
-				this.Headers.k((object)new CertificateEntry2("Content-Type", contentType));
+				this.Headers.Put((object)new CertificateEntry2("Content-Type", contentType));
 			}
 			string transferEncoding = this.GetTransferEncoding();
 			if (transferEncoding.Length > 0) {
-				this.Headers.k((object)new CertificateEntry2("Content-Transfer-Encoding", transferEncoding));
+				this.Headers.Put((object)new CertificateEntry2("Content-Transfer-Encoding", transferEncoding));
 			}
-			for (int index = 0; index < this.IgnoredHeaders.F(); index++) {
-				CertificateEntry2 header = (CertificateEntry2)this.IgnoredHeaders.i(index);
-				this.Headers.k((object)header);
+			for (int index = 0; index < this.IgnoredHeaders.Size(); index++) {
+				CertificateEntry2 header = (CertificateEntry2)this.IgnoredHeaders.Get(index);
+				this.Headers.Put((object)header);
 			}
 		}
 		public ByteStream GetContentSource() {

@@ -122,7 +122,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 	public FormVariable GetFormVariable(int index)
 	{
 		EncodeGsm7Char(index);
-		return (FormVariable)m_formVars.i(index);
+		return (FormVariable)m_formVars.Get(index);
 	}
 
 
@@ -132,13 +132,13 @@ internal sealed class MultipartFormSender : HttpRequester2
 	/// </summary>
 	internal void EncodeGsm7Char(int index) 
 	{
-		if ( (index < 0) || ( index >= m_formVars.F()) ) 
+		if ( (index < 0) || ( index >= m_formVars.Size()) ) 
 		{
 			throw new CodedException(202,"Invalid FormVarIndex.");
 		}
-		if (m_formVars.i(index) == null)
+		if (m_formVars.Get(index) == null)
 		{
-			m_formVars.k(new FormVariable(), index);
+			m_formVars.Put(new FormVariable(), index);
 		}
 	}
 
@@ -150,7 +150,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 
 	public int FormVariableCount() 
 	{
-		return m_formVars.F();
+		return m_formVars.Size();
 	}
 
 	/// <summary>
@@ -162,7 +162,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 		{
 			throw new CodedException(202,"Invalid FormVarCount.");
 		}
-		m_formVars.r(newCount);
+		m_formVars.SetCount(newCount);
 	}
 
 	public void AddFormVariable(FormVariable newVar) 
@@ -172,7 +172,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 
 	public void RemoveFormVariable(int index) 
 	{
-		m_formVars.ll(index);
+		m_formVars.RemoveAt(index);
 	}
 
 	/// <summary>
@@ -181,19 +181,19 @@ internal sealed class MultipartFormSender : HttpRequester2
 	public FormDataPart GetFileVariable(int index)
 	{
 		EnsureFileVariable(index);
-		return (FormDataPart)m_fileVars.i(index);
+		return (FormDataPart)m_fileVars.Get(index);
 	}
 
 
 	internal void EnsureFileVariable(int index) 
 	{
-		if ( (index < 0) || ( index >= m_fileVars.F()) ) 
+		if ( (index < 0) || ( index >= m_fileVars.Size()) ) 
 		{
 			throw new CodedException(202,"Invalid FileVarIndex.");
 		}
-		if (m_fileVars.i(index) == null)
+		if (m_fileVars.Get(index) == null)
 		{
-			m_fileVars.k(new FormDataPart(), index);
+			m_fileVars.Put(new FormDataPart(), index);
 		}
 	}
 
@@ -205,7 +205,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 
 	public int GetContentKeyAlias() 
 	{
-		return m_fileVars.F();
+		return m_fileVars.Size();
 	}
 
 	/// <summary>
@@ -219,9 +219,9 @@ internal sealed class MultipartFormSender : HttpRequester2
 			throw new CodedException(202,"Invalid FileVarCount.");
 		}
 
-		if (newCount > m_fileVars.F())
+		if (newCount > m_fileVars.Size())
 		{
-			for (int i = m_fileVars.F(); i < newCount; i++)
+			for (int i = m_fileVars.Size(); i < newCount; i++)
 			{
 				m_fileVars.Add(new FormDataPart());
 			}
@@ -235,7 +235,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 
 	public void RemoveFileVariable(int index) 
 	{
-		m_fileVars.ll(index);
+		m_fileVars.RemoveAt(index);
 	}
 
 	public int GetTimeout2() 
@@ -305,7 +305,7 @@ internal sealed class MultipartFormSender : HttpRequester2
 			// Processing the form query clears the form list and the file list.
 			case kActionProcessFormQuery:
 				SetFormVariableCount(0);
-				m_fileVars.r(0);
+				m_fileVars.SetCount(0);
 				Perform(4);
 				return;
 			case MultipartAction:

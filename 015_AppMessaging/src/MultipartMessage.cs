@@ -276,9 +276,9 @@ namespace App.Messaging
 		{
 			maxParts = value;
 			// A limit of -1 never truncates; a smaller limit drops parts beyond it.
-			if (parts.F() > value && value != -1)
+			if (parts.Size() > value && value != -1)
 			{
-				parts.r(value);
+				parts.SetCount(value);
 			}
 		}
 		
@@ -489,12 +489,12 @@ namespace App.Messaging
 		
 				public MimePart GetPart(int index)
 		{
-			if (index < 0 || index >= parts.F())
+			if (index < 0 || index >= parts.Size())
 			{
 				throw new CodedException(202, "MIMEPart index was outside the bounds of the array.");
 			}
 			
-			return (MimePart)parts.s(index);
+			return (MimePart)parts.Get(index);
 		}
 		
 				public string GetPartName(int index)
@@ -778,7 +778,7 @@ namespace App.Messaging
 		
 				public int GetPartCount()
 		{
-			return parts.F();
+			return parts.Size();
 		}
 		
 				public void RemovePartAt(int index)
@@ -788,7 +788,7 @@ namespace App.Messaging
 				throw new CodedException(InvalidPartIndexError, "Invalid PartIdx index.");
 			}
 			
-			parts.r(index);
+			parts.SetCount(index);
 		}
 		
 		/// <summary>
@@ -818,9 +818,9 @@ namespace App.Messaging
 				ObjectList origHeaderCopy = rootPart.GetHeaders();
 				string mimeVersionSoFar = "";
 				
-				for (int vn = 0; vn < origHeaderCopy.F(); ++vn)
+				for (int vn = 0; vn < origHeaderCopy.Size(); ++vn)
 				{
-					CertificateEntry2 field = (CertificateEntry2)origHeaderCopy.i(vn);
+					CertificateEntry2 field = (CertificateEntry2)origHeaderCopy.Get(vn);
 					if (field.NameEquals("MIME-Version"))
 					{
 						mimeVersionSoFar = field.GetValue();
@@ -860,7 +860,7 @@ namespace App.Messaging
 				
 				// maxParts of -1 means no limit; otherwise parsing stops silently once the list
 				// holds maxParts parts.
-				while (maxParts == -1 || parts.F() < maxParts)
+				while (maxParts == -1 || parts.Size() < maxParts)
 				{
 					scanner.SetCheckTerminator(false);
 					scanner.SetBoundary(AuthenticatorSettings.BlankLine);
@@ -983,13 +983,13 @@ namespace App.Messaging
 				ObjectList tmpHdrs = part.GetHeaders();
 				if (!HeaderParser.ContainsHeader(tmpHdrs, "MIME-Version"))
 				{
-					tmpHdrs.Jb(new CertificateEntry2("MIME-Version","1.0"),0);
+					tmpHdrs.Insert(new CertificateEntry2("MIME-Version","1.0"),0);
 				}
 			}
 			
-			for (int i = 0; i < hdrs.F(); i++)
+			for (int i = 0; i < hdrs.Size(); i++)
 			{
-				CertificateEntry2 hdr = (CertificateEntry2)hdrs.i(i);
+				CertificateEntry2 hdr = (CertificateEntry2)hdrs.Get(i);
 				string hdrStr = hdr.GetName() + ": ";
 				if (!this.dontFoldHeaders)
 				{
@@ -1017,21 +1017,21 @@ namespace App.Messaging
 			string charset = ctd.DecodeBytes(this.headerData);
 			ObjectList headers = new ObjectList();
 			HeaderParser.ParseInto(headers, charset);
-			for (int i = 0; i < headers.F(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
-				CertificateEntry2 hdrCopy = (CertificateEntry2)headers.i(i);
+				CertificateEntry2 hdrCopy = (CertificateEntry2)headers.Get(i);
 				hdrCopy.SetValue(ctd.DecodeHeader(hdrCopy.GetValue()));
 			}
 			
-			int bodyNum = this.parts.F();
+			int bodyNum = this.parts.Size();
 			if (ReferenceEquals(part, this.rootPart))
 			{
 				bodyNum = -1;
 			}
 			
-			for (int i = 0; i < headers.F(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
-				CertificateEntry2 checkHeader = (CertificateEntry2)headers.i(i);
+				CertificateEntry2 checkHeader = (CertificateEntry2)headers.Get(i);
 				NotifyPartHeader(bodyNum, checkHeader.GetName(), StringUtil2.GetLatin1Bytes(checkHeader.GetValue()));
 			}
 			
@@ -1175,7 +1175,7 @@ namespace App.Messaging
 				WriteBytes(stream, StringUtil2.GetLatin1Bytes(hdrstring));
 			}
 			
-			if (this.parts.F() > 0)
+			if (this.parts.Size() > 0)
 			{
 				if (this.writeLeadingCrlf)
 				{
@@ -1190,12 +1190,12 @@ namespace App.Messaging
 				// Starting at 1 keeps the progress division in WritePartBody from dividing by zero
 				// when all parts are empty.
 				this.totalSize = 1;
-				for (int i = 0; i < this.parts.F(); ++i)
+				for (int i = 0; i < this.parts.Size(); ++i)
 				{
 					this.totalSize += GetPartSize(i);
 				}
 				
-				for (int i = 0; i < this.parts.F(); i++)
+				for (int i = 0; i < this.parts.Size(); i++)
 				{
 					MimePart p = this.GetPart(i);
 					WriteBytes(stream, AuthenticatorSettings.LineBreak);

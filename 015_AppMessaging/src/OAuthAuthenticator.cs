@@ -241,7 +241,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		return true;
 	  }
-	  string ak = ((NamedValue)this.parameters.s(ag)).GetValue();
+	  string ak = ((NamedValue)this.parameters.Get(ag)).GetValue();
 	  StringList al = new StringList();
 	  for (int an = 0; an < ae.Size(); ++an)
 	  {
@@ -564,15 +564,15 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		return System.String.Empty;
 	  }
-	  return ((NamedValue)this.parameters.s(ag)).GetValue();
+	  return ((NamedValue)this.parameters.Get(ag)).GetValue();
 	}
 
   private int FindParameter(string ae, bool ag)
 	{
 	  ae = ae.ToLower(CultureInfo.InvariantCulture);
-	  for (int ak = 0; ak < this.parameters.F(); ++ak)
+	  for (int ak = 0; ak < this.parameters.Size(); ++ak)
 	  {
-		NamedValue al = (NamedValue)this.parameters.s(ak);
+		NamedValue al = (NamedValue)this.parameters.Get(ak);
 		if (al.IsEnabled() == ag && al.GetName().Equals(ae))
 		{
 		  return ak;
@@ -598,7 +598,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  int ak = FindParameter(ae, true);
 	  if (ak >= 0)
 	  {
-		((NamedValue)this.parameters.s(ak)).SetValue(ag);
+		((NamedValue)this.parameters.Get(ak)).SetValue(ag);
 	  }
 	  else
 	  {
@@ -968,7 +968,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.tokenInfoNames.F();
+		  return System.String.Empty + this.tokenInfoNames.Size();
 		}
 		return "";
 	  }
@@ -977,7 +977,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.tokenInfoNames.s(ae.GetIndex());
+		  return System.String.Empty + this.tokenInfoNames.Get(ae.GetIndex());
 		}
 		return "";
 	  }
@@ -986,7 +986,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		if (ae.IsRead())
 		{
-		  return System.String.Empty + this.tokenInfoValues.s(ae.GetIndex());
+		  return System.String.Empty + this.tokenInfoValues.Get(ae.GetIndex());
 		}
 		return "";
 	  }
@@ -1850,9 +1850,9 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 		throw new CodedException(ErrorServiceResponse, "Unexpected response: " + an);
 	  }
 	  int ap;
-	  for (ap = 0; ap < this.parameters.F(); ++ap)
+	  for (ap = 0; ap < this.parameters.Size(); ++ap)
 	  {
-		NamedValue au = (NamedValue)this.parameters.s(ap);
+		NamedValue au = (NamedValue)this.parameters.Get(ap);
 		if (!au.IsEnabled())
 		{
 		  string aw = au.GetName().ToLower(CultureInfo.InvariantCulture);
@@ -1933,9 +1933,9 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		AddParameter("state", NewState());
 	  }
-	  for (int ag = 0; ag < this.parameters.F(); ++ag)
+	  for (int ag = 0; ag < this.parameters.Size(); ++ag)
 	  {
-		NamedValue ak = (NamedValue)this.parameters.s(ag);
+		NamedValue ak = (NamedValue)this.parameters.Get(ag);
 		if (ak.IsEnabled())
 		{
 		  ae.AppendUrlEncoded(ak.GetName());

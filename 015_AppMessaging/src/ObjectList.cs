@@ -4,9 +4,9 @@ using System.Collections;
 namespace App.Messaging
 {
 	/// <summary>
-	/// An object list in the manner of a vector. F, Count, Size, GetSize and GetCount give the
-	/// length; s, i, Get, GetItem, ElementAt, GetAt and ItemAt the item at an index. The index
-	/// setters that take the item first (k, Put, SetItem) replace; Jb and Insert with the item
+	/// An object list in the manner of a vector. Count, Size, GetSize and GetCount give the
+	/// length; Get, GetItem, ElementAt, GetAt and ItemAt the item at an index. The index
+	/// setters that take the item first (Put, SetItem) replace; Insert with the item
 	/// first insert.
 	/// </summary>
 	internal class ObjectList : DeviceList
@@ -20,11 +20,6 @@ namespace App.Messaging
 		}
 
 		public new int Count()
-		{
-			return base.Count;
-		}
-
-		public int F()
 		{
 			return base.Count;
 		}
@@ -47,19 +42,9 @@ namespace App.Messaging
 		/// <summary>
 		/// True when the list is empty.
 		/// </summary>
-		public bool i()
+		public bool IsEmpty()
 		{
 			return base.Count == 0;
-		}
-
-		public object s(int index)
-		{
-			return this[index];
-		}
-
-		public object i(int index)
-		{
-			return this[index];
 		}
 
 		public object Get(int index)
@@ -87,11 +72,6 @@ namespace App.Messaging
 			return this[index];
 		}
 
-		public object x()
-		{
-			return this[base.Count - 1];
-		}
-
 		public object LastItem()
 		{
 			return this[base.Count - 1];
@@ -105,11 +85,6 @@ namespace App.Messaging
 		public object GetLast()
 		{
 			return this[base.Count - 1];
-		}
-
-		public void k(object item)
-		{
-			Add(item);
 		}
 
 		public void Put(object item)
@@ -132,11 +107,6 @@ namespace App.Messaging
 			AddRange(items);
 		}
 
-		public void k(object item, int index)
-		{
-			this[index] = item;
-		}
-
 		public void Put(object item, int index)
 		{
 			this[index] = item;
@@ -145,11 +115,6 @@ namespace App.Messaging
 		public void SetItem(object item, int index)
 		{
 			this[index] = item;
-		}
-
-		public void Jb(object item, int index)
-		{
-			Insert(index, item);
 		}
 
 		public void Insert(object item, int index)
@@ -172,11 +137,6 @@ namespace App.Messaging
 			base.RemoveAt(index);
 		}
 
-		public void ll(int index)
-		{
-			RemoveAt(index);
-		}
-
 		public void RemoveItem(int index)
 		{
 			RemoveAt(index);
@@ -197,15 +157,10 @@ namespace App.Messaging
 			return Remove(entry);
 		}
 
-		public void la(object item)
-		{
-			Remove(item);
-		}
-
 		/// <summary>
 		/// Sets the length: a longer list is cut, a shorter one is filled with nulls.
 		/// </summary>
-		public void r(int size)
+		public void SetCount(int size)
 		{
 			if (size < base.Count)
 			{
@@ -215,16 +170,6 @@ namespace App.Messaging
 			{
 				base.Add(null);
 			}
-		}
-
-		public void SetCount(int size)
-		{
-			r(size);
-		}
-
-		public Array g(Type elementType)
-		{
-			return ToTypedArray(elementType);
 		}
 
 		/// <summary>

@@ -90,9 +90,9 @@ namespace App.Messaging
             if (parser.HasXPathMatch("head")) {
                 parser.ValidateXPath("head");
                 ObjectList children = parser.GetElementChildren();
-                for (int index = 0; index < children.F(); index++) {
+                for (int index = 0; index < children.Size(); index++) {
                     // Each child of head is reported as a name and its text, in document order.
-                    XmlNode2 node = (XmlNode2)children.s(index);
+                    XmlNode2 node = (XmlNode2)children.Get(index);
                     NotifyHeader(node.GetName(), node.GetText());
                 }
                 parser.ValidateXPath("..");

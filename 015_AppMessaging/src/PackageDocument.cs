@@ -389,9 +389,9 @@ namespace App.Messaging
         /// </summary>
         public string FindRelationshipTarget(string type)
         {
-            for (int index = 0; index < relationships.F(); index++)
+            for (int index = 0; index < relationships.Size(); index++)
             {
-                PackageRelationship relationship = (PackageRelationship)relationships.s(index);
+                PackageRelationship relationship = (PackageRelationship)relationships.Get(index);
                 if (type.Equals(relationship.GetType()))
                 {
                     return relationship.GetTarget();
@@ -464,7 +464,7 @@ namespace App.Messaging
                 {
                     if (segment.Equals(".."))
                     {
-                        parts.ll(parts.F() - 1);
+                        parts.RemoveAt(parts.Size() - 1);
                     }
                     else
                     {
@@ -473,9 +473,9 @@ namespace App.Messaging
                 }
             }
             builder = new TextBuffer2();
-            for (int index = 0; index < parts.F(); index++)
+            for (int index = 0; index < parts.Size(); index++)
             {
-                builder.Append('/').Append(parts.i(index).ToString());
+                builder.Append('/').Append(parts.Get(index).ToString());
             }
             return builder.ToString();
         }
@@ -516,9 +516,9 @@ namespace App.Messaging
 
         private PackageProperty FindProperty(string name, string namespaceUri)
         {
-            for (int index = 0; index < this.properties.F(); index++)
+            for (int index = 0; index < this.properties.Size(); index++)
             {
-                PackageProperty property = (PackageProperty)this.properties.s(index);
+                PackageProperty property = (PackageProperty)this.properties.Get(index);
                 if (StringUtil2.EqualsIgnoreCase(name, property.GetName()) && property.GetNamespaceUri().Equals(namespaceUri))
                 {
                     return property;
@@ -541,9 +541,9 @@ namespace App.Messaging
                 extension = StringUtil2.Substring(path, dot + 1);
             }
             string contentType = "";
-            for (int index = 0; index < contentTypes.F(); index++)
+            for (int index = 0; index < contentTypes.Size(); index++)
             {
-                ContentTypeEntry entry = (ContentTypeEntry)contentTypes.s(index);
+                ContentTypeEntry entry = (ContentTypeEntry)contentTypes.Get(index);
                 if (contentType.Length == 0 && !entry.p())
                 {
                     if (StringUtil2.EqualsIgnoreCase(extension, entry.H()))
@@ -567,9 +567,9 @@ namespace App.Messaging
         private void LoadProperties()
         {
             this.properties = new ObjectList();
-            for (int index = 0; index < relationships.F(); index++)
+            for (int index = 0; index < relationships.Size(); index++)
             {
-                PackageRelationship relationship = (PackageRelationship)relationships.s(index);
+                PackageRelationship relationship = (PackageRelationship)relationships.Get(index);
                 if (this.IsPropertiesRelationship(relationship))
                 {
                     this.LoadPropertiesPart(relationship);
@@ -616,13 +616,13 @@ namespace App.Messaging
         private void CollectRelationships(string relsPath, ObjectList result)
         {
             ObjectList found = this.ReadRelationships(relsPath);
-            for (int index = 0; index < found.F(); index++)
+            for (int index = 0; index < found.Size(); index++)
             {
-                PackageRelationship relationship = (PackageRelationship)found.s(index);
+                PackageRelationship relationship = (PackageRelationship)found.Get(index);
                 bool seen = false;
-                for (int prior = 0; prior < result.F(); prior++)
+                for (int prior = 0; prior < result.Size(); prior++)
                 {
-                    if (relationship.GetTarget().Equals(((PackageRelationship)result.s(prior)).GetTarget()))
+                    if (relationship.GetTarget().Equals(((PackageRelationship)result.Get(prior)).GetTarget()))
                     {
                         seen = true;
                         break;
@@ -799,9 +799,9 @@ namespace App.Messaging
         private IEntryMetadata FindEntry(string entryName)
         {
             ObjectList entries = archive.GetEntries();
-            for (int index = 0; index < entries.F(); index++)
+            for (int index = 0; index < entries.Size(); index++)
             {
-                IEntryMetadata entry = (IEntryMetadata)entries.s(index);
+                IEntryMetadata entry = (IEntryMetadata)entries.Get(index);
                 if (entryName.Equals(entry.i()))
                 {
                     return entry;

@@ -27,9 +27,9 @@ namespace App.Messaging
         internal PackageRelationship(XmlNode2 node, string basePath)
         {
             // 初期化処理を行います。
-            for (int i = 0; i < node.namespaces.F(); i++)
+            for (int i = 0; i < node.namespaces.Size(); i++)
             {
-                XmlAttribute2 attribute = (XmlAttribute2)(node.namespaces.s(i));
+                XmlAttribute2 attribute = (XmlAttribute2)(node.namespaces.Get(i));
                 if (attribute.GetLocalName().Equals("Id"))
                 {
                     this.id = attribute.GetRawValue();

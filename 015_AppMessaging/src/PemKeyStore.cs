@@ -29,7 +29,7 @@ namespace App.Messaging {
 			if (StringUtil2.IsNullOrEmpty(text)) {
 				return;
 			}
-			int entryCount = this.Entries.F();
+			int entryCount = this.Entries.Size();
 			MatchEnumerator match = KeyCodec.PemBlockRegex.Match(text);
 			if (match.HasMatch()) {
 				do {
@@ -105,11 +105,11 @@ namespace App.Messaging {
 					parser.WriteText(text);
 					ObjectList keys = new ObjectList();
 					ReadXmlKeys(parser.DocumentRoot, this.Password, Entries, keys);
-					if (Entries.F() <= 0 && keys.F() <= 0) {
+					if (Entries.Size() <= 0 && keys.Size() <= 0) {
 						throw new CodedException(271, "Cannot open certificate store: XML encoding method is unknown.");
 					}
-					if (keys.F() > 0) {
-						this.Key = (KeyParameterBase)keys.s(0);
+					if (keys.Size() > 0) {
+						this.Key = (KeyParameterBase)keys.Get(0);
 					}
 				}
 				else {
@@ -141,7 +141,7 @@ namespace App.Messaging {
 				string message = "Cannot open certificate store: could not read store data.";
 				throw new CodedException(271, message);
 			}
-			if (Entries.F() == entryCount && Key != null && Key.GetPrivateKey() != null) {
+			if (Entries.Size() == entryCount && Key != null && Key.GetPrivateKey() != null) {
 				CertificateEntry generated = new CertificateEntry();
 				generated.Certificate = CreateCertificateForKey(Key);
 				StringUtil2.ToBase64(GetCertificateData(generated.Certificate));
@@ -795,8 +795,8 @@ namespace App.Messaging {
 		}
 		protected internal virtual DocumentInfo FindCertificate(string issuerName, string serialNumber, string subject, byte[] encoded) {
 			CertificateEntry found = null;
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				if (issuerName.Length > 0 && serialNumber.Length > 0) {
 					string issuer = GetIssuerName(entry.Certificate);
 					string serial = GetKeyIdentifier(entry.Certificate);
@@ -961,8 +961,8 @@ namespace App.Messaging {
 				return Key.GetPublicKey();
 			}
 			CertificateEntry found = null;
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				if (subject.Equals("*")) {
 					found = entry;
 				}
@@ -989,8 +989,8 @@ namespace App.Messaging {
 		}
 		public virtual string GetPublicKeyPem(string subject, byte[] encoded) {
 			CertificateEntry found = null;
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				if (subject.Equals("*")) {
 					found = entry;
 				}
@@ -1093,7 +1093,7 @@ namespace App.Messaging {
 		}
 		public virtual int GetKeyType() {
 			if (this.Key == null) {
-				if (this.Entries.F() > 0) {
+				if (this.Entries.Size() > 0) {
 					return -1;
 				}
 				return 0;
@@ -1103,20 +1103,20 @@ namespace App.Messaging {
 		public virtual CertificateHolder[] GetCertificateChain(string alias) {
 			ObjectList chain = new ObjectList();
 			CertificateChoice certificate = null;
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				if (entry.Alias.Equals(alias)) {
 					certificate = entry.Certificate;
 				}
 			}
-			if (certificate == null && this.Entries.F() > 0) {
-				certificate = ((CertificateEntry)this.Entries.s(0)).Certificate;
+			if (certificate == null && this.Entries.Size() > 0) {
+				certificate = ((CertificateEntry)this.Entries.Get(0)).Certificate;
 			}
 			if (certificate != null) {
 				chain.Add(new CertificateHolder(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE")));
 				AddIssuerChain(certificate, chain);
 			}
-			return (CertificateHolder[])chain.g(typeof (CertificateHolder));
+			return (CertificateHolder[])chain.ToTypedArray(typeof (CertificateHolder));
 		}
 		private void AddIssuerChain(CertificateChoice certificate, ObjectList chain) {
 			string subject = GetSubjectName(certificate);
@@ -1124,8 +1124,8 @@ namespace App.Messaging {
 			if (subject.Equals(issuer)) {
 				return;
 			}
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateEntry entry = (CertificateEntry)this.Entries.s(index);
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				string entrySubject = GetSubjectName(entry.Certificate);
 				if (issuer.Equals(entrySubject)) {
 					CertificateHolder holder = new CertificateHolder(StringUtil2.ToPem(GetCertificateData(entry.Certificate), "CERTIFICATE"));
@@ -1142,8 +1142,8 @@ namespace App.Messaging {
 			}
 		}
 		public virtual void ExportCertificates(CertificateProvider provider) {
-			for (int index = 0; index < this.Entries.F(); index++) {
-				CertificateChoice certificate = ((CertificateEntry)this.Entries.s(index)).Certificate;
+			for (int index = 0; index < this.Entries.Size(); index++) {
+				CertificateChoice certificate = ((CertificateEntry)this.Entries.Get(index)).Certificate;
 				provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), false);
 			}
 		}

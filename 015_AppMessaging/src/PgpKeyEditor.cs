@@ -385,7 +385,7 @@ namespace App.Messaging {
             if (this.HasSecretKey()) {
                 rings.Add(GetSecretKeyRing());
             }
-            if (rings.F() <= 0) {
+            if (rings.Size() <= 0) {
                 return;
             }
             PgpKeyRing.EncodeKeyRings(rings, buffer);
@@ -601,8 +601,8 @@ namespace App.Messaging {
             ByteBuffer2 created = new ByteBuffer2();
             ByteBuffer2 flags = new ByteBuffer2();
             ObjectList subkeys = GetKeyRing(true).GetUserIds();
-            for (int i = 0; i < subkeys.F(); i++) {
-                PgpSubkey subkey = (PgpSubkey)subkeys.s(i);
+            for (int i = 0; i < subkeys.Size(); i++) {
+                PgpSubkey subkey = (PgpSubkey)subkeys.Get(i);
                 long creationTime = subkey.GetKeyCreationTime();
                 date.Reset();
                 created.Reset();
@@ -628,10 +628,10 @@ namespace App.Messaging {
             PgpKeyRing ring = GetKeyRing(false);
             ObjectList revocations = ring.GetDirectSignatures();
             ObjectList identities;
-            for (int i = 0; i < revocations.F(); i++) {
+            for (int i = 0; i < revocations.Size(); i++) {
                 keyText.Reset();
                 idText.Reset();
-                KeyRevocationInfo revocation = (KeyRevocationInfo)revocations.s(i);
+                KeyRevocationInfo revocation = (KeyRevocationInfo)revocations.Get(i);
                 PgpKeyEditor issuer = monitor.OpenSession(revocation.GetRevocationDetails());
                 if (issuer == null && keyring != null) {
                     issuer = GetKeyRingByUserId(revocation.GetRevocationDetails());
@@ -658,8 +658,8 @@ namespace App.Messaging {
                 monitor.OnKeyDetails(keyText.GetText(), idText.GetText(), keyText.GetText(), PgpHelper.GetPublicKeyName(revocation.GetRevocationVersion()), PgpHelper.GetHashName(revocation.GetRevocationHashAlgorithm()), date.GetText(), revocation.GetRevocationType(), revocation.GetRevocationStatus());
             }
             identities = ring.GetIdentities();
-            for (int i = 0; i < identities.F(); i++) {
-                UserIdentity identity = (UserIdentity)identities.s(i);
+            for (int i = 0; i < identities.Size(); i++) {
+                UserIdentity identity = (UserIdentity)identities.Get(i);
                 string userId = identity.GetUserIdString();
                 if (identity.HasSignature()) {
                     idText.Reset();

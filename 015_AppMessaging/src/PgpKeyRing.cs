@@ -63,7 +63,7 @@ namespace App.Messaging {
         /// </summary>
         public void WriteKeyId(ByteBuffer2 output) {
             if (this.primaryKey.IsSubpacket() == 4) {
-                PgpHelper.AppendCreationTime(((UserIdentity) (this.userIds.s(0))).GetSignatureType(), this.primaryKey.MarkDirty(), output);
+                PgpHelper.AppendCreationTime(((UserIdentity) (this.userIds.Get(0))).GetSignatureType(), this.primaryKey.MarkDirty(), output);
             }
             else if (this.primaryKey.IsSubpacket() == 3) {
                 PgpHelper.AppendCreationTime(PgpHelper.DaysToSeconds(this.primaryKey.GetExpirationDays()), this.primaryKey.MarkDirty(), output);
@@ -90,7 +90,7 @@ namespace App.Messaging {
             ByteBuffer2 buffer = new ByteBuffer2();
             // With no primary key the stored revocation details are written.
             if (this.IsPrimaryAbsentRevoked()) {
-                KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.s(this.FindRevocationIndex()));
+                KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.Get(this.FindRevocationIndex()));
                 output.SetText(revocation.GetRevocationDetails());
             }
             else {
@@ -126,16 +126,16 @@ namespace App.Messaging {
         /// The first user id's flags are ORed with every subkey binding's flags.
         /// </summary>
         public int GetCombinedKeyFlags() {
-            int flags = ((UserIdentity) (this.userIds.s(0))).GetSignatureAlgorithm();
-            for (int i = 0; i < this.subkeys.F(); i++) {
-                PgpSubkey subkey = (PgpSubkey) (this.subkeys.s(i));
+            int flags = ((UserIdentity) (this.userIds.Get(0))).GetSignatureAlgorithm();
+            for (int i = 0; i < this.subkeys.Size(); i++) {
+                PgpSubkey subkey = (PgpSubkey) (this.subkeys.Get(i));
                 flags |= subkey.GetBindingAlgorithm();
             }
             return flags;
         }
 
         public int GetPrimaryUsage() {
-            return ((UserIdentity) (this.userIds.s(0))).GetSignatureExpiry();
+            return ((UserIdentity) (this.userIds.Get(0))).GetSignatureExpiry();
         }
 
         public void WritePrimaryUserId(ByteBuffer2 output) {
@@ -144,15 +144,15 @@ namespace App.Messaging {
         }
 
         public void WriteFirstIdentityName(ByteBuffer2 output) {
-            ((UserIdentity) (this.userIds.s(0))).WriteHashPreferences(output);
+            ((UserIdentity) (this.userIds.Get(0))).WriteHashPreferences(output);
         }
 
         public void WriteFirstIdentityMeta(ByteBuffer2 output) {
-            ((UserIdentity) (this.userIds.s(0))).WriteCipherPreferences(output);
+            ((UserIdentity) (this.userIds.Get(0))).WriteCipherPreferences(output);
         }
 
         public void WriteFirstIdentityFlags(ByteBuffer2 output) {
-            ((UserIdentity) (this.userIds.s(0))).WriteCompressionPreferences(output);
+            ((UserIdentity) (this.userIds.Get(0))).WriteCompressionPreferences(output);
         }
 
         /// <summary>
@@ -160,8 +160,8 @@ namespace App.Messaging {
         /// </summary>
         public void WriteUserIds(ByteBuffer2 output) {
             ByteBuffer2 buffer = new ByteBuffer2();
-            for (int i = 0; i < this.revocations.F(); i++) {
-                KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.s(i));
+            for (int i = 0; i < this.revocations.Size(); i++) {
+                KeyRevocationInfo revocation = (KeyRevocationInfo) (this.revocations.Get(i));
                 if (!revocation.IsKeyRevocation()) {
                     if (output.CountBytes() > 0) {
                         output.AppendString(", ");
@@ -184,7 +184,7 @@ namespace App.Messaging {
             if (!this.IsRevoked()) {
                 return 0;
             }
-            return ((KeyRevocationInfo) (this.revocations.s(this.FindRevocationIndex()))).GetRevocationKeyId();
+            return ((KeyRevocationInfo) (this.revocations.Get(this.FindRevocationIndex()))).GetRevocationKeyId();
         }
 
         public void WriteRevocationReason(ByteBuffer2 output) {
@@ -193,7 +193,7 @@ namespace App.Messaging {
             if (!this.IsRevoked()) {
                 return;
             }
-            ((KeyRevocationInfo) (this.revocations.s(this.FindRevocationIndex()))).WriteRevocationKey(output);
+            ((KeyRevocationInfo) (this.revocations.Get(this.FindRevocationIndex()))).WriteRevocationKey(output);
         }
 
         public ObjectList GetUserIds() {
@@ -217,20 +217,20 @@ namespace App.Messaging {
             target.primaryKey = new PublicKeyPacket();
             ((PublicKeyPacket) (target.primaryKey)).SetBody(((PgpPacket) (this.primaryKey)).GetBody(), this.primaryKey.GetBodyLength2());
             try {
-                for (int i = 0; i < this.subkeys.F(); i++) {
-                    PgpSubkey source = (PgpSubkey) (this.subkeys.s(i));
+                for (int i = 0; i < this.subkeys.Size(); i++) {
+                    PgpSubkey source = (PgpSubkey) (this.subkeys.Get(i));
                     PgpSubkey copy = new PgpSubkey();
                     source.CopyTo(copy, true);
                     target.subkeys.Add(copy);
                 }
-                for (int i = 0; i < this.userIds.F(); i++) {
-                    target.userIds.Add(((UserIdentity) (this.userIds.s(i))).Clone());
+                for (int i = 0; i < this.userIds.Size(); i++) {
+                    target.userIds.Add(((UserIdentity) (this.userIds.Get(i))).Clone());
                 }
-                for (int i = 0; i < this.revocations.F(); i++) {
-                    target.revocations.Add(((KeyRevocationInfo) (this.revocations.s(i))).Clone());
+                for (int i = 0; i < this.revocations.Size(); i++) {
+                    target.revocations.Add(((KeyRevocationInfo) (this.revocations.Get(i))).Clone());
                 }
-                for (int i = 0; i < this.userAttributes.F(); i++) {
-                    target.userAttributes.Add(((UserAttributeEntry) (this.userAttributes.s(i))).Clone());
+                for (int i = 0; i < this.userAttributes.Size(); i++) {
+                    target.userAttributes.Add(((UserAttributeEntry) (this.userAttributes.Get(i))).Clone());
                 }
             }
             catch (Exception ex) {
@@ -274,7 +274,7 @@ namespace App.Messaging {
             if ((signer == null) || !signer.HasSecretKey()) {
                 throw new CodedException(508, "No secret key, should not happen!");
             }
-            UserIdentity identity = (UserIdentity) (this.userIds.s(0));
+            UserIdentity identity = (UserIdentity) (this.userIds.Get(0));
             this.AddUserId(userId, ((SecretKeyPacket) (signer.primaryKey)), passphrase, this.GetCombinedKeyFlags(), hashAlgorithm, identity.GetSignatureType());
             this.UpdateUserIdCache(true);
         }
@@ -292,11 +292,11 @@ namespace App.Messaging {
             if (secretKey == null) {
                 throw new CodedException(128, PgpHelper.GetPgpPacketError(128));
             }
-            for (int i = 0; i < this.userIds.F(); i++) {
-                ((UserIdentity) (this.userIds.s(i))).SignUserId(secretKey, passphrase, expiration);
+            for (int i = 0; i < this.userIds.Size(); i++) {
+                ((UserIdentity) (this.userIds.Get(i))).SignUserId(secretKey, passphrase, expiration);
             }
-            for (int i = 0; i < this.subkeys.F(); i++) {
-                ((PgpSubkey) (this.subkeys.s(i))).SignSubkey(secretKey, passphrase, expiration);
+            for (int i = 0; i < this.subkeys.Size(); i++) {
+                ((PgpSubkey) (this.subkeys.Get(i))).SignSubkey(secretKey, passphrase, expiration);
             }
         }
 
@@ -415,7 +415,7 @@ namespace App.Messaging {
             }
             else {
                 start = 0;
-                end = this.userIds.F();
+                end = this.userIds.Size();
             }
             signer.CheckNotRevoked(0L);
             SecretKeyPacket secretKey = ((SecretKeyPacket) (signer.FindKey("*", false, true)));
@@ -423,7 +423,7 @@ namespace App.Messaging {
                 throw new CodedException(128, PgpHelper.GetPgpPacketError(128));
             }
             while (start < end) {
-                UserIdentity identity = (UserIdentity) (this.userIds.s(start));
+                UserIdentity identity = (UserIdentity) (this.userIds.Get(start));
                 SignaturePacket signature = new SignaturePacket();
                 signature.c(16);
                 signature.t(16);
@@ -464,14 +464,14 @@ namespace App.Messaging {
         }
 
         public void RebuildSignatures() {
-            for (int i = 0; i < this.revocations.F(); i++) {
-                ((KeyRevocationInfo) (this.revocations.s(i))).CheckRevocation(this.primaryKey);
+            for (int i = 0; i < this.revocations.Size(); i++) {
+                ((KeyRevocationInfo) (this.revocations.Get(i))).CheckRevocation(this.primaryKey);
             }
-            for (int i = 0; i < this.userIds.F(); i++) {
-                ((UserIdentity) (this.userIds.s(i))).VerifyUserIdSignature(this.primaryKey);
+            for (int i = 0; i < this.userIds.Size(); i++) {
+                ((UserIdentity) (this.userIds.Get(i))).VerifyUserIdSignature(this.primaryKey);
             }
-            for (int i = 0; i < this.subkeys.F(); i++) {
-                ((PgpSubkey) (this.subkeys.s(i))).VerifySubkeyBinding(this.primaryKey);
+            for (int i = 0; i < this.subkeys.Size(); i++) {
+                ((PgpSubkey) (this.subkeys.Get(i))).VerifySubkeyBinding(this.primaryKey);
             }
         }
 
@@ -512,14 +512,14 @@ namespace App.Messaging {
             signature.PX(reason);
             PgpPacket target = null;
             if (isSubkey) {
-                target = ((PgpSubkey) (this.subkeys.s(keyIndex - 1))).GetKeyPacket();
+                target = ((PgpSubkey) (this.subkeys.Get(keyIndex - 1))).GetKeyPacket();
             }
             else {
                 target = this.primaryKey;
             }
             signature.p(secretKey, this.primaryKey, passphrase, target);
             if (isSubkey) {
-                ((PgpSubkey) (this.subkeys.s(keyIndex - 1))).AddSubkeySignature(signature);
+                ((PgpSubkey) (this.subkeys.Get(keyIndex - 1))).AddSubkeySignature(signature);
             }
             else {
                 // Key revocations go into revocations, so IsRevoked and CheckNotRevoked see them
@@ -539,7 +539,7 @@ namespace App.Messaging {
             bool isSubkey = (keyIndex >= 1);
             PgpSubkey subkey = null;
             if (isSubkey) {
-                subkey = ((PgpSubkey) (this.subkeys.s(keyIndex - 1)));
+                subkey = ((PgpSubkey) (this.subkeys.Get(keyIndex - 1)));
             }
             if ((keyIndex < 0) || ((!isSubkey && !this.IsRevoked()) || (isSubkey && !subkey.HasEncryptionSubkey()))) {
                 throw new CodedException(508, "Cannot generate revocation cert, should not happen!");
@@ -550,14 +550,14 @@ namespace App.Messaging {
                 // The latest revocation decides. When it names this key itself, only that
                 // signature is written. Otherwise, and always for subkeys, the whole ring is
                 // encoded.
-                revocation = ((KeyRevocationInfo) (this.revocations.s((this.revocations.F() - 1))));
+                revocation = ((KeyRevocationInfo) (this.revocations.Get((this.revocations.Size() - 1))));
                 writeWholeKey = !this.HasRevoker(revocation.GetRevocationDetails());
             }
             if (writeWholeKey) {
                 PgpKeyRing.EncodeKeyRing(this, output);
                 return;
             }
-            KeyRevocationInfo lastRevocation = ((KeyRevocationInfo) (this.revocations.s((this.revocations.F() - 1))));
+            KeyRevocationInfo lastRevocation = ((KeyRevocationInfo) (this.revocations.Get((this.revocations.Size() - 1))));
             PacketCodec.EncodePackets(new ObjectList() { 
                 lastRevocation.GetRevocationSignature() }, output);
         }
@@ -607,8 +607,8 @@ namespace App.Messaging {
                 return false;
             }
             ByteBuffer2 buffer = new ByteBuffer2();
-            for (int i = 0; i < this.revocations.F(); i++) {
-                KeyRevocationInfo revocation = ((KeyRevocationInfo) (this.revocations.s(i)));
+            for (int i = 0; i < this.revocations.Size(); i++) {
+                KeyRevocationInfo revocation = ((KeyRevocationInfo) (this.revocations.Get(i)));
                 buffer.SetText(revocation.GetRevocationFingerprint());
                 if (buffer.TextEqualsIgnoreCase(fingerprint)) {
                     return true;
@@ -652,19 +652,19 @@ namespace App.Messaging {
             ObjectList targetRevocations = target.GetDirectSignatures();
             ObjectList sourceRevocations = this.revocations;
             targetRevocations.Clear();
-            for (int i = 0; i < sourceRevocations.F(); i++) {
-                targetRevocations.Add(((KeyRevocationInfo) (sourceRevocations.s(i))));
+            for (int i = 0; i < sourceRevocations.Size(); i++) {
+                targetRevocations.Add(((KeyRevocationInfo) (sourceRevocations.Get(i))));
             }
             ObjectList targetSubkeys = target.GetUserIds();
             ObjectList sourceSubkeys = this.subkeys;
-            for (int i = 0; i < sourceSubkeys.F(); i++) {
-                ((PgpSubkey) (this.subkeys.s(i))).CopySubkeySignatures(((PgpSubkey) (targetSubkeys.s(i))));
+            for (int i = 0; i < sourceSubkeys.Size(); i++) {
+                ((PgpSubkey) (this.subkeys.Get(i))).CopySubkeySignatures(((PgpSubkey) (targetSubkeys.Get(i))));
             }
         }
 
         private int FindRevocationIndex() {
-            for (int i = 0; i < this.revocations.F(); i++) {
-                if (((KeyRevocationInfo) (this.revocations.s(i))).IsKeyRevocation()) {
+            for (int i = 0; i < this.revocations.Size(); i++) {
+                if (((KeyRevocationInfo) (this.revocations.Get(i))).IsKeyRevocation()) {
                     return i;
                 }
             }
@@ -734,12 +734,12 @@ namespace App.Messaging {
             UserIdentity identity = null;
             PgpSubkey subkey = null;
             if ((keyIdBuffer.CountBytes() <= 0) || keyIdBuffer.TextEquals("*")) {
-                identity = ((UserIdentity) (this.userIds.s(0)));
+                identity = ((UserIdentity) (this.userIds.Get(0)));
                 if (this.IsUsable(((int) (this.primaryKey.GetAlgorithm())), (identity.IsSelfSignatureValid() ? identity.GetSignatureAlgorithm() : -1), forEncryption, forSigning)) {
                     return this.primaryKey;
                 }
-                for (int i = 0; i < this.subkeys.F(); i++) {
-                    subkey = ((PgpSubkey) (this.subkeys.s(i)));
+                for (int i = 0; i < this.subkeys.Size(); i++) {
+                    subkey = ((PgpSubkey) (this.subkeys.Get(i)));
                     if (!subkey.HasEncryptionSubkey()) {
                         if (this.IsUsable(subkey.GetKeyLength(), (subkey.IsBindingValid() ? subkey.GetBindingAlgorithm() : -1), forEncryption, forSigning)) {
                             return subkey.GetKeyPacket();
@@ -755,7 +755,7 @@ namespace App.Messaging {
                     index = this.FindKeyIndex(keyId);
                 }
                 if (index == 0) {
-                    identity = ((UserIdentity) (this.userIds.s(0)));
+                    identity = ((UserIdentity) (this.userIds.Get(0)));
                     // By explicit id the primary key is judged by algorithm only (-1 flags),
                     // unlike the "*" path which honours self-signature flags.
                     if (this.IsUsable(((int) (this.primaryKey.GetAlgorithm())), -1, forEncryption, forSigning)) {
@@ -764,7 +764,7 @@ namespace App.Messaging {
                 }
                 else {
                     if (index > 0) {
-                        subkey = ((PgpSubkey) (this.subkeys.s(index - 1)));
+                        subkey = ((PgpSubkey) (this.subkeys.Get(index - 1)));
                         if (!subkey.HasEncryptionSubkey()) {
                             if (this.IsUsable(subkey.GetKeyLength(), (subkey.IsBindingValid() ? subkey.GetBindingAlgorithm() : -1), forEncryption, forSigning)) {
                                 return subkey.GetKeyPacket();
@@ -789,7 +789,7 @@ namespace App.Messaging {
             bool revoked = false;
             if (time != 0) {
                 if (((reasonCode == 1) || (reasonCode == 3))) {
-                    revoked = !(((KeyRevocationInfo) (this.revocations.s(this.FindRevocationIndex()))).IsRevokedBefore(time));
+                    revoked = !(((KeyRevocationInfo) (this.revocations.Get(this.FindRevocationIndex()))).IsRevokedBefore(time));
                 }
                 else {
                     revoked = true;
@@ -829,19 +829,19 @@ namespace App.Messaging {
             }
             this.primaryUserId.Reset();
             this.otherUserIds.Reset();
-            if (this.userIds.F() <= 0) {
+            if (this.userIds.Size() <= 0) {
                 return;
             }
             UserIdentity identity = null;
             // With a single user id it is the primary one and the other list stays empty.
-            if (this.userIds.F() == 1) {
-                identity = ((UserIdentity) (this.userIds.s(0)));
+            if (this.userIds.Size() == 1) {
+                identity = ((UserIdentity) (this.userIds.Get(0)));
                 this.primaryUserId.SetText(identity.GetUserIdString());
                 return;
             }
             UserIdentity newest = null;
-            for (int i = 0; i < this.userIds.F(); i++) {
-                identity = ((UserIdentity) (this.userIds.s(i)));
+            for (int i = 0; i < this.userIds.Size(); i++) {
+                identity = ((UserIdentity) (this.userIds.Get(i)));
                 if ((newest == null) || identity.IsNewerThan(newest)) {
                     newest = identity;
                 }
@@ -852,8 +852,8 @@ namespace App.Messaging {
             this.primaryUserId.SetText(newest.GetUserIdString());
             // Every identity except the selected newest one is joined with ", " into the other
             // list.
-            for (int i = 0; i < this.userIds.F(); i++) {
-                identity = ((UserIdentity) (this.userIds.s(i)));
+            for (int i = 0; i < this.userIds.Size(); i++) {
+                identity = ((UserIdentity) (this.userIds.Get(i)));
                 if (((object) (identity)) != ((object) (newest))) {
                     if (this.otherUserIds.CountBytes() > 0) {
                         this.otherUserIds.AppendString(", ");
@@ -874,8 +874,8 @@ namespace App.Messaging {
             ByteBuffer2 buffer = new ByteBuffer2();
             buffer.SetText(userId);
             bool isEmail = (buffer.IndexOf("@") > 0);
-            for (int i = 0; i < this.userIds.F(); i++) {
-                UserIdentity identity = ((UserIdentity) (this.userIds.s(i)));
+            for (int i = 0; i < this.userIds.Size(); i++) {
+                UserIdentity identity = ((UserIdentity) (this.userIds.Get(i)));
                 buffer.SetText(identity.GetUserIdString());
                 if (buffer.StartsWith(userId)) {
                     return i;
@@ -902,8 +902,8 @@ namespace App.Messaging {
             if ((identifier.EndsWithIgnoreCase(keyId) || fingerprint.EndsWithIgnoreCase(keyId))) {
                 return 0;
             }
-            for (int i = 0; i < this.subkeys.F(); i++) {
-                PgpSubkey subkey = ((PgpSubkey) (this.subkeys.s(i)));
+            for (int i = 0; i < this.subkeys.Size(); i++) {
+                PgpSubkey subkey = ((PgpSubkey) (this.subkeys.Get(i)));
                 identifier.SetText(subkey.GetKeyIdHex());
                 fingerprint.SetText(subkey.GetKeyFingerprint());
                 if ((identifier.EndsWithIgnoreCase(keyId) || fingerprint.EndsWithIgnoreCase(keyId))) {
@@ -922,12 +922,12 @@ namespace App.Messaging {
             if (this.primaryKey == null) {
                 throw new CodedException(119, "Missing Primary key packet.");
             }
-            if (this.subkeys.F() <= 0) {
+            if (this.subkeys.Size() <= 0) {
                 throw new CodedException(119, "Missing User Id packet.");
             }
             // Subkey signatures belong to the last subkey parsed, so this must be called in packet
             // order.
-            PgpSubkey subkey = ((PgpSubkey) (this.subkeys.s((this.subkeys.F() - 1))));
+            PgpSubkey subkey = ((PgpSubkey) (this.subkeys.Get((this.subkeys.Size() - 1))));
             // A binding signature replaces the subkey's binding. Revocations are appended instead.
             if (((signature.H() == 24) || (signature.H() == 25))) {
                 subkey.SetBindingSignature(signature);
@@ -945,10 +945,10 @@ namespace App.Messaging {
             if (this.primaryKey == null) {
                 throw new CodedException(119, "Missing Primary key packet.");
             }
-            if (this.userIds.F() <= 0) {
+            if (this.userIds.Size() <= 0) {
                 throw new CodedException(119, "Missing User Id packet.");
             }
-            UserIdentity identity = ((UserIdentity) (this.userIds.s((this.userIds.F() - 1))));
+            UserIdentity identity = ((UserIdentity) (this.userIds.Get((this.userIds.Size() - 1))));
             ByteBuffer2 keyId = new ByteBuffer2();
             this.primaryKey.GetKeyId(keyId);
             // When the first 8 issuer bytes equal this key's id, the signature is a
@@ -966,7 +966,7 @@ namespace App.Messaging {
             }
             ObjectList packets = new ObjectList();
             PacketCodec.ParseFrom(packets, data, length);
-            if (packets.F() <= 0) {
+            if (packets.Size() <= 0) {
                 return;
             }
             // The states follow the StateStart..StateRevocation constants: 0 start, 1 primary key,
@@ -978,8 +978,8 @@ namespace App.Messaging {
             // Each "index--" below hands the same packet to the next state on the following pass.
             // The loop only stops because every state either consumes the packet or moves to a
             // later state.
-            for (int index = 0; index < packets.F(); index++) {
-                PgpPacket packet = ((PgpPacket) (packets.s(index)));
+            for (int index = 0; index < packets.Size(); index++) {
+                PgpPacket packet = ((PgpPacket) (packets.Get(index)));
                 // Tag 12 is the OpenPGP trust packet. It is dropped, so trust data never reaches a
                 // ring or its re-encoding.
                 if (packet.GetTag() == 12) {
@@ -1121,8 +1121,8 @@ namespace App.Messaging {
                 // stepped back one so the loop increment lands on it.
                 if ((ignoreErrors && (message.CountBytes() > 0))) {
                     index++;
-                    while (index < packets.F()) {
-                        packet = ((PgpPacket) (packets.s(index)));
+                    while (index < packets.Size()) {
+                        packet = ((PgpPacket) (packets.Get(index)));
                         if (((packet.GetTag() == 6) || (packet.GetTag() == 5))) {
                             index--;
                             break;
@@ -1131,7 +1131,7 @@ namespace App.Messaging {
                     }
                     // The error is reported here only when another key follows. If the skip ran to
                     // the end, the check after the loop reports it with the ring still set.
-                    if (index != packets.F()) {
+                    if (index != packets.Size()) {
                         ReportLoadError(keyRing, message.GetText(), errors);
                         if (keyRing != null) {
                             keyRing = null;
@@ -1164,12 +1164,12 @@ namespace App.Messaging {
         /// EncodeKeyRing.
         /// </summary>
         public static void EncodeKeyRings(ObjectList keyRings, ByteBuffer2 output) {
-            if (((keyRings == null) || (keyRings.F() <= 0))) {
+            if (((keyRings == null) || (keyRings.Size() <= 0))) {
                 return;
             }
             ObjectList packets = new ObjectList();
-            for (int i = 0; i < keyRings.F(); i++) {
-                PgpKeyRing.CollectPackets(((PgpKeyRing) (keyRings.s(i))), true, packets);
+            for (int i = 0; i < keyRings.Size(); i++) {
+                PgpKeyRing.CollectPackets(((PgpKeyRing) (keyRings.Get(i))), true, packets);
             }
             PacketCodec.EncodePackets(packets, output);
         }

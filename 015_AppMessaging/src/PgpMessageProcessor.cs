@@ -1033,9 +1033,9 @@ namespace App.Messaging
 			{
 				byte hash = 0;
 				ObjectList keys = secretKeys;
-				for (int i = 0; i < keys.F(); i++)
+				for (int i = 0; i < keys.Size(); i++)
 				{
-					PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+					PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 					if (!key.HasSecretKey())
 					{
 						continue;
@@ -1074,9 +1074,9 @@ namespace App.Messaging
 			{
 				byte cipher = 0;
 				ObjectList keys = encryptionKeys;
-				for (int j = 0; j < keys.F(); j++)
+				for (int j = 0; j < keys.Size(); j++)
 				{
-					PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+					PgpKeyEditor key = (PgpKeyEditor)keys.Get(j);
 					if (key.HasPublicKey() || key.HasSecretKey())
 					{
 						if (autoSelectEncryption)
@@ -1217,16 +1217,16 @@ namespace App.Messaging
 			int count = 0;
 			while (true)
 			{
-				count = packets.F();
+				count = packets.Size();
 				LogVerbose("Reading next packet");
 				PacketCodec.ReadPackets(source, packets);
-				if (packets.F() <= count)
+				if (packets.Size() <= count)
 				{
 					LogVerbose("No more packets");
 					break;
 				}
 				int index = count;
-				PgpPacket packet = (PgpPacket)packets.s(index);
+				PgpPacket packet = (PgpPacket)packets.Get(index);
 				LogPacket(packet);
 				if (packetState == 0)
 				{
@@ -1352,10 +1352,10 @@ namespace App.Messaging
 						literalFileName.SetText(literal.GetFileName());
 						LogInfo("Finished outputting message");
 						int pendingIndex = 0;
-						while (pendingIndex < pendingSignatures.F())
+						while (pendingIndex < pendingSignatures.Size())
 						{
 							LogInfo("Starting to verify message");
-							SignaturePacket pendingSignature = (SignaturePacket)pendingSignatures.s(pendingIndex);
+							SignaturePacket pendingSignature = (SignaturePacket)pendingSignatures.Get(pendingIndex);
 							VerifyWithHashes(pendingSignature, state.Buffer, state.Keys);
 							LogInfo("Finished verifying message");
 							pendingSignatures.Clear();
@@ -1412,7 +1412,7 @@ namespace App.Messaging
 					break;
 				}
 			}
-			if (state.Mode > 0 || pendingSignatures.F() > 0)
+			if (state.Mode > 0 || pendingSignatures.Size() > 0)
 			{
 				throw new CodedException(134, "Unsupported signature structure.");
 			}
@@ -1423,9 +1423,9 @@ namespace App.Messaging
 			ByteBuffer2 keyId = new ByteBuffer2();
 			ByteBuffer2 sessionKey = new ByteBuffer2();
 			byte algorithm = 0;
-			for (int i = 0; i < packets.F() && sessionKey.CountBytes() <= 0; i++)
+			for (int i = 0; i < packets.Size() && sessionKey.CountBytes() <= 0; i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
@@ -1451,9 +1451,9 @@ namespace App.Messaging
 			message.SetText("Symmetric algorithm is: ");
 			message.AppendString(PgpHelper.GetSymmetricName(algorithm));
 			LogInfo(message.GetText());
-			for (int j = 0; j < packets.F() && sessionKey.CountBytes() <= 0; j++)
+			for (int j = 0; j < packets.Size() && sessionKey.CountBytes() <= 0; j++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(j);
+				PgpPacket packet = (PgpPacket)packets.Get(j);
 				if (packet.GetTag() != 1)
 				{
 					continue;
@@ -1547,9 +1547,9 @@ namespace App.Messaging
 					{
 						lines.Reset();
 						PgpHelper.SplitLines(buffer, read, false, lines, remainder);
-						for (int j = 0; j < hashes.F(); j++)
+						for (int j = 0; j < hashes.Size(); j++)
 						{
-							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), lines.GetBuffer(), 0, lines.CountBytes());
+							PgpHelper.HashRange((HashAlgorithmBase)hashes.Get(j), lines.GetBuffer(), 0, lines.CountBytes());
 						}
 						outputStream.Write(buffer, 0, read);
 					}
@@ -1559,9 +1559,9 @@ namespace App.Messaging
 						PgpHelper.NormalizeLineEndings(remainder, tail);
 						if (tail.CountBytes() > 0)
 						{
-							for (int k = 0; k < hashes.F(); k++)
+							for (int k = 0; k < hashes.Size(); k++)
 							{
-								PgpHelper.HashBytes((HashAlgorithmBase)hashes.s(k), tail.GetBuffer(), tail.CountBytes());
+								PgpHelper.HashBytes((HashAlgorithmBase)hashes.Get(k), tail.GetBuffer(), tail.CountBytes());
 							}
 						}
 					}
@@ -1589,12 +1589,12 @@ namespace App.Messaging
 			ObjectList packets = new ObjectList();
 			PacketCodec.ParseFrom(packets, signatureData.GetBuffer(), signatureData.CountBytes());
 			message.SetText("Packets in clear signature: count = ");
-			message.AppendNumber(packets.F());
+			message.AppendNumber(packets.Size());
 			LogVerbose(message.GetText());
 			LogPackets(packets);
-			for (int m = 0; m < packets.F(); m++)
+			for (int m = 0; m < packets.Size(); m++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(m);
+				PgpPacket packet = (PgpPacket)packets.Get(m);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signature = (SignaturePacket)packet;
@@ -1635,13 +1635,13 @@ namespace App.Messaging
 			ByteBuffer2 message = new ByteBuffer2();
 			PacketCodec.ParseFrom(packets, data, length);
 			message.SetText("Packets in detached signature: count = ");
-			message.AppendNumber(packets.F());
+			message.AppendNumber(packets.Size());
 			LogVerbose(message.GetText());
 			LogPackets(packets);
 			ObjectList hashes = new ObjectList();
-			for (int i = 0; i < packets.F(); i++)
+			for (int i = 0; i < packets.Size(); i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(((SignaturePacket)packet).B());
@@ -1659,9 +1659,9 @@ namespace App.Messaging
 					{
 						hasData = true;
 					}
-					for (int j = 0; j < hashes.F(); j++)
+					for (int j = 0; j < hashes.Size(); j++)
 					{
-						PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
+						PgpHelper.HashRange((HashAlgorithmBase)hashes.Get(j), buffer, 0, read);
 					}
 					outputStream.Write(buffer, 0, read);
 					ReportBytes(read);
@@ -1680,13 +1680,13 @@ namespace App.Messaging
 				throw new CodedException(ex2);
 			}
 			int hashIndex = 0;
-			for (int k = 0; k < packets.F(); k++)
+			for (int k = 0; k < packets.Size(); k++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(k);
+				PgpPacket packet = (PgpPacket)packets.Get(k);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signature = (SignaturePacket)packet;
-					HashAlgorithmBase hash = (HashAlgorithmBase)hashes.s(hashIndex++);
+					HashAlgorithmBase hash = (HashAlgorithmBase)hashes.Get(hashIndex++);
 					VerifySignaturePacket(signature, hash);
 				}
 			}
@@ -1783,16 +1783,16 @@ namespace App.Messaging
 
 		private void ProcessPackets(ObjectList packets, bool recipientInfoOnly, bool decrypt, bool verify)
 		{
-			if (packets == null || packets.F() <= 0)
+			if (packets == null || packets.Size() <= 0)
 			{
 				return;
 			}
 			int packetState = 0;
 			int start = 0;
 			ByteBuffer2 message = new ByteBuffer2();
-			for (int i = 0; i <= packets.F(); i++)
+			for (int i = 0; i <= packets.Size(); i++)
 			{
-				PgpPacket packet = ((i < packets.F()) ? ((PgpPacket)packets.s(i)) : null);
+				PgpPacket packet = ((i < packets.Size()) ? ((PgpPacket)packets.Get(i)) : null);
 				switch (packetState)
 				{
 				case 0:
@@ -1846,11 +1846,11 @@ namespace App.Messaging
 						DecryptPackets(packets, start, i, recipientInfoOnly, decrypted);
 						for (; i > start; i--)
 						{
-							packets.ll(start);
+							packets.RemoveAt(start);
 						}
-						for (int j = 0; j < decrypted.F(); j++)
+						for (int j = 0; j < decrypted.Size(); j++)
 						{
-							packets.Jb(decrypted.s(j), i + j);
+							packets.Insert(decrypted.Get(j), i + j);
 						}
 						LogInfo("Finished decrypting message");
 					}
@@ -1870,9 +1870,9 @@ namespace App.Messaging
 							LiteralDataPacket signedLiteral = null;
 							int depth = 0;
 							int end = i;
-							for (; end < packets.F(); end++)
+							for (; end < packets.Size(); end++)
 							{
-								PgpPacket nested = (PgpPacket)packets.s(end);
+								PgpPacket nested = (PgpPacket)packets.Get(end);
 								if (nested.GetTag() == 4)
 								{
 									depth++;
@@ -1890,13 +1890,13 @@ namespace App.Messaging
 									}
 								}
 							}
-							if (signedLiteral == null || end >= packets.F())
+							if (signedLiteral == null || end >= packets.Size())
 							{
 								throw new CodedException(134, "Unsupported signature structure.");
 							}
-							VerifyLiteral((SignaturePacket)packets.s(end), signedLiteral);
-							packets.ll(end);
-							packets.ll(i);
+							VerifyLiteral((SignaturePacket)packets.Get(end), signedLiteral);
+							packets.RemoveAt(end);
+							packets.RemoveAt(i);
 							packetState = 0;
 							i--;
 						}
@@ -1905,14 +1905,14 @@ namespace App.Messaging
 					{
 						if (verify)
 						{
-							if (i + 1 < packets.F())
+							if (i + 1 < packets.Size())
 							{
-								PgpPacket next = (PgpPacket)packets.s(i + 1);
+								PgpPacket next = (PgpPacket)packets.Get(i + 1);
 								if (next.GetTag() == 11)
 								{
 									LiteralDataPacket literalAfterSignature = (LiteralDataPacket)next;
 									VerifyLiteral((SignaturePacket)packet, literalAfterSignature);
-									packets.ll(i);
+									packets.RemoveAt(i);
 									packetState = 0;
 									i--;
 								}
@@ -1937,13 +1937,13 @@ namespace App.Messaging
 					((CompressedDataPacket)packet).Decompress(data);
 					PacketCodec.ParseFrom(decompressed, data.GetBuffer(), data.CountBytes());
 					message.SetText("Decompressed packets: count = ");
-					message.AppendNumber(decompressed.F());
+					message.AppendNumber(decompressed.Size());
 					LogVerbose(message.GetText());
 					LogPackets(decompressed);
-					packets.ll(i);
-					for (int k = 0; k < decompressed.F(); k++)
+					packets.RemoveAt(i);
+					for (int k = 0; k < decompressed.Size(); k++)
 					{
-						packets.Jb(decompressed.s(k), i + k);
+						packets.Insert(decompressed.Get(k), i + k);
 					}
 					packetState = 0;
 					i--;
@@ -1998,7 +1998,7 @@ namespace App.Messaging
 				}
 				if (signature.B() == (hashIds.CharAt(i) & 0xFF))
 				{
-					HashAlgorithmBase hash = PgpHelper.UnwrapHash((HashAlgorithmBase)hashes.s(i));
+					HashAlgorithmBase hash = PgpHelper.UnwrapHash((HashAlgorithmBase)hashes.Get(i));
 					VerifySignaturePacket(signature, hash);
 					break;
 				}
@@ -2035,7 +2035,7 @@ namespace App.Messaging
 			ObjectList packets = new ObjectList();
 			PacketCodec.ParseFrom(packets, signatureData, signatureLength);
 			message.SetText("Packets in clear signature: count = ");
-			message.AppendNumber(packets.F());
+			message.AppendNumber(packets.Size());
 			LogVerbose(message.GetText());
 			LogPackets(packets);
 			ByteBuffer2 normalized = new ByteBuffer2();
@@ -2043,9 +2043,9 @@ namespace App.Messaging
 			PgpHelper.NormalizeLineEndings(text, normalized);
 			literal.SetData(normalized.GetBuffer(), normalized.CountBytes());
 			literal.SetFormat(116);
-			for (int i = 0; i < packets.F(); i++)
+			for (int i = 0; i < packets.Size(); i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					SignaturePacket signaturePacket = (SignaturePacket)packet;
@@ -2059,7 +2059,7 @@ namespace App.Messaging
 			ByteBuffer2 keyId = new ByteBuffer2();
 			for (int i = start; i < end; i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
@@ -2076,7 +2076,7 @@ namespace App.Messaging
 			byte algorithm = 0;
 			for (int i = start; sessionKey.CountBytes() <= 0 && i < end; i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() == 1)
 				{
 					EncryptedSessionKeyPacket sessionKeyPacket = (EncryptedSessionKeyPacket)packet;
@@ -2105,7 +2105,7 @@ namespace App.Messaging
 			LogInfo(message.GetText());
 			for (int i = start; sessionKey.CountBytes() <= 0 && i < end; i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				if (packet.GetTag() != 1)
 				{
 					continue;
@@ -2138,7 +2138,7 @@ namespace App.Messaging
 			ByteBuffer2 plain = new ByteBuffer2();
 			for (int i = start; i < end; i++)
 			{
-				PgpPacket packet = (PgpPacket)packets.s(i);
+				PgpPacket packet = (PgpPacket)packets.Get(i);
 				plain.Reset();
 				if (packet.GetTag() == 9)
 				{
@@ -2457,9 +2457,9 @@ namespace App.Messaging
 			}
 			byte hashId = PgpHelper.ParseHashAlgorithm(GetSignatureAlgorithm());
 			int signerCount = 0;
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 				if (!key.HasSecretKey())
 				{
 					continue;
@@ -2609,11 +2609,11 @@ namespace App.Messaging
 
 		private void CopyHeaders(ArmoredStream armor)
 		{
-			for (int i = 0; i < headers.F(); i++)
+			for (int i = 0; i < headers.Size(); i++)
 			{
 				string key = null;
 				string value = null;
-				CertificateEntry2 header = (CertificateEntry2)headers.s(i);
+				CertificateEntry2 header = (CertificateEntry2)headers.Get(i);
 				key = header.GetName();
 				value = header.GetValue();
 				if (armor.IndexOfHeaderKey(key) < 0)
@@ -2641,9 +2641,9 @@ namespace App.Messaging
 			int signerCount = 0;
 			ObjectList hashes = new ObjectList();
 			ByteBuffer2 signerFlags = new ByteBuffer2();
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				if (((PgpKeyEditor)keys.s(i)).HasSecretKey())
+				if (((PgpKeyEditor)keys.Get(i)).HasSecretKey())
 				{
 					HashAlgorithmBase hash = PgpHelper.CreateHashAlgorithm(hashId);
 					signerFlags.AppendByte(1);
@@ -2671,11 +2671,11 @@ namespace App.Messaging
 					{
 						hasData = true;
 					}
-					for (int j = 0; j < hashes.F(); j++)
+					for (int j = 0; j < hashes.Size(); j++)
 					{
-						if (signerFlags.CharAt(j) != 0 && hashes.s(j) != null)
+						if (signerFlags.CharAt(j) != 0 && hashes.Get(j) != null)
 						{
-							PgpHelper.HashRange((HashAlgorithmBase)hashes.s(j), buffer, 0, read);
+							PgpHelper.HashRange((HashAlgorithmBase)hashes.Get(j), buffer, 0, read);
 						}
 					}
 					ReportBytes(read);
@@ -2693,14 +2693,14 @@ namespace App.Messaging
 			{
 				throw new CodedException(ex2);
 			}
-			for (int k = 0; k < keys.F(); k++)
+			for (int k = 0; k < keys.Size(); k++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(k);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(k);
 				if (key.HasSecretKey())
 				{
 					SignaturePacket signaturePacket = new SignaturePacket();
 					key.SetPassphraseProvider(this);
-					key.SignUserId((HashAlgorithmBase)hashes.s(k), hashId, signaturePacket);
+					key.SignUserId((HashAlgorithmBase)hashes.Get(k), hashId, signaturePacket);
 					output.Add(signaturePacket);
 				}
 			}
@@ -2724,9 +2724,9 @@ namespace App.Messaging
 			ObjectList signaturePackets = new ObjectList();
 			ObjectList signedPackets = new ObjectList();
 			SignLiteral(literal, signedPackets);
-			for (int i = 0; i < signedPackets.F(); i++)
+			for (int i = 0; i < signedPackets.Size(); i++)
 			{
-				PgpPacket packet = (PgpPacket)signedPackets.s(i);
+				PgpPacket packet = (PgpPacket)signedPackets.Get(i);
 				if (packet.GetTag() == 2)
 				{
 					signaturePackets.Add(packet);
@@ -2771,9 +2771,9 @@ namespace App.Messaging
 			ObjectList keys = secretKeys;
 			int signerCount = 0;
 			output.Add(literal);
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 				if (!key.HasSecretKey())
 				{
 					continue;
@@ -2863,9 +2863,9 @@ namespace App.Messaging
 			PgpHelper.AppendRandomBytes(sessionKey, keyLength);
 			ObjectList keys = encryptionKeys;
 			int recipientCount = 0;
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 				if (key.HasPublicKey() || key.HasSecretKey())
 				{
 					recipientCount++;
@@ -2885,18 +2885,18 @@ namespace App.Messaging
 		private PgpKeyEditor FindVerificationKey(string keyId)
 		{
 			ObjectList keys = publicKeys;
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 				if (key.HasRevocationCertificate(keyId) && key.GetOrCreatePublicKey() != null)
 				{
 					return key;
 				}
 			}
 			ByteBuffer2 userId = new ByteBuffer2();
-			for (int j = 0; j < keys.F(); j++)
+			for (int j = 0; j < keys.Size(); j++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(j);
 				userId.SetText(key.GetQueryUserId());
 				if (userId.TextEquals("*"))
 				{
@@ -2913,9 +2913,9 @@ namespace App.Messaging
 		private PgpKeyEditor FindDecryptionKey(string keyId, bool searchKeyRings)
 		{
 			ObjectList keys = secretKeys;
-			for (int i = 0; i < keys.F(); i++)
+			for (int i = 0; i < keys.Size(); i++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(i);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(i);
 				if (key.HasRevocationCertificate(keyId) && key.HasSecretKey())
 				{
 					return key;
@@ -2926,9 +2926,9 @@ namespace App.Messaging
 				return null;
 			}
 			ByteBuffer2 userId = new ByteBuffer2();
-			for (int j = 0; j < keys.F(); j++)
+			for (int j = 0; j < keys.Size(); j++)
 			{
-				PgpKeyEditor key = (PgpKeyEditor)keys.s(j);
+				PgpKeyEditor key = (PgpKeyEditor)keys.Get(j);
 				userId.SetText(key.GetQueryUserId());
 				if (userId.TextEquals("*"))
 				{

@@ -372,9 +372,9 @@ namespace App.Messaging
 
       public static void WriteAllPackets(ByteBuffer2 target, ObjectList packets, bool detailed)
       {
-         for (int index = 0; packets != null && index < packets.F(); index++)
+         for (int index = 0; packets != null && index < packets.Size(); index++)
          {
-            PgpPacket packet = (PgpPacket)packets.s(index);
+            PgpPacket packet = (PgpPacket)packets.Get(index);
             target.AppendString(detailed ? packet.ToString() : packet.GetSummary());
             target.AppendString("\r\n");
          }
@@ -455,14 +455,14 @@ namespace App.Messaging
 
       protected internal static void WriteSubpacketSection(String title, ObjectList packets, ByteBuffer2 target)
       {
-         if (packets != null && packets.F() > 0)
+         if (packets != null && packets.Size() > 0)
          {
             target.AppendString("\r\n\t");
             target.AppendString(title);
             target.AppendString(": ");
-            for (int index = 0; index < packets.F(); index++)
+            for (int index = 0; index < packets.Size(); index++)
             {
-               PgpPacket packet = (PgpPacket)packets.s(index);
+               PgpPacket packet = (PgpPacket)packets.Get(index);
                target.AppendString("\r\n\t\t");
                target.AppendString(packet.ToString());
             }

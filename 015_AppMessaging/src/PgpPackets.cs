@@ -259,7 +259,7 @@ internal sealed class PacketCodec {
 		if (packets == null) {
 			return;
 		}
-		EncodePacketRange(packets, 0, packets.F(), output);
+		EncodePacketRange(packets, 0, packets.Size(), output);
 	}
 	//Converts PGPPacket objects in the PGPStream object to a byte array containing the data for the entire stream
 	/// <summary>
@@ -272,7 +272,7 @@ internal sealed class PacketCodec {
 	public static void EncodePacketRange(ObjectList packets, int start, int end, ByteBuffer2 output) {
 		ByteBuffer2 body = new ByteBuffer2();
 		for (int i = start; packets != null && i < end; i++) {
-			PgpPacket packet = (PgpPacket)packets.s(i);
+			PgpPacket packet = (PgpPacket)packets.Get(i);
 			int tagByte = 128;
 			body.SetFromStart(packet.GetBody(), packet.GetBodyLength());
 			if (packet.IsNewFormat()) {

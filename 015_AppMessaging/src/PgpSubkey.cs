@@ -28,11 +28,11 @@ namespace App.Messaging
             ObjectList targetSignatures = target.subkeySignatures;
             ObjectList sourceSignatures = this.subkeySignatures;
             targetSignatures.Clear();
-            for (int i = 0; i < sourceSignatures.F(); i++)
+            for (int i = 0; i < sourceSignatures.Size(); i++)
             {
                 // These are the same packet objects, not copies, so the two subkeys share
                 // signature instances.
-                targetSignatures.Add((PgpPacket) sourceSignatures.s(i));
+                targetSignatures.Add((PgpPacket) sourceSignatures.Get(i));
             }
         }
 
@@ -91,18 +91,18 @@ namespace App.Messaging
             {
                 packets.Add(this.bindingSignature);
             }
-            for (int i = 0; i < this.subkeySignatures.F(); i++)
+            for (int i = 0; i < this.subkeySignatures.Size(); i++)
             {
-                PgpPacket item = (PgpPacket) this.subkeySignatures.s(i);
+                PgpPacket item = (PgpPacket) this.subkeySignatures.Get(i);
                 packets.Add(item);
             }
         }
 
         public bool HasEncryptionSubkey()
         {
-            for (int i = 0; i < this.subkeySignatures.F(); i++)
+            for (int i = 0; i < this.subkeySignatures.Size(); i++)
             {
-                if (((SignaturePacket) this.subkeySignatures.s(i)).H() == 40)
+                if (((SignaturePacket) this.subkeySignatures.Get(i)).H() == 40)
                 {
                     return true;
                 }
@@ -131,10 +131,10 @@ namespace App.Messaging
                 }
             }
             target.SetBindingSignature(this.bindingSignature);
-            for (int i = 0; i < this.subkeySignatures.F(); i++)
+            for (int i = 0; i < this.subkeySignatures.Size(); i++)
             {
                 SignaturePacket item = new SignaturePacket();
-                SignaturePacket source = (SignaturePacket) this.subkeySignatures.s(i);
+                SignaturePacket source = (SignaturePacket) this.subkeySignatures.Get(i);
                 item.SetBody(source.GetBody(), source.GetBodyLength());
                 target.subkeySignatures.Add(item);
             }
@@ -196,9 +196,9 @@ namespace App.Messaging
                     {
                         throw new CodedException(0x77, "Subkey signature is not valid!");
                     }
-                    for (int i = 0; i < this.subkeySignatures.F(); i++)
+                    for (int i = 0; i < this.subkeySignatures.Size(); i++)
                     {
-                        SignaturePacket signature = (SignaturePacket) this.subkeySignatures.s(i);
+                        SignaturePacket signature = (SignaturePacket) this.subkeySignatures.Get(i);
                         if (outbuf.ContentEquals(signature.Hx(), 8) && !signature.M(key, (PgpPacket) this.keyPacket))
                         {
                             throw new CodedException(0x77, "Subkey signature is not valid!");

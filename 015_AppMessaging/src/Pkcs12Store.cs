@@ -107,24 +107,24 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] FindRootCertificate()
 		{
-			if (Entries.F() == 0)
+			if (Entries.Size() == 0)
 			{
 				return null;
 			}
 			try
 			{
-				string[] subjects = new string[Entries.F()];
-				string[] issuers = new string[Entries.F()];
-				for (int i = 0; i < Entries.F(); i++)
+				string[] subjects = new string[Entries.Size()];
+				string[] issuers = new string[Entries.Size()];
+				for (int i = 0; i < Entries.Size(); i++)
 				{
-					subjects[i] = GetSubjectName(((CertificateEntry)Entries.s(i)).Certificate);
-					issuers[i] = GetIssuerName(((CertificateEntry)Entries.s(i)).Certificate);
+					subjects[i] = GetSubjectName(((CertificateEntry)Entries.Get(i)).Certificate);
+					issuers[i] = GetIssuerName(((CertificateEntry)Entries.Get(i)).Certificate);
 				}
-				for (int j = 0; j < Entries.F(); j++)
+				for (int j = 0; j < Entries.Size(); j++)
 				{
 					bool issuedOther = false;
 					bool issuedByOther = false;
-					for (int k = 0; k < Entries.F(); k++)
+					for (int k = 0; k < Entries.Size(); k++)
 					{
 						if (k != j)
 						{
@@ -140,7 +140,7 @@ namespace App.Messaging
 					}
 					if (issuedOther && !issuedByOther)
 					{
-						return GetCertificateData(((CertificateEntry)Entries.s(j)).Certificate);
+						return GetCertificateData(((CertificateEntry)Entries.Get(j)).Certificate);
 					}
 				}
 				return null;

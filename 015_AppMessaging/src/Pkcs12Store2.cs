@@ -134,9 +134,9 @@ keyEntries.Add(keyEntry);
 /// </summary>
 private string GetBagAttribute(ObjectList attributes, string oid)
 {
-for (int i = 0; i < attributes.F(); i++)
+for (int i = 0; i < attributes.Size(); i++)
 {
-BagAttribute attribute = (BagAttribute)attributes.s(i);
+BagAttribute attribute = (BagAttribute)attributes.Get(i);
 if (attribute.AttributeType.Value.Equals(oid))
 {
 AlgorithmParams value = attribute.Values.GetChild(0);
@@ -167,9 +167,9 @@ return "";
 public override string GetPublicKeyPem(string subject, byte[] certificateData)
 {
 CertificateEntry found = null;
-for (int i = 0; i < Entries.F(); i++)
+for (int i = 0; i < Entries.Size(); i++)
 {
-CertificateEntry entry = (CertificateEntry)Entries.s(i);
+CertificateEntry entry = (CertificateEntry)Entries.Get(i);
 if (subject.Equals("*"))
 {
 found = entry;
@@ -381,9 +381,9 @@ throw new CodedException(702, "Not implemented.");
 }
 private KeyEntry FindKeyEntry(string alias)
 {
-for (int i = 0; i < keyEntries.F(); i++)
+for (int i = 0; i < keyEntries.Size(); i++)
 {
-KeyEntry entry = (KeyEntry)keyEntries.s(i);
+KeyEntry entry = (KeyEntry)keyEntries.Get(i);
 if (entry.KeyAlias.Equals(alias))
 {
 return entry;
@@ -498,9 +498,9 @@ return "";
 /// </summary>
 public override int GetKeyType()
 {
-if (keyEntries.F() > 0)
+if (keyEntries.Size() > 0)
 {
-ShroudedKeyBagValue keyBag = ((KeyEntry)keyEntries.s(0)).KeyBag;
+ShroudedKeyBagValue keyBag = ((KeyEntry)keyEntries.Get(0)).KeyBag;
 byte[] decrypted = null;
 string algorithmOid = keyBag.ContentTypeValue.AlgorithmOid.Value;
 AlgorithmParams parameters = keyBag.ContentTypeValue.Parameters;
@@ -600,18 +600,18 @@ throw new CodedException(289, "Unable to parse private key");
 }
 public override void ExportCertificates(CertificateProvider provider)
 {
-for (int i = 0; i < Entries.F(); i++)
+for (int i = 0; i < Entries.Size(); i++)
 {
-CertificateChoice certificate = ((CertificateEntry)Entries.s(i)).Certificate;
-provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), this.HasPrivateKey(((CertificateEntry)Entries.s(i)).Alias));
+CertificateChoice certificate = ((CertificateEntry)Entries.Get(i)).Certificate;
+provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), this.HasPrivateKey(((CertificateEntry)Entries.Get(i)).Alias));
 }
 }
 public override CertificateObject GetPublicKeyParameters(string subject, byte[] certificateData)
 {
 CertificateEntry found = null;
-for (int i = 0; i < Entries.F(); i++)
+for (int i = 0; i < Entries.Size(); i++)
 {
-CertificateEntry entry = (CertificateEntry)Entries.s(i);
+CertificateEntry entry = (CertificateEntry)Entries.Get(i);
 if (subject.Equals("*"))
 {
 found = entry;
@@ -864,9 +864,9 @@ return attribute;
 /// </summary>
 public XmlAttribute FindChild(string name)
 {
-for (int i = this.Children.F() - 1; i >= 0; i--)
+for (int i = this.Children.Size() - 1; i >= 0; i--)
 {
-XmlAttribute attribute = (XmlAttribute)this.Children.s(i);
+XmlAttribute attribute = (XmlAttribute)this.Children.Get(i);
 if (attribute.GetName().Equals(name))
 {
 return attribute;

@@ -123,8 +123,8 @@ namespace App.Messaging
         /// Compares with Equals, and a null item matches null entries.
         /// </summary>
         public static int IndexOfFrom(ObjectList list, Object item, int start) {
-            for (int index = start; index < list.F(); index++) {
-                Object current = list.s(index);
+            for (int index = start; index < list.Size(); index++) {
+                Object current = list.Get(index);
                 if (current == null && item == null || (current != null && current.Equals(item))) {
                     return index;
                 }
@@ -133,8 +133,8 @@ namespace App.Messaging
         }
 
         public static int LastIndexOf(ObjectList list, Object item) {
-            for (int index = list.F() - 1; index >= 0; index--) {
-                Object current = list.s(index);
+            for (int index = list.Size() - 1; index >= 0; index--) {
+                Object current = list.Get(index);
                 if (current == null && item == null || (current != null && current.Equals(item))) {
                     return index;
                 }

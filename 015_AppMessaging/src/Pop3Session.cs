@@ -266,8 +266,8 @@ namespace App.Messaging {
 
 		/*<summary>Re-examines the headers and updates the header fields.</summary>*/
 		void UpdateHeaderFields() {
-			for(int i=0;i<headers.F();i++) {
-				CertificateEntry2 vPopHeader=(CertificateEntry2)headers.s(i);
+			for(int i=0;i<headers.Size();i++) {
+				CertificateEntry2 vPopHeader=(CertificateEntry2)headers.Get(i);
 				if(vPopHeader.NameEquals("subject")) {
 					subject=vPopHeader.GetValue();
 				}
@@ -657,18 +657,18 @@ namespace App.Messaging {
 		/*<summary>Returns the recipient at specified zero-based index.</summary>*/
 		public ObjectReference GetRecipient(int i) {
 			EnsureRecipient(i);
-			return (ObjectReference)recipients.i(i);
+			return (ObjectReference)recipients.Get(i);
 		}
 
 		/*<summary>Initializes recipient at the specified zero-based index.</summary>*/
 		internal void EnsureRecipient(int i) {
 			// A recipient slot may hold null; it is filled with an empty ObjectReference on first
 			// access.
-			if(i<0 || i>=recipients.F()) {
+			if(i<0 || i>=recipients.Size()) {
 				throw new CodedException(202,"Invalid MessageRecipientIndex.");
 			}
-			if(recipients.i(i)==null) {
-				recipients.k(new ObjectReference(),i);
+			if(recipients.Get(i)==null) {
+				recipients.Put(new ObjectReference(),i);
 			}
 		}
 
@@ -679,14 +679,14 @@ namespace App.Messaging {
 
 		/*<summary>Returns the number of recipients.</summary>*/
 		public int GetRecipientCount() {
-			return recipients.F();
+			return recipients.Size();
 		}
 
 		/*<summary>Removes the recipient at the specified zero-based index.</summary>
 		<param name="i">The recipient index to remove.</param>*/
 		public void RemoveRecipient(int i) {
 			if(i>=0) {
-				recipients.r(i);
+				recipients.SetCount(i);
 			}
 		}
 
@@ -859,11 +859,11 @@ namespace App.Messaging {
 		/*<summary>Returns value of MessageHeaders property.</summary>*/
 		public string GetLastResponse() {
 			string messageHeaders="";
-			for(int i=0;i<headers.F();i++) {
-				if(((CertificateEntry2)headers.i(i)).GetName().Length>0) {
-					messageHeaders+=((CertificateEntry2)headers.i(i)).GetName()+":";
+			for(int i=0;i<headers.Size();i++) {
+				if(((CertificateEntry2)headers.Get(i)).GetName().Length>0) {
+					messageHeaders+=((CertificateEntry2)headers.Get(i)).GetName()+":";
 				}
-				messageHeaders+=" "+((CertificateEntry2)headers.i(i)).GetValue()+"\r\n";
+				messageHeaders+=" "+((CertificateEntry2)headers.Get(i)).GetValue()+"\r\n";
 			}
 			return messageHeaders;
 		}
@@ -1038,7 +1038,7 @@ namespace App.Messaging {
 						}
 						else if(val.Length>0 && lastHeaderIndex>-1) {
 							try {
-								CertificateEntry2 header=(CertificateEntry2)headers.i(lastHeaderIndex);
+								CertificateEntry2 header=(CertificateEntry2)headers.Get(lastHeaderIndex);
 								if(StringUtil2.EqualsIgnoreCase(HeaderTo,header.GetName())) {
 									AddressListParser.ReplaceEntries(recipients,header.GetValue(),0);
 								}
@@ -1229,8 +1229,8 @@ namespace App.Messaging {
 			if(name.Length==0) {
 				// Continuations use <= while new headers use <, so a header at the limit can still
 				// gain its folded lines while no further header is added.
-				if(lastHeaderIndex>-1 && (maxHeaders==-1 || headers.F()<=maxHeaders)) {
-					CertificateEntry2 header=(CertificateEntry2)headers.x();
+				if(lastHeaderIndex>-1 && (maxHeaders==-1 || headers.Size()<=maxHeaders)) {
+					CertificateEntry2 header=(CertificateEntry2)headers.GetLast();
 					originalFieldStr=originalFieldStr.Trim();
 					// Two adjacent encoded words are joined without the folding whitespace between
 					// them, since that space is not part of the decoded text; any other
@@ -1244,9 +1244,9 @@ namespace App.Messaging {
 				}
 			}
 			else {
-				if(maxHeaders==-1 || headers.F()<maxHeaders) {
-					headers.k(new CertificateEntry2(name,fieldStr));
-					lastHeaderIndex=headers.F()-1;
+				if(maxHeaders==-1 || headers.Size()<maxHeaders) {
+					headers.Put(new CertificateEntry2(name,fieldStr));
+					lastHeaderIndex=headers.Size()-1;
 				}
 				else {
 					lastHeaderIndex=-1;

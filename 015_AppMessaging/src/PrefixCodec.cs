@@ -226,16 +226,16 @@ internal sealed class PrefixCodec
         return initialized;
     }
     public static int CodeCount() {
-        return codes.F();
+        return codes.Size();
     }
     /// <summary>
     /// Returns the table's own array, not a copy, so changing it changes the encoding.
     /// </summary>
     public static byte[] GetCode(int e) {
-        return (byte[])(codes.s(e));
+        return (byte[])(codes.Get(e));
     }
     public static char GetChar(int e) {
-        return (char)(chars.s(e));
+        return (char)(chars.Get(e));
     }
     /// <summary>
     /// Characters not in the table are skipped without any error. An empty or fully skipped string
@@ -250,7 +250,7 @@ internal sealed class PrefixCodec
         for (int l = 0; l < e.Length; l++) {
             int n = chars.IndexOf(e[l]);
             if (n >= 0) {
-                byte[] o = (byte[])(codes.s(n));
+                byte[] o = (byte[])(codes.Get(n));
                 foreach (byte u in o) {
                     if (u == 1) {
                         // The shift evaluates as 1 << (7 - i), so the first bit of a code lands in

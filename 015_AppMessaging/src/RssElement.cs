@@ -72,7 +72,7 @@ namespace App.Messaging
     public string CountChildren(string childName)
     {
         int count = 0;
-        for (int index = 0; index < F(); index++)
+        for (int index = 0; index < Size(); index++)
         {
             if (GetChild(index).GetName().Equals(childName))
             {
@@ -150,11 +150,11 @@ namespace App.Messaging
 
     private XmlAttribute2 FindAttribute(string attributeName)
     {
-        for (int index = 0; index < attributeList.F(); index++)
+        for (int index = 0; index < attributeList.Size(); index++)
         {
-            if (((XmlAttribute2)attributeList.i(index)).GetLocalName().Equals(attributeName))
+            if (((XmlAttribute2)attributeList.Get(index)).GetLocalName().Equals(attributeName))
             {
-                return (XmlAttribute2)attributeList.i(index);
+                return (XmlAttribute2)attributeList.Get(index);
             }
         }
 
@@ -174,12 +174,12 @@ namespace App.Messaging
 
     public RssElement GetChild(int index)
     {
-        return (RssElement)i(index);
+        return (RssElement)Get(index);
     }
 
     public RssElement FindChild(string name)
     {
-        for (int index = 0; index < F(); index++)
+        for (int index = 0; index < Size(); index++)
         {
             RssElement child = GetChild(index);
             if (child.GetName().Equals(name))
@@ -216,14 +216,14 @@ namespace App.Messaging
 
     public bool HasContent()
     {
-        return elementValue.Length > 0 || F() > 0;
+        return elementValue.Length > 0 || Size() > 0;
     }
 
     public void WriteAttributes(TextBuffer2 output)
     {
-        for (int index = 0; index < attributeList.F(); index++)
+        for (int index = 0; index < attributeList.Size(); index++)
         {
-            XmlAttribute2 attribute = (XmlAttribute2)attributeList.i(index);
+            XmlAttribute2 attribute = (XmlAttribute2)attributeList.Get(index);
             output.Append(" ");
             if (attribute.prefix.Length > 0)
             {
@@ -264,7 +264,7 @@ namespace App.Messaging
         if (HasContent())
         {
             output.Append(indentLevel == 0 ? Escape(elementValue, false) : elementValue);
-            for (int index = 0; index < F(); index++)
+            for (int index = 0; index < Size(); index++)
             {
                 GetChild(index).SetIndent(indentLevel);
                 GetChild(index).WriteElement(output);
@@ -755,15 +755,15 @@ namespace App.Messaging
     public override object Clone()
     {
         RssChannel copy = new RssChannel();
-        for (int index = 0; index < F(); index++)
+        for (int index = 0; index < Size(); index++)
         {
-            if (i(index) is ICloneable)
+            if (Get(index) is ICloneable)
             {
-                copy.Add(((RssElement)i(index)).Clone());
+                copy.Add(((RssElement)Get(index)).Clone());
             }
             else
             {
-                copy.Add(i(index));
+                copy.Add(Get(index));
             }
         }
 

@@ -453,7 +453,7 @@ namespace App.Messaging
             return true;
         }
 
-        for (int index = 0; index < items.F(); index++)
+        for (int index = 0; index < items.Size(); index++)
         {
             if (((RssElement)GetItem(index)).hasChanges)
             {
@@ -485,19 +485,19 @@ namespace App.Messaging
     public XmlAttribute GetNamespaceDeclaration(int index)
     {
         EnsureNamespaceAt(index);
-        return (XmlAttribute)namespaces.i(index);
+        return (XmlAttribute)namespaces.Get(index);
     }
 
     internal void EnsureNamespaceAt(int index)
     {
-        if (index < 0 || index >= namespaces.F())
+        if (index < 0 || index >= namespaces.Size())
         {
             throw new CodedException(232, "Invalid array index.");
         }
 
-        if (namespaces.i(index) == null)
+        if (namespaces.Get(index) == null)
         {
-            namespaces.k(new XmlAttribute(), index);
+            namespaces.Put(new XmlAttribute(), index);
         }
     }
 
@@ -524,12 +524,12 @@ namespace App.Messaging
 
     public int GetItemCount()
     {
-        return items.F();
+        return items.Size();
     }
 
     private void CheckItemIndex(int index)
     {
-        if (index < 0 || index >= items.F())
+        if (index < 0 || index >= items.Size())
         {
             throw new CodedException(232, "Invalid array index.");
         }
@@ -538,7 +538,7 @@ namespace App.Messaging
     private FeedItem GetItem(int index)
     {
         CheckItemIndex(index);
-        return (FeedItem)items.s(index);
+        return (FeedItem)items.Get(index);
     }
 
     /// <summary>Specifies the way the Value property is formated.</summary>
@@ -608,9 +608,9 @@ namespace App.Messaging
             if (!request.IsRead())
             {
                 int itemIndex = request.GetIndex();
-                if (itemIndex >= 0 && itemIndex < items.F())
+                if (itemIndex >= 0 && itemIndex < items.Size())
                 {
-                    ((FeedItem)items.i(itemIndex)).SetTrailer(request.GetRawValue());
+                    ((FeedItem)items.Get(itemIndex)).SetTrailer(request.GetRawValue());
                 }
 
                 return "";
@@ -764,14 +764,14 @@ namespace App.Messaging
             throw new CodedException(202, "Index must be between 0 and ItemCount.");
         }
 
-        items.Jb(new FeedItem(title, description, link), index);
+        items.Insert(new FeedItem(title, description, link), index);
         modified = true;
     }
 
     public void RemoveItem(int index)
     {
         CheckItemIndex(index);
-        items.ll(index);
+        items.RemoveAt(index);
     }
 
     public void AddNamespace(string prefix, string uri)
@@ -782,7 +782,7 @@ namespace App.Messaging
 
     internal int FindNamespaceIndex(string prefix)
     {
-        for (int index = 0; index < namespaces.F(); index++)
+        for (int index = 0; index < namespaces.Size(); index++)
         {
             if (GetNamespaceDeclaration(index).GetName().Equals(prefix))
             {
@@ -940,7 +940,7 @@ namespace App.Messaging
             throw new CodedException(232, "Invalid array index.");
         }
 
-        return (RssElement)items.i(position);
+        return (RssElement)items.Get(position);
     }
 
     private void BuildXml()
@@ -961,7 +961,7 @@ namespace App.Messaging
             output.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n");
 
         output.Append("<rss " + versionAttribute);
-        for (int index = 0; index < namespaces.F(); index++)
+        for (int index = 0; index < namespaces.Size(); index++)
         {
             XmlAttribute declaration = GetNamespaceDeclaration(index);
             output.Append("");
@@ -981,12 +981,12 @@ namespace App.Messaging
         this.channel.WriteContent(output);
         this.channel.WriteImage(output);
         this.channel.WriteTextInput(output);
-        for (int itemIndex = 0; itemIndex < items.F(); itemIndex++)
+        for (int itemIndex = 0; itemIndex < items.Size(); itemIndex++)
         {
             if (((RssElement)GetItem(itemIndex)).hasChanges)
             {
-                ((RssElement)items.i(itemIndex)).SetIndent(GetValueFormat());
-                ((RssElement)items.i(itemIndex)).WriteElement(output);
+                ((RssElement)items.Get(itemIndex)).SetIndent(GetValueFormat());
+                ((RssElement)items.Get(itemIndex)).WriteElement(output);
             }
             else
             {
@@ -1064,7 +1064,7 @@ namespace App.Messaging
             else if (StringUtil2.EqualsIgnoreCase(name, "item"))
             {
                 element = new FeedItem(parser, child, false);
-                if (maxItems == -1 || items.F() < maxItems)
+                if (maxItems == -1 || items.Size() < maxItems)
                 {
                     items.Add(element);
                 }

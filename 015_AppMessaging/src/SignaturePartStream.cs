@@ -184,9 +184,9 @@ internal sealed class SignaturePartStream:ByteStream
             signedData.e.ExplicitContent.r(false);
             signedData.ebf.r(includeCertificates);
             ExtendedCertificateChoicesSet certificateSet=new ExtendedCertificateChoicesSet();
-            for(int index=0;index<certificates.F();index++)
+            for(int index=0;index<certificates.Size();index++)
             {
-                CertificateHolder holder=(CertificateHolder)certificates.s(index);
+                CertificateHolder holder=(CertificateHolder)certificates.Get(index);
                 Certificate certificate=SignaturePartStream.ParseCertificate(holder);
                 SignerInfo signer=SignaturePartStream.BuildSignerInfo(digest,algorithm,signedAttributes,certificate,holder,wrapDigestInfo,rawRsa,usePss);
                 signedData.t.AddChild(signer);

@@ -147,9 +147,9 @@ namespace App.Messaging
             xml.AppendString(this.FormatWithArg("<ds:SignatureMethod Algorithm=\"{0}\"></ds:SignatureMethod>", signatureAlgorithm.GetText()));
 
             int index;
-            for (index = 0; index < this.references.F(); index++)
+            for (index = 0; index < this.references.Size(); index++)
             {
-                SignatureReference reference = (SignatureReference)this.references.s(index);
+                SignatureReference reference = (SignatureReference)this.references.Get(index);
 
                 StringList transforms = new StringList();
                 StringList prefixes = new StringList();
@@ -222,12 +222,12 @@ namespace App.Messaging
         /// </summary>
         public void GetContentText()
         {
-            this.TraceDebug(this.FormatIntWith("{0} references in the signature:", this.references.F()));
+            this.TraceDebug(this.FormatIntWith("{0} references in the signature:", this.references.Size()));
 
             int index;
-            for (index = 0; index < this.references.F(); index++)
+            for (index = 0; index < this.references.Size(); index++)
             {
-                SignatureReference reference = (SignatureReference)this.references.s(index);
+                SignatureReference reference = (SignatureReference)this.references.Get(index);
                 this.TraceDebug(this.FormatIntWith("Reference {0}:", index));
 
                 this.TraceDebug(this.AppendAndGet("XMLElement      =", reference.GetXPath()));

@@ -148,9 +148,9 @@ namespace App.Messaging
 			signedContent.e.ExplicitContent.r(true);
 			signedContent.ebf.r(this.includeCertificates);
 			ExtendedCertificateChoicesSet certificateSet = new ExtendedCertificateChoicesSet();
-			for (int i = 0; i < this.certificates.F(); i++)
+			for (int i = 0; i < this.certificates.Size(); i++)
 			{
-				CertificateHolder holder = (CertificateHolder)this.certificates.s(i);
+				CertificateHolder holder = (CertificateHolder)this.certificates.Get(i);
 				Certificate certificate = SignaturePartStream.ParseCertificate(holder);
 				if (this.includeCertificates)
 				{

@@ -220,10 +220,10 @@ namespace App.Messaging
 		/// The first certificate.
 		/// </returns>
 		public CertificateHolder GetFirstCertificate() {
-			if (this.certificates.F() <= 0)
+			if (this.certificates.Size() <= 0)
 				return null;
 			
-			return ((CertificateHolder)this.certificates.s(0));
+			return ((CertificateHolder)this.certificates.Get(0));
 		}
 
 		/// <summary>
@@ -233,9 +233,9 @@ namespace App.Messaging
 		/// The second certificate.
 		/// </returns>
 		public CertificateHolder GetSecondCertificate() {
-			if (this.certificates.F() <= 1)
+			if (this.certificates.Size() <= 1)
 				return null;
-			return ((CertificateHolder)this.certificates.s(1));
+			return ((CertificateHolder)this.certificates.Get(1));
 		}
 
 		/// <summary>
@@ -246,9 +246,9 @@ namespace App.Messaging
 		/// </param>
 		public void SetSecondCertificate(CertificateHolder certificate) {
 			if (certificate != null) {
-				while (this.certificates.F() < 2)
+				while (this.certificates.Size() < 2)
 					this.certificates.Add(null);
-				this.certificates.k(certificate, 1);
+				this.certificates.Put(certificate, 1);
 			}
 		}
 
@@ -260,10 +260,10 @@ namespace App.Messaging
 		/// </param>
 		public void SetFirstCertificate(CertificateHolder certificate) {
 			if (certificate != null) {
-				if (this.certificates.F() == 0)
+				if (this.certificates.Size() == 0)
 					this.certificates.Add(certificate);
 				else
-					this.certificates.k(certificate, 0);
+					this.certificates.Put(certificate, 0);
 			}
 		}
 
@@ -778,13 +778,13 @@ namespace App.Messaging
 
 			// Add encryption if needed.
 			if ( encrypt ) {
-				byte[][] recipInfo = new byte[this.recipients.F()][];
-				for ( int i = 0; i < recipients.F(); i++ ) {
+				byte[][] recipInfo = new byte[this.recipients.Size()][];
+				for ( int i = 0; i < recipients.Size(); i++ ) {
 					// Write to RecipientInfo type.
-					recipInfo[i] = ((CertificateHolder)recipients.i(i)).GetRawCertBytes();
+					recipInfo[i] = ((CertificateHolder)recipients.Get(i)).GetRawCertBytes();
 				}
 				returnStream = new EnvelopedDataStream(returnStream, this.contentHeaders, recipInfo,
-					this.recipients.F(), this.symmetricAlgorithm, this.keyLength, this.oaepEnabled,
+					this.recipients.Size(), this.symmetricAlgorithm, this.keyLength, this.oaepEnabled,
 					ocspEnabled, hashAlgorithm, contentKeyAlias, recipientHint);
 				this.contentHeaders = "Mime-Version: 1.0\r\n";
 				this.contentHeaders += "Content-Type: application/pkcs7-mime; smime-type=enveloped-data; name=\"smime.p7m\"\r\n";

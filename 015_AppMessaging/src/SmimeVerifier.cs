@@ -424,12 +424,12 @@ namespace App.Messaging
 				byte[] signature = signer.x.w;
 				ObjectList issuerNames = signer.ebd.H.n.w;
 				string issuer = "";
-				for (int i = 0; i < issuerNames.F(); i++)
+				for (int i = 0; i < issuerNames.Size(); i++)
 				{
-					ObjectList attributes = ((RelativeDistinguishedName)issuerNames.s(i)).w;
-					for (int j = 0; j < attributes.F(); j++)
+					ObjectList attributes = ((RelativeDistinguishedName)issuerNames.Get(i)).w;
+					for (int j = 0; j < attributes.Size(); j++)
 					{
-						AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.s(j);
+						AttributeTypeAndValue attribute = (AttributeTypeAndValue)attributes.Get(j);
 						string type = attribute.AttributeType.Value;
 						string text = "";
 						if (attribute.AttributeValue.x == 30)
@@ -456,11 +456,11 @@ namespace App.Messaging
 					settings.NotifyDetail(issuer, serialText);
 				}
 				CertificateHolder holder = null;
-				if (this.certificates != null && this.certificates.F() > 0)
+				if (this.certificates != null && this.certificates.Size() > 0)
 				{
-					for (int i = 0; i < this.certificates.F(); i++)
+					for (int i = 0; i < this.certificates.Size(); i++)
 					{
-						holder = (CertificateHolder)this.certificates.s(i);
+						holder = (CertificateHolder)this.certificates.Get(i);
 						if (holder != null && KeyCodec.NormalizeSubjectName(holder.GetIssuerName()).Equals(KeyCodec.NormalizeSubjectName(issuer)) && KeyCodec.IntegerBytesEqual(StringUtil2.FromHex(holder.GetSerialNumberHex()), serialNumber))
 						{
 							break;
@@ -469,9 +469,9 @@ namespace App.Messaging
 					}
 					if (holder == null)
 					{
-						for (int i = 0; i < this.certificates.F(); i++)
+						for (int i = 0; i < this.certificates.Size(); i++)
 						{
-							holder = (CertificateHolder)this.certificates.s(i);
+							holder = (CertificateHolder)this.certificates.Get(i);
 							if (holder != null && holder.GetStoreAlias().Equals("*"))
 							{
 								try
@@ -489,7 +489,7 @@ namespace App.Messaging
 					}
 					if (holder == null)
 					{
-						holder = (CertificateHolder)this.certificates.s(0);
+						holder = (CertificateHolder)this.certificates.Get(0);
 					}
 				}
 				Certificate certificate = null;
@@ -718,9 +718,9 @@ namespace App.Messaging
 				reader.TruncateToElement();
 				string name = KeyCodec.OidToFriendlyName(reader.ReadOidString());
 				bool found = false;
-				for (int i = 0; i < names.F(); i++)
+				for (int i = 0; i < names.Size(); i++)
 				{
-					if (names.s(i).Equals(name))
+					if (names.Get(i).Equals(name))
 					{
 						found = true;
 						break;
@@ -732,15 +732,15 @@ namespace App.Messaging
 				}
 			}
 			string result = "";
-			for (int i = 0; i < names.F(); i++)
+			for (int i = 0; i < names.Size(); i++)
 			{
 				if (i == 0)
 				{
-					result = result + names.s(i);
+					result = result + names.Get(i);
 				}
 				else
 				{
-					result = result + "," + names.s(i);
+					result = result + "," + names.Get(i);
 				}
 			}
 			return result;
@@ -767,9 +767,9 @@ namespace App.Messaging
 			micalg[0] = boundaryValue[0] = "";
 			ObjectList fields = new ObjectList();
 			HeaderParser.ParseInto(fields, headers);
-			for (int i = 0; i < fields.F(); i++)
+			for (int i = 0; i < fields.Size(); i++)
 			{
-				CertificateEntry2 field = (CertificateEntry2)fields.i(i);
+				CertificateEntry2 field = (CertificateEntry2)fields.Get(i);
 				if (field.NameEquals("Content-Type"))
 				{
 					if (micalg[0].Length <= 0 || boundaryValue[0].Length <= 0)

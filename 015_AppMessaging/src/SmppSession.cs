@@ -396,15 +396,15 @@ namespace App.Messaging
 
 		public LoginCredentials GetRecipient (int index) {
 			EnsureRecipient(index);
-			return (LoginCredentials) recipients.i(index);
+			return (LoginCredentials) recipients.Get(index);
 		}
 
 		internal void EnsureRecipient (int index) {
-			if (index < 0 || index >= recipients.F()) {
+			if (index < 0 || index >= recipients.Size()) {
 				throw new CodedException(202, "Invalid SMPPRecipientIndex.");
 			}
-			if (recipients.i(index) == null) {
-				recipients.k(new LoginCredentials(), index);
+			if (recipients.Get(index) == null) {
+				recipients.Put(new LoginCredentials(), index);
 			}
 		}
 
@@ -417,7 +417,7 @@ namespace App.Messaging
 		}
 
 		public void RemoveRecipientAt (int index) {
-			recipients.ll(index);
+			recipients.RemoveAt(index);
 		}
 
 		public void SetSingleRecipient (String recipient) {
@@ -893,7 +893,7 @@ namespace App.Messaging
 		}
 
 		public void AddRecipientEntry (int addrTon, String address) {
-			if (recipients.F() < 255) {
+			if (recipients.Size() < 255) {
 				LoginCredentials recipient = new LoginCredentials(address, addrTon);
 				recipients.Add(recipient);
 				return;
@@ -1361,12 +1361,12 @@ namespace App.Messaging
 				}
 			}
 			ByteBuffer2 sb = new ByteBuffer2();
-			for (int i = 0; i < msgParts.F(); i++) {
-				byte[] b = (byte[]) msgParts.i(i);
+			for (int i = 0; i < msgParts.Size(); i++) {
+				byte[] b = (byte[]) msgParts.Get(i);
 				String s1 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, 0, n));
 				String s2 = StringUtil2.ToLatin1String(StringUtil2.Encode(8, b, n, b.Length - n));
 				sb.AppendString(s1 + "," + s2);
-				if (i != msgParts.F() - 1) {
+				if (i != msgParts.Size() - 1) {
 					sb.AppendString(";");
 				}
 			}
@@ -1394,13 +1394,13 @@ namespace App.Messaging
 				j++;
 				ArrayUtil.u(gsm7bit, 0, partB, n, gsm7bit.Length);
 				msgParts.Add(partB);
-				if (msgParts.F() > 255) {
+				if (msgParts.Size() > 255) {
 					throw new CodedException(625, "Message part count cannot be longer than 0x0FF.");
 				}
 			}
 			if (withUdh) {
-				for (int k = 0; k < msgParts.F(); k++) {
-					((byte[]) msgParts.i(k))[4] = (byte) (msgParts.F() & 0xFF);
+				for (int k = 0; k < msgParts.Size(); k++) {
+					((byte[]) msgParts.Get(k))[4] = (byte) (msgParts.Size() & 0xFF);
 				}
 			}
 		}
@@ -1423,7 +1423,7 @@ namespace App.Messaging
 				ObjectList mparts = new ObjectList();
 				if (useGsm7Bit) {
 					DoSplitLargeMessage(s, neg - n, firstByte, withUdh, gsm7Compression, mparts);
-					numParts = mparts.F();
+					numParts = mparts.Size();
 				}
 				if (numParts > 255) {
 					throw new CodedException(625, "Message part count cannot be longer than 0x0FF.");
@@ -1445,7 +1445,7 @@ namespace App.Messaging
 				for (int i = 0; i < numParts; i++) {
 					byte[] partB = null;
 					if (useGsm7Bit) {
-						partB = (byte[]) mparts.i(i);
+						partB = (byte[]) mparts.Get(i);
 					}
 					else {
 						int partByteSize = Math.Min(mbB.Length - srcIndex, neg - n);
@@ -1525,7 +1525,7 @@ namespace App.Messaging
 			outPdu.WriteByteValue(this.sourceTon);
 			outPdu.WriteByteValue(sourceNpi);
 			outPdu.WriteAsciiString(GetLocalAddress());
-			if (recipients.F() == 1 && GetRecipient(0).GetAccessLevel() == 0) {
+			if (recipients.Size() == 1 && GetRecipient(0).GetAccessLevel() == 0) {
 				commandId = 4;
 				outPdu.WriteByteValue(destinationTon);
 				outPdu.WriteByteValue(this.destinationNpi);
@@ -1533,8 +1533,8 @@ namespace App.Messaging
 			}
 			else {
 				commandId = 33;
-				outPdu.WriteByteValue(recipients.F());
-				for (int i = 0; i < recipients.F(); i++) {
+				outPdu.WriteByteValue(recipients.Size());
+				for (int i = 0; i < recipients.Size(); i++) {
 					if (GetRecipient(i).GetAccessLevel() == 0) {
 						outPdu.WriteByteValue(1);
 						outPdu.WriteByteValue(destinationTon);
@@ -1763,7 +1763,7 @@ namespace App.Messaging
 						OnPduTrace(1, cimdBuffer.ToArray(), cimdBuffer.GetLength(), cr.ReadNullTerminatedString(), cr.ToArray(), cr.ErrorMessage(), cr.ReadBoolean());
 						cimdBuffer.Reset();
 						if (!HandleCimdMessage(cr)) {
-							cimdQueue.k(cr);
+							cimdQueue.Put(cr);
 						}
 					}
 					else if (arr[i] == 2) {
@@ -2043,7 +2043,7 @@ namespace App.Messaging
 			if (GetLocalAddress() != null && GetLocalAddress().Length > 0) {
 				pd.SetField(23, GetLocalAddress());
 			}
-			for (int i = 0; i < recipients.F(); i++) {
+			for (int i = 0; i < recipients.Size(); i++) {
 				if (GetRecipient(i).GetAccessLevel() == 0) {
 					pd.SetField(21, GetRecipient(i).GetName());
 				}
@@ -2270,7 +2270,7 @@ namespace App.Messaging
 
 		private CimdMessage WaitForCimdMessage (bool dontRaiseEx) {
 			lock (((AuthenticatorSettings)this).a) {
-				while (cimdQueue.F() == 0) {
+				while (cimdQueue.Size() == 0) {
 					Tc();
 					if (!base.GetSourceAddress()) {
 						if (dontRaiseEx) {
@@ -2281,10 +2281,10 @@ namespace App.Messaging
 					}
 				}
 				try {
-					return (CimdMessage) cimdQueue.i(0);
+					return (CimdMessage) cimdQueue.Get(0);
 				}
 				finally {
-					cimdQueue.ll(0);
+					cimdQueue.RemoveAt(0);
 				}
 			}
 		}

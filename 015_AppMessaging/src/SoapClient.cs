@@ -190,9 +190,9 @@ namespace App.Messaging
 
         public string ReadText(string name)
         {
-            for (int index = 0; index < this.parameters.F(); index++)
+            for (int index = 0; index < this.parameters.Size(); index++)
             {
-                SoapParameter parameter = (SoapParameter)this.parameters.i(index);
+                SoapParameter parameter = (SoapParameter)this.parameters.Get(index);
 
                 if (parameter.GetName().Equals(name) == true)
                 {
@@ -310,7 +310,7 @@ namespace App.Messaging
 
         public int GetParameterCount()
         {
-            return this.parameters.F();
+            return this.parameters.Size();
         }
 
         private void SetParameterCount(int count)
@@ -320,7 +320,7 @@ namespace App.Messaging
                 throw new CodedException(202, "SOAPParamCount must be greater than or equal to 0.");
             }
 
-            this.parameters.r(count);
+            this.parameters.SetCount(count);
         }
 
         public void AddParameterObject(SoapParameter parameter)
@@ -335,7 +335,7 @@ namespace App.Messaging
 
         public void RemoveParameter(int index)
         {
-            this.parameters.ll(index);
+            this.parameters.RemoveAt(index);
         }
 
         public bool HasNode(string path)
@@ -350,12 +350,12 @@ namespace App.Messaging
 
         public string GetFirstParameterValue()
         {
-            if (this.parameters.F() == 0)
+            if (this.parameters.Size() == 0)
             {
                 return "";
             }
 
-            SoapParameter parameter = (SoapParameter)this.parameters.i(0);
+            SoapParameter parameter = (SoapParameter)this.parameters.Get(0);
 
             if (parameter == null)
             {
@@ -856,9 +856,9 @@ namespace App.Messaging
 
             envelope.AppendString(">");
 
-            for (int index = 0; index < this.parameters.F(); index++)
+            for (int index = 0; index < this.parameters.Size(); index++)
             {
-                SoapParameter parameter = (SoapParameter)this.parameters.i(index);
+                SoapParameter parameter = (SoapParameter)this.parameters.Get(index);
 
                 if (parameter != null)
                 {

@@ -1304,12 +1304,12 @@ internal sealed class TreeFileWriter
 		WriteString(InputWriter, rod.GetName()); // tag
 		WriteString(InputWriter, rod.GetValue()); // text
 		WriteString(InputWriter, rod.text.ToString());
-		WriteInt(InputWriter, rod.namespaces.F());
+		WriteInt(InputWriter, rod.namespaces.Size());
 
 		// write attribs
-		for(int i = 0; i < rod.namespaces.F(); i ++)
+		for(int i = 0; i < rod.namespaces.Size(); i ++)
 		{
-			XmlAttribute2 tempAttr = (XmlAttribute2) rod.namespaces.s(i);
+			XmlAttribute2 tempAttr = (XmlAttribute2) rod.namespaces.Get(i);
 			WriteAttribute(InputWriter, tempAttr);
 		}
 
@@ -1582,9 +1582,9 @@ internal sealed class TreeFileReader
 	/// </summary>
 	private void RegisterNamespace(string prefix, string uri)
 	{
-		for(int i = 0; i < m_tribs.F(); i ++)
+		for(int i = 0; i < m_tribs.Size(); i ++)
 		{
-			XmlAttribute trib = (XmlAttribute)m_tribs.s(i);
+			XmlAttribute trib = (XmlAttribute)m_tribs.Get(i);
 			if(prefix.Equals(trib.GetName()) && uri.Equals(trib.GetValue()))
 				return;
 		}

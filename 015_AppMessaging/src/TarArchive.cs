@@ -620,13 +620,13 @@ namespace App.Messaging
                 for (int index = 0; index < fkb.F(); index++)
                 {
                     long length;
-                    if (index == Entries.F() - 1)
+                    if (index == Entries.Size() - 1)
                     {
-                        length = Reader.a_ - ((FileModePermissions)Entries.s(index)).Size + 512;
+                        length = Reader.a_ - ((FileModePermissions)Entries.Get(index)).Size + 512;
                     }
                     else
                     {
-                        length = ((FileModePermissions)Entries.s(index + 1)).Size - ((FileModePermissions)Entries.s(index)).Size;
+                        length = ((FileModePermissions)Entries.Get(index + 1)).Size - ((FileModePermissions)Entries.Get(index)).Size;
                     }
                     string entryName = ((TarItem)fkb.i(index)).i();
                     if (k(entryName, name, false) && !k(entryName, base.a, false))
@@ -1090,7 +1090,7 @@ namespace App.Messaging
                     }
                     catch (CodedException ex)
                     {
-                        B(ex.GetText(), ex.GetCode(), Entries.F(), "");
+                        B(ex.GetText(), ex.GetCode(), Entries.Size(), "");
                     }
                     if (header == null)
                     {
@@ -1102,7 +1102,7 @@ namespace App.Messaging
                             }
                             catch (CodedException ex)
                             {
-                                B(ex.GetText(), ex.GetCode(), Entries.F(), "");
+                                B(ex.GetText(), ex.GetCode(), Entries.Size(), "");
                             }
                         }
                         attempts++;
@@ -1130,9 +1130,9 @@ namespace App.Messaging
             }
 
             fkb.Clear();
-            for (int index = 0; index < Entries.F(); index++)
+            for (int index = 0; index < Entries.Size(); index++)
             {
-                FileModePermissions entry = (FileModePermissions)Entries.i(index);
+                FileModePermissions entry = (FileModePermissions)Entries.Get(index);
                 fkb.Add(new TarItem());
                 ((TarItem)(fkb.i(index))).v(FlagConverter.y(entry.Capacity * 1000));
                 ((TarItem)(fkb.i(index))).y(k(entry.Name));
@@ -1393,7 +1393,7 @@ namespace App.Messaging
 
         protected internal override void ExtractEntry(int index)
         {
-            FileModePermissions header = (FileModePermissions)Entries.s(index);
+            FileModePermissions header = (FileModePermissions)Entries.Get(index);
             string entryPath = ((TarItem)fkb.i(index)).p();
             if (!IsInsideDirectory(fka, fka + entryPath))
             {

@@ -847,14 +847,14 @@ namespace App.Messaging
             ObjectList types = new ObjectList();
             ObjectList values = new ObjectList();
             int read = TlsConnection.ReadTypedItems(input, 2, 2, 2, types, values);
-            for (int i = 0; i < types.F(); i++)
+            for (int i = 0; i < types.Size(); i++)
             {
-                int extensionType = (int)types.s(i);
+                int extensionType = (int)types.Get(i);
                 switch (extensionType)
                 {
                     case 0:
                     {
-                        byte[] serverNameData = (byte[])values.s(i);
+                        byte[] serverNameData = (byte[])values.Get(i);
                         if (serverNameData.Length == 0)
                         {
                             continue;
@@ -871,7 +871,7 @@ namespace App.Messaging
                         continue;
                     case 10:
                     {
-                        byte[] groupData = (byte[])values.s(i);
+                        byte[] groupData = (byte[])values.Get(i);
                         PacketBuffer groupBuffer = new PacketBuffer(groupData);
                         ObjectList groups = new ObjectList();
                         if (TlsConnection.ReadIntList(groupBuffer, 2, 2, groups) != groupData.Length)
@@ -892,7 +892,7 @@ namespace App.Messaging
                         {
                             this.Fail(47, "Unsupported extension: EXT_ALPN");
                         }
-                        PacketBuffer alpnBuffer = new PacketBuffer((byte[])values.s(i));
+                        PacketBuffer alpnBuffer = new PacketBuffer((byte[])values.Get(i));
                         alpnBuffer.ReadInt16Next();
                         this.selectedApplicationProtocol = StringUtil2.ToLatin1String(alpnBuffer.ReadExactBytes(alpnBuffer.ReadByte()));
                         continue;
@@ -1552,11 +1552,11 @@ namespace App.Messaging
                 this.Fail(50, "Invalid length of HELLO_RETRY_REQUEST");
             }
             int groupId = 0;
-            for (int i = 0; i < types.F(); i++)
+            for (int i = 0; i < types.Size(); i++)
             {
-                if ((int)types.s(i) == 51)
+                if ((int)types.Get(i) == 51)
                 {
-                    byte[] keyShare = (byte[])values.s(i);
+                    byte[] keyShare = (byte[])values.Get(i);
                     groupId = ((int)keyShare[0] & 255);
                     groupId <<= 8;
                     groupId |= ((int)keyShare[1] & 255);
@@ -1644,19 +1644,19 @@ namespace App.Messaging
             ObjectList tls13Groups = new ObjectList();
             ObjectList ecdheGroups = new ObjectList();
             int signatureScheme = 0;
-            for (int k = 0; k < extensionTypes.F(); k++)
+            for (int k = 0; k < extensionTypes.Size(); k++)
             {
-                int extensionType = (int)extensionTypes.s(k);
-                byte[] data = (byte[])extensionData.s(k);
+                int extensionType = (int)extensionTypes.Get(k);
+                byte[] data = (byte[])extensionData.Get(k);
                 switch (extensionType)
                 {
                     case 43:
                     {
                         ObjectList versions = new ObjectList();
                         TlsConnection.ReadIntList(new PacketBuffer(data), 1, 2, versions);
-                        for (int l = 0; l < versions.F(); l++)
+                        for (int l = 0; l < versions.Size(); l++)
                         {
-                            version = (short)((int)versions.s(l) & 65535);
+                            version = (short)((int)versions.Get(l) & 65535);
                             try
                             {
                                 if (!TlsContext.IsTls13Version((int)version) || !this.IsTls13Enabled())
@@ -1683,9 +1683,9 @@ namespace App.Messaging
                         }
                         string[] supported = StringUtil2.Split(this.supportedNamedGroups, ",", true, false);
                         string[] ecdhe = StringUtil2.Split(this.namedGroups, ",", true, false);
-                        for (int m = 0; m < groups.F(); m++)
+                        for (int m = 0; m < groups.Size(); m++)
                         {
-                            int groupId = (int)groups.s(m);
+                            int groupId = (int)groups.Get(m);
                             for (int n = 0; n < supported.Length; n++)
                             {
                                 if (TlsConstants.GroupNameToId(supported[n]) == groupId)
@@ -1732,12 +1732,12 @@ namespace App.Messaging
                             this.Fail(50, "Invalid EXT_SIG_ALG");
                         }
                         ObjectList usableSchemes = TlsConnection.GetUsableSignatureSchemes(this.localCertificate, this.signatureAlgorithmsTls13);
-                        for (int m = 0; m < offeredSchemes.F(); m++)
+                        for (int m = 0; m < offeredSchemes.Size(); m++)
                         {
-                            int scheme = (int)offeredSchemes.s(m);
-                            for (int n = 0; n < usableSchemes.F(); n++)
+                            int scheme = (int)offeredSchemes.Get(m);
+                            for (int n = 0; n < usableSchemes.Size(); n++)
                             {
-                                if (scheme == (int)usableSchemes.s(n))
+                                if (scheme == (int)usableSchemes.Get(n))
                                 {
                                     this.handshakeContext.SignatureAlgorithm = scheme;
                                     signatureScheme = scheme;
@@ -1796,14 +1796,14 @@ namespace App.Messaging
             {
                 byte[] selectedKeyShare = null;
                 int selectedGroup = 0;
-                for (int p = 0; p < keyShareValues.F(); p++)
+                for (int p = 0; p < keyShareValues.Size(); p++)
                 {
-                    int groupId = (int)keyShareGroupIds.s(p);
-                    for (int q = 0; q < tls13Groups.F(); q++)
+                    int groupId = (int)keyShareGroupIds.Get(p);
+                    for (int q = 0; q < tls13Groups.Size(); q++)
                     {
-                        if ((int)tls13Groups.s(q) == groupId)
+                        if ((int)tls13Groups.Get(q) == groupId)
                         {
-                            selectedKeyShare = (byte[])keyShareValues.s(p);
+                            selectedKeyShare = (byte[])keyShareValues.Get(p);
                             selectedGroup = groupId;
                             break;
                         }
@@ -1816,7 +1816,7 @@ namespace App.Messaging
                 this.Log("Selected Group: " + TlsConstants.GroupIdToName(selectedGroup));
                 if (selectedKeyShare == null)
                 {
-                    if (tls13Groups.F() > 0 && !this.handshakeContext.IsResumed)
+                    if (tls13Groups.Size() > 0 && !this.handshakeContext.IsResumed)
                     {
                         this.handshakeContext.SessionId = sessionId;
                         this.handshakeContext.ClientCipherState.SetSuite(cipher);
@@ -1828,7 +1828,7 @@ namespace App.Messaging
                         this.handshakeMessages.WriteBytes(new byte[2]);
                         this.handshakeMessages.WriteByteValue(messageHash.Length);
                         this.handshakeMessages.WriteBytes(messageHash);
-                        this.SendHelloRetryRequest(this.handshakeContext, cipher.GetId(), (int)tls13Groups.s(0));
+                        this.SendHelloRetryRequest(this.handshakeContext, cipher.GetId(), (int)tls13Groups.Get(0));
                         return;
                     }
                     this.Fail(50, "Invalid key share for DHE group.");
@@ -1859,7 +1859,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    curve = (int)ecdheGroups.s(0);
+                    curve = (int)ecdheGroups.Get(0);
                 }
                 this.Log("Selected Group: " + TlsConstants.GroupIdToName(curve));
                 KeyAgreement ecdhAgreement = KeyAgreement.CreateStandardAgreement();
@@ -2187,9 +2187,9 @@ namespace App.Messaging
             if (this.isTls13)
             {
                 bool versionOffered = false;
-                for (int i = 0; i < this.offeredVersions.F(); i++)
+                for (int i = 0; i < this.offeredVersions.Size(); i++)
                 {
-                    if (version == (int)this.offeredVersions.s(i))
+                    if (version == (int)this.offeredVersions.Get(i))
                     {
                         versionOffered = true;
                         break;
@@ -2204,9 +2204,9 @@ namespace App.Messaging
                 short cipherSuite = input.ReadInt16Next();
                 length -= 2;
                 bool suiteOffered = false;
-                for (int j = 0; j < this.offeredCipherSuites.F(); j++)
+                for (int j = 0; j < this.offeredCipherSuites.Size(); j++)
                 {
-                    if (cipherSuite == (int)this.offeredCipherSuites.s(j))
+                    if (cipherSuite == (int)this.offeredCipherSuites.Get(j))
                     {
                         suiteOffered = true;
                         break;
@@ -2274,9 +2274,9 @@ namespace App.Messaging
                                 short keyLength = input.ReadInt16Next();
                                 groupKey = input.ReadExactBytes((int)keyLength);
                                 this.TraceBytes("group_key", groupKey);
-                                for (int l = 0; l < this.keyShareAgreements.F(); l++)
+                                for (int l = 0; l < this.keyShareAgreements.Size(); l++)
                                 {
-                                    KeyAgreement agreement = (KeyAgreement)this.keyShareAgreements.s(l);
+                                    KeyAgreement agreement = (KeyAgreement)this.keyShareAgreements.Get(l);
                                     if ((int)agreement.GetExactSizeBits() == selectedGroup)
                                     {
                                         this.handshakeContext.SecurityParameters = agreement;
@@ -2504,9 +2504,9 @@ namespace App.Messaging
                     }
                 }
             }
-            if (certificates.F() > 0)
+            if (certificates.Size() > 0)
             {
-                this.handshakeContext.LocalCertificate = new CertificateHolder((byte[])certificates.s(0));
+                this.handshakeContext.LocalCertificate = new CertificateHolder((byte[])certificates.Get(0));
             }
             if (this.handshakeContext.LocalCertificate == null && !this.clientMode && this.clientAuthRequired)
             {
@@ -2627,16 +2627,16 @@ namespace App.Messaging
             length -= read;
             int selectedScheme = 0;
             ObjectList usableSchemes = TlsConnection.GetUsableSignatureSchemes(this.localCertificate, this.signatureAlgorithmsTls13);
-            if (usableSchemes.F() == 0)
+            if (usableSchemes.Size() == 0)
             {
                 this.Fail(40, "Invalid signature schemes: " + this.signatureAlgorithmsTls13);
             }
-            for (int i = 0; i < offeredSchemes.F(); i++)
+            for (int i = 0; i < offeredSchemes.Size(); i++)
             {
-                int scheme = (int)offeredSchemes.s(i);
-                for (int j = 0; j < usableSchemes.F(); j++)
+                int scheme = (int)offeredSchemes.Get(i);
+                for (int j = 0; j < usableSchemes.Size(); j++)
                 {
-                    if (scheme == (int)usableSchemes.s(j))
+                    if (scheme == (int)usableSchemes.Get(j))
                     {
                         selectedScheme = scheme;
                         break;
@@ -3423,9 +3423,9 @@ namespace App.Messaging
             int lengthOffset = message.GetReadOffset();
             message.AppendUInt16(0);
             int total = 0;
-            for (int i = 0; i < authorities.F(); i++)
+            for (int i = 0; i < authorities.Size(); i++)
             {
-                byte[] authority = (byte[])authorities.s(i);
+                byte[] authority = (byte[])authorities.Get(i);
                 if (message.GetReadOffset() + authority.Length + 2 > 16384)
                 {
                     this.Log("CA certificates list exceeds 16K. The list will be truncated.");
@@ -4037,9 +4037,9 @@ namespace App.Messaging
                 status = TlsConstants.TlsSecpFlagA;
             }
             string pem = "";
-            for (int i = 0; i < rawCertificates.F(); i++)
+            for (int i = 0; i < rawCertificates.Size(); i++)
             {
-                byte[] rawCertificate = (byte[])rawCertificates.s(i);
+                byte[] rawCertificate = (byte[])rawCertificates.Get(i);
                 if (pem.Length > 0)
                 {
                     pem += "\r\n";
@@ -4050,7 +4050,7 @@ namespace App.Messaging
             {
                 CertificateChainValidator validator = new CertificateChainValidator();
                 CertificateHolder chain = cert;
-                if (rawCertificates.F() > 1 && pem.Length > 0)
+                if (rawCertificates.Size() > 1 && pem.Length > 0)
                 {
                     chain = new CertificateHolder(9, pem, "", cert.GetSubjectName());
                 }

@@ -26,10 +26,10 @@ namespace App.Messaging
         {
             UserAttributeEntry copy = new UserAttributeEntry();
             copy.SetAttributePacket(this.attributePacket);
-            for (int i = 0; i < this.signatures.F(); i++)
+            for (int i = 0; i < this.signatures.Size(); i++)
             {
                 SignaturePacket item = new SignaturePacket();
-                SignaturePacket source = (SignaturePacket) this.signatures.s(i);
+                SignaturePacket source = (SignaturePacket) this.signatures.Get(i);
                 item.SetBody(source.GetBody(), source.GetBodyLength());
                 copy.signatures.Add(item);
             }
@@ -38,9 +38,9 @@ namespace App.Messaging
 
         public void CollectSignatures(ObjectList packets)
         {
-            for (int i = 0; i < this.signatures.F(); i++)
+            for (int i = 0; i < this.signatures.Size(); i++)
             {
-                PgpPacket item = (PgpPacket) this.signatures.s(i);
+                PgpPacket item = (PgpPacket) this.signatures.Get(i);
                 packets.Add(item);
             }
         }

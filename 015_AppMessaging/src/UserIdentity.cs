@@ -175,7 +175,7 @@ namespace App.Messaging
 
         public int GetCertificationCount()
         {
-            return this.certifications.F();
+            return this.certifications.Size();
         }
 
         public int GetCertificationLevel(int index)
@@ -212,11 +212,11 @@ namespace App.Messaging
 
         public SignaturePacket GetCertification(int index)
         {
-            if ((index < 0) || (index >= this.certifications.F()))
+            if ((index < 0) || (index >= this.certifications.Size()))
             {
                 throw new CodedException(0x1fc, "Invalid index, should not happen!");
             }
-            return (SignaturePacket) this.certifications.s(index);
+            return (SignaturePacket) this.certifications.Get(index);
         }
 
         public string GetCertificationComment(int index)
@@ -243,9 +243,9 @@ namespace App.Messaging
             {
                 packets.Add(this.selfSignature);
             }
-            for (int i = 0; i < this.certifications.F(); i++)
+            for (int i = 0; i < this.certifications.Size(); i++)
             {
-                PgpPacket item = (PgpPacket) this.certifications.s(i);
+                PgpPacket item = (PgpPacket) this.certifications.Get(i);
                 packets.Add(item);
             }
         }
@@ -309,10 +309,10 @@ namespace App.Messaging
             copy.SetUserId(this.userIdPacket);
             // The status is copied with the self-signature, so the clone does not check again.
             copy.SetSelfSignature(this.selfSignature, this.verificationStatus);
-            for (int i = 0; i < this.certifications.F(); i++)
+            for (int i = 0; i < this.certifications.Size(); i++)
             {
                 SignaturePacket item = new SignaturePacket();
-                SignaturePacket source = (SignaturePacket) this.certifications.s(i);
+                SignaturePacket source = (SignaturePacket) this.certifications.Get(i);
                 item.SetBody(source.GetBody(), source.GetBodyLength());
                 copy.certifications.Add(item);
             }

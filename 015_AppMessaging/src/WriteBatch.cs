@@ -36,9 +36,9 @@ namespace App.Messaging
 				this.state = 0;
 				if (num == 1)
 				{
-					for (int i = 0; i < this.values.F(); i++)
+					for (int i = 0; i < this.values.Size(); i++)
 					{
-						this.authenticator.CombinePath(this.keys.s(i).ToString(), this.values.s(i).ToString());
+						this.authenticator.CombinePath(this.keys.Get(i).ToString(), this.values.Get(i).ToString());
 					}
 					this.values.Clear();
 					this.keys.Clear();

@@ -416,7 +416,7 @@ namespace App.Messaging
                 EncryptedType newItem = new EncryptedType();
 
                 this.encryptedDataItems.Add(newItem);
-                EncryptedType item = (EncryptedType)this.encryptedDataItems.s(this.encryptedDataItems.F() - 1);
+                EncryptedType item = (EncryptedType)this.encryptedDataItems.Get(this.encryptedDataItems.Size() - 1);
 
                 int start = 15 * dataIndex / this.encryptedDataXml.Size();
                 int end = 15 * (dataIndex + 1) / this.encryptedDataXml.Size();
@@ -435,7 +435,7 @@ namespace App.Messaging
                 EncryptedType newItem = new EncryptedType();
 
                 this.encryptedKeyItems.Add(newItem);
-                EncryptedType item = (EncryptedType)this.encryptedKeyItems.s(this.encryptedKeyItems.F() - 1);
+                EncryptedType item = (EncryptedType)this.encryptedKeyItems.Get(this.encryptedKeyItems.Size() - 1);
 
                 int start = 10 * keyIndex / this.encryptedKeyXml.Size();
                 int end = 10 * (keyIndex + 1) / this.encryptedKeyXml.Size();

@@ -435,18 +435,18 @@ namespace App.Messaging {
       k("utf-8");
     }
     internal int GetAttributeCount() {
-      return Attributes.F();
+      return Attributes.Size();
     }
     internal string GetAttributeName(int index) {
-      return ((XmlAttribute2)(Attributes.i(index))).GetLocalName();
+      return ((XmlAttribute2)(Attributes.Get(index))).GetLocalName();
     }
     internal string GetAttributeValue(int index) {
-      return ((XmlAttribute2)(Attributes.i(index))).GetRawValue();
+      return ((XmlAttribute2)(Attributes.Get(index))).GetRawValue();
     }
     internal string GetAttributeValueByName(string name) {
       int index;
-      for (index = 0; index < Attributes.F(); index++) {
-        XmlAttribute2 attribute = (XmlAttribute2)(Attributes.i(index));
+      for (index = 0; index < Attributes.Size(); index++) {
+        XmlAttribute2 attribute = (XmlAttribute2)(Attributes.Get(index));
         if (attribute.GetLocalName().Equals(name)) {
           return attribute.GetRawValue();
         }
@@ -459,8 +459,8 @@ namespace App.Messaging {
       if (!ignoreCase) {
         return GetAttributeValueByName(name);
       } else {
-        for (int index = 0; index < Attributes.F(); index++) {
-        XmlAttribute2 attribute = (XmlAttribute2)(Attributes.i(index));
+        for (int index = 0; index < Attributes.Size(); index++) {
+        XmlAttribute2 attribute = (XmlAttribute2)(Attributes.Get(index));
         if (StringUtil2.EqualsIgnoreCase(attribute.GetLocalName(), name)) {
           return attribute.GetRawValue();
         }
@@ -715,10 +715,10 @@ namespace App.Messaging {
     }
     public XmlAttribute GetNamespaceAt(int index) {
       ValidateNamespaceIndex(index);
-      return (XmlAttribute)(NamespaceDeclarations.i(index));
+      return (XmlAttribute)(NamespaceDeclarations.Get(index));
     }
     internal void ValidateNamespaceIndex(int index) {
-      if (index < 0 || index >= NamespaceDeclarations.F()) {
+      if (index < 0 || index >= NamespaceDeclarations.Size()) {
         throw new CodedException(InvalidIndexError, "Invalid NamespaceIndex.");
       }
     }
@@ -726,7 +726,7 @@ namespace App.Messaging {
       return NamespaceDeclarations;
     }
     public int GetNamespaceCount() {
-      return NamespaceDeclarations.F();
+      return NamespaceDeclarations.Size();
     }
     public string GetExtraNameStartChars() {
       {
@@ -909,7 +909,7 @@ namespace App.Messaging {
         }
       }
       FlushPending(FlushTrailing);
-      if (elementStackEnabled && OpenElements.F() > 0) {
+      if (elementStackEnabled && OpenElements.Size() > 0) {
         throw new CodedException(UnbalancedDocumentError, "Document contains unbalanced elements.");
       }
       if (buildDom) {
@@ -1243,7 +1243,7 @@ namespace App.Messaging {
       attributeName = "";
       if (elementStackEnabled) {
         namespaceScopes.PushScope();
-        OpenElements.k(tagName);
+        OpenElements.Put(tagName);
       }
     }
     private void OnAttributeName() {
@@ -1271,8 +1271,8 @@ namespace App.Messaging {
           NamespaceDeclarations.Add(declaration);
         }
         namespaceScopes.Declare(declaration);
-        for (int index = 0; index < Attributes.F(); index++) {
-          XmlAttribute2 attribute = (XmlAttribute2)(Attributes.s(index));
+        for (int index = 0; index < Attributes.Size(); index++) {
+          XmlAttribute2 attribute = (XmlAttribute2)(Attributes.Get(index));
           if (attribute != null && prefix.Equals(attribute.GetPrefix())) {
             attribute.SetValue(uri);
           }
@@ -1388,10 +1388,10 @@ namespace App.Messaging {
         if (elementStackEnabled) {
           // An empty stack or a name that differs from the last opened element is reported as
           // unbalanced. Example: "<a></b>" fails here.
-          if (OpenElements.i() || !name.Equals(OpenElements.x())) {
+          if (OpenElements.IsEmpty() || !name.Equals(OpenElements.GetLast())) {
             throw new CodedException(UnbalancedElementError, UnbalancedTagMessage + name);
           }
-          OpenElements.ll(OpenElements.F() - 1);
+          OpenElements.RemoveAt(OpenElements.Size() - 1);
           List<XmlAttribute> scope = namespaceScopes.GetInnermostScope();
           if (scope != null) {
             XmlAttribute declaration = null;

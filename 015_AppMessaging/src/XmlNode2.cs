@@ -229,9 +229,9 @@ namespace App.Messaging
 		// Prefix名に対応するNamespace名の取得
 		public string FindAttributeValue(string key)
 		{
-			for (int i = 0; i < attributes.F(); i++)
+			for (int i = 0; i < attributes.Size(); i++)
 			{
-				XmlAttribute attribute = (XmlAttribute)attributes.s(i);
+				XmlAttribute attribute = (XmlAttribute)attributes.Get(i);
 				if (attribute.GetName().Equals(key) || attribute.GetValue().Equals(key))
 					return attribute.GetValue();
 			}
@@ -324,7 +324,7 @@ namespace App.Messaging
 								// 現在はnameの前にあると仮定してnameの中での[index]にしている
 								if (step.Length == 0)
 								{
-									result = (XmlNode2)GetChildren().s(pos - 1);
+									result = (XmlNode2)GetChildren().Get(pos - 1);
 								}
 								else
 								{
@@ -478,9 +478,9 @@ namespace App.Messaging
 				attributeName = StringUtil2.Substring(attributeName, colon + 1);
 			}
 
-			for (int i = 0; i < namespaces.F(); i++)
+			for (int i = 0; i < namespaces.Size(); i++)
 			{
-				XmlAttribute2 attribute = (XmlAttribute2)namespaces.i(i);
+				XmlAttribute2 attribute = (XmlAttribute2)namespaces.Get(i);
 				if (prefix.Length <= 0 || attribute.GetPrefix().Equals(prefix))
 				{
 					if (attribute.GetLocalName().Equals(attributeName) && attribute.GetRawValue().Equals(attributeValue))

@@ -83,28 +83,28 @@ return step.MatchesAttribute(scope);
 return step.MatchesNode(scope);
 } else if (mode == ModePath) {
 // Only the newest state on the stack is tested.
-if (states.F() == 0) {
+if (states.Size() == 0) {
 return false;
 }
-PathMatchState state = (PathMatchState)states.x();
+PathMatchState state = (PathMatchState)states.GetLast();
 if (state.GetCurrentNamespace() == null) {
 // A state that has not yet moved past its start element succeeds only once every step has been
 // consumed.
-if (state.GetStepIndex() >= steps.F()) {
+if (state.GetStepIndex() >= steps.Size()) {
 return true;
 }
 } else {
-PathStep current = (PathStep)steps.s(state.GetStepIndex());
+PathStep current = (PathStep)steps.Get(state.GetStepIndex());
 if (state.Matches(scope, current)) {
-if (state.GetStepIndex() == steps.F() - 1) {
+if (state.GetStepIndex() == steps.Size() - 1) {
 return true;
 }
 // Each partial match pushes a state for the next step, scoped below the element just matched.
 PathMatchState next = new PathMatchState();
 next.SetFirstNamespace(scope);
 next.SetStepIndex(state.GetStepIndex() + 1);
-if (steps.F() > state.GetStepIndex() + 1) {
-PathStep nextStep = (PathStep)steps.s(state.GetStepIndex() + 1);
+if (steps.Size() > state.GetStepIndex() + 1) {
+PathStep nextStep = (PathStep)steps.Get(state.GetStepIndex() + 1);
 next.SetPendingName(nextStep.GetNodeName());
 }
 states.Add(next);
@@ -125,7 +125,7 @@ if (parent == null) {
 states.Clear();
 PathMatchState state = new PathMatchState();
 state.SetFirstNamespace(child);
-PathStep first = (PathStep)steps.s(0);
+PathStep first = (PathStep)steps.Get(0);
 bool matched = false;
 if (first.HasAttributeFilter() || first.HasIndex()) {
 state.SetStepIndex(0);
@@ -134,22 +134,22 @@ matched = true;
 state.SetStepIndex(1);
 matched = true;
 }
-if (steps.F() > 1) {
-PathStep second = (PathStep)steps.s(1);
+if (steps.Size() > 1) {
+PathStep second = (PathStep)steps.Get(1);
 state.SetPendingName(second.GetNodeName());
 }
 if (matched) {
 states.Add(state);
 }
 } else {
-for (int index = 0; index < states.F(); index++) {
-PathMatchState current = (PathMatchState)states.s(index);
+for (int index = 0; index < states.Size(); index++) {
+PathMatchState current = (PathMatchState)states.Get(index);
 if (current.GetFirstNamespace() == parent) {
 current.Advance(child);
 // States newer than the advancing one belong to a subtree that has now been left, so they are
 // discarded.
-for (int removeIndex = states.F() - 1; removeIndex > index; removeIndex--) {
-states.ll(removeIndex);
+for (int removeIndex = states.Size() - 1; removeIndex > index; removeIndex--) {
+states.RemoveAt(removeIndex);
 }
 }
 }
