@@ -82,11 +82,6 @@ namespace DataAccess.SqlGeneration
 			ThrowNotSupported(expression);
 		}
 
-		public static void x(DbExpression expression)
-		{
-			ThrowNotSupported(expression);
-		}
-
 		/// <summary>
 		/// The column a property reads, qualified by the table bound to the type of the property's
 		/// instance; unqualified when no table is known for it.

@@ -154,7 +154,7 @@ namespace DataAccess.SqlGeneration
             DbPropertyExpression property = clause.Property as DbPropertyExpression;
             if(property == null)
             {
-                ExpressionHelper.x(clause.Property);
+                ExpressionHelper.ThrowNotSupported(clause.Property);
             }
             // Visiting the value stores its SQL form in currentValue, which is read on the next
             // line. The visit has to come before the column is built.
@@ -198,162 +198,162 @@ namespace DataAccess.SqlGeneration
                     }
                     else
                     {
-                        ExpressionHelper.x(argument);
+                        ExpressionHelper.ThrowNotSupported(argument);
                     }
                 }
             }
         }
         public override void Visit(DbComparisonExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbProjectExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbFilterExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         /// <summary>
         /// Every expression kind other than scan, null, constant, parameter reference and new
-        /// instance is passed to ExpressionHelper.x and adds nothing to the statement.
+        /// instance is passed to ExpressionHelper.ThrowNotSupported, which throws NotSupportedException.
         /// </summary>
         public override void Visit(DbExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbAndExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbOrExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbIsNullExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbSortExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbApplyExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbArithmeticExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbCaseExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbCastExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbCrossJoinExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbDerefExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbDistinctExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbElementExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbEntityRefExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbExceptExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbFunctionExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbGroupByExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbIntersectExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbIsEmptyExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbIsOfExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbJoinExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbLikeExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbLimitExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbNotExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbOfTypeExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbPropertyExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbQuantifierExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbRefExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbRefKeyExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbRelationshipNavigationExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbSkipExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbTreatExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbUnionAllExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         public override void Visit(DbVariableReferenceExpression expression)
         {
-            ExpressionHelper.x(expression);
+            ExpressionHelper.ThrowNotSupported(expression);
         }
         private string BuildReturningQuery(DbExpression returning)
         {
