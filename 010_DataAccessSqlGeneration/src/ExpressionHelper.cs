@@ -126,7 +126,7 @@ namespace DataAccess.SqlGeneration
 		/// <summary>
 		/// A constant of a select list, as a constant column.
 		/// </summary>
-		public static SqlColumn a(DbConstantExpression constant)
+		public static SqlColumn CreateConstantColumn(DbConstantExpression constant)
 		{
 			return new SqlConstantColumn(CreateValueExpression(constant));
 		}

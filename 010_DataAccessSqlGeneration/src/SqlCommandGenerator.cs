@@ -181,7 +181,7 @@ namespace DataAccess.SqlGeneration
         public override void Visit(DbNewInstanceExpression expression)
         {
             // Each argument adds one column. Property arguments add the column by name, and
-            // constant arguments go through ExpressionHelper.a.
+            // constant arguments go through ExpressionHelper.CreateConstantColumn.
             foreach(DbExpression argument in expression.Arguments)
             {
                 DbPropertyExpression property = argument as DbPropertyExpression;
@@ -194,7 +194,7 @@ namespace DataAccess.SqlGeneration
                     DbConstantExpression constant = argument as DbConstantExpression;
                     if(constant != null)
                     {
-                        this.columns.Add(ExpressionHelper.a(constant));
+                        this.columns.Add(ExpressionHelper.CreateConstantColumn(constant));
                     }
                     else
                     {
