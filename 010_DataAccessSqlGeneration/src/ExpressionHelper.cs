@@ -135,7 +135,7 @@ namespace DataAccess.SqlGeneration
 		/// A value set by an insert or update: added to the generated parameters as p0, p1, ... and
 		/// referenced as @p0, @p1, ...
 		/// </summary>
-		public static SqlExpression F(DbConstantExpression constant)
+		public static SqlExpression AddParameter(DbConstantExpression constant)
 		{
 			string name = "p" + generatedParameters.Count();
 			generatedParameters.Add(new QueryParameter(name, (int)DbTypeOf(constant.ResultType), QueryParameter.DIR_IN, constant.Value));

@@ -171,7 +171,7 @@ namespace DataAccess.SqlGeneration
         }
         public override void Visit(DbConstantExpression expression)
         {
-            this.currentValue = ExpressionHelper.F(expression);
+            this.currentValue = ExpressionHelper.AddParameter(expression);
         }
         public override void Visit(DbParameterReferenceExpression expression)
         {
