@@ -12,10 +12,5 @@ namespace DataAccess
 		{
 			return string.Format(CultureInfo.CurrentCulture, format, args);
 		}
-
-		public static string B(string format, object[] args)
-		{
-			return Format(format, args);
-		}
 	}
 }

@@ -143,7 +143,7 @@ namespace DataAccess.SqlGeneration
                     }
                     // Reached when parsing throws, when there is no select, or when the select has
                     // criteria, grouping or joins.
-                    throw new NotSupportedException(MessageFormatter.B("Scan expressions backed by DefiningQuery are not supported.", new object[0]));
+                    throw new NotSupportedException(MessageFormatter.Format("Scan expressions backed by DefiningQuery are not supported.", new object[0]));
                 }
                 // Used only when the entity set has neither a table name nor a defining query.
                 this.table = new SqlTable(entitySet.ElementType.Name);
