@@ -65,9 +65,9 @@ namespace DataAccess.SqlGeneration
             string updateSql = this.builder.Build();
             string returningSql = this.BuildReturningQuery(tree.Returning);
             string[] result;
-            // The read-back query is added as a second statement only when TextChecks.q returns
+            // The read-back query is added as a second statement only when TextChecks.IsNullOrEmpty returns
             // false for its text. Otherwise just the update is returned.
-            return result = ((!TextChecks.q(returningSql)) ? new string[]
+            return result = ((!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 updateSql,
                 returningSql
@@ -97,7 +97,7 @@ namespace DataAccess.SqlGeneration
             string[] result;
             // Same rule as for update: the insert always comes first, and the read-back query,
             // when present, comes second.
-            return result = ((!TextChecks.q(returningSql)) ? new string[]
+            return result = ((!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 insertSql,
                 returningSql

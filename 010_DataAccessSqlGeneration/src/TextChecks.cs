@@ -5,7 +5,7 @@ namespace DataAccess.SqlGeneration
 		/// <summary>
 		/// True when the text is null or empty.
 		/// </summary>
-		public static bool q(string text)
+		public static bool IsNullOrEmpty(string text)
 		{
 			return string.IsNullOrEmpty(text);
 		}
