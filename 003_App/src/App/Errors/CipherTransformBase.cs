@@ -117,7 +117,7 @@ namespace App.Errors
 
 		// IDisposable Implementation
 
-		protected virtual void Dispose2(bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if(!disposed)
 			{
@@ -128,12 +128,12 @@ namespace App.Errors
 		// closing the object in case client forget.
 		~CipherTransformBase()
 		{
-			Dispose2(false);
+			Dispose(false);
 		}
 
 		public void Dispose()
 		{
-			Dispose2(true);
+			Dispose(true);
 		}
 
 		// ICryptoTransform Implementation
