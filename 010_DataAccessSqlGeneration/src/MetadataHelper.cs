@@ -22,11 +22,6 @@ namespace DataAccess.SqlGeneration
 			return (T)property.Value;
 		}
 
-		public static T r<T>(MetadataItem item, string name)
-		{
-			return GetMetadataProperty<T>(item, name);
-		}
-
 		public static TEdmType GetEdmType<TEdmType>(TypeUsage typeUsage) where TEdmType : EdmType
 		{
 			return (TEdmType)typeUsage.EdmType;

@@ -112,14 +112,14 @@ namespace DataAccess.SqlGeneration
             EntitySetBase entitySet = expression.Target;
             // A non-empty "Table" entry in the entity set metadata takes priority over both the
             // defining query and the element type name.
-            string tableName = MetadataHelper.r<string>(entitySet, "Table");
+            string tableName = MetadataHelper.GetMetadataProperty<string>(entitySet, "Table");
             if(!string.IsNullOrEmpty(tableName))
             {
                 this.table = new SqlTable(tableName);
             }
             else
             {
-                string definingQuery = MetadataHelper.r<string>(entitySet, "DefiningQuery");
+                string definingQuery = MetadataHelper.GetMetadataProperty<string>(entitySet, "DefiningQuery");
                 if(!string.IsNullOrEmpty(definingQuery))
                 {
                     try
