@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
     /// <summary>
-    /// Decides which entries of a directory a listing keeps (see CommandDetector.E).
+    /// Decides which entries of a directory a listing keeps (see CommandDetector.ListFiles).
     /// </summary>
     internal interface IMatcher
     {

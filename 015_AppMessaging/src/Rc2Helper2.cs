@@ -3,7 +3,7 @@ using System;
 namespace App.Messaging
 {
     /// <summary>
-    /// RC2 through Rc2Algorithm2. Every method throws CipherException while PlatformInfo.ijf is
+    /// RC2 through Rc2Algorithm2. Every method throws CipherException while PlatformInfo.FipsMode is
     /// set.
     /// </summary>
     internal sealed class Rc2Helper2
