@@ -542,7 +542,7 @@ namespace App.Messaging
 			{
 				if (writer == null)
 				{
-					throw new MailException(PlatformInfo.a, "Can't open certificate file.");
+					throw new MailException(PlatformInfo.FileOpenError, "Can't open certificate file.");
 				}
 				throw new MailException(305, "Can't read from certificate file.");
 			}

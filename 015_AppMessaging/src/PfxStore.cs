@@ -22,7 +22,7 @@ namespace App.Messaging
 				CommandDetector file = new CommandDetector(StringUtilities.ToText(data));
 				if (!file.Exists())
 				{
-					throw new MailException(PlatformInfo.a, "Could not open file (" + file.GetName() + ").");
+					throw new MailException(PlatformInfo.FileOpenError, "Could not open file (" + file.GetName() + ").");
 				}
 				ByteBuffer5 buffer = new ByteBuffer5();
 				byte[] chunk = new byte[PlatformInfo.DefaultBufferSize];

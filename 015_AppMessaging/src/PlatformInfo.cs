@@ -9,7 +9,7 @@ namespace App.Messaging
 	internal class PlatformInfo : AuthenticatorSettings
 	{
 		/// <summary>A file cannot be opened or does not exist.</summary>
-		public new const int a = 303;
+		public const int FileOpenError = 303;
 
 		/// <summary>A file or stream cannot be written.</summary>
 		public const int FileWriteError = 304;

@@ -1997,7 +1997,7 @@ namespace App.Messaging
 			catch (System.IO.IOException error)
 			{
 				string message = "Could not open file: " + MailException.GetMessage(error);
-				throw new MailException(PlatformInfo.a, message);
+				throw new MailException(PlatformInfo.FileOpenError, message);
 			}
 		}
 

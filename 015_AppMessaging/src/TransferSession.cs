@@ -297,7 +297,7 @@ namespace App.Messaging
 				CommandDetector file = new CommandDetector(this.SourcePath);
 				if (!file.Exists())
 				{
-					throw new MailException(PlatformInfo.a, "Specified file does not exist.");
+					throw new MailException(PlatformInfo.FileOpenError, "Specified file does not exist.");
 				}
 				return file.Length;
 			}
@@ -455,7 +455,7 @@ namespace App.Messaging
 			}
 			catch (IOException)
 			{
-				throw new MailException(PlatformInfo.a, "Cannot open file \"" + path + "\".");
+				throw new MailException(PlatformInfo.FileOpenError, "Cannot open file \"" + path + "\".");
 			}
 			finally
 			{
