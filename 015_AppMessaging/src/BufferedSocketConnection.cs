@@ -692,9 +692,9 @@ namespace App.Messaging
 
 		protected void HandleFailure(MailException error)
 		{
-			if (connectMode == 0 && ((PlatformInfo)Host).e == null)
+			if (connectMode == 0 && ((PlatformInfo)Host).pendingMailError == null)
 			{
-				((PlatformInfo)Host).e = error;
+				((PlatformInfo)Host).pendingMailError = error;
 			}
 			OnFailed(error);
 			PlatformUtils.PulseAllWaiters(SyncRoot);

@@ -1,10 +1,10 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// The root of the socket and certificate components: the pending error (e), the error event
-	/// (ReportMailError), the event sink (SetEventSink), the file error codes and the buffer size;
-	/// the shared lock, the byte constants and the platform security provider and FIPS flags are
-	/// AuthenticatorSettings'.
+	/// The root of the socket and certificate components: the pending error (pendingMailError),
+	/// the error event (ReportMailError), the event sink (SetEventSink), the file error codes and
+	/// the buffer size; the shared lock, the byte constants and the platform security provider and
+	/// FIPS flags are AuthenticatorSettings'.
 	/// </summary>
 	internal class PlatformInfo : AuthenticatorSettings
 	{
@@ -28,7 +28,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>The error met while the component worked, until it is thrown or cleared.</summary>
-		internal MailException e;
+		internal MailException pendingMailError;
 
 		private object eventSink;
 
@@ -39,7 +39,7 @@ namespace App.Messaging
 		/// <summary>Clears the pending error before a new wait.</summary>
 		public void ClearError()
 		{
-			e = null;
+			pendingMailError = null;
 		}
 
 		/// <summary>Reports the error through the error event and carries on.</summary>

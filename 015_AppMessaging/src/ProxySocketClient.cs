@@ -1498,7 +1498,7 @@ namespace App.Messaging
 			{
 				if (!IsConnected())
 				{
-					throw ((PlatformInfo) this).e == null ? new MailException(ErrorGeneral, "Connection closed.") : ((PlatformInfo) this).e;
+					throw ((PlatformInfo) this).pendingMailError == null ? new MailException(ErrorGeneral, "Connection closed.") : ((PlatformInfo) this).pendingMailError;
 				}
 				base.NN();
 			}
@@ -3282,7 +3282,7 @@ namespace App.Messaging
 
 		internal void OnDataReceived(byte[] data, bool lineComplete)
 		{
-			if (((PlatformInfo) this).e != null)
+			if (((PlatformInfo) this).pendingMailError != null)
 			{
 				return;
 			}
@@ -3403,11 +3403,11 @@ namespace App.Messaging
 			this.sslState = 0;
 			if (this.connectionState == 1)
 			{
-				OnConnected(((PlatformInfo) this).e == null ? new MailException(ErrorGeneral, "Could not establish connection.") : ((PlatformInfo) this).e);
+				OnConnected(((PlatformInfo) this).pendingMailError == null ? new MailException(ErrorGeneral, "Could not establish connection.") : ((PlatformInfo) this).pendingMailError);
 			}
 			else if (this.connectionState != 0)
 			{
-				OnDisconnected(((PlatformInfo) this).e);
+				OnDisconnected(((PlatformInfo) this).pendingMailError);
 			}
 			if (firewallSettings != null)
 			{
@@ -3570,7 +3570,7 @@ namespace App.Messaging
 		internal void WaitForEventQueue()
 		{
 			PlatformUtils.PulseAllWaiters(ijk);
-			while (((PlatformInfo) this).e == null && !pendingEvents.IsIdle())
+			while (((PlatformInfo) this).pendingMailError == null && !pendingEvents.IsIdle())
 			{
 				PlatformUtils.WaitWithTimeout(ijk, 20);
 			}
@@ -3713,7 +3713,7 @@ namespace App.Messaging
 			{
 				if (error == null)
 				{
-					RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).e);
+					RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).pendingMailError);
 					if (connectionImpl.GetSink() != null)
 					{
 						object session = connectionImpl.GetSink().GetSession();
@@ -3731,7 +3731,7 @@ namespace App.Messaging
 				else
 				{
 					this.t(error);
-					RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).e);
+					RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).pendingMailError);
 					try
 					{
 						Process(false, false);
@@ -3765,11 +3765,11 @@ namespace App.Messaging
 				if (error != null)
 				{
 					this.t(error);
-					RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).e);
+					RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).pendingMailError);
 				}
 				else
 				{
-					RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).e);
+					RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).pendingMailError);
 				}
 				CompleteSslHandshake(error, first, second, false);
 			}
@@ -3780,18 +3780,18 @@ namespace App.Messaging
 			if (error != null)
 			{
 				this.t(error);
-				RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).e);
+				RaiseLogMessage("SSL connection broken.", ((PlatformInfo) this).pendingMailError);
 			}
 			else
 			{
-				RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).e);
+				RaiseLogMessage("SSL handshake complete.", ((PlatformInfo) this).pendingMailError);
 			}
 			CompleteSslHandshake(error, first, second, true);
 		}
 
 		internal void CompleteSslHandshake(MailException error, object first, object second, bool direct)
 		{
-			if (((PlatformInfo) this).e == null)
+			if (((PlatformInfo) this).pendingMailError == null)
 			{
 				connectionImpl.SetFlagSeventeen(true);
 				connectionImpl.Commit();
@@ -3806,7 +3806,7 @@ namespace App.Messaging
 				{
 				}
 			}
-			if (((PlatformInfo) this).e == null)
+			if (((PlatformInfo) this).pendingMailError == null)
 			{
 				connectionImpl.SetFlagSeventeen(true);
 				connectionImpl.Commit();

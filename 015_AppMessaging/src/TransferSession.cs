@@ -569,9 +569,9 @@ namespace App.Messaging
 			{
 				if (!this.IsConnected())
 				{
-					if (((PlatformInfo)this).e != null)
+					if (((PlatformInfo)this).pendingMailError != null)
 					{
-						throw ((PlatformInfo)this).e;
+						throw ((PlatformInfo)this).pendingMailError;
 					}
 					throw new MailException(ProxySocketClient.ErrorGeneral, "Connection closed.");
 				}
@@ -632,7 +632,7 @@ namespace App.Messaging
 		public override void RaiseReserved(int count, byte[] data)
 		{
 			// Progress stops counting once an error has been recorded.
-			if (((PlatformInfo)this).e == null)
+			if (((PlatformInfo)this).pendingMailError == null)
 			{
 				this.BytesTransferred += (long)count;
 				this.OnDataChunk(0, this.BytesTransferred, data);
