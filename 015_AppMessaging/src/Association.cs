@@ -27,11 +27,11 @@ namespace App.Messaging
 		/// </summary>
 		public AssociationEnd FindEnd(string role)
 		{
-			if (StringHelper.SameText(role, firstEnd.GetRole()))
+			if (StringHelper.EqualsIgnoreCase(role, firstEnd.GetRole()))
 			{
 				return firstEnd;
 			}
-			if (StringHelper.SameText(role, secondEnd.GetRole()))
+			if (StringHelper.EqualsIgnoreCase(role, secondEnd.GetRole()))
 			{
 				return secondEnd;
 			}

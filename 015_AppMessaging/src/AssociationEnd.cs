@@ -43,11 +43,11 @@ namespace App.Messaging
 			string multiplicityText = parser.GetAttributeValueByName("Multiplicity");
 			// Multiplicity codes: "1" maps to 1, "*" maps to 2, and anything else, including
 			// "0..1", maps to 0.
-			if (StringHelper.SameText(multiplicityText, "1"))
+			if (StringHelper.EqualsIgnoreCase(multiplicityText, "1"))
 			{
 				this.multiplicity = 1;
 			}
-			else if (StringHelper.SameText(multiplicityText, "*"))
+			else if (StringHelper.EqualsIgnoreCase(multiplicityText, "*"))
 			{
 				this.multiplicity = 2;
 			}
@@ -58,7 +58,7 @@ namespace App.Messaging
 			// Without an OnDelete child, deleteAction keeps its default of 0. Cascade maps to 1.
 			if (parser.EvaluateXPath(parser.GetLastValue() + "/OnDelete"))
 			{
-				if (StringHelper.SameText(parser.GetAttributeValueByName("Action"), "Cascade"))
+				if (StringHelper.EqualsIgnoreCase(parser.GetAttributeValueByName("Action"), "Cascade"))
 				{
 					deleteAction = 1;
 				}

@@ -546,7 +546,7 @@ namespace App.Messaging
 				{
 					return actual == null;
 				}
-				return StringHelper.AreEqual(expected, actual);
+				return StringHelper.EqualsIgnoreCase(expected, actual);
 			}
 			return true;
 		}

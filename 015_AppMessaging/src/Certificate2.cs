@@ -601,11 +601,11 @@ namespace App.Messaging
 				{
 					if (part.StartsWith("S="))
 					{
-						part = "ST=" + StringHelper.SubstringFrom(part, 2);
+						part = "ST=" + StringHelper.Substring(part, 2);
 					}
 					else if (part.StartsWith("E="))
 					{
-						part = "emailAddress=" + StringHelper.SubstringFrom(part, 2);
+						part = "emailAddress=" + StringHelper.Substring(part, 2);
 					}
 					result.Append(part);
 					if (index > 0)

@@ -54,15 +54,15 @@ namespace App.Messaging
 				{
 					attributesText += " ";
 				}
-				if (StringHelper.SameText(attributeName, "Type"))
+				if (StringHelper.EqualsIgnoreCase(attributeName, "Type"))
 				{
 					this.typeName = attributeValue;
 				}
-				else if (StringHelper.SameText(attributeName, "Nullable"))
+				else if (StringHelper.EqualsIgnoreCase(attributeName, "Nullable"))
 				{
 					// Nullable becomes false when the attribute is present and is not "true".
 					// Without the attribute it stays true.
-					nullable = StringHelper.SameText(attributeValue, "true");
+					nullable = StringHelper.EqualsIgnoreCase(attributeValue, "true");
 				}
 			}
 		}

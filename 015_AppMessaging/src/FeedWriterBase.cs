@@ -21,13 +21,13 @@ namespace App.Messaging {
                 AttributeNode attribute = (AttributeNode)attributes.GetValueObject();
                 string name = attribute.GetName();
                 string attributeValue = attribute.GetValue();
-                if (StringHelper.SameText(name, "pattern")) {
+                if (StringHelper.EqualsIgnoreCase(name, "pattern")) {
                     pattern = new FormatString(attributeValue, this.element);
                 }
-                else if (StringHelper.SameText(name, "type")) {
+                else if (StringHelper.EqualsIgnoreCase(name, "type")) {
                     type = attributeValue;
                 }
-                else if (StringHelper.SameText(name, "value")) {
+                else if (StringHelper.EqualsIgnoreCase(name, "value")) {
                     value = new FormatString(attributeValue, this.element);
                 }
                 else {

@@ -47,7 +47,7 @@ namespace App.Messaging {
 						}
 						
 						if (kind == 4) {
-							result = formatter.FormatAttr(context, record, internalItem, StringHelper.SubstringFrom(name, 1), kind);
+							result = formatter.FormatAttr(context, record, internalItem, StringHelper.Substring(name, 1), kind);
 						} else {
 							result = formatter.FormatAttr(context, record, internalItem, name, kind);
 						}

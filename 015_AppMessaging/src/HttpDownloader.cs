@@ -743,7 +743,7 @@ namespace App.Messaging {
                 string headerText = headers;
                 if (lineEnd < colon) {
                     requestLine = StringHelper.Substring(headers, 0, lineEnd + "\r\n".Length);
-                    headerText = StringHelper.SubstringFrom(headers, lineEnd + "\r\n".Length);
+                    headerText = StringHelper.Substring(headers, lineEnd + "\r\n".Length);
                 }
                 ObjectList3 entries = new ObjectList3();
                 HeaderParser2.ParseInto(entries, headerText);
@@ -800,7 +800,7 @@ namespace App.Messaging {
                 int colon = line.IndexOf(":");
                 if (colon >= 0) {
                     string name = StringHelper.Substring(line, 0, colon).Trim();
-                    string value = StringHelper.SubstringFrom(line, colon + 1).Trim();
+                    string value = StringHelper.Substring(line, colon + 1).Trim();
                     if (!StringHelper.EqualsIgnoreCase(name, "Host")) {
                         headers.Add(name);
                         headers.Add(value);
@@ -1310,7 +1310,7 @@ namespace App.Messaging {
                 PathTokenizer tokens = new PathTokenizer(line);
                 tokens.NextToken();
                 string code = tokens.NextToken();
-                return StringHelper.SubstringFrom(line, line.IndexOf(code) + code.Length + 1);
+                return StringHelper.Substring(line, line.IndexOf(code) + code.Length + 1);
             } catch (Exception) {
                 return "";
             }
@@ -1407,7 +1407,7 @@ namespace App.Messaging {
                     }
                     uploadStream = null;
                 }
-                string error = "HTTP protocol error. " + StringHelper.SubstringFrom(statusLine, statusLine.IndexOf(' ') + 1) + ".";
+                string error = "HTTP protocol error. " + StringHelper.Substring(statusLine, statusLine.IndexOf(' ') + 1) + ".";
                 if (code.Equals("407")) {
                     throw new MailException(157, "Proxy error: " + error);
                 }
@@ -2315,12 +2315,12 @@ namespace App.Messaging {
                 if (prefix.EndsWith("://") || prefix.Length == 0) {
                     int close = value.IndexOf("]", index);
                     ipv6Host = StringHelper.Substring(value, index, close + 1);
-                    value = StringHelper.Substring(value, 0, index) + StringHelper.SubstringFrom(value, close + 1);
+                    value = StringHelper.Substring(value, 0, index) + StringHelper.Substring(value, close + 1);
                 }
             }
             index = value.IndexOf("?");
             if (index > -1) {
-                query = StringHelper.SubstringFrom(value, index + 1);
+                query = StringHelper.Substring(value, index + 1);
                 value = StringHelper.Substring(value, 0, index);
             }
             index = value.IndexOf("://");
@@ -2331,7 +2331,7 @@ namespace App.Messaging {
                 } else if (StringHelper.EqualsIgnoreCase(scheme, httpsSchemeName)) {
                     portOut[0] = 443;
                 }
-                value = StringHelper.SubstringFrom(value, index + 3);
+                value = StringHelper.Substring(value, index + 3);
                 pathOut[0] = "";
             }
             if (index < 0 & relative) {
@@ -2339,7 +2339,7 @@ namespace App.Messaging {
                     pathOut[0] = value;
                 } else {
                     if (value[0] == '.' && value[1] == '/') {
-                        value = StringHelper.SubstringFrom(value, 2);
+                        value = StringHelper.Substring(value, 2);
                     }
                     int end = pathOut[0].Length;
                     while (end > 0 && pathOut[0][end - 1] != '/') {
@@ -2354,7 +2354,7 @@ namespace App.Messaging {
             } else {
                 index = value.IndexOf("/");
                 if (index > -1) {
-                    pathOut[0] = StringHelper.SubstringFrom(value, index);
+                    pathOut[0] = StringHelper.Substring(value, index);
                     value = StringHelper.Substring(value, 0, index);
                 }
                 index = value.IndexOf(":");
@@ -2362,17 +2362,17 @@ namespace App.Messaging {
                     index = value.IndexOf(":", index + 1);
                 }
                 if (index > -1) {
-                    portOut[0] = int.Parse(StringHelper.SubstringFrom(value, index + 1).Trim());
+                    portOut[0] = int.Parse(StringHelper.Substring(value, index + 1).Trim());
                     value = StringHelper.Substring(value, 0, index);
                 }
                 serverOut[0] = value;
                 index = value.IndexOf("@");
                 if (index > -1) {
-                    serverOut[0] = StringHelper.SubstringFrom(value, index + 1);
+                    serverOut[0] = StringHelper.Substring(value, index + 1);
                     value = StringHelper.Substring(value, 0, index);
                     index = value.IndexOf(":");
                     if (index > -1) {
-                        passwordOut[0] = StringHelper.SubstringFrom(value, index + 1);
+                        passwordOut[0] = StringHelper.Substring(value, index + 1);
                         value = StringHelper.Substring(value, 0, index);
                     }
                     userOut[0] = value;

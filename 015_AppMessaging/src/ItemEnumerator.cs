@@ -135,7 +135,7 @@ namespace App.Messaging {
 			// both ends. For example, 3..1 yields 3, 2, 1.
 			if ((o = rangeText.IndexOf("..")) != - 1) {
 				from = StringHelper.Substring(rangeText, 0, o);
-				to = StringHelper.SubstringFrom(rangeText, o + 2);
+				to = StringHelper.Substring(rangeText, o + 2);
 			} else {
 				to = rangeText;
 				if (MirorelHelpers.IsInteger(to)) {
@@ -216,7 +216,7 @@ namespace App.Messaging {
 					}
 					
 					source = context.FindItem(StringHelper.Substring(attrName, 0, dot));
-					attrName = StringHelper.SubstringFrom(attrName, dot + 1).ToLower();
+					attrName = StringHelper.Substring(attrName, dot + 1).ToLower();
 				}
 				
 			}

@@ -37,7 +37,7 @@ namespace App.Messaging
                 return (x == null);
             }
 
-            return StringHelper.AreEqual(l, x);
+            return StringHelper.EqualsIgnoreCase(l, x);
         }
 
         //-------------------------------------------------
@@ -2248,7 +2248,7 @@ namespace App.Messaging
                 i.SetAttributeValue("Access-Control-Allow-Origin", f);
             }
 
-            if (StringHelper.AreEqual(b2, "true"))
+            if (StringHelper.EqualsIgnoreCase(b2, "true"))
             {
                 i.SetAttributeValue("Access-Control-Allow-Credentials", "true");
             }

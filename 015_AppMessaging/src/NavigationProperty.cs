@@ -230,15 +230,15 @@ namespace App.Messaging
 				if (parser.HasNodeAtPath("OnDelete"))
 				{
 					string action = parser.GetAttributeValueByName("Action");
-					if (StringHelper.SameText(action, "Cascade"))
+					if (StringHelper.EqualsIgnoreCase(action, "Cascade"))
 					{
 						deleteAction = 1;
 					}
-					else if (StringHelper.SameText(action, "SetNull"))
+					else if (StringHelper.EqualsIgnoreCase(action, "SetNull"))
 					{
 						deleteAction = 2;
 					}
-					else if (StringHelper.SameText(action, "SetDefault"))
+					else if (StringHelper.EqualsIgnoreCase(action, "SetDefault"))
 					{
 						deleteAction = 3;
 					}

@@ -1972,7 +1972,7 @@ namespace App.Messaging
 					throw new MailException("Bad format in SubjectAltNames");
 				}
 				string type = StringHelper.Substring(entry, 0, colon).ToLower();
-				string value = StringHelper.SubstringFrom(entry, colon + 1);
+				string value = StringHelper.Substring(entry, colon + 1);
 				int tag = 0;
 				AsnElement name = new GeneralName
 				{

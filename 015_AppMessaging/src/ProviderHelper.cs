@@ -462,7 +462,7 @@ namespace App.Messaging
 					{
 						continue;
 					}
-					string configName = StringHelper.SubstringFrom(name, "IntConfig".Length);
+					string configName = StringHelper.Substring(name, "IntConfig".Length);
 					string configValue = connection.GetConnectionProperty(name);
 					if (!StringUtil.IsNullOrEmpty(configName) && !StringUtil.IsNullOrEmpty(configValue))
 					{
@@ -533,12 +533,12 @@ namespace App.Messaging
 				string part = parts[i].Trim();
 				if (part.IndexOf('=') > -1)
 				{
-					string name = StringHelper.SubstringRange(part, 0, part.IndexOf('='));
+					string name = StringHelper.Substring(part, 0, part.IndexOf('='));
 					string value = "";
 					// A trailing '=' gives an empty value, so "a=" yields name "a" and value "".
 					if (part.IndexOf('=') < part.Length - 1)
 					{
-						value = StringHelper.SubstringFrom(part, part.IndexOf('=') + 1);
+						value = StringHelper.Substring(part, part.IndexOf('=') + 1);
 					}
 					WriteCookieAt(item, name, value, i);
 				}
@@ -1080,7 +1080,7 @@ namespace App.Messaging
 							string statementText = sqlTokenizer.GetStatementText();
 							// The statement text up to this point ends with the token itself, so
 							// that many characters are cut off before the value is appended.
-							builder.Append(StringHelper.SubstringRange(statementText, 0, statementText.Length - length));
+							builder.Append(StringHelper.Substring(statementText, 0, statementText.Length - length));
 							string value = queryParameter.GetValueAsString();
 							if (value == null)
 							{
@@ -1134,7 +1134,7 @@ namespace App.Messaging
 							string statementText = sqlTokenizer.GetStatementText();
 							// A single space is put before every segment after the first one.
 							builder.Append((builder.Length == 0) ? "" : " ");
-							builder.Append(StringHelper.SubstringRange(statementText, 0, statementText.Length - length));
+							builder.Append(StringHelper.Substring(statementText, 0, statementText.Length - length));
 							if (StringUtil.EqualsIgnoreCase("?", parameterName))
 							{
 								// The post-increment means the first "?" becomes p1 and the
@@ -1618,7 +1618,7 @@ namespace App.Messaging
 						// Only the first occurrence of each placeholder is replaced. A value's
 						// Location is URL-encoded only when the encode flag is set.
 						string replacement = (encode ? StringUtil.UrlEncode(info.Location) : info.Location);
-						text = StringHelper.SubstringRange(text, 0, index) + replacement + StringHelper.SubstringFrom(text, index + token.Length);
+						text = StringHelper.Substring(text, 0, index) + replacement + StringHelper.Substring(text, index + token.Length);
 					}
 					else
 					{
@@ -1715,7 +1715,7 @@ namespace App.Messaging
 					{
 						break;
 					}
-					parts.Add(StringHelper.SubstringRange(text, startIndex + start.Length, endIndex));
+					parts.Add(StringHelper.Substring(text, startIndex + start.Length, endIndex));
 				}
 			}
 			return parts;
@@ -2602,7 +2602,7 @@ namespace App.Messaging
 					{
 						if (stripPrefix)
 						{
-							alias = StringHelper.SubstringFrom(alias, 1);
+							alias = StringHelper.Substring(alias, 1);
 							alias = alias.Replace("/", "_");
 						}
 						indexes.Put(alias.ToLower(), index);

@@ -13,16 +13,6 @@ namespace App.Messaging
             return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static bool SameText(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
-        public static bool AreEqual(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
         public static bool StartsWith(string text, string prefix)
         {
             return text != null && prefix != null && text.StartsWith(prefix, StringComparison.OrdinalIgnoreCase);
@@ -36,16 +26,6 @@ namespace App.Messaging
         public static string Substring(string text, int start, int end)
         {
             return text.Substring(start, end - start);
-        }
-
-        public static string SubstringFrom(string text, int start)
-        {
-            return Substring(text, start);
-        }
-
-        public static string SubstringRange(string text, int start, int end)
-        {
-            return Substring(text, start, end);
         }
 
         public static string Substring(TextBuilder text, int start)

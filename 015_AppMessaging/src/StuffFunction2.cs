@@ -52,7 +52,7 @@ namespace App.Messaging
             }
             // The deleted span is clamped to the end of the string. Example: "abcdef", 2, 3, "X"
             // gives "aXef".
-            return StringHelper.Substring(value, 0, start) + replacement + StringHelper.SubstringFrom(value, Math.Min(value.Length, start + length));
+            return StringHelper.Substring(value, 0, start) + replacement + StringHelper.Substring(value, Math.Min(value.Length, start + length));
         }
     }
 }

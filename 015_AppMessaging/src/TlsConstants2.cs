@@ -380,7 +380,7 @@ namespace App.Messaging
 				string part = ((string)parts.GetItem(index)).ToLower();
 				if (part.StartsWith("cn="))
 				{
-					return WildcardMatcher.Matches(host, StringHelper.SubstringFrom(part, 3), true);
+					return WildcardMatcher.Matches(host, StringHelper.Substring(part, 3), true);
 				}
 			}
 			return false;
@@ -397,7 +397,7 @@ namespace App.Messaging
 			for (int index = 0; index < parts.GetCount(); index++)
 			{
 				string part = ((string)parts.GetItem(index)).ToLower();
-				if ((part.StartsWith("dns:") && WildcardMatcher.Matches(host, StringHelper.SubstringFrom(part, 4), true)) || (part.StartsWith("ip:") && WildcardMatcher.Matches(host, StringHelper.SubstringFrom(part, 3), true)))
+				if ((part.StartsWith("dns:") && WildcardMatcher.Matches(host, StringHelper.Substring(part, 4), true)) || (part.StartsWith("ip:") && WildcardMatcher.Matches(host, StringHelper.Substring(part, 3), true)))
 				{
 					return true;
 				}
