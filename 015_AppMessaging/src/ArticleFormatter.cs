@@ -93,7 +93,7 @@ namespace App.Messaging
 					byte[] data;
 					if (word.Groups[2].Value.ToUpperInvariant() == "B")
 					{
-						data = StringUtil2.DecodeBase64(StringUtil2.GetBytes(text));
+						data = StringUtil2.DecodeBase64(StringUtil2.GetLatin1Bytes(text));
 					}
 					else
 					{

@@ -107,13 +107,13 @@ namespace App.Messaging
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			byte[] mp_ByteArray = StringUtil2.StrToOctArray(Text);
+			byte[] mp_ByteArray = StringUtil2.GetLatin1Bytes(Text);
 			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, tagNumber);
 		}
 
 		protected internal override void Read()
 		{
-			Text = StringUtil2.ToOctetStr(binPayLoadArray);
+			Text = StringUtil2.ToLatin1String(binPayLoadArray);
 		}
 
 		internal string Text = "";
@@ -161,13 +161,13 @@ namespace App.Messaging
 
 		public override void Write(Asn1Writer mp_GMOASN1AbstractEncoder)
 		{
-			byte[] mp_ByteArray = StringUtil2.StrToOctArray(Time);
+			byte[] mp_ByteArray = StringUtil2.GetLatin1Bytes(Time);
 			mp_GMOASN1AbstractEncoder.SetPrimitive(mp_ByteArray, tagNumber);
 		}
 
 		protected internal override void Read()
 		{
-			Time = StringUtil2.ToOctetStr(binPayLoadArray);
+			Time = StringUtil2.ToLatin1String(binPayLoadArray);
 			// Keeps whichever time tag was actually read, so a four-digit-year value is written
 			// back with the same tag.
 			tagNumber = currentTag;

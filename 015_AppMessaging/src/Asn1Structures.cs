@@ -684,7 +684,7 @@ namespace App.Messaging
 			case 1:
 			case 2:
 			case 6:
-				writer.WriteRaw(StringUtil2.GetBytes(TextValue));
+				writer.WriteRaw(StringUtil2.GetLatin1Bytes(TextValue));
 				break;
 			case 7:
 			{
@@ -765,7 +765,7 @@ namespace App.Messaging
 				for (length = 0; length < valueBytes.Length && valueBytes[length] != 0; length++)
 				{
 				}
-				TextValue = StringUtil2.Utf8ToString(valueBytes, 0, length);
+				TextValue = StringUtil2.DecodeUtf8Range(valueBytes, 0, length);
 			}
 			else if (tagNumber == 7)
 			{
@@ -779,7 +779,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				TextValue = StringUtil2.BytesToString(element.Content);
+				TextValue = StringUtil2.ToLatin1String(element.Content);
 			}
 			// Header and content lengths are taken from the child element, because this wrapper
 			// was never decoded through the base path.

@@ -208,7 +208,7 @@ namespace App.Messaging
 				{
 					if (recordBuffer != null)
 					{
-						return StringUtil2.GetString(recordBuffer.ToArray());
+						return StringUtil2.ToLatin1String(recordBuffer.ToArray());
 					}
 					return "";
 				}
@@ -488,13 +488,13 @@ namespace App.Messaging
 			case 0:
 				WriteRecord(StringUtil2.GetAsciiBytes("\r\nexpect -exact \""));
 				WriteEscaped(StringUtil2.CopyOfRange(data, offset, length));
-				WriteEscaped(StringUtil2.GetBytes(text));
+				WriteEscaped(StringUtil2.GetLatin1Bytes(text));
 				WriteRecord(StringUtil2.GetAsciiBytes("\"\r\n"));
 				break;
 			case 1:
 				WriteRecord(StringUtil2.GetAsciiBytes("\r\nsend -nonewline \""));
 				WriteEscaped(StringUtil2.CopyOfRange(data, offset, length));
-				WriteEscaped(StringUtil2.GetBytes(text));
+				WriteEscaped(StringUtil2.GetLatin1Bytes(text));
 				WriteRecord(StringUtil2.GetAsciiBytes("\"\r\n"));
 				break;
 			}

@@ -49,7 +49,7 @@ namespace App.Messaging
 
 		public void SetData(byte[] value)
 		{
-			data = StringUtil2.CopyBytes(value);
+			data = StringUtil2.CloneBytes(value);
 		}
 
 		/// <summary>オブジェクトをコピーして返す

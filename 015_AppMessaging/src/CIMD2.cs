@@ -360,7 +360,7 @@ namespace App.Messaging
 
 		public string ReadStringValue()
 		{
-			return StringUtil2.GetString(ReadValueBytes());
+			return StringUtil2.ToLatin1String(ReadValueBytes());
 		}
 
 		public byte[] ReadBinaryValue()
@@ -414,7 +414,7 @@ namespace App.Messaging
 			{
 				errorText = value;
 			}
-			WriteField(code, StringUtil2.GetBytes(value));
+			WriteField(code, StringUtil2.GetLatin1Bytes(value));
 		}
 
 		public void ReadBytesAt(int code, int value)
@@ -441,7 +441,7 @@ namespace App.Messaging
 			// uppercase), followed by ETX.
 			string o = (b >= 16) ? "" : "0";
 			o += StringUtil2.ToHex(b);
-			WriteBytes(StringUtil2.GetBytes(o));
+			WriteBytes(StringUtil2.GetLatin1Bytes(o));
 			AppendByte(3);
 		}
 
@@ -495,7 +495,7 @@ namespace App.Messaging
 			{
 				return 0;
 			}
-			return StringUtil2.ParseInt(StringUtil2.GetString(data));
+			return StringUtil2.ParseInt(StringUtil2.ToLatin1String(data));
 		}
 	}
 	internal sealed class LoginCredentials : CloneableBase

@@ -69,11 +69,11 @@ namespace App.Messaging
                 CertificateProvider processor = new CertificateProvider(this, this);
                 roots = new CloneableDictionary();
                 processor.useInternalApi = true;
-                processor.SetStoreBytes(StringUtil2.ToAsciiBytes("Root"));
+                processor.SetStoreBytes(StringUtil2.GetAsciiBytes("Root"));
                 processor.SetStoreType(1);
                 processor.ExportStoreAsText();
                 processor.ResetState();
-                processor.SetStoreBytes(StringUtil2.ToAsciiBytes("Root"));
+                processor.SetStoreBytes(StringUtil2.GetAsciiBytes("Root"));
                 processor.SetStoreType(0);
                 processor.ExportStoreAsText();
             }
@@ -229,7 +229,7 @@ namespace App.Messaging
             Asn1Writer entry = new Asn1Writer();
             string oid = GetOid(key);
             entry.BuildOID(oid, 6);
-            entry.AppendString(StringUtil2.ToBytes(v), GetStringTag(oid));
+            entry.AppendString(StringUtil2.GetLatin1Bytes(v), GetStringTag(oid));
             entry.Complete();
             return entry;
         }

@@ -1929,7 +1929,7 @@ namespace App.Messaging
 
 		public void SetLineTerminator(byte[] terminator, int offset, int count)
 		{
-			SetLineTerminator(StringUtil2.SubArray(terminator, offset, count));
+			SetLineTerminator(StringUtil2.CopyRange(terminator, offset, count));
 		}
 
 		public byte[] GetAddressRange()
@@ -2376,11 +2376,11 @@ namespace App.Messaging
 						if (firewallStatusLine[9] == 50)
 							CompleteFirewallConnection();
 						else
-							throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.DecodeString(firewallStatusLine, errorEncoding) + ".");
+							throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.GetString(firewallStatusLine, errorEncoding) + ".");
 					}
 					catch (Exception)
 					{
-						throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.DecodeString(firewallStatusLine, errorEncoding) + ".");
+						throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.GetString(firewallStatusLine, errorEncoding) + ".");
 					}
 				}
 			}
@@ -2390,7 +2390,7 @@ namespace App.Messaging
 				OnFirewallResponse(data);
 				return;
 			}
-			OnFirewallResponse(StringUtil2.SubArray(data, 0, length));
+			OnFirewallResponse(StringUtil2.CopyRange(data, 0, length));
 		}
 
 		private string GetNegotiateScheme()
@@ -2425,13 +2425,13 @@ namespace App.Messaging
 			try
 			{
 				ntlmAuth.SetUseNtResponse(noLmResponse);
-				byte[] challengeBytes = StringUtil2.DecodeBase64(StringUtil2.ToBytes(challenge));
+				byte[] challengeBytes = StringUtil2.DecodeBase64(StringUtil2.GetLatin1Bytes(challenge));
 				byte[] token = ntlmAuth.GenerateToken(scheme, user, domain, password, host, challengeBytes, GetChannelBinding());
 				if (token == null)
 					return "";
 				// Line breaks in the base64 text are removed because the token goes into a single
 				// header line.
-				return StringUtil2.ToText(StringUtil2.EncodeBase64(token)).Replace("\r\n", "");
+				return StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(token)).Replace("\r\n", "");
 			}
 			catch (Exception ex)
 			{
@@ -2445,8 +2445,8 @@ namespace App.Messaging
 				return "";
 			try
 			{
-				byte[] data = StringUtil2.DecodeBase64(StringUtil2.ToBytes(token));
-				return StringUtil2.ToText(StringUtil2.EncodeBase64(ntlmAuth.UnsealMessage(data, offset, verified)));
+				byte[] data = StringUtil2.DecodeBase64(StringUtil2.GetLatin1Bytes(token));
+				return StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(ntlmAuth.UnsealMessage(data, offset, verified)));
 			}
 			catch (Exception ex)
 			{
@@ -2460,7 +2460,7 @@ namespace App.Messaging
 				return "";
 			try
 			{
-				return StringUtil2.ToText(StringUtil2.EncodeBase64(ntlmAuth.GetMessageSignature(data, offset, seal))).Replace("\r\n", "");
+				return StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(ntlmAuth.GetMessageSignature(data, offset, seal))).Replace("\r\n", "");
 			}
 			catch (Exception ex)
 			{
@@ -2535,8 +2535,8 @@ namespace App.Messaging
 					line = buffer.GetEncodedString();
 					first = line.IndexOf(" ");
 					second = line.IndexOf(" ", first + 1);
-					code = StringUtil2.SubstringRange(line, first + 1, second);
-					reason = StringUtil2.SubstringFrom(line, second + 1);
+					code = StringUtil2.Substring(line, first + 1, second);
+					reason = StringUtil2.Substring(line, second + 1);
 					int status = int.Parse(code.Trim());
 					// A 401 or 407 brings a Digest challenge. A 2xx means the proxy let the tunnel
 					// through without authentication.
@@ -2655,8 +2655,8 @@ namespace App.Messaging
 					line = buffer.GetEncodedString();
 					first = line.IndexOf(" ");
 					second = line.IndexOf(" ", first + 1);
-					code = StringUtil2.SubstringRange(line, first + 1, second);
-					reason = StringUtil2.SubstringFrom(line, second + 1);
+					code = StringUtil2.Substring(line, first + 1, second);
+					reason = StringUtil2.Substring(line, second + 1);
 					// Any status not starting with '2' after the credentials were sent means
 					// authentication failed, so the connection is closed.
 					if (code[0] != '2')
@@ -2701,8 +2701,8 @@ namespace App.Messaging
 					line = buffer.GetEncodedString();
 					first = line.IndexOf(" ");
 					second = line.IndexOf(" ", first + 1);
-					code = StringUtil2.SubstringRange(line, first + 1, second);
-					reason = StringUtil2.SubstringFrom(line, second + 1);
+					code = StringUtil2.Substring(line, first + 1, second);
+					reason = StringUtil2.Substring(line, second + 1);
 					int status = int.Parse(code.Trim());
 					// 401 or 407 continues to the challenge. A 2xx skips authentication and goes
 					// to state 5 to drain the remaining headers.
@@ -2735,7 +2735,7 @@ namespace App.Messaging
 							// Proxy-Authenticate. It is kept in firewallResponse until the body
 							// has been drained.
 							if (value.Length > scheme.Length + 1)
-								firewallResponse.AssignString(StringUtil2.SubstringFrom(value, scheme.Length + 1));
+								firewallResponse.AssignString(StringUtil2.Substring(value, scheme.Length + 1));
 						}
 						else if (StringUtil2.EqualsIgnoreCase(name, "Transfer-Encoding") && value.Length > 0 && StringUtil2.EqualsIgnoreCase(value, "Chunked"))
 						{
@@ -2799,8 +2799,8 @@ namespace App.Messaging
 					line = buffer.GetEncodedString();
 					first = line.IndexOf(" ");
 					second = line.IndexOf(" ", first + 1);
-					code = StringUtil2.SubstringRange(line, first + 1, second);
-					reason = StringUtil2.SubstringFrom(line, second + 1);
+					code = StringUtil2.Substring(line, first + 1, second);
+					reason = StringUtil2.Substring(line, second + 1);
 					if (code[0] != '2')
 					{
 						ChangeConnection(false, false);
@@ -3064,7 +3064,7 @@ namespace App.Messaging
 					length = 17;
 					break;
 				default:
-					throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.BytesToString(firewallStatusLine) + ".");
+					throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.ToLatin1String(firewallStatusLine) + ".");
 			}
 			// socksAddress stays null unless listening. ParseSocks5Address treats null as "connect
 			// finished".
@@ -3098,7 +3098,7 @@ namespace App.Messaging
 				else if (socksAddress.Length == 0)
 				{
 					index = data.Length - 2;
-					socksAddress = StringUtil2.DecodeRange(data, 0, index);
+					socksAddress = StringUtil2.ToLatin1String(data, 0, index);
 				}
 				else
 				{
@@ -3114,7 +3114,7 @@ namespace App.Messaging
 			}
 			catch (Exception)
 			{
-				throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.BytesToString(firewallStatusLine) + ".");
+				throw new CodedException(ErrorFirewall, "Firewall error. " + StringUtil2.ToLatin1String(firewallStatusLine) + ".");
 			}
 			// The first BIND reply carries the proxy's listening address. It fills localHost, and
 			// state 3 waits for the second reply. The second reply names the peer that connected
@@ -3325,7 +3325,7 @@ namespace App.Messaging
 						if (responseEncoding == null)
 							response = buffer.ToRawString();
 						else
-							response = StringUtil2.DecodeString(buffer.ToArray(), responseEncoding);
+							response = StringUtil2.GetString(buffer.ToArray(), responseEncoding);
 						buffer.Reset();
 						// Reading pauses once the reply is taken, so that further data waits until
 						// the next read.
@@ -3744,7 +3744,7 @@ namespace App.Messaging
 					if (StringUtil2.BytesEqual(expectedData, TlsConstants.WildcardBytes))
 						accept[0] = true;
 					else
-						accept[0] = StringUtil2.FingerprintMatches(expectedData, received.GetCertificateData());
+						accept[0] = StringUtil2.BytesEqual(expectedData, received.GetCertificateData());
 				}
 			}
 			if (!accept[0] && acceptedCertificate != null)
@@ -3755,7 +3755,7 @@ namespace App.Messaging
 					if (StringUtil2.BytesEqual(acceptedData, TlsConstants.WildcardBytes))
 						accept[0] = true;
 					else
-						accept[0] = StringUtil2.FingerprintMatches(acceptedData, received.GetCertificateData());
+						accept[0] = StringUtil2.BytesEqual(acceptedData, received.GetCertificateData());
 				}
 			}
 			// The received certificate is stored even when it is refused, so it can be read after

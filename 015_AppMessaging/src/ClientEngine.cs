@@ -1958,11 +1958,11 @@ namespace App.Messaging
                 if (n2 >= 0)
                 {
                     n1 = xPath.IndexOf("]/", n2);
-                    return StringUtil2.SubstringFrom(xPath, n1 + 2);
+                    return StringUtil2.Substring(xPath, n1 + 2);
                 }
                 else if (xPath.IndexOf("entry/") >= 0)
                 {
-                    return StringUtil2.SubstringFrom(xPath, 6);
+                    return StringUtil2.Substring(xPath, 6);
                 }
                 else if (xPath.IndexOf("json/value/[") >= 0)
                 {
@@ -1972,11 +1972,11 @@ namespace App.Messaging
                         return "";
                     }
 
-                    return StringUtil2.SubstringFrom(xPath, n1 + 2);
+                    return StringUtil2.Substring(xPath, n1 + 2);
                 }
                 else if (xPath.IndexOf("json/") >= 0)
                 {
-                    return StringUtil2.SubstringFrom(xPath, 5);
+                    return StringUtil2.Substring(xPath, 5);
                 }
 
                 return xPath;
@@ -1992,7 +1992,7 @@ namespace App.Messaging
                     n3 = xPath.IndexOf("content/properties/");
                 }
 
-                return StringUtil2.SubstringFrom(xPath, n3);
+                return StringUtil2.Substring(xPath, n3);
             }
 
             /* relative path syntax */
@@ -2733,7 +2733,7 @@ namespace App.Messaging
             }
             else if (args.IsNamed("GenerateEntryXML") && args.IsGet())
             {
-                return StringUtil2.ToText(this.CurrentEntry().WriteAtom(this.xmlParser.GetNamespaces(), true, this.effectiveODataVersion));
+                return StringUtil2.ToLatin1String(this.CurrentEntry().WriteAtom(this.xmlParser.GetNamespaces(), true, this.effectiveODataVersion));
             }
             else if (args.IsNamed("EncodeResourcePath"))
             {

@@ -128,7 +128,7 @@ namespace App.Messaging
 
         protected internal override int DecodeBody(byte[] data, int offset)
         {
-            this.RawContent = StringUtil2.SubArray(data, offset, this.ContentLength);
+            this.RawContent = StringUtil2.CopyRange(data, offset, this.ContentLength);
             return base.DecodeBody(data, offset);
         }
 
@@ -221,7 +221,7 @@ namespace App.Messaging
             offset = this.Names.Decode(data, offset);
             // The slice runs from the start of the name to the point the decoder reached, so on a
             // partial decode it holds only the bytes read so far.
-            this.RawBytes = StringUtil2.SubArray(data, start, offset - start);
+            this.RawBytes = StringUtil2.CopyRange(data, start, offset - start);
             this.IsDecoded = this.Names.IsDecoded;
             return offset;
         }
@@ -247,7 +247,7 @@ namespace App.Messaging
             // A zero-length value leaves Bytes null, so Encode falls back to the base encoding.
             if (this.ContentLength > 0)
             {
-                this.Bytes = StringUtil2.SubArray(data, offset, this.ContentLength);
+                this.Bytes = StringUtil2.CopyRange(data, offset, this.ContentLength);
             }
             return base.DecodeContents(data, offset);
         }
@@ -917,7 +917,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            byte[] previous = StringUtil2.CopyOf(this.RawContent);
+                            byte[] previous = StringUtil2.CloneBytes(this.RawContent);
                             this.RawContent = new byte[previous.Length + this.ContentLength];
                             ArrayUtil.Copy(previous, 0, this.RawContent, 0, previous.Length);
                             ArrayUtil.Copy(data, contentStart, this.RawContent, previous.Length, this.ContentLength);
@@ -960,7 +960,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            byte[] previous2 = StringUtil2.CopyOf(this.RawContent);
+                            byte[] previous2 = StringUtil2.CloneBytes(this.RawContent);
                             this.RawContent = new byte[previous2.Length + this.ContentLength];
                             ArrayUtil.Copy(previous2, 0, this.RawContent, 0, previous2.Length);
                             ArrayUtil.Copy(data, chunkStart, this.RawContent, previous2.Length, this.ContentLength);
@@ -979,7 +979,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.RawContent = StringUtil2.SubArray(data, offset, this.ContentLength);
+                    this.RawContent = StringUtil2.CopyRange(data, offset, this.ContentLength);
                 }
                 offset += this.ContentLength;
             }

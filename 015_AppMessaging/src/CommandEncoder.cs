@@ -103,7 +103,7 @@ namespace App.Messaging
 			int close = text.IndexOf(')');
 			if (open > -1 && close > open)
 			{
-				text = StringUtil2.Substring(text, 0, open) + StringUtil2.SubstringFrom(text, close + 1);
+				text = StringUtil2.Substring(text, 0, open) + StringUtil2.Substring(text, close + 1);
 			}
 			System.DateTime date = CommandEncoder.Parse(text);
 			date = date.ToLocalTime();

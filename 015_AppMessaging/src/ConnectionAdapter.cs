@@ -424,7 +424,7 @@ namespace App.Messaging
 		/// </summary>
 		public void SetKeyStoreDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetCertificateStore().SetPrivateKey(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetCertificateStore().SetPrivateKey(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -433,7 +433,7 @@ namespace App.Messaging
 		/// </summary>
 		public void SetKeyStoreFromString(string value)
 		{
-			try { this.client.GetCertificateStore().SetPrivateKey(StringUtil2.FromString(value)); }
+			try { this.client.GetCertificateStore().SetPrivateKey(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -522,13 +522,13 @@ namespace App.Messaging
 
 		public void SetKeyStoreRawDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetCertificateStore().SetStoreBytes(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetCertificateStore().SetStoreBytes(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
 		public void SetKeyStoreFromText(string value)
 		{
-			try { this.client.GetCertificateStore().SetStoreBytes(StringUtil2.FromString(value)); }
+			try { this.client.GetCertificateStore().SetStoreBytes(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -723,13 +723,13 @@ namespace App.Messaging
 		/// </summary>
 		public void SetServerKeyDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetServerCertificate().SetPrivateKey(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetServerCertificate().SetPrivateKey(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
 		public void SetServerKeyFromString(string value)
 		{
-			try { this.client.GetServerCertificate().SetPrivateKey(StringUtil2.FromString(value)); }
+			try { this.client.GetServerCertificate().SetPrivateKey(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -818,13 +818,13 @@ namespace App.Messaging
 
 		public void SetServerKeyRawDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetServerCertificate().SetStoreBytes(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetServerCertificate().SetStoreBytes(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
 		public void SetServerKeyFromText(string value)
 		{
-			try { this.client.GetServerCertificate().SetStoreBytes(StringUtil2.FromString(value)); }
+			try { this.client.GetServerCertificate().SetStoreBytes(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -960,13 +960,13 @@ namespace App.Messaging
 		/// </summary>
 		public void SetClientKeyDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetClientCertificate().SetPrivateKey(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetClientCertificate().SetPrivateKey(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
 		public void SetClientKeyFromString(string value)
 		{
-			try { this.client.GetClientCertificate().SetPrivateKey(StringUtil2.FromString(value)); }
+			try { this.client.GetClientCertificate().SetPrivateKey(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
@@ -1055,13 +1055,13 @@ namespace App.Messaging
 
 		public void SetClientKeyRawDataRange(byte[] value, int offset, int length)
 		{
-			try { this.client.GetClientCertificate().SetStoreBytes(StringUtil2.Slice(value, offset, length)); }
+			try { this.client.GetClientCertificate().SetStoreBytes(StringUtil2.CopyRange(value, offset, length)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
 		public void SetClientKeyFromText(string value)
 		{
-			try { this.client.GetClientCertificate().SetStoreBytes(StringUtil2.FromString(value)); }
+			try { this.client.GetClientCertificate().SetStoreBytes(StringUtil2.GetLatin1Bytes(value)); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 

@@ -187,7 +187,7 @@ namespace App.Messaging
             string[] fields = recordTypes[recordType].FieldNames;
             for (int i = 0; i < fields.Length; i++)
             {
-                if (StringUtil2.CompareString(fieldName, fields[i]))
+                if (StringUtil2.EqualsIgnoreCase(fieldName, fields[i]))
                 {
                     SetFieldIndex(i);
                     return FormatField(i);
@@ -243,10 +243,10 @@ namespace App.Messaging
                 switch (type)
                 {
                     case 1:
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString()));
                         break;
 
                     case 2:
@@ -264,18 +264,18 @@ namespace App.Messaging
                         break;
 
                     case 28:
-                        byte[] sep1 = StringUtil2.ToNls(":");
-                        byte[] sep2 = StringUtil2.ToNls("::");
+                        byte[] sep1 = StringUtil2.GetLatin1Bytes(":");
+                        byte[] sep2 = StringUtil2.GetLatin1Bytes("::");
                         bool zero = false;
 
                         for (int end = pos + 16; pos < end; pos += 2)
                         {
                             if (pos == end - 4 && buffer.GetLength() == 2)
                             {
-                                buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                                buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                                buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                                buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString()));
+                                buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                                buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                                buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                                buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString()));
                             }
                             else if (StringUtil2.GetInt(data, pos, 2) == 0 && !zero)
                             {
@@ -316,27 +316,27 @@ namespace App.Messaging
                             if (index != 1)
                             {
                                 buffer.Reset();
-                                buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 4).ToString()));
+                                buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 4).ToString()));
                                 pos += 4;
                                 if (index != 2)
                                 {
                                     buffer.Reset();
-                                    buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 4).ToString()));
+                                    buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 4).ToString()));
                                     pos += 4;
                                     if (index != 3)
                                     {
                                         buffer.Reset();
-                                        buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 4).ToString()));
+                                        buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 4).ToString()));
                                         pos += 4;
                                         if (index != 4)
                                         {
                                             buffer.Reset();
-                                            buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 4).ToString()));
+                                            buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 4).ToString()));
                                             pos += 4;
                                             if (index != 5)
                                             {
                                                 buffer.Reset();
-                                                buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 4).ToString()));
+                                                buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 4).ToString()));
                                                 pos += 4;
                                             }
                                         }
@@ -348,18 +348,18 @@ namespace App.Messaging
 
                     case 16:
                         buffer.Reset();
-                        buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                        buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                         pos += data[pos] + 1;
                         break;
 
                     case 13:
                         buffer.Reset();
-                        buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                        buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                         pos += (data[pos] & 255) + 1;
                         if (index != 0)
                         {
                             buffer.Reset();
-                            buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                            buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                             pos += (data[pos] & 255) + 1;
                         }
                         break;
@@ -376,7 +376,7 @@ namespace App.Messaging
                     case 15:
                     case 18:
                     case 21:
-                        buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                         pos += 2;
                         if (index != 0)
                         {
@@ -385,14 +385,14 @@ namespace App.Messaging
                         break;
 
                     case 11:
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString())).AppendByte(46);
-                        buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString())).AppendByte(46);
+                        buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString()));
                         if (index != 0)
                         {
                             buffer.Reset();
-                            buffer.Append(StringUtil2.ToNls((data[pos++] & 255).ToString()));
+                            buffer.Append(StringUtil2.GetLatin1Bytes((data[pos++] & 255).ToString()));
                             if (index != 1)
                             {
                                 buffer.Reset();
@@ -409,7 +409,7 @@ namespace App.Messaging
                                             {
                                                 buffer.AppendByte(32);
                                             }
-                                            buffer.Append(StringUtil2.ToNls(number.ToString()));
+                                            buffer.Append(StringUtil2.GetLatin1Bytes(number.ToString()));
                                         }
                                         number++;
                                     }
@@ -419,17 +419,17 @@ namespace App.Messaging
                         break;
 
                     case 33:
-                        buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                         pos += 2;
                         if (index != 0)
                         {
                             buffer.Reset();
-                            buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                            buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                             pos += 2;
                             if (index != 1)
                             {
                                 buffer.Reset();
-                                buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                                buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                                 pos += 2;
                                 if (index != 2)
                                 {
@@ -440,27 +440,27 @@ namespace App.Messaging
                         break;
 
                     case 35:
-                        buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                         pos += 2;
                         if (index != 0)
                         {
                             buffer.Reset();
-                            buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                            buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                             pos += 2;
                             if (index != 1)
                             {
                                 buffer.Reset();
-                                buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                                 pos += (data[pos] & 255) + 1;
                                 if (index != 2)
                                 {
                                     buffer.Reset();
-                                    buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                    buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                                     pos += (data[pos] & 255) + 1;
                                     if (index != 3)
                                     {
                                         buffer.Reset();
-                                        buffer.Append(StringUtil2.SubArray(data, pos + 1, data[pos] & 255));
+                                        buffer.Append(StringUtil2.CopyRange(data, pos + 1, data[pos] & 255));
                                         pos += (data[pos] & 255) + 1;
                                         if (index != 4)
                                         {
@@ -473,17 +473,17 @@ namespace App.Messaging
                         break;
 
                     case 37:
-                        buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                         pos += 2;
                         if (index != 0)
                         {
                             buffer.Reset();
-                            buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 2).ToString()));
+                            buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 2).ToString()));
                             pos += 2;
                             if (index != 1)
                             {
                                 buffer.Reset();
-                                buffer.Append(StringUtil2.ToNls(StringUtil2.GetInt(data, pos, 1).ToString()));
+                                buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetInt(data, pos, 1).ToString()));
                                 pos++;
                                 if (index != 2)
                                 {
@@ -497,12 +497,12 @@ namespace App.Messaging
                     case 38:
                         int off = StringUtil2.GetInt(data, pos, 1);
                         buffer.Reset();
-                        buffer.Append(StringUtil2.ToNls(off.ToString()));
+                        buffer.Append(StringUtil2.GetLatin1Bytes(off.ToString()));
                         if (index != 0)
                         {
                             pos++;
                             buffer.Reset();
-                            buffer.Append(StringUtil2.ToNls(StringUtil2.GetIPv6(data, pos, 16 - off) ?? ""));
+                            buffer.Append(StringUtil2.GetLatin1Bytes(StringUtil2.GetIPv6(data, pos, 16 - off) ?? ""));
                             if (index != 1)
                             {
                                 ReadDomainName(data, pos + (128 - off + 7) / 8, buffer);
@@ -522,9 +522,9 @@ namespace App.Messaging
             byte[] bytes = FormatField(fieldIndex);
             if (recordType == TypeCert && fieldIndex == 3)
             {
-                return StringUtil2.ToText(StringUtil2.Encode(8, bytes));
+                return StringUtil2.ToLatin1String(StringUtil2.Encode(8, bytes));
             }
-            return StringUtil2.ToText(bytes);
+            return StringUtil2.ToLatin1String(bytes);
         }
 
         private static int ReadDomainName(byte[] pPacket, int pPos, ByteBuffer4 pSName)

@@ -52,7 +52,7 @@ namespace App.Messaging {
         /// Keeps a copy, so later changes to the caller's array do not reach the stored payload.
         /// </summary>
         public void SetPayload(byte[] value) {
-            this.payload = StringUtil2.CopyBytes(value);
+            this.payload = StringUtil2.CloneBytes(value);
         }
         public string GetTitle() {
             return this.title;

@@ -111,7 +111,7 @@ namespace App.Messaging
 		/// </summary>
 		public int GetPrimitiveKind()
 		{
-			if (!StringUtil2.IsEmpty(this.typeName))
+			if (!StringUtil2.IsNullOrEmpty(this.typeName))
 			{
 				if (this.typeName.IndexOf("Edm.Double") >= 0 || this.typeName.IndexOf("Edm.Float") >= 0 || this.typeName.IndexOf("Edm.Int") >= 0)
 				{

@@ -183,7 +183,7 @@ namespace App.Messaging
 				else
 				{
 					Names.Add(StringUtil2.Substring(token, 0, position).Trim());
-					Values.Add(StringUtil2.SubstringFrom(token, position + 1).Trim());
+					Values.Add(StringUtil2.Substring(token, position + 1).Trim());
 				}
 			}
 		}

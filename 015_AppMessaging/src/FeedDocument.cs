@@ -27,7 +27,7 @@ public override void Reinitialize()
 
 public void LoadFromBytes(byte[] data)
 {
-	ParseContent(StringUtil2.CopyBytes(data));
+	ParseContent(StringUtil2.CloneBytes(data));
 } // LoadFromBytes
 
 public byte[] GetState()
@@ -125,18 +125,18 @@ public string GetProperty(string path)
 	if (path.IndexOf("@")>0)
 	{
 		int at=path.IndexOf("@");
-		if (StringUtil2.Slice(path, at-1, at)=="[")
+		if (StringUtil2.Substring(path, at-1, at)=="[")
 		{ if (path.IndexOf("@", at+1)>at)
 			{
 				at=path.IndexOf("@", at+1);
-				attributeName=StringUtil2.SubstringFrom(path, at+1);
-				path=StringUtil2.Slice(path, 0, at);
+				attributeName=StringUtil2.Substring(path, at+1);
+				path=StringUtil2.Substring(path, 0, at);
 			} // if
 		} // if 
 		else
 		{
-			attributeName=StringUtil2.SubstringFrom(path, at+1);
-			path=StringUtil2.Slice(path, 0, at);
+			attributeName=StringUtil2.Substring(path, at+1);
+			path=StringUtil2.Substring(path, 0, at);
 		}
 	} // if
 	
@@ -184,7 +184,7 @@ void ApplyContentType()
 	if (mediaType.Length > 0)	{ SetContentType(mediaType); return; }
 	if (sourceFile.Length > 0 && new FileHandle(sourceFile).Exists())
 	{
-		string extension=StringUtil2.SubstringFrom(sourceFile, sourceFile.LastIndexOf('.')+1).ToLower();
+		string extension=StringUtil2.Substring(sourceFile, sourceFile.LastIndexOf('.')+1).ToLower();
 		if (extension.Equals("htm")) { SetContentType("text/html"); return; }
 		if (extension.Equals("txt")) { SetContentType("text/plain"); return; }
 		if (extension.Equals("jpg")) { SetContentType("image/jpg"); return; }
@@ -260,7 +260,7 @@ public void SetProperty (string path, string value)
 	{
 		if (!path.StartsWith("/feed/")) 
 			throw new CodedException(501, "Invalid property name");
-		path=StringUtil2.SubstringFrom(path, "/feed/".Length);
+		path=StringUtil2.Substring(path, "/feed/".Length);
 	}
 	metadata.SetValue(path, value);
 } // SetProperty

@@ -171,7 +171,7 @@ namespace App.Messaging
 		{
 			XmlNode2 node = root;
 			string attributeName = "";
-			attributeName = StringUtil2.SubstringFrom(path, path.IndexOf("@") + 1);
+			attributeName = StringUtil2.Substring(path, path.IndexOf("@") + 1);
 			path = StringUtil2.Substring(path, 0, path.IndexOf("@"));
 			node = node.FindChild(path);
 			if (node == null || FindAttribute(node.namespaces, attributeName) == null)
@@ -191,7 +191,7 @@ namespace App.Messaging
 				string segment = segments[i];
 				if (segment.IndexOf("@") > 0)
 				{
-					attributeName = StringUtil2.SubstringFrom(segment, segment.IndexOf("@") + 1);
+					attributeName = StringUtil2.Substring(segment, segment.IndexOf("@") + 1);
 					segment = StringUtil2.Substring(segment, 0, segment.IndexOf("@"));
 				}
 				node = node.FindChild(segment);
@@ -553,7 +553,7 @@ namespace App.Messaging
 		{
 			XmlNode2 node = root;
 			string attributeName = "";
-			attributeName = StringUtil2.SubstringFrom(path, path.IndexOf("@") + 1);
+			attributeName = StringUtil2.Substring(path, path.IndexOf("@") + 1);
 			path = StringUtil2.Substring(path, 0, path.IndexOf("@"));
 			if (remove)
 			{
@@ -596,7 +596,7 @@ namespace App.Messaging
 				string segment = segments[i];
 				if (segment.IndexOf("@") > 0)
 				{
-					attributeName = StringUtil2.SubstringFrom(segment, segment.IndexOf("@") + 1);
+					attributeName = StringUtil2.Substring(segment, segment.IndexOf("@") + 1);
 					segment = StringUtil2.Substring(segment, 0, segment.IndexOf("@"));
 				}
 				if (node.FindChild(segment) != null)
@@ -640,7 +640,7 @@ namespace App.Messaging
 				string segment = segments[i];
 				if (segment.IndexOf("@") > 0)
 				{
-					attributeName = StringUtil2.SubstringFrom(segment, segment.IndexOf("@") + 1);
+					attributeName = StringUtil2.Substring(segment, segment.IndexOf("@") + 1);
 					segment = StringUtil2.Substring(segment, 0, segment.IndexOf("@"));
 				}
 				if (node.FindChild(segment) != null)

@@ -68,8 +68,8 @@ int GetTypeAttribute(string path)
 {
 	XmlNode2 node=this.root;
 	string attributeName="";
-	attributeName=StringUtil2.SubstringFrom(path, path.IndexOf("@")+1);
-	path=StringUtil2.Slice(path, 0,	path.IndexOf("@"));
+	attributeName=StringUtil2.Substring(path, path.IndexOf("@")+1);
+	path=StringUtil2.Substring(path, 0,	path.IndexOf("@"));
 	node=node.FindChild(path);
 	if (node==null || this.FindAttribute(node.namespaces, attributeName)==null)
 	return -1;
@@ -87,13 +87,13 @@ protected internal string GetValue(string path)
 		int at=step.IndexOf("@");
 		if (at > 0)
 		{
-			if (StringUtil2.Slice(step, at-1, at)=="[")
+			if (StringUtil2.Substring(step, at-1, at)=="[")
 			{
 				if (step.IndexOf("@", at+1) > at)
 				{
 					at=step.IndexOf("@", at+1);
-					attributeName=StringUtil2.SubstringFrom(step, at+1);
-					step=StringUtil2.Slice(step, 0, at);
+					attributeName=StringUtil2.Substring(step, at+1);
+					step=StringUtil2.Substring(step, 0, at);
 					PathSplitter splitter=new PathSplitter(step, "/");
 					if (splitter.HasNext() && node!=null)
 					node=node.EvaluateSelector(splitter, false);
@@ -101,8 +101,8 @@ protected internal string GetValue(string path)
 			} // if
 			else
 			{
-				attributeName=StringUtil2.SubstringFrom(step, at+1);
-				step=StringUtil2.Slice(step, 0, at);
+				attributeName=StringUtil2.Substring(step, at+1);
+				step=StringUtil2.Substring(step, 0, at);
 				node=node.FindChild(step);
 			}
 		} // if
@@ -224,8 +224,8 @@ void SetTypeAttribute(string path, int type, bool remove)
 {
 	XmlNode2 node=this.root;
 	string attributeName="";
-	attributeName=StringUtil2.SubstringFrom(path, path.IndexOf("@")+1);
-	path=StringUtil2.Slice(path, 0,	path.IndexOf("@"));
+	attributeName=StringUtil2.Substring(path, path.IndexOf("@")+1);
+	path=StringUtil2.Substring(path, 0,	path.IndexOf("@"));
 	if (remove && this.root.FindChild(path)!=null)
 	this.root.RemoveByPath(path);
 	if (node.FindChild(path)!=null)
@@ -250,8 +250,8 @@ public void SetValue(string path, string value)
 		string step=steps[i];
 		if (step.IndexOf("@")>0)
 		{
-			attributeName=StringUtil2.SubstringFrom(step, step.IndexOf("@")+1);
-			step=StringUtil2.Slice(step, 0,	step.IndexOf("@"));
+			attributeName=StringUtil2.Substring(step, step.IndexOf("@")+1);
+			step=StringUtil2.Substring(step, 0,	step.IndexOf("@"));
 		}
 		if (FindOrCreateChild(step, node)!=null)
 		node=FindOrCreateChild(step, node);
@@ -280,8 +280,8 @@ void RemoveValue(string path)
 		string step=steps[i];
 		if (step.IndexOf("@")>0)
 		{
-			attributeName=StringUtil2.SubstringFrom(step, step.IndexOf("@")+1);
-			step=StringUtil2.Slice(step, 0,	step.IndexOf("@"));
+			attributeName=StringUtil2.Substring(step, step.IndexOf("@")+1);
+			step=StringUtil2.Substring(step, 0,	step.IndexOf("@"));
 		}
 		if (node.FindChild(step)!=null)
 		node=node.FindChild(step);
@@ -308,9 +308,9 @@ XmlNode2 FindOrCreateChild(string step, XmlNode2 parent)
 {
 	if (step.IndexOf("[") > -1)
 	{
-		string name=StringUtil2.Slice(step, 0, step.IndexOf("["));
+		string name=StringUtil2.Substring(step, 0, step.IndexOf("["));
 		int position=1;
-		int wanted=int.Parse(StringUtil2.Slice(step, step.IndexOf("[")+1, step.Length-1));
+		int wanted=int.Parse(StringUtil2.Substring(step, step.IndexOf("[")+1, step.Length-1));
 		bool found=false;
 		for (int i=0; i < parent.GetChildCount(); i++)
 		{

@@ -123,7 +123,7 @@ namespace App.Messaging
         default:
           return;
         case 0:
-          SetPostData(StringUtil2.GetBytes(BuildQueryString()));
+          SetPostData(StringUtil2.GetLatin1Bytes(BuildQueryString()));
           Perform(2);
           return;
         case 1:
@@ -131,7 +131,7 @@ namespace App.Messaging
           ObjectList parts = multipart.GetParts();
           for (int index = 0; index < IsFinished(); index++) {
             FormVariable variable = GetVariable(index);
-            variable.SetContent(StringUtil2.GetBytes(variable.GetValue()));
+            variable.SetContent(StringUtil2.GetLatin1Bytes(variable.GetValue()));
             variable.SetEncodingType(0);
             variable.SetRawHeaders("Content-Disposition: form-data; name=\"" + variable.GetName() + "\"\r\n");
             parts.Add(variable);

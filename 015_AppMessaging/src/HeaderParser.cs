@@ -71,17 +71,17 @@ internal sealed class HeaderParser
     {
         if (line == null || line.Length == 0 || HeaderParser.IsWhitespace(line[0]))
         {
-            return StringUtil2.SubstringFrom(line, 0);
+            return StringUtil2.Substring(line, 0);
         }
         int colon = line.IndexOf(": ");
         if (colon != -1)
         {
-            return StringUtil2.SubstringFrom(line, colon + 2);
+            return StringUtil2.Substring(line, colon + 2);
         }
         colon = line.IndexOf(':');
         if (colon != -1)
         {
-            return StringUtil2.SubstringFrom(line, colon + 1);
+            return StringUtil2.Substring(line, colon + 1);
         }
         return "";
     }
@@ -113,7 +113,7 @@ internal sealed class HeaderParser
                 {
                     int start = index;
                     index = text.Length;
-                    line += StringUtil2.SubstringFrom(text, start);
+                    line += StringUtil2.Substring(text, start);
                     break;
                 }
                 line += StringUtil2.Substring(text, index, lineEnd);
@@ -156,7 +156,7 @@ internal sealed class HeaderParser
                 for (; colon < line.Length && HeaderParser.IsWhitespace(line[colon]); colon++)
                 {
                 }
-                String value = StringUtil2.SubstringFrom(line, colon).Trim();
+                String value = StringUtil2.Substring(line, colon).Trim();
                 // A line that starts with a colon appends its value to the previous header; as the
                 // first line it is skipped.
                 if (name.Length == 0)
@@ -244,7 +244,7 @@ internal sealed class HeaderParser
             int lineEnd = text.IndexOf("\r\n", index);
             if (lineEnd < 0)
             {
-                result += StringUtil2.SubstringFrom(text, index);
+                result += StringUtil2.Substring(text, index);
                 index = text.Length;
             }
             else

@@ -51,8 +51,8 @@ namespace App.Messaging {
 			// determine resource
 			int index = jid.IndexOf("/");
 			if (index >= 0){
-                Resource = StringUtil2.SubstringFrom(jid,index+1);
-                Node = StringUtil2.SubstringRange(jid,0,index);
+                Resource = StringUtil2.Substring(jid,index+1);
+                Node = StringUtil2.Substring(jid,0,index);
 			 }
 			 else {
 				 // With no "/" the whole string is the node part until the "@" split below, and
@@ -64,8 +64,8 @@ namespace App.Messaging {
 			 // determine domain name
 			 index = Node.IndexOf("@");
 			 if (index >= 0){
-                 Domain = StringUtil2.SubstringFrom(Node, index + 1);
-                 Node = StringUtil2.SubstringRange(Node, 0, index);
+                 Domain = StringUtil2.Substring(Node, index + 1);
+                 Node = StringUtil2.Substring(Node, 0, index);
 			 }
 			 else {
 				 Domain = defaultDomain;

@@ -40,7 +40,7 @@ namespace App.Messaging
 
 		private static int DetermineKind(string name, bool nested)
 		{
-			if (!StringUtil2.IsEmpty(name) && name[0] == '[' && name.IndexOf(']') > 0)
+			if (!StringUtil2.IsNullOrEmpty(name) && name[0] == '[' && name.IndexOf(']') > 0)
 			{
 				return 1;
 			}

@@ -19,7 +19,7 @@ namespace App.Messaging
 
 		public byte[] GetBytes()
 		{
-			return StringUtil2.ToBytes(buffer.GetText());
+			return StringUtil2.GetLatin1Bytes(buffer.GetText());
 		}
 
 		public void BeginObject()

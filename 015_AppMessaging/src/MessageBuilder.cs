@@ -188,7 +188,7 @@ namespace App.Messaging
                 if (pUploadAsFile)
                 {
                     tempFile = FileHandle.CreateTemp("ipw", "tmp");
-                    multipart.SetPartBytes(StringUtil2.ToNls(tempFile.GetPath()));
+                    multipart.SetPartBytes(StringUtil2.GetLatin1Bytes(tempFile.GetPath()));
                     multipart.RunAction(3);
                     bodyText = multipart.GetBodyText();
 
@@ -200,7 +200,7 @@ namespace App.Messaging
                     multipart.WriteToBytes();
                     bodyText = multipart.GetBodyText();
 
-                    SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n" + StringUtil2.FromNls(multipart.GetPartBytes(), ArticleFormatter.GetCharset()));
+                    SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n" + StringUtil2.GetString(multipart.GetPartBytes(), ArticleFormatter.GetCharset()));
                 }
             }
             else
@@ -317,7 +317,7 @@ namespace App.Messaging
         {
             try
             {
-                return StringUtil2.FromNls(multipart.GetPartBytesAt(0), ArticleFormatter.GetCharset());
+                return StringUtil2.GetString(multipart.GetPartBytesAt(0), ArticleFormatter.GetCharset());
             }
             catch (CodedException)
             {
@@ -331,7 +331,7 @@ namespace App.Messaging
             {
                 throw new CodedException(166, "Busy performing current action.");
             }
-            if (StringUtil2.CompareString("ISO-2022-JP", ArticleFormatter.GetCharset()))
+            if (StringUtil2.EqualsIgnoreCase("ISO-2022-JP", ArticleFormatter.GetCharset()))
             {
                 multipart.SetPartKind(0, 0);
                 multipart.SetPartContentEncoding(0, "charset=\"" + ArticleFormatter.GetCharset() + "\"");

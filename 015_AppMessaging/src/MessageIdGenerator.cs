@@ -12,8 +12,8 @@ namespace App.Messaging
 		public static string Generate(AuthenticatorSettings settings, int length)
 		{
 			long seed = ArrayUtil.CurrentTimeMillis() + settings.GetHashCode() + new object().GetHashCode();
-			byte[] data = StringUtil2.GetBytes(settings.GetHashCode().ToString() + seed);
-			return StringUtil2.ToHex(StringUtil2.Hash(8, StringUtil2.Hash(length, data)));
+			byte[] data = StringUtil2.GetLatin1Bytes(settings.GetHashCode().ToString() + seed);
+			return StringUtil2.ToLatin1String(StringUtil2.Encode(8, StringUtil2.Encode(length, data)));
 		}
 
 		public static string AppendDomain(string id, string address)
@@ -30,14 +30,14 @@ namespace App.Messaging
 					}
 					else
 					{
-						address = StringUtil2.SubstringFrom(address, start);
+						address = StringUtil2.Substring(address, start);
 					}
 				}
 			}
 			if (id.IndexOf("@") < 0)
 			{
 				int at = address.IndexOf("@");
-				address = ((at <= 0) ? ("@" + address) : StringUtil2.SubstringFrom(address, at));
+				address = ((at <= 0) ? ("@" + address) : StringUtil2.Substring(address, at));
 				if (id.IndexOf(address) < 0)
 				{
 					id += address;

@@ -167,7 +167,7 @@ internal sealed class MessageProcessor : HttpRequester2, IHtmlEventSink, IRespon
             {
                 // Bodies that are neither XML nor JSON are decoded with the response charset and
                 // passed to the handler as text.
-                this.EmitText(StringUtil2.DecodeBytes(this.GetResponseBody(), this.GetResponseCharset()));
+                this.EmitText(StringUtil2.GetString(this.GetResponseBody(), this.GetResponseCharset()));
             }
         }
         catch (CodedException parseError)
@@ -194,7 +194,7 @@ internal sealed class MessageProcessor : HttpRequester2, IHtmlEventSink, IRespon
         // Options 0 and 1 select XML string mode 0; options 2 and 3 select mode 1. The JSON parser
         // receives the option value unchanged.
         this.xmlCache.SetStringProcessingMode(this.stringProcessingOptions <= 1 ? 0 : 1);
-        this.xmlCache.WriteText(StringUtil2.BytesToString(this.GetResponseBody()));
+        this.xmlCache.WriteText(StringUtil2.ToLatin1String(this.GetResponseBody()));
         if (this.faultPath.Length > 0 && this.xmlCache.HasXPathMatch(this.faultPath))
         {
             this.xmlCache.ValidateXPath(this.faultPath);
@@ -211,7 +211,7 @@ internal sealed class MessageProcessor : HttpRequester2, IHtmlEventSink, IRespon
         this.useXml = false;
         this.jsonParser.GetLevel();
         this.jsonParser.SetParseFlags(this.stringProcessingOptions);
-        this.jsonParser.AppendText(StringUtil2.BytesToString(this.GetResponseBody()));
+        this.jsonParser.AppendText(StringUtil2.ToLatin1String(this.GetResponseBody()));
         if (this.faultPath.Length > 0 && this.jsonParser.ContainsPath(this.faultPath))
         {
             this.jsonParser.ValidateXPath(this.faultPath);

@@ -138,7 +138,7 @@ namespace App.Messaging
             {
                 return false;
             }
-            return ByteBuffer4.IndexOfFromStart(StringUtil2.ToByteArray(value), KerberosOid) > 0;
+            return ByteBuffer4.IndexOfFromStart(StringUtil2.GetLatin1Bytes(value), KerberosOid) > 0;
         }
 
         public byte[] GenerateToken(string protocol, string user, string domain, string password, string server, byte[] inputToken, object context)
@@ -153,7 +153,7 @@ namespace App.Messaging
                 if (separator > -1)
                 {
                     domain = StringUtil2.Substring(user, 0, separator);
-                    user = StringUtil2.SubstringFrom(user, separator + 1);
+                    user = StringUtil2.Substring(user, separator + 1);
                 }
             }
 
@@ -571,7 +571,7 @@ namespace App.Messaging
             {
                 throw new CodedException(ex);
             }
-            byte[] prefix = StringUtil2.ToUtf8Bytes("tls-server-end-point:");
+            byte[] prefix = StringUtil2.GetUtf8Bytes("tls-server-end-point:");
             byte[] applicationData = new byte[prefix.Length + certificateHash.Length];
             ArrayUtil.Copy(prefix, 0, applicationData, 0, prefix.Length);
             ArrayUtil.Copy(certificateHash, 0, applicationData, prefix.Length, certificateHash.Length);
@@ -664,11 +664,11 @@ namespace App.Messaging
             {
                 if (side.ToUpper().Equals("CLIENT"))
                 {
-                    key = Md5(StringUtil2.Concat(sessionKey, StringUtil2.ToRawBytes(ClientSigningMagic)));
+                    key = Md5(StringUtil2.Concat(sessionKey, StringUtil2.GetLatin1Bytes(ClientSigningMagic)));
                 }
                 else
                 {
-                    key = Md5(StringUtil2.Concat(sessionKey, StringUtil2.ToRawBytes(ServerSigningMagic)));
+                    key = Md5(StringUtil2.Concat(sessionKey, StringUtil2.GetLatin1Bytes(ServerSigningMagic)));
                 }
             }
             else
@@ -701,11 +701,11 @@ namespace App.Messaging
                 }
                 if (side.ToUpper().Equals("CLIENT"))
                 {
-                    key = Md5(StringUtil2.Concat(key, StringUtil2.ToRawBytes(ClientSealingMagic)));
+                    key = Md5(StringUtil2.Concat(key, StringUtil2.GetLatin1Bytes(ClientSealingMagic)));
                 }
                 else
                 {
-                    key = Md5(StringUtil2.Concat(key, StringUtil2.ToRawBytes(ServerSealingMagic)));
+                    key = Md5(StringUtil2.Concat(key, StringUtil2.GetLatin1Bytes(ServerSealingMagic)));
                 }
             }
             else if ((this.negotiatedFlags & Negotiate56Flag) == Negotiate56Flag)
@@ -890,7 +890,7 @@ namespace App.Messaging
             {
                 return "";
             }
-            return StringUtil2.BytesToString(StringUtil2.HexEncode(data, false));
+            return StringUtil2.ToLatin1String(StringUtil2.HexEncode(data, false));
         }
 
         internal static void LogToken(byte[] token, TextBuffer2 log)
@@ -904,7 +904,7 @@ namespace App.Messaging
                 log.Append("Token is empty.").Append("\r\n");
                 return;
             }
-            if (ByteBuffer4.StartsWith(token, StringUtil2.ToRawBytes("")))
+            if (ByteBuffer4.StartsWith(token, StringUtil2.GetLatin1Bytes("")))
             {
                 log.Append("Found NTLM token:").Append("\r\n");
                 log.Append("\tLength: ").Append((object)token.Length).Append("\r\n");
@@ -929,11 +929,11 @@ namespace App.Messaging
                         }
                         LogString("Target Name", reader, targetNameOffset, targetNameLength, targetNameMaxLength, charset, log);
                         byte[] challenge = reader.ReadExactBytes(8);
-                        log.Append("\tChallenge: ").Append(StringUtil2.BytesToString(Base64Codec.Encode(challenge, true))).Append("\r\n");
+                        log.Append("\tChallenge: ").Append(StringUtil2.ToLatin1String(Base64Codec.Encode(challenge, true))).Append("\r\n");
                         if ((flags & 16384) == 16384)
                         {
                             byte[] reserved = reader.ReadExactBytes(8);
-                            log.Append("\tReserved: ").Append(StringUtil2.BytesToString(Base64Codec.Encode(reserved, true))).Append("\r\n");
+                            log.Append("\tReserved: ").Append(StringUtil2.ToLatin1String(Base64Codec.Encode(reserved, true))).Append("\r\n");
                         }
                         if ((flags & 8388608) == 8388608)
                         {
@@ -970,7 +970,7 @@ namespace App.Messaging
                                             log.Append((object)pair.Id);
                                             break;
                                     }
-                                    string data = StringUtil2.DecodeString(pair.Data, "utf-16");
+                                    string data = StringUtil2.GetString(pair.Data, "utf-16");
                                     if (pair.Id == 7)
                                     {
                                         LittleEndianPacketBuffer timestampReader = new LittleEndianPacketBuffer(pair.GetBytes());
@@ -1213,7 +1213,7 @@ namespace App.Messaging
             if (length > 0)
             {
                 byte[] data = reader.ReadBytesAt(offset, length < maxLength ? length : maxLength);
-                log.Append("\t" + name + ": ").Append(StringUtil2.BytesToString(StringUtil2.FormatHex(8, data, true))).Append("\r\n");
+                log.Append("\t" + name + ": ").Append(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true))).Append("\r\n");
             }
         }
 
@@ -1244,7 +1244,7 @@ namespace App.Messaging
                 {
                     log.Append("use-session-key(").Append((options[options.Length - 4] & 64) == 64 ? "1" : "0").Append(") ");
                     log.Append("mutual-required(").Append((options[options.Length - 4] & 32) == 32 ? "1" : "0").Append(") ");
-                    log.Append(StringUtil2.BytesToString(StringUtil2.FormatHex(8, options, true))).Append("\r\n");
+                    log.Append(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, options, true))).Append("\r\n");
                 }
                 else
                 {
@@ -1257,7 +1257,7 @@ namespace App.Messaging
                 log.Append(indent).Append("Ticket: ").Append("\r\n");
                 log.Append(indent).Append("\tTkt-vno: ").Append(element.ReadInteger()).Append("\r\n");
                 element = ticket.ReadChild();
-                log.Append(indent).Append("\tRealm: ").Append(StringUtil2.ToText(element.ReadContentBytes())).Append("\r\n");
+                log.Append(indent).Append("\tRealm: ").Append(StringUtil2.ToLatin1String(element.ReadContentBytes())).Append("\r\n");
                 element = ticket.ReadChild();
                 element.ReadHeader();
                 log.Append(indent).Append("\tPrincipal Name: type(").Append(element.ReadChild().ReadInteger()).Append(")").Append("\r\n");
@@ -1265,7 +1265,7 @@ namespace App.Messaging
                 element.ReadHeader();
                 while (!element.IsAtEnd())
                 {
-                    log.Append(indent).Append("\t\tName: ").Append(StringUtil2.ToText(element.ReadContentBytes())).Append("\r\n");
+                    log.Append(indent).Append("\t\tName: ").Append(StringUtil2.ToLatin1String(element.ReadContentBytes())).Append("\r\n");
                 }
                 element = token.ReadChild();
                 element = element.ReadChild();

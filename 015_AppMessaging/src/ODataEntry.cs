@@ -171,7 +171,7 @@ namespace App.Messaging
 					{
 						string name = child.GetName();
 						string value = child.GetValueText();
-						if (!StringUtil2.IsEmpty(name) && name[0] == '@')
+						if (!StringUtil2.IsNullOrEmpty(name) && name[0] == '@')
 						{
 							if (name.Equals(EditLinkKey))
 							{
@@ -220,7 +220,7 @@ namespace App.Messaging
 		/// </summary>
 		private string BuildIdentityFromContext()
 		{
-			if (StringUtil2.IsEmpty(contextUrl))
+			if (StringUtil2.IsNullOrEmpty(contextUrl))
 			{
 				return "";
 			}
@@ -235,8 +235,8 @@ namespace App.Messaging
 					end = contextUrl.Length;
 				}
 				StringBuilder builder = new StringBuilder();
-				builder.Append(StringUtil2.Slice(contextUrl, 0, markerIndex));
-				builder.Append(StringUtil2.Slice(contextUrl, markerIndex + MetadataMarker.Length, end));
+				builder.Append(StringUtil2.Substring(contextUrl, 0, markerIndex));
+				builder.Append(StringUtil2.Substring(contextUrl, markerIndex + MetadataMarker.Length, end));
 				builder.Append('(');
 				builder.Append(ordinal);
 				builder.Append(')');
@@ -301,7 +301,7 @@ namespace App.Messaging
 					string name = child.GetName();
 					// Instance annotations that start with '@' are not properties, so they are
 					// skipped.
-					if (!StringUtil2.IsEmpty(name) && name[0] == '@')
+					if (!StringUtil2.IsNullOrEmpty(name) && name[0] == '@')
 					{
 						child = child.GetNextSibling();
 						continue;
@@ -309,7 +309,7 @@ namespace App.Messaging
 					int at = name.IndexOf('@');
 					if (at > 0)
 					{
-						annotatedName = StringUtil2.Slice(name, 0, at);
+						annotatedName = StringUtil2.Substring(name, 0, at);
 						if (StringUtil2.Substring(name, at).Equals("@odata.type"))
 						{
 							annotatedType = child.GetValueText();
@@ -473,8 +473,8 @@ namespace App.Messaging
 					base.GetProperty("");
 					return;
 				}
-				base.SetAuthorName(StringUtil2.Slice(value, 0, open));
-				base.GetProperty(StringUtil2.Slice(value, open + 2, close));
+				base.SetAuthorName(StringUtil2.Substring(value, 0, open));
+				base.GetProperty(StringUtil2.Substring(value, open + 2, close));
 				return;
 			}
 			else

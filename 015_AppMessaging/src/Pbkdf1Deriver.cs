@@ -102,7 +102,7 @@ namespace App.Messaging
 				Pbkdf2Deriver deriver = new Pbkdf2Deriver();
 				deriver.SetHashName(hashName);
 				deriver.SetKeySize(length * 8);
-				deriver.SetPassword(TextEncoder.GetBytes(password));
+				deriver.SetPassword(TextEncoder.GetLatin1Bytes(password));
 				deriver.SetIterationCount(iterations);
 				deriver.SetSalt(salt);
 				return deriver.GetBytes();
@@ -111,7 +111,7 @@ namespace App.Messaging
 			byte[] passwordBytes = Pbkdf1Deriver.Empty;
 			if (password != null && password.Length > 0)
 			{
-				passwordBytes = TextEncoder.GetBytes(password);
+				passwordBytes = TextEncoder.GetLatin1Bytes(password);
 			}
 			if (salt == null)
 			{

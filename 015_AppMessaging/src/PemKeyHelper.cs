@@ -300,7 +300,7 @@ namespace App.Messaging
 					string value = "";
 					if (attribute.AttributeValue.Tag == 30)
 					{
-						value = TextEncoder.DecodeString(attribute.AttributeValue.Data, "UTF-16BE");
+						value = TextEncoder.GetString(attribute.AttributeValue.Data, "UTF-16BE");
 					}
 					else
 					{
@@ -641,7 +641,7 @@ namespace App.Messaging
 			if (value != null && value.Length != 0)
 			{
 				builder.Append("<" + name + ">");
-				builder.Append(TextEncoder.GetString(TextEncoder.EncodeBase64(value, false)));
+				builder.Append(TextEncoder.ToLatin1String(TextEncoder.EncodeBase64(value, false)));
 				builder.Append("</" + name + ">");
 			}
 		}
@@ -732,7 +732,7 @@ namespace App.Messaging
 
 		protected internal static byte[] MaybeDecodePem(byte[] data)
 		{
-			RegexMatchCursor match = PemKeyHelper.PemBlockRegex.Matches(TextEncoder.GetString(data));
+			RegexMatchCursor match = PemKeyHelper.PemBlockRegex.Matches(TextEncoder.ToLatin1String(data));
 			byte[] result;
 			if (!match.HasAnyMatch())
 			{
@@ -740,7 +740,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				result = PemKeyHelper.EnsureSignPadding(TextEncoder.GetBytes(match.GetGroupValue(9)));
+				result = PemKeyHelper.EnsureSignPadding(TextEncoder.GetLatin1Bytes(match.GetGroupValue(9)));
 			}
 			return result;
 		}
@@ -905,7 +905,7 @@ namespace App.Messaging
 		{
 			byte[] iv = CryptoHelper.GenerateRandomBytes(8);
 			byte[] encrypted = PemKeyHelper.EncryptPemBody(data, password, iv);
-			string headers = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + TextEncoder.GetString(TextEncoder.Encode(8, iv, true)) + "\r\n\r\n";
+			string headers = "Proc-Type: 4,ENCRYPTED\r\nDEK-Info: DES-EDE3-CBC," + TextEncoder.ToLatin1String(TextEncoder.Encode(8, iv, true)) + "\r\n\r\n";
 			return TextEncoder.EncodePemWithHeaders(encrypted, label, 5, 64, headers);
 		}
 
@@ -928,7 +928,7 @@ namespace App.Messaging
 					CryptoHelper.SetBlockMode(cipher, ReportKind.Summary);
 					try
 					{
-						byte[] passwordBytes = TextEncoder.ToUtf8Bytes(password);
+						byte[] passwordBytes = TextEncoder.GetUtf8Bytes(password);
 						byte[] key = new byte[32];
 						Sha1Digest3 digest = new Sha1Digest3();
 						digest.Transform(new byte[4], 0, 4, key, 0);
@@ -2283,7 +2283,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					csr = TextEncoder.GetString(PemKeyHelper.ReadAllFileBytes(csr));
+					csr = TextEncoder.ToLatin1String(PemKeyHelper.ReadAllFileBytes(csr));
 				}
 				catch (Exception ex)
 				{
@@ -2317,7 +2317,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				der = TextEncoder.GetBytes(csr);
+				der = TextEncoder.GetLatin1Bytes(csr);
 			}
 			PrivateKeyWrapper request = new PrivateKeyWrapper();
 			try
@@ -2344,7 +2344,7 @@ namespace App.Messaging
 			{
 				throw new MailException(0, "Failed to verify CSR signature.(error: " + MailException.GetMessage(ex) + ")");
 			}
-			certificate = new Certificate2(TextEncoder.GetBytes(PemKeyHelper.ExportPublicKeyPem(request.Header.PublicKeyInfo)));
+			certificate = new Certificate2(TextEncoder.GetLatin1Bytes(PemKeyHelper.ExportPublicKeyPem(request.Header.PublicKeyInfo)));
 			certificate.GetCertificateInfo().SetIsRequest(true);
 			certificate.GetCertificateInfo().SetVersion("" + request.Header.Version.Number);
 			certificate.GetCertificateInfo().SetSignatureAlgorithm(PemKeyHelper.OidToSignatureName(request.Algorithm.Oid.Value));
@@ -2586,7 +2586,7 @@ namespace App.Messaging
 			string result;
 			if (pem.Contains("RSA"))
 			{
-				EncryptedRsaKeyReader reader = new EncryptedRsaKeyReader(TextEncoder.DecodePem(TextEncoder.GetBytes(pem), "RSA PRIVATE KEY"), "");
+				EncryptedRsaKeyReader reader = new EncryptedRsaKeyReader(TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(pem), "RSA PRIVATE KEY"), "");
 				RSAParameters parameters = new RSAParameters
 				{
 					Exponent = ((reader.PublicExponent == null) ? null : reader.PublicExponent.ToByteArray()),
@@ -2604,12 +2604,12 @@ namespace App.Messaging
 				}
 				else
 				{
-					result = TextEncoder.GetString(PemKeyHelper.EncryptPrivateKeyPem(TextEncoder.DecodePem(TextEncoder.GetBytes(PemKeyHelper.RsaToPem(parameters)), "RSA PRIVATE KEY"), "RSA PRIVATE KEY", password));
+					result = TextEncoder.ToLatin1String(PemKeyHelper.EncryptPrivateKeyPem(TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(PemKeyHelper.RsaToPem(parameters)), "RSA PRIVATE KEY"), "RSA PRIVATE KEY", password));
 				}
 			}
 			else
 			{
-				EncryptedDsaKeyReader reader = new EncryptedDsaKeyReader(TextEncoder.DecodePem(TextEncoder.GetBytes(pem), "DSA PRIVATE KEY"), "");
+				EncryptedDsaKeyReader reader = new EncryptedDsaKeyReader(TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(pem), "DSA PRIVATE KEY"), "");
 				DsaParameters parameters = new DsaParameters();
 				parameters.P = ((reader.PrimeP == null) ? null : reader.PrimeP.ToByteArray());
 				parameters.Q = ((reader.PrimeQ == null) ? null : reader.PrimeQ.ToByteArray());
@@ -2622,7 +2622,7 @@ namespace App.Messaging
 				}
 				else
 				{
-					result = TextEncoder.GetString(PemKeyHelper.EncryptPrivateKeyPem(TextEncoder.DecodePem(TextEncoder.GetBytes(PemKeyHelper.DsaToPem(parameters)), "DSA PRIVATE KEY"), "DSA PRIVATE KEY", password));
+					result = TextEncoder.ToLatin1String(PemKeyHelper.EncryptPrivateKeyPem(TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(PemKeyHelper.DsaToPem(parameters)), "DSA PRIVATE KEY"), "DSA PRIVATE KEY", password));
 				}
 			}
 			return result;
@@ -2633,20 +2633,20 @@ namespace App.Messaging
 			byte[] der = null;
 			if (pem.Contains("RSA"))
 			{
-				der = TextEncoder.DecodePem(TextEncoder.GetBytes(pem), "RSA PRIVATE KEY");
+				der = TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(pem), "RSA PRIVATE KEY");
 			}
 			else
 			{
-				der = TextEncoder.DecodePem(TextEncoder.GetBytes(pem), "DSA PRIVATE KEY");
+				der = TextEncoder.DecodePem(TextEncoder.GetLatin1Bytes(pem), "DSA PRIVATE KEY");
 			}
 			string result;
 			if (TextEncoder.IsNullOrEmpty(password))
 			{
-				result = TextEncoder.GetString(TextEncoder.EncodePem(der, "PRIVATE KEY"));
+				result = TextEncoder.ToLatin1String(TextEncoder.EncodePem(der, "PRIVATE KEY"));
 			}
 			else
 			{
-				result = TextEncoder.GetString(TextEncoder.EncodePem(PemKeyHelper.BuildEncryptedPkcs8(password, der), "ENCRYPTED PRIVATE KEY"));
+				result = TextEncoder.ToLatin1String(TextEncoder.EncodePem(PemKeyHelper.BuildEncryptedPkcs8(password, der), "ENCRYPTED PRIVATE KEY"));
 			}
 			return result;
 		}

@@ -48,7 +48,7 @@ namespace App.Messaging {
 				// index 123 gives "log123.txt".
 				for (; width > number.Length; number = "0" + number) {
 				}
-				path = StringUtil2.Substring(path, 0, start) + number + StringUtil2.SubstringFrom(path, start + width);
+				path = StringUtil2.Substring(path, 0, start) + number + StringUtil2.Substring(path, start + width);
 				fileIndex++;
 			}
 			bool exists = new FileHandle(path).Exists();
@@ -172,7 +172,7 @@ namespace App.Messaging {
 				string number = fileIndex + "";
 				for (; width > number.Length; number = "0" + number) {
 				}
-				path = StringUtil2.Substring(path, 0, start) + number + StringUtil2.SubstringFrom(path, start + width);
+				path = StringUtil2.Substring(path, 0, start) + number + StringUtil2.Substring(path, start + width);
 				fileIndex++;
 			}
 			bool exists = new FileHandle(path).Exists();
@@ -1207,7 +1207,7 @@ namespace App.Messaging {
 						this.parseState = 0;
 					}
 					else {
-						string rawLine = StringUtil2.FromBytes(line);
+						string rawLine = StringUtil2.ToLatin1String(line);
 						string name = HeaderParser.ExtractName(rawLine);
 						string value = HeaderParser.ExtractValue(rawLine);
 						this.AddHeader(name, value);
@@ -1286,7 +1286,7 @@ namespace App.Messaging {
 							this.parseState = 0;
 							break;
 						}
-						line = StringUtil2.Slice(line, 1, line.Length - 1);
+						line = StringUtil2.CopyRange(line, 1, line.Length - 1);
 					}
 					this.atLineStart = complete;
 					try {
@@ -1322,7 +1322,7 @@ namespace App.Messaging {
 						this.parseState = 0;
 						break;
 					}
-					line = StringUtil2.Slice(line, 1, line.Length - 1);
+					line = StringUtil2.CopyRange(line, 1, line.Length - 1);
 				}
 				this.atLineStart = complete;
 				try {

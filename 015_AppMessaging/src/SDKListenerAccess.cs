@@ -135,7 +135,7 @@ namespace App.Messaging {
 	/// </summary>
 	public void setChannelInitData(byte[] p_ChannelInitData, int p_Offset, int p_Length) {
 		try {
-			client.SetDataToSend(StringUtil2.Slice(p_ChannelInitData, p_Offset, p_Length));
+			client.SetDataToSend(StringUtil2.CopyRange(p_ChannelInitData, p_Offset, p_Length));
 		} catch (CodedException e) {
 			throw new AdapterException(e);
 		}
@@ -186,7 +186,7 @@ namespace App.Messaging {
 	
 	public void setDoSubOption(byte[] value, int offset, int length) {
 		try {
-			client.SendSubnegotiation(StringUtil2.Slice(value, offset, length));
+			client.SendSubnegotiation(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -562,7 +562,7 @@ namespace App.Messaging {
 	
 	public void setSslAcceptServerCertEncoded(byte[] value, int offset, int length) {
 		try {
-			client.GetSystemType().SetPrivateKey(StringUtil2.Slice(value, offset, length));
+			client.GetSystemType().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -573,7 +573,7 @@ namespace App.Messaging {
 	/// </summary>
 	public void setSslAcceptServerCertEncoded(string value) {
 		try {
-			client.GetSystemType().SetPrivateKey(StringUtil2.DecodeString(value));
+			client.GetSystemType().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -661,7 +661,7 @@ namespace App.Messaging {
 	
 	public void setSslAcceptServerCertStore(byte[] value, int offset, int length) {
 		try {
-			client.GetSystemType().SetStoreBytes(StringUtil2.Slice(value, offset, length));
+			client.GetSystemType().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -669,7 +669,7 @@ namespace App.Messaging {
 	
 	public void setSslAcceptServerCertStore(string value) {
 		try {
-			client.GetSystemType().SetStoreBytes(StringUtil2.DecodeString(value));
+			client.GetSystemType().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1002,7 +1002,7 @@ namespace App.Messaging {
 	
 	public void setSslCertEncoded(byte[] value, int offset, int length) {
 		try {
-			client.GetSslCert().SetPrivateKey(StringUtil2.Slice(value, offset, length));
+			client.GetSslCert().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1010,7 +1010,7 @@ namespace App.Messaging {
 	
 	public void setSslCertEncoded(string value) {
 		try {
-			client.GetSslCert().SetPrivateKey(StringUtil2.DecodeString(value));
+			client.GetSslCert().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1094,7 +1094,7 @@ namespace App.Messaging {
 	
 	public void setSslCertStore(byte[] value, int offset, int length) {
 		try {
-			client.GetSslCert().SetStoreBytes(StringUtil2.Slice(value, offset, length));
+			client.GetSslCert().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1102,7 +1102,7 @@ namespace App.Messaging {
 	
 	public void setSslCertStore(string value) {
 		try {
-			client.GetSslCert().SetStoreBytes(StringUtil2.DecodeString(value));
+			client.GetSslCert().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1358,7 +1358,7 @@ namespace App.Messaging {
 	
 	public void setSslServerCertEncoded(byte[] value, int offset, int length) {
 		try {
-			client.GetDestinationAddress().SetPrivateKey(StringUtil2.Slice(value, offset, length));
+			client.GetDestinationAddress().SetPrivateKey(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1366,7 +1366,7 @@ namespace App.Messaging {
 	
 	public void setSslServerCertEncoded(string value) {
 		try {
-			client.GetDestinationAddress().SetPrivateKey(StringUtil2.DecodeString(value));
+			client.GetDestinationAddress().SetPrivateKey(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1450,7 +1450,7 @@ namespace App.Messaging {
 	
 	public void setSslServerCertStore(byte[] value, int offset, int length) {
 		try {
-			client.GetDestinationAddress().SetStoreBytes(StringUtil2.Slice(value, offset, length));
+			client.GetDestinationAddress().SetStoreBytes(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1458,7 +1458,7 @@ namespace App.Messaging {
 	
 	public void setSslServerCertStore(string value) {
 		try {
-			client.GetDestinationAddress().SetStoreBytes(StringUtil2.DecodeString(value));
+			client.GetDestinationAddress().SetStoreBytes(StringUtil2.GetLatin1Bytes(value));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}
@@ -1792,7 +1792,7 @@ namespace App.Messaging {
 	
 	public void setUrgentData(byte[] value, int offset, int length) {
 		try {
-			client.SendBytes(StringUtil2.Slice(value, offset, length));
+			client.SendBytes(StringUtil2.CopyRange(value, offset, length));
 		} catch (CodedException ex) {
 			throw new AdapterException(ex);
 		}

@@ -261,7 +261,7 @@ internal sealed class ScpTransfer : SocketSession
                     this.SetTerminator(NullSeparatorBytes);
                     // Sends the C header line with mode, byte length and remote path; any text
                     // received back before the null terminator means the remote side refused it.
-                    this.SendAndWait(StringUtil2.ToBytes("C" + this.fileMode + " " + file.Length + " " + this.remotePath + "\n"));
+                    this.SendAndWait(StringUtil2.GetLatin1Bytes("C" + this.fileMode + " " + file.Length + " " + this.remotePath + "\n"));
                     if (this.received.Length > 0)
                     {
                         throw new CodedException(ScpTransfer.ProtocolErrorCode, "RCP protocol error. " + this.received + ".");

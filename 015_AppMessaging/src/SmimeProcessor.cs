@@ -907,7 +907,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				return StringUtil2.ToHex(DigestValue, false);
+				return StringUtil2.HexEncode(DigestValue, false);
 			}
 			catch (Exception)
 			{
@@ -1242,7 +1242,7 @@ namespace App.Messaging
 				
 				if (OutputBase64Encoded == true)
 				{
-					outputStream.WriteBytes(StringUtil2.GetBytes(encoder.GetContentHeaders()));
+					outputStream.WriteBytes(StringUtil2.GetLatin1Bytes(encoder.GetContentHeaders()));
 				}
 				else
 				{
@@ -1299,7 +1299,7 @@ namespace App.Messaging
 				
 				if (OutputBase64Encoded == true)
 				{
-					outputStream.WriteBytes(StringUtil2.GetBytes(encoder.GetContentHeaders()));
+					outputStream.WriteBytes(StringUtil2.GetLatin1Bytes(encoder.GetContentHeaders()));
 				}
 				else
 				{
@@ -1364,7 +1364,7 @@ namespace App.Messaging
 				
 				if (OutputBase64Encoded == true)
 				{
-					outputStream.WriteBytes(StringUtil2.GetBytes(encoder.GetContentHeaders()));
+					outputStream.WriteBytes(StringUtil2.GetLatin1Bytes(encoder.GetContentHeaders()));
 				}
 				else
 				{
@@ -1838,7 +1838,7 @@ namespace App.Messaging
 				SetOutputHeaderText(decoder.GetContentKeyAlias());
 				ResultCertificate = decoder.GetVerifierCertificate();
 				RecipientInfos = decoder.GetSignerInfos();
-				DigestValue = StringUtil2.ToByteArray(decoder.GetPlainContent());
+				DigestValue = StringUtil2.CloneBytes(decoder.GetPlainContent());
 			}
 			finally
 			{

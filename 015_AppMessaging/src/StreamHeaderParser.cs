@@ -38,7 +38,7 @@ namespace App.Messaging {
 				if (buffer != null) { 
 					buffer.Append(current);
 				}
-				base.AppendText(StringUtil2.SubstringRange(text,index,index+1));
+				base.AppendText(StringUtil2.Substring(text,index,index+1));
 				((AuthenticatorSettings)this).DoEvents();
 			}
 		}

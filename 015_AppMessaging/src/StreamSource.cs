@@ -103,7 +103,7 @@ internal class StreamSource {
         if (!anyRead) {
             return null;
         }
-        return StringUtil2.DecodeBytes(b.ToArray());
+        return StringUtil2.ToLatin1String(b.ToArray());
     }
 
     public byte ReadRequiredByte() {

@@ -176,16 +176,6 @@ namespace App.Messaging
             return Encode(format, data, lowercase);
         }
 
-        public static byte[] Hash(int format, byte[] data)
-        {
-            return Encode(format, data, false);
-        }
-
-        public static byte[] ComputeHash(int format, byte[] data)
-        {
-            return Encode(format, data, false);
-        }
-
         public static byte[] Encode(int format, byte[] data)
         {
             return Encode(format, data, false);
@@ -208,11 +198,6 @@ namespace App.Messaging
         }
 
         public static byte[] HexEncode(byte[] data, bool lowercase)
-        {
-            return Encode(8, data, lowercase);
-        }
-
-        public static byte[] ToHex(byte[] data, bool lowercase)
         {
             return Encode(8, data, lowercase);
         }
@@ -354,69 +339,14 @@ namespace App.Messaging
             return Latin1.GetBytes(text ?? "");
         }
 
-        public static byte[] ToRawBytes(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] StrToOctArray(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] FromString(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] DecodeString(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] ToNls(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] ToByteArray(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] ToBytes(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] GetBytes(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
-        public static byte[] GetDefaultBytes(string text)
-        {
-            return GetLatin1Bytes(text);
-        }
-
         public static byte[] GetAsciiBytes(string text)
         {
             return Encoding.ASCII.GetBytes(text ?? "");
         }
 
-        public static byte[] ToAsciiBytes(string text)
-        {
-            return GetAsciiBytes(text);
-        }
-
         public static byte[] GetUtf8Bytes(string text)
         {
             return Utf8.GetBytes(text ?? "");
-        }
-
-        public static byte[] ToUtf8Bytes(string text)
-        {
-            return GetUtf8Bytes(text);
         }
 
         public static byte[] GetBytes(string text, string charset)
@@ -429,49 +359,9 @@ namespace App.Messaging
             return data == null ? null : Latin1.GetString(data);
         }
 
-        public static string BytesToString(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string ToText(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string ToOctetStr(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string FromBytes(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string GetString(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string GetDefaultString(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
-        public static string DecodeBytes(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
         public static string ToLatin1String(byte[] data, int offset, int count)
         {
             return Latin1.GetString(data, offset, count);
-        }
-
-        public static string DecodeRange(byte[] data, int offset, int count)
-        {
-            return ToLatin1String(data, offset, count);
         }
 
         public static string ToLatin1String(byte[] data, int count)
@@ -489,29 +379,9 @@ namespace App.Messaging
             return Utf8.GetString(data, offset, count);
         }
 
-        public static string Utf8ToString(byte[] data, int offset, int count)
-        {
-            return DecodeUtf8Range(data, offset, count);
-        }
-
         public static string GetString(byte[] data, string charset)
         {
             return GetEncoding(charset).GetString(data);
-        }
-
-        public static string DecodeBytes(byte[] data, string charset)
-        {
-            return GetString(data, charset);
-        }
-
-        public static string DecodeString(byte[] data, string charset)
-        {
-            return GetString(data, charset);
-        }
-
-        public static string FromNls(byte[] data, string charset)
-        {
-            return GetString(data, charset);
         }
 
         public static string GetString(byte[] data, int offset, int count, string charset)
@@ -537,37 +407,12 @@ namespace App.Messaging
             return data == null ? null : (byte[])data.Clone();
         }
 
-        public static byte[] CopyBytes(byte[] data)
-        {
-            return CloneBytes(data);
-        }
-
-        public static byte[] CopyOf(byte[] data)
-        {
-            return CloneBytes(data);
-        }
-
-        public static byte[] ToByteArray(byte[] data)
-        {
-            return CloneBytes(data);
-        }
-
         /// <summary>count bytes from offset.</summary>
         public static byte[] CopyRange(byte[] data, int offset, int count)
         {
             byte[] result = new byte[count];
             Array.Copy(data, offset, result, 0, count);
             return result;
-        }
-
-        public static byte[] SubArray(byte[] data, int offset, int count)
-        {
-            return CopyRange(data, offset, count);
-        }
-
-        public static byte[] Slice(byte[] data, int offset, int count)
-        {
-            return CopyRange(data, offset, count);
         }
 
         /// <summary>The bytes from start up to end (excluded).</summary>
@@ -602,11 +447,6 @@ namespace App.Messaging
                 }
             }
             return true;
-        }
-
-        public static bool FingerprintMatches(byte[] first, byte[] second)
-        {
-            return BytesEqual(first, second);
         }
 
         // ---- numbers in bytes ----
@@ -699,12 +539,6 @@ namespace App.Messaging
             return value.ToString("X");
         }
 
-        /// <summary>Text that already holds hexadecimal digits, one byte per digit.</summary>
-        public static string ToHex(byte[] data)
-        {
-            return ToLatin1String(data);
-        }
-
         public static string ToHexString(int value)
         {
             return "0x" + value.ToString("X8");
@@ -755,11 +589,6 @@ namespace App.Messaging
             return string.IsNullOrEmpty(text);
         }
 
-        public static bool IsEmpty(string text)
-        {
-            return IsNullOrEmpty(text);
-        }
-
         public static string NullToEmpty(string text)
         {
             return text ?? "";
@@ -805,11 +634,6 @@ namespace App.Messaging
             return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static bool CompareString(string first, string second)
-        {
-            return EqualsIgnoreCase(first, second);
-        }
-
         public static int Compare(string first, string second)
         {
             return string.CompareOrdinal(first, second);
@@ -825,24 +649,9 @@ namespace App.Messaging
             return text.Substring(start, end - start);
         }
 
-        public static string SubstringRange(string text, int start, int end)
-        {
-            return Substring(text, start, end);
-        }
-
-        public static string Slice(string text, int start, int end)
-        {
-            return Substring(text, start, end);
-        }
-
         public static string Substring(string text, int start)
         {
             return text.Substring(start);
-        }
-
-        public static string SubstringFrom(string text, int start)
-        {
-            return Substring(text, start);
         }
 
         public static char CharAt(TextBuffer2 text, int index)

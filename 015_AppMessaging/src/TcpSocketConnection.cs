@@ -748,7 +748,7 @@ internal sealed class TcpSocketConnection :
 						// slice starting at offset is handed to SendDirect.
 						if (num2 < buffer.Length)
 						{
-							bTc = StringUtil2.Slice(buffer, offset, num2);
+							bTc = StringUtil2.CopyRange(buffer, offset, num2);
 						}
 						else
 						{

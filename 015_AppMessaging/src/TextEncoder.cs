@@ -20,7 +20,7 @@ namespace App.Messaging
 
 		public static byte[] Encode(int format, byte[] data, bool lowercase)
 		{
-			return format == HexFormat ? ToHex(data, lowercase) : Encode(format, data);
+			return format == HexFormat ? HexEncode(data, lowercase) : Encode(format, data);
 		}
 
 		/// <summary>

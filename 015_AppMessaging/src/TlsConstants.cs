@@ -8,7 +8,7 @@ internal sealed class TlsConstants
 	{
 	}
 
-	public static byte[] WildcardBytes = StringUtil2.GetBytes("*");
+	public static byte[] WildcardBytes = StringUtil2.GetLatin1Bytes("*");
 
 	public static byte[] MasterSecretLabel = StringUtil2.GetAsciiBytes("master secret");
 
@@ -648,7 +648,7 @@ internal sealed class TlsConstants
 			string part = ((string)parts.Get(i)).ToLower();
 			if (part.StartsWith("cn="))
 			{
-				return WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 3));
+				return WildcardMatcher.MatchIgnoreCase(host, StringUtil2.Substring(part, 3));
 			}
 		}
 		return false;
@@ -664,7 +664,7 @@ internal sealed class TlsConstants
 		for (int i = 0; i < parts.Count(); i++)
 		{
 			string part = ((string)parts.Get(i)).ToLower();
-			if (part.StartsWith("dns:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 4)) || part.StartsWith("ip:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.SubstringFrom(part, 3)))
+			if (part.StartsWith("dns:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.Substring(part, 4)) || part.StartsWith("ip:") && WildcardMatcher.MatchIgnoreCase(host, StringUtil2.Substring(part, 3)))
 			{
 				return true;
 			}

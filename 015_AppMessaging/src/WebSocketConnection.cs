@@ -212,7 +212,7 @@ namespace App.Messaging
         }
       } else if (request.IsProperty("TransferredData")) {
         if (request.IsGet()) {
-          return StringUtil2.BytesToString(this.GetResponseBody());
+          return StringUtil2.ToLatin1String(this.GetResponseBody());
         }
       } else if (request.IsProperty("MaxFrameSize")) {
         if (request.IsGet()) {
@@ -421,8 +421,8 @@ namespace App.Messaging
       if (value.IndexOf("upgrade") < 0) {
         return false;
       }
-      byte[] expected = StringUtil2.GetBytes(secKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
-      expected = StringUtil2.ComputeHash(7, expected);
+      byte[] expected = StringUtil2.GetLatin1Bytes(secKey + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11");
+      expected = StringUtil2.Encode(7, expected);
       header = HeaderParser.FindHeader(requestHeaders, "Sec-WebSocket-Accept");
       if (header == null) {
         return false;

@@ -304,7 +304,7 @@ namespace App.Messaging
 						{
 							this.sourceCopy = new FileOutputStream(path);
 						}
-						this.sourceCopy.WriteBytes(StringUtil2.GetBytes(text));
+						this.sourceCopy.WriteBytes(StringUtil2.GetLatin1Bytes(text));
 						this.sourceCopy.FlushOutput();
 						if (isLast && this.sourceCopy != null)
 						{
@@ -468,7 +468,7 @@ namespace App.Messaging
 				{
 					try
 					{
-						this.OutputStream.WriteBytes(StringUtil2.GetBytes(text));
+						this.OutputStream.WriteBytes(StringUtil2.GetLatin1Bytes(text));
 						this.OutputStream.FlushOutput();
 					}
 					catch (Exception ex)
@@ -503,7 +503,7 @@ namespace App.Messaging
 							{
 								this.outputFile = new FileOutputStream(this.outputFilePath.GetString());
 							}
-							this.outputFile.WriteBytes(StringUtil2.GetBytes(text));
+							this.outputFile.WriteBytes(StringUtil2.GetLatin1Bytes(text));
 							this.outputFile.FlushOutput();
 						}
 						catch (Exception ex)

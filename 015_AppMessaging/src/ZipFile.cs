@@ -158,7 +158,7 @@ namespace App.Messaging
       {
         return StringUtil2.GetString(buffer, EncodingName);
       }
-      return StringUtil2.GetDefaultString(buffer);
+      return StringUtil2.ToLatin1String(buffer);
     }
 
     internal void LoadZip64Directory(long endRecord)
@@ -1060,7 +1060,7 @@ namespace App.Messaging
       {
         if (EncodingName.Equals(""))
         {
-          return StringUtil2.GetDefaultBytes(text);
+          return StringUtil2.GetLatin1Bytes(text);
         }
         return StringUtil2.GetBytes(text, EncodingName);
       }

@@ -314,7 +314,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				((PgpKeyEditor) processor.GetKeys()[index]).ImportKeyBytes(StringUtil2.ToBytes(text));
+				((PgpKeyEditor) processor.GetKeys()[index]).ImportKeyBytes(StringUtil2.GetLatin1Bytes(text));
 			}
 			catch (CodedException ex)
 			{
@@ -601,7 +601,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				((PgpKeyEditor) processor.GetEncryptionKeys()[index]).ImportKeyBytes(StringUtil2.ToBytes(text));
+				((PgpKeyEditor) processor.GetEncryptionKeys()[index]).ImportKeyBytes(StringUtil2.GetLatin1Bytes(text));
 			}
 			catch (CodedException ex)
 			{
@@ -766,7 +766,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				((PgpKeyEditor) processor.GetPublicKeys()[index]).ImportKeyBytes(StringUtil2.ToBytes(text));
+				((PgpKeyEditor) processor.GetPublicKeys()[index]).ImportKeyBytes(StringUtil2.GetLatin1Bytes(text));
 			}
 			catch (CodedException ex)
 			{

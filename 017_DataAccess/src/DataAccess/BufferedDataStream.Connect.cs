@@ -122,7 +122,7 @@ namespace DataAccess
 				Initialize();
 				return;
 			}
-			throw new ProtocolException(118, "Firewall error. " + App.Messaging.StringUtil2.BytesToString(state.Scratch) + ".");
+			throw new ProtocolException(118, "Firewall error. " + App.Messaging.StringUtil2.ToLatin1String(state.Scratch) + ".");
 		}
 
 		/// <summary>

@@ -74,9 +74,9 @@ namespace DataAccess
 			try
 			{
 				session.SetUseNtResponse(keepAlive);
-				byte[] challengeBytes = App.Messaging.StringUtil2.DecodeBase64(App.Messaging.StringUtil2.ToBytes(challenge));
+				byte[] challengeBytes = App.Messaging.StringUtil2.DecodeBase64(App.Messaging.StringUtil2.GetLatin1Bytes(challenge));
 				byte[] token = session.GenerateToken(scheme, user, HostName, password, host, challengeBytes, null);
-				return token == null ? string.Empty : App.Messaging.StringUtil2.ToText(App.Messaging.StringUtil2.EncodeBase64(token)).Replace("\r\n", string.Empty);
+				return token == null ? string.Empty : App.Messaging.StringUtil2.ToLatin1String(App.Messaging.StringUtil2.EncodeBase64(token)).Replace("\r\n", string.Empty);
 			}
 			catch (Exception e)
 			{
