@@ -172,7 +172,7 @@ namespace App.Messaging
 			}
 			if (TextEncoding.Equals(""))
 			{
-				return StringUtilities.GetBytes(str);
+				return StringUtilities.ToBytes(str);
 			}
 			return StringUtilities.Encode(str, TextEncoding);
 		}
@@ -359,11 +359,11 @@ namespace App.Messaging
 					byte[] salt = ((FileEntry2)Files.Get(arg.GetIndex())).GetSalt();
 					// The salt is exchanged as encoded text in both directions, using the same
 					// encoding parameter on get and set.
-					return StringUtilities.BytesToString(StringUtilities.EncodeBytes(8, salt));
+					return StringUtilities.ToText(StringUtilities.EncodeBytes(8, salt));
 				}
 				else
 				{
-					byte[] bytes = StringUtilities.DecodeBytes(8, StringUtilities.StringToBytes(arg.GetStringValue()));
+					byte[] bytes = StringUtilities.DecodeBytes(8, StringUtilities.ToBytes(arg.GetStringValue()));
 					((FileEntry2)Files.Get(arg.GetIndex())).SetSalt(bytes);
 				}
 
@@ -646,7 +646,7 @@ namespace App.Messaging
 					// slash or backslash gains the directory attribute (16), and a zero time
 					// becomes the current time.
 					if (!tmpFile.IsStored() && 
-						StringUtilities.IsEmpty(tmpFile.GetDiskFileName()) && 
+						StringUtilities.IsNullOrEmpty(tmpFile.GetDiskFileName()) && 
 						tmpFile.GetInputStream() == null)
 					{
 						tmpFile.SetHasSource(false);

@@ -146,7 +146,7 @@ namespace App.Messaging
 			{
 				byte[] data = null;
 				ByteStream2 stream = Output;
-				data = StringUtilities.GetBytes(buffer.ToString());
+				data = StringUtilities.ToBytes(buffer.ToString());
 				if (stream == null && context.OutputStream != null)
 				{
 					stream = context.OutputStream;

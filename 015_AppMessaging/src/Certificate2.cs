@@ -75,16 +75,16 @@ namespace App.Messaging
 			bypass)
 		{
 		}
-		public Certificate2(int type, String storeName, String password, String subjectName):this(type, StringUtilities.GetBytes(storeName), password, subjectName, ByteConstants.Empty)
+		public Certificate2(int type, String storeName, String password, String subjectName):this(type, StringUtilities.ToBytes(storeName), password, subjectName, ByteConstants.Empty)
 		{
 		}
-		public Certificate2(int type, String storeName, String password, String subjectName,bool bypass):this(type,StringUtilities.GetBytes(storeName),password,subjectName,ByteConstants.Empty,bypass)
+		public Certificate2(int type, String storeName, String password, String subjectName,bool bypass):this(type,StringUtilities.ToBytes(storeName),password,subjectName,ByteConstants.Empty,bypass)
 		{
 		}
-		public Certificate2(int type, String storeName, String password,byte[] encoded):this(type,StringUtilities.GetBytes(storeName),password,"",encoded)
+		public Certificate2(int type, String storeName, String password,byte[] encoded):this(type,StringUtilities.ToBytes(storeName),password,"",encoded)
 		{
 		}
-		public Certificate2(int type, String storeName, String password,byte[] encoded,bool bypass):this(type,StringUtilities.GetBytes(storeName),password,"",encoded,bypass)
+		public Certificate2(int type, String storeName, String password,byte[] encoded,bool bypass):this(type,StringUtilities.ToBytes(storeName),password,"",encoded,bypass)
 		{
 		}
 		public Certificate2(int type, byte[] storeBytes, String password, byte[] encoded):this(type, storeBytes, password, "", encoded)
@@ -100,19 +100,19 @@ namespace App.Messaging
 		public Certificate2(byte[] data, bool bypass):this(9, data, "", "*", ByteConstants.Empty, bypass)
 		{
 		}
-		public Certificate2(String data):this(8, StringUtilities.GetBytes(data), "", "*", ByteConstants.Empty)
+		public Certificate2(String data):this(8, StringUtilities.ToBytes(data), "", "*", ByteConstants.Empty)
 		{
 		}
-		public Certificate2(String data, bool bypass):this(8, StringUtilities.GetBytes(data), "", "*", ByteConstants.Empty, bypass)
+		public Certificate2(String data, bool bypass):this(8, StringUtilities.ToBytes(data), "", "*", ByteConstants.Empty, bypass)
 		{
 		}
 		private void Initialize(int type, byte[] storeBytes, String password, String subjectName, byte[] encoded)
 		{
 			this.storeType = type;
-			storeData = StringUtilities.Copy(storeBytes);
+			storeData = StringUtilities.CloneBytes(storeBytes);
 			this.storePassword = password;
 			this.subject = subjectName;
-			this.encodedCertificate = StringUtilities.Copy(encoded);
+			this.encodedCertificate = StringUtilities.CloneBytes(encoded);
 			this.friendlyName = password;
 			this.OpenStore();
 			this.certificate = this.store.FindIdentityByHash(subjectName, encoded);
@@ -130,7 +130,7 @@ namespace App.Messaging
 				store = new CertificateStore2();
 				if (storeData.Length != 0 && this.storeType != 6 && this.storeType != 8)
 				{
-					this.encodedCertificate = StringUtilities.Copy(storeData);
+					this.encodedCertificate = StringUtilities.CloneBytes(storeData);
 				}
 			}
 			else if (this.storeType == 3 || this.storeType == 2)
@@ -196,7 +196,7 @@ namespace App.Messaging
 			{
 				throw new  MailException(290, "This field cannot be set if a certificate is already loaded.");
 			}
-			storeData = StringUtilities.Copy(value);
+			storeData = StringUtilities.CloneBytes(value);
 		}
 		public void SetStoreDataRange(byte[] value, int offset, int length)
 		{
@@ -236,7 +236,7 @@ namespace App.Messaging
 			{
 				throw new  MailException(290, "This field cannot be set if a certificate is already loaded.");
 			}
-			this.encodedCertificate = StringUtilities.Copy(value);
+			this.encodedCertificate = StringUtilities.CloneBytes(value);
 			this.certificate = store.FindIdentityByHash(this.subject, value);
 			loaded =  (true);
 		}
@@ -338,7 +338,7 @@ namespace App.Messaging
 			else
 			{
 				xml = "<X509Data><X509Certificate>";
-				xml += (StringUtilities.GetString(StringUtilities.EncodeBase64(rawData, 0, rawData.Length, true, 72)));
+				xml += (StringUtilities.ToText(StringUtilities.EncodeBase64(rawData, 0, rawData.Length, true, 72)));
 				xml += "</X509Certificate></X509Data>";
 			}
 			return StringUtilities.GetUtf8Bytes(xml);
@@ -443,7 +443,7 @@ namespace App.Messaging
 						return ;
 					}
 				}
-				extensions.Add((System.Object)new NamedBinaryValue(oid, StringUtilities.Copy(value), false));
+				extensions.Add((System.Object)new NamedBinaryValue(oid, StringUtilities.CloneBytes(value), false));
 			}
 		}
 		public ObjectList3 GetExtensions()
@@ -962,7 +962,7 @@ namespace App.Messaging
 				if (buffer.GetLength() > 0)
 				{
 					byte[] blob = buffer.ToArray();
-					byte[] digest = StringUtilities.Transform(8, StringUtilities.Transform(6, blob));
+					byte[] digest = StringUtilities.EncodeBytes(8, StringUtilities.EncodeBytes(6, blob));
 					int index = 0;
 					while (index < digest.Length)
 					{

@@ -41,9 +41,9 @@ namespace App.Messaging
 
 		public void SetData(byte[] value)
 		{
-			// The stored array comes from StringUtilities.CopyOf rather than being the given
+			// The stored array comes from StringUtilities.CloneBytes rather than being the given
 			// reference.
-			data = StringUtilities.CopyOf(value);
+			data = StringUtilities.CloneBytes(value);
 		}
 
 		public string GetName()

@@ -66,7 +66,7 @@ namespace App.Messaging
                     count += Lusize;
                     size -= Lusize;
                     int len = StreamBytesToWrite;
-                    OnChunk(StringUtilities.GetBytes(buffer), internalstring, len);
+                    OnChunk(StringUtilities.ToBytes(buffer), internalstring, len);
                     internalstring += len;
                 }
                 else

@@ -361,7 +361,7 @@ namespace App.Messaging {
         protected internal virtual void FlushOutput(RequestContext context) {
             try {
                 ByteStream2 stream = Output;
-                byte[] bytes = StringUtilities.GetBytes(OutputBuffer.ToString());
+                byte[] bytes = StringUtilities.ToBytes(OutputBuffer.ToString());
                 if (stream == null && context.OutputStream != null) {
                     stream = context.OutputStream;
                 }

@@ -83,13 +83,13 @@ namespace App.Messaging
 			output.WriteByte(255);
 			if (comment.Length > 0)
 			{
-				byte[] commentBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.EncodeDefault(comment) : StringUtilities.Encode(comment, encoding);
+				byte[] commentBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.ToBytes(comment) : StringUtilities.Encode(comment, encoding);
 				output.Write(commentBytes, 0, commentBytes.Length);
 				output.WriteByte(0);
 			}
 			if (fileName.Length > 0)
 			{
-				byte[] nameBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.EncodeDefault(fileName) : StringUtilities.Encode(fileName, encoding);
+				byte[] nameBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.ToBytes(fileName) : StringUtilities.Encode(fileName, encoding);
 				output.Write(nameBytes, 0, nameBytes.Length);
 				output.WriteByte(0);
 			}

@@ -273,7 +273,7 @@ namespace App.Messaging
 						{
 							byte[] lengthBytes = EncodeInteger(name.Length, 7);
 							buffer.WriteBytes(lengthBytes);
-							buffer.WriteBytes(StringUtilities.GetBytes(name));
+							buffer.WriteBytes(StringUtilities.ToBytes(name));
 						}
 					}
 					if (huffman)
@@ -289,7 +289,7 @@ namespace App.Messaging
 					{
 						byte[] lengthBytes = EncodeInteger(value.Length, 7);
 						buffer.WriteBytes(lengthBytes);
-						buffer.WriteBytes(StringUtilities.GetBytes(value));
+						buffer.WriteBytes(StringUtilities.ToBytes(value));
 					}
 				}
 			}
@@ -304,7 +304,7 @@ namespace App.Messaging
 			{
 				return HuffmanCodec.Decode(reader.ReadBytes(length));
 			}
-			return StringUtilities.GetString(reader.ReadBytes(length));
+			return StringUtilities.ToText(reader.ReadBytes(length));
 		}
 
 		public static ObjectList3 DecodeHeaders(byte[] block, int offset, int end, HeaderTable table)

@@ -999,7 +999,7 @@ namespace App.Messaging {
                                             if (read > 0) {
                                                 transferredData.Append(buffer, 0, read);
                                             }
-                                            RaiseProgress(1, bytesTransferred, StringUtilities.CopyBytes(buffer, 0, read));
+                                            RaiseProgress(1, bytesTransferred, StringUtilities.CopyRange(buffer, 0, read));
                                         } else if (outputMode == 2) {
                                             try {
                                                 WriteLocalFile(buffer, 0, read, PlatformInfo.EmptyBytes);
@@ -1242,7 +1242,7 @@ namespace App.Messaging {
                         SendString(StringUtilities.ToHex(read) + "\r\n", 1);
                     }
                     if (logLevel >= 3) {
-                        LogDebug(StringUtilities.ToTextRange(buffer, 0, read), "RequestBody");
+                        LogDebug(StringUtilities.GetString(buffer, 0, read), "RequestBody");
                     }
                     SendBuffer(buffer, 0, read, 2);
                     if (useChunkedEncoding) {
@@ -1273,7 +1273,7 @@ namespace App.Messaging {
                 buffer = new byte[http2Session.GetSettings().GetMaxFrameSize()];
                 while ((read = source.ReadBytes(buffer, 0, buffer.Length)) > 0) {
                     if (logLevel >= 3) {
-                        LogDebug(StringUtilities.ToDisplayText(StringUtilities.ConvertBytes(8, buffer, 0, read, true)), "RequestBody");
+                        LogDebug(StringUtilities.ToText(StringUtilities.ConvertBytes(8, buffer, 0, read, true)), "RequestBody");
                     }
                     http2Session.SendData(buffer, 0, read, false);
                 }
@@ -1576,7 +1576,7 @@ namespace App.Messaging {
             if (state == 1) {
                 if (data.Length != 0) {
                     transferredHeaders.Write(data).Append(PlatformInfo.CrLf);
-                    string line = StringUtilities.ToLine(data);
+                    string line = StringUtilities.ToText(data);
                     string headerName = HeaderParser2.ParseName(line);
                     string headerValue = HeaderParser2.ParseValue(line);
                     LogDebug(line, "ResponseHeaders");
@@ -1637,7 +1637,7 @@ namespace App.Messaging {
             if (transferMode == 2 & endOfLine) {
                 if (data.Length != 0) {
                     try {
-                        string chunkHeader = StringUtilities.ToLine(data).Trim();
+                        string chunkHeader = StringUtilities.ToText(data).Trim();
                         if (logLevel >= 3) {
                             LogDebug(chunkHeader, "ResponseBody");
                         }
@@ -1663,7 +1663,7 @@ namespace App.Messaging {
             } else if (transferMode == 4) {
                 if (data.Length != 0) {
                     transferredHeaders.Write(data).Append(PlatformInfo.CrLf);
-                    string trailer = StringUtilities.ToLine(data);
+                    string trailer = StringUtilities.ToText(data);
                     string trailerName = HeaderParser2.ParseName(trailer);
                     string trailerValue = HeaderParser2.ParseValue(trailer);
                     LogDebug("Header: " + trailer, "ResponseHeaders");
@@ -1693,7 +1693,7 @@ namespace App.Messaging {
                     }
                     bytesTransferred += received;
                     if (logLevel >= 3) {
-                        LogDebug(StringUtilities.ToDisplayText(data), "ResponseBody");
+                        LogDebug(StringUtilities.ToText(data), "ResponseBody");
                     }
                     if (outputMode == 1) {
                         if (length > 0) {
@@ -1717,7 +1717,7 @@ namespace App.Messaging {
                 } else {
                     bytesTransferred += data.Length;
                     if (logLevel >= 3) {
-                        LogDebug(StringUtilities.ToDisplayText(data), "ResponseBody");
+                        LogDebug(StringUtilities.ToText(data), "ResponseBody");
                     }
                 }
                 UpdateReadMode();
@@ -1813,7 +1813,7 @@ namespace App.Messaging {
                         offset++;
                     }
                     gzipHeaderParsed = true;
-                    data = StringUtilities.CopyBytes(header, offset, header.Length - offset);
+                    data = StringUtilities.CopyRange(header, offset, header.Length - offset);
                     gzipHeaderBuffer.Clear();
                 }
                 inflater.SetInput(data, 0, data.Length);
@@ -1832,10 +1832,10 @@ namespace App.Messaging {
             if (eventType == 0) {
                 string name = (string)((ObjectList3)data).GetItem(0);
                 string value = (string)((ObjectList3)data).GetItem(1);
-                byte[] line = StringUtilities.GetBytes(name + ":" + value);
+                byte[] line = StringUtilities.ToBytes(name + ":" + value);
                 transferredHeaders.Write(line).Append(PlatformInfo.CrLf);
                 if (logLevel >= 3) {
-                    LogDebug(StringUtilities.ToDisplayText(line), "ResponseHeaders");
+                    LogDebug(StringUtilities.ToText(line), "ResponseHeaders");
                 }
                 ProcessHeader(name, value);
                 return;
@@ -1878,7 +1878,7 @@ namespace App.Messaging {
                         length = Math.Min(length, (int)(maxTransferredData - bytesTransferred));
                     }
                     if (logLevel >= 3) {
-                        LogDebug(StringUtilities.ToDisplayText(chunk), "ResponseBody");
+                        LogDebug(StringUtilities.ToText(chunk), "ResponseBody");
                     }
                     bytesTransferred += received;
                     if (outputMode == 1) {
@@ -2463,7 +2463,7 @@ namespace App.Messaging {
         }
 
         public void SetPostData(byte[] value, int offset, int length) {
-            postData = StringUtilities.CopyBytes(value, offset, length);
+            postData = StringUtilities.CopyRange(value, offset, length);
         }
 
         public string GetContentType() {
@@ -2534,7 +2534,7 @@ namespace App.Messaging {
                 if (proxy.GetUserName().Length != 0 || proxy.GetPassword().Length != 0) {
                     schemeName = proxy.SchemeName();
                     LogVerbose("Proxy AuthScheme: " + schemeName, "Info");
-                    proxy.AuthorizationHeader = "Basic " + StringUtilities.EncodeText(1, proxy.GetUserName() + ":" + proxy.GetPassword());
+                    proxy.AuthorizationHeader = "Basic " + StringUtilities.Encode(1, proxy.GetUserName() + ":" + proxy.GetPassword());
                 }
                 break;
             case 1:
@@ -2579,7 +2579,7 @@ namespace App.Messaging {
                     if (log) {
                         LogVerbose("AuthScheme: Basic", "Info");
                     }
-                    authorization = "Basic " + StringUtilities.EncodeText(1, user + ":" + password);
+                    authorization = "Basic " + StringUtilities.Encode(1, user + ":" + password);
                 }
                 break;
             case 1:

@@ -383,7 +383,7 @@ namespace App.Messaging
                         {
                             if (c.Length > 1)
                             {
-                                h = StringUtilities.DecodeValue(3, c[1]);
+                                h = StringUtilities.Decode(3, c[1]);
                             }
 
                             x.AppendValue(g + "#", h);
@@ -757,7 +757,7 @@ namespace App.Messaging
 
         public static byte[] ComputeSha1OfText(string l)
         {
-            byte[] z = StringUtilities.GetBytes(l);
+            byte[] z = StringUtilities.ToBytes(l);
             byte[] k = null;
 
             try
@@ -840,7 +840,7 @@ namespace App.Messaging
 
             if (IsEmpty(z))
             {
-                return StringUtilities.GetString(k.ToArray());
+                return StringUtilities.ToText(k.ToArray());
             }
 
             return StringUtilities.GetString(k.ToArray(), z);
@@ -985,7 +985,7 @@ namespace App.Messaging
 
         internal static string ToHexString(byte[] l)
         {
-            return StringUtilities.GetString(StringUtilities.EncodeBytes(8, l));
+            return StringUtilities.ToText(StringUtilities.EncodeBytes(8, l));
         }
 
         //-------------------------------------------------
@@ -1006,14 +1006,14 @@ namespace App.Messaging
 
         internal static byte[] GetUtf8Bytes(string l)
         {
-            return StringUtilities.ToUtf8Bytes(l);
+            return StringUtilities.GetUtf8Bytes(l);
         }
 
         //-------------------------------------------------
 
         public static string EncodeUtf8Bytes(byte[] l)
         {
-            return StringUtilities.GetString(StringUtilities.EncodeBytes(1, l));
+            return StringUtilities.ToText(StringUtilities.EncodeBytes(1, l));
         }
 
         //-------------------------------------------------
@@ -1618,7 +1618,7 @@ namespace App.Messaging
                 return l;
             }
 
-            return StringUtilities.DecodeValue(3, l);
+            return StringUtilities.Decode(3, l);
         }
 
         //-------------------------------------------------
@@ -1630,7 +1630,7 @@ namespace App.Messaging
                 return l;
             }
 
-            return StringUtilities.EncodeValue(3, l);
+            return StringUtilities.Encode(3, l);
         }
 
         //-------------------------------------------------

@@ -69,9 +69,9 @@ namespace App.Messaging
 			}
 			if (!StringUtilities.IsNullOrEmpty(encoding))
 			{
-				return StringUtilities.Decode(bytes.ToArray(), encoding);
+				return StringUtilities.GetString(bytes.ToArray(), encoding);
 			}
-			return StringUtilities.DecodeDefault(bytes.ToArray());
+			return StringUtilities.ToText(bytes.ToArray());
 		}
 
 		public new bool ReadInt32()

@@ -58,7 +58,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				byte[] bytes = StringUtilities.GetBytes(this.output.ToString());
+				byte[] bytes = StringUtilities.ToBytes(this.output.ToString());
 				ByteStream2 stream = c.outputStream;
 				if (stream != null)
 				{

@@ -20,11 +20,6 @@ namespace App.Messaging
             return StringUtil2.Encode(format, data);
         }
 
-        public static byte[] Transform(int format, byte[] data)
-        {
-            return StringUtil2.Encode(format, data);
-        }
-
         public static byte[] ConvertBytes(int format, byte[] data, int offset, int count, bool lowercase)
         {
             return StringUtil2.Encode(format, data, offset, count, lowercase);
@@ -35,27 +30,12 @@ namespace App.Messaging
             return StringUtil2.Encode(format, text);
         }
 
-        public static string EncodeText(int format, string text)
-        {
-            return StringUtil2.Encode(format, text);
-        }
-
-        public static string EncodeValue(int format, string text)
-        {
-            return StringUtil2.Encode(format, text);
-        }
-
         public static byte[] DecodeBytes(int format, byte[] data)
         {
             return StringUtil2.Decode(format, data);
         }
 
         public static string Decode(int format, string text)
-        {
-            return StringUtil2.Decode(format, text);
-        }
-
-        public static string DecodeValue(int format, string text)
         {
             return StringUtil2.Decode(format, text);
         }
@@ -108,32 +88,12 @@ namespace App.Messaging
             return StringUtil2.GetLatin1Bytes(text);
         }
 
-        public static byte[] GetBytes(string text)
-        {
-            return StringUtil2.GetLatin1Bytes(text);
-        }
-
-        public static byte[] StringToBytes(string text)
-        {
-            return StringUtil2.GetLatin1Bytes(text);
-        }
-
-        public static byte[] EncodeDefault(string text)
-        {
-            return StringUtil2.GetLatin1Bytes(text);
-        }
-
         public static byte[] GetAsciiBytes(string text)
         {
             return StringUtil2.GetAsciiBytes(text);
         }
 
         public static byte[] GetUtf8Bytes(string text)
-        {
-            return StringUtil2.GetUtf8Bytes(text);
-        }
-
-        public static byte[] ToUtf8Bytes(string text)
         {
             return StringUtil2.GetUtf8Bytes(text);
         }
@@ -153,37 +113,7 @@ namespace App.Messaging
             return StringUtil2.ToLatin1String(data);
         }
 
-        public static string ToLine(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string ToDisplayText(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string GetString(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string BytesToString(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
-        public static string DecodeDefault(byte[] data)
-        {
-            return StringUtil2.ToLatin1String(data);
-        }
-
         public static string GetString(byte[] data, int offset, int count)
-        {
-            return StringUtil2.ToLatin1String(data, offset, count);
-        }
-
-        public static string ToTextRange(byte[] data, int offset, int count)
         {
             return StringUtil2.ToLatin1String(data, offset, count);
         }
@@ -193,31 +123,9 @@ namespace App.Messaging
             return StringUtil2.GetString(data, charset);
         }
 
-        public static string Decode(byte[] data, string charset)
-        {
-            return StringUtil2.GetString(data, charset);
-        }
-
-        // ---- byte arrays ----
-
-        public static byte[] Copy(byte[] data)
-        {
-            return StringUtil2.CloneBytes(data);
-        }
-
-        public static byte[] CopyOf(byte[] data)
-        {
-            return StringUtil2.CloneBytes(data);
-        }
-
         public static byte[] CloneBytes(byte[] data)
         {
             return StringUtil2.CloneBytes(data);
-        }
-
-        public static byte[] CopyBytes(byte[] data, int offset, int count)
-        {
-            return StringUtil2.CopyRange(data, offset, count);
         }
 
         public static byte[] CopyRange(byte[] data, int offset, int count)
@@ -305,11 +213,6 @@ namespace App.Messaging
         // ---- strings ----
 
         public static bool IsNullOrEmpty(string text)
-        {
-            return string.IsNullOrEmpty(text);
-        }
-
-        public static bool IsEmpty(string text)
         {
             return string.IsNullOrEmpty(text);
         }

@@ -46,7 +46,7 @@ namespace DataAccess
 				string name = App.Messaging.StringUtilities.Decode(3, parts[0]);
 				if (name.Length > 0)
 				{
-					input.AppendValue(name + "#", parts.Length > 1 ? App.Messaging.StringUtilities.DecodeValue(3, parts[1]) : "");
+					input.AppendValue(name + "#", parts.Length > 1 ? App.Messaging.StringUtilities.Decode(3, parts[1]) : "");
 				}
 			}
 			return url.Substring(0, query);
