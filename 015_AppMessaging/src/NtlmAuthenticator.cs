@@ -1213,7 +1213,7 @@ namespace App.Messaging
             if (length > 0)
             {
                 byte[] data = reader.ReadBytesAt(offset, length < maxLength ? length : maxLength);
-                log.Append("\t" + name + ": ").Append(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true))).Append("\r\n");
+                log.Append("\t" + name + ": ").Append(StringUtil2.ToLatin1String(StringUtil2.Encode(8, data, true))).Append("\r\n");
             }
         }
 
@@ -1244,7 +1244,7 @@ namespace App.Messaging
                 {
                     log.Append("use-session-key(").Append((options[options.Length - 4] & 64) == 64 ? "1" : "0").Append(") ");
                     log.Append("mutual-required(").Append((options[options.Length - 4] & 32) == 32 ? "1" : "0").Append(") ");
-                    log.Append(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, options, true))).Append("\r\n");
+                    log.Append(StringUtil2.ToLatin1String(StringUtil2.Encode(8, options, true))).Append("\r\n");
                 }
                 else
                 {

@@ -1436,7 +1436,7 @@ namespace App.Messaging
         /// </summary>
         static public void AppendSaltString(byte[] data, int count, ByteBuffer2 output)
         {
-            output.AppendString(StringUtil2.ToLatin1String(StringUtil2.FormatHex(8, data, true)));
+            output.AppendString(StringUtil2.ToLatin1String(StringUtil2.Encode(8, data, true)));
         }
 
         static public void AppendSaltFromString(string text, ByteBuffer2 output)

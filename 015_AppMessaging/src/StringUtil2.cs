@@ -66,7 +66,7 @@ namespace App.Messaging
             }
         }
 
-        private static byte[] Encode(int format, byte[] data, bool lowercase)
+        public static byte[] Encode(int format, byte[] data, bool lowercase)
         {
             return Codec(format, data, 0, data.Length, true, lowercase);
         }
@@ -169,11 +169,6 @@ namespace App.Messaging
         public static byte[] Encode(int format, byte[] data, int offset, int count, bool lowercase)
         {
             return Codec(format, data, offset, count, true, lowercase);
-        }
-
-        public static byte[] FormatHex(int format, byte[] data, bool lowercase)
-        {
-            return Encode(format, data, lowercase);
         }
 
         public static byte[] Encode(int format, byte[] data)
