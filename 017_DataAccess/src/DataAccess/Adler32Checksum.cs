@@ -17,7 +17,7 @@ namespace DataAccess
 			HighSum = 0;
 		}
 
-		public void ReadInto(byte[] a, int b, int c)
+		public void Update(byte[] a, int b, int c)
 		{
 			for (int i = b; i < b + c; i++)
 			{
@@ -27,14 +27,14 @@ namespace DataAccess
 			}
 		}
 
-		public long ReadLength()
+		public long GetValue()
 		{
 			return ((long)HighSum << 16) + LowSum;
 		}
 
-		public byte[] ReadAll()
+		public byte[] GetBytes()
 		{
-			long num = ReadLength();
+			long num = GetValue();
 			byte[] array = new byte[4];
 			for (int i = 0; i < 4; i++)
 			{

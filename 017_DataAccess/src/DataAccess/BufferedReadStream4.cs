@@ -97,7 +97,7 @@ namespace DataAccess
             }
             // The check runs only when a checksum tracker exists and a nonzero expected length was
             // given; the length is compared as unsigned against the tracker's value.
-            if (ExpectedLength != 0 && Tracker != null && (uint)ExpectedLength != Tracker.ReadLength())
+            if (ExpectedLength != 0 && Tracker != null && (uint)ExpectedLength != Tracker.GetValue())
             {
                 throw new AppException(127, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 1, 675232887));
             }
@@ -174,7 +174,7 @@ namespace DataAccess
                 {
                     // The tracker is given every result, including zero, before the loop decides
                     // whether to return.
-                    Tracker.ReadInto(buffer, offset, read);
+                    Tracker.Update(buffer, offset, read);
                 }
                 if (read > 0)
                 {

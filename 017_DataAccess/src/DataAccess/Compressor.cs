@@ -27,7 +27,7 @@ namespace DataAccess
 			base.Write(buffer, offset, count);
 			// The checksum is taken over exactly the bytes the caller passed, after the base write
 			// succeeds.
-			checksumHolder.Source.ReadInto(buffer, offset, count);
+			checksumHolder.Source.Update(buffer, offset, count);
 		}
 
 		protected internal override void OnBeforeFinish()
@@ -39,7 +39,7 @@ namespace DataAccess
 
 		protected internal override void OnAfterFinish()
 		{
-			byte[] sum = checksumHolder.Source.ReadAll();
+			byte[] sum = checksumHolder.Source.GetBytes();
 			digest.WriteStreamBytes(sum, 0, sum.Length);
 		}
 	}

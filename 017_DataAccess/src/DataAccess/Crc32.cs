@@ -16,12 +16,12 @@ namespace DataAccess
 
 		public long GetLength()
 		{
-			return checksum.ReadLength();
+			return checksum.GetValue();
 		}
 
 		public void WriteBuffer(byte[] buffer, int offset, int count)
 		{
-			checksum.ReadInto(buffer, offset, count);
+			checksum.Update(buffer, offset, count);
 		}
 
 		public static uint CrcStep(uint seed, byte value)

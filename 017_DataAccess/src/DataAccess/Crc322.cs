@@ -26,7 +26,7 @@ namespace DataAccess
             InitializeTable();
         }
 
-        public long ReadLength()
+        public long GetValue()
         {
             return (long)this.crc;
         }
@@ -48,7 +48,7 @@ namespace DataAccess
             return table[((int)seed ^ value) & 0xff] ^ ((seed >> 8) & 0x00ffffff);
         }
 
-        public void ReadInto(byte[] buffer, int start, int length)
+        public void Update(byte[] buffer, int start, int length)
         {
             // Undo the final inversion once, run the whole range raw, then invert again.
             this.crc ^= XorMask;
@@ -59,9 +59,9 @@ namespace DataAccess
             this.crc ^= XorMask;
         }
 
-        public byte[] ReadAll()
+        public byte[] GetBytes()
         {
-            long value = this.ReadLength();
+            long value = this.GetValue();
             var bytes = new byte[4];
             for (int i = 0; i < 4; i += 1)
             {

@@ -61,7 +61,7 @@ namespace DataAccess
 			int result = base.Read(buffer, offset, count);
 			if (result > 0)
 			{
-				checksum.ReadInto(buffer, offset, result);
+				checksum.Update(buffer, offset, result);
 			}
 			return result;
 		}
@@ -70,7 +70,7 @@ namespace DataAccess
 		{
 			// The trailer holds the CRC-32 and the size, little-endian; only the CRC is checked.
 			byte[] trailer = this.ReadBytes(8);
-			if ((uint)DecodeBigEndian(trailer, 0, 4) != (uint)checksum.ReadLength())
+			if ((uint)DecodeBigEndian(trailer, 0, 4) != (uint)checksum.GetValue())
 			{
 				throw new AppException(127, TDS_Token.DecodeCachedString(typeof(ProxyRouter), 1, 1094152790));
 			}

@@ -20,7 +20,7 @@ namespace DataAccess
 		public override void Write(byte[] buffer, int offset, int count)
 		{
 			base.Write(buffer, offset, count);
-			Algorithm.ReadInto(buffer, offset, count);
+			Algorithm.Update(buffer, offset, count);
 			size += count;
 		}
 
@@ -31,7 +31,7 @@ namespace DataAccess
 
 		protected internal override void OnAfterFinish()
 		{
-			long crc = Algorithm.ReadLength();
+			long crc = Algorithm.GetValue();
 			byte[] trailer = new byte[8];
 			for (int i = 0; i < 4; i++)
 			{

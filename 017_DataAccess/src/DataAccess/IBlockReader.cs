@@ -1,10 +1,10 @@
 namespace DataAccess {
   /// <summary>
-  /// ReadLength is a long, so blocks can pass the int range.
+  /// GetValue is a long, so an unsigned 32-bit checksum fits.
   /// </summary>
   internal interface IBlockReader {
-     void ReadInto(byte[] buffer, int offset, int count);
-     byte[] ReadAll();
-     long ReadLength();
+     void Update(byte[] buffer, int offset, int count);
+     byte[] GetBytes();
+     long GetValue();
   }
 }

@@ -70,7 +70,7 @@ namespace DataAccess
 
 			// The checksum covers all the uncompressed input at once, before it is split into
 			// chunks.
-			checksum.ReadInto(buffer, offset, length);
+			checksum.Update(buffer, offset, length);
 
 			// A 2500-byte range is fed to the compressor as 1000, 1000 and 500 bytes. A zero
 			// length adds only the header.
@@ -144,7 +144,7 @@ namespace DataAccess
 
 		private void WriteChecksum(ByteBuffer7 output)
 		{
-			var sum = checksum.ReadAll();
+			var sum = checksum.GetBytes();
 			output.InsertBytes(sum, 0, sum.Length);
 		}
 	}

@@ -80,7 +80,7 @@ namespace DataAccess
 			int result = base.Read(buffer, offset, count);
 			if (result > 0)
 			{
-				this.checksum.Source.ReadInto(buffer, offset, result);
+				this.checksum.Source.Update(buffer, offset, result);
 			}
 			return result;
 		}
@@ -90,7 +90,7 @@ namespace DataAccess
 			// The four stored checksum bytes follow the compressed data and are compared one byte
 			// at a time with the computed value.
 			byte[] expected = (byte[])this.ReadBytes(ChecksumLength);
-			byte[] actual = (byte[])this.checksum.Source.ReadAll();
+			byte[] actual = (byte[])this.checksum.Source.GetBytes();
 			for (int index = 0; index < expected.Length; index++)
 			{
 				if (expected[index] != actual[index])
