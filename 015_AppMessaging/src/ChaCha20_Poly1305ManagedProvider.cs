@@ -622,21 +622,21 @@ namespace App.Messaging
 				return this.IsReusable();
 			}
 		}
-		public virtual bool IsReady
+		public virtual bool CanTransformMultipleBlocks
 		{
 			get
 			{
 				return this.IsMultiBlock();
 			}
 		}
-		public virtual int Capacity
+		public virtual int InputBlockSize
 		{
 			get
 			{
 				return this.GetBlockBytes();
 			}
 		}
-		public virtual int Position
+		public virtual int OutputBlockSize
 		{
 			get
 			{

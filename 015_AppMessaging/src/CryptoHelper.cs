@@ -51,8 +51,8 @@ namespace App.Messaging
 		public static int GetKeySize(SymmetricCipher2 e) { return e.FeedbackSize; }
 		public static void SetAsymmetricKeySize(AsymmetricCipher e, int i) { e.KeySize = i; }
 		public static int GetAsymmetricKeySize(AsymmetricCipher e) { return e.KeySize; }
-		public static int GetTransformBlockSize(IBlockCodec e) { return e.Position; }
-		public static int GetTransformDigestSize(IBlockCodec e) { return e.Capacity; }
+		public static int GetTransformBlockSize(IBlockCodec e) { return e.OutputBlockSize; }
+		public static int GetTransformDigestSize(IBlockCodec e) { return e.InputBlockSize; }
 		public static void SetKeyedHashKey(KeyedHashBase e, byte[] i) { e.Capacity = i; }
 		public static byte[] GetKeyedHashKey(KeyedHashBase e) { return e.Capacity; }
 		public static bool EqualsIgnoreCase(string e, string i) { return (String.Compare(e, i, StringComparison.OrdinalIgnoreCase) == 0); }

@@ -426,9 +426,9 @@ namespace App.Messaging
     public virtual byte[] GetHashValue() { return HashBytes; }
 
     public virtual bool IsReusable { get { return this.GetIsReusable(); } }
-    public virtual bool IsReady { get { return this.GetIsMultiBlock(); } }
-    public virtual int Capacity { get { return GetInputBlockSize(); } }
-    public virtual int Position { get { return GetOutputBlockSize(); } }
+    public virtual bool CanTransformMultipleBlocks { get { return this.GetIsMultiBlock(); } }
+    public virtual int InputBlockSize { get { return GetInputBlockSize(); } }
+    public virtual int OutputBlockSize { get { return GetOutputBlockSize(); } }
     public virtual int HashSize { get { return GetHashSize(); } }
     public virtual byte[] HashValue { get { return GetHashValue(); } }
 

@@ -5,13 +5,13 @@ namespace App.Messaging
 	/// <summary>
 	/// A cipher transform in the manner of ICryptoTransform: Transform works whole blocks into a
 	/// caller's array, ProcessBlock works the final part (with padding) into a new array.
-	/// Capacity and Position are the input and output block sizes in bytes.
+	/// InputBlockSize and OutputBlockSize are the input and output block sizes in bytes.
 	/// </summary>
 	internal interface IBlockCodec : IDisposable
 	{
-		int Capacity { get; }
+		int InputBlockSize { get; }
 
-		int Position { get; }
+		int OutputBlockSize { get; }
 
 		int Transform(byte[] data, int offset, int length, byte[] output, int outputOffset);
 

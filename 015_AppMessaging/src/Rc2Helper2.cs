@@ -31,7 +31,7 @@ namespace App.Messaging
             return cipher.CreateDecryptor(key, iv).ProcessBlock(data, 0, data.Length);
         }
         /// <summary>
-        /// Encrypts in chunks sized to 1000 times the transform's Capacity. The prefix is encrypted
+        /// Encrypts in chunks sized to 1000 times the transform's InputBlockSize. The prefix is encrypted
         /// first, as if read from input. Non-null digests are reset, then fed the plaintext.
         /// </summary>
         public static void EncryptStream(byte[] prefix, ByteStream2 input, ByteStream2 output, byte[] key, byte[] iv, int keySize, DigestBase[] digests)
@@ -45,8 +45,8 @@ namespace App.Messaging
             cipher.KeySize = keySize;
             cipher.Padding = ResultState.Ready;
             transform = cipher.CreateEncryptor(key, iv);
-            byte[] inBuffer = new byte[transform.Capacity * 1000];
-            byte[] outBuffer = new byte[transform.Position * 1000];
+            byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
+            byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
             int read = 0;
             int written = 0;
             // The prefix must fit in inBuffer.
@@ -107,11 +107,11 @@ namespace App.Messaging
             cipher.KeySize = keySize;
             cipher.Padding = ResultState.Ready;
             transform = cipher.CreateDecryptor(key, iv);
-            byte[] inBuffer = new byte[transform.Capacity * 1000];
+            byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
             int read = 0;
             while ((read = input.ReadOrMinusOne(inBuffer)) > 0)
             {
-                byte[] outBuffer = new byte[transform.Position * 1000];
+                byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
                 if (read != inBuffer.Length)
                 {
                     break;
@@ -130,8 +130,8 @@ namespace App.Messaging
             SymmetricCipher2 cipher = new Rc2Algorithm2();
             cipher.KeySize = keySize;
             cipher.Padding = ResultState.Ready;
-            // This is the Capacity of an encryptor built with these settings.
-            return cipher.CreateEncryptor(key, iv).Capacity;
+            // This is the InputBlockSize of an encryptor built with these settings.
+            return cipher.CreateEncryptor(key, iv).InputBlockSize;
         }
         public Rc2Helper2()
         {

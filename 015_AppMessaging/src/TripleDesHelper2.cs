@@ -25,7 +25,7 @@ namespace App.Messaging
             return cipher.CreateDecryptor(key, ivCopy).ProcessBlock(data, 0, data.Length);
         }
         /// <summary>
-        /// Encrypts in chunks sized to 1000 times the transform's Capacity. The prefix is encrypted
+        /// Encrypts in chunks sized to 1000 times the transform's InputBlockSize. The prefix is encrypted
         /// first, as if read from input. Non-null digests are reset, then fed the plaintext.
         /// </summary>
         public static void EncryptStream(byte[] prefix, ByteStream2 input, ByteStream2 output, byte[] key, byte[] iv, DigestBase[] digests)
@@ -36,8 +36,8 @@ namespace App.Messaging
             byte[] ivCopy = new byte[iv.Length];
             Array.Copy(iv, 0, ivCopy, 0, iv.Length);
             transform = cipher.CreateEncryptor(key, ivCopy);
-            byte[] inBuffer = new byte[transform.Capacity * 1000];
-            byte[] outBuffer = new byte[transform.Position * 1000];
+            byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
+            byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
             int read = 0;
             int written = 0;
             if (prefix.Length != 0)
@@ -93,11 +93,11 @@ namespace App.Messaging
             byte[] ivCopy = new byte[iv.Length];
             Array.Copy(iv, 0, ivCopy, 0, iv.Length);
             transform = cipher.CreateDecryptor(key, ivCopy);
-            byte[] inBuffer = new byte[transform.Capacity * 1000];
+            byte[] inBuffer = new byte[transform.InputBlockSize * 1000];
             int read = 0;
             while ((read = input.ReadOrMinusOne(inBuffer)) > 0)
             {
-                byte[] outBuffer = new byte[transform.Position * 1000];
+                byte[] outBuffer = new byte[transform.OutputBlockSize * 1000];
                 if (read != inBuffer.Length)
                 {
                     break;
@@ -113,8 +113,8 @@ namespace App.Messaging
             cipher.Padding = ResultState.Ready;
             byte[] ivCopy = new byte[iv.Length];
             Array.Copy(iv, 0, ivCopy, 0, iv.Length);
-            // This is the Capacity of an encryptor built with these settings.
-            return cipher.CreateEncryptor(key, ivCopy).Capacity;
+            // This is the InputBlockSize of an encryptor built with these settings.
+            return cipher.CreateEncryptor(key, ivCopy).InputBlockSize;
         }
         public TripleDesHelper2()
         {
