@@ -9,24 +9,9 @@ namespace App.Messaging
 		private static string charset = "UTF-8";
 
 		/// <summary>The name of the charset in use.</summary>
-		public static string s()
-		{
-			return charset;
-		}
-
-		public static string g()
-		{
-			return charset;
-		}
-
 		public static string GetEncodingName()
 		{
 			return charset;
-		}
-
-		public static byte[] M(string text)
-		{
-			return StringUtil2.GetBytes(text, charset);
 		}
 
 		public static byte[] GetBytes(string text)
@@ -34,7 +19,7 @@ namespace App.Messaging
 			return StringUtil2.GetBytes(text, charset);
 		}
 
-		public static string r(byte[] data)
+		public static string GetString(byte[] data)
 		{
 			return StringUtil2.GetString(data, charset);
 		}

@@ -325,7 +325,7 @@ namespace App.Messaging {
             this.GetConnection(connectionId).SendStream(stream);
         }
         public void SendLine(object connectionId, string line) {
-            this.GetConnection(connectionId).SendData(ArticleFormatter.M(line + "\r\n"));
+            this.GetConnection(connectionId).SendData(ArticleFormatter.GetBytes(line + "\r\n"));
         }
         public void CloseConnection(object connectionId) {
             this.GetConnection(connectionId).SetConnected(false);
@@ -911,13 +911,13 @@ namespace App.Messaging {
             this.ReceiveUntilLine();
         }
         internal void SendEncodedText(string text, int mode) {
-            this.Send(ArticleFormatter.M(text), mode);
+            this.Send(ArticleFormatter.GetBytes(text), mode);
         }
         internal void SendLine(string line) {
             this.SendLineStream(line, null);
         }
         internal void SendLineStream(string line, ByteStream output) {
-            this.SendBytesWith(ArticleFormatter.M(line), 1, output);
+            this.SendBytesWith(ArticleFormatter.GetBytes(line), 1, output);
         }
         internal void SendBytes(byte[] data) {
             this.Send(data, 1);

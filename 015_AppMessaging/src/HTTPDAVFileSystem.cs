@@ -386,7 +386,7 @@ namespace App.Messaging {
             if (ParseStatusCode(GetStatusLine()).Equals("200")) {
                 XmlMarkupParser ak = new XmlMarkupParser(null, ((AuthenticatorSettings)this).a);
 
-                ak.WriteFragment(ArticleFormatter.r(GetResponseBody()), true);
+                ak.WriteFragment(ArticleFormatter.GetString(GetResponseBody()), true);
 
                 if (ak.HasXPathMatch("/prop/lockdiscovery/activelock/locktype/[1]")) {
                     ak.ValidateXPath("/prop/lockdiscovery/activelock/locktype/[1]");

@@ -1331,14 +1331,14 @@ namespace App.Messaging
                 }
                 // The bytes are replaced with a readable "name: value" version of what was sent,
                 // for logging and SentHeaders.
-                this.requestBytes = ArticleFormatter.M(headerText);
+                this.requestBytes = ArticleFormatter.GetBytes(headerText);
                 return headerList;
             }
         }
 
         protected internal byte[] GetRequestBytes(string method)
         {
-            return ArticleFormatter.M(GetRequestText(method));
+            return ArticleFormatter.GetBytes(GetRequestText(method));
         }
 
         /// <summary>
@@ -1554,7 +1554,7 @@ namespace App.Messaging
                             string name = header.Key;
                             foreach (string value in header.Value)
                             {
-                                responseHeaderBytes.AppendOrAssign(StringUtil2.GetBytes(name + ": " + value + "\r\n", ArticleFormatter.s()));
+                                responseHeaderBytes.AppendOrAssign(StringUtil2.GetBytes(name + ": " + value + "\r\n", ArticleFormatter.GetEncodingName()));
                                 HandleResponseHeader(name, value);
                             }
                         }
@@ -4665,10 +4665,10 @@ namespace App.Messaging
 					"  </s:Body>" +
 					"</s:Envelope>";
 
-			SetPostData(ArticleFormatter.M(envelope));
+			SetPostData(ArticleFormatter.GetBytes(envelope));
 			Perform(ActionPost);
 
-			string responseText = ArticleFormatter.r(GetResponseBody());
+			string responseText = ArticleFormatter.GetString(GetResponseBody());
             parser.AppendText(responseText);
             parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponseCollection/RequestSecurityTokenResponse/BinaryExchange");
             byte[] exchange = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
@@ -4724,10 +4724,10 @@ namespace App.Messaging
 					"  </s:Body>" +
 				"</s:Envelope>";
 
-			SetPostData(ArticleFormatter.M(request));
+			SetPostData(ArticleFormatter.GetBytes(request));
 			Perform(ActionPost);
 
-			string challengeText = ArticleFormatter.r(GetResponseBody());
+			string challengeText = ArticleFormatter.GetString(GetResponseBody());
 			parser.AppendText(challengeText);
 			parser.ValidateXPath("/Envelope/Body/RequestSecurityTokenResponse/BinaryExchange");
             byte[] challenge = StringUtil2.DecodeBase64(parser.GetCurrentNodeName());
@@ -4752,10 +4752,10 @@ namespace App.Messaging
 					"  </s:Body>" +
 				"</s:Envelope>";
 
-			SetPostData(ArticleFormatter.M(response));
+			SetPostData(ArticleFormatter.GetBytes(response));
 			Perform(ActionPost);
 
-			string resultText = ArticleFormatter.r(GetResponseBody());
+			string resultText = ArticleFormatter.GetString(GetResponseBody());
 			parser.FinishDocument();
 			parser.AppendText(resultText);
 			bool[] secure = new bool[1] { StringUtil2.EqualsIgnoreCase(scheme, schemeHttps) };

@@ -954,7 +954,7 @@ namespace App.Messaging {
                     return StringUtil2.GetString(messageText.ToArray(), ResolveCharsetAlias(messageTextCharset));
                 }
 
-                return ArticleFormatter.r(messageText.ToArray());
+                return ArticleFormatter.GetString(messageText.ToArray());
             } catch (System.Exception ex) {
                 CodedException error = new CodedException(ex);
                 OnStatus(error.GetCode(), error.GetText());
@@ -964,7 +964,7 @@ namespace App.Messaging {
 
         public void SetMessageText(String value) {
             String text = value != null ? value : "";
-            messageText.AssignAll(ArticleFormatter.M(text));
+            messageText.AssignAll(ArticleFormatter.GetBytes(text));
             messageTextCharset = "";
         }
 
@@ -1556,7 +1556,7 @@ namespace App.Messaging {
                 return value;
             }
 
-            byte[] bytes = StringUtil2.GetBytes(value, ArticleFormatter.s());
+            byte[] bytes = StringUtil2.GetBytes(value, ArticleFormatter.GetEncodingName());
             ByteBuffer4 decoded = new ByteBuffer4();
             for (int index = 0; index < bytes.Length; ++index) {
                 byte current = bytes[index];
@@ -1738,7 +1738,7 @@ namespace App.Messaging {
             for (int index = 0; index < lines.Length; ++index) {
                 if (includeHeaders && HasPendingData()) {
                     try {
-                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.s()), AuthenticatorSettings.LineBreak);
+                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.GetEncodingName()), AuthenticatorSettings.LineBreak);
                     } catch (CodedException ex) {
                         SetPendingError(ex);
                         y(ex);
@@ -1786,7 +1786,7 @@ namespace App.Messaging {
             }
 
             codec.SetStrict(false);
-            codec.SetEncoded(ArticleFormatter.M(text));
+            codec.SetEncoded(ArticleFormatter.GetBytes(text));
             codec.SetFormat(mode);
             try {
                 codec.DecodeEncoded();
@@ -1833,7 +1833,7 @@ namespace App.Messaging {
             }
 
             if (data == null) {
-                data = ArticleFormatter.M(line);
+                data = ArticleFormatter.GetBytes(line);
             }
 
             if (appendNewLine) {
@@ -2004,7 +2004,7 @@ namespace App.Messaging {
             }
 
             if (literal != null) {
-                int literalLength = ArticleFormatter.M(literal).Length;
+                int literalLength = ArticleFormatter.GetBytes(literal).Length;
                 line.Append(" {").Append((object) literalLength).Append("}");
             }
 

@@ -268,7 +268,7 @@ namespace App.Messaging
                         // CloseInputStreamAfterProcess is set.
                         closeInput = closeInputStreamAfterProcess;
                     }
-                    System.IO.TextReader reader = Platform.CreateReaderWithEncoding(this.inputStream, ArticleFormatter.s());
+                    System.IO.TextReader reader = Platform.CreateReaderWithEncoding(this.inputStream, ArticleFormatter.GetEncodingName());
                     char[] buffer = new char[131072];
                     int read = 0;
                     // Input is fed to the parser in chunks of 131072 chars until the reader
@@ -845,7 +845,7 @@ namespace App.Messaging
                 try
                 {
                     // Text is encoded with the configured encoding before writing to the stream.
-                    outputStream.WriteBytes(StringUtil2.GetBytes(text, ArticleFormatter.g()));
+                    outputStream.WriteBytes(StringUtil2.GetBytes(text, ArticleFormatter.GetEncodingName()));
                 }
                 catch (System.IO.IOException exception)
                 {

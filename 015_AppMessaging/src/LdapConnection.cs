@@ -2151,10 +2151,10 @@ matchingRule = StringUtil2.Substring(key, slash + 1);
 key = StringUtil2.Substring(key, 0, slash);
 }
 Asn1Writer sortKey = new Asn1Writer();
-sortKey.ax(ArticleFormatter.M(key));
+sortKey.ax(ArticleFormatter.GetBytes(key));
 if (matchingRule != null)
 {
-sortKey.TruncateToElement(ArticleFormatter.M(matchingRule), 128);
+sortKey.TruncateToElement(ArticleFormatter.GetBytes(matchingRule), 128);
 }
 // The reverse flag is tagged 129, context tag 1.
 sortKey.B(reverse, 129);
@@ -2764,7 +2764,7 @@ break;
  }
  else
  {
- this.NotifyExtended(id, this.matchedDn, this.resultCode, this.resultDescription, ArticleFormatter.r(this.extendedName), this.extendedValue);
+ this.NotifyExtended(id, this.matchedDn, this.resultCode, this.resultDescription, ArticleFormatter.GetString(this.extendedName), this.extendedValue);
  }
  if (((BaseCodec)this).S != null)
  {

@@ -225,13 +225,13 @@ namespace App.Messaging
 						alternative.GetParts().Add(new MimePart());
 						alternative.XX(((AuthenticatorSettings)this).O());
 						alternative.SetContentType("multipart/alternative");
-						alternative.SetPartBodyBytes(0, ArticleFormatter.M(textBody.ToString()));
+						alternative.SetPartBodyBytes(0, ArticleFormatter.GetBytes(textBody.ToString()));
 						alternative.SetPartContentType(0, "text/plain");
 						alternative.SetPartKind(0, textEncoding);
-						alternative.SetPartBodyBytes(1, ArticleFormatter.M(htmlBody.ToString()));
+						alternative.SetPartBodyBytes(1, ArticleFormatter.GetBytes(htmlBody.ToString()));
 						alternative.SetPartKind(1, textEncoding);
 						alternative.SetPartContentType(1, "text/html");
-						string text = ArticleFormatter.g();
+						string text = ArticleFormatter.GetEncodingName();
 						if (text.Length > 0)
 						{
 							alternative.SetPartContentEncoding(0, "charset=\"" + text + "\"");
@@ -257,17 +257,17 @@ namespace App.Messaging
 					}
 					else if (num > 1)
 					{
-						if (ArticleFormatter.g().Length != 0)
+						if (ArticleFormatter.GetEncodingName().Length != 0)
 						{
 							message.SetPartKind(0, 0);
-							message.SetPartContentEncoding(0, "charset=\"" + ArticleFormatter.g() + "\"");
+							message.SetPartContentEncoding(0, "charset=\"" + ArticleFormatter.GetEncodingName() + "\"");
 						}
 						else
 						{
 							message.SetPartKind(0, 1);
 						}
 						message.SetPartContentType(0, "text/plain");
-						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.M(textBody.ToString()) : AuthenticatorSettings.Empty));
+						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.GetBytes(textBody.ToString()) : AuthenticatorSettings.Empty));
 					}
 					else
 					{
@@ -630,7 +630,7 @@ namespace App.Messaging
 					}
 					else
 					{
-						textReader = Platform.CreateReaderWithEncoding(inputStream, ArticleFormatter.g());
+						textReader = Platform.CreateReaderWithEncoding(inputStream, ArticleFormatter.GetEncodingName());
 					}
 					int num;
 					char[] array = new char[4096];
@@ -652,7 +652,7 @@ namespace App.Messaging
 					try
 					{
 						fileStream = new BufferedInput(new FileInputStream(sourceFilePath));
-						TextReader textReader2 = Platform.CreateReaderWithEncoding(fileStream, ArticleFormatter.g());
+						TextReader textReader2 = Platform.CreateReaderWithEncoding(fileStream, ArticleFormatter.GetEncodingName());
 						int num2;
 						char[] array2 = new char[4096];
 						while ((num2 = textReader2.Read(array2, 0, array2.Length)) > 0)

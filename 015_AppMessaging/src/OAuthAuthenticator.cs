@@ -798,7 +798,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		ae = ap;
 	  }
-	  string ag = ArticleFormatter.r(this.GetResponseBody());
+	  string ag = ArticleFormatter.GetString(this.GetResponseBody());
 	  if (ae != null && IsNullOrEmpty(ag))
 	  {
 		throw ae;
@@ -1699,7 +1699,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		SetAuthorizationHeader(ag);
 	  }
-	  string al = ArticleFormatter.r(this.GetResponseBody());
+	  string al = ArticleFormatter.GetString(this.GetResponseBody());
 	  if (ae != null && IsNullOrEmpty(al))
 	  {
 		throw ae;
@@ -1826,7 +1826,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  {
 		al = be;
 	  }
-	  string an = ArticleFormatter.r(this.GetResponseBody());
+	  string an = ArticleFormatter.GetString(this.GetResponseBody());
 	  if (al != null && IsNullOrEmpty(an))
 	  {
 		throw al;

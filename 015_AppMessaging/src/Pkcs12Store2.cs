@@ -780,14 +780,14 @@ if (!this.GetParseFlags())
 {
 SetControlActive(true);
 }
-SendPayload(StringUtil2.GetBytes(packet, ArticleFormatter.g()));
+SendPayload(StringUtil2.GetBytes(packet, ArticleFormatter.GetEncodingName()));
 }
 }
 public override void OnDataReceived(byte[] data, string sourceAddress, int sourcePort)
 {
 // Groups: 1 is the priority, 2 is the whole timestamp, 3 the day, 4 an optional year, 5 optional
 // fractional seconds, 6 the host and 7 the message text.
-MatchEnumerator match = messageMatcher.Match(StringUtil2.GetString(data, ArticleFormatter.s()));
+MatchEnumerator match = messageMatcher.Match(StringUtil2.GetString(data, ArticleFormatter.GetEncodingName()));
 if (match.HasMatch())
 {
 int priority = int.Parse(match.GetGroupValue(1));

@@ -1061,7 +1061,7 @@ namespace App.Messaging {
 						if(StringUtil2.EqualsIgnoreCase(lastHeaderName,"Content-Type")) {
 							ArticleFormatter.hn(val);
 							if(messageBody!=null) {
-								messageBody.SetEncoding(ArticleFormatter.s());
+								messageBody.SetEncoding(ArticleFormatter.GetEncodingName());
 							}
 						}
 					}
@@ -1124,8 +1124,8 @@ namespace App.Messaging {
 				}
 
 				//If CTE translation was set, decode first:
-				if(ArticleFormatter.s().Length>0) {
-					rxBytes=StringUtil2.GetLatin1Bytes(ArticleFormatter.r(rxBytes));
+				if(ArticleFormatter.GetEncodingName().Length>0) {
+					rxBytes=StringUtil2.GetLatin1Bytes(ArticleFormatter.GetString(rxBytes));
 				}
 
 				NotifyData(1,bodyBytesReceived,rxBytes,rxComplete);
@@ -1134,7 +1134,7 @@ namespace App.Messaging {
 			case ReceiveList: {
 				//Message List retrieval.
 
-				string str=ArticleFormatter.r(rxBytes);
+				string str=ArticleFormatter.GetString(rxBytes);
 				// Each line is "index size"; the first line that does not parse, such as the
 				// closing ".", returns to reply mode and releases WaitForCompletion.
 				int ind=str.IndexOf(' ');
@@ -1151,7 +1151,7 @@ namespace App.Messaging {
 			case ReceiveUidl: {
 				//UIDL retrieval.
 
-				string str=ArticleFormatter.r(rxBytes);
+				string str=ArticleFormatter.GetString(rxBytes);
 				// Same layout as LIST, but the second field is the unique id; an unparsable line
 				// ends the listing.
 				int ind=str.IndexOf(' ');

@@ -231,7 +231,7 @@ namespace App.Messaging {
             }
             // Fetched replies always reset the document first, so each request yields a fresh
             // document.
-            ParseText(ArticleFormatter.r(GetResponseBody()), true);
+            ParseText(ArticleFormatter.GetString(GetResponseBody()), true);
         }
 
         /// <summary>

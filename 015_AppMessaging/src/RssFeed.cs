@@ -443,7 +443,7 @@ namespace App.Messaging
             }
         }
 
-        return ArticleFormatter.r(content);
+        return ArticleFormatter.GetString(content);
     }
 
     private bool HasPendingChanges()
@@ -730,7 +730,7 @@ namespace App.Messaging
 
     public void MergeXml(string url)
     {
-        SetPostData(ArticleFormatter.M(this.ToXmlString()));
+        SetPostData(ArticleFormatter.GetBytes(this.ToXmlString()));
         base.Put(url);
         content = StringUtil2.CloneBytes(this.GetResponseBody());
     }
@@ -886,7 +886,7 @@ namespace App.Messaging
         try
         {
             output = new BufferedOutput(new FileOutputStream(fileName));
-            output.WriteBytes(ArticleFormatter.M(this.ToXmlString()));
+            output.WriteBytes(ArticleFormatter.GetBytes(this.ToXmlString()));
             return;
         }
         catch (IOException)
@@ -1002,7 +1002,7 @@ namespace App.Messaging
 
     private void ParseContent()
     {
-        string text = ArticleFormatter.r(content);
+        string text = ArticleFormatter.GetString(content);
         int prologStart = text.IndexOf("<?xml");
         int encodingStart = text.IndexOf("encoding=\"");
         encodingStart = encodingStart > 0 ? encodingStart + 10 : encodingStart;
@@ -1010,7 +1010,7 @@ namespace App.Messaging
         {
             string encoding = StringUtil2.Substring(text, encodingStart, text.IndexOf("\"", encodingStart));
             ArticleFormatter.v(encoding);
-            text = ArticleFormatter.r(content);
+            text = ArticleFormatter.GetString(content);
         }
 
         byte[] saved = StringUtil2.CloneBytes(content);

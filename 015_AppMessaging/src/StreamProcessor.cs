@@ -616,7 +616,7 @@ internal sealed class StreamProcessor : AuthenticatorSettings, IHtmlEventSink, I
 				}
 				// Input is decoded to characters and passed to the parser in 131072-char chunks,
 				// so large inputs are never held whole in memory.
-				System.IO.TextReader ISReader = Platform.CreateReaderWithEncoding(this.m_inputStream, ArticleFormatter.s());
+				System.IO.TextReader ISReader = Platform.CreateReaderWithEncoding(this.m_inputStream, ArticleFormatter.GetEncodingName());
 				char[] charArray = new char[131072];
 				int bytesRead = 0;
 				
