@@ -21,7 +21,7 @@ namespace DataAccess
         {
             // Only a byte array result is written; any other result type is silently left
             // unwritten.
-            object result = context.ResultState.avt;
+            object result = context.ResultState.ClosingBytes;
             try
             {
                 if (context.InputStream != null && result is byte[])

@@ -44,11 +44,11 @@ namespace DataAccess
 		/// <summary>The queries of the request by name.</summary>
 		public JavaHashtable Queries = new JavaHashtable();
 		public string avs = null;
-		public object avt = null;
+		public object ClosingBytes = null;
 		public bool avu = false;
 		public object ColumnWidth = null;
 		public bool CopyRows = false;
-		public string awa = null;
+		public string ResultHeader = null;
 		public bool UseTransactions = false;
 		public string Format = null;
 		public string Ⴍ = null;

@@ -104,7 +104,7 @@ namespace DataAccess
 			// Must run after base preparation, because it reads the column map that preparation
 			// sets up.
 			LoadColumns();
-			base.output.Append(context.ResultState.awa);
+			base.output.Append(context.ResultState.ResultHeader);
 			base.output.Append(ResponseParser.DecodeStringAlternate(7, 333537314, 'y'));
 		}
 
@@ -182,7 +182,7 @@ namespace DataAccess
 		/// </summary>
 		public override void WriteError(FeedContext context, MelmeTro.MIRORELException rse)
 		{
-			base.output.Append(context.ResultState.awa);
+			base.output.Append(context.ResultState.ResultHeader);
 			base.output.Append(ReturnValueCommand.DecodeTableEntry(1079457832, 30, 5, 9L));
 			base.WriteError(context, rse);
 			base.output.Append(MelmeTro.core.ConnectionOption.DecodeString(12, 1116023035, 1));
