@@ -1531,7 +1531,7 @@ namespace App.Messaging
 			string catalog = null;
 			string schema = null;
 			string procedure = null;
-			string[] parts = ExpressionParser.t(new SqlTokenizer(sql));
+			string[] parts = ExpressionParser.ParseProcedureName(new SqlTokenizer(sql));
 			if (parts[0] != null)
 			{
 				catalog = parts[0];
@@ -1933,7 +1933,7 @@ namespace App.Messaging
 				{
 					sql = parser.GetOriginal();
 				}
-				string[] parts = ExpressionParser.t(new SqlTokenizer(sql));
+				string[] parts = ExpressionParser.ParseProcedureName(new SqlTokenizer(sql));
 				SqlTable table;
 				if (parts.Length == 3)
 				{
@@ -2337,7 +2337,7 @@ namespace App.Messaging
 				SqlParser parser = query.GetQuery();
 				if (query.GetCommandType() == 4)
 				{
-					string[] parts = ExpressionParser.t(new SqlTokenizer(parser.GetOriginal()));
+					string[] parts = ExpressionParser.ParseProcedureName(new SqlTokenizer(parser.GetOriginal()));
 					if (parts[0] != null)
 					{
 						catalog = parts[0];

@@ -47,7 +47,7 @@ namespace App.Messaging
               SqlExpression sqlExpressionRight = sqlCriteria.GetRight();
 
               // Bound Parameters
-              if (ExpressionParser.c( sqlExpressionLeft ) )
+              if (ExpressionParser.IsParameter( sqlExpressionLeft ) )
               {
                 SqlValueExpression sqlValueExpression = (SqlValueExpression) sqlExpressionLeft;
                 

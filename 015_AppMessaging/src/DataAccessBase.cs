@@ -166,7 +166,7 @@ namespace App.Messaging
                 {
                     return g.GetExec().GetTableName();
                 }
-                string[] p = ExpressionParser.t(new SqlTokenizer(g.GetOriginal()));
+                string[] p = ExpressionParser.ParseProcedureName(new SqlTokenizer(g.GetOriginal()));
                 if (p.Length >= 3)
                 {
                     return p[2];
@@ -338,7 +338,7 @@ namespace App.Messaging
             }
             else if (g.GetCommandType() == 4)
             {
-                string[] ap = ExpressionParser.t(new SqlTokenizer(z.GetOriginal()));
+                string[] ap = ExpressionParser.ParseProcedureName(new SqlTokenizer(z.GetOriginal()));
                 if (ap.Length >= 3)
                 {
                     ae = new SqlTable(ap[2]);
@@ -718,7 +718,7 @@ namespace App.Messaging
             {
                 // For command type 4, the third token of the original text is taken as the
                 // procedure or table name.
-                string[] p = ExpressionParser.t(new SqlTokenizer(g.GetOriginal()));
+                string[] p = ExpressionParser.ParseProcedureName(new SqlTokenizer(g.GetOriginal()));
                 if (p.Length >= 3)
                 {
                     return new SqlTable(p[2]);

@@ -142,7 +142,7 @@ namespace App.Messaging {
         st.NextToken();
         // The old column name may be qualified by one or two parts, for example db.schema.col.
         // More than three parts, or none, throws.
-        string[] coln = ExpressionParser.g(st, this);
+        string[] coln = ExpressionParser.ParseQualifiedNameFromLast(st, this);
         if (coln.Length == 3) {
           database = coln[0];
           schema = coln[1];

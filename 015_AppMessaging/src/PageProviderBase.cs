@@ -108,7 +108,7 @@ namespace App.Messaging {
           if (this.query.GetQuery().GetStatement() == null) {
             // With no parsed statement, the table name is taken as the third token of the raw
             // query text; fewer than three tokens leaves the table null.
-            string[] tokens = EvdeFen.Sql.ExpressionParser.t(new EvdeFen.Sql.SqlTokenizer(this.query.GetQuery().GetOriginal()));
+            string[] tokens = EvdeFen.Sql.ExpressionParser.ParseProcedureName(new EvdeFen.Sql.SqlTokenizer(this.query.GetQuery().GetOriginal()));
             if (tokens.Length >= 3) {
               table = new EvdeFen.Sql.SqlTable(tokens[2]);
             }

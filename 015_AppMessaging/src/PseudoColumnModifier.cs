@@ -152,7 +152,7 @@ namespace App.Messaging {
           {
             // Each configured entry is parsed again on every call. Entries that do not parse are
             // skipped.
-            sqlExpression = ExpressionParser.N(new SqlTokenizer(col), cachedStmt);
+            sqlExpression = ExpressionParser.ParseExpression(new SqlTokenizer(col), cachedStmt);
             if (sqlExpression is SqlGeneralColumn)
             {
               SqlGeneralColumn pseudoCol = (SqlGeneralColumn)sqlExpression;

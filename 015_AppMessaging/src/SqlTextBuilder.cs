@@ -602,7 +602,7 @@ namespace App.Messaging
 					right = new SqlValueExpression(valueType, valueExpr.GetParameterValueAsString());
 				}
 			}
-			if (ExpressionParser.c(right))
+			if (ExpressionParser.IsParameter(right))
 			{
 				builder.Append(((SqlValueExpression)(object)right).GetParameterName());
 			}

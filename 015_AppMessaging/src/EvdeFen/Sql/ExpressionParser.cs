@@ -37,11 +37,6 @@ namespace EvdeFen.Sql
 			return IsParameter(expression);
 		}
 
-		public static bool c(SqlExpression expression)
-		{
-			return IsParameter(expression);
-		}
-
 		public static bool IsValueExpression(SqlExpression expression)
 		{
 			return expression is SqlValueExpression;
@@ -53,7 +48,7 @@ namespace EvdeFen.Sql
 		/// Reads catalog.schema.name and returns the three parts, with null for those not
 		/// written. Leading EXEC, EXECUTE, CALL and { are skipped.
 		/// </summary>
-		public static string[] t(SqlTokenizer tokenizer)
+		public static string[] ParseProcedureName(SqlTokenizer tokenizer)
 		{
 			while (tokenizer.LookaheadToken2().Equals("EXEC") || tokenizer.LookaheadToken2().Equals("EXECUTE")
 				|| tokenizer.LookaheadToken2().Equals("CALL") || tokenizer.LookaheadToken2().Kind == TokenKind.ESCInitiator)
@@ -98,7 +93,7 @@ namespace EvdeFen.Sql
 		/// <summary>
 		/// Like ParseQualifiedName, but the first part is the token read last.
 		/// </summary>
-		public static string[] g(SqlTokenizer tokenizer, Dialect dialect)
+		public static string[] ParseQualifiedNameFromLast(SqlTokenizer tokenizer, Dialect dialect)
 		{
 			SqlToken first = tokenizer.LastToken();
 			if (!SqlTokenizer.IsName(first))
@@ -182,11 +177,6 @@ namespace EvdeFen.Sql
 		// ---- expressions
 
 		public static SqlExpression ParseExpression(SqlTokenizer tokenizer, SqlStatement statement)
-		{
-			return ParseOr(tokenizer, statement);
-		}
-
-		public static SqlExpression N(SqlTokenizer tokenizer, SqlStatement statement)
 		{
 			return ParseOr(tokenizer, statement);
 		}
