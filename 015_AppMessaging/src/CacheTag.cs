@@ -34,7 +34,7 @@ namespace App.Messaging
 		{
 			element = node;
 			tagName = Descriptor.GetNodeName (node);
-			sourcePath = element.Parser.ino;
+			sourcePath = element.Parser.FileName;
 			OperationFactory.CreateOperation (element.GetParent ());
 			
 			// The tag must sit directly inside a script element, because only script output can be

@@ -85,8 +85,8 @@ namespace App.Messaging
 			contextNode = node;
 			keywordName = CallDescriptor.GetNodeName(node);
 			version = contextNode.StartLine;
-			workingDirectory = contextNode.Parser.inp;
-			sourceFile = contextNode.Parser.ino;
+			workingDirectory = contextNode.Parser.DefaultValue;
+			sourceFile = contextNode.Parser.FileName;
 			processErrorHandlers = new ObjectList3();
 			metaParam = new FormatString("_meta", contextNode);
 			IReadable attributes = node.AttributeList.Iterator();

@@ -93,11 +93,8 @@ namespace App.Messaging
         private bool errorOnEmptyAttr;
         internal string TextNodeName = "string-data";
         internal string DefaultValue = "";
-        // the script's file name and directory and the line offset, as the elements read them
-        internal string ino { get { return TextNodeName; } }
+        // the script's file name, as the elements read it
         internal string FileName { get { return TextNodeName; } }
-        internal string inp { get { return DefaultValue; } }
-        internal int ys { get { return SourceOffset; } }
         private ItemList2<string> ignoredPrefixes = new ItemList2<string>();
         internal int CharPosition;
         private int tagStart;

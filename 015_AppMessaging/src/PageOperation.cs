@@ -41,7 +41,7 @@ namespace App.Messaging {
 		public PageOperation(ElementNode element) {
 			this.node = element;
 			this.keywordName = Keyword.GetNodeName(element);
-			this.sourcePath = node.Parser.ino;
+			this.sourcePath = node.Parser.FileName;
 			
 			this.elseBlock = null;
 			

@@ -416,7 +416,7 @@ namespace App.Messaging
 		{
 			this.node= mparentNode;
 			this.name= Definition.GetNodeName(mparentNode);
-			this.workingDirectory= this.node.Parser.inp;
+			this.workingDirectory= this.node.Parser.DefaultValue;
 
 			this.catches= new ObjectList3();
 

@@ -39,7 +39,7 @@ namespace App.Messaging
         {
             scriptNode = node;
             this.tagName = ScriptTerms.GetNodeName(node);
-            this.sourcePath = scriptNode.Parser.ino;
+            this.sourcePath = scriptNode.Parser.FileName;
 
             if (scriptNode.GetParent() != null)
             {

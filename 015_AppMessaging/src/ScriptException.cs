@@ -5,15 +5,15 @@ namespace App.Messaging
 		private static string FormatLocation(ElementNode el)
 		{
 			string text = "";
-			bool flag = el != null && el.Parser.ino != null;
+			bool flag = el != null && el.Parser.FileName != null;
 			if (flag)
 			{
 				text = string.Concat(new object[]
 				{
 					"\n File: ",
-					MirorelHelpers.GetFileName(el.Parser.ino),
+					MirorelHelpers.GetFileName(el.Parser.FileName),
 					"\n Line: ",
-					el.StartLine - el.Parser.ys
+					el.StartLine - el.Parser.SourceOffset
 				});
 			}
 			return text;
@@ -24,8 +24,8 @@ namespace App.Messaging
 			bool flag = el != null && el.Parser != null;
 			if (flag)
 			{
-				this.fileName = MirorelHelpers.GetFileName(el.Parser.ino);
-				this.LineNumber = el.StartLine - el.Parser.ys;
+				this.fileName = MirorelHelpers.GetFileName(el.Parser.FileName);
+				this.LineNumber = el.StartLine - el.Parser.SourceOffset;
 			}
 			this.elementNode = el;
 		}
