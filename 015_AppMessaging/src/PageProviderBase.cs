@@ -25,11 +25,11 @@ namespace App.Messaging {
     /// <summary>
     /// The current page's data rows, kept until MoveNext or Reset.
     /// </summary>
-    protected internal ItemList<DataRow2> hem;
+    protected internal ItemList<DataRow2> currentPage;
     /// <summary>
     /// The schema rows split off the front of the first page.
     /// </summary>
-    protected internal ItemList<DataRow2> hen;
+    protected internal ItemList<DataRow2> schemaRows;
     protected internal abstract ItemList<DataRow2> FetchNextPage();
     public abstract bool MoveNext();
     public abstract void Post(string tokenValue);
@@ -47,14 +47,14 @@ namespace App.Messaging {
       this.session.SetContextAttribute("pageprovider", this);
     }
     public ItemList<DataRow2> GetSchemaRows() {
-      return hen;
+      return schemaRows;
     }
     public ColumnInfoCollection GetCurrent() {
       return schema;
     }
     public ItemList<DataRow2> FetchRows() {
-      if (hem != null) {
-        return hem;
+      if (currentPage != null) {
+        return currentPage;
       }
       ItemList<DataRow2> results = FetchNextPage();
       if (exhausted) {
@@ -63,9 +63,9 @@ namespace App.Messaging {
         while ((results == null || results.Size() == 0) && MoveNext()) {
           results = FetchNextPage();
         }
-        // The result is cached in hem; later calls return it until MoveNext or Reset clears it.
-        hem = results;
-        return hem;
+        // The result is cached in currentPage; later calls return it until MoveNext or Reset clears it.
+        currentPage = results;
+        return currentPage;
       }
       // Loops until a non-empty page is found or MoveNext reports no further token; an empty page
       // advances to the next token instead of ending the scan.
@@ -75,16 +75,16 @@ namespace App.Messaging {
         // handed out.
         if (ContainsSchemaRows(results)) {
           bool schemaPrepended = true;
-          hen = new ItemList<DataRow2>();
+          schemaRows = new ItemList<DataRow2>();
           ItemList<DataRow2> filteredResults = new ItemList<DataRow2>();
           for (int i = 0; i < results.Size(); i++) {
             DataRow2 row = results.Get(i);
             // Only a leading run of schema rows is taken: once a data row follows at least one
             // schema row, any later "@isschema" row is treated as data.
             if(schemaPrepended && row.GetValue("@isschema") != null) {
-              hen.Add(row);
+              schemaRows.Add(row);
             } else {
-              if (hen.Size() > 0) {
+              if (schemaRows.Size() > 0) {
                 schemaPrepended = false;
               }
               filteredResults.Add(row);
@@ -93,15 +93,15 @@ namespace App.Messaging {
           // Strict mode returns no data rows, nullable mode at most the first row, and any other
           // mode the whole page; the same rule repeats in each branch below.
           if (ResultFlags.IsStrict(mode)) {
-            hem = new ItemList<DataRow2>();
+            currentPage = new ItemList<DataRow2>();
           } else if (ResultFlags.IsNullable(mode)) {
             if(filteredResults != null && filteredResults.Size() > 0) {
               ItemList<DataRow2> row = new ItemList<DataRow2>();
               row.Add(filteredResults.Get(0));
-              hem = row;
+              currentPage = row;
             }
           } else {
-            hem = filteredResults;
+            currentPage = filteredResults;
           }
         } else if (retrieveSchema) {
           EvdeFen.Sql.SqlTable table = null;
@@ -121,29 +121,29 @@ namespace App.Messaging {
           }
           schema = BuildColumns(table.GetCatalog(), table.GetSchema(), table.GetName(), results);
           if (ResultFlags.IsStrict(mode)) {
-            hem = new ItemList<DataRow2>();
+            currentPage = new ItemList<DataRow2>();
           } else if (ResultFlags.IsNullable(mode)) {
             if(results != null && results.Size() > 0) {
               ItemList<DataRow2> row = new ItemList<DataRow2>();
               row.Add(results.Get(0));
-              hem = row;
+              currentPage = row;
             }
           } else {
-            hem = results;
+            currentPage = results;
           }
         } else if (ResultFlags.IsStrict(mode)) {
-          hem = new ItemList<DataRow2>();
+          currentPage = new ItemList<DataRow2>();
         } else if (ResultFlags.IsNullable(mode)) {
           if(results != null && results.Size() > 0) {
             ItemList<DataRow2> row = new ItemList<DataRow2>();
             row.Add(results.Get(0));
-            hem = row;
+            currentPage = row;
           }
         } else {
-          hem = results;
+          currentPage = results;
         }
         // A page with rows ends the loop; on an empty page, hitting the end also ends it and
-        // leaves hem as the empty or null page.
+        // leaves currentPage as the empty or null page.
         if (results != null && results.Size() > 0) {
           exhausted = true;
         } else if (MoveNext()) {
@@ -152,7 +152,7 @@ namespace App.Messaging {
           exhausted = true;
         }
       }
-      return hem;
+      return currentPage;
     }
     /// <summary>
     /// Flushes the request and raises only the first collected validation error; the remaining
@@ -194,8 +194,8 @@ namespace App.Messaging {
       return newParams;
     }
     public virtual void Reset() {
-      if (hem != null) {
-        hem = null;
+      if (currentPage != null) {
+        currentPage = null;
       }
       IPageHandler ss = (IPageHandler)this.session.GetContextAttribute(StateStoreKey);
       if (ss != null) {
@@ -403,8 +403,8 @@ namespace App.Messaging {
           }
         }
         try {
-          block.het = base.CollectRows(block.reader);
-          rsResults = block.het;
+          block.pageRows = base.CollectRows(block.reader);
+          rsResults = block.pageRows;
           // Tokens the handler gathered during this page are queued for the worker.
           CollectPendingTokens();
         } catch (InternalException ex) {
@@ -420,7 +420,7 @@ namespace App.Messaging {
         }
         LogPage(block);
         // The page's rows are released after logging so the slot does not hold them.
-        block.het = null;
+        block.pageRows = null;
       }
       return rsResults;
     }
@@ -444,7 +444,7 @@ namespace App.Messaging {
           PlatformUtils.WaitWithTimeout(block, 20);
         }
       }
-      hem = null;
+      currentPage = null;
       return true;
     }
     public override void Reset() {
@@ -609,13 +609,13 @@ namespace App.Messaging {
         LogPageSuccess(base.connection, slot);
         LogQueryExecuted(base.connection, this.query.GetQuery(), 0, slot, rowCount);
       } else {
-        rowCount += slot.het.Size();
+        rowCount += slot.pageRows.Size();
         LogPageSuccess(base.connection, slot);
       }
     }
     private static void LogPageSuccess(ConnectionBase conn, WorkerSlot slot) {
       TextBuilder sb = new TextBuilder();
-      sb.Append(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.het.Size(), slot.endTicks - slot.startTicks }));
+      sb.Append(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[] { slot.pageRows.Size(), slot.endTicks - slot.startTicks }));
       if (slot.nextToken != null) {
         sb.Append(" ").Append(ResourceMessages.Format("NextPage: [{0}].", new object[] { slot.nextToken }));
       }
@@ -628,7 +628,7 @@ namespace App.Messaging {
         sb.Append(" ").Append(ResourceMessages.Format("Mode: [Schema Only].", new object[0]));
       }
       if (parser.GetSelect() != null) {
-        sb.Append(" ").Append(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.het.Size(), slot.endTicks - slot.startTicks }));
+        sb.Append(" ").Append(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[] { rows + slot.pageRows.Size(), slot.endTicks - slot.startTicks }));
       } else {
         sb.Append(" ").Append(ResourceMessages.Format("Success: ({0} ms).", new object[] { slot.endTicks - slot.startTicks }));
       }
@@ -657,7 +657,7 @@ namespace App.Messaging {
       private ThreadedPageProvider owner;
       public int slotState;
       public IFlushable pendingRequest;
-      public ItemList<DataRow2> het;
+      public ItemList<DataRow2> pageRows;
       public RetryingPageSource reader;
       public string nextToken;
       public string token;
@@ -665,7 +665,7 @@ namespace App.Messaging {
       public long startTicks;
       public long endTicks;
       public WorkerSlot(ThreadedPageProvider provider) {
-        het = new ItemList<DataRow2>();
+        pageRows = new ItemList<DataRow2>();
         this.owner = provider;
       }
       public void Handle(RequestContext context, DataRecord record) {
@@ -685,8 +685,8 @@ namespace App.Messaging {
     }
     protected internal override ItemList<DataRow2> FetchNextPage() {
       // A cached page is returned until MoveNext clears it.
-      if (hem != null) {
-        return hem;
+      if (currentPage != null) {
+        return currentPage;
       }
       PropertyMap args;
       string nextToken = null;
@@ -707,10 +707,10 @@ namespace App.Messaging {
       }
       IFlushable request = sourceFactory.CreateRowSource(this.session, state, args);
       PageProviderBase.ExecuteAndCheck(this.connection, request);
-      hem = request.FetchRetrying();
-      if (hem.Size() > 0) {
+      currentPage = request.FetchRetrying();
+      if (currentPage.Size() > 0) {
         // The next-page token is read from the last row of the page.
-        nextToken = hem.Get(hem.Size() - 1).GetValue(NextRowsKey);
+        nextToken = currentPage.Get(currentPage.Size() - 1).GetValue(NextRowsKey);
         if (!StringUtil.IsNullOrEmpty(nextToken)) {
           // A token equal to the one just used is not queued again, so paging cannot repeat one
           // page forever.
@@ -728,9 +728,9 @@ namespace App.Messaging {
           }
         }
       }
-      LogPage(nextToken, hem.Size());
+      LogPage(nextToken, currentPage.Size());
       lastTimestamp = Clock.j();
-      return hem;
+      return currentPage;
     }
     public override bool MoveNext() {
       // Strict and nullable modes stop after the first page.
@@ -738,7 +738,7 @@ namespace App.Messaging {
         return false;
       }
       if (pendingTokens.Count > 0) {
-        hem = null;
+        currentPage = null;
         return true;
       }
       return false;
@@ -859,21 +859,21 @@ namespace App.Messaging {
     }
   }
   internal partial class TokenList : IDisposer {
-    private ItemList<string> f;
+    private ItemList<string> tokens;
     public void AddToken(string token) {
-      this.f.Add(token);
+      this.tokens.Add(token);
     }
     public string[] TakeTokens() {
       // Returns the queued tokens and empties the list, so each token is handed out once.
-      string [] m = this.f.ToArray();
-      this.f.Clear();
+      string [] m = this.tokens.ToArray();
+      this.tokens.Clear();
       return m;
     }
     public void Dispose() {
-      this.f.Clear();
+      this.tokens.Clear();
     }
     public TokenList() {
-      this.f = new ItemList<string>();
+      this.tokens = new ItemList<string>();
     }
   }
   internal sealed class ThreadPolicy {
