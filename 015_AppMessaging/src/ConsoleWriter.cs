@@ -169,12 +169,12 @@ namespace App.Messaging
 
 		public void End(RequestContext context)
 		{
-			bool p = context.responseState.P;
+			bool p = context.responseState.TableLayout;
 			if (p)
 			{
 				this.layout = 1;
 			}
-			string widthText = context.responseState.H;
+			string widthText = context.responseState.ColumnWidth;
 			bool flag = widthText != null;
 			if (flag)
 			{

@@ -337,15 +337,15 @@ namespace App.Messaging
       public PropertyMap Operations = new PropertyMap();
       public bool Internal = false;
       public bool Quiet = false;
-      public bool P = false;
-      public bool hlk = false;
+      public bool TableLayout = false;
+      public bool AddGuid = false;
       public string p = null;
       public string AppRoot = null;
       public string AppBin = null;
       public string e = null;
       public string RecordedContentType = null;
-      public string H = null;
-      public string S = null;
+      public string ColumnWidth = null;
+      public string UrlFragment = null;
       public ValueStack scripts { get { return ScriptStack; } }
       public PropertyMap operations { get { return Operations; } }
     }

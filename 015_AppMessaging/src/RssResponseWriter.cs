@@ -167,7 +167,7 @@ namespace App.Messaging
 			}
 
 			AtomFeedBuilder m = new AtomFeedBuilder(namespaces, false, k);
-			if ((i != null) && (!i.responseState.hlk))
+			if ((i != null) && (!i.responseState.AddGuid))
 			{
 				m.addGuid = false;
 			}

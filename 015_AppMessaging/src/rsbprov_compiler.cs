@@ -749,7 +749,7 @@ namespace App.Messaging
             }
             if (this.urlParts[1] != null)
             {
-                l.responseState.S = this.urlParts[1];
+                l.responseState.UrlFragment = this.urlParts[1];
             }
             DataRecord r = l.EnsureItem("_input");
             r.LinkTo(this.inputRecord);
