@@ -811,7 +811,7 @@ internal sealed class FileServiceRouter : IStorage, FileService
     {
       private RequestContext context;
 
-      private const string hlr = "SP";
+      private const string SP = "SP";
 
 
       /// <summary>Open a file for reading.</summary>
