@@ -402,7 +402,7 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStorePath()
+		public string GetKeyStoreNotBefore()
 		{
 			return this.client.GetCertificateStore().GetNotBefore();
 		}
@@ -437,28 +437,28 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStorePassword()
+		public string GetKeyStoreNotAfter()
 		{
 			return this.client.GetCertificateStore().GetNotAfter();
 		}
 
-		public string GetKeyStoreAlias()
+		public string GetKeyStoreEnhancedKeyUsage()
 		{
 			return this.client.GetCertificateStore().GetEnhancedKeyUsage();
 		}
 
-		public void SetKeyStorePassword(string value)
+		public void SetKeyStoreEnhancedKeyUsage(string value)
 		{
 			try { this.client.GetCertificateStore().SetEnhancedKeyUsage(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStoreLabel()
+		public string GetKeyStoreMd5Fingerprint()
 		{
 			return this.client.GetCertificateStore().GetMd5Fingerprint();
 		}
 
-		public string GetKeyStoreComment()
+		public string GetKeyStoreIssuerName()
 		{
 			return this.client.GetCertificateStore().GetIssuerName();
 		}
@@ -468,7 +468,7 @@ namespace App.Messaging
 			return this.client.GetCertificateStore().GetEncodedPrimary();
 		}
 
-		public bool IsKeyStoreProtected()
+		public bool HasKeyStorePrivateKey()
 		{
 			return this.client.GetCertificateStore().HasPrivateKey();
 		}
@@ -483,12 +483,12 @@ namespace App.Messaging
 			return this.client.GetCertificateStore().GetPemPrimary();
 		}
 
-		public string GetKeyStoreEncoding()
+		public string GetKeyStoreKeyAlgorithm()
 		{
 			return this.client.GetCertificateStore().GetKeyAlgorithmName();
 		}
 
-		public void SetKeyStoreEncoding(string value)
+		public void SetKeyStoreKeyAlgorithm(string value)
 		{
 			try { this.client.GetCertificateStore().SetKeyAlgorithm(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -499,12 +499,12 @@ namespace App.Messaging
 			return this.client.GetCertificateStore().GetKeySize();
 		}
 
-		public string GetKeyStoreCurve()
+		public string GetKeyStoreSerialNumber()
 		{
 			return this.client.GetCertificateStore().GetKeyParams();
 		}
 
-		public string GetKeyStoreUsage()
+		public string GetKeyStoreSignatureAlgorithm()
 		{
 			return this.client.GetCertificateStore().GetSignatureAlgorithm();
 		}
@@ -532,12 +532,12 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStoreTag()
+		public string GetKeyStorePassword()
 		{
 			return this.client.GetCertificateStore().GetPassword();
 		}
 
-		public void SetKeyStoreTag(string value)
+		public void SetKeyStorePassword(string value)
 		{
 			try { this.client.GetCertificateStore().SetPassword(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -581,49 +581,49 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStoreSerial()
+		public string GetKeyStoreDnsNames()
 		{
 			return this.client.GetCertificateStore().GetDnsNames();
 		}
 
-		public string GetKeyStoreSubjectName()
+		public string GetKeyStoreThumbprintMD5()
 		{
 			return this.client.GetCertificateStore().GetSerialNumber();
 		}
 
-		public string GetKeyStoreNotes()
+		public string GetKeyStoreThumbprintSHA1()
 		{
 			return this.client.GetCertificateStore().GetPublicKeyText();
 		}
 
-		public string GetKeyStoreOwner()
+		public string GetKeyStoreThumbprintSHA256()
 		{
 			return this.client.GetCertificateStore().GetSignatureHashText();
 		}
 
-		public string GetKeyStoreContainer()
+		public string GetKeyStoreKeyUsage()
 		{
 			return this.client.GetCertificateStore().GetKeyUsageText();
 		}
 
-		public void SetKeyStoreContainer(string value)
+		public void SetKeyStoreKeyUsage(string value)
 		{
 			try { this.client.GetCertificateStore().SetKeyUsageText(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public int GetKeyStoreIterations()
+		public int GetKeyStoreKeyUsageFlags()
 		{
 			return this.client.GetCertificateStore().GetKeyUsageBits();
 		}
 
-		public void SetKeyStoreIterations(int value)
+		public void SetKeyStoreKeyUsageFlags(int value)
 		{
 			try { this.client.GetCertificateStore().SetKeyUsageBits(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetKeyStoreSalt()
+		public string GetKeyStoreCertificateVersion()
 		{
 			return this.client.GetCertificateStore().GetThumbprintHex();
 		}
@@ -702,7 +702,7 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeyPath()
+		public string GetServerKeyNotBefore()
 		{
 			return this.client.GetServerCertificate().GetNotBefore();
 		}
@@ -733,28 +733,28 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeyPassword()
+		public string GetServerKeyNotAfter()
 		{
 			return this.client.GetServerCertificate().GetNotAfter();
 		}
 
-		public string GetServerKeyAlias()
+		public string GetServerKeyEnhancedKeyUsage()
 		{
 			return this.client.GetServerCertificate().GetEnhancedKeyUsage();
 		}
 
-		public void SetServerKeyPassword(string value)
+		public void SetServerKeyEnhancedKeyUsage(string value)
 		{
 			try { this.client.GetServerCertificate().SetEnhancedKeyUsage(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeyLabel()
+		public string GetServerKeyMd5Fingerprint()
 		{
 			return this.client.GetServerCertificate().GetMd5Fingerprint();
 		}
 
-		public string GetServerKeyComment()
+		public string GetServerKeyIssuerName()
 		{
 			return this.client.GetServerCertificate().GetIssuerName();
 		}
@@ -764,7 +764,7 @@ namespace App.Messaging
 			return this.client.GetServerCertificate().GetEncodedPrimary();
 		}
 
-		public bool IsServerKeyProtected()
+		public bool HasServerKeyPrivateKey()
 		{
 			return this.client.GetServerCertificate().HasPrivateKey();
 		}
@@ -779,12 +779,12 @@ namespace App.Messaging
 			return this.client.GetServerCertificate().GetPemPrimary();
 		}
 
-		public string GetServerKeyEncoding()
+		public string GetServerKeyKeyAlgorithm()
 		{
 			return this.client.GetServerCertificate().GetKeyAlgorithmName();
 		}
 
-		public void SetServerKeyEncoding(string value)
+		public void SetServerKeyKeyAlgorithm(string value)
 		{
 			try { this.client.GetServerCertificate().SetKeyAlgorithm(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -795,12 +795,12 @@ namespace App.Messaging
 			return this.client.GetServerCertificate().GetKeySize();
 		}
 
-		public string GetServerKeyCurve()
+		public string GetServerKeySerialNumber()
 		{
 			return this.client.GetServerCertificate().GetKeyParams();
 		}
 
-		public string GetServerKeyUsage()
+		public string GetServerKeySignatureAlgorithm()
 		{
 			return this.client.GetServerCertificate().GetSignatureAlgorithm();
 		}
@@ -828,12 +828,12 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeyTag()
+		public string GetServerKeyPassword()
 		{
 			return this.client.GetServerCertificate().GetPassword();
 		}
 
-		public void SetServerKeyTag(string value)
+		public void SetServerKeyPassword(string value)
 		{
 			try { this.client.GetServerCertificate().SetPassword(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -877,49 +877,49 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeySerial()
+		public string GetServerKeyDnsNames()
 		{
 			return this.client.GetServerCertificate().GetDnsNames();
 		}
 
-		public string GetServerKeySubjectName()
+		public string GetServerKeyThumbprintMD5()
 		{
 			return this.client.GetServerCertificate().GetSerialNumber();
 		}
 
-		public string GetServerKeyNotes()
+		public string GetServerKeyThumbprintSHA1()
 		{
 			return this.client.GetServerCertificate().GetPublicKeyText();
 		}
 
-		public string GetServerKeyOwner()
+		public string GetServerKeyThumbprintSHA256()
 		{
 			return this.client.GetServerCertificate().GetSignatureHashText();
 		}
 
-		public string GetServerKeyContainer()
+		public string GetServerKeyKeyUsage()
 		{
 			return this.client.GetServerCertificate().GetKeyUsageText();
 		}
 
-		public void SetServerKeyContainer(string value)
+		public void SetServerKeyKeyUsage(string value)
 		{
 			try { this.client.GetServerCertificate().SetKeyUsageText(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public int GetServerKeyIterations()
+		public int GetServerKeyKeyUsageFlags()
 		{
 			return this.client.GetServerCertificate().GetKeyUsageBits();
 		}
 
-		public void SetServerKeyIterations(int value)
+		public void SetServerKeyKeyUsageFlags(int value)
 		{
 			try { this.client.GetServerCertificate().SetKeyUsageBits(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetServerKeySalt()
+		public string GetServerKeyCertificateVersion()
 		{
 			return this.client.GetServerCertificate().GetThumbprintHex();
 		}
@@ -939,7 +939,7 @@ namespace App.Messaging
 		/// The ClientKey members reach the client certificate holder through GetClientCertificate.
 		/// This class offers no method that loads or clears that holder.
 		/// </summary>
-		public string GetClientKeyPath()
+		public string GetClientKeyNotBefore()
 		{
 			return this.client.GetClientCertificate().GetNotBefore();
 		}
@@ -970,28 +970,28 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetClientKeyPassword()
+		public string GetClientKeyNotAfter()
 		{
 			return this.client.GetClientCertificate().GetNotAfter();
 		}
 
-		public string GetClientKeyAlias()
+		public string GetClientKeyEnhancedKeyUsage()
 		{
 			return this.client.GetClientCertificate().GetEnhancedKeyUsage();
 		}
 
-		public void SetClientKeyPassword(string value)
+		public void SetClientKeyEnhancedKeyUsage(string value)
 		{
 			try { this.client.GetClientCertificate().SetEnhancedKeyUsage(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetClientKeyLabel()
+		public string GetClientKeyMd5Fingerprint()
 		{
 			return this.client.GetClientCertificate().GetMd5Fingerprint();
 		}
 
-		public string GetClientKeyComment()
+		public string GetClientKeyIssuerName()
 		{
 			return this.client.GetClientCertificate().GetIssuerName();
 		}
@@ -1001,7 +1001,7 @@ namespace App.Messaging
 			return this.client.GetClientCertificate().GetEncodedPrimary();
 		}
 
-		public bool IsClientKeyProtected()
+		public bool HasClientKeyPrivateKey()
 		{
 			return this.client.GetClientCertificate().HasPrivateKey();
 		}
@@ -1016,12 +1016,12 @@ namespace App.Messaging
 			return this.client.GetClientCertificate().GetPemPrimary();
 		}
 
-		public string GetClientKeyEncoding()
+		public string GetClientKeyKeyAlgorithm()
 		{
 			return this.client.GetClientCertificate().GetKeyAlgorithmName();
 		}
 
-		public void SetClientKeyEncoding(string value)
+		public void SetClientKeyKeyAlgorithm(string value)
 		{
 			try { this.client.GetClientCertificate().SetKeyAlgorithm(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -1032,12 +1032,12 @@ namespace App.Messaging
 			return this.client.GetClientCertificate().GetKeySize();
 		}
 
-		public string GetClientKeyCurve()
+		public string GetClientKeySerialNumber()
 		{
 			return this.client.GetClientCertificate().GetSerialNumberHex();
 		}
 
-		public string GetClientKeyUsage()
+		public string GetClientKeySignatureAlgorithm()
 		{
 			return this.client.GetClientCertificate().GetSignatureAlgorithm();
 		}
@@ -1065,12 +1065,12 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetClientKeyTag()
+		public string GetClientKeyPassword()
 		{
 			return this.client.GetClientCertificate().GetPassword();
 		}
 
-		public void SetClientKeyTag(string value)
+		public void SetClientKeyPassword(string value)
 		{
 			try { this.client.GetClientCertificate().SetPassword(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
@@ -1114,49 +1114,49 @@ namespace App.Messaging
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetClientKeySerial()
+		public string GetClientKeyDnsNames()
 		{
 			return this.client.GetClientCertificate().GetDnsNames();
 		}
 
-		public string GetClientKeySubjectName()
+		public string GetClientKeyThumbprintMD5()
 		{
 			return this.client.GetClientCertificate().GetThumbprintMD5();
 		}
 
-		public string GetClientKeyNotes()
+		public string GetClientKeyThumbprintSHA1()
 		{
 			return this.client.GetClientCertificate().GetThumbprintSHA1();
 		}
 
-		public string GetClientKeyOwner()
+		public string GetClientKeyThumbprintSHA256()
 		{
 			return this.client.GetClientCertificate().GetThumbprintSHA256();
 		}
 
-		public string GetClientKeyContainer()
+		public string GetClientKeyKeyUsage()
 		{
 			return this.client.GetClientCertificate().GetKeyUsageText();
 		}
 
-		public void SetClientKeyContainer(string value)
+		public void SetClientKeyKeyUsage(string value)
 		{
 			try { this.client.GetClientCertificate().SetKeyUsageText(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public int GetClientKeyIterations()
+		public int GetClientKeyKeyUsageFlags()
 		{
 			return this.client.GetClientCertificate().GetKeyUsageBits();
 		}
 
-		public void SetClientKeyIterations(int value)
+		public void SetClientKeyKeyUsageFlags(int value)
 		{
 			try { this.client.GetClientCertificate().SetKeyUsageBits(value); }
 			catch (CodedException ex) { throw new AdapterException(ex); }
 		}
 
-		public string GetClientKeySalt()
+		public string GetClientKeyCertificateVersion()
 		{
 			return this.client.GetClientCertificate().GetCertificateVersion();
 		}
