@@ -1449,7 +1449,7 @@ namespace App.Messaging {
       /**
       * The certificate store data as text.
       */
-      public string GetCertificateStoreDataText() {
+      public string GetCertificateStoreNotBefore() {
          // This getter and its SetCertificateStoreData* setters work on the holder currently
          // installed. Replacing the holder through an ms call discards any values set here.
          return this.builder.GetSystemType().GetNotBefore();
@@ -1507,21 +1507,21 @@ namespace App.Messaging {
       /**
       * The certificate store path.
       */
-      public string GetCertificateStorePath() {
+      public string GetCertificateStoreNotAfter() {
          return this.builder.GetSystemType().GetNotAfter();
       }
 
       /**
       * The certificate store password.
       */
-      public string GetCertificateStorePassword() {
+      public string GetCertificateStoreEnhancedKeyUsage() {
          return this.builder.GetSystemType().GetEnhancedKeyUsage();
       }
 
       /**
       * The certificate store path.
       */
-      public void SetCertificateStorePath(string e) {
+      public void SetCertificateStoreEnhancedKeyUsage(string e) {
          try {
             // The path is written with SetEnhancedKeyUsage, and GetCertificateStorePassword reads
             // from GetEnhancedKeyUsage. Changing one accessor pair affects both members.
@@ -1535,14 +1535,14 @@ namespace App.Messaging {
       /**
       * The certificate store alias.
       */
-      public string GetCertificateStoreAlias() {
+      public string GetCertificateStoreMd5Fingerprint() {
          return this.builder.GetSystemType().GetMd5Fingerprint();
       }
 
       /**
       * The certificate store file name.
       */
-      public string GetCertificateStoreFileName() {
+      public string GetCertificateStoreIssuerName() {
          return this.builder.GetSystemType().GetIssuerName();
       }
 
@@ -1556,7 +1556,7 @@ namespace App.Messaging {
       /**
       * True if the certificate store is loaded.
       */
-      public bool IsCertificateStoreLoaded() {
+      public bool HasCertificateStorePrivateKey() {
          // The loaded flag is the holder's HasPrivateKey result. It is not tracked separately
          // here.
          return this.builder.GetSystemType().HasPrivateKey();
@@ -1579,14 +1579,14 @@ namespace App.Messaging {
       /**
       * The certificate store subject name.
       */
-      public string GetCertificateStoreSubjectName() {
+      public string GetCertificateStoreKeyAlgorithm() {
          return this.builder.GetSystemType().GetKeyAlgorithmName();
       }
 
       /**
       * The certificate store subject name.
       */
-      public void SetCertificateStoreSubjectName(string e) {
+      public void SetCertificateStoreKeyAlgorithm(string e) {
          try {
             this.builder.GetSystemType().SetKeyAlgorithm(e);
          }
@@ -1605,14 +1605,14 @@ namespace App.Messaging {
       /**
       * The certificate store hash algorithm.
       */
-      public string GetCertificateStoreHashAlgorithm() {
+      public string GetCertificateStoreSerialNumber() {
          return this.builder.GetSystemType().GetKeyParams();
       }
 
       /**
       * The certificate store container.
       */
-      public string GetCertificateStoreContainer() {
+      public string GetCertificateStoreSignatureAlgorithm() {
          return this.builder.GetSystemType().GetSignatureAlgorithm();
       }
 
@@ -1910,42 +1910,42 @@ namespace App.Messaging {
       /**
       * The certificate store usage.
       */
-      public string GetCertificateStoreUsage() {
+      public string GetCertificateStoreDnsNames() {
          return this.builder.GetSystemType().GetDnsNames();
       }
 
       /**
       * The certificate store expiry.
       */
-      public string GetCertificateStoreExpiry() {
+      public string GetCertificateStoreThumbprintMD5() {
          return this.builder.GetSystemType().GetSerialNumber();
       }
 
       /**
       * The certificate store version.
       */
-      public string GetCertificateStoreVersion() {
+      public string GetCertificateStoreThumbprintSHA1() {
          return this.builder.GetSystemType().GetPublicKeyText();
       }
 
       /**
       * The certificate store owner.
       */
-      public string GetCertificateStoreOwner() {
+      public string GetCertificateStoreThumbprintSHA256() {
          return this.builder.GetSystemType().GetSignatureHashText();
       }
 
       /**
       * The certificate store issuer name.
       */
-      public string GetCertificateStoreIssuerName() {
+      public string GetCertificateStoreKeyUsage() {
          return this.builder.GetSystemType().GetKeyUsageText();
       }
 
       /**
       * The certificate store issuer name.
       */
-      public void SetCertificateStoreIssuerName(string e) {
+      public void SetCertificateStoreKeyUsage(string e) {
          try {
             // The issuer name is written with SetKeyUsageText, which is also what
             // GetCertificateStoreIssuerName reads.
@@ -1959,14 +1959,14 @@ namespace App.Messaging {
       /**
       * The certificate store key usage.
       */
-      public int GetCertificateStoreKeyUsage() {
+      public int GetCertificateStoreKeyUsageFlags() {
          return this.builder.GetSystemType().GetKeyUsageBits();
       }
 
       /**
       * The certificate store key usage.
       */
-      public void SetCertificateStoreKeyUsage(int e) {
+      public void SetCertificateStoreKeyUsageFlags(int e) {
          try {
             // The usage is an int passed on unchanged. This class does not check it against any
             // set of flags.
@@ -1980,7 +1980,7 @@ namespace App.Messaging {
       /**
       * The certificate store friendly name.
       */
-      public string GetCertificateStoreFriendlyName() {
+      public string GetCertificateStoreCertificateVersion() {
          return this.builder.GetSystemType().GetThumbprintHex();
       }
 
@@ -2116,7 +2116,7 @@ namespace App.Messaging {
       /**
       * The signing key data as text.
       */
-      public string GetSigningKeyDataText() {
+      public string GetSigningKeyNotBefore() {
          // Every GetSigningKey* and SetSigningKey* member below works on the holder from qa,
          // mirroring the certificate-store members one for one.
          return this.builder.qa().GetNotBefore();
@@ -2170,21 +2170,21 @@ namespace App.Messaging {
       /**
       * The signing key path.
       */
-      public string GetSigningKeyPath() {
+      public string GetSigningKeyNotAfter() {
          return this.builder.qa().GetNotAfter();
       }
 
       /**
       * The signing key password.
       */
-      public string GetSigningKeyPassword() {
+      public string GetSigningKeyEnhancedKeyUsage() {
          return this.builder.qa().GetEnhancedKeyUsage();
       }
 
       /**
       * The signing key path.
       */
-      public void SetSigningKeyPath(string e) {
+      public void SetSigningKeyEnhancedKeyUsage(string e) {
          try {
             // The path is written with SetEnhancedKeyUsage, which is also what
             // GetSigningKeyPassword reads.
@@ -2198,14 +2198,14 @@ namespace App.Messaging {
       /**
       * The signing key alias.
       */
-      public string GetSigningKeyAlias() {
+      public string GetSigningKeyMd5Fingerprint() {
          return this.builder.qa().GetMd5Fingerprint();
       }
 
       /**
       * The signing key file name.
       */
-      public string GetSigningKeyFileName() {
+      public string GetSigningKeyIssuerName() {
          return this.builder.qa().GetIssuerName();
       }
 
@@ -2219,7 +2219,7 @@ namespace App.Messaging {
       /**
       * True if the signing key is loaded.
       */
-      public bool IsSigningKeyLoaded() {
+      public bool HasSigningKeyPrivateKey() {
          return this.builder.qa().HasPrivateKey();
       }
 
@@ -2240,14 +2240,14 @@ namespace App.Messaging {
       /**
       * The signing key subject name.
       */
-      public string GetSigningKeySubjectName() {
+      public string GetSigningKeyKeyAlgorithm() {
          return this.builder.qa().GetKeyAlgorithmName();
       }
 
       /**
       * The signing key subject name.
       */
-      public void SetSigningKeySubjectName(string e) {
+      public void SetSigningKeyKeyAlgorithm(string e) {
          try {
             this.builder.qa().SetKeyAlgorithm(e);
          }
@@ -2266,14 +2266,14 @@ namespace App.Messaging {
       /**
       * The signing key hash algorithm.
       */
-      public string GetSigningKeyHashAlgorithm() {
+      public string GetSigningKeySerialNumber() {
          return this.builder.qa().GetKeyParams();
       }
 
       /**
       * The signing key container.
       */
-      public string GetSigningKeyContainer() {
+      public string GetSigningKeySignatureAlgorithm() {
          return this.builder.qa().GetSignatureAlgorithm();
       }
 
@@ -2565,42 +2565,42 @@ namespace App.Messaging {
       /**
       * The signing key usage.
       */
-      public string GetSigningKeyUsage() {
+      public string GetSigningKeyDnsNames() {
          return this.builder.qa().GetDnsNames();
       }
 
       /**
       * The signing key expiry.
       */
-      public string GetSigningKeyExpiry() {
+      public string GetSigningKeyThumbprintMD5() {
          return this.builder.qa().GetSerialNumber();
       }
 
       /**
       * The signing key version.
       */
-      public string GetSigningKeyVersion() {
+      public string GetSigningKeyThumbprintSHA1() {
          return this.builder.qa().GetPublicKeyText();
       }
 
       /**
       * The signing key owner.
       */
-      public string GetSigningKeyOwner() {
+      public string GetSigningKeyThumbprintSHA256() {
          return this.builder.qa().GetSignatureHashText();
       }
 
       /**
       * The signing key issuer name.
       */
-      public string GetSigningKeyIssuerName() {
+      public string GetSigningKeyKeyUsage() {
          return this.builder.qa().GetKeyUsageText();
       }
 
       /**
       * The signing key issuer name.
       */
-      public void SetSigningKeyIssuerName(string e) {
+      public void SetSigningKeyKeyUsage(string e) {
          try {
             this.builder.qa().SetKeyUsageText(e);
          }
@@ -2631,7 +2631,7 @@ namespace App.Messaging {
       /**
       * The signing key friendly name.
       */
-      public string GetSigningKeyFriendlyName() {
+      public string GetSigningKeyCertificateVersion() {
          return this.builder.qa().GetThumbprintHex();
       }
 
@@ -2659,7 +2659,7 @@ namespace App.Messaging {
       /**
       * The encryption key data as text.
       */
-      public string GetEncryptionKeyDataText() {
+      public string GetEncryptionKeyNotBefore() {
          // Every GetEncryptionKey* and SetEncryptionKey* member below works on the holder from
          // GetDestinationAddress, mirroring the signing-key members one for one.
          return this.builder.GetDestinationAddress().GetNotBefore();
@@ -2713,21 +2713,21 @@ namespace App.Messaging {
       /**
       * The encryption key path.
       */
-      public string GetEncryptionKeyPath() {
+      public string GetEncryptionKeyNotAfter() {
          return this.builder.GetDestinationAddress().GetNotAfter();
       }
 
       /**
       * The encryption key password.
       */
-      public string GetEncryptionKeyPassword() {
+      public string GetEncryptionKeyEnhancedKeyUsage() {
          return this.builder.GetDestinationAddress().GetEnhancedKeyUsage();
       }
 
       /**
       * The encryption key path.
       */
-      public void SetEncryptionKeyPath(string e) {
+      public void SetEncryptionKeyEnhancedKeyUsage(string e) {
          try {
             // The path is written with SetEnhancedKeyUsage, which is also what
             // GetEncryptionKeyPassword reads.
@@ -2741,14 +2741,14 @@ namespace App.Messaging {
       /**
       * The encryption key alias.
       */
-      public string GetEncryptionKeyAlias() {
+      public string GetEncryptionKeyMd5Fingerprint() {
          return this.builder.GetDestinationAddress().GetMd5Fingerprint();
       }
 
       /**
       * The encryption key file name.
       */
-      public string GetEncryptionKeyFileName() {
+      public string GetEncryptionKeyIssuerName() {
          return this.builder.GetDestinationAddress().GetIssuerName();
       }
 
@@ -2762,7 +2762,7 @@ namespace App.Messaging {
       /**
       * True if the encryption key is loaded.
       */
-      public bool IsEncryptionKeyLoaded() {
+      public bool HasEncryptionKeyPrivateKey() {
          return this.builder.GetDestinationAddress().HasPrivateKey();
       }
 
@@ -2783,14 +2783,14 @@ namespace App.Messaging {
       /**
       * The encryption key subject name.
       */
-      public string GetEncryptionKeySubjectName() {
+      public string GetEncryptionKeyKeyAlgorithm() {
          return this.builder.GetDestinationAddress().GetKeyAlgorithmName();
       }
 
       /**
       * The encryption key subject name.
       */
-      public void SetEncryptionKeySubjectName(string e) {
+      public void SetEncryptionKeyKeyAlgorithm(string e) {
          try {
             this.builder.GetDestinationAddress().SetKeyAlgorithm(e);
          }
@@ -2809,14 +2809,14 @@ namespace App.Messaging {
       /**
       * The encryption key hash algorithm.
       */
-      public string GetEncryptionKeyHashAlgorithm() {
+      public string GetEncryptionKeySerialNumber() {
          return this.builder.GetDestinationAddress().GetKeyParams();
       }
 
       /**
       * The encryption key container.
       */
-      public string GetEncryptionKeyContainer() {
+      public string GetEncryptionKeySignatureAlgorithm() {
          return this.builder.GetDestinationAddress().GetSignatureAlgorithm();
       }
 
@@ -3108,42 +3108,42 @@ namespace App.Messaging {
       /**
       * The encryption key usage.
       */
-      public string GetEncryptionKeyUsage() {
+      public string GetEncryptionKeyDnsNames() {
          return this.builder.GetDestinationAddress().GetDnsNames();
       }
 
       /**
       * The encryption key expiry.
       */
-      public string GetEncryptionKeyExpiry() {
+      public string GetEncryptionKeyThumbprintMD5() {
          return this.builder.GetDestinationAddress().GetSerialNumber();
       }
 
       /**
       * The encryption key version.
       */
-      public string GetEncryptionKeyVersion() {
+      public string GetEncryptionKeyThumbprintSHA1() {
          return this.builder.GetDestinationAddress().GetPublicKeyText();
       }
 
       /**
       * The encryption key owner.
       */
-      public string GetEncryptionKeyOwner() {
+      public string GetEncryptionKeyThumbprintSHA256() {
          return this.builder.GetDestinationAddress().GetSignatureHashText();
       }
 
       /**
       * The encryption key issuer name.
       */
-      public string GetEncryptionKeyIssuerName() {
+      public string GetEncryptionKeyKeyUsage() {
          return this.builder.GetDestinationAddress().GetKeyUsageText();
       }
 
       /**
       * The encryption key issuer name.
       */
-      public void SetEncryptionKeyIssuerName(string e) {
+      public void SetEncryptionKeyKeyUsage(string e) {
          try {
             this.builder.GetDestinationAddress().SetKeyUsageText(e);
          }
@@ -3174,7 +3174,7 @@ namespace App.Messaging {
       /**
       * The encryption key friendly name.
       */
-      public string GetEncryptionKeyFriendlyName() {
+      public string GetEncryptionKeyCertificateVersion() {
          return this.builder.GetDestinationAddress().GetThumbprintHex();
       }
 
