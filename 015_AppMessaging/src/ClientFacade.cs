@@ -2643,7 +2643,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetDataText()
+    public string GetDataNotBefore()
     {
         return engine.GetSystemType().GetNotBefore();
     }
@@ -2704,17 +2704,17 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetDataHeader()
+    public string GetDataNotAfter()
     {
         return engine.GetSystemType().GetNotAfter();
     }
 
-    public string GetDataFooter()
+    public string GetDataEnhancedKeyUsage()
     {
         return engine.GetSystemType().GetEnhancedKeyUsage();
     }
 
-    public void SetDataFooter(string value)
+    public void SetDataEnhancedKeyUsage(string value)
     {
         try
         {
@@ -2726,12 +2726,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetDataType()
+    public string GetDataMd5Fingerprint()
     {
         return engine.GetSystemType().GetMd5Fingerprint();
     }
 
-    public string GetDataName()
+    public string GetDataIssuerName()
     {
         return engine.GetSystemType().GetIssuerName();
     }
@@ -2741,7 +2741,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetSystemType().GetEncodedPrimary();
     }
 
-    public bool IsDataSigned()
+    public bool HasDataPrivateKey()
     {
         return engine.GetSystemType().HasPrivateKey();
     }
@@ -2756,12 +2756,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetSystemType().GetPemPrimary();
     }
 
-    public string GetDataDisposition()
+    public string GetDataKeyAlgorithm()
     {
         return engine.GetSystemType().GetKeyAlgorithmName();
     }
 
-    public void SetDataDisposition(string value)
+    public void SetDataKeyAlgorithm(string value)
     {
         try
         {
@@ -2778,12 +2778,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetSystemType().GetKeySize();
     }
 
-    public string GetDataUri()
+    public string GetDataSerialNumber()
     {
         return engine.GetSystemType().GetSerialNumberHex();
     }
 
-    public string GetDataPath()
+    public string GetDataSignatureAlgorithm()
     {
         return engine.GetSystemType().GetSignatureAlgorithm();
     }
@@ -3030,32 +3030,32 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetDataAlias()
+    public string GetDataDnsNames()
     {
         return engine.GetSystemType().GetDnsNames();
     }
 
-    public string GetDataSubject()
+    public string GetDataThumbprintMD5()
     {
         return engine.GetSystemType().GetThumbprintMD5();
     }
 
-    public string GetDataIssuer()
+    public string GetDataThumbprintSHA1()
     {
         return engine.GetSystemType().GetThumbprintSHA1();
     }
 
-    public string GetDataSerial()
+    public string GetDataThumbprintSHA256()
     {
         return engine.GetSystemType().GetThumbprintSHA256();
     }
 
-    public string GetDataThumbprint()
+    public string GetDataKeyUsage()
     {
         return engine.GetSystemType().GetKeyUsageText();
     }
 
-    public void SetDataThumbprint(string value)
+    public void SetDataKeyUsage(string value)
     {
         try
         {
@@ -3067,12 +3067,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public int GetDataVersion()
+    public int GetDataKeyUsageFlags()
     {
         return engine.GetSystemType().GetKeyUsageBits();
     }
 
-    public void SetDataVersion(int value)
+    public void SetDataKeyUsageFlags(int value)
     {
         try
         {
@@ -3084,7 +3084,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetDataNotes()
+    public string GetDataCertificateVersion()
     {
         return engine.GetSystemType().GetCertificateVersion();
     }
@@ -3228,7 +3228,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     /// <summary>
     /// The Payload members repeat the Data members but operate on the object returned by qa().
     /// </summary>
-    public string GetPayloadText()
+    public string GetPayloadNotBefore()
     {
         return engine.qa().GetNotBefore();
     }
@@ -3278,17 +3278,17 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetPayloadHeader()
+    public string GetPayloadNotAfter()
     {
         return engine.qa().GetNotAfter();
     }
 
-    public string GetPayloadFooter()
+    public string GetPayloadEnhancedKeyUsage()
     {
         return engine.qa().GetEnhancedKeyUsage();
     }
 
-    public void SetPayloadFooter(string value)
+    public void SetPayloadEnhancedKeyUsage(string value)
     {
         try
         {
@@ -3300,12 +3300,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetPayloadType()
+    public string GetPayloadMd5Fingerprint()
     {
         return engine.qa().GetMd5Fingerprint();
     }
 
-    public string GetPayloadName()
+    public string GetPayloadIssuerName()
     {
         return engine.qa().GetIssuerName();
     }
@@ -3315,7 +3315,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.qa().GetEncodedPrimary();
     }
 
-    public bool IsPayloadSigned()
+    public bool HasPayloadPrivateKey()
     {
         return engine.qa().HasPrivateKey();
     }
@@ -3330,12 +3330,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.qa().GetPemPrimary();
     }
 
-    public string GetPayloadDisposition()
+    public string GetPayloadKeyAlgorithm()
     {
         return engine.qa().GetKeyAlgorithmName();
     }
 
-    public void SetPayloadDisposition(string value)
+    public void SetPayloadKeyAlgorithm(string value)
     {
         try
         {
@@ -3352,12 +3352,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.qa().GetKeySize();
     }
 
-    public string GetPayloadUri()
+    public string GetPayloadSerialNumber()
     {
         return engine.qa().GetKeyParams();
     }
 
-    public string GetPayloadPath()
+    public string GetPayloadSignatureAlgorithm()
     {
         return engine.qa().GetSignatureAlgorithm();
     }
@@ -3598,32 +3598,32 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetPayloadAlias()
+    public string GetPayloadDnsNames()
     {
         return engine.qa().GetDnsNames();
     }
 
-    public string GetPayloadSubject()
+    public string GetPayloadThumbprintMD5()
     {
         return engine.qa().GetSerialNumber();
     }
 
-    public string GetPayloadIssuer()
+    public string GetPayloadThumbprintSHA1()
     {
         return engine.qa().GetPublicKeyText();
     }
 
-    public string GetPayloadSerial()
+    public string GetPayloadThumbprintSHA256()
     {
         return engine.qa().GetSignatureHashText();
     }
 
-    public string GetPayloadThumbprint()
+    public string GetPayloadKeyUsage()
     {
         return engine.qa().GetKeyUsageText();
     }
 
-    public void SetPayloadThumbprint(string value)
+    public void SetPayloadKeyUsage(string value)
     {
         try
         {
@@ -3635,12 +3635,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public int GetPayloadVersion()
+    public int GetPayloadKeyUsageFlags()
     {
         return engine.qa().GetKeyUsageBits();
     }
 
-    public void SetPayloadVersion(int value)
+    public void SetPayloadKeyUsageFlags(int value)
     {
         try
         {
@@ -3652,7 +3652,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetPayloadNotes()
+    public string GetPayloadCertificateVersion()
     {
         return engine.qa().GetThumbprintHex();
     }
@@ -3660,7 +3660,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
     /// <summary>
     /// The Key members repeat the Data members but operate on GetDestinationAddress().
     /// </summary>
-    public string GetKeyText()
+    public string GetKeyNotBefore()
     {
         return engine.GetDestinationAddress().GetNotBefore();
     }
@@ -3710,17 +3710,17 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetKeyHeader()
+    public string GetKeyNotAfter()
     {
         return engine.GetDestinationAddress().GetNotAfter();
     }
 
-    public string GetKeyFooter()
+    public string GetKeyEnhancedKeyUsage()
     {
         return engine.GetDestinationAddress().GetEnhancedKeyUsage();
     }
 
-    public void SetKeyFooter(string value)
+    public void SetKeyEnhancedKeyUsage(string value)
     {
         try
         {
@@ -3732,12 +3732,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetKeyType()
+    public string GetKeyMd5Fingerprint()
     {
         return engine.GetDestinationAddress().GetMd5Fingerprint();
     }
 
-    public string GetKeyName()
+    public string GetKeyIssuerName()
     {
         return engine.GetDestinationAddress().GetIssuerName();
     }
@@ -3747,7 +3747,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetDestinationAddress().GetEncodedPrimary();
     }
 
-    public bool IsKeySigned()
+    public bool HasKeyPrivateKey()
     {
         return engine.GetDestinationAddress().HasPrivateKey();
     }
@@ -3762,12 +3762,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetDestinationAddress().GetPemPrimary();
     }
 
-    public string GetKeyDisposition()
+    public string GetKeyKeyAlgorithm()
     {
         return engine.GetDestinationAddress().GetKeyAlgorithmName();
     }
 
-    public void SetKeyDisposition(string value)
+    public void SetKeyKeyAlgorithm(string value)
     {
         try
         {
@@ -3784,12 +3784,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         return engine.GetDestinationAddress().GetKeySize();
     }
 
-    public string GetKeyUri()
+    public string GetKeySerialNumber()
     {
         return engine.GetDestinationAddress().GetSerialNumberHex();
     }
 
-    public string GetKeyPath()
+    public string GetKeySignatureAlgorithm()
     {
         return engine.GetDestinationAddress().GetSignatureAlgorithm();
     }
@@ -4030,32 +4030,32 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetKeyAlias()
+    public string GetKeyDnsNames()
     {
         return engine.GetDestinationAddress().GetDnsNames();
     }
 
-    public string GetKeySubject()
+    public string GetKeyThumbprintMD5()
     {
         return engine.GetDestinationAddress().GetThumbprintMD5();
     }
 
-    public string GetKeyIssuer()
+    public string GetKeyThumbprintSHA1()
     {
         return engine.GetDestinationAddress().GetThumbprintSHA1();
     }
 
-    public string GetKeySerial()
+    public string GetKeyThumbprintSHA256()
     {
         return engine.GetDestinationAddress().GetThumbprintSHA256();
     }
 
-    public string GetKeyThumbprint()
+    public string GetKeyKeyUsage()
     {
         return engine.GetDestinationAddress().GetKeyUsageText();
     }
 
-    public void SetKeyThumbprint(string value)
+    public void SetKeyKeyUsage(string value)
     {
         try
         {
@@ -4067,12 +4067,12 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public int GetKeyVersion()
+    public int GetKeyKeyUsageFlags()
     {
         return engine.GetDestinationAddress().GetKeyUsageBits();
     }
 
-    public void SetKeyVersion(int value)
+    public void SetKeyKeyUsageFlags(int value)
     {
         try
         {
@@ -4084,7 +4084,7 @@ class ClientFacade : IClientOptions, IClientEvents, IDisposable
         }
     }
 
-    public string GetKeyNotes()
+    public string GetKeyCertificateVersion()
     {
         return engine.GetDestinationAddress().GetCertificateVersion();
     }
