@@ -857,7 +857,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ClientCertificateData() {
+		public String ClientCertificateNotBefore() {
 			return ((ChannelHost)session).GetSystemType().GetNotBefore();
 		}
 
@@ -900,15 +900,15 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ClientCertificateAlias() {
+		public String ClientCertificateNotAfter() {
 			return ((ChannelHost)session).GetSystemType().GetNotAfter();
 		}
 
-		public String ClientCertificatePassword() {
+		public String ClientCertificateEnhancedKeyUsage() {
 			return ((ChannelHost)session).GetSystemType().GetEnhancedKeyUsage();
 		}
 
-		public void SetClientCertificateAlias(String value) {
+		public void SetClientCertificateEnhancedKeyUsage(String value) {
 			try {
 				((ChannelHost)session).GetSystemType().SetEnhancedKeyUsage(value);
 			}
@@ -917,11 +917,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ClientCertificateIssuer() {
+		public String ClientCertificateMd5Fingerprint() {
 			return ((ChannelHost)session).GetSystemType().GetMd5Fingerprint();
 		}
 
-		public String ClientCertificateSubject() {
+		public String ClientCertificateIssuerName() {
 			return ((ChannelHost)session).GetSystemType().GetIssuerName();
 		}
 
@@ -941,11 +941,11 @@ namespace App.Messaging {
 			return ((ChannelHost)session).GetSystemType().GetPemPrimary();
 		}
 
-		public String ClientCertificateContainerName() {
+		public String ClientCertificateKeyAlgorithm() {
 			return ((ChannelHost)session).GetSystemType().GetKeyAlgorithmName();
 		}
 
-		public void SetClientCertificatePassword(String value) {
+		public void SetClientCertificateKeyAlgorithm(String value) {
 			try {
 				((ChannelHost)session).GetSystemType().SetKeyAlgorithm(value);
 			}
@@ -958,11 +958,11 @@ namespace App.Messaging {
 			return ((ChannelHost)session).GetSystemType().GetKeySize();
 		}
 
-		public String ClientCertificateProviderName() {
+		public String ClientCertificateSerialNumber() {
 			return ((ChannelHost)session).GetSystemType().GetSerialNumberHex();
 		}
 
-		public String ClientCertificateProviderType() {
+		public String ClientCertificateSignatureAlgorithm() {
 			return ((ChannelHost)session).GetSystemType().GetSignatureAlgorithm();
 		}
 
@@ -1212,27 +1212,27 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ClientCertificateUrl() {
+		public String ClientCertificateDnsNames() {
 			return ((ChannelHost)session).GetSystemType().GetDnsNames();
 		}
 
-		public String ClientCertificateServer() {
+		public String ClientCertificateThumbprintMD5() {
 			return ((ChannelHost)session).GetSystemType().GetThumbprintMD5();
 		}
 
-		public String ClientCertificateSerial() {
+		public String ClientCertificateThumbprintSHA1() {
 			return ((ChannelHost)session).GetSystemType().GetThumbprintSHA1();
 		}
 
-		public String ClientCertificateVersion() {
+		public String ClientCertificateThumbprintSHA256() {
 			return ((ChannelHost)session).GetSystemType().GetThumbprintSHA256();
 		}
 
-		public String ClientCertificateComment() {
+		public String ClientCertificateKeyUsage() {
 			return ((ChannelHost)session).GetSystemType().GetKeyUsageText();
 		}
 
-		public void SetClientCertificateComment(String value) {
+		public void SetClientCertificateKeyUsage(String value) {
 			try {
 				((ChannelHost)session).GetSystemType().SetKeyUsageText(value);
 			}
@@ -1241,11 +1241,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public int ClientCertificateTimeout() {
+		public int ClientCertificateKeyUsageFlags() {
 			return ((ChannelHost)session).GetSystemType().GetKeyUsageBits();
 		}
 
-		public void SetClientCertificateTimeout(int value) {
+		public void SetClientCertificateKeyUsageFlags(int value) {
 			try {
 				((ChannelHost)session).GetSystemType().SetKeyUsageBits(value);
 			}
@@ -1254,7 +1254,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ClientCertificateDescription() {
+		public String ClientCertificateCertificateVersion() {
 			return ((ChannelHost)session).GetSystemType().GetCertificateVersion();
 		}
 
@@ -1358,7 +1358,7 @@ namespace App.Messaging {
 		/// Server certificate members all go through session.qa(), which is called again on every
 		/// access.
 		/// </summary>
-		public String ServerCertificateData() {
+		public String ServerCertificateNotBefore() {
 			return session.qa().GetNotBefore();
 		}
 
@@ -1396,15 +1396,15 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ServerCertificateAlias() {
+		public String ServerCertificateNotAfter() {
 			return session.qa().GetNotAfter();
 		}
 
-		public String ServerCertificatePassword() {
+		public String ServerCertificateEnhancedKeyUsage() {
 			return session.qa().GetEnhancedKeyUsage();
 		}
 
-		public void SetServerCertificateAlias(String value) {
+		public void SetServerCertificateEnhancedKeyUsage(String value) {
 			try {
 				session.qa().SetEnhancedKeyUsage(value);
 			}
@@ -1413,11 +1413,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ServerCertificateIssuer() {
+		public String ServerCertificateMd5Fingerprint() {
 			return session.qa().GetMd5Fingerprint();
 		}
 
-		public String ServerCertificateSubject() {
+		public String ServerCertificateIssuerName() {
 			return session.qa().GetIssuerName();
 		}
 
@@ -1437,11 +1437,11 @@ namespace App.Messaging {
 			return session.qa().GetPemPrimary();
 		}
 
-		public String ServerCertificateContainerName() {
+		public String ServerCertificateKeyAlgorithm() {
 			return session.qa().GetKeyAlgorithmName();
 		}
 
-		public void SetServerCertificatePassword(String value) {
+		public void SetServerCertificateKeyAlgorithm(String value) {
 			try {
 				session.qa().SetKeyAlgorithm(value);
 			}
@@ -1454,11 +1454,11 @@ namespace App.Messaging {
 			return session.qa().GetKeySize();
 		}
 
-		public String ServerCertificateProviderName() {
+		public String ServerCertificateSerialNumber() {
 			return session.qa().GetKeyParams();
 		}
 
-		public String ServerCertificateProviderType() {
+		public String ServerCertificateSignatureAlgorithm() {
 			return session.qa().GetSignatureAlgorithm();
 		}
 
@@ -1707,27 +1707,27 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ServerCertificateUrl() {
+		public String ServerCertificateDnsNames() {
 			return session.qa().GetDnsNames();
 		}
 
-		public String ServerCertificateServer() {
+		public String ServerCertificateThumbprintMD5() {
 			return session.qa().GetSerialNumber();
 		}
 
-		public String ServerCertificateSerial() {
+		public String ServerCertificateThumbprintSHA1() {
 			return session.qa().GetPublicKeyText();
 		}
 
-		public String ServerCertificateVersion() {
+		public String ServerCertificateThumbprintSHA256() {
 			return session.qa().GetSignatureHashText();
 		}
 
-		public String ServerCertificateComment() {
+		public String ServerCertificateKeyUsage() {
 			return session.qa().GetKeyUsageText();
 		}
 
-		public void SetServerCertificateComment(String value) {
+		public void SetServerCertificateKeyUsage(String value) {
 			try {
 				session.qa().SetKeyUsageText(value);
 			}
@@ -1736,11 +1736,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public int ServerCertificateTimeout() {
+		public int ServerCertificateKeyUsageFlags() {
 			return session.qa().GetKeyUsageBits();
 		}
 
-		public void SetServerCertificateTimeout(int value) {
+		public void SetServerCertificateKeyUsageFlags(int value) {
 			try {
 				session.qa().SetKeyUsageBits(value);
 			}
@@ -1749,7 +1749,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public String ServerCertificateDescription() {
+		public String ServerCertificateCertificateVersion() {
 			return session.qa().GetThumbprintHex();
 		}
 
@@ -1773,7 +1773,7 @@ namespace App.Messaging {
 		/// <summary>
 		/// CA certificate members reach the holder through the ChannelHost view of the session.
 		/// </summary>
-		public String CaCertificateData() {
+		public String CaCertificateNotBefore() {
 			return ((ChannelHost)session).GetDestinationAddress().GetNotBefore();
 		}
 
@@ -1808,15 +1808,15 @@ namespace App.Messaging {
 			}
 		}
 
-		public String CaCertificateAlias() {
+		public String CaCertificateNotAfter() {
 			return ((ChannelHost)session).GetDestinationAddress().GetNotAfter();
 		}
 
-		public String CaCertificatePassword() {
+		public String CaCertificateEnhancedKeyUsage() {
 			return ((ChannelHost)session).GetDestinationAddress().GetEnhancedKeyUsage();
 		}
 
-		public void SetCaCertificateAlias(String value) {
+		public void SetCaCertificateEnhancedKeyUsage(String value) {
 			try {
 				((ChannelHost)session).GetDestinationAddress().SetEnhancedKeyUsage(value);
 			}
@@ -1825,11 +1825,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public String CaCertificateIssuer() {
+		public String CaCertificateMd5Fingerprint() {
 			return ((ChannelHost)session).GetDestinationAddress().GetMd5Fingerprint();
 		}
 
-		public String CaCertificateSubject() {
+		public String CaCertificateIssuerName() {
 			return ((ChannelHost)session).GetDestinationAddress().GetIssuerName();
 		}
 
@@ -1849,11 +1849,11 @@ namespace App.Messaging {
 			return ((ChannelHost)session).GetDestinationAddress().GetPemPrimary();
 		}
 
-		public String CaCertificateContainerName() {
+		public String CaCertificateKeyAlgorithm() {
 			return ((ChannelHost)session).GetDestinationAddress().GetKeyAlgorithmName();
 		}
 
-		public void SetCaCertificatePassword(String value) {
+		public void SetCaCertificateKeyAlgorithm(String value) {
 			try {
 				((ChannelHost)session).GetDestinationAddress().SetKeyAlgorithm(value);
 			}
@@ -1866,11 +1866,11 @@ namespace App.Messaging {
 			return ((ChannelHost)session).GetDestinationAddress().GetKeySize();
 		}
 
-		public String CaCertificateProviderName() {
+		public String CaCertificateSerialNumber() {
 			return ((ChannelHost)session).GetDestinationAddress().GetSerialNumberHex();
 		}
 
-		public String CaCertificateProviderType() {
+		public String CaCertificateSignatureAlgorithm() {
 			return ((ChannelHost)session).GetDestinationAddress().GetSignatureAlgorithm();
 		}
 
@@ -2118,27 +2118,27 @@ namespace App.Messaging {
 			}
 		}
 
-		public String CaCertificateUrl() {
+		public String CaCertificateDnsNames() {
 			return ((ChannelHost)session).GetDestinationAddress().GetDnsNames();
 		}
 
-		public String CaCertificateServer() {
+		public String CaCertificateThumbprintMD5() {
 			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintMD5();
 		}
 
-		public String CaCertificateSerial() {
+		public String CaCertificateThumbprintSHA1() {
 			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintSHA1();
 		}
 
-		public String CaCertificateVersion() {
+		public String CaCertificateThumbprintSHA256() {
 			return ((ChannelHost)session).GetDestinationAddress().GetThumbprintSHA256();
 		}
 
-		public String CaCertificateComment() {
+		public String CaCertificateKeyUsage() {
 			return ((ChannelHost)session).GetDestinationAddress().GetKeyUsageText();
 		}
 
-		public void SetCaCertificateComment(string value) {
+		public void SetCaCertificateKeyUsage(string value) {
 			try {
 				((ChannelHost)session).GetDestinationAddress().SetKeyUsageText(value);
 			}
@@ -2147,11 +2147,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public int CaCertificateTimeout() {
+		public int CaCertificateKeyUsageFlags() {
 			return ((ChannelHost)session).GetDestinationAddress().GetKeyUsageBits();
 		}
 
-		public void SetCaCertificateTimeout(int value) {
+		public void SetCaCertificateKeyUsageFlags(int value) {
 			try {
 				((ChannelHost)session).GetDestinationAddress().SetKeyUsageBits(value);
 			}
@@ -2160,7 +2160,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public String CaCertificateDescription() {
+		public String CaCertificateCertificateVersion() {
 			return ((ChannelHost)session).GetDestinationAddress().GetCertificateVersion();
 		}
 
