@@ -799,7 +799,7 @@ namespace App.Messaging {
 				CertificateEntry entry = (CertificateEntry)this.Entries.Get(index);
 				if (issuerName.Length > 0 && serialNumber.Length > 0) {
 					string issuer = GetIssuerName(entry.Certificate);
-					string serial = GetKeyIdentifier(entry.Certificate);
+					string serial = GetSerialNumberHex(entry.Certificate);
 					if (issuer.Equals(issuerName) && serial.ToUpper().Equals(serialNumber.ToUpper())) {
 						found = entry;
 					}
@@ -863,7 +863,7 @@ namespace App.Messaging {
 				info.SetTag(found.Alias);
 				info.SetSource(this.GetPublicKeyAlgorithm(found.Certificate));
 				info.SetRevision(this.GetPublicKeyBits(found.Certificate));
-				info.SetSubject(GetKeyIdentifier(found.Certificate));
+				info.SetSubject(GetSerialNumberHex(found.Certificate));
 				info.SetOwner(GetSignatureAlgorithm(found.Certificate));
 				info.SetReference(this.Alias);
 				info.SetLabel(GetSubjectDigest(found.Certificate));
@@ -917,7 +917,7 @@ namespace App.Messaging {
 		protected internal int GetPublicKeyBits(CertificateChoice certificate) {
 			return KeyCodec.GetPublicKeyBits(certificate.Certificate.TbsCertificate.SubjectPublicKey);
 		}
-		protected internal string GetKeyIdentifier(CertificateChoice certificate) {
+		protected internal string GetSerialNumberHex(CertificateChoice certificate) {
 			byte[] serial = certificate.Certificate.TbsCertificate.SerialNumber.RawContent;
 			string hex = new BigNumber2(1, serial).ToString(16).ToUpper();
 			for (int length = hex.Length; length < serial.Length * 2; length++) {
@@ -1144,7 +1144,7 @@ namespace App.Messaging {
 		public virtual void ExportCertificates(CertificateProvider provider) {
 			for (int index = 0; index < this.Entries.Size(); index++) {
 				CertificateChoice certificate = ((CertificateEntry)this.Entries.Get(index)).Certificate;
-				provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), false);
+				provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumberHex(certificate), false);
 			}
 		}
 		public virtual void SaveToStore(string subject, int storeType, int keyType, int keyLength, CertificateHolder certificate, DocumentInfo info, ObjectList extensions, string password, int validityDays, string algorithm, string target) {

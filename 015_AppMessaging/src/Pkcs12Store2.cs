@@ -603,7 +603,7 @@ public override void ExportCertificates(CertificateProvider provider)
 for (int i = 0; i < Entries.Size(); i++)
 {
 CertificateChoice certificate = ((CertificateEntry)Entries.Get(i)).Certificate;
-provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetKeyIdentifier(certificate), this.HasPrivateKey(((CertificateEntry)Entries.Get(i)).Alias));
+provider.WriteFlagEntry(StringUtil2.ToPem(GetCertificateData(certificate), "CERTIFICATE"), PemKeyStore.GetSubjectName(certificate), GetIssuerName(certificate), GetSerialNumberHex(certificate), this.HasPrivateKey(((CertificateEntry)Entries.Get(i)).Alias));
 }
 }
 public override CertificateObject GetPublicKeyParameters(string subject, byte[] certificateData)
