@@ -635,7 +635,7 @@ namespace App.Messaging {
 		return client.GetSystemType().GetKeySize();
 	}
 	
-	public string getSslAcceptServerCertKeyParams() {
+	public string getSslAcceptServerCertSerialNumber() {
 		return client.GetSystemType().GetSerialNumberHex();
 	}
 	
@@ -853,15 +853,15 @@ namespace App.Messaging {
 		return client.GetSystemType().GetDnsNames();
 	}
 	
-	public string getSslAcceptServerCertSerialNumber() {
+	public string getSslAcceptServerCertThumbprintMD5() {
 		return client.GetSystemType().GetThumbprintMD5();
 	}
 	
-	public string getSslAcceptServerCertPublicKey() {
+	public string getSslAcceptServerCertThumbprintSHA1() {
 		return client.GetSystemType().GetThumbprintSHA1();
 	}
 	
-	public string getSslAcceptServerCertSignatureHash() {
+	public string getSslAcceptServerCertThumbprintSHA256() {
 		return client.GetSystemType().GetThumbprintSHA256();
 	}
 	
@@ -893,7 +893,7 @@ namespace App.Messaging {
 		}
 	}
 	
-	public string getSslAcceptServerCertThumbprint() {
+	public string getSslAcceptServerCertCertificateVersion() {
 		return client.GetSystemType().GetCertificateVersion();
 	}
 	
@@ -1072,7 +1072,7 @@ namespace App.Messaging {
 		return client.GetSslCert().GetKeySize();
 	}
 	
-	public string getSslCertKeyParams() {
+	public string getSslCertSerialNumber() {
 		return client.GetSslCert().GetKeyParams();
 	}
 	
@@ -1280,15 +1280,15 @@ namespace App.Messaging {
 		return client.GetSslCert().GetDnsNames();
 	}
 	
-	public string getSslCertSerialNumber() {
+	public string getSslCertThumbprintMD5() {
 		return client.GetSslCert().GetSerialNumber();
 	}
 	
-	public string getSslCertPublicKey() {
+	public string getSslCertThumbprintSHA1() {
 		return client.GetSslCert().GetPublicKeyText();
 	}
 	
-	public string getSslCertSignatureHash() {
+	public string getSslCertThumbprintSHA256() {
 		return client.GetSslCert().GetSignatureHashText();
 	}
 	
@@ -1316,7 +1316,7 @@ namespace App.Messaging {
 		}
 	}
 	
-	public string getSslCertThumbprint() {
+	public string getSslCertCertificateVersion() {
 		return client.GetSslCert().GetThumbprintHex();
 	}
 	
@@ -1428,7 +1428,7 @@ namespace App.Messaging {
 		return client.GetDestinationAddress().GetKeySize();
 	}
 	
-	public string getSslServerCertKeyParams() {
+	public string getSslServerCertSerialNumber() {
 		return client.GetDestinationAddress().GetSerialNumberHex();
 	}
 	
@@ -1636,15 +1636,15 @@ namespace App.Messaging {
 		return client.GetDestinationAddress().GetDnsNames();
 	}
 	
-	public string getSslServerCertSerialNumber() {
+	public string getSslServerCertThumbprintMD5() {
 		return client.GetDestinationAddress().GetThumbprintMD5();
 	}
 	
-	public string getSslServerCertPublicKey() {
+	public string getSslServerCertThumbprintSHA1() {
 		return client.GetDestinationAddress().GetThumbprintSHA1();
 	}
 	
-	public string getSslServerCertSignatureHash() {
+	public string getSslServerCertThumbprintSHA256() {
 		return client.GetDestinationAddress().GetThumbprintSHA256();
 	}
 	
@@ -1672,7 +1672,7 @@ namespace App.Messaging {
 		}
 	}
 	
-	public string getSslServerCertThumbprint() {
+	public string getSslServerCertCertificateVersion() {
 		return client.GetDestinationAddress().GetCertificateVersion();
 	}
 	
