@@ -1977,7 +1977,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public string GetSignatureSubject() {
+		public string GetSignatureNotBefore() {
 			// Every signature member goes through the object returned by GetDestinationAddress.
 			return this.builder.GetDestinationAddress().GetNotBefore();
 		}
@@ -2013,15 +2013,15 @@ namespace App.Messaging {
 			}
 		}
 
-		public string GetSignatureIssuer() {
+		public string GetSignatureNotAfter() {
 			return this.builder.GetDestinationAddress().GetNotAfter();
 		}
 
-		public string GetSignatureSerial() {
+		public string GetSignatureEnhancedKeyUsage() {
 			return this.builder.GetDestinationAddress().GetEnhancedKeyUsage();
 		}
 
-		public void SetSignaturePassword(string value) {
+		public void SetSignatureEnhancedKeyUsage(string value) {
 			try {
 				this.builder.GetDestinationAddress().SetEnhancedKeyUsage(value);
 			}
@@ -2030,11 +2030,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public string GetSignatureThumbprint() {
+		public string GetSignatureMd5Fingerprint() {
 			return this.builder.GetDestinationAddress().GetMd5Fingerprint();
 		}
 
-		public string GetSignatureAlgorithm() {
+		public string GetSignatureIssuerName() {
 			return this.builder.GetDestinationAddress().GetIssuerName();
 		}
 
@@ -2042,7 +2042,7 @@ namespace App.Messaging {
 			return this.builder.GetDestinationAddress().GetEncodedPrimary();
 		}
 
-		public bool GetSignatureHasPrivateKey() {
+		public bool HasSignaturePrivateKey() {
 			return this.builder.GetDestinationAddress().HasPrivateKey();
 		}
 
@@ -2054,11 +2054,11 @@ namespace App.Messaging {
 			return this.builder.GetDestinationAddress().GetPemPrimary();
 		}
 
-		public string GetSignatureFilePath() {
+		public string GetSignatureKeyAlgorithm() {
 			return this.builder.GetDestinationAddress().GetKeyAlgorithmName();
 		}
 
-		public void SetSignatureFilePath(string value) {
+		public void SetSignatureKeyAlgorithm(string value) {
 			try {
 				this.builder.GetDestinationAddress().SetKeyAlgorithm(value);
 			}
@@ -2071,11 +2071,11 @@ namespace App.Messaging {
 			return this.builder.GetDestinationAddress().GetKeySize();
 		}
 
-		public string GetSignatureKeyName() {
+		public string GetSignatureSerialNumber() {
 			return this.builder.GetDestinationAddress().GetKeyParams();
 		}
 
-		public string GetSignatureContainer() {
+		public string GetSignatureSignatureAlgorithm() {
 			return this.builder.GetDestinationAddress().GetSignatureAlgorithm();
 		}
 
@@ -2275,27 +2275,27 @@ namespace App.Messaging {
 			}
 		}
 
-		public string GetSignatureVersion() {
+		public string GetSignatureDnsNames() {
 			return this.builder.GetDestinationAddress().GetDnsNames();
 		}
 
-		public string GetSignatureUsage() {
+		public string GetSignatureThumbprintMD5() {
 			return this.builder.GetDestinationAddress().GetSerialNumber();
 		}
 
-		public string GetSignatureSubjectAlt() {
+		public string GetSignatureThumbprintSHA1() {
 			return this.builder.GetDestinationAddress().GetPublicKeyText();
 		}
 
-		public string GetSignatureNotes() {
+		public string GetSignatureThumbprintSHA256() {
 			return this.builder.GetDestinationAddress().GetSignatureHashText();
 		}
 
-		public string GetSignatureLabel() {
+		public string GetSignatureKeyUsage() {
 			return this.builder.GetDestinationAddress().GetKeyUsageText();
 		}
 
-		public void SetSignatureLabel(string value) {
+		public void SetSignatureKeyUsage(string value) {
 			try {
 				this.builder.GetDestinationAddress().SetKeyUsageText(value);
 			}
@@ -2304,11 +2304,11 @@ namespace App.Messaging {
 			}
 		}
 
-		public int GetSignatureCount() {
+		public int GetSignatureKeyUsageFlags() {
 			return this.builder.GetDestinationAddress().GetKeyUsageBits();
 		}
 
-		public void SetSignatureCount(int value) {
+		public void SetSignatureKeyUsageFlags(int value) {
 			try {
 				this.builder.GetDestinationAddress().SetKeyUsageBits(value);
 			}
@@ -2317,7 +2317,7 @@ namespace App.Messaging {
 			}
 		}
 
-		public string GetSignatureOwner() {
+		public string GetSignatureCertificateVersion() {
 			return this.builder.GetDestinationAddress().GetThumbprintHex();
 		}
 
