@@ -339,8 +339,8 @@ namespace DataAccess
                 return false;
             }
 
-            string expected = A_4.GetEncodingName();
-            string actual = new ConnectionDescriptor(A_0).GetEncodingName();
+            string expected = A_4.GetMd5Fingerprint();
+            string actual = new ConnectionDescriptor(A_0).GetMd5Fingerprint();
             return MelmeTro.core.j2cs.CoreStream.StringEquals<string, string>(actual, expected, 62, 34);
         }
 

@@ -76,11 +76,6 @@ namespace DataAccess
 			return GetStoreAlias();
 		}
 
-		public string GetSubject()
-		{
-			return GetSerialNumberHex();
-		}
-
 		public string GetText()
 		{
 			return GetSubjectAltNameText();
@@ -94,11 +89,6 @@ namespace DataAccess
 		public string GetAuthor()
 		{
 			return GetStoreDataText();
-		}
-
-		public string GetEncodingName()
-		{
-			return GetMd5Fingerprint();
 		}
 
 		/// <summary>
@@ -155,16 +145,6 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// The certificate fields ESSLFilter reads and sets (SSLCert_*), in its order; 015's
-		/// GatewaySettings reads the same fields of CertificateHolder. First the date the
-		/// certificate becomes valid.
-		/// </summary>
-		public string GetAlias()
-		{
-			return GetNotBefore();
-		}
-
-		/// <summary>
 		/// The certificate as the component gives it (PEM or DER).
 		/// </summary>
 		public byte[] GetBytes()
@@ -172,20 +152,15 @@ namespace DataAccess
 			return base.GetEncoded();
 		}
 
+		// The certificate fields ESSLFilter reads and sets (SSLCert_*), in its order; 015's
+		// GatewaySettings reads the same fields of CertificateHolder.
+
 		/// <summary>
 		/// Loads the certificate from its encoded bytes.
 		/// </summary>
 		public void SetKey(byte[] encoded)
 		{
 			SetPrivateKey(encoded);
-		}
-
-		/// <summary>
-		/// The date the certificate expires.
-		/// </summary>
-		public string GetPrefix()
-		{
-			return GetNotAfter();
 		}
 
 		public string GetCatalog()
@@ -299,24 +274,6 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// The MD5 thumbprint (then SHA-1 and SHA-256).
-		/// </summary>
-		public string GetVersion()
-		{
-			return base.GetThumbprintMD5();
-		}
-
-		public string GetLocation()
-		{
-			return GetThumbprintSHA1();
-		}
-
-		public string GetSummary()
-		{
-			return GetThumbprintSHA256();
-		}
-
-		/// <summary>
 		/// The key usage, as text and as flags.
 		/// </summary>
 		public string GetFormat()
@@ -337,14 +294,6 @@ namespace DataAccess
 		public void ApplyFlags(int usageFlags)
 		{
 			SetKeyUsageBits(usageFlags);
-		}
-
-		/// <summary>
-		/// The certificate version.
-		/// </summary>
-		public string GetHeaderText()
-		{
-			return GetCertificateVersion();
 		}
 
 		public ConnectionDescriptor[] GetRecords()

@@ -332,7 +332,7 @@ namespace DataAccess {
 
         /// <summary>
         /// Any parse failure is reported as code 10280, with the certificate's description and
-        /// subject in the message.
+        /// serial number in the message.
         /// </summary>
         public static SignerKey ReadEntries(ConnectionDescriptor certificate) {
             SignerKey key = new SignerKey();
@@ -344,7 +344,7 @@ namespace DataAccess {
                     ResponseParser.DecodeStringAlternate(1, 333564534, '\u0089'),
                     certificate.GetDescription(),
                     DaemonDataSourceFactory.ResolveName('\u00AD', 7, 1485157236, typeof(nsoftware.IPWorks.DefaultEWebFormEvents)),
-                    certificate.GetSubject(),
+                    certificate.GetSerialNumberHex(),
                     MelmeTro.core.ConnectionOption.DecodeString(6, 1116023036, 6)
                 }));
             }

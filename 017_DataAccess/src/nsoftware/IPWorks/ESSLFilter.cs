@@ -266,7 +266,7 @@ namespace nsoftware.IPWorks {
 			// All SSLCert_* getters and setters act on the descriptor currently held by the
 			// engine. They therefore reflect the most recent SetSSLCert call, or the fields
 			// changed since then.
-			object retVal = handlers.filter.GetCounter().GetAlias();
+			object retVal = handlers.filter.GetCounter().GetNotBefore();
 			return (string)retVal;
 		}
 
@@ -326,7 +326,7 @@ namespace nsoftware.IPWorks {
 		///   This field contains the date on which this certificate expires.
 		/// </summary>
 		public string GetSSLCert_ExpirationDate() {
-			IEnumerable retVal = handlers.filter.GetCounter().GetPrefix();
+			IEnumerable retVal = handlers.filter.GetCounter().GetNotAfter();
 			return (string)retVal;
 		}
 
@@ -360,7 +360,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_Fingerprint() {
 			IEquatable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetEncodingName();
+			retVal = handlers.filter.GetCounter().GetMd5Fingerprint();
 			return (string)retVal;
 		}
 
@@ -708,7 +708,7 @@ namespace nsoftware.IPWorks {
 		///   The MD5 hash of the certificate.
 		/// </summary>
 		public string GetSSLCert_ThumbprintMD5() {
-			IComparable retVal = handlers.filter.GetCounter().GetVersion();
+			IComparable retVal = handlers.filter.GetCounter().GetThumbprintMD5();
 			return (string)retVal;
 		}
 
@@ -716,7 +716,7 @@ namespace nsoftware.IPWorks {
 		///   The SHA-1 hash of the certificate.
 		/// </summary>
 		public string GetSSLCert_ThumbprintSHA1() {
-			object retVal = handlers.filter.GetCounter().GetLocation();
+			object retVal = handlers.filter.GetCounter().GetThumbprintSHA1();
 			return (string)retVal;
 		}
 
@@ -724,7 +724,7 @@ namespace nsoftware.IPWorks {
 		///   The SHA-256 hash of the certificate.
 		/// </summary>
 		public string GetSSLCert_ThumbprintSHA256() {
-			IEnumerable retVal = handlers.filter.GetCounter().GetSummary();
+			IEnumerable retVal = handlers.filter.GetCounter().GetThumbprintSHA256();
 			return retVal as string;
 		}
 
@@ -780,7 +780,7 @@ namespace nsoftware.IPWorks {
 		///   This field contains the X509 Version of this certificate.
 		/// </summary>
 		public string GetSSLCert_Version() {
-			ICloneable retVal = handlers.filter.GetCounter().GetHeaderText();
+			ICloneable retVal = handlers.filter.GetCounter().GetCertificateVersion();
 			return (string)retVal;
 		}
 
