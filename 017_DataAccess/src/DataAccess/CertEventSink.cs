@@ -123,7 +123,7 @@ namespace DataAccess
                     // encoding all agree, or the candidate's subject equals the presented issuer
                     // and the KeyExporter check on both encoded forms succeeds.
                     if (this.MatchesCertificate(A_0, A_1, A_2, A_3, candidate)
-                        || (SmpSessionTable.KeysEqual<string, string>(candidate.GetTableName(), A_2, '\u03EF', '\u0381')
+                        || (SmpSessionTable.KeysEqual<string, string>(candidate.GetSubjectName(), A_2, '\u03EF', '\u0381')
                             && KeyExporter.VerifySignature(new ConnectionDescriptor(A_0).GetEncoded(), candidate.GetEncoded())))
                     {
                         // The first match ends the search. IsReady and a zero status together mark
@@ -329,7 +329,7 @@ namespace DataAccess
         /// </summary>
         private bool MatchesCertificate(byte[] A_0, string A_1, string A_2, string A_3, ConnectionDescriptor A_4)
         {
-            string subject = A_4.GetTableName();
+            string subject = A_4.GetSubjectName();
             string issuer = A_4.GetDescription();
             string serialNumber = A_4.GetSerialNumberHex();
             if (!SmpSessionTable.KeysEqual<string, string>(A_1, subject, '\u022F', '\u0241')

@@ -66,11 +66,6 @@ namespace DataAccess
 			return GetIssuerName();
 		}
 
-		public string GetTableName()
-		{
-			return GetSubjectName();
-		}
-
 		public string GetTitle()
 		{
 			return GetStoreAlias();
@@ -79,11 +74,6 @@ namespace DataAccess
 		public string GetText()
 		{
 			return GetSubjectAltNameText();
-		}
-
-		public string GetSuffix()
-		{
-			return GetSignatureAlgorithm();
 		}
 
 		public string GetAuthor()
@@ -163,16 +153,6 @@ namespace DataAccess
 			SetPrivateKey(encoded);
 		}
 
-		public string GetCatalog()
-		{
-			return GetEnhancedKeyUsage();
-		}
-
-		public void SetValues(string extendedKeyUsage)
-		{
-			SetEnhancedKeyUsage(extendedKeyUsage);
-		}
-
 		/// <summary>
 		/// The private key, when it can be exported.
 		/// </summary>
@@ -195,19 +175,6 @@ namespace DataAccess
 		public string GetFooter()
 		{
 			return GetPemPrimary();
-		}
-
-		/// <summary>
-		/// The public key algorithm.
-		/// </summary>
-		public string GetUri()
-		{
-			return GetKeyAlgorithmName();
-		}
-
-		public void SetMode(string algorithm)
-		{
-			SetKeyAlgorithm(algorithm);
 		}
 
 		/// <summary>
@@ -271,29 +238,6 @@ namespace DataAccess
 		public string GetKey()
 		{
 			return GetDnsNames();
-		}
-
-		/// <summary>
-		/// The key usage, as text and as flags.
-		/// </summary>
-		public string GetFormat()
-		{
-			return GetKeyUsageText();
-		}
-
-		public void SetFilter(string usage)
-		{
-			SetKeyUsageText(usage);
-		}
-
-		public int ComputeChecksum()
-		{
-			return GetKeyUsageBits();
-		}
-
-		public void ApplyFlags(int usageFlags)
-		{
-			SetKeyUsageBits(usageFlags);
 		}
 
 		public ConnectionDescriptor[] GetRecords()

@@ -46,7 +46,7 @@ namespace DataAccess
                 // one chain entry. A single certificate is checked as given.
                 if (chain.CountItems() > 1 && execmodel.ExistsExecutor.ParseOrLength<string>(subjects, 'ɀ', 'ɴ') > 0)
                 {
-                    target = new ConnectionDescriptor(9, subjects, ResponseParser.DecodeStringAlternate(6, 333513044, 'G'), certificate.GetTableName());
+                    target = new ConnectionDescriptor(9, subjects, ResponseParser.DecodeStringAlternate(6, 333513044, 'G'), certificate.GetSubjectName());
                 }
                 int result = certEvents.DispatchCertEvent(target, label, context.Revision);
                 // Result bit 32 (0x20) is cleared only when a lookup key is set and the last of at
@@ -85,7 +85,7 @@ namespace DataAccess
             // is clear. The certificate passes if either its table name or its text matches the
             // context label.
             if (context.IsActive && (context.Revision & 2147483648L) == 0L
-                && !CipherTables.MatchTokenLists(certificate.GetTableName(), context.Label)
+                && !CipherTables.MatchTokenLists(certificate.GetSubjectName(), context.Label)
                 && !CipherTables.MatchKeyword(certificate.GetText(), context.Label))
             {
                 status = 275u;
@@ -94,11 +94,11 @@ namespace DataAccess
 
             // The algorithm check runs only when a title is set, the last segment allows it, and
             // the certificate has a suffix. Otherwise every algorithm is accepted.
-            if (!StringDecoder.IsNullOrEmpty(context.Title) && context.LastSegment.IsTls12() && certificate != null && certificate.GetSuffix() != null)
+            if (!StringDecoder.IsNullOrEmpty(context.Title) && context.LastSegment.IsTls12() && certificate != null && certificate.GetSignatureAlgorithm() != null)
             {
                 // The suffix is upper-cased first so each branch below compares against a single
                 // form.
-                string algorithm = EvdeFen.Functions.UPPER.TrimText<string>(certificate.GetSuffix(), 896, 960);
+                string algorithm = EvdeFen.Functions.UPPER.TrimText<string>(certificate.GetSignatureAlgorithm(), 896, 960);
                 bool accepted = true;
                 if (StringDecoder.IsSameText(algorithm, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 6, 675233750)))
                 {

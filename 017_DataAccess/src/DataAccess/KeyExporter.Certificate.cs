@@ -54,7 +54,7 @@ namespace DataAccess
             }
             else
             {
-                certificate.Content.Issuer.Name = ParseRecord(issuer.GetTableName());
+                certificate.Content.Issuer.Name = ParseRecord(issuer.GetSubjectName());
             }
 
             TokenBlock notBefore = certificate.Content.Validity.NotBefore;

@@ -90,7 +90,7 @@ namespace DataAccess
 				ConnectionDescriptor candidate = (ConnectionDescriptor)candidates.GetValueAt(index);
 				try
 				{
-					if (!SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(candidate.GetTableName()), issuer, 'ŀ', 'Į') || !VerifySignature(current.GetEncoded(), candidate.GetEncoded()))
+					if (!SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(candidate.GetSubjectName()), issuer, 'ŀ', 'Į') || !VerifySignature(current.GetEncoded(), candidate.GetEncoded()))
 					{
 						index++;
 						continue;

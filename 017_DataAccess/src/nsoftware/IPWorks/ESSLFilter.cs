@@ -337,7 +337,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_ExtendedKeyUsage() {
 			IEquatable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetCatalog();
+			retVal = handlers.filter.GetCounter().GetEnhancedKeyUsage();
 			return (string)retVal;
 		}
 
@@ -347,7 +347,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_ExtendedKeyUsage(string extendedKeyUsage) {
 			try {
-				handlers.filter.GetCounter().SetValues(extendedKeyUsage);
+				handlers.filter.GetCounter().SetEnhancedKeyUsage(extendedKeyUsage);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -420,7 +420,7 @@ namespace nsoftware.IPWorks {
 		///   certificate.
 		/// </summary>
 		public string GetSSLCert_PublicKeyAlgorithm() {
-			object retVal = handlers.filter.GetCounter().GetUri();
+			object retVal = handlers.filter.GetCounter().GetKeyAlgorithmName();
 			return retVal as string;
 		}
 
@@ -430,7 +430,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_PublicKeyAlgorithm(string publicKeyAlgorithm) {
 			try {
-				handlers.filter.GetCounter().SetMode(publicKeyAlgorithm);
+				handlers.filter.GetCounter().SetKeyAlgorithm(publicKeyAlgorithm);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -461,7 +461,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_SignatureAlgorithm() {
 			IComparable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetSuffix();
+			retVal = handlers.filter.GetCounter().GetSignatureAlgorithm();
 			return retVal as string;
 		}
 
@@ -678,7 +678,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_Subject() {
 			IEnumerable<char> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetTableName();
+			retVal = handlers.filter.GetCounter().GetSubjectName();
 			return (string)retVal;
 		}
 
@@ -735,7 +735,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_Usage() {
 			IComparable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetFormat();
+			retVal = handlers.filter.GetCounter().GetKeyUsageText();
 			return retVal as string;
 		}
 
@@ -745,7 +745,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_Usage(string usage) {
 			try {
-				handlers.filter.GetCounter().SetFilter(usage);
+				handlers.filter.GetCounter().SetKeyUsageText(usage);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -759,7 +759,7 @@ namespace nsoftware.IPWorks {
 		public int GetSSLCert_UsageFlags() {
 			int retVal;
 			
-			retVal = handlers.filter.GetCounter().ComputeChecksum();
+			retVal = handlers.filter.GetCounter().GetKeyUsageBits();
 			return retVal;
 		}
 
@@ -769,7 +769,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_UsageFlags(int usageFlags) {
 			try {
-				handlers.filter.GetCounter().ApplyFlags(usageFlags);
+				handlers.filter.GetCounter().SetKeyUsageBits(usageFlags);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
