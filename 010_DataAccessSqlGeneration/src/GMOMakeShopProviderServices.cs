@@ -18,8 +18,7 @@ internal sealed class PatternParameter
 		global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
 	public string GetPattern()
 	{
-		var __temp921270 = pattern;
-		return __temp921270;
+		return pattern;
 	}
 	[global::System.Runtime.CompilerServices.MethodImpl(
 		global::System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
@@ -31,20 +30,19 @@ internal sealed class PatternParameter
 	{
 		get
 		{
-			var __temp681870 = base.Value;
-			return __temp681870;
+			return base.Value;
 		}
 		set
 		{
 			// The pattern is applied only when the incoming value is a non-null string and a
 			// pattern is set; anything else, including null, is stored unchanged.
-			var __temp1237056 =
+			var storeAsGiven =
 				!(
 									(!(
 										value == null)
 									& value is string)) 
 									|| string.IsNullOrEmpty(GetPattern());
-			if(!__temp1237056)
+			if(!storeAsGiven)
 			{
 				// The pattern is a composite format string with the raw value as argument {0};
 				// with pattern "%{0}%" and value "abc" the stored value becomes "%abc%".
@@ -73,14 +71,13 @@ internal sealed class PatternParameter
 	{
 		// Value here is the stored value, already formatted if a pattern was applied, so the clone
 		// keeps that text rather than the raw input.
-		var __temp1105181 = new PatternParameter(this.ParameterName, Value);
-		__temp1105181.DbType = this.DbType;
-		__temp1105181.Direction = this.Direction;
+		var clone = new PatternParameter(this.ParameterName, Value);
+		clone.DbType = this.DbType;
+		clone.Direction = this.Direction;
 		// The pattern is copied after construction, so the clone's constructor stores its value
 		// unformatted; the pattern only takes effect on the clone's next Value assignment.
-		__temp1105181.SetPattern(GetPattern());
-		GMOMakeShopParameter p = __temp1105181;
-		return p;
+		clone.SetPattern(GetPattern());
+		return clone;
 	}
 }
 }
