@@ -135,31 +135,31 @@ internal sealed class GMOMakeShopManifest
 	}
 	internal static global::System.Xml.XmlReader OpenManifest()
 	{
-		var __temp790585 = OpenResource("ProviderManifest.xml");
-		return __temp790585;
+		var reader = OpenResource("ProviderManifest.xml");
+		return reader;
 	}
 	protected override global::System.Xml.XmlReader GetDbInformation(string informationType)
 	{
 		global::System.Xml.XmlReader reader;
-		var __temp667941 =
+		var isSchemaDefinition =
 			informationType == "StoreSchemaDefinition";
-		if (__temp667941)
+		if (isSchemaDefinition)
 		{
 			reader = GetStoreSchemaDefinition();
 		}
 		else 
 		{
-			var __temp2 =
+			var isSchemaMapping =
 				informationType == "StoreSchemaMapping";
-			if (__temp2)
+			if (isSchemaMapping)
 			{
 				reader = this.GetStoreSchemaMapping();
 			}
 			else 
 			{
-				var __temp7 = "The provider does not support the information type {0}.";
-				object[] __temp8 = new object[]{informationType};
-				throw new System.Data.Entity.Core.ProviderIncompatibleException(MessageFormatter.Format(__temp7, __temp8));
+				var format = "The provider does not support the information type {0}.";
+				object[] args = new object[]{informationType};
+				throw new System.Data.Entity.Core.ProviderIncompatibleException(MessageFormatter.Format(format, args));
 			}
 		}
 		return reader;
@@ -167,8 +167,8 @@ internal sealed class GMOMakeShopManifest
 	public override global::System.Collections.ObjectModel.ReadOnlyCollection<System.Data.Entity.Core.Metadata.Edm.PrimitiveType> GetStoreTypes()
 	{
 		global::System.Collections.ObjectModel.ReadOnlyCollection<PrimitiveType> result;
-		var __temp1110327 = storeTypes == null;
-		if (__temp1110327)
+		var notCached = storeTypes == null;
+		if (notCached)
 		{
 			// The base list is built once on first call and then reused for the life of the
 			// instance.
@@ -183,19 +183,18 @@ internal sealed class GMOMakeShopManifest
 		// Store type names are lower-cased before lookup, so the mapping keys and case labels
 		// below must all be lower case.
 		string typeName = storeType.EdmType.Name.ToLowerInvariant();
-		var __temp362700 = 
+		var isKnownType = 
 			base.StoreTypeNameToEdmPrimitiveType.ContainsKey(typeName);
 		// Unknown names raise ArgumentException here; names known to the base mapping but missing
 		// from the switch raise NotSupportedException below.
-		if (!__temp362700)
+		if (!isKnownType)
 		{
-			var __temp27 = "The underlying provider does not support the type {0}.";
-			object[] __temp28 = new object[]{typeName};
-			throw new System.ArgumentException(MessageFormatter.Format(__temp27, __temp28));
+			var format = "The underlying provider does not support the type {0}.";
+			object[] args = new object[]{typeName};
+			throw new System.ArgumentException(MessageFormatter.Format(format, args));
 		}
 		PrimitiveType edmPrimitiveType = base.StoreTypeNameToEdmPrimitiveType[ typeName ];
-		string __temp1003787 = typeName;
-		switch(__temp1003787)
+		switch(typeName)
 		{
 			case
 			"binary"
@@ -249,15 +248,15 @@ internal sealed class GMOMakeShopManifest
 			"string"
 			:
 			{
-				var __temp1137278 = TypeUsage.CreateDefaultTypeUsage(edmPrimitiveType);
-				return __temp1137278;
+				var usage = TypeUsage.CreateDefaultTypeUsage(edmPrimitiveType);
+				return usage;
 			}
 			case
 			"decimal"
 			:
 			{
-				var __temp561335 = TypeUsage.CreateDecimalTypeUsage(edmPrimitiveType);
-				return __temp561335;
+				var usage = TypeUsage.CreateDecimalTypeUsage(edmPrimitiveType);
+				return usage;
 			}
 			case
 			"date"
@@ -266,159 +265,159 @@ internal sealed class GMOMakeShopManifest
 			"datetime"
 			:
 			{
-				var __temp416142 =
+				var usage =
 					TypeUsage.CreateDateTimeTypeUsage(edmPrimitiveType,
 					null);
-				return __temp416142;
+				return usage;
 			}
 			case
 			"time"
 			:
 			{
-				var __temp1969075 =
+				var usage =
 					TypeUsage.CreateTimeTypeUsage(edmPrimitiveType,
 					null);
-				return __temp1969075;
+				return usage;
 			}
 			default:
 			{
-				var __temp1557587 = "The underlying provider does not support the type {0}.";
-				object[] __temp1557588 = new object[]{typeName};
-				throw new System.NotSupportedException(MessageFormatter.Format(__temp1557587, __temp1557588));
+				var format = "The underlying provider does not support the type {0}.";
+				object[] args = new object[]{typeName};
+				throw new System.NotSupportedException(MessageFormatter.Format(format, args));
 			}
 		}
 	}
 	public override TypeUsage GetStoreType(TypeUsage edmType)
 	{
 		PrimitiveType primitiveType = (edmType.EdmType as PrimitiveType);
-		var __temp1724805 = primitiveType == null;
-		if (__temp1724805) {
-			var __temp1829871 = "The underlying provider does not support the type {0}.";
-			object[] __temp1829872 = new object[]{edmType};
-			throw new System.ArgumentException(MessageFormatter.Format(__temp1829871, __temp1829872));
+		var isNotPrimitive = primitiveType == null;
+		if (isNotPrimitive) {
+			var format = "The underlying provider does not support the type {0}.";
+			object[] args = new object[]{edmType};
+			throw new System.ArgumentException(MessageFormatter.Format(format, args));
 		}
-		var __temp1932722 = edmType.Facets;
+		var facets = edmType.Facets;
 		switch (primitiveType.PrimitiveTypeKind)
 		{
 		case PrimitiveTypeKind.Boolean :
 		{
-			var __temp1633507 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["boolean"]);
-			return __temp1633507;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["boolean"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Byte :
 		{
-			var __temp2021833 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["byte"]);
-			return __temp2021833;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["byte"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Int16 :
 		{
-			var __temp1219928 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int16"]);
-			return __temp1219928;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int16"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Int32 :
 		{
-			var __temp1741908 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int32"]);
-			return __temp1741908;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int32"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Int64 :
 		{
-			var __temp2035516 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int64"]);
-			return __temp2035516;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["int64"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Double :
 		{
-			var __temp1437687 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["double"]);
-			return __temp1437687;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["double"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Single :
 		{
-			var __temp1267713 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["single"]);
-			return __temp1267713;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["single"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Decimal :
 		{
 			// An extDecimal store type, when the manifest defines one, is preferred over decimal;
 			// either way precision 18 and scale 0 are used.
-			var __temp1170932 =
+			var hasExtDecimal =
 				base.StoreTypeNameToStorePrimitiveType.ContainsKey("extDecimal");
-			if (__temp1170932) {
-				var __temp1770422 =
+			if (hasExtDecimal) {
+				var usage =
 					TypeUsage.CreateDecimalTypeUsage(base.StoreTypeNameToStorePrimitiveType["extDecimal"],
 					18,
 					0);
-				return __temp1770422;
+				return usage;
 			}
 			else {
-				var __temp1362611 =
+				var usage =
 					TypeUsage.CreateDecimalTypeUsage(base.StoreTypeNameToStorePrimitiveType["decimal"],
 					18,
 					0);
-				return __temp1362611;
+				return usage;
 			}
 		}
 		case PrimitiveTypeKind.String :
 		{
 			// Strings map to the string store type as Unicode with variable length.
-			var __temp929495 =
+			var usage =
 				TypeUsage.CreateStringTypeUsage(base.StoreTypeNameToStorePrimitiveType["string"],
 				true,
 				false);
-			return __temp929495;
+			return usage;
 		}
 		case PrimitiveTypeKind.DateTime :
 		{
-			var __temp736712 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["datetime"]);
-			return __temp736712;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["datetime"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Binary :
 		{
-			var __temp661914 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["binary"]);
-			return __temp661914;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["binary"]);
+			return usage;
 		}
 		case PrimitiveTypeKind.Time:
 		{
-			var __temp1747413 = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["time"]);
-			return __temp1747413;
+			var usage = TypeUsage.CreateDefaultTypeUsage(base.StoreTypeNameToStorePrimitiveType["time"]);
+			return usage;
 		}
 		default :
 		{
-			var __temp1637316 = "There is no store type corresponding to the EDM type '{0}' of the primitive type '{1}'.";
-			object[] __temp1637317 = new object[]{edmType,primitiveType.PrimitiveTypeKind};
-			throw new System.NotSupportedException(MessageFormatter.Format(__temp1637316, __temp1637317));
+			var format = "There is no store type corresponding to the EDM type '{0}' of the primitive type '{1}'.";
+			object[] args = new object[]{edmType,primitiveType.PrimitiveTypeKind};
+			throw new System.NotSupportedException(MessageFormatter.Format(format, args));
 		}
 		}
 	}
 	private global::System.Xml.XmlReader GetStoreSchemaMapping()
 	{
-		var __temp485315 =
+		var reader =
 			OpenResource("StoreSchemaMapping.msl");
-		return __temp485315;
+		return reader;
 	}
 	private global::System.Xml.XmlReader GetStoreSchemaDefinition()
 	{
-		var __temp861987 =
+		var reader =
 			OpenResource("StoreSchemaDefinition.ssdl");
-		return __temp861987;
+		return reader;
 	}
 	internal static global::System.Xml.XmlReader OpenResource(string resourceName)
 	{
 		// Resources are looked up by bare name in this assembly; a missing name leaves the stream
 		// null and XmlReader.Create throws.
-		var __temp472190 =
+		var assembly =
 			global::System.Reflection.Assembly.GetExecutingAssembly();
-		var __temp379126 =
-			__temp472190.GetManifestResourceStream(resourceName);
-		var __temp1365253 =
-			global::System.Xml.XmlReader.Create(__temp379126);
-		return __temp1365253;
+		var stream =
+			assembly.GetManifestResourceStream(resourceName);
+		var reader =
+			global::System.Xml.XmlReader.Create(stream);
+		return reader;
 	}
 	public override
 global::System.String NamespaceName
 	{
 		get
 		{
-			string __temp1299370 = "GMOMakeShop";
-			return __temp1299370;
+			string namespaceName = "GMOMakeShop";
+			return namespaceName;
 		}
 	}
 	internal static readonly GMOMakeShopManifest Instance = new GMOMakeShopManifest("GMOMakeShop");
