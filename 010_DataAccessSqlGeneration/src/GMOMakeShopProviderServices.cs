@@ -432,35 +432,35 @@ namespace System.Data.CData.DrabeDex
 		protected override DbCommandDefinition CreateDbCommandDefinition(DbProviderManifest manifest, DbCommandTree commandTree)
 		{
 			DbCommand dbCommand = CreateCommand(manifest, commandTree);
-			DbCommandDefinition __temp1730786 =
+			DbCommandDefinition definition =
 				CreateCommandDefinition(dbCommand);
-			return __temp1730786;
+			return definition;
 		}
 		/// <summary>
 		/// The token is fixed and does not depend on the connection.
 		/// </summary>
 		protected override string GetDbProviderManifestToken(global::System.Data.Common.DbConnection connection)
 		{
-			string __temp1878588 = "GMOMakeShop";
-			return __temp1878588;
+			string token = "GMOMakeShop";
+			return token;
 		}
 		protected override DbProviderManifest GetDbProviderManifest(string versionHint)
 		{
-			var __temp987923 =
+			var manifest =
 				GMOMakeShopManifest.Instance;
-			return __temp987923;
+			return manifest;
 		}
 		public static readonly GMOMakeShopProviderServices Instance = new
 GMOMakeShopProviderServices();
 		public global::System.Data.Common.DbCommand CreateCommand(DbProviderManifest manifest, DbCommandTree commandTree)
 		{
-			var __temp1420476 = manifest == null;
-			if (__temp1420476)
+			var noManifest = manifest == null;
+			if (noManifest)
 			{
 				throw new System.ArgumentNullException(MessageFormatter.Format("Could not create command: The DbProviderManifest input was null.", new object[0]));
 			}
-			var __temp170671 = commandTree == null;
-			if (__temp170671)
+			var noCommandTree = commandTree == null;
+			if (noCommandTree)
 			{
 				throw new System.ArgumentNullException(MessageFormatter.Format("Could not create command: The DbCommandTree input was null.", new object[0]));
 			}
@@ -486,10 +486,10 @@ GMOMakeShopProviderServices();
 			{
 				string patt = p.Key;
 				string ppat = null;
-				var __temp2040204 = 
+				var hasPattern = 
 					vpatterns.ContainsKey(
 						patt);
-				if (__temp2040204)
+				if (hasPattern)
 				{
 					ppat =
 						vpatterns.GetValue(
@@ -505,16 +505,16 @@ GMOMakeShopProviderServices();
 			}
 			// Parameters produced during SQL generation are accepted only for insert, update and
 			// delete trees; any other tree that yields them is rejected.
-			var __temp893555 =
+			var hasGeneratedParameters =
 				parameters != null
 				& 0 < parameters.Count();
-			if (__temp893555)
+			if (hasGeneratedParameters)
 			{
-				var __temp1703957 =
+				var isModification =
 					commandTree is DbInsertCommandTree
 						|| commandTree is DbUpdateCommandTree
 						|| commandTree is DbDeleteCommandTree;
-				if (!__temp1703957)
+				if (!isModification)
 				{
 					throw new InvalidOperationException(MessageFormatter.Format("SQL generation is not available for SELECT statements.", new object[0]));
 				}
@@ -560,10 +560,10 @@ QueryParameter.DIR_INOUT:
 			string valuePattern)
 		{
 			GMOMakeShopParameter param = null;
-			var __temp1985530 =
+			var noPattern =
 				string.IsNullOrEmpty(
 					valuePattern);
-			if (__temp1985530)
+			if (noPattern)
 			{
 				param = new GMOMakeShopParameter();
 			}
@@ -577,8 +577,7 @@ QueryParameter.DIR_INOUT:
 			// string value assigned later.
 			param.Value = value;
 			param.Direction =dir;
-			GMOMakeShopParameter __temp1192357 = param;
-			return __temp1192357;
+			return param;
 		}
 		/// <summary>
 		/// Reads the SQL dialect reported by the service's sys_sqlinfo table once and caches it in
@@ -586,8 +585,8 @@ QueryParameter.DIR_INOUT:
 		/// </summary>
 		public static string GetDialect()
 		{
-			var __temp1016322 = Dialect == null;
-			if (__temp1016322)
+			var notLoaded = Dialect == null;
+			if (notLoaded)
 			{
 				try
 				{
@@ -599,9 +598,9 @@ QueryParameter.DIR_INOUT:
 					con);
 					GMOMakeShopDataReader dr =
 						cmd.ExecuteReader();
-					var __temp1931465 =
+					var hasRow =
 						dr.Read();
-					if (__temp1931465)
+					if (hasRow)
 					{
 						// Only the first row is read; if the query returns no rows, Dialect stays
 						// null and falls through to the empty-string default below.
@@ -611,16 +610,14 @@ QueryParameter.DIR_INOUT:
 					Dialect = null;
 				}
 			}
-			var __temp178684 = Dialect == null;
-			if (__temp178684)
+			var noDialect = Dialect == null;
+			if (noDialect)
 			{
 				// Caching the empty string means a failed or empty lookup is never retried for the
 				// life of the process, since later calls see a non-null Dialect.
 				Dialect = "";
 			}
-			string __temp2011178 =
-				Dialect;
-			return __temp2011178;
+			return Dialect;
 		}
 	}
 }
