@@ -657,32 +657,32 @@ internal sealed class SqlExpressionVisitor
 		// An explicit Table metadata property takes precedence over a DefiningQuery and over the
 		// element type name.
 		string table = MetadataHelper.GetMetadataProperty<string>(entitySet, "Table");
-		var __temp1126369 = !string.IsNullOrEmpty(table);
-		if (__temp1126369)
+		var hasTable = !string.IsNullOrEmpty(table);
+		if (hasTable)
 		{
 			TableName = table;
 		}
 		else
 		{
-			var __temp1458788 = 
+			var definingQuery = 
 				MetadataHelper.GetMetadataProperty<string>(entitySet, "DefiningQuery");
-			var __temp1895982 = 
-				!string.IsNullOrEmpty(__temp1458788);
-			if (__temp1895982)
+			var hasDefiningQuery = 
+				!string.IsNullOrEmpty(definingQuery);
+			if (hasDefiningQuery)
 			{
 				try
 				{
 					global::EvdeFen.Sql.SqlParser parser =
-						global::EvdeFen.Sql.SqlParser.Parse(__temp1458788);
-					var __temp85325 = parser.GetSelect() != null;
-					if (__temp85325)
+						global::EvdeFen.Sql.SqlParser.Parse(definingQuery);
+					var hasSelect = parser.GetSelect() != null;
+					if (hasSelect)
 					{
 						global::EvdeFen.Sql.SqlQueryStatement select = parser.GetSelect();
-						var __temp1408291 = 
+						var isSimpleSelect = 
 							select.GetCriteria() == null
 							& select.GetGroupBy().Size() == 0
 							& select.GetJoins().Size() == 0;
-						if (__temp1408291)
+						if (isSimpleSelect)
 						{
 							// A DefiningQuery is usable only as a plain single-table select with
 							// no criteria, grouping or joins; its table name is then used
@@ -705,10 +705,10 @@ internal sealed class SqlExpressionVisitor
 			{
 				// With neither a Table property nor a DefiningQuery, the element type name is the
 				// table name; if that is empty TableName keeps its previous value.
-				var __temp1631404
+				var noElementTypeName
 					= string.IsNullOrEmpty(
 						entitySet.ElementType.Name);
-				if (!__temp1631404)
+				if (!noElementTypeName)
 				{
 					TableName =
 						entitySet.ElementType.Name;
@@ -725,12 +725,12 @@ internal sealed class SqlExpressionVisitor
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbFilterExpression expression)
 	{
 		expression.Input.Expression.Accept(this);
-		var __temp2
+		var translator
 			= new PredicateTranslator(manifest, ref patterns);
 		// The predicate is translated by a separate visitor that shares this visitor's pattern
 		// map, so value patterns it records reach the caller's map.
 		this.Condition =
-			(SqlConditionNode)expression.Predicate.Accept(__temp2);
+			(SqlConditionNode)expression.Predicate.Accept(translator);
 	}
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbLimitExpression expression)
 	{
@@ -743,22 +743,20 @@ internal sealed class SqlExpressionVisitor
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbGroupByExpression expression)
 	{
 		expression.Input.Expression.Accept(this);
-		foreach(var __temp4 in expression.Aggregates)
+		foreach(var aggregate in expression.Aggregates)
 		{
-			global::System.Data.Entity.Core.Common.CommandTrees.DbAggregate aggregate =
-				__temp4;
-			var __temp5 =
+			var functionAggregate =
 				aggregate as global::System.Data.Entity.Core.Common.CommandTrees.DbFunctionAggregate;
-			var __temp6 =
-				__temp5 != null;
-			if (__temp6)
+			var isFunctionAggregate =
+				functionAggregate != null;
+			if (isFunctionAggregate)
 			{
 				// Only function aggregates named count, in any letter case, set the flag; other
 				// aggregates are ignored here.
-				var __temp712418 =
-					__temp5.Function.Name.ToLower()
+				var isCount =
+					functionAggregate.Function.Name.ToLower()
 				== "count";
-				if (__temp712418)
+				if (isCount)
 				{
 					this.HasCountAggregate = true;
 				}
@@ -795,9 +793,9 @@ internal sealed class SqlExpressionVisitor
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbComparisonExpression expression) {
 	}
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbCrossJoinExpression expression) {
-		foreach(var __temp2 in expression.Inputs)
+		foreach(var input in expression.Inputs)
 		{
-			__temp2.Expression.Accept(this);
+			input.Expression.Accept(this);
 		}
 	}
 	public override void Visit(System.Data.Entity.Core.Common.CommandTrees.DbDerefExpression expression) {
