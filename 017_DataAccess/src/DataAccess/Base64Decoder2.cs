@@ -10,7 +10,7 @@ namespace DataAccess
 
 		private sbyte[] quad = new sbyte[4];
 
-		private int eye = 0;
+		private int quadCount = 0;
 
 		static Base64Decoder2()
 		{
@@ -43,8 +43,8 @@ namespace DataAccess
 			while (position < end)
 			{
 				// Characters are collected until four are held; a shorter group stays in quad and
-				// eye, so the next call continues it.
-				while (eye < 4)
+				// quadCount, so the next call continues it.
+				while (quadCount < 4)
 				{
 					if (position >= end)
 					{
@@ -53,7 +53,7 @@ namespace DataAccess
 					// Bytes of 128 or more and those mapped to -1 are skipped without error.
 					if (data[position] < decodeTableLength && decodeTable[data[position]] >= 0)
 					{
-						quad[eye++] = decodeTable[data[position]];
+						quad[quadCount++] = decodeTable[data[position]];
 					}
 					position++;
 				}
@@ -88,7 +88,7 @@ namespace DataAccess
 					break;
 				}
 				// The next group starts empty.
-				eye = 0;
+				quadCount = 0;
 			}
 			return buffer.ToArray();
 		}
