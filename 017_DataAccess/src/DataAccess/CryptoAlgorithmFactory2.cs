@@ -17,7 +17,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
 
   private static readonly Type hashType3;
 
-  private ArrayList brk;
+  private ArrayList symmetricNames;
 
   private prirolor.DriverInfo.CipherNameList cipherNames;
 
@@ -28,7 +28,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
     this.cipherNames.Names = new ArrayList();
     this.CachedKeyed = new ArrayList();
     this.CachedRandom = new ArrayList();
-    brk = new ArrayList();
+    symmetricNames = new ArrayList();
     MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(7, 851927038, '\u0095'), 217, 232);
     MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedSymmetric, ResponseParser.DecodeStringFromTable(2, 851927029, '6'), 716, 765);
     MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.CachedHashes, TDS.Core.TDS_Token.DecodeCachedString(typeof(MelmeTro.Formatters.round), 1, 1094184771), 137, 184);
@@ -46,10 +46,10 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
     // build.
     if (symmetricType != null)
     {
-      MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.brk, MelmeTro.Formatters.toitalic.Ⴃ(991527726, '-', 7), 990, 1007);
+      MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.symmetricNames, MelmeTro.Formatters.toitalic.Ⴃ(991527726, '-', 7), 990, 1007);
     }
-    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.brk, StringResolver.DecodeString(7L, null, 994136100, 0), 76, 125);
-    this.brk.Add(StringResolver.DecodeString(1L, null, 994136102, 5));
+    MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.symmetricNames, StringResolver.DecodeString(7L, null, 994136100, 0), 76, 125);
+    this.symmetricNames.Add(StringResolver.DecodeString(1L, null, 994136102, 5));
     // Cipher names start as a copy of the hash names taken at this point; entries added to the
     // hash list after this line would not appear here.
     this.cipherNames.Names.AddRange(this.CachedHashes);
@@ -86,7 +86,7 @@ internal sealed class CryptoAlgorithmFactory2 : CryptoFactory {
   }
 
   public override IList GetSymmetricNames() {
-    return this.brk;
+    return this.symmetricNames;
   }
 
   /// <summary>
