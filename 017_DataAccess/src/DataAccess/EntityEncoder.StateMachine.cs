@@ -44,7 +44,6 @@ namespace DataAccess
 		internal string FilePath { get { return hostName; } }
 		internal string BaseDirectory { get { return tableName; } }
 		internal string Location { get { return tableName; } }
-		internal string bos { get { return tableName; } }
 
 		public EntityEncoder(object listener, object owner) : base(owner)
 		{

@@ -97,7 +97,7 @@ namespace DataAccess
                 jdlbuffer.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 7, 'T', 278979842)).Append(jdlflag == 1 ? ReturnValueCommand.DecodeTableEntry(1079452920, 3, 1, 9L) : TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.Module), 1, 1094166850)).Append(ResponseParser.DecodeStringFromTable(7, 851947728, 'Ä'));
             }
             jdlbuffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(RawPayloadResponse), 1, 1094168026));
-            CommandBase2 retVal = new QueryBuilder(GetResultText(), ConfigParser.NormalizeName2(node.navigator.bos));
+            CommandBase2 retVal = new QueryBuilder(GetResultText(), ConfigParser.NormalizeName2(node.navigator.tableName));
             // The builder is kept in the holder so that GetEntry returns this same instance later.
             holder.Ⴃ = (QueryBuilder)retVal;
             QueryBuilder builder = holder.Ⴃ;
