@@ -8,7 +8,7 @@ namespace DataAccess
 		/// </summary>
 		internal struct ShaContext
 		{
-			internal uint dkc;
+			internal uint bitCountLow;
 
 			internal bool initialized;
 

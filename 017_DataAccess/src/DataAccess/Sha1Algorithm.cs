@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 namespace DataAccess {
   /// <summary>
   /// SHA-1 over 64-byte blocks; the total bit length is kept as two 32-bit halves, the low half in
-  /// context.dkc and the high half in bitCountHigh.
+  /// context.bitCountLow and the high half in bitCountHigh.
   /// </summary>
   internal sealed class Sha1Algorithm : HashAlgorithm {
     static uint[] roundConstants;
@@ -21,7 +21,7 @@ namespace DataAccess {
       bufferLength = 0x0;
       buffer = new byte[0x40];
       bitCountHigh = 0x0;
-      context.dkc = 0x0;
+      context.bitCountLow = 0x0;
       context.initialized = false;
       context.schedule = new uint[0x50];
       HashSizeValue = 0xa0;
@@ -44,7 +44,7 @@ namespace DataAccess {
       }
 
       copy.bitCountHigh = bitCountHigh;
-      copy.context.dkc = context.dkc;
+      copy.context.bitCountLow = context.bitCountLow;
       copy.context.initialized = context.initialized;
       for (int i = 0x0; i < context.schedule.Length; i++) {
         copy.context.schedule[i] = context.schedule[i];
@@ -54,7 +54,7 @@ namespace DataAccess {
     }
 
     public override void Initialize() {
-      context.dkc = 0x0;
+      context.bitCountLow = 0x0;
       bitCountHigh = 0x0;
       bufferLength = 0x0;
       state[0x0] = 0x67452301;
@@ -72,7 +72,7 @@ namespace DataAccess {
           buffer[i] = 0x0;
         }
 
-        context.dkc = 0x0;
+        context.bitCountLow = 0x0;
         bitCountHigh = 0x0;
         context.initialized = true;
       }
@@ -97,8 +97,8 @@ namespace DataAccess {
         bufferLength += length;
         // Length is counted in bits, so 10 bytes add 80; unsigned wraparound below the previous
         // value signals a carry into the high half.
-        uint bitCount = context.dkc + (uint) (length * 0x8);
-        if (bitCount < context.dkc) {
+        uint bitCount = context.bitCountLow + (uint) (length * 0x8);
+        if (bitCount < context.bitCountLow) {
           bitCountHigh++;
           // If the high half wraps as well, the total exceeds 2^64 bits and the rest of the input
           // is dropped.
@@ -107,7 +107,7 @@ namespace DataAccess {
           }
         }
 
-        context.dkc = bitCount;
+        context.bitCountLow = bitCount;
         // A block is compressed only once the buffer is full, so a partial block waits for later
         // calls or for padding.
         if (bufferLength == 0x40) {
@@ -211,10 +211,10 @@ namespace DataAccess {
       buffer[0x39] = (byte) (bitCountHigh >> 0x10);
       buffer[0x3a] = (byte) (bitCountHigh >> 0x8);
       buffer[0x3b] = (byte) bitCountHigh;
-      buffer[0x3c] = (byte) (context.dkc >> 0x18);
-      buffer[0x3d] = (byte) (context.dkc >> 0x10);
-      buffer[0x3e] = (byte) (context.dkc >> 0x8);
-      buffer[0x3f] = (byte) context.dkc;
+      buffer[0x3c] = (byte) (context.bitCountLow >> 0x18);
+      buffer[0x3d] = (byte) (context.bitCountLow >> 0x10);
+      buffer[0x3e] = (byte) (context.bitCountLow >> 0x8);
+      buffer[0x3f] = (byte) context.bitCountLow;
       ProcessBlock();
     }
 
