@@ -15,7 +15,7 @@ namespace DataAccess
 			frame = new ObjectStack.Frame();
 			frame.waitHelper = null;
 			input = null;
-			frame.bfu = null;
+			frame.streamReader = null;
 		}
 
 		protected internal override bool DecodeStep()
@@ -34,8 +34,8 @@ namespace DataAccess
 							return false;
 						}
 
-						frame.bfu = new ItemStreamReader(bitReader, input);
-						frame.waitHelper = new WaitHelper((MelmeTro.core.j2cs.CoreStream)frame.bfu);
+						frame.streamReader = new ItemStreamReader(bitReader, input);
+						frame.waitHelper = new WaitHelper((MelmeTro.core.j2cs.CoreStream)frame.streamReader);
 						frame.waitHelper.ႠႷ();
 						blockState = 1;
 						break;

@@ -111,7 +111,7 @@ namespace DataAccess
 
             internal WaitHelper waitHelper;
 
-            internal ItemStreamReader bfu;
+            internal ItemStreamReader streamReader;
 
             internal Frame()
             {
