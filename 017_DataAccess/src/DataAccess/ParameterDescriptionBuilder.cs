@@ -20,12 +20,12 @@ internal sealed class ParameterDescriptionBuilder {
   	parameters = values;
   }
 
-	private MelmeTro.core.j2cs.ByteBuffer crh = new MelmeTro.core.j2cs.ByteBuffer();
+	private MelmeTro.core.j2cs.ByteBuffer buffer = new MelmeTro.core.j2cs.ByteBuffer();
 
   public System.String BuildDescription() {
     // The buffer is shared by both builders and reset on entry, so text from an earlier call never
     // leaks into this one.
-    crh.SetLength(0);
+    buffer.SetLength(0);
   
     // With no parameters set, the description is built from an empty buffer.
     if (parameters != null) {
@@ -34,34 +34,34 @@ internal sealed class ParameterDescriptionBuilder {
       	parameter = parameters[i];
       	// A separator goes in only once the buffer holds text, so the first parameter has none
       	// before it.
-      	if (crh.Length > 0) {
-      		crh.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'ê'));
+      	if (buffer.Length > 0) {
+      		buffer.Append(ResponseParser.DecodeStringAlternate(2, 333517660, 'ê'));
       	}
       	// Direction codes 1, 2 and 4 each get their own prefix; any other code, including 0, falls
       	// through to the default prefix.
       	if (((EvdeFen.Sql.SpParameterInfo)parameter).GetParamType() == 1) {
-      		crh.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.SQLiteClient.SqliteBusyException), 4, 1094136705));
+      		buffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.SQLiteClient.SqliteBusyException), 4, 1094136705));
       	} else if ((parameter as EvdeFen.Sql.SpParameterInfo).GetParamType() == 2) {
-      		crh.Append(MelmeTro.Formatters.toitalic.Ⴃ(991494500, 'ä', 2));
+      		buffer.Append(MelmeTro.Formatters.toitalic.Ⴃ(991494500, 'ä', 2));
       	} else if ((parameter as EvdeFen.Sql.SpParameterInfo).GetParamType() == 4) {
-      		crh.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(StringLookup), 5, 1094136704));
+      		buffer.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(StringLookup), 5, 1094136704));
       	} else {
-      		crh.Append(StringResolver.DecodeString(1L, null, 994085266, 8));
+      		buffer.Append(StringResolver.DecodeString(1L, null, 994085266, 8));
       	}
-      	crh.Append(((EvdeFen.Sql.SpParameterInfo)parameter).GetParameterName()).Append(ReturnValueCommand.DecodeTableEntry(1079453764, 14, 3, 12L)).Append(MySqlValueConverter.BuildDisplayString(((EvdeFen.Sql.SpParameterInfo)parameter).GetDataType(), (parameter as EvdeFen.Sql.SpParameterInfo).GetColumnSize(), true));
+      	buffer.Append(((EvdeFen.Sql.SpParameterInfo)parameter).GetParameterName()).Append(ReturnValueCommand.DecodeTableEntry(1079453764, 14, 3, 12L)).Append(MySqlValueConverter.BuildDisplayString(((EvdeFen.Sql.SpParameterInfo)parameter).GetDataType(), (parameter as EvdeFen.Sql.SpParameterInfo).GetColumnSize(), true));
       }
     }
   
-    return ValueConverter.GetValueOr<object>(crh, 407, 'Ơ') as string;
+    return ValueConverter.GetValueOr<object>(buffer, 407, 'Ơ') as string;
   }
 
   public System.String BuildSummary() {
     // The description is captured before the buffer is cleared again, because both methods write
     // into the same buffer.
     System.String description = BuildDescription();
-    crh.SetLength(0);
-    crh.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '\u000E', 278938609)).Append(procedureKeyword).Append(ReturnValueCommand.DecodeTableEntry(1079322657, 4, 3, 3L)).Append(procedureName).Append(StringResolver.DecodeString(7L, null, 994085268, 5)).Append(description).Append(MelmeTro.core.ConnectionOption.DecodeString(10, 1116023039, 5)).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.BtCursor), 4, 1094136763)).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(DaemonDataSourceFactory.ResolveName('h', 8, 1485120483, typeof(ParameterTypeMarker))).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(ResponseParser.DecodeStringAlternate(6, 333530283, 'ß'));
-    return (string)ValueConverter.GetValueOr<object>(crh, 300, 'ě');
+    buffer.SetLength(0);
+    buffer.Append(MelmeTro.core.MIMEPart.Ⴃ(null, 6, '\u000E', 278938609)).Append(procedureKeyword).Append(ReturnValueCommand.DecodeTableEntry(1079322657, 4, 3, 3L)).Append(procedureName).Append(StringResolver.DecodeString(7L, null, 994085268, 5)).Append(description).Append(MelmeTro.core.ConnectionOption.DecodeString(10, 1116023039, 5)).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.BtCursor), 4, 1094136763)).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(DaemonDataSourceFactory.ResolveName('h', 8, 1485120483, typeof(ParameterTypeMarker))).Append(MelmeTro.core.Utilities.SYS_LINESEPARATOR).Append(ResponseParser.DecodeStringAlternate(6, 333530283, 'ß'));
+    return (string)ValueConverter.GetValueOr<object>(buffer, 300, 'ě');
   }
 	static ParameterDescriptionBuilder() {
 		QueryNormalizer2.RegisterResourceResolver();
