@@ -5,6 +5,6 @@ namespace DataAccess
 		/// <summary>
 		/// The exec-model data access used while the first prepare pass is open, created once.
 		/// </summary>
-		private EvdeFen.Sql.IDataAccess ait;
+		private EvdeFen.Sql.IDataAccess _execModelDataAccess;
 	}
 }

@@ -162,11 +162,11 @@ namespace DataAccess
         {
             if (_context.IsOpen)
             {
-                if (ait == null)
+                if (_execModelDataAccess == null)
                 {
-                    ait = CreateDataAccess(true);
+                    _execModelDataAccess = CreateDataAccess(true);
                 }
-                return ait;
+                return _execModelDataAccess;
             }
             if (_context.DataAccess == null)
             {
