@@ -12,25 +12,25 @@ namespace DataAccess {
     /// </summary>
     internal sealed class RowFilterBuilder  {
         private ColumnInfo[] cacheColumns = null;
-        private RequestHandler.ColumnHolder csi = new RequestHandler.ColumnHolder();
+        private RequestHandler.ColumnHolder baseColumns = new RequestHandler.ColumnHolder();
 
         public RowFilterBuilder(ColumnInfo[] cache_cols, ColumnInfo[] base_cols) {
             cacheColumns = cache_cols;
 
             // Set the column list to the base table columns
-            csi.ColumnInfos = base_cols;
+            baseColumns.ColumnInfos = base_cols;
 
             // column_index stores the index of the cached column in the base table column array.
-            csi.Ordinals = new int[cache_cols.Length];
+            baseColumns.Ordinals = new int[cache_cols.Length];
             // Every cached column must exist in the base columns, matched case-insensitively; a
             // missing one throws here rather than giving a filter with a gap.
             for (int i = 0; i < cacheColumns.Length; i++) {
                 ColumnInfo cacheCol = ((ColumnInfo)cacheColumns[i]);
-                int idx = FindColumnIndex(csi.ColumnInfos, cacheCol.GetColumnName());
+                int idx = FindColumnIndex(baseColumns.ColumnInfos, cacheCol.GetColumnName());
                 if (idx == -1) {
                     throw new Exception("Invalid cache column");
                 }
-                csi.Ordinals[i] = idx;
+                baseColumns.Ordinals[i] = idx;
             }
 
         }
@@ -38,9 +38,9 @@ namespace DataAccess {
     
         public ExpressionSource BuildCriteria(object[] row) {
             SqlExpression sc = null;
-            for (int i = 0; i < csi.Ordinals.Length; i++) {
+            for (int i = 0; i < baseColumns.Ordinals.Length; i++) {
                 ColumnInfo cacheCol = (ColumnInfo)cacheColumns[i];
-                int index = csi.Ordinals[i];
+                int index = baseColumns.Ordinals[i];
                 // The constructor never stores -1, so this skip only matters if Ordinals is
                 // changed afterwards.
                 if (index == -1) {
