@@ -189,17 +189,17 @@ namespace DataAccess {
          return result as TdsPacketWriter;
       }
    } internal sealed class UseDatabaseHandler : DaemonCommand {
-      private execmodel.BaseOperator.OperatorState css = new execmodel.BaseOperator.OperatorState();
+      private execmodel.BaseOperator.OperatorState hostHolder = new execmodel.BaseOperator.OperatorState();
 
-      public UseDatabaseHandler(TdsPacketWriter rvRsp, IDaemonHost css, MelmeTro.core.IDaemonLogger logger) : base(rvRsp, logger) {
-         this.css.host = css;
+      public UseDatabaseHandler(TdsPacketWriter rvRsp, IDaemonHost daemonHost, MelmeTro.core.IDaemonLogger logger) : base(rvRsp, logger) {
+         this.hostHolder.host = daemonHost;
       }
 
       public override TdsPacketWriter Execute(EvdeFen.Sql.SqlParser vq, object[] args) {
          IdentifierStatement sql = (TokenStatement)vq.GetStatement();
          object name = sql.GetIdentifier();
 
-         object session = this.css.host.GetSettings().Daemon.GetSession(this.css.host.GetSettings().ConnectionId);
+         object session = this.hostHolder.host.GetSettings().Daemon.GetSession(this.hostHolder.host.GetSettings().ConnectionId);
          // The session is asked to switch catalogs; the current catalog name is only updated when
          // the switch succeeds.
          bool selected = (session as MelmeTro.core.SessionBase).TrySetSelectDatabase((String) name);
@@ -207,15 +207,15 @@ namespace DataAccess {
             string message = MelmeTro.core.ConnectionOption.DecodeString(0, 1116058497, 8);
             LogAndExecute(Remote.Common.RemoteExceptions.LocalizedMessage(message, new Object[] {
                name as string
-            }), this.css.host);
+            }), this.hostHolder.host);
          } else {
-            this.css.host.GetSettings().DatabaseName = (string) name;
+            this.hostHolder.host.GetSettings().DatabaseName = (string) name;
          }
          // A DONE token is written whether or not the switch succeeded, so the client always
          // receives a completed response.
          var writer = new TDS.Core.TDSWriter();
-         TDS.Core.TDSProtocol.WriteDONE(writer, this.css.host.GetSettings().Uptime, 2, 0, 0L);
-         RawPayloadResponse response = new RawPayloadResponse((int)this.css.host.GetSettings().PacketSize, (short)4, this.css.host.GetSettings().SessionId, this.css.host.GetWriter(), writer.GetBytes());
+         TDS.Core.TDSProtocol.WriteDONE(writer, this.hostHolder.host.GetSettings().Uptime, 2, 0, 0L);
+         RawPayloadResponse response = new RawPayloadResponse((int)this.hostHolder.host.GetSettings().PacketSize, (short)4, this.hostHolder.host.GetSettings().SessionId, this.hostHolder.host.GetWriter(), writer.GetBytes());
          return response;
       }
    }
