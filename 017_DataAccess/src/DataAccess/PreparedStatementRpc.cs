@@ -7,10 +7,10 @@ namespace DataAccess
 {
 	internal sealed class PreparedStatementRpc: TdsCommandHandler
 	{
-		private TdsPacketWriter ns;
+		private TdsPacketWriter writer;
 		public PreparedStatementRpc(IDaemonHost rClient, TdsPacketWriter clt, IDaemonLogger logger): base (rClient, System.Convert.ToInt16(8), logger)
 		{
-			ns = clt;
+			writer = clt;
         }
 
 		static PreparedStatementRpc()
@@ -25,21 +25,21 @@ namespace DataAccess
 			{
 				// A missing or wrongly typed handle is reported to the client as an error and the
 				// writer is returned with no execution attempted.
-				ExecuteAndReport(Utilities.FormatString(TDSErrors.ERR_NO_PREPARED_STATEMENT, new string[] { SubExpressionWrapper.ToText<object>(pd[0].Value, '¥', 230) }), Session, ns);
-				return ns;
+				ExecuteAndReport(Utilities.FormatString(TDSErrors.ERR_NO_PREPARED_STATEMENT, new string[] { SubExpressionWrapper.ToText<object>(pd[0].Value, '¥', 230) }), Session, writer);
+				return writer;
 			}
 
 			try
 			{
                 // Execution failures are written to the same writer as an error rather than
                 // thrown, so the client always receives a response.
-                tmpcmd.QueryHandler.Execute(pd, ns);
+                tmpcmd.QueryHandler.Execute(pd, writer);
             }
 			catch (Exception ex)
 			{
-                ReportError(ex, Session, ns);
+                ReportError(ex, Session, writer);
 			}
-			return ns;
+			return writer;
 		}
 
 		internal sealed class RpcOptions
