@@ -33,9 +33,9 @@ namespace DataAccess
 
 			internal int count;
 
-			internal ConnectionDescriptor start;
+			internal ConnectionDescriptor outputDescriptor;
 
-			internal ConnectionDescriptor end;
+			internal ConnectionDescriptor inputDescriptor;
 
 			internal ItemList mode;
 

@@ -44,22 +44,22 @@ namespace DataAccess
 
 			public ConnectionDescriptor GetBaseText()
 			{
-				return options.start as ConnectionDescriptor;
+				return options.outputDescriptor as ConnectionDescriptor;
 			}
 
 			public void SetOutputStream(ConnectionDescriptor descriptor)
 			{
-				options.start = descriptor;
+				options.outputDescriptor = descriptor;
 			}
 
 			public ConnectionDescriptor GetTarget()
 			{
-				return options.end as ConnectionDescriptor;
+				return options.inputDescriptor as ConnectionDescriptor;
 			}
 
 			public void SetInputStream(ConnectionDescriptor descriptor)
 			{
-				options.end = descriptor;
+				options.inputDescriptor = descriptor;
 			}
 
 			public byte[] GetFlag()
@@ -371,9 +371,9 @@ namespace DataAccess
 				// derived from them and the full slice restored afterwards.
 				int progressStart = ((OptionParser)this).GetFlag();
 				int progressEnd = ((OptionParser)this).OnReset();
-				if (options.start == null)
+				if (options.outputDescriptor == null)
 				{
-					options.start = new ConnectionDescriptor();
+					options.outputDescriptor = new ConnectionDescriptor();
 				}
 				ConnectionDescriptor descriptor = new ConnectionDescriptor();
 				options.name.Render(true);
@@ -387,7 +387,7 @@ namespace DataAccess
 				// verification.
 				if (options.name.Writer.IsMatched)
 				{
-					options.start = descriptor;
+					options.outputDescriptor = descriptor;
 				}
 				((OptionParser)this).ForwardOptionTwo(ResponseParser.DecodeStringAlternate(0, 333563708, '!'));
 				FireSignatureInfo(GetRecordText(), options.name.Writer.IsMatched);
@@ -523,12 +523,12 @@ namespace DataAccess
 			/// </summary>
 			private void LoadTargetData()
 			{
-				if (options.end == null)
+				if (options.inputDescriptor == null)
 				{
 					return;
 				}
 				ByteBuffer6 data = new ByteBuffer6();
-				data.SetBytes(options.end.BuildPayload(false));
+				data.SetBytes(options.inputDescriptor.BuildPayload(false));
 				data.ReplaceToken(DaemonDataSourceFactory.ResolveName('¯', 3, 1485138189, typeof(MelmeTro.core.BulkWriteOptions)), ResponseParser.DecodeStringAlternate(7, 333513045, '\u009A'));
 				// The payload goes into the primary slot only when the attribute is present.
 				// Otherwise it goes into the secondary slot, so only one of the two is set on each
@@ -551,7 +551,7 @@ namespace DataAccess
 				SetVerbose(true);
 				((OptionParser)session).SetTarget(((OptionParser)this).GetTarget());
 				session.CopyStateFrom(this);
-				session.Initialize(this, options.buffer.GetText(), sessionFlags, base.GetPathText(), base.GetFlag(), options.name, options.end, byteWriter);
+				session.Initialize(this, options.buffer.GetText(), sessionFlags, base.GetPathText(), base.GetFlag(), options.name, options.inputDescriptor, byteWriter);
 			}
 
 			static ProtocolSession4()
