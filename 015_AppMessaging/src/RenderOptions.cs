@@ -5,21 +5,21 @@ namespace App.Messaging {
 	/// </summary>
 	internal class RenderOptions {
 
-		public string host;
-		public string domain;
-		public string folder;
-        public string root;
-        public string credential;
-        public string secret;
-        public string identity;
-        public string label;
-        public string category;
-        public string extra;
-        public string alias;
+		public string source;
+		public string category;
+		public string description;
         public string title;
-        public string prefix;
+        public string filter;
+        public string format;
+        public string cookie;
+        public string charset;
+        public string mimeType;
+        public string proxyHeader;
+        public string origin;
+        public string tag;
+        public string label;
         public string note;
-        public int retries = -1;
+        public int limit = -1;
 		public int timeoutSeconds= 60;
 		public int attempts = -1;
 

@@ -196,45 +196,45 @@ namespace App.Messaging {
 		public void ApplyOptions(RenderOptions options) {
 			RequestContext context=((CallFacade)(object)Executor).GetContext();
 			RequestOptions requestOptions=new RequestOptions();
-			// The header options are added only when options.host is set; the other fields are copied
+			// The header options are added only when options.source is set; the other fields are copied
 			// one by one, and null values leave the existing response state unchanged.
-			if (options.host != null) {
-				requestOptions.Limit=options.retries;
-				requestOptions.Category=options.domain;
-				requestOptions.Description=options.folder;
-				requestOptions.Source=options.host;
+			if (options.source != null) {
+				requestOptions.Limit=options.limit;
+				requestOptions.Category=options.category;
+				requestOptions.Description=options.description;
+				requestOptions.Source=options.source;
 				requestOptions.Timeout=options.timeoutSeconds;
-				requestOptions.Title=options.root;
-				requestOptions.Filter=options.credential;
-				requestOptions.Format=options.secret;
+				requestOptions.Title=options.title;
+				requestOptions.Filter=options.filter;
+				requestOptions.Format=options.format;
 				context.AddHeader(requestOptions);
 			}
-			if (options.identity != null) {
-				context.responseState.Cookie=options.identity;
+			if (options.cookie != null) {
+				context.responseState.Cookie=options.cookie;
+			}
+
+			if (options.charset != null) {
+				context.responseState.Charset=options.charset;
+			}
+
+			if (options.mimeType != null) {
+				context.responseState.MimeType=options.mimeType;
+			}
+
+			if (options.proxyHeader != null) {
+				context.responseState.ProxyHeader=options.proxyHeader;
+			}
+
+			if (options.origin != null) {
+				context.responseState.Origin=options.origin;
+			}
+
+			if (options.tag != null) {
+				context.responseState.Tag=options.tag;
 			}
 
 			if (options.label != null) {
-				context.responseState.Charset=options.label;
-			}
-
-			if (options.category != null) {
-				context.responseState.MimeType=options.category;
-			}
-
-			if (options.extra != null) {
-				context.responseState.ProxyHeader=options.extra;
-			}
-
-			if (options.alias != null) {
-				context.responseState.Origin=options.alias;
-			}
-
-			if (options.title != null) {
-				context.responseState.Tag=options.title;
-			}
-
-			if (options.prefix != null) {
-				context.responseState.Label=options.prefix;
+				context.responseState.Label=options.label;
 			}
 
 			if (options.note != null) {
