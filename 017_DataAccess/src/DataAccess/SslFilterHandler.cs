@@ -25,14 +25,14 @@ namespace DataAccess
 
 		private readonly ESSLFilter filter;
 
-		private EvdeFen.Functions.JSON_MAX.SslFilterState cra = new EvdeFen.Functions.JSON_MAX.SslFilterState
+		private EvdeFen.Functions.JSON_MAX.SslFilterState sslState = new EvdeFen.Functions.JSON_MAX.SslFilterState
 		{
 			Phase = SslPhase.None
 		};
 
 		public SslFilterHandler(MySqlSession session, AbstractDaemon daemon)
 		{
-			cra.Session = session;
+			sslState.Session = session;
 			filter = new ESSLFilter(this, this);
 			// Acts as the server and does not ask clients for certificates.
 			filter.SetIsClient(false);
@@ -50,8 +50,8 @@ namespace DataAccess
 			{
 				filter.Config(ECertMgr.Ⴍ(15, 2, 675244355));
 			}
-			cra.Daemon = (AbstractDaemon)daemon;
-			cra.Phase = SslPhase.None;
+			sslState.Daemon = (AbstractDaemon)daemon;
+			sslState.Phase = SslPhase.None;
 		}
 
 		static SslFilterHandler()
@@ -62,7 +62,7 @@ namespace DataAccess
 		public void StartSSL()
 		{
 			filter.StartSSL();
-			cra.Phase = SslPhase.Started;
+			sslState.Phase = SslPhase.Started;
 		}
 
 		public void SetPlainData(byte[] data, int offset, int length)
@@ -70,58 +70,58 @@ namespace DataAccess
 			// Outgoing plain data is sent through the filter only once the handshake is done and
 			// is written straight to the session before StartSSL. During the handshake it is
 			// dropped.
-			if (cra.Phase == SslPhase.Established)
+			if (sslState.Phase == SslPhase.Established)
 			{
 				filter.SendData(data, offset, length, 1);
 			}
-			else if (cra.Phase == SslPhase.None)
+			else if (sslState.Phase == SslPhase.None)
 			{
-				cra.Session.WriteWithBuffer(data, offset, length, 1);
+				sslState.Session.WriteWithBuffer(data, offset, length, 1);
 			}
 		}
 
 		public void SetEncryptData(byte[] data, int offset, int length)
 		{
-			if (cra.Phase == SslPhase.Started)
+			if (sslState.Phase == SslPhase.Started)
 			{
 				// Each handshake call is wrapped in a transitional phase, so callbacks raised
 				// inside SSLDataIn see that phase. Exactly two incoming chunks move Started to
 				// Established.
-				cra.Phase = SslPhase.ReadingHello;
+				sslState.Phase = SslPhase.ReadingHello;
 				filter.SSLDataIn(data, offset, length);
-				cra.Phase = SslPhase.HelloRead;
+				sslState.Phase = SslPhase.HelloRead;
 			}
-			else if (cra.Phase == SslPhase.HelloRead)
+			else if (sslState.Phase == SslPhase.HelloRead)
 			{
-				cra.Phase = SslPhase.ReadingFinished;
+				sslState.Phase = SslPhase.ReadingFinished;
 				filter.SSLDataIn(data, offset, length);
-				cra.Phase = SslPhase.Established;
+				sslState.Phase = SslPhase.Established;
 			}
-			else if (cra.Phase == SslPhase.Established)
+			else if (sslState.Phase == SslPhase.Established)
 			{
 				filter.SSLDataIn(data, offset, length);
 			}
-			else if (cra.Phase == SslPhase.None)
+			else if (sslState.Phase == SslPhase.None)
 			{
 				// Before StartSSL, incoming bytes go to the decrypt receiver unchanged, so
 				// SetDecryptReceiver must be called first.
-				cra.Receiver.Write(data, offset, length);
+				sslState.Receiver.Write(data, offset, length);
 			}
 		}
 
 		public void SetDecryptReceiver(ITlsDecryptReceiver oDecryptRecevier)
 		{
-			cra.Receiver = oDecryptRecevier;
+			sslState.Receiver = oDecryptRecevier;
 		}
 
 		public void FireDataIn(byte[] dataInB, int dataInI, int dataInL)
 		{
-			cra.Receiver.Write(dataInB, dataInI, dataInL);
+			sslState.Receiver.Write(dataInB, dataInI, dataInL);
 		}
 
 		public void FireError(int errorCode, string description)
 		{
-			cra.Daemon.ForwardRequest(((SocketSession)cra.Session).UpdateTimeout(), errorCode, description);
+			sslState.Daemon.ForwardRequest(((SocketSession)sslState.Session).UpdateTimeout(), errorCode, description);
 		}
 
 		public void FireSSLClientAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)
@@ -137,7 +137,7 @@ namespace DataAccess
 			try
 			{
 				// Encrypted output from the filter goes straight onto the session socket.
-				cra.Session.WriteWithBuffer(dataOutB, dataOutI, dataOutL, 1);
+				sslState.Session.WriteWithBuffer(dataOutB, dataOutI, dataOutL, 1);
 			}
 			catch (Exception)
 			{
@@ -155,7 +155,7 @@ namespace DataAccess
 
 		public void FireSSLStatus(string statusMessage)
 		{
-			cra.Daemon.ForwardMessage(((SocketSession)cra.Session).UpdateTimeout(), statusMessage);
+			sslState.Daemon.ForwardMessage(((SocketSession)sslState.Session).UpdateTimeout(), statusMessage);
 		}
 
 		internal static bool AreDecimalsEqual(decimal current, decimal val, short flag, int shift)
