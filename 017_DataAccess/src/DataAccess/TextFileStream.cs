@@ -16,14 +16,14 @@ namespace DataAccess
 		// The file name as given (with its run of '?' for the part number) and the number of the
 		// next part.
 		private string fileNamePattern;
-		private int ayb;
+		private int partNumber;
 
 		public TextFileStream(string fileName)
 		{
 			handle = new MelmeTro.Formatters.toitalic.StreamHandle();
 			fileNamePattern = "";
 			multiPart = false;
-			ayb = 0;
+			partNumber = 0;
 			fileNamePattern = fileName;
 			this.OpenPart(fileName);
 		}
@@ -58,8 +58,8 @@ namespace DataAccess
 					}
 					width++;
 				}
-				string number = SubExpressionWrapper.ToText<object>((object)ayb, '˟', 668) as string;
-				// Pads the number on the left up to the run width, e.g. width 3 and ayb 7 give
+				string number = SubExpressionWrapper.ToText<object>((object)partNumber, '˟', 668) as string;
+				// Pads the number on the left up to the run width, e.g. width 3 and partNumber 7 give
 				// "007". A number wider than the run is kept whole, not cut.
 				while (width > execmodel.ExistsExecutor.ParseOrLength<string>(number, 'Ř', 'Ŭ'))
 				{
@@ -67,12 +67,12 @@ namespace DataAccess
 				}
 				fileName = ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.j2cs.Converter.GetSubstring(fileName, 0, start), number, MelmeTro.core.j2cs.Converter.GetSubstring(fileName, start + width), 'ʈ', 738);
 				// Advancing after the name is built makes the next call open the following part.
-				ayb++;
+				partNumber++;
 			}
 			bool exists = new MelmeTro.core.j2cs.JavaFile(fileName).FileExists();
-			// ayb is already incremented for a multi-part name, so this check only ever rejects a
+			// partNumber is already incremented for a multi-part name, so this check only ever rejects a
 			// missing single-file name.
-			if (ayb == 0 && !exists)
+			if (partNumber == 0 && !exists)
 			{
 				throw new ProtocolException(4, ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.Ⴃ(null, 1, '¯', 278925350), fileName, DaemonDataSourceFactory.ResolveName('2', 8, 1485112055, typeof(ResolveException)), '͒', 824));
 			}
@@ -85,13 +85,13 @@ namespace DataAccess
 				// When a later part cannot be opened, the stream ends: the handle is cleared,
 				// multi-part switching stops, and the counter steps back so GetPosition counts
 				// only parts actually opened.
-				if (ayb <= 0)
+				if (partNumber <= 0)
 				{
 					throw new ProtocolException(4, DaemonDataSourceFactory.ResolveName('i', 4, 1485111958, typeof(ReplicationTable)) + fileName + ResponseParser.DecodeStringAlternate(7, 333540814, '«'));
 				}
 				handle.Stream = null;
 				multiPart = false;
-				ayb--;
+				partNumber--;
 			}
 		}
 
@@ -193,7 +193,7 @@ namespace DataAccess
 
 		public int GetPosition()
 		{
-			int position = ayb;
+			int position = partNumber;
 			return position;
 		}
 
