@@ -10,12 +10,12 @@ namespace DataAccess
 	{
     public static ValueFormula TrueInstance;
 		private ReturnTypeInfo returnType;
-		private EvdeFen.Sql.SqlValue bpd;
+		private EvdeFen.Sql.SqlValue value;
 
 		public ValueFormula(EvdeFen.Sql.SqlValue a) 
 		{
       var b = a;
-      this.bpd = ((EvdeFen.Sql.SqlValue)b);
+      this.value = ((EvdeFen.Sql.SqlValue)b);
 		}
 
 		/// <summary>
@@ -24,17 +24,17 @@ namespace DataAccess
 		/// </summary>
 		public object Evaluate(MelmeTro.core.EvalContext a, EvdeFen.Sql.IResultSet b)
 		{
-			if (bpd == null)
+			if (value == null)
 			{
 				return null;
 			}
-			EvdeFen.Sql.SqlValueType valueType = bpd.GetValueType();
+			EvdeFen.Sql.SqlValueType valueType = value.GetValueType();
 			if (EvdeFen.Sql.SqlValueType.NULL == valueType)
 			{
 				return null;
 			}
 			ReturnTypeInfo result = GetReturningDataType(a);
-			return (object)a.GetConverter().GetValueAsType(bpd.GetOriginalValue(), ((ReturnTypeInfo)result).DataType, ((ReturnTypeInfo)result).Scale);
+			return (object)a.GetConverter().GetValueAsType(value.GetOriginalValue(), ((ReturnTypeInfo)result).DataType, ((ReturnTypeInfo)result).Scale);
 		}
 
 		/// <summary>
@@ -45,7 +45,7 @@ namespace DataAccess
 		{
 			if (returnType == null)
 			{
-				int dataType = bpd.GetDataType();
+				int dataType = value.GetDataType();
 				object columnSize = MelmeTro.core.MetadataUtil.ResolveColumnSize((EvdeFen.Sql.IDataConnection)(a.GetConnection()), dataType, null, null, null, false);
 				returnType = new ReturnTypeInfo((int)dataType, (((int[])columnSize))[0], ((int[])columnSize)[1], ((int[])columnSize)[2]);
 			}
