@@ -11,27 +11,27 @@ namespace DataAccess
 	/// </summary>
 	internal sealed class VectorMirorelItem : MIRORELItem
 	{
-		private ConfigNode bdv;
+		private ConfigNode node;
 		private string name = null;
 		/// <summary>
 		/// options.IsEnabled holds the dirty flag, options.IsCached holds the include-children
 		/// flag, and options.Name holds the prefix built by SetName.
 		/// </summary>
 		private PreparedStatementRpc.RpcOptions options = new PreparedStatementRpc.RpcOptions();
-		public VectorMirorelItem(ConfigNode bdv)
+		public VectorMirorelItem(ConfigNode node)
 		{
 			options.Name = null;
 			options.IsEnabled = false;
 			options.IsCached = true;
-			this.bdv = bdv;
+			this.node = node;
 		}
 
-		public VectorMirorelItem(ConfigNode bdv, bool dirty)
+		public VectorMirorelItem(ConfigNode node, bool dirty)
 		{
 			options.Name = null;
 			options.IsEnabled = false;
 			options.IsCached = true;
-			this.bdv = bdv;
+			this.node = node;
 			// The flag starts false and is then overwritten, so this constructor differs from the
 			// other one only in the dirty flag it sets.
 			options.IsEnabled = dirty;
@@ -54,7 +54,7 @@ namespace DataAccess
 			{
 				attr = QueryPreparationStatement.ConcatenateValues(options.Name, attr, 54, 32);
 			}
-			bdv.SetAttribute(attr, value);
+			node.SetAttribute(attr, value);
 		}
 
 		public void SetAttrVector(string attr, JavaVector vector)
@@ -67,7 +67,7 @@ namespace DataAccess
 			{
 				attr = QueryPreparationStatement.ConcatenateValues(options.Name, attr, 841, 863);
 			}
-			bdv.AddValues(attr, vector);
+			node.AddValues(attr, vector);
 		}
 
 		/// <summary>
@@ -98,7 +98,7 @@ namespace DataAccess
 			{
 				throw new App.Messaging.ReadOnlyItemException();
 			}
-			bdv.ClearValues(attr);
+			node.ClearValues(attr);
 		}
 
 		public void CopyFrom(MIRORELItem item)
@@ -122,11 +122,11 @@ namespace DataAccess
 			}
 			if (source.IsUnlocked())
 			{
-				bdv.ApplyAttributes(source.GetAttributeTable());
+				node.ApplyAttributes(source.GetAttributeTable());
 			}
-			bdv.SetValueCollection(source.GetValueCollection());
-			bdv.SetAttributes(source.GetAttributes());
-			JavaArrayList children = (JavaArrayList)bdv.EnsureChildren();
+			node.SetValueCollection(source.GetValueCollection());
+			node.SetAttributes(source.GetAttributes());
+			JavaArrayList children = (JavaArrayList)node.EnsureChildren();
 			JavaArrayList sourceChildren = (JavaArrayList)source.EnsureChildren();
 			// If both items share one children list, copying would add each child back into the
 			// same list it is being read from, so the loop is skipped.
@@ -142,49 +142,49 @@ namespace DataAccess
 
 		public int GetAttrIndex(string attr)
 		{
-			return bdv.GetIntValue(attr);
+			return node.GetIntValue(attr);
 		}
 
 		public string GetAttr(string attr)
 		{
-			return (string)bdv.GetValue(attr, options.IsCached);
+			return (string)node.GetValue(attr, options.IsCached);
 		}
 
 		public string GetAttr(string attr, int index)
 		{
 			// The caller's index is zero-based, but ResolveValue receives index + 1, so index 0
 			// reads the first value.
-			return (string)bdv.ResolveValue(attr, options.IsCached, index + 1);
+			return (string)node.ResolveValue(attr, options.IsCached, index + 1);
 		}
 
 		public string GetAttr(int index)
 		{
-			return (string)bdv.GetValueByIndex(index);
+			return (string)node.GetValueByIndex(index);
 		}
 
 		public string GetAttr(int index, int subindex)
 		{
-			return bdv.GetNamedValue(index, subindex) as string;
+			return node.GetNamedValue(index, subindex) as string;
 		}
 
 		public int GetAttrCount(string attr)
 		{
-			return bdv.CountMatches(attr, options.IsCached);
+			return node.CountMatches(attr, options.IsCached);
 		}
 
 		public int GetAttrCount(int index)
 		{
-			return bdv.GetValueLength(index);
+			return node.GetValueLength(index);
 		}
 
 		public ConfigNode GetVectorItem()
 		{
-			return bdv;
+			return node;
 		}
 
 		public string GetNamespace(string prefix)
 		{
-			return bdv.LookupString(prefix) as string;
+			return node.LookupString(prefix) as string;
 		}
 
 		public bool IsDirty()
@@ -199,7 +199,7 @@ namespace DataAccess
 
 		public string[] ListAttrs(string parentPrefix)
 		{
-			JavaVector list = (JavaVector)bdv.BuildValueList(parentPrefix, options.IsCached);
+			JavaVector list = (JavaVector)node.BuildValueList(parentPrefix, options.IsCached);
 			string[] array = new string[list.Size()];
 			for (int num = 0; num < list.Size(); num++)
 			{
@@ -218,7 +218,7 @@ namespace DataAccess
 			{
 				attr = QueryPreparationStatement.ConcatenateValues(options.Name, attr, 381, 363);
 			}
-			bdv.SetValue(attr, value);
+			node.SetValue(attr, value);
 		}
 
 		public void SetAttr(string attr, string value, int subindex)
@@ -231,12 +231,12 @@ namespace DataAccess
 			{
 				attr = QueryPreparationStatement.ConcatenateValues(options.Name, attr, 225, 247);
 			}
-			if (bdv.IsUnlocked())
+			if (node.IsUnlocked())
 			{
-				bdv.SetValueAt(attr, value, subindex);
+				node.SetValueAt(attr, value, subindex);
 				return;
 			}
-			bdv.SetValue(attr + ReturnValueCommand.DecodeTableEntry(1079453604, 1, 6, 4L) + (subindex + 1), value);
+			node.SetValue(attr + ReturnValueCommand.DecodeTableEntry(1079453604, 1, 6, 4L) + (subindex + 1), value);
 		}
 
 		public void SetAttr(int index, string value)
@@ -245,7 +245,7 @@ namespace DataAccess
 			// branch.
 			if (options.IsEnabled)
 			{
-				bdv.SetIndexedValue(index, value);
+				node.SetIndexedValue(index, value);
 				return;
 			}
 			throw new App.Messaging.ReadOnlyItemException();
@@ -257,7 +257,7 @@ namespace DataAccess
 			{
 				throw new App.Messaging.ReadOnlyItemException();
 			}
-			bdv.InsertValue(index, value, subindex);
+			node.InsertValue(index, value, subindex);
 		}
 
 		public void SetName(string value)
@@ -276,7 +276,7 @@ namespace DataAccess
 		{
 			if (options.IsEnabled)
 			{
-				bdv.AddAttributeValue(prefix, uri);
+				node.AddAttributeValue(prefix, uri);
 				return;
 			}
 			throw new App.Messaging.ReadOnlyItemException();
@@ -324,17 +324,17 @@ namespace DataAccess
 
 		public void UseVectorItem(bool value)
 		{
-			bdv.SetMode(value);
+			node.SetMode(value);
 		}
 
 		public bool IsVectorItem()
 		{
-			return bdv.IsUnlocked();
+			return node.IsUnlocked();
 		}
 
 		public Hashtable GetKeyIndex()
 		{
-			return bdv.GetAttributeTable() as Hashtable;
+			return node.GetAttributeTable() as Hashtable;
 		}
 
 		public void SetKeyIndex(Hashtable value)
@@ -350,12 +350,12 @@ namespace DataAccess
 			{
 				table = (JavaHashtable)value;
 			}
-			bdv.ApplyAttributes(table);
+			node.ApplyAttributes(table);
 		}
 
 		public ArrayList GetValues()
 		{
-			return bdv.GetValueCollection() as ArrayList;
+			return node.GetValueCollection() as ArrayList;
 		}
 
 		public void SetValues(ArrayList value)
@@ -369,7 +369,7 @@ namespace DataAccess
 			{
 				vector = new JavaVector((ICollection)value);
 			}
-			bdv.SetValueCollection(vector);
+			node.SetValueCollection(vector);
 		}
 
 		static VectorMirorelItem()
