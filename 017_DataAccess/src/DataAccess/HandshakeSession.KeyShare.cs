@@ -12,7 +12,7 @@ namespace DataAccess
 			// passed, so each side gets distinct material.
 			byte[] firstKeyBlock = CryptoContext2.DeriveKey(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.ChainTableB, sharedValue, CipherTables.ChainTableE);
 			byte[] secondKeyBlock = CryptoContext2.DeriveKey(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.ChainTableC, sharedValue, CipherTables.ChainTableE);
-			this.context.FirstSegment.ehc = CryptoContext2.DeriveKey(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.BlockTableE, sharedValue, CipherTables.ChainTableE);
+			this.context.FirstSegment.ExporterMasterSecret = CryptoContext2.DeriveKey(((CryptoContext2)obj).GetKeyBits(), this.context.FirstSegment.WriteKeyMaterial, CipherTables.BlockTableE, sharedValue, CipherTables.ChainTableE);
 			// Lengths follow the context: two outputs take the block size and two take the key
 			// size.
 			this.context.FirstSegment.FirstTrafficIv = CryptoContext2.ComputeDerivedKey(((CryptoContext2)obj).GetKeyBits(), firstKeyBlock, StringDecoder.EncodeDefault(DaemonDataSourceFactory.ResolveName('\u0007', 0, 1485134844, typeof(PseudoColumnModifier))), DataChannelBase.EmptyBytes, ((CryptoContext2)obj).GetBlockSize(), CipherTables.ChainTableE);

@@ -28,7 +28,7 @@ namespace DataAccess
         public byte[] SecondTrafficKey;
         public byte[] SecondTrafficIv;
         // The TLS 1.3 exporter master secret, derived beside the traffic keys (nothing reads it).
-        public byte[] ehc;
+        public byte[] ExporterMasterSecret;
         public int ClientMacLength;
         public byte[] FinishedLabel;
         public int ServerMacLength;
