@@ -78,8 +78,8 @@ namespace DataAccess
 			result.Length = value.Length << 1;
 			for (int i = 0; i < value.Length; i++)
 			{
-				result.Words[i << 1] = dec[value.Words[i] & 0xFF] | (dec[(value.Words[i] >> 8) & 0xFF] << 16);
-				result.Words[(i << 1) + 1] = dec[(value.Words[i] >> 16) & 0xFF] | (dec[(value.Words[i] >> 24) & 0xFF] << 16);
+				result.Words[i << 1] = squareTable[value.Words[i] & 0xFF] | (squareTable[(value.Words[i] >> 8) & 0xFF] << 16);
+				result.Words[(i << 1) + 1] = squareTable[(value.Words[i] >> 16) & 0xFF] | (squareTable[(value.Words[i] >> 24) & 0xFF] << 16);
 			}
 			AssignFromWords(ref result, modulus, degree);
 		}

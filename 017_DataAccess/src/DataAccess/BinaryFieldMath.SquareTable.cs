@@ -5,7 +5,7 @@ namespace DataAccess
 		static BinaryFieldMath()
 		{
 			QueryNormalizer2.RegisterResourceResolver();
-			dec = new uint[256];
+			squareTable = new uint[256];
 			for (int i = 0; i < 256; i++)
 			{
 				uint spread = 0u;
@@ -14,7 +14,7 @@ namespace DataAccess
 					// Bit k moves to bit 2k, so 5 becomes 17.
 					spread |= (uint)((i >> bit) & 1) << (bit * 2);
 				}
-				dec[i] = spread;
+				squareTable[i] = spread;
 			}
 		}
 	}

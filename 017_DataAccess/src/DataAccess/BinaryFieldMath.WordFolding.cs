@@ -2,7 +2,7 @@ namespace DataAccess
 {
     internal sealed partial class BinaryFieldMath
     {
-        private static uint[] dec;
+        private static uint[] squareTable;
 
         /// <summary>
         /// Folds a twelve-word value into six words by adding its upper words back at fixed
