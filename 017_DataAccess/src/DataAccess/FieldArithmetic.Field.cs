@@ -14,7 +14,7 @@ namespace DataAccess
 
 		// The two 14-word recoding constants of ProcessBlock's signed 5-bit windows: 2^450 - 1
 		// modulo the group order, the even one of it and it plus the order first.
-		private static uint[] del = RecodingConstants(BigInteger.Pow(2, 450) - 1);
+		private static uint[] recodingConstants = RecodingConstants(BigInteger.Pow(2, 450) - 1);
 
 		/// <summary>
 		/// result = left * right, with words below 2^29; the inputs are read before result is

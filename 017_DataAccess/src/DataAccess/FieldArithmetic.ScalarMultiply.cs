@@ -16,8 +16,8 @@ namespace DataAccess
             uint[] words = new uint[14];
             uint[] buffer = new uint[28];
 
-            // Work on a copy of del so the shared array is never modified by the shift below.
-            Array.Copy(del, 0, buffer, 0, 28);
+            // Work on a copy of recodingConstants so the shared array is never modified by the shift below.
+            Array.Copy(recodingConstants, 0, buffer, 0, 28);
             ShiftWordsLeft(ref words, b, 14, buffer, 14);
             CopyProjectiveState(ref state, a);
             ReduceProjective(state);
