@@ -2200,7 +2200,7 @@ namespace App.Messaging
 
     internal interface IByteSink
     {
-        void qa(byte[] buffer, int offset, int count);
+        void Update(byte[] buffer, int offset, int count);
     }
 
     internal interface IConnectionOptions : IClientEvents

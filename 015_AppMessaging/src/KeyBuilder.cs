@@ -113,10 +113,6 @@ internal class KeyBuilder : IByteSink
   {
     return BitConverter.ToUInt64(data, offset);
   }
-  public void qa(byte[] data, int offset, int length)
-  {
-    Update(data, offset, length);
-  }
 
   private ulong h1;
   private ulong h2;

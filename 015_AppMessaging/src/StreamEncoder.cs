@@ -75,7 +75,7 @@ namespace App.Messaging
         {
             if (writer != null && bytesUsed > 0)
             {
-                writer.qa(bytebuf, 0, bytesUsed);
+                writer.Update(bytebuf, 0, bytesUsed);
             }
         }
     }
