@@ -9,7 +9,7 @@ namespace App.Messaging
 		public override void OnInitializeTranslator()
 		{
 			this.translator = new StatementFilterBuilder();
-			TableRegistry.B();
+			TableRegistry.Initialize();
 
 		}
 	

@@ -225,7 +225,7 @@ using System;
  		{
  			// Order SELECTs always send cmd=get and, when no start, end or order number filter is
  			// given, start six months before now.
- 			if (StringUtil.EqualsIgnoreCase(resolvedStatement, TableRegistry.h.Get("orders").Get("SELECT")))
+ 			if (StringUtil.EqualsIgnoreCase(resolvedStatement, TableRegistry.TableSettings.Get("orders").Get("SELECT")))
  			{
  				filters.Put("cmd", new FilterCriterion("cmd", "get", ComparisonType.EQUAL, (ColumnInfo)null));
  				if(!filters.ContainsKey("start") && !filters.ContainsKey("end") && !filters.ContainsKey("ordernum"))
@@ -239,7 +239,7 @@ using System;
 
  			// Every column the registry lists as required for this statement must already be the
  			// column of some filter, or the statement is rejected with all missing names listed.
- 			ItemList<string> array = TableRegistry.fvz.Get(resolvedStatement);
+ 			ItemList<string> array = TableRegistry.requiredColumnsByEndpoint.Get(resolvedStatement);
  			if (array != null)
  			{
  				TextBuilder sb = new TextBuilder();
@@ -316,12 +316,12 @@ using System;
 		public string ResolveTableStatement(string statementName)
  		{
  			// The table must be registered before its statement can be looked up.
- 			if (!TableRegistry.h.ContainsKey(StringUtil.ToLower(this.tableName)))
+ 			if (!TableRegistry.TableSettings.ContainsKey(StringUtil.ToLower(this.tableName)))
  			{
  				throw ErrorMessages5.CreateError("", "Unable to retrieve columns for table [{0}].", this.tableName);
  			}
  
- 			string str = TableRegistry.j(this.tableName, statementName);
+ 			string str = TableRegistry.GetEndpoint(this.tableName, statementName);
  
  			// An empty statement name means this table does not support that statement type.
  			if (StringUtil.IsNullOrEmpty(str))

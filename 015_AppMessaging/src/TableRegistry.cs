@@ -91,26 +91,6 @@ namespace App.Messaging
 			return result;
 		}
 
-		public static string j(string tableName, string operation)
-		{
-			return GetEndpoint(tableName, operation);
-		}
-
-		public static KeyValueMap<string, KeyValueMap<string, string>> h
-		{
-			get { return TableRegistry.TableSettings; }
-		}
-
-		public static KeyValueMap<string, ItemList<string>> fvz
-		{
-			get { return TableRegistry.requiredColumnsByEndpoint; }
-		}
-
-		public static void B()
-		{
-			Initialize();
-		}
-
 		public static void CheckUserConfigErrors()
 		{
 			Initialize();
