@@ -70,7 +70,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The text as UTF-8 bytes.
 		/// </summary>
-		public static byte[] PL(string text)
+		public static byte[] EncodeUtf8(string text)
 		{
 			return Encoding.UTF8.GetBytes(text ?? "");
 		}
@@ -78,7 +78,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The name of the charset text is written in.
 		/// </summary>
-		public static string u()
+		public static string GetCharsetName()
 		{
 			return "utf-8";
 		}

@@ -346,7 +346,7 @@ namespace App.Messaging
 			
 			if(writeEncoding) {
 				this.WriteText(" encoding=");
-				WriteQuoted(TextEncoder.u());
+				WriteQuoted(TextEncoder.GetCharsetName());
 			}
 			
 			if(standalone) {
@@ -637,7 +637,7 @@ namespace App.Messaging
 		private void WriteEncoded(String text, bool escape) {
 			if(text != null && text.Length>0) {
 				String value = escape ? (this.Escape(text)) : (text);
-				this.WriteBytes(TextEncoder.PL(value));
+				this.WriteBytes(TextEncoder.EncodeUtf8(value));
 			}
 		}
 		
