@@ -9,7 +9,7 @@ namespace App.Messaging {
 		private bool orderByUnresolved;
 		private IParameterContext parameterContext;
 		internal QueryResolver(IDataConnection conn, QueryContext queryContext, SqlStatement statement, StatementNode<IDataConnection> parent, IParameterContext parameterContext) : base(conn, statement, parent) {
-			g();
+			AddToParent();
 			this.queryContext = queryContext;
 			this.parameterContext = parameterContext;
 		}

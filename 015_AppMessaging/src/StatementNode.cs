@@ -57,7 +57,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Adds this node to the children of the node it is nested in.
 		/// </summary>
-		protected void g()
+		protected void AddToParent()
 		{
 			if (GetInner() is StatementNode<TContext>)
 			{
