@@ -57,15 +57,15 @@ namespace App.Messaging {
 
 		private byte[] Concat(byte[] first, byte[] second, byte[] third) {
 			byte[] array = new byte[first.Length + second.Length + third.Length];
-			Clock.y(first, 0, array, 0, first.Length);
-			Clock.y(second, 0, array, first.Length, second.Length);
-			Clock.y(third, 0, array, first.Length + second.Length, third.Length);
+			Clock.Copy(first, 0, array, 0, first.Length);
+			Clock.Copy(second, 0, array, first.Length, second.Length);
+			Clock.Copy(third, 0, array, first.Length + second.Length, third.Length);
 			return array;
 		}
 
 		private byte[] Slice(byte[] source, int offset, int length) {
 			byte[] array = new byte[length];
-			Clock.y(source, offset, array, 0, length);
+			Clock.Copy(source, offset, array, 0, length);
 			return array;
 		}
 
@@ -114,7 +114,7 @@ namespace App.Messaging {
 				num3 += num4;
 			}
 
-			Clock.y(codec.ProcessBlock(input, num2, num), 0, array, num3, num);
+			Clock.Copy(codec.ProcessBlock(input, num2, num), 0, array, num3, num);
 			return array;
 		}
 	}

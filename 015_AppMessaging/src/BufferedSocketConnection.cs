@@ -891,7 +891,7 @@ namespace App.Messaging
 			long now, rate;
 			lock (SyncRoot)
 			{
-				now = Clock.j();
+				now = Clock.CurrentTimeMillis();
 				if (now - rateWindowStart > 60000L)
 				{
 					rateMeasureStart = rate = now;

@@ -9,7 +9,7 @@ namespace App.Messaging {
 		/// timestamp.
 		/// </summary>
 		public bool IsExpired(int duration) {
-			return Clock.j() - timestamp >= duration * 1000;
+			return Clock.CurrentTimeMillis() - timestamp >= duration * 1000;
 		}
 
 

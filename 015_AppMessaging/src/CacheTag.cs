@@ -175,7 +175,7 @@ namespace App.Messaging
 					newest = dependencyModified;
 					expires = lastModified;
 				} else {
-					newest = Clock.j ();
+					newest = Clock.CurrentTimeMillis ();
 					expires = lastModified + this.Duration * 60 * 1000;
 				}
 				

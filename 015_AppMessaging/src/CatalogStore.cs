@@ -40,7 +40,7 @@ namespace App.Messaging
 		{
 			// Creation time is the base of expiry; stores only ever get a fresh time here and
 			// copies keep the original, so a snapshot expires with its source.
-			m_fileSavedTime = Clock.j();
+			m_fileSavedTime = Clock.CurrentTimeMillis();
 
 			State = CachingDataAccess.CacheState.Unset;
 
@@ -303,7 +303,7 @@ namespace App.Messaging
 				// expire is in seconds and the clock in milliseconds; e.g. expire 300 expires
 				// 300000 ms after creation. expire * 1000 is int arithmetic and overflows above
 				// about 2147483 seconds.
-				return ((Clock.j() - this.m_fileSavedTime) > (expire * 1000));
+				return ((Clock.CurrentTimeMillis() - this.m_fileSavedTime) > (expire * 1000));
 			}
 		}
 

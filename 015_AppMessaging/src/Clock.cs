@@ -24,11 +24,6 @@ namespace App.Messaging
             return CurrentTimeMillis();
         }
 
-        public static long j()
-        {
-            return CurrentTimeMillis();
-        }
-
         public static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int length)
         {
             Array.Copy(source, sourceIndex, target, targetIndex, length);
@@ -40,11 +35,6 @@ namespace App.Messaging
         }
 
         public static void CopyArray(Array source, int sourceIndex, Array target, int targetIndex, int length)
-        {
-            Array.Copy(source, sourceIndex, target, targetIndex, length);
-        }
-
-        public static void y(Array source, int sourceIndex, Array target, int targetIndex, int length)
         {
             Array.Copy(source, sourceIndex, target, targetIndex, length);
         }

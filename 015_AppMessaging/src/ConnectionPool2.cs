@@ -66,7 +66,7 @@ namespace App.Messaging
 		/// </summary>
 		public PooledConnection GetConnection()
 		{
-			long deadline = Clock.j() + options.WaitTime;
+			long deadline = Clock.CurrentTimeMillis() + options.WaitTime;
 			lock (sync)
 			{
 				while (true)
@@ -92,7 +92,7 @@ namespace App.Messaging
 						openCount++;
 						break;
 					}
-					long wait = deadline - Clock.j();
+					long wait = deadline - Clock.CurrentTimeMillis();
 					if (wait <= 0)
 					{
 						throw new MirorelException("ConnectionPool", "No pooled connection became free within the pool wait time.");
@@ -130,7 +130,7 @@ namespace App.Messaging
 				else
 				{
 					connection.SetState(PooledConnection.StateIdle);
-					connection.SetIdleSince(Clock.j());
+					connection.SetIdleSince(Clock.CurrentTimeMillis());
 					idle.Add(connection);
 				}
 				Monitor.Pulse(sync);
@@ -165,7 +165,7 @@ namespace App.Messaging
 		{
 			lock (sync)
 			{
-				long now = Clock.j();
+				long now = Clock.CurrentTimeMillis();
 				for (int index = idle.Count - 1; index >= 0; index--)
 				{
 					PooledConnection connection = idle[index];
@@ -203,7 +203,7 @@ namespace App.Messaging
 
 		private bool IsExpired(PooledConnection connection)
 		{
-			return options.Lifetime > 0 && Clock.j() - connection.GetCreatedAt() > options.Lifetime;
+			return options.Lifetime > 0 && Clock.CurrentTimeMillis() - connection.GetCreatedAt() > options.Lifetime;
 		}
 
 		// Called under the lock.

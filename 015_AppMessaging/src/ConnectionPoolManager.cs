@@ -258,7 +258,7 @@ namespace App.Messaging
 						var conn = WaitForIdle(1);
 						if (conn != null)
 						{
-							if (conn.GetTransferredBytes() < Clock.j() || !conn.IsAlive())
+							if (conn.GetTransferredBytes() < Clock.CurrentTimeMillis() || !conn.IsAlive())
 							{
 								Expire(conn);
 							}
@@ -288,7 +288,7 @@ namespace App.Messaging
 		private void Return(PooledConnection3 httpClient, bool resetIdleTimeout)
 		{
 			String key = httpClient.GetConnectionInfo();
-			long deadline = resetIdleTimeout ? (Clock.j()) + (idleTimeout) : (-1L);
+			long deadline = resetIdleTimeout ? (Clock.CurrentTimeMillis()) + (idleTimeout) : (-1L);
 			httpClient.ResetTransfer(deadline);
 			if (!httpClient.IsAlive())
 			{
@@ -329,8 +329,8 @@ namespace App.Messaging
 		{
 			var acquired = false;
 			PooledConnection3 httpClient = null;
-			long connectDeadline = connectTimeout + (Clock.j());
-			while ((connectTimeout <= 0) || ((connectTimeout > 0) && (connectDeadline > Clock.j())))
+			long connectDeadline = connectTimeout + (Clock.CurrentTimeMillis());
+			while ((connectTimeout <= 0) || ((connectTimeout > 0) && (connectDeadline > Clock.CurrentTimeMillis())))
 			{
 				try
 				{

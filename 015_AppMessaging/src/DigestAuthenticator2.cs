@@ -104,7 +104,7 @@ namespace App.Messaging {
 			// hashed from the challenge and the clock, and the count restarts at zero.
 			if (qop.Length > 0 && !clientNonce.StartsWith("*"))
 			{
-				clientNonce = qop + this.algorithm + realm + nonce + this.opaque + Clock.j();
+				clientNonce = qop + this.algorithm + realm + nonce + this.opaque + Clock.CurrentTimeMillis();
 				clientNonce = Hash(6, clientNonce);
 				nonceCount = 0;
 			}

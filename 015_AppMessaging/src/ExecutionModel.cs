@@ -418,12 +418,12 @@ namespace App.Messaging
             // that carry a cache go straight to local planning.
             if (cache == null && next is IQueryEvaluation)
             {
-                long startTime = Clock.j();
+                long startTime = Clock.CurrentTimeMillis();
                 IQueryEvaluationResult evaluation = ((IQueryEvaluation)next).CanExecute(query);
                 ResultInfo resultInfo = evaluation.GetResultInfo();
                 if (TracingEnabled)
                 {
-                    string elapsed = string.Format(" (evaluated in {0} msec)", Clock.j() - startTime);
+                    string elapsed = string.Format(" (evaluated in {0} msec)", Clock.CurrentTimeMillis() - startTime);
                     System.Console.Out.WriteLine("Evaluation result -> " + resultInfo + elapsed);
                 }
 

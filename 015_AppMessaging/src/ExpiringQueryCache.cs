@@ -1,6 +1,6 @@
 namespace App.Messaging {
 	/// <summary>
-	/// Keeps expiry times per key in milliseconds since Clock.j.
+	/// Keeps expiry times per key in milliseconds since Clock.CurrentTimeMillis.
 	/// </summary>
 	internal class ExpiringQueryCache {
 
@@ -18,7 +18,7 @@ namespace App.Messaging {
 		public bool IsFresh(string key) {
 			// A key counts as fresh when it has no expiry or its expiry has already passed. A
 			// future expiry returns false. An empty key is always fresh.
-			if (!StringUtil.IsNullOrEmpty(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.Get(key) > Clock.j()) {
+			if (!StringUtil.IsNullOrEmpty(key) && expirations != null && expirations.ContainsKey(key) && (long) expirations.Get(key) > Clock.CurrentTimeMillis()) {
 				return false;
 			}
 			return true;
@@ -30,7 +30,7 @@ namespace App.Messaging {
 				if (expirations == null) {
 					expirations = new PropertyMap();
 				}
-				long curTime = Clock.j();
+				long curTime = Clock.CurrentTimeMillis();
 				// The duration is in seconds: 60 stores a time 60000 ms from now.
 				expirations.Put(key, (curTime + duration * 1000));
 			}

@@ -50,8 +50,8 @@ namespace App.Messaging
                 }
                 // Retries every 20 milliseconds until the timeout; the in-process lock is released
                 // if this then throws.
-                long endTime = Clock.j() + (long)timeout;
-                while (endTime > Clock.j())
+                long endTime = Clock.CurrentTimeMillis() + (long)timeout;
+                while (endTime > Clock.CurrentTimeMillis())
                 {
                     try
                     {
@@ -100,8 +100,8 @@ namespace App.Messaging
         public void AcquireWriter(int timeout)
         {
             rwLock.AcquireWriterLock(timeout);
-            long endTime = Clock.j() + (long)timeout;
-            while (endTime > Clock.j())
+            long endTime = Clock.CurrentTimeMillis() + (long)timeout;
+            while (endTime > Clock.CurrentTimeMillis())
             {
                 try
                 {

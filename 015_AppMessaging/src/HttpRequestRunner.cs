@@ -629,13 +629,13 @@ namespace App.Messaging {
 
 		private void DoRequest(string method) {
 			try {
-				long lngRequestStart = Clock.j();
+				long lngRequestStart = Clock.CurrentTimeMillis();
 
 				invalidateConnection = false;
 
 				SendRequest(method);
 
-				long lngRequestEnd = Clock.j();
+				long lngRequestEnd = Clock.CurrentTimeMillis();
 
 				if (!StringUtil.IsNullOrEmpty(config.GetLogFile())) {
 					if (!StringUtil.IsNullOrEmpty(connectionId)) {

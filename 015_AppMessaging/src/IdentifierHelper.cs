@@ -10,7 +10,7 @@ namespace App.Messaging {
         }
 
         public static string GenerateHashedId(PlatformInfo source, int length) {
-            long seed = Clock.j() + source.GetHashCode() + new object().GetHashCode();
+            long seed = Clock.CurrentTimeMillis() + source.GetHashCode() + new object().GetHashCode();
             byte[] hash = StringUtilities.ToBytes(source.GetHashCode() + "" + seed);
             return StringUtilities.ToText(StringUtilities.EncodeBytes(8, StringUtilities.EncodeBytes(length, hash)));
         }

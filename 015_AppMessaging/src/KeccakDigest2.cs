@@ -74,7 +74,7 @@ namespace App.Messaging
 			}
 			// Copies the whole queue, which Reset always sizes at 144 bytes, the largest rate used
 			// here.
-			Clock.y(this.dataQueue, 0, target.dataQueue, 0, this.dataQueue.Length);
+			Clock.Copy(this.dataQueue, 0, target.dataQueue, 0, this.dataQueue.Length);
 			target.queuedBytes = this.queuedBytes;
 			target.rateBytes = this.rateBytes;
 			target.HashSizeBits = this.HashSizeBits;
@@ -129,7 +129,7 @@ namespace App.Messaging
 			// Input that does not fill the block just stays queued; nothing is absorbed yet.
 			if (count < this.rateBytes - this.queuedBytes)
 			{
-				Clock.y(data, offset, this.dataQueue, this.queuedBytes, count);
+				Clock.Copy(data, offset, this.dataQueue, this.queuedBytes, count);
 				this.queuedBytes += count;
 				return;
 			}
@@ -137,21 +137,21 @@ namespace App.Messaging
 			if (this.queuedBytes > 0)
 			{
 				filled = this.rateBytes - this.queuedBytes;
-				Clock.y(data, offset, this.dataQueue, this.queuedBytes, filled);
+				Clock.Copy(data, offset, this.dataQueue, this.queuedBytes, filled);
 				this.Absorb(this.dataQueue, this.rateBytes);
 			}
 			if (count - filled >= this.rateBytes)
 			{
 				// Only whole blocks are absorbed; the remainder is queued below.
 				byte[] blocks = new byte[count - filled - (count - filled) % this.rateBytes];
-				Clock.y(data, offset + filled, blocks, 0, blocks.Length);
+				Clock.Copy(data, offset + filled, blocks, 0, blocks.Length);
 				this.Absorb(blocks, blocks.Length);
 			}
 			// The leftover is the tail of the input, copied to the start of the queue.
 			this.queuedBytes = (count - filled) % this.rateBytes;
 			if (this.queuedBytes > 0)
 			{
-				Clock.y(data, offset + count - this.queuedBytes, this.dataQueue, 0, this.queuedBytes);
+				Clock.Copy(data, offset + count - this.queuedBytes, this.dataQueue, 0, this.queuedBytes);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace App.Messaging
 			// give 136, and 136 bytes give 272.
 			int paddedLength = length + this.rateBytes - length % this.rateBytes;
 			byte[] array = new byte[paddedLength];
-			Clock.y(data, 0, array, 0, length);
+			Clock.Copy(data, 0, array, 0, length);
 			// When only the last byte of the block is free, the start and end pad bits are merged
 			// into one byte.
 			if (length % this.rateBytes > this.rateBytes - 2)

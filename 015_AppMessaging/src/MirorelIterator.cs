@@ -216,11 +216,11 @@ namespace App.Messaging {
                this.SetState(StateQuit
                ); // Quit thread
                lock(syncRoot) {
-                    long start = Clock.j();
+                    long start = Clock.CurrentTimeMillis();
                     while(state != StateDone)
                          {
                          PlatformUtils.WaitWithTimeout(syncRoot, 20);
-                         if((Clock.j() - start) > StopWait) {
+                         if((Clock.CurrentTimeMillis() - start) > StopWait) {
                               workerThread.Interrupt();
                               workerThread = null;
                               this.SetState(StateDone);
@@ -263,14 +263,14 @@ namespace App.Messaging {
           private void TouchReadTime() {
                lock(syncRoot) {
                     // Updates the time of last read; only if timeout is not 0
-                    lastReadTime = (timeout > 0) ? Clock.j() : 0L;
+                    lastReadTime = (timeout > 0) ? Clock.CurrentTimeMillis() : 0L;
                }
           }
 
           // Check to see if the current time is beyond the timeout.
           // If it is, throw an exception.
           private void CheckTimeout() {
-               if(lastReadTime > 0L && timeout > 0 && (Clock.j() - lastReadTime) > timeout) {
+               if(lastReadTime > 0L && timeout > 0 && (Clock.CurrentTimeMillis() - lastReadTime) > timeout) {
                     throw new MirorelException("mirorel:iterator", "Timeout.");
                }
           }
@@ -371,10 +371,10 @@ namespace App.Messaging {
 
                     // A deadline of 0 means no limit; the loop then ends only when an item
                     // arrives, the worker finishes, or a timeout is thrown.
-                    long deadline = (waitMillis > 0) ? Clock.j() + waitMillis : 0L;
+                    long deadline = (waitMillis > 0) ? Clock.CurrentTimeMillis() + waitMillis : 0L;
 
                     while(queue.Count <= 0 && this.state != StateDone
-                    && (deadline == 0 || deadline > Clock.j())) { // blocked until there is a new result or query ended                                        
+                    && (deadline == 0 || deadline > Clock.CurrentTimeMillis())) { // blocked until there is a new result or query ended                                        
                          CheckTimeout();
                          PlatformUtils.WaitWithTimeout(syncRoot, 20);
                     }

@@ -42,7 +42,7 @@ namespace App.Messaging {
       this.session = connectionContext;
       state = blob;
       exhausted = false;
-      logThreshold = Clock.j();
+      logThreshold = Clock.CurrentTimeMillis();
       pendingTokens = new Queue<string>();
       this.session.SetContextAttribute("pageprovider", this);
     }
@@ -383,7 +383,7 @@ namespace App.Messaging {
           // read.
           this.semaphore.WaitOne();
           block.nextToken = null;
-          block.startTicks = Clock.j();
+          block.startTicks = Clock.CurrentTimeMillis();
           IFlushable request = sourceFactory.CreateRowSourceForApi(base.session, base.state, this.query, base.parameters, block);
           block.reader = new RetryingPageSource(base.connection, request);
           block.reader.ExecuteInner();
@@ -392,8 +392,8 @@ namespace App.Messaging {
         } else if (block.slotState == 2) {
           // For example, a 30 second timeout lets the reader wait up to 30000 ms for the worker to
           // refill a slot that is still in cooldown.
-          long deadline = timeoutSeconds * 1000 + Clock.j();
-          while (block.slotState == 2 && Clock.j() < deadline) {
+          long deadline = timeoutSeconds * 1000 + Clock.CurrentTimeMillis();
+          while (block.slotState == 2 && Clock.CurrentTimeMillis() < deadline) {
             PlatformUtils.WaitWithTimeout(block, 20);
           }
           if (block.slotState == 2) {
@@ -579,12 +579,12 @@ namespace App.Messaging {
             }
           }
           lock (block) {
-            base.lastTimestamp = Clock.j();
+            base.lastTimestamp = Clock.CurrentTimeMillis();
             PropertyMap newArgs = PageProviderBase.CopyParameters(base.parameters);
             newArgs.Put(PageProviderBase.NextRowsKey, tokenValue);
             block.nextToken = null;
             block.token = tokenValue;
-            block.startTicks = Clock.j();
+            block.startTicks = Clock.CurrentTimeMillis();
             IFlushable request = sourceFactory.CreateRowSourceForApi(base.session, base.state, this.query, newArgs, block);
             block.reader = new RetryingPageSource(base.connection, request);
             block.reader.ExecuteInner();
@@ -674,7 +674,7 @@ namespace App.Messaging {
       public void SetLimit(int code) {
         // Code 3 marks the end of a request and records its finish time for the page log.
         if (code == 3) {
-          endTicks = Clock.j();
+          endTicks = Clock.CurrentTimeMillis();
         }
       }
     }
@@ -703,7 +703,7 @@ namespace App.Messaging {
       // Only the first page sets the start time here; later pages use the time set when the
       // previous page finished.
       if (lastTimestamp == 0) {
-        lastTimestamp = Clock.j();
+        lastTimestamp = Clock.CurrentTimeMillis();
       }
       IFlushable request = sourceFactory.CreateRowSource(this.session, state, args);
       PageProviderBase.ExecuteAndCheck(this.connection, request);
@@ -729,7 +729,7 @@ namespace App.Messaging {
         }
       }
       LogPage(nextToken, currentPage.Size());
-      lastTimestamp = Clock.j();
+      lastTimestamp = Clock.CurrentTimeMillis();
       return currentPage;
     }
     public override bool MoveNext() {

@@ -15,7 +15,7 @@ private int state;
 private long idleSince;
 private long createdAt;
 private ConnectionPool2 pool;
-public PooledConnection(string name):base(name){createdAt=Clock.j();}
+public PooledConnection(string name):base(name){createdAt=Clock.CurrentTimeMillis();}
 public override IPlanBuilder CreateProviderInfo(){return new CommandFactory();}
 public int GetState(){return state;}
 public long GetIdleSince(){return idleSince;}

@@ -830,9 +830,9 @@ namespace App.Messaging
 				= new CacheEntry();
 
 			ci.value = columnInfoList;
-			// The timestamp is in the same units as Clock.j(); IsExpired compares these against
+			// The timestamp is in the same units as Clock.CurrentTimeMillis(); IsExpired compares these against
 			// seconds times 1000.
-			ci.timestamp = Clock.j();
+			ci.timestamp = Clock.CurrentTimeMillis();
 
 			m_hashColumnData.Put(strKey, ci);
 		}
@@ -847,7 +847,7 @@ namespace App.Messaging
 				= new CacheEntry();
 
 			ci.value = ar;
-			ci.timestamp = Clock.j();
+			ci.timestamp = Clock.CurrentTimeMillis();
 
 			m_hashIndexInfoData.Put(strKey, ci);
 		}
@@ -862,7 +862,7 @@ namespace App.Messaging
 				= new CacheEntry();
 
 			ci.value = strProcedureParameterList;
-			ci.timestamp = Clock.j();
+			ci.timestamp = Clock.CurrentTimeMillis();
 
 			m_hashProcedureParamData.Put(strKey, ci);
 		}

@@ -877,7 +877,7 @@ namespace App.Messaging
     }
     private double NextRandom()
     {
-      return RandomFromSeed(Clock.j());
+      return RandomFromSeed(Clock.CurrentTimeMillis());
     }
     private double RandomFromSeed(long sd)
     {

@@ -76,7 +76,7 @@ namespace App.Messaging
             long num = 0L;
             if (Connection.GetVerbosity() >= 2)
             {
-                num = Clock.j();
+                num = Clock.CurrentTimeMillis();
                 Connection.WriteLog(ResourceMessages.Format("Executing query: [{0}].", Query.GetOriginal()), 2);
                 if (Parameters != null && Parameters.Size() > 0)
                 {
@@ -476,7 +476,7 @@ namespace App.Messaging
 
         protected internal virtual void InitTelemetry()
         {
-            this.StartTicks = Clock.j();
+            this.StartTicks = Clock.CurrentTimeMillis();
             // Telemetry runs unless the DisableTelemetry connection property is true.
             if (!Connection.GetBoolProperty("DisableTelemetry", false))
             {

@@ -6,7 +6,7 @@ namespace App.Messaging
 	internal class TlsSession
 	{
 		/// <summary>
-		/// Session lifetime in the units Clock.j returns; IsFresh compares creation time plus this
+		/// Session lifetime in the units Clock.CurrentTimeMillis returns; IsFresh compares creation time plus this
 		/// value against the clock.
 		/// </summary>
 		public static long MaxAge = 36000000L;
@@ -23,7 +23,7 @@ namespace App.Messaging
 		{
 			this.encoded = encoded;
 			this.digest = digest;
-			created = Clock.j();
+			created = Clock.CurrentTimeMillis();
 		}
 
 		public byte[] GetEncoded()
@@ -60,7 +60,7 @@ namespace App.Messaging
 			{
 				return false;
 			}
-			return Clock.j() < created + MaxAge;
+			return Clock.CurrentTimeMillis() < created + MaxAge;
 		}
 
 		/// <summary>

@@ -49,7 +49,7 @@ namespace App.Messaging
                 try
                 {
                     raw = StringUtil.GetBytes(password, "utf-8");
-                    Clock.y(raw, 0, keyBytes, 0, raw.Length < 16 ? raw.Length : 16);
+                    Clock.Copy(raw, 0, keyBytes, 0, raw.Length < 16 ? raw.Length : 16);
                 }
                 catch (Exception)
                 {
@@ -252,7 +252,7 @@ namespace App.Messaging
 
                     // The time is set before the thread starts, so a failed start or send still
                     // waits the full MinCheckPeriod before the next try.
-                    this.lastCheckTime = Clock.j();
+                    this.lastCheckTime = Clock.CurrentTimeMillis();
                     // A count that is zero or negative after wrapping is reported as
                     // long.MaxValue.
                     this.sessionData = this.BuildPayload(connection, count > 0L ? count : long.MaxValue);
@@ -307,8 +307,8 @@ namespace App.Messaging
         private bool CheckedRecently()
         {
             // lastCheckTime is -1 until the first check, so the first eligible connection is never
-            // blocked by the period. The difference is in whatever units Clock.j returns.
-            if (this.lastCheckTime > -1L && Clock.j() - this.lastCheckTime < VersionChecker.MinCheckPeriod)
+            // blocked by the period. The difference is in whatever units Clock.CurrentTimeMillis returns.
+            if (this.lastCheckTime > -1L && Clock.CurrentTimeMillis() - this.lastCheckTime < VersionChecker.MinCheckPeriod)
             {
                 return true;
             }
@@ -516,7 +516,7 @@ namespace App.Messaging
                 {
                     payload = new byte[1 + encrypted.Length];
                     payload[0] = PayloadVersion;
-                    Clock.y(encrypted, 0, payload, 1, encrypted.Length);
+                    Clock.Copy(encrypted, 0, payload, 1, encrypted.Length);
                 }
                 catch (Exception)
                 {
