@@ -431,7 +431,7 @@ namespace App.Messaging
                 // four blocks of IP segments
                 for (int index = 0; index < 4; index++)
                 {
-                    result = StringUtil2.Normalize(tokenizer.F()) + ("." + result);
+                    result = StringUtil2.Normalize(tokenizer.NextToken()) + ("." + result);
                 }
                 // ready to append this set of searches to string list
                 result += "in-addr.arpa";

@@ -793,9 +793,9 @@ namespace App.Messaging
                 return "";
             }
             PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.IsWindows), ";");
-            while (entries.j())
+            while (entries.HasMoreTokens())
             {
-                string entry = entries.F();
+                string entry = entries.NextToken();
                 int start = entry.IndexOf("=");
                 if (start < 0)
                 {
@@ -832,9 +832,9 @@ namespace App.Messaging
             }
             PathSplitter entries = new PathSplitter(ProxySettings.GetAutoConfigUrl(AuthenticatorSettings.IsWindows), ";");
             int result = 0;
-            while (entries.j())
+            while (entries.HasMoreTokens())
             {
-                string entry = entries.F();
+                string entry = entries.NextToken();
                 int equals = entry.IndexOf("=");
                 int colon = entry.LastIndexOf(":");
                 if (colon > -1)
@@ -2090,8 +2090,8 @@ namespace App.Messaging
             try
             {
                 PathSplitter tokens = new PathSplitter(line);
-                tokens.F();
-                return tokens.F();
+                tokens.NextToken();
+                return tokens.NextToken();
             }
             catch (Exception)
             {
@@ -2108,8 +2108,8 @@ namespace App.Messaging
             try
             {
                 PathSplitter tokens = new PathSplitter(line);
-                tokens.F();
-                string code = tokens.F();
+                tokens.NextToken();
+                string code = tokens.NextToken();
                 // Returns everything after the code. For example, "HTTP/1.1 404 Not Found" gives
                 // "Not Found". Any failure gives "".
                 return StringUtil2.Substring(line, line.IndexOf(code) + code.Length + 1);
@@ -2325,10 +2325,10 @@ namespace App.Messaging
             string lower = challenge.ToLower();
             if (lower.StartsWith("ntlm") || lower.StartsWith("negotiate")){
                 PathSplitter tokens = new PathSplitter(challenge);
-                authPackage = tokens.F();
-                if (tokens.j())
+                authPackage = tokens.NextToken();
+                if (tokens.HasMoreTokens())
                 {
-                    authChallengeToken = tokens.F();
+                    authChallengeToken = tokens.NextToken();
                 }
                 else
                 {

@@ -774,7 +774,7 @@ namespace App.Messaging
         public JsonPathNode ResolvePath(PathSplitter path, bool includeSelf, bool zeroBased)
         {
             JsonPathNode node = null;
-            string segment = path.F();
+            string segment = path.NextToken();
             if (segment.Equals("."))
             {
                 node = this;
@@ -893,7 +893,7 @@ namespace App.Messaging
             {
                 node = this;
             }
-            if (path.j() && node != null)
+            if (path.HasMoreTokens() && node != null)
             {
                 return node.ResolvePath(path, false, zeroBased);
             }

@@ -2070,14 +2070,14 @@ codec.SetFormat(8);
 // Parsing replaces the existing lists.
 oids.SetCount(0);
 values.r(0);
-while (tokens.j())
+while (tokens.HasMoreTokens())
 {
-string oid = tokens.F();
+string oid = tokens.NextToken();
 byte[] value = AuthenticatorSettings.Empty;
 // An OID without a following token gets an empty value.
-if (tokens.j())
+if (tokens.HasMoreTokens())
 {
-codec.SetEncoded(StringUtil2.GetLatin1Bytes(tokens.F()));
+codec.SetEncoded(StringUtil2.GetLatin1Bytes(tokens.NextToken()));
 codec.Perform(1);
 value = codec.GetPlain();
 }
@@ -2135,10 +2135,10 @@ return;
 }
 PathSplitter tokens = new PathSplitter(StringUtil2.Normalize(this.sortControlText));
 Asn1Writer sortKeys = new Asn1Writer();
-while (tokens.j())
+while (tokens.HasMoreTokens())
 {
 string matchingRule = null;
-string key = tokens.F();
+string key = tokens.NextToken();
 bool reverse = key.StartsWith("-");
 if (reverse)
 {

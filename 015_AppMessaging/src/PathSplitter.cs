@@ -4,7 +4,7 @@ namespace App.Messaging
 	/// Splits text into tokens at any of the delimiter characters, in the manner of Java's
 	/// StringTokenizer: runs of delimiters are skipped (or, with returnDelimiters, each delimiter
 	/// is a token of its own). The default delimiters are space, tab, CR, LF and form feed.
-	/// HasMoreTokens, HasNext and j tell whether a token is left; NextToken, Next and F give it.
+	/// HasMoreTokens and HasNext tell whether a token is left; NextToken and Next give it.
 	/// </summary>
 	internal sealed class PathSplitter
 	{
@@ -55,11 +55,6 @@ namespace App.Messaging
 			return HasMoreTokens();
 		}
 
-		public bool j()
-		{
-			return HasMoreTokens();
-		}
-
 		/// <summary>
 		/// The next token; InvalidOperationException when none is left.
 		/// </summary>
@@ -86,11 +81,6 @@ namespace App.Messaging
 		}
 
 		public string Next()
-		{
-			return NextToken();
-		}
-
-		public string F()
 		{
 			return NextToken();
 		}

@@ -1008,7 +1008,7 @@ namespace App.Messaging {
       }
       XmlNode2 node = (absolute || CurrentNode == null) ? DocumentRoot : CurrentNode;
       PathSplitter steps = new PathSplitter(xpath, "/");
-      if (steps.j() && node != null) {
+      if (steps.HasMoreTokens() && node != null) {
         node = node.EvaluateSelector(steps, absolute);
       }
       lastXPathNode = node;

@@ -261,7 +261,7 @@ namespace App.Messaging
 		{
 			// ノード名による検索（index指定可能）
 			XmlNode2 result = null;
-			string step = path.F();
+			string step = path.NextToken();
 
 			if (step.Equals("."))
 			{
@@ -431,7 +431,7 @@ namespace App.Messaging
 			}
 			if (self)
 				result = this;
-			if (path.j() && result != null)
+			if (path.HasMoreTokens() && result != null)
 				return result.EvaluateSelector(path, false);
 			else
 				return result;
