@@ -637,7 +637,7 @@ namespace App.Messaging {
 
         internal void WriteBlock(EncodedBlock block) {
             if (block.HeaderLength > 0) {
-                PrefixLength = block.HeaderLength + (int) output.j();
+                PrefixLength = block.HeaderLength + (int) output.GetBytesWritten();
             }
 
             try {
@@ -926,7 +926,7 @@ namespace App.Messaging {
                 }
             }
 
-            byte[] encoded = content.H();
+            byte[] encoded = content.GetBytes();
 
             try {
                 WriteHeader(output, tag, encoded.Length);
@@ -939,9 +939,9 @@ namespace App.Messaging {
         internal void WriteBuffer(Asn1Buffer other) {
             try {
                 if (other.encodingTag != 0) {
-                    WriteHeader(output, other.encodingTag, (int) other.output.j());
+                    WriteHeader(output, other.encodingTag, (int) other.output.GetBytesWritten());
                 }
-                output.WriteBytes(other.output.H());
+                output.WriteBytes(other.output.GetBytes());
             } catch (System.IO.IOException ex) {
                 throw new MailException(ex);
             }
@@ -1002,21 +1002,21 @@ namespace App.Messaging {
                         block.HeaderLength = PrefixLength + 2;
                     }
                     else {
-                       WriteHeader(encoded, encodingTag, (int) output.j());
+                       WriteHeader(encoded, encodingTag, (int) output.GetBytesWritten());
                     }
 
-                    encoded.WriteBytes(output.H());
+                    encoded.WriteBytes(output.GetBytes());
 
                     if (block.HeaderLength != 0) {
                         encoded.WriteBytes(new byte[2]);
                     }
-                    block.Data = encoded.H();
+                    block.Data = encoded.GetBytes();
                 } catch (System.IO.IOException ex) {
                     throw new MailException(ex);
                 }
             }
             else {
-                block.Data = output.H();
+                block.Data = output.GetBytes();
                 block.HeaderLength = PrefixLength;
             }
 

@@ -2,27 +2,27 @@ using System.IO;
 
 namespace App.Messaging
 {
-	/// <summary>A stream writing into memory; H gives the bytes written so far.</summary>
+	/// <summary>A stream writing into memory; GetBytes gives the bytes written so far.</summary>
 	internal class MemoryStreamBuffer : ByteStream2
 	{
 		public MemoryStreamBuffer() : base(new MemoryStream())
 		{
 		}
 
-		public byte[] H()
+		public byte[] GetBytes()
 		{
 			return ((MemoryStream)baseStream).ToArray();
 		}
 
 		/// <summary>The number of bytes written.</summary>
-		public long j()
+		public long GetBytesWritten()
 		{
 			return baseStream.Length;
 		}
 
 		public byte[] ToArray()
 		{
-			return H();
+			return GetBytes();
 		}
 	}
 }

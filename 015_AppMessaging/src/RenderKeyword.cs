@@ -194,7 +194,7 @@ namespace App.Messaging
 
 					thisObj.RunChildren(mctx);
 
-					byte[] mbindata= mdest.H();
+					byte[] mbindata= mdest.GetBytes();
 
 					if (mbindata.Length>0)
 					{
@@ -571,7 +571,7 @@ namespace App.Messaging
 				target_script.Filter(new_ctx);
 				if (keys is MemoryStreamBuffer)
 				{
-					byte[] outputData= ((MemoryStreamBuffer)keys).H();
+					byte[] outputData= ((MemoryStreamBuffer)keys).GetBytes();
 
 					try
 					{

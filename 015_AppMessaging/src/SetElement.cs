@@ -218,7 +218,7 @@ namespace App.Messaging
 							r.Append(e);
 						}
 					}
-					i = StringUtilities.ToText(n.H());
+					i = StringUtilities.ToText(n.GetBytes());
 				}
 				finally
 				{
