@@ -213,7 +213,7 @@ namespace App.Messaging
 
 			// Rebuilds a parameter record from explicit domain values so that the curve id can be
 			// looked up from the values themselves.
-			CurveParams2 curve = new CurveParams2(ToBytesOrNull(bF.GetCurve().GetField().y()), ToBytesOrNull(bF.GetCurve().GetA()), ToBytesOrNull(bF.GetCurve().GetB()), ToBytesOrNull(bF.GetGenerator().GetX()), ToBytesOrNull(bF.GetGenerator().GetY()), ToBytesOrNull(bF.GetOrder()), bF.GetCurve().GetFieldSize());
+			CurveParams2 curve = new CurveParams2(ToBytesOrNull(bF.GetCurve().GetField().GetPrime()), ToBytesOrNull(bF.GetCurve().GetA()), ToBytesOrNull(bF.GetCurve().GetB()), ToBytesOrNull(bF.GetGenerator().GetX()), ToBytesOrNull(bF.GetGenerator().GetY()), ToBytesOrNull(bF.GetOrder()), bF.GetCurve().GetFieldSize());
 			return curve.GetCurveId();
 		}
 

@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// The prime field of an elliptic curve; y() is its prime.
+	/// The prime field of an elliptic curve; GetPrime() is its prime.
 	/// </summary>
 	internal sealed class EcPrimeField
 	{
@@ -12,7 +12,7 @@ namespace App.Messaging
 			this.prime = prime;
 		}
 
-		public BigNumber2 y()
+		public BigNumber2 GetPrime()
 		{
 			return prime;
 		}

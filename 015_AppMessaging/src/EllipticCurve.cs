@@ -36,7 +36,7 @@ namespace App.Messaging
 
 		public int GetFieldSize()
 		{
-			return field.y().BitLength();
+			return field.GetPrime().BitLength();
 		}
 	}
 }
