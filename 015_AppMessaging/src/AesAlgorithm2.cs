@@ -2,8 +2,8 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// AES of the SymmetricCipher2 family: 128, 192 or 256-bit keys and a 128-bit block, with the
-	/// block functions the GCM code calls (F expands a key into encryption and decryption round
-	/// keys and returns the rounds, g encrypts a block in place); AesKeySchedule does the work.
+	/// block functions the GCM code calls (ExpandKey expands a key into encryption and decryption round
+	/// keys and returns the rounds, EncryptBlock encrypts a block in place); AesKeySchedule does the work.
 	/// </summary>
 	internal sealed class AesAlgorithm2 : SymmetricCipherBase
 	{
@@ -20,12 +20,12 @@ namespace App.Messaging
 			paddingMode = ResultState.Pending;
 		}
 
-		internal static int F(byte[] key, uint[] encryptKeys, uint[] decryptKeys)
+		internal static int ExpandKey(byte[] key, uint[] encryptKeys, uint[] decryptKeys)
 		{
 			return AesKeySchedule.ExpandKey(key, BlockBytes, encryptKeys, decryptKeys);
 		}
 
-		internal static void g(byte[] block, uint[] encryptKeys, int rounds)
+		internal static void EncryptBlock(byte[] block, uint[] encryptKeys, int rounds)
 		{
 			AesKeySchedule.EncryptBlock(block, encryptKeys, rounds, BlockBytes);
 		}
@@ -58,14 +58,14 @@ namespace App.Messaging
 
 		internal AesEncryptor3(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 16, 16, mode, padding)
 		{
-			rounds = AesAlgorithm2.F(key, encryptKeys, new uint[64]);
+			rounds = AesAlgorithm2.ExpandKey(key, encryptKeys, new uint[64]);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
 
 		protected override void ProcessKeystream()
 		{
-			AesAlgorithm2.g(WorkBlock, encryptKeys, rounds);
+			AesAlgorithm2.EncryptBlock(WorkBlock, encryptKeys, rounds);
 		}
 	}
 
@@ -77,7 +77,7 @@ namespace App.Messaging
 
 		internal AesDecryptor3(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 16, 16, mode, padding)
 		{
-			rounds = AesAlgorithm2.F(key, encryptKeys, decryptKeys);
+			rounds = AesAlgorithm2.ExpandKey(key, encryptKeys, decryptKeys);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
@@ -89,7 +89,7 @@ namespace App.Messaging
 		{
 			if (Mode == ReportKind.Errors || Mode == ReportKind.Totals)
 			{
-				AesAlgorithm2.g(WorkBlock, encryptKeys, rounds);
+				AesAlgorithm2.EncryptBlock(WorkBlock, encryptKeys, rounds);
 				return;
 			}
 			AesKeySchedule.DecryptBlock(WorkBlock, decryptKeys, rounds, 16);

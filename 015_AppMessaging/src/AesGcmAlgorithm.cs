@@ -72,7 +72,7 @@ namespace App.Messaging
                 this.iv = iv;
                 this.nonce = nonce;
                 this.tagLength = tagLength;
-                this.gcmState.Round = AesAlgorithm2.F(key, this.gcmState.Schedule32, new uint[64]);
+                this.gcmState.Round = AesAlgorithm2.ExpandKey(key, this.gcmState.Schedule32, new uint[64]);
             }
 
             // Methods
@@ -159,7 +159,7 @@ namespace App.Messaging
                 this.iv = iv;
                 this.nonce = nonce;
                 this.tag = tag;
-                this.gcmState.Round = AesAlgorithm2.F(key, this.gcmState.Schedule32, new uint[64]);
+                this.gcmState.Round = AesAlgorithm2.ExpandKey(key, this.gcmState.Schedule32, new uint[64]);
             }
 
             // Methods

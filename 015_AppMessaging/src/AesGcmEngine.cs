@@ -63,7 +63,7 @@ namespace App.Messaging
 		{
 			DigestState state = new DigestState();
 			state.Schedule32 = new uint[64];
-			state.Round = AesAlgorithm2.F(key, state.Schedule32, new uint[64]);
+			state.Round = AesAlgorithm2.ExpandKey(key, state.Schedule32, new uint[64]);
 			return state;
 		}
 

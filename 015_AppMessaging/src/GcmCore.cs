@@ -48,7 +48,7 @@ namespace App.Messaging
         private static void BuildHashTable(DigestState state)
         {
             byte[] hashKey = new byte[16];
-            AesAlgorithm2.g(hashKey, state.Schedule32, state.Round);
+            AesAlgorithm2.EncryptBlock(hashKey, state.Schedule32, state.Round);
             ulong high = ReadUInt32(hashKey, 0);
             ulong low = ReadUInt32(hashKey, 4);
             ulong carry;
@@ -271,7 +271,7 @@ namespace App.Messaging
                 }
                 IncrementCounter(state);
                 Clock.Copy(state.Output, 0, state.Residual, 0, 16);
-                AesAlgorithm2.g(state.Residual, state.Schedule32, state.Round);
+                AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                 state.LowWordCount = 0U;
                 state.BufferLength = 2;
             }
@@ -304,7 +304,7 @@ namespace App.Messaging
                         MultiplyH(state, state.Buffer);
                         IncrementCounter(state);
                         Clock.Copy(state.Output, 0, state.Residual, 0, 16);
-                        AesAlgorithm2.g(state.Residual, state.Schedule32, state.Round);
+                        AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                         position += 16;
                     }
                 }
@@ -322,7 +322,7 @@ namespace App.Messaging
                         MultiplyH(state, state.Buffer);
                         IncrementCounter(state);
                         Clock.Copy(state.Output, 0, state.Residual, 0, 16);
-                        AesAlgorithm2.g(state.Residual, state.Schedule32, state.Round);
+                        AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                         position += 16;
                     }
                 }
@@ -338,7 +338,7 @@ namespace App.Messaging
                     MultiplyH(state, state.Buffer);
                     IncrementCounter(state);
                     Clock.Copy(state.Output, 0, state.Residual, 0, 16);
-                    AesAlgorithm2.g(state.Residual, state.Schedule32, state.Round);
+                    AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                     state.LowWordCount = 0U;
                 }
                 byte cipherByte;
@@ -387,7 +387,7 @@ namespace App.Messaging
             }
             MultiplyH(state, state.Buffer);
             Clock.Copy(state.Pad, 0, state.Residual, 0, 16);
-            AesAlgorithm2.g(state.Residual, state.Schedule32, state.Round);
+            AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
             for (int i = 0; i < 16 && i < tag.Length; i++)
             {
                 tag[i] = (byte)(state.Residual[i] ^ state.Buffer[i]);
