@@ -3,8 +3,8 @@ namespace App.Messaging
 	/// <summary>
 	/// CAST-128 (CAST5, RFC 2144) of the SymmetricCipher2 family: keys of 40 to 128 bits (12 rounds
 	/// up to 80 bits, 16 above), a 64-bit block. Its block functions are shared with the other
-	/// family's Cast5Algorithm2: c builds the key schedule (16 masking keys, 16 rotations and the
-	/// round count in 33 words), d and F encrypt and decrypt an 8-byte block in place. The S-boxes
+	/// family's Cast5Algorithm2: ExpandKey builds the key schedule (16 masking keys, 16 rotations and the
+	/// round count in 33 words), EncryptBlock and DecryptBlock encrypt and decrypt an 8-byte block in place. The S-boxes
 	/// are the RFC's.
 	/// </summary>
 	internal sealed class Cast5Algorithm : SymmetricCipherBase
@@ -336,7 +336,7 @@ namespace App.Messaging
 		/// The key schedule of RFC 2144 section 2.4: the key padded with zeros to 16 bytes goes
 		/// through the S5 to S8 transforms twice, giving the masking keys and then the rotations.
 		/// </summary>
-		internal static void c(byte[] key, uint[] schedule)
+		internal static void ExpandKey(byte[] key, uint[] schedule)
 		{
 			byte[] padded = new byte[16];
 			System.Array.Copy(key, padded, System.Math.Min(key.Length, 16));
@@ -437,12 +437,12 @@ namespace App.Messaging
 			block[7] = (byte)left;
 		}
 
-		internal static void d(byte[] block, uint[] schedule)
+		internal static void EncryptBlock(byte[] block, uint[] schedule)
 		{
 			Crypt(block, schedule, false);
 		}
 
-		internal static void F(byte[] block, uint[] schedule)
+		internal static void DecryptBlock(byte[] block, uint[] schedule)
 		{
 			Crypt(block, schedule, true);
 		}
@@ -454,14 +454,14 @@ namespace App.Messaging
 
 		internal Cast5Encryptor(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
 		{
-			Cast5Algorithm.c(key, schedule);
+			Cast5Algorithm.ExpandKey(key, schedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
 
 		protected override void ProcessKeystream()
 		{
-			Cast5Algorithm.d(WorkBlock, schedule);
+			Cast5Algorithm.EncryptBlock(WorkBlock, schedule);
 		}
 	}
 
@@ -471,7 +471,7 @@ namespace App.Messaging
 
 		internal Cast5Decryptor(byte[] key, byte[] iv, ReportKind mode, ResultState padding) : base(iv, 8, 8, mode, padding)
 		{
-			Cast5Algorithm.c(key, schedule);
+			Cast5Algorithm.ExpandKey(key, schedule);
 			ReuseAllowed = true;
 			MultiBlockAllowed = true;
 		}
@@ -483,10 +483,10 @@ namespace App.Messaging
 		{
 			if (Mode == ReportKind.Errors || Mode == ReportKind.Totals)
 			{
-				Cast5Algorithm.d(WorkBlock, schedule);
+				Cast5Algorithm.EncryptBlock(WorkBlock, schedule);
 				return;
 			}
-			Cast5Algorithm.F(WorkBlock, schedule);
+			Cast5Algorithm.DecryptBlock(WorkBlock, schedule);
 		}
 	}
 }

@@ -45,14 +45,14 @@ namespace App.Messaging
 		internal Cast5Encryptor2(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize)
 			: base(iv, 8, 8, mode, padding, feedbackSize)
 		{
-			Cast5Algorithm.c(key, schedule);
+			Cast5Algorithm.ExpandKey(key, schedule);
 			reusable = true;
 			multiBlock = true;
 		}
 
 		protected override void EncryptBlock()
 		{
-			Cast5Algorithm.d(workBlock, schedule);
+			Cast5Algorithm.EncryptBlock(workBlock, schedule);
 		}
 	}
 
@@ -63,7 +63,7 @@ namespace App.Messaging
 		internal Cast5Decryptor2(byte[] key, byte[] iv, CipherMode2 mode, CacheLevel padding, int feedbackSize)
 			: base(iv, 8, 8, mode, padding, feedbackSize)
 		{
-			Cast5Algorithm.c(key, schedule);
+			Cast5Algorithm.ExpandKey(key, schedule);
 			reusable = true;
 			multiBlock = true;
 		}
@@ -75,10 +75,10 @@ namespace App.Messaging
 		{
 			if (cipherMode == CipherMode2.CFB || cipherMode == CipherMode2.OFB)
 			{
-				Cast5Algorithm.d(workBlock, schedule);
+				Cast5Algorithm.EncryptBlock(workBlock, schedule);
 				return;
 			}
-			Cast5Algorithm.F(workBlock, schedule);
+			Cast5Algorithm.DecryptBlock(workBlock, schedule);
 		}
 	}
 }
