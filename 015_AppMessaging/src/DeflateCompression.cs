@@ -383,7 +383,7 @@ if(current == 1) {
 if(this.matchFinder == null) {
 this.matchFinder = new MatchFinder((ByteStream)null, windowBits, this, count);
 }
-this.matchFinder.d();
+this.matchFinder.Finish();
 state = 2;
 return 0;
 }
@@ -402,7 +402,7 @@ int value = ReadByte();
 if(value == -1) {
 break;
 }
-this.matchFinder.j(value);
+this.matchFinder.WriteByte(value);
 }
 }
 return 0;

@@ -3,9 +3,9 @@ using System;
 namespace App.Messaging
 {
 	/// <summary>
-	/// The BZip2 compressor behind BlockEncoder: bytes come in through j, are run-length coded
+	/// The BZip2 compressor behind BlockEncoder: bytes come in through WriteByte, are run-length coded
 	/// into blocks of blockSize * 100000 bytes, and each full block is sorted (Burrows-Wheeler),
-	/// move-to-front and Huffman coded. d() ends the stream. The compressed bytes go to the output
+	/// move-to-front and Huffman coded. Finish() ends the stream. The compressed bytes go to the output
 	/// stream when one is given, otherwise to the sink, in pieces of at most bufferSize bytes.
 	/// </summary>
 	internal sealed class MatchFinder
@@ -56,7 +56,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Adds a byte of input.</summary>
-		public void j(int value)
+		public void WriteByte(int value)
 		{
 			value &= 255;
 			if (runLength > 0 && value == runByte && runLength < 255)
@@ -73,7 +73,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Compresses what is left and ends the stream; later calls do nothing.</summary>
-		public void d()
+		public void Finish()
 		{
 			if (finished)
 			{

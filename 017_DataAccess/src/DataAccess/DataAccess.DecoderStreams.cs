@@ -203,7 +203,7 @@ namespace DataAccess
                         // decoding never began.
                         if (base.Inner == null)
                             base.Inner = new App.Messaging.MatchFinder(null, this.level, this, count);
-                        base.Inner.d();
+                        base.Inner.Finish();
                         this.State = 2;
                         return 0;
                     case 3:
@@ -228,7 +228,7 @@ namespace DataAccess
                 int value = this.ReadSingleByte();
                 if (value == -1)
                     return 0;
-                base.Inner.j(value);
+                base.Inner.WriteByte(value);
             }
         }
         public void ChainSink(App.Messaging.IArchiveSink a)
