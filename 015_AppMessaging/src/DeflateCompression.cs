@@ -8,7 +8,7 @@ private DataSink sink;
 private MemoryOutputStream memoryOutput;
 private ByteStream writeStream;
 private DecoderStream decoderStream;
-private OutputBuffer fog;
+private OutputBuffer inputBuffer;
 private bool captureOutput;
 private StateDecoder headerDecoder;
 private bool finished;
@@ -132,8 +132,8 @@ throw new CodedException(ex);
 }
 public void DecompressInput() {
 try {
-if(fog == null) {
-fog = new OutputBuffer();
+if(inputBuffer == null) {
+inputBuffer = new OutputBuffer();
 }
 if(this.headerDecoder == null) {
 if(Gzip == Format) {
@@ -156,7 +156,7 @@ return;
 int consumed = this.headerDecoder.Process(pendingInput, 0, pendingInput.Length);
 if(this.headerDecoder.IsComplete()) {
 // After the header, only the bytes past the consumed count go into the buffer the decoder reads.
-fog.AppendRange(pendingInput, consumed, pendingInput.Length - consumed);
+inputBuffer.AppendRange(pendingInput, consumed, pendingInput.Length - consumed);
 pendingInput = null;
 }
 else {
@@ -165,11 +165,11 @@ return;
 }
 }
 if(pendingInput != null && pendingInput.Length != 0) {
-fog.AppendBytes(pendingInput);
+inputBuffer.AppendBytes(pendingInput);
 pendingInput = null;
 }
 if(this.decoderStream == null) {
-this.decoderStream = CreateDecoder(new ByteStream(fog));
+this.decoderStream = CreateDecoder(new ByteStream(inputBuffer));
 this.decoderStream.SetAllowEmpty(true);
 this.decoderStream.MarkEndOfStream(true);
 }
@@ -183,7 +183,7 @@ break;
 }
 this.EmitOutputRange(chunk, 0, read);
 }
-fog.DiscardConsumed();
+inputBuffer.DiscardConsumed();
 }
 catch(System.IO.IOException ex) {
 throw new CodedException(ex);
@@ -216,12 +216,12 @@ this.decoderStream.Dispose();
 catch(System.IO.IOException) { }
 this.decoderStream = null;
 }
-if(fog != null) {
+if(inputBuffer != null) {
 try {
-fog.Reset();
+inputBuffer.Reset();
 }
 catch(System.IO.IOException) { }
-fog = null;
+inputBuffer = null;
 }
 pendingInput = null;
 capturedOutput.Reset();
