@@ -19,10 +19,6 @@ namespace App.Messaging {
         public static int ValueBoolean = 3;
         public static int ValueNull = 4;
         public static int ValueTypeCount = 5;
-        // The node kinds under the names the error context builder uses.
-        public static int D = NodeArray;
-        public static int h = NodeObject;
-        public static int n = NodeValue;
         // The value kinds a column's SQL type maps to.
         public static int Boolean = ValueBoolean;
         public static int Numeric = ValueNumber;

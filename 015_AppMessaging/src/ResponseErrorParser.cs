@@ -398,12 +398,12 @@ namespace App.Messaging {
 			// The first array item creates the root node and resets the state.
 			if (this.current == null)
 			{
-				this.current = new JsonNode(ColumnTypeCodes.D);
+				this.current = new JsonNode(ColumnTypeCodes.NodeArray);
 				state = InitialState;
 			}
 			else
 			{
-				JsonNode next = new JsonNode(ColumnTypeCodes.D);
+				JsonNode next = new JsonNode(ColumnTypeCodes.NodeArray);
 				next.SetParent(this.current);
 				this.current.AddChild(next);
 				this.current = next;
@@ -430,18 +430,18 @@ namespace App.Messaging {
 		{
 			if (this.current == null)
 			{
-				this.current = new JsonNode(ColumnTypeCodes.h);
+				this.current = new JsonNode(ColumnTypeCodes.NodeObject);
 				state = ObjectState;
 			}
 			else
 			{
 				// An object opened directly inside a root array switches the state to ArrayState.
-				if (this.current.GetParent() == null && this.current.GetNodeType() == ColumnTypeCodes.D)
+				if (this.current.GetParent() == null && this.current.GetNodeType() == ColumnTypeCodes.NodeArray)
 				{
 					state = ArrayState;
 				}
 
-				JsonNode next = new JsonNode(ColumnTypeCodes.h);
+				JsonNode next = new JsonNode(ColumnTypeCodes.NodeObject);
 				next.SetParent(this.current);
 				this.current.AddChild(next);
 				this.current = next;
@@ -465,7 +465,7 @@ namespace App.Messaging {
 
 		public void AddProperty(string name, string value)
 		{
-			JsonNode entry = new JsonNode(ColumnTypeCodes.n, name, value);
+			JsonNode entry = new JsonNode(ColumnTypeCodes.NodeValue, name, value);
 			this.current.AddChild(entry);
 		}
 
