@@ -279,7 +279,7 @@ namespace App.Messaging
 			}
 			else
 			{
-				FollowRedirects = ValueConverter3.c(c.GetValue("followredirects"));
+				FollowRedirects = ValueConverter3.ParseBool(c.GetValue("followredirects"));
 			}
 
 			this.IfModifiedSince = c.GetValue("ifmodifiedsince");

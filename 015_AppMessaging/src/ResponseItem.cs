@@ -106,7 +106,7 @@ namespace App.Messaging
 				{
 					// The value is converted to a number and then truncated to int for the status
 					// code.
-					recordView.GetWriter().n((int)(ValueConverter3.g(value)));
+					recordView.GetWriter().n((int)(ValueConverter3.ParseLong(value)));
 				}
 
 			}
@@ -182,7 +182,7 @@ namespace App.Messaging
 								{
 									if (recordView != null)
 									{
-										recordView.GetWriter().g(ValueConverter3.c(value));
+										recordView.GetWriter().g(ValueConverter3.ParseBool(value));
 									}
 
 								}

@@ -130,7 +130,7 @@ namespace App.Messaging {
 		public void ApplyOption(string name, string value) {
 			ServiceRequest request=((CallFacade)(object)Executor).GetContext().responseState;
 			if (name.ToLower().Equals("removepusheditem")) {
-				request.Chunked=ValueConverter3.c(value);
+				request.Chunked=ValueConverter3.ParseBool(value);
 			}
 		}
 

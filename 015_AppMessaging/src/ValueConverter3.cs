@@ -52,10 +52,8 @@ internal class ValueConverter3 {
     }
 
 
-    // the short names callers use
-    public static bool c(string parm) { return ParseBool(parm); }
+    // the other names callers use
     public static bool ToBoolean(string parm) { return ParseBool(parm); }
-    public static long g(string i) { return ParseLong(i); }
     public static int ToInt(string i) { return ParseInt(i); }
 
     public static string ParseDate(string i) {
