@@ -7,17 +7,17 @@ namespace App.Messaging {
 
         private ConnectionBase connection;
         private QueryParameterCollection parameters;
-        private ItemList<string> gup;
+        private ItemList<string> usedParamNames;
 
         public ParameterizingModifier(ConnectionBase conn, QueryParameterCollection queryParameters) : base() {
             this.connection = conn;
             this.parameters = queryParameters;
-            this.gup = new ItemList<string>();
+            this.usedParamNames = new ItemList<string>();
             // Names of parameters that were supplied up front are reserved. Generated names can
             // then never collide with them.
             if (this.parameters != null) {
                 for (int i = 0; i < queryParameters.Size(); i++) {
-                    this.gup.Add(queryParameters.Get(i).GetName());
+                    this.usedParamNames.Add(queryParameters.Get(i).GetName());
                 }
             }
         }
@@ -54,7 +54,7 @@ namespace App.Messaging {
                     return column;
                 }
                 SqlGeneralColumn replacement;
-                string paramName = GetUniqueName("param", this.gup, 0);
+                string paramName = GetUniqueName("param", this.usedParamNames, 0);
                 if (column.HasAlias()) {
                     replacement = new SqlGeneralColumn(column.GetTable(), column.GetColumnName(), column.GetAlias(), new SqlValueExpression("@" + paramName));
                 }
@@ -63,7 +63,7 @@ namespace App.Messaging {
                 }
                 // Register the name straight away, so the next literal in the same statement gets
                 // a different parameter name.
-                this.gup.Add(paramName);
+                this.usedParamNames.Add(paramName);
                 QueryParameter parameter;
                 if (valueType == SqlValueType.BOOLEAN) {
                     parameter = new QueryParameter(paramName, 3, i_bool(value));
