@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// Switches of one script run: whether embedded scripts are found by name (ResolveResources)
 	/// and database sources are aggregated (UseAggregate), the application directory scripts are
-	/// looked for in first, whether the input item is cleared when a script starts (hlh), and the
+	/// looked for in first, whether the input item is cleared when a script starts (ClearInput), and the
 	/// flags and location the provider sets on its executors.
 	/// </summary>
 	internal sealed class ContextSettings
@@ -15,6 +15,6 @@ namespace App.Messaging
 		public string AppDirectory;
 		public bool O;
 		public bool Q;
-		public bool hlh;
+		public bool ClearInput;
 	}
 }

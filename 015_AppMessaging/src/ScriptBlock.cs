@@ -369,7 +369,7 @@ namespace App.Messaging
                             vars.ResetAttr(prefix, uri);
                         }
 
-                        if (context.GetSettings().hlh)
+                        if (context.GetSettings().ClearInput)
                         {
                             input.ClearAttr(null);
                             input.ClearLinks();
