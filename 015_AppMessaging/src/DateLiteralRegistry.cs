@@ -16,7 +16,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The date literal handlers, built once by Initialize.
 		/// </summary>
-		private static ItemList<DateLiteralHandler> hfa;
+		private static ItemList<DateLiteralHandler> handlers;
 
 		/// <summary>
 		/// Initialize the date literals.
@@ -26,7 +26,7 @@ namespace App.Messaging
 		{
 			// Fast path without locking once the handler list exists. The list is built once per
 			// process, using the first connection passed in.
-			if (hfa != null)
+			if (handlers != null)
 			{
 				return;
 			}
@@ -46,41 +46,41 @@ namespace App.Messaging
 			{
 				// Checked again inside the lock so two threads racing past the first check do not
 				// both build the list.
-				if (hfa == null)
+				if (handlers == null)
 				{
 					// LAST_N_* and NEXT_N_* handlers read a count that FindHandler sets per
 					// lookup. The handler instances are shared, so concurrent queries can
 					// overwrite each other's count.
 					if (StringUtil.EqualsIgnoreCase("All", allowDateLiterals))
 					{
-						hfa = new ItemList<DateLiteralHandler>();
-						hfa.Add(new YesterdayLiteral(connection));
-						hfa.Add(new TodayLiteral(connection));
-						hfa.Add(new TomorrowLiteral(connection));
-						hfa.Add(new LastWeekLiteral(connection));
-						hfa.Add(new ThisWeekLiteral(connection));
-						hfa.Add(new NextWeekLiteral(connection));
-						hfa.Add(new LastMonthLiteral(connection));
-						hfa.Add(new ThisMonthLiteral(connection));
-						hfa.Add(new NextMonthLiteral(connection));
-						hfa.Add(new LastQuarterLiteral(connection));
-						hfa.Add(new ThisQuarterLiteral(connection));
-						hfa.Add(new NextQuarterLiteral(connection));
-						hfa.Add(new LastYearLiteral(connection));
-						hfa.Add(new ThisYearLiteral(connection));
-						hfa.Add(new NextYearLiteral(connection));
-						hfa.Add(new Last90DaysLiteral(connection));
-						hfa.Add(new Next90DaysLiteral(connection));
-						hfa.Add(new LastNDaysPeriod(connection));
-						hfa.Add(new NextNDaysLiteral(connection));
-						hfa.Add(new LastNWeeksPeriod(connection));
-						hfa.Add(new NextNWeeksPeriod(connection));
-						hfa.Add(new LastNMonthsPeriod(connection));
-						hfa.Add(new NextNMonthsPeriod(connection));
-						hfa.Add(new LastNQuartersPeriod(connection));
-						hfa.Add(new NextNQuartersPeriod(connection));
-						hfa.Add(new LastNYearsPeriod(connection));
-						hfa.Add(new NextNYearsPeriod(connection));
+						handlers = new ItemList<DateLiteralHandler>();
+						handlers.Add(new YesterdayLiteral(connection));
+						handlers.Add(new TodayLiteral(connection));
+						handlers.Add(new TomorrowLiteral(connection));
+						handlers.Add(new LastWeekLiteral(connection));
+						handlers.Add(new ThisWeekLiteral(connection));
+						handlers.Add(new NextWeekLiteral(connection));
+						handlers.Add(new LastMonthLiteral(connection));
+						handlers.Add(new ThisMonthLiteral(connection));
+						handlers.Add(new NextMonthLiteral(connection));
+						handlers.Add(new LastQuarterLiteral(connection));
+						handlers.Add(new ThisQuarterLiteral(connection));
+						handlers.Add(new NextQuarterLiteral(connection));
+						handlers.Add(new LastYearLiteral(connection));
+						handlers.Add(new ThisYearLiteral(connection));
+						handlers.Add(new NextYearLiteral(connection));
+						handlers.Add(new Last90DaysLiteral(connection));
+						handlers.Add(new Next90DaysLiteral(connection));
+						handlers.Add(new LastNDaysPeriod(connection));
+						handlers.Add(new NextNDaysLiteral(connection));
+						handlers.Add(new LastNWeeksPeriod(connection));
+						handlers.Add(new NextNWeeksPeriod(connection));
+						handlers.Add(new LastNMonthsPeriod(connection));
+						handlers.Add(new NextNMonthsPeriod(connection));
+						handlers.Add(new LastNQuartersPeriod(connection));
+						handlers.Add(new NextNQuartersPeriod(connection));
+						handlers.Add(new LastNYearsPeriod(connection));
+						handlers.Add(new NextNYearsPeriod(connection));
 					}
 				}
 			}
@@ -98,11 +98,11 @@ namespace App.Messaging
 			{
 				Initialize(connection);
 
-				if (hfa != null)
+				if (handlers != null)
 				{
-					for (int i = 0; i < hfa.Size(); i++)
+					for (int i = 0; i < handlers.Size(); i++)
 					{
-						DateLiteralHandler exp = hfa.Get(i);
+						DateLiteralHandler exp = handlers.Get(i);
 						// Matching is against the formula's function name; the first handler whose
 						// keyword matches wins, so list order matters if keywords ever overlap.
 						if (StringUtil.EqualsIgnoreCase(expression.GetColumnName(), exp.Keyword()))
