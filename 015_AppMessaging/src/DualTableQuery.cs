@@ -9,7 +9,7 @@ namespace App.Messaging
         /// <summary>
         /// The Dual table's one dummy column, built once (under SyncRoot) and shared.
         /// </summary>
-        private static ItemList<ColumnInfo> gzt;
+        private static ItemList<ColumnInfo> dualColumns;
 
         protected internal SqlTable Table2;
         private FormulaFactory m_cfv;
@@ -65,14 +65,14 @@ namespace App.Messaging
         {
             lock (SyncRoot)
             {
-                if (gzt == null)
+                if (dualColumns == null)
                 {
-                    gzt = new ItemList<ColumnInfo>();
+                    dualColumns = new ItemList<ColumnInfo>();
                     int dummyCol = 0;
-                    gzt.Add(SqlMetadataHelper.CreateColumnInfoFull(dropSchema, dropCatalog, tableName, "DUMMY", "255", dummyCol++, "string", false, true, null, "", "", "", false, null, false));
+                    dualColumns.Add(SqlMetadataHelper.CreateColumnInfoFull(dropSchema, dropCatalog, tableName, "DUMMY", "255", dummyCol++, "string", false, true, null, "", "", "", false, null, false));
                 }
             }
-            return new ColumnInfoCollection(gzt.ToArray(typeof(ColumnInfo)));
+            return new ColumnInfoCollection(dualColumns.ToArray(typeof(ColumnInfo)));
         }
 
         protected internal static object SyncRoot = new object();
