@@ -5,7 +5,7 @@ namespace App.Messaging
     {
         private string expectedRoot = null;
         // the rows built as items, kept until the next parse
-        private ItemList<DataRow2> ghq;
+        private ItemList<DataRow2> rows;
         private PropertyMap columnMap = null;
         private PropertyMap pathAliases = null;
         private PropertyMap arrayAliases = null;
@@ -216,7 +216,7 @@ namespace App.Messaging
             // later parses on the same reader.
             this.CompletedRecords.Clear();
             this.NestedRecords.Clear();
-            this.ghq = null;
+            this.rows = null;
             this.pendingValuesApplied = false;
             // Start and end events for brackets are needed because OnStartToken and OnEndToken
             // tell arrays and objects apart by the names "[" and "{".
@@ -824,7 +824,7 @@ namespace App.Messaging
             PropertyMap columns = this.BuildColumnMap();
             if (batched)
             {
-                this.ghq = new ItemList<DataRow2>();
+                this.rows = new ItemList<DataRow2>();
             }
             for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
@@ -885,12 +885,12 @@ namespace App.Messaging
                 }
                 else
                 {
-                    this.ghq.Add(row);
+                    this.rows.Add(row);
                 }
             }
             if (batched)
             {
-                this.RecordSink.OnRecords(this.ghq);
+                this.RecordSink.OnRecords(this.rows);
             }
             // Only batching clears the records after emitting. In the other modes they stay
             // available to GetRecords and GetRecordCount.
@@ -905,9 +905,9 @@ namespace App.Messaging
         {
             // After batched emission the last batch list is returned as it is. Its records have
             // already been cleared, so a rebuild would find none.
-            if (this.ghq != null && this.ghq.Size() > 0)
+            if (this.rows != null && this.rows.Size() > 0)
             {
-                return this.ghq;
+                return this.rows;
             }
             this.ThrowPendingException();
             // This closes an unfinished record the same way as FlushPending, so rows can be
@@ -921,7 +921,7 @@ namespace App.Messaging
             }
             this.ApplyPendingValues();
             PropertyMap columns = this.BuildColumnMap();
-            this.ghq = new ItemList<DataRow2>();
+            this.rows = new ItemList<DataRow2>();
             for (int recordIndex = 0; recordIndex < this.CompletedRecords.Size(); recordIndex++)
             {
                 DataRow2 row = this.RecordFactory.CreateItem();
@@ -953,9 +953,9 @@ namespace App.Messaging
                         }
                     }
                 }
-                this.ghq.Add(row);
+                this.rows.Add(row);
             }
-            return this.ghq;
+            return this.rows;
         }
 
         public int GetRecordCount()
