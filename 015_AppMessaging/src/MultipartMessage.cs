@@ -580,9 +580,9 @@ namespace App.Messaging
 						try
 						{
 							string filenameStr;
-							if (ctd.GetFullCharset().Length > 0)
+							if (mimeCodec.GetFullCharset().Length > 0)
 							{
-								filenameStr = StringUtil2.GetString(this.sourceData, ctd.GetFullCharset());
+								filenameStr = StringUtil2.GetString(this.sourceData, mimeCodec.GetFullCharset());
 							}
 							else
 							{
@@ -849,7 +849,7 @@ namespace App.Messaging
 				// The first scan runs up to the opening boundary; everything before it is the
 				// preamble, kept as the root part's data range.
 				scanner.SetBoundary(StringUtil2.GetLatin1Bytes("--" + GetBoundary()));
-				scanner.ReadAllText(ctd);
+				scanner.ReadAllText(mimeCodec);
 				
 				// The range excludes the boundary line itself: its text plus the two leading
 				// dashes.
@@ -993,7 +993,7 @@ namespace App.Messaging
 				string hdrStr = hdr.GetName() + ": ";
 				if (!this.dontFoldHeaders)
 				{
-					outStr.Append(ctd.EncodeWithLanguage(hdrStr, hdr.GetValue(), 70));
+					outStr.Append(mimeCodec.EncodeWithLanguage(hdrStr, hdr.GetValue(), 70));
 				}
 				else
 				{
@@ -1014,13 +1014,13 @@ namespace App.Messaging
 		/// </summary>
 		private void ReadPartHeaders(MimePart part)
 		{
-			string charset = ctd.DecodeBytes(this.headerData);
+			string charset = mimeCodec.DecodeBytes(this.headerData);
 			ObjectList headers = new ObjectList();
 			HeaderParser.ParseInto(headers, charset);
 			for (int i = 0; i < headers.Size(); i++)
 			{
 				CertificateEntry2 hdrCopy = (CertificateEntry2)headers.Get(i);
-				hdrCopy.SetValue(ctd.DecodeHeader(hdrCopy.GetValue()));
+				hdrCopy.SetValue(mimeCodec.DecodeHeader(hdrCopy.GetValue()));
 			}
 			
 			int bodyNum = this.parts.Size();
@@ -1258,10 +1258,10 @@ namespace App.Messaging
 						
 						string fnam;
 						
-						if (ctd.GetFullCharset().Length > 0)
+						if (mimeCodec.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
-							fnam = StringUtil2.GetString(this.sourceData, ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), mimeCodec.GetFullCharset());
+							fnam = StringUtil2.GetString(this.sourceData, mimeCodec.GetFullCharset());
 						}
 						else
 						{
@@ -1285,9 +1285,9 @@ namespace App.Messaging
 						//// keep the source data, the reset replaces the root part
 						this.sourceData = this.rootPart.Data;
 						
-						if (ctd.GetFullCharset().Length > 0)
+						if (mimeCodec.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), mimeCodec.GetFullCharset());
 						}
 						else
 						{
@@ -1308,9 +1308,9 @@ namespace App.Messaging
 						//// keep the source data, the reset replaces the root part
 						this.sourceData = this.rootPart.Data;
 						
-						if (ctd.GetFullCharset().Length > 0)
+						if (mimeCodec.GetFullCharset().Length > 0)
 						{
-							this.headerData = StringUtil2.GetBytes(GetBodyText(), ctd.GetFullCharset());
+							this.headerData = StringUtil2.GetBytes(GetBodyText(), mimeCodec.GetFullCharset());
 						}
 						else
 						{
@@ -1424,7 +1424,7 @@ namespace App.Messaging
 		private MimePart rootPart;
 		private ByteStream inputStream, outputStream;
 		private PartEventSink eventSink;
-		private MimeCodec ctd = new MimeCodec();
+		private MimeCodec mimeCodec = new MimeCodec();
 		private bool requireVersionHeader, autoJapaneseCharset, allowMissingBoundary, sanitizeFilename;
 		private string alternateCharsetNames = "";
 				public const int WriteToFileAction = 3;
