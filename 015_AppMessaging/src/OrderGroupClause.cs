@@ -7,7 +7,7 @@ namespace App.Messaging
         private bool isGrouping;
         private SqlCollection<SqlOrderSpec> orderSpecs;
         private KeyValueMap<ExpressionNode, SqlOrderSpec> columnSpecMap;
-        private CompositeNode aal;
+        private CompositeNode compositeNode;
 
         /// <summary>
         /// The base name is "ORDER BY" only when groupBy is null. An empty groupBy gives "GROUP"
@@ -51,17 +51,17 @@ namespace App.Messaging
 
         public override ItemList<ExpressionBase> GetChildren()
         {
-            return aal.GetChildren();
+            return compositeNode.GetChildren();
         }
 
         protected override ColumnInfo GetColumnInfo2(int index, int type)
         {
-            return aal.GetColumnInfo(index, type);
+            return compositeNode.GetColumnInfo(index, type);
         }
 
         protected override IValue FetchRow(IEvaluationContext row)
         {
-            return aal.GetValueForRow(row);
+            return compositeNode.GetValueForRow(row);
         }
 
         /// <summary>
@@ -70,12 +70,12 @@ namespace App.Messaging
         /// </summary>
         public override void SetChildren(ExpressionBase oldChild, ExpressionBase newChild)
         {
-            if (aal == null)
+            if (compositeNode == null)
             {
-                aal = new CompositeNode(GetName2(), this, isGrouping, null, null);
+                compositeNode = new CompositeNode(GetName2(), this, isGrouping, null, null);
             }
 
-            aal.SetChildren(oldChild, newChild);
+            compositeNode.SetChildren(oldChild, newChild);
             if (oldChild != null && columnSpecMap != null && columnSpecMap.ContainsKey(oldChild))
             {
                 SqlOrderSpec spec = columnSpecMap.Get(oldChild);
@@ -99,20 +99,20 @@ namespace App.Messaging
                     nullOrders[index++] = spec.IsNullsFirst() ? 1 : -1;
                 }
 
-                aal.SetWeights(orders, nullOrders);
+                compositeNode.SetWeights(orders, nullOrders);
             }
 
-            aal.Resolve(context);
+            compositeNode.Resolve(context);
         }
 
         public override IValue GetRowValue(IEvaluationContext row)
         {
-            return aal.CloneDistinct(row, false);
+            return compositeNode.CloneDistinct(row, false);
         }
 
         public override bool HasExpression()
         {
-            return aal.HasExpression();
+            return compositeNode.HasExpression();
         }
 
         public override bool IsAggregate()
@@ -154,21 +154,21 @@ namespace App.Messaging
         /// </summary>
         internal void PromoteOperand(ExpressionBase operand)
         {
-            if (aal == null)
+            if (compositeNode == null)
             {
                 return;
             }
 
-            for (int index = 0; index < aal.Size(); index++)
+            for (int index = 0; index < compositeNode.Size(); index++)
             {
-                IValue child = aal.Get(index);
+                IValue child = compositeNode.Get(index);
                 for (ExpressionNode node = operand; node.GetParent() != null; node = node.GetParent())
                 {
                     if (child == node)
                     {
-                        IValue promoted = aal.Get(index);
-                        aal.RemoveAt(index);
-                        aal.InsertAt(0, promoted);
+                        IValue promoted = compositeNode.Get(index);
+                        compositeNode.RemoveAt(index);
+                        compositeNode.InsertAt(0, promoted);
                         return;
                     }
                 }
@@ -177,7 +177,7 @@ namespace App.Messaging
 
         public override ExpressionNode[] GetPath()
         {
-            return aal.GetPath();
+            return compositeNode.GetPath();
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace App.Messaging
             }
 
             SqlOrderSpec spec = columnSpecMap.Get(column);
-            aal.Remove(column);
+            compositeNode.Remove(column);
             orderSpecs.Remove(spec);
             if (orderSpecs.Size() == 0)
             {
