@@ -35,8 +35,7 @@ namespace DataAccess.SqlGeneration
             translator.SetTables(tables);
             this.builder.SetCriteria((SqlConditionNode)tree.Predicate.Accept(translator));
             this.builder.SetTable(this.table);
-            string[] result;
-            return result = new string[]
+            return new string[]
             {
                 this.builder.Build()
             };
@@ -64,10 +63,9 @@ namespace DataAccess.SqlGeneration
             this.builder.SetTable(this.table);
             string updateSql = this.builder.Build();
             string returningSql = this.BuildReturningQuery(tree.Returning);
-            string[] result;
             // The read-back query is added as a second statement only when TextChecks.IsNullOrEmpty returns
             // false for its text. Otherwise just the update is returned.
-            return result = ((!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
+            return (!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 updateSql,
                 returningSql
@@ -75,7 +73,7 @@ namespace DataAccess.SqlGeneration
             : new string[]
             {
                 updateSql
-            });
+            };
         }
         public string[] GenerateInsert(DbInsertCommandTree tree, string dialect, ref PatternMap<string, string> patterns)
         {
@@ -94,10 +92,9 @@ namespace DataAccess.SqlGeneration
             this.builder.SetTable(this.table);
             string insertSql = this.builder.Build();
             string returningSql = this.BuildReturningQuery(tree.Returning);
-            string[] result;
             // Same rule as for update: the insert always comes first, and the read-back query,
             // when present, comes second.
-            return result = ((!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
+            return (!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 insertSql,
                 returningSql
@@ -105,7 +102,7 @@ namespace DataAccess.SqlGeneration
             : new string[]
             {
                 insertSql
-            });
+            };
         }
         public override void Visit(DbScanExpression expression)
         {
