@@ -20,7 +20,7 @@ namespace App.Messaging
 		/// Both sums are reduced modulo 65521 after every byte so they fit in an int; for "a" (97)
 		/// the low sum becomes 98 and the high sum 98.
 		/// </summary>
-		public void ReadInto(byte[] data, int offset, int count)
+		public void Update(byte[] data, int offset, int count)
 		{
 			for(int index=offset; index<offset+count; index++) {
 				SumLow = (SumLow + (data[index] & 0xff) ) % Modulus; // The rib
@@ -32,7 +32,7 @@ namespace App.Messaging
 		/// The checksum is the high sum shifted into the upper 16 bits plus the low sum; the sums
 		/// 98 and 98 give 0x00620062.
 		/// </summary>
-		public long GetLength()
+		public long GetValue()
 		{
 			return ( (long)(SumHigh) << 16) + SumLow;
 		}
@@ -40,9 +40,9 @@ namespace App.Messaging
 		/// <summary>
 		/// Returns the four checksum bytes in big-endian order.
 		/// </summary>
-		public byte[] ReadAll()
+		public byte[] GetValueBytes()
 		{
-			long checksum = GetLength();
+			long checksum = GetValue();
 			byte[] result = new byte[4];
 			int i;
 

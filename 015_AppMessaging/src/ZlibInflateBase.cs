@@ -78,8 +78,8 @@ namespace App.Messaging
                 return;
             }
             // An expected value of zero skips the check. It is compared as unsigned 32 bits with
-            // checksum.GetLength(). A mismatch throws before anything is closed.
-            if (expectedCrc != 0 && checksum != null && (long) (uint) expectedCrc != checksum.GetLength())
+            // checksum.GetValue(). A mismatch throws before anything is closed.
+            if (expectedCrc != 0 && checksum != null && (long) (uint) expectedCrc != checksum.GetValue())
             {
                 throw new MailException(127, "The CRC checksum is incorrect.");
             }
@@ -150,7 +150,7 @@ namespace App.Messaging
                 // The CRC is updated on every pass, including passes that produce zero bytes.
                 if (checksum != null)
                 {
-                    checksum.ReadInto(output, offset, inflated);
+                    checksum.Update(output, offset, inflated);
                 }
                 if (inflated > 0)
                 {

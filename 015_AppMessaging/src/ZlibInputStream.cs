@@ -71,7 +71,7 @@ namespace App.Messaging
             int read = base.Read(buffer, offset, count);
             if (read > 0)
             {
-                adler.fD(buffer, offset, read);
+                adler.Update(buffer, offset, read);
             }
             return read;
         }
@@ -80,7 +80,7 @@ namespace App.Messaging
             // The 4 byte trailer holds the Adler-32 of the uncompressed data, most significant
             // byte first.
             byte[] expected = N(TrailerSize);
-            byte[] actual = adler.bU();
+            byte[] actual = adler.GetValueBytes();
             for (int index = 0; index < expected.Length; index++)
             {
                 if (expected[index] != actual[index])

@@ -20,7 +20,7 @@ namespace App.Messaging
         {
             base.Write(data, offset, count);
             // The checksum covers the uncompressed input, and the trailer writes it.
-            adler.fD(data, offset, count);
+            adler.Update(data, offset, count);
         }
         protected internal override void WriteHeader()
         {
@@ -29,7 +29,7 @@ namespace App.Messaging
         }
         protected internal override void WriteTrailer()
         {
-            byte[] checksum = adler.bU();
+            byte[] checksum = adler.GetValueBytes();
             this.a.Write(checksum, 0, checksum.Length);
         }
         /// <summary>
