@@ -51,8 +51,8 @@ namespace App.Messaging
 		public static int GetKeySize(SymmetricCipher2 e) { return e.FeedbackSize; }
 		public static void SetAsymmetricKeySize(AsymmetricCipher e, int i) { e.KeySize = i; }
 		public static int GetAsymmetricKeySize(AsymmetricCipher e) { return e.KeySize; }
-		public static int GetTransformBlockSize(IBlockCodec e) { return e.OutputBlockSize; }
-		public static int GetTransformDigestSize(IBlockCodec e) { return e.InputBlockSize; }
+		public static int GetOutputBlockSize(IBlockCodec e) { return e.OutputBlockSize; }
+		public static int GetInputBlockSize(IBlockCodec e) { return e.InputBlockSize; }
 		public static void SetKeyedHashKey(KeyedHashBase e, byte[] i) { e.Capacity = i; }
 		public static byte[] GetKeyedHashKey(KeyedHashBase e) { return e.Capacity; }
 		public static bool EqualsIgnoreCase(string e, string i) { return (String.Compare(e, i, StringComparison.OrdinalIgnoreCase) == 0); }
@@ -375,11 +375,11 @@ namespace App.Messaging
 		/// Streams input through the transform and returns the total number of bytes written. The
 		/// last chunk of input is always held back in z so that ProcessBlock can finish it, for
 		/// example to apply or remove padding. The read buffer holds 1000 blocks of the transform's
-		/// digest size.
+		/// input block size.
 		/// </summary>
 		public static int CopyTransform(IBlockCodec e, ByteStream2 i, ByteStream2 l)
 		{
-			int n = GetTransformDigestSize(e);
+			int n = GetInputBlockSize(e);
 			byte[] o = new byte[n * 1000];
 			byte[] z = new byte[n];
 			bool ae = false;

@@ -1498,7 +1498,7 @@ namespace App.Messaging {
             int offset = 0, written = 0;
             InitializeCipher();
             int macLength = CryptoHelper.F((DigestBase)hmac) / 8;
-            int blockSize = CryptoHelper.GetTransformDigestSize(cipherTransform);
+            int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             byte[] output = new byte[ephemeralPublicKey.Length + macLength + length + blockSize - (length % blockSize)];
 
             while (remaining > 0) {
@@ -1539,7 +1539,7 @@ namespace App.Messaging {
             if (ephemeralPublicKey != null) {
                 hasHeader = true; // public key
             }
-            int blockSize = CryptoHelper.GetTransformDigestSize(cipherTransform);
+            int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             int pendingLength = pendingData == null ? 0 : pendingData.Length;
             int outputLength;
             if (hasHeader) {
@@ -1588,7 +1588,7 @@ namespace App.Messaging {
         }
 
         public byte[] FinalizeEncrypt() {
-            int blockSize = CryptoHelper.GetTransformDigestSize(cipherTransform);
+            int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             int pendingLength = pendingData == null ? 0 : pendingData.Length;
             byte[] output = new byte[blockSize + CryptoHelper.F((DigestBase)hmac) / 8];
             int written = 0;
@@ -1684,7 +1684,7 @@ namespace App.Messaging {
                 return EmptyBytes;
             }
             available -= macLength;
-            int blockSize = CryptoHelper.GetTransformDigestSize(cipherTransform);
+            int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             int blocks = available / blockSize - 1;
             byte[] output = new byte[blocks * blockSize];
             int written = 0;
