@@ -85,7 +85,7 @@ namespace App.Messaging
 			contextNode = node;
 			keywordName = CallDescriptor.GetNodeName(node);
 			version = contextNode.StartLine;
-			workingDirectory = contextNode.Parser.DefaultValue;
+			workingDirectory = contextNode.Parser.Directory;
 			sourceFile = contextNode.Parser.FileName;
 			processErrorHandlers = new ObjectList3();
 			metaParam = new FormatString("_meta", contextNode);

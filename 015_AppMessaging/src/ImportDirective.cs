@@ -12,7 +12,7 @@ namespace App.Messaging
         {
             context = node;
             name = ImportDescriptor.GetNodeName(node);
-            baseDirectory = context.Parser.DefaultValue;
+            baseDirectory = context.Parser.Directory;
             OperationFactory.CreateOperation(node.GetParent());
             // Each attribute must be lib, prefix or ns; any other name stops construction with a
             // ScriptException. A repeated attribute overwrites the earlier value.

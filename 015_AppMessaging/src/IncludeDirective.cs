@@ -12,7 +12,7 @@ namespace App.Messaging
         {
             node = element;
             name = Descriptor.GetNodeName(element);
-            this.baseDirectory = node.Parser.DefaultValue;
+            this.baseDirectory = node.Parser.Directory;
             bool resolveLocal = false;
             for (IReadable attributes = node.AttributeList.Iterator(); attributes.HasValue();)
             {

@@ -92,7 +92,7 @@ namespace App.Messaging
         private bool preserveWhitespace;
         private bool errorOnEmptyAttr;
         internal string TextNodeName = "string-data";
-        internal string DefaultValue = "";
+        internal string Directory = "";
         // the script's file name, as the elements read it
         internal string FileName { get { return TextNodeName; } }
         private ItemList2<string> ignoredPrefixes = new ItemList2<string>();

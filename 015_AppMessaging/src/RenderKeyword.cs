@@ -416,7 +416,7 @@ namespace App.Messaging
 		{
 			this.node= mparentNode;
 			this.name= Definition.GetNodeName(mparentNode);
-			this.workingDirectory= this.node.Parser.DefaultValue;
+			this.workingDirectory= this.node.Parser.Directory;
 
 			this.catches= new ObjectList3();
 

@@ -454,7 +454,7 @@ namespace App.Messaging
 					i = "";
 				}
 				parser.TextNodeName = i;
-				parser.DefaultValue = e;
+				parser.Directory = e;
 
 				KeywordMatcher.RegisterPrefixes(parser);
 				errors = "";
