@@ -789,7 +789,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException ex)
 			{
-				throw new ScriptException(ToText(), "Unable to load the operation " + op + "." + ex.A(), contextNode);
+				throw new ScriptException(ToText(), "Unable to load the operation " + op + "." + ex.GetMessage(), contextNode);
 			}
 			// A save target with no explicit cache name falls back to "feed", which also switches
 			// on feed capture and cache-key building below.

@@ -82,7 +82,7 @@ namespace App.Messaging
 				}
 				catch (MirorelException ex)
 				{
-					throw new ScriptException(ToText(), ex.A(), node);
+					throw new ScriptException(ToText(), ex.GetMessage(), node);
 				}
 			}
 		}

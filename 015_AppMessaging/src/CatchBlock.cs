@@ -87,10 +87,10 @@ namespace App.Messaging
 				{
 					block.codeFilter = block.codeFormat.Evaluate(context);
 				}
-				bool flag3 = MirorelHelpers.ContainsIgnoreCase(objex.w(), block.codeFilter);
+				bool flag3 = MirorelHelpers.ContainsIgnoreCase(objex.GetErrorCode(), block.codeFilter);
 				if (flag3)
 				{
-					string text = objex.A();
+					string text = objex.GetMessage();
 					string text2 = MirorelHelpers.GetStackTrace(objex);
 					Exception innerException = objex;
 					while (innerException.InnerException != null)
@@ -109,8 +109,8 @@ namespace App.Messaging
 					}
 					block.errorRecord.WriteAttr("_description", text);
 					block.errorRecord.WriteAttr("_message", text);
-					block.errorRecord.WriteAttr("_code", objex.w());
-					block.errorRecord.WriteAttr("_details", objex.N());
+					block.errorRecord.WriteAttr("_code", objex.GetErrorCode());
+					block.errorRecord.WriteAttr("_details", objex.GetFullMessage());
 					block.errorRecord.WriteAttr("_stacktrace", text2);
 					block.errorRecord.LinkTo(record);
 					context.PushInput(block.errorRecord);

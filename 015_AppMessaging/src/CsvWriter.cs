@@ -218,9 +218,9 @@ namespace App.Messaging
 			{
 				this.buffer.Append(this.lineBreak);
 			}
-			this.buffer.Append(this.Quote("mirorel:ecode:: " + objex.w()));
+			this.buffer.Append(this.Quote("mirorel:ecode:: " + objex.GetErrorCode()));
 			this.buffer.Append(this.delimiter);
-			this.buffer.Append(this.Quote("mirorel:emessage:: " + objex.A()));
+			this.buffer.Append(this.Quote("mirorel:emessage:: " + objex.GetMessage()));
 			this.FlushOutput(context);
 		}
 

@@ -203,7 +203,7 @@ namespace App.Messaging
 		public override void Apply(RequestContext u, MirorelException ae)
 		{
 			string ag = "";
-			ag += ae.A();
+			ag += ae.GetMessage();
 			if (!headerWritten)
 			{
 				WriteDocumentStart(u);
@@ -215,7 +215,7 @@ namespace App.Messaging
 				tableOpen = true;
 			}
 			buffer.Append("<tr><td>Error Code</td><td>Error Description</td></tr>\n");
-			buffer.Append("<tr><td>" + MirorelHelpers.XmlEncode(ae.w()) + "</td>");
+			buffer.Append("<tr><td>" + MirorelHelpers.XmlEncode(ae.GetErrorCode()) + "</td>");
 			buffer.Append("<td>" + MirorelHelpers.XmlEncode(ag) + "</td></tr>");
 			FlushOutput(u);
 		}

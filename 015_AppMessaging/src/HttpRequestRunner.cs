@@ -1177,7 +1177,7 @@ namespace App.Messaging {
 						} catch (MirorelException compareError) {
 							// The line range is added so a failed comparison points to the record
 							// in the test file.
-							throw new MirorelException("", compareError.A() + " Lines: " + requestStart + "-" + responseStart + ".");
+							throw new MirorelException("", compareError.GetMessage() + " Lines: " + requestStart + "-" + responseStart + ".");
 						}
 					} else if (validateRequest.ToLower().Equals("text")) {
 						string messageBody = null;

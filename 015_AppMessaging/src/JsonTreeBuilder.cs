@@ -287,7 +287,7 @@ namespace App.Messaging
 			catch (MirorelException ex)
 			{
 				// Only MirorelException is wrapped here; other exceptions pass through unchanged.
-				throw new WrappedException2("Error adding XPath: " + ex.N());
+				throw new WrappedException2("Error adding XPath: " + ex.GetFullMessage());
 			}
 			finally
 			{

@@ -108,11 +108,11 @@ namespace App.Messaging
         public virtual void Apply(RequestContext e, MirorelException g)
         {
             this.Buffer.Append(this.separator + "{");
-            this.Buffer.Append("\"" + this.EscapeJson("mirorel:ecode") + "\":\"" + this.EscapeJson(g.w()) + "\",");
-            this.Buffer.Append("\"" + this.EscapeJson("mirorel:emessage") + "\":\"" + this.EscapeJson(g.A()) + "\"");
-            if (!MirorelHelpers.IsEmpty(g.N()))
+            this.Buffer.Append("\"" + this.EscapeJson("mirorel:ecode") + "\":\"" + this.EscapeJson(g.GetErrorCode()) + "\",");
+            this.Buffer.Append("\"" + this.EscapeJson("mirorel:emessage") + "\":\"" + this.EscapeJson(g.GetMessage()) + "\"");
+            if (!MirorelHelpers.IsEmpty(g.GetFullMessage()))
             {
-                this.Buffer.Append(",\"" + this.EscapeJson("mirorel:edetails") + "\":\"" + this.EscapeJson(g.N()) + "\"");
+                this.Buffer.Append(",\"" + this.EscapeJson("mirorel:edetails") + "\":\"" + this.EscapeJson(g.GetFullMessage()) + "\"");
             }
             this.Buffer.Append("}");
             this.Flush(e);

@@ -59,7 +59,7 @@ namespace App.Messaging {
             if (cause != null) {
                 // A cause's text is attached to the exception in addition to being its inner
                 // exception.
-                exception.L(StringUtil.GetExceptionMessage(cause));
+                exception.SetFullMessage(StringUtil.GetExceptionMessage(cause));
             }
             return exception;
         }

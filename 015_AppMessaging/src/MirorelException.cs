@@ -49,13 +49,8 @@ internal class MirorelException : System.Exception
         return errorCode;
     }
 
-    // the short names the script engine reads them under
-    public string w() { return errorCode; }
-    public string A() { return Message; }
-    public string N() { return fullMessage; }
     public string GetErrorMessage() { return Message; }
     public string GetCode() { return errorCode; }
-    public void L(string v) { fullMessage = v; }
 
 
 }

@@ -584,8 +584,8 @@ namespace App.Messaging
           } catch(BreakMisuseException) {
             this.stopped = true;
           } catch(MirorelException MesException) {
-            this.errorCode = MesException.w();
-            this.errorMessage = MesException.A();
+            this.errorCode = MesException.GetErrorCode();
+            this.errorMessage = MesException.GetMessage();
           }
           try{
             // Every variable is cleared after each item, so values from one item never leak into

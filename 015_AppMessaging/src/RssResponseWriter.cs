@@ -220,7 +220,7 @@ namespace App.Messaging
 		public void Apply(RequestContext i, MirorelException k)
 		{
 			string e = "";
-			e += k.A();
+			e += k.GetMessage();
 			if (!headerWritten)
 			{
 				if ((i != null) && (this.rssNode == null))
@@ -229,12 +229,12 @@ namespace App.Messaging
 				}
 
 				this.rssNode.WriteAttr("rss:title", "Error: " + e);
-				this.rssNode.WriteAttr("rss:description", "Error Code: " + k.w() + " -- Error Description: " + e);
+				this.rssNode.WriteAttr("rss:description", "Error Code: " + k.GetErrorCode() + " -- Error Description: " + e);
 				WriteHeader(i, null);
 				headerWritten = true;
 			}
 
-			buffer.Append("<mirorel:ecode>" + MirorelHelpers.XmlEncode(k.w()) + "</mirorel:ecode>");
+			buffer.Append("<mirorel:ecode>" + MirorelHelpers.XmlEncode(k.GetErrorCode()) + "</mirorel:ecode>");
 			buffer.Append("<mirorel:emessage>" + MirorelHelpers.XmlEncode(e) + "</mirorel:emessage>");
 
 			Flush(i);

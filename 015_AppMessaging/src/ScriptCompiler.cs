@@ -266,7 +266,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException n)
 			{
-				errors = errors + "Code: " + n.w() + "\nMessage: "
+				errors = errors + "Code: " + n.GetErrorCode() + "\nMessage: "
 					+ MailException.GetMessage(n) + "\n";
 			}
 		}
@@ -306,7 +306,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException z)
 			{
-				errors = errors + z.w() + " -- " + z.N() + " -- " + MailException.GetMessage(z) + "\n";
+				errors = errors + z.GetErrorCode() + " -- " + z.GetFullMessage() + " -- " + MailException.GetMessage(z) + "\n";
 			}
 		}
 
@@ -358,7 +358,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException n)
 			{
-				errors = errors + "Code: " + n.w() + "\nMessage: "
+				errors = errors + "Code: " + n.GetErrorCode() + "\nMessage: "
 					+ MailException.GetMessage(n) + "\n";
 			}
 			pendingText = true;
@@ -394,7 +394,7 @@ namespace App.Messaging
 			}
 			catch (MirorelException n)
 			{
-				errors = errors + "Code: " + n.w() + "\nMessage: "
+				errors = errors + "Code: " + n.GetErrorCode() + "\nMessage: "
 					+ MailException.GetMessage(n) + "\n";
 			}
 			pendingText = true;

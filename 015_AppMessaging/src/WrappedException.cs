@@ -10,7 +10,7 @@ namespace App.Messaging
 		{
 		}
 
-		internal WrappedException(MirorelException e) : base(e.w(), e.A(), e.N())
+		internal WrappedException(MirorelException e) : base(e.GetErrorCode(), e.GetMessage(), e.GetFullMessage())
 		{
 		}
 	}

@@ -425,7 +425,7 @@ namespace App.Messaging {
                 }
             }
             catch (MirorelException rse) {
-                throw new WrappedException2("Error adding XPath: " + rse.N());
+                throw new WrappedException2("Error adding XPath: " + rse.GetFullMessage());
             }
             finally {
                 prevNode = null;

@@ -1228,7 +1228,7 @@ namespace App.Messaging {
 					}
 				}
 			} catch (MirorelException e) {
-				throw new WrappedException2 ("Error adding XPath: " + e.N ());
+				throw new WrappedException2 ("Error adding XPath: " + e.GetFullMessage ());
 			} finally {
 				// Reset so the next path starts again from the root nodes.
 				currentNode = null;

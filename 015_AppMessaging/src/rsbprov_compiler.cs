@@ -525,9 +525,9 @@ namespace App.Messaging
                 }
                 if (ex is MirorelException)
                 {
-                    if (((MirorelException)ex).w() == null || ((MirorelException)ex).w().Length == 0)
+                    if (((MirorelException)ex).GetErrorCode() == null || ((MirorelException)ex).GetErrorCode().Length == 0)
                     {
-                        throw new MirorelException(MirorelHelpers.ToServiceKey(this.operationName), ((MirorelException)ex).A(), ex);
+                        throw new MirorelException(MirorelHelpers.ToServiceKey(this.operationName), ((MirorelException)ex).GetMessage(), ex);
                     }
                     throw;
                 }
@@ -912,12 +912,12 @@ namespace App.Messaging
             if (i is ScriptException)
             {
                 ScriptException n = (ScriptException)i;
-                l = l + n.w() + ": " + n.A() + " \n" + n.N();
+                l = l + n.GetErrorCode() + ": " + n.GetMessage() + " \n" + n.GetFullMessage();
             }
             else if (i is MirorelException)
             {
                 MirorelException o = (MirorelException)i;
-                l = l + o.w() + ": " + o.A();
+                l = l + o.GetErrorCode() + ": " + o.GetMessage();
             }
             else
             {
