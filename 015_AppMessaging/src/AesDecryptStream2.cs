@@ -159,7 +159,7 @@ namespace App.Messaging
 				Authenticator.Transform(Buffer, start, BufferLength-start, Buffer, start);
 				if(lastBlock) {
 					Authenticator.ProcessBlock(PlatformInfo.EmptyBytes, 0, 0);
-					byte[] mac = CryptoHelper.s(Authenticator);
+					byte[] mac = CryptoHelper.GetHash(Authenticator);
 					for(int index=0; index<Footer.Length; index++) {
 						if(Footer[index] != mac[index]) { // ? <= hmac fail  (Unable to authenticate content)
 							throw new IOException("Authentication code mismatch in AES block.");

@@ -494,7 +494,7 @@ namespace App.Messaging {
 				digest.Reset();
 				byte[] passwordBytes = StringUtilities.ToBytes(passphrase);
 				digest.ProcessBlock(passwordBytes, 0, passwordBytes.Length);
-				byte[] passwordHash = CryptoHelper.s(digest);
+				byte[] passwordHash = CryptoHelper.GetHash(digest);
 				byte[] countedSalt = new byte[salt.Length + 4];
 				PlatformUtils.CopyBytes(salt, 0, countedSalt, 0, salt.Length);
 				int count = 1;
@@ -508,7 +508,7 @@ namespace App.Messaging {
 					countedSalt[salt.Length + 3] = (byte) (count & 0x000000ff);
 					digest.Reset();
 					digest.ProcessBlock(countedSalt, 0, countedSalt.Length);
-					byte[] saltHash = CryptoHelper.s(digest);
+					byte[] saltHash = CryptoHelper.GetHash(digest);
 					BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, result);
 					
 					Array.Copy(result, 0, block, 0, block.Length);
@@ -519,7 +519,7 @@ namespace App.Messaging {
 					for (int round = 1; round < rounds; round++) {
 						digest.Reset();
 						digest.ProcessBlock(block, 0, block.Length);
-						saltHash = CryptoHelper.s(digest);
+						saltHash = CryptoHelper.GetHash(digest);
 						BlowfishAlgorithm2.BcryptHash(passwordHash, saltHash, block);
 						for (int index = 0; index < 32; index++) {
 							result[index] ^= block[index];

@@ -63,12 +63,12 @@ namespace App.Messaging
                 sha1.Transform(salt, 0, labelLength, salt, 0);
                 sha1.Transform(secret, 0, secret.Length, secret, 0);
                 sha1.ProcessBlock(random, 0, random.Length);
-                byte[] sha1Hash = CryptoHelper.s(sha1);
+                byte[] sha1Hash = CryptoHelper.GetHash(sha1);
 
                 md5.Reset();
                 md5.Transform(secret, 0, secret.Length, secret, 0);
                 md5.ProcessBlock(sha1Hash, 0, sha1Hash.Length);
-                byte[] md5Hash = CryptoHelper.s(md5);
+                byte[] md5Hash = CryptoHelper.GetHash(md5);
                 // Copies up to 16 bytes of the hash each pass; the last pass copies only what
                 // remains of output.
                 Clock.Copy(md5Hash, 0, output, offset, Math.Min(md5Hash.Length, remaining));

@@ -105,10 +105,6 @@ namespace App.Messaging
 		}
 		public static DigestBase CreateHashAlgorithm(string e) { return CryptoProvider.GetDefaultProvider().CreateHash(e); }
 		public static DigestBase CreateTlsHashAlgorithm(string e) { return CryptoProvider.GetDefaultProvider().CreateTlsHash(e); }
-		/// <summary>The size of the digest in bits.</summary>
-		public static int F(DigestBase e) { return e.GetHashSize(); }
-		/// <summary>The digest computed last.</summary>
-		public static byte[] s(DigestBase e) { return e.GetHashValue(); }
 		public static int GetHashSizeBits(DigestBase e) { return e.GetHashSize(); }
 		public static byte[] GetHash(DigestBase e) { return e.GetHashValue(); }
 		public static byte[] GetHashResult(DigestBase e) { return e.GetHashValue(); }

@@ -1325,7 +1325,7 @@ namespace App.Messaging {
                 digest.Transform(secretPrepend, 0, secretPrepend.Length, secretPrepend, 0);
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.ProcessBlock(secretAppend, 0, secretAppend.Length);
-                derived = CryptoHelper.s(digest);
+                derived = CryptoHelper.GetHash(digest);
             }
             return derived;
         }
@@ -1361,7 +1361,7 @@ namespace App.Messaging {
         }
 
         static byte[] ConcatKdf(byte[] secret, DigestBase digest, int length, byte[] otherInfo) {
-            int hashLength = CryptoHelper.F(digest) / 8;
+            int hashLength = CryptoHelper.GetHashSizeBits(digest) / 8;
             int blocks = length / hashLength;
             if (blocks < 1)
                 blocks = 1;
@@ -1374,7 +1374,7 @@ namespace App.Messaging {
                 digest.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.ProcessBlock(otherInfo, 0, otherInfo.Length);
-                Clock.Copy(CryptoHelper.s(digest), 0, output, (counter - 1) * hashLength, hashLength);
+                Clock.Copy(CryptoHelper.GetHash(digest), 0, output, (counter - 1) * hashLength, hashLength);
             }
             return output;
         }
@@ -1497,7 +1497,7 @@ namespace App.Messaging {
             int length = data.Length, remaining = length;
             int offset = 0, written = 0;
             InitializeCipher();
-            int macLength = CryptoHelper.F((DigestBase)hmac) / 8;
+            int macLength = CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8;
             int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             byte[] output = new byte[ephemeralPublicKey.Length + macLength + length + blockSize - (length % blockSize)];
 
@@ -1590,7 +1590,7 @@ namespace App.Messaging {
         public byte[] FinalizeEncrypt() {
             int blockSize = CryptoHelper.GetInputBlockSize(cipherTransform);
             int pendingLength = pendingData == null ? 0 : pendingData.Length;
-            byte[] output = new byte[blockSize + CryptoHelper.F((DigestBase)hmac) / 8];
+            byte[] output = new byte[blockSize + CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8];
             int written = 0;
             if (pendingData == null) {
                 pendingData = EmptyBytes;
@@ -1679,7 +1679,7 @@ namespace App.Messaging {
                     available = count;
                 }
             }
-            int macLength = CryptoHelper.F((DigestBase)hmac) / 8;
+            int macLength = CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8;
             if (available < macLength) {
                 return EmptyBytes;
             }
@@ -1710,7 +1710,7 @@ namespace App.Messaging {
             if (pendingData == null || hmac == null) {
                 throw (new CipherException("Invalid cipher."));
             }
-            int macLength = CryptoHelper.F((DigestBase)hmac) / 8;
+            int macLength = CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8;
             if (pendingData == null || pendingData.Length < macLength) {
                 throw (new CipherException("Invalid cipher."));
             }
@@ -1774,7 +1774,7 @@ namespace App.Messaging {
                 hmac = (HmacBase)CryptoHelper.CreateKeyedHashAlgorithm("HMACRIPEMD160");
             }
             hmac.Reset();
-            int macLength = CryptoHelper.F((DigestBase)hmac) / 8;
+            int macLength = CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8;
             int keyLength = CryptoHelper.GetFeedbackSize(cipher) / 8;
             byte[] material;
             byte[] secret = ComputeSharedSecret(scalar, peer, extendedHashing);
@@ -1823,11 +1823,11 @@ namespace App.Messaging {
                 mac.Transform(lengthBytes, 0, lengthBytes.Length, lengthBytes, 0);
             }
             mac.ProcessBlock(EmptyBytes, 0, 0);
-            return CryptoHelper.s(mac);
+            return CryptoHelper.GetHash(mac);
         }
 
         static byte[] DeriveKeyMaterial(byte[] secret, byte[] otherInfo, DigestBase digest, int length, int counterMode) {
-            int hashLength = CryptoHelper.F(digest) / 8;
+            int hashLength = CryptoHelper.GetHashSizeBits(digest) / 8;
             int lastCounter = (length - 1) / hashLength + 1;
             int counter;
             if (counterMode == 0) {
@@ -1847,7 +1847,7 @@ namespace App.Messaging {
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);
                 digest.ProcessBlock(otherInfo, 0, otherInfo.Length);
-                byte[] block = CryptoHelper.s(digest);
+                byte[] block = CryptoHelper.GetHash(digest);
                 if (counter == lastCounter) {
                     Clock.Copy(block, 0, output, position, length - position);
                 } else {

@@ -603,7 +603,7 @@ namespace App.Messaging
       innerHash = CreateHash(hashName);
       outerHash = CreateHash(hashName);
       hashing = false;
-      HashSizeBits = CryptoHelper.F(outerHash);
+      HashSizeBits = CryptoHelper.GetHashSizeBits(outerHash);
       HashBytes = new byte[HashSizeBits / 8];
     }
     protected virtual DigestBase CreateHash(string name) { return CryptoHelper.CreateHashAlgorithm(name); }
@@ -701,12 +701,12 @@ namespace App.Messaging
       innerHash.ProcessBlock(buffer, 0, bufferLength);
       bufferLength = 0;
       hashing = false;
-      byte[] innerResult = CryptoHelper.s(innerHash);
+      byte[] innerResult = CryptoHelper.GetHash(innerHash);
       outerHash.Reset();
       outerHash.Transform(outerPad, 0, blockSize, outerPad, 0);
       outerHash.ProcessBlock(innerResult, 0, innerResult.Length);
       // Only HashSizeBits/8 bytes are copied, which sets the length of the returned value.
-      Clock.Copy(CryptoHelper.s(outerHash), 0, HashBytes, 0, HashSizeBits/8);
+      Clock.Copy(CryptoHelper.GetHash(outerHash), 0, HashBytes, 0, HashSizeBits/8);
       return HashBytes;
     }
 

@@ -542,7 +542,7 @@ namespace App.Messaging {
 			DigestBase hash = null;
 			if ((hashAlgorithm != null)) {
 				hash = ResolveHash(hashAlgorithm);
-				hashLength = (CryptoHelper.F(hash) / 8);
+				hashLength = (CryptoHelper.GetHashSizeBits(hash) / 8);
 			}
 			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((keyLength < ((2 * hashLength) 
@@ -703,7 +703,7 @@ namespace App.Messaging {
 			DigestBase hash = null;
 			if ((hashAlgorithm != null)) {
 				hash = ResolveHash(hashAlgorithm);
-				hashLength = (CryptoHelper.F(hash) / 8);
+				hashLength = (CryptoHelper.GetHashSizeBits(hash) / 8);
 			}
 			int keyLength = ((modulus.BitLength() + 7) / 8);
 			if ((data.Length > ((keyLength - (2 * hashLength)) 
