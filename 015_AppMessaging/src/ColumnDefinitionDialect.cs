@@ -7,7 +7,7 @@ namespace App.Messaging
 		public override string BuildColumnDefinition(SqlColumnDefinition c)
 		{
 			TextBuilder sb = new TextBuilder();
-			sb.Append(" ").Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(c.ColumnName, Specs)));
+			sb.Append(" ").Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.Format(c.ColumnName, Specs)));
 			sb.Append(" ").Append(DialectUtilities.AppendDataType(c.DataType, c.ColumnSize, c.Scale));
 			if (!c.IsNullable || c.IsKey)
 			{
@@ -58,7 +58,7 @@ namespace App.Messaging
 				{
 					if (sb.Length > 0)
 						sb.Append(", ");
-					sb.Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.O(cd.ColumnName, Specs)));
+					sb.Append(Specs.QuoteIdentifierWithDot(IdentifierFormatter.Format(cd.ColumnName, Specs)));
 				}
 			}
 			if (sb.Length > 0)

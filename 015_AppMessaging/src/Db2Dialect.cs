@@ -48,7 +48,7 @@ namespace App.Messaging {
           TextBuilder sb = new TextBuilder();
           sb.Append(" ALTER");
           SqlColumnDefinition coldef = coldefs.Get(0);
-          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.Format(coldef.ColumnName, opt)));
           // ALTER emits only SET DATA TYPE. Nullability and key flags of the definition are not
           // written.
           sb.Append(" SET DATA TYPE ").Append(DialectUtilities.AppendDataType(coldef.DataType, coldef.ColumnSize, coldef.Scale));
@@ -61,7 +61,7 @@ namespace App.Messaging {
             throw new MirorelException("DB2Dialect", "Drop column action must have one column definition.");
           }
           SqlColumnDefinition coldef = coldefs.Get(0);
-          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(coldef.ColumnName, opt)));
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.Format(coldef.ColumnName, opt)));
           return sb.ToString();
         }
         if (alterOption == SqlAlterOptions.RENAME_COLUMN) {
@@ -70,8 +70,8 @@ namespace App.Messaging {
           ReNameColumnAction ract = (ReNameColumnAction)ata;
           TextBuilder sb = new TextBuilder();
           sb.Append(" RENAME COLUMN");
-          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetSrcColumn().GetColumnName(), opt)));
-          sb.Append(" TO ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.O(ract.GetNameToColumn().GetColumnName(), opt)));
+          sb.Append(" ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.Format(ract.GetSrcColumn().GetColumnName(), opt)));
+          sb.Append(" TO ").Append(opt.QuoteIdentifierWithDot(IdentifierFormatter.Format(ract.GetNameToColumn().GetColumnName(), opt)));
           return sb.ToString();
         }
       }
@@ -241,7 +241,7 @@ namespace App.Messaging {
     }
 
     private string QuoteColumn(string col) {
-      return opt.QuoteIdentifierWithDot(IdentifierFormatter.O(col, opt));
+      return opt.QuoteIdentifierWithDot(IdentifierFormatter.Format(col, opt));
     }
 
     private static RebuildOptions opt = RebuildOptions.DB2;

@@ -32,7 +32,7 @@ namespace App.Messaging
 			String ip = QuoteFormat();
 			String open = "" + ip[0];
 			String close = "" + ip[ip.Length - 1];
-			String s = IdentifierFormatter.p(name, open, close);
+			String s = IdentifierFormatter.Escape(name, open, close);
 			return String.Format(ip, s);
 		}
 		public override EvdeFen.Sql.Dialect GetDialect()

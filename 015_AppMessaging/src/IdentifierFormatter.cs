@@ -31,11 +31,6 @@ namespace App.Messaging
 			return name;
 		}
 
-		public static string O(string name, RebuildOptions options)
-		{
-			return Format(name, options);
-		}
-
 		public static string ToIdentifier(string name, RebuildOptions options)
 		{
 			return Format(name, options);
@@ -48,11 +43,6 @@ namespace App.Messaging
 				return name;
 			}
 			return name.Replace(close, close + close);
-		}
-
-		public static string p(string name, string open, string close)
-		{
-			return Escape(name, open, close);
 		}
 	}
 }
