@@ -89,7 +89,7 @@ namespace App.Messaging
 				{ // 1753年より過去
 					if (GetNullOnOverflow())
 						return null;
-					throw ErrorFactory2.E("SQLException",
+					throw ErrorFactory2.Create("SQLException",
 							"Value [{0}] does not fall within the expected range,",
 							new object[] { obj.ToString() });
 				}

@@ -19,7 +19,7 @@ namespace App.Messaging
             // Read-only connections reject every statement here unless they use transport.
             if (this.Connection.GetBoolProperty("readonly", false) && !this.Connection.GetTransportFlag())
             {
-                throw ErrorFactory2.E("ExecuteException", "The read-only data source supports only SELECT queries.", new object[0]
+                throw ErrorFactory2.Create("ExecuteException", "The read-only data source supports only SELECT queries.", new object[0]
                 {
                 });
             }
@@ -86,7 +86,7 @@ namespace App.Messaging
             // transport connections bypass the check.
             if (!this.Connection.GetTransportFlag() && this.HasBatchOperations() && !DataAccessRegistry.AppConfig.GetConfigAsBoolean(DbOptions.IsBulkModeSupport, false))
             {
-                throw ErrorFactory2.E("", ErrorFactory2.j("Batch operations are not supported.", 
+                throw ErrorFactory2.Create("", ErrorFactory2.Format("Batch operations are not supported.", 
                     new object[0]
                 {
                 }), new object[0]

@@ -186,7 +186,7 @@ namespace App.Messaging {
 			} else {
 				// No columns means the table is missing or empty of columns, so the insert is
 				// refused rather than running an empty column list.
-				throw ErrorFactory2.E("", "Unable to retrieve columns for table [{0}].", info.Table.GetFullName());
+				throw ErrorFactory2.Create("", "Unable to retrieve columns for table [{0}].", info.Table.GetFullName());
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace App.Messaging {
 					throw e;
 				}
 			} else {
-				throw ErrorFactory2.E("BulkRows", "Unable to retrieve columns for table [{0}].", info.Table.GetFullName());
+				throw ErrorFactory2.Create("BulkRows", "Unable to retrieve columns for table [{0}].", info.Table.GetFullName());
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace App.Messaging {
 					try {
 						fi.Delete();
 					} catch (Exception e) {
-						throw ErrorFactory2.E("CacheException", "The metadata used for additional design-time integration could not be loaded.", e.Message);
+						throw ErrorFactory2.Create("CacheException", "The metadata used for additional design-time integration could not be loaded.", e.Message);
 					}
 
 					//Re-open the connection

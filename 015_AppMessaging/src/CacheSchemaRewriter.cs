@@ -286,7 +286,7 @@ namespace App.Messaging {
 			int length = maxColumnSize - 1;
 			while (IsConflict(conflictedColumns, newColumnName)) {
 				if (length <= 0) {
-					throw ErrorFactory2.E("CacheSqlModified", "The column [{0}] could not be trimmed to the max column size without conflicting with other columns", new object[] { originalColumnName });
+					throw ErrorFactory2.Create("CacheSqlModified", "The column [{0}] could not be trimmed to the max column size without conflicting with other columns", new object[] { originalColumnName });
 				}
 				length--;
 				newColumnName = newColumnName.Substring(0, length);

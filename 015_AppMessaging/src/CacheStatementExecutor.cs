@@ -106,10 +106,10 @@ namespace App.Messaging {
   */
   protected internal override void OnPrepare() {
     if (Query == null) {
-      throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", new object[] { "<NULL>" });
+      throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", new object[] { "<NULL>" });
     }
     if(Query.GetCache() == null) {
-      throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", new object[] { Query.GetOriginal() });
+      throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", new object[] { Query.GetOriginal() });
     }
 
     EvdeFen.Sql.SqlCacheStatement cacheStatement = Query.GetCache();
@@ -117,19 +117,19 @@ namespace App.Messaging {
 
     if (cacheQuery == null) {
       if (!cacheStatement.IsRenameStatement() && !cacheStatement.IsTransactionStatement()) {
-        throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", new object[] { Query.GetOriginal() });
+        throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", new object[] { Query.GetOriginal() });
       }
     }else if (cacheQuery is EvdeFen.Sql.SqlGetDeletedStatement || (cacheQuery is EvdeFen.Sql.SqlSelectStatement && ((EvdeFen.Sql.SqlSelectStatement)cacheQuery).GetTables().Size() == 1 && !(cacheQuery is EvdeFen.Sql.SqlSelectIntoStatement))) {
       if (ExecutionSettings.BatchSize < 1) {
-        throw new Exception(ErrorFactory2.j("Invalid batch size: [{0}]", new object[] { ExecutionSettings.BatchSize }));
+        throw new Exception(ErrorFactory2.Format("Invalid batch size: [{0}]", new object[] { ExecutionSettings.BatchSize }));
       }
       if (ExecutionSettings.EnableTransaction) {
         if (ExecutionSettings.TransactionSize < -1) {
-          throw new Exception(ErrorFactory2.j("Invalid transaction size: [{0}]", new object[] { ExecutionSettings.TransactionSize }));
+          throw new Exception(ErrorFactory2.Format("Invalid transaction size: [{0}]", new object[] { ExecutionSettings.TransactionSize }));
         }
       }
     } else {
-      throw ErrorFactory2.E("ExecutionException", "Unsupported cache query: {0}", new object[] { StatementBase.CreateBuilder().Build(cacheQuery) });
+      throw ErrorFactory2.Create("ExecutionException", "Unsupported cache query: {0}", new object[] { StatementBase.CreateBuilder().Build(cacheQuery) });
     }
   }
 
@@ -158,7 +158,7 @@ namespace App.Messaging {
         // assign the related data access
         cacheManager = GetTransactionDataAccess(transactionId);
         if (cacheManager == null) {
-          throw ErrorFactory2.E("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
+          throw ErrorFactory2.Create("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
         }
       }
     }
@@ -202,7 +202,7 @@ namespace App.Messaging {
       } else if (cacheQuery is EvdeFen.Sql.SqlGetDeletedStatement) {
         return ExecuteGetDeleted();
       } else {
-        throw ErrorFactory2.E("CacheStatement", "Unsupported cache query: {0}", new object[] { StatementBase.CreateBuilder().Build(cacheStatement.GetCacheStatement()) });
+        throw ErrorFactory2.Create("CacheStatement", "Unsupported cache query: {0}", new object[] { StatementBase.CreateBuilder().Build(cacheStatement.GetCacheStatement()) });
       }
     }finally {
       UnregisterStatement(statementKey);
@@ -353,12 +353,12 @@ namespace App.Messaging {
   */
   private EvdeFen.Sql.IResultSet OpenTransaction(string transactionId) {
     if (StringUtil.IsNullOrEmpty(transactionId)) {
-      throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
+      throw ErrorFactory2.Create("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
       string key = StringUtil.ToUpperCase(transactionId);
       if (OpenTransactions.ContainsKey(key)) {
-        throw ErrorFactory2.E("ExecutionException", "Transaction [{0}] is already open.", new object[] { transactionId });
+        throw ErrorFactory2.Create("ExecutionException", "Transaction [{0}] is already open.", new object[] { transactionId });
       }
       EvdeFen.Sql.IDataAccess transaction = Connection.GetDataAccessFor(true);
       transaction.Connect();
@@ -394,7 +394,7 @@ namespace App.Messaging {
   */
   private EvdeFen.Sql.IResultSet CommitTransaction(string transactionId) {
     if (StringUtil.IsNullOrEmpty(transactionId)) {
-      throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
+      throw ErrorFactory2.Create("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
       EvdeFen.Sql.IDataAccess transaction;
@@ -402,7 +402,7 @@ namespace App.Messaging {
       if (OpenTransactions.ContainsKey(key)) {
         transaction = OpenTransactions.Get(key);
       } else {
-        throw ErrorFactory2.E("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
+        throw ErrorFactory2.Create("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
       }
       transaction.CommitTransaction();
       transaction.Disconnect();
@@ -437,7 +437,7 @@ namespace App.Messaging {
   */
   private EvdeFen.Sql.IResultSet RollbackTransaction(string transactionId) {
     if (StringUtil.IsNullOrEmpty(transactionId)) {
-      throw ErrorFactory2.E("ExecutionException", "Transaction Id was missing.", new object[0]);
+      throw ErrorFactory2.Create("ExecutionException", "Transaction Id was missing.", new object[0]);
     }
     lock (OpenTransactions) {
       EvdeFen.Sql.IDataAccess transaction;
@@ -445,7 +445,7 @@ namespace App.Messaging {
       if (OpenTransactions.ContainsKey(key)) {
         transaction = OpenTransactions.Get(key);
       } else {
-        throw ErrorFactory2.E("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
+        throw ErrorFactory2.Create("ExecutionException", "The transaction [{0}] does not exist.", new object[] { transactionId });
       }
       transaction.RollbackTransaction();
       transaction.Disconnect();

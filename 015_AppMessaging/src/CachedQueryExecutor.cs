@@ -107,12 +107,12 @@ namespace App.Messaging {
 
 		protected internal override void OnPrepare() {
 			if (Query == null) {
-				throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", "<NULL>");
+				throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", "<NULL>");
 			}
 
 			if (Query.GetStatementType() == StatementType.SELECT) {
 				if (Query.GetStatement() == null) {
-					throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", Query.GetOriginal());
+					throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", Query.GetOriginal());
 				}
 			}
 		}
@@ -155,7 +155,7 @@ namespace App.Messaging {
 			GetColumnMap();
 			// Without the column schema, wildcards cannot be expanded, so execution stops here.
 			if (columnMap == null || columnMap.GetCount() == 0) {
-				throw ErrorFactory2.E("ExecutionException", "Unable to get schema.");
+				throw ErrorFactory2.Create("ExecutionException", "Unable to get schema.");
 			}
 
 			// resolve wildcards against the cached schema
@@ -182,7 +182,7 @@ namespace App.Messaging {
 			// The rebuilt select maps columns to the result metadata by position, so the counts
 			// must match.
 			if (meta != null && select != null && select.GetColumns() != null && meta.Length != select.GetColumns().Size()) {
-				throw ErrorFactory2.E("ExecutionException", "Invalid query [{0}].", Query.GetOriginal());
+				throw ErrorFactory2.Create("ExecutionException", "Invalid query [{0}].", Query.GetOriginal());
 			}
 
 			SqlSelectStatement ss = new SqlSelectStatement(null);

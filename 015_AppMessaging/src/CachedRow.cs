@@ -60,7 +60,7 @@ internal class CachedRow {
                     return value;
             }
         }
-        throw new MirorelException("ResultSetCacheRow", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[]{column}));
+        throw new MirorelException("ResultSetCacheRow", ErrorFactory2.Format("Index out of range: The index must be between 1 and {0}.", new object[]{column}));
     }
 
     public void SetValue(int column, object value) {

@@ -222,7 +222,7 @@ internal class CachedRowCursor {
             if (tableColumn.GetIsKey()) {
                 resultIndex = FindColumnIndex(resultColumns, tableColumn.GetColumnName());
                 if (resultIndex == -1) {
-                    throw ErrorFactory2.E("", ErrorFactory2.j("The Result Set is not updatable. The result must be created with ResultSet.CONCUR_UPDATABLE. The primary keys are required and the query must contains only one table without functions and must select all primary keys from that table.", new object[]{}), new object[]{});
+                    throw ErrorFactory2.Create("", ErrorFactory2.Format("The Result Set is not updatable. The result must be created with ResultSet.CONCUR_UPDATABLE. The primary keys are required and the query must contains only one table without functions and must select all primary keys from that table.", new object[]{}), new object[]{});
                 }
                 keyColumns[resultIndex] = tableColumn;
             }
@@ -249,7 +249,7 @@ internal class CachedRowCursor {
             if (tableColumn.GetIsKey()) {
                 resultIndex = FindColumnIndex(resultColumns, tableColumn.GetColumnName());
                 if (resultIndex == -1) {
-                    throw ErrorFactory2.E("", ErrorFactory2.j("The Result Set is not updatable. The result must be created with ResultSet.CONCUR_UPDATABLE. The primary keys are required and the query must contains only one table without functions and must select all primary keys from that table.", new object[]{}), new object[]{});
+                    throw ErrorFactory2.Create("", ErrorFactory2.Format("The Result Set is not updatable. The result must be created with ResultSet.CONCUR_UPDATABLE. The primary keys are required and the query must contains only one table without functions and must select all primary keys from that table.", new object[]{}), new object[]{});
                 }
                 // A key edited in the pending row is used for the re-read, so the row is found
                 // again under its new key.

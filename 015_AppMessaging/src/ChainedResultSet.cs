@@ -129,7 +129,7 @@ class ChainedResultSet : IResultSet {
     public object GetValue(int column)
     {
         if (rowIndex == -1) {
-            throw new MirorelException("WrapperResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
+            throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
         }
         try {
             return resultSets.Get(currentIndex).GetValue(column);
@@ -141,7 +141,7 @@ class ChainedResultSet : IResultSet {
     public object GetValue(int column, int dataType)
     {
         if (rowIndex == -1) {
-            throw new MirorelException("WrapperResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
+            throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
         }
         try {
             return resultSets.Get(currentIndex).GetValue(column, dataType);

@@ -249,7 +249,7 @@ return rows;}
 finally{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot);}
 }
 public static ItemList<string> ListIteratorKeys( EvdeFen.Sql.IDataConnection connection)
-{string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("CoreException","Unknown connection: _userconnection is not defined");}
+{string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.Create("CoreException","Unknown connection: _userconnection is not defined");}
 lock(slotPools){if(slotPools.ContainsKey(userConnection)){return slotPools.Get(userConnection).TakeReleased();}
 }
 return new ItemList<string>( );}
@@ -261,7 +261,7 @@ private static int GetMaxThreads( EvdeFen.Sql.IDataConnection connection)
 catch(MirorelException error){maxThreads = 5;}
 return maxThreads;}
 private static int AcquireSlot( EvdeFen.Sql.IDataConnection connection,string queryId)
-{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.E("mirorel:pageresult:acquire page","Unknown connection: _userconnection is not defined");}
+{Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.Create("mirorel:pageresult:acquire page","Unknown connection: _userconnection is not defined");}
 // One semaphore exists per user connection and query id, sized by MaxThreads (default 5). Its size
 // is fixed when it is first created.
 string key = userConnection + ":" + queryId;IteratorSlotPool pool;lock(semaphores){if(!semaphores.ContainsKey(key)){int maxThreads = GetMaxThreads(connection);semaphore = new Semaphore(maxThreads,maxThreads);semaphores.Put(key,semaphore);}
@@ -275,8 +275,8 @@ else{pool = slotPools.Get(userConnection);}
 // Waits at most 120000 ms, which is two minutes. A timeout throws, and no pool slot is taken in
 // that case.
 bool acquired;try{acquired = semaphore.WaitOne(AcquireTimeoutMs);}
-catch(Exception error){throw ErrorFactory2.E("mirorel:iterator","Failed to acquire iterator semaphore.");}
-if(!acquired){throw ErrorFactory2.E("mirorel:iterator","Timeout when acquiring iterator semaphore.");}
+catch(Exception error){throw ErrorFactory2.Create("mirorel:iterator","Failed to acquire iterator semaphore.");}
+if(!acquired){throw ErrorFactory2.Create("mirorel:iterator","Timeout when acquiring iterator semaphore.");}
 return pool.Acquire();}
 private static void ReleaseSlot( EvdeFen.Sql.IDataConnection connection,string queryId,int slot)
 {Semaphore semaphore = null;string userConnection = connection.GetConnectionProperty("_userconnection");string key = userConnection + ":" + queryId;lock(semaphores){if(semaphores.ContainsKey(key)){semaphore = semaphores.Get(key);}

@@ -127,7 +127,7 @@ namespace App.Messaging {
 				// trim it to append something to resolve the conflict
 				newColumnName = ResolveConflict(conflictedColumnList, table, newColumnName, maxColumnSize);
 				if(newColumnName == null) {
-					throw ErrorFactory2.E("ColumnNameNormalizer", "Cannot resolve the conflicted column [{0}]", new object[] { columnName });
+					throw ErrorFactory2.Create("ColumnNameNormalizer", "Cannot resolve the conflicted column [{0}]", new object[] { columnName });
 				}
 			}
 			

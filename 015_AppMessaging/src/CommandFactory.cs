@@ -193,7 +193,7 @@ namespace App.Messaging {
             // Only command types 1 and 4 produce a statement. Any other type, or empty text, ends
             // here.
             if (statement == null) {
-                throw ErrorFactory2.E("EvdeFenStatement", "Invalid statement for the command type specified. " + commandText, new object[0]);
+                throw ErrorFactory2.Create("EvdeFenStatement", "Invalid statement for the command type specified. " + commandText, new object[0]);
             }
             // A parse failure is thrown only when the connection is online and not a transport
             // connection, and the statement is neither a pass-through nor a stored procedure. In
@@ -333,7 +333,7 @@ namespace App.Messaging {
                 {
                     throw parser.failedParseException;
                 }
-                throw ErrorFactory2.E("EvdeFenStatement", "Invalid statement for the command type specified. " + parser.GetOriginal(), new object[0]);
+                throw ErrorFactory2.Create("EvdeFenStatement", "Invalid statement for the command type specified. " + parser.GetOriginal(), new object[0]);
             }
             statement.SetConnection(connection);
             statement.SetQuery(parser);

@@ -228,7 +228,7 @@ namespace App.Messaging
                 {
                     // Every table-valued function needs at least one WITH column, since output
                     // columns are resolved from those definitions.
-                    throw ErrorFactory2.E("SqlException", "Table-valued function requires '{0}' at least 1 column definition in the WITH clause.", new Object[] { func });
+                    throw ErrorFactory2.Create("SqlException", "Table-valued function requires '{0}' at least 1 column definition in the WITH clause.", new Object[] { func });
                 }
 
                 if (StringUtil.EqualsIgnoreCase("JSONTABLE", func))
@@ -252,14 +252,14 @@ namespace App.Messaging
                     // definition.
                     if (crossApply.GetColumnDefinitions().Size() > 1)
                     {
-                        throw ErrorFactory2.E("SqlException", "DELIMITEDTABLE expression only supports a single column definition.", new Object[] { });
+                        throw ErrorFactory2.Create("SqlException", "DELIMITEDTABLE expression only supports a single column definition.", new Object[] { });
                     }
                     proxyColumns.Add(new CsvTableReader(returningReader, returningOrdinal, crossApply));
                 }
 
                 else
                 {
-                    throw ErrorFactory2.E("SqlException", "CROSS APPLY clause is followed by unsupported table-valued function '{0}'.", new Object[] { func });
+                    throw ErrorFactory2.Create("SqlException", "CROSS APPLY clause is followed by unsupported table-valued function '{0}'.", new Object[] { func });
                 }
 
                 crossApply = crossApply.GetCrossApply();
@@ -407,7 +407,7 @@ namespace App.Messaging
 
                 if (rootPath.IsEvaluatable() == false)
                 {
-                    throw ErrorFactory2.E("SqlException", "Argument '{0}' to table-valued function '{1}' must be a constant expression.", new Object[] { "RootPath", GetFunctionName(cross) });
+                    throw ErrorFactory2.Create("SqlException", "Argument '{0}' to table-valued function '{1}' must be a constant expression.", new Object[] { "RootPath", GetFunctionName(cross) });
                 }
 
                 return rootPath.Evaluate().GetValueAsString("");
@@ -432,7 +432,7 @@ namespace App.Messaging
 
                 if (flags.IsEvaluatable() == false)
                 {
-                    throw ErrorFactory2.E("SqlException", "Argument '{0}' to table-valued function '{1}' must be a constant expression.", new Object[] { "Flags", GetFunctionName(cross) });
+                    throw ErrorFactory2.Create("SqlException", "Argument '{0}' to table-valued function '{1}' must be a constant expression.", new Object[] { "Flags", GetFunctionName(cross) });
                 }
 
                 return flags.Evaluate().GetValueAsInt(0);
@@ -511,7 +511,7 @@ namespace App.Messaging
                 {
                     // The first argument supplies the text to expand, so the rewritten query must
                     // fetch it.
-                    throw ErrorFactory2.E("SqlException", "Table-valued function '{0}' requires a column reference as the first argument.", new Object[] { });
+                    throw ErrorFactory2.Create("SqlException", "Table-valued function '{0}' requires a column reference as the first argument.", new Object[] { });
                 }
 
                 // Aliases are numbered from 1 in chain order, for example __ca__1 and __ca__2.

@@ -203,7 +203,7 @@ namespace App.Messaging
                     }
                     catch (Exception)
                     {
-                        throw ErrorFactory2.E("InvalidConnectionProperty", "Incorrect value for the connection property Ignore Types. It must be a comma-separated string of types. The following value was provided: [{0}].", p);
+                        throw ErrorFactory2.Create("InvalidConnectionProperty", "Incorrect value for the connection property Ignore Types. It must be a comma-separated string of types. The following value was provided: [{0}].", p);
                     }
                 }
             }
@@ -462,7 +462,7 @@ namespace App.Messaging
                 else
                 {
                     // Any schema mode other than empty or FullSchema is rejected.
-                    throw new MirorelException("", ErrorFactory2.j("Keyword not supported: '{0}'", ak));
+                    throw new MirorelException("", ErrorFactory2.Format("Keyword not supported: '{0}'", ak));
                 }
                 // The visitor only walks the select part, so non-select rewritten parsers leave
                 // the metadata unvisited.

@@ -122,7 +122,7 @@ namespace App.Messaging
 								}
 								else
 								{
-									throw new Exception(string.Format(ErrorFactory2.j("Invalid parameter in literal '{0}'", System.Array.Empty<object>()), expression.GetColumnName()));
+									throw new Exception(string.Format(ErrorFactory2.Format("Invalid parameter in literal '{0}'", System.Array.Empty<object>()), expression.GetColumnName()));
 								}
 							}
 							return exp;

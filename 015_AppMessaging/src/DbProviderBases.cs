@@ -429,7 +429,7 @@ namespace App.Messaging
                 return (int)columnOrdinals[key];
             }
 
-            throw ErrorFactory2.E("DataException", "The column [{0}] does not exist", new object[] { name });
+            throw ErrorFactory2.Create("DataException", "The column [{0}] does not exist", new object[] { name });
         }
 
         public override DataTable GetSchemaTable()
@@ -484,7 +484,7 @@ namespace App.Messaging
         {
             if (values == null)
             {
-                throw new ArgumentNullException(ErrorFactory2.j("DataReader values are null.", new object[0]));
+                throw new ArgumentNullException(ErrorFactory2.Format("DataReader values are null.", new object[0]));
             }
 
             EnsureReadable();
@@ -735,7 +735,7 @@ namespace App.Messaging
         {
             if (buffer == null)
             {
-                throw new ArgumentNullException(ErrorFactory2.j("DataReader buffer is null.", new object[0]));
+                throw new ArgumentNullException(ErrorFactory2.Format("DataReader buffer is null.", new object[0]));
             }
 
             string text = GetString(ordinal);

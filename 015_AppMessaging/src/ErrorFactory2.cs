@@ -22,11 +22,6 @@ namespace App.Messaging
             return Format(message, args);
         }
 
-        public static string j(string message, params object[] args)
-        {
-            return Format(message, args);
-        }
-
         public static MirorelException Create(string code, string message, params object[] args)
         {
             return new MirorelException(code, Format(message, args));
@@ -38,11 +33,6 @@ namespace App.Messaging
         }
 
         public static MirorelException CreateException(string code, string message, params object[] args)
-        {
-            return Create(code, message, args);
-        }
-
-        public static MirorelException E(string code, string message, params object[] args)
         {
             return Create(code, message, args);
         }

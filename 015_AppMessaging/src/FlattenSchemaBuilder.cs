@@ -219,14 +219,14 @@ namespace App.Messaging
             string[] items = StringUtil.Split(flattenArrayOption, ",");
             if (items.Length == 0)
             {
-                throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+                throw ErrorFactory2.Create("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
             }
             foreach (string item in items)
             {
                 string[] property = StringHelper.Split(item, "=");
                 if (property.Length != 2)
                 {
-                    throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+                    throw ErrorFactory2.Create("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
                 }
                 try
                 {
@@ -236,7 +236,7 @@ namespace App.Messaging
                 }
                 catch (Exception)
                 {
-                    throw ErrorFactory2.E("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
+                    throw ErrorFactory2.Create("FlattenSchemaBuilder", "The value of the Flatten Array connection property is invalid");
                 }
             }
 

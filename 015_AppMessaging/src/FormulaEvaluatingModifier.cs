@@ -157,11 +157,11 @@ namespace App.Messaging {
       }
 
       public object GetValue(int columnIndex) {
-        throw ErrorFactory2.E("PreEvalResultSet", "Feature is not supported.");
+        throw ErrorFactory2.Create("PreEvalResultSet", "Feature is not supported.");
       }
 
       public object GetValue(int columnIndex, int batchIndex) {
-        throw ErrorFactory2.E("PreEvalResultSet", "Feature is not supported.");
+        throw ErrorFactory2.Create("PreEvalResultSet", "Feature is not supported.");
       }
 
       public int GetColumnCount() {

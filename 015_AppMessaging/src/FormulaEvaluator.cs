@@ -55,19 +55,19 @@ namespace App.Messaging
             {
                   if (this.function == null)
                   {
-                        throw ErrorFactory2.E("sql:function", "Unknown function: {0}", new object[] { column.GetColumnName() });
+                        throw ErrorFactory2.Create("sql:function", "Unknown function: {0}", new object[] { column.GetColumnName() });
                   }
 
                   // A maximum of -1 means no upper limit. For example, with a maximum of 2, three
                   // parameters fail, but no count fails when the maximum is -1.
                   if (this.function.GetMaxArgs() != -1 && column.GetParameters().Size() > this.function.GetMaxArgs())
                   {
-                        throw ErrorFactory2.E("sql:function", "Function '{0}' accepts at most {1} arguments", new object[] { column.GetColumnName(), this.function.GetMaxArgs() });
+                        throw ErrorFactory2.Create("sql:function", "Function '{0}' accepts at most {1} arguments", new object[] { column.GetColumnName(), this.function.GetMaxArgs() });
                   }
 
                   if (column.GetParameters().Size() < this.function.GetMinArgs())
                   {
-                        throw ErrorFactory2.E("sql:function", "Function '{0}' accepts at least {1} arguments", new object[] { column.GetColumnName(), this.function.GetMinArgs() });
+                        throw ErrorFactory2.Create("sql:function", "Function '{0}' accepts at least {1} arguments", new object[] { column.GetColumnName(), this.function.GetMinArgs() });
                   }
             }
 
@@ -282,7 +282,7 @@ namespace App.Messaging
             {
                   if (source == null)
                   {
-                        throw ErrorFactory2.E("Formula", "This function is result dependent and cannot be evaluated statically.", System.Array.Empty<object>());
+                        throw ErrorFactory2.Create("Formula", "This function is result dependent and cannot be evaluated statically.", System.Array.Empty<object>());
                   }
 
                   SqlStatement statement = evaluator.GetStatement();

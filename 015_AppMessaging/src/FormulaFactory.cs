@@ -189,7 +189,7 @@ namespace App.Messaging
                         }
                         else
                         {
-                            throw ErrorFactory2.E("Invalid column name '{0}'.", column.GetColumnName(), System.Array.Empty<object>());
+                            throw ErrorFactory2.Create("Invalid column name '{0}'.", column.GetColumnName(), System.Array.Empty<object>());
                         }
 
                         if (resolverMode == null)
@@ -652,7 +652,7 @@ namespace App.Messaging
                 {
                     if (!IsTableIndependent(column))
                     {
-                        throw ErrorFactory2.E("Core", ErrorFactory2.j("The table name is not specified.", System.Array.Empty<object>()), System.Array.Empty<object>());
+                        throw ErrorFactory2.Create("Core", ErrorFactory2.Format("The table name is not specified.", System.Array.Empty<object>()), System.Array.Empty<object>());
                     }
                 }
 

@@ -137,7 +137,7 @@ namespace App.Messaging {
             IFunction result = this.FindFunction(name, kind);
             if (result == null)
             {
-                throw new MirorelException("Functions", ErrorFactory2.j("Unknown function: {0}", new object[] { name }));
+                throw new MirorelException("Functions", ErrorFactory2.Format("Unknown function: {0}", new object[] { name }));
             }
             return result;
         }
@@ -161,7 +161,7 @@ namespace App.Messaging {
             // name that matches a built-in function therefore cannot be registered.
             if (this.FindFunction(text, 0) != null)
             {
-                throw new MirorelException("Functions", ErrorFactory2.j("The function '{0}' already exists.", new object[] { text }));
+                throw new MirorelException("Functions", ErrorFactory2.Format("The function '{0}' already exists.", new object[] { text }));
             }
             if (this.registeredFunctions == null)
             {
@@ -256,7 +256,7 @@ namespace App.Messaging {
         {
             if (StringUtil.IsNullOrEmpty(name))
             {
-                throw new MirorelException("Functions", ErrorFactory2.j("Unknown function: {0}", new object[] { "" }));
+                throw new MirorelException("Functions", ErrorFactory2.Format("Unknown function: {0}", new object[] { "" }));
             }
             string key = name.ToUpper();
             if (kind == 1)

@@ -258,7 +258,7 @@ namespace App.Messaging {
           // is treated as missing.
           return 6;
         } catch (System.Security.SecurityException e) {
-          throw ErrorFactory2.E("LicenseException", "Error reading registry: {0}", new object[] { e.Message });
+          throw ErrorFactory2.Create("LicenseException", "Error reading registry: {0}", new object[] { e.Message });
         } catch (Exception) {
           return 6; // nothing to configure with
         }
@@ -392,7 +392,7 @@ namespace App.Messaging {
       // remaining day counts as 0 and the check throws.
       errorCode = (int)((now.Ticks - DateTime.Now.Ticks) / 864000000000);
       if (errorCode <= 0) {
-        throw ErrorFactory2.E("LicenseException", "The beta version of {0} used by this application has expired.\nPlease visit {1} for an updated version.", new Object[] {"CData ADO.NET Provider for GMO MakeShop 2019J", "www.cdata.co.jp"});
+        throw ErrorFactory2.Create("LicenseException", "The beta version of {0} used by this application has expired.\nPlease visit {1} for an updated version.", new Object[] {"CData ADO.NET Provider for GMO MakeShop 2019J", "www.cdata.co.jp"});
       }
       // On success the returned licence string is empty, and licenseVids stays null.
       return "";

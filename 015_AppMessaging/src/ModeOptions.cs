@@ -119,7 +119,7 @@ namespace App.Messaging
 			}
 			else if (CountBits(num) > 1)
 			{
-				throw ErrorFactory2.E("ConnectionException", "Only one value can be specified. Possible values are ReadAsNull and ReadAsEmpty.");
+				throw ErrorFactory2.Create("ConnectionException", "Only one value can be specified. Possible values are ReadAsNull and ReadAsEmpty.");
 			}
 			int num2 = options.UpdateBits();
 			if (num2 == 0)
@@ -128,7 +128,7 @@ namespace App.Messaging
 			}
 			else if (CountBits(num2) > 1)
 			{
-				throw ErrorFactory2.E("ConnectionException", "Only one value can be specified. Possible values are UpdateToNull, UpdateToEmpty, and IgnoreInUpdate.");
+				throw ErrorFactory2.Create("ConnectionException", "Only one value can be specified. Possible values are UpdateToNull, UpdateToEmpty, and IgnoreInUpdate.");
 			}
 			int num3 = options.InsertBits();
             if (num3 == 0)
@@ -137,7 +137,7 @@ namespace App.Messaging
             }
 			else if (CountBits(num3) > 1)
 			{
-				throw ErrorFactory2.E("ConnectionException", "Only one value can be specified. Possible values are InsertAsNull, InsertAsEmpty, and IgnoreInInsert.");
+				throw ErrorFactory2.Create("ConnectionException", "Only one value can be specified. Possible values are InsertAsNull, InsertAsEmpty, and IgnoreInInsert.");
 			}
 			return options;
 		}
@@ -175,7 +175,7 @@ namespace App.Messaging
 			string key = mode.ToUpper();
 			if (!modeByName.ContainsKey(key))
 			{
-				throw ErrorFactory2.E("ConnectionException", "Unknown mode encountered: [{0}]", mode);
+				throw ErrorFactory2.Create("ConnectionException", "Unknown mode encountered: [{0}]", mode);
 			}
 			bits |= modeByName.Get(key);
 		}

@@ -61,7 +61,7 @@ internal class MultiCommand : StatementBase
     StatementBase stat = CreateBinaryHandler();
     if (stat == null)
     {
-      throw new MirorelException("CDataStatement", ErrorFactory2.j("No statement to execute.", new object[] {}));
+      throw new MirorelException("CDataStatement", ErrorFactory2.Format("No statement to execute.", new object[] {}));
     }
     EvdeFen.Sql.IResultSet rs = stat.Execute(Parameters);
 

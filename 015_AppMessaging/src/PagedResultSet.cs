@@ -329,7 +329,7 @@ namespace App.Messaging
             }
             // Positions outside the current page cannot be reached here, because this method never
             // fetches other pages.
-            throw new MirorelException("QueryResultSet", ErrorFactory2.j("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.pageRows.Size() }));
+            throw new MirorelException("QueryResultSet", ErrorFactory2.Format("Index out of range: The index must be between 1 and {0}.", new object[] { 0, this.pageRows.Size() }));
         }
 
         /// <summary>Close the result set.</summary>
@@ -569,7 +569,7 @@ namespace App.Messaging
             // Reading requires a prior successful Next or positioning call.
             if (this.RowIndex == -1)
             {
-                throw new MirorelException("CBaseResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[0]
+                throw new MirorelException("CBaseResultSet", ErrorFactory2.Format("You must iterate through the result set and check for the next row before reading from it.", new object[0]
                 {
                 }));
             }

@@ -133,7 +133,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
             return ((IPageResult)wrappedResult).SetIndexWithinPage(index);
         }
         // Non-paging sources reject the paging calls instead of ignoring them.
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"setIndexWithinPage"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"setIndexWithinPage"}));
     }
 
     public void SetCacheSize(int size)
@@ -142,7 +142,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
             ((IPageResult)wrappedResult).SetCacheSize(size);
             return;
         }
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"setCacheSize"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"setCacheSize"}));
     }
 
     public int GetRowsInPage()
@@ -150,7 +150,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
         if (wrappedResult is IPageResult) {
             return ((IPageResult)wrappedResult).GetRowsInPage();
         }
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"getRowsInPage"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"getRowsInPage"}));
     }
 
     public int GetCacheSize()
@@ -158,7 +158,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
         if (wrappedResult is IPageResult) {
             return ((IPageResult)wrappedResult).GetCacheSize();
         }
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"getCacheSize"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"getCacheSize"}));
     }
 
     public bool MoveToFirstPage()
@@ -166,14 +166,14 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
         if (wrappedResult is IPageResult) {
             return ((IPageResult)wrappedResult).MoveToFirstPage();
         }
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"moveToFirstPage"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"moveToFirstPage"}));
     }
 
     public bool NextPage() {
         if (wrappedResult is IPageResult) {
             return ((IPageResult)wrappedResult).NextPage();
         }
-        throw new MirorelException("WrapperResultSet", ErrorFactory2.j("The method \'{0}\' is not supported yet.", new object[]{"nextPage"}));
+        throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("The method \'{0}\' is not supported yet.", new object[]{"nextPage"}));
     }
 
     public bool IsPagingSupport()
@@ -185,7 +185,7 @@ class PagedResultWrapper : ResultSetBase, IPageResult {
 
     private object GetValueInternal(int column, int dataType) {
         if (rowIndex == -1) {
-            throw new MirorelException("WrapperResultSet", ErrorFactory2.j("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
+            throw new MirorelException("WrapperResultSet", ErrorFactory2.Format("You must iterate through the result set and check for the next row before reading from it.", new object[]{}));
         }
         SqlColumnMeta meta = statement.GetColumns().Get(column).GetMetadata();
         // The rowIndex check repeats the guard above, so only a missing meta or source result

@@ -282,7 +282,7 @@ namespace App.Messaging
         {
             if (this.session != null && this.session.IsOpen())
             {
-                throw MakeShopErrors.CreateDbException(200, ErrorFactory2.j("The connection string cannot be modified after the connection has been opened."), null);
+                throw MakeShopErrors.CreateDbException(200, ErrorFactory2.Format("The connection string cannot be modified after the connection has been opened."), null);
             }
         }
 

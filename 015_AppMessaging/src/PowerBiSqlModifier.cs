@@ -232,7 +232,7 @@ namespace App.Messaging
 				else if (leftWasLiteral && rightWasLiteral)
 				{
 					// Comparing two date literals for equality is not supported.
-					throw new Exception(ErrorFactory2.j("Equals is not supported in date literals.", System.Array.Empty<object>()));
+					throw new Exception(ErrorFactory2.Format("Equals is not supported in date literals.", System.Array.Empty<object>()));
 				}
 			}
 

@@ -43,7 +43,7 @@ namespace App.Messaging {
             string empty;
             DbConnection dbConnection = CreateConnection(out empty);
             if (dbConnection == null) {
-                throw ErrorFactory2.E("ConnectionException", "Unable to establish a connection using provider [{0}]. Details: {1}", new object[]
+                throw ErrorFactory2.Create("ConnectionException", "Unable to establish a connection using provider [{0}]. Details: {1}", new object[]
                 {
                     GetProviderName(),
                     empty

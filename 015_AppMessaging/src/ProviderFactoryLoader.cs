@@ -23,7 +23,7 @@ namespace App.Messaging
 					}
 				}
 			}
-			throw ErrorFactory2.E("ConnectionException", "DbProviderFactories does not exist in Xamarin.", new object[0]);
+			throw ErrorFactory2.Create("ConnectionException", "DbProviderFactories does not exist in Xamarin.", new object[0]);
 		}
 	}
 }

@@ -174,7 +174,7 @@ namespace App.Messaging {
 				try {
 					di.Create();
 				} catch (Exception e) {
-					throw ErrorFactory2.E("CacheException", "The metadata used for additional design-time integration could not be loaded.", e.Message);
+					throw ErrorFactory2.Create("CacheException", "The metadata used for additional design-time integration could not be loaded.", e.Message);
 				}
 			}
 			return System.IO.Path.Combine(cacheFullPath, "DrabeDexEFCache.db");

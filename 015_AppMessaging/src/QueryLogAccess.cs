@@ -73,7 +73,7 @@ namespace App.Messaging
                 File.AppendAllText(fileName, ToRecord(values), Encoding.UTF8);
                 return new AffectedRowsResultSet(1);
             }
-            throw new MirorelException("", ErrorFactory2.j("Statement not supported by the csv export: {0}", new object[] { parser.GetOriginal() }));
+            throw new MirorelException("", ErrorFactory2.Format("Statement not supported by the csv export: {0}", new object[] { parser.GetOriginal() }));
         }
 
         /// <summary>

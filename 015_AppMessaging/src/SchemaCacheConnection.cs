@@ -108,7 +108,7 @@ namespace App.Messaging {
 				return NextDataAccess.GetCatalogs();
 			}
 			// Catalogs come only from the underlying layer; without one this always throws.
-			throw ErrorFactory2.E("ConnectionException", "Invalid object name '{0}'.", new object[]{"Catalog"});
+			throw ErrorFactory2.Create("ConnectionException", "Invalid object name '{0}'.", new object[]{"Catalog"});
 		}
 
 		/// <summary>
@@ -120,7 +120,7 @@ namespace App.Messaging {
 			if (NextDataAccess != null) {
 				return NextDataAccess.GetSchemas(catalog);
 			}
-			throw ErrorFactory2.E("ConnectionException", "Invalid object name '{0}'.", new object[]{"Schema"});
+			throw ErrorFactory2.Create("ConnectionException", "Invalid object name '{0}'.", new object[]{"Schema"});
 		}
 
 		/// <summary>
@@ -587,7 +587,7 @@ namespace App.Messaging {
 				// Scripts allowing only "get" are views and reject insert, upsert, update and
 				// delete.
 				if (StringUtil.EqualsIgnoreCase("get", methods)) {
-					throw ErrorFactory2.E("ExecutionException", "Views cannot be updated.");
+					throw ErrorFactory2.Create("ExecutionException", "Views cannot be updated.");
 				}
 			}
 		}
@@ -884,7 +884,7 @@ namespace App.Messaging {
 				if (StringHelper.EqualsIgnoreCase(methods, "GET")) {
 					return SortOrder2.Unsorted;
 				}
-				throw ErrorFactory2.E("ConnectionException", "Invalid method {0} found in the script.", new object[]{methods});
+				throw ErrorFactory2.Create("ConnectionException", "Invalid method {0} found in the script.", new object[]{methods});
 			}
 			bool hasGet = false;
 			bool hasPost = false;
@@ -906,7 +906,7 @@ namespace App.Messaging {
 			}
 			// A list without GET is invalid.
 			if (!hasGet) {
-				throw ErrorFactory2.E("ConnectionException", "Invalid method {0} found in the script.", new object[]{methods});
+				throw ErrorFactory2.Create("ConnectionException", "Invalid method {0} found in the script.", new object[]{methods});
 			}
 			// Any of POST, MERGE or DELETE makes the script a table.
 			if (!hasPost && !hasMerge && !hasDelete) {

@@ -664,7 +664,7 @@ namespace App.Messaging
                 return typeof(System.Type);
             }
             // Any other code, including 0, throws instead of falling back to object.
-            throw new System.SystemException(ErrorFactory2.j("Invalid data type", System.Array.Empty<object>()));
+            throw new System.SystemException(ErrorFactory2.Format("Invalid data type", System.Array.Empty<object>()));
         }
 
         /// <summary>
@@ -888,7 +888,7 @@ namespace App.Messaging
             } else if ("uuid".Equals(typeName)) {
                 clazz = typeof(System.Guid);
             } else {
-                throw new System.SystemException(ErrorFactory2.j("Invalid data type", System.Array.Empty<object>()));
+                throw new System.SystemException(ErrorFactory2.Format("Invalid data type", System.Array.Empty<object>()));
             }
 
             return clazz;

@@ -300,7 +300,7 @@ namespace App.Messaging
             }
             else
             {
-                throw new MirorelException("", ErrorFactory2.j("Invalid database URL: '{0}'", new object[] { e }));
+                throw new MirorelException("", ErrorFactory2.Format("Invalid database URL: '{0}'", new object[] { e }));
             }
             return result;
         }

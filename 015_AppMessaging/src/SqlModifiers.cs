@@ -105,13 +105,13 @@ using EvdeFen.Sql;
 			// matches and an ambiguity error.
 			if (matches.Size() > 1) {
 				if (this.error == null) {
-					this.error = ErrorFactory2.E(null, "Column '{0}' is ambiguous.", new object[] {column.GetColumnName()});
+					this.error = ErrorFactory2.Create(null, "Column '{0}' is ambiguous.", new object[] {column.GetColumnName()});
 				}
 				return column;
 			}
 			if (matches.Size() == 0) {
 				if (this.error == null) {
-					this.error = ErrorFactory2.E(null, "Unknown column '{0}'.", new object[] {column.GetColumnName()});
+					this.error = ErrorFactory2.Create(null, "Unknown column '{0}'.", new object[] {column.GetColumnName()});
 				}
 				return column;
 			}

@@ -152,7 +152,7 @@ namespace App.Messaging
                         {
                             return null;
                         }
-                        throw ErrorFactory2.E("SqlException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() });
+                        throw ErrorFactory2.Create("SqlException", "Value [{0}] does not fall within the expected range,", new object[] { value.ToString() });
                     }
                 }
             }

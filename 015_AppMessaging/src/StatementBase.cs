@@ -111,7 +111,7 @@ namespace App.Messaging
                 if (iResultSet == null)
                 {
                     // A null result means the subclass does not handle this statement type.
-                    throw ErrorFactory2.E("ExecuteException", "The query cannot be executed: {0} is not supported.", Query.GetStatementType());
+                    throw ErrorFactory2.Create("ExecuteException", "The query cannot be executed: {0} is not supported.", Query.GetStatementType());
                 }
 				try
 				{
@@ -272,7 +272,7 @@ namespace App.Messaging
                             }
                             catch (Exception)
                             {
-                                throw new MirorelException("Error", ErrorFactory2.j("Error parsing date value in parameter [{0]}]", queryParameter.GetName()));
+                                throw new MirorelException("Error", ErrorFactory2.Format("Error parsing date value in parameter [{0]}]", queryParameter.GetName()));
                             }
                         }
                     }
@@ -628,7 +628,7 @@ namespace App.Messaging
             bool flag = connection.GetBoolProperty("allowreadonlycolumnsinupdate", false);
             if (columns.ContainsColumn(column.GetColumnName()) && columns.IsReadonlyByName(column.GetColumnName()) && !flag)
             {
-                throw ErrorFactory2.E("ReadOnlyException", "Column [{0}] could not be updated. This column is read-only.", column.GetColumnName());
+                throw ErrorFactory2.Create("ReadOnlyException", "Column [{0}] could not be updated. This column is read-only.", column.GetColumnName());
             }
         }
 

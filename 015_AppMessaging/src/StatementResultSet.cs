@@ -32,7 +32,7 @@ internal class StatementResultSet : EvdeFen.Sql.IResultSet, EvdeFen.Sql.IMultipl
       StatementBase statement = parent.CreateBinaryHandler();
       if (statement == null)
       {
-        throw new MirorelException("CDataStatement", ErrorFactory2.j("No statement to execute.", new object[] {}));
+        throw new MirorelException("CDataStatement", ErrorFactory2.Format("No statement to execute.", new object[] {}));
       }
       // The parent's parameters are reused for every statement in the batch.
       EvdeFen.Sql.IResultSet rs = statement.Execute(parent.GetCommandParameters());

@@ -405,7 +405,7 @@ namespace App.Messaging {
     			// Without HasSchemaPolicy(2), new source columns are treated as a schema error instead of being
     			// added.
     			if (!options.HasSchemaPolicy(2)) {
-    				throw ErrorFactory2.E("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
+    				throw ErrorFactory2.Create("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
     			}
     			try {
     				AddColumn(table, column);
@@ -977,7 +977,7 @@ namespace App.Messaging {
 			ColumnInfoCollection columns = new ColumnInfoCollection(cacheColumns);
 			foreach (ColumnInfo column in match.NewColumns) {
 				if (!options.HasSchemaPolicy(2)) {
-					throw ErrorFactory2.E("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
+					throw ErrorFactory2.Create("", "Unable to cache data. The table schema has been modified.", System.Array.Empty<object>());
 				}
 				// New columns are appended to the end of the view, so they come after all existing
 				// cache columns.

@@ -27,7 +27,7 @@ namespace App.Messaging
 			// allowed.
 			if (array.Length > 1 && !IsMultipleSyncsEnabled())
 			{
-				throw ErrorFactory2.E("ExecutionException", "Multiple sync blocks were detected but EnableMultipleSyncs was set to false.");
+				throw ErrorFactory2.Create("ExecutionException", "Multiple sync blocks were detected but EnableMultipleSyncs was set to false.");
 			}
 			int num2 = 0;
 			ChangeBlock[] array2 = array;
@@ -40,7 +40,7 @@ namespace App.Messaging
 					// More than one inner block needs bulk mode support.
 					if (block.GetBlockCount() > 1 && !DataAccessRegistry.OptionBuilder.GetConfigAsBoolean(DbOptions.IsBulkModeSupport))
 					{
-						throw ErrorFactory2.E("ExecutionException", "Batch operations are not supported.");
+						throw ErrorFactory2.Create("ExecutionException", "Batch operations are not supported.");
 					}
 					if (block.GetBlockCount() > 1)
 					{
@@ -122,7 +122,7 @@ namespace App.Messaging
 			}
 			if (errors.Length > 0)
 			{
-				throw ErrorFactory2.E("ExecutionException", "Updategrams error: {0}", errors.ToString());
+				throw ErrorFactory2.Create("ExecutionException", "Updategrams error: {0}", errors.ToString());
 			}
 			return new AffectedRowsResultSet(num2);
 		}
