@@ -129,11 +129,6 @@ namespace App.Messaging
             return AppendRange(data, 0, data.Length);
         }
 
-        public ByteBuffer c(byte[] data)
-        {
-            return Append(data);
-        }
-
         /// <summary>
         /// end is an exclusive index into data, not a count. A null array is ignored and the buffer
         /// is left unchanged.
@@ -367,11 +362,6 @@ namespace App.Messaging
             byte[] array = new byte[length];
             Clock.Copy(buffer, 0, array, 0, length);
             return array;
-        }
-
-        public byte[] u()
-        {
-            return ToArray();
         }
 
         public byte[] GetRange(int start, int end)

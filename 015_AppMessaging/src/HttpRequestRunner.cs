@@ -1644,7 +1644,7 @@ namespace App.Messaging {
 
 			if (config.GetExpectedValidation() != null && direction == 1 && direction == 1) {
 				try {
-					config.GetExpectedValidation().o.c(message);
+					config.GetExpectedValidation().o.Append(message);
 				} catch (MirorelException) {
 				}
 			}
@@ -1810,11 +1810,11 @@ namespace App.Messaging {
 					string strResponseBody = "";
 					if (config.GetExpectedValidation().w) {
 						try {
-							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().o.u());
+							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().o.ToArray());
 						} catch (MirorelException) {
 						}
 					} else {
-						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().o.u());
+						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().o.ToArray());
 					}
 
 					// An empty or whitespace-only body is recorded as ResponseLines=-1,-1 and uses

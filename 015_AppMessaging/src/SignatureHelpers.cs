@@ -468,7 +468,7 @@ namespace App.Messaging {
 		public static void EncodeBuffer(BinaryBuffer objInput, int eMSEncoding, BinaryBuffer objOutput) {
 			// Id 0 (the same value as HashSha1) means no encoding: the bytes are copied unchanged.
 			if (eMSEncoding == HashSha1) {
-				objOutput.Append(objInput.u(), objInput.CountBytes());
+				objOutput.Append(objInput.ToArray(), objInput.CountBytes());
 				return;
 			}
 
@@ -483,7 +483,7 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.SetEncodedRange(objInput.u(), 0, objInput.CountBytes());
+			codec.SetEncodedRange(objInput.ToArray(), 0, objInput.CountBytes());
 			codec.SetFormat(encoding);
 			// Unlike the digest helpers, a codec failure here is not swallowed and reaches the
 			// caller.
@@ -499,7 +499,7 @@ namespace App.Messaging {
 		/// <param name="objOutput">The resulting decoded byte array.</param>
 		public static void DecodeBuffer(BinaryBuffer objInput, int eMSEncoding, BinaryBuffer objOutput) {
 			if (eMSEncoding == HashSha1) {
-				objOutput.Append(objInput.u(), objInput.CountBytes());
+				objOutput.Append(objInput.ToArray(), objInput.CountBytes());
 				return;
 			}
 
@@ -513,7 +513,7 @@ namespace App.Messaging {
 
 			codec= new Base64Codec(null, new object());
 
-			codec.SetPlainRange(objInput.u(), 0, objInput.CountBytes());
+			codec.SetPlainRange(objInput.ToArray(), 0, objInput.CountBytes());
 			codec.SetFormat(encoding);
 			codec.EncodePlain();
 			objOutput.SetArray(codec.GetEncoded());
