@@ -63,7 +63,7 @@ namespace App.Messaging {
             {
                 if (ShouldResolveAliases())
                 {
-                    column = ColumnRewriter.j(column, Columns);
+                    column = ColumnRewriter.ResolveAlias(column, Columns);
                     // The source answers a plain column under its own name, which is how its
                     // results are matched to the select list (PagedResultWrapper); the alias
                     // stays on the statement the caller reads.
@@ -77,7 +77,7 @@ namespace App.Messaging {
             {
                 // A formula alias takes precedence over ordinary alias resolution. A name matching
                 // a formula alias is replaced by the whole formula and never reaches
-                // ColumnRewriter.j.
+                // ColumnRewriter.ResolveAlias.
                 bool found = false;
                 SqlFormulaColumn sqlFormulaColumn = null;
                 var generalColumn = column as SqlGeneralColumn;
@@ -100,7 +100,7 @@ namespace App.Messaging {
                 }
                 else if (ShouldResolveAliases())
                 {
-                    column = ColumnRewriter.j(column, Columns);
+                    column = ColumnRewriter.ResolveAlias(column, Columns);
                     // Inside ORDER BY, GROUP BY and HAVING an alias is removed after resolution,
                     // so the column is emitted as the bare expression rather than as "expr AS
                     // alias".

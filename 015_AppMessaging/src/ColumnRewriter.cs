@@ -3,8 +3,8 @@ using EvdeFen.Sql;
 namespace App.Messaging
 {
     /// <summary>
-    /// Column rewrites against a select list. j and ConvertGeneralColumnForOrderBy resolve a plain
-    /// column reference that names an alias of the select list to the aliased column; g names the
+    /// Column rewrites against a select list. ResolveAlias and ConvertGeneralColumnForOrderBy resolve a plain
+    /// column reference that names an alias of the select list to the aliased column; NameUnnamedColumns names the
     /// unnamed constant, operation and sub-query columns of a select list Column0, Column1, ...
     /// </summary>
     internal static class ColumnRewriter
@@ -12,7 +12,7 @@ namespace App.Messaging
         /// <summary>
         /// A column qualified by a table, or naming no alias of the list, is returned unchanged.
         /// </summary>
-        public static SqlColumn j(SqlColumn column, SqlCollection<SqlColumn> columns)
+        public static SqlColumn ResolveAlias(SqlColumn column, SqlCollection<SqlColumn> columns)
         {
             if (!(column is SqlGeneralColumn) || column.GetTable() != null || columns == null)
             {
@@ -33,11 +33,11 @@ namespace App.Messaging
         /// </summary>
         public static SqlColumn ConvertGeneralColumnForOrderBy(SqlColumn column, SqlCollection<SqlColumn> columns)
         {
-            SqlColumn target = j(column, columns);
+            SqlColumn target = ResolveAlias(column, columns);
             return target is SqlGeneralColumn ? target : column;
         }
 
-        public static void g(SqlCollection<SqlColumn> columns)
+        public static void NameUnnamedColumns(SqlCollection<SqlColumn> columns)
         {
             int count = 0;
             foreach (SqlColumn column in columns)

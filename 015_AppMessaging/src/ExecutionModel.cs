@@ -317,7 +317,7 @@ namespace App.Messaging
 
                 LogExecutingQuery(statement.ToString());
                 // Unnamed select items get names, as SelectExecutor gives them to the outer query.
-                ColumnRewriter.g(statement.GetColumns());
+                ColumnRewriter.NameUnnamedColumns(statement.GetColumns());
                 SqlParser parser = new SqlParser(statement);
                 // Some single-column statements are answered by QueryRewriter without running a
                 // query.

@@ -24,7 +24,7 @@ namespace App.Messaging {
         }
 
         /// <summary>
-        /// Alias targets for ColumnRewriter.j. Only plain and constant columns from the original
+        /// Alias targets for ColumnRewriter.ResolveAlias. Only plain and constant columns from the original
         /// select list are kept.
         /// </summary>
         private void InitializeColumns()
@@ -170,7 +170,7 @@ namespace App.Messaging {
                 SqlOperationExpression sqlOperationExpression = (SqlOperationExpression)expression;
                 // Left-hand results are added as returned. Right-hand results, and the columns
                 // collected under criteria and conditions, are first passed through
-                // ColumnRewriter.j against the select list.
+                // ColumnRewriter.ResolveAlias against the select list.
                 foreach (SqlColumn item in this.CollectColumns(sqlOperationExpression.GetLeft(), columns, functionResolver))
                 {
                     sqlCollection.Add(item);
@@ -178,24 +178,24 @@ namespace App.Messaging {
                 SqlExpression right = sqlOperationExpression.GetRight();
                 foreach (SqlColumn item in this.CollectColumns(right, columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 return sqlCollection;
             }
             if (expression is SqlGeneralColumn)
             {
-                sqlCollection.Add(ColumnRewriter.j((SqlColumn)expression, columns));
+                sqlCollection.Add(ColumnRewriter.ResolveAlias((SqlColumn)expression, columns));
                 return sqlCollection;
             }
             if (expression is SqlCriteria)
             {
                 foreach (SqlColumn item in this.CollectColumns(((SqlCriteria)expression).GetLeft(), columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 foreach (SqlColumn item in this.CollectColumns(((SqlCriteria)expression).GetRight(), columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 return sqlCollection;
             }
@@ -203,11 +203,11 @@ namespace App.Messaging {
             {
                 foreach (SqlColumn item in this.CollectColumns(((SqlCondition)expression).GetLeft(), columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 foreach (SqlColumn item in this.CollectColumns(((SqlCondition)expression).GetRight(), columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 return sqlCollection;
             }
@@ -215,7 +215,7 @@ namespace App.Messaging {
             {
                 foreach (SqlColumn item in this.CollectColumns(((SqlConditionNot)expression).GetCondition(), columns, functionResolver))
                 {
-                    sqlCollection.Add(ColumnRewriter.j(item, columns));
+                    sqlCollection.Add(ColumnRewriter.ResolveAlias(item, columns));
                 }
                 return sqlCollection;
             }

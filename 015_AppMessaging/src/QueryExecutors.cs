@@ -62,7 +62,7 @@ namespace App.Messaging
         {
             if (base.Query.GetSelect() != null && base.Query.GetSelect().GetColumns() != null)
             {
-                ColumnRewriter.g(base.Query.GetSelect().GetColumns());
+                ColumnRewriter.NameUnnamedColumns(base.Query.GetSelect().GetColumns());
             }
             // Transport connections skip the base defaults; the column rewrite above still applies
             // to them.

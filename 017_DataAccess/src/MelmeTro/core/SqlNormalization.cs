@@ -16,7 +16,7 @@ namespace MelmeTro.core
 		/// </summary>
 		public static void NormalizeFormulaAlias(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
 		{
-			App.Messaging.ColumnRewriter.g(columns);
+			App.Messaging.ColumnRewriter.NameUnnamedColumns(columns);
 		}
 	}
 }
