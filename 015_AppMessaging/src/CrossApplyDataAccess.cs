@@ -1289,8 +1289,8 @@ namespace App.Messaging
 
                 CsvParser parser = new CsvParser(this.buffer, this.GetDelimiter(), true);
 
-                parser.O(content);
-                parser.oe();
+                parser.Append(content);
+                parser.Finish();
 
             }
         }
@@ -1518,8 +1518,8 @@ namespace App.Messaging
             CsvRowCollector map = new CsvRowCollector();
             CsvParser gen = new CsvParser(map, delim, true);
 
-            gen.O(content);
-            gen.oe();
+            gen.Append(content);
+            gen.Finish();
 
             this.values = map.GetRows();
 

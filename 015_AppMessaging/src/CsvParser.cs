@@ -4,7 +4,7 @@ namespace App.Messaging
 {
     /// <summary>
     /// Reads delimited text and hands it to a writer field by field: WriteLog for each field and
-    /// ClearLog at the end of each record. O adds text, oe ends the input and reads it all. With
+    /// ClearLog at the end of each record. Append adds text, Finish ends the input and reads it all. With
     /// quotes on, a field in double quotes may hold delimiters and line breaks, and "" stands for
     /// one quote.
     /// </summary>
@@ -22,12 +22,12 @@ namespace App.Messaging
             this.quotes = quotes;
         }
 
-        public void O(string text)
+        public void Append(string text)
         {
             input.Append(text);
         }
 
-        public void oe()
+        public void Finish()
         {
             string text = input.ToString();
             input.Length = 0;

@@ -100,8 +100,8 @@ namespace DataAccess
 				string delimiter = this.GetDelimiter();
 				ColumnValueReader.RowCapture capture = new ColumnValueReader.RowCapture();
 				App.Messaging.CsvParser parser = new App.Messaging.CsvParser(capture, delimiter, true);
-				parser.O(text);
-				parser.oe();
+				parser.Append(text);
+				parser.Finish();
 				this.values = capture.GetRow();
 			}
 			else

@@ -124,8 +124,8 @@ namespace DataAccess
 			if (!Utilities.IsNullOrEmpty(text))
 			{
 				App.Messaging.CsvParser parser = new App.Messaging.CsvParser(this.collector, this.GetDelimiter(), true);
-				parser.O(text);
-				parser.oe();
+				parser.Append(text);
+				parser.Finish();
 			}
 		}
 		static CsvCrossApplyReader()
