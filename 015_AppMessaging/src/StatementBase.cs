@@ -519,12 +519,12 @@ namespace App.Messaging
             bool result = false;
             if (!Connection.GetTransportFlag() && Query.GetStatement() != null)
             {
-                FunctionFilter filter = FunctionFilter.N((FunctionFilter)DataAccessRegistry.OptionBuilder.GetConfigAsObject(EvdeFen.Sql.DbOptions.CustomizedProviderFunctionFilter));
+                FunctionFilter filter = FunctionFilter.CopyOf((FunctionFilter)DataAccessRegistry.OptionBuilder.GetConfigAsObject(EvdeFen.Sql.DbOptions.CustomizedProviderFunctionFilter));
                 if (filter == null)
                 {
                     filter = new FunctionFilter();
                 }
-                filter.j(Connection);
+                filter.SetConnection(Connection);
                 // Flags are joined with |= so one step reporting no change does not hide an
                 // earlier change.
                 result |= filter.Modify(Query);
