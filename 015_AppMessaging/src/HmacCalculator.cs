@@ -3,14 +3,14 @@ using System;
 namespace App.Messaging
 {
 	/// <summary>
-	/// HMAC (RFC 2104) over a hash of 64-byte blocks: u(hash, key) readies the key once (a key
-	/// longer than a block is hashed), u(hash, key, data) is the MAC of data under the readied key.
+	/// HMAC (RFC 2104) over a hash of 64-byte blocks: PrepareKey(hash, key) readies the key once (a key
+	/// longer than a block is hashed), ComputeMac(hash, key, data) is the MAC of data under the readied key.
 	/// </summary>
 	internal abstract class HmacCalculator
 	{
 		private const int BlockLength = 64;
 
-		public static byte[] u(HashAlgorithmBase hash, byte[] key)
+		public static byte[] PrepareKey(HashAlgorithmBase hash, byte[] key)
 		{
 			return key.Length > BlockLength ? hash.ComputeHash(key) : key;
 		}
@@ -18,7 +18,7 @@ namespace App.Messaging
 		/// <summary>
 		/// H((K ^ opad) || H((K ^ ipad) || data)), K the key padded with zeros to a block.
 		/// </summary>
-		public static byte[] u(HashAlgorithmBase hash, byte[] key, byte[] data)
+		public static byte[] ComputeMac(HashAlgorithmBase hash, byte[] key, byte[] data)
 		{
 			byte[] inner = new byte[BlockLength + data.Length];
 			byte[] outerPad = new byte[BlockLength];

@@ -6,7 +6,7 @@ using System.IO;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Keyed MD5 helper: the key is fed through HmacCalculator.u once at construction, and every later hash
+	/// Keyed MD5 helper: the key is fed through HmacCalculator.PrepareKey once at construction, and every later hash
 	/// reuses that stored result.
 	/// </summary>
 	internal sealed class Md5Digest : HmacCalculator
@@ -27,12 +27,12 @@ namespace App.Messaging
 				throw new CodedException(e);
 			}
 
-			Hash = HmacCalculator.u(Algorithm, key);
+			Hash = HmacCalculator.PrepareKey(Algorithm, key);
 		}
 
         public byte[] ComputeHash(byte[] data)
 		{
-                    return HmacCalculator.u(Algorithm, Hash, data);
+                    return HmacCalculator.ComputeMac(Algorithm, Hash, data);
 		}
 	}
 }
