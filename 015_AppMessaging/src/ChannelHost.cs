@@ -129,7 +129,7 @@ namespace App.Messaging
 		public bool ReduceMemoryAllocation;
 		public int TimeoutValue;
 		/// <summary>Connection flags; HttpRequester2 sets 4 while it connects for HTTP/2.</summary>
-		protected internal int bD;
+		protected internal int connectionFlags;
 		private int responseLength;
 		private int fixedReadLength;
 		private bool inFixedDispatch;
@@ -384,9 +384,9 @@ namespace App.Messaging
 			return logSslPackets;
 		}
 
-		public void u(int flags)
+		public void SetConnectionFlags(int flags)
 		{
-			bD = flags;
+			connectionFlags = flags;
 		}
 
 		public void SetPostDataAfterNegotiate(bool value)

@@ -563,7 +563,7 @@ namespace App.Messaging {
                 ((BaseCodec)connection).SetRecipientCertPath(((BaseCodec)this).GetLevel());
                 connection.ReadText(((BaseCodec)this).IsOaepEnabled());
                 connection.SetBindAsTransmitter(base.GetResponse());
-                connection.u(this.bD);
+                connection.SetConnectionFlags(this.connectionFlags);
                 // XG is called here and again below with the same value.
                 connection.SetSslProvider(this.GetSslProvider());
                 connection.SetCipherStrength(this.GetCipherStrength());

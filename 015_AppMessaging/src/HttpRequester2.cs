@@ -1822,15 +1822,15 @@ namespace App.Messaging
 
             if (!GetSourceAddress())
             {
-                // Bit 4 of bD is set only while connecting.
-                bD |= 4;
+                // Bit 4 of connectionFlags is set only while connecting.
+                connectionFlags |= 4;
                 try {
                     Abort();
                     if (keepAlive)
                         http2.Close();
                 }
                 finally {
-                    bD &= -5;
+                    connectionFlags &= -5;
                 }
             }
 
