@@ -60,14 +60,14 @@ namespace App.Messaging
             next = null;
         }
 
-        public IDataConnection Rb()
+        public IDataConnection GetConnection()
         {
             return connection;
         }
 
-        public virtual IDataAccess RS()
+        public virtual IDataAccess GetDataAccess()
         {
-            return ((ConnectionBase)Rb()).GetDataAccess();
+            return ((ConnectionBase)GetConnection()).GetDataAccess();
         }
 
         public virtual IJoinSource CreateSource(SqlStatement statement, SqlTable table, JoinType joinType)
@@ -84,7 +84,7 @@ namespace App.Messaging
 
         public virtual void LogExecutingQuery(string query)
         {
-            ((ConnectionBase)Rb()).WriteLog(ResourceMessages.Format("Executing query: [{0}].", new object[] { query }), 3);
+            ((ConnectionBase)GetConnection()).WriteLog(ResourceMessages.Format("Executing query: [{0}].", new object[] { query }), 3);
         }
 
         private IJoinSource CreateDefaultSource(SqlStatement statement, SqlTable table, JoinType joinType)
@@ -255,7 +255,7 @@ namespace App.Messaging
             }
 
             int affected = 0;
-            IDataAccess dataAccess = RS();
+            IDataAccess dataAccess = GetDataAccess();
             while (rows.Next())
             {
                 TextBuilder sql = new TextBuilder().Append(updateSql).Append(" WHERE ");
@@ -304,7 +304,7 @@ namespace App.Messaging
                 throw new System.Exception("Provider doesn't support query: " + SqlBuilder.CreateBuilder().Build(statement));
             }
 
-            IDataAccess dataAccess = RS();
+            IDataAccess dataAccess = GetDataAccess();
             // The cache is kept only for this call; ExecuteQuery takes it and clears it, and the
             // finally block clears it again if execution throws.
             valueCache = cache;

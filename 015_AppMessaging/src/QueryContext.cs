@@ -8,9 +8,9 @@ namespace App.Messaging
     /// </summary>
     internal interface QueryContext
     {
-        IDataConnection Rb();
+        IDataConnection GetConnection();
 
-        IDataAccess RS();
+        IDataAccess GetDataAccess();
 
         IJoinSource CreateSource(SqlStatement statement, SqlTable table, JoinType joinType);
 

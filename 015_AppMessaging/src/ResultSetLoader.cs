@@ -19,7 +19,7 @@ namespace App.Messaging
             dataAccess = source;
             context = queryContext;
             // Left semi joins run their pushed query against the connection's own data access
-            // (context.RS()) rather than the wrapped source.
+            // (context.GetDataAccess()) rather than the wrapped source.
             isSemiJoin = joinType.Equals(JoinType.LEFT_SEMI);
         }
 
@@ -49,7 +49,7 @@ namespace App.Messaging
             SqlQueryStatement query;
             if (table.GetNestedJoin() != null)
             {
-                query = queryContext.BuildSelect(isSemiJoin, table, true, context.Rb()).GetSelect();
+                query = queryContext.BuildSelect(isSemiJoin, table, true, context.GetConnection()).GetSelect();
                 if (ExecutionModel.TracingEnabled)
                 {
                     traceName = "*** Executing nested join ***";
@@ -100,7 +100,7 @@ namespace App.Messaging
         /// </summary>
         private IResultSet ExecutePushedQuery(SqlTable table, QueryContext2 queryContext, int maxRows)
         {
-            IDataConnection connection = context.Rb();
+            IDataConnection connection = context.GetConnection();
             SqlParser parser = queryContext.BuildSelect(isSemiJoin, table, false, connection);
             if (ExecutionModel.TracingEnabled)
             {
@@ -122,7 +122,7 @@ namespace App.Messaging
             }
 
             SQLQuery query = new SQLQuery(parser, 1, null, null);
-            IDataAccess target = isSemiJoin ? context.RS() : dataAccess;
+            IDataAccess target = isSemiJoin ? context.GetDataAccess() : dataAccess;
             QueryParameterCollection parameters = queryContext.GetParameters(table);
             context.LogExecutingQuery(parser.GetOriginal());
             return target.ExecuteQuery(query, parameters, maxRows);

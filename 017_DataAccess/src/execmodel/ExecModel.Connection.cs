@@ -8,9 +8,9 @@ namespace execmodel
 		/// The chain of 017's connection (the gateway's DaemonDataConnection or the preparer's
 		/// ConnectionWrapper, no ConnectionBase): its data context without a cache.
 		/// </summary>
-		public override IDataAccess RS()
+		public override IDataAccess GetDataAccess()
 		{
-			return ((MelmeTro.core.ICoreConnection)Rb()).GetCacheDataContext(false);
+			return ((MelmeTro.core.ICoreConnection)GetConnection()).GetCacheDataContext(false);
 		}
 
 		/// <summary>
@@ -18,7 +18,7 @@ namespace execmodel
 		/// </summary>
 		public override void LogExecutingQuery(string query)
 		{
-			ILogger logger = Rb().GetLogger();
+			ILogger logger = GetConnection().GetLogger();
 			if (logger != null)
 			{
 				logger.Log(3, "", App.Messaging.ResourceMessages.Format("Executing query: [{0}].", new object[] { query }));
