@@ -1,8 +1,8 @@
 namespace App.Messaging
 {
-	/// <summary>A decoding stream that counts the bytes it has taken in (bn).</summary>
+	/// <summary>A decoding stream that counts the bytes it has taken in (GetBytesRead).</summary>
 	internal interface CountingStream
 	{
-		long bn();
+		long GetBytesRead();
 	}
 }

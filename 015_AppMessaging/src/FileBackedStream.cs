@@ -751,7 +751,7 @@ namespace App.Messaging
             this.SetupBlock();
         }
 
-        public long bn()
+        public long GetBytesRead()
         {
             try
             {

@@ -1176,7 +1176,7 @@ namespace App.Messaging {
 				for (; (read = source.Read(buffer, 0, buffer.Length)) > 0;) {
 					if (!this.IsCancelled) {
 						if (source is CountingStream && !this.UsesCustomCounter()) {
-							this.BytesProcessed = ((CountingStream)source).bn();
+							this.BytesProcessed = ((CountingStream)source).GetBytesRead();
 						}
 						else {
 							this.BytesProcessed += read;

@@ -201,7 +201,7 @@ namespace App.Messaging
             }
             return requested - count;
         }
-        public long bn()
+        public long GetBytesRead()
         {
             return totalBytesRead;
         }
