@@ -12,11 +12,6 @@ namespace App.Messaging
             Array.Copy(source, sourceIndex, target, targetIndex, length);
         }
 
-        public static void u(Array source, int sourceIndex, Array target, int targetIndex, int length)
-        {
-            Array.Copy(source, sourceIndex, target, targetIndex, length);
-        }
-
         public static long CurrentTimeMillis()
         {
             return Clock.CurrentTimeMillis();

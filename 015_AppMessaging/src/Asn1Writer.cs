@@ -195,8 +195,8 @@ internal sealed class Asn1Writer
 		byte[] prev = Buffer;
 		Limit += data.Length;
 		Buffer = new byte[Limit];
-		ArrayUtil.u(prev, 0, Buffer, 0, prev.Length);
-		ArrayUtil.u(data, 0, Buffer, prev.Length, data.Length);
+		ArrayUtil.Copy(prev, 0, Buffer, 0, prev.Length);
+		ArrayUtil.Copy(data, 0, Buffer, prev.Length, data.Length);
 	}
 
 	/// <summary>Checks whether a complete TLV can be read without moving the position.</summary>
@@ -259,7 +259,7 @@ internal sealed class Asn1Writer
 		Limit -= Position;
 		byte[] prev = Buffer;
 		Buffer = new byte[Limit];
-		ArrayUtil.u(prev, Position, Buffer, 0, Limit);
+		ArrayUtil.Copy(prev, Position, Buffer, 0, Limit);
 		Position = 0;
 	}
 
@@ -277,7 +277,7 @@ internal sealed class Asn1Writer
 			throw new CodedException(447, "No more data.");
 		}
 		byte[] next = new byte[ContentLength];
-		ArrayUtil.u(Buffer, Position, next, 0, ContentLength);
+		ArrayUtil.Copy(Buffer, Position, next, 0, ContentLength);
 		Buffer = next;
 		Limit = ContentLength;
 		// The decoder now covers only the element's value, so the seek cache must restart at zero.
@@ -312,7 +312,7 @@ internal sealed class Asn1Writer
 		{
 			SeekElement(1);
 			byte[] tlvBuf = new byte[elementStart];
-			ArrayUtil.u(Buffer, 0, tlvBuf, 0, tlvBuf.Length);
+			ArrayUtil.Copy(Buffer, 0, tlvBuf, 0, tlvBuf.Length);
 			TrimConsumed();
 			// After trimming, the buffer starts at the next TLV, so the seek cache and header
 			// state are reset.
@@ -578,7 +578,7 @@ internal sealed class Asn1Writer
 				throw new CodedException(447, "No more data.");
 			}
 			byte[] ret = new byte[ContentLength];
-			ArrayUtil.u(Buffer, Position, ret, 0, ContentLength);
+			ArrayUtil.Copy(Buffer, Position, ret, 0, ContentLength);
 			Position += ContentLength;
 			return ret;
 		}
@@ -702,7 +702,7 @@ internal sealed class Asn1Writer
 		}
 		//form the final buffer and fill in the first two values
 		int[] octets = new int[count];
-		ArrayUtil.u(temp, 0, octets, 0, count);
+		ArrayUtil.Copy(temp, 0, octets, 0, count);
 		// Example: a first octet of 43 (0x2B) gives arcs 1 and 3.
 		cur = octets[1];
 		octets[0] = cur < 80 ? cur / 40 : 2;
@@ -902,7 +902,7 @@ internal sealed class Asn1Writer
 			}
 		}
 		int[] addr = new int[currentValue];
-		ArrayUtil.u(temp, 0, addr, 0, currentValue);
+		ArrayUtil.Copy(temp, 0, addr, 0, currentValue);
 		return addr;
 	}
 
@@ -1305,7 +1305,7 @@ internal sealed class Asn1Writer
 		byte[] bitStringOctets = new byte[netaddr.Length + 1];
 		//first octet holds the number of unused bits.
 		bitStringOctets[0] = 0;
-		ArrayUtil.u(netaddr, 0, bitStringOctets, 1, netaddr.Length);
+		ArrayUtil.Copy(netaddr, 0, bitStringOctets, 1, netaddr.Length);
 		WriteTaggedBytes(bitStringOctets, type);
 	}
 
@@ -1991,11 +1991,11 @@ internal sealed class Asn1Writer
 				prev[ind + 1] = (byte)(count | unchecked((int)(0x80)));
 				//copy that to a new array
 				byte[] newbuff = new byte[prev.Length + count];
-				ArrayUtil.u(prev, 0, newbuff, 0, ind + 2);
-				ArrayUtil.u(add, 4 - count, newbuff, ind + 2, count);
+				ArrayUtil.Copy(prev, 0, newbuff, 0, ind + 2);
+				ArrayUtil.Copy(add, 4 - count, newbuff, ind + 2, count);
 				// Inserts the extra length octets, moving everything after the header right by
 				// count.
-				ArrayUtil.u(prev, ind + 2, newbuff, ind + 2 + count, prev.Length - ind - 2);
+				ArrayUtil.Copy(prev, ind + 2, newbuff, ind + 2 + count, prev.Length - ind - 2);
 				prev = newbuff;
 			}
 			// The output is cleared and rewritten with the patched copy, because the length may

@@ -209,7 +209,7 @@ internal sealed class AttachmentWriteStream:ByteStream
                 FlushBuffer();
             }
             int chunk=System.Math.Min(buffer.Length-count,length-written);
-            ArrayUtil.u(data,offset,buffer,count,chunk);
+            ArrayUtil.Copy(data,offset,buffer,count,chunk);
             count+=chunk;
             offset+=chunk;
             written+=chunk;

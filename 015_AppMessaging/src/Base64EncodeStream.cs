@@ -62,14 +62,14 @@ internal sealed class Base64EncodeStream:ByteStream
     private void Fill()
     {
         byte[] input=new byte[196608];
-        ArrayUtil.u(remainder,0,input,0,remainder.Length);
+        ArrayUtil.Copy(remainder,0,input,0,remainder.Length);
         int read=this.source.Read(input,remainder.Length,input.Length-remainder.Length);
         int total=(read<0?0:read)+remainder.Length;
         position=0;
         length=0;
         int groups=total/3;
         remainder=new byte[total%3];
-        ArrayUtil.u(input,total-remainder.Length,remainder,0,remainder.Length);
+        ArrayUtil.Copy(input,total-remainder.Length,remainder,0,remainder.Length);
         for(int n=0;n<groups;n++)
         {
             int start=n*3;

@@ -52,7 +52,7 @@ namespace App.Messaging
 				{
 					num2 = length - position;
 				}
-				ArrayUtil.u(buffer, position, pBuffer, pPosition, num2);
+				ArrayUtil.Copy(buffer, position, pBuffer, pPosition, num2);
 				position += num2;
 				pPosition += num2;
 				num += num2;
@@ -87,8 +87,8 @@ namespace App.Messaging
 		{
 			int num = pBuffer.Length + length - position;
 			byte[] array = new byte[(num > BufferSize) ? num : BufferSize];
-			ArrayUtil.u(pBuffer, 0, array, 0, pBuffer.Length);
-			ArrayUtil.u(buffer, position, array, pBuffer.Length, length - position);
+			ArrayUtil.Copy(pBuffer, 0, array, 0, pBuffer.Length);
+			ArrayUtil.Copy(buffer, position, array, pBuffer.Length, length - position);
 			buffer = array;
 			position = 0;
 			length = num;

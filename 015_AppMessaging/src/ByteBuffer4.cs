@@ -74,7 +74,7 @@ namespace App.Messaging
       // When count equals the buffer length, a new array is taken instead of copying in place.
       if (this.buffer.Length > count)
       {
-        ArrayUtil.u(data, offset, this.buffer, 0, count);
+        ArrayUtil.Copy(data, offset, this.buffer, 0, count);
       }
       else
       {
@@ -142,7 +142,7 @@ namespace App.Messaging
       {
         int count = end - start;
         EnsureCapacity(count);
-        ArrayUtil.u(data, start, this.buffer, length, count);
+        ArrayUtil.Copy(data, start, this.buffer, length, count);
         length += count;
       }
       return this;
@@ -175,7 +175,7 @@ namespace App.Messaging
       // A range that is out of bounds or empty leaves the buffer unchanged.
       if (0 <= start && start < end && end <= length)
       {
-        ArrayUtil.u(this.buffer, end, this.buffer, start, length - end);
+        ArrayUtil.Copy(this.buffer, end, this.buffer, start, length - end);
         length -= end - start;
       }
       return this;
@@ -203,8 +203,8 @@ namespace App.Messaging
           // and the tail moves left.
           int growth = newTailStart - tailStart;
           EnsureCapacity(growth);
-          ArrayUtil.u(this.buffer, tailStart, this.buffer, newTailStart, length - tailStart);
-          ArrayUtil.u(replacement, 0, this.buffer, found, replacement.Length);
+          ArrayUtil.Copy(this.buffer, tailStart, this.buffer, newTailStart, length - tailStart);
+          ArrayUtil.Copy(replacement, 0, this.buffer, found, replacement.Length);
           // Searching resumes after the inserted replacement, so a replacement that contains the
           // search bytes is not matched again.
           start = found + replacement.Length;
@@ -227,7 +227,7 @@ namespace App.Messaging
         // The buffer grows by 25 percent beyond what is needed. For example, a requirement of 400
         // bytes allocates 500.
         byte[] grown = new byte[required + required / 4];
-        ArrayUtil.u(this.buffer, 0, grown, 0, length);
+        ArrayUtil.Copy(this.buffer, 0, grown, 0, length);
         this.buffer = grown;
         if (forceGarbageCollect)
         {
@@ -395,7 +395,7 @@ namespace App.Messaging
     {
       byte[] result;
       result = new byte[length];
-      ArrayUtil.u(this.buffer, 0, result, 0, length);
+      ArrayUtil.Copy(this.buffer, 0, result, 0, length);
       return result;
     }
 
@@ -403,7 +403,7 @@ namespace App.Messaging
     {
       byte[] result;
       result = new byte[end - start];
-      ArrayUtil.u(this.buffer, start, result, 0, end - start);
+      ArrayUtil.Copy(this.buffer, start, result, 0, end - start);
       return result;
     }
 

@@ -60,7 +60,7 @@ internal sealed class CompressedDataStream:ByteStream
             if(length<0)
                 break;
             int chunk=System.Math.Min(count-read,length-position);
-            ArrayUtil.u(buffer,position,data,offset+read,chunk);
+            ArrayUtil.Copy(buffer,position,data,offset+read,chunk);
             read+=chunk;
             position+=chunk;
         }
@@ -104,7 +104,7 @@ internal sealed class CompressedDataStream:ByteStream
                 {
                     this.buffer=new byte[compressed.Length+6];
                     int prefixHeaderLength=CompressedDataStream.WriteOctetStringHeader(buffer,compressed.Length);
-                    ArrayUtil.u(compressed,0,buffer,prefixHeaderLength,compressed.Length);
+                    ArrayUtil.Copy(compressed,0,buffer,prefixHeaderLength,compressed.Length);
                     length=compressed.Length+prefixHeaderLength;
                 }
                 break;
@@ -125,7 +125,7 @@ internal sealed class CompressedDataStream:ByteStream
                 {
                     this.buffer=new byte[compressed.Length+6];
                     int bodyHeaderLength=CompressedDataStream.WriteOctetStringHeader(buffer,compressed.Length);
-                    ArrayUtil.u(compressed,0,buffer,bodyHeaderLength,compressed.Length);
+                    ArrayUtil.Copy(compressed,0,buffer,bodyHeaderLength,compressed.Length);
                     length=compressed.Length+bodyHeaderLength;
                 }
                 break;

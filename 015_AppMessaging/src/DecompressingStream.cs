@@ -60,11 +60,11 @@ namespace App.Messaging
 					pSize = pSrc.Length;
 				}
 				byte[] destinationArray = new byte[leftover.Length + pSize];
-				ArrayUtil.u(leftover, 0, destinationArray, 0, leftover.Length);
-				ArrayUtil.u(pSrc, pPosition, destinationArray, leftover.Length, pSize);
+				ArrayUtil.Copy(leftover, 0, destinationArray, 0, leftover.Length);
+				ArrayUtil.Copy(pSrc, pPosition, destinationArray, leftover.Length, pSize);
 				int num = contentParser.JG(destinationArray, 0);
 				leftover = new byte[destinationArray.Length - num];
-				ArrayUtil.u(destinationArray, num, leftover, 0, destinationArray.Length - num);
+				ArrayUtil.Copy(destinationArray, num, leftover, 0, destinationArray.Length - num);
 				return num;
 			}
 			catch (System.Exception ex)
@@ -82,14 +82,14 @@ namespace App.Messaging
 			if (pendingLength + pLength >= pending.Length)
 			{
 				byte[] array = new byte[pendingLength + pLength];
-				ArrayUtil.u(pending, 0, array, 0, pendingLength);
-				ArrayUtil.u(pNewdata, pPosition, array, pendingLength, pLength);
+				ArrayUtil.Copy(pending, 0, array, 0, pendingLength);
+				ArrayUtil.Copy(pNewdata, pPosition, array, pendingLength, pLength);
 				Inflate(array, 0, array.Length, pIsFinal: false);
 				pendingLength = 0;
 			}
 			else
 			{
-				ArrayUtil.u(pNewdata, pPosition, pending, pendingLength, pLength);
+				ArrayUtil.Copy(pNewdata, pPosition, pending, pendingLength, pLength);
 				pendingLength += pLength;
 			}
 		}

@@ -248,7 +248,7 @@ if(data != null && data.Length != 0 && count > 0) {
 // Copying lets the caller reuse the chunk buffer, since the sink and the capture buffer keep the
 // array.
 byte[] copy = new byte[count];
-ArrayUtil.u(data, offset, copy, 0, count);
+ArrayUtil.Copy(data, offset, copy, 0, count);
 if(captureOutput) {
 capturedOutput.Append(copy);
 }
@@ -441,7 +441,7 @@ bitCount = 0;
 }
 public void Grow() {
 byte[] larger = new byte[buffer.Length * 2];
-ArrayUtil.u(buffer, 0, larger, 0, buffer.Length);
+ArrayUtil.Copy(buffer, 0, larger, 0, buffer.Length);
 buffer = larger;
 this.growThreshold = buffer.Length - 20;
 }
@@ -487,7 +487,7 @@ this.bitBuf >>= 8;
 bitCount -= 8;
 }
 count = System.Math.Min(count, writePos - readPos);
-ArrayUtil.u(buffer, readPos, dest, offset, count);
+ArrayUtil.Copy(buffer, readPos, dest, offset, count);
 readPos += count;
 // Once everything written has been read, both positions go back to zero so the buffer is reused
 // from the start instead of growing.

@@ -430,8 +430,8 @@ namespace App.Messaging {
                     // Separate literal and distance code lengths
                     literalLengths = new byte[literalCount];
                     distanceLengths = new byte[distanceCount];
-                    ArrayUtil.u(allLengths, 0, literalLengths, 0, literalLengths.Length);
-                    ArrayUtil.u(allLengths, literalLengths.Length, distanceLengths, 0, distanceLengths.Length);
+                    ArrayUtil.Copy(allLengths, 0, literalLengths, 0, literalLengths.Length);
+                    ArrayUtil.Copy(allLengths, literalLengths.Length, distanceLengths, 0, distanceLengths.Length);
                 }
             } catch (Exception e) {
                 // Every other failure during header parsing is reported as header error 101. Coded
@@ -779,7 +779,7 @@ namespace App.Messaging {
                 length = left;
             }
 
-            ArrayUtil.u(input, inputPos, destination, offset, length);
+            ArrayUtil.Copy(input, inputPos, destination, offset, length);
             inputPos += length;
 
             // inputPos - inputEnd has the same parity as the bytes left. An odd remainder moves
@@ -806,8 +806,8 @@ namespace App.Messaging {
             // lost between chunks.
             if (inputPos < inputEnd) { // Unread input left: prepend it to the new data
                 byte[] merged = new byte[length + inputEnd - inputPos];
-                ArrayUtil.u(input, inputPos, merged, 0, inputEnd - inputPos);
-                ArrayUtil.u(data, offset, merged, inputEnd - inputPos, length);
+                ArrayUtil.Copy(input, inputPos, merged, 0, inputEnd - inputPos);
+                ArrayUtil.Copy(data, offset, merged, inputEnd - inputPos, length);
 
                 offset = 0;
                 length = merged.Length;
@@ -1057,7 +1057,7 @@ namespace App.Messaging {
             // the rest comes from the base stream.
             byte[] available = decoder.ReadAvailable(count);
 
-            ArrayUtil.u(available, 0, footer, 0, available.Length);
+            ArrayUtil.Copy(available, 0, footer, 0, available.Length);
 
             if (available.Length < count) { // Footer crosses the buffer end; read the rest byte by byte
                 try {
@@ -1137,7 +1137,7 @@ namespace App.Messaging {
             // overlap, a byte copy lets a short distance repeat itself; for example, distance 1
             // and length 5 repeats one byte five times.
             if (length <= distance) {
-                ArrayUtil.u(data, source, data, writePos, length);
+                ArrayUtil.Copy(data, source, data, writePos, length);
                 writePos += length;
                 return;
             }
@@ -1205,12 +1205,12 @@ namespace App.Messaging {
             // buffer, before index 0.
             int wrapped = length - end;
             if (wrapped > 0) {
-                ArrayUtil.u(data, size - wrapped, destination, offset, wrapped);
+                ArrayUtil.Copy(data, size - wrapped, destination, offset, wrapped);
                 offset += wrapped;
                 length = end;
             }
 
-            ArrayUtil.u(data, end - length, destination, offset, length);
+            ArrayUtil.Copy(data, end - length, destination, offset, length);
             filled -= total;
 
             if (filled < 0) {
@@ -1503,14 +1503,14 @@ namespace App.Messaging {
             if (blockIndex + inputEnd - inputPos >= MaxStoredBlock && phase > 32768) {
                 // Slide the window
                 int shift = phase - 32768;
-                ArrayUtil.u(outputBuffer, shift, outputBuffer, 0, blockIndex - shift);
+                ArrayUtil.Copy(outputBuffer, shift, outputBuffer, 0, blockIndex - shift);
                 this.Rebase(shift);
                 phase -= shift;
                 blockIndex -= shift;
             }
             int count;
             count = System.Math.Min(MaxStoredBlock - blockIndex, inputEnd - inputPos);
-            ArrayUtil.u(inputArray, inputPos, outputBuffer, blockIndex, count);
+            ArrayUtil.Copy(inputArray, inputPos, outputBuffer, blockIndex, count);
             blockIndex += count;
             inputPos += count;
         }

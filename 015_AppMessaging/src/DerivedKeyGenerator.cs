@@ -46,7 +46,7 @@ namespace App.Messaging
         private byte[] DeriveBlock(byte[] key, byte[] message, int blockIndex)
         {
             byte[] input = new byte[message.Length + 4];
-            ArrayUtil.u(message, 0, input, 0, message.Length);
+            ArrayUtil.Copy(message, 0, input, 0, message.Length);
             // Only the last of the four appended bytes carries the block index. The other three
             // stay zero.
             input[message.Length + 3] = (byte)blockIndex;
@@ -81,7 +81,7 @@ namespace App.Messaging
                 {
                     count = lastBlockLength;
                 }
-                ArrayUtil.u(block, 0, result, 20 * blockIndex, count);
+                ArrayUtil.Copy(block, 0, result, 20 * blockIndex, count);
             }
             return result;
         }

@@ -47,7 +47,7 @@ namespace App.Messaging
 			}
 			byte[] array = StringUtil2.GetLatin1Bytes(pHeaders);
 			UpdateDigest(array);
-			ArrayUtil.u(array, 0, buffer, 0, array.Length);
+			ArrayUtil.Copy(array, 0, buffer, 0, array.Length);
 			length = array.Length;
 		}
 

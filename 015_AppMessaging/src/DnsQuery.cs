@@ -79,7 +79,7 @@ namespace App.Messaging {
 					labelLength = dotIndex - labelStart;
 				}
 				packet[position++] = (byte)labelLength;
-				ArrayUtil.u(nameBytes, labelStart, packet, position, labelLength);
+				ArrayUtil.Copy(nameBytes, labelStart, packet, position, labelLength);
 				position += labelLength;
 				labelStart = dotIndex + 1;
 			} while (labelStart != 0);

@@ -227,8 +227,8 @@ namespace App.Messaging
                 byte[][] parts = new byte[2][];
                 parts[0] = new byte[half];
                 parts[1] = new byte[half];
-                ArrayUtil.u(data.GetBuffer(), 0, parts[0], 0, half);
-                ArrayUtil.u(data.GetBuffer(), half, parts[1], 0, half);
+                ArrayUtil.Copy(data.GetBuffer(), 0, parts[0], 0, half);
+                ArrayUtil.Copy(data.GetBuffer(), half, parts[1], 0, half);
                 this.LoadPrivateKey();
                 result.Append(this.elGamal.Decrypt(parts));
                 this.outputStream.WriteBytes(result.GetBuffer());

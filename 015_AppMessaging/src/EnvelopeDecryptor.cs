@@ -299,12 +299,12 @@ namespace App.Messaging
 			}
 
 			byte[] inBuf = new byte[this.remainder.Length + count];
-			ArrayUtil.u(this.remainder, 0, inBuf, 0, this.remainder.Length);
-			ArrayUtil.u(buf, offset, inBuf, this.remainder.Length, count);
+			ArrayUtil.Copy(this.remainder, 0, inBuf, 0, this.remainder.Length);
+			ArrayUtil.Copy(buf, offset, inBuf, this.remainder.Length, count);
 			int processed = content.JG(inBuf, 0);
 			
 			this.remainder = new byte[inBuf.Length - processed];
-			ArrayUtil.u(inBuf, processed, this.remainder, 0, inBuf.Length - processed);
+			ArrayUtil.Copy(inBuf, processed, this.remainder, 0, inBuf.Length - processed);
 
 			return processed;
 		}
@@ -328,12 +328,12 @@ namespace App.Messaging
 
 			if (bufferedLength + nBytes >= this.buffer.Length) {
 				byte[] bTemp = new byte[bufferedLength + nBytes];
-				ArrayUtil.u(this.buffer, 0, bTemp, 0, this.bufferedLength);
-				ArrayUtil.u(buffer, offset, bTemp, this.bufferedLength, nBytes);
+				ArrayUtil.Copy(this.buffer, 0, bTemp, 0, this.bufferedLength);
+				ArrayUtil.Copy(buffer, offset, bTemp, this.bufferedLength, nBytes);
 				this.DecryptBlocks(bTemp, 0, bTemp.Length);
 				bufferedLength = 0;
 			} else {
-				ArrayUtil.u(buffer, offset, this.buffer, this.bufferedLength, nBytes);
+				ArrayUtil.Copy(buffer, offset, this.buffer, this.bufferedLength, nBytes);
 				bufferedLength += nBytes;
 			}
 		}
@@ -792,7 +792,7 @@ namespace App.Messaging
 			pendingLength = (this.pendingLength > 0 ? this.pendingLength : this.decryptor.BlockSize );
 
 			int finalLen = this.workBuffer.GetLength() - this.pendingLength;
-			ArrayUtil.u(this.workBuffer.ToArray(), finalLen,
+			ArrayUtil.Copy(this.workBuffer.ToArray(), finalLen,
 				this.pendingBlock, 0, this.pendingLength);
 			byte[] decryptBytes = new byte[finalLen];
 

@@ -253,7 +253,7 @@ namespace App.Messaging
 					break;
 				}
 				int num = System.Math.Min(pSize - result, outLength - outPosition);
-				ArrayUtil.u(outBuffer, outPosition, pBuffer, pPosition + result, num);
+				ArrayUtil.Copy(outBuffer, outPosition, pBuffer, pPosition + result, num);
 				result += num;
 				outPosition += num;
 			}
@@ -293,7 +293,7 @@ namespace App.Messaging
 			case StateContent:
 			{
 				byte[] input = new byte[65536];
-				ArrayUtil.u(carryOver, 0, input, 0, carryOver.Length);
+				ArrayUtil.Copy(carryOver, 0, input, 0, carryOver.Length);
 				outLength = source.Read(input, carryOver.Length, input.Length - carryOver.Length);
 				if (outLength > 0)
 				{
@@ -313,7 +313,7 @@ namespace App.Messaging
 					}
 					outBuffer = new byte[outLength + MaxLengthPrefix];
 					int prefixLength = WriteOctetStringPrefix(outBuffer, outLength);
-					ArrayUtil.u(encrypted, 0, outBuffer, prefixLength, outLength);
+					ArrayUtil.Copy(encrypted, 0, outBuffer, prefixLength, outLength);
 					outLength += prefixLength;
 					break;
 				}
@@ -322,7 +322,7 @@ namespace App.Messaging
 					byte[] lastBlock = encryptor.Process(carryOver, 0, carryOver.Length);
 					outBuffer = new byte[lastBlock.Length + MaxLengthPrefix];
 					int prefixLength = WriteOctetStringPrefix(outBuffer, lastBlock.Length);
-					ArrayUtil.u(lastBlock, 0, outBuffer, prefixLength, lastBlock.Length);
+					ArrayUtil.Copy(lastBlock, 0, outBuffer, prefixLength, lastBlock.Length);
 					outLength = prefixLength + lastBlock.Length;
 					state = StateFinal;
 				}

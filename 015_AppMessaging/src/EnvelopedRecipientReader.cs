@@ -211,11 +211,11 @@ namespace App.Messaging
         private int FeedParser(byte[] data, int offset, int length)
         {
             byte[] combined = new byte[pending.Length + length];
-            ArrayUtil.u(pending, 0, combined, 0, pending.Length);
-            ArrayUtil.u(data, offset, combined, pending.Length, length);
+            ArrayUtil.Copy(pending, 0, combined, 0, pending.Length);
+            ArrayUtil.Copy(data, offset, combined, pending.Length, length);
             int consumed = content.JG(combined, 0);
             pending = new byte[combined.Length - consumed];
-            ArrayUtil.u(combined, consumed, pending, 0, combined.Length - consumed);
+            ArrayUtil.Copy(combined, consumed, pending, 0, combined.Length - consumed);
             return consumed;
         }
     }

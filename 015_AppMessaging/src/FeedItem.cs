@@ -379,7 +379,7 @@ namespace App.Messaging
 			// are read after it, so block alignment carries across reads.
 			if (tailOffset > -1)
 			{
-				ArrayUtil.u(buffer, tailOffset, buffer, 0, remainder);
+				ArrayUtil.Copy(buffer, tailOffset, buffer, 0, remainder);
 				length = source.Read(buffer, remainder, buffer.Length - remainder);
 				if (length < 0)
 				{
@@ -419,7 +419,7 @@ namespace App.Messaging
 				{
 					throw new CodedException(2801, "Unknown crypto error: " + CodedException.GetMessage(ex));
 				}
-				ArrayUtil.u(decoded, 0, buffer, 0, decoded.Length);
+				ArrayUtil.Copy(decoded, 0, buffer, 0, decoded.Length);
 				// The codec can return zero bytes for a block it buffers internally, so the method
 				// fills again rather than report an empty buffer, which callers would read as end
 				// of stream.
@@ -462,7 +462,7 @@ namespace App.Messaging
 					break;
 				}
 				int chunk = System.Math.Min(count - total, length - position);
-				ArrayUtil.u(buffer, position, target, offset + total, chunk);
+				ArrayUtil.Copy(buffer, position, target, offset + total, chunk);
 				total += chunk;
 				position += chunk;
 			}
@@ -556,7 +556,7 @@ namespace App.Messaging
 					FlushBuffer(false);
 				}
 				int chunk = System.Math.Min(length - total, buffer.Length - count);
-				ArrayUtil.u(data, offset + total, buffer, count, chunk);
+				ArrayUtil.Copy(data, offset + total, buffer, count, chunk);
 				total += chunk;
 				count += chunk;
 			}

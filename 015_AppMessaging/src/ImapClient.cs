@@ -1838,8 +1838,8 @@ namespace App.Messaging {
 
             if (appendNewLine) {
                 byte[] extended = new byte[data.Length + 2];
-                ArrayUtil.u(data, 0, extended, 0, data.Length);
-                ArrayUtil.u(AuthenticatorSettings.LineBreak, 0, extended, data.Length, 2);
+                ArrayUtil.Copy(data, 0, extended, 0, data.Length);
+                ArrayUtil.Copy(AuthenticatorSettings.LineBreak, 0, extended, data.Length, 2);
                 data = extended;
                 line = line + "\r\n";
             }

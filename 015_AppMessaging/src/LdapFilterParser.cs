@@ -276,7 +276,7 @@ namespace App.Messaging {
 
                 // Convert the lhs into a byte string. 
                 var filterItem = new byte[tmpEnd - start];
-                ArrayUtil.u(_expression, start, filterItem, 0, (tmpEnd - start));
+                ArrayUtil.Copy(_expression, start, filterItem, 0, (tmpEnd - start));
                 filterToRet.ax(filterItem);
 
                 // Skips the '='.

@@ -34,7 +34,7 @@ namespace App.Messaging
         {
             int consumed = bitPosition / 8;
             bufferLength -= consumed;
-            ArrayUtil.u(buffer, consumed, buffer, 0, bufferLength);
+            ArrayUtil.Copy(buffer, consumed, buffer, 0, bufferLength);
             bitPosition %= 8;
         }
 

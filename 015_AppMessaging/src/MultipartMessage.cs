@@ -1670,7 +1670,7 @@ namespace App.Messaging
 				private void FillBuffer()
 		{
 			int n = this.bufferEnd - this.position;
-			ArrayUtil.u(this.buffer, this.position, this.buffer, 0, n);
+			ArrayUtil.Copy(this.buffer, this.position, this.buffer, 0, n);
 			
 			this.refillMark -= this.position;
 			this.position = 0;
@@ -1703,7 +1703,7 @@ namespace App.Messaging
 			byte[] tmp = this.buffer;
 			this.buffer = new byte[this.bufferSize = size];
 			
-			ArrayUtil.u(tmp, this.position, this.buffer, 0, n);
+			ArrayUtil.Copy(tmp, this.position, this.buffer, 0, n);
 			this.position = 0;
 			
 			try
@@ -1791,7 +1791,7 @@ namespace App.Messaging
 					return -1;
 				}
 				
-				ArrayUtil.u(this.buffer, this.position, target, offset, n);
+				ArrayUtil.Copy(this.buffer, this.position, target, offset, n);
 				
 				this.position += n;
 				
@@ -1809,7 +1809,7 @@ namespace App.Messaging
 			if (this.position + count >= this.boundaryPos && this.boundaryPos < this.bufferEnd)
 			{
 				int n = this.boundaryPos - this.position;
-				ArrayUtil.u(this.buffer, this.position, target, offset, n);
+				ArrayUtil.Copy(this.buffer, this.position, target, offset, n);
 				
 				this.position = this.boundaryPos;
 				
@@ -1832,7 +1832,7 @@ namespace App.Messaging
 				return Read(target, offset, count);
 			}
 			
-			ArrayUtil.u(this.buffer, this.position, target, offset, count);
+			ArrayUtil.Copy(this.buffer, this.position, target, offset, count);
 			this.position += count;
 			return count;
 		}

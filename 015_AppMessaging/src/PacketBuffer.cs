@@ -174,7 +174,7 @@ namespace App.Messaging
         /// @param len     Length of the data to write in the buffer.
         public void WriteBytesRange(int index, byte[] src, int srcpos, int len)
         {
-            ArrayUtil.u(src, srcpos, Buffer, index, len);
+            ArrayUtil.Copy(src, srcpos, Buffer, index, len);
         }
 
         /// Read all available bytes from a specified absolute byte position in the
@@ -209,7 +209,7 @@ namespace App.Messaging
             len = System.Math.Min(ValidLength - pos, len);
             len = System.Math.Min(dest.Length - offset, len);
 
-            ArrayUtil.u(Buffer, pos, dest, offset, len);
+            ArrayUtil.Copy(Buffer, pos, dest, offset, len);
         }
 
         /// Get the index position in the buffer's raw byte data where the next read
@@ -286,7 +286,7 @@ namespace App.Messaging
             if (extra > 0)
             {
                 byte[] grown = new byte[Buffer.Length + extra];
-                ArrayUtil.u(Buffer, 0, grown, 0, ReadOffset);
+                ArrayUtil.Copy(Buffer, 0, grown, 0, ReadOffset);
                 Buffer = grown;
             }
         }
@@ -295,7 +295,7 @@ namespace App.Messaging
         public void WriteRange(byte[] data, int offset, int length)
         {
             EnsureCapacity(length);
-            ArrayUtil.u(data, offset, Buffer, ReadOffset, length);
+            ArrayUtil.Copy(data, offset, Buffer, ReadOffset, length);
             ReadOffset += length;
             ValidLength += length;
         }
@@ -469,7 +469,7 @@ namespace App.Messaging
         /// @param  length The number of characters to copy from the buffer.
         public int ReadBytes(byte[] dest, int offset, int length) {
             length = System.Math.Min(ValidLength - ReadOffset, length);
-            ArrayUtil.u(Buffer, ReadOffset, dest, offset, length);
+            ArrayUtil.Copy(Buffer, ReadOffset, dest, offset, length);
             ReadOffset += length;
             return length;
         }

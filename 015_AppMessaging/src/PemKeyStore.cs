@@ -528,7 +528,7 @@ namespace App.Messaging {
 					byte[] keyPair = reader.ReadPrefixedBytes();
 					string comment = reader.ReadAsciiString();
 					byte[] privateKey = new byte[32];
-					ArrayUtil.u(keyPair, 0, privateKey, 0, 32);
+					ArrayUtil.Copy(keyPair, 0, privateKey, 0, 32);
 					key = new EdDsaKeyParameters(3, publicKey, privateKey, comment, password);
 				}
 				else if (StringUtil2.EqualsIgnoreCase(keyType, "ssh-ed448")) {
@@ -536,7 +536,7 @@ namespace App.Messaging {
 					byte[] keyPair = reader.ReadPrefixedBytes();
 					string comment = reader.ReadAsciiString();
 					byte[] privateKey = new byte[57];
-					ArrayUtil.u(keyPair, 0, privateKey, 0, 57);
+					ArrayUtil.Copy(keyPair, 0, privateKey, 0, 57);
 					key = new EdDsaKeyParameters(4, publicKey, privateKey, comment, password);
 				}
 			}
@@ -672,8 +672,8 @@ namespace App.Messaging {
 					keyBlock.WriteString(keyTypeName);
 					keyBlock.WriteBlock(publicKey);
 					byte[] keyPair = new byte[privateKey.Length + publicKey.Length];
-					ArrayUtil.u(privateKey, 0, keyPair, 0, privateKey.Length);
-					ArrayUtil.u(publicKey, 0, keyPair, privateKey.Length, publicKey.Length);
+					ArrayUtil.Copy(privateKey, 0, keyPair, 0, privateKey.Length);
+					ArrayUtil.Copy(publicKey, 0, keyPair, privateKey.Length, publicKey.Length);
 					keyBlock.WriteBlock(keyPair);
 					privatePart.WriteBytes(keyBlock.ToArray());
 				}

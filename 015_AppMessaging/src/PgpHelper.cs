@@ -888,12 +888,12 @@ namespace App.Messaging
             if (remainder != null && remainder.CountBytes() > 0)
             {
                 chunk = new byte[count];
-                ArrayUtil.u(data, 0, chunk, 0, count);
+                ArrayUtil.Copy(data, 0, chunk, 0, count);
                 count += remainder.CountBytes();
 
                 data = new byte[count];
-                ArrayUtil.u(remainder.GetBuffer(), 0, data, 0, remainder.CountBytes());
-                ArrayUtil.u(chunk, 0, data, remainder.CountBytes(), chunk.Length);
+                ArrayUtil.Copy(remainder.GetBuffer(), 0, data, 0, remainder.CountBytes());
+                ArrayUtil.Copy(chunk, 0, data, remainder.CountBytes(), chunk.Length);
             }
             for (int index = 0; index < count; index++)
             {
@@ -904,7 +904,7 @@ namespace App.Messaging
                     if (contentEnd > lineStart)
                     {
                         chunk = new byte[contentEnd - lineStart];
-                        ArrayUtil.u(data, lineStart, chunk, 0, chunk.Length);
+                        ArrayUtil.Copy(data, lineStart, chunk, 0, chunk.Length);
                         output.Append(chunk);
                     }
                     output.AppendChar(current);
@@ -919,7 +919,7 @@ namespace App.Messaging
             if (lineStart < count)
             {
                 chunk = new byte[count - lineStart];
-                ArrayUtil.u(data, lineStart, chunk, 0, chunk.Length);
+                ArrayUtil.Copy(data, lineStart, chunk, 0, chunk.Length);
                 if (isFinal)
                 {
                     int end = chunk.Length - 1;

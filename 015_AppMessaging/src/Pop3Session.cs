@@ -1097,7 +1097,7 @@ namespace App.Messaging {
 					if(!allowTerminationOctetInBody || bytesReceived>0) {
 						byte[] temp=rxBytes;
 						rxBytes=new byte[bytesReceived];
-						ArrayUtil.u(temp,1,rxBytes,0,bytesReceived);
+						ArrayUtil.Copy(temp,1,rxBytes,0,bytesReceived);
 					}
 				}
 

@@ -10,8 +10,8 @@ internal sealed class QuotedPrintableDecoder
     {
         byte[] single=new byte[1];
         byte[] input=new byte[carry.Length+count];
-        ArrayUtil.u(this.carry,0,input,0,carry.Length);
-        ArrayUtil.u(data,offset,input,carry.Length,count);
+        ArrayUtil.Copy(this.carry,0,input,0,carry.Length);
+        ArrayUtil.Copy(data,offset,input,carry.Length,count);
         ByteBuffer4 output=new ByteBuffer4();
         int current;
         int position=0;

@@ -55,7 +55,7 @@ namespace App.Messaging
 					throw new CodedException(220, "RSA Error: No delimiter between padding and encrypted data found.");
 				}
 				byte[] output = new byte[block.Length - separator - 1];
-				ArrayUtil.u(block, separator + 1, output, 0, output.Length);
+				ArrayUtil.Copy(block, separator + 1, output, 0, output.Length);
 				return output;
 			}
 		}
@@ -88,7 +88,7 @@ namespace App.Messaging
 				}
 			}
 			block[2 + paddingLength] = 0;
-			ArrayUtil.u(data, 0, block, 3 + paddingLength, data.Length);
+			ArrayUtil.Copy(data, 0, block, 3 + paddingLength, data.Length);
 			BigNumber2 input = new BigNumber2(1, block);
 			byte[] result = input.ModPow(exponent, modulus).ToUnsignedByteArray();
 			if (result.Length == keyLength + 1)
@@ -96,7 +96,7 @@ namespace App.Messaging
 				if (result[0] == 0)
 				{
 					byte[] trimmed = new byte[result.Length - 1];
-					ArrayUtil.u(result, 1, trimmed, 0, trimmed.Length);
+					ArrayUtil.Copy(result, 1, trimmed, 0, trimmed.Length);
 					result = trimmed;
 				}
 			}
@@ -107,7 +107,7 @@ namespace App.Messaging
 				{
 					padded[i] = 0;
 				}
-				ArrayUtil.u(result, 0, padded, keyLength - result.Length, result.Length);
+				ArrayUtil.Copy(result, 0, padded, keyLength - result.Length, result.Length);
 				result = padded;
 			}
 			else if (result.Length > keyLength)

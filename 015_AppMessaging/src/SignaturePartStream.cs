@@ -76,7 +76,7 @@ internal sealed class SignaturePartStream:ByteStream
             if(length<=0)
                 break;
             int chunk=System.Math.Min(count-read,length-position);
-            ArrayUtil.u(this.buffer,position,data,offset+read,chunk);
+            ArrayUtil.Copy(this.buffer,position,data,offset+read,chunk);
             read+=chunk;
             this.position+=chunk;
         }

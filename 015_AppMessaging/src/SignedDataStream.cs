@@ -76,7 +76,7 @@ namespace App.Messaging
 					break;
 				}
 				int chunk = System.Math.Min(count - total, this.length - this.position);
-				ArrayUtil.u(this.buffer, this.position, data, offset + total, chunk);
+				ArrayUtil.Copy(this.buffer, this.position, data, offset + total, chunk);
 				total += chunk;
 				this.position += chunk;
 			}
@@ -116,7 +116,7 @@ namespace App.Messaging
 				{
 					byte[] array = new byte[this.length + 6];
 					int num = SignedDataStream.WriteOctetHeader(array, this.length);
-					ArrayUtil.u(this.buffer, 0, array, num, this.length);
+					ArrayUtil.Copy(this.buffer, 0, array, num, this.length);
 					this.buffer = array;
 					this.length += num;
 					return;

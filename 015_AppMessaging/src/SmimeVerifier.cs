@@ -248,11 +248,11 @@ namespace App.Messaging
 					count = data.Length;
 				}
 				byte[] combined = new byte[this.pending.Length + count];
-				ArrayUtil.u(this.pending, 0, combined, 0, this.pending.Length);
-				ArrayUtil.u(data, offset, combined, this.pending.Length, count);
+				ArrayUtil.Copy(this.pending, 0, combined, 0, this.pending.Length);
+				ArrayUtil.Copy(data, offset, combined, this.pending.Length, count);
 				int consumed = this.content.Decode(combined, 0);
 				this.pending = new byte[combined.Length - consumed];
-				ArrayUtil.u(combined, consumed, this.pending, 0, combined.Length - consumed);
+				ArrayUtil.Copy(combined, consumed, this.pending, 0, combined.Length - consumed);
 				return consumed;
 			}
 			catch (Exception ex)
@@ -711,8 +711,8 @@ namespace App.Messaging
 				}
 				byte[] element = new byte[reader.Sb() + reader.pV];
 				byte[] rest = new byte[data.Length - element.Length];
-				ArrayUtil.u(data, 0, element, 0, element.Length);
-				ArrayUtil.u(data, element.Length, rest, 0, rest.Length);
+				ArrayUtil.Copy(data, 0, element, 0, element.Length);
+				ArrayUtil.Copy(data, element.Length, rest, 0, rest.Length);
 				data = rest;
 				reader = new Asn1Writer(element);
 				reader.TruncateToElement();
@@ -751,14 +751,14 @@ namespace App.Messaging
 			if (this.bufferedLength + count >= this.dataBuffer.Length)
 			{
 				byte[] combined = new byte[this.bufferedLength + count];
-				ArrayUtil.u(this.dataBuffer, 0, combined, 0, this.bufferedLength);
-				ArrayUtil.u(data, offset, combined, this.bufferedLength, count);
+				ArrayUtil.Copy(this.dataBuffer, 0, combined, 0, this.bufferedLength);
+				ArrayUtil.Copy(data, offset, combined, this.bufferedLength, count);
 				this.UpdateDigests(combined, 0, combined.Length);
 				this.processor.WriteSignatureLayer(combined, 0, combined.Length, false);
 				this.bufferedLength = 0;
 				return;
 			}
-			ArrayUtil.u(data, offset, this.dataBuffer, this.bufferedLength, count);
+			ArrayUtil.Copy(data, offset, this.dataBuffer, this.bufferedLength, count);
 			this.bufferedLength += count;
 		}
 

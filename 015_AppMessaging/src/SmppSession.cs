@@ -1081,7 +1081,7 @@ namespace App.Messaging
 					break;
 				}
 				charCount[0]++;
-				ArrayUtil.u(gsmCh, 0, b, dstLen, gsmCh.Length);
+				ArrayUtil.Copy(gsmCh, 0, b, dstLen, gsmCh.Length);
 				dstLen += gsmCh.Length;
 			}
 			byte[] bOut = StringUtil2.CopyRange(b, 0, dstLen);
@@ -1355,7 +1355,7 @@ namespace App.Messaging
 						partB[4] = (byte) numParts;
 						partB[5] = (byte) (i + 1);
 					}
-					ArrayUtil.u(mbB, srcPos, partB, n, partByteSize);
+					ArrayUtil.Copy(mbB, srcPos, partB, n, partByteSize);
 					srcPos += partByteSize;
 					msgParts.Add(partB);
 				}
@@ -1392,7 +1392,7 @@ namespace App.Messaging
 					partB[5] = (byte) j;
 				}
 				j++;
-				ArrayUtil.u(gsm7bit, 0, partB, n, gsm7bit.Length);
+				ArrayUtil.Copy(gsm7bit, 0, partB, n, gsm7bit.Length);
 				msgParts.Add(partB);
 				if (msgParts.Size() > 255) {
 					throw new CodedException(625, "Message part count cannot be longer than 0x0FF.");
@@ -1776,7 +1776,7 @@ namespace App.Messaging
 				int len;
 				if (readState == 0 && arrLen > 0) {
 					len = Math.Min(headerBuffer.Length - receivedCount, arrLen);
-					ArrayUtil.u(arr, i, headerBuffer, receivedCount, len);
+					ArrayUtil.Copy(arr, i, headerBuffer, receivedCount, len);
 					receivedCount += len;
 					i += len;
 					arrLen -= len;
@@ -1789,7 +1789,7 @@ namespace App.Messaging
 						}
 						pduLength = mLen;
 						readBuffer = new byte[headerBuffer.Length];
-						ArrayUtil.u(headerBuffer, 0, readBuffer, 0, receivedCount);
+						ArrayUtil.Copy(headerBuffer, 0, readBuffer, 0, receivedCount);
 						readState = 1;
 					}
 				}
@@ -1797,10 +1797,10 @@ namespace App.Messaging
 					len = Math.Min(pduLength - receivedCount, arrLen);
 					if (receivedCount + len > readBuffer.Length) {
 						byte[] grown = new byte[Math.Min(pduLength, Math.Max(readBuffer.Length * 2, receivedCount + len))];
-						ArrayUtil.u(readBuffer, 0, grown, 0, receivedCount);
+						ArrayUtil.Copy(readBuffer, 0, grown, 0, receivedCount);
 						readBuffer = grown;
 					}
-					ArrayUtil.u(arr, i, readBuffer, receivedCount, len);
+					ArrayUtil.Copy(arr, i, readBuffer, receivedCount, len);
 					receivedCount += len;
 					i += len;
 					arrLen -= len;

@@ -173,7 +173,7 @@ namespace App.Messaging
             {
                 throw new IOException("Value too large");
             }
-            ArrayUtil.u(StringUtil2.GetLatin1Bytes(octal), 0, field, length - 1 - octal.Length, octal.Length);
+            ArrayUtil.Copy(StringUtil2.GetLatin1Bytes(octal), 0, field, length - 1 - octal.Length, octal.Length);
             return field;
         }
 
@@ -190,7 +190,7 @@ namespace App.Messaging
             {
                 throw new IOException("Checksum too large");
             }
-            ArrayUtil.u(StringUtil2.GetLatin1Bytes(octal), 0, field, 6 - octal.Length, octal.Length);
+            ArrayUtil.Copy(StringUtil2.GetLatin1Bytes(octal), 0, field, 6 - octal.Length, octal.Length);
             return field;
         }
 
@@ -240,31 +240,31 @@ namespace App.Messaging
             {
                 w(103, "Compressed name of file is too long for tar header.");
             }
-            ArrayUtil.u(nameBytes, 0, header, 0, nameBytes.Length);
+            ArrayUtil.Copy(nameBytes, 0, header, 0, nameBytes.Length);
 
-            ArrayUtil.u(entry.Bits, 0, header, ModeOffset, 8);
+            ArrayUtil.Copy(entry.Bits, 0, header, ModeOffset, 8);
 
-            ArrayUtil.u(BuildIdField(8), 0, header, 108, 8);
+            ArrayUtil.Copy(BuildIdField(8), 0, header, 108, 8);
 
-            ArrayUtil.u(BuildIdField(8), 0, header, 116, 8);
+            ArrayUtil.Copy(BuildIdField(8), 0, header, 116, 8);
 
             if (entry.Offset >= 8589934592L)
             {
-                ArrayUtil.u(FormatBinaryNumber(entry.Offset), 0, header, 124, 12);
+                ArrayUtil.Copy(FormatBinaryNumber(entry.Offset), 0, header, 124, 12);
             }
             else
             {
-                ArrayUtil.u(FormatOctalField(entry.Offset, 12), 0, header, 124, 12);
+                ArrayUtil.Copy(FormatOctalField(entry.Offset, 12), 0, header, 124, 12);
             }
 
             long modifiedSeconds = entry.Capacity / 1000;
             if (modifiedSeconds >= 8589934592L)
             {
-                ArrayUtil.u(FormatBinaryNumber(modifiedSeconds), 0, header, 136, 12);
+                ArrayUtil.Copy(FormatBinaryNumber(modifiedSeconds), 0, header, 136, 12);
             }
             else
             {
-                ArrayUtil.u(FormatOctalField(modifiedSeconds, 12), 0, header, 136, 12);
+                ArrayUtil.Copy(FormatOctalField(modifiedSeconds, 12), 0, header, 136, 12);
             }
 
             if (!entry.Prefix.Equals(""))
@@ -276,7 +276,7 @@ namespace App.Messaging
                 {
                     w(103, "SymLink name of file is too long for tar header.");
                 }
-                ArrayUtil.u(symlinkBytes, 0, header, 157, symlinkBytes.Length);
+                ArrayUtil.Copy(symlinkBytes, 0, header, 157, symlinkBytes.Length);
             }
             else if (!entry.Suffix.Equals(""))
             {
@@ -287,7 +287,7 @@ namespace App.Messaging
                 {
                     w(103, "HardLink name of file is too long for tar header.");
                 }
-                ArrayUtil.u(hardlinkBytes, 0, header, 157, hardlinkBytes.Length);
+                ArrayUtil.Copy(hardlinkBytes, 0, header, 157, hardlinkBytes.Length);
             }
             else if (entry.Enabled)
             {
@@ -296,7 +296,7 @@ namespace App.Messaging
 
             long checksum = ComputeChecksum(header);
 
-            ArrayUtil.u(FormatChecksum(checksum), 0, header, 148, 8);
+            ArrayUtil.Copy(FormatChecksum(checksum), 0, header, 148, 8);
 
             return header;
         }

@@ -409,7 +409,7 @@ namespace App.Messaging
               else
               {
                 data = new byte[length];
-                ArrayUtil.u(receiveBuffer, 4, data, 0, data.Length);
+                ArrayUtil.Copy(receiveBuffer, 4, data, 0, data.Length);
               }
               lock (this.a)
               {
@@ -531,7 +531,7 @@ namespace App.Messaging
               }
               byte[] chunk;
               chunk = new byte[count];
-              ArrayUtil.u(sendBuffer, 4, chunk, 0, chunk.Length);
+              ArrayUtil.Copy(sendBuffer, 4, chunk, 0, chunk.Length);
               lock (this.a)
               {
                 long sent = (blockNumber - 1) * GetBlockSize() + count;
@@ -611,11 +611,11 @@ namespace App.Messaging
     private void AppendOption(string name, int value)
     {
       byte[] bytes = StringUtil2.GetLatin1Bytes(name);
-      ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
+      ArrayUtil.Copy(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
       bytes = StringUtil2.GetLatin1Bytes("" + value);
-      ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
+      ArrayUtil.Copy(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
     }
@@ -629,11 +629,11 @@ namespace App.Messaging
       sendBuffer[sendLength++] = 0;
       sendBuffer[sendLength++] = opcode;
       byte[] bytes = StringUtil2.GetLatin1Bytes(remoteFile);
-      ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
+      ArrayUtil.Copy(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
       bytes = StringUtil2.GetLatin1Bytes(GetTransferMode() == 1 ? "netascii" : "octet");
-      ArrayUtil.u(bytes, 0, sendBuffer, sendLength, bytes.Length);
+      ArrayUtil.Copy(bytes, 0, sendBuffer, sendLength, bytes.Length);
       sendLength += bytes.Length;
       sendBuffer[sendLength++] = 0;
       // blksize is negotiated only when it differs from the protocol default of 512.
@@ -765,7 +765,7 @@ namespace App.Messaging
         }
       }
       receiveLength = data.Length;
-      ArrayUtil.u(data, 0, receiveBuffer, 0, receiveLength);
+      ArrayUtil.Copy(data, 0, receiveBuffer, 0, receiveLength);
       responseOpcode = StringUtil2.GetInt(receiveBuffer, 0, 2);
       // Only an error, an option ack, or a packet whose block field equals blockNumber counts as a
       // reply. Duplicate or stale blocks leave the sender waiting.

@@ -302,7 +302,7 @@ namespace App.Messaging
         {
             int count = Math.Min(buf.Length - offset, len);
             count = Math.Min(this.pendingAppData.Length, count);
-            ArrayUtil.u(this.pendingAppData, 0, buf, offset, count);
+            ArrayUtil.Copy(this.pendingAppData, 0, buf, offset, count);
             if (count < this.pendingAppData.Length)
             {
                 this.pendingAppData = StringUtil2.CopyRange(this.pendingAppData, count, this.pendingAppData.Length - count);
@@ -596,7 +596,7 @@ namespace App.Messaging
                 this.TraceBytes("AEAD plainText", payload);
                 int paddingLength = 0;
                 byte[] padded = new byte[payload.Length + 1 + paddingLength];
-                ArrayUtil.u(payload, 0, padded, 0, payload.Length);
+                ArrayUtil.Copy(payload, 0, padded, 0, payload.Length);
                 padded[payload.Length] = innerType;
                 for (int i = 0; i < paddingLength; i++)
                 {
@@ -1789,7 +1789,7 @@ namespace App.Messaging
                 }
                 if (marker != null)
                 {
-                    ArrayUtil.u(marker, 0, this.handshakeContext.ServerRandom, this.handshakeContext.ServerRandom.Length - marker.Length, marker.Length);
+                    ArrayUtil.Copy(marker, 0, this.handshakeContext.ServerRandom, this.handshakeContext.ServerRandom.Length - marker.Length, marker.Length);
                 }
             }
             if (this.isTls13)
@@ -2000,13 +2000,13 @@ namespace App.Messaging
             if (challengeLength >= 16 && challengeLength < 32)
             {
                 byte[] padded = new byte[32];
-                ArrayUtil.u(challenge, 0, padded, padded.Length - challengeLength, challengeLength);
+                ArrayUtil.Copy(challenge, 0, padded, padded.Length - challengeLength, challengeLength);
                 challenge = padded;
             }
             else if (challengeLength > 32)
             {
                 byte[] truncated = new byte[32];
-                ArrayUtil.u(challenge, challenge.Length - truncated.Length, truncated, 0, truncated.Length);
+                ArrayUtil.Copy(challenge, challenge.Length - truncated.Length, truncated, 0, truncated.Length);
                 challenge = truncated;
             }
             this.handshakeContext.SessionId = sessionId;

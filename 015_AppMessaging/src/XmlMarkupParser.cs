@@ -2314,7 +2314,7 @@ namespace App.Messaging {
     private void EnsureOwnCharFlags() {
       if (charFlags == NameCharFlags) {
         charFlags = new byte[NameCharFlags.Length];
-        ArrayUtil.u(NameCharFlags, 0, charFlags, 0, NameCharFlags.Length);
+        ArrayUtil.Copy(NameCharFlags, 0, charFlags, 0, NameCharFlags.Length);
       }
     }
 
