@@ -706,7 +706,7 @@ namespace App.Messaging {
 
         internal void WriteIpAddressTagged(string address, int tag) {
             try {
-                WriteBytes(IpAddressConverter.Q(IpAddressConverter.k(address)), tag);
+                WriteBytes(IpAddressConverter.GetAddressBytes(IpAddressConverter.GetByName(address)), tag);
             } catch (IpAddressException) {
                 throw new MailException(ErrorEncodingCode, "Error encoding: IPAddress not known.");
             }

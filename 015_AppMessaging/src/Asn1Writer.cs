@@ -1333,7 +1333,7 @@ internal sealed class Asn1Writer
 	{
 		try
 		{
-			WriteTaggedBytes(IpAddressConverter.Q(IpAddressConverter.k(netaddr)), type);
+			WriteTaggedBytes(IpAddressConverter.GetAddressBytes(IpAddressConverter.GetByName(netaddr)), type);
 		}
 		catch (IpAddressException)
 		{

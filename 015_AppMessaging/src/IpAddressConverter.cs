@@ -5,13 +5,13 @@ using System.Net.Sockets;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Host and address lookups in the manner of Java's InetAddress: k and Parse give the address of
-	/// a literal or a host name (IPv4 first), Q gives an address's bytes, GetAnyAddress the wildcard
+	/// Host and address lookups in the manner of Java's InetAddress: GetByName and Parse give the address of
+	/// a literal or a host name (IPv4 first), GetAddressBytes gives an address's bytes, GetAnyAddress the wildcard
 	/// address. An unknown host throws IpAddressException.
 	/// </summary>
 	internal static class IpAddressConverter
 	{
-		public static IPAddress k(string host)
+		public static IPAddress GetByName(string host)
 		{
 			IPAddress address;
 			if (IPAddress.TryParse(host, out address))
@@ -46,10 +46,10 @@ namespace App.Messaging
 
 		public static IPAddress Parse(string host)
 		{
-			return k(host);
+			return GetByName(host);
 		}
 
-		public static byte[] Q(IPAddress address)
+		public static byte[] GetAddressBytes(IPAddress address)
 		{
 			return address.GetAddressBytes();
 		}
