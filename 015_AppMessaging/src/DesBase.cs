@@ -31,7 +31,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Throws when the 8 key bytes at offset make a weak or semi-weak DES key.
 		/// </summary>
-		public static void A(byte[] key, int offset)
+		public static void CheckWeakKey(byte[] key, int offset)
 		{
 			if (WeakKeyCipher.IsWeakKeyAt(key, offset) || WeakKeyCipher.IsSemiWeakKeyAt(key, offset))
 			{
@@ -41,7 +41,7 @@ namespace App.Messaging
 
 		public override void SetKey(byte[] value)
 		{
-			A(value, 0);
+			CheckWeakKey(value, 0);
 			base.SetKey(value);
 		}
 

@@ -26,12 +26,12 @@ namespace App.Messaging {
             // in place.
             base.SetKey(value);
 			if (value.Length == 24) {
-                DesBase.A(this.key, 0);
-                DesBase.A(this.key, 8);
-                DesBase.A(this.key, 16);
+                DesBase.CheckWeakKey(this.key, 0);
+                DesBase.CheckWeakKey(this.key, 8);
+                DesBase.CheckWeakKey(this.key, 16);
             } else if (value.Length == 16) {
-                DesBase.A(this.key, 0);
-                DesBase.A(this.key, 8);
+                DesBase.CheckWeakKey(this.key, 0);
+                DesBase.CheckWeakKey(this.key, 8);
             }
         }
     }
