@@ -602,7 +602,7 @@ namespace App.Messaging
         {
             long scopeId = (RemoteAddress == null) ? 0 : RemoteAddress.ScopeId;
 
-            DeviceList ma = DeviceEnumerator.t(true);
+            DeviceList ma = DeviceEnumerator.GetAddresses(true);
 
             if (scopeId > 0L)
             {

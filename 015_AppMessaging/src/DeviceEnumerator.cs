@@ -8,7 +8,7 @@ namespace App.Messaging
 	internal static class DeviceEnumerator
 	{
 		/// <summary>The unicast addresses of the interfaces that are up, IPv6 or IPv4 ones.</summary>
-		public static DeviceList t(bool ipv6)
+		public static DeviceList GetAddresses(bool ipv6)
 		{
 			DeviceList addresses = new DeviceList();
 			AddressFamily family = ipv6 ? AddressFamily.InterNetworkV6 : AddressFamily.InterNetwork;
