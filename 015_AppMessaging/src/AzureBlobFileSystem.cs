@@ -111,7 +111,7 @@ namespace App.Messaging {
             }
             // Converted to local time first, so the result depends on the machine's time zone.
             dt = dt.ToLocalTime();
-            return (FlagConverter.c(dt.Ticks));
+            return (FlagConverter.ToUnixMillis(dt.Ticks));
 		}
 
         /// <summary>

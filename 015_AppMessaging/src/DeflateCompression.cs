@@ -862,7 +862,7 @@ flags |= 8;
 output.WriteByte(flags);
 // A zero time is replaced by the current time when the header is written.
 if(modTime == 0L) {
-SetModifiedTime(FlagConverter.c(System.DateTime.Now.Ticks));
+SetModifiedTime(FlagConverter.ToUnixMillis(System.DateTime.Now.Ticks));
 }
 this.WriteInt32((int)(modTime & 4294967295L));
 output.WriteByte(0);

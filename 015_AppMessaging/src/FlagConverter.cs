@@ -6,7 +6,7 @@ namespace App.Messaging
 		private const long EpochTicks = 621355968000000000L;
 
 		/// <summary>.NET ticks as milliseconds since 1970-01-01.</summary>
-		public static long c(long ticks)
+		public static long ToUnixMillis(long ticks)
 		{
 			return (ticks - EpochTicks) / 10000L;
 		}

@@ -108,7 +108,7 @@ namespace App.Messaging {
             // Converted to local time before the conversion to milliseconds, so the result depends on the host's
             // time zone.
             dt = dt.ToLocalTime();
-            return (FlagConverter.c(dt.Ticks));
+            return (FlagConverter.ToUnixMillis(dt.Ticks));
 		}
 
         /// <summary>

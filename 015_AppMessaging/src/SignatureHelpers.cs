@@ -71,7 +71,7 @@ namespace App.Messaging {
 		/// <returns>The system time.</returns>
 		public static long GetCurrentTimestamp() {
 			// Based on the Ticks of the time source, which are converted here.
-			return FlagConverter.c(CommandEncoder.CreateNow().GetDateTime().Ticks);
+			return FlagConverter.ToUnixMillis(CommandEncoder.CreateNow().GetDateTime().Ticks);
 		}
 
 		/// <summary>
