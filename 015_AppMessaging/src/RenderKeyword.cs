@@ -736,7 +736,7 @@ namespace App.Messaging
 				if (alwaysRecompile)
 				{
 					target_script= new TemplateResource(templatename,mwd);
-					((TemplateResource)target_script).w();
+					((TemplateResource)target_script).Load();
 				}
 				else {
 					try {

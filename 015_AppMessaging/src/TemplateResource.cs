@@ -16,7 +16,7 @@ namespace App.Messaging
 			workingDirectory = directory;
 		}
 
-		public void w()
+		public void Load()
 		{
 			ScriptCompiler loaded = MirorelHelpers.IsEmpty(workingDirectory) ? new ScriptCompiler(templatePath) : new ScriptCompiler(templatePath, workingDirectory);
 			loaded.SetPreserveWhitespace(true);

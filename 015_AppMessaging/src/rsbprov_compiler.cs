@@ -677,7 +677,7 @@ namespace App.Messaging
             else if (isTemplate)
             {
                 this.loader = new TemplateResource(this.urlParts[0], i);
-                ((TemplateResource)this.loader).w();
+                ((TemplateResource)this.loader).Load();
             }
             else if (!isResource)
             {
