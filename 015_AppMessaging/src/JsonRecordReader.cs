@@ -223,8 +223,8 @@ namespace App.Messaging
             this.Parser.Config("FireEventsOnBrackets=True");
             // These flags are cached once here so the per-token handlers can skip map lookups.
             // Configure must run again after filter, repeat or alias paths change.
-            this.hasFilterPaths = this.filterPaths.y() > 0;
-            this.hasRepeatPaths = this.repeatPaths.y() > 0;
+            this.hasFilterPaths = this.filterPaths.GetCount() > 0;
+            this.hasRepeatPaths = this.repeatPaths.GetCount() > 0;
             this.hasColumnMap = this.columnMap != null && this.columnMap.Size() > 0;
             this.hasPathAliases = this.pathAliases != null && this.pathAliases.Size() > 0;
             this.hasNodeAliases = this.nodeAliases != null && this.nodeAliases.Size() > 0;
@@ -1718,7 +1718,7 @@ namespace App.Messaging
                     // With one record path, generated names are stored by path so BuildColumnMap
                     // can resolve them. With several record paths, the relative name is used as
                     // the column directly.
-                    if (this.recordPaths.y() == 1)
+                    if (this.recordPaths.GetCount() == 1)
                     {
                         if (this.UseIndexedPaths && !this.stripIndexes)
                         {

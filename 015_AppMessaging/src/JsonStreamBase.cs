@@ -123,7 +123,7 @@ namespace App.Messaging {
             // columnMap may already be set by RecordArrayKeys, so the flags are worked out again
             // here.
             this.hasColumnMap = this.columnMap != null && this.columnMap.Size() > 0;
-            this.hasWildcardPaths = this.wildcardPaths != null && this.wildcardPaths.y() > 0;
+            this.hasWildcardPaths = this.wildcardPaths != null && this.wildcardPaths.GetCount() > 0;
         }
 
         private void ConfigureReader()

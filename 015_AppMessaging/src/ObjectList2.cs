@@ -5,12 +5,12 @@ namespace App.Messaging
 	/// <summary>A list of objects (paths, names, counts) read by position and searched by value.</summary>
 	internal class ObjectList2 : ArrayList
 	{
-		public object c(int index)
+		public object Get(int index)
 		{
 			return this[index];
 		}
 
-		public int y()
+		public int GetCount()
 		{
 			return Count;
 		}

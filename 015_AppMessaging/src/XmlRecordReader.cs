@@ -489,8 +489,8 @@ namespace App.Messaging {
             TypedValues.Clear();
             recordItems = null;
             fixedValuesApplied = false;
-            hasCollapsePaths = collapsePaths.y() > 0;
-            hasWildcardPaths = wildcardPaths.y() > 0;
+            hasCollapsePaths = collapsePaths.GetCount() > 0;
+            hasWildcardPaths = wildcardPaths.GetCount() > 0;
             hasColumnMap = (columnMap != null && columnMap.Size() > 0);
             hasAliasMap = (aliasMap != null && (aliasMap).Size() > 0);
             this.hasCollapseMap = (collapseMap != null && collapseMap.Size() > 0);

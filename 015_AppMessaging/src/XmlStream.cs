@@ -155,7 +155,7 @@ namespace App.Messaging
             // These flags are recomputed here because Mappings may have been set before the paths
             // were.
             this.HasMappings = Mappings != null && Mappings.Size() > 0;
-            HasWildcards = WildcardPaths != null && WildcardPaths.y() > 0;
+            HasWildcards = WildcardPaths != null && WildcardPaths.GetCount() > 0;
         }
 
         public void Finish()
@@ -1444,7 +1444,7 @@ namespace App.Messaging
                 position = this.seenNames[count].IndexOf(name);
                 if (position >= 0)
                 {
-                    occurrence = (int)seenCounts[count].c(position);
+                    occurrence = (int)seenCounts[count].Get(position);
                     occurrence++;
                     seenCounts[count][position] = occurrence;
                 }
