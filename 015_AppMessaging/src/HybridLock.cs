@@ -50,17 +50,6 @@ namespace App.Messaging {
             AcquireRead(1000);
         }
 
-        // the short names callers use: x/B hold the lock shared, Enter/Exit exclusively
-        public void x()
-        {
-            AcquireRead();
-        }
-
-        public void B()
-        {
-            ReleaseRead();
-        }
-
         public void Enter()
         {
             AcquireWrite();

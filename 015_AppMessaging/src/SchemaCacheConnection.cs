@@ -167,7 +167,7 @@ namespace App.Messaging {
 				generating = true;
 				// x() is paired with B() in the finally block, so it must stay inside the same
 				// guard as generating.
-				DataAccessBase.GenerateSchemaFilesOption.x();
+				DataAccessBase.GenerateSchemaFilesOption.AcquireRead();
 			}
 			ItemList<ColumnInfo> scriptColumns = null;
 			ColumnInfo[] nextColumns;
@@ -216,7 +216,7 @@ namespace App.Messaging {
 				}
 			} finally {
 				if (generating) {
-					DataAccessBase.GenerateSchemaFilesOption.B();
+					DataAccessBase.GenerateSchemaFilesOption.ReleaseRead();
 				}
 			}
 			// Only reached when no script was resolved for a named table, or after a full listing.
