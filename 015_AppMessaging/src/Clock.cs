@@ -14,27 +14,7 @@ namespace App.Messaging
             return (DateTime.UtcNow.Ticks - Epoch.Ticks) / TimeSpan.TicksPerMillisecond;
         }
 
-        public static long CurrentMillis()
-        {
-            return CurrentTimeMillis();
-        }
-
-        public static long NowMillis()
-        {
-            return CurrentTimeMillis();
-        }
-
         public static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int length)
-        {
-            Array.Copy(source, sourceIndex, target, targetIndex, length);
-        }
-
-        public static void ArrayCopy(Array source, int sourceIndex, Array target, int targetIndex, int length)
-        {
-            Array.Copy(source, sourceIndex, target, targetIndex, length);
-        }
-
-        public static void CopyArray(Array source, int sourceIndex, Array target, int targetIndex, int length)
         {
             Array.Copy(source, sourceIndex, target, targetIndex, length);
         }

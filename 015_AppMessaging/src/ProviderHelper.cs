@@ -689,7 +689,7 @@ namespace App.Messaging
 			builder.Append(ResourceMessages.Format("Page successful: {0} results ({1} ms).", new object[2]
 			{
 				count,
-				Clock.CurrentMillis() - startTime
+				Clock.CurrentTimeMillis() - startTime
 			}));
 			if (nextPage != null)
 			{
@@ -716,12 +716,12 @@ namespace App.Messaging
 				builder.Append(" ").Append(ResourceMessages.Format("Success: {0} results ({1} ms).", new object[2]
 				{
 					count,
-					Clock.CurrentMillis() - startTime
+					Clock.CurrentTimeMillis() - startTime
 				}));
 			}
 			else
 			{
-				builder.Append(" ").Append(ResourceMessages.Format("Success: ({0} ms).", new object[1] { Clock.CurrentMillis() - startTime }));
+				builder.Append(" ").Append(ResourceMessages.Format("Success: ({0} ms).", new object[1] { Clock.CurrentTimeMillis() - startTime }));
 			}
 			connection.WriteLog(builder.ToString(), 2);
 		}

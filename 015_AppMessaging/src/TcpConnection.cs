@@ -525,7 +525,7 @@ StoredCode += (int)sent;
 offset += (int)sent;
 length -= (int)sent;
 lock ( SyncRoot ) {
-rateWindowStart = Clock.NowMillis();
+rateWindowStart = Clock.CurrentTimeMillis();
 bytesInWindow += (int)sent;
 }
 if ( !blocking ) {
@@ -615,7 +615,7 @@ if ( localPort == 0 && GetLocalEcho() ) {
 bool bound = false;
 // Tries ports from 512 plus the current milliseconds mod 300 up to 999, e.g. time ending in 1234
 // gives a start of 746.
-for ( int port = 512 + (int)(Clock.NowMillis() % 300); bound == false && port < 1000; port++ ) {
+for ( int port = 512 + (int)(Clock.CurrentTimeMillis() % 300); bound == false && port < 1000; port++ ) {
 try {
 CurrentSocket.Bind(new IPEndPoint(localAddress, port));
 bound = true;
