@@ -1209,7 +1209,7 @@ namespace App.Messaging
       int timeout = 15;
       try
       {
-        timeout = ValueConverter3.ToInt(GetConnectionProperty("Timeout"));
+        timeout = ValueConverter3.ParseInt(GetConnectionProperty("Timeout"));
       }
       catch (Exception)
       {

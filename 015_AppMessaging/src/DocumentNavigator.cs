@@ -1239,7 +1239,7 @@ namespace App.Messaging
 			{
 				try
 				{
-					outputAll = ValueConverter3.ToBoolean(pair[1]);
+					outputAll = ValueConverter3.ParseBool(pair[1]);
 				}
 				catch (MirorelException)
 				{

@@ -319,7 +319,7 @@ namespace App.Messaging
 		  }
 
 		  // set nullable
-		  bool isNullable = (nullable != null ? ValueConverter3.ToBoolean(nullable) : !isKey);
+		  bool isNullable = (nullable != null ? ValueConverter3.ParseBool(nullable) : !isKey);
 
 		  // Check on auto-increment column
 		  bool autoIncrementValue;

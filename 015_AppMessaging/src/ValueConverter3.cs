@@ -52,10 +52,6 @@ internal class ValueConverter3 {
     }
 
 
-    // the other names callers use
-    public static bool ToBoolean(string parm) { return ParseBool(parm); }
-    public static int ToInt(string i) { return ParseInt(i); }
-
     public static string ParseDate(string i) {
         if (i == null) {
             i = "";
