@@ -177,7 +177,7 @@ namespace App.Messaging
 				}
 				// Encoded bytes go to the digest and the sink, then the buffer is emptied for the
 				// next call.
-				byte[] sz = inputBufferStream.ToArray();
+				byte[] sz = inputBufferStream.GetBytes();
 				updateCrc(sz);
 				if (writeHeader)
 				{

@@ -156,7 +156,7 @@ namespace App.Messaging {
                     buffer.Write(chunk, 0, read);
 				}
 
-                return Encoding.UTF8.GetString(buffer.ToArray());
+                return Encoding.UTF8.GetString(buffer.GetBytes());
 			} catch (System.IO.IOException ex) {
 				throw new MirorelException("ShareStorage", MailException.GetMessage(ex));
 			}

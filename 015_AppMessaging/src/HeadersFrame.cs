@@ -204,7 +204,7 @@ namespace App.Messaging
 				}
 				output.WriteByte((byte)(value & 0xFF));
 			}
-			return output.ToArray();
+			return output.GetBytes();
 		}
 
 		public static int DecodeInteger(ByteReader reader, int prefixBits)

@@ -1822,7 +1822,7 @@ namespace App.Messaging {
                     inflated = inflater.Inflate(inflateBuffer, 0, inflateBuffer.Length);
                     inflatedData.Write(inflateBuffer, 0, inflated);
                 } while (inflater.RemainingInput() > 0);
-                data = inflatedData.ToArray();
+                data = inflatedData.GetBytes();
                 inflatedData.Reset();
             }
             return data;

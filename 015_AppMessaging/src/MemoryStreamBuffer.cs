@@ -19,10 +19,5 @@ namespace App.Messaging
 		{
 			return baseStream.Length;
 		}
-
-		public byte[] ToArray()
-		{
-			return GetBytes();
-		}
 	}
 }
