@@ -68,14 +68,6 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// The text as UTF-8 bytes.
-		/// </summary>
-		public static byte[] EncodeUtf8(string text)
-		{
-			return Encoding.UTF8.GetBytes(text ?? "");
-		}
-
-		/// <summary>
 		/// The name of the charset text is written in.
 		/// </summary>
 		public static string GetCharsetName()

@@ -146,7 +146,7 @@ namespace App.Messaging
 
 		internal void SendEncodedText(string text, int mode)
 		{
-			this.SendBuffer(TextEncoder.EncodeUtf8(text), mode);
+			this.SendBuffer(StringUtil2.GetUtf8Bytes(text), mode);
 		}
 
 		internal void SendText(string text)
@@ -156,7 +156,7 @@ namespace App.Messaging
 
 		internal void SendTextTo(string text, ByteStream2 target)
 		{
-			this.QueueBytesTo(TextEncoder.EncodeUtf8(text), 1, target);
+			this.QueueBytesTo(StringUtil2.GetUtf8Bytes(text), 1, target);
 		}
 
 		internal void SendRaw(byte[] data)

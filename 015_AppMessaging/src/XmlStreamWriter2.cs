@@ -637,7 +637,7 @@ namespace App.Messaging
 		private void WriteEncoded(String text, bool escape) {
 			if(text != null && text.Length>0) {
 				String value = escape ? (this.Escape(text)) : (text);
-				this.WriteBytes(TextEncoder.EncodeUtf8(value));
+				this.WriteBytes(StringUtil2.GetUtf8Bytes(value));
 			}
 		}
 		
