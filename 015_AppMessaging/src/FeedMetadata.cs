@@ -95,7 +95,7 @@ protected internal string GetValue(string path)
 					attributeName=StringUtil2.Substring(step, at+1);
 					step=StringUtil2.Substring(step, 0, at);
 					PathSplitter splitter=new PathSplitter(step, "/");
-					if (splitter.HasNext() && node!=null)
+					if (splitter.HasMoreTokens() && node!=null)
 					node=node.EvaluateSelector(splitter, false);
 				} // if
 			} // if

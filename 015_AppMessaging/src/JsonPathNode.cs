@@ -907,7 +907,7 @@ namespace App.Messaging
         public JsonPathNode ResolveQuery(PathSplitter path)
         {
             JsonPathNode node = null;
-            string segment = path.Next();
+            string segment = path.NextToken();
             if (segment.Equals("@") || segment.Equals("$"))
             {
                 node = this;
@@ -1006,7 +1006,7 @@ namespace App.Messaging
                     }
                 }
             }
-            if (path.HasNext() && node != null)
+            if (path.HasMoreTokens() && node != null)
             {
                 return node.ResolveQuery(path);
             }

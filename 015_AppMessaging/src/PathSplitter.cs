@@ -4,7 +4,7 @@ namespace App.Messaging
 	/// Splits text into tokens at any of the delimiter characters, in the manner of Java's
 	/// StringTokenizer: runs of delimiters are skipped (or, with returnDelimiters, each delimiter
 	/// is a token of its own). The default delimiters are space, tab, CR, LF and form feed.
-	/// HasMoreTokens and HasNext tell whether a token is left; NextToken and Next give it.
+	/// HasMoreTokens tells whether a token is left; NextToken gives it.
 	/// </summary>
 	internal sealed class PathSplitter
 	{
@@ -50,11 +50,6 @@ namespace App.Messaging
 			return SkipDelimiters(position) < text.Length;
 		}
 
-		public bool HasNext()
-		{
-			return HasMoreTokens();
-		}
-
 		/// <summary>
 		/// The next token; InvalidOperationException when none is left.
 		/// </summary>
@@ -78,11 +73,6 @@ namespace App.Messaging
 				}
 			}
 			return text.Substring(start, position - start);
-		}
-
-		public string Next()
-		{
-			return NextToken();
 		}
 	}
 }

@@ -775,8 +775,8 @@ namespace App.Messaging {
 		private void ParseSearchLine(string line) {
 			try {
 				PathSplitter splitter = new PathSplitter(line);
-				long number = long.Parse(splitter.Next());
-				this.RaiseXhdrLine(number, splitter.Next());
+				long number = long.Parse(splitter.NextToken());
+				this.RaiseXhdrLine(number, splitter.NextToken());
 			}
 			catch (Exception ex) {
 				throw new CodedException(ex);
