@@ -1493,22 +1493,22 @@ namespace App.Messaging {
 			if (config.GetExpectedValidation() != null && direction == 1) {
 				string sentHeaders = http.Config("SentHeaders");
 				string receivedHeaders = http.GetReceivedHeaders();
-				if (!config.GetExpectedValidation().b.Equals("\r\n")) {
-					sentHeaders = StringUtil.Replace(sentHeaders, "\r\n", config.GetExpectedValidation().b);
-					receivedHeaders = StringUtil.Replace(receivedHeaders, "\r\n", config.GetExpectedValidation().b);
+				if (!config.GetExpectedValidation().LineEnding.Equals("\r\n")) {
+					sentHeaders = StringUtil.Replace(sentHeaders, "\r\n", config.GetExpectedValidation().LineEnding);
+					receivedHeaders = StringUtil.Replace(receivedHeaders, "\r\n", config.GetExpectedValidation().LineEnding);
 				}
 
-				config.GetExpectedValidation().j = sentHeaders.Trim();
-				config.GetExpectedValidation().X = receivedHeaders.Trim();
+				config.GetExpectedValidation().ExpectedValue = sentHeaders.Trim();
+				config.GetExpectedValidation().ExpectedText = receivedHeaders.Trim();
 
 				try {
-					if (config.GetExpectedValidation().L) {
+					if (config.GetExpectedValidation().EncodeRequest) {
 						// Encoded capture stores the sent body as base64-style text via ToBase64;
 						// otherwise it is decoded with the request charset. Failures leave the
 						// body unset.
-						config.GetExpectedValidation().U = StringUtil.ToBase64(http.GetPostData());
+						config.GetExpectedValidation().ExpectedBody = StringUtil.ToBase64(http.GetPostData());
 					} else {
-						config.GetExpectedValidation().U = StringUtil.GetString(http.GetPostData(), charset);
+						config.GetExpectedValidation().ExpectedBody = StringUtil.GetString(http.GetPostData(), charset);
 					}
 				} catch (MirorelException) {
 				}
@@ -1644,7 +1644,7 @@ namespace App.Messaging {
 
 			if (config.GetExpectedValidation() != null && direction == 1 && direction == 1) {
 				try {
-					config.GetExpectedValidation().o.Append(message);
+					config.GetExpectedValidation().ExpectedInfo.Append(message);
 				} catch (MirorelException) {
 				}
 			}
@@ -1685,16 +1685,16 @@ namespace App.Messaging {
 
 		private void WriteValidationRecord() {
 			StringBuilder sbHeader = new StringBuilder();
-			int intCurrentLine = config.GetExpectedValidation().c;
+			int intCurrentLine = config.GetExpectedValidation().ExpectedLineCount;
 			int intCurrentLine2 = intCurrentLine;
 			StringBuilder sbStore = new StringBuilder();
 
-			if (config.GetExpectedValidation().u) {
+			if (config.GetExpectedValidation().ValidateHttpMethod) {
 				sbHeader.Append("ValidateHTTPMethod=").Append(http.GetMethod().ToUpper());
 			}
 
 			int intCount = 0;
-			if (config.GetExpectedValidation().E) {
+			if (config.GetExpectedValidation().RequestHeadersCheck) {
 				if (hideRequest != true) {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
@@ -1702,7 +1702,7 @@ namespace App.Messaging {
 					// The number of lines in a section is the count of pieces split on the
 					// configured line separator. A section of 4 lines starting at line 7 is
 					// recorded as 7,10.
-					intCount = StringUtil.Split(config.GetExpectedValidation().j, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedValue, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1714,19 +1714,19 @@ namespace App.Messaging {
 
 					intCurrentLine = intCurrentLine2;
 
-					sbStore.Append(config.GetExpectedValidation().j).Append(config.GetExpectedValidation().b);
+					sbStore.Append(config.GetExpectedValidation().ExpectedValue).Append(config.GetExpectedValidation().LineEnding);
 
 					AppendLineBreak(sbStore);
 				}
 			}
 
 			bool requestLinesWritten = false;
-			if (config.GetExpectedValidation().m && !StringUtil.IsNullOrEmpty(config.GetExpectedValidation().U)) {
+			if (config.GetExpectedValidation().RequestLinesCheck && !StringUtil.IsNullOrEmpty(config.GetExpectedValidation().ExpectedBody)) {
 				if (hideRequest != true) {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.Split(config.GetExpectedValidation().U, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedBody, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1739,7 +1739,7 @@ namespace App.Messaging {
 					intCurrentLine = intCurrentLine2;
 
 					string strValidateRequest = "TEXT";
-					string strSource = config.GetExpectedValidation().U.Trim();
+					string strSource = config.GetExpectedValidation().ExpectedBody.Trim();
 
 					if (strSource.StartsWith("<")) {
 						strValidateRequest = "XML";
@@ -1748,14 +1748,14 @@ namespace App.Messaging {
 					}
 					sbHeader.Append(" | ").Append("ValidateRequest=").Append(strValidateRequest);
 
-					if (config.GetExpectedValidation().L) {
+					if (config.GetExpectedValidation().EncodeRequest) {
 						if (sbHeader.Length > 0) {
 							sbHeader.Append(" | ");
 						}
 						sbHeader.Append("EncodeRequest");
 					}
 
-					sbStore.Append(strSource.Trim()).Append(config.GetExpectedValidation().b);
+					sbStore.Append(strSource.Trim()).Append(config.GetExpectedValidation().LineEnding);
 
 					AppendLineBreak(sbStore);
 					requestLinesWritten = true;
@@ -1772,7 +1772,7 @@ namespace App.Messaging {
 				sbHeader.Append("RequestLines=-1,-1");
 			}
 
-			if (config.GetExpectedValidation().J) {
+			if (config.GetExpectedValidation().StatusCodeCheck) {
 				string[] tempArgs = StringUtil.SplitNonEmpty(http.GetStatusLine(), true, " ");
 				if (tempArgs.Length >= 2) {
 					if (sbHeader.Length > 0) {
@@ -1782,12 +1782,12 @@ namespace App.Messaging {
 				}
 			}
 
-			if (config.GetExpectedValidation().O) {
+			if (config.GetExpectedValidation().ResponseHeadersCheck) {
 				if (hideResponse != true) {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.Split(config.GetExpectedValidation().X, config.GetExpectedValidation().b).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedText, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1799,22 +1799,22 @@ namespace App.Messaging {
 
 					intCurrentLine = intCurrentLine2;
 
-					sbStore.Append(config.GetExpectedValidation().X).Append(config.GetExpectedValidation().b);
+					sbStore.Append(config.GetExpectedValidation().ExpectedText).Append(config.GetExpectedValidation().LineEnding);
 
 					AppendLineBreak(sbStore);
 				}
 			}
 
-			if (config.GetExpectedValidation().A) {
+			if (config.GetExpectedValidation().ResponseLinesCheck) {
 				if (hideResponse != true) {
 					string strResponseBody = "";
-					if (config.GetExpectedValidation().w) {
+					if (config.GetExpectedValidation().EncodeResponse) {
 						try {
-							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().o.ToArray());
+							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().ExpectedInfo.ToArray());
 						} catch (MirorelException) {
 						}
 					} else {
-						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().o.ToArray());
+						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().ExpectedInfo.ToArray());
 					}
 
 					// An empty or whitespace-only body is recorded as ResponseLines=-1,-1 and uses
@@ -1829,7 +1829,7 @@ namespace App.Messaging {
 
 						strResponseBody = StringUtil.Replace(strResponseBody, "\n", "\r\n");
 
-						intCount = StringUtil.Split(strResponseBody, config.GetExpectedValidation().b).Length;
+						intCount = StringUtil.Split(strResponseBody, config.GetExpectedValidation().LineEnding).Length;
 
 						if (sbHeader.Length > 0) {
 							sbHeader.Append(" | ");
@@ -1839,7 +1839,7 @@ namespace App.Messaging {
 
 						sbHeader.Append("ResponseLines=").Append(intCurrentLine).Append(",").Append(intCurrentLine2);
 
-						sbStore.Append(strResponseBody.Trim()).Append(config.GetExpectedValidation().b);
+						sbStore.Append(strResponseBody.Trim()).Append(config.GetExpectedValidation().LineEnding);
 
 						AppendLineBreak(sbStore);
 					} else {
@@ -1852,7 +1852,7 @@ namespace App.Messaging {
 				}
 			}
 
-			if (config.GetExpectedValidation().V) {
+			if (config.GetExpectedValidation().IgnoreOrder) {
 				if (sbHeader.Length > 0) {
 					sbHeader.Append(" | ");
 				}
@@ -1860,7 +1860,7 @@ namespace App.Messaging {
 				sbHeader.Append("IgnoreOrder");
 			}
 
-			if (config.GetExpectedValidation().g) {
+			if (config.GetExpectedValidation().CaseInsensitive) {
 				if (sbHeader.Length > 0) {
 					sbHeader.Append(" | ");
 				}
@@ -1868,7 +1868,7 @@ namespace App.Messaging {
 				sbHeader.Append("CaseInsensitive");
 			}
 
-			if (config.GetExpectedValidation().T) {
+			if (config.GetExpectedValidation().ValidateUrl) {
 				if (sbHeader.Length > 0) {
 					sbHeader.Append(" | ");
 				}
@@ -1886,20 +1886,20 @@ namespace App.Messaging {
 			// section delimiters and one is the header line itself. If the last section ends on
 			// line 12, NextData is 15.
 			sbHeader.Append("NextData=").Append(intCurrentLine2 + 3);
-			sbHeader.Append(config.GetExpectedValidation().b);
+			sbHeader.Append(config.GetExpectedValidation().LineEnding);
 
 			try {
-				StringUtil.WriteToFile(sbHeader.ToString(), config.GetExpectedValidation().R, true);
-				StringUtil.WriteToFile(sbStore.ToString(), config.GetExpectedValidation().R, true);
+				StringUtil.WriteToFile(sbHeader.ToString(), config.GetExpectedValidation().ExpectedSource, true);
+				StringUtil.WriteToFile(sbStore.ToString(), config.GetExpectedValidation().ExpectedSource, true);
 
 				// The running line counter moves on only after both writes succeed. A failed write
 				// leaves it unchanged.
-				config.GetExpectedValidation().c = intCurrentLine2 + 3;
+				config.GetExpectedValidation().ExpectedLineCount = intCurrentLine2 + 3;
 			} catch (MirorelException) { }
 		}
 
 		private void AppendLineBreak(StringBuilder buf) {
-			buf.Append(config.GetExpectedValidation().b);
+			buf.Append(config.GetExpectedValidation().LineEnding);
 		}
 
 		private byte[] BuildExceptionLog(MirorelException e) {
