@@ -4,20 +4,20 @@ using System;
 namespace App.Messaging {
 
 	internal sealed partial class ColumnRuleRewriter : SqlModifier {
-		private ItemList<ColumnRule> w;
+		private ItemList<ColumnRule> rules;
 		public ColumnRuleRewriter() {
             // Rules are kept in the order they were added, and that is the order they are applied
             // in.
-            this.w = new ItemList<ColumnRule>();
+            this.rules = new ItemList<ColumnRule>();
         }
 
         public void AddRenameRule(string catalog, string schema, string table, string column, string newName) {
             ColumnRuleRewriter.RenameColumnRule rule = new ColumnRuleRewriter.RenameColumnRule(catalog, schema, table, column, newName);
-            this.w.Add(rule);
+            this.rules.Add(rule);
         }
         public void AddAliasRule(string catalog, string schema, string table, string column) {
             ColumnRuleRewriter.AliasColumnRule rule = new ColumnRuleRewriter.AliasColumnRule(catalog, schema, table, column);
-            this.w.Add(rule);
+            this.rules.Add(rule);
         }
 
         /// <summary>
@@ -37,12 +37,12 @@ namespace App.Messaging {
 
         private ColumnRule[] GetMatchingRules(int kind, SqlColumn column) {
             ItemList<ColumnRule> matches = new ItemList<ColumnRule>();
-            int num = this.w.Size();
+            int num = this.rules.Size();
             // The column's qualifier is resolved against the statement to get the real catalog,
             // schema and table; an unqualified column passes a null name.
             SqlTable resolvedTable = base._statement.GetResolvedTable((column.GetTable() == null) ? null : column.GetTable().GetName());
             for(int i = 0; i < num; i++) {
-                ColumnRule rule = this.w.Get(i);
+                ColumnRule rule = this.rules.Get(i);
                 bool flag = resolvedTable == null;
                 if(flag) {
                     // With no resolved table, only rules without a catalog, schema or table filter
