@@ -1019,9 +1019,9 @@ namespace App.Messaging {
 				return toReturn;
 			}
 			public sealed partial class ColumnEntry {
-				private ItemList<ColumnNode> S;
+				private ItemList<ColumnNode> nodes;
 				public ColumnEntry() {
-					S = new ItemList<ColumnNode>();
+					nodes = new ItemList<ColumnNode>();
 				}
 				public void AddNode(int position, int ordinal, ColumnNode node) {
 					Guard.Assert(node != null);
@@ -1034,11 +1034,11 @@ namespace App.Messaging {
 					if (parent != null) {
 						parent.SetChildren((ExpressionBase)node, (ExpressionBase)clone);
 					}
-					S.Add(clone);
+					nodes.Add(clone);
 				}
 				public bool HasMultipleNodes() {
 					int n = 0;
-					using (ItemEnumerator2<ColumnNode> iterator = S.Iterate()) {
+					using (ItemEnumerator2<ColumnNode> iterator = nodes.Iterate()) {
 						while (iterator.MoveNext()) {
 							if (!((ExpressionNode)iterator.s).IsCorrelated()) {
 								n++;
@@ -1048,7 +1048,7 @@ namespace App.Messaging {
 					return n > 1;
 				}
 				public ItemList<ColumnNode> GetNodes() {
-					return S;
+					return nodes;
 				}
 			}
 		}
