@@ -3,13 +3,13 @@ using EvdeFen.Sql;
 
 
 	internal sealed partial class CompositeColumnRewriter : SqlModifier {
-		private ItemList<IColumnExpressionBuilder> I;
+		private ItemList<IColumnExpressionBuilder> builders;
 		public CompositeColumnRewriter() {
-			I = new ItemList<IColumnExpressionBuilder>();
-			this.I.Add(new NullIfRewriter());
-			this.I.Add(new CoalesceRewriter());
-			this.I.Add(new SystemVariableRewriter());
-			this.I.Add(new IifRewriter());
+			builders = new ItemList<IColumnExpressionBuilder>();
+			this.builders.Add(new NullIfRewriter());
+			this.builders.Add(new CoalesceRewriter());
+			this.builders.Add(new SystemVariableRewriter());
+			this.builders.Add(new IifRewriter());
 		}
 
 		/// <summary>
@@ -18,7 +18,7 @@ using EvdeFen.Sql;
 		/// not just the first.
 		/// </summary>
 		protected override SqlColumn Visit(SqlColumn column) {
-			using (ItemEnumerator2<IColumnExpressionBuilder> enumerator = this.I.Iterate()) {
+			using (ItemEnumerator2<IColumnExpressionBuilder> enumerator = this.builders.Iterate()) {
 				while (enumerator.MoveNext()) {
 					IColumnExpressionBuilder builder = enumerator.s;
 					if (builder.IsKey(column)) {
