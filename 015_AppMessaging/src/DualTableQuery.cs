@@ -12,7 +12,7 @@ namespace App.Messaging
         private static ItemList<ColumnInfo> dualColumns;
 
         protected internal SqlTable Table2;
-        private FormulaFactory m_cfv;
+        private FormulaFactory formulaFactory;
 
         public DualTableQuery()
         {
@@ -23,15 +23,15 @@ namespace App.Messaging
             base.ApplyDefaults();
             Table2 = GetResolvedTable();
             ColumnInfoMap = CreateColumnMap("", "", Table2.GetName(), null);
-            m_cfv = new FormulaFactory(Connection);
-            m_cfv.Build(Query, ColumnInfoMap);
+            formulaFactory = new FormulaFactory(Connection);
+            formulaFactory.Build(Query, ColumnInfoMap);
 
             if (!StringUtil.IsNullOrEmpty(Table2.GetName()) && Query.GetSelect() != null)
             {
                 ReplaceQuery(SqlWildcardResolver.ResolveWithSchema(Query, this));
             }
 
-            SqlMetadataVisitor uvVisitor = new SqlMetadataVisitor(Connection, m_cfv, Table2.GetCatalog(), Table2.GetSchema(), Table2.GetName(), ColumnInfoMap);
+            SqlMetadataVisitor uvVisitor = new SqlMetadataVisitor(Connection, formulaFactory, Table2.GetCatalog(), Table2.GetSchema(), Table2.GetName(), ColumnInfoMap);
             Query.GetSelect().Accept(uvVisitor);
         }
 
