@@ -540,7 +540,7 @@ namespace App.Messaging
 
 			if (context.responseState.ContentTypeHeader != null && context.responseState.ContentTypeHeader.Equals("wsdl"))
 			{
-				string wsdl = new WsdlGenerator().A(this, context.PeekInput());
+				string wsdl = new WsdlGenerator().Generate(this, context.PeekInput());
 				context.responseState.RawBody = StringUtilities.ToBytes(wsdl);
 				return;
 			}

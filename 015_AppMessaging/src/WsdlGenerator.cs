@@ -22,7 +22,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The WSDL of the operation; the service address is the operation's URL.
 		/// </summary>
-		public string A(OperationInfo operation, DataRecord input)
+		public string Generate(OperationInfo operation, DataRecord input)
 		{
 			string name = GetOperationName();
 			StringBuilder xml = new StringBuilder();
