@@ -21,7 +21,7 @@ namespace App.Messaging
 		/// Cipher types deriving from SymmetricCipherBase go through its SetIV method rather than
 		/// the IV property setter.
 		/// </summary>
-		public static void SetKey(SymmetricCipher2 e, byte[] i) {
+		public static void SetIV(SymmetricCipher2 e, byte[] i) {
 			if (e is SymmetricCipherBase)
 			{
 				((SymmetricCipherBase)e).SetIV(i);
@@ -29,12 +29,12 @@ namespace App.Messaging
 			}
 			e.IV = i;
 		}
-		public static byte[] GetKey(SymmetricCipher2 e) { return e.IV; }
+		public static byte[] GetIV(SymmetricCipher2 e) { return e.IV; }
 		/// <summary>
 		/// Cipher types deriving from SymmetricCipherBase go through its SetKey method rather than
 		/// the Key property setter.
 		/// </summary>
-		public static void SetIV(SymmetricCipher2 e, byte[] i) {
+		public static void SetKey(SymmetricCipher2 e, byte[] i) {
 			if (e is SymmetricCipherBase)
 			{
 				((SymmetricCipherBase)e).SetKey(i);
@@ -44,7 +44,7 @@ namespace App.Messaging
 				e.Key = i;
 			}
 		}
-		public static byte[] GetIV(SymmetricCipher2 e) { return e.Key; }
+		public static byte[] GetKey(SymmetricCipher2 e) { return e.Key; }
 		public static void SetFeedbackSize(SymmetricCipher2 e, int i) { e.KeySize = i; }
 		public static int GetFeedbackSize(SymmetricCipher2 e) { return e.KeySize; }
 		public static int GetBlockSize(SymmetricCipher2 e) { return e.BlockSize; }
