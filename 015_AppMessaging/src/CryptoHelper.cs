@@ -45,10 +45,10 @@ namespace App.Messaging
 			}
 		}
 		public static byte[] GetKey(SymmetricCipher2 e) { return e.Key; }
-		public static void SetFeedbackSize(SymmetricCipher2 e, int i) { e.KeySize = i; }
-		public static int GetFeedbackSize(SymmetricCipher2 e) { return e.KeySize; }
+		public static void SetKeySize(SymmetricCipher2 e, int i) { e.KeySize = i; }
+		public static int GetKeySize(SymmetricCipher2 e) { return e.KeySize; }
 		public static int GetBlockSize(SymmetricCipher2 e) { return e.BlockSize; }
-		public static int GetKeySize(SymmetricCipher2 e) { return e.FeedbackSize; }
+		public static int GetFeedbackSize(SymmetricCipher2 e) { return e.FeedbackSize; }
 		public static void SetAsymmetricKeySize(AsymmetricCipher e, int i) { e.KeySize = i; }
 		public static int GetAsymmetricKeySize(AsymmetricCipher e) { return e.KeySize; }
 		public static int GetOutputBlockSize(IBlockCodec e) { return e.OutputBlockSize; }

@@ -317,7 +317,7 @@ namespace App.Messaging
 					SymmetricCipher2 obj2 = CryptoHelper.CreateSymmetricAlgorithm("rc2");
 					CryptoHelper.SetPadding(obj2, ResultState.Ready);
 					CryptoHelper.SetBlockMode(obj2, ReportKind.Summary);
-					CryptoHelper.SetFeedbackSize(obj2, keyBits);
+					CryptoHelper.SetKeySize(obj2, keyBits);
 					return obj2.CreateDecryptor(key, iv).ProcessBlock(data, 0, data.Length);
 				}
 				return PlatformInfo.EmptyBytes;

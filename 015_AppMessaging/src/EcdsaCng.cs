@@ -1750,14 +1750,14 @@ namespace App.Messaging {
             if (encryptionAlgorithm == TripleDesCipher) {
                 cipher = SymmetricCipher2.Create("3DES");
                 CryptoHelper.SetBlockMode(cipher, ReportKind.Summary);
-                CryptoHelper.SetFeedbackSize(cipher, 192);
+                CryptoHelper.SetKeySize(cipher, 192);
             } else {
                 cipher = SymmetricCipher2.Create("AES");
                 CryptoHelper.SetBlockMode(cipher, ReportKind.Summary);
                 if (encryptionAlgorithm == AesCipher) {
-                    CryptoHelper.SetFeedbackSize(cipher, 128);
+                    CryptoHelper.SetKeySize(cipher, 128);
                 } else {
-                    CryptoHelper.SetFeedbackSize(cipher, 256);
+                    CryptoHelper.SetKeySize(cipher, 256);
                 }
             }
             if (hmacAlgorithm == Sha1Algorithm) {
@@ -1775,7 +1775,7 @@ namespace App.Messaging {
             }
             hmac.Reset();
             int macLength = CryptoHelper.GetHashSizeBits((DigestBase)hmac) / 8;
-            int keyLength = CryptoHelper.GetFeedbackSize(cipher) / 8;
+            int keyLength = CryptoHelper.GetKeySize(cipher) / 8;
             byte[] material;
             byte[] secret = ComputeSharedSecret(scalar, peer, extendedHashing);
             if (includeLength) {
