@@ -326,11 +326,11 @@ namespace App.Messaging
 			if (!StringUtil.IsNullOrEmpty(text))
 			{
 				int lineCount = StringUtil.Split(text, options.LineEnding).Length;
-				options.ExpectedLineCount = lineCount + 3;
+				options.NextDataLine = lineCount + 3;
 			}
 			else
 			{
-				options.ExpectedLineCount = 1;
+				options.NextDataLine = 1;
 			}
 			options.ExpectedSource = source;
 			if (StringUtil.IsNullOrEmpty(checks))

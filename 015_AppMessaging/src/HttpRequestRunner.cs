@@ -1498,17 +1498,17 @@ namespace App.Messaging {
 					receivedHeaders = StringUtil.Replace(receivedHeaders, "\r\n", config.GetExpectedValidation().LineEnding);
 				}
 
-				config.GetExpectedValidation().ExpectedValue = sentHeaders.Trim();
-				config.GetExpectedValidation().ExpectedText = receivedHeaders.Trim();
+				config.GetExpectedValidation().RequestHeaders = sentHeaders.Trim();
+				config.GetExpectedValidation().ResponseHeaders = receivedHeaders.Trim();
 
 				try {
 					if (config.GetExpectedValidation().EncodeRequest) {
 						// Encoded capture stores the sent body as base64-style text via ToBase64;
 						// otherwise it is decoded with the request charset. Failures leave the
 						// body unset.
-						config.GetExpectedValidation().ExpectedBody = StringUtil.ToBase64(http.GetPostData());
+						config.GetExpectedValidation().RequestBody = StringUtil.ToBase64(http.GetPostData());
 					} else {
-						config.GetExpectedValidation().ExpectedBody = StringUtil.GetString(http.GetPostData(), charset);
+						config.GetExpectedValidation().RequestBody = StringUtil.GetString(http.GetPostData(), charset);
 					}
 				} catch (MirorelException) {
 				}
@@ -1644,7 +1644,7 @@ namespace App.Messaging {
 
 			if (config.GetExpectedValidation() != null && direction == 1 && direction == 1) {
 				try {
-					config.GetExpectedValidation().ExpectedInfo.Append(message);
+					config.GetExpectedValidation().ResponseBody.Append(message);
 				} catch (MirorelException) {
 				}
 			}
@@ -1685,7 +1685,7 @@ namespace App.Messaging {
 
 		private void WriteValidationRecord() {
 			StringBuilder sbHeader = new StringBuilder();
-			int intCurrentLine = config.GetExpectedValidation().ExpectedLineCount;
+			int intCurrentLine = config.GetExpectedValidation().NextDataLine;
 			int intCurrentLine2 = intCurrentLine;
 			StringBuilder sbStore = new StringBuilder();
 
@@ -1702,7 +1702,7 @@ namespace App.Messaging {
 					// The number of lines in a section is the count of pieces split on the
 					// configured line separator. A section of 4 lines starting at line 7 is
 					// recorded as 7,10.
-					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedValue, config.GetExpectedValidation().LineEnding).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().RequestHeaders, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1714,19 +1714,19 @@ namespace App.Messaging {
 
 					intCurrentLine = intCurrentLine2;
 
-					sbStore.Append(config.GetExpectedValidation().ExpectedValue).Append(config.GetExpectedValidation().LineEnding);
+					sbStore.Append(config.GetExpectedValidation().RequestHeaders).Append(config.GetExpectedValidation().LineEnding);
 
 					AppendLineBreak(sbStore);
 				}
 			}
 
 			bool requestLinesWritten = false;
-			if (config.GetExpectedValidation().RequestLinesCheck && !StringUtil.IsNullOrEmpty(config.GetExpectedValidation().ExpectedBody)) {
+			if (config.GetExpectedValidation().RequestLinesCheck && !StringUtil.IsNullOrEmpty(config.GetExpectedValidation().RequestBody)) {
 				if (hideRequest != true) {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedBody, config.GetExpectedValidation().LineEnding).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().RequestBody, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1739,7 +1739,7 @@ namespace App.Messaging {
 					intCurrentLine = intCurrentLine2;
 
 					string strValidateRequest = "TEXT";
-					string strSource = config.GetExpectedValidation().ExpectedBody.Trim();
+					string strSource = config.GetExpectedValidation().RequestBody.Trim();
 
 					if (strSource.StartsWith("<")) {
 						strValidateRequest = "XML";
@@ -1787,7 +1787,7 @@ namespace App.Messaging {
 					// 2 extra lines for \r\n added to delimit the sections.
 					intCurrentLine += 2;
 
-					intCount = StringUtil.Split(config.GetExpectedValidation().ExpectedText, config.GetExpectedValidation().LineEnding).Length;
+					intCount = StringUtil.Split(config.GetExpectedValidation().ResponseHeaders, config.GetExpectedValidation().LineEnding).Length;
 
 					if (sbHeader.Length > 0) {
 						sbHeader.Append(" | ");
@@ -1799,7 +1799,7 @@ namespace App.Messaging {
 
 					intCurrentLine = intCurrentLine2;
 
-					sbStore.Append(config.GetExpectedValidation().ExpectedText).Append(config.GetExpectedValidation().LineEnding);
+					sbStore.Append(config.GetExpectedValidation().ResponseHeaders).Append(config.GetExpectedValidation().LineEnding);
 
 					AppendLineBreak(sbStore);
 				}
@@ -1810,11 +1810,11 @@ namespace App.Messaging {
 					string strResponseBody = "";
 					if (config.GetExpectedValidation().EncodeResponse) {
 						try {
-							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().ExpectedInfo.ToArray());
+							strResponseBody = StringUtil.ToBase64(config.GetExpectedValidation().ResponseBody.ToArray());
 						} catch (MirorelException) {
 						}
 					} else {
-						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().ExpectedInfo.ToArray());
+						strResponseBody = StringUtil.GetString(config.GetExpectedValidation().ResponseBody.ToArray());
 					}
 
 					// An empty or whitespace-only body is recorded as ResponseLines=-1,-1 and uses
@@ -1894,7 +1894,7 @@ namespace App.Messaging {
 
 				// The running line counter moves on only after both writes succeed. A failed write
 				// leaves it unchanged.
-				config.GetExpectedValidation().ExpectedLineCount = intCurrentLine2 + 3;
+				config.GetExpectedValidation().NextDataLine = intCurrentLine2 + 3;
 			} catch (MirorelException) { }
 		}
 

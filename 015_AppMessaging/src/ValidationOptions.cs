@@ -26,16 +26,16 @@ namespace App.Messaging
 
 		public string LineEnding;
 
-		public int ExpectedLineCount;
+		public int NextDataLine;
 
 		public string ExpectedSource;
 
-		public string ExpectedValue;
+		public string RequestHeaders;
 
-		public string ExpectedText;
+		public string ResponseHeaders;
 
-		public string ExpectedBody;
+		public string RequestBody;
 
-		public ByteBuffer ExpectedInfo = new ByteBuffer();
+		public ByteBuffer ResponseBody = new ByteBuffer();
 	}
 }
