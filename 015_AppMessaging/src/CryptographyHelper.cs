@@ -54,7 +54,7 @@ namespace App.Messaging
         /// A CipherAlgorithmBase goes through its own setter. Any other SymmetricAlgorithm gets the
         /// standard property.
         /// </summary>
-        public static void SetKeyBytes(SymmetricAlgorithm e, byte[] i)
+        public static void SetIvBytes(SymmetricAlgorithm e, byte[] i)
         {
             if (e is CipherAlgorithmBase)
             {
@@ -66,7 +66,7 @@ namespace App.Messaging
             }
         }
 
-        public static byte[] GetKeyBytes(SymmetricAlgorithm e)
+        public static byte[] GetIvBytes(SymmetricAlgorithm e)
         {
             return e.IV;
         }
@@ -75,7 +75,7 @@ namespace App.Messaging
         /// Same dispatch rule as above: CipherAlgorithmBase uses its own setter, anything else the
         /// standard property.
         /// </summary>
-        public static void SetIvBytes(SymmetricAlgorithm e, byte[] i)
+        public static void SetKeyBytes(SymmetricAlgorithm e, byte[] i)
         {
             if (e is CipherAlgorithmBase)
             {
@@ -87,17 +87,17 @@ namespace App.Messaging
             }
         }
         
-        public static byte[] GetIvBytes(SymmetricAlgorithm e)
+        public static byte[] GetKeyBytes(SymmetricAlgorithm e)
         {
             return e.Key;
         }
 
-        public static void SetFeedbackSize(SymmetricAlgorithm e, int i)
+        public static void SetKeySize(SymmetricAlgorithm e, int i)
         {
             e.KeySize = i;
         }
         
-        public static int GetFeedbackSize(SymmetricAlgorithm e)
+        public static int GetKeySize(SymmetricAlgorithm e)
         {
             return e.KeySize;
         }
@@ -107,7 +107,7 @@ namespace App.Messaging
             return e.BlockSize;
         }
 
-        public static int GetKeySize(SymmetricAlgorithm e)
+        public static int GetFeedbackSize(SymmetricAlgorithm e)
         {
             return e.FeedbackSize;
         }

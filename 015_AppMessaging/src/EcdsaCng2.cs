@@ -2263,7 +2263,7 @@ namespace App.Messaging
 			{
 				symmetric = CryptographyHelper.CreateSymmetricAlgorithm("3DES");
 				CryptographyHelper.SetInitialVector(symmetric, CipherMode2.y);
-				CryptographyHelper.SetFeedbackSize(symmetric, 192);
+				CryptographyHelper.SetKeySize(symmetric, 192);
 			}
 			else
 			{
@@ -2271,11 +2271,11 @@ namespace App.Messaging
 				CryptographyHelper.SetInitialVector(symmetric, CipherMode2.y);
 				if(this.cipherAlgorithm == 1)
 				{
-					CryptographyHelper.SetFeedbackSize(symmetric, 128);
+					CryptographyHelper.SetKeySize(symmetric, 128);
 				}
 				else
 				{
-					CryptographyHelper.SetFeedbackSize(symmetric, 256);
+					CryptographyHelper.SetKeySize(symmetric, 256);
 				}
 			}
 			if(this.hmacAlgorithm == 0)
@@ -2296,7 +2296,7 @@ namespace App.Messaging
 			}
 			this.hmac.Initialize();
 			int macKeyLength = CryptographyHelper.GetHashStateBits((HashAlgorithmBase)this.hmac) / 8;
-			int cipherKeyLength = CryptographyHelper.GetFeedbackSize(symmetric) / 8;
+			int cipherKeyLength = CryptographyHelper.GetKeySize(symmetric) / 8;
 			byte[] keyMaterial = ComputeEcdhSecret(secretKey, otherKey, this.reduceInput);
 			if(this.prependPayload)
 			{

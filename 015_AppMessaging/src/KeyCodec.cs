@@ -1438,7 +1438,7 @@ namespace App.Messaging
 				CryptographyHelper.SetInitialVector(cipher, CipherMode2.CBC);
 				if (!oid.Equals("1.2.840.113549.1.12.1.3") && !oid.Equals("1.2.840.113549.1.12.1.4"))
 				{
-					CryptographyHelper.SetFeedbackSize(cipher, keyBits);
+					CryptographyHelper.SetKeySize(cipher, keyBits);
 				}
 				return cipher.CreateEncryptor(key, iv).Process(data, 0, data.Length);
 			}

@@ -798,7 +798,7 @@ namespace App.Messaging
                 DesAlgorithm2 des = new DesAlgorithm2();
                 CryptographyHelper.SetPaddingMode(des, CacheLevel.None);
                 CryptographyHelper.SetInitialVector(des, CipherMode2.Ecb);
-                CryptographyHelper.SetIvBytes(des, key);
+                CryptographyHelper.SetKeyBytes(des, key);
                 des.CreateEncryptor().Transform(data, 0, 8, output, offset);
             }
             catch (System.Exception ex)

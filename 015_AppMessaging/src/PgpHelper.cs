@@ -515,7 +515,7 @@ namespace App.Messaging
             {
                 SymmetricAlgorithm cipher = CryptographyHelper.CreateSymmetricAlgorithm(PgpHelper.GetSymmetricName(algorithm));
                 // Feedback size is set from the key-size table, so an unlisted code gets 0.
-                CryptographyHelper.SetFeedbackSize(cipher, PgpHelper.GetKeySizeBits(algorithm));
+                CryptographyHelper.SetKeySize(cipher, PgpHelper.GetKeySizeBits(algorithm));
                 return cipher;
             }
             catch (CryptoException ex)
@@ -539,7 +539,7 @@ namespace App.Messaging
         /// </summary>
         static public void SetCipherData(SymmetricAlgorithm cipher, byte[] data, int count)
         {
-            CryptographyHelper.SetIvBytes(cipher, data);
+            CryptographyHelper.SetKeyBytes(cipher, data);
         }
 
         /// <summary>
@@ -547,7 +547,7 @@ namespace App.Messaging
         /// </summary>
         static public void SetCipherParams(SymmetricAlgorithm cipher, byte[] data, int count)
         {
-            CryptographyHelper.SetKeyBytes(cipher, data);
+            CryptographyHelper.SetIvBytes(cipher, data);
         }
 
         static public int GetCipherBlockSize(SymmetricAlgorithm cipher)

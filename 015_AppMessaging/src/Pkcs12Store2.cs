@@ -360,7 +360,7 @@ CryptographyHelper.SetPaddingMode(rc2, CacheLevel.Memory);
 CryptographyHelper.SetInitialVector(rc2, CipherMode2.y);
 // For RC2 the key size in bits, 40 or 128, is also passed to the cipher, because RC2 needs it
 // alongside the key bytes.
-CryptographyHelper.SetFeedbackSize(rc2, keyBits);
+CryptographyHelper.SetKeySize(rc2, keyBits);
 return rc2.CreateDecryptor(key, iv).Process(data, 0, data.Length);
 }
 else

@@ -293,7 +293,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				return CryptographyHelper.GetFeedbackSize(this.cipherEngine);
+				return CryptographyHelper.GetKeySize(this.cipherEngine);
 			}
 			catch (CryptoException)
 			{
@@ -1047,7 +1047,7 @@ namespace App.Messaging
 				{
 					throw new CodedException(102, "No Key specified.");
 				}
-				CryptographyHelper.SetIvBytes(this.cipherEngine, this.keyBytes.GetBytes());
+				CryptographyHelper.SetKeyBytes(this.cipherEngine, this.keyBytes.GetBytes());
 				this.ivCurrent.CopyFrom(this.ivInput);
 				if (this.algorithm != 6 && this.GetCipherMode() != 1 && this.ivCurrent.GetLength() <= 0)
 				{
