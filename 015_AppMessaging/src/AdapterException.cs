@@ -1,17 +1,12 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// Error the client facades raise for a CodedException from the engine below; p() gives its code.
+	/// Error the client facades raise for a CodedException from the engine below; ErrorCode gives its code.
 	/// </summary>
 	internal class AdapterException : ProviderException
 	{
 		internal AdapterException(CodedException t) : base(t)
 		{
-		}
-
-		public int p()
-		{
-			return ErrorCode;
 		}
 	}
 }

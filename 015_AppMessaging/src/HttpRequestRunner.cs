@@ -1959,9 +1959,9 @@ namespace App.Messaging {
 				if (e != null && e is AdapterException) {
 					AdapterException adapterError = (AdapterException)e;
 
-					if (adapterError.p() == 276
-					|| adapterError.p() == RetryableErrorCode || adapterError.p() == 10035 || adapterError.p() == 10052 ||
-					adapterError.p() == 10054 || adapterError.p() == 10060 || adapterError.p() == 32000) {
+					if (adapterError.ErrorCode == 276
+					|| adapterError.ErrorCode == RetryableErrorCode || adapterError.ErrorCode == 10035 || adapterError.ErrorCode == 10052 ||
+					adapterError.ErrorCode == 10054 || adapterError.ErrorCode == 10060 || adapterError.ErrorCode == 32000) {
 						string msg = message;
 
 						if (StringUtil.IsNullOrEmpty(msg))

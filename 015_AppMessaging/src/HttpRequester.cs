@@ -1406,7 +1406,7 @@ namespace App.Messaging {
 				}
 				if (error != null && error is AdapterException) {
 					AdapterException adapterError = (AdapterException)error;
-					if (adapterError.p() == 10035 || adapterError.p() == 10052 || adapterError.p() == 10054 || adapterError.p() == 10060 || adapterError.p() == 32000) {
+					if (adapterError.ErrorCode == 10035 || adapterError.ErrorCode == 10052 || adapterError.ErrorCode == 10054 || adapterError.ErrorCode == 10060 || adapterError.ErrorCode == 32000) {
 						string text = detail;
 						if (StringUtil.IsNullOrEmpty(text)) {
 							text = this.statusText;
