@@ -1654,7 +1654,7 @@ namespace App.Messaging
 
         private void OnRequestCompleted(System.IAsyncResult result)
         {
-            (result.AsyncState as AsyncState).u = true;
+            (result.AsyncState as AsyncState).Completed = true;
         }
 
         /// <summary>
