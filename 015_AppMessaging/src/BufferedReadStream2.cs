@@ -4,7 +4,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// Reads through a buffer of the given size from another stream; bytes read too far can be
-	/// pushed back with L and are read again first.
+	/// pushed back with PushBack and are read again first.
 	/// </summary>
 	internal sealed class BufferedReadStream2 : ByteStream
 	{
@@ -49,7 +49,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>Pushes the bytes back in front of the unread ones.</summary>
-		public void L(byte[] data, int offset, int length)
+		public void PushBack(byte[] data, int offset, int length)
 		{
 			byte[] joined = new byte[Math.Max(buffer.Length, length + count - position)];
 			Array.Copy(data, offset, joined, 0, length);

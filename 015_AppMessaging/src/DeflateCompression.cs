@@ -792,7 +792,7 @@ public void ResetDecoder() {
 // Input that the inflater took but did not use is pushed back into the buffered stream, and the
 // read count is reduced by the same amount, before a new inflater starts.
 byte[] remaining = decoder.GetRemainingBytes();
-((BufferedReadStream2)(object)baseStream).L(remaining, 0, remaining.Length);
+((BufferedReadStream2)(object)baseStream).PushBack(remaining, 0, remaining.Length);
 totalRead = totalRead - remaining.Length;
 decoder = new Inflater();
 }
