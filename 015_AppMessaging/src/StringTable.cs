@@ -14,7 +14,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The text of the buffer from start up to end, as the table's string.
 		/// </summary>
-		public string r(StringBuilder buffer, int start, int end)
+		public string Intern(StringBuilder buffer, int start, int end)
 		{
 			string name = buffer.ToString(start, end - start);
 			string known;

@@ -1238,7 +1238,7 @@ namespace App.Messaging {
       return result.ToString();
     }
     private void OnTagName() {
-      tagName = nameTable.r(CharBuffer, tokenStart, tokenEnd);
+      tagName = nameTable.Intern(CharBuffer, tokenStart, tokenEnd);
       tokenStart = position;
       attributeName = "";
       if (elementStackEnabled) {
@@ -1247,7 +1247,7 @@ namespace App.Messaging {
       }
     }
     private void OnAttributeName() {
-      attributeName = nameTable.r(CharBuffer, tokenStart, tokenEnd);
+      attributeName = nameTable.Intern(CharBuffer, tokenStart, tokenEnd);
       tokenStart = position;
     }
     /// <summary>
@@ -1343,7 +1343,7 @@ namespace App.Messaging {
     /// </summary>
     private void EndElement(bool selfClosing) {
       FlushPending(FlushText);
-      string name = (selfClosing) ? tagName : nameTable.r(CharBuffer, tokenStart, tokenEnd);
+      string name = (selfClosing) ? tagName : nameTable.Intern(CharBuffer, tokenStart, tokenEnd);
       if (inScript && StringUtil2.EqualsIgnoreCase(name, ScriptTag)) {
         inScript = false;
       }

@@ -45,7 +45,7 @@ namespace DataAccess
 		{
 			// Captures the pending text as the label before charCount moves past it; swapping
 			// these two lines would drop the text.
-			Label = commandQueue.r(buffer, charCount, RetryCount);
+			Label = commandQueue.Intern(buffer, charCount, RetryCount);
 			charCount = context.Position;
 			context.Text = ResponseParser.DecodeStringAlternate(7, 333513045, '1');
 			if (context.IsQuoted)
@@ -57,7 +57,7 @@ namespace DataAccess
 
 		private void RefreshCurrentValue()
 		{
-			context.Text = commandQueue.r(buffer, charCount, RetryCount);
+			context.Text = commandQueue.Intern(buffer, charCount, RetryCount);
 			charCount = context.Position;
 		}
 

@@ -82,7 +82,7 @@ namespace DataAccess
 		private void ProcessEnd(bool a)
 		{
 			ScanTokens(0);
-			string name = a ? Label : commandQueue.r(buffer, charCount, RetryCount);
+			string name = a ? Label : commandQueue.Intern(buffer, charCount, RetryCount);
 			if (context.IsNullable && StringDecoder.EqualsIgnoreCase(name, StringResolver.DecodeString(4L, null, 994126867, 7)))
 			{
 				context.IsNullable = false;
