@@ -91,10 +91,9 @@ namespace App.Messaging
         private bool inScript;
         private bool preserveWhitespace;
         private bool errorOnEmptyAttr;
-        internal string TextNodeName = "string-data";
-        internal string Directory = "";
         // the script's file name, as the elements read it
-        internal string FileName { get { return TextNodeName; } }
+        internal string FileName = "string-data";
+        internal string Directory = "";
         private ItemList2<string> ignoredPrefixes = new ItemList2<string>();
         internal int CharPosition;
         private int tagStart;

@@ -453,7 +453,7 @@ namespace App.Messaging
 				{
 					i = "";
 				}
-				parser.TextNodeName = i;
+				parser.FileName = i;
 				parser.Directory = e;
 
 				KeywordMatcher.RegisterPrefixes(parser);
