@@ -204,7 +204,7 @@ namespace App.Messaging
 						cacheStream = teeStream;
 						context.SetOutputStream (teeStream);
 					} catch (Exception ex) {
-						context.Log.u ("Could not open the cache file " + cacheFile + ".", ex);
+						context.Log.LogException ("Could not open the cache file " + cacheFile + ".", ex);
 					}
 				}
 			}
@@ -347,7 +347,7 @@ namespace App.Messaging
 					cacheStream.CloseCache ();
 				}
 			} catch (Exception ex) {
-				context.Log.u ("Could not write to the cache.", ex);
+				context.Log.LogException ("Could not write to the cache.", ex);
 			}
 		}
 

@@ -1610,7 +1610,7 @@ internal sealed class ErrorLogger2 : LogService
       /// <summary>Issue a message to the log.</summary>
       public void Write(string level, string message){
         // A null script identifier is logged as an empty string.
-        script.Log.O(script.responseState.Url == null ? "" : script.responseState.Url, level, message);
+        script.Log.LogMessage(script.responseState.Url == null ? "" : script.responseState.Url, level, message);
       }
     }
 }

@@ -972,17 +972,6 @@ namespace App.Messaging
             return new DateValue().Format("yyyy-MM-dd'T'HH:mm:ss.fff");
         }
 
-        // the short names the script elements log under
-        public void O(string source, string type, string message)
-        {
-            this.LogMessage(source, type, message);
-        }
-
-        public void u(string detail, Exception error)
-        {
-            this.LogException("", detail, error);
-        }
-
         public void Warn(string detail, Exception error)
         {
             this.LogException("", detail, error);
