@@ -608,7 +608,7 @@ namespace DataAccess
             }
             else if (message.PrimaryStore.ReadKey())
             {
-                if (pendingRequest == null || !pendingRequest.HasEntries())
+                if (pendingRequest == null || !pendingRequest.HasPrivateKey())
                 {
                     throw new AppException(205, DaemonDataSourceFactory.ResolveName('¿', 3, 1485158418, typeof(DeleteQueryHandler)));
                 }

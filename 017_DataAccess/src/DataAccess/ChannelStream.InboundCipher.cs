@@ -165,7 +165,7 @@ namespace DataAccess {
 		protected internal int ReadStatus()
 		{
 			return ActiveSession != null ? 
-				(ActiveSession.HasEntries() ? ActiveSession.GetStatus() : 0) :
+				(ActiveSession.HasPrivateKey() ? ActiveSession.GetStatus() : 0) :
 				(0);
 		}
 

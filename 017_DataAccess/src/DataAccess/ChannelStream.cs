@@ -10,11 +10,11 @@ namespace DataAccess
 		public void SetActiveSession(ConnectionDescriptor P_0)
 		{
 			// A null descriptor is accepted and clears the active session; only a non-null one
-			// with no entries is rejected.
+			// without a private key is rejected.
 			bool flag = P_0 != null;
 			if (flag)
 			{
-				flag = !P_0.HasEntries();
+				flag = !P_0.HasPrivateKey();
 				if (flag)
 				{
 					throw new AppException(223, ConnectionOption.DecodeString(15, 1116075254, 7));

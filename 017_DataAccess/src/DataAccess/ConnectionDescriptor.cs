@@ -109,11 +109,6 @@ namespace DataAccess
 			return ExportKeyData(includeSubject);
 		}
 
-		public bool HasEntries()
-		{
-			return HasPrivateKey();
-		}
-
 		public int CompareVersions()
 		{
 			return GetValidityState();

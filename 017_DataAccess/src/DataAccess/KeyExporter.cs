@@ -98,12 +98,12 @@ namespace DataAccess
 			{
 				obj = null;
 			}
-			if (!A_0.HasEntries())
+			if (!A_0.HasPrivateKey())
 			{
 				blockStreamReader = null;
 			}
 			// Only the RSA layout is built here; the record set is dropped when A_1 is true or the
-			// descriptor has no entries, and the record is dropped when GetAuthor yields a count
+			// descriptor has no private key, and the record is dropped when GetAuthor yields a count
 			// of zero or less.
 			return KeyExporter.BuildRsaKey(blockStreamReader, obj as IDataBlockReader);
 		}
@@ -152,7 +152,7 @@ namespace DataAccess
 			{
 				recordSetReader = null;
 			}
-			if (!A_0.HasEntries())
+			if (!A_0.HasPrivateKey())
 			{
 				recordSetWriter = null;
 			}
@@ -197,7 +197,7 @@ namespace DataAccess
 			{
 				indexedReader = null;
 			}
-			if (!A_0.HasEntries())
+			if (!A_0.HasPrivateKey())
 			{
 				indexedWriter = null;
 			}
@@ -251,7 +251,7 @@ namespace DataAccess
 			{
 				binaryPayload = null;
 			}
-			if (!A_0.HasEntries())
+			if (!A_0.HasPrivateKey())
 			{
 				segmentedPayload = null;
 			}

@@ -68,9 +68,9 @@ namespace DataAccess
 			NetworkUtilities.SetDictionaryValue(options, TDS.Core.TDS_Token.DecodeCachedString(typeof(SqlDbFactory.QueryModifier), 6, 1094134023), ReturnValueCommand.DecodeTableEntry(1079457973, 22, 2, 13L));
 			NetworkUtilities.SetDictionaryValue(options, ResponseParser.DecodeStringAlternate(3, 333547931, 'm'), ResponseParser.DecodeStringFromTable(5, 851920459, 'C'));
 
-			// A certificate with entries is required, plus at least one of file, store or serial
+			// A certificate with a private key is required, plus at least one of file, store or serial
 			// to identify the key.
-			if (certificate == null || !certificate.HasEntries())
+			if (certificate == null || !certificate.HasPrivateKey())
 			{
 				throw new AppException(222, nsoftware.IPWorks.ECertMgr.GetText(4, 1, 675239826));
 			}

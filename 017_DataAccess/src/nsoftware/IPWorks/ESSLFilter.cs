@@ -391,7 +391,7 @@ namespace nsoftware.IPWorks {
 		///   Whether or not the certificate private key is available.
 		/// </summary>
 		public bool GetSSLCert_PrivateKeyAvailable() {
-			bool retVal = handlers.filter.GetCounter().HasEntries();
+			bool retVal = handlers.filter.GetCounter().HasPrivateKey();
 			return retVal;
 		}
 
