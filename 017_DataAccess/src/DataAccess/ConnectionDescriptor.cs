@@ -94,16 +94,6 @@ namespace DataAccess
 			return GetSubjectKeyId();
 		}
 
-		public byte[] GetChecksum()
-		{
-			return GetRsaExponentBytes();
-		}
-
-		public byte[] GetSignature()
-		{
-			return GetRsaModulusBytes();
-		}
-
 		public byte[] BuildPayload(bool includeSubject)
 		{
 			return ExportKeyData(includeSubject);

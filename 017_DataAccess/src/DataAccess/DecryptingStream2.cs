@@ -274,7 +274,7 @@ namespace DataAccess {
                     digestInfo.Secondary.Buffer = data;
                     toSign = digestInfo.GetBytes();
                 }
-                signature = Pkcs1Padder.PadAndEncrypt(toSign as byte[], certificate.GetChecksum(), certificate.GetSignature(), true);
+                signature = Pkcs1Padder.PadAndEncrypt(toSign as byte[], certificate.GetRsaExponentBytes(), certificate.GetRsaModulusBytes(), true);
             }
 
             // The signer is identified by the issuer and serial number taken from its parsed

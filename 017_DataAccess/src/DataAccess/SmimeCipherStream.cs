@@ -594,7 +594,7 @@ namespace DataAccess
 
 					try
 					{
-						contentKey = Pkcs1Padder.DecryptBlock(encryptedKey, keyCertificate.GetChecksum(), keyCertificate.GetSignature());
+						contentKey = Pkcs1Padder.DecryptBlock(encryptedKey, keyCertificate.GetRsaExponentBytes(), keyCertificate.GetRsaModulusBytes());
 					}
 					catch (Exception)
 					{
