@@ -76,11 +76,6 @@ namespace DataAccess
 			return GetSubjectAltNameText();
 		}
 
-		public string GetAuthor()
-		{
-			return GetStoreDataText();
-		}
-
 		/// <summary>
 		/// The certificate's own DER bytes.
 		/// </summary>
@@ -97,11 +92,6 @@ namespace DataAccess
 		public byte[] BuildPayload(bool includeSubject)
 		{
 			return ExportKeyData(includeSubject);
-		}
-
-		public int CompareVersions()
-		{
-			return GetValidityState();
 		}
 
 		public object GetRecordSet()
@@ -207,14 +197,6 @@ namespace DataAccess
 		public void SetState(int storeType)
 		{
 			SetStoreType(storeType);
-		}
-
-		/// <summary>
-		/// Selects the certificate of the store by its subject.
-		/// </summary>
-		public void SetDestination(string subject)
-		{
-			SetAlias(subject);
 		}
 
 		/// <summary>

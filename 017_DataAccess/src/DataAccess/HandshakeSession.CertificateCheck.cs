@@ -17,7 +17,7 @@ namespace DataAccess
             string message = ReturnValueCommand.DecodeTableEntry(1079453170, 30, 1, 12L);
             // The version check counts only when bit 0 of the revision is clear. Setting that bit
             // suppresses this failure.
-            if (certificate.CompareVersions() != 0 && (context.Revision & 1) == 0)
+            if (certificate.GetValidityState() != 0 && (context.Revision & 1) == 0)
             {
                 message = MelmeTro.core.MIMEPart.Ⴃ(null, 4, 'D', 278936775);
                 status = CipherTables.StatusCodeHigh;

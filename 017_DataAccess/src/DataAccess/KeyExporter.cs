@@ -94,7 +94,7 @@ namespace DataAccess
 				blockStreamReader = null;
 			}
 			object obj = (IDataBlockReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'ɴ', 'ɀ') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetStoreDataText(), 'ɴ', 'ɀ') <= 0)
 			{
 				obj = null;
 			}
@@ -103,7 +103,7 @@ namespace DataAccess
 				blockStreamReader = null;
 			}
 			// Only the RSA layout is built here; the record set is dropped when A_1 is true or the
-			// descriptor has no private key, and the record is dropped when GetAuthor yields a count
+			// descriptor has no private key, and the record is dropped when GetStoreDataText yields a count
 			// of zero or less.
 			return KeyExporter.BuildRsaKey(blockStreamReader, obj as IDataBlockReader);
 		}
@@ -148,7 +148,7 @@ namespace DataAccess
 		{
 			IRecordSetWriter recordSetWriter = (IRecordSetWriter)(object)A_0.GetRecordSet();
 			IRecordSetReader recordSetReader = (IRecordSetReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'č', 'Ĺ') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetStoreDataText(), 'č', 'Ĺ') <= 0)
 			{
 				recordSetReader = null;
 			}
@@ -193,7 +193,7 @@ namespace DataAccess
 		{
 			IIndexedWriter indexedWriter = (IIndexedWriter)(object)A_0.GetRecordSet();
 			IIndexedReader indexedReader = (IIndexedReader)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), 'Ŕ', 'Š') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetStoreDataText(), 'Ŕ', 'Š') <= 0)
 			{
 				indexedReader = null;
 			}
@@ -247,7 +247,7 @@ namespace DataAccess
 		{
 			SegmentedPayload segmentedPayload = (SegmentedPayload)(object)A_0.GetRecordSet();
 			BinaryPayload binaryPayload = (BinaryPayload)(object)A_0.GetRecord();
-			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetAuthor(), '̖', '̢') <= 0)
+			if (execmodel.ExistsExecutor.ParseOrLength<string>(A_0.GetStoreDataText(), '̖', '̢') <= 0)
 			{
 				binaryPayload = null;
 			}

@@ -687,7 +687,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_Subject(string subject) {
 			try {
-				handlers.filter.GetCounter().SetDestination(subject);
+				handlers.filter.GetCounter().SetAlias(subject);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
