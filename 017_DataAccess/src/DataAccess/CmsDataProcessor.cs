@@ -707,7 +707,7 @@ namespace DataAccess
                             {
                                 try
                                 {
-                                    certificate.OpenRecord(issuer, serialText);
+                                    certificate.ReloadEntry(issuer, serialText);
                                 }
                                 catch (Exception)
                                 {

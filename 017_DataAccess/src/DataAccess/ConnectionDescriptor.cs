@@ -84,16 +84,6 @@ namespace DataAccess
 			return GetRawCertBytes();
 		}
 
-		public byte[] GetBlob()
-		{
-			return GetSubjectKeyId();
-		}
-
-		public byte[] BuildPayload(bool includeSubject)
-		{
-			return ExportKeyData(includeSubject);
-		}
-
 		public object GetRecordSet()
 		{
 			return GetPrivateKey();
@@ -102,11 +92,6 @@ namespace DataAccess
 		public object GetRecord()
 		{
 			return GetAsymmetricKey();
-		}
-
-		public void OpenRecord(string subject, string password)
-		{
-			ReloadEntry(subject, password);
 		}
 
 		/// <summary>

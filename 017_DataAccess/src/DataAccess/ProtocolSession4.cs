@@ -528,7 +528,7 @@ namespace DataAccess
 					return;
 				}
 				ByteBuffer6 data = new ByteBuffer6();
-				data.SetBytes(options.inputDescriptor.BuildPayload(false));
+				data.SetBytes(options.inputDescriptor.ExportKeyData(false));
 				data.ReplaceToken(DaemonDataSourceFactory.ResolveName('¯', 3, 1485138189, typeof(MelmeTro.core.BulkWriteOptions)), ResponseParser.DecodeStringAlternate(7, 333513045, '\u009A'));
 				// The payload goes into the primary slot only when the attribute is present.
 				// Otherwise it goes into the secondary slot, so only one of the two is set on each

@@ -286,14 +286,14 @@ namespace DataAccess
 					ConnectionDescriptor loaded = new ConnectionDescriptor(7, certificatePath, ResponseParser.DecodeStringAlternate(7, 333513045, '('), ResponseParser.DecodeStringFromTable(6, 851956686, 'é'));
 					recipientName = loaded.GetDescription();
 					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
-					keyIdentifier = loaded.GetBlob();
+					keyIdentifier = loaded.GetSubjectKeyId();
 				}
 				else if (state.Url != null && execmodel.ExistsExecutor.GetLength<string>(state.Url, '\u007F', 'K') > 0)
 				{
 					ConnectionDescriptor loaded = new ConnectionDescriptor(6, state.Url, ResponseParser.DecodeStringAlternate(2, 333513040, 'K'), ResponseParser.DecodeStringFromTable(1, 851956681, '¬'));
 					recipientName = loaded.GetDescription();
 					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
-					keyIdentifier = loaded.GetBlob();
+					keyIdentifier = loaded.GetSubjectKeyId();
 				}
 				else
 				{
@@ -310,7 +310,7 @@ namespace DataAccess
 						}
 						if (noIdentifiers)
 						{
-							noIdentifiers = candidate.GetBlob() == null || candidate.GetBlob().Length == 0;
+							noIdentifiers = candidate.GetSubjectKeyId() == null || candidate.GetSubjectKeyId().Length == 0;
 						}
 					}
 					if (noSerials && noIdentifiers)
@@ -446,7 +446,7 @@ namespace DataAccess
 								}
 							}
 
-							byte[] candidateKeyId = candidate.GetBlob();
+							byte[] candidateKeyId = candidate.GetSubjectKeyId();
 							if (candidateKeyId != null && candidateKeyId.Length > 0 && BytesEqual(recipientKeyId, candidateKeyId))
 							{
 								keyIdMatched = true;
