@@ -114,30 +114,6 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// The private key, when it can be exported.
-		/// </summary>
-		public string GetHeader()
-		{
-			return GetEncodedPrimary();
-		}
-
-		/// <summary>
-		/// The private key container.
-		/// </summary>
-		public string GetContent()
-		{
-			return GetKeyAlgorithmText();
-		}
-
-		/// <summary>
-		/// The public key.
-		/// </summary>
-		public string GetFooter()
-		{
-			return GetPemPrimary();
-		}
-
-		/// <summary>
 		/// The public key length.
 		/// </summary>
 		public int GetFlags()
@@ -164,11 +140,6 @@ namespace DataAccess
 		public string GetName()
 		{
 			return GetPassword();
-		}
-
-		public void SetHeader(string password)
-		{
-			SetPassword(password);
 		}
 
 		/// <summary>

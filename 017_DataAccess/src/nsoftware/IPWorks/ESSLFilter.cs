@@ -383,7 +383,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_PrivateKey() {
 			IComparable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetHeader();
+			retVal = handlers.filter.GetCounter().GetEncodedPrimary();
 			return (string)retVal;
 		}
 
@@ -401,7 +401,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_PrivateKeyContainer() {
 			ICloneable retVal;
 			
-			retVal = handlers.filter.GetCounter().GetContent();
+			retVal = handlers.filter.GetCounter().GetKeyAlgorithmText();
 			return retVal as string;
 		}
 
@@ -411,7 +411,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_PublicKey() {
 			IEquatable<string> retVal;
 			
-			retVal = handlers.filter.GetCounter().GetFooter();
+			retVal = handlers.filter.GetCounter().GetPemPrimary();
 			return retVal as string;
 		}
 
@@ -524,7 +524,7 @@ namespace nsoftware.IPWorks {
 		/// </summary>
 		public void SetSSLCert_StorePassword(string storePassword) {
 			try {
-				handlers.filter.GetCounter().SetHeader(storePassword);
+				handlers.filter.GetCounter().SetPassword(storePassword);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
