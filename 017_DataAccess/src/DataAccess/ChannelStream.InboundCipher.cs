@@ -165,7 +165,7 @@ namespace DataAccess {
 		protected internal int ReadStatus()
 		{
 			return ActiveSession != null ? 
-				(ActiveSession.HasPrivateKey() ? ActiveSession.GetStatus() : 0) :
+				(ActiveSession.HasPrivateKey() ? ActiveSession.GetKeyType() : 0) :
 				(0);
 		}
 

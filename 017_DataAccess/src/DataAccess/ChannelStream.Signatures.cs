@@ -146,7 +146,7 @@ namespace DataAccess
 		/// </summary>
 		public static object ExportKeyParameters(ConnectionDescriptor key, bool publicOnly)
 		{
-			if (key.GetStatus() == 1)
+			if (key.GetKeyType() == 1)
 			{
 				IBlockStreamReader privateKey = null;
 				if (!publicOnly)
@@ -185,7 +185,7 @@ namespace DataAccess
 				return parameters;
 			}
 
-			if (key.GetStatus() == 3)
+			if (key.GetKeyType() == 3)
 			{
 				IIndexedWriter privateKey = null;
 				if (!publicOnly)
@@ -200,7 +200,7 @@ namespace DataAccess
 				return KeyExporter.FillCertificateData(privateKey, publicKey);
 			}
 
-			if (key.GetStatus() == 4)
+			if (key.GetKeyType() == 4)
 			{
 				SegmentedPayload privateKey = null;
 				if (!publicOnly)

@@ -56,11 +56,6 @@ namespace DataAccess
 			return ((App.Messaging.ICertificateOptions)this).O();
 		}
 
-		public int GetStatus()
-		{
-			return GetKeyType();
-		}
-
 		public string GetDescription()
 		{
 			return GetIssuerName();
@@ -104,14 +99,6 @@ namespace DataAccess
 
 		// The certificate fields ESSLFilter reads and sets (SSLCert_*), in its order; 015's
 		// GatewaySettings reads the same fields of CertificateHolder.
-
-		/// <summary>
-		/// Loads the certificate from its encoded bytes.
-		/// </summary>
-		public void SetKey(byte[] encoded)
-		{
-			SetPrivateKey(encoded);
-		}
 
 		/// <summary>
 		/// The public key length.

@@ -13,7 +13,7 @@ namespace DataAccess
 			// keyCode stays -1 unless the connection status is 3, since only then is there
 			// certificate data to read it from.
 			int keyCode = -1;
-			if (connection != null && connection.GetStatus() == 3)
+			if (connection != null && connection.GetKeyType() == 3)
 			{
 				keyCode = BlobSessionStore.GetFieldSize(((CipherTransform2)KeyExporter.BuildCertificateData(connection)).Position);
 			}
@@ -66,17 +66,17 @@ namespace DataAccess
 					MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(candidates, context, 814, 799);
 					continue;
 				}
-				if (connection.GetStatus() == 1 && context.IsKeyTypeAllowed())
+				if (connection.GetKeyType() == 1 && context.IsKeyTypeAllowed())
 				{
 					MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(candidates, context, 928, 913);
 					continue;
 				}
-				if (connection.GetStatus() == 2 && context.IsInitialized())
+				if (connection.GetKeyType() == 2 && context.IsInitialized())
 				{
 					MelmeTro.core.ValueResultSet.AddItem<object, ArrayList>(candidates, context, 499, 450);
 					continue;
 				}
-				if (connection.GetStatus() == 3 && context.IsComplete() && hasSpecialCode)
+				if (connection.GetKeyType() == 3 && context.IsComplete() && hasSpecialCode)
 				{
 					// On status 3, a sealed context is only accepted when the client offered the
 					// key code.

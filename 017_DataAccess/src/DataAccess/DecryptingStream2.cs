@@ -255,14 +255,14 @@ namespace DataAccess {
             byte[] signature;
             if (useProvider) {
                 object signingKey = null;
-                if (certificate.GetStatus() == 1)
+                if (certificate.GetKeyType() == 1)
                     signingKey = KeyExporter.CreateKeyObject(certificate);
-                else if (certificate.GetStatus() == 3)
+                else if (certificate.GetKeyType() == 3)
                     signingKey = KeyExporter.BuildCertificateData(certificate);
                 try {
                     string hashName = StringConverter.ConvertValue(digestAlgorithm.Identifier.Title) as string;
                     signature = CryptoHelpers.EncryptRsaCore(signingKey, data, hashName, usePss, hashName, saltLength,
-                        certificate.GetStatus() == 3, wrapDigestInfo);
+                        certificate.GetKeyType() == 3, wrapDigestInfo);
                 } catch (CryptographicException ex) {
                     throw new AppException(ex, 220, DaemonDataSourceFactory.ResolveName('Y', 3, 1485156559, typeof(BodyFilter)));
                 }
@@ -288,7 +288,7 @@ namespace DataAccess {
             // Status 3 selects a signature algorithm identifier separate from RSA. The PSS
             // parameters repeat the digest algorithm for both hash and mask generation, with the
             // same salt length used when signing.
-            if (certificate.GetStatus() == 3) {
+            if (certificate.GetKeyType() == 3) {
                 signerInfo.cryptoWriter.Identifier.Title = ReturnValueCommand.DecodeTableEntry(1079439696, 4, 3, 14L);
             } else if (usePss) {
                 signerInfo.cryptoWriter.Identifier.Title = DaemonDataSourceFactory.ResolveName('\u001A', 8, 1485174417, typeof(MySqlValueConverter));

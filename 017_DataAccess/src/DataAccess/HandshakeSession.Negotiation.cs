@@ -22,7 +22,7 @@ namespace DataAccess
 			int keyType = 0;
 			if (a != null)
 			{
-				keyType = a.GetStatus();
+				keyType = a.GetKeyType();
 			}
 			if (keyType == 1)
 			{

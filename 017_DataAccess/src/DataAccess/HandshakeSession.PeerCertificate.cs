@@ -166,7 +166,7 @@ namespace DataAccess {
             byte[] data = this.GetBufferedBytes() as byte[];
             this.WriteHexDump(MelmeTro.Formatters.toitalic.Ⴃ(991520818, '\0', 3), data);
 
-            bool isRsa = context.LastSegment.PeerPublicKey.GetStatus() == 1;
+            bool isRsa = context.LastSegment.PeerPublicKey.GetKeyType() == 1;
             string hashName = isRsa
                 ? ReturnValueCommand.DecodeTableEntry(1079442563, 9, 2, 9L)
                 : ReturnValueCommand.DecodeTableEntry(1079448487, 6, 4, 13L);

@@ -227,7 +227,7 @@ namespace DataAccess
 			{
 				digest = this.context.LastSegment.ComputeMac(handshakeBytes, true);
 			}
-			else if (this.context.LastSegment.PeerPublicKey.GetStatus() == 1)
+			else if (this.context.LastSegment.PeerPublicKey.GetKeyType() == 1)
 			{
 				digest = this.context.LastSegment.ComputeFinishedHash(handshakeBytes);
 			}
@@ -245,7 +245,7 @@ namespace DataAccess
 			this.WriteHexDump(ResponseParser.DecodeStringAlternate(4, 333551236, '\u0080'), signature);
 			if (this.context.LastSegment.IsTls12())
 			{
-				bool primaryKey = this.context.LastSegment.PeerPublicKey.GetStatus() == 1;
+				bool primaryKey = this.context.LastSegment.PeerPublicKey.GetKeyType() == 1;
 				string algorithm = TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksEncrypt.EAES), 3, 1094184769);
 				if (primaryKey)
 				{

@@ -239,7 +239,7 @@ namespace DataAccess
                     encoded = CryptoHelpers.SignDataWithKey(edKey, certificate.Content.GetBytes(), null);
                 }
             }
-            else if (issuer.GetStatus() == 1)
+            else if (issuer.GetKeyType() == 1)
             {
                 certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                 // The issuer key is rebuilt from the issuer descriptor. The subject key is not
@@ -247,7 +247,7 @@ namespace DataAccess
                 RSAParameters issuerKey = (RSAParameters)CreateKeyObject(issuer);
                 encoded = CryptoHelpers.SignDataWithKey(issuerKey, certificate.Content.GetBytes(), GetRsaHashName(signatureAlgorithm));
             }
-            else if (issuer.GetStatus() == 2)
+            else if (issuer.GetKeyType() == 2)
             {
                 certificate.SignatureAlgorithm.Identifier.Title = signatureAlgorithm;
                 DSAParameters issuerKey = (DSAParameters)BuildDsaWrapper(issuer);
@@ -257,13 +257,13 @@ namespace DataAccess
                 pair.Second.Buffer = StringDecoder.SliceBytes(signature, 20, 20);
                 encoded = pair.GetBytes();
             }
-            else if (issuer.GetStatus() == 3)
+            else if (issuer.GetKeyType() == 3)
             {
                 // Issuer types 3 and 4 are refused, so only RSA and DSA issuers can sign another
                 // certificate.
                 throw new AppException(DaemonDataSourceFactory.ResolveName('4', 6, 1485168926, typeof(UploadSession)));
             }
-            else if (issuer.GetStatus() == 4)
+            else if (issuer.GetKeyType() == 4)
             {
                 throw new AppException(nsoftware.IPWorks.ECertMgr.DecodeString(startOffset, 0, 675247257));
             }

@@ -21,14 +21,14 @@ namespace DataAccess
 
 		public static bool VerifySignature(SignerKey signer, ConnectionDescriptor key)
 		{
-			// GetStatus picks the key kind. Values 1 to 4 each take their own branch, and any
+			// GetKeyType picks the key kind. Values 1 to 4 each take their own branch, and any
 			// other value falls through to false.
-			if (key.GetStatus() == 1)
+			if (key.GetKeyType() == 1)
 			{
 				RSAParameters rsaParameters = (RSAParameters)CreateKeyObject(key);
 				return CryptoHelpers.VerifyRsaSignature(rsaParameters, signer.SignatureValue.Buffer, signer.Content.GetBytes(), GetRsaHashName(signer.SignatureAlgorithm.Identifier.Title));
 			}
-			if (key.GetStatus() == 2)
+			if (key.GetKeyType() == 2)
 			{
 				DSAParameters dsaParameters = (DSAParameters)BuildDsaWrapper(key);
 				RelayStage stage = new RelayStage();
@@ -43,7 +43,7 @@ namespace DataAccess
 				// algorithm identifier.
 				return CryptoHelpers.VerifyRsaSignature(dsaParameters, signature, signer.Content.GetBytes(), ReturnValueCommand.DecodeTableEntry(1079448485, 10, 6, 4L));
 			}
-			if (key.GetStatus() == 3)
+			if (key.GetKeyType() == 3)
 			{
 				CipherTransform2 publicKey = (CipherTransform2)BuildCertificateData(key);
 				// The first byte of the stored signature is dropped, so a buffer of length n
@@ -51,7 +51,7 @@ namespace DataAccess
 				ByteBuffer7 signature = new ByteBuffer7(signer.SignatureValue.Buffer, 1, signer.SignatureValue.Buffer.Length - 1);
 				return CryptoHelpers.VerifyRsaSignature(publicKey, signature.ToArray(), signer.Content.GetBytes(), GetEcdsaHashName(signer.SignatureAlgorithm.Identifier.Title));
 			}
-			if (key.GetStatus() == 4)
+			if (key.GetKeyType() == 4)
 			{
 				CipherTransform2 publicKey = (CipherTransform2)BuildEcdsaKey(key);
 				ByteBuffer7 signature = new ByteBuffer7(signer.SignatureValue.Buffer, 1, signer.SignatureValue.Buffer.Length - 1);

@@ -123,7 +123,7 @@ namespace DataAccess
 			}
 			else
 			{
-				flag = (descriptor.GetStatus() == 1);
+				flag = (descriptor.GetKeyType() == 1);
 				if (flag)
 				{
 					object obj = CreateKeyObject(descriptor);
@@ -139,7 +139,7 @@ namespace DataAccess
 				}
 				else
 				{
-					flag = (descriptor.GetStatus() == 2);
+					flag = (descriptor.GetKeyType() == 2);
 					if (flag)
 					{
 						object obj2 = BuildDsaWrapper(descriptor);

@@ -330,7 +330,7 @@ namespace DataAccess
 
         public void WriteEncryptedPayload(byte[] data, ByteBuffer3 output)
         {
-            if (LocalPublicKey.GetStatus() != 1)
+            if (LocalPublicKey.GetKeyType() != 1)
             {
                 throw new AppException(278, StringResolver.DecodeString(11L, null, 994094681, 5));
             }
@@ -345,7 +345,7 @@ namespace DataAccess
 
         public byte[] DecryptPreMasterSecret(byte[] data)
         {
-            if (PeerPublicKey.GetStatus() != 1)
+            if (PeerPublicKey.GetKeyType() != 1)
             {
                 throw new AppException(278, StringResolver.DecodeString(2L, null, 994094681, 5));
             }
@@ -360,11 +360,11 @@ namespace DataAccess
 
         public bool VerifySignatureWithKey(ConnectionDescriptor key, byte[] data, byte[] signature, string hashName)
         {
-            if (key.GetStatus() == 1)
+            if (key.GetKeyType() == 1)
             {
                 return CryptoHelpers.VerifyCore(GetPublicRsaParameters(key), signature, data, hashName, IsRsaPssScheme(ClientMacLength), hashName, -1);
             }
-            if (key.GetStatus() == 3)
+            if (key.GetKeyType() == 3)
             {
                 return CryptoHelpers.VerifySignature(GetEcdsaKey(key), signature, data, hashName);
             }
@@ -375,7 +375,7 @@ namespace DataAccess
         {
             ConnectionDescriptor key = PeerPublicKey;
             string hashName;
-            if (key.GetStatus() == 1)
+            if (key.GetKeyType() == 1)
             {
                 hashName = ReturnValueCommand.DecodeTableEntry(1079442565, 24, 4, 15L);
                 if (SecurityLevel == 1)
@@ -393,7 +393,7 @@ namespace DataAccess
                 }
                 return (byte[])(object)CryptoHelpers.EncryptRsaData(parameters, data, hashName, IsRsaPssScheme(ServerMacLength));
             }
-            if (key.GetStatus() == 3)
+            if (key.GetKeyType() == 3)
             {
                 hashName = ReturnValueCommand.DecodeTableEntry(1079442566, 4, 7, 15L);
                 if (SecurityLevel == 1)
@@ -458,7 +458,7 @@ namespace DataAccess
 
         private RSAParameters GetPublicRsaParameters(ConnectionDescriptor key)
         {
-            if (key == null || key.GetStatus() != 1)
+            if (key == null || key.GetKeyType() != 1)
             {
                 throw new AppException(278, MelmeTro.core.ConnectionOption.DecodeString(13, 1116056044, 3));
             }
@@ -501,7 +501,7 @@ namespace DataAccess
 
         private DSAParameters GetPublicDsaParameters(ConnectionDescriptor key)
         {
-            if (key == null || key.GetStatus() != 2)
+            if (key == null || key.GetKeyType() != 2)
             {
                 throw new AppException(278, DaemonDataSourceFactory.ResolveName('ä', 1, 1485170384, typeof(TimedLoader)));
             }

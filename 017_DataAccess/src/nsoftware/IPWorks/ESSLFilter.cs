@@ -287,7 +287,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// A null value clears the encoded certificate. Any other array goes through
 				// Combine like the SetSSLCert byte overloads.
-				handlers.filter.GetCounter().SetKey(encoded != null ? (byte[])BlockEncoder.Combine<Array>(encoded, 670, 732) : null);
+				handlers.filter.GetCounter().SetPrivateKey(encoded != null ? (byte[])BlockEncoder.Combine<Array>(encoded, 670, 732) : null);
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -301,7 +301,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// Only the range from offset to offset plus length of the caller's array is used.
 				// This overload does not go through Combine.
-				handlers.filter.GetCounter().SetKey(StringDecoder.SliceBytes(encoded, offset, length));
+				handlers.filter.GetCounter().SetPrivateKey(StringDecoder.SliceBytes(encoded, offset, length));
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
@@ -315,7 +315,7 @@ namespace nsoftware.IPWorks {
 			try {
 				// Accepts the certificate as a string. StringDecoder.ToBytes turns it into the
 				// bytes that are stored.
-				handlers.filter.GetCounter().SetKey(StringDecoder.GetBytes(encoded));
+				handlers.filter.GetCounter().SetPrivateKey(StringDecoder.GetBytes(encoded));
 			}
 			catch (AppException ex) {
 				throw new IPWorksException(ex);
