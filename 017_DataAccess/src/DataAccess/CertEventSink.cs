@@ -330,7 +330,7 @@ namespace DataAccess
         private bool MatchesCertificate(byte[] A_0, string A_1, string A_2, string A_3, ConnectionDescriptor A_4)
         {
             string subject = A_4.GetSubjectName();
-            string issuer = A_4.GetDescription();
+            string issuer = A_4.GetIssuerName();
             string serialNumber = A_4.GetSerialNumberHex();
             if (!SmpSessionTable.KeysEqual<string, string>(A_1, subject, '\u022F', '\u0241')
                 || !SmpSessionTable.KeysEqual<string, string>(A_2, issuer, '\u00E6', '\u0088')

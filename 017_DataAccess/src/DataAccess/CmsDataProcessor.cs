@@ -684,12 +684,12 @@ namespace DataAccess
                         if (logger != null && logger.GetCMSLogEnabled())
                         {
                             ByteBuffer6 logText = new ByteBuffer6();
-                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { ConfigTables.SplitFields(certificate.GetDescription()), certificate.GetThumbprintMD5() });
+                            logText.AppendFormat(ResponseParser.DecodeStringAlternate(8, 333565056, 'O'), new object[] { ConfigTables.SplitFields(certificate.GetIssuerName()), certificate.GetThumbprintMD5() });
                             logText.AppendLineFormat(MelmeTro.Formatters.toitalic.DecodeString(991508184, '¤', 1), new object[] { ConfigTables.SplitFields(issuer), serialText });
                             logger.AppendCMSLog(MelmeTro.core.ConnectionOption.DecodeString(10, 1116075860, 3), logText.GetBytes(), 0, logText.GetLength());
                         }
                         if (certificate != null
-                            && SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(certificate.GetDescription()), ConfigTables.SplitFields(issuer), 'ʔ', '˺')
+                            && SmpSessionTable.KeysEqual<string, string>(ConfigTables.SplitFields(certificate.GetIssuerName()), ConfigTables.SplitFields(issuer), 'ʔ', '˺')
                             && KeyExporter.BytesEqual(StringDecoder.HexToBytes(certificate.GetThumbprintMD5()), serialNumber))
                         {
                             break;

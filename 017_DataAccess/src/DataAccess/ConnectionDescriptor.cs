@@ -56,11 +56,6 @@ namespace DataAccess
 			return ((App.Messaging.ICertificateOptions)this).O();
 		}
 
-		public string GetDescription()
-		{
-			return GetIssuerName();
-		}
-
 		public string GetTitle()
 		{
 			return GetStoreAlias();

@@ -342,7 +342,7 @@ namespace DataAccess {
             } catch (Exception) {
                 throw new AppException(10280, string.Concat(new string[] {
                     ResponseParser.DecodeStringAlternate(1, 333564534, '\u0089'),
-                    certificate.GetDescription(),
+                    certificate.GetIssuerName(),
                     DaemonDataSourceFactory.ResolveName('\u00AD', 7, 1485157236, typeof(nsoftware.IPWorks.DefaultEWebFormEvents)),
                     certificate.GetSerialNumberHex(),
                     MelmeTro.core.ConnectionOption.DecodeString(6, 1116023036, 6)

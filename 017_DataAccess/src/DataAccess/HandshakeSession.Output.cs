@@ -101,7 +101,7 @@ namespace DataAccess
 			{
 				statusText = string.Concat(MelmeTro.Formatters.toitalic.Ⴃ(991545752, '\u000B', 2), StringDecoder.IntToLabel((int)status), ResponseParser.DecodeStringFromTable(0, 851957578, 'C'), statusText);
 			}
-			sslEvents.FireSSLServerAuthentication(certificate, descriptor.GetSubjectName(), descriptor.GetDescription(), statusText, accept);
+			sslEvents.FireSSLServerAuthentication(certificate, descriptor.GetSubjectName(), descriptor.GetIssuerName(), statusText, accept);
 			return accept[0];
 		}
 

@@ -83,7 +83,7 @@ namespace DataAccess
 				MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(candidates, candidate, 878, 863);
 			}
 			ConnectionDescriptor current = descriptor;
-			string issuer = ConfigTables.SplitFields(current.GetDescription());
+			string issuer = ConfigTables.SplitFields(current.GetIssuerName());
 			int index = 0;
 			while (index < candidates.CountItems())
 			{
@@ -102,7 +102,7 @@ namespace DataAccess
 				{
 				}
 				candidates.RemoveIndex(index);
-				issuer = ConfigTables.SplitFields(current.GetDescription());
+				issuer = ConfigTables.SplitFields(current.GetIssuerName());
 				// After each removal the scan restarts from the front, because the issuer has
 				// changed.
 				index = 0;

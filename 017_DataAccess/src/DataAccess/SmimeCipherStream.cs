@@ -284,14 +284,14 @@ namespace DataAccess
 				if (certificatePath != null && execmodel.ExistsExecutor.GetLength<string>(certificatePath, '\u008E', 'º') > 0)
 				{
 					ConnectionDescriptor loaded = new ConnectionDescriptor(7, certificatePath, ResponseParser.DecodeStringAlternate(7, 333513045, '('), ResponseParser.DecodeStringFromTable(6, 851956686, 'é'));
-					recipientName = loaded.GetDescription();
+					recipientName = loaded.GetIssuerName();
 					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
 					keyIdentifier = loaded.GetSubjectKeyId();
 				}
 				else if (state.Url != null && execmodel.ExistsExecutor.GetLength<string>(state.Url, '\u007F', 'K') > 0)
 				{
 					ConnectionDescriptor loaded = new ConnectionDescriptor(6, state.Url, ResponseParser.DecodeStringAlternate(2, 333513040, 'K'), ResponseParser.DecodeStringFromTable(1, 851956681, '¬'));
-					recipientName = loaded.GetDescription();
+					recipientName = loaded.GetIssuerName();
 					serialBytes = StringDecoder.HexToBytes(loaded.GetThumbprintMD5());
 					keyIdentifier = loaded.GetSubjectKeyId();
 				}
@@ -437,7 +437,7 @@ namespace DataAccess
 									serialMatched = true;
 									recipientIndex = index;
 									certificateIndex = candidateIndex;
-									recipientName = candidate.GetDescription();
+									recipientName = candidate.GetIssuerName();
 									nameMatched = MatchesIssuer(recipientName, ((CompositeWriter)envelope.Visitor.GetChild(index)).CipherWriter, options, issuerName);
 									if (nameMatched)
 									{
@@ -452,7 +452,7 @@ namespace DataAccess
 								keyIdMatched = true;
 								recipientIndex = index;
 								certificateIndex = candidateIndex;
-								recipientName = candidate.GetDescription();
+								recipientName = candidate.GetIssuerName();
 								break;
 							}
 						}

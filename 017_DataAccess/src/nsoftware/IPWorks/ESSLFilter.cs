@@ -370,7 +370,7 @@ namespace nsoftware.IPWorks {
 		public string GetSSLCert_Issuer() {
 			IComparable retVal;
 			
-			retVal = handlers.filter.GetCounter().GetDescription();
+			retVal = handlers.filter.GetCounter().GetIssuerName();
 			// Uses "as", so this returns null rather than throwing when the stored value is not a
 			// string. Several getters below behave the same way, while those that use a direct
 			// cast throw instead.
