@@ -3,7 +3,7 @@ namespace App.Messaging
 	/// <summary>
 	/// A range of legal sizes in bits: from the minimum to the maximum in steps of the skip size,
 	/// in the manner of System.Security.Cryptography.KeySizes. The cipher classes read it through
-	/// GetMinSize()/minimum, GetMaxSize()/maximum and GetSkipSize()/step.
+	/// MinSize/minimum, MaxSize/maximum and SkipSize/step.
 	/// </summary>
 	internal sealed class KeySizes
 	{
@@ -31,21 +31,6 @@ namespace App.Messaging
 		public int SkipSize
 		{
 			get { return step; }
-		}
-
-		public int GetMinSize()
-		{
-			return minimum;
-		}
-
-		public int GetMaxSize()
-		{
-			return maximum;
-		}
-
-		public int GetSkipSize()
-		{
-			return step;
 		}
 	}
 }

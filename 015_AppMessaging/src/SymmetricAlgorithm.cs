@@ -198,13 +198,13 @@ namespace App.Messaging {
 			// 128..192 step 64 accepts only 128 and 192.
 			for (int i = 0; i < this.legalKeySizes.Length; i++) {
 				KeySizes algo = this.legalKeySizes[i];
-                for (int j = algo.GetMinSize(); ; j += algo.GetSkipSize()) {
+                for (int j = algo.MinSize; ; j += algo.SkipSize) {
                     if (j == size)
                         return true;
                     // The exit tests equality with the maximum, so a range whose minimum plus
                     // whole steps never lands exactly on the maximum, or a step of 0 with minimum
                     // not equal to maximum, never ends.
-                    if (j == algo.GetMaxSize())
+                    if (j == algo.MaxSize)
                         break;
 				}
 			}
