@@ -14,11 +14,6 @@ namespace App.Messaging
 			return ((MemoryStream)baseStream).ToArray();
 		}
 
-		public byte[] GetBytes()
-		{
-			return ToArray();
-		}
-
 		/// <summary>Writes the low byte of the value.</summary>
 		public void WriteLowByte(uint value)
 		{
