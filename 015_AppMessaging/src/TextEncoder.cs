@@ -23,14 +23,6 @@ namespace App.Messaging
 			return format == HexFormat ? HexEncode(data, lowercase) : Encode(format, data);
 		}
 
-		/// <summary>
-		/// Base64 text; with lineBreaks, in lines of 76 characters ending with CRLF.
-		/// </summary>
-		public static byte[] EncodeBase64(byte[] data, bool lineBreaks)
-		{
-			return Encoding.ASCII.GetBytes(Convert.ToBase64String(data, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
-		}
-
 		public static byte[] DecodeBase64(string text)
 		{
 			return Convert.FromBase64String(text);
@@ -86,14 +78,6 @@ namespace App.Messaging
 		public static byte[] IntToBytes(int value)
 		{
 			return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
-		}
-
-		/// <summary>
-		/// The number in lower-case hex without leading zeros.
-		/// </summary>
-		public static string ToHex(int value)
-		{
-			return value.ToString("x");
 		}
 
 		/// <summary>
