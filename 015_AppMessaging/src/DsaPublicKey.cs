@@ -49,7 +49,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// The domain parameters of the key's curve, looked up from o on first use.
+		/// The domain parameters of the key's curve, looked up from curveId on first use.
 		/// </summary>
 		public CurveParams2 GetCurveParams()
 		{

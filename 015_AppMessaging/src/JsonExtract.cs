@@ -198,7 +198,7 @@ namespace App.Messaging
 				}
 			}
 
-			// At the first step, "*" on a root of kind J, or a bracket with no name, applies the
+			// At the first step, "*" on a root of kind ArrayNode, or a bracket with no name, applies the
 			// position to the root itself.
 			if (index == 0 && ((path.Equals("*") && route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode) || (path.Length == 0 && position.Length > 0)))
 			{
@@ -228,7 +228,7 @@ namespace App.Messaging
 				bool flag = false;
 				for (int i = 0; !flag && i < route.GetChildren().Size(); i++)
 				{
-					// When the current node is of kind J and this child is of kind S, the child is
+					// When the current node is of kind ArrayNode and this child is of kind ObjectNode, the child is
 					// searched with the same step, and results are joined with commas.
 					if (route.GetNodeType() == NodeKinds<JsonNode>.ArrayNode && route.GetChildren().Get(i).GetNodeType() == NodeKinds<JsonNode>.ObjectNode)
 					{
@@ -332,8 +332,8 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Kind ghw yields its text and kind S its serialized JSON. Kind J yields a comma list when
-		/// its first child is of kind ghw, and serialized JSON otherwise. Any other kind yields
+		/// Kind ValueNode yields its text and kind ObjectNode its serialized JSON. Kind ArrayNode yields a comma list when
+		/// its first child is of kind ValueNode, and serialized JSON otherwise. Any other kind yields
 		/// null.
 		/// </summary>
 		private string GetValue(JsonNode route)
@@ -405,8 +405,8 @@ namespace App.Messaging
 
 		public void OnValue(string n)
 		{
-			// n must be non-empty. Surrounding double quotes are stripped and kind ghy is
-			// recorded; unquoted tokens get kind e.
+			// n must be non-empty. Surrounding double quotes are stripped and kind StringValue is
+			// recorded; unquoted tokens get kind RawValue.
 			if (n[0] == '"' && n[n.Length - 1] == '"')
 			{
 				tempValueType = NodeKinds<JsonNode>.StringValue;
@@ -424,14 +424,14 @@ namespace App.Messaging
 		{
 			try
 			{
-				// An empty end token appends an unnamed ghw node holding the last value.
+				// An empty end token appends an unnamed ValueNode node holding the last value.
 				if (StringUtil.IsNullOrEmpty(n))
 				{//null
 					currentTag.AddChild(new JsonNode(NodeKinds<JsonNode>.ValueNode, "", tempValue, tempValueType));
 				}
 				else if (n.Equals("}"))
 				{
-					// A closing brace climbs only when the parent is of kind J.
+					// A closing brace climbs only when the parent is of kind ArrayNode.
 					if ((currentTag.GetParent() != null) && (currentTag.GetParent().GetNodeType() == NodeKinds<JsonNode>.ArrayNode))
 					{
 						currentTag = currentTag.GetParent();
@@ -469,7 +469,7 @@ namespace App.Messaging
 				}
 				else if (externalName.Equals("{"))
 				{
-					// An opening brace inside a kind J node becomes a new child. Elsewhere the
+					// An opening brace inside a kind ArrayNode node becomes a new child. Elsewhere the
 					// current node itself changes kind.
 					if (currentTag.GetNodeType() == NodeKinds<JsonNode>.ArrayNode)
 					{

@@ -91,7 +91,7 @@ namespace App.Messaging
         private bool inScript;
         private bool preserveWhitespace;
         private bool errorOnEmptyAttr;
-        // the script's file name, as the elements read it
+        // the script's file name and directory, as the elements read them
         internal string FileName = "string-data";
         internal string Directory = "";
         private ItemList2<string> ignoredPrefixes = new ItemList2<string>();

@@ -299,7 +299,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Reads or writes one connection option. When property.A() is true the call is a read and
+        /// Reads or writes one connection option. When property.IsRead() is true the call is a read and
         /// returns the current value; otherwise it writes and returns "". Timeout and
         /// FlatProcedureResults go to the session. Any other key is kept locally under a normalized
         /// name, and reading an unknown key returns "".

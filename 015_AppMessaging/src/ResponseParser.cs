@@ -49,7 +49,7 @@ namespace App.Messaging {
         }
 
         /// <summary>
-        /// Named setting access: when ae.N() is true the current value is returned as text,
+        /// Named setting access: when ae.IsRead() is true the current value is returned as text,
         /// otherwise the setting is assigned and an empty string is returned. Unknown names fall
         /// through to the base class.
         /// </summary>

@@ -569,7 +569,7 @@ namespace App.Messaging {
 	}
 	
 	/// <summary>
-	/// The string is turned into bytes by StringUtil2.DecodeString, not by the client's charset.
+	/// The string is turned into bytes by StringUtil2.GetLatin1Bytes, not by the client's charset.
 	/// </summary>
 	public void setSslAcceptServerCertEncoded(string value) {
 		try {

@@ -165,7 +165,7 @@ namespace App.Messaging {
 			Boolean generating = false;
 			if (!StringUtil.EqualsIgnoreCase("Never", generateSchemaFiles)) {
 				generating = true;
-				// x() is paired with B() in the finally block, so it must stay inside the same
+				// AcquireRead() is paired with ReleaseRead() in the finally block, so it must stay inside the same
 				// guard as generating.
 				DataAccessBase.GenerateSchemaFilesOption.AcquireRead();
 			}

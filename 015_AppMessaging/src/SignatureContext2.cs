@@ -124,7 +124,7 @@ namespace App.Messaging {
 		/// <param name="nProperty">Identifies the property to set the value for.</param>
 		/// <returns>Property item.</returns>
 		protected internal override string GetPropertyValue(ConfigRequest nProperty) {
-			// Each property works both ways: when N() is true the value is read, and otherwise the
+			// Each property works both ways: when IsRead() is true the value is read, and otherwise the
 			// given value is stored and an empty string is returned.
 			if(nProperty.IsNamed("SignatureID")) {
 				if (nProperty.IsRead()) {

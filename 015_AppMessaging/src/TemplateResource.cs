@@ -1,7 +1,7 @@
 namespace App.Messaging
 {
 	/// <summary>
-	/// A template read from its file each time it is loaded (w): the text is kept as written, with
+	/// A template read from its file each time it is loaded (Load): the text is kept as written, with
 	/// its white space, and run as a script.
 	/// </summary>
 	internal sealed class TemplateResource : IRowSource

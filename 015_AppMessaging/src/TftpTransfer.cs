@@ -139,7 +139,7 @@ namespace App.Messaging
 
     protected internal override string GetContentText(ConfigRequest request)
     {
-      // For each property, N() selects a read that returns the value; otherwise it is a write.
+      // For each property, IsRead() selects a read that returns the value; otherwise it is a write.
       // Every write branch falls through and returns an empty string.
       if (request.IsNamed("CloseStreamAfterTransfer"))
       {
