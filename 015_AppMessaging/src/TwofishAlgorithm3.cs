@@ -55,14 +55,14 @@ namespace App.Messaging
 		internal TwofishEncryptor2(byte[] key, byte[] iv, CipherMode2 cipherMode2, CacheLevel paddingMode, int feedbackSize) :
 			base(iv, 16, 16, cipherMode2, paddingMode, feedbackSize)
 		{
-			TwofishCore.ExpandKey(key, subKeys, sBoxes);
+			TwofishAlgorithm2.ExpandKey(key, subKeys, sBoxes);
 			reusable = true;
 			multiBlock = true;
 		}
 
 		protected override void EncryptBlock()
 		{
-			TwofishCore.EncryptBlock(workBlock, subKeys, this.sBoxes);
+			TwofishAlgorithm2.EncryptBlock(workBlock, subKeys, this.sBoxes);
 		}
 	}
 
@@ -74,7 +74,7 @@ namespace App.Messaging
 		internal TwofishDecryptor2(byte[] key, byte[] iv, CipherMode2 cipherMode2, CacheLevel paddingMode, int feedbackSize) :
 			base(iv, 16, 16, cipherMode2, paddingMode, feedbackSize)
 		{
-			TwofishCore.ExpandKey(key, subKeys, sBoxes);
+			TwofishAlgorithm2.ExpandKey(key, subKeys, sBoxes);
 			reusable = true;
 			multiBlock = true;
 		}
@@ -83,10 +83,10 @@ namespace App.Messaging
 		{
 			// Stream-like modes need only the forward block function, even when decrypting.
 			if (cipherMode == CipherMode2.r || cipherMode == CipherMode2.w) {
-				TwofishCore.EncryptBlock(workBlock, subKeys, sBoxes);
+				TwofishAlgorithm2.EncryptBlock(workBlock, subKeys, sBoxes);
 			}
 			else {
-				TwofishCore.DecryptBlock(workBlock, subKeys, sBoxes);
+				TwofishAlgorithm2.DecryptBlock(workBlock, subKeys, sBoxes);
 			}
 		}
 	}	
