@@ -518,11 +518,11 @@ namespace App.Messaging
 			ZipEntry entry = new ZipEntry(name);
 			if (input != null || !fromFile)
 			{
-				entry.SetModifiedTime(modified);
+				entry.SetDosTime(modified);
 			}
 			else
 			{
-				entry.SetModifiedTime(new FileHandle(path).LastModified());
+				entry.SetDosTime(new FileHandle(path).LastModified());
 			}
 			entry.SetExternalAttributes(attributes);
 			entry.SetComment(extra);

@@ -128,14 +128,6 @@ namespace App.Messaging
 			dosTime = value;
 		}
 
-		/// <summary>
-		/// Sets the modification time, given in DOS date-time form.
-		/// </summary>
-		public void SetModifiedTime(long value)
-		{
-			dosTime = value;
-		}
-
 		public long GetCrc()
 		{
 			return crc;
