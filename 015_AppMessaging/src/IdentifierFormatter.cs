@@ -31,11 +31,6 @@ namespace App.Messaging
 			return name;
 		}
 
-		public static string ToIdentifier(string name, RebuildOptions options)
-		{
-			return Format(name, options);
-		}
-
 		public static string Escape(string name, string open, string close)
 		{
 			if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(close))

@@ -107,7 +107,7 @@ namespace App.Messaging
                             SqlColumnDefinition alterDefinition = definitions.Get(0);
                             // Only the type and an optional size are written, with no scale, so a
                             // scale set in the definition is not carried into the statement.
-                            alterBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(alterDefinition.ColumnName, options)));
+                            alterBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(alterDefinition.ColumnName, options)));
                             alterBuilder.Append(" SET DATA TYPE ").Append(alterDefinition.DataType);
                             if (!StringUtil.IsNullOrEmpty(alterDefinition.ColumnSize))
                             {
@@ -128,7 +128,7 @@ namespace App.Messaging
                                 dropBuilder.Append(" IF EXISTS");
                             }
                             SqlColumnDefinition dropDefinition = definitions.Get(0);
-                            dropBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(dropDefinition.ColumnName, options)));
+                            dropBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(dropDefinition.ColumnName, options)));
                             return dropBuilder.ToString();
                         }
                     case SqlAlterOptions.RENAME_TABLE:
@@ -138,7 +138,7 @@ namespace App.Messaging
                             ReNameTableAction renameTable = (ReNameTableAction)tableAction;
                             TextBuilder renameTableBuilder = new TextBuilder();
                             renameTableBuilder.Append(" RENAME TO");
-                            renameTableBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(renameTable.GetNameToTable().GetName(), options)));
+                            renameTableBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(renameTable.GetNameToTable().GetName(), options)));
                             return renameTableBuilder.ToString();
                         }
                     case SqlAlterOptions.RENAME_COLUMN:
@@ -146,8 +146,8 @@ namespace App.Messaging
                             ReNameColumnAction renameColumn = (ReNameColumnAction)tableAction;
                             TextBuilder renameColumnBuilder = new TextBuilder();
                             renameColumnBuilder.Append(" RENAME COLUMN");
-                            renameColumnBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(renameColumn.GetSrcColumn().GetColumnName(), options)));
-                            renameColumnBuilder.Append(" TO ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(renameColumn.GetNameToColumn().GetColumnName(), options)));
+                            renameColumnBuilder.Append(" ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(renameColumn.GetSrcColumn().GetColumnName(), options)));
+                            renameColumnBuilder.Append(" TO ").Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(renameColumn.GetNameToColumn().GetColumnName(), options)));
                             return renameColumnBuilder.ToString();
                         }
                 }
@@ -298,7 +298,7 @@ namespace App.Messaging
         public override string BuildColumnDefinition(SqlColumnDefinition definition)
         {
             TextBuilder builder = new TextBuilder();
-            builder.Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(definition.ColumnName, options)));
+            builder.Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(definition.ColumnName, options)));
             builder.Append(" ").Append(DialectUtilities.AppendDataType(definition.DataType, definition.ColumnSize, definition.Scale));
             return builder.ToString();
         }
@@ -318,7 +318,7 @@ namespace App.Messaging
                     {
                         builder.Append(", ");
                     }
-                    builder.Append(options.QuoteIdentifierWithDot(IdentifierFormatter.ToIdentifier(definition.ColumnName, options)));
+                    builder.Append(options.QuoteIdentifierWithDot(IdentifierFormatter.Format(definition.ColumnName, options)));
                 }
             }
             if (builder.Length > 0)
