@@ -56,11 +56,6 @@ namespace App.Messaging
 			return CreateTempFile(prefix, suffix, new FileHandle(Path.GetTempPath()));
 		}
 
-		public static FileHandle CreateTemp(string prefix, string suffix)
-		{
-			return CreateTempFile(prefix, suffix);
-		}
-
 		public static FileHandle CreateTempFile(string prefix, string suffix, FileHandle directory)
 		{
 			Random random = new Random();

@@ -187,7 +187,7 @@ namespace App.Messaging
             {
                 if (pUploadAsFile)
                 {
-                    tempFile = FileHandle.CreateTemp("ipw", "tmp");
+                    tempFile = FileHandle.CreateTempFile("ipw", "tmp");
                     multipart.SetPartBytes(StringUtil2.GetLatin1Bytes(tempFile.GetPath()));
                     multipart.RunAction(3);
                     bodyText = multipart.GetBodyText();
