@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace App.Messaging
 {
 	/// <summary>
-	/// A typed list. The many count and get names (Size, GetSize, GetCount, ItemCount; Get, GetAt,
+	/// A typed list. The many count and get names (Size, GetSize, GetCount; Get, GetAt,
 	/// ItemAt, GetItem) are the ones callers use; they all read the same list.
 	/// </summary>
 	public class ItemList<T> : List<T>
@@ -39,11 +39,6 @@ namespace App.Messaging
 		public int GetCount()
 		{
 			return base.Count;
-		}
-
-		public int ItemCount
-		{
-			get { return base.Count; }
 		}
 
 		public T Get(int index)

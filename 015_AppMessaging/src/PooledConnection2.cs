@@ -72,12 +72,12 @@ namespace App.Messaging
             ItemList<DataRow2> results = (state == null) ? null : state.GetResults();
             // If there is no session, no loader or no result rows, an empty table is returned
             // instead of null.
-            if (results == null || results.ItemCount == 0)
+            if (results == null || results.Size() == 0)
             {
                 return hashtable;
             }
             // Only the most recent row counts; earlier rows are ignored.
-            DataRow2 row = results[results.ItemCount - 1];
+            DataRow2 row = results[results.Size() - 1];
             ObjectList3 prefixes = ((MirorelItemView)row).GetData().GetPrefixes();
             List<string> list = new List<string>(row.GetNames());
             foreach (string text in row.GetNames())

@@ -141,7 +141,7 @@ namespace App.Messaging {
         private int GetRowCount() {
             IRowSource2 rows = source == null ? null : source.AsRowSource();
             if(rows != null) {
-                return rows.GetOutput().ItemCount;
+                return rows.GetOutput().Size();
             }
             return 0;
         }
@@ -172,7 +172,7 @@ namespace App.Messaging {
             }
             // Past the end of the current page, the next page is fetched; for example, with 10
             // rows, index 10 triggers FetchNext.
-            int pageSize = source.AsRowSource().GetOutput().ItemCount;
+            int pageSize = source.AsRowSource().GetOutput().Size();
             this.rowIndex++;
             return this.rowIndex < pageSize || FetchNext();
         }
