@@ -277,8 +277,8 @@ namespace App.Messaging
             element.aH("1.2.840.10045.1.1");
             element.SH(curveParams.Prime, 2);
             element.Sk();
-            curve.TruncateToElement(curveParams.CurveA, 4);
-            curve.TruncateToElement(curveParams.CurveB, 4);
+            curve.r(curveParams.CurveA, 4);
+            curve.r(curveParams.CurveB, 4);
             curve.Sk();
             parameters.ak(1);
             parameters.oa(element);
@@ -287,7 +287,7 @@ namespace App.Messaging
             // The base point is encoded from the curve's generator coordinates, not from this
             // key's public point.
             point.Append(EcdsaCng2.ComputeCurvePoint(false, curveParams.BaseX, curveParams.BaseY, this.curveId));
-            parameters.TruncateToElement(point.GetBuffer(), 4);
+            parameters.r(point.GetBuffer(), 4);
             parameters.SH(curveParams.Order, 2);
             parameters.ak(1);
             parameters.Sk();
@@ -305,7 +305,7 @@ namespace App.Messaging
             {
                 element.oa(parameters);
                 key.ak(1);
-                key.TruncateToElement(this.privateKey.GetBuffer(), 4);
+                key.r(this.privateKey.GetBuffer(), 4);
                 element.aF(160);
             }
             else
