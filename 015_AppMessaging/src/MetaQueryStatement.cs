@@ -21,7 +21,7 @@ internal  sealed class MetaQueryStatement : StatementBase
     EvdeFen.Sql.SqlParser parser = EvdeFen.Sql.SqlParser.Parse(Query.GetMetaQuery().GetQuery());
     if (parser.GetSelect() == null)
     {
-      throw ErrorFactory2.E("MetaQueryStatement", "The '{0}' is invalid meta query.", new object[] {Query.GetMetaQuery().GetQuery()});
+      throw ErrorFactory2.Create("MetaQueryStatement", "The '{0}' is invalid meta query.", new object[] {Query.GetMetaQuery().GetQuery()});
     }
 
     string tableName = parser.GetSelect().GetTableName();
@@ -41,7 +41,7 @@ internal  sealed class MetaQueryStatement : StatementBase
     }
     if (! metaQueryTableExists)
     {
-      throw ErrorFactory2.E("MetaQueryStatement", "The '{0}' table is not supported in metaquery.", new object[] {tableName});
+      throw ErrorFactory2.Create("MetaQueryStatement", "The '{0}' table is not supported in metaquery.", new object[] {tableName});
     }
   }
   /// <summary>

@@ -643,7 +643,7 @@ namespace App.Messaging
 
         static private long ToUnixTime(CommandEncoder date)
         {
-            return FlagConverter.c(date.v().Ticks);
+            return FlagConverter.ToUnixMillis(date.v().Ticks);
         }
 
         static public int GetLength(byte[] data)

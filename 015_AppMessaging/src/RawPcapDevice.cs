@@ -94,7 +94,7 @@ namespace App.Messaging
 		}
 		public void GetHashAlgorithm()
 		{
-			DeviceList devices = DeviceEnumerator.t(UseIPv6);
+			DeviceList devices = DeviceEnumerator.GetAddresses(UseIPv6);
 			for (int index = 0; index < devices.Count; index++) {
 				this.RaiseInterface(devices[index].ToString());
 			}

@@ -489,7 +489,7 @@ namespace App.Messaging
             else if (input != null)
             {
                 header.Offset = input.Available();
-                header.Capacity = FlagConverter.c(item.v());
+                header.Capacity = FlagConverter.ToUnixMillis(item.v());
             }
             else
             {

@@ -741,7 +741,7 @@ namespace App.Messaging
 			{
 				entryPassword = passwordHolder[0];
 			}
-			entry = WriteEntry(((IEntryMetadata)fkb.i(index)).i(), ((IEntryMetadata)fkb.i(index)).p(), attributes, ((IEntryMetadata)fkb.i(index)).H(), ((IEntryMetadata)fkb.i(index)).lt(), FlagConverter.c(((IEntryMetadata)fkb.i(index)).v()), writer, ((IEntryMetadata)fkb.i(index)).Rs(), entryPassword, ((IEntryMetadata)fkb.s(index)).t(), ((IEntryMetadata)fkb.s(index)).N(), ((IEntryMetadata)fkb.s(index)).w(), ((IEntryMetadata)fkb.s(index)).RN());
+			entry = WriteEntry(((IEntryMetadata)fkb.i(index)).i(), ((IEntryMetadata)fkb.i(index)).p(), attributes, ((IEntryMetadata)fkb.i(index)).H(), ((IEntryMetadata)fkb.i(index)).lt(), FlagConverter.ToUnixMillis(((IEntryMetadata)fkb.i(index)).v()), writer, ((IEntryMetadata)fkb.i(index)).Rs(), entryPassword, ((IEntryMetadata)fkb.s(index)).t(), ((IEntryMetadata)fkb.s(index)).N(), ((IEntryMetadata)fkb.s(index)).w(), ((IEntryMetadata)fkb.s(index)).RN());
 			if (!J)
 			{
 				((IEntryMetadata)fkb.s(index)).Q(entry.t());
@@ -958,7 +958,7 @@ namespace App.Messaging
 							{
 								IEntryMetadata item = (IEntryMetadata)fkb.i(index);
 								int attributes = item.A();
-								WriteEntry(item.i(), item.p(), attributes, "", item.lt(), FlagConverter.c(item.v()), (ZipUpdateFile)Reader, item.Rs(), item.RH(), item.t(), item.N(), item.w(), item.RN());
+								WriteEntry(item.i(), item.p(), attributes, "", item.lt(), FlagConverter.ToUnixMillis(item.v()), (ZipUpdateFile)Reader, item.Rs(), item.RH(), item.t(), item.N(), item.w(), item.RN());
 								if (!J)
 								{
 									item.F(true);
