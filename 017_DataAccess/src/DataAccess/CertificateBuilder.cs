@@ -27,12 +27,6 @@ namespace DataAccess
 			set { this.provider.useInternalApi = value; }
 		}
 
-		public bool CompareMode
-		{
-			get { return this.UseInternalApi; }
-			set { this.UseInternalApi = value; }
-		}
-
 		public int GetStoreType()
 		{
 			return this.provider.GetStoreType();
@@ -43,11 +37,6 @@ namespace DataAccess
 			this.provider.SetStoreType(storeType);
 		}
 
-		public void SetScope(int storeType)
-		{
-			this.SetStoreType(storeType);
-		}
-
 		public byte[] GetStore()
 		{
 			return this.provider.GetStoreBytes();
@@ -56,11 +45,6 @@ namespace DataAccess
 		public void SetStore(byte[] store)
 		{
 			this.provider.SetStoreBytes(store);
-		}
-
-		public void SetRequest(byte[] store)
-		{
-			this.SetStore(store);
 		}
 
 		// The provider keeps the store's password as the third part of its store (storePath).
@@ -85,31 +69,16 @@ namespace DataAccess
 			this.provider.SetCaBundlePaths(caBundlePaths);
 		}
 
-		public void SetDistinguishedName(string caBundlePaths)
-		{
-			this.SetCaBundlePaths(caBundlePaths);
-		}
-
 		/// <summary>The chain of the certificate, each entry through FireCertChain.</summary>
 		public string ListChain()
 		{
 			return this.provider.ListCertificates();
 		}
 
-		public string Bind()
-		{
-			return this.ListChain();
-		}
-
 		/// <summary>The store's certificates, each through FireCertList.</summary>
 		public string ListCertificates()
 		{
 			return this.provider.ExportStoreAsText();
-		}
-
-		public string Search()
-		{
-			return this.ListCertificates();
 		}
 
 		/// <summary>The system's store names: the provider lists none off Windows (error 702).</summary>

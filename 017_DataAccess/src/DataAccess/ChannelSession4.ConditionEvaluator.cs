@@ -14,9 +14,9 @@ namespace DataAccess
 			public int Authenticate(Certificate certificate, string distinguishedName)
 			{
 				CertificateBuilder client = new CertificateBuilder(this, this, true);
-				client.SetDistinguishedName(distinguishedName);
+				client.SetCaBundlePaths(distinguishedName);
 				client.SetCertificate(certificate);
-				client.Bind();
+				client.ListChain();
 				return resultSet.ResultCode;
 			}
 
@@ -30,14 +30,14 @@ namespace DataAccess
 					CertificateBuilder client = new CertificateBuilder(this, this);
 					resultSet.Entries = new MelmeTro.core.j2cs.JavaHashtable();
 					// The search fills resultSet.Entries through the FireCertList callback, so the
-					// table must exist before Search runs.
-					client.CompareMode = true;
-					client.SetRequest(ByteConverter.LoadDefaultBytes(ResponseParser.Encode(8, 333518752, 'y')));
-					client.SetScope(1);
-					client.Search();
+					// table must exist before ListCertificates runs.
+					client.UseInternalApi = true;
+					client.SetStore(ByteConverter.LoadDefaultBytes(ResponseParser.Encode(8, 333518752, 'y')));
+					client.SetStoreType(1);
+					client.ListCertificates();
 					client.Reset();
-					client.SetRequest(ByteConverter.LoadDefaultBytes(ResponseParser.Encode(3, 333518763, '\r')));
-					client.SetScope(0);
+					client.SetStore(ByteConverter.LoadDefaultBytes(ResponseParser.Encode(3, 333518763, '\r')));
+					client.SetStoreType(0);
 				}
 				MelmeTro.core.j2cs.JavaVector entries = new MelmeTro.core.j2cs.JavaVector();
 				IEnumerator enumerator = (IEnumerator)NetworkHelper.GetKeyEnumerator(resultSet.Entries);
