@@ -1,10 +1,8 @@
 namespace DataAccess
 {
 	/// <summary>
-	/// The text/bytes conversions the MIME, archive, feed and shell readers call:
-	/// GetBytes and the charset pair EncodeWithCharset/DecodeWithCharset; the
-	/// key readers call GetBytes (a passphrase's bytes), ToBytesFromText (Base64) and
-	/// DecodeWithCharset under other names.
+	/// The names the key, CMS and result-set readers call GetBytes (also for a
+	/// passphrase's bytes), ToBytesFromText (Base64) and DecodeWithCharset under.
 	/// </summary>
 	internal partial class StringDecoder
 	{

@@ -153,7 +153,6 @@ internal sealed class TextBuffer
         return buffer.ToString();
     }
 
-    // The append, length and text under the names ColumnReader3 calls on a node's buffer.
     public string Substring(int index, int length)
     {
         return buffer.ToString(index, length);
