@@ -202,7 +202,7 @@ namespace DataAccess
         /// </summary>
         internal DesEncryptor3(byte[] key, byte[] iv, CipherMode mode, PaddingMode padding) : base(iv, 8, 8, mode, padding)
         {
-            XteaKeyLoader.DesKeySchedule(key, 0, keySchedule);
+            XteaKeyLoader.ExpandKey(key, 0, keySchedule);
             // The schedule does not change after construction, so one transform may process
             // several blocks and be reused.
             IsReusable = true;
@@ -211,7 +211,7 @@ namespace DataAccess
 
         protected override void ProcessBlock()
         {
-            XteaKeyLoader.DesEncryptBlock(ChainBlock, keySchedule);
+            XteaKeyLoader.EncryptBlock(ChainBlock, keySchedule);
         }
     }
 }

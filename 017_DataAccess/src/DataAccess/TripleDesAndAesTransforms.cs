@@ -13,14 +13,14 @@ namespace DataAccess
 		{
 			firstKeys = new uint[32];
 			keyContext.secondKeySchedule = new uint[32];
-			XteaKeyLoader.DesKeySchedule(key, 0, firstKeys);
-			XteaKeyLoader.DesKeySchedule(key, 8, keyContext.secondKeySchedule);
+			XteaKeyLoader.ExpandKey(key, 0, firstKeys);
+			XteaKeyLoader.ExpandKey(key, 8, keyContext.secondKeySchedule);
 			// A 24-byte key gives three independent schedules. Any other length reuses the first
 			// schedule as the third, so 16 bytes act as two-key K1-K2-K1.
 			if (key.Length == 24)
 			{
 				keyContext.thirdKeySchedule = new uint[32];
-				XteaKeyLoader.DesKeySchedule(key, 16, keyContext.thirdKeySchedule);
+				XteaKeyLoader.ExpandKey(key, 16, keyContext.thirdKeySchedule);
 			}
 			else
 			{

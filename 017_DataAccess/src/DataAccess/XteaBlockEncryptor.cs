@@ -16,8 +16,8 @@ namespace DataAccess
 			this.firstKeys = new uint[32];
 			this.secondKeys = new uint[32];
 			this.Registers = new uint[32];
-			XteaKeyLoader.DesKeySchedule(key, 0, this.firstKeys);
-			XteaKeyLoader.DesKeySchedule(key, 8, this.secondKeys);
+			XteaKeyLoader.ExpandKey(key, 0, this.firstKeys);
+			XteaKeyLoader.ExpandKey(key, 8, this.secondKeys);
 			// A 16-byte key reuses the first schedule as the third, so the first and third stages
 			// share a subkey set.
 			bool hasThirdKey = key.Length == 24;
@@ -25,7 +25,7 @@ namespace DataAccess
 			{
 				// Replaces the array allocated above, so the third schedule gets its own storage.
 				this.Registers = new uint[32];
-				XteaKeyLoader.DesKeySchedule(key, 16, this.Registers);
+				XteaKeyLoader.ExpandKey(key, 16, this.Registers);
 			}
 			else
 			{
