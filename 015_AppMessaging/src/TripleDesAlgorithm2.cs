@@ -45,12 +45,12 @@ namespace App.Messaging {
 
         internal TripleDesEncryptor2(byte[] key, byte[] iv, CipherMode2 cipherMode2, CacheLevel paddingMode, int feedbackSize):
             base(iv, 8, 8, cipherMode2, paddingMode, feedbackSize) {
-            DesAlgorithm2.ExpandKey(key, 0, keys1);
-            DesAlgorithm2.ExpandKey(key, 8, keys2);
+            DesAlgorithm.ExpandKey(key, 0, keys1);
+            DesAlgorithm.ExpandKey(key, 8, keys2);
 
             if (key.Length == 24) {
                 keys3 = new uint[32];
-                DesAlgorithm2.ExpandKey(key, 16, keys3);
+                DesAlgorithm.ExpandKey(key, 16, keys3);
             } else {
                 // With a 16-byte key the third stage reuses the first subkey, giving K1-K2-K1.
                 keys3 = keys1;
@@ -78,12 +78,12 @@ namespace App.Messaging {
         internal TripleDesDecryptor2 (byte[] key, byte[] iv, CipherMode2 cipherMode2, CacheLevel paddingMode, int feedbackSize):
             base(iv, 8, 8, cipherMode2, paddingMode, feedbackSize)
         {
-            DesAlgorithm2.ExpandKey(key, 0, keys1);
-            DesAlgorithm2.ExpandKey(key, 8, keys2);
+            DesAlgorithm.ExpandKey(key, 0, keys1);
+            DesAlgorithm.ExpandKey(key, 8, keys2);
 
 			if (key.Length == 24) {
                 keys3 = new uint[32];
-                DesAlgorithm2.ExpandKey(key, 16, keys3);
+                DesAlgorithm.ExpandKey(key, 16, keys3);
             } else {
                 keys3 = keys1;
             }
@@ -124,9 +124,9 @@ namespace App.Messaging {
 
             // Encrypt-decrypt-encrypt with keys 1, 2, 3; if all three are equal this reduces to
             // single DES.
-            DesAlgorithm2.EncryptWords(temp, keys1);
-            DesAlgorithm2.DecryptWords(temp, keys2);
-            DesAlgorithm2.EncryptWords(temp, keys3);
+            DesAlgorithm.EncryptWords(temp, keys1);
+            DesAlgorithm.DecryptWords(temp, keys2);
+            DesAlgorithm.EncryptWords(temp, keys3);
 
             index0 = index1 = 0;
             for (; index0 < 2; index0++)
@@ -152,9 +152,9 @@ namespace App.Messaging {
 
             // Exact inverse of the encrypt path: stages and keys run in reverse order, key 3
             // first.
-            DesAlgorithm2.DecryptWords(temp, keys3);
-            DesAlgorithm2.EncryptWords(temp, keys2);
-            DesAlgorithm2.DecryptWords(temp, keys1);
+            DesAlgorithm.DecryptWords(temp, keys3);
+            DesAlgorithm.EncryptWords(temp, keys2);
+            DesAlgorithm.DecryptWords(temp, keys1);
 
             index0 = index1 = 0;
             for (; index0 < 2; index0++)
