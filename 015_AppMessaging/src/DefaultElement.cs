@@ -19,7 +19,7 @@ namespace App.Messaging
 		public void Append(RequestContext context)
 		{
 			context.NotifyObserver();
-			context.SetStatusCode(this.node.StartLine);
+			context.SetLineNumber(this.node.StartLine);
 			IReadable reader = this.node.GetChildren().Iterator();
 			while (reader.HasValue())
 			{

@@ -37,7 +37,7 @@ namespace App.Messaging
 		{
 			context.NotifyObserver();
 			// Children are run in document order; child elements without an operation are skipped.
-			context.SetStatusCode(this.node.StartLine);
+			context.SetLineNumber(this.node.StartLine);
 			IReadable children = node.GetChildren().Iterator();
 			while (children.HasValue())
 			{

@@ -19,7 +19,7 @@ namespace App.Messaging
 		public void Append(RequestContext e)
 		{
 			e.NotifyObserver();
-			e.SetStatusCode(node.StartLine);
+			e.SetLineNumber(node.StartLine);
 			IReadable i = node.GetChildren().Iterator();
 			while (i.HasValue())
 			{
