@@ -156,11 +156,6 @@ namespace App.Messaging
 			}
 		}
 
-		public void ResetState()
-		{
-			DecodeEncoded();
-		}
-
 		private byte[] EncodeUrl(byte[] data)
 		{
 			StringBuilder text = new StringBuilder();

@@ -993,7 +993,7 @@ namespace App.Messaging {
             codec.Format = 1;
             codec.SetLineBreaks(false);
             codec.SetEncoded(challenge);
-            codec.ResetState();
+            codec.DecodeEncoded();
             byte[] digest = new Md5Digest(StringUtil2.GetLatin1Bytes(secret)).ComputeHash(codec.GetPlain());
             string hex = "";
             for (int i = 0; i < digest.Length; ++i) {
