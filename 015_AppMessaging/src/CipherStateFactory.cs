@@ -451,12 +451,6 @@ namespace App.Messaging
 			return cipher == Aes256Cbc || cipher == Aes256Gcm || cipher == ChaCha20Poly1305 ? 32 : cipher == TripleDesCbc ? 24 : 16;
 		}
 
-		/// <summary>The key length of an export suite after expansion; the key length otherwise.</summary>
-		public int GetExpandedKeyLength()
-		{
-			return GetKeyLength();
-		}
-
 		/// <summary>The IV length: the block size of a CBC cipher, 12 for an AEAD one.</summary>
 		public int GetIvLength()
 		{

@@ -4007,8 +4007,8 @@ namespace App.Messaging
             if (cipher.IsExportCipher())
             {
                 seed = TlsConstants.ConcatBytes(context.ClientRandom, context.ServerRandom);
-                clientEncryptionKey = context.PrfWithSeed(clientEncryptionKey, TlsConstants.ClientWriteKeyLabel, seed, cipher.GetExpandedKeyLength());
-                serverEncryptionKey = context.PrfWithSeed(serverEncryptionKey, TlsConstants.ServerWriteKeyLabel, seed, cipher.GetExpandedKeyLength());
+                clientEncryptionKey = context.PrfWithSeed(clientEncryptionKey, TlsConstants.ClientWriteKeyLabel, seed, cipher.GetKeyLength());
+                serverEncryptionKey = context.PrfWithSeed(serverEncryptionKey, TlsConstants.ServerWriteKeyLabel, seed, cipher.GetKeyLength());
                 block = new PacketBuffer(context.PrfWithSeed(AuthenticatorSettings.Empty, TlsConstants.IvBlockLabel, seed, 2 * cipher.GetIvLength()));
             }
             byte[] clientIv = block.ReadExactBytes(cipher.GetIvLength());
