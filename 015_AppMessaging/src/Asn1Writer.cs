@@ -1509,7 +1509,7 @@ internal sealed class Asn1Writer
 		}
 
 		//first is the byte where the number of subsequent octets is
-		message.WriteByte(cnt | 128);
+		message.WriteByte(cnt | HighBitMask);
 
 		for (int i = cnt; i > 0; i--)
 		{
