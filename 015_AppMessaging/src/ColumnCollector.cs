@@ -246,7 +246,7 @@ catch{ReleaseSlot(this.log,this.queryId,this.slot);throw;}
 public override  ItemList<DataRow2>  FetchRetrying(   ){try{ItemList<DataRow2> rows = new ItemList<DataRow2>( );if(this.iterator==null){return rows;}
 while(!this.iterator.IsFinished()&&this.iterator.WaitForItem(-1)){rows.Add(this.iterator.Next());}
 return rows;}
-finally{ReleaseSlot((EvdeFen.Sql.IDataConnection)this.log,this.queryId,this.slot);}
+finally{ReleaseSlot(this.log,this.queryId,this.slot);}
 }
 public static ItemList<string> ListIteratorKeys( EvdeFen.Sql.IDataConnection connection)
 {string userConnection = connection.GetConnectionProperty("_userconnection");if(StringUtil.IsNullOrEmpty(userConnection)){throw ErrorFactory2.Create("CoreException","Unknown connection: _userconnection is not defined");}
