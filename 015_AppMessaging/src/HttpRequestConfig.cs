@@ -779,6 +779,10 @@ namespace App.Messaging
 			this.hidingResponse = value;
 		}
 
+		/// <summary>
+		/// The post data; the request runners read it as the recorded-reply (test) file the request is
+		/// answered from instead of the network.
+		/// </summary>
 		public string GetPostData()
 		{
 			return this.postData;
