@@ -194,7 +194,7 @@ namespace DataAccess
 
             for (int index = 0; index < entries.Length; index++)
             {
-                if (!EvdeFen.Functions.ACOS.ContainsText<string, string>(MelmeTro.Formatters.toitalic.DecodeString(991512039, '\u00c0', 2), entries[index], 'ǣ', 407))
+                if (!EvdeFen.Functions.ACOS.Contains<string, string>(MelmeTro.Formatters.toitalic.DecodeString(991512039, '\u00c0', 2), entries[index], 'ǣ', 407))
                     throw new ProtocolException(202, ConditionNormalizer2.ConcatOrReplace<string, string, string>(ReturnValueCommand.DecodeTableEntry(1079440143, 28, 4, 10L), entries[index], nsoftware.IPWorks.ECertMgr.DecodeString(0, 3, 675254008), 'ˠ', 650));
             }
             return value;
@@ -212,7 +212,7 @@ namespace DataAccess
 
             for (int index = 0; index < entries.Length; index++)
             {
-                if (!EvdeFen.Functions.ACOS.ContainsText<string, string>(ResponseParser.DecodeStringFromTable(8, 851921824, 'Ø'), entries[index], 'ƣ', 471))
+                if (!EvdeFen.Functions.ACOS.Contains<string, string>(ResponseParser.DecodeStringFromTable(8, 851921824, 'Ø'), entries[index], 'ƣ', 471))
                     throw new ProtocolException(202, ConditionNormalizer2.ConcatOrReplace<string, string, string>(StringResolver.DecodeString(0L, null, 994093277, 3), entries[index], nsoftware.IPWorks.ECertMgr.DecodeString(11, 2, 675254009), 'ƿ', 469));
             }
             return value;

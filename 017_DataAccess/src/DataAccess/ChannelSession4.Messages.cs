@@ -63,7 +63,7 @@ namespace DataAccess
                     // separate.
                     MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.context.FourthList, group, 729, 744);
                     groups.WriteInt16(group);
-                    bool selected = EvdeFen.Functions.ACOS.TextContains<string, string>(this.Token, groupName, '\u02CA', 702);
+                    bool selected = EvdeFen.Functions.ACOS.Contains<string, string>(this.Token, groupName, '\u02CA', 702);
                     if (this.context.Transform.IsAuthenticated)
                     {
                         // Once the transform is authenticated, only the group matching its

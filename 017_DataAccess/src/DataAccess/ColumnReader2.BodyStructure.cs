@@ -203,8 +203,8 @@ namespace DataAccess
 				this.ReadRecords(recordParser);
 				return;
 			}
-			if (!EvdeFen.Functions.ACOS.TextContains<string, string>(Url, ReturnValueCommand.DecodeTableEntry(1079327638, 16, 2, 8L), 'Ν', 1001)
-				|| EvdeFen.Functions.ACOS.TextContains<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079327632, 9, 4, 0L), '¤', 208))
+			if (!EvdeFen.Functions.ACOS.Contains<string, string>(Url, ReturnValueCommand.DecodeTableEntry(1079327638, 16, 2, 8L), 'Ν', 1001)
+				|| EvdeFen.Functions.ACOS.Contains<string, string>(a, ReturnValueCommand.DecodeTableEntry(1079327632, 9, 4, 0L), '¤', 208))
 			{
 				ApplyRecord(name, recordParser);
 			}

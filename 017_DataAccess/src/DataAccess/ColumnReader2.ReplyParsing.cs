@@ -74,7 +74,7 @@ namespace DataAccess
             }
             else
             {
-                flag1 = EvdeFen.Functions.ACOS.TextContains<string, string>(str, ResponseParser.DecodeStringAlternate(8, 333513755, '%'), 'φ', 946);
+                flag1 = EvdeFen.Functions.ACOS.Contains<string, string>(str, ResponseParser.DecodeStringAlternate(8, 333513755, '%'), 'φ', 946);
             }
             // Empty input, or input that fails the check above, clears the pairs to null rather
             // than to an empty array.

@@ -242,7 +242,7 @@ namespace DataAccess
 					return false;
 				}
 
-				if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 6, 675265712), 'ő', 293))
+				if (EvdeFen.Functions.ACOS.Contains<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(15, 6, 675265712), 'ő', 293))
 				{
 					index = IndexEncoder.IndexOfSequence<string, string>(text, nsoftware.IPWorks.ECertMgr.Ⴍ(7, 3, 675265717), 449, 478);
 					string credentials = StringDecoder.Substring(text, 0, index);
@@ -269,7 +269,7 @@ namespace DataAccess
 				}
 
 				// An address without a path part is rejected.
-				if (!EvdeFen.Functions.ACOS.TextContains<string, string>(text, ResponseParser.DecodeStringAlternate(4, 333515556, '°'), '*', 94))
+				if (!EvdeFen.Functions.ACOS.Contains<string, string>(text, ResponseParser.DecodeStringAlternate(4, 333515556, '°'), '*', 94))
 				{
 					return false;
 				}
@@ -305,7 +305,7 @@ namespace DataAccess
 					host = hostPart;
 				}
 
-				if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 13, 7, 5L), 'Ǯ', 410))
+				if (EvdeFen.Functions.ACOS.Contains<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 13, 7, 5L), 'Ǯ', 410))
 				{
 					index = BufferEncoder.FindLastIndex<string, string>(text, ReturnValueCommand.DecodeTableEntry(1079453878, 31, 7, 0L), 120, 91);
 					mode = EvdeFen.Functions.UPPER.TrimText<string>(StringDecoder.SubstringFrom(text, index + 1), 432, 496);

@@ -276,7 +276,7 @@ namespace DataAccess
                         return true;
                     }
 
-                    if (EvdeFen.Functions.ACOS.ContainsText<string, string>(items[index], ResponseParser.DecodeStringFromTable(4, 851956684, 'h'), 'Ƈ', 499))
+                    if (EvdeFen.Functions.ACOS.Contains<string, string>(items[index], ResponseParser.DecodeStringFromTable(4, 851956684, 'h'), 'Ƈ', 499))
                     {
                         bool matched = false;
                         string remaining = host;

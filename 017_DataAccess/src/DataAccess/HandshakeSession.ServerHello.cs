@@ -53,7 +53,7 @@ namespace DataAccess
 					int code = CipherTables.TokenToCode(group);
 					MelmeTro.core.ValueResultSet.AddToList<object, ArrayList>(this.outputStream, code, 602, 619);
 					c.WriteInt16(code);
-					bool selected = EvdeFen.Functions.ACOS.TextContains<string, string>(this.context.Comment, group, 'ɮ', 538);
+					bool selected = EvdeFen.Functions.ACOS.Contains<string, string>(this.context.Comment, group, 'ɮ', 538);
 					if (this.context.LastSegment.IsExtendedMasterSecret)
 					{
 						// When the previous segment is flagged, only the group whose code equals

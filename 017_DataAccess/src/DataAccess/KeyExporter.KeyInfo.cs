@@ -207,7 +207,7 @@ namespace DataAccess
         {
             byte[] keyData;
             // A text marker picks the RSA path; any other input is treated as a DSA private key.
-            if (EvdeFen.Functions.ACOS.ContainsText<string, string>(keyText, nsoftware.IPWorks.ECertMgr.DecodeString(5, 5, 675227300), ':', 78))
+            if (EvdeFen.Functions.ACOS.Contains<string, string>(keyText, nsoftware.IPWorks.ECertMgr.DecodeString(5, 5, 675227300), ':', 78))
             {
                 keyData = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(keyText), ResponseParser.DecodeStringFromTable(8, 851931992, '\u0018'));
                 EncryptedSession rsaKey = new EncryptedSession(keyData, ResponseParser.DecodeStringAlternate(8, 333513050, 'Á'));

@@ -165,7 +165,7 @@ namespace DataAccess
 		public static void ParseKeyBlob(KeyBlob instance, string SMTPAuth_val)
 		{
 			object session = null;
-			if (EvdeFen.Functions.ACOS.TextContains<string, string>(SMTPAuth_val, MelmeTro.core.ConnectionOption.DecodeString(15, 1116069368, 4), 'ͷ', 771))
+			if (EvdeFen.Functions.ACOS.Contains<string, string>(SMTPAuth_val, MelmeTro.core.ConnectionOption.DecodeString(15, 1116069368, 4), 'ͷ', 771))
 			{
 				session = CreateSession(SMTPAuth_val);
 			}

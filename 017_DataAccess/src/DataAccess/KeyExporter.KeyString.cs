@@ -11,15 +11,15 @@ namespace DataAccess
 			string label = ResponseParser.DecodeStringAlternate(6, 333513044, 'µ');
 			// The first marker matched chooses the decoding label. Text with none of the three
 			// markers falls through to the last decoding.
-			if (EvdeFen.Functions.ACOS.TextContains<string, string>(data, ResponseParser.DecodeStringFromTable(0, 851931984, '\u0090'), '\u0012', 102))
+			if (EvdeFen.Functions.ACOS.Contains<string, string>(data, ResponseParser.DecodeStringFromTable(0, 851931984, '\u0090'), '\u0012', 102))
 			{
 				keyData = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(data), ResponseParser.DecodeStringFromTable(7, 851931991, '6'));
 			}
-			else if (EvdeFen.Functions.ACOS.TextContains<string, string>(data, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxSync), 8, 1094133307), '\u0098', 236))
+			else if (EvdeFen.Functions.ACOS.Contains<string, string>(data, TDS.Core.TDS_Token.DecodeCachedString(typeof(Community.CsharpSqlite.Sqlite3.dxSync), 8, 1094133307), '\u0098', 236))
 			{
 				keyData = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(data), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorksSSL.IESMTPSEvents), 8, 1094133307));
 			}
-			else if (EvdeFen.Functions.ACOS.TextContains<string, string>(data, StringResolver.DecodeString(9L, null, 994091260, 4), 'Ȯ', 602))
+			else if (EvdeFen.Functions.ACOS.Contains<string, string>(data, StringResolver.DecodeString(9L, null, 994091260, 4), 'Ȯ', 602))
 			{
 				keyData = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(data), StringResolver.DecodeString(11L, null, 994091256, 0));
 			}

@@ -6,11 +6,11 @@ namespace DataAccess {
         /// </summary>
         public static string ConvertText(string text, string passphrase) {
             byte[] data;
-            if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ResponseParser.DecodeStringFromTable(6, 851931990, '9'), 'ý', 137)) {
+            if (EvdeFen.Functions.ACOS.Contains<string, string>(text, ResponseParser.DecodeStringFromTable(6, 851931990, '9'), 'ý', 137)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), ResponseParser.DecodeStringFromTable(5, 851931989, '®'));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlExpressionList), 5, 1094133302), '˚', 686)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(EvdeFen.Sql.SqlExpressionList), 5, 1094133302), '˚', 686)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), TDS.Core.TDS_Token.DecodeCachedString(typeof(nsoftware.IPWorks.EXML), 4, 1094133303));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, StringResolver.DecodeString(2L, null, 994091257, 1), 'ϫ', 927)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, StringResolver.DecodeString(2L, null, 994091257, 1), 'ϫ', 927)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), StringResolver.DecodeString(14L, null, 994091256, 0));
             } else {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), MelmeTro.core.ConnectionOption.DecodeString(7, 1116069369, 5));
@@ -40,11 +40,11 @@ namespace DataAccess {
             byte[] data;
             // Prefixes are tested in a fixed order and the first match wins. Reordering changes
             // the result when one prefix is the start of another.
-            if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ResponseParser.DecodeStringFromTable(7, 851931991, '÷'), 'ϸ', 908)) {
+            if (EvdeFen.Functions.ACOS.Contains<string, string>(text, ResponseParser.DecodeStringFromTable(7, 851931991, '÷'), 'ϸ', 908)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), ResponseParser.DecodeStringFromTable(8, 851931992, '\u008D'));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(DataSourceSettings), 7, 1094133300), 'ƪ', 478)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, TDS.Core.TDS_Token.DecodeCachedString(typeof(DataSourceSettings), 7, 1094133300), 'ƪ', 478)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.RangeReplacements), 8, 1094133307));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, StringResolver.DecodeString(5L, null, 994091262, 6), 'ǚ', 430)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, StringResolver.DecodeString(5L, null, 994091262, 6), 'ǚ', 430)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), StringResolver.DecodeString(13L, null, 994091261, 5));
             } else {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), MelmeTro.core.ConnectionOption.DecodeString(1, 1116069375, 3));
@@ -76,13 +76,13 @@ namespace DataAccess {
             SessionBase2 loader = null;
             byte[] data = null;
             string name = ResponseParser.DecodeStringAlternate(4, 333513046, 'M');
-            if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(5, 1116060792, 5), 'c', 23)) {
+            if (EvdeFen.Functions.ACOS.Contains<string, string>(text, MelmeTro.core.ConnectionOption.DecodeString(5, 1116060792, 5), 'c', 23)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), ResponseParser.DecodeStringFromTable(6, 851931975, 'ï'));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '¸', 278934852), 'ͮ', 794)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, MelmeTro.core.MIMEPart.Ⴃ(null, 6, '¸', 278934852), 'ͮ', 794)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), ReturnValueCommand.DecodeTableEntry(1079428951, 3, 2, 13L));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, ResponseParser.DecodeStringFromTable(1, 851932033, '/'), 'ģ', 343)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, ResponseParser.DecodeStringFromTable(1, 851932033, '/'), 'ģ', 343)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.Element<>), 1, 1094133250));
-            } else if (EvdeFen.Functions.ACOS.TextContains<string, string>(text, DaemonDataSourceFactory.ResolveName('\u0085', 7, 1485175212, typeof(EvdeFen.Sql.DbOptionBuilder)), 'ʩ', 733)) {
+            } else if (EvdeFen.Functions.ACOS.Contains<string, string>(text, DaemonDataSourceFactory.ResolveName('\u0085', 7, 1485175212, typeof(EvdeFen.Sql.DbOptionBuilder)), 'ʩ', 733)) {
                 data = StringDecoder.DecodeSecured(StringDecoder.EncodeDefault(text), ResponseParser.DecodeStringAlternate(4, 333558139, 'r'));
             } else {
                 throw new AppException(271, MelmeTro.Formatters.toitalic.Ⴃ(991498295, 'M', 8));

@@ -696,7 +696,7 @@ namespace DataAccess {
       // the name is replaced by the text after that prefix in the first matching entry.
       if (execmodel.ExistsExecutor.ParseOrLength<string>(state.CacheKey, 'Ĵ', 'Ā') > 0
           && execmodel.ExistsExecutor.ParseOrLength<string>(a.ႤႳ, 'Ƥ', 'Ɛ') > 0
-          && EvdeFen.Functions.ACOS.TextContains<string, string>(StringConverter2.ToLowerOrFullPath<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
+          && EvdeFen.Functions.ACOS.Contains<string, string>(StringConverter2.ToLowerOrFullPath<string>(state.CacheKey, 'å', 'ÿ'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, 'Ť', 'ž'), ResponseParser.DecodeStringFromTable(5, 851956691, '\u0017'), 242, 228), 'è', 156)) {
         string[] entries = StringDecoder.SplitStringNoEmpty(state.CacheKey, ReturnValueCommand.DecodeTableEntry(1079453872, 17, 1, 5L), true);
         for (int i = 0; i < entries.Length; i++) {
           if (StringMatcher3.Matches<string, string>(StringConverter2.ToLowerOrFullPath<string>(entries[i], '͚', '̀'), QueryPreparationStatement.ConcatenateValues<string, string>(StringConverter2.ToLowerOrFullPath<string>(a.ႤႳ, '˩', '˳'), ResponseParser.DecodeStringFromTable(4, 851956690, '#'), 546, 564), 'ʷ', '˗')) {

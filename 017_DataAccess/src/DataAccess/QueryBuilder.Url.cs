@@ -155,8 +155,8 @@ namespace DataAccess
             }
             name = ConfigParser.ToLowerInvariant(name);
             // After lower-casing, a name is rejected if either reserved string matches.
-            return !EvdeFen.Functions.ACOS.TextContains<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanGreaterThan), 7, 1094126764), '˥', 657)
-                && !EvdeFen.Functions.ACOS.TextContains<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 5, 675267191), '͘', 812);
+            return !EvdeFen.Functions.ACOS.Contains<string, string>(name, TDS.Core.TDS_Token.DecodeCachedString(typeof(execmodel.VariableBoundary.GreaterThanGreaterThan), 7, 1094126764), '˥', 657)
+                && !EvdeFen.Functions.ACOS.Contains<string, string>(name, nsoftware.IPWorks.ECertMgr.Ⴍ(0, 5, 675267191), '͘', 812);
         }
     }
 

@@ -46,7 +46,7 @@ namespace MelmeTro.core {
                 if (StringMatcher3.ContainsText<string, string>(unreported_error, StringResolver.DecodeString(1L, null, 994164709, 6), '[', ';')) {
                     throw new MIRORELRetryException(SubExpressionWrapper.ToText<object>(context.StatusCode, '˗', 660), (!(Utilities.IsNullOrEmpty(unreported_error)) ? unreported_error : context.ContentType));
                 }
-                if (EvdeFen.Functions.ACOS.ContainsText<string, string>(unreported_error, ConnectionOption.DecodeString(9, 1116024093, 1), 'Ź', 269)) {
+                if (EvdeFen.Functions.ACOS.Contains<string, string>(unreported_error, ConnectionOption.DecodeString(9, 1116024093, 1), 'Ź', 269)) {
                     throw new MIRORELRetryException(SubExpressionWrapper.ToText<object>(context.StatusCode, 'Ζ', 981), (!(Utilities.IsNullOrEmpty(unreported_error)) ? unreported_error : context.ContentType));
                 }
                 // A gateway timeout is treated as transient and worth retrying.
@@ -76,7 +76,7 @@ namespace MelmeTro.core {
             // raising the intended error.
             for (int i = 0; i < (retry_codes as string[]).Length; i++) {
                 object retry_code = (retry_codes as string[])[i];
-                if (EvdeFen.Functions.ACOS.ContainsText<string, string>(unreported_error, retry_code as string, 'Ȧ', 594)) {
+                if (EvdeFen.Functions.ACOS.Contains<string, string>(unreported_error, retry_code as string, 'Ȧ', 594)) {
                     throw new MIRORELRetryException(SubExpressionWrapper.ToText<object>(context.StatusCode, 'È', 139), unreported_error);
                 }
             }

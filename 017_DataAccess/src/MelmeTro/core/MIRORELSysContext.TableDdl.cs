@@ -33,7 +33,7 @@ namespace MelmeTro.core
 				object dropFlag = currentAttributes.GetAttr(MelmeTro.Formatters.toitalic.Ⴃ(991527961, 'Æ', 0));
 				// The drop is refused when the script's flag attribute is missing, is not a
 				// string, or fails the comparison, so a script must opt in to drops explicitly.
-				if (!(dropFlag is string) || !EvdeFen.Functions.ACOS.TextContains<String, String>(global::DataAccess.StringConverter2.ToLowerOrFullPath<String>(dropFlag as string, '\u0007', '\u001D'), global::DataAccess.StringResolver.DecodeString(3L, null, 994164087, 4), '\u00AD', 217))
+				if (!(dropFlag is string) || !EvdeFen.Functions.ACOS.Contains<String, String>(global::DataAccess.StringConverter2.ToLowerOrFullPath<String>(dropFlag as string, '\u0007', '\u001D'), global::DataAccess.StringResolver.DecodeString(3L, null, 994164087, 4), '\u00AD', 217))
 				{
 					throw CoreProviderExceptions.Exception(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 0, 675257360), global::DataAccess.StringResolver.DecodeString(3L, null, 994174985, 2));
 				}
@@ -102,7 +102,7 @@ namespace MelmeTro.core
 			{
 				var currentAttributes = (MIRORELItem)GetInfo(scriptName, true).Get(0);
 				object alterFlag = currentAttributes.GetAttr(MelmeTro.Formatters.toitalic.Ⴃ(991527966, '\u001F', 7));
-				if (!(alterFlag is string) || !EvdeFen.Functions.ACOS.TextContains<String, String>(global::DataAccess.StringConverter2.ToLowerOrFullPath<String>(alterFlag as string, 'Ǉ', 'ǝ'), nsoftware.IPWorks.ECertMgr.Ⴍ(11, 0, 675275600), '˙', 685))
+				if (!(alterFlag is string) || !EvdeFen.Functions.ACOS.Contains<String, String>(global::DataAccess.StringConverter2.ToLowerOrFullPath<String>(alterFlag as string, 'Ǉ', 'ǝ'), nsoftware.IPWorks.ECertMgr.Ⴍ(11, 0, 675275600), '˙', 685))
 				{
 					throw CoreProviderExceptions.Exception(nsoftware.IPWorks.ECertMgr.Ⴍ(9, 2, 675257362), global::DataAccess.ResponseParser.DecodeStringFromTable(5, 851963856, 'Ø'));
 				}
