@@ -261,7 +261,7 @@ namespace DataAccess
       string result;
       try
       {
-        string text = MelmeTro.core.InfoConsts.TransformText<string>(FormatTimeText(value), 540, 'ȥ');
+        string text = MelmeTro.core.InfoConsts.ToUpperText<string>(FormatTimeText(value), 540, 'ȥ');
         if (execmodel.ExistsExecutor.Evaluate<string>(text, 'ɷ', 'Ƀ') > 2)
           result = Converter.GetSubstring(text, 0, 2);
         else if (execmodel.ExistsExecutor.Evaluate<string>(text, '͉', 'ͽ') >= 2)
@@ -333,7 +333,7 @@ namespace DataAccess
         dashes,
         padding,
         StringResolver.DecodeString(3L, null, 994126792, 6),
-        MelmeTro.core.InfoConsts.TransformText<string>(label, 354, 'ś'),
+        MelmeTro.core.InfoConsts.ToUpperText<string>(label, 354, 'ś'),
         padding,
         dashes,
         DaemonDataSourceFactory.ResolveName('ÿ', 4, 1485138186, typeof(EvdeFen.Sql.ISqlExprEvaluator))
@@ -344,7 +344,7 @@ namespace DataAccess
         dashes,
         padding,
         ReturnValueCommand.DecodeTableEntry(1079389856, 27, 0, 9L),
-        MelmeTro.core.InfoConsts.TransformText<string>(label, 72, 'q'),
+        MelmeTro.core.InfoConsts.ToUpperText<string>(label, 72, 'q'),
         padding,
         dashes,
         DaemonDataSourceFactory.ResolveName('#', 6, 1485138184, typeof(SqlAssignment))
@@ -390,8 +390,8 @@ namespace DataAccess
     {
       if (data == null || data.Length == 0)
         return ProtocolDefaults.EmptyBytes;
-      byte[] beginMarker = LoadDefaultBytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(DaemonDataSourceFactory.ResolveName('Ç', 1, 1485112023, typeof(Community.CsharpSqlite.Sqlite3._u)), MelmeTro.core.InfoConsts.TransformText<string>(label, 9, '0'), ResponseParser.DecodeStringFromTable(5, 851946117, '\u009A'), '͟', 821));
-      byte[] endMarker = LoadDefaultBytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.DecodeText(null, 7, 'v', 278925440), MelmeTro.core.InfoConsts.TransformText<string>(label, 810, '̓'), ResponseParser.DecodeStringFromTable(2, 851946114, ';'), 'Ϙ', 946));
+      byte[] beginMarker = LoadDefaultBytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(DaemonDataSourceFactory.ResolveName('Ç', 1, 1485112023, typeof(Community.CsharpSqlite.Sqlite3._u)), MelmeTro.core.InfoConsts.ToUpperText<string>(label, 9, '0'), ResponseParser.DecodeStringFromTable(5, 851946117, '\u009A'), '͟', 821));
+      byte[] endMarker = LoadDefaultBytes(ConditionNormalizer2.ConcatOrReplace<string, string, string>(MelmeTro.core.MIMEPart.DecodeText(null, 7, 'v', 278925440), MelmeTro.core.InfoConsts.ToUpperText<string>(label, 810, '̓'), ResponseParser.DecodeStringFromTable(2, 851946114, ';'), 'Ϙ', 946));
       ByteBuffer2 buffer = new ByteBuffer2();
       buffer.SetContent(data);
       int start = buffer.IndexOfInBuffer(beginMarker);
@@ -520,7 +520,7 @@ namespace DataAccess
     public static string CapitalizeFirst(string text)
     {
       string first = Converter.GetSubstring(text, 0, 1);
-      return QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.InfoConsts.TransformText<string>(first, 359, 'Ş'), Converter.GetSubstring(text, 1), 993, 1015);
+      return QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.InfoConsts.ToUpperText<string>(first, 359, 'Ş'), Converter.GetSubstring(text, 1), 993, 1015);
     }
 
     public static long ParseLongText(string text) => ParseNumberText(text, 10);

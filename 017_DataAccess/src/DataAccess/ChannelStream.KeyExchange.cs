@@ -212,7 +212,7 @@ namespace DataAccess
         {
             // Only a match past index 0 trims the identity; a match at 0 or none leaves it
             // unchanged.
-            int x = IndexEncoder.IndexOfSequence<string, string>(InfoConsts.ToText<string>(identity, 934, 'Ο'), TDS_Token.DecodeCachedString(typeof(DaemonManager.UserEntry), 1, 1094154791), 162, 189);
+            int x = IndexEncoder.IndexOfSequence<string, string>(InfoConsts.ToUpperText<string>(identity, 934, 'Ο'), TDS_Token.DecodeCachedString(typeof(DaemonManager.UserEntry), 1, 1094154791), 162, 189);
             string result;
             if (x > 0)
             {

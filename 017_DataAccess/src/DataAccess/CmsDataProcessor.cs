@@ -617,7 +617,7 @@ namespace DataAccess
                 // The hex serial loses leading zeros. It is left-padded back to two digits per
                 // byte so it matches the stored serial text. Example: the bytes 00 3A give "3A",
                 // which is padded to "003A".
-                string serialText = MelmeTro.core.InfoConsts.ConvertText<string>(new BigNumber(1, serialNumber).ToRadixString(16), 1, '8');
+                string serialText = MelmeTro.core.InfoConsts.ToUpperText<string>(new BigNumber(1, serialNumber).ToRadixString(16), 1, '8');
                 for (int s = execmodel.ExistsExecutor.GetLength<string>(serialText, 'Ξ', 'Ϊ'); s < serialNumber.Length * 2; s++)
                 {
                     serialText = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(4, 1116023734, 6), serialText, 310, 288);

@@ -39,7 +39,7 @@ namespace DataAccess
 					{
 						name = LookupValue(name);
 					}
-					ValueResultSet.AddElement<object, ArrayList>(javaVector, InfoConsts.NormalizeName<string>(name, 22, '/'), 693, 644);
+					ValueResultSet.AddElement<object, ArrayList>(javaVector, InfoConsts.ToUpperText<string>(name, 22, '/'), 693, 644);
 					ValueResultSet.AddElement<object, ArrayList>(javaVector2, value, 133, 180);
 					// A null separator with no tokens left means the last pair has been read.
 					string separator = ParseConnectionTokens(charSource);

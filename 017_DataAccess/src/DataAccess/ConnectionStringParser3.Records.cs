@@ -25,7 +25,7 @@ namespace DataAccess
 					String entrySource = GetSourceName(entry.ActiveSession);
 					String entryDescription = GetDescriptionText(entry.ActiveSession);
 					if (SmpSessionTable.KeysEqual<string, string>(entrySource, sourceName, 'Ώ', 'ϡ')
-						&& SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.Normalize<string>(entryDescription, 196, 'ý'), MelmeTro.core.InfoConsts.Normalize<string>(description, 341, 'Ŭ'), 'ü', '\u0092'))
+						&& SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.ToUpperText<string>(entryDescription, 196, 'ý'), MelmeTro.core.InfoConsts.ToUpperText<string>(description, 341, 'Ŭ'), 'ü', '\u0092'))
 					{
 						match = entry;
 					}
@@ -205,7 +205,7 @@ namespace DataAccess
 			// characters per serial byte so leading zero bytes are kept. For example, the bytes 00
 			// 0A give "a", which is padded to four characters.
 			byte[] serial = item.Certificate.Content.SerialNumber.Buffer;
-			String text = MelmeTro.core.InfoConsts.Normalize<string>(new BigNumber(1, serial).ToRadixString(16), 77, 't');
+			String text = MelmeTro.core.InfoConsts.ToUpperText<string>(new BigNumber(1, serial).ToRadixString(16), 77, 't');
 			int length = execmodel.ExistsExecutor.GetLength<string>(text, 'Ź', 'ō');
 			for (; length < serial.Length * 2; length++)
 			{

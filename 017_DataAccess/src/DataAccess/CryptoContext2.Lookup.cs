@@ -36,7 +36,7 @@ internal sealed partial class CryptoContext2
 
 	public bool MatchesPrefix(string cipher)
 	{
-		return IndexEncoder.IndexOfSequence<string, string>(cipher, InfoConsts.NormalizeName<string>(settings.Label, 887, '\u034E'), 440, 423) >= 0;
+		return IndexEncoder.IndexOfSequence<string, string>(cipher, InfoConsts.ToUpperText<string>(settings.Label, 887, '\u034E'), 440, 423) >= 0;
 	}
 
 	public int MapStatusCode(int algId)

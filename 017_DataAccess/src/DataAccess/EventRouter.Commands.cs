@@ -37,7 +37,7 @@ namespace DataAccess
       // A blank command type is replaced by a default before matching, so matching never sees an
       // empty string.
       if (this.IsBlank(commandType))
-        commandType = MelmeTro.core.InfoConsts.Transform<string>(ReturnValueCommand.DecodeTableEntry(1079453738, 11, 3, 2L), 741, '˜');
+        commandType = MelmeTro.core.InfoConsts.ToUpperText<string>(ReturnValueCommand.DecodeTableEntry(1079453738, 11, 3, 2L), 741, '˜');
       // Unmatched command types keep code 1 and have their name recorded through SetCommandName,
       // so any type string the fixed list does not recognise is still passed on.
       int code = 1;

@@ -195,7 +195,7 @@ namespace DataAccess
         /// </summary>
         public static int GetTypeIdFromName(string text)
         {
-            string typeName = MelmeTro.core.InfoConsts.Transform<string>(text, 393, 'ư') as string;
+            string typeName = MelmeTro.core.InfoConsts.ToUpperText<string>(text, 393, 'ư') as string;
             if (StringMatcher3.Matches<string, string>(typeName, StringResolver.DecodeString(8L, null, 994097146, 4), 'ʏ', '˯'))
             {
                 // A matching 7-character prefix is removed before the comparisons, so prefixed and

@@ -242,7 +242,7 @@ namespace DataAccess
         /// </summary>
         private SqlFormulaColumn RewriteFormulaColumn(SqlFormulaColumn column)
         {
-            if (!SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.NormalizeText<string>(column.GetColumnName(), 697, 'ʀ'), ReturnValueCommand.DecodeTableEntry(1079468413, 26, 2, 6L), '¸', 'Ö'))
+            if (!SmpSessionTable.KeysEqual<string, string>(MelmeTro.core.InfoConsts.ToUpperText<string>(column.GetColumnName(), 697, 'ʀ'), ReturnValueCommand.DecodeTableEntry(1079468413, 26, 2, 6L), '¸', 'Ö'))
                 return column;
             return TranslateFormula(column);
         }

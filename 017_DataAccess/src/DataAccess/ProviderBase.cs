@@ -121,7 +121,7 @@ namespace DataAccess
 			catch (Exception)
 			{
 				int flags = 0;
-				value = MelmeTro.core.InfoConsts.NormalizeCase<string>(value, 68, '}');
+				value = MelmeTro.core.InfoConsts.ToUpperText<string>(value, 68, '}');
 				if (Sha256Variant.IndexOfChar<string>(value, 'H', 411, 493) != -1)
 				{
 					flags |= 2;
@@ -663,8 +663,8 @@ namespace DataAccess
 			second = TableAliasNormalizer.ReplaceChars<string>(second, PathSeparator, '/', '̘', '̐');
 			if (!UsesForwardSlash)
 			{
-				first = MelmeTro.core.InfoConsts.NormalizeCase<string>(first, 375, 'Ŏ');
-				second = MelmeTro.core.InfoConsts.NormalizeCase<string>(second, 996, 'ϝ');
+				first = MelmeTro.core.InfoConsts.ToUpperText<string>(first, 375, 'Ŏ');
+				second = MelmeTro.core.InfoConsts.ToUpperText<string>(second, 996, 'ϝ');
 			}
 			return first.Equals(second);
 		}
@@ -673,8 +673,8 @@ namespace DataAccess
 		{
 			if (!UsesForwardSlash)
 			{
-				path = MelmeTro.core.InfoConsts.NormalizeCase<string>(path, 715, '˲');
-				prefix = MelmeTro.core.InfoConsts.NormalizeCase<string>(prefix, 738, '˛');
+				path = MelmeTro.core.InfoConsts.ToUpperText<string>(path, 715, '˲');
+				prefix = MelmeTro.core.InfoConsts.ToUpperText<string>(prefix, 738, '˛');
 			}
 			return path.StartsWith(prefix);
 		}
@@ -683,8 +683,8 @@ namespace DataAccess
 		{
 			if (!UsesForwardSlash)
 			{
-				text = MelmeTro.core.InfoConsts.NormalizeCase<string>(text, 549, 'Ȝ');
-				pattern = MelmeTro.core.InfoConsts.NormalizeCase<string>(pattern, 69, '|');
+				text = MelmeTro.core.InfoConsts.ToUpperText<string>(text, 549, 'Ȝ');
+				pattern = MelmeTro.core.InfoConsts.ToUpperText<string>(pattern, 69, '|');
 			}
 			return PatternMatcher.IsPatternMatch(text, pattern);
 		}

@@ -390,7 +390,7 @@ namespace DataAccess
 					// differences do not block a match. The hex text is padded to an even length
 					// so it converts to whole bytes.
 					byte[] serial = new BigNumber(1, recipientSerial).ToByteArray();
-					string serialText = MelmeTro.core.InfoConsts.NormalizeText<string>(new BigNumber(1, recipientSerial).ToRadixString(16), 454, 'ǿ');
+					string serialText = MelmeTro.core.InfoConsts.ToUpperText<string>(new BigNumber(1, recipientSerial).ToRadixString(16), 454, 'ǿ');
 					if (execmodel.ExistsExecutor.GetLength<string>(serialText, '¼', '\u0088') % 2 == 1)
 					{
 						serialText = QueryPreparationStatement.ConcatenateValues<string, string>(MelmeTro.core.ConnectionOption.DecodeString(8, 1116023732, 4), serialText, 501, 483);

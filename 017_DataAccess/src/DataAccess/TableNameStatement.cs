@@ -42,7 +42,7 @@ namespace DataAccess
                 flag = !( ( (string[])parts ).Length == 2);
                 if (!flag)
                 {
-                    qualifier = MelmeTro.core.InfoConsts.NormalizeName<string> ( ( ( parts as string[] )[ 0 ] ), 312, '\u0101' );
+                    qualifier = MelmeTro.core.InfoConsts.ToUpperText<string> ( ( ( parts as string[] )[ 0 ] ), 312, '\u0101' );
                     TableNameStatement self = this;
                     IEnumerable name = ( parts as string[] )[ 1 ];
                     self.nameInfo.Text = name as string;
@@ -67,7 +67,7 @@ namespace DataAccess
                     flag = !( ( (string[])parts ).Length == 2);
                     if (!flag)
                     {
-                        qualifier = MelmeTro.core.InfoConsts.NormalizeName<string> ( ( (string[])parts )[ 0 ], 270, '\u0137' );
+                        qualifier = MelmeTro.core.InfoConsts.ToUpperText<string> ( ( (string[])parts )[ 0 ], 270, '\u0137' );
                         TableNameStatement self = this;
                         ICloneable name = ( (string[])parts )[ 1 ];
                         self.nameInfo.Text = (string)name;

@@ -208,7 +208,7 @@ namespace MelmeTro.core
                 {
                     rangeBytes.Append(StringResolver.DecodeString(12L, null, 994164342, 1));
                 }
-                rangeBytes.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(IServiceEvent), 7, 1094166878)).Append(InfoConsts.ConvertValue<string>(encoding, 451, 'Ǻ'));
+                rangeBytes.Append(TDS.Core.TDS_Token.DecodeCachedString(typeof(IServiceEvent), 7, 1094166878)).Append(InfoConsts.ToUpperText<string>(encoding, 451, 'Ǻ'));
             }
 
             int numLines;

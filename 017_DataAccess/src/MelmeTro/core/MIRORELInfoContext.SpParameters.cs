@@ -64,7 +64,7 @@ namespace MelmeTro.core {
           if (!(paraDir is System.String && ((System.String) paraDir).Length > 0))
           paraDir = ConnectionOption.DecodeString(10, 1116036561, 2);
           
-          System.String paraKind = paraClass is System.String ? InfoConsts.ToText<System.String>((System.String) paraClass, 968, 'ϱ') : null;
+          System.String paraKind = paraClass is System.String ? InfoConsts.ToUpperText<System.String>((System.String) paraClass, 968, 'ϱ') : null;
           if (Converter.GetEqualsIgnoreCase(paraKind, MelmeTro.Formatters.toitalic.DecodeString(991528088, '_', 5)))
           {
             paraKind = global::DataAccess.ReturnValueCommand.DecodeTableEntry(1079445590, 22, 2, 11L);

@@ -119,7 +119,7 @@ namespace MelmeTro.core
                 {
                     columnName = c.GetAttr(ResponseParser.DecodeStringFromTable(5, 851965929, '®'));
                     if (!catsAsSchemasSpecial && columnName != null)
-                        columnName = InfoConsts.Resolve<string>(columnName, 940, 'Ε');
+                        columnName = InfoConsts.ToUpperText<string>(columnName, 940, 'Ε');
                 }
 
                 // Catalog and schema overrides persist into later columns, because these variables
