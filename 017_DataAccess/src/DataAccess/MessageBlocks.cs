@@ -123,9 +123,9 @@ namespace DataAccess
         private static string GetTimeText()
         {
             DateTime stamp = ChannelRouter.GetUtcStamp(397, 'ǁ');
-            string longForm = QueryPreparationStatement.ConcatenateValues<string, string>(stamp.ToString(StringResolver.DecodeString(3L, null, 994137696, 1), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetFormatProvider('Ϲ', 'ψ')), ResponseParser.DecodeStringAlternate(5, 333518493, '\u009C'), 918, 896);
+            string longForm = QueryPreparationStatement.ConcatenateValues<string, string>(stamp.ToString(StringResolver.DecodeString(3L, null, 994137696, 1), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('Ϲ', 'ψ')), ResponseParser.DecodeStringAlternate(5, 333518493, '\u009C'), 918, 896);
             stamp = ChannelRouter.GetUtcStamp(1019, 'η');
-            string shortForm = QueryPreparationStatement.ConcatenateValues<string, string>(stamp.ToString(MelmeTro.Formatters.toitalic.DecodeString(991517538, 'æ', 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetFormatProvider('\u000E', '?')), ResponseParser.DecodeStringAlternate(4, 333518492, '1'), 945, 935);
+            string shortForm = QueryPreparationStatement.ConcatenateValues<string, string>(stamp.ToString(MelmeTro.Formatters.toitalic.DecodeString(991517538, 'æ', 6), (IFormatProvider)MelmeTro.core.BulkTransferResult.GetInvariantCulture('\u000E', '?')), ResponseParser.DecodeStringAlternate(4, 333518492, '1'), 945, 935);
             stamp = ChannelRouter.GetUtcStamp(130, 'Î');
             // Years from 2050 on use the long time form and earlier years the short form; both
             // strings are built first and only the year decides which is returned.

@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return System.Globalization.CultureInfo.InvariantCulture;
 		}
-
-		internal static System.Globalization.CultureInfo GetFormatProvider(char key1, char key2)
-		{
-			return System.Globalization.CultureInfo.InvariantCulture;
-		}
 	}
 }
