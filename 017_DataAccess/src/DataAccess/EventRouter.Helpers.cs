@@ -26,7 +26,7 @@ namespace DataAccess
 			// Two blank strings are not equal here, even when both are null.
 			if (IsBlank(first) || IsBlank(second))
 				return false;
-			return SharedState.ToLower<CultureInfo, string>(first, MelmeTro.core.SQLBrokerLogInfo.GetCulture(412, 392), 766, 729).Equals(second.ToLower(MelmeTro.core.SQLBrokerLogInfo.GetCulture(386, 406)));
+			return SharedState.ToLower<CultureInfo, string>(first, MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(412, 392), 766, 729).Equals(second.ToLower(MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(386, 406)));
 		}
 	}
 }

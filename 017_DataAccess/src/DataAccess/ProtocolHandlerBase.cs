@@ -664,7 +664,7 @@ namespace DataAccess
 			{
 				try
 				{
-					object dt = MelmeTro.core.MIRORELDateTime.Parse(a, false, MelmeTro.core.SQLBrokerLogInfo.GetCulture(980, 960));
+					object dt = MelmeTro.core.MIRORELDateTime.Parse(a, false, MelmeTro.core.SQLBrokerLogInfo.GetInvariantCulture(980, 960));
 					// Only at version four or above and for the one matching type name is the
 					// fixed format used; every other case formats with the identity text passed in
 					// as d.

@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return System.Globalization.CultureInfo.InvariantCulture;
 		}
-
-		internal static System.Globalization.CultureInfo GetCulture(int key1, int key2)
-		{
-			return System.Globalization.CultureInfo.InvariantCulture;
-		}
 	}
 }
