@@ -119,7 +119,7 @@ namespace DataAccess
                     secondIndex++;
                     continue;
                 }
-                if (SyncBlock.IsLetterChar(c, 866, '͆') && SyncBlock.IsLetterChar(c2, 568, 'Ȝ'))
+                if (SyncBlock.IsLetter(c, 866, '͆') && SyncBlock.IsLetter(c2, 568, 'Ȝ'))
                 {
                     // Both strings were already uppercased; the second, per-character invariant
                     // uppercase is a fallback for letters the first pass left unequal.

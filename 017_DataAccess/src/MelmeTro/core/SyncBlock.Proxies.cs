@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return char.IsLetter(c);
 		}
-
-		internal static bool IsLetterChar(char c, int key1, char key2)
-		{
-			return char.IsLetter(c);
-		}
 	}
 }
