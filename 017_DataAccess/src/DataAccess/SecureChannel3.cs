@@ -400,7 +400,7 @@ namespace DataAccess {
                 parameters.D = a;
                 parameters.Exponent = base.GetHeaderSeparator();
                 parameters.Modulus = base.IsMarked();
-                EvdeFen.Functions.TAN.ImportRsaParameters<RSA>(rsa, parameters, 440, 474);
+                EvdeFen.Functions.TAN.ImportKey<RSA>(rsa, parameters, 440, 474);
                 ByteBuffer6 sample = new ByteBuffer6();
                 sample.AppendText(ResponseParser.DecodeStringAlternate(7, 333564075, 'Y'));
                 object encrypted;

@@ -6,10 +6,5 @@ namespace EvdeFen.Functions
 		{
 			rsa.ImportParameters(parameters);
 		}
-
-		internal static void ImportRsaParameters<T0>(T0 rsa, System.Security.Cryptography.RSAParameters parameters, int key1, int key2) where T0 : System.Security.Cryptography.RSA
-		{
-			rsa.ImportParameters(parameters);
-		}
 	}
 }
