@@ -253,7 +253,7 @@ namespace DataAccess
 			ByteBuffer6 encrypted = new ByteBuffer6();
 			if (rsa is RSACryptoServiceProvider)
 			{
-				encrypted.AppendBytes(MelmeTro.Formatters.quotename.EncryptRsa<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, plain.GetBytes(), false, 833, 837));
+				encrypted.AppendBytes(MelmeTro.Formatters.quotename.RsaEncrypt<RSACryptoServiceProvider>((RSACryptoServiceProvider)rsa, plain.GetBytes(), false, 833, 837));
 			}
 			else
 			{
