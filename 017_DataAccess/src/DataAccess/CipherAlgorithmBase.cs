@@ -65,7 +65,7 @@ namespace DataAccess
 
         public virtual byte[] ReadKeyBytes()
         {
-            Array buffer2 = MelmeTro.core.SQLBrokerPrivilegeInfo.GetAlgorithmKey<SymmetricAlgorithm>(this, 'α', 0x3fc);
+            Array buffer2 = MelmeTro.core.SQLBrokerPrivilegeInfo.GetKeyValue<SymmetricAlgorithm>(this, 'α', 0x3fc);
             return (object) buffer2 as byte[];
         }
 

@@ -79,7 +79,7 @@ IV = (byte[])BlockEncoder.Combine<Array>(value, 199, 133);
 
         public virtual byte[] GetKeyBytes()
         {
-return (byte[])MelmeTro.core.SQLBrokerPrivilegeInfo.GetAlgorithmKey<SymmetricAlgorithm>(this, '˳', 702); 
+return (byte[])MelmeTro.core.SQLBrokerPrivilegeInfo.GetKeyValue<SymmetricAlgorithm>(this, '˳', 702); 
         }
 
         public virtual void SetKeyBytes(byte[] value)

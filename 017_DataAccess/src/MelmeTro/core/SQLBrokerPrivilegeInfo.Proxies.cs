@@ -6,10 +6,5 @@ namespace MelmeTro.core
 		{
 			return algorithm.Key;
 		}
-
-		internal static byte[] GetAlgorithmKey<T0>(T0 algorithm, char key1, int key2) where T0 : System.Security.Cryptography.SymmetricAlgorithm
-		{
-			return algorithm.Key;
-		}
 	}
 }
