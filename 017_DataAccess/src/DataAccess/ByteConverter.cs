@@ -471,8 +471,8 @@ namespace DataAccess
     {
       if (text == null || execmodel.ExistsExecutor.Evaluate<string>(text, 'ƚ', 'Ʈ') == 0)
         return new string[0];
-      char[] chars = prirolor.RedShiftDataAccess.ToChars<string>(text, 853, 829);
-      char[] separators = prirolor.RedShiftDataAccess.ToChars<string>(delimiters, 60, 84);
+      char[] chars = prirolor.RedShiftDataAccess.ToCharArray<string>(text, 853, 829);
+      char[] separators = prirolor.RedShiftDataAccess.ToCharArray<string>(delimiters, 60, 84);
       JavaVector parts = new JavaVector();
       int segmentStart = 0;
       for (int index = 0; index < chars.Length; index++)
@@ -710,7 +710,7 @@ namespace DataAccess
 
     internal static long ParseHexValue(string text) => MelmeTro.core.DaemonDataSource.ParseLong<string>(text, NumberStyles.HexNumber, 155, '¹');
 
-    internal static char[] GetCharsFromText(string text) => prirolor.RedShiftDataAccess.ToChars<string>(QueryPreparationStatement.ConcatenateValues<string, string>(text, ResponseParser.DecodeStringFromTable(7, 851940192, 'g'), 939, 957), 452, 428);
+    internal static char[] GetCharsFromText(string text) => prirolor.RedShiftDataAccess.ToCharArray<string>(QueryPreparationStatement.ConcatenateValues<string, string>(text, ResponseParser.DecodeStringFromTable(7, 851940192, 'g'), 939, 957), 452, 428);
 
     public static int ReadInt32(byte[] data, int offset) => (int)ReadBigEndianLong(data, offset, 4);
 

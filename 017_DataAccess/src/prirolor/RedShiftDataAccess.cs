@@ -6,10 +6,5 @@ namespace prirolor
 		{
 			return ((string)(object)text).ToCharArray();
 		}
-
-		internal static char[] ToChars<T0>(T0 text, int key1, int key2) where T0 : class
-		{
-			return ((string)(object)text).ToCharArray();
-		}
 	}
 }
