@@ -128,9 +128,9 @@ namespace DataAccess
         else
         {
           // remove existing property
-          entries.RemoveElementAt(index);
+          entries.RemoveIndex(index);
 
-          // After RemoveElementAt every later entry moves down one place, so each stored index
+          // After RemoveIndex every later entry moves down one place, so each stored index
           // above the removed one is lowered by one to keep the map pointing at the same entries.
           indexState.Entries.Remove(keyFor);
 

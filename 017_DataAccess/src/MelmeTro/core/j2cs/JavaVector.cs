@@ -75,11 +75,6 @@ namespace MelmeTro.core.j2cs
             Add(element);
         }
 
-        public void RemoveElementAt(int index)
-        {
-            RemoveAt(index);
-        }
-
         public void RemoveIndex(int index)
         {
             RemoveAt(index);
