@@ -49,7 +49,7 @@ namespace DataAccess
 					{
 						if (inputStream == null)
 						{
-							if (new JavaFile(Hostname).FileExists())
+							if (new JavaFile(Hostname).Exists())
 							{
 								try
 								{

@@ -348,10 +348,10 @@ namespace DataAccess
                 throw new MIRORELException(TDS_Token.DecodeCachedString(typeof(IHttpRequestEvents), 2, 1094187529), DaemonDataSourceFactory.ResolveName('D', 4, 1485113697, typeof(ColumnInfoRowMapper)));
             }
             JavaFile f = new JavaFile(FilePath);
-            if (!f.FileExists()) {
+            if (!f.Exists()) {
                 return;
             }
-            DateTime modified = new DateTime(f.GetLastModified());
+            DateTime modified = new DateTime(f.LastModified());
             this.LastModified = BasicCSVEvents.FormatDateTime<string>(ref modified, MelmeTro.Formatters.toitalic.Ⴃ(991548641, 'â', 0), 97, 40);
 
             try {

@@ -212,7 +212,7 @@ namespace DataAccess
 			MelmeTro.core.j2cs.JavaFile file = new MelmeTro.core.j2cs.JavaFile(path);
 			// The buffer is sized from the file length at the time of the call. The file length is
 			// cast to int, so this assumes files under 2 GB.
-			byte[] buffer = new byte[(int)file.FileLength()];
+			byte[] buffer = new byte[(int)file.Length()];
 			int read = 0;
 			int offset = 0;
 			try

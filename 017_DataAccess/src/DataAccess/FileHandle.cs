@@ -45,7 +45,7 @@ internal sealed class FileHandle
 
     internal FileHandle(MelmeTro.core.j2cs.JavaFile file, string mode)
     {
-        Open(file.GetFilePath(), mode);
+        Open(file.GetPath(), mode);
     }
 
     internal FileHandle(string path, string mode)

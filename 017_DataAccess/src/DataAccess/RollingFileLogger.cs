@@ -32,7 +32,7 @@ namespace DataAccess
 				{
 					writer = new StreamWriter(FilePath, true, PacketCipher.GetEncoding(880, 774));
 					// Tracks the existing file length because the file is opened for append.
-					fileSize.Value = new JavaFile(FilePath).FileLength();
+					fileSize.Value = new JavaFile(FilePath).Length();
 					bytesWritten = 0L;
 				}
 			}
@@ -57,7 +57,7 @@ namespace DataAccess
 				{
 					ByteArrayBridge.WriteAndFlush<TextWriter>(writer, 551, 'ɐ');
 					bytesWritten = 0L;
-					fileSize.Value = new JavaFile(FilePath).FileLength();
+					fileSize.Value = new JavaFile(FilePath).Length();
 				}
 			}
 		}
@@ -69,7 +69,7 @@ namespace DataAccess
 				if (writer != null)
 				{
 					execmodel.Debug.CloseWriter<TextWriter>(writer, 72, 52);
-					fileSize.Value = new JavaFile(FilePath).FileLength();
+					fileSize.Value = new JavaFile(FilePath).Length();
 				}
 				bytesWritten = 0L;
 				writer = null;

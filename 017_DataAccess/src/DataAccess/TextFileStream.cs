@@ -69,7 +69,7 @@ namespace DataAccess
 				// Advancing after the name is built makes the next call open the following part.
 				partNumber++;
 			}
-			bool exists = new MelmeTro.core.j2cs.JavaFile(fileName).FileExists();
+			bool exists = new MelmeTro.core.j2cs.JavaFile(fileName).Exists();
 			// partNumber is already incremented for a multi-part name, so this check only ever rejects a
 			// missing single-file name.
 			if (partNumber == 0 && !exists)

@@ -285,12 +285,12 @@ namespace DataAccess
 				{
 					var localFile = new MelmeTro.core.j2cs.JavaFile(LocalPath);
 
-					if (!localFile.FileExists())
+					if (!localFile.Exists())
 					{
 						throw new ProtocolException(303, MelmeTro.core.MIMEPart.Ⴃ(null, 3, 'ö', 278923872));
 					}
 
-					result = localFile.FileLength();
+					result = localFile.Length();
 				}
 				else
 				{
@@ -313,9 +313,9 @@ namespace DataAccess
 				{
 					var existingFile = new MelmeTro.core.j2cs.JavaFile(SourceName);
 
-					if (existingFile.FileExists())
+					if (existingFile.Exists())
 					{
-						existingFile.DeleteFile();
+						existingFile.Delete();
 					}
 				}
 

@@ -12,7 +12,7 @@ namespace MelmeTro.core
 			String scriptName = ConnectionOption.DecodeString(10, 1116034430, 8);
 
 			//the script must exist on disk or be built in
-			if (!new MelmeTro.core.j2cs.JavaFile(Utilities.PathCombine(_dataConnection.ReadMIRORELPath(), scriptName)).FileExists() && !GetScriptManager().HasResource(scriptName))
+			if (!new MelmeTro.core.j2cs.JavaFile(Utilities.PathCombine(_dataConnection.ReadMIRORELPath(), scriptName)).Exists() && !GetScriptManager().HasResource(scriptName))
 			{
 				// Returning null rather than throwing when no script is found on disk or built in
 				// leaves the caller to decide how to handle the statement.
@@ -67,7 +67,7 @@ namespace MelmeTro.core
 			String scriptName = ConnectionOption.DecodeString(12, 1116034430, 8);
 
 			//the script must exist on disk or be built in
-			if (!new MelmeTro.core.j2cs.JavaFile(Utilities.PathCombine(_dataConnection.ReadMIRORELPath(), scriptName)).FileExists() && !GetScriptManager().HasResource(scriptName))
+			if (!new MelmeTro.core.j2cs.JavaFile(Utilities.PathCombine(_dataConnection.ReadMIRORELPath(), scriptName)).Exists() && !GetScriptManager().HasResource(scriptName))
 			{
 				return null;
 			}

@@ -44,11 +44,6 @@ namespace MelmeTro.core.j2cs
             return path;
         }
 
-        public string GetFilePath()
-        {
-            return path;
-        }
-
         public string GetAbsolutePath()
         {
             return Path.GetFullPath(path);
@@ -75,11 +70,6 @@ namespace MelmeTro.core.j2cs
         }
 
         public bool exists()
-        {
-            return Exists();
-        }
-
-        public bool FileExists()
         {
             return Exists();
         }
@@ -112,22 +102,12 @@ namespace MelmeTro.core.j2cs
             return Length();
         }
 
-        public long FileLength()
-        {
-            return Length();
-        }
-
         /// <summary>
         /// The last write time in ticks, or 0 when the file does not exist.
         /// </summary>
         public long LastModified()
         {
             return Exists() ? File.GetLastWriteTime(path).Ticks : 0L;
-        }
-
-        public long GetLastModified()
-        {
-            return LastModified();
         }
 
         /// <summary>
@@ -193,11 +173,6 @@ namespace MelmeTro.core.j2cs
         }
 
         public bool delete()
-        {
-            return Delete();
-        }
-
-        public bool DeleteFile()
         {
             return Delete();
         }
