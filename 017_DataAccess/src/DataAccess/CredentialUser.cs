@@ -47,10 +47,9 @@ namespace DataAccess
             if ((access & 32) > 0)
             {
                 privileges.Store(MelmeTro.core.Privileges.Create_priv, PrivilegeValue.Y);
+                privileges.Store(MelmeTro.core.Privileges.Create_user_priv, PrivilegeValue.Y);
             }
 
-            // Create_user_priv is stored on every call, whatever bits are set, including 0.
-            privileges.Store(MelmeTro.core.Privileges.Create_user_priv, PrivilegeValue.Y);
             if ((access & 64) > 0)
             {
                 privileges.Store(MelmeTro.core.Privileges.Drop_priv, PrivilegeValue.Y);
