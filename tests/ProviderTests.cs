@@ -56,5 +56,25 @@ namespace Tests
 				Assert.IsType<GMOMakeShopException>(Record.Exception(() => new GMOMakeShopCommand("SELECT MemberId FROM Members").ExecuteNonQuery()));
 			}
 		}
+
+		// A thread that waited for the lock while another filled the endpoint tables keeps those tables.
+		[Fact]
+		public void ConcurrentFirstUseFillsTheEndpointTablesOnce()
+		{
+			object syncRoot = typeof(App.Messaging.TableRegistry).GetField("syncRoot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			App.Messaging.TableRegistry.Initialize();
+			var filled = App.Messaging.TableRegistry.TableSettings;
+			var waiting = new System.Threading.Thread(App.Messaging.TableRegistry.Initialize);
+			lock (syncRoot)
+			{
+				App.Messaging.TableRegistry.TableSettings = null;
+				waiting.Start();
+				while ((waiting.ThreadState & System.Threading.ThreadState.WaitSleepJoin) == 0)
+					System.Threading.Thread.Sleep(1);
+				App.Messaging.TableRegistry.TableSettings = filled;
+			}
+			waiting.Join();
+			Assert.Same(filled, App.Messaging.TableRegistry.TableSettings);
+		}
 	}
 }

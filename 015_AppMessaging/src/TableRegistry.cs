@@ -8,7 +8,7 @@ namespace App.Messaging
 	/// </summary>
 	class TableRegistry
 	{
-		public static KeyValueMap<string, KeyValueMap<string, string>> TableSettings;
+		public static volatile KeyValueMap<string, KeyValueMap<string, string>> TableSettings;
 
 		public static KeyValueMap<string, string> Endpoints;
 
@@ -20,54 +20,58 @@ namespace App.Messaging
 
 		public static void Initialize()
 		{
-			// Checked without the lock, then filled under the lock. It is not checked again
-			// inside, so two threads that both saw null will each rebuild it.
+			// Checked without the lock, then again under it, so only the first thread fills the maps.
 			if (TableRegistry.TableSettings == null)
 			{
 				object lockObject;
 				System.Threading.Monitor.Enter(lockObject = TableRegistry.syncRoot);
 				try
 				{
+					if (TableRegistry.TableSettings != null)
+					{
+						return;
+					}
 					TableRegistry.InitializeAccessCodes();
 					TableRegistry.InitializeRequiredColumns();
-					// TableSettings is assigned after the other maps, so those already exist when it
-					// becomes non-null.
-					TableRegistry.TableSettings = new KeyValueMap<string, KeyValueMap<string, string>>();
+					// TableSettings is filled aside and assigned last, so the other maps already exist
+					// and it is complete when it becomes non-null.
+					KeyValueMap<string, KeyValueMap<string, string>> tableSettings = new KeyValueMap<string, KeyValueMap<string, string>>();
 					KeyValueMap<string, string> tableEndpoints = new KeyValueMap<string, string>();
 					tableEndpoints.Put("SELECT", "member/search/");
 					tableEndpoints.Put("INSERT", "member/entry/");
 					tableEndpoints.Put("UPDATE", "member/modify/");
 					tableEndpoints.Put("DELETE", "member/delete/");
 					tableEndpoints.Put("ACCESSSCODE", "membersaccesscode");
-					TableRegistry.TableSettings.Put("members", tableEndpoints);
+					tableSettings.Put("members", tableEndpoints);
 					tableEndpoints = new KeyValueMap<string, string>();
 					tableEndpoints.Put("SELECT", "orderinfo/");
 					tableEndpoints.Put("ACCESSSCODE", "ordersaccesscode");
-					TableRegistry.TableSettings.Put("orders", tableEndpoints);
+					tableSettings.Put("orders", tableEndpoints);
 					// All order sub-tables share one endpoint map, so changing it changes every
 					// one of them.
-					TableRegistry.TableSettings.Put("orderdeliveries", tableEndpoints);
-					TableRegistry.TableSettings.Put("orderdeliverycarriages", tableEndpoints);
-					TableRegistry.TableSettings.Put("orderdeliverynotes", tableEndpoints);
-					TableRegistry.TableSettings.Put("orderdeliverylineitems", tableEndpoints);
-					TableRegistry.TableSettings.Put("ordernotes", tableEndpoints);
-					TableRegistry.TableSettings.Put("orderlineitems", tableEndpoints);
+					tableSettings.Put("orderdeliveries", tableEndpoints);
+					tableSettings.Put("orderdeliverycarriages", tableEndpoints);
+					tableSettings.Put("orderdeliverynotes", tableEndpoints);
+					tableSettings.Put("orderdeliverylineitems", tableEndpoints);
+					tableSettings.Put("ordernotes", tableEndpoints);
+					tableSettings.Put("orderlineitems", tableEndpoints);
 					tableEndpoints = new KeyValueMap<string, string>();
 					tableEndpoints.Put("SELECT", "product/search/");
 					tableEndpoints.Put("ACCESSSCODE", "productsaccesscode");
-					TableRegistry.TableSettings.Put("products", tableEndpoints);
+					tableSettings.Put("products", tableEndpoints);
 					// Likewise all product sub-tables share the products map.
-					TableRegistry.TableSettings.Put("productcategories", tableEndpoints);
-					TableRegistry.TableSettings.Put("productoptionitems", tableEndpoints);
-					TableRegistry.TableSettings.Put("productmembergroupprices", tableEndpoints);
-					TableRegistry.TableSettings.Put("productselectoptions", tableEndpoints);
-					TableRegistry.TableSettings.Put("productoptiongroupitems", tableEndpoints);
-					TableRegistry.TableSettings.Put("productnameoptiongroups", tableEndpoints);
+					tableSettings.Put("productcategories", tableEndpoints);
+					tableSettings.Put("productoptionitems", tableEndpoints);
+					tableSettings.Put("productmembergroupprices", tableEndpoints);
+					tableSettings.Put("productselectoptions", tableEndpoints);
+					tableSettings.Put("productoptiongroupitems", tableEndpoints);
+					tableSettings.Put("productnameoptiongroups", tableEndpoints);
 					TableRegistry.Endpoints = new KeyValueMap<string, string>();
 					TableRegistry.Endpoints.Put("productuploadoperations", "webftp/");
 					TableRegistry.Endpoints.Put("memberauthenticationconfirm", "member/confirm/");
 					TableRegistry.Endpoints.Put("orderstatuschange", "orderinfo/");
 					TableRegistry.Endpoints.Put("deliverystatuschange", "orderinfo/");
+					TableRegistry.TableSettings = tableSettings;
 				}
 				finally
 				{
