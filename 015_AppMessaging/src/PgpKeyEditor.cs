@@ -715,7 +715,7 @@ namespace App.Messaging {
             ByteBuffer2 secret = new ByteBuffer2();
             ResolvePassphrase(secret);
             GetSecretKeyRing().ApplyTrustSignature(GetSecretKeyRing(), secret.GetText(), seconds);
-            if (!HasPublicKey()) {
+            if (HasPublicKey()) {
                 GetOrCreatePublicKey().ApplyTrustSignature(GetSecretKeyRing(), secret.GetText(), seconds);
             } else {
                 SetPublicKeyRing(new PgpKeyRing());
