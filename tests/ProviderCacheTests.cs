@@ -160,5 +160,14 @@ namespace Tests
 				}
 			});
 		}
+
+		// An Access cache column longer than Access's 255-character VARCHAR becomes LONGTEXT, whatever the flag.
+		[Fact]
+		public void AccessCacheTypesALongStringAsLongText()
+		{
+			var session = new App.Messaging.DatabaseSession("Microsoft.ACE.OLEDB.12.0", "");
+			Assert.Equal("LONGTEXT", session.GetSqlType(true, "string", 300));
+			Assert.Equal("VARCHAR(100)", session.GetSqlType(true, "string", 100));
+		}
 	}
 }

@@ -57,7 +57,7 @@ namespace App.Messaging
 
 		public override string GetStringTypeName(bool needMaxLen, int length)
 		{
-			if (!needMaxLen && length > 255)
+			if (length > 255)
 				return "LONGTEXT";
 			return "VARCHAR(" + length + ")";
 		}
