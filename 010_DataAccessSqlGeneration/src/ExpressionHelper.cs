@@ -83,15 +83,21 @@ namespace DataAccess.SqlGeneration
 		}
 
 		/// <summary>
-		/// The column a property reads, qualified by the table bound to the type of the property's
-		/// instance; unqualified when no table is known for it.
+		/// The column a property reads, qualified by the table bound to the variable the property's
+		/// instance names (directly, or as a field of a join's row), else by the table bound to the
+		/// instance's type; unqualified when no table is known for it.
 		/// </summary>
 		public static SqlColumn CreateColumn(DbPropertyExpression property, string alias, Dictionary<string, SqlTable> tables)
 		{
 			SqlTable table = null;
 			if (tables != null && property.Instance != null)
 			{
-				tables.TryGetValue(property.Instance.ResultType.EdmType.FullName, out table);
+				string name = property.Instance is DbVariableReferenceExpression ? ((DbVariableReferenceExpression)property.Instance).VariableName
+					: property.Instance is DbPropertyExpression ? ((DbPropertyExpression)property.Instance).Property.Name : null;
+				if (name == null || !tables.TryGetValue(name, out table))
+				{
+					tables.TryGetValue(property.Instance.ResultType.EdmType.FullName, out table);
+				}
 			}
 			if (string.IsNullOrEmpty(alias))
 			{

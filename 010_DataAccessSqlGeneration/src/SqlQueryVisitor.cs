@@ -647,11 +647,13 @@ namespace DataAccess.SqlGeneration
                 expression.Expression.Accept(this);
                 // The table is rebuilt with the binding's variable name as its alias, so later
                 // column references can use that alias. Tables are keyed by the full name of the
-                // variable's EDM type. Add throws if a scan of the same type is bound twice, while
+                // variable's EDM type and, for a scan, by the variable name too, which tells the two
+                // sides of a self-join apart. A later scan of the same type takes the type key, while
                 // other inputs are added only when the key is new.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
                 HideOuterTable(expression.VariableType.EdmType.FullName);
-                this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
+                this.tables[expression.VariableType.EdmType.FullName] = this.table;
+                this.tables[expression.VariableName] = this.table;
             }
             else
             {
@@ -673,7 +675,8 @@ namespace DataAccess.SqlGeneration
                 // keeps the aliases its sides' columns name), and the same duplicate-key rule applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
                 HideOuterTable(expression.VariableType.EdmType.FullName);
-                this.tables.Add(expression.VariableType.EdmType.FullName, this.table);
+                this.tables[expression.VariableType.EdmType.FullName] = this.table;
+                this.tables[expression.VariableName] = this.table;
             }
             else
             {
