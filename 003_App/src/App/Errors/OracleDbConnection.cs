@@ -338,6 +338,7 @@ namespace App.Errors
 			context = new ConnectionContext(settings);
 			context.Open(true);
 		} catch (System.Exception a) {
+			context = null;
 			ThrowError(a);
 		}
 	}
