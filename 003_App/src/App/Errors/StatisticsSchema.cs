@@ -42,13 +42,11 @@ namespace App.Errors
         }
 
         /// <summary>
-        /// Every add re-runs AdjustRows over the whole buffer.
+        /// Rows are only buffered here; FlushRows adjusts them once all have been added.
         /// </summary>
         public void AddStatistic(DataRow2 row)
         {
             this.rows.Add(row);
-
-            this.AdjustRows();
         }
 
         /// <summary>
@@ -96,10 +94,13 @@ namespace App.Errors
         }
 
         /// <summary>
-        /// Calling this twice adds the buffered rows twice, since the buffer is never cleared.
+        /// Runs AdjustRows over the whole buffer first. Calling this twice adds the buffered rows
+        /// twice, since the buffer is never cleared.
         /// </summary>
         public void FlushRows()
         {
+            this.AdjustRows();
+
             foreach (DataRow2 row in this.rows)
             {
                 this.AddRow(row);
