@@ -315,7 +315,9 @@ namespace App.Errors
 			}
 			else if (h is System.IO.Stream)
 			{
-				q = (LobStream)(System.IO.Stream)h;
+				System.IO.MemoryStream r = new System.IO.MemoryStream();
+				((System.IO.Stream)h).CopyTo(r);
+				q = new ByteStreamAdapter(r.ToArray());
 				this.WriteStream(d, q, l, m, p);
 			}
 			else if (h is byte[])
