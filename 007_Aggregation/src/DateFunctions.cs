@@ -141,7 +141,7 @@ namespace Aggregation
             for (int ii = 0; ii < p.Length; ii++)
             {
                 char cc = p[ii];
-                if (cc != '%' || isDir)
+                if (isDir)
                 {
                     isDir = false;
                     switch (cc)
@@ -329,9 +329,13 @@ namespace Aggregation
                             break;
                     }
                 }
-                else
+                else if (cc == '%')
                 {
                     isDir = true;
+                }
+                else
+                {
+                    sm.kY(cc);
                 }
             }
             return sm.ToString();
