@@ -109,7 +109,7 @@ namespace App.Errors
 
         /// <summary>
         /// With fewer than 2 buffered rows, any row whose NON_UNIQUE is 0 gets NON_UNIQUE and
-        /// INDEX_NAME cleared and TYPE set to 0. The cast throws if index 3 holds null.
+        /// INDEX_NAME cleared and TYPE set to 0. A null NON_UNIQUE is left as it is.
         /// </summary>
         private void AdjustRows()
         {
@@ -127,7 +127,7 @@ namespace App.Errors
             {
                 foreach (DataRow2 row in this.rows)
                 {
-                    if ((int)row.GetValue(3) == 0)
+                    if (row.GetValue(3) is int && (int)row.GetValue(3) == 0)
                     {
                         row.SetValue(null, 3);
                         row.SetValue(null, 5);
