@@ -219,9 +219,9 @@ namespace Tests
 					orderby o.OrderNumber descending select new { o.OrderNumber, m.MemberName }).ToList().Select(r => r.OrderNumber));
 				Assert.Equal(new[] { "1001" }, (from m in context.Members join o in context.Orders on m.MemberId equals o.BuyerId
 					orderby m.MemberName select o.OrderNumber).Skip(1).ToList());
-					// A self-join reads each side's own columns.
-					Assert.Equal(new[] { "jiro taro", "taro jiro" }, (from a in context.Members join b in context.Members on a.GroupName equals b.GroupName
-						where a.MemberId != b.MemberId select new { A = a.MemberId, B = b.MemberId }).ToList().Select(r => r.A + " " + r.B).OrderBy(text => text));
+				// A self-join reads each side's own columns.
+				Assert.Equal(new[] { "jiro taro", "taro jiro" }, (from a in context.Members join b in context.Members on a.GroupName equals b.GroupName
+					where a.MemberId != b.MemberId select new { A = a.MemberId, B = b.MemberId }).ToList().Select(r => r.A + " " + r.B).OrderBy(text => text));
 			}
 		}
 
