@@ -69,6 +69,9 @@ namespace App.Messaging
 
         private int connectionMode = 1;
 
+        // ids of the queries sent and not answered yet
+        private bool[] pendingIds = new bool[32768];
+
         public DnsResolver(object owner, object context) : base(owner, context)
         {
             if (owner is ResolverListener)
@@ -360,6 +363,7 @@ namespace App.Messaging
                 packet.AppendByte((byte)(0));
                 packet.AppendByte((byte)(1));
 
+                pendingIds[RequestId] = true;
                 RequestId += 1; // changing the id-number each time, you can connect multible queries simultaniously
                 RequestId &= 32767;
 
@@ -496,6 +500,14 @@ namespace App.Messaging
         /// </summary>
         public override void OnDataReceived(byte[] data, string remoteHost, int remotePort)
         {
+            if (data.Length >= 2)
+            {
+                int answeredId = ((data[0] & 0xFF) * ByteBase) + (data[1] & 0xFF);
+                if (answeredId >= pendingIds.Length || !pendingIds[answeredId])
+                    return; // answers no query that was sent
+                pendingIds[answeredId] = false;
+            }
+
             try
             {
                 this.statusText = "OK"; // clear error
