@@ -39,6 +39,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TheRichTextEditorShowsItsStartingContentAsText()
+		{
+			// yuirte's starting content goes inside the page's textarea, so its markup is encoded
+			// there and the editor opens with the content as given.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			string page = call.GetContext().GetFormatter("yuirte").GetValue(new string[0], new[] { "notes", "simple", "<p>Hello</p>" });
+			Assert.Contains("&lt;p&gt;Hello&lt;/p&gt;", page);
+			Assert.DoesNotContain("<p>Hello</p>", page);
+		}
+
+		[Fact]
 		public void TheScriptEngineFindsAFileOperationByItsCallName()
 		{
 			// A script calls fileMove: 015's engine turns the name into FileOps.Move and finds it

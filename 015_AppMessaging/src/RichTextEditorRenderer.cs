@@ -213,7 +213,7 @@ namespace App.Messaging
         ae.Append("</style>\r\n");
         ae.Append("<div class='yui-skin-sam'>\r\n");
         ae.Append("<textarea id='" + k + "' name='" + k + "' rows='20' cols='75'>\r\n");
-        ae.Append(n + "\r\n");
+        ae.Append(StringUtil.HtmlEncode(n) + "\r\n");
         ae.Append("</textarea>\r\n");
         ae.Append("</div>\r\n");
         ae.Append("<script>\r\n");
