@@ -157,6 +157,17 @@ namespace Tests
 			Assert.True(FieldArithmetic.HasCommonBits(left, expected));
 		}
 
+		// Settings values encrypted one after another under a key string are read back by a
+		// provider made later from the same key string.
+		[Fact]
+		public void Aes256SettingsValuesAreReadBackByANewProvider()
+		{
+			App.Messaging.Aes256Provider writer = App.Messaging.Aes256Provider.CreateFromKeyString("settings key");
+			writer.Encrypt("first value");
+			string second = writer.Encrypt("the second stored value");
+			Assert.Equal("the second stored value", App.Messaging.Aes256Provider.CreateFromKeyString("settings key").Decrypt(second));
+		}
+
 		// The ChaCha20-Poly1305 engine's MAC (RFC 8439, 2.5.2), fed in two pieces that do not end on
 		// a block boundary, as the engine feeds associated data and ciphertext.
 		[Fact]

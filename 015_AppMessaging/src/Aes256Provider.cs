@@ -52,7 +52,9 @@ namespace App.Messaging
         {
             byte[] abyInputData = StringUtil.GetBytes(i, "utf-8");
 
-            if (m_encryptor == null) m_encryptor = m_block_cipher.CreateEncryptor(m_abyKey, m_abyInitVector);
+            // each value starts from the init vector, as a decryptor made later expects
+            if (m_encryptor != null) m_encryptor.Dispose();
+            m_encryptor = m_block_cipher.CreateEncryptor(m_abyKey, m_abyInitVector);
 
             byte[] encrypt = Encrypt(abyInputData, m_encryptor);
             string str = StringUtil.ToBase64(encrypt);
@@ -65,7 +67,8 @@ namespace App.Messaging
         public override string Decrypt(string ehstr)
         {
             byte[] inputs = StringUtil.FromBase64(ehstr);
-            if (m_decryptor == null) m_decryptor = m_block_cipher.CreateDecryptor(m_abyKey, m_abyInitVector);
+            if (m_decryptor != null) m_decryptor.Dispose();
+            m_decryptor = m_block_cipher.CreateDecryptor(m_abyKey, m_abyInitVector);
             byte[] abyInputData = Decrypt(inputs, m_decryptor);
             string str = StringUtil.GetString(abyInputData, "utf-8");
 
