@@ -185,5 +185,22 @@ namespace Tests
 				Read(engine.ExecuteQuery(new SQLQuery(SqlParser.Parse("SELECT NOSUCHFUNCTION(Customer) FROM Orders"), 1), null, 0)));
 			Assert.Contains("Unknown function: NOSUCHFUNCTION", error.Message);
 		}
+
+		[Fact]
+		public void FromPartsFunctionsReadTheFractionInUnitsOfThePrecision()
+		{
+			MemoryDataAccess rows;
+			IDataAccess engine = CreateEngine(out rows);
+
+			List<object[]> read = Read(engine.ExecuteQuery(new SQLQuery(SqlParser.Parse(
+				"SELECT DATETIME2FROMPARTS(2011, 8, 15, 14, 23, 44, 5, 3) AS A, DATETIME2FROMPARTS(2011, 8, 15, 14, 23, 44, 5, 1) AS B, "
+				+ "DATETIME2FROMPARTS(2011, 8, 15, 14, 23, 44, 1234567, 7) AS C, TIMEFROMPARTS(9, 5, 3, 5, 3) AS D FROM Orders WHERE Id = 1"), 1), null, 0));
+			Assert.Single(read);
+			Func<object, DateTime> date = value => value is DateValue ? ((DateValue)value).GetValue() : Convert.ToDateTime(value);
+			Assert.Equal(new DateTime(2011, 8, 15, 14, 23, 44, 5), date(read[0][0]));
+			Assert.Equal(new DateTime(2011, 8, 15, 14, 23, 44, 500), date(read[0][1]));
+			Assert.Equal(new DateTime(2011, 8, 15, 14, 23, 44, 123), date(read[0][2]));
+			Assert.Equal("9:5:3.005", read[0][3]);
+		}
 	}
 }

@@ -51,7 +51,7 @@ namespace Aggregation
             string zt = z + "";
             while (a1 > zt.Length)
             {
-                zt = zt + "0";
+                zt = "0" + zt;
             }
             if (a1 <= 0)
             {
@@ -61,6 +61,7 @@ namespace Aggregation
             {
                 zt = StringHelper.L(zt, 0, a1);
             }
+            zt = StringHelper.L(zt + "000", 0, 3);
             long nt = 0L;
             try 
             { 

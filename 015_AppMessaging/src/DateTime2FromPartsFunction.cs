@@ -93,7 +93,7 @@ namespace App.Messaging
 			{
 				for (int i = nanoseconds - val.Length; i > 0; i--)
 				{
-					val = val + "0";
+					val = "0" + val;
 				}
 			}
 			else if (nanoseconds <= 0)
@@ -104,6 +104,8 @@ namespace App.Messaging
 			{
 				val = StringHelper.Substring(val, 0, nanoseconds);
 			}
+			// val holds the digits after the decimal point; its first three are the milliseconds.
+			val = StringHelper.Substring(val + "000", 0, 3);
 			long nanosec = 0;
 			try
 			{

@@ -6,7 +6,7 @@ namespace App.Messaging
         public TimeFromPartsFunction2() : base("TIMEFROMPARTS", 16, 5, 5) {
         }
         /// <summary>
-        /// Builds a time string such as "9:5:3.500" from hour, minute, second, fraction and
+        /// Builds a time string such as "9:5:3.005" from hour, minute, second, fraction and
         /// precision.
         /// </summary>
         public override object Evaluate(object[] args) {
@@ -60,11 +60,11 @@ namespace App.Messaging
             // Parts are not zero-padded: 9, 5 and 3 give "9:5:3".
             string time = "" + hour + ":" + minute + ":" + second;
             string fractionText = "" + fraction;
-            // Fraction 5 with precision 3 is padded to "500". Fraction 12345 with precision 2 is
+            // Fraction 5 with precision 3 is padded to "005". Fraction 12345 with precision 2 is
             // cut to "12". Precision 0 drops the fraction and the dot.
             if (precision > fractionText.Length) {
                 for (int count = precision - fractionText.Length; count > 0; count--) {
-                    fractionText += "0";
+                    fractionText = "0" + fractionText;
                 }
             } else if (precision <= 0) {
                 fractionText = "";
