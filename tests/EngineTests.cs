@@ -202,5 +202,20 @@ namespace Tests
 			Assert.Equal(new DateTime(2011, 8, 15, 14, 23, 44, 123), date(read[0][2]));
 			Assert.Equal("9:5:3.005", read[0][3]);
 		}
+
+		[Fact]
+		public void NCountDateLiteralKeepsTheCountOfItsOwnLookup()
+		{
+			MemoryConnection connection = new MemoryConnection();
+			Func<string, SqlFormulaColumn> literal = sql =>
+				(SqlFormulaColumn)((SqlSelectStatement)SqlParser.Parse("SELECT " + sql + " FROM Orders").GetStatement()).GetColumns().Get(0);
+
+			DateLiteralHandler five = DateLiteralRegistry.FindHandler(literal("LAST_N_DAYS(5)"), connection);
+			DateLiteralHandler three = DateLiteralRegistry.FindHandler(literal("LAST_N_DAYS(3)"), connection);
+			DateLiteralHandler none = DateLiteralRegistry.FindHandler(literal("LAST_N_DAYS()"), connection);
+			Assert.Equal(5, five.DayCount);
+			Assert.Equal(3, three.DayCount);
+			Assert.Equal(0, none.DayCount);
+		}
 	}
 }

@@ -48,9 +48,17 @@ namespace App.Messaging
 		/// <param name="size">The size of the dates to use for the literal.</param>
 		protected internal void SetDayCount(int size)
 		{
-			// Only meaningful for the N-count literals. The value persists on the instance until
-			// the next lookup sets it again.
+			// Only meaningful for the N-count literals.
 			this.DayCount = size;
+		}
+
+		/// <summary>
+		/// Copies the literal, so that a count set on the copy stays with one lookup.
+		/// </summary>
+		/// <returns>A copy of this literal.</returns>
+		protected internal DateLiteralHandler Copy()
+		{
+			return (DateLiteralHandler)this.MemberwiseClone();
 		}
 	}
 }

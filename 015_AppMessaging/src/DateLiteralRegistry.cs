@@ -49,8 +49,7 @@ namespace App.Messaging
 				if (handlers == null)
 				{
 					// LAST_N_* and NEXT_N_* handlers read a count that FindHandler sets per
-					// lookup. The handler instances are shared, so concurrent queries can
-					// overwrite each other's count.
+					// lookup, on a copy of the shared handler.
 					if (StringUtil.EqualsIgnoreCase("All", allowDateLiterals))
 					{
 						handlers = new ItemList<DateLiteralHandler>();
@@ -107,16 +106,17 @@ namespace App.Messaging
 						// keyword matches wins, so list order matters if keywords ever overlap.
 						if (StringUtil.EqualsIgnoreCase(expression.GetColumnName(), exp.Keyword()))
 						{
+							exp = exp.Copy();
 							SqlCollection<SqlExpression> parameters = expression.GetParameters();
-							// Without parameters the handler is returned with whatever DayCount it
-							// last held. With parameters there must be exactly one positive
-							// integer, otherwise an exception is thrown.
+							// Without parameters the copy keeps a DayCount of 0. With parameters
+							// there must be exactly one positive integer, otherwise an exception
+							// is thrown.
 							if (parameters.Size() > 0)
 							{
 								SqlValue sqlValue = ((SqlExpression)parameters.Get(0)).Evaluate();
 								if (parameters.Size() == 1 && sqlValue.GetDataType() == 11 && sqlValue.GetValueAsInt(0) > 0)
 								{
-									// The count is stored on the shared handler and read later by
+									// The count is stored on this lookup's copy and read later by
 									// RangeStart or RangeEnd.
 									exp.SetDayCount(sqlValue.GetValueAsInt(1));
 								}

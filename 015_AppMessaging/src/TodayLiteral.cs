@@ -577,8 +577,8 @@ namespace App.Messaging
 		{
 			// ending sqlexpression
 			DateValue endDate = new DateValue();
-			// Uses the count set by the last FindHandler match; it stays 0 if the literal was
-			// never given a parameter, which gives an empty range starting today.
+			// Uses the count set by the FindHandler match that made this copy; it stays 0 if the
+			// literal was given no parameter, which gives an empty range starting today.
 			endDate.AddDays(DayCount);
 			endDate = new DateValue(endDate.GetYear(), endDate.GetMonth(), endDate.GetDay(), 0, 0, 0);
 			return new SqlValueExpression(SqlValueType.DATETIME, ((ConnectionBase)this.Connection).GetQueryFormatter().FormatValue(endDate));
