@@ -63,6 +63,23 @@ namespace Tests
 			Assert.Null(stream.ReadPacket());
 		}
 
+		// 015's UDP control: a receive that cannot start (Mono has no ReceiveMessageFromAsync, which
+		// CaptureIPPacketInfo asks for) is reported, and the start returns.
+		[Fact]
+		public void ADatagramReceiveThatCannotStartLetsTheStartReturn()
+		{
+			App.Messaging.DatagramSocketControl control = new App.Messaging.DatagramSocketControl(null);
+			control.Config("LocalHost=127.0.0.1");
+			control.Config("CaptureIPPacketInfo=True");
+			System.Exception error = null;
+			Thread start = new Thread(() => { try { control.SetControlActive(true); } catch (System.Exception e) { error = e; } });
+			start.IsBackground = true;
+			start.Start();
+			Assert.True(start.Join(10000));
+			Assert.Null(error);
+			control.SetControlActive(false);
+		}
+
 		private sealed class PlainTls : ISrvTlsHandler
 		{
 			private ITlsDecryptReceiver receiver;

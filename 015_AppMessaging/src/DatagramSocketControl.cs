@@ -1310,6 +1310,7 @@ namespace App.Messaging
                     CodedException ex = new CodedException(e2);
 
                     RaiseError(ex.GetCode(), ex.GetText());
+                    break;
                 }
             }
         }
