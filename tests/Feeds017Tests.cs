@@ -62,6 +62,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AnItemMadeFromItemsHoldsTheirValues()
+		{
+			// CreateItemFrom gives one item with the values of the items passed; a name in more
+			// than one keeps the first item's value.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			DataRow2 first = call.CreateItem();
+			first.SetAttributeValue("name", "alice");
+			first.SetAttributeValue("city", "Osaka");
+			DataRow2 second = call.CreateItem();
+			second.SetAttributeValue("name", "bob");
+			second.SetAttributeValue("zip", "530");
+			DataRow2 item = call.CreateItemFrom(new[] { first, null, second });
+			Assert.Equal("alice", item.GetValue("name"));
+			Assert.Equal("Osaka", item.GetValue("city"));
+			Assert.Equal("530", item.GetValue("zip"));
+		}
+
+		[Fact]
 		public void TheFileServiceAScriptOperationAsksForMovesALocalFile()
 		{
 			// 017's file operations (fileCopy, fileMove) take their file service from the call by the

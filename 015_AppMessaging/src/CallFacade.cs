@@ -418,6 +418,10 @@ namespace App.Messaging
 						list.Add(items[i]);
 					}
 				}
+				for (int i = 0; i < list.Size(); i++)
+				{
+					record.Merge(((MirorelItemView)list.Get(i)).GetData());
+				}
 			}
 			MirorelItemView item = new MirorelItemView(record);
 			item.SetWritable(true);
