@@ -110,6 +110,36 @@ namespace Tests
 			}
 		}
 
+		// The source's indexes, passed up through the connection's logging layer; the settings
+		// that rewrite them (UpperCaseIdentifiers, ReturnSchema) keep each index's name.
+		private sealed class IndexSource : ProxyIDataAccess
+		{
+			public IndexSource() : base(null, null) { }
+
+			public override IndexInfo[] GetIndexes(string catalog, string schema, string table)
+			{
+				return new[] { new IndexInfo("Shop", "Main", "Orders", "IX_Orders_Customer", "Customer", false, false, 3, "A", 1, (PropertyMap)null) };
+			}
+		}
+
+		[Fact]
+		public void IndexesRewrittenByTheSettingsKeepTheirNames()
+		{
+			PooledConnection connection = new PooledConnection(null);
+			connection.SetConnectionProperty("ReturnSchema", "false");
+			IndexInfo index = new ConnectionBase.LoggingDataAccess(new IndexSource(), connection).GetIndexes(null, null, "Orders").Single();
+			Assert.Null(index.GetSchemaName());
+			Assert.Equal("IX_Orders_Customer", index.GetIndexName());
+			Assert.Equal("Customer", index.GetColumnName());
+
+			connection = new PooledConnection(null);
+			connection.SetConnectionProperty("UpperCaseIdentifiers", "true");
+			index = new ConnectionBase.LoggingDataAccess(new IndexSource(), connection).GetIndexes(null, null, "Orders").Single();
+			Assert.Equal("ORDERS", index.GetTableName());
+			Assert.Equal("IX_Orders_Customer", index.GetIndexName());
+			Assert.Equal("CUSTOMER", index.GetColumnName());
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

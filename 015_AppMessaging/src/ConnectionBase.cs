@@ -3300,7 +3300,7 @@ namespace App.Messaging
                 }
                 if (changed)
                 {
-                  indexes[i] = IndexInfo.CreateFrom(index, catalog, schema, table, column, column, index.GetIsUnique(), index.GetIsprimary(),
+                  indexes[i] = IndexInfo.CreateFrom(index, catalog, schema, table, index.GetIndexName(), column, index.GetIsUnique(), index.GetIsprimary(),
                     index.GetType(), index.GetSortOrder(), index.GetOrdinal());
                 }
               }

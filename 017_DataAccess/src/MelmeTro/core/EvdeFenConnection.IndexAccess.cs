@@ -160,9 +160,6 @@ namespace MelmeTro.core
                             aIndexCatalogName = Utilities.ToUpper(aIndexCatalogName as string);
                             aIndexSchemaName = Utilities.ToUpper((String)aIndexSchemaName);
 							aIndexTableName = Utilities.ToUpper(aIndexTableName as string);
-							// The column name goes through ToUpper once and is then passed twice
-							// to CreateFrom, as the unqualified id and as the case-correct column
-							// name, so both always match.
 							aIndexColumnName = Utilities.ToUpper((String)aIndexColumnName);
 							aCaseModified = true;
 						}
@@ -181,7 +178,7 @@ namespace MelmeTro.core
                                 aIndexTableName as String,
 
                                 // unqualified id
-                                (String)aIndexColumnName,
+                                ((IndexInfo)(o)).GetIndexName(),
 
                                 // the unqualified & case correct index column name (schema could be left out)
                                 aIndexColumnName as String,
