@@ -140,6 +140,15 @@ namespace Tests
 			Assert.Equal("CUSTOMER", index.GetColumnName());
 		}
 
+		// A base location that names the db.rsc file resolves a relative name in its folder.
+		[Fact]
+		public void AResourcePathBesideTheDbFileHasOneSeparator()
+		{
+			Assert.Equal("x/q", DataAccessBase.CombinePath("x/db.rsc", "q"));
+			Assert.Equal("x/q", DataAccessBase.CombinePath("x/", "q"));
+			Assert.Equal("x/q", DataAccessBase.CombinePath("x", "q"));
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

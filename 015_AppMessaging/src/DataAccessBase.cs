@@ -808,13 +808,13 @@ namespace App.Messaging
         {
             // Trailing "/" and "db.rsc" are stripped from the base. For example, "x/db.rsc" plus
             // "q" gives "x/q".
-            if (g.EndsWith("/"))
-            {
-                g = StringHelper.Substring(g, 0, g.Length - 1);
-            }
             if (g.EndsWith("db.rsc"))
             {
                 g = StringHelper.Substring(g, 0, g.Length - "db.rsc".Length);
+            }
+            if (g.EndsWith("/"))
+            {
+                g = StringHelper.Substring(g, 0, g.Length - 1);
             }
             // A name that starts with "/" is appended to the base without a separator.
             if (n.StartsWith("/"))
