@@ -185,6 +185,23 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void TheAtomWriterWritesAnRssItemAsAWellFormedEntry()
+		{
+			// An RSS item written as Atom: the feed binds the dc prefix.
+			MemoryStreamBuffer output = new MemoryStreamBuffer();
+			AtomFeedWriter writer = new AtomFeedWriter();
+			writer.Output = output;
+			DataRecord item = new DataRecord();
+			item.Set("rss:title", "Episode 1");
+			item.Set("rss:link", "http://example.org/1");
+			writer.Handle(null, item);
+			writer.Begin(null);
+			System.Xml.XmlDocument feed = new System.Xml.XmlDocument();
+			feed.LoadXml(System.Text.Encoding.UTF8.GetString(output.GetBytes()));
+			Assert.Equal("http://purl.org/dc/elements/1.1/", feed.DocumentElement.GetNamespaceOfPrefix("dc"));
+		}
+
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
 		private static System.Net.HttpListener StartServer(string folder, out string url)
 		{

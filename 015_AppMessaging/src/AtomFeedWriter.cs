@@ -35,7 +35,7 @@ namespace App.Messaging
 			buffer.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
 			buffer.Append("<feed xmlns=\"http://www.w3.org/2005/Atom\" ");
 			buffer.Append("xmlns:mirorel=\"http://www.melmetro.com/ns?MirorelOps/v2/\" ");
-			buffer.Append("xmlns:=\"http://purl.org/dc/elements/1.1/\" ");
+			buffer.Append("xmlns:dc=\"http://purl.org/dc/elements/1.1/\" ");
 			prefixes.Put("mirorel", "xmlns:mirorel=\"http://www.melmetro.com/ns?MirorelOps/v2/\"");
 			buffer.Append("xmlns:x=\"http://www.melmetro.com/ns?MirorelOps/v2/anonymous/\" ");
 			prefixes.Put("x", "xmlns:x=\"http://www.melmetro.com/ns?MirorelOps/v2/anonymous/\"");
