@@ -188,18 +188,26 @@ namespace Tests
 		[Fact]
 		public void TheAtomWriterWritesAnRssItemAsAWellFormedEntry()
 		{
-			// An RSS item written as Atom: the feed binds the dc prefix.
+			// An RSS item written as Atom: the feed binds the dc prefix, and the enclosure becomes a
+			// link of its own.
 			MemoryStreamBuffer output = new MemoryStreamBuffer();
 			AtomFeedWriter writer = new AtomFeedWriter();
 			writer.Output = output;
 			DataRecord item = new DataRecord();
 			item.Set("rss:title", "Episode 1");
 			item.Set("rss:link", "http://example.org/1");
+			item.Set("rss:enclosure@url", "http://example.org/1.mp3");
+			item.Set("rss:enclosure@length", "1234");
 			writer.Handle(null, item);
 			writer.Begin(null);
 			System.Xml.XmlDocument feed = new System.Xml.XmlDocument();
 			feed.LoadXml(System.Text.Encoding.UTF8.GetString(output.GetBytes()));
 			Assert.Equal("http://purl.org/dc/elements/1.1/", feed.DocumentElement.GetNamespaceOfPrefix("dc"));
+			System.Xml.XmlNamespaceManager names = new System.Xml.XmlNamespaceManager(feed.NameTable);
+			names.AddNamespace("a", "http://www.w3.org/2005/Atom");
+			System.Xml.XmlElement enclosure = (System.Xml.XmlElement)feed.SelectSingleNode("//a:entry/a:link[@rel='enclosure']", names);
+			Assert.NotNull(enclosure);
+			Assert.Equal("http://example.org/1.mp3", enclosure.GetAttribute("href"));
 		}
 
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>

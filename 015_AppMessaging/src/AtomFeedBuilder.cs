@@ -72,7 +72,7 @@ namespace App.Messaging
 							this.atomValues.AppendAttr("atom:link@href", value);
 							this.atomValues.AppendAttr("atom:link@rel", "alternate");
 						}
-						values = this.properties.GetAttrValues("enclosure@url", false);
+						values = this.properties.GetAttrValues("rss:enclosure@url", false);
 						if (values != null)
 						{
 							for (int l = 0; l < values.Size(); l++)
