@@ -189,7 +189,7 @@ namespace Tests
 		public void TheAtomWriterWritesAnRssItemAsAWellFormedEntry()
 		{
 			// An RSS item written as Atom: the feed binds the dc prefix, and the enclosure becomes a
-			// link of its own.
+			// link of its own carrying the enclosure's length.
 			MemoryStreamBuffer output = new MemoryStreamBuffer();
 			AtomFeedWriter writer = new AtomFeedWriter();
 			writer.Output = output;
@@ -208,6 +208,8 @@ namespace Tests
 			System.Xml.XmlElement enclosure = (System.Xml.XmlElement)feed.SelectSingleNode("//a:entry/a:link[@rel='enclosure']", names);
 			Assert.NotNull(enclosure);
 			Assert.Equal("http://example.org/1.mp3", enclosure.GetAttribute("href"));
+			Assert.Equal("1234", enclosure.GetAttribute("length"));
+			Assert.Equal("", ((System.Xml.XmlElement)feed.SelectSingleNode("//a:entry/a:link[@rel='alternate']", names)).GetAttribute("length"));
 		}
 
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>

@@ -81,7 +81,7 @@ namespace App.Messaging
 								this.atomValues.AppendAttr("atom:link@href", url);
 								this.atomValues.AppendAttr("atom:link@rel", "enclosure");
 								string length = this.properties.GetValueAt("rss:enclosure@length", l + 1);
-								this.atomValues.WriteAttr("atom:link@length#" + (l + 1), length);
+								this.atomValues.WriteAttr("atom:link@length#" + this.atomValues.CountAttr("atom:link@href", false), length);
 							}
 						}
 					}
