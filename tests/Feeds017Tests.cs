@@ -188,8 +188,8 @@ namespace Tests
 		[Fact]
 		public void TheAtomWriterWritesAnRssItemAsAWellFormedEntry()
 		{
-			// An RSS item written as Atom: the feed binds the dc prefix, and the enclosure becomes a
-			// link of its own carrying the enclosure's length.
+			// An RSS item written as Atom: the feed binds the dc prefix, the enclosure becomes a link
+			// of its own carrying the enclosure's length, and a short plain name is kept as x:name.
 			MemoryStreamBuffer output = new MemoryStreamBuffer();
 			AtomFeedWriter writer = new AtomFeedWriter();
 			writer.Output = output;
@@ -198,6 +198,7 @@ namespace Tests
 			item.Set("rss:link", "http://example.org/1");
 			item.Set("rss:enclosure@url", "http://example.org/1.mp3");
 			item.Set("rss:enclosure@length", "1234");
+			item.Set("name", "Ann");
 			writer.Handle(null, item);
 			writer.Begin(null);
 			System.Xml.XmlDocument feed = new System.Xml.XmlDocument();
@@ -210,6 +211,7 @@ namespace Tests
 			Assert.Equal("http://example.org/1.mp3", enclosure.GetAttribute("href"));
 			Assert.Equal("1234", enclosure.GetAttribute("length"));
 			Assert.Equal("", ((System.Xml.XmlElement)feed.SelectSingleNode("//a:entry/a:link[@rel='alternate']", names)).GetAttribute("length"));
+			Assert.Equal("Ann", feed.SelectSingleNode("//a:entry/*[local-name()='name']", names).InnerText);
 		}
 
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>

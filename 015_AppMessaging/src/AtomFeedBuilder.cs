@@ -278,7 +278,7 @@ namespace App.Messaging
 			if (this.outputAtom)
 			{
 				this.MapRssToAtom();
-				ObjectList3 atomNames = this.atomValues.ListAttrs(null, false);
+				ObjectList3 atomNames = this.atomValues.ListAttrs("atom:*", false);
 				for (int i = 0; i < atomNames.Size(); i++)
 				{
 					string tag = ((string)atomNames.Get(i)).Substring("atom:".Length);
