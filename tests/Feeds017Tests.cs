@@ -214,6 +214,24 @@ namespace Tests
 			Assert.Equal("Ann", feed.SelectSingleNode("//a:entry/*[local-name()='name']", names).InnerText);
 		}
 
+		[Fact]
+		public void TheConsoleTableShowsARowWhoseNamesAreNoColumnNames()
+		{
+			// In the table layout, a row whose names none parse as a column name still shows its
+			// values, under the names as given.
+			MemoryStreamBuffer output = new MemoryStreamBuffer();
+			RequestContext context = new RequestContext(new ServiceHost(null, "test"), null, output, null);
+			context.responseState.TableLayout = true;
+			ConsoleWriter writer = new ConsoleWriter();
+			writer.End(context);
+			DataRecord item = new DataRecord();
+			item.Set("#", "17");
+			writer.Handle(context, item);
+			string[] lines = System.Text.Encoding.UTF8.GetString(output.GetBytes()).Split('\n');
+			Assert.Equal("#", lines[0].Trim());
+			Assert.Equal("17", lines[1].Trim());
+		}
+
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
 		private static System.Net.HttpListener StartServer(string folder, out string url)
 		{

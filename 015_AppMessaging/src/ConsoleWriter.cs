@@ -58,7 +58,7 @@ namespace App.Messaging
 							string text3 = array[l];
 							ConnectionOptions option2 = MirorelHelpers.ParseMirorelName(text3);
 							this.columnKeys.Add(text3);
-							this.headerText += this.PadColumn(option2.Scheme);
+							this.headerText += this.PadColumn(option2 != null ? option2.Scheme : text3);
 							this.rowText += this.PadColumn(this.JoinValues(record.GetAttrValues(text3, true)));
 							this.columnCount++;
 						}
