@@ -36,10 +36,10 @@ internal sealed class CompressedDataStream:ByteStream
     }
     public override int ReadByte()
     {
-        if(position>=length)
+        while(position>=length)
         {
             this.Fill();
-            if(length<=0)
+            if(length<0)
                 return -1;
         }
         return buffer[position++];
