@@ -236,6 +236,10 @@ namespace App.Messaging
 			{
 				throw new  MailException(290, "This field cannot be set if a certificate is already loaded.");
 			}
+			if ( store == null)
+			{
+				this.OpenStore();
+			}
 			this.encodedCertificate = StringUtilities.CloneBytes(value);
 			this.certificate = store.FindIdentityByHash(this.subject, value);
 			loaded =  (true);
@@ -245,6 +249,10 @@ namespace App.Messaging
 			if (loaded)
 			{
 				throw new  MailException(290, "This field cannot be set if a certificate is already loaded.");
+			}
+			if ( store == null)
+			{
+				this.OpenStore();
 			}
 			this.encodedCertificate = StringUtilities.CopyRange(value, offset, length);
 			this.certificate = store.FindIdentityByHash(this.subject, this.encodedCertificate);
