@@ -480,7 +480,7 @@ namespace App.Messaging
 				}
 				else if (certificate.GetKeyType() == 2)
 				{
-					blob.bk("");
+					blob.bk("ssh-dss");
 					IRecordSource dsaKey = (IRecordSource)certificate.GetPublicKey();
 					blob.bH(dsaKey.RUC().RUR().Rw());
 					blob.bH(dsaKey.RUC().RUD().Rw());
@@ -505,7 +505,7 @@ namespace App.Messaging
 					}
 					else if (certificate.GetKeyType() == 2)
 					{
-						text = "ssh-dsa ";
+						text = "ssh-dss ";
 					}
 					text += StringUtilities.ToText(StringUtilities.EncodeBase64Lines(blob.y())).Replace("\r\n", "");
 					if (comment.Length > 0)
