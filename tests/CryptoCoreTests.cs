@@ -209,5 +209,42 @@ namespace Tests
 			Assert.Equal(2, reader.GetTag());
 			Assert.False(ByteBuffer4.IsWellFormed(Hex("3006020101")));
 		}
+
+		// A certificate chosen by a segment of a byte array is found by that segment alone.
+		[Fact]
+		public void CertificateHolderFindsTheCertificateOfTheGivenSegment()
+		{
+			string first = "-----BEGIN CERTIFICATE-----\n" +
+				"MIIBfTCCASOgAwIBAgIUc8FP+ym9RPAG4XbRyekyr3U9PRIwCgYIKoZIzj0EAwIw\n" +
+				"EzERMA8GA1UEAwwISG9sZGVyIEEwIBcNMjYxMjIwMjA1MDI0WhgPMjEyNjExMjYy\n" +
+				"MDUwMjRaMBMxETAPBgNVBAMMCEhvbGRlciBBMFkwEwYHKoZIzj0CAQYIKoZIzj0D\n" +
+				"AQcDQgAExG0kKiSnZW2HlZDfGDsl5WMdnAkaM1RloRLy4ensHOMYe4S4q170/D7R\n" +
+				"kGJ34S0gDbYXlDDogz2NpC6jgJk3uqNTMFEwHQYDVR0OBBYEFCXGLCNwxKU7G9Rq\n" +
+				"2kiHSjqfqWyrMB8GA1UdIwQYMBaAFCXGLCNwxKU7G9Rq2kiHSjqfqWyrMA8GA1Ud\n" +
+				"EwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSAAwRQIgCGsdXVd+W0JSLa3F36iJCBEi\n" +
+				"m3c39W41qfkrNMq2mE8CIQCOPeOJVvlMZeKEvj+oZsvVKnXzn+xM2ifs+77zs5k1\n" +
+				"mQ==\n" +
+				"-----END CERTIFICATE-----\n";
+			string second = "-----BEGIN CERTIFICATE-----\n" +
+				"MIIBfTCCASOgAwIBAgIUFWjgpsno6amtuUir8GyREIbZv64wCgYIKoZIzj0EAwIw\n" +
+				"EzERMA8GA1UEAwwISG9sZGVyIEIwIBcNMjYxMjIwMjA1MDI0WhgPMjEyNjExMjYy\n" +
+				"MDUwMjRaMBMxETAPBgNVBAMMCEhvbGRlciBCMFkwEwYHKoZIzj0CAQYIKoZIzj0D\n" +
+				"AQcDQgAE1eq0Gch8xP3uMlbRUq/cfNxm4n8M+CdLa0wk9EAoHkuQGRGkBAtlvmvd\n" +
+				"FqrcSnVobbiYY0/MJut7NGLLeO1uxaNTMFEwHQYDVR0OBBYEFELRfpcAHdrAdHoq\n" +
+				"/gdYwQWkgdt6MB8GA1UdIwQYMBaAFELRfpcAHdrAdHoq/gdYwQWkgdt6MA8GA1Ud\n" +
+				"EwEB/wQFMAMBAf8wCgYIKoZIzj0EAwIDSAAwRQIhANjCy0tZZ95lZJrGW3tNC5Lk\n" +
+				"7NhHzG3htJ1K7lHanZmBAiBJE3hXt6vOV61fGMbJoEupMPHV/louLLG8Dl7tbdHP\n" +
+				"ng==\n" +
+				"-----END CERTIFICATE-----\n";
+			byte[] der = Convert.FromBase64String(second.Replace("-----BEGIN CERTIFICATE-----", "").Replace("-----END CERTIFICATE-----", "").Replace("\n", ""));
+			byte[] padded = new byte[der.Length + 8];
+			Array.Copy(der, 0, padded, 4, der.Length);
+			App.Messaging.CertificateHolder holder = new App.Messaging.CertificateHolder();
+			holder.SetStoreType(9);
+			holder.SetStoreBytes(System.Text.Encoding.ASCII.GetBytes(first + second));
+			holder.SetPassword("");
+			holder.SetPrivateKeySegment(padded, 4, der.Length);
+			Assert.Equal(der, holder.GetRawCertBytes());
+		}
 	}
 }

@@ -325,7 +325,7 @@ namespace App.Messaging {
         public void SetPrivateKeySegment(byte[] pkeyPass, int offset, int length) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
             privateKeyData = StringUtil2.CopyRange(pkeyPass, offset, length);
-            entry = store.GetCertificateInfo(subject, pkeyPass);
+            entry = store.GetCertificateInfo(subject, privateKeyData);
             loaded = true;
         }
 
