@@ -210,7 +210,7 @@ namespace Tests
 			Assert.False(ByteBuffer4.IsWellFormed(Hex("3006020101")));
 		}
 
-		// A certificate chosen by a segment of a byte array is found by that segment alone.
+		// A certificate chosen by a segment of a byte array is found by that segment alone ...
 		[Fact]
 		public void CertificateHolderFindsTheCertificateOfTheGivenSegment()
 		{
@@ -244,6 +244,12 @@ namespace Tests
 			holder.SetStoreBytes(System.Text.Encoding.ASCII.GetBytes(first + second));
 			holder.SetPassword("");
 			holder.SetPrivateKeySegment(padded, 4, der.Length);
+			Assert.Equal(der, holder.GetRawCertBytes());
+			// ... and by the whole array, also when no password was set to open the store first.
+			holder = new App.Messaging.CertificateHolder();
+			holder.SetStoreType(9);
+			holder.SetStoreBytes(System.Text.Encoding.ASCII.GetBytes(first + second));
+			holder.SetPrivateKey(der);
 			Assert.Equal(der, holder.GetRawCertBytes());
 		}
 	}

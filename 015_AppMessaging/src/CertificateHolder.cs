@@ -317,6 +317,7 @@ namespace App.Messaging {
 
         public void SetPrivateKey(byte[] pkeyPass) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
+            if (store == null) createStore();
             privateKeyData = StringUtil2.CloneBytes(pkeyPass);
             entry = store.GetCertificateInfo(subject, pkeyPass);
             loaded = true;
@@ -324,6 +325,7 @@ namespace App.Messaging {
 
         public void SetPrivateKeySegment(byte[] pkeyPass, int offset, int length) {
             if (loaded) throw new CodedException(290, "This field cannot be set if a certificate is already loaded.");
+            if (store == null) createStore();
             privateKeyData = StringUtil2.CopyRange(pkeyPass, offset, length);
             entry = store.GetCertificateInfo(subject, privateKeyData);
             loaded = true;
