@@ -252,5 +252,39 @@ namespace Tests
 			holder.SetPrivateKey(der);
 			Assert.Equal(der, holder.GetRawCertBytes());
 		}
+
+		// A DSA key is written and fingerprinted as an SSH key named ssh-dss.
+		[Fact]
+		public void DsaCertificateGivesTheSshDssKeyAndFingerprint()
+		{
+			string pem = "-----BEGIN CERTIFICATE-----\n" +
+				"MIIC1DCCAoKgAwIBAgIUah8ADujak45uD3vuV3ZiOD7SpCcwCwYJYIZIAWUDBAMC\n" +
+				"MA4xDDAKBgNVBAMMA0RzYTAgFw0yNjEyMjAyMDU1NDZaGA8yMTI2MTEyNjIwNTU0\n" +
+				"NlowDjEMMAoGA1UEAwwDRHNhMIIBvzCCATQGByqGSM44BAEwggEnAoGBALyhuNzD\n" +
+				"O/w5OyrqKV0xdifiCbgG+8w01kObTXSQROf5Bd2W4oNvM9GgvLnVZV8L+Ssrpt7r\n" +
+				"23PhiRMojQPogH4yqedrWlKPaUFf9Aqe4sjHwkKeieC14QLCh0n3pi0PkBFh+m2b\n" +
+				"va9SfwlCCjVOEdPIN0ZUXQxy5UU1uXBuEPD9Ah0A5nKPp1o6I6jB9AQabQn7GZec\n" +
+				"lrTDZmD7LZnVRwKBgQCX99s5Y3xRx1Njfywcz8GoIUkooRkCEBRbSBBv4akwVJoJ\n" +
+				"eb0UeZz+ZzfhODesAf7fV9djCoEi+7BYaaxoDs3U0sfmB1WugsG9llx+/oV7nzxc\n" +
+				"Fw2wdvUIsz2F61kkckvsHv2+J6/lUJKhv/IG77UaOrdnpCB9Y8ZB+KUX0K559gOB\n" +
+				"hAACgYBoT7kEDBVo6umppZt9pDCIKGFfGXhVqiWiOTNrnry9olu0KB54vxQYhwhd\n" +
+				"j5uMJ7UD/vgRUGwlJaPMN70QJPrOa/cKpr1hu3wilYv05Ozra6FEbHgT8rNH8oZl\n" +
+				"ZgbkDXil4N8fsJ/+yeSZ+hzR1goIv49aqrR2HSdOBF6KQ778SaNTMFEwHQYDVR0O\n" +
+				"BBYEFDL1H3YwkJ3zjlywp9QBAOgUdWOCMB8GA1UdIwQYMBaAFDL1H3YwkJ3zjlyw\n" +
+				"p9QBAOgUdWOCMA8GA1UdEwEB/wQFMAMBAf8wCwYJYIZIAWUDBAMCAz8AMDwCHFgX\n" +
+				"SUEiHtunUEv2ogW3JGoBNrsXneY2JtdErlQCHAKtqeII5esO5bNKSCJdehAAOtXm\n" +
+				"xt4gIv7A5RY=\n" +
+				"-----END CERTIFICATE-----\n";
+			App.Messaging.CertificateHolder holder = new App.Messaging.CertificateHolder(System.Text.Encoding.ASCII.GetBytes(pem));
+			App.Messaging.CertificateProvider provider = new App.Messaging.CertificateProvider(null, new object());
+			provider.GetConfigSetting(new App.Messaging.ConfigRequest("CertificateOutputFormat=OPENSSHPUBLICKEY"));
+			provider.SetCertificate(holder);
+			provider.ExportCertificate("");
+			string line = provider.GetConfigSetting(new App.Messaging.ConfigRequest("SavedCert"));
+			Assert.StartsWith("ssh-dss AAAAB3NzaC1kc3MAAA", line);
+			byte[] blob = Convert.FromBase64String(line.Substring("ssh-dss ".Length));
+			byte[] md5 = System.Security.Cryptography.MD5.Create().ComputeHash(blob);
+			Assert.Equal(BitConverter.ToString(md5).Replace("-", ":"), holder.GetMd5Fingerprint());
+		}
 	}
 }

@@ -951,7 +951,7 @@ namespace App.Messaging
 						var dsaKey = (IRecordSource)(object)publicKey;
 						if (dsaKey != null)
 						{
-							buffer.WriteString("");
+							buffer.WriteString("ssh-dss");
 							buffer.WriteBytes(dsaKey.GetParameters().GetP().ToByteArray());
 							buffer.WriteBytes(dsaKey.GetParameters().GetQ().ToByteArray());
 							buffer.WriteBytes(dsaKey.GetParameters().GetG().ToByteArray());

@@ -877,7 +877,7 @@ namespace App.Messaging {
                     else if (this.GetKeyType() == 2) {
                         DsaKey2 dsapk = (DsaKey2)privk;
                         if (dsapk != null) {
-                            blob.WriteString("");
+                            blob.WriteString("ssh-dss");
                             blob.WriteBlock(dsapk.GetParameters().GetP().ToUnsignedByteArray());
                             blob.WriteBlock(dsapk.GetParameters().GetQ().ToUnsignedByteArray());
                             blob.WriteBlock(dsapk.GetParameters().GetG().ToUnsignedByteArray());

@@ -609,7 +609,7 @@ namespace App.Messaging
 					{
 						if (certificate.GetKeyType() == 2)
 						{
-							packet.WriteString("");
+							packet.WriteString("ssh-dss");
 							DsaKey2 dsaKey = (DsaKey2) certificate.GetAsymmetricKey();
 							packet.WriteBlock(dsaKey.GetParameters().GetP().ToUnsignedByteArray());
 							packet.WriteBlock(dsaKey.GetParameters().GetQ().ToUnsignedByteArray());

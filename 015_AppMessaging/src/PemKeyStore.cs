@@ -611,14 +611,14 @@ namespace App.Messaging {
 					privatePart.WriteBlock(rsa.Prime2.ToUnsignedByteArray());
 				}
 				else if (keyType == 2) {
-					publicPart.WriteString("");
+					publicPart.WriteString("ssh-dss");
 					DsaKeyParameters dsa = (DsaKeyParameters)((object)key);
 					publicPart.WriteBlock(dsa.PrimeP.ToUnsignedByteArray());
 					publicPart.WriteBlock(dsa.PrimeQ.ToUnsignedByteArray());
 					publicPart.WriteBlock(dsa.GeneratorG.ToUnsignedByteArray());
 					publicPart.WriteBlock(dsa.PublicValue.ToUnsignedByteArray());
 					output.WriteBlock(publicPart.ToArray());
-					privatePart.WriteString("");
+					privatePart.WriteString("ssh-dss");
 					privatePart.WriteBlock(dsa.PrimeP.ToUnsignedByteArray());
 					privatePart.WriteBlock(dsa.PrimeQ.ToUnsignedByteArray());
 					privatePart.WriteBlock(dsa.GeneratorG.ToUnsignedByteArray());
