@@ -169,5 +169,30 @@ namespace Tests
 			Assert.Equal("LONGTEXT", session.GetSqlType(true, "string", 300));
 			Assert.Equal("VARCHAR(100)", session.GetSqlType(true, "string", 100));
 		}
+
+		// Cache column names that meet once their vowels are dropped are told apart by a trailing digit.
+		[Fact]
+		public void CacheColumnNamesThatMeetWithoutVowelsGetADigit()
+		{
+			var options = new App.Messaging.ConnectionOptions2();
+			options.ColumnNameIncludeVowels = false;
+			options.ColumnNameMaxSize = 30;
+			var tables = new App.Messaging.KeyValueMap<string, App.Messaging.ColumnInfoCollection>();
+			tables.Put("members", new App.Messaging.ColumnInfoCollection(new EvdeFen.Sql.ColumnInfo[] { CacheColumn(0, "Name"), CacheColumn(1, "Nm") }));
+			EvdeFen.Sql.SqlParser parser = EvdeFen.Sql.SqlParser.Parse("SELECT Name, Nm FROM members");
+			new App.Messaging.CacheSchemaRewriter(tables, parser.GetStatement(), false, null, options, false).Modify(parser);
+			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
+		}
+
+		private static EvdeFen.Sql.ColumnInfo CacheColumn(int ordinal, string name)
+		{
+			return new EvdeFen.Sql.MetaInfo(ordinal, "", "", "members", "members", name, name, 16, 0, 100, 0, 0, false, false, false, true, false, false, false, null, null, null);
+		}
+
+		private static string[] CacheColumnNames(EvdeFen.Sql.SqlParser parser)
+		{
+			EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns = parser.GetStatement().GetColumns();
+			return Enumerable.Range(0, columns.Size()).Select(i => columns.Get(i).GetColumnName()).ToArray();
+		}
 	}
 }

@@ -283,7 +283,7 @@ namespace App.Messaging {
 			if (maxColumnSize != -1 && newColumnName.Length > maxColumnSize - 1) {
 				newColumnName = newColumnName.Substring(0, maxColumnSize - 1);
 			}
-			int length = maxColumnSize - 1;
+			int length = newColumnName.Length;
 			while (IsConflict(conflictedColumns, newColumnName)) {
 				if (length <= 0) {
 					throw ErrorFactory2.Create("CacheSqlModified", "The column [{0}] could not be trimmed to the max column size without conflicting with other columns", new object[] { originalColumnName });
