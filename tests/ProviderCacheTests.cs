@@ -182,6 +182,17 @@ namespace Tests
 			EvdeFen.Sql.SqlParser parser = EvdeFen.Sql.SqlParser.Parse("SELECT Name, Nm FROM members");
 			new App.Messaging.CacheSchemaRewriter(tables, parser.GetStatement(), false, null, options, false).Modify(parser);
 			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
+			// With no maximum size set, the cache rewrite and the normalizer tell them apart as well.
+			options.ColumnNameMaxSize = -1;
+			parser = EvdeFen.Sql.SqlParser.Parse("SELECT Name, Nm FROM members");
+			new App.Messaging.CacheSchemaRewriter(tables, parser.GetStatement(), false, null, options, false).Modify(parser);
+			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
+			parser = EvdeFen.Sql.SqlParser.Parse("SELECT Name, Nm FROM members");
+			var normalizer = new App.Messaging.ColumnNameNormalizer();
+			normalizer.SetMaxLength(-1);
+			normalizer.SetStripVowels(true);
+			normalizer.Modify(parser);
+			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
 		}
 
 		private static EvdeFen.Sql.ColumnInfo CacheColumn(int ordinal, string name)

@@ -291,7 +291,7 @@ namespace App.Messaging {
 				length--;
 				newColumnName = newColumnName.Substring(0, length);
 				int num = 0;
-				while (maxColumnSize - 1 - length >= ("" + num).Length) {
+				while (maxColumnSize == -1 || maxColumnSize - 1 - length >= ("" + num).Length) {
 					if (!IsConflict(conflictedColumns, newColumnName + num)) {
 						newColumnName = newColumnName + num;
 						break;

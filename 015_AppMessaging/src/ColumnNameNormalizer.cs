@@ -208,7 +208,7 @@ namespace App.Messaging {
 			int length = maxColumnSize - tempColumnName.Length;
 			int num = 0;
 			while (true) {
-				if (("" + num).Length > length) {
+				if (maxColumnSize > 0 && ("" + num).Length > length) {
 					return ResolveConflict(conflictedColumnList, table, tempColumnName, maxColumnSize);
 				}
 
