@@ -175,6 +175,20 @@ namespace Tests
 			Assert.NotEmpty(rows.Queries);
 		}
 
+		// The metadata cache layer hands the query's rows up from the data access below it.
+		[Fact]
+		public void CachingLayerReturnsTheRowsOfTheLayerBelow()
+		{
+			MemoryDataAccess rows;
+			CreateEngine(out rows);
+			IDataAccess caching = new CachingDataAccess(new MemoryConnection(), rows);
+
+			IResultSet result = caching.ExecuteQuery(new SQLQuery(SqlParser.Parse("SELECT * FROM Orders"), 1), null, 0);
+
+			Assert.NotNull(result);
+			Assert.Equal(5, Read(result).Count);
+		}
+
 		[Fact]
 		public void UnknownFunctionIsReported()
 		{

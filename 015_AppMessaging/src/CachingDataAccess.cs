@@ -628,14 +628,14 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Queries are passed through for their side effects only; this layer always returns null
-		/// rather than the next layer's result set.
+		/// Queries are passed through to the next layer and its result set is returned; without a
+		/// next layer the result is null.
 		/// </summary>
 		public EvdeFen.Sql.IResultSet PrepareQuery(EvdeFen.Sql.SQLQuery query)
 		{
 			if (this.next != null)
 			{
-				this.next.PrepareQuery(query);
+				return this.next.PrepareQuery(query);
 			}
 			return null;
 		}
@@ -644,7 +644,7 @@ namespace App.Messaging
 		{
 			if (this.next != null)
 			{
-				this.next.ExecuteQuery(query, parameters, maxRows);
+				return this.next.ExecuteQuery(query, parameters, maxRows);
 			}
 			return null;
 		}
