@@ -86,6 +86,27 @@ namespace Tests
 			Assert.Equal("Hanako <b>", rows[1].GetValue("member_name"));
 		}
 
+		// A snapshot of the metadata cache keeps what it held when taken, whatever the cache is given or
+		// loses afterwards, and the other way round.
+		[Fact]
+		public void MetadataCacheSnapshotStandsApart()
+		{
+			SchemaCache cache = new SchemaCache("shop", "main", 300);
+			cache.AddCatalogs(new[] { "shop" });
+			cache.StoreSchemas("shop", new[] { new SchemaInfo("shop", "main", (PropertyMap)null) });
+			cache.SetStateFor(CachingDataAccess.MetadataKind.Schemas, "shop", null, CachingDataAccess.CacheState.Complete);
+			cache.StoreTables("shop", "main", new[] { new TableInfo("shop", "main", "Members", "TABLE", null, null, false, null) });
+			cache.SetStateFor(CachingDataAccess.MetadataKind.Views, "shop", "main", CachingDataAccess.CacheState.Complete);
+			SchemaCache snapshot = cache.Snapshot();
+
+			cache.StoreTables("shop", "main", new[] { new TableInfo("shop", "main", "Orders", "VIEW", null, null, false, null) });
+			snapshot.StoreSchemas("shop", new[] { new SchemaInfo("shop", "other", (PropertyMap)null) });
+			Assert.Equal(new[] { "Members" }, snapshot.GetTables(null, null, null).Select(t => t.GetTableName()).ToArray());
+			Assert.Equal(new[] { "main" }, cache.GetSchemas("shop").Select(s => s.GetSchemaName()).ToArray());
+			cache.Invalidate(CachingDataAccess.MetadataKind.Schemas, "shop", null, null);
+			Assert.Equal(new[] { "main", "other" }, snapshot.GetSchemas("shop").Select(s => s.GetSchemaName()).ToArray());
+		}
+
 		// The public provider class answers GetSchema's Tables and Columns from the same scripts once
 		// opened; no shop call is made (the base URL points at a closed port).
 		[Fact]

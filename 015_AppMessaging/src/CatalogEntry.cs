@@ -307,8 +307,14 @@ namespace App.Messaging
 
 			sz.State = State;
 
-			// Shallow copy: SchemaEntry objects remain shared.
-			sz.m_haschSchemaData = (KeyValueMap<string, SchemaEntry>)m_haschSchemaData.Clone();
+			// Each SchemaEntry is copied, so the copies do not share their maps.
+			IReadable ie = m_haschSchemaData.GetKeys();
+
+			while (ie.HasValue())
+			{
+				string strKeySchema = (string)ie.GetValueObject();
+				sz.m_haschSchemaData.Put(strKeySchema, m_haschSchemaData.Get(strKeySchema).Copy());
+			}
 
 			return sz;
 		}

@@ -319,9 +319,14 @@ namespace App.Messaging
 
 			sz.m_fileSavedTime = this.m_fileSavedTime;
 
-			// Shallow: the map is new, but the CatalogEntry objects are shared with the source, so
-			// state changes on an entry show in both copies.
-			sz.m_hashDBProperty = (KeyValueMap<string, CatalogEntry>)m_hashDBProperty.Clone();
+			// Each CatalogEntry is copied, so state changes on an entry show in one copy only.
+			IReadable ie = m_hashDBProperty.GetKeys();
+
+			while (ie.HasValue())
+			{
+				string strKeyCatalog = (string)ie.GetValueObject();
+				sz.m_hashDBProperty.Put(strKeyCatalog, m_hashDBProperty.Get(strKeyCatalog).Copy());
+			}
 
 			return sz;
 		}
