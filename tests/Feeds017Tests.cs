@@ -103,6 +103,44 @@ namespace Tests
 			}
 		}
 
+		// A script's file cache that is still within its duration, or newer than its dependency, is not
+		// captured again: its age is the cache file's time, not its size.
+		[Fact]
+		public void AFreshFileCacheOfAScriptIsNotCapturedAgain()
+		{
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			RequestContext context = call.GetContext();
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cachetag-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				string script = System.IO.Path.Combine(folder, "feed.rst");
+				string cache = System.IO.Path.Combine(folder, "feed.cache");
+				string dependency = System.IO.Path.Combine(folder, "data.xml");
+				System.IO.File.WriteAllText(script, "<rsb:script/>");
+				System.IO.File.WriteAllText(dependency, "<rows><row>one</row><row>two</row></rows>");
+				System.IO.File.WriteAllText(cache, "<rss/>");
+				System.IO.File.SetLastWriteTimeUtc(script, DateTime.UtcNow.AddHours(-2));
+				System.IO.File.SetLastWriteTimeUtc(dependency, DateTime.UtcNow.AddHours(-1));
+				ByteStream2 output = new ByteStream2(new System.IO.MemoryStream());
+
+				context.SetOutputStream(output);
+				new CacheTag(60, cache, null, "default", null, 0, null, null, script).Append(context);
+				Assert.Same(output, context.GetOutputStream());
+				new CacheTag(-1, cache, null, "default", dependency, 0, null, null, script).Append(context);
+				Assert.Same(output, context.GetOutputStream());
+				// A dependency changed after the cache was written makes it stale: the output is captured anew.
+				System.IO.File.SetLastWriteTimeUtc(dependency, DateTime.UtcNow.AddHours(1));
+				new CacheTag(-1, cache, null, "default", dependency, 0, null, null, script).Append(context);
+				Assert.IsType<CacheTeeStream>(context.GetOutputStream());
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
+
 		[Fact]
 		public void TheFileServiceAScriptOperationAsksForWritesAnHttpFile()
 		{

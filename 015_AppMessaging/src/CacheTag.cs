@@ -153,7 +153,8 @@ namespace App.Messaging
 				// as missing.
 				if (!forceUpdate) {
 					try {
-						lastModified = fileService.GetFileSize (cacheFile);
+						fileService.GetFileSize (cacheFile);
+						lastModified = new CommandDetector (cacheFile).GetLastModified ();
 						exists = true;
 					} catch (Exception) {
 						// ignored
@@ -219,7 +220,7 @@ namespace App.Messaging
 			long result = latest;
 			string kind = storage.ReadText (path, "");
 			if (kind.Equals ("file")) {
-				long modified = storage.GetFileSize (path);
+				long modified = new CommandDetector (storage.ReadAll (path), storage.GetFileName (path)).GetLastModified ();
 				if (modified > result) {
 					result = modified;
 				}
