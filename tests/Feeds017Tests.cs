@@ -103,8 +103,8 @@ namespace Tests
 			}
 		}
 
-		// A script's file cache that is still within its duration, or newer than its dependency, is not
-		// captured again: its age is the cache file's time, not its size.
+		// A script's file cache that is still within its duration, or newer than its dependency, is sent
+		// and not captured again: its age is the cache file's time, not its size.
 		[Fact]
 		public void AFreshFileCacheOfAScriptIsNotCapturedAgain()
 		{
@@ -123,17 +123,27 @@ namespace Tests
 				System.IO.File.WriteAllText(cache, "<rss/>");
 				System.IO.File.SetLastWriteTimeUtc(script, DateTime.UtcNow.AddHours(-2));
 				System.IO.File.SetLastWriteTimeUtc(dependency, DateTime.UtcNow.AddHours(-1));
-				ByteStream2 output = new ByteStream2(new System.IO.MemoryStream());
+				System.IO.MemoryStream written = new System.IO.MemoryStream();
+				ByteStream2 output = new ByteStream2(written);
 
 				context.SetOutputStream(output);
-				new CacheTag(60, cache, null, "default", null, 0, null, null, script).Append(context);
+				CacheTag tag = new CacheTag(60, cache, null, "default", null, 0, null, null, script);
+				tag.Append(context);
 				Assert.Same(output, context.GetOutputStream());
+				// The fresh cache is sent in place of the script's own output.
+				Assert.True(tag.IsCompleted());
+				Assert.Equal("<rss/>", System.Text.Encoding.UTF8.GetString(written.ToArray()));
 				new CacheTag(-1, cache, null, "default", dependency, 0, null, null, script).Append(context);
 				Assert.Same(output, context.GetOutputStream());
 				// A dependency changed after the cache was written makes it stale: the output is captured anew.
 				System.IO.File.SetLastWriteTimeUtc(dependency, DateTime.UtcNow.AddHours(1));
-				new CacheTag(-1, cache, null, "default", dependency, 0, null, null, script).Append(context);
+				tag = new CacheTag(-1, cache, null, "default", dependency, 0, null, null, script);
+				tag.Append(context);
 				Assert.IsType<CacheTeeStream>(context.GetOutputStream());
+				// What the script then writes is sent and becomes the cache file.
+				context.GetOutputStream().Write(System.Text.Encoding.UTF8.GetBytes("<rss>two</rss>"), 0, 14);
+				tag.Finish(context, null);
+				Assert.Equal("<rss>two</rss>", System.IO.File.ReadAllText(cache));
 			}
 			finally
 			{

@@ -276,7 +276,7 @@ namespace App.Messaging
 			ByteStream2 stream = null;
 			try {
 				byte[] buffer = new byte[2048];
-				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
+				stream = new ByteStream2 (fileService.OpenRead (cacheFile, "r", false));
 				int read = 0;
 				while ((read = stream.ReadOrMinusOne (buffer)) != -1) {
 					context.GetOutputStream ().Write (buffer, 0, read);
@@ -306,7 +306,7 @@ namespace App.Messaging
 			System.IO.MemoryStream content = new System.IO.MemoryStream ();
 			try {
 				byte[] buffer = new byte[2048];
-				stream = (ByteStream2)fileService.OpenRead (cacheFile, "r", false);
+				stream = new ByteStream2 (fileService.OpenRead (cacheFile, "r", false));
 				int read = 0;
 				while ((read = stream.ReadOrMinusOne (buffer)) != -1) {
 					content.Write (buffer, 0, read);

@@ -73,9 +73,10 @@ namespace App.Messaging
 				FileService fileService = (FileService)context.GetService("file.service");
 				try
 				{
-					ByteStream2 stream = (ByteStream2)fileService.OpenWrite(this.filePath, "wf", true);
+					ByteStream2 stream = new ByteStream2(fileService.OpenWrite(this.filePath, "wf", true));
 					stream.Write(data, 0, data.Length);
 					stream.Commit();
+					stream.Close();
 				}
 				catch (MirorelException error)
 				{
