@@ -80,6 +80,35 @@ namespace Tests
 			control.SetControlActive(false);
 		}
 
+		// 015's event pump idles for 20 waits of 100 ms; an event queued during the last wait is
+		// still taken by the pump (the pump pulses the queue once per pass, which counts them here).
+		[Fact]
+		public void AnEventQueuedDuringTheLastIdleWaitIsTaken()
+		{
+			App.Messaging.ObjectList3 queue = new App.Messaging.ObjectList3();
+			App.Messaging.EventPump pump = new App.Messaging.EventPump(new App.Messaging.ServiceHost(null, "test"), queue);
+			Thread worker = new Thread(pump.Run);
+			worker.IsBackground = true;
+			lock (queue)
+			{
+				worker.Start();
+				for (int pass = 0; pass < 19; pass++)
+				{
+					Monitor.Wait(queue);
+				}
+				Monitor.Wait(queue, 30);
+				queue.Add(new App.Messaging.QueuedEvent("test", null, null, null, null));
+				Monitor.PulseAll(queue);
+				for (int i = 0; i < 50 && queue.Size() > 0; i++)
+				{
+					Monitor.Wait(queue, 100);
+				}
+				Assert.Equal(0, queue.Size());
+				pump.Stopped = true;
+			}
+			Assert.True(worker.Join(10000));
+		}
+
 		private sealed class PlainTls : ISrvTlsHandler
 		{
 			private ITlsDecryptReceiver receiver;

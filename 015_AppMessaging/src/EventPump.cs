@@ -38,8 +38,11 @@ namespace App.Messaging
 						}
 						else
 						{
-							idleCount++;
 							PlatformUtils.WaitWithTimeout(this.queue, 100);
+							if (this.queue.Size() == 0)
+							{
+								idleCount++;
+							}
 						}
 						PlatformUtils.PulseAllWaiters(this.queue);
 					}
