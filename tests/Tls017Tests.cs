@@ -109,6 +109,20 @@ namespace Tests
 			Assert.True(worker.Join(10000));
 		}
 
+		// 015's S3 file service signs the resource "/bucket/key": a path-style address already
+		// holds the bucket in its path, a bucket host does not.
+		[Fact]
+		public void AnS3RequestSignsTheBucketOnce()
+		{
+			System.Type session = typeof(App.Messaging.HttpPooledTransport).GetNestedType("PooledSession", System.Reflection.BindingFlags.NonPublic);
+			System.Reflection.MethodInfo resource = session.GetMethod("BuildCanonicalizedResource", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			foreach (string url in new string[] { "http://127.0.0.1:9000/mybucket/f", "http://mybucket.s3.amazonaws.com/f" })
+			{
+				object request = System.Activator.CreateInstance(session, new App.Messaging.HttpPooledTransport.PooledRequestInfo(url + "?AccessKey=a&SecretKey=b"));
+				Assert.Equal("/mybucket/f", resource.Invoke(request, null));
+			}
+		}
+
 		private sealed class PlainTls : ISrvTlsHandler
 		{
 			private ITlsDecryptReceiver receiver;

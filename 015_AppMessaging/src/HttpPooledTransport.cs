@@ -210,6 +210,11 @@ namespace App.Messaging {
                     return contentType;
                 }
             }
+            public bool IsBucketHost {
+                get {
+                    return isBucketHost;
+                }
+            }
             public String BuildQuery() {
                 if (!string.IsNullOrEmpty(component)) {
                     return "?comp=" + Component;
@@ -226,6 +231,7 @@ namespace App.Messaging {
                 parent.scheme = this.scheme;
                 parent.bucketHost = this.bucketHost;
                 parent.bucket = this.bucket;
+                parent.isBucketHost = this.isBucketHost;
                 parent.port = this.port;
                 parent.secretKey = this.secretKey;
                 parent.accessKey = this.accessKey;
@@ -280,7 +286,7 @@ namespace App.Messaging {
             }
 
             private void ParseQuery(Uri parms) {
-                foreach (NameValuePair parm in NameValuePair.ParseAll(parms.Query, '&')) {
+                foreach (NameValuePair parm in NameValuePair.ParseAll(parms.Query.TrimStart('?'), '&')) {
                     if (parm.MatchesName("ContentType")) {
                         contentType = parm.GetValue();
                     }
@@ -418,12 +424,13 @@ namespace App.Messaging {
             }
 
             /// <summary>
-            /// Host "mybucket.s3.amazonaws.com" with path "/f" gives "/mybucket/f". A "?comp="
-            /// query is appended when set.
+            /// Host "mybucket.s3.amazonaws.com" with path "/f" gives "/mybucket/f"; a path-style
+            /// "/mybucket/f" already holds the bucket and is kept as it is. A "?comp=" query is
+            /// appended when set.
             /// </summary>
             private string BuildCanonicalizedResource() {
                 // build the canonical resource path and join the parts			
-                string CanonicalResource = "/" + this.location.Bucket;
+                string CanonicalResource = this.location.IsBucketHost ? "/" + this.location.Bucket : "";
                 string p = this.location.Path;
                 if (!string.IsNullOrEmpty(p)) {
                     if (!p.StartsWith("/")) {
