@@ -123,6 +123,19 @@ namespace Tests
 			}
 		}
 
+		// 015's HTTP client: a cookie string set through HttpCookies goes into the HTTP/2 header list.
+		[Fact]
+		public void AnHttp2RequestCarriesTheHttpCookiesString()
+		{
+			App.Messaging.HttpRequester2 http = new App.Messaging.HttpRequester2(null, null);
+			http.SetUrl("http://127.0.0.1/x");
+			http.Config("HttpCookies=a=1");
+			App.Messaging.ObjectList headers = (App.Messaging.ObjectList)typeof(App.Messaging.HttpRequester2).GetMethod("BuildHttp2Headers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(http, new object[] { "GET" });
+			int cookie = headers.IndexOf("Cookie");
+			Assert.True(cookie > 0);
+			Assert.Equal("a=1", headers.Get(cookie + 1));
+		}
+
 		private sealed class PlainTls : ISrvTlsHandler
 		{
 			private ITlsDecryptReceiver receiver;

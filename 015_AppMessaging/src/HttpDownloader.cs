@@ -795,7 +795,11 @@ namespace App.Messaging {
             } else {
                 headers.Add(urlServer + ":" + urlPort);
             }
+            // The HTTP/1 build clears a one-shot HttpCookies string, so it is kept for the header
+            // list that is sent.
+            string oneShotCookies = httpCookies;
             sentHeaders = EncodeRequestHeaders(method);
+            httpCookies = oneShotCookies;
             foreach (string line in StringUtilities.Tokenize(BuildHeaders(method, false), "\r\n")) {
                 int colon = line.IndexOf(":");
                 if (colon >= 0) {
@@ -848,7 +852,9 @@ namespace App.Messaging {
                 }
                 client.Timeout = TimeSpan.FromMilliseconds(timeout);
                 long contentLength = 0L;
+                string oneShotCookies = httpCookies;
                 sentHeaders = EncodeRequestHeaders(method);
+                httpCookies = oneShotCookies;
                 ObjectList3 headerList = new ObjectList3();
                 HeaderParser2.ParseInto(headerList, BuildHeaders(method, false));
                 foreach (HeaderEntry2 header in headerList) {

@@ -1303,7 +1303,11 @@ namespace App.Messaging
                 headerList.Add(host + ":" + port);
             }
 
+            // The HTTP/1 build clears a one-shot HttpCookies string, so it is kept for the header
+            // list that is sent.
+            string oneShotCookies = cookieHeader;
             this.requestBytes = GetRequestBytes(method);
+            cookieHeader = oneShotCookies;
 
             // Add all headers in HTTP query
             string headerText;
@@ -1396,7 +1400,9 @@ namespace App.Messaging
                 client.Timeout = System.TimeSpan.FromMilliseconds(timeout);
                 contentLength = 0;
                 // Add the headers from the query we support
+                string oneShotCookies = cookieHeader;
                 this.requestBytes = GetRequestBytes(method);
+                cookieHeader = oneShotCookies;
                 ObjectList headerList = new ObjectList();
                 HeaderParser.ParseInto(headerList, this.BuildRequestHeaders(method, false));
                 foreach (CertificateEntry2 field in headerList)
