@@ -280,6 +280,22 @@ namespace Tests
 			Assert.Equal("17", lines[1].Trim());
 		}
 
+		[Fact]
+		public void AnAtomEntryDeclaresItsNamespaces()
+		{
+			// The feed's namespaces, the default one as parsed (no prefix) and a prefixed one, are
+			// written on the entry as xmlns and xmlns:dc attributes.
+			FeedEntry entry = new FeedEntry("First");
+			ObjectList namespaces = new ObjectList();
+			namespaces.Add(new XmlAttribute("http://www.w3.org/2005/Atom", ""));
+			namespaces.Add(new XmlAttribute("http://purl.org/dc/elements/1.1/", "dc"));
+			entry.SetNamespaces(namespaces);
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			document.LoadXml(entry.GetXml());
+			Assert.Equal("http://www.w3.org/2005/Atom", document.DocumentElement.NamespaceURI);
+			Assert.Equal("http://purl.org/dc/elements/1.1/", document.DocumentElement.GetNamespaceOfPrefix("dc"));
+		}
+
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
 		private static System.Net.HttpListener StartServer(string folder, out string url)
 		{

@@ -358,8 +358,8 @@ void BuildFeed()
 	for (int i=0; i < namespaceList.GetCount(); i++)
 	{
 		XmlAttribute declaration=(XmlAttribute)namespaceList.ItemAt(i);
-		buffer.AppendString("");
-		if (!declaration.GetName().Equals(XmlnsPrefix)) { buffer.AppendString(":"); buffer.AppendString(declaration.GetName()); }
+		buffer.AppendString(" xmlns");
+		if (declaration.GetName().Length > 0 && !declaration.GetName().Equals(XmlnsPrefix)) { buffer.AppendString(":"); buffer.AppendString(declaration.GetName()); }
 		buffer.AppendString("=\"");
 		buffer.AppendString(declaration.GetValue());
 		buffer.AppendString("\"");

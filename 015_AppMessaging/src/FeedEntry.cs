@@ -731,8 +731,8 @@ namespace App.Messaging
 			for (int i = 0; i < namespaceAttributes.Size(); i++)
 			{
 				XmlAttribute attribute = (XmlAttribute)namespaceAttributes.ElementAt(i);
-				buffer.AppendString("");
-				if (!attribute.GetName().Equals("xmlns"))
+				buffer.AppendString(" xmlns");
+				if (attribute.GetName().Length > 0 && !attribute.GetName().Equals("xmlns"))
 				{
 					buffer.AppendString(":");
 					buffer.AppendString(attribute.GetName());
