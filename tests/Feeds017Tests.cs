@@ -296,6 +296,26 @@ namespace Tests
 			Assert.Equal("http://purl.org/dc/elements/1.1/", document.DocumentElement.GetNamespaceOfPrefix("dc"));
 		}
 
+		[Fact]
+		public void AnAtomLinkAddressIsWrittenEscaped()
+		{
+			// A link address with '&' and a title with a quote are written as attribute values that
+			// read back as given, on the feed and on an entry.
+			string href = "http://example.org/list?a=1&b=2";
+			FeedMetadata feed = new FeedMetadata();
+			feed.SetLinkHref(href);
+			feed.SetLinkTitle("The \"best\" <list>");
+			ByteBuffer4 buffer = new ByteBuffer4();
+			feed.WriteTo(buffer);
+			System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+			document.LoadXml("<feed>" + buffer.GetEncodedString() + "</feed>");
+			Assert.Equal(href, ((System.Xml.XmlElement)document.SelectSingleNode("/feed/link")).GetAttribute("href"));
+			Assert.Equal("The \"best\" <list>", ((System.Xml.XmlElement)document.SelectSingleNode("/feed/link")).GetAttribute("title"));
+			FeedEntry entry = new FeedEntry("First", "", href);
+			document.LoadXml(entry.GetXml());
+			Assert.Equal(href, ((System.Xml.XmlElement)document.SelectSingleNode("/entry/link")).GetAttribute("href"));
+		}
+
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
 		private static System.Net.HttpListener StartServer(string folder, out string url)
 		{

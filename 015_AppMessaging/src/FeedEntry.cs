@@ -756,7 +756,7 @@ namespace App.Messaging
 				{
 					XmlAttribute2 attribute = (XmlAttribute2)child.namespaces.Get(j);
 					string name = ((attribute.GetPrefix().Length <= 0) ? attribute.GetLocalName() : (attribute.GetPrefix() + ":" + attribute.GetLocalName()));
-					buffer.AppendString(" " + name + "=\"" + attribute.GetRawValue() + "\"");
+					buffer.AppendString(" " + name + "=\"" + Escape(attribute.GetRawValue(), escapeQuotes: true) + "\"");
 				}
 				if (child.GetChildCount() == 0 && child.GetText().Length == 0)
 				{

@@ -363,7 +363,7 @@ void WriteNodes(XmlNode2 parent, ByteBuffer4 buffer, string indent, bool entries
 			{
 				XmlAttribute2 attribute=(XmlAttribute2)child.namespaces.GetItem(j);
 				string name=attribute.GetPrefix().Length > 0 ? attribute.GetPrefix()+":"+attribute.GetLocalName() : attribute.GetLocalName();
-				buffer.AppendString(" "+name+"=\""+attribute.GetRawValue()+"\"");
+				buffer.AppendString(" "+name+"=\""+Escape(attribute.GetRawValue(), true)+"\"");
 			} // for
 			if (child.GetChildCount()==0 && child.GetText().Length==0)
 			buffer.AppendString("/>");
