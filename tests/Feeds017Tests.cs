@@ -316,6 +316,28 @@ namespace Tests
 			Assert.Equal(href, ((System.Xml.XmlElement)document.SelectSingleNode("/entry/link")).GetAttribute("href"));
 		}
 
+		[Fact]
+		public void AnIncludeResolvedLocallyIsParsedWithTheScript()
+		{
+			// resolvelocal loads the included script while the including one is parsed, before any
+			// request exists; running the script then runs the included one.
+			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "include-" + Guid.NewGuid().ToString("N"));
+			System.IO.Directory.CreateDirectory(folder);
+			try
+			{
+				System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "part.rsb"), "<mirorel:set attr=\"a\" value=\"1\"/>");
+				ScriptCompiler compiler = new ScriptCompiler((string)null);
+				compiler.ParseScript(folder, "main.rsb", "<mirorel:include file=\"part.rsb\" resolvelocal=\"true\"/>", null, null);
+				RequestContext context = new RequestContext(new ServiceHost(null, "test"), null, new MemoryStreamBuffer(), null);
+				compiler.Filter(context);
+				Assert.Equal("1", context.PeekOutput().Get("a"));
+			}
+			finally
+			{
+				System.IO.Directory.Delete(folder, true);
+			}
+		}
+
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>
 		private static System.Net.HttpListener StartServer(string folder, out string url)
 		{

@@ -181,7 +181,7 @@ namespace App.Messaging
                         // A class precompiled from the same root path is preferred over parsing
                         // the file. Any MirorelException during this lookup is ignored, and parsing is
                         // used instead.
-                        if (request.GetSchemaLookup().FindColumn(className, 5) != null)
+                        if (request != null && request.GetSchemaLookup().FindColumn(className, 5) != null)
                         {
                             source = request.GetCompiledScript(className);
                             ClassResource.SetLocation(request, source, baseDirectory, resolvedPath);
@@ -195,7 +195,7 @@ namespace App.Messaging
                         ScriptCompiler compiler = null;
                         // Text supplied with the request under the path takes priority over
                         // reading the file from disk.
-                        string content = request.GetParamText(sourcePath);
+                        string content = request != null ? request.GetParamText(sourcePath) : null;
                         if (content != null)
                         {
                             compiler = new ScriptCompiler((string)null);
