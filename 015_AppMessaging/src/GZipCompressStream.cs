@@ -66,11 +66,11 @@ namespace App.Messaging
 			int flags = 0;
 			if (fileName.Length > 0)
 			{
-				flags |= 16;
+				flags |= 8;
 			}
 			if (comment.Length > 0)
 			{
-				flags |= 8;
+				flags |= 16;
 			}
 			output.WriteByte(flags);
 			// A time of 0 is replaced with the current time in whole seconds.
@@ -81,16 +81,16 @@ namespace App.Messaging
 			WriteInt((int)(modifiedTime & 4294967295L));
 			output.WriteByte(0);
 			output.WriteByte(255);
-			if (comment.Length > 0)
-			{
-				byte[] commentBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.ToBytes(comment) : StringUtilities.Encode(comment, encoding);
-				output.Write(commentBytes, 0, commentBytes.Length);
-				output.WriteByte(0);
-			}
 			if (fileName.Length > 0)
 			{
 				byte[] nameBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.ToBytes(fileName) : StringUtilities.Encode(fileName, encoding);
 				output.Write(nameBytes, 0, nameBytes.Length);
+				output.WriteByte(0);
+			}
+			if (comment.Length > 0)
+			{
+				byte[] commentBytes = StringUtilities.IsNullOrEmpty(encoding) ? StringUtilities.ToBytes(comment) : StringUtilities.Encode(comment, encoding);
+				output.Write(commentBytes, 0, commentBytes.Length);
 				output.WriteByte(0);
 			}
 		}
