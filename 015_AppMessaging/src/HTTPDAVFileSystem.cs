@@ -770,20 +770,20 @@ namespace App.Messaging {
         public override void OnChunk(int ae, long ag, byte[] ak) {
             if (events != null) {
                 events.Dm(ae, ag, progressTrackers[ae].j(ag), ak);
+            }
 
-                try {
-                    if (ae == 1 && parseMode == 1 && ParseStatusCode(GetStatusLine()).StartsWith("2")) {
-                        try {
-                            String al = StringUtil2.DecodeUtf8(ak);
-                            parser.AppendText(al);
-                        }
-                        catch (CodedException an) {
-                            y(an);
-                        }
+            try {
+                if (ae == 1 && parseMode == 1 && ParseStatusCode(GetStatusLine()).StartsWith("2")) {
+                    try {
+                        String al = StringUtil2.DecodeUtf8(ak);
+                        parser.AppendText(al);
+                    }
+                    catch (CodedException an) {
+                        y(an);
                     }
                 }
-                catch (CodedException ao) {
-                }
+            }
+            catch (CodedException ao) {
             }
         }
         public override void OnDeliverSm(String ae, int ag, String ak, String al) {
