@@ -922,7 +922,7 @@ namespace App.Messaging {
 
             for (int ag = 0; ag < namespacePrefixes.Size(); ag++) {
                 try {
-                    ae.Append("").Append((String)namespacePrefixes.Get(ag)).Append("=\"").Append((String)namespaceUris.Get(ag)).Append("\"");
+                    ae.Append(((String)namespacePrefixes.Get(ag)).Length > 0 ? " xmlns:" : " xmlns").Append((String)namespacePrefixes.Get(ag)).Append("=\"").Append((String)namespaceUris.Get(ag)).Append("\"");
                 }
                 catch (Exception ak) {
                 }
@@ -932,7 +932,7 @@ namespace App.Messaging {
                 XmlAttribute2 an = (XmlAttribute2)Attributes.i(al);
 
                 try {
-                    ae.Append(an.GetLocalName()).Append("=\"").Append(an.GetRawValue()).Append("\"");
+                    ae.Append(" ").Append(an.GetLocalName()).Append("=\"").Append(an.GetRawValue()).Append("\"");
                 }
                 catch (CodedException ao) {
                     ((AuthenticatorSettings)this).y(ao);
