@@ -140,6 +140,13 @@ namespace Tests
 			Assert.Equal(-1, codec.ReadSingleByte());
 		}
 
+		// A script's type key swaps its whole ".mirorel" extension for the given name.
+		[Fact]
+		public void ChangeMirorelExtensionCutsTheWholeExtension()
+		{
+			Assert.Equal("orders.Get", MirorelHelpers.ChangeMirorelExtension("orders.mirorel", "Get"));
+		}
+
 		// ByteStreamBase's own subclasses are left out of the build.
 		internal sealed class InputStub : ByteStreamBase
 		{

@@ -939,7 +939,7 @@ namespace App.Messaging
 
             if (s != null && s.EndsWith(".mirorel"))
             {
-                z = s.Substring(0, s.Length - 4) + "." + x;
+                z = s.Substring(0, s.Length - 8) + "." + x;
             }
 
             return z;
