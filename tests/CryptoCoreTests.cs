@@ -286,5 +286,15 @@ namespace Tests
 			byte[] md5 = System.Security.Cryptography.MD5.Create().ComputeHash(blob);
 			Assert.Equal(BitConverter.ToString(md5).Replace("-", ":"), holder.GetMd5Fingerprint());
 		}
+
+		// An EC private key read from SEC1 data without the optional public key (d and the curve
+		// only) is encoded as PKCS#8 without the public point.
+		[Fact]
+		public void EcPrivateKeyWithoutPublicPointIsEncoded()
+		{
+			string d = "0102030405060708090A0B0C0D0E0F101112131415161718191A1B1C1D1E1F20";
+			App.Messaging.EcKeyReader key = new App.Messaging.EcKeyReader(Hex("3031020101" + "0420" + d + "A00A06082A8648CE3D030107"), null);
+			Assert.Equal(Hex("3041020100301306072A8648CE3D020106082A8648CE3D030107" + "04273025020101" + "0420" + d), key.GetPrivateKey().GetEncoded());
+		}
 	}
 }

@@ -686,9 +686,13 @@ namespace App.Messaging
             encoded.Certificate.curveId = ci;
             encoded.Certificate.privateValue = b_value;
 
-            // Coordinates are sized to the curve's coordinate length before they are encoded.
-            encoded.Certificate.publicX = DsaPublicKey.FitToSize(ValueY.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
-            encoded.Certificate.publicY = DsaPublicKey.FitToSize(this.ValueZ.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
+            // Coordinates are sized to the curve's coordinate length before they are encoded. A key
+            // read without its public point (only d) is encoded without it.
+            if (ValueY != null && this.ValueZ != null)
+            {
+                encoded.Certificate.publicX = DsaPublicKey.FitToSize(ValueY.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
+                encoded.Certificate.publicY = DsaPublicKey.FitToSize(this.ValueZ.ToUnsignedByteArray(), EcdsaCng2.GetCoordinateSize(ci));
+            }
 
             return encoded.GetEncodedBytes();
 		}
