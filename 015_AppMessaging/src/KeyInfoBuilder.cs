@@ -199,12 +199,12 @@ namespace App.Messaging
                     TokenizeIntoList(Transforms.GetText(), ",", transformNames);
                     if (transformNames.Size() > 0)
                     {
-                        content.CountBytes("<Transforms>");
+                        content.AppendString("<Transforms>");
                         for (int i = 0; i < transformNames.Size(); i++)
                         {
                             ByteBuffer2 transformUri = new ByteBuffer2();
                             MapTransformNameToUri(transformNames.Get(i), transformUri);
-                            content.CountBytes(this.FormatWithArg("<Transform Algorithm=\"{0}\"></Transform>", transformUri.GetText()));
+                            content.AppendString(this.FormatWithArg("<Transform Algorithm=\"{0}\"></Transform>", transformUri.GetText()));
                         }
 
                         content.AppendString("</Transforms>");
