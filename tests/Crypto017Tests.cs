@@ -136,5 +136,16 @@ namespace Tests
 			deriver.SetKeyLength(200);
 			Assert.Equal(CryptoCoreTests.Hex("3D2EEC4FE41C849B80C8D83662C0E44A8B291A964CF2F07038"), deriver.ComputeKey());
 		}
+
+		// IdentifierHelper.NormalizeAddress: an address without an at-sign takes the domain part
+		// once, whether the domain is given bare, with its at-sign, as an address or in brackets.
+		[Fact]
+		public void NormalizeAddressAppendsOneAtSign()
+		{
+			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "example.com"));
+			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "@example.com"));
+			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "me@example.com"));
+			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "Me <me@example.com>"));
+		}
 	}
 }

@@ -31,7 +31,7 @@ namespace App.Messaging {
 
             if (address.IndexOf("@") < 0) {
                 int at = domain.IndexOf("@");
-                if (at > 0) {
+                if (at >= 0) {
                     domain = StringHelper.Substring(domain, at);
                 }
                 else {
