@@ -146,6 +146,7 @@ namespace Tests
 			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "@example.com"));
 			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "me@example.com"));
 			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "Me <me@example.com>"));
+			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "<me@example.com>"));
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace App.Messaging {
         }
 
         public static string NormalizeAddress(string address, string domain) {
-            if (domain.IndexOf("<") > 0) {
+            if (domain.IndexOf("<") >= 0) {
                 int start = domain.IndexOf("<") + 1;
                 if (start > 0) {
                     int end = domain.IndexOf(">", start);
