@@ -170,6 +170,18 @@ namespace Tests
 			Assert.Equal("x/q", DataAccessBase.CombinePath("x", "q"));
 		}
 
+		// ALTER TABLE ... RENAME renames a column with or without the COLUMN keyword (PostgreSQL).
+		[Fact]
+		public void PostgreSqlColumnRenameWithoutTheColumnKeyword()
+		{
+			foreach (string action in new[] { "RENAME a TO b", "RENAME COLUMN a TO b" })
+			{
+				ReNameColumnAction rename = (ReNameColumnAction)new PostgreSqlDialect2().ParseAlterAction(new SqlTokenizer(action));
+				Assert.Equal("a", rename.GetSrcColumn().GetColumnName());
+				Assert.Equal("b", rename.GetNameToColumn().GetColumnName());
+			}
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

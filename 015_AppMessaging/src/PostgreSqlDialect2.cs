@@ -258,9 +258,6 @@ namespace App.Messaging
                 string table = null;
                 string column = null;
                 string newName = null;
-                // This consumes one more token without checking it, before COLUMN and the
-                // qualified name are looked for.
-                tokenizer.NextToken();
                 token = tokenizer.LookaheadToken2();
                 if (token.Equals("COLUMN"))
                 {
