@@ -182,6 +182,32 @@ namespace Tests
 			}
 		}
 
+		// A rename backup is restored when no table holds the name any more (its drop fails).
+		[Fact]
+		public void RenameBackupRestoresWhenTheTableIsGone()
+		{
+			string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "backup-" + System.Guid.NewGuid().ToString("N") + ".db");
+			PropertyMap properties = new PropertyMap();
+			properties.Put("providername", "System.Data.SQLite");
+			properties.Put("connectionstring", "Data Source=" + file);
+			BaseDataAccess cache = (BaseDataAccess)new DataAccessManager(new PooledConnection(null)).CreateDataAccess("System.Data.SQLite", properties);
+			cache.Connect();
+			try
+			{
+				cache.ExecuteQuery(new SQLQuery(SqlParser.Parse("CREATE TABLE Picked (MemberId VARCHAR(20))"), QueryType.DDL), new QueryParameterCollection(), 0).Close();
+				SqlTable table = new SqlTable("Picked");
+				RenameBackup backup = new RenameBackup(cache, null);
+				backup.Backup(table);
+				backup.Restore(table);
+				Assert.Equal("MemberId", cache.GetColumns(null, null, "Picked").Single().GetColumnName());
+			}
+			finally
+			{
+				cache.Disconnect();
+				System.IO.File.Delete(file);
+			}
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

@@ -64,7 +64,8 @@ namespace App.Messaging
 			}
 			try
 			{
-				// A failed drop aborts the restore, leaving the backup table in place.
+				// A failed drop is only logged since the table may not exist; the rename below
+				// then brings the backup back.
 				SqlStatementHelper.DropTable(Connection, table);
 			}
 			catch (Exception ex)
@@ -77,7 +78,6 @@ namespace App.Messaging
 						StringUtil.GetExceptionMessage(ex)
 					});
 				}
-				throw ex;
 			}
 			SqlTable backupTable = TableBackupBase.CreateBackupTable(table);
 			try
