@@ -200,7 +200,7 @@ namespace App.Messaging {
             target.AppendBase64 (payload.GetBuffer ( ),  payload.CountBytes ( ));
             // The encoded body must end on its own line before the "=" checksum line, so a newline
             // is added only when it is missing.
-            if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+            if  (target.CharAt (target.CountBytes ( ) - 1) != '\n')  {
                 target.AppendString (EmptyArrays.CrLf);
             }
             target.AppendString ("=");
@@ -359,18 +359,18 @@ namespace App.Messaging {
             // Base64 left over from FlushBuffers is shorter than one line. It is written with a
             // line ending here so the "=" line starts on a new line.
             if  (pending.CountBytes ( ) > 0)  {
-                pending.CountBytes (EmptyArrays.CrLf);
+                pending.AppendString (EmptyArrays.CrLf);
                 WriteOut (pending.GetBuffer ( ),  0,  pending.CountBytes ( ));
                 pending.Reset ( );
             }
             trailer.AppendString ("=");
             AppendCrc (crc,  checksum);
-            trailer.CountBytes (checksum.GetText ( ));
-            trailer.CountBytes (EmptyArrays.CrLf);
-            trailer.CountBytes (ArmoredStream.EndPrefix);
-            trailer.CountBytes (GetKindName ((blockKind == 6) ? 5 : blockKind));
-            trailer.CountBytes (ArmoredStream.Dashes);
-            trailer.CountBytes (EmptyArrays.CrLf);
+            trailer.AppendString (checksum.GetText ( ));
+            trailer.AppendString (EmptyArrays.CrLf);
+            trailer.AppendString (ArmoredStream.EndPrefix);
+            trailer.AppendString (GetKindName ((blockKind == 6) ? 5 : blockKind));
+            trailer.AppendString (ArmoredStream.Dashes);
+            trailer.AppendString (EmptyArrays.CrLf);
             WriteOut (trailer.GetBuffer ( ),  0,  trailer.CountBytes ( ));
             state = 5;
         }
@@ -769,7 +769,7 @@ namespace App.Messaging {
                     target.AppendString (ArmoredStream.HashHeader);
                     target.AppendString (ArmoredStream.HeaderSeparator);
                     target.AppendString (hashes.GetText ( ));
-                    if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                    if  (target.CharAt (target.CountBytes ( ) - 1) != '\n')  {
                         target.AppendString (EmptyArrays.CrLf);
                     }
                 }
@@ -787,7 +787,7 @@ namespace App.Messaging {
                         target.AppendString (key.GetText ( ));
                         target.AppendString (ArmoredStream.HeaderSeparator);
                         target.AppendText (value.GetText ( ),  lineWidth - key.CountBytes ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
-                        if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                        if  (target.CharAt (target.CountBytes ( ) - 1) != '\n')  {
                             target.AppendString (EmptyArrays.CrLf);
                         }
                         value.RemoveHead (lineWidth - key.CountBytes ( ) - PgpHelper.GetStringLength (ArmoredStream.HeaderSeparator));
@@ -795,7 +795,7 @@ namespace App.Messaging {
                     target.AppendString (key.GetText ( ));
                     target.AppendString (ArmoredStream.HeaderSeparator);
                     target.AppendString (value.GetText ( ));
-                    if  (target.CharAt (target.AppendString ( ) - 1) != '\n')  {
+                    if  (target.CharAt (target.CountBytes ( ) - 1) != '\n')  {
                         target.AppendString (EmptyArrays.CrLf);
                     }
                 }

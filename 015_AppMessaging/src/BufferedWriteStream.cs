@@ -33,7 +33,7 @@ namespace App.Messaging
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            this.buffer.SetText(StringUtil2.CopyRange(buffer, offset, count), count);
+            this.buffer.SetFromStart(StringUtil2.CopyRange(buffer, offset, count), count);
             if (this.buffer.CountBytes() >= 131072) Flush();
         }
 

@@ -1268,7 +1268,7 @@ namespace App.Messaging {
                 message.AppendString(" Key Id: ");
                 message.AppendText(keyId.GetText(), keyId.CountBytes());
             }
-            errors.Append(message.GetText(), message.AppendString());
+            errors.Append(message.GetText(), message.CountBytes());
         }
     }
 }
