@@ -32,7 +32,7 @@ namespace App.Messaging {
 		internal PendingOperation2(ProxySocketClient owner)
 		{
 			client = owner;
-			this.syncRoot = owner.ijk;
+			this.syncRoot = owner.SyncRoot;
 		}
 
 		internal void ScheduleOpen(MailException info)

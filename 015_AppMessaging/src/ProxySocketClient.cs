@@ -259,10 +259,10 @@ namespace App.Messaging
 
 		public void SetEventSink(object sink)
 		{
-			u(sink);
+			base.SetEventSink(sink);
 			if (connectionImpl != null && (connectionImpl is PlatformInfo))
 			{
-				((PlatformInfo) connectionImpl).u(sink);
+				((PlatformInfo) connectionImpl).SetEventSink(sink);
 			}
 		}
 
@@ -1075,12 +1075,12 @@ namespace App.Messaging
 			{
 				if (PlatformUtils.GetCurrentThread() == iep)
 				{
-					lock (ijk)
+					lock (SyncRoot)
 					{
 						connectionImpl.Reset();
 					}
 					pendingEvents.Flush();
-					((PlatformInfo) this).E();
+					((PlatformInfo) this).ClearError();
 				}
 			}
 		}
@@ -1102,7 +1102,7 @@ namespace App.Messaging
 
 		public void SetSingleLineMode(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				singleLineMode = value;
 				if (value && autoSend)
@@ -1118,7 +1118,7 @@ namespace App.Messaging
 
 		public void SetFirewallListener(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1188,7 +1188,7 @@ namespace App.Messaging
 
 		public void SetFirewallType(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 1 || this.connectionState == 2)
 				{
@@ -1274,7 +1274,7 @@ namespace App.Messaging
 
 		internal void StartSslWithTimeout(int timeout)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (!IsConnected())
 				{
@@ -1331,7 +1331,7 @@ namespace App.Messaging
 
 		public void SetSslProvider(string provider)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (StringHelper.EqualsIgnoreCase(provider, "Internal"))
 				{
@@ -1427,7 +1427,7 @@ namespace App.Messaging
 
 		public virtual void SetSocket(System.Net.Sockets.Socket socket)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState != 0)
 				{
@@ -1451,7 +1451,7 @@ namespace App.Messaging
 
 		public string SendAndReceiveLine()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState != 2)
 				{
@@ -1524,7 +1524,7 @@ namespace App.Messaging
 
 		public virtual void SetFirewallSettings(qiP settings)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1555,7 +1555,7 @@ namespace App.Messaging
 
 		public void SetFirewallData(byte[] data, int offset, int count)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1579,7 +1579,7 @@ namespace App.Messaging
 
 		public virtual void SetLocalHost(string host)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1594,7 +1594,7 @@ namespace App.Messaging
 
 		public virtual string GetLocalHost()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return this.connectionState == 2 && localHostName.Length > 0 ? localHostName : connectionImpl.GetTextValue();
 			}
@@ -1602,7 +1602,7 @@ namespace App.Messaging
 
 		public virtual void SetLocalPort(int port)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1616,7 +1616,7 @@ namespace App.Messaging
 
 		public virtual int GetLocalPort()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				return this.connectionState == 2 && this.localPortNumber != 0 ? this.localPortNumber : connectionImpl.GetIntValue();
 			}
@@ -1624,7 +1624,7 @@ namespace App.Messaging
 
 		public void SetRemoteHost(string host)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1658,7 +1658,7 @@ namespace App.Messaging
 
 		public void SetRemotePort(int port)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 0 || this.connectionState == 3)
 				{
@@ -1683,7 +1683,7 @@ namespace App.Messaging
 
 		public void Open(bool connect)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				bool wait = iel > 0 || connect && connectionTimeout > 0;
 				bool timed = wait && iem == 0;
@@ -1936,7 +1936,7 @@ namespace App.Messaging
 
 		public void SetSendEnabled(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				sendEnabled = value;
 				if (this.connectionState == 2)
@@ -1953,7 +1953,7 @@ namespace App.Messaging
 
 		public void SetSendBuffer(byte[] data)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				sendBuffer = StringUtilities.CloneBytes(data);
 				if (this.connectionState == 2)
@@ -1965,7 +1965,7 @@ namespace App.Messaging
 
 		public void ConfigureLineMode(byte[] data, int lineLength, bool singleLine)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				bool wasEnabled = this.GetSendEnabled();
 				this.SetSendEnabled(false);
@@ -2026,7 +2026,7 @@ namespace App.Messaging
 					int read = - 1;
 					while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
 					{
-						lock (ijk)
+						lock (SyncRoot)
 						{
 							SendRangeWithFlags(buffer, 0, read, 1);
 							if (sendingFile)
@@ -2103,7 +2103,7 @@ namespace App.Messaging
 			{
 				return;
 			}
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState == 2)
 				{
@@ -2140,7 +2140,7 @@ namespace App.Messaging
 
 		internal void SendChunkedRange(byte[] data, int offset, int count, int flags, int chunkSize)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				while (count > 0)
 				{
@@ -2168,7 +2168,7 @@ namespace App.Messaging
 
 		public int GetBytesTransferred()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				if (this.connectionState != 2)
 				{
@@ -2189,7 +2189,7 @@ namespace App.Messaging
 
 		public void SetMaxLineLength(int length)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				this.maxLineLength = length;
 				connectionImpl.SetRank(length);
@@ -2203,7 +2203,7 @@ namespace App.Messaging
 
 		public void SetPendingRecvSize(int size)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				pendingRecvSize = size;
 				if (!flushingPending)
@@ -2226,7 +2226,7 @@ namespace App.Messaging
 
 		public void SetUseHttpPolicyFileMethod(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetFlagEight(value);
 			}
@@ -2234,7 +2234,7 @@ namespace App.Messaging
 
 		public void SetLinger(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetFlagNine(value);
 			}
@@ -2247,7 +2247,7 @@ namespace App.Messaging
 
 		public void SetLingerTime(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetDepthValue(value);
 			}
@@ -2260,7 +2260,7 @@ namespace App.Messaging
 
 		public void SetIgnoreResetErrorsFlag(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetFlagTen(value);
 			}
@@ -2273,7 +2273,7 @@ namespace App.Messaging
 
 		public void SetTcpNoDelay(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetFlagEleven(value);
 			}
@@ -2286,7 +2286,7 @@ namespace App.Messaging
 
 		public void SetTcpKeepAlive(bool value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetFlagTwelve(value);
 			}
@@ -2299,7 +2299,7 @@ namespace App.Messaging
 
 		public void SetKeepAliveTime(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetWidth(value);
 			}
@@ -2312,7 +2312,7 @@ namespace App.Messaging
 
 		public void SetKeepAliveInterval(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetHeight(value);
 			}
@@ -2325,7 +2325,7 @@ namespace App.Messaging
 
 		public virtual void SetInBufferSize(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetOffset(value);
 			}
@@ -2338,7 +2338,7 @@ namespace App.Messaging
 
 		public virtual void SetOutBufferSize(int value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetLimit(value);
 			}
@@ -2351,7 +2351,7 @@ namespace App.Messaging
 
 		internal void SetMaxTransferRateLong(long value)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				connectionImpl.SetLongValue(value);
 			}
@@ -3336,7 +3336,7 @@ namespace App.Messaging
 					object socket = connectionImpl.GetObjectValue();
 					while (socket == connectionImpl.GetObjectValue() && this.connectionState != 3)
 					{
-						PlatformUtils.WaitWithTimeout(ijk, 100);
+						PlatformUtils.WaitWithTimeout(SyncRoot, 100);
 						if (this.connectionState == 2)
 						{
 							OnDataReceived(data, lineComplete);
@@ -3443,7 +3443,7 @@ namespace App.Messaging
 
 		private bool NegotiateSsl(int timeout)
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				bool internalProvider = B();
 				try
@@ -3550,7 +3550,7 @@ namespace App.Messaging
 					this.RestoreLineSettings();
 					OnConnected(null);
 					connectionImpl.SetFlagEighteen(sendEnabled);
-					PlatformUtils.PulseAllWaiters(ijk);
+					PlatformUtils.PulseAllWaiters(SyncRoot);
 				}
 			}
 			catch (System.Exception error)
@@ -3569,10 +3569,10 @@ namespace App.Messaging
 
 		internal void WaitForEventQueue()
 		{
-			PlatformUtils.PulseAllWaiters(ijk);
+			PlatformUtils.PulseAllWaiters(SyncRoot);
 			while (((PlatformInfo) this).pendingMailError == null && !pendingEvents.IsIdle())
 			{
-				PlatformUtils.WaitWithTimeout(ijk, 20);
+				PlatformUtils.WaitWithTimeout(SyncRoot, 20);
 			}
 		}
 
@@ -3609,7 +3609,7 @@ namespace App.Messaging
 
 		public override void Dispose7()
 		{
-			lock (ijk)
+			lock (SyncRoot)
 			{
 				try
 				{

@@ -527,7 +527,7 @@ namespace App.Messaging
                 PlatformInfo sink = this.connectionEvents as PlatformInfo;
                 if (sink != null)
                 {
-                    sink.hm(code, message);
+                    sink.CC(code, message);
                 }
             }
         }
@@ -552,7 +552,7 @@ namespace App.Messaging
                 PlatformInfo sink = this.connectionEvents as PlatformInfo;
                 if (sink != null)
                 {
-                    sink.hm(error.ErrorCodeValue(), exception.Message);
+                    sink.CC(error.ErrorCodeValue(), exception.Message);
                 }
             }
             if (this.state != 10)

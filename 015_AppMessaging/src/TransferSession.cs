@@ -201,7 +201,7 @@ namespace App.Messaging
 
 		internal void GetKerberosLog()
 		{
-			lock (this.ijk)
+			lock (this.SyncRoot)
 			{
 				if (!this.IsConnected())
 				{
@@ -214,7 +214,7 @@ namespace App.Messaging
 
 		internal void GetDataFlag()
 		{
-			lock (this.ijk)
+			lock (this.SyncRoot)
 			{
 				this.SetSendEnabled(true);
 				do
@@ -241,7 +241,7 @@ namespace App.Messaging
 
 		internal byte[] SignPayload(byte[] payload, string prefix, string key)
 		{
-			ByteEncoder encoder = new ByteEncoder(null, this.ijk);
+			ByteEncoder encoder = new ByteEncoder(null, this.SyncRoot);
 			encoder.yI = 1;
 			encoder.Wr(false);
 			encoder.y(payload);
@@ -336,7 +336,7 @@ namespace App.Messaging
 				case 0:
 					throw e;
 				case 1:
-					((PlatformInfo)this).L(e);
+					((PlatformInfo)this).ReportMailError(e);
 					break;
 				default:
 					return;
@@ -553,7 +553,7 @@ namespace App.Messaging
 
 		internal virtual void WaitForResponse()
 		{
-			((PlatformInfo)this).E();
+			((PlatformInfo)this).ClearError();
 			this.ResponseText = null;
 			// A reply already sitting in the buffer is taken without reading from the socket.
 			if (this.ReadBuffer.CountBytes() > 0 && this.TryReceive())
@@ -588,9 +588,9 @@ namespace App.Messaging
 		/// </summary>
 		internal virtual void WaitForResponseLocked()
 		{
-			lock (this.ijk)
+			lock (this.SyncRoot)
 			{
-				((PlatformInfo)this).E();
+				((PlatformInfo)this).ClearError();
 				this.ResponseText = null;
 				if (this.ReadBuffer.CountBytes() <= 0 || !this.TryReceive())
 				{
