@@ -420,7 +420,7 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Only the offset/length slice of value is used. How a slice out of range is reported is
-		/// up to StringUtil2.Slice.
+		/// up to StringUtil2.CopyRange.
 		/// </summary>
 		public void SetKeyStoreDataRange(byte[] value, int offset, int length)
 		{
@@ -429,7 +429,7 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// The string is converted to bytes by StringUtil2.FromString before it is stored.
+		/// The string is converted to bytes by StringUtil2.GetLatin1Bytes before it is stored.
 		/// </summary>
 		public void SetKeyStoreFromString(string value)
 		{

@@ -2,7 +2,7 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// DES of the CipherAlgorithmBase family: a 64-bit key and block, CBC without padding by
-	/// default; keys that are weak or semi-weak are refused (A checks the 8 key bytes at an
+	/// default; keys that are weak or semi-weak are refused (CheckWeakKey checks the 8 key bytes at an
 	/// offset, as the triple-DES key's parts are checked).
 	/// </summary>
 	internal class DesBase : CipherAlgorithmBase

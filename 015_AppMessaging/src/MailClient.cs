@@ -1523,7 +1523,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreEnhancedKeyUsage(string e) {
          try {
-            // The path is written with SetEnhancedKeyUsage, and GetCertificateStorePassword reads
+            // The path is written with SetEnhancedKeyUsage, and GetCertificateStoreEnhancedKeyUsage reads
             // from GetEnhancedKeyUsage. Changing one accessor pair affects both members.
             this.builder.GetSystemType().SetEnhancedKeyUsage(e);
          }
@@ -1948,7 +1948,7 @@ namespace App.Messaging {
       public void SetCertificateStoreKeyUsage(string e) {
          try {
             // The issuer name is written with SetKeyUsageText, which is also what
-            // GetCertificateStoreIssuerName reads.
+            // GetCertificateStoreKeyUsage reads.
             this.builder.GetSystemType().SetKeyUsageText(e);
          }
          catch (CodedException l) {
@@ -2187,7 +2187,7 @@ namespace App.Messaging {
       public void SetSigningKeyEnhancedKeyUsage(string e) {
          try {
             // The path is written with SetEnhancedKeyUsage, which is also what
-            // GetSigningKeyPassword reads.
+            // GetSigningKeyEnhancedKeyUsage reads.
             this.builder.qa().SetEnhancedKeyUsage(e);
          }
          catch (CodedException l) {
@@ -2730,7 +2730,7 @@ namespace App.Messaging {
       public void SetEncryptionKeyEnhancedKeyUsage(string e) {
          try {
             // The path is written with SetEnhancedKeyUsage, which is also what
-            // GetEncryptionKeyPassword reads.
+            // GetEncryptionKeyEnhancedKeyUsage reads.
             this.builder.GetDestinationAddress().SetEnhancedKeyUsage(e);
          }
          catch (CodedException l) {

@@ -514,7 +514,7 @@ namespace App.Messaging
             try
             {
                 SymmetricAlgorithm cipher = CryptographyHelper.CreateSymmetricAlgorithm(PgpHelper.GetSymmetricName(algorithm));
-                // Feedback size is set from the key-size table, so an unlisted code gets 0.
+                // Key size is set from the key-size table, so an unlisted code gets 0.
                 CryptographyHelper.SetKeySize(cipher, PgpHelper.GetKeySizeBits(algorithm));
                 return cipher;
             }
