@@ -258,7 +258,6 @@ namespace App.Messaging
                 string table = null;
                 string column = null;
                 string newName = null;
-                token = tokenizer.LookaheadToken2();
                 if (token.Equals("COLUMN"))
                 {
                     tokenizer.NextToken();
