@@ -761,7 +761,7 @@ namespace App.Messaging
 
         public string SliceRaw( int start, int end )
         {
-            return StringUtilities.Substring( RawBuffer, start, end );
+            return StringHelper.Substring( RawBuffer, start, end );
         }
 
         public string GetNodeName()
@@ -1028,13 +1028,13 @@ namespace App.Messaging
                             end = this.data.Length;
                         if ( end > 0 )
                         {
-                            string text = StringUtilities.Substring( this.data, 0, end );
+                            string text = StringHelper.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
                                 RootNode.TextContent.Append( text );
                         }
                         if ( end < this.data.Length )
-                            OnWhitespace( StringUtilities.Substring( this.data, end ) );
+                            OnWhitespace( StringHelper.Substring( this.data, end ) );
                         break;
                     }
                 case 3:  // data, keeping trailing whitespace
@@ -1050,7 +1050,7 @@ namespace App.Messaging
                         }
                         if ( end > 0 )
                         {
-                            string text = StringUtilities.Substring( this.data, 0, end );
+                            string text = StringHelper.Substring( this.data, 0, end );
                             OnText( text );
                             if ( buildDom && RootNode != null )
                                 RootNode.TextContent.Append( text );
@@ -1058,7 +1058,7 @@ namespace App.Messaging
                         // The trailing whitespace is carried over as the new data buffer, so it
                         // can join the next text or be reported as whitespace later. For this
                         // reason the method returns before the shared clear step at the end.
-                        this.data = new TextBuilder( StringUtilities.Substring( this.data, end ) );
+                        this.data = new TextBuilder( StringHelper.Substring( this.data, end ) );
                         return;  // don't clear data
                     }
             }

@@ -253,16 +253,6 @@ namespace App.Messaging
             return StringUtil2.Substring(text, start);
         }
 
-        public static string Substring(TextBuilder text, int start, int end)
-        {
-            return text.Substring(start, end);
-        }
-
-        public static string Substring(TextBuilder text, int start)
-        {
-            return text.Substring(start, text.Length);
-        }
-
         public static char CharAt(TextBuilder text, int index)
         {
             return text[index];
