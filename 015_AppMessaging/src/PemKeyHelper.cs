@@ -1072,7 +1072,7 @@ namespace App.Messaging
 			BagAttribute2 localKeyId = new BagAttribute2();
 			localKeyId.TypeOid.Value = "1.2.840.113549.1.9.21";
 			NullElement keyIdValue = new NullElement();
-			keyIdValue.Data = TextEncoder.IntToBytes(16777216);
+			keyIdValue.Data = TextEncoder.ToBigEndian(16777216);
 			localKeyId.ValueSet.Add(keyIdValue);
 			BagAttribute2 friendlyName = new BagAttribute2();
 			friendlyName.TypeOid.Value = "1.2.840.113549.1.9.20";
@@ -1169,7 +1169,7 @@ namespace App.Messaging
 			version.Number = 2;
 			Certificate3 certificate = new Certificate3();
 			certificate.TbsCertificate.VersionTag.Inner = version;
-			certificate.TbsCertificate.SerialNumber.Data = new BigNumber(1, TextEncoder.IntToBytes(serialNumber)).ToByteArray();
+			certificate.TbsCertificate.SerialNumber.Data = new BigNumber(1, TextEncoder.ToBigEndian(serialNumber)).ToByteArray();
 			if (issuer == null)
 			{
 				certificate.TbsCertificate.Issuer.Name = PemKeyHelper.ParseDistinguishedName(subject);

@@ -5,23 +5,12 @@ namespace App.Messaging
 {
 	/// <summary>
 	/// StringUtil2's text and byte helpers (inherited) plus the ones the key and PEM code calls:
-	/// PEM armour with and without headers, base64 padding, UTF-8 and named charsets, big-endian
-	/// integers and hex. Format codes are StringUtil2's (1 base64, 8 hex); 5 is base64 in lines.
+	/// PEM armour with and without headers, base64 padding, UTF-8 and named charsets. Format codes
+	/// are StringUtil2's (1 base64, 8 hex); 5 is base64 in lines.
 	/// </summary>
 	internal class TextEncoder : StringUtil2
 	{
 		private const int Base64Format = 1;
-		private const int HexFormat = 8;
-
-		public static byte[] Encode(int format, byte[] data, int offset, int count)
-		{
-			return Encode(format, CopyRange(data, offset, count));
-		}
-
-		public static byte[] Encode(int format, byte[] data, bool lowercase)
-		{
-			return format == HexFormat ? HexEncode(data, lowercase) : Encode(format, data);
-		}
 
 		public static byte[] DecodeBase64(string text)
 		{
@@ -70,14 +59,6 @@ namespace App.Messaging
 		public static byte[] EncodeString(string text, string charset)
 		{
 			return Encoding.GetEncoding(charset).GetBytes(text);
-		}
-
-		/// <summary>
-		/// The four bytes of the number, most significant first.
-		/// </summary>
-		public static byte[] IntToBytes(int value)
-		{
-			return new byte[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
 		}
 
 		/// <summary>
