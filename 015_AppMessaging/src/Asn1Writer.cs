@@ -101,7 +101,7 @@ internal sealed class Asn1Writer
 
 	private ObjectList children;
 
-	protected internal byte[] Buffer = AuthenticatorSettings.Empty;
+	protected internal byte[] Buffer = AuthenticatorSettings.EmptyBytes;
 
 	internal bool DefiniteLength = true;
 
@@ -124,7 +124,7 @@ internal sealed class Asn1Writer
 	internal void Reset()
 	{
 		output = new MemoryOutputStream();
-		this.Buffer = AuthenticatorSettings.Empty;
+		this.Buffer = AuthenticatorSettings.EmptyBytes;
 		explicitTag = 0;
 		Parent = null;
 		Position = 0;

@@ -15,9 +15,9 @@ namespace App.Messaging
 		/// <summary>The format (see the class summary).</summary>
 		public int Format = 1;
 
-		private byte[] plain = AuthenticatorSettings.Empty;
+		private byte[] plain = AuthenticatorSettings.EmptyBytes;
 
-		private byte[] encoded = AuthenticatorSettings.Empty;
+		private byte[] encoded = AuthenticatorSettings.EmptyBytes;
 
 		private bool lineBreaks = true;
 
@@ -87,7 +87,7 @@ namespace App.Messaging
 
 		public void SetPlain(byte[] data)
 		{
-			plain = data ?? AuthenticatorSettings.Empty;
+			plain = data ?? AuthenticatorSettings.EmptyBytes;
 		}
 
 		public byte[] GetPlain()
@@ -97,7 +97,7 @@ namespace App.Messaging
 
 		public void SetEncoded(byte[] data)
 		{
-			encoded = data ?? AuthenticatorSettings.Empty;
+			encoded = data ?? AuthenticatorSettings.EmptyBytes;
 		}
 
 		public byte[] GetEncoded()

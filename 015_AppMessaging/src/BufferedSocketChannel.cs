@@ -66,7 +66,7 @@ namespace App.Messaging
 		protected bool isCopying = true;
 		private int maxChunkSize = 0x0800;
 		private int lastLineTerminator = -1;
-		private byte[] pendingBytes = AuthenticatorSettings.Empty;
+		private byte[] pendingBytes = AuthenticatorSettings.EmptyBytes;
 		public BufferedSocketChannel(ChannelHost owner, System.Net.Sockets.Socket acceptedSocket, object settings) : base(settings)
 		{
 			host = owner;

@@ -27,8 +27,8 @@ namespace App.Messaging
 		private string     statusText        = "";
 		private string     cryptoProvider    = "Microsoft Base Cryptographic Provider v1.0";   // cryptographic service provider
 		private byte[]     storeBytes        = StringUtil2.GetLatin1Bytes("MY");   // X509 store name (default "MY")
-		private byte[]     exportedCert      = AuthenticatorSettings.Empty;
-		private byte[]     savedCert         = AuthenticatorSettings.Empty;
+		private byte[]     exportedCert      = AuthenticatorSettings.EmptyBytes;
+		private byte[]     savedCert         = AuthenticatorSettings.EmptyBytes;
 		private string[]   outputFormats     = new string[] { "PEM" };  // certificate output format
 		private string[]   exportFormats     = new string[] { "PFX" };  // type of exported certificate format
 		private string     caBundlePaths     = "/etc/ssl/ca-bundle.pem;/etc/pki/tls/certs/ca-bundle.crt;/etc/ssl/certs/ca-certificates.crt;/etc/pki/tls/cacert.pem"; // paths to the CA certificate bundle

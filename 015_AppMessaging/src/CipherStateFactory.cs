@@ -79,9 +79,9 @@ namespace App.Messaging
 		private string hash;
 		private int version;
 
-		private byte[] key = AuthenticatorSettings.Empty;
-		private byte[] salt = AuthenticatorSettings.Empty;
-		private byte[] macKey = AuthenticatorSettings.Empty;
+		private byte[] key = AuthenticatorSettings.EmptyBytes;
+		private byte[] salt = AuthenticatorSettings.EmptyBytes;
+		private byte[] macKey = AuthenticatorSettings.EmptyBytes;
 		private ICryptoTransform encryptor;
 		private ICryptoTransform decryptor;
 		private byte[] nonce;
@@ -290,9 +290,9 @@ namespace App.Messaging
 		/// <summary>HKDF-Extract: the HMAC of the input keyed with the salt.</summary>
 		public static byte[] HkdfExtract(string hashName, byte[] salt, byte[] inputKey)
 		{
-			using (HMAC hmac = CreateHmac(hashName, salt ?? AuthenticatorSettings.Empty))
+			using (HMAC hmac = CreateHmac(hashName, salt ?? AuthenticatorSettings.EmptyBytes))
 			{
-				return hmac.ComputeHash(inputKey ?? AuthenticatorSettings.Empty);
+				return hmac.ComputeHash(inputKey ?? AuthenticatorSettings.EmptyBytes);
 			}
 		}
 
@@ -303,7 +303,7 @@ namespace App.Messaging
 		public static byte[] HkdfExpandLabel(string hashName, byte[] secret, byte[] label, byte[] context, int length, byte[] prefix)
 		{
 			byte[] fullLabel = TlsConstants.ConcatBytes(prefix != null && prefix.Length > 0 ? prefix : Tls13Prefix, label);
-			context = context ?? AuthenticatorSettings.Empty;
+			context = context ?? AuthenticatorSettings.EmptyBytes;
 			byte[] info = new byte[4 + fullLabel.Length + context.Length];
 			info[0] = (byte)(length >> 8);
 			info[1] = (byte)length;
@@ -312,7 +312,7 @@ namespace App.Messaging
 			info[3 + fullLabel.Length] = (byte)context.Length;
 			Array.Copy(context, 0, info, 4 + fullLabel.Length, context.Length);
 			byte[] output = new byte[length];
-			byte[] previous = AuthenticatorSettings.Empty;
+			byte[] previous = AuthenticatorSettings.EmptyBytes;
 			using (HMAC hmac = CreateHmac(hashName, secret))
 			{
 				for (int done = 0, counter = 1; done < length; counter++)
@@ -531,18 +531,18 @@ namespace App.Messaging
 
 		public void SetMacKey(byte[] value)
 		{
-			macKey = value ?? AuthenticatorSettings.Empty;
+			macKey = value ?? AuthenticatorSettings.EmptyBytes;
 		}
 
 		public void SetSalt(byte[] value)
 		{
-			salt = value ?? AuthenticatorSettings.Empty;
+			salt = value ?? AuthenticatorSettings.EmptyBytes;
 		}
 
 		/// <summary>The encryption key and, for a CBC cipher, the IV the record chain starts from.</summary>
 		public void SetKeys(byte[] encryptionKey, byte[] iv)
 		{
-			key = encryptionKey ?? AuthenticatorSettings.Empty;
+			key = encryptionKey ?? AuthenticatorSettings.EmptyBytes;
 			if (!IsAead())
 			{
 				System.Security.Cryptography.SymmetricAlgorithm algorithm = cipher == TripleDesCbc ? TripleDES.Create() : Aes.Create();

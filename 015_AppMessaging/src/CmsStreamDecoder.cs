@@ -790,7 +790,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Bytes are collected until the AuthenticatorSettings.BlankLine separator appears. If the part
+        /// Bytes are collected until the AuthenticatorSettings.HeaderSeparator separator appears. If the part
         /// before it does not parse as a header block, the whole buffer is passed on as content and
         /// no headers are taken.
         /// </summary>
@@ -800,7 +800,7 @@ namespace App.Messaging
                 headerBuffer = new ByteBuffer4();
 
             headerBuffer.AppendRange(data, offset, length);
-            int headerEnd = headerBuffer.IndexOfAll(AuthenticatorSettings.BlankLine);
+            int headerEnd = headerBuffer.IndexOfAll(AuthenticatorSettings.HeaderSeparator);
             byte[] remainder = new byte[0];
             // headerEnd must be greater than 0, so a separator at position 0 does not end a header
             // block. Input that starts with a blank line is handled like input with no separator.
@@ -852,7 +852,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// With isHeaderBlock false, only the data up to the last AuthenticatorSettings.LineBreak is
+        /// With isHeaderBlock false, only the data up to the last AuthenticatorSettings.CrLf is
         /// checked, and data without it is rejected. The text must parse with no error into at
         /// least one field, and no field value may hold control characters or bytes 0x7F–0xFF other
         /// than CR, LF and tab.
@@ -862,7 +862,7 @@ namespace App.Messaging
             bool ascii;
             if (!isHeaderBlock)
             {
-                int headerEnd = ByteBuffer4.LastIndexOf(data, AuthenticatorSettings.LineBreak);
+                int headerEnd = ByteBuffer4.LastIndexOf(data, AuthenticatorSettings.CrLf);
                 if (headerEnd < 0)
                     return false;
                 data = StringUtil2.CopyRange(data, 0, headerEnd);

@@ -65,7 +65,7 @@ namespace App.Messaging
         /// <summary>
         /// Buffer for retrieving selected archive image.
         /// </summary>
-        private byte[] archiveImage = AuthenticatorSettings.Empty;
+        private byte[] archiveImage = AuthenticatorSettings.EmptyBytes;
 
         /// <summary>
         /// Comment of the current gzip entry.
@@ -205,7 +205,7 @@ namespace App.Messaging
         {
             if (archiveImage == null)
             {
-                return AuthenticatorSettings.Empty;
+                return AuthenticatorSettings.EmptyBytes;
             }
             return archiveImage;
         }
@@ -890,7 +890,7 @@ namespace App.Messaging
             mode = ModeDefault;
             SetInputStream(null);
             archiveData = null;
-            archiveImage = AuthenticatorSettings.Empty;
+            archiveImage = AuthenticatorSettings.EmptyBytes;
             comment = "";
             fileName = "";
             outputFileName = "";

@@ -254,7 +254,7 @@ namespace App.Messaging {
         private int preferredDhGroupBits = 1024;
         public CloneableDictionary connections = new CloneableDictionary();
         public ObjectList pendingRemovals = new ObjectList();
-        private byte[] buffer = AuthenticatorSettings.Empty;
+        private byte[] buffer = AuthenticatorSettings.EmptyBytes;
         private int maxLineLength = 2048;
         private string allowedClients = "*";
         /// <summary>
@@ -291,7 +291,7 @@ namespace App.Messaging {
             this.preferredDhGroupBits = 1024;
             this.connections = new CloneableDictionary();
             this.pendingRemovals = new ObjectList();
-            this.buffer = AuthenticatorSettings.Empty;
+            this.buffer = AuthenticatorSettings.EmptyBytes;
             this.secureFlag = false;
             this.activeCount = 0;
             this.timeout = 0;

@@ -1003,7 +1003,7 @@ namespace App.Messaging
 					this.AdvanceProgress(len);
 				} 
 				while (len > 0);
-				SignatureHelpers.ProcessCipher(hash, AuthenticatorSettings.Empty, 0, true, hashOutput);
+				SignatureHelpers.ProcessCipher(hash, AuthenticatorSettings.EmptyBytes, 0, true, hashOutput);
 			} 
 			catch (System.IO.IOException ioEx) 
 			{

@@ -115,7 +115,7 @@ namespace App.Messaging
 
         public void FinishEncrypt()
         {
-            EncryptChunk(AuthenticatorSettings.Empty, true);
+            EncryptChunk(AuthenticatorSettings.EmptyBytes, true);
             this.TraceDebug("Encrypting finished.");
             TraceError(this.FormatWithArg("Encrypt result: {0}", traceText.GetText()));
             traceText.Reset();

@@ -756,7 +756,7 @@ namespace App.Messaging
 			if (!this.content.U)
 				throw new CmsDecryptionException( 447, "No more data.");
 
-			byte[] finalBlock = AuthenticatorSettings.Empty;
+			byte[] finalBlock = AuthenticatorSettings.EmptyBytes;
 			try {
 				// Decrypt the final block.
 				finalBlock = this.decryptor.Process(this.pendingBlock, 0,

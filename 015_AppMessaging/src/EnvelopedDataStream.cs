@@ -87,7 +87,7 @@ namespace App.Messaging
 			RandomFiller randomFiller = new RandomFiller();
 			randomFiller.y(iv);
 			randomFiller.y(contentKey);
-			oaepLabel = AuthenticatorSettings.Empty;
+			oaepLabel = AuthenticatorSettings.EmptyBytes;
 			if (pUseOaep || !pUseBuiltInRsa)
 			{
 				for (int i = 0; i < pCertificateCount; i++)

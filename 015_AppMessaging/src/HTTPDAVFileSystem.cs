@@ -380,7 +380,7 @@ namespace App.Messaging {
             }
             finally {
                 SetOverrideMethod("");
-                SetPostData(AuthenticatorSettings.Empty);
+                SetPostData(AuthenticatorSettings.EmptyBytes);
             }
 
             if (ParseStatusCode(GetStatusLine()).Equals("200")) {
@@ -489,7 +489,7 @@ namespace App.Messaging {
                 base.Post(ae);
             }
             finally {
-                SetPostData(AuthenticatorSettings.Empty);
+                SetPostData(AuthenticatorSettings.EmptyBytes);
             }
         }
 
@@ -742,7 +742,7 @@ namespace App.Messaging {
                 Perform(2);
             }
             finally {
-                SetPostData(AuthenticatorSettings.Empty);
+                SetPostData(AuthenticatorSettings.EmptyBytes);
                 SetOverrideMethod("");
                 parseMode = 0;
             }

@@ -324,7 +324,7 @@ namespace App.Messaging
 
         protected internal string defaultScheme = "http";
 
-        private byte[] postData = AuthenticatorSettings.Empty;
+        private byte[] postData = AuthenticatorSettings.EmptyBytes;
 
         private string range = "";
 
@@ -358,7 +358,7 @@ namespace App.Messaging
 
         private int compressionFormat = -1;
 
-        private byte[] decodeBuffer = AuthenticatorSettings.Empty;
+        private byte[] decodeBuffer = AuthenticatorSettings.EmptyBytes;
 
         private ByteBuffer4 gzipHeaderBuffer = new ByteBuffer4();
 
@@ -444,7 +444,7 @@ namespace App.Messaging
             port = DefaultHttpPort;
             initialPort = DefaultHttpPort;
             defaultScheme = "http";
-            postData = AuthenticatorSettings.Empty;
+            postData = AuthenticatorSettings.EmptyBytes;
             range = "";
             contentType = "";
             responseContentType = "";
@@ -465,7 +465,7 @@ namespace App.Messaging
             inflater = null;
             compressionFormat = -1;
             decodedBuffer = null;
-            decodeBuffer = AuthenticatorSettings.Empty;
+            decodeBuffer = AuthenticatorSettings.EmptyBytes;
             gzipHeaderParsed = false;
             gzipHeaderBuffer = new ByteBuffer4();
             absoluteUri = false;
@@ -1609,8 +1609,8 @@ namespace App.Messaging
                                         {
                                             try
                                             {
-                                                WriteData(buffer, 0, read, AuthenticatorSettings.Empty);
-                                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
+                                                WriteData(buffer, 0, read, AuthenticatorSettings.EmptyBytes);
+                                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.EmptyBytes);
                                             }
                                             catch (CodedException ex)
                                             {
@@ -1879,7 +1879,7 @@ namespace App.Messaging
 
             base.SetSingleLineMode(false);
 
-            SetLineTerminator(AuthenticatorSettings.Empty);
+            SetLineTerminator(AuthenticatorSettings.EmptyBytes);
 
             uploading = false;
             try
@@ -2023,7 +2023,7 @@ namespace App.Messaging
                         {
                             LogVerbose("\r\n", RequestBody);
                         }
-                        Send(AuthenticatorSettings.LineBreak, 1);
+                        Send(AuthenticatorSettings.CrLf, 1);
                     }
                 }
                 return;
@@ -2174,7 +2174,7 @@ namespace App.Messaging
                         bodyMode = BodyMemory;
                         base.SetSingleLineMode(false);
                         ProcessBytes(StringUtil2.GetBytes(statusLine + "\r\n", GetErrorEncoding()), false);
-                        SetLineTerminator(AuthenticatorSettings.Empty);
+                        SetLineTerminator(AuthenticatorSettings.EmptyBytes);
                         base.SetUsePlatformClient(true);
                         while (GetSourceAddress() && responseState == StateBody)
                         {
@@ -2267,7 +2267,7 @@ namespace App.Messaging
                 if (code.Equals("303") || (code.Equals("302") && getOn302Redirect))
                 {
                     currentAction = ActionGet;
-                    postData = AuthenticatorSettings.Empty;
+                    postData = AuthenticatorSettings.EmptyBytes;
                     if (closeStreamAfterTransfer && sourceStream != null)
                     {
                         try
@@ -2545,7 +2545,7 @@ namespace App.Messaging
                 case StateHeaders:
                     if (length > 0)
                     {
-                        responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.LineBreak);
+                        responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.CrLf);
                         string headerLine = StringUtil2.ToLatin1String(data, 0, length);
                         string headerName = HeaderParser.ExtractName(headerLine);
                         string headerValue = HeaderParser.ExtractValue(headerLine);
@@ -2688,7 +2688,7 @@ namespace App.Messaging
                     {
                         if (length > 0)
                         {
-                            responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.LineBreak);
+                            responseHeaderBytes.AssignOrAppendRange(data, 0, length).Append(AuthenticatorSettings.CrLf);
                             string footerLine = StringUtil2.ToLatin1String(data, 0, length);
                             string footerName = HeaderParser.ExtractName(footerLine);
                             string footerValue = HeaderParser.ExtractValue(footerLine);
@@ -2776,11 +2776,11 @@ namespace App.Messaging
                             {
                                 try
                                 {
-                                    WriteData(data, 0, length, AuthenticatorSettings.Empty);
+                                    WriteData(data, 0, length, AuthenticatorSettings.EmptyBytes);
                                     if (!authChallenged)
                                     {
                                         // do not fire data-in when challenged for authentication
-                                        this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
+                                        this.OnChunk(1, transferredBytes, AuthenticatorSettings.EmptyBytes);
                                     }
                                 }
                                 catch (CodedException ex)
@@ -2909,7 +2909,7 @@ namespace App.Messaging
                 string name = (string)((ObjectList)eventData).Get(0);
                 string value = (string)((ObjectList)eventData).Get(1);
                 byte[] headerBytes = StringUtil2.GetUtf8Bytes(name + ":" + value);
-                responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.LineBreak);
+                responseHeaderBytes.AppendOrAssign(headerBytes).Append(AuthenticatorSettings.CrLf);
                 if (logLevel >= 3) {
                     LogVerbose((StringUtil2.DecodeUtf8(headerBytes)), ResponseHeaders);
                 }
@@ -3016,11 +3016,11 @@ namespace App.Messaging
                     {
                         try
                         {
-                            WriteData(content, 0, length, AuthenticatorSettings.Empty);
+                            WriteData(content, 0, length, AuthenticatorSettings.EmptyBytes);
                             if (!authChallenged)
                             {
                                 // do not fire data-in when challenged for authentication
-                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.Empty);
+                                this.OnChunk(1, transferredBytes, AuthenticatorSettings.EmptyBytes);
                             }
                         }
                         catch (CodedException ex)
@@ -3093,7 +3093,7 @@ namespace App.Messaging
             bool lastResponse = GetLastResponse();
             base.SetUsePlatformClient(false);
             base.SetSingleLineMode(lineMode);
-            SetLineTerminator(lineMode ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
+            SetLineTerminator(lineMode ? AuthenticatorSettings.CrLf : AuthenticatorSettings.EmptyBytes);
             connection.SetMaxReadLength((int)count);
             base.SetUsePlatformClient(lastResponse);
         }
@@ -3139,7 +3139,7 @@ namespace App.Messaging
 				scheme = defaultScheme;
 				host = "";
 			}
-            postData = AuthenticatorSettings.Empty;
+            postData = AuthenticatorSettings.EmptyBytes;
             url = path = contentType = responseContentType = accept = fromAddress = ifModifiedSince = referer = pragma = extraHeaders = statusLine = sourceFilePath = base.targetFilePath = overrideMethod = redirectLocation = range = lastMethod = "";
             digest.Initialize();
             proxyDigest.Initialize();
@@ -3163,7 +3163,7 @@ namespace App.Messaging
             inflater = null;
             compressionFormat = -1;
             decodedBuffer = null;
-            decodeBuffer = AuthenticatorSettings.Empty;
+            decodeBuffer = AuthenticatorSettings.EmptyBytes;
             gzipHeaderParsed = false;
             gzipHeaderBuffer.Reset();
         }
@@ -4704,7 +4704,7 @@ namespace App.Messaging
 			XmlMarkupParser parser = new XmlMarkupParser(null, ((AuthenticatorSettings)this).a);
 			parser.SetBuildDom(true);
 
-			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.Empty, (object)null));
+			string negotiateToken = StringUtil2.ToBase64(ntlm.GenerateToken("NTLM", user, "", password, "", AuthenticatorSettings.EmptyBytes, (object)null));
 
 			string messageId = StringUtil2.NewGuid();
 			string contextId = StringUtil2.NewGuid();

@@ -244,7 +244,7 @@ namespace App.Messaging {
             storeCommand = "";
             storeFlags = "";
             includeHeaders = false;
-            SetLineTerminator(AuthenticatorSettings.LineBreak);
+            SetLineTerminator(AuthenticatorSettings.CrLf);
             codec.SetOverwrite(true);
 
             try {
@@ -1103,7 +1103,7 @@ namespace App.Messaging {
                             OnProgressStep(1);
                         }
 
-                        SetLineTerminator(AuthenticatorSettings.Empty);
+                        SetLineTerminator(AuthenticatorSettings.EmptyBytes);
                         lock (a)
                         {
                             int readCount = 0;
@@ -1134,7 +1134,7 @@ namespace App.Messaging {
                         }
 
                         connection.SetMaxReadLength(0);
-                        SetLineTerminator(AuthenticatorSettings.LineBreak);
+                        SetLineTerminator(AuthenticatorSettings.CrLf);
                     }
                 }
 
@@ -1738,7 +1738,7 @@ namespace App.Messaging {
             for (int index = 0; index < lines.Length; ++index) {
                 if (includeHeaders && HasPendingData()) {
                     try {
-                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.GetEncodingName()), AuthenticatorSettings.LineBreak);
+                        WriteChunkWithSuffix(StringUtil2.GetBytes(lines[index], ArticleFormatter.GetEncodingName()), AuthenticatorSettings.CrLf);
                     } catch (CodedException ex) {
                         SetPendingError(ex);
                         y(ex);
@@ -1768,7 +1768,7 @@ namespace App.Messaging {
 
             if (includeHeaders && HasPendingData()) {
                 try {
-                    WriteChunkWithSuffix(AuthenticatorSettings.Empty, AuthenticatorSettings.LineBreak);
+                    WriteChunkWithSuffix(AuthenticatorSettings.EmptyBytes, AuthenticatorSettings.CrLf);
                 } catch (CodedException ex) {
                     SetPendingError(ex);
                     y(ex);
@@ -1791,7 +1791,7 @@ namespace App.Messaging {
             try {
                 codec.DecodeEncoded();
             } catch (CodedException) {
-                return AuthenticatorSettings.Empty;
+                return AuthenticatorSettings.EmptyBytes;
             }
 
             return codec.GetPlain();
@@ -1839,14 +1839,14 @@ namespace App.Messaging {
             if (appendNewLine) {
                 byte[] extended = new byte[data.Length + 2];
                 ArrayUtil.Copy(data, 0, extended, 0, data.Length);
-                ArrayUtil.Copy(AuthenticatorSettings.LineBreak, 0, extended, data.Length, 2);
+                ArrayUtil.Copy(AuthenticatorSettings.CrLf, 0, extended, data.Length, 2);
                 data = extended;
                 line = line + "\r\n";
             }
 
             if (HasPendingData()) {
                 try {
-                    WriteChunkWithSuffix(data, AuthenticatorSettings.Empty);
+                    WriteChunkWithSuffix(data, AuthenticatorSettings.EmptyBytes);
                 } catch (CodedException ex) {
                     SetPendingError(ex);
                     y(ex);
@@ -2025,7 +2025,7 @@ namespace App.Messaging {
                 OnStatusText(1, base.received);
                 OnStatusText(0, literal);
                 SendLine(literal);
-                SendAndWait(AuthenticatorSettings.LineBreak);
+                SendAndWait(AuthenticatorSettings.CrLf);
             }
 
             while (readResponse) {

@@ -115,7 +115,7 @@ namespace App.Messaging
 			{
 				return "";
 			}
-			byte[] hash = AuthenticatorSettings.Empty;
+			byte[] hash = AuthenticatorSettings.EmptyBytes;
 			try
 			{
 				hash = CryptographyHelper.ComputeHashOfBytes(hashName, data);
@@ -149,7 +149,7 @@ namespace App.Messaging
 		{
 			if (value == null)
 			{
-				return AuthenticatorSettings.Empty;
+				return AuthenticatorSettings.EmptyBytes;
 			}
 			int start = 0;
 			while (start < value.Length - 1 && value[start] == 0)
@@ -290,7 +290,7 @@ namespace App.Messaging
 					deriver.SetHashName(hashName);
 				}
 				deriver.SetPassword(passphrase);
-				deriver.SetSalt(salt != null && salt.Length > 8 && hashName == null ? StringUtil2.CopyRange(salt, 0, 8) : (salt ?? AuthenticatorSettings.Empty));
+				deriver.SetSalt(salt != null && salt.Length > 8 && hashName == null ? StringUtil2.CopyRange(salt, 0, 8) : (salt ?? AuthenticatorSettings.EmptyBytes));
 				deriver.FillBytesCore(iterations, key, null, passwordFirst);
 				byte[] cipherIv = passwordFirst ? new byte[cipher.BlockSize / 8] : (iv ?? salt);
 				IStreamCodec codec = encrypt ? cipher.CreateEncryptor(key, cipherIv) : cipher.CreateDecryptor(key, cipherIv);
@@ -2665,7 +2665,7 @@ namespace App.Messaging
 			int version;
 			RdnSequence subject = new RdnSequence();
 			PublicKeyInfo publicKeyInfo = new PublicKeyInfo();
-			byte[] attributes = AuthenticatorSettings.Empty;
+			byte[] attributes = AuthenticatorSettings.EmptyBytes;
 			string signatureOid;
 			byte[] signature;
 			try

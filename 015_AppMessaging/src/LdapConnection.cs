@@ -121,13 +121,13 @@ private string matchedDn = "";
 private string filter = "";
 private bool returnAttributeValues = true;
 private int searchScope = 2;
-private Asn1Writer receiveBuffer = new Asn1Writer(AuthenticatorSettings.Empty);
+private Asn1Writer receiveBuffer = new Asn1Writer(AuthenticatorSettings.EmptyBytes);
 private string sortControlText = "";
 private Asn1Writer sortControl = new Asn1Writer();
-private byte[] pageCookie = AuthenticatorSettings.Empty;
+private byte[] pageCookie = AuthenticatorSettings.EmptyBytes;
 private Asn1Writer pagingControl = new Asn1Writer();
-private byte[] extendedName = AuthenticatorSettings.Empty;
-private byte[] extendedValue = AuthenticatorSettings.Empty;
+private byte[] extendedName = AuthenticatorSettings.EmptyBytes;
+private byte[] extendedValue = AuthenticatorSettings.EmptyBytes;
 private ObjectList responseControlOids = new ObjectList();
 private ObjectList responseControlValues = new ObjectList();
 private ObjectList requestControlOids = new ObjectList();
@@ -188,14 +188,14 @@ returnAttributeValues = true;
 searchScope = 2;
 sizeLimit = 0;
 timeLimit = 0;
-receiveBuffer = new Asn1Writer(AuthenticatorSettings.Empty);
+receiveBuffer = new Asn1Writer(AuthenticatorSettings.EmptyBytes);
 sortControlText = "";
 this.sortControl = new Asn1Writer();
 pageSize = 0;
-pageCookie = AuthenticatorSettings.Empty;
+pageCookie = AuthenticatorSettings.EmptyBytes;
 pagingControl = new Asn1Writer();
-extendedName = AuthenticatorSettings.Empty;
-extendedValue = AuthenticatorSettings.Empty;
+extendedName = AuthenticatorSettings.EmptyBytes;
+extendedValue = AuthenticatorSettings.EmptyBytes;
 ignoreUnidentifiedPackets = false;
 responseControlOids = new ObjectList();
 responseControlValues = new ObjectList();
@@ -689,7 +689,7 @@ public void SetReceiving(bool enabled)
 this.SetUsePlatformClient(enabled);
 if (this.GetLastResponse())
 {
-this.ProcessBytes(AuthenticatorSettings.Empty, false);
+this.ProcessBytes(AuthenticatorSettings.EmptyBytes, false);
 }
 }
 
@@ -710,7 +710,7 @@ this.RH();
 if (this.em == 2)
 {
 this.extendedName = StartTlsOid;
-this.extendedValue = AuthenticatorSettings.Empty;
+this.extendedValue = AuthenticatorSettings.EmptyBytes;
 this.sslState = SslStarting;
 this.SetReceiving(true);
 try
@@ -809,7 +809,7 @@ this.currentAction = action;
 this.matchedDn = "";
 this.resultDescription = "";
 this.resultCode = 0;
-this.pageCookie = AuthenticatorSettings.Empty;
+this.pageCookie = AuthenticatorSettings.EmptyBytes;
 try
 {
 switch (action)
@@ -921,7 +921,7 @@ this.Oa();
 
 private void PrepareSaslToken()
 {
-string challenge = StringUtil2.ToBase64(this.saslToken == null ? AuthenticatorSettings.Empty : this.saslToken);
+string challenge = StringUtil2.ToBase64(this.saslToken == null ? AuthenticatorSettings.EmptyBytes : this.saslToken);
 string authzId = "u:" + this.GetBaseDn();
 string response = null;
 int mechanism = base.GetState();
@@ -1674,7 +1674,7 @@ if (attribute == null)
 return;
 }
 Asn1Writer values = attribute.ReadChildAt(1);
-byte[] first = AuthenticatorSettings.Empty;
+byte[] first = AuthenticatorSettings.EmptyBytes;
 try
 {
 first = values.ReadBytesAt(0);
@@ -2073,7 +2073,7 @@ values.r(0);
 while (tokens.HasMoreTokens())
 {
 string oid = tokens.NextToken();
-byte[] value = AuthenticatorSettings.Empty;
+byte[] value = AuthenticatorSettings.EmptyBytes;
 // An OID without a following token gets an empty value.
 if (tokens.HasMoreTokens())
 {
@@ -2204,7 +2204,7 @@ this.sortControl.Sk();
  {
  this.pageSize = size;
  // Changing the page size drops any cookie, so paging starts again from the first page.
- this.pageCookie = AuthenticatorSettings.Empty;
+ this.pageCookie = AuthenticatorSettings.EmptyBytes;
  this.BuildPagingControl();
  }
 
@@ -2391,7 +2391,7 @@ catch (CodedException)
 }
 }
 // A control without a value gets an empty array.
-controlValue = value != null ? control.ReadBytesAt(position) : AuthenticatorSettings.Empty;
+controlValue = value != null ? control.ReadBytesAt(position) : AuthenticatorSettings.EmptyBytes;
 }
 catch (CodedException)
 {
@@ -2731,7 +2731,7 @@ break;
  }
  catch (CodedException)
  {
- this.extendedName = AuthenticatorSettings.Empty;
+ this.extendedName = AuthenticatorSettings.EmptyBytes;
  }
  try
  {
@@ -2739,7 +2739,7 @@ break;
  }
  catch (CodedException)
  {
- this.extendedValue = AuthenticatorSettings.Empty;
+ this.extendedValue = AuthenticatorSettings.EmptyBytes;
  }
  // During StartTLS the extended response is used internally and is not forwarded to the listener.
  // A different response name or a non-zero result code fails the handshake with code 336.
@@ -2760,7 +2760,7 @@ break;
  this.sslState = SslEstablished;
  }
  // The StartTLS name and value are cleared so they do not leak into a later extended operation.
- this.extendedName = this.extendedValue = AuthenticatorSettings.Empty;
+ this.extendedName = this.extendedValue = AuthenticatorSettings.EmptyBytes;
  }
  else
  {
@@ -2799,7 +2799,7 @@ break;
  case 101:
  // The cookie is cleared before the controls are read. A response without a paged results control
  // then counts as the last page.
- this.pageCookie = AuthenticatorSettings.Empty;
+ this.pageCookie = AuthenticatorSettings.EmptyBytes;
  try
  {
  this.ReadResponseControls(response.ReadChildAt(2));
@@ -2833,7 +2833,7 @@ break;
  this.continuingPage = false;
  }
  }
- this.pageCookie = AuthenticatorSettings.Empty;
+ this.pageCookie = AuthenticatorSettings.EmptyBytes;
  this.BuildPagingControl();
  if (((BaseCodec)this).S != null)
  {

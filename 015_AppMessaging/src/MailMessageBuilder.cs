@@ -267,7 +267,7 @@ namespace App.Messaging
 							message.SetPartKind(0, 1);
 						}
 						message.SetPartContentType(0, "text/plain");
-						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.GetBytes(textBody.ToString()) : AuthenticatorSettings.Empty));
+						message.SetPartBodyBytes(0, ((textBody != null) ? ArticleFormatter.GetBytes(textBody.ToString()) : AuthenticatorSettings.EmptyBytes));
 					}
 					else
 					{

@@ -30,8 +30,8 @@ namespace App.Messaging
 			this.includeHeaders = false;
 			this.allowBlankLine = false;
 			
-			headerData = AuthenticatorSettings.Empty;
-			sourceData = AuthenticatorSettings.Empty;
+			headerData = AuthenticatorSettings.EmptyBytes;
+			sourceData = AuthenticatorSettings.EmptyBytes;
 			totalSize = 0;
 			progressPercent = 0;
 			
@@ -424,7 +424,7 @@ namespace App.Messaging
 			{
 			}
 			
-			return AuthenticatorSettings.Empty;
+			return AuthenticatorSettings.EmptyBytes;
 		}
 		
 				public void SetPartBytesRange(byte[] data, int offset, int length)
@@ -434,7 +434,7 @@ namespace App.Messaging
 		
 		public void SetPartBytes(byte[] data)
 		{
-			this.rootPart.Data = data ?? AuthenticatorSettings.Empty;
+			this.rootPart.Data = data ?? AuthenticatorSettings.EmptyBytes;
 		}
 		
 						public void SetPartBodyRange(int index, byte[] data, int offset, int length)
@@ -802,12 +802,12 @@ namespace App.Messaging
 		/// </summary>
 		internal void ParseMessage(ByteStream stream, long length)
 		{
-			BoundaryScanner scanner = new BoundaryScanner(new ProgressReportingStream(stream, length, 0, 100, this, base.a), AuthenticatorSettings.BlankLine);
+			BoundaryScanner scanner = new BoundaryScanner(new ProgressReportingStream(stream, length, 0, 100, this, base.a), AuthenticatorSettings.HeaderSeparator);
 			if (this.headerData.Length == 0)
 			{
 				ByteBuffer4 sb = new ByteBuffer4();
 				sb.AssignAll(scanner.ReadAllBytes());
-				sb.Append(AuthenticatorSettings.LineBreak);
+				sb.Append(AuthenticatorSettings.CrLf);
 				this.headerData = sb.ToArray();
 			}
 			
@@ -863,7 +863,7 @@ namespace App.Messaging
 				while (maxParts == -1 || parts.Size() < maxParts)
 				{
 					scanner.SetCheckTerminator(false);
-					scanner.SetBoundary(AuthenticatorSettings.BlankLine);
+					scanner.SetBoundary(AuthenticatorSettings.HeaderSeparator);
 					// Reads the rest of the boundary line. A line starting with "--" is the
 					// closing boundary; a line starting with CRLF means headers follow directly.
 					byte[] skipped = scanner.ReadAllBytes();
@@ -875,9 +875,9 @@ namespace App.Messaging
 					{
 						skipped = scanner.ReadAllBytes();
 						
-						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.LineBreak))
+						if (skipped.Length != 0 && !ByteBuffer4.StartsWith(skipped, StringUtil2.GetLatin1Bytes("--")) && !ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.CrLf))
 						{
-							ByteBuffer4 sb = new ByteBuffer4(AuthenticatorSettings.LineBreak);
+							ByteBuffer4 sb = new ByteBuffer4(AuthenticatorSettings.CrLf);
 							sb.Append(skipped);
 							skipped = sb.ToArray();
 						}
@@ -889,18 +889,18 @@ namespace App.Messaging
 					}
 					
 					MimePart p = CreateNewPart();
-					if (ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.LineBreak))
+					if (ByteBuffer4.StartsWith(skipped, AuthenticatorSettings.CrLf))
 					{
 						ByteBuffer4 sb = new ByteBuffer4();
 						// Drops the leading CRLF and terminates the header block with one, so
 						// ReadPartHeaders sees a complete header section.
 						sb.Assign(skipped, 2, skipped.Length - 2);
-						sb.Append(AuthenticatorSettings.LineBreak);
+						sb.Append(AuthenticatorSettings.CrLf);
 						this.headerData = sb.ToArray();
 					}
 					else
 					{
-						headerData = AuthenticatorSettings.Empty;
+						headerData = AuthenticatorSettings.EmptyBytes;
 					}
 					
 					ReadPartHeaders(p);
@@ -1179,7 +1179,7 @@ namespace App.Messaging
 			{
 				if (this.writeLeadingCrlf)
 				{
-					WriteBytes(stream, AuthenticatorSettings.LineBreak);
+					WriteBytes(stream, AuthenticatorSettings.CrLf);
 				}
 				
 				byte[] boundaryStr = StringUtil2.GetLatin1Bytes("--" + GetBoundary());
@@ -1198,13 +1198,13 @@ namespace App.Messaging
 				for (int i = 0; i < this.parts.Size(); i++)
 				{
 					MimePart p = this.GetPart(i);
-					WriteBytes(stream, AuthenticatorSettings.LineBreak);
+					WriteBytes(stream, AuthenticatorSettings.CrLf);
 					WriteBytes(stream, StringUtil2.GetLatin1Bytes(BuildHeaderText(p)));
-					WriteBytes(stream, AuthenticatorSettings.LineBreak);
+					WriteBytes(stream, AuthenticatorSettings.CrLf);
 					
 					WritePartAt(stream, i);
 					
-					WriteBytes(stream, AuthenticatorSettings.LineBreak);
+					WriteBytes(stream, AuthenticatorSettings.CrLf);
 					WriteBytes(stream, boundaryStr);
 				}
 				
@@ -1414,7 +1414,7 @@ namespace App.Messaging
 		private string boundaryPrefix = "boundary";
 		private int maxParts = 100;
 		private bool dontQuoteBoundary, includeHeaders, allowBlankLine;
-		private byte[] headerData = AuthenticatorSettings.Empty, sourceData = AuthenticatorSettings.Empty;
+		private byte[] headerData = AuthenticatorSettings.EmptyBytes, sourceData = AuthenticatorSettings.EmptyBytes;
 		private long totalSize;
 		private int progressPercent;
 		private bool dontFoldHeaders, ignoreInvalidQp;

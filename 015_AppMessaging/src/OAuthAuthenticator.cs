@@ -773,7 +773,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
   public override void Reinitialize()
 	{
 	  ResetFields();
-	  this.SetPostData(AuthenticatorSettings.Empty);
+	  this.SetPostData(AuthenticatorSettings.EmptyBytes);
 	  this.Perform(4);
 	}
 
@@ -790,7 +790,7 @@ internal sealed class OAuthAuthenticator : HttpRequester2
 	  CodedException ae = null;
 	  try
 	  {
-		this.SetPostData(AuthenticatorSettings.Empty);
+		this.SetPostData(AuthenticatorSettings.EmptyBytes);
 		this.SetUrl(this.tokenInfoUrl + "?access_token=" + GetPagerId());
 		this.Perform(1);
 	  }

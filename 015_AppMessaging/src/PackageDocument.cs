@@ -40,7 +40,7 @@ namespace App.Messaging
         /// partData is kept non-null. SetPartData, ClosePackage and LoadPackage all store this same
         /// default in place of null.
         /// </summary>
-        private byte[] partData = AuthenticatorSettings.Empty;
+        private byte[] partData = AuthenticatorSettings.EmptyBytes;
 
         /// <summary>
         /// Relationship targets are normalized by default. Reset restores this value.
@@ -110,7 +110,7 @@ namespace App.Messaging
             this.partData = data;
             if (this.partData == null)
             {
-                this.partData = AuthenticatorSettings.Empty;
+                this.partData = AuthenticatorSettings.EmptyBytes;
             }
         }
 
@@ -209,7 +209,7 @@ namespace App.Messaging
                 // Opening a package discards the current part name and data, so calls made later
                 // do not act on a part from a previous package.
                 partName = "";
-                this.partData = AuthenticatorSettings.Empty;
+                this.partData = AuthenticatorSettings.EmptyBytes;
                 LoadContentTypes();
                 // Content types must be loaded first, because every relationship read here is
                 // tagged with its target's content type. LoadProperties then walks this list, so
@@ -233,7 +233,7 @@ namespace App.Messaging
             }
             xmlParser.FlushDocument();
             partName = "";
-            this.partData = AuthenticatorSettings.Empty;
+            this.partData = AuthenticatorSettings.EmptyBytes;
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace App.Messaging
 
         // Indexing for buffer reading...
         protected internal int ReadOffset; // readerIndex
-        protected internal byte[] Buffer = AuthenticatorSettings.Empty;
+        protected internal byte[] Buffer = AuthenticatorSettings.EmptyBytes;
 
         ///  Default constructor that creates an empty packet buffer.
         internal PacketBuffer()
@@ -230,7 +230,7 @@ namespace App.Messaging
         /// and write position indexes.
         public void Reset()
         {
-            Buffer = AuthenticatorSettings.Empty;
+            Buffer = AuthenticatorSettings.EmptyBytes;
             ReadOffset = ValidLength = 0;
         }
 

@@ -86,7 +86,7 @@ namespace App.Messaging
                     {
                         // A partial match of the marker returns an empty block and keeps scanning
                         // on the next call.
-                        blockData = AuthenticatorSettings.Empty;
+                        blockData = AuthenticatorSettings.EmptyBytes;
                         blockOffset = blockLength = 0;
                         return true;
                     }
@@ -131,7 +131,7 @@ namespace App.Messaging
                         }
                         buffer.RemoveFrom(EndMarker.Length);
                     }
-                    blockData = AuthenticatorSettings.Empty;
+                    blockData = AuthenticatorSettings.EmptyBytes;
                     blockOffset = 0;
                     blockLength = 0;
                     return true;

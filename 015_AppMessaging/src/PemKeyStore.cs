@@ -837,7 +837,7 @@ namespace App.Messaging {
 				else if (this.Key.GetKeyType() == 4) {
 					info.SetSource("EdDSA");
 				}
-				byte[] keyBytes = AuthenticatorSettings.Empty;
+				byte[] keyBytes = AuthenticatorSettings.EmptyBytes;
 				if (!KeyCodec.PemBlockRegex.Match(StringUtil2.ToLatin1String(this.PublicKeyData)).HasMatch()) {
 					keyBytes = KeyCodec.DecodeBase64IfText(this.PublicKeyData);
 				}
@@ -1004,7 +1004,7 @@ namespace App.Messaging {
 					found = entry;
 				}
 			}
-			byte[] keyBytes = AuthenticatorSettings.Empty;
+			byte[] keyBytes = AuthenticatorSettings.EmptyBytes;
 			CertificateObject publicKey = null;
 			string algorithm = "";
 			if (found != null && found.Certificate != null) {
@@ -1049,7 +1049,7 @@ namespace App.Messaging {
 					return null;
 				}
 				IPrivateKey privateKey = this.Key.GetPrivateKey();
-				byte[] keyBytes = AuthenticatorSettings.Empty;
+				byte[] keyBytes = AuthenticatorSettings.EmptyBytes;
 				if (privateKey != null) {
 					keyBytes = privateKey.GetEncoded();
 				}
@@ -1177,10 +1177,10 @@ namespace App.Messaging {
 		protected internal string Password = "";
 		protected internal ObjectList Entries = new ObjectList();
 		protected internal string Alias = "";
-		protected internal byte[] RawData = AuthenticatorSettings.Empty;
+		protected internal byte[] RawData = AuthenticatorSettings.EmptyBytes;
 		protected internal string Passphrase = "";
-		protected internal byte[] PublicKeyData = AuthenticatorSettings.Empty;
-		protected internal byte[] LastResult = AuthenticatorSettings.Empty;
+		protected internal byte[] PublicKeyData = AuthenticatorSettings.EmptyBytes;
+		protected internal byte[] LastResult = AuthenticatorSettings.EmptyBytes;
 		protected internal CloneableDictionary Attributes = new CloneableDictionary();
 	}
 }

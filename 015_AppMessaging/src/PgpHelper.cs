@@ -281,7 +281,7 @@ namespace App.Messaging
             // A null buffer is replaced so Process still finalizes the hash with zero bytes.
             if (data == null)
             {
-                data = AuthenticatorSettings.Empty;
+                data = AuthenticatorSettings.EmptyBytes;
                 count = 0;
             }
             hash.Process(data, 0, count);

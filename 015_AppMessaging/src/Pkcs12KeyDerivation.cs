@@ -89,7 +89,7 @@ namespace App.Messaging
             // becomes 64 bytes and a 70-byte salt becomes 128.
             if (salt == null || salt.Length == 0)
             {
-                saltP = AuthenticatorSettings.Empty;
+                saltP = AuthenticatorSettings.EmptyBytes;
             }
             else
             {
@@ -104,7 +104,7 @@ namespace App.Messaging
             byte[] rgbpass = GetPasswordBytes();
             if (rgbpass == null || rgbpass.Length == 0)
             {
-                passP = AuthenticatorSettings.Empty;
+                passP = AuthenticatorSettings.EmptyBytes;
             }
             else
             {
@@ -124,7 +124,7 @@ namespace App.Messaging
             byte[] input = buffer.ToArray();
             // For example, a length of 24 with a 16-byte hash needs 2 blocks.
             int countBlock = (int)Math.Ceiling((double)length / (double)hLen);
-            byte[] rk = AuthenticatorSettings.Empty;
+            byte[] rk = AuthenticatorSettings.EmptyBytes;
             for (int block = 0; block < countBlock; block++)
             {
                 // Each block hashes the diversifier followed by input, then re-hashes the digest
@@ -176,7 +176,7 @@ namespace App.Messaging
         {
             if (password.Length == 0)
             {
-                return AuthenticatorSettings.Empty;
+                return AuthenticatorSettings.EmptyBytes;
             }
             else
             {

@@ -365,7 +365,7 @@ return rc2.CreateDecryptor(key, iv).Process(data, 0, data.Length);
 }
 else
 {
-return AuthenticatorSettings.Empty;
+return AuthenticatorSettings.EmptyBytes;
 }
 }
 }

@@ -82,7 +82,7 @@ namespace App.Messaging {
 			if(initArgs is IPop3Listener) {
 				listener=(IPop3Listener)initArgs;
 			}
-			UH(AuthenticatorSettings.LineBreak);
+			UH(AuthenticatorSettings.CrLf);
 			try {
 				Ug(DefaultPort);
 			}
@@ -884,7 +884,7 @@ namespace App.Messaging {
 
 		/*<summary>Returns the message body.</summary>*/
 		public byte[] GetBodyBytes() {
-			return messageBody!=null ? messageBody.ToArray() : AuthenticatorSettings.Empty;
+			return messageBody!=null ? messageBody.ToArray() : AuthenticatorSettings.EmptyBytes;
 		}
 
 		/*<summary>Returns the message subject from the retrieved headers.</summary>*/
@@ -989,14 +989,14 @@ namespace App.Messaging {
 
 				if(includeHeaders) {
 					try {
-						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
+						WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.CrLf : AuthenticatorSettings.EmptyBytes);
 					}
 					catch(CodedException ex) {
 						SetPendingError(ex);
 						y(ex);
 					}
 					if(messageBody!=null && populateMessageText) {
-						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
+						messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.CrLf : AuthenticatorSettings.EmptyBytes);
 					}
 				}
 
@@ -1113,14 +1113,14 @@ namespace App.Messaging {
 				}
 
 				try {
-					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
+					WriteChunkWithSuffix(rxBytes,rxComplete ? AuthenticatorSettings.CrLf : AuthenticatorSettings.EmptyBytes);
 				}
 				catch(CodedException ex) {
 					SetPendingError(ex);
 					y(ex);
 				}
 				if(messageBody!=null && populateMessageText) {
-					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.LineBreak : AuthenticatorSettings.Empty);
+					messageBody.AppendOrAssign(rxBytes).Append(rxComplete ? AuthenticatorSettings.CrLf : AuthenticatorSettings.EmptyBytes);
 				}
 
 				//If CTE translation was set, decode first:

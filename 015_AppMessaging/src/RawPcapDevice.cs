@@ -30,7 +30,7 @@ namespace App.Messaging
 		private int parseState;
 		private PacketBuffer headerReader;
 		private ByteBuffer4 pendingData;
-		private byte[] packetData = AuthenticatorSettings.Empty;
+		private byte[] packetData = AuthenticatorSettings.EmptyBytes;
 		private int receiveAllMode = 1;
 		public RawPcapDevice(object owner, object settings) : base(settings)
 		{
@@ -41,7 +41,7 @@ namespace App.Messaging
 		}
 		private void ResetFields()
 		{
-			packetData = AuthenticatorSettings.Empty;
+			packetData = AuthenticatorSettings.EmptyBytes;
 			receiveAllMode = 1;
 			OnLock(1000);
 			recordLength = 0;
@@ -81,7 +81,7 @@ namespace App.Messaging
 				try {
 					if (UdpSocket != null) {
 						byte[] optionValue = System.BitConverter.GetBytes(mode);
-						UdpSocket.IOControl(unchecked((int)(0x98000001u)), optionValue, AuthenticatorSettings.Empty);
+						UdpSocket.IOControl(unchecked((int)(0x98000001u)), optionValue, AuthenticatorSettings.EmptyBytes);
 					}
 					receiveAllMode = mode;
 					return;
@@ -202,7 +202,7 @@ namespace App.Messaging
 						} else {
 							packetData = data.GetRange(offset + 14, offset + recordLength);
 							RaisePacket();
-							packetData = AuthenticatorSettings.Empty;
+							packetData = AuthenticatorSettings.EmptyBytes;
 						}
 						offset += recordLength;
 						remaining -= recordLength;
@@ -367,7 +367,7 @@ namespace App.Messaging
 		{
 			packetData = data;
 			RaisePacket();
-			packetData = AuthenticatorSettings.Empty;
+			packetData = AuthenticatorSettings.EmptyBytes;
 		}
 		private int ReadUInt16At(int offset)
 		{

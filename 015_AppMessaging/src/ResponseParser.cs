@@ -135,7 +135,7 @@ namespace App.Messaging {
             // the content type is set and the parser is reset.
             SetTransferLimit(-1);
             errorPath = "";
-            SetPostData(AuthenticatorSettings.Empty);
+            SetPostData(AuthenticatorSettings.EmptyBytes);
             Perform(4);
             SetContentType("text/xml");
             parser.GetLevel();

@@ -361,7 +361,7 @@ namespace App.Messaging
     private string xmlProlog = "";
 
 
-    private byte[] content = AuthenticatorSettings.Empty;
+    private byte[] content = AuthenticatorSettings.EmptyBytes;
 
 
     private int version;
@@ -819,7 +819,7 @@ namespace App.Messaging
     {
         this.channel.Reset();
         items.Clear();
-        content = AuthenticatorSettings.Empty;
+        content = AuthenticatorSettings.EmptyBytes;
         version = 3;
         namespaces.Clear();
         parser.FlushDocument();

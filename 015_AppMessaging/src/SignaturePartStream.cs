@@ -140,9 +140,9 @@ internal sealed class SignaturePartStream:ByteStream
     private void WriteSignaturePart()
     {
         ByteBuffer4 part=new ByteBuffer4();
-        part.Append(AuthenticatorSettings.LineBreak);
+        part.Append(AuthenticatorSettings.CrLf);
         part.AppendString(boundary);
-        part.Append(AuthenticatorSettings.LineBreak);
+        part.Append(AuthenticatorSettings.CrLf);
         part.AppendString("Content-Type: application/pkcs7-signature;  \tname=\"smime.p7s\"\r\n");
         part.AppendString("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
         if(binary)
@@ -160,9 +160,9 @@ internal sealed class SignaturePartStream:ByteStream
         }
         byte[] signature=this.Sign(digest);
         part.Append(binary?signature:StringUtil2.EncodeBase64(signature,0,signature.Length,true));
-        part.Append(AuthenticatorSettings.BlankLine);
+        part.Append(AuthenticatorSettings.HeaderSeparator);
         part.AppendString(boundary+"--");
-        part.Append(AuthenticatorSettings.LineBreak);
+        part.Append(AuthenticatorSettings.CrLf);
         this.buffer=part.ToArray();
         length=this.buffer.Length;
         this.state=StateDone;

@@ -147,13 +147,13 @@ namespace App.Messaging
 					{
 						this.buffer.AppendRange(data, offset, end);
 						offset = end;
-						index = this.buffer.IndexOfAll(AuthenticatorSettings.BlankLine);
+						index = this.buffer.IndexOfAll(AuthenticatorSettings.HeaderSeparator);
 						if (index < 0)
 						{
 							return 0;
 						}
-						block = this.buffer.GetRange(0, index + AuthenticatorSettings.BlankLine.Length);
-						this.buffer.RemoveRange(0, index + AuthenticatorSettings.BlankLine.Length);
+						block = this.buffer.GetRange(0, index + AuthenticatorSettings.HeaderSeparator.Length);
+						this.buffer.RemoveRange(0, index + AuthenticatorSettings.HeaderSeparator.Length);
 						this.UpdateDigests(block);
 						this.processor.WriteSignatureLayer(block, 0, block.Length, false);
 						this.state = 2;
@@ -197,7 +197,7 @@ namespace App.Messaging
 					{
 						this.buffer.AppendRange(data, offset, end);
 						offset = end;
-						index = this.buffer.IndexOfAll(AuthenticatorSettings.BlankLine);
+						index = this.buffer.IndexOfAll(AuthenticatorSettings.HeaderSeparator);
 						if (index < 0)
 						{
 							return 0;
@@ -493,7 +493,7 @@ namespace App.Messaging
 					}
 				}
 				Certificate certificate = null;
-				byte[] certificateBytes = holder == null ? AuthenticatorSettings.Empty : holder.GetRawCertBytes();
+				byte[] certificateBytes = holder == null ? AuthenticatorSettings.EmptyBytes : holder.GetRawCertBytes();
 				if (certificateBytes != null && certificateBytes.Length != 0)
 				{
 					certificate = new Certificate();
@@ -916,12 +916,12 @@ namespace App.Messaging
 			}
 			ByteBuffer4 text = new ByteBuffer4();
 			text.AssignAll(data);
-			text.ReplaceAll(AuthenticatorSettings.l, AuthenticatorSettings.LineBreak);
+			text.ReplaceAll(AuthenticatorSettings.l, AuthenticatorSettings.CrLf);
 			byte[] doubled = new byte[3];
 			doubled[0] = 13;
 			doubled[1] = 13;
 			doubled[2] = 10;
-			text.ReplaceAll(doubled, AuthenticatorSettings.LineBreak);
+			text.ReplaceAll(doubled, AuthenticatorSettings.CrLf);
 			return text.ToArray();
 		}
 

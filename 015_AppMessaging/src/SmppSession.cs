@@ -108,7 +108,7 @@ namespace App.Messaging
 					return new byte[]{27, (byte) (i & 0xFF)};
 				}
 			}
-			return AuthenticatorSettings.Empty;
+			return AuthenticatorSettings.EmptyBytes;
 		}
 
 		private string userId = "";
@@ -137,9 +137,9 @@ namespace App.Messaging
 
 		private string lastResponse = "";
 
-		private byte[] readBuffer = AuthenticatorSettings.Empty;
+		private byte[] readBuffer = AuthenticatorSettings.EmptyBytes;
 
-		private byte[] responseBuffer = AuthenticatorSettings.Empty;
+		private byte[] responseBuffer = AuthenticatorSettings.EmptyBytes;
 
 		private byte[] headerBuffer = new byte[16];
 
@@ -169,7 +169,7 @@ namespace App.Messaging
 
 		private bool sendSubmitPdu = true;
 
-		private byte[] udhHeader = AuthenticatorSettings.Empty;
+		private byte[] udhHeader = AuthenticatorSettings.EmptyBytes;
 
 		private ByteBuffer4 cimdBuffer = new ByteBuffer4();
 
@@ -997,7 +997,7 @@ namespace App.Messaging
 			else if (protocolMode == 1) {
 				return SendCommand(cmd, b);
 			}
-			return AuthenticatorSettings.Empty;
+			return AuthenticatorSettings.EmptyBytes;
 		}
 
 		protected internal BinaryFrame SendRequest (int cmd, BinaryFrame body) {
@@ -1409,7 +1409,7 @@ namespace App.Messaging
 			CheckProtocol(-1);
 			byte[] mbB = gsmCharSetEncoding(raw, s);
 			String ret = "";
-			udhHeader = AuthenticatorSettings.Empty;
+			udhHeader = AuthenticatorSettings.EmptyBytes;
 			int neg = protocolMode == 1 ? raw ? staticMaxSmsLength / 2 : staticMaxSmsLength : maxSmsLength;
 			if (splitLargeMessages && sendSubmitPdu && mbB.Length > neg) {
 				int alt = 0;
@@ -1742,7 +1742,7 @@ namespace App.Messaging
 		}
 
 		private void InitSMPP () {
-			UH(AuthenticatorSettings.Empty);
+			UH(AuthenticatorSettings.EmptyBytes);
 			OnLock(10);
 			this.SetHost("");
 			SetPort3(2775);
@@ -2215,7 +2215,7 @@ namespace App.Messaging
 			else {
 				SendWOWaitingCommand(pd);
 			}
-			return AuthenticatorSettings.Empty;
+			return AuthenticatorSettings.EmptyBytes;
 		}
 
 		private CimdMessage SendCommandAndRecvResp (int c, bool b) {

@@ -40,7 +40,7 @@ namespace App.Messaging
                 this.listener = (IPagerListener)owner;
             }
 
-            this.UH(AuthenticatorSettings.LineBreak);
+            this.UH(AuthenticatorSettings.CrLf);
 
             this.TL(true);
 

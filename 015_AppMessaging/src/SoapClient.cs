@@ -394,7 +394,7 @@ namespace App.Messaging
 
         public void SetPayloadText(string text)
         {
-            this.SetPostData(text != null ? StringUtil2.GetUtf8Bytes(text) : AuthenticatorSettings.Empty);
+            this.SetPostData(text != null ? StringUtil2.GetUtf8Bytes(text) : AuthenticatorSettings.EmptyBytes);
         }
 
         public int GetValueMode()
@@ -676,7 +676,7 @@ namespace App.Messaging
 
                     case SoapClient.ActionReset:
                         {
-                            this.SetPostData(AuthenticatorSettings.Empty);
+                            this.SetPostData(AuthenticatorSettings.EmptyBytes);
                             this.parser.FinishDocument();
                             this.SetParameterCount(0);
                             this.Perform(4);
@@ -709,7 +709,7 @@ namespace App.Messaging
                                 throw ex;
                             }
 
-                            this.SetPostData(AuthenticatorSettings.Empty);
+                            this.SetPostData(AuthenticatorSettings.EmptyBytes);
                             break;
                         }
 
@@ -722,7 +722,7 @@ namespace App.Messaging
             }
             catch (CodedException ex)
             {
-                this.SetPostData(AuthenticatorSettings.Empty);
+                this.SetPostData(AuthenticatorSettings.EmptyBytes);
                 this.SetPendingError(ex);
                 return;
             }

@@ -14,7 +14,7 @@ namespace App.Messaging
 		protected internal String Name;
 
 		// Byte data to be processed.
-		private byte[] buffer = AuthenticatorSettings.Empty;
+		private byte[] buffer = AuthenticatorSettings.EmptyBytes;
 
         private ConnectionServer server;
 

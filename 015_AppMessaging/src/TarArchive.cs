@@ -1551,7 +1551,7 @@ namespace App.Messaging
         private ByteStream inputSource;
         private string fileComment = "";
         private string archivePath = "";
-        private byte[] archiveBytes = AuthenticatorSettings.Empty;
+        private byte[] archiveBytes = AuthenticatorSettings.EmptyBytes;
 
         public CompressedFileArchive(object host, object owner)
             : base(owner)
@@ -1611,7 +1611,7 @@ namespace App.Messaging
         {
             if (archiveBytes == null)
             {
-                return AuthenticatorSettings.Empty;
+                return AuthenticatorSettings.EmptyBytes;
             }
 
             return archiveBytes;
@@ -1831,7 +1831,7 @@ namespace App.Messaging
             base.J = false;
             stateFlag = false;
             inputSource = null;
-            archiveBytes = AuthenticatorSettings.Empty;
+            archiveBytes = AuthenticatorSettings.EmptyBytes;
             archivePath = "";
             fileComment = "";
         }

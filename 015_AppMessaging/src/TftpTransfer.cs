@@ -381,7 +381,7 @@ namespace App.Messaging
             lock (this.a)
             {
               NotifyStarted(1);
-              NotifyProgress(1, 0, 0, AuthenticatorSettings.Empty);
+              NotifyProgress(1, 0, 0, AuthenticatorSettings.EmptyBytes);
             }
             byte[] data;
             int length;
@@ -396,9 +396,9 @@ namespace App.Messaging
                 {
                   output.Write(receiveBuffer, 4, length);
                   // When the data is written to a stream, listeners get the shared
-                  // AuthenticatorSettings.Empty value instead of a copy. A copy is made only when
+                  // AuthenticatorSettings.EmptyBytes value instead of a copy. A copy is made only when
                   // there is no output.
-                  data = AuthenticatorSettings.Empty;
+                  data = AuthenticatorSettings.EmptyBytes;
                 }
                 catch (IOException ex)
                 {
@@ -490,7 +490,7 @@ namespace App.Messaging
             lock (this.a)
             {
               NotifyStarted(0);
-              NotifyProgress(0, 0, 0, AuthenticatorSettings.Empty);
+              NotifyProgress(0, 0, 0, AuthenticatorSettings.EmptyBytes);
             }
             sendBuffer[0] = 0;
             sendBuffer[1] = 3;

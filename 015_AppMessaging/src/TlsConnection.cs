@@ -1038,8 +1038,8 @@ namespace App.Messaging
             {
                 PacketBuffer nonce = new PacketBuffer();
                 PacketBuffer additionalData = new PacketBuffer();
-                byte[] encrypted = AuthenticatorSettings.Empty;
-                byte[] tag = AuthenticatorSettings.Empty;
+                byte[] encrypted = AuthenticatorSettings.EmptyBytes;
+                byte[] tag = AuthenticatorSettings.EmptyBytes;
                 if (this.isTls13)
                 {
                     if (length <= this.activeContext.ClientCipherState.cipherSuite.GetTagLength())
@@ -1510,13 +1510,13 @@ namespace App.Messaging
             this.TraceBytes("context.Tls13_ServerTrafficSecret", serverSecret);
             this.activeContext.ServerWriteMac = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), this.activeContext.SessionHash, TlsConstants.ExporterMasterLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ExportSecret", this.activeContext.ServerWriteMac);
-            this.activeContext.ClientWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.Empty, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            this.activeContext.ClientWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.EmptyBytes, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficKey", this.activeContext.ClientWriteIv);
-            this.activeContext.ServerWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.Empty, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            this.activeContext.ServerWriteIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.EmptyBytes, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ClientTrafficIV", this.activeContext.ServerWriteIv);
-            this.activeContext.PreMasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.Empty, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            this.activeContext.PreMasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.EmptyBytes, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficKey", this.activeContext.PreMasterSecret);
-            this.activeContext.MasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.Empty, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            this.activeContext.MasterSecret = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.EmptyBytes, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("context.Tls13_ServerTrafficIV", this.activeContext.MasterSecret);
         }
 
@@ -2097,7 +2097,7 @@ namespace App.Messaging
             this.TraceBytes("PSK", this.handshakeContext.ClientWriteMac);
             byte[] earlySecret = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), this.handshakeContext.ClientWriteMac, zeros);
             this.TraceBytes("Tls13_EarlySecret", earlySecret);
-            byte[] emptyHash = CryptographyHelper.CreateHashAlgorithm(cipher.GetMacHash()).ComputeHash(AuthenticatorSettings.Empty);
+            byte[] emptyHash = CryptographyHelper.CreateHashAlgorithm(cipher.GetMacHash()).ComputeHash(AuthenticatorSettings.EmptyBytes);
             this.TraceBytes("h0", emptyHash);
             byte[] derivedSecret = earlySecret;
             derivedSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), earlySecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
@@ -2114,22 +2114,22 @@ namespace App.Messaging
             this.TraceBytes("Tls13_ClientHandshakeTrafficSecret", clientSecret);
             byte[] serverSecret = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.ServerHandshakeTrafficLabel, transcriptHash, TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeTrafficSecret", serverSecret);
-            byte[] clientKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.Empty, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            byte[] clientKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.EmptyBytes, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeKey", clientKey);
-            byte[] clientIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.Empty, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            byte[] clientIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.EmptyBytes, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ClientHandshakeIV", clientIv);
-            byte[] serverKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.Empty, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
+            byte[] serverKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("key"), AuthenticatorSettings.EmptyBytes, cipher.GetKeyLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeKey", serverKey);
-            byte[] serverIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.Empty, cipher.GetIvLength(), TlsConstants.EmptyLabel);
+            byte[] serverIv = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, StringUtil2.GetLatin1Bytes("iv"), AuthenticatorSettings.EmptyBytes, cipher.GetIvLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("Tls13_ServerHandshakeIV", serverIv);
             byte[] masterDerived = CipherStateFactory.DeriveSecret(cipher.GetKeyScheduleHash(), handshakeSecret, TlsConstants.DerivedLabel, emptyHash, TlsConstants.EmptyLabel);
             this.handshakeContext.SessionHash = CipherStateFactory.HkdfExtract(cipher.GetKeyScheduleHash(), masterDerived, zeros);
             this.TraceBytes("MasterSecret", this.handshakeContext.SessionHash);
             this.handshakeContext.ApplyClientKeys(clientKey, clientIv);
             this.handshakeContext.ApplyServerKeys(serverKey, serverIv);
-            byte[] clientFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.Empty, cipher.GetMacLength(), TlsConstants.EmptyLabel);
+            byte[] clientFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), clientSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.EmptyBytes, cipher.GetMacLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("client_finished_key", clientFinishedKey);
-            byte[] serverFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.Empty, cipher.GetMacLength(), TlsConstants.EmptyLabel);
+            byte[] serverFinishedKey = CipherStateFactory.HkdfExpandLabel(cipher.GetKeyScheduleHash(), serverSecret, TlsConstants.FinishedLabel, AuthenticatorSettings.EmptyBytes, cipher.GetMacLength(), TlsConstants.EmptyLabel);
             this.TraceBytes("server_finished_key", serverFinishedKey);
             this.handshakeContext.SetMacKeys(clientFinishedKey, serverFinishedKey);
             this.handshakeContext.SetIvs(clientIv, serverIv);
@@ -3075,7 +3075,7 @@ namespace App.Messaging
             byte[] sessionId = this.handshakeContext.SessionId;
             if (sessionId == null)
             {
-                sessionId = AuthenticatorSettings.Empty;
+                sessionId = AuthenticatorSettings.EmptyBytes;
             }
             message.AppendUInt16(suites.Length * 3);
             message.AppendUInt16(sessionId.Length);
@@ -3979,7 +3979,7 @@ namespace App.Messaging
         {
             byte[] masterSecret = context.SessionHash;
             CipherStateFactory cipher = context.ClientCipherState.cipherSuite;
-            byte[] label = context.IsSsl30() ? AuthenticatorSettings.Empty : TlsConstants.KeyExpansionLabel;
+            byte[] label = context.IsSsl30() ? AuthenticatorSettings.EmptyBytes : TlsConstants.KeyExpansionLabel;
             byte[] seed = TlsConstants.ConcatBytes(context.ServerRandom, context.ClientRandom);
             if (cipher.IsAead())
             {
@@ -3990,8 +3990,8 @@ namespace App.Messaging
                 byte[] serverKey = aeadBlock.ReadExactBytes(cipher.GetKeyLength());
                 byte[] clientSalt = aeadBlock.ReadExactBytes(4);
                 byte[] serverSalt = aeadBlock.ReadExactBytes(4);
-                context.ApplyClientKeys(clientKey, AuthenticatorSettings.Empty);
-                context.ApplyServerKeys(serverKey, AuthenticatorSettings.Empty);
+                context.ApplyClientKeys(clientKey, AuthenticatorSettings.EmptyBytes);
+                context.ApplyServerKeys(serverKey, AuthenticatorSettings.EmptyBytes);
                 context.SetIvs(clientSalt, serverSalt);
                 return;
             }
@@ -4009,7 +4009,7 @@ namespace App.Messaging
                 seed = TlsConstants.ConcatBytes(context.ClientRandom, context.ServerRandom);
                 clientEncryptionKey = context.PrfWithSeed(clientEncryptionKey, TlsConstants.ClientWriteKeyLabel, seed, cipher.GetKeyLength());
                 serverEncryptionKey = context.PrfWithSeed(serverEncryptionKey, TlsConstants.ServerWriteKeyLabel, seed, cipher.GetKeyLength());
-                block = new PacketBuffer(context.PrfWithSeed(AuthenticatorSettings.Empty, TlsConstants.IvBlockLabel, seed, 2 * cipher.GetIvLength()));
+                block = new PacketBuffer(context.PrfWithSeed(AuthenticatorSettings.EmptyBytes, TlsConstants.IvBlockLabel, seed, 2 * cipher.GetIvLength()));
             }
             byte[] clientIv = block.ReadExactBytes(cipher.GetIvLength());
             byte[] serverIv = block.ReadExactBytes(cipher.GetIvLength());
@@ -4639,7 +4639,7 @@ namespace App.Messaging
                 return;
             }
             byte[] record = input.ToArray();
-            byte[] decrypted = (decryptedInput != null) ? decryptedInput.ToArray() : AuthenticatorSettings.Empty;
+            byte[] decrypted = (decryptedInput != null) ? decryptedInput.ToArray() : AuthenticatorSettings.EmptyBytes;
             ByteBuffer2 text = new ByteBuffer2();
             ByteBuffer2 description = new ByteBuffer2();
             int contentType = (int)record[0];

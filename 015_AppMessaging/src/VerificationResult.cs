@@ -4,7 +4,7 @@ namespace App.Messaging
 	{
 		public CertificateHolder Certificate;
 		
-		public byte[] ContentDigest = AuthenticatorSettings.Empty;
+		public byte[] ContentDigest = AuthenticatorSettings.EmptyBytes;
 
 		public string DigestAlgorithm = "";
 		

@@ -217,7 +217,7 @@ namespace App.Messaging
 			{
 				// Never returns null; an unset in-memory archive yields the shared empty value
 				// instead.
-				return AuthenticatorSettings.Empty;
+				return AuthenticatorSettings.EmptyBytes;
 			}
 			return inMemoryData;
 		}
@@ -681,7 +681,7 @@ namespace App.Messaging
 							{
 								// An empty final block completes the hash after all data has been
 								// fed through Transform.
-								hash.Process(AuthenticatorSettings.Empty, 0, 0);
+								hash.Process(AuthenticatorSettings.EmptyBytes, 0, 0);
 							}
 							catch (CryptoException ex)
 							{
