@@ -637,7 +637,7 @@ namespace App.Messaging {
 
         internal void WriteBlock(EncodedBlock block) {
             if (block.HeaderLength > 0) {
-                PrefixLength = block.HeaderLength + (int) output.GetBytesWritten();
+                PrefixLength = block.HeaderLength + (int) output.GetLength();
             }
 
             try {
@@ -706,7 +706,7 @@ namespace App.Messaging {
 
         internal void WriteIpAddressTagged(string address, int tag) {
             try {
-                WriteBytes(IpAddressConverter.GetAddressBytes(IpAddressConverter.GetByName(address)), tag);
+                WriteBytes(IpAddressConverter.GetByName(address).GetAddressBytes(), tag);
             } catch (IpAddressException) {
                 throw new MailException(ErrorEncodingCode, "Error encoding: IPAddress not known.");
             }
@@ -939,7 +939,7 @@ namespace App.Messaging {
         internal void WriteBuffer(Asn1Buffer other) {
             try {
                 if (other.encodingTag != 0) {
-                    WriteHeader(output, other.encodingTag, (int) other.output.GetBytesWritten());
+                    WriteHeader(output, other.encodingTag, (int) other.output.GetLength());
                 }
                 output.WriteBytes(other.output.GetBytes());
             } catch (System.IO.IOException ex) {
@@ -1002,7 +1002,7 @@ namespace App.Messaging {
                         block.HeaderLength = PrefixLength + 2;
                     }
                     else {
-                       WriteHeader(encoded, encodingTag, (int) output.GetBytesWritten());
+                       WriteHeader(encoded, encodingTag, (int) output.GetLength());
                     }
 
                     encoded.WriteBytes(output.GetBytes());

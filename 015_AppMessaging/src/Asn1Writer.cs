@@ -1333,7 +1333,7 @@ internal sealed class Asn1Writer
 	{
 		try
 		{
-			WriteTaggedBytes(IpAddressConverter.GetAddressBytes(IpAddressConverter.GetByName(netaddr)), type);
+			WriteTaggedBytes(IpAddressConverter.GetByName(netaddr).GetAddressBytes(), type);
 		}
 		catch (IpAddressException)
 		{

@@ -324,13 +324,13 @@ internal sealed class AttachmentWriteStream:ByteStream
         {
             text.RemoveHead(last+1);
         }
-        text.ReplaceText("?","");
-        text.ReplaceText("<","");
-        text.ReplaceText(">","");
-        text.ReplaceText(":","");
-        text.ReplaceText("*","");
-        text.ReplaceText("|","");
-        text.ReplaceText("\"","");
+        text.Replace("?","");
+        text.Replace("<","");
+        text.Replace(">","");
+        text.Replace(":","");
+        text.Replace("*","");
+        text.Replace("|","");
+        text.Replace("\"","");
         return text.GetText();
     }
 }

@@ -302,14 +302,6 @@ namespace App.Messaging
 			Text = Text.ToLowerInvariant();
 		}
 
-		/// <summary>
-		/// Replaces every occurrence of token with value.
-		/// </summary>
-		public void ReplaceText(string token, string value)
-		{
-			Text = Text.Replace(token, value ?? "");
-		}
-
 		public void Replace(string oldText, string newText)
 		{
 			Text = Text.Replace(oldText, newText);

@@ -69,14 +69,14 @@ namespace App.Messaging {
 						if (this.g(reference.GetDigestValue()) == 0) {
 							message.SetText("Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-							message.ReplaceText("{0}", reference.GetUri());
-							message.ReplaceText("{1}", reference.GetXPath());
+							message.Replace("{0}", reference.GetUri());
+							message.Replace("{1}", reference.GetXPath());
 						} else {
 							message.SetText("Failed to match digest value for the reference with URI \"{0}\": Expected \"{1}\" but was \"{2}\".");
 
-							message.ReplaceText("{0}", reference.GetUri());
-							message.ReplaceText("{1}", expected.GetText());
-							message.ReplaceText("{2}", reference.GetDigestValue());
+							message.Replace("{0}", reference.GetUri());
+							message.Replace("{1}", expected.GetText());
+							message.Replace("{2}", reference.GetDigestValue());
 						}
 
 						TraceInfo(this.FormatIntWith("Error matching digest {0} value:", refIndex));
@@ -134,8 +134,8 @@ namespace App.Messaging {
 
 						message.SetText("Failed to calculate digest value: Cannot find XMLElement \"{1}\" with URI \"{0}\".");
 
-						message.ReplaceText("{0}", reference.GetUri());
-						message.ReplaceText("{1}", reference.GetXPath());
+						message.Replace("{0}", reference.GetUri());
+						message.Replace("{1}", reference.GetXPath());
 
 						throw new CodedException(603, message.GetText());
 					}	// End of if (empty.TextEquals(reference.GetDigestValue())).

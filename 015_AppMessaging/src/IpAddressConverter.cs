@@ -5,9 +5,9 @@ using System.Net.Sockets;
 namespace App.Messaging
 {
 	/// <summary>
-	/// Host and address lookups in the manner of Java's InetAddress: GetByName and Parse give the address of
-	/// a literal or a host name (IPv4 first), GetAddressBytes gives an address's bytes, GetAnyAddress the wildcard
-	/// address. An unknown host throws IpAddressException.
+	/// Host and address lookups in the manner of Java's InetAddress: GetByName gives the address of a
+	/// literal or a host name (IPv4 first), GetAnyAddress the wildcard address. An unknown host throws
+	/// IpAddressException.
 	/// </summary>
 	internal static class IpAddressConverter
 	{
@@ -42,16 +42,6 @@ namespace App.Messaging
 				throw new IpAddressException(host, e);
 			}
 			throw new IpAddressException(host, null);
-		}
-
-		public static IPAddress Parse(string host)
-		{
-			return GetByName(host);
-		}
-
-		public static byte[] GetAddressBytes(IPAddress address)
-		{
-			return address.GetAddressBytes();
 		}
 
 		public static IPAddress GetAnyAddress()

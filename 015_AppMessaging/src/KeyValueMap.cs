@@ -70,11 +70,6 @@ namespace App.Messaging
 			return base.Keys;
 		}
 
-		public ICollection<V> GetValueCollection()
-		{
-			return base.Values;
-		}
-
 		public IReadable GetKeys()
 		{
 			return new SnapshotReader(base.Keys);

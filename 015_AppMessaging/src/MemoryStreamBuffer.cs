@@ -13,11 +13,5 @@ namespace App.Messaging
 		{
 			return ((MemoryStream)baseStream).ToArray();
 		}
-
-		/// <summary>The number of bytes written.</summary>
-		public long GetBytesWritten()
-		{
-			return baseStream.Length;
-		}
 	}
 }

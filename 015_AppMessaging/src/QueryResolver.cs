@@ -301,7 +301,7 @@ namespace App.Messaging {
 						SqlTable underlyingTable = null;
 						// This takes the first and only entry; when no argument names a table,
 						// underlyingTable stays null.
-						foreach (SqlTable usedTable in usedTables2.GetValueCollection()) {
+						foreach (SqlTable usedTable in usedTables2.Values) {
 							underlyingTable = usedTable;
 							break;
 						}

@@ -24,7 +24,7 @@ internal sealed class ServerSocket {
     }
 
 
-    internal ServerSocket(int port, int backlog, String localIP) : this(port, backlog, IpAddressConverter.Parse(localIP)) { }
+    internal ServerSocket(int port, int backlog, String localIP) : this(port, backlog, IpAddressConverter.GetByName(localIP)) { }
 
 
     internal ServerSocket(int port, int backlog) : this(port, backlog, IpAddressConverter.GetAnyAddress()) { }

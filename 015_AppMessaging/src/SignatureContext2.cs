@@ -710,7 +710,7 @@ namespace App.Messaging {
 				keyData.Append(keyInfo.ExportKeyData(false));
 
 				// Line breaks are removed before the data goes into the KeyInfo XML.
-				keyData.ReplaceText("\r\n", "");
+				keyData.Replace("\r\n", "");
 
 				// The exported data goes to one store if it holds an X509Data element and to the
 				// other if not.

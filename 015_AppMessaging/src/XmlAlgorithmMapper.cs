@@ -1015,7 +1015,7 @@ namespace App.Messaging
 		public string FormatWithArg(string format, string arg0)
 		{
 			Scratch.SetText(format);
-			Scratch.ReplaceText("{0}", arg0);
+			Scratch.Replace("{0}", arg0);
 			return Scratch.GetText();
 		}
 
@@ -1028,8 +1028,8 @@ namespace App.Messaging
 		public string FormatWithTwoArgs(string format, string arg0, string arg1)
 		{
 			Scratch.SetText(format);
-			Scratch.ReplaceText("{0}", arg0);
-			Scratch.ReplaceText("{1}", arg1);
+			Scratch.Replace("{0}", arg0);
+			Scratch.Replace("{1}", arg1);
 			return Scratch.GetText();
 		}
 
@@ -1045,9 +1045,9 @@ namespace App.Messaging
 			ByteBuffer2 number = new ByteBuffer2();
 			number.AppendNumber(arg2);
 			Scratch.SetText(format);
-			Scratch.ReplaceText("{0}", arg0);
-			Scratch.ReplaceText("{1}", arg1);
-			Scratch.ReplaceText("{2}", number.GetText());
+			Scratch.Replace("{0}", arg0);
+			Scratch.Replace("{1}", arg1);
+			Scratch.Replace("{2}", number.GetText());
 			return Scratch.GetText();
 		}
 
@@ -1061,9 +1061,9 @@ namespace App.Messaging
 		public string FormatWithThreeArgs(string format, string arg0, string arg1, string arg2)
 		{
 			Scratch.SetText(format);
-			Scratch.ReplaceText("{0}", arg0);
-			Scratch.ReplaceText("{1}", arg1);
-			Scratch.ReplaceText("{2}", arg2);
+			Scratch.Replace("{0}", arg0);
+			Scratch.Replace("{1}", arg1);
+			Scratch.Replace("{2}", arg2);
 			return Scratch.GetText();
 		}
 
