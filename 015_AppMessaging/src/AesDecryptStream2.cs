@@ -206,7 +206,7 @@ namespace App.Messaging
 			if(available == -1) {
 				return -1;
 			}
-			Clock.Copy(Buffer, BufferPosition, data, offset, available);
+			ArrayUtil.Copy(Buffer, BufferPosition, data, offset, available);
 			BufferPosition += available;
 			BytesRead += available;
 			return available;

@@ -57,15 +57,15 @@ namespace App.Messaging {
 
 		private byte[] Concat(byte[] first, byte[] second, byte[] third) {
 			byte[] array = new byte[first.Length + second.Length + third.Length];
-			Clock.Copy(first, 0, array, 0, first.Length);
-			Clock.Copy(second, 0, array, first.Length, second.Length);
-			Clock.Copy(third, 0, array, first.Length + second.Length, third.Length);
+			ArrayUtil.Copy(first, 0, array, 0, first.Length);
+			ArrayUtil.Copy(second, 0, array, first.Length, second.Length);
+			ArrayUtil.Copy(third, 0, array, first.Length + second.Length, third.Length);
 			return array;
 		}
 
 		private byte[] Slice(byte[] source, int offset, int length) {
 			byte[] array = new byte[length];
-			Clock.Copy(source, offset, array, 0, length);
+			ArrayUtil.Copy(source, offset, array, 0, length);
 			return array;
 		}
 
@@ -114,7 +114,7 @@ namespace App.Messaging {
 				num3 += num4;
 			}
 
-			Clock.Copy(codec.ProcessBlock(input, num2, num), 0, array, num3, num);
+			ArrayUtil.Copy(codec.ProcessBlock(input, num2, num), 0, array, num3, num);
 			return array;
 		}
 	}

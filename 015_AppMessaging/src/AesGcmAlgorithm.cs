@@ -113,7 +113,7 @@ namespace App.Messaging
                 }
                 byte[] block;
                 block = new byte[count];
-                Clock.Copy(buffer, offset, block, 0, count);
+                ArrayUtil.Copy(buffer, offset, block, 0, count);
                 byte[] result = this.EncryptBlock(block);
                 // tagLength is in bits, so 96 gives a 12-byte tag.
                 byte[] tag = new byte[this.tagLength / 8];
@@ -210,7 +210,7 @@ namespace App.Messaging
                 }
                 byte[] result;
                 byte[] block = new byte[count];
-                Clock.Copy(buffer, offset, block, 0, count);
+                ArrayUtil.Copy(buffer, offset, block, 0, count);
                 result = this.DecryptBlock(block);
                 byte[] computedTag = new byte[this.tag.Length];
                 GcmCore.FinalizeTag(this.gcmState, computedTag);

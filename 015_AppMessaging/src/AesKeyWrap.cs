@@ -42,14 +42,14 @@ namespace App.Messaging
             byte[] output = new byte[length + 8];
             byte[] block = new byte[16];
             int blockCount = length / 8;
-            Clock.Copy(iv, 0, output, 0, 8);
-            Clock.Copy(input, offset, output, 8, length);
+            ArrayUtil.Copy(iv, 0, output, 0, 8);
+            ArrayUtil.Copy(input, offset, output, 8, length);
             for (int round = 0; round <= 5; round++)
             {
                 for (int index = 1; index <= blockCount; index++)
                 {
-                    Clock.Copy(output, 0, block, 0, 8);
-                    Clock.Copy(output, index * 8, block, 8, 8);
+                    ArrayUtil.Copy(output, 0, block, 0, 8);
+                    ArrayUtil.Copy(output, index * 8, block, 8, 8);
                     encryptor.Transform(block, 0, block.Length, block, 0);
                     // The step counter t = index + blockCount * round runs from 1 to 6n and is
                     // xored big-endian into the integrity value; for 16 bytes, n = 2 and t ends at
@@ -59,7 +59,7 @@ namespace App.Messaging
                     {
                         output[i] ^= block[i];
                     }
-                    Clock.Copy(block, 8, output, index * 8, 8);
+                    ArrayUtil.Copy(block, 8, output, index * 8, 8);
                 }
             }
             return output;
@@ -91,8 +91,8 @@ namespace App.Messaging
             byte[] check = new byte[8];
             byte[] block = new byte[16];
             int blockCount = length / 8 - 1;
-            Clock.Copy(input, offset, check, 0, 8);
-            Clock.Copy(input, offset + 8, output, 0, output.Length);
+            ArrayUtil.Copy(input, offset, check, 0, 8);
+            ArrayUtil.Copy(input, offset + 8, output, 0, output.Length);
             // Runs the steps in exact reverse, with t counting down from 6n to 1, so it matches
             // Wrap only with the same key and IV.
             for (int round = 5; round >= 0; round--)
@@ -104,10 +104,10 @@ namespace App.Messaging
                     {
                         block[i] ^= check[i];
                     }
-                    Clock.Copy(output, (index -1) * 8, block, 8, 8);
+                    ArrayUtil.Copy(output, (index -1) * 8, block, 8, 8);
                     decryptor.Transform(block, 0, block.Length, block, 0);
-                    Clock.Copy(block, 0, check, 0, 8);
-                    Clock.Copy(block, 8, output, (index - 1) * 8, 8);
+                    ArrayUtil.Copy(block, 0, check, 0, 8);
+                    ArrayUtil.Copy(block, 8, output, (index - 1) * 8, 8);
                 }
             }
             // Checked only after all rounds; a mismatch means a wrong key, a wrong IV or altered

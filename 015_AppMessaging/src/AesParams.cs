@@ -56,9 +56,9 @@ namespace App.Messaging
 			EncryptionKey = new byte[keyLength];
 			AuthenticationKey = new byte[keyLength];
 			PasswordVerifier = new byte[2];
-			Clock.Copy(derived, 0, EncryptionKey, 0, keyLength);
-			Clock.Copy(derived, keyLength, AuthenticationKey, 0, keyLength);
-			Clock.Copy(derived, keyLength*2, PasswordVerifier, 0, 2);
+			ArrayUtil.Copy(derived, 0, EncryptionKey, 0, keyLength);
+			ArrayUtil.Copy(derived, keyLength, AuthenticationKey, 0, keyLength);
+			ArrayUtil.Copy(derived, keyLength*2, PasswordVerifier, 0, 2);
 			 
 			PasswordBytes = password;
 			Salt = salt;

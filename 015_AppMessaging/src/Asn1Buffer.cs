@@ -110,8 +110,8 @@ namespace App.Messaging {
             byte[] previous = Buffer;
             Limit += bytes.Length;
             Buffer = new byte[Limit];
-            Clock.Copy(previous, 0, Buffer, 0, previous.Length);
-            Clock.Copy(bytes, 0, Buffer, previous.Length, bytes.Length);
+            ArrayUtil.Copy(previous, 0, Buffer, 0, previous.Length);
+            ArrayUtil.Copy(bytes, 0, Buffer, previous.Length, bytes.Length);
         }
 
         internal bool IsEndOfData() {
@@ -160,7 +160,7 @@ namespace App.Messaging {
             Limit -= Position;
             byte[] previous = Buffer;
             Buffer = new byte[Limit];
-            Clock.Copy(previous, Position, Buffer, 0, Limit);
+            ArrayUtil.Copy(previous, Position, Buffer, 0, Limit);
             Position = 0;
         }
 
@@ -172,7 +172,7 @@ namespace App.Messaging {
             }
 
             byte[] content = new byte[ContentLength];
-            Clock.Copy(Buffer, Position, content, 0, ContentLength);
+            ArrayUtil.Copy(Buffer, Position, content, 0, ContentLength);
 
             Buffer = content;
             Limit = ContentLength;
@@ -198,7 +198,7 @@ namespace App.Messaging {
             if (HasMoreElements()) {
                 SkipToElement(TagBoolean);
                 byte[] result = new byte[elementStart];
-                Clock.Copy(Buffer, 0, result, 0, result.Length);
+                ArrayUtil.Copy(Buffer, 0, result, 0, result.Length);
                 DiscardConsumed();
                 elementStart = Position;
                 elementIndex = 0;
@@ -387,7 +387,7 @@ namespace App.Messaging {
                 }
 
                 byte[] content = new byte[ContentLength];
-                Clock.Copy(Buffer, Position, content, 0, ContentLength);
+                ArrayUtil.Copy(Buffer, Position, content, 0, ContentLength);
                 Position += ContentLength;
 
                 return content;
@@ -475,7 +475,7 @@ namespace App.Messaging {
             }
 
             int[] result = new int[count];
-            Clock.Copy(ids, 0, result, 0, count);
+            ArrayUtil.Copy(ids, 0, result, 0, count);
             subId = result[1];
             result[FormPrimitive] = subId < 80 ? subId / 40 : 2;
             result[1] = subId < 80 ? subId % 40 : subId - 80;
@@ -624,7 +624,7 @@ namespace App.Messaging {
             }
 
             int[] result = new int[count];
-            Clock.Copy(parts, 0, result, 0, count);
+            ArrayUtil.Copy(parts, 0, result, 0, count);
 
             return result;
         }

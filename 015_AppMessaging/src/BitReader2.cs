@@ -107,7 +107,7 @@ namespace App.Messaging
             {
                 length = available;
             }
-            Clock.Copy(this.window, this.windowStart, output, offset, length);
+            ArrayUtil.Copy(this.window, this.windowStart, output, offset, length);
             this.windowStart += length;
             // If an odd number of window bytes remain, one moves into the bit buffer so two-byte
             // refills stay aligned.
@@ -135,8 +135,8 @@ namespace App.Messaging
             if (this.windowStart < this.windowEnd)
             {
                 byte[] merged = new byte[length + this.windowEnd - this.windowStart];
-                Clock.Copy(this.window, this.windowStart, merged, 0, this.windowEnd - this.windowStart);
-                Clock.Copy(data, offset, merged, this.windowEnd - this.windowStart, length);
+                ArrayUtil.Copy(this.window, this.windowStart, merged, 0, this.windowEnd - this.windowStart);
+                ArrayUtil.Copy(data, offset, merged, this.windowEnd - this.windowStart, length);
                 offset = 0;
                 length = merged.Length;
                 data = merged;

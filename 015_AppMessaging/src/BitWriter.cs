@@ -37,7 +37,7 @@ namespace App.Messaging
 		public void Grow()
 		{
 			byte[] larger = new byte[buffer.Length * 2];
-			Clock.Copy(buffer, 0, larger, 0, buffer.Length);
+			ArrayUtil.Copy(buffer, 0, larger, 0, buffer.Length);
 			buffer = larger;
 			// The margin stays at 20 bytes after growth, for example 66136 bytes gives a limit of
 			// 66116.
@@ -98,7 +98,7 @@ namespace App.Messaging
 				bitCount -= 8;
 			}
 			count = Math.Min(count, writePos - readPos);
-			Clock.Copy(buffer, readPos, output, offset, count);
+			ArrayUtil.Copy(buffer, readPos, output, offset, count);
 			readPos += count;
 			// Once everything has been read, both positions go back to 0 so the buffer is reused
 			// from the start.

@@ -70,7 +70,7 @@ namespace App.Messaging
             // Otherwise Slice allocates an array of exactly count bytes, clamped to the data.
             if (buffer.Length > count)
             {
-                Clock.Copy(data, offset, buffer, 0, count);
+                ArrayUtil.Copy(data, offset, buffer, 0, count);
             }
             else
             {
@@ -139,7 +139,7 @@ namespace App.Messaging
             {
                 int count = end - start;
                 EnsureCapacity(count);
-                Clock.Copy(data, start, buffer, length, count);
+                ArrayUtil.Copy(data, start, buffer, length, count);
                 length += count;
             }
             return this;
@@ -158,7 +158,7 @@ namespace App.Messaging
             // after end are shifted left over the removed part.
             if (start >= 0 && start < end && end <= length)
             {
-                Clock.Copy(buffer, end, buffer, start, length - end);
+                ArrayUtil.Copy(buffer, end, buffer, start, length - end);
                 length -= end - start;
             }
             return this;
@@ -188,8 +188,8 @@ namespace App.Messaging
                     EnsureCapacity(delta);
                     // The tail is moved before the replacement is written. Otherwise a longer
                     // replacement would overwrite bytes that have not moved yet.
-                    Clock.Copy(buffer, oldEnd, buffer, newEnd, length - oldEnd);
-                    Clock.Copy(replacement, 0, buffer, index, replacement.Length);
+                    ArrayUtil.Copy(buffer, oldEnd, buffer, newEnd, length - oldEnd);
+                    ArrayUtil.Copy(replacement, 0, buffer, index, replacement.Length);
                     // Searching restarts after the inserted bytes, so a replacement that contains
                     // the search pattern is not matched again.
                     start = index + replacement.Length;
@@ -212,7 +212,7 @@ namespace App.Messaging
                 // Grows to the required size plus a quarter. For example, 100 required bytes give
                 // 125, so repeated appends reallocate less often.
                 byte[] grown = new byte[required + required / 4];
-                Clock.Copy(buffer, 0, grown, 0, length);
+                ArrayUtil.Copy(buffer, 0, grown, 0, length);
                 buffer = grown;
                 // A forced collection runs only when enabled through SetCollectOnGrow, so earlier
                 // arrays can be freed right after a large growth.
@@ -360,14 +360,14 @@ namespace App.Messaging
         public byte[] ToArray()
         {
             byte[] array = new byte[length];
-            Clock.Copy(buffer, 0, array, 0, length);
+            ArrayUtil.Copy(buffer, 0, array, 0, length);
             return array;
         }
 
         public byte[] GetRange(int start, int end)
         {
             byte[] array = new byte[end - start];
-            Clock.Copy(buffer, start, array, 0, end - start);
+            ArrayUtil.Copy(buffer, start, array, 0, end - start);
             return array;
         }
 
@@ -479,7 +479,7 @@ namespace App.Messaging
         private static byte[] CopyRange(byte[] data, int offset, int count)
         {
             byte[] array = new byte[count];
-            Clock.Copy(data, offset, array, 0, count);
+            ArrayUtil.Copy(data, offset, array, 0, count);
             return array;
         }
 

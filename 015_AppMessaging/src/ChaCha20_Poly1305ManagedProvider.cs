@@ -166,7 +166,7 @@ namespace App.Messaging
 					throw new System.Exception("Offset and length combination goes beyond bounds of array.");
 				}
 				byte[] segment = new byte[length];
-				Clock.Copy(data, offset, segment, 0, length);
+				ArrayUtil.Copy(data, offset, segment, 0, length);
 				byte[] result = this.ProcessData(segment);
 				byte[] tag = new byte[this.tagBits / 8];
 				AeadHelper.FinishTag(this.context, tag, true);
@@ -234,7 +234,7 @@ namespace App.Messaging
 					throw new System.Exception("Offset and length combination goes beyond bounds of array.");
 				}
 				byte[] segment = new byte[length];
-				Clock.Copy(data, offset, segment, 0, length);
+				ArrayUtil.Copy(data, offset, segment, 0, length);
 				byte[] result = this.ProcessData(segment);
 				AeadHelper.FinishTag(this.context, this.tag, false);
 				return result;
@@ -366,7 +366,7 @@ namespace App.Messaging
 			context.Mac.FinalBlock(lengthBytes, 0, lengthBytes.Length);
 			if (encrypt)
 			{
-				Clock.Copy(context.Mac.GetTag(), 0, tag, 0, context.Mac.GetKeySize() / 8);
+				ArrayUtil.Copy(context.Mac.GetTag(), 0, tag, 0, context.Mac.GetKeySize() / 8);
 			}
 			else
 			{
@@ -426,7 +426,7 @@ namespace App.Messaging
 		}
 		internal static void SetupState(uint[] state, byte[] key, byte[] nonce, long counter)
 		{
-			Clock.Copy(Sigma, 0, state, 0, 4);
+			ArrayUtil.Copy(Sigma, 0, state, 0, 4);
 			state[4] = ChaCha20Core.ReadUInt32LE(key, 0);
 			state[5] = ChaCha20Core.ReadUInt32LE(key, 4);
 			state[6] = ChaCha20Core.ReadUInt32LE(key, 8);
@@ -470,7 +470,7 @@ namespace App.Messaging
 		}
 		protected static void ChaChaBlock(int rounds, uint[] state, uint[] work, byte[] output)
 		{
-			Clock.Copy(state, 0, work, 0, 16);
+			ArrayUtil.Copy(state, 0, work, 0, 16);
 			for (int round = rounds; round > 0; round -= 2)
 			{
 				work[0] += work[4];
@@ -728,15 +728,15 @@ namespace App.Messaging
 			if (processed > 0)
 			{
 				byte[] combined = new byte[this.PendingLength + length];
-				Clock.Copy(this.PendingBuffer, 0, combined, 0, this.PendingLength);
-				Clock.Copy(data, offset, combined, this.PendingLength, length);
+				ArrayUtil.Copy(this.PendingBuffer, 0, combined, 0, this.PendingLength);
+				ArrayUtil.Copy(data, offset, combined, this.PendingLength, length);
 				this.ProcessCbc(combined, 0, processed, output, outputOffset);
 				this.PendingLength = combined.Length - processed;
-				Clock.Copy(combined, processed, this.PendingBuffer, 0, this.PendingLength);
+				ArrayUtil.Copy(combined, processed, this.PendingBuffer, 0, this.PendingLength);
 			}
 			else
 			{
-				Clock.Copy(data, offset, this.PendingBuffer, this.PendingLength, length);
+				ArrayUtil.Copy(data, offset, this.PendingBuffer, this.PendingLength, length);
 				this.PendingLength += length;
 			}
 			return processed;
@@ -762,17 +762,17 @@ namespace App.Messaging
 		{
 			while (length > 0)
 			{
-				Clock.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
+				ArrayUtil.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
 				offset += this.BlockBytes;
 				this.ProcessKeystream();
-				Clock.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
 				outputOffset += this.BlockBytes;
 				length -= this.BlockBytes;
 			}
 		}
 		protected override void ProcessCbc(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			while (length > 0)
 			{
 				for (int index = 0; index < this.BlockBytes; index++)
@@ -780,15 +780,15 @@ namespace App.Messaging
 					this.WorkBlock[index] ^= data[offset++];
 				}
 				this.ProcessKeystream();
-				Clock.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
 				outputOffset += this.BlockBytes;
 				length -= this.BlockBytes;
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessOfb(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			while (length > 0)
 			{
 				this.ProcessKeystream();
@@ -799,42 +799,42 @@ namespace App.Messaging
 					length--;
 				}
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb8(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			byte[] previous = new byte[this.BlockBytes];
 			while (length > 0)
 			{
-				Clock.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
 				this.ProcessKeystream();
 				output[outputOffset++] = (byte)(this.WorkBlock[0] ^ data[offset++]);
 				length--;
 				this.WorkBlock[this.BlockBytes - 1] = this.WorkBlock[0];
-				Clock.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
+				ArrayUtil.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb8Feedback(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			byte[] previous = new byte[this.BlockBytes];
 			while (length > 0)
 			{
-				Clock.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
 				this.ProcessKeystream();
 				byte value = (byte)(this.WorkBlock[0] ^ data[offset++]);
 				this.WorkBlock[this.BlockBytes - 1] = value;
 				output[outputOffset++] = value;
 				length--;
-				Clock.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
+				ArrayUtil.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			while (length > 0)
 			{
 				this.ProcessKeystream();
@@ -847,7 +847,7 @@ namespace App.Messaging
 					length--;
 				}
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessSingleBlock(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
@@ -855,9 +855,9 @@ namespace App.Messaging
 			{
 				this.WorkBlock = new byte[length];
 			}
-			Clock.Copy(data, offset, this.WorkBlock, 0, length);
+			ArrayUtil.Copy(data, offset, this.WorkBlock, 0, length);
 			this.ProcessKeystream();
-			Clock.Copy(this.WorkBlock, 0, output, outputOffset, length);
+			ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, length);
 		}
 		protected override byte[] ProcessCtsFinal(byte[] data, int offset, int length)
 		{
@@ -876,9 +876,9 @@ namespace App.Messaging
 			byte[] secondBlock = new byte[this.BlockBytes];
 			this.ProcessCbc(this.PendingBuffer, this.BlockBytes, this.BlockBytes, secondBlock, 0);
 			byte[] result = new byte[processed + this.PendingLength];
-			Clock.Copy(head, 0, result, 0, processed);
-			Clock.Copy(secondBlock, 0, result, processed, secondBlock.Length);
-			Clock.Copy(firstBlock, 0, result, processed + secondBlock.Length, this.PendingLength - this.BlockBytes);
+			ArrayUtil.Copy(head, 0, result, 0, processed);
+			ArrayUtil.Copy(secondBlock, 0, result, processed, secondBlock.Length);
+			ArrayUtil.Copy(firstBlock, 0, result, processed + secondBlock.Length, this.PendingLength - this.BlockBytes);
 			return result;
 		}
 		public override byte[] ProcessBlock(byte[] data, int offset, int length)
@@ -910,7 +910,7 @@ namespace App.Messaging
 					if (padCount > 0)
 					{
 						byte[] padded = new byte[length + padCount];
-						Clock.Copy(data, offset, padded, 0, length);
+						ArrayUtil.Copy(data, offset, padded, 0, length);
 						byte padValue = 0;
 						switch (this.Padding)
 						{
@@ -962,10 +962,10 @@ namespace App.Messaging
 		{
 			while (length > 0)
 			{
-				Clock.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
+				ArrayUtil.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
 				offset += this.BlockBytes;
 				this.ProcessBlockCipher();
-				Clock.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
 				outputOffset += this.BlockBytes;
 				length -= this.BlockBytes;
 			}
@@ -974,21 +974,21 @@ namespace App.Messaging
 		{
 			while (length > 0)
 			{
-				Clock.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
+				ArrayUtil.Copy(data, offset, this.WorkBlock, 0, this.BlockBytes);
 				this.ProcessBlockCipher();
 				for (int index = 0; index < this.BlockBytes; index++)
 				{
 					this.WorkBlock[index] ^= this.Iv[index];
 					this.Iv[index] = data[offset++];
 				}
-				Clock.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, this.BlockBytes);
 				outputOffset += this.BlockBytes;
 				length -= this.BlockBytes;
 			}
 		}
 		protected override void ProcessOfb(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			while (length > 0)
 			{
 				this.ProcessBlockCipher();
@@ -999,42 +999,42 @@ namespace App.Messaging
 					length--;
 				}
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb8(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			byte[] previous = new byte[this.BlockBytes];
 			while (length > 0)
 			{
-				Clock.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
 				this.ProcessBlockCipher();
 				output[outputOffset++] = (byte)(this.WorkBlock[0] ^ data[offset++]);
 				length--;
 				this.WorkBlock[this.BlockBytes - 1] = this.WorkBlock[0];
-				Clock.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
+				ArrayUtil.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb8Feedback(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			byte[] previous = new byte[this.BlockBytes];
 			while (length > 0)
 			{
-				Clock.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
+				ArrayUtil.Copy(this.WorkBlock, 0, previous, 0, this.BlockBytes);
 				this.ProcessBlockCipher();
 				byte value = (byte)(this.WorkBlock[0] ^ data[offset]);
 				this.WorkBlock[this.BlockBytes - 1] = data[offset++];
 				output[outputOffset++] = value;
 				length--;
-				Clock.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
+				ArrayUtil.Copy(previous, 1, this.WorkBlock, 0, this.BlockBytes - 1);
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessCfb(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
-			Clock.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, this.WorkBlock, 0, this.BlockBytes);
 			while (length > 0)
 			{
 				this.ProcessBlockCipher();
@@ -1047,7 +1047,7 @@ namespace App.Messaging
 					length--;
 				}
 			}
-			Clock.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.WorkBlock, 0, this.Iv, 0, this.BlockBytes);
 		}
 		protected override void ProcessSingleBlock(byte[] data, int offset, int length, byte[] output, int outputOffset)
 		{
@@ -1055,9 +1055,9 @@ namespace App.Messaging
 			{
 				this.WorkBlock = new byte[length];
 			}
-			Clock.Copy(data, offset, this.WorkBlock, 0, length);
+			ArrayUtil.Copy(data, offset, this.WorkBlock, 0, length);
 			this.ProcessBlockCipher();
-			Clock.Copy(this.WorkBlock, 0, output, outputOffset, length);
+			ArrayUtil.Copy(this.WorkBlock, 0, output, outputOffset, length);
 		}
 		protected override byte[] ProcessCtsFinal(byte[] data, int offset, int length)
 		{
@@ -1068,24 +1068,24 @@ namespace App.Messaging
 				throw new System.Exception("CTS require the cipher text to be longer than one block.");
 			}
 			byte[] savedIv = new byte[this.BlockBytes];
-			Clock.Copy(this.Iv, 0, savedIv, 0, this.BlockBytes);
-			Clock.Copy(this.PendingBuffer, this.BlockBytes, this.Iv, 0, this.PendingLength - this.BlockBytes);
+			ArrayUtil.Copy(this.Iv, 0, savedIv, 0, this.BlockBytes);
+			ArrayUtil.Copy(this.PendingBuffer, this.BlockBytes, this.Iv, 0, this.PendingLength - this.BlockBytes);
 			for (int index = this.PendingLength - this.BlockBytes; index < this.BlockBytes; index++)
 			{
 				this.Iv[index] = 0;
 			}
 			byte[] firstPlain = new byte[this.BlockBytes];
 			this.ProcessCbc(this.PendingBuffer, 0, this.BlockBytes, firstPlain, 0);
-			Clock.Copy(savedIv, 0, this.Iv, 0, this.BlockBytes);
+			ArrayUtil.Copy(savedIv, 0, this.Iv, 0, this.BlockBytes);
 			byte[] rebuilt = new byte[this.BlockBytes];
-			Clock.Copy(this.PendingBuffer, this.BlockBytes, rebuilt, 0, this.PendingLength - this.BlockBytes);
-			Clock.Copy(firstPlain, this.PendingLength - this.BlockBytes, rebuilt, this.PendingLength - this.BlockBytes, 2 * this.BlockBytes - this.PendingLength);
+			ArrayUtil.Copy(this.PendingBuffer, this.BlockBytes, rebuilt, 0, this.PendingLength - this.BlockBytes);
+			ArrayUtil.Copy(firstPlain, this.PendingLength - this.BlockBytes, rebuilt, this.PendingLength - this.BlockBytes, 2 * this.BlockBytes - this.PendingLength);
 			byte[] secondPlain = new byte[this.BlockBytes];
 			this.ProcessCbc(rebuilt, 0, this.BlockBytes, secondPlain, 0);
 			byte[] result = new byte[processed + this.PendingLength];
-			Clock.Copy(head, 0, result, 0, processed);
-			Clock.Copy(secondPlain, 0, result, processed, secondPlain.Length);
-			Clock.Copy(firstPlain, 0, result, processed + secondPlain.Length, this.PendingLength - this.BlockBytes);
+			ArrayUtil.Copy(head, 0, result, 0, processed);
+			ArrayUtil.Copy(secondPlain, 0, result, processed, secondPlain.Length);
+			ArrayUtil.Copy(firstPlain, 0, result, processed + secondPlain.Length, this.PendingLength - this.BlockBytes);
 			return result;
 		}
 		public override byte[] ProcessBlock(byte[] data, int offset, int length)
@@ -1134,7 +1134,7 @@ namespace App.Messaging
 				if (padCount > 0)
 				{
 					byte[] unpadded = new byte[result.Length - padCount];
-					Clock.Copy(result, 0, unpadded, 0, unpadded.Length);
+					ArrayUtil.Copy(result, 0, unpadded, 0, unpadded.Length);
 					result = unpadded;
 				}
 			}

@@ -25,8 +25,8 @@ namespace App.Messaging
             int halfLength = (int)Math.Ceiling(secretLength / 2.0);
             byte[] firstHalf = new byte[halfLength];
             byte[] secondHalf = new byte[halfLength];
-            Clock.Copy(secret, 0, firstHalf, 0, halfLength);
-            Clock.Copy(secret, secretLength - halfLength, secondHalf, 0, halfLength);
+            ArrayUtil.Copy(secret, 0, firstHalf, 0, halfLength);
+            ArrayUtil.Copy(secret, secretLength - halfLength, secondHalf, 0, halfLength);
             Md5KeyGenerator md5Hmac = new Md5KeyGenerator(firstHalf);
             HmacBase sha1Hmac = new HmacSha12(secondHalf);
             byte[] md5Output = ExpandHash(md5Hmac, seed, length);
@@ -71,7 +71,7 @@ namespace App.Messaging
                 byte[] md5Hash = CryptoHelper.GetHash(md5);
                 // Copies up to 16 bytes of the hash each pass; the last pass copies only what
                 // remains of output.
-                Clock.Copy(md5Hash, 0, output, offset, Math.Min(md5Hash.Length, remaining));
+                ArrayUtil.Copy(md5Hash, 0, output, offset, Math.Min(md5Hash.Length, remaining));
                 remaining -= md5Hash.Length;
                 offset += md5Hash.Length;
 

@@ -3,7 +3,7 @@ using System;
 namespace App.Messaging
 {
     /// <summary>
-    /// The current time in milliseconds since 1970 (UTC) and array copies.
+    /// The current time in milliseconds since 1970 (UTC).
     /// </summary>
     internal static class Clock
     {
@@ -12,11 +12,6 @@ namespace App.Messaging
         public static long CurrentTimeMillis()
         {
             return (DateTime.UtcNow.Ticks - Epoch.Ticks) / TimeSpan.TicksPerMillisecond;
-        }
-
-        public static void Copy(Array source, int sourceIndex, Array target, int targetIndex, int length)
-        {
-            Array.Copy(source, sourceIndex, target, targetIndex, length);
         }
     }
 }

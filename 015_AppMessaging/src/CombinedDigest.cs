@@ -44,8 +44,8 @@ namespace App.Messaging
 			byte[] md5Hash = CryptoHelper.GetHash(md5);
 			byte[] sha1Hash = CryptoHelper.GetHash(sha1);
 			HashBytes = new byte[HashSizeBits / 8];
-			Clock.Copy(md5Hash, 0, HashBytes, 0, md5Hash.Length);
-			Clock.Copy(sha1Hash, 0, HashBytes, md5Hash.Length, sha1Hash.Length);
+			ArrayUtil.Copy(md5Hash, 0, HashBytes, 0, md5Hash.Length);
+			ArrayUtil.Copy(sha1Hash, 0, HashBytes, md5Hash.Length, sha1Hash.Length);
 			return HashBytes;
 		}
 

@@ -307,13 +307,13 @@ namespace App.Messaging
 			if (this.E + base.N - this.jup >= g && this.juo > 32768)
 			{
 				int offset = this.juo - 32768;
-				Clock.Copy(base.o, offset, base.o, 0, this.E - offset);
+				ArrayUtil.Copy(base.o, offset, base.o, 0, this.E - offset);
 				this.SlideWindow(offset);
 				this.juo -= offset;
 				this.E -= offset;
 			}
 			int count = System.Math.Min(g - this.E, base.N - this.jup);
-			Clock.Copy(base.A, this.jup, base.o, this.E, count);
+			ArrayUtil.Copy(base.A, this.jup, base.o, this.E, count);
 			this.E += count;
 			this.jup += count;
 		}

@@ -365,7 +365,7 @@ namespace App.Messaging
 			if (info != null && info.Length != 0 && lengthReturned > 0)
 			{
 				byte[] b = new byte[lengthReturned];
-				Clock.Copy(info, ofset, b, 0, lengthReturned);
+				ArrayUtil.Copy(info, ofset, b, 0, lengthReturned);
 				if (doCalculateCrc32)
 				{
 					crc.Update(b);

@@ -72,11 +72,11 @@ namespace App.Messaging
 				// 20, then 10 bytes.
 				if (hashLength <= length - offset)
 				{
-					Clock.Copy(digest, 0, mask, offset, hashLength);
+					ArrayUtil.Copy(digest, 0, mask, offset, hashLength);
 				}
 				else
 				{
-					Clock.Copy(digest, 0, mask, offset, length - offset);
+					ArrayUtil.Copy(digest, 0, mask, offset, length - offset);
 				}
 				// Reset before the next counter so each digest covers only the seed and one
 				// counter value.

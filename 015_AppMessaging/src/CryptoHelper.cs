@@ -132,7 +132,7 @@ namespace App.Messaging
 			// Zero bytes are replaced before the copy, so the target range never receives a zero
 			// byte.
 			ReplaceZeroBytes(e, o);
-			Clock.Copy(o, 0, i, l, n);
+			ArrayUtil.Copy(o, 0, i, l, n);
 		}
 		/// <summary>
 		/// Replaces every zero byte with a nonzero byte from fresh random draws. Each round draws
@@ -300,7 +300,7 @@ namespace App.Messaging
 			if (e[0] == 0)
 			{
 				byte[] i = new byte[e.Length - 1];
-				Clock.Copy(e, 1, i, 0, i.Length);
+				ArrayUtil.Copy(e, 1, i, 0, i.Length);
 				e = i;
 			}
 			return e;
@@ -315,7 +315,7 @@ namespace App.Messaging
 			if (e[0] > 127)
 			{
 				byte[] i = new byte[e.Length + 1];
-				Clock.Copy(e, 0, i, 1, e.Length);
+				ArrayUtil.Copy(e, 0, i, 1, e.Length);
 				i[0] = 0;
 				e = i;
 			}
@@ -398,7 +398,7 @@ namespace App.Messaging
 					if (ao < n)
 					{
 						int au = System.Math.Min(ap, n - ao);
-						Clock.Copy(o, 0, z, ao, au);
+						ArrayUtil.Copy(o, 0, z, ao, au);
 						ap -= au;
 						ao += au;
 						if (ap == 0)
@@ -423,14 +423,14 @@ namespace App.Messaging
 				{
 					ao = System.Math.Min(ap, z.Length);
 				}
-				Clock.Copy(o, ak + ap - ao, z, 0, ao);
+				ArrayUtil.Copy(o, ak + ap - ao, z, 0, ao);
 				ap -= ao;
 				ae = true;
 				an = e.Transform(o, ak, ap, o, 0);
 				l.Write(o, 0, an);
 				al += an;
 				//Move remaining data to the beginning of the input buffer.
-				Clock.Copy(o, ak + ap - an, o, 0, ap - an);
+				ArrayUtil.Copy(o, ak + ap - an, o, 0, ap - an);
 				ak = ap - an;
 			}
 			//This is the last block: use it (even if it is a padding block).

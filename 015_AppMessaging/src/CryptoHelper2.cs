@@ -208,13 +208,13 @@ namespace App.Messaging {
       }
 
       byte[] innerMessage = new byte[64 + message.Length];
-      Clock.Copy(ipad, 0, innerMessage, 0, 64);
-      Clock.Copy(message, 0, innerMessage, 64, message.Length);
+      ArrayUtil.Copy(ipad, 0, innerMessage, 0, 64);
+      ArrayUtil.Copy(message, 0, innerMessage, 64, message.Length);
       byte[] innerDigest = key.ComputeHash(innerMessage);
 
       byte[] outterMessage = new byte[64 + innerDigest.Length];
-      Clock.Copy(opad, 0, outterMessage, 0, 64);
-      Clock.Copy(innerDigest, 0, outterMessage, 64, innerDigest.Length);
+      ArrayUtil.Copy(opad, 0, outterMessage, 0, 64);
+      ArrayUtil.Copy(innerDigest, 0, outterMessage, 64, innerDigest.Length);
       return key.ComputeHash(outterMessage);
     }
 
@@ -230,7 +230,7 @@ namespace App.Messaging {
       }
 
       byte[] iout = new byte[64];
-      Clock.Copy(iv, 0, iout, 0, System.Math.Min(64, iv.Length));
+      ArrayUtil.Copy(iv, 0, iout, 0, System.Math.Min(64, iv.Length));
       return iout;
     }
 

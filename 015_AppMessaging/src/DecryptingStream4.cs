@@ -38,7 +38,7 @@ namespace App.Messaging
 				}
 				Sha1Digest3 digest = new Sha1Digest3();
 				byte[] innerHash = digest.ComputeHash(pad);
-				Clock.Copy(innerHash, 0, result, 0, innerHash.Length);
+				ArrayUtil.Copy(innerHash, 0, result, 0, innerHash.Length);
 				pad = new byte[64];
 				for (int index = 0; index < pad.Length; index++)
 				{
@@ -49,7 +49,7 @@ namespace App.Messaging
 					}
 				}
 				byte[] outerHash = digest.ComputeHash(pad);
-				Clock.Copy(outerHash, 0, result, innerHash.Length, outerHash.Length);
+				ArrayUtil.Copy(outerHash, 0, result, innerHash.Length, outerHash.Length);
 			}
 			catch (Exception)
 			{

@@ -40,7 +40,7 @@ namespace App.Messaging
 
 				pending = new byte[len];
 
-				Clock.Copy(g1, position, pending, 0, available);
+				ArrayUtil.Copy(g1, position, pending, 0, available);
 
 				int x = Inner.Read(pending, available, len - available);
 

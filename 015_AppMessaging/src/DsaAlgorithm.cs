@@ -144,9 +144,9 @@ namespace App.Messaging
 				return false;
 			}
 			byte[] part = new byte[PartLength];
-			Clock.Copy(signature, 0, part, 0, PartLength);
+			ArrayUtil.Copy(signature, 0, part, 0, PartLength);
 			BigNumber r = new BigNumber(1, part);
-			Clock.Copy(signature, PartLength, part, 0, PartLength);
+			ArrayUtil.Copy(signature, PartLength, part, 0, PartLength);
 			BigNumber s = new BigNumber(1, part);
 			if (r.CompareTo(BigNumber.Zero) <= 0 || r.CompareTo(q) >= 0 || s.CompareTo(BigNumber.Zero) <= 0 || s.CompareTo(q) >= 0)
 			{
@@ -166,14 +166,14 @@ namespace App.Messaging
 		{
 			int length = Math.Min(hash.Length, SubgroupBits / 8);
 			byte[] part = new byte[length];
-			Clock.Copy(hash, 0, part, 0, length);
+			ArrayUtil.Copy(hash, 0, part, 0, length);
 			return new BigNumber(1, part);
 		}
 
 		private static void CopyPart(BigNumber value, byte[] target, int offset)
 		{
 			byte[] bytes = CryptoHelper.ToUnsignedBytes(value);
-			Clock.Copy(bytes, 0, target, offset + PartLength - bytes.Length, bytes.Length);
+			ArrayUtil.Copy(bytes, 0, target, offset + PartLength - bytes.Length, bytes.Length);
 		}
 
 		/// <summary>

@@ -199,8 +199,8 @@ namespace App.Messaging
                     // distances. For example, 286 + 30 gives entries 0-285 and 286-315.
                     literalLengths = new byte[literalCount];
                     distanceLengths = new byte[distanceCount];
-                    Clock.Copy(this.allLengths, 0, literalLengths, 0, literalLengths.Length);
-                    Clock.Copy(this.allLengths, literalLengths.Length, distanceLengths, 0, distanceLengths.Length);
+                    ArrayUtil.Copy(this.allLengths, 0, literalLengths, 0, literalLengths.Length);
+                    ArrayUtil.Copy(this.allLengths, literalLengths.Length, distanceLengths, 0, distanceLengths.Length);
                 }
             }
             catch (System.Exception ex)

@@ -282,8 +282,8 @@ namespace App.Messaging {
                 throw new MailException("Unsupported compressed point.");
             else {
                 point[0] = 0x04;
-                Clock.Copy(x, 0, point, 1, x.Length);
-                Clock.Copy(y, 0, point, 1 + x.Length, y.Length);
+                ArrayUtil.Copy(x, 0, point, 1, x.Length);
+                ArrayUtil.Copy(y, 0, point, 1 + x.Length, y.Length);
             }
             return point;
         }
@@ -293,8 +293,8 @@ namespace App.Messaging {
                 ++start;
             if (point[start] == 0x04) {
                 int size = (point.Length - 1) / 2;
-                Clock.Copy(point, start + 1, x, 0, size);
-                Clock.Copy(point, start + 1 + size, y, 0, size);
+                ArrayUtil.Copy(point, start + 1, x, 0, size);
+                ArrayUtil.Copy(point, start + 1 + size, y, 0, size);
             } else
                 throw new MailException("Unsupported compressed point.");
         }
@@ -468,12 +468,12 @@ namespace App.Messaging {
             if (parameters.P == null || new BigNumber(1, parameters.P).IntValue() == 0 || parameters.X == null || new BigNumber(1, parameters.X).IntValue() == 0)
                 throw new CipherException("Specified ECC parameters are invalid.");
             publicX = new byte[parameters.P.Length];
-            Clock.Copy(parameters.P, 0, publicX, 0, publicX.Length);
+            ArrayUtil.Copy(parameters.P, 0, publicX, 0, publicX.Length);
             publicY = new byte[parameters.X.Length];
-            Clock.Copy(parameters.X, 0, publicY, 0, publicY.Length);
+            ArrayUtil.Copy(parameters.X, 0, publicY, 0, publicY.Length);
             if (parameters.I != null) {
                 privateKey = new byte[parameters.I.Length];
-                Clock.Copy(parameters.I, 0, privateKey, 0, privateKey.Length);
+                ArrayUtil.Copy(parameters.I, 0, privateKey, 0, privateKey.Length);
                 // private key.
             } else {
                 privateKey = null;
@@ -802,13 +802,13 @@ namespace App.Messaging {
             publicX = new byte[size];
             publicY = new byte[size];
             int offset = 8;
-            Clock.Copy(blob, offset, publicX, 0, publicX.Length);
+            ArrayUtil.Copy(blob, offset, publicX, 0, publicX.Length);
             offset += size;
-            Clock.Copy(blob, offset, publicY, 0, publicY.Length);
+            ArrayUtil.Copy(blob, offset, publicY, 0, publicY.Length);
             if (hasPrivate) {
                 privateKey = new byte[size];
                 offset += size;
-                Clock.Copy(blob, offset, privateKey, 0, privateKey.Length);
+                ArrayUtil.Copy(blob, offset, privateKey, 0, privateKey.Length);
             }
         }
         /// <summary>
@@ -1166,8 +1166,8 @@ namespace App.Messaging {
             sBytes = EcPointMath.B(s);
             if (rawSignature) {
                 signature = new byte[rBytes.Length + sBytes.Length];
-                Clock.Copy(rBytes, 0, signature, 0, rBytes.Length);
-                Clock.Copy(sBytes, 0, signature, rBytes.Length, sBytes.Length);
+                ArrayUtil.Copy(rBytes, 0, signature, 0, rBytes.Length);
+                ArrayUtil.Copy(sBytes, 0, signature, rBytes.Length, sBytes.Length);
             } else {
                 int sequenceLength = rBytes.Length + sBytes.Length + 4;
                 signature = new byte[sequenceLength + (sequenceLength > 127 ? 3 : 2)];
@@ -1179,11 +1179,11 @@ namespace App.Messaging {
                 signature[pos++] = (byte)(sequenceLength & 0xFF);
                 signature[pos++] = 0x02;
                 signature[pos++] = (byte)(rBytes.Length & 0xFF);
-                Clock.Copy(rBytes, 0, signature, pos, rBytes.Length);
+                ArrayUtil.Copy(rBytes, 0, signature, pos, rBytes.Length);
                 pos += rBytes.Length;
                 signature[pos++] = 0x02;
                 signature[pos++] = (byte)(sBytes.Length & 0xFF);
-                Clock.Copy(sBytes, 0, signature, pos, sBytes.Length);
+                ArrayUtil.Copy(sBytes, 0, signature, pos, sBytes.Length);
             }
             return signature;
         }
@@ -1201,27 +1201,27 @@ namespace App.Messaging {
                 int pos = signature[1] == 0x81 ? 4 : 3;
                 int totalLength = signature[pos - 2];
                 rBytes = new byte[signature[pos++]];
-                Clock.Copy(signature, pos, rBytes, 0, rBytes.Length);
+                ArrayUtil.Copy(signature, pos, rBytes, 0, rBytes.Length);
                 pos += rBytes.Length + 1;
                 int sLength = signature[pos++];
                 if (sLength <= 0) {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                Clock.Copy(signature, pos, sBytes, 0, sBytes.Length);
+                ArrayUtil.Copy(signature, pos, sBytes, 0, sBytes.Length);
                 if (totalLength != (sBytes.Length + rBytes.Length + 4)) {
                     return false;
                 }
             } else {
                 int half = GetCoordinateSize(curveIndex);
                 rBytes = new byte[half];
-                Clock.Copy(signature, 0, rBytes, 0, half);
+                ArrayUtil.Copy(signature, 0, rBytes, 0, half);
                 int sLength = signature.Length - half;
                 if (sLength <= 0) {
                     return false;
                 }
                 sBytes = new byte[sLength];
-                Clock.Copy(signature, half, sBytes, 0, signature.Length - half);
+                ArrayUtil.Copy(signature, half, sBytes, 0, signature.Length - half);
             }
             orderBytes = curve.E;
             primeBytes = curve.hye;
@@ -1344,18 +1344,18 @@ namespace App.Messaging {
             int position = algorithmId.Length + partyUInfo.Length + partyVInfo.Length + (suppPubInfo != null ? suppPubInfo.Length : 0) + (suppPrivInfo != null ? suppPrivInfo.Length : 0);
             byte[] otherInfo = new byte[position];
             position = 0;
-            Clock.Copy(algorithmId, 0, otherInfo, position, algorithmId.Length);
+            ArrayUtil.Copy(algorithmId, 0, otherInfo, position, algorithmId.Length);
             position += algorithmId.Length;
-            Clock.Copy(partyUInfo, 0, otherInfo, position, partyUInfo.Length);
+            ArrayUtil.Copy(partyUInfo, 0, otherInfo, position, partyUInfo.Length);
             position += partyUInfo.Length;
-            Clock.Copy(partyVInfo, 0, otherInfo, position, partyVInfo.Length);
+            ArrayUtil.Copy(partyVInfo, 0, otherInfo, position, partyVInfo.Length);
             position += partyVInfo.Length;
             if (suppPubInfo != null) {
-                Clock.Copy(suppPubInfo, 0, otherInfo, position, suppPubInfo.Length);
+                ArrayUtil.Copy(suppPubInfo, 0, otherInfo, position, suppPubInfo.Length);
                 position += suppPubInfo.Length;
             }
             if (suppPrivInfo != null) {
-                Clock.Copy(suppPrivInfo, 0, otherInfo, position, suppPrivInfo.Length);
+                ArrayUtil.Copy(suppPrivInfo, 0, otherInfo, position, suppPrivInfo.Length);
             }
             return ConcatKdf(secret, CryptoHelper.CreateHashAlgorithm("SHA256"), 32, otherInfo);
         }
@@ -1374,7 +1374,7 @@ namespace App.Messaging {
                 digest.Transform(counterBytes, 0, counterBytes.Length, counterBytes, 0);
                 digest.Transform(secret, 0, secret.Length, secret, 0);
                 digest.ProcessBlock(otherInfo, 0, otherInfo.Length);
-                Clock.Copy(CryptoHelper.GetHash(digest), 0, output, (counter - 1) * hashLength, hashLength);
+                ArrayUtil.Copy(CryptoHelper.GetHash(digest), 0, output, (counter - 1) * hashLength, hashLength);
             }
             return output;
         }
@@ -1383,8 +1383,8 @@ namespace App.Messaging {
             byte[] labelSeed = seed;
             if (label != null && label.Length != 0) {
                 labelSeed = new byte[seed.Length + label.Length];
-                Clock.Copy(label, 0, labelSeed, 0, label.Length);
-                Clock.Copy(seed, 0, labelSeed, label.Length, seed.Length);
+                ArrayUtil.Copy(label, 0, labelSeed, 0, label.Length);
+                ArrayUtil.Copy(seed, 0, labelSeed, label.Length, seed.Length);
             }
             return CipherHelper.ApplyCascadedCipher(secret, labelSeed, length);
         }
@@ -1440,7 +1440,7 @@ namespace App.Messaging {
             size = size + 7 >> 3;
             if (result.Length > size) {
                 byte[] trimmed = new byte[size];
-                Clock.Copy(result, result.Length - size, trimmed, 0, size);
+                ArrayUtil.Copy(result, result.Length - size, trimmed, 0, size);
                 return trimmed;
             }
             return result;
@@ -1504,13 +1504,13 @@ namespace App.Messaging {
             while (remaining > 0) {
                 int chunk = Math.Min(65536, remaining);
                 byte[] part = ProcessEncrypt(data, offset, chunk);
-                Clock.Copy(part, 0, output, written, part.Length);
+                ArrayUtil.Copy(part, 0, output, written, part.Length);
                 written += part.Length;
                 offset += chunk;
                 remaining -= chunk;
             }
             byte[] tail = FinalizeEncrypt();
-            Clock.Copy(tail, 0, output, written, tail.Length);
+            ArrayUtil.Copy(tail, 0, output, written, tail.Length);
             return output;
         }
 
@@ -1523,8 +1523,8 @@ namespace App.Messaging {
                 return plain;
             }
             byte[] result = new byte[plain.Length + tail.Length];
-            Clock.Copy(plain, 0, result, 0, plain.Length);
-            Clock.Copy(tail, 0, result, plain.Length, tail.Length);
+            ArrayUtil.Copy(plain, 0, result, 0, plain.Length);
+            ArrayUtil.Copy(tail, 0, result, plain.Length, tail.Length);
             return result;
         }
 
@@ -1550,7 +1550,7 @@ namespace App.Messaging {
             byte[] output = new byte[outputLength];
             int written = 0;
             if (hasHeader) {
-                Clock.Copy(ephemeralPublicKey, 0, output, written, ephemeralPublicKey.Length);
+                ArrayUtil.Copy(ephemeralPublicKey, 0, output, written, ephemeralPublicKey.Length);
                 written += ephemeralPublicKey.Length;
                 ephemeralPublicKey = null;
             }
@@ -1561,8 +1561,8 @@ namespace App.Messaging {
                 remaining = pendingLength + count;
                 inputOffset = 0;
                 input = new byte[remaining];
-                Clock.Copy(pendingData, 0, input, 0, pendingLength);
-                Clock.Copy(data, offset, input, pendingLength, count);
+                ArrayUtil.Copy(pendingData, 0, input, 0, pendingLength);
+                ArrayUtil.Copy(data, offset, input, pendingLength, count);
                 pendingData = null;
             } else {
                 input = data;
@@ -1582,7 +1582,7 @@ namespace App.Messaging {
             }
             if (remaining > 0) {
                 pendingData = new byte[remaining];
-                Clock.Copy(input, inputOffset, pendingData, 0, remaining);
+                ArrayUtil.Copy(input, inputOffset, pendingData, 0, remaining);
             }
             return output;
         }
@@ -1601,11 +1601,11 @@ namespace App.Messaging {
             } catch (Exception ex) {
                 throw new CipherException(ex.Message);
             }
-            Clock.Copy(final, 0, output, written, final.Length);
+            ArrayUtil.Copy(final, 0, output, written, final.Length);
             written += final.Length;
             hmac.Transform(final, 0, final.Length, final, 0);
             byte[] mac = ComputeMac(hmac, macLabel, includeLength);
-            Clock.Copy(mac, 0, output, written, mac.Length);
+            ArrayUtil.Copy(mac, 0, output, written, mac.Length);
             cipherTransform = null;
             hmac = null;
             pendingData = null;
@@ -1635,9 +1635,9 @@ namespace App.Messaging {
                 chunk = Math.Min(count, pointLength - headerLength);
                 byte[] header = new byte[chunk + headerLength];
                 if (headerLength > 0) {
-                    Clock.Copy(ephemeralPublicKey, 0, header, 0, headerLength);
+                    ArrayUtil.Copy(ephemeralPublicKey, 0, header, 0, headerLength);
                 }
-                Clock.Copy(data, offset, header, headerLength, chunk);
+                ArrayUtil.Copy(data, offset, header, headerLength, chunk);
                 offset += chunk;
                 ephemeralPublicKey = header;
                 if (pointLength == ephemeralPublicKey.Length) {
@@ -1647,8 +1647,8 @@ namespace App.Messaging {
                     int coordinateLength = pointLength - 1 >> 1;
                     byte[] x = new byte[coordinateLength];
                     byte[] y = new byte[coordinateLength];
-                    Clock.Copy(ephemeralPublicKey, 1, x, 0, coordinateLength);
-                    Clock.Copy(ephemeralPublicKey, 1 + coordinateLength, y, 0, coordinateLength);
+                    ArrayUtil.Copy(ephemeralPublicKey, 1, x, 0, coordinateLength);
+                    ArrayUtil.Copy(ephemeralPublicKey, 1 + coordinateLength, y, 0, coordinateLength);
                     EccParameters peer = new EccParameters();
                     peer.P = x;
                     peer.X = y;
@@ -1658,7 +1658,7 @@ namespace App.Messaging {
                 chunk = count - chunk;
                 if (chunk > 0) {
                     pendingData = new byte[chunk];
-                    Clock.Copy(data, offset, pendingData, 0, chunk);
+                    ArrayUtil.Copy(data, offset, pendingData, 0, chunk);
                     input = pendingData;
                     inputOffset = 0;
                     available = chunk;
@@ -1671,8 +1671,8 @@ namespace App.Messaging {
                     available = pendingLength + count;
                     inputOffset = 0;
                     input = new byte[available];
-                    Clock.Copy(pendingData, 0, input, 0, pendingLength);
-                    Clock.Copy(data, offset, input, pendingLength, count);
+                    ArrayUtil.Copy(pendingData, 0, input, 0, pendingLength);
+                    ArrayUtil.Copy(data, offset, input, pendingLength, count);
                 } else {
                     input = data;
                     inputOffset = offset;
@@ -1702,7 +1702,7 @@ namespace App.Messaging {
             }
             available += macLength;
             pendingData = new byte[available];
-            Clock.Copy(input, inputOffset, pendingData, 0, available);
+            ArrayUtil.Copy(input, inputOffset, pendingData, 0, available);
             return output;
         }
 
@@ -1780,19 +1780,19 @@ namespace App.Messaging {
             byte[] secret = ComputeSharedSecret(scalar, peer, extendedHashing);
             if (includeLength) {
                 material = new byte[ephemeral.Length + secret.Length];
-                Clock.Copy(ephemeral, 0, material, 0, ephemeral.Length);
-                Clock.Copy(secret, 0, material, ephemeral.Length, secret.Length);
+                ArrayUtil.Copy(ephemeral, 0, material, 0, ephemeral.Length);
+                ArrayUtil.Copy(secret, 0, material, ephemeral.Length, secret.Length);
                 secret = material;
             }
             material = DeriveKeyMaterial(secret, salt, kdfDigest, keyLength + macLength, kdfIterations);
             byte[] cipherKey = new byte[keyLength];
             byte[] macKey = new byte[macLength];
             if (keyOrder == ZeroKeyIndex) {
-                Clock.Copy(material, 0, cipherKey, 0, keyLength);
-                Clock.Copy(material, keyLength, macKey, 0, macLength);
+                ArrayUtil.Copy(material, 0, cipherKey, 0, keyLength);
+                ArrayUtil.Copy(material, keyLength, macKey, 0, macLength);
             } else {
-                Clock.Copy(material, 0, macKey, 0, macLength);
-                Clock.Copy(material, macLength, cipherKey, 0, keyLength);
+                ArrayUtil.Copy(material, 0, macKey, 0, macLength);
+                ArrayUtil.Copy(material, macLength, cipherKey, 0, keyLength);
             }
             byte[] iv;
             if (initVector != null && initVector.Length != 0) {
@@ -1849,9 +1849,9 @@ namespace App.Messaging {
                 digest.ProcessBlock(otherInfo, 0, otherInfo.Length);
                 byte[] block = CryptoHelper.GetHash(digest);
                 if (counter == lastCounter) {
-                    Clock.Copy(block, 0, output, position, length - position);
+                    ArrayUtil.Copy(block, 0, output, position, length - position);
                 } else {
-                    Clock.Copy(block, 0, output, position, hashLength);
+                    ArrayUtil.Copy(block, 0, output, position, hashLength);
                 }
                 position += hashLength;
             }

@@ -191,7 +191,7 @@ namespace App.Messaging
         // an empty message.
         byte[] destinationArray = new byte[rgBuf.Length - index - 1];
 
-        Clock.Copy(rgBuf, index + 1, destinationArray, 0, destinationArray.Length);
+        ArrayUtil.Copy(rgBuf, index + 1, destinationArray, 0, destinationArray.Length);
 
         return destinationArray;
     }
@@ -227,7 +227,7 @@ namespace App.Messaging
 
       // The message fills the end of the buffer, and the zero byte just before it is left as the
       // delimiter.
-      Clock.Copy(rgb, 0, rgBuf, num - rgb.Length, rgb.Length);
+      ArrayUtil.Copy(rgb, 0, rgBuf, num - rgb.Length, rgb.Length);
 
       BigNumber bigint1 = new BigNumber ( 1, rgBuf );
       // The ephemeral exponent is drawn from random bytes and compared against p-1; when it is
@@ -436,7 +436,7 @@ namespace App.Messaging
     // Hashes the provided data and copies it unchanged to the output.
     public virtual int Transform(byte[] rgbData, int ibStart, int cbSize, byte[] rgbOutput, int ibDest) {
       this.HashCore(rgbData, ibStart, cbSize);
-      Clock.Copy(rgbData, ibStart, rgbOutput, ibDest, cbSize);
+      ArrayUtil.Copy(rgbData, ibStart, rgbOutput, ibDest, cbSize);
       return cbSize;
     }
     // Summary:
@@ -445,7 +445,7 @@ namespace App.Messaging
         this.HashCore(rgbData, ibStart, cbSize);
         HashBytes = this.HashFinal();
         byte[] rgb = new byte[cbSize];
-        Clock.Copy(rgbData, ibStart, rgb, 0, cbSize);
+        ArrayUtil.Copy(rgbData, ibStart, rgb, 0, cbSize);
         return rgb;
     }
 
@@ -638,9 +638,9 @@ namespace App.Messaging
         innerPad[n] = outerPad[n] = 0;
       }
 
-      Clock.Copy(KeyBytes, 0, innerPad, 0, KeyBytes.Length);
+      ArrayUtil.Copy(KeyBytes, 0, innerPad, 0, KeyBytes.Length);
 
-      Clock.Copy(KeyBytes, 0, outerPad, 0, KeyBytes.Length);
+      ArrayUtil.Copy(KeyBytes, 0, outerPad, 0, KeyBytes.Length);
       for (int n = 0; n < blockSize; n++) {
         innerPad[n] ^= InnerPadByte;
         outerPad[n] ^= OuterPadByte;
@@ -679,7 +679,7 @@ namespace App.Messaging
             // Data is collected into whole blocks and only full blocks go to the inner hash; any
             // remainder waits for HashFinal.
             int chunk = System.Math.Min(buffer.Length - bufferLength, count - done);
-            Clock.Copy(data, offset + done, buffer, bufferLength, chunk);
+            ArrayUtil.Copy(data, offset + done, buffer, bufferLength, chunk);
             bufferLength += chunk;
             done += chunk;
 
@@ -706,7 +706,7 @@ namespace App.Messaging
       outerHash.Transform(outerPad, 0, blockSize, outerPad, 0);
       outerHash.ProcessBlock(innerResult, 0, innerResult.Length);
       // Only HashSizeBits/8 bytes are copied, which sets the length of the returned value.
-      Clock.Copy(CryptoHelper.GetHash(outerHash), 0, HashBytes, 0, HashSizeBits/8);
+      ArrayUtil.Copy(CryptoHelper.GetHash(outerHash), 0, HashBytes, 0, HashSizeBits/8);
       return HashBytes;
     }
 
@@ -1014,7 +1014,7 @@ namespace App.Messaging
           memory = new int[StateSize];
           results = new int[StateSize];
           // At most 256 seed words are used; a shorter seed leaves the remaining results zero.
-          Clock.Copy(seed, 0, results, 0, results.Length < seed.Length ? results.Length : seed.Length);
+          ArrayUtil.Copy(seed, 0, results, 0, results.Length < seed.Length ? results.Length : seed.Length);
           Initialize(true);
         }
 
@@ -1170,14 +1170,14 @@ namespace App.Messaging
         // Leftover bytes from the last word are used first, so consecutive calls produce one
         // unbroken byte stream.
         int count = Math.Min(data.Length, 4 - leftover);
-        Clock.Copy(block, leftover, data, 0, count);
+        ArrayUtil.Copy(block, leftover, data, 0, count);
         leftover += count;
         offset += count;
       }
       while (offset < data.Length) {
         WriteInt32(NextValue(), block, 0);
         int count = Math.Min(data.Length - offset, 4);
-        Clock.Copy(block, 0, data, offset, count);
+        ArrayUtil.Copy(block, 0, data, offset, count);
         offset += count;
         leftover += count;
       }
@@ -1193,7 +1193,7 @@ namespace App.Messaging
       // The input is zero-padded to a multiple of four bytes, for example 5 bytes become 8, and
       // then read as big-endian words.
       byte[] padded = new byte[(data.Length + 3) / 4 * 4];
-      Clock.Copy(data, 0, padded, 0, data.Length);
+      ArrayUtil.Copy(data, 0, padded, 0, data.Length);
       int[] words = new int[padded.Length / 4];
       for (int i = 0; i < words.Length; i++) {
         words[i] = ReadInt32(padded, i * 4);

@@ -325,7 +325,7 @@ namespace App.Messaging
 
                     // Move the value representing this symbol to the front.
                     position = nextSymbol - 1;
-                    Clock.Copy(mtfOrder, 0, mtfOrder, 1, position);
+                    ArrayUtil.Copy(mtfOrder, 0, mtfOrder, 1, position);
 
                     mtfOrder[0] = index;
                     if (groupPos == 0)

@@ -171,7 +171,7 @@ namespace App.Messaging
 			data = new byte[length];
 			if (length > 0)
 			{
-				Clock.Copy(source, offset, data, 0, length);
+				ArrayUtil.Copy(source, offset, data, 0, length);
 			}
 		}
 

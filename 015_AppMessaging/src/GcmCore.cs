@@ -166,7 +166,7 @@ namespace App.Messaging
                 // 32-bit counter of 1.
                 if (state.NeedsPadding && state.LowWordCount == 12U)
                 {
-                    Clock.Copy(state.Residual, 0, state.Output, 0, 12);
+                    ArrayUtil.Copy(state.Residual, 0, state.Output, 0, 12);
                     state.Output[12] = 0;
                     state.Output[13] = 0;
                     state.Output[14] = 0;
@@ -196,12 +196,12 @@ namespace App.Messaging
                         state.Buffer[i] ^= state.Residual[i];
                     }
                     MultiplyH(state, state.Buffer);
-                    Clock.Copy(state.Buffer, 0, state.Output, 0, 16);
+                    ArrayUtil.Copy(state.Buffer, 0, state.Output, 0, 16);
                     state.Buffer = new byte[16];
                 }
                 // Pad keeps the starting counter so FinalizeTag can encrypt it to mask the tag;
                 // Output goes on to be incremented per block.
-                Clock.Copy(state.Output, 0, state.Pad, 0, 16);
+                ArrayUtil.Copy(state.Output, 0, state.Pad, 0, 16);
                 state.Residual = new byte[16];
                 state.LowWordCount = 0U;
                 state.BitCount = 0UL;
@@ -270,7 +270,7 @@ namespace App.Messaging
                     MultiplyH(state, state.Buffer);
                 }
                 IncrementCounter(state);
-                Clock.Copy(state.Output, 0, state.Residual, 0, 16);
+                ArrayUtil.Copy(state.Output, 0, state.Residual, 0, 16);
                 AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                 state.LowWordCount = 0U;
                 state.BufferLength = 2;
@@ -303,7 +303,7 @@ namespace App.Messaging
                         state.BitCountHigh += 128UL;
                         MultiplyH(state, state.Buffer);
                         IncrementCounter(state);
-                        Clock.Copy(state.Output, 0, state.Residual, 0, 16);
+                        ArrayUtil.Copy(state.Output, 0, state.Residual, 0, 16);
                         AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                         position += 16;
                     }
@@ -321,7 +321,7 @@ namespace App.Messaging
                         state.BitCountHigh += 128UL;
                         MultiplyH(state, state.Buffer);
                         IncrementCounter(state);
-                        Clock.Copy(state.Output, 0, state.Residual, 0, 16);
+                        ArrayUtil.Copy(state.Output, 0, state.Residual, 0, 16);
                         AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                         position += 16;
                     }
@@ -337,7 +337,7 @@ namespace App.Messaging
                     state.BitCountHigh += 128UL;
                     MultiplyH(state, state.Buffer);
                     IncrementCounter(state);
-                    Clock.Copy(state.Output, 0, state.Residual, 0, 16);
+                    ArrayUtil.Copy(state.Output, 0, state.Residual, 0, 16);
                     AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
                     state.LowWordCount = 0U;
                 }
@@ -386,7 +386,7 @@ namespace App.Messaging
                 state.Buffer[i] ^= state.Residual[i];
             }
             MultiplyH(state, state.Buffer);
-            Clock.Copy(state.Pad, 0, state.Residual, 0, 16);
+            ArrayUtil.Copy(state.Pad, 0, state.Residual, 0, 16);
             AesAlgorithm2.EncryptBlock(state.Residual, state.Schedule32, state.Round);
             for (int i = 0; i < 16 && i < tag.Length; i++)
             {

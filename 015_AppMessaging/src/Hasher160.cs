@@ -114,7 +114,7 @@ namespace App.Messaging {
 			//Successively copy to the 512 bit (16*32bit) buffer the byte data till no
 			//full block is left.
 			while (count >= buffer.Length - bufferOffset) {
-				Clock.Copy(data, offset, buffer, bufferOffset, buffer.Length - bufferOffset);
+				ArrayUtil.Copy(data, offset, buffer, bufferOffset, buffer.Length - bufferOffset);
 				this.ProcessBuffer();
 				// bufferOffset is still the old fill level at this point, so count and offset move
 				// forward by exactly the number of bytes just copied. It may be cleared only
@@ -128,7 +128,7 @@ namespace App.Messaging {
 			if (count > 0) {
 				// Fewer bytes than a full block remain here, so they are only stored. They are
 				// compressed once a later call completes the block, or by HashFinal.
-				Clock.Copy(data, offset, buffer, bufferOffset, count);
+				ArrayUtil.Copy(data, offset, buffer, bufferOffset, count);
 				bufferOffset += count;
 			}
 		}

@@ -74,7 +74,7 @@ namespace App.Messaging
 			}
 			// Copies the whole queue, which Reset always sizes at 144 bytes, the largest rate used
 			// here.
-			Clock.Copy(this.dataQueue, 0, target.dataQueue, 0, this.dataQueue.Length);
+			ArrayUtil.Copy(this.dataQueue, 0, target.dataQueue, 0, this.dataQueue.Length);
 			target.queuedBytes = this.queuedBytes;
 			target.rateBytes = this.rateBytes;
 			target.HashSizeBits = this.HashSizeBits;
@@ -129,7 +129,7 @@ namespace App.Messaging
 			// Input that does not fill the block just stays queued; nothing is absorbed yet.
 			if (count < this.rateBytes - this.queuedBytes)
 			{
-				Clock.Copy(data, offset, this.dataQueue, this.queuedBytes, count);
+				ArrayUtil.Copy(data, offset, this.dataQueue, this.queuedBytes, count);
 				this.queuedBytes += count;
 				return;
 			}
@@ -137,21 +137,21 @@ namespace App.Messaging
 			if (this.queuedBytes > 0)
 			{
 				filled = this.rateBytes - this.queuedBytes;
-				Clock.Copy(data, offset, this.dataQueue, this.queuedBytes, filled);
+				ArrayUtil.Copy(data, offset, this.dataQueue, this.queuedBytes, filled);
 				this.Absorb(this.dataQueue, this.rateBytes);
 			}
 			if (count - filled >= this.rateBytes)
 			{
 				// Only whole blocks are absorbed; the remainder is queued below.
 				byte[] blocks = new byte[count - filled - (count - filled) % this.rateBytes];
-				Clock.Copy(data, offset + filled, blocks, 0, blocks.Length);
+				ArrayUtil.Copy(data, offset + filled, blocks, 0, blocks.Length);
 				this.Absorb(blocks, blocks.Length);
 			}
 			// The leftover is the tail of the input, copied to the start of the queue.
 			this.queuedBytes = (count - filled) % this.rateBytes;
 			if (this.queuedBytes > 0)
 			{
-				Clock.Copy(data, offset + count - this.queuedBytes, this.dataQueue, 0, this.queuedBytes);
+				ArrayUtil.Copy(data, offset + count - this.queuedBytes, this.dataQueue, 0, this.queuedBytes);
 			}
 		}
 
@@ -172,7 +172,7 @@ namespace App.Messaging
 			// give 136, and 136 bytes give 272.
 			int paddedLength = length + this.rateBytes - length % this.rateBytes;
 			byte[] array = new byte[paddedLength];
-			Clock.Copy(data, 0, array, 0, length);
+			ArrayUtil.Copy(data, 0, array, 0, length);
 			// When only the last byte of the block is free, the start and end pad bits are merged
 			// into one byte.
 			if (length % this.rateBytes > this.rateBytes - 2)

@@ -45,7 +45,7 @@ namespace App.Messaging
 			// The block number goes in the last of four trailing bytes, so only its low byte is
 			// kept; block 256 would write the same suffix as block 0.
 			byte[] iSalt = new byte[salt.Length + 4];
-			Clock.Copy(salt, 0, iSalt, 0, salt.Length);
+			ArrayUtil.Copy(salt, 0, iSalt, 0, salt.Length);
 			iSalt[salt.Length + 3] = (byte)n;
 			byte[] u = iSalt;
 			// Twenty bytes matches the HMAC-SHA1 output that is XORed into it.
@@ -82,7 +82,7 @@ namespace App.Messaging
 				{
 					j = o;
 				}
-				Clock.Copy(encrypt, 0, returnOct, wordLength * i, j);
+				ArrayUtil.Copy(encrypt, 0, returnOct, wordLength * i, j);
 			}
 			return returnOct;
 		}

@@ -55,7 +55,7 @@ namespace App.Messaging
 				arcs[count++] = arc;
 			}
 			int[] result = new int[count];
-			Clock.Copy(arcs, 0, result, 0, count);
+			ArrayUtil.Copy(arcs, 0, result, 0, count);
 			arc=result[1]; result[0]=arc<80 ? arc/40 : 2; result[1]=arc<80 ? arc%40 : arc-80;
 			return result;
 		}

@@ -1336,7 +1336,7 @@ namespace App.Messaging {
 			// A partial buffer is copied so listeners get exactly length bytes.
 			if (length != 0 && length < data.Length) {
 				byte[] chunk = new byte[length];
-				Clock.Copy(data, 0, chunk, 0, length);
+				ArrayUtil.Copy(data, 0, chunk, 0, length);
 				this.OnProgress(chunk, entryName, bytesProcessed, (int)percent);
 				return;
 			}

@@ -802,7 +802,7 @@ namespace App.Messaging
 			{
 				throw new CipherException(OverflowMessage);
 			}
-			Clock.Copy(source.Words, 0, target.Words, 0, source.WordCount);
+			ArrayUtil.Copy(source.Words, 0, target.Words, 0, source.WordCount);
 			target.WordCount = source.WordCount;
 			target.IsMontgomeryForm = source.IsMontgomeryForm;
 			int index = target.WordCount;

@@ -121,13 +121,13 @@ namespace App.Messaging
 			// block is taken directly from the input.
 			if (length >= partLength)
 			{
-				Clock.Copy(input, offset, buffer, index, partLength);
+				ArrayUtil.Copy(input, offset, buffer, index, partLength);
 				Compress(buffer);
 				byte[] chunk = new byte[64];
 				position = partLength;
 				while (position + 63 < length)
 				{
-					Clock.Copy(input, position + offset, chunk, 0, chunk.Length);
+					ArrayUtil.Copy(input, position + offset, chunk, 0, chunk.Length);
 					Compress(chunk);
 					position += 64;
 				}
@@ -139,7 +139,7 @@ namespace App.Messaging
 			}
 			// The remainder, fewer than 64 bytes, waits in the buffer for the next call or
 			// HashFinal.
-			Clock.Copy(input, offset + position, buffer, index, length - position);
+			ArrayUtil.Copy(input, offset + position, buffer, index, length - position);
 		}
 
 		protected override byte[] HashFinal()

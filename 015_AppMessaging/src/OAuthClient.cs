@@ -1263,14 +1263,14 @@ namespace App.Messaging
                 outerKey[i] = (byte)(key[i] ^ OuterPad);
             }
             innerInput = new byte[BlockSize + message.Length];
-            Clock.Copy(innerKey, 0, innerInput, 0, BlockSize);
-            Clock.Copy(message, 0, innerInput, BlockSize, message.Length);
+            ArrayUtil.Copy(innerKey, 0, innerInput, 0, BlockSize);
+            ArrayUtil.Copy(message, 0, innerInput, BlockSize, message.Length);
             // The same HashAlgorithm instance is used for both passes; ComputeHash returns a fresh
             // digest each call, so reuse is fine.
             innerHash = hash.ComputeHash(innerInput);
             outerInput = new byte[BlockSize + innerHash.Length];
-            Clock.Copy(outerKey, 0, outerInput, 0, BlockSize);
-            Clock.Copy(innerHash, 0, outerInput, BlockSize, innerHash.Length);
+            ArrayUtil.Copy(outerKey, 0, outerInput, 0, BlockSize);
+            ArrayUtil.Copy(innerHash, 0, outerInput, BlockSize, innerHash.Length);
             return hash.ComputeHash(outerInput);
         }
 
@@ -1288,7 +1288,7 @@ namespace App.Messaging
             byte[] normalized = new byte[BlockSize];
             // Math.Min keeps the copy inside both arrays; after hashing, key is never longer than
             // BlockSize.
-            Clock.Copy(key, 0, normalized, 0, System.Math.Min(BlockSize, key.Length));
+            ArrayUtil.Copy(key, 0, normalized, 0, System.Math.Min(BlockSize, key.Length));
             return normalized;
         }
     }

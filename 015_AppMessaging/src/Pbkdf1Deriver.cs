@@ -78,12 +78,12 @@ namespace App.Messaging
 			int position = 0;
 			if (key != null)
 			{
-				Clock.Copy(pbKeyStore, position, key, 0, key.Length);
+				ArrayUtil.Copy(pbKeyStore, position, key, 0, key.Length);
 				position += key.Length;
 			}
 			if (iv != null)
 			{
-				Clock.Copy(pbKeyStore, position, iv, 0, iv.Length);
+				ArrayUtil.Copy(pbKeyStore, position, iv, 0, iv.Length);
 				position += iv.Length;
 			}
 		}

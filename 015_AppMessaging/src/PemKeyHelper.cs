@@ -544,11 +544,11 @@ namespace App.Messaging
 					byte[] padded = new byte[data.Length + difference];
 					if (difference > 0)
 					{
-						Clock.Copy(data, 0, padded, difference, data.Length);
+						ArrayUtil.Copy(data, 0, padded, difference, data.Length);
 					}
 					else
 					{
-						Clock.Copy(data, -difference, padded, 0, padded.Length);
+						ArrayUtil.Copy(data, -difference, padded, 0, padded.Length);
 					}
 					result = padded;
 				}
@@ -1195,7 +1195,7 @@ namespace App.Messaging
 				publicKey.Modulus.Data = parameters.Modulus;
 				encoded = publicKey.Encode();
 				byte[] keyBits = new byte[encoded.Length + 1];
-				Clock.Copy(encoded, 0, keyBits, 1, encoded.Length);
+				ArrayUtil.Copy(encoded, 0, keyBits, 1, encoded.Length);
 				certificate.TbsCertificate.PublicKeyInfo.Algorithm.Oid.Value = "1.2.840.113549.1.1.1";
 				certificate.TbsCertificate.PublicKeyInfo.KeyData.Data = keyBits;
 				certificate.TbsCertificate.PublicKeyInfo.PublicKey = publicKey;
@@ -1212,7 +1212,7 @@ namespace App.Messaging
 				publicValue.Data = PemKeyHelper.EnsurePositive(parameters.Y);
 				encoded = publicValue.Encode();
 				byte[] keyBits = new byte[encoded.Length + 1];
-				Clock.Copy(encoded, 0, keyBits, 1, encoded.Length);
+				ArrayUtil.Copy(encoded, 0, keyBits, 1, encoded.Length);
 				certificate.TbsCertificate.PublicKeyInfo.Algorithm.Oid.Value = "1.2.840.10040.4.1";
 				certificate.TbsCertificate.PublicKeyInfo.KeyData.Data = keyBits;
 				certificate.TbsCertificate.PublicKeyInfo.PublicKey = publicValue;
@@ -1288,7 +1288,7 @@ namespace App.Messaging
 				encoded = pair.Encode();
 			}
 			byte[] signatureBits = new byte[encoded.Length + 1];
-			Clock.Copy(encoded, 0, signatureBits, 1, encoded.Length);
+			ArrayUtil.Copy(encoded, 0, signatureBits, 1, encoded.Length);
 			certificate.SignatureValueField.Data = signatureBits;
 			return certificate;
 		}
@@ -1318,8 +1318,8 @@ namespace App.Messaging
 				IntegerPair pair = new IntegerPair();
 				pair.Decode(certificate.SignatureValueField.Data, 1);
 				byte[] signature = new byte[pair.First.Data.Length + pair.Second.Data.Length];
-				Clock.Copy(pair.First.Data, 0, signature, 0, pair.First.Data.Length);
-				Clock.Copy(pair.Second.Data, 0, signature, pair.First.Data.Length, pair.Second.Data.Length);
+				ArrayUtil.Copy(pair.First.Data, 0, signature, 0, pair.First.Data.Length);
+				ArrayUtil.Copy(pair.Second.Data, 0, signature, pair.First.Data.Length, pair.Second.Data.Length);
 				result = dsa.VerifyData(certificate.TbsCertificate.Encode(), signature);
 			}
 			else
@@ -1514,7 +1514,7 @@ namespace App.Messaging
 			if (value[0] >= 128)
 			{
 				byte[] padded = new byte[value.Length + 1];
-				Clock.Copy(value, 0, padded, 1, value.Length);
+				ArrayUtil.Copy(value, 0, padded, 1, value.Length);
 				result = padded;
 			}
 			else

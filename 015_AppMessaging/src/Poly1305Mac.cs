@@ -28,10 +28,10 @@ namespace App.Messaging {
         public object Clone() {
             Poly1305Mac other = new Poly1305Mac();
 
-            Clock.Copy(sKey, 0, other.sKey, 0, sKey.Length);
-            Clock.Copy(rKey, 0, other.rKey, 0, rKey.Length);
-            Clock.Copy(h, 0, other.h, 0, h.Length);
-            Clock.Copy(buffer, 0, other.buffer, 0, buffer.Length);
+            ArrayUtil.Copy(sKey, 0, other.sKey, 0, sKey.Length);
+            ArrayUtil.Copy(rKey, 0, other.rKey, 0, rKey.Length);
+            ArrayUtil.Copy(h, 0, other.h, 0, h.Length);
+            ArrayUtil.Copy(buffer, 0, other.buffer, 0, buffer.Length);
             other.bufferLength = bufferLength;
             return other;
         }
@@ -74,12 +74,12 @@ namespace App.Messaging {
             if (bufferLength > 0) {
                 n = BlockSize - bufferLength;
                 if (length >= n) {
-                    Clock.Copy(data, offset, buffer, bufferLength, n);
+                    ArrayUtil.Copy(data, offset, buffer, bufferLength, n);
                     ProcessBlocks(buffer, BlockSize, 0, 1);
                     offset += n;
                     length -= n;
                 } else {
-                    Clock.Copy(data, offset, buffer, bufferLength, length);
+                    ArrayUtil.Copy(data, offset, buffer, bufferLength, length);
                     bufferLength += length;
                     return;
                 }
@@ -94,7 +94,7 @@ namespace App.Messaging {
             }
 
             if (n > 0) {
-                Clock.Copy(data, offset, buffer, 0, n);
+                ArrayUtil.Copy(data, offset, buffer, 0, n);
             }
 
             bufferLength = n;

@@ -1565,7 +1565,7 @@ namespace App.Messaging
 						return;
 					}
 					firewallData = new byte[count];
-					Clock.Copy(data, offset, firewallData, 0, count);
+					ArrayUtil.Copy(data, offset, firewallData, 0, count);
 					return;
 				}
 				throw new MailException(ErrorInvalidState, "Action impossible in control's present state.");
@@ -2534,7 +2534,7 @@ namespace App.Messaging
 			byte[] userBytes = StringUtilities.ToBytes(user);
 			byte[] message = new byte[4 + userBytes.Length];
 			message[0] = 1;
-			Clock.Copy(userBytes, 0, message, 4, userBytes.Length);
+			ArrayUtil.Copy(userBytes, 0, message, 4, userBytes.Length);
 			return this.WrapNtlmMessage(message, 0, true);
 		}
 
@@ -2883,8 +2883,8 @@ namespace App.Messaging
 			request[1] = 1;
 			request[2] = (byte) (this.remotePort >> 8);
 			request[3] = (byte) (this.remotePort & 0xFF);
-			Clock.Copy(address, 1, request, 4, 4);
-			Clock.Copy(user, 0, request, 8, user.Length);
+			ArrayUtil.Copy(address, 1, request, 4, 4);
+			ArrayUtil.Copy(user, 0, request, 8, user.Length);
 			request[request.Length - 1] = 0;
 			SendFirewallBytes(request);
 		}
@@ -2930,9 +2930,9 @@ namespace App.Messaging
 					request[3] = (byte) (this.remotePort & 0xFF);
 					request[4] = request[5] = request[6] = 0;
 					request[7] = 1;
-					Clock.Copy(user, 0, request, 8, user.Length);
+					ArrayUtil.Copy(user, 0, request, 8, user.Length);
 					request[8 + user.Length] = 0;
-					Clock.Copy(address, 2, request, 9 + user.Length, addressLength - 2);
+					ArrayUtil.Copy(address, 2, request, 9 + user.Length, addressLength - 2);
 					request[request.Length - 1] = 0;
 					SendFirewallBytes(request);
 				}
@@ -2960,9 +2960,9 @@ namespace App.Messaging
 			byte[] request = new byte[3 + user.Length + password.Length];
 			request[0] = 1;
 			request[1] = (byte) user.Length;
-			Clock.Copy(user, 0, request, 2, user.Length);
+			ArrayUtil.Copy(user, 0, request, 2, user.Length);
 			request[2 + user.Length] = (byte) password.Length;
-			Clock.Copy(password, 0, request, 3 + user.Length, password.Length);
+			ArrayUtil.Copy(password, 0, request, 3 + user.Length, password.Length);
 			SendFirewallBytes(request);
 		}
 
@@ -2994,7 +2994,7 @@ namespace App.Messaging
 				address = new byte[length + 2];
 				address[0] = AddressTypeDomain;
 				address[1] = length;
-				Clock.Copy(StringUtilities.ToBytes(host), 0, address, 2, length);
+				ArrayUtil.Copy(StringUtilities.ToBytes(host), 0, address, 2, length);
 			}
 			return address;
 		}
@@ -3025,7 +3025,7 @@ namespace App.Messaging
 			request[0] = 5;
 			request[1] = 1;
 			request[2] = 0;
-			Clock.Copy(address, 0, request, 3, length);
+			ArrayUtil.Copy(address, 0, request, 3, length);
 			request[3 + length] = (byte) (this.remotePort >> 8);
 			request[4 + length] = (byte) (this.remotePort & 0xFF);
 			SendFirewallBytes(request);
@@ -3039,7 +3039,7 @@ namespace App.Messaging
 			request[0] = 5;
 			request[1] = 2;
 			request[2] = 0;
-			Clock.Copy(address, 0, request, 3, length);
+			ArrayUtil.Copy(address, 0, request, 3, length);
 			request[3 + length] = 0;
 			request[4 + length] = 0;
 			SendFirewallBytes(request);

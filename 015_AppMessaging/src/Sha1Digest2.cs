@@ -90,7 +90,7 @@ namespace App.Messaging
 				// Fills the 64-byte buffer first, so input that arrives in odd-sized pieces gives
 				// the same digest as one call with all of it.
 				int chunk = Math.Min(count, 64 - bufferOffset);
-				Clock.Copy(data, offset, buffer, bufferOffset, chunk);
+				ArrayUtil.Copy(data, offset, buffer, bufferOffset, chunk);
 				count -= chunk;
 				offset += chunk;
 				byteCount += chunk;

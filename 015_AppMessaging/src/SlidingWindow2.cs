@@ -51,7 +51,7 @@ namespace App.Messaging
             // The source and destination do not overlap, so a block copy works.
             if (length <= distance)
             {
-                Clock.Copy(this.data, start, this.data, writePos, length);
+                ArrayUtil.Copy(this.data, start, this.data, writePos, length);
                 writePos += length;
                 return;
             }
@@ -119,11 +119,11 @@ namespace App.Messaging
             int tailLength = length - copyEnd;
             if (tailLength > 0)
             {
-                Clock.Copy(this.data, size - tailLength, output, offset, tailLength);
+                ArrayUtil.Copy(this.data, size - tailLength, output, offset, tailLength);
                 offset += tailLength;
                 length = copyEnd;
             }
-            Clock.Copy(this.data, copyEnd - length, output, offset, length);
+            ArrayUtil.Copy(this.data, copyEnd - length, output, offset, length);
             this.count -= copied;
             if (this.count < 0)
             {

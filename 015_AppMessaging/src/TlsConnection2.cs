@@ -408,7 +408,7 @@ namespace App.Messaging
         {
             count = Math.Min(buffer.Length - offset, count);
             count = Math.Min(this.unreadData.Length, count);
-            Clock.Copy(this.unreadData, 0, buffer, offset, count);
+            ArrayUtil.Copy(this.unreadData, 0, buffer, offset, count);
             if (count < this.unreadData.Length)
             {
                 this.unreadData = StringUtilities.CopyRange(this.unreadData, count, this.unreadData.Length - count);
@@ -747,7 +747,7 @@ namespace App.Messaging
                     this.LogBytes("AEAD plainText", content);
                     int paddingLength = 0;
                     byte[] padded = new byte[content.Length + 1 + paddingLength];
-                    Clock.Copy(content, 0, padded, 0, content.Length);
+                    ArrayUtil.Copy(content, 0, padded, 0, content.Length);
                     padded[content.Length] = innerType;
                     for (int i = 0; i < paddingLength; i++)
                     {
@@ -1858,7 +1858,7 @@ namespace App.Messaging
                 }
                 if (marker != null)
                 {
-                    Clock.Copy(marker, 0, this.handshakeContext.SessionTicket, this.handshakeContext.SessionTicket.Length - marker.Length, marker.Length);
+                    ArrayUtil.Copy(marker, 0, this.handshakeContext.SessionTicket, this.handshakeContext.SessionTicket.Length - marker.Length, marker.Length);
                 }
             }
             if (this.isTls13)
@@ -1961,13 +1961,13 @@ namespace App.Messaging
             if (challengeLength >= 16 && challengeLength < 32)
             {
                 byte[] padded = new byte[32];
-                Clock.Copy(challenge, 0, padded, padded.Length - challengeLength, challengeLength);
+                ArrayUtil.Copy(challenge, 0, padded, padded.Length - challengeLength, challengeLength);
                 challenge = padded;
             }
             else if (challengeLength > 32)
             {
                 byte[] truncated = new byte[32];
-                Clock.Copy(challenge, challenge.Length - truncated.Length, truncated, 0, truncated.Length);
+                ArrayUtil.Copy(challenge, challenge.Length - truncated.Length, truncated, 0, truncated.Length);
                 challenge = truncated;
             }
             this.handshakeContext.ClientRandom = sessionId;

@@ -169,17 +169,17 @@ namespace App.Messaging
 
 		{
 			byte[] result = new byte[first.Length + second.Length];
-			Clock.Copy(first, 0, result, 0, first.Length);
-			Clock.Copy(second, 0, result, first.Length, second.Length);
+			ArrayUtil.Copy(first, 0, result, 0, first.Length);
+			ArrayUtil.Copy(second, 0, result, first.Length, second.Length);
 			return result;
 		}
 
 		internal static byte[] ConcatThreeArrays(byte[] first, byte[] second, byte[] third)
 		{
 			byte[] result = new byte[first.Length + second.Length + third.Length];
-			Clock.Copy(first, 0, result, 0, first.Length);
-			Clock.Copy(second, 0, result, first.Length, second.Length);
-			Clock.Copy(third, 0, result, first.Length + second.Length, third.Length);
+			ArrayUtil.Copy(first, 0, result, 0, first.Length);
+			ArrayUtil.Copy(second, 0, result, first.Length, second.Length);
+			ArrayUtil.Copy(third, 0, result, first.Length + second.Length, third.Length);
 			return result;
 		}
 

@@ -423,8 +423,8 @@ namespace App.Messaging
 			byte[] array2 = CryptoHelper.ComputeSignatureNoPadding(this.GetPrivateDsaParameters(certificate), hash, "SHA1");
 			byte[] array3 = new byte[20];
 			byte[] array4 = new byte[array2.Length - array3.Length];
-			Clock.Copy(array2, 0, array3, 0, array3.Length);
-			Clock.Copy(array2, array3.Length, array4, 0, array4.Length);
+			ArrayUtil.Copy(array2, 0, array3, 0, array3.Length);
+			ArrayUtil.Copy(array2, array3.Length, array4, 0, array4.Length);
 			Asn1Buffer sequence = new Asn1Buffer();
 			sequence.SetSequenceTag();
 			sequence.WriteBytes(array3, 2);
@@ -438,7 +438,7 @@ namespace App.Messaging
 			if (data[0] == 0)
 			{
 				byte[] array = new byte[data.Length - 1];
-				Clock.Copy(data, 1, array, 0, array.Length);
+				ArrayUtil.Copy(data, 1, array, 0, array.Length);
 				result = array;
 			}
 			else

@@ -49,7 +49,7 @@ namespace App.Messaging
                 try
                 {
                     raw = StringUtil.GetBytes(password, "utf-8");
-                    Clock.Copy(raw, 0, keyBytes, 0, raw.Length < 16 ? raw.Length : 16);
+                    ArrayUtil.Copy(raw, 0, keyBytes, 0, raw.Length < 16 ? raw.Length : 16);
                 }
                 catch (Exception)
                 {
@@ -516,7 +516,7 @@ namespace App.Messaging
                 {
                     payload = new byte[1 + encrypted.Length];
                     payload[0] = PayloadVersion;
-                    Clock.Copy(encrypted, 0, payload, 1, encrypted.Length);
+                    ArrayUtil.Copy(encrypted, 0, payload, 1, encrypted.Length);
                 }
                 catch (Exception)
                 {

@@ -1421,16 +1421,16 @@ namespace App.Messaging
                 {
                     this.capacity *= 2;
                     string[] newKeys = new string[this.capacity];
-                    Clock.Copy(this.keys, 0, newKeys, 0, count);
+                    ArrayUtil.Copy(this.keys, 0, newKeys, 0, count);
                     this.keys = newKeys;
                     int[] newCounts = new int[this.capacity];
-                    Clock.Copy(counts, 0, newCounts, 0, count);
+                    ArrayUtil.Copy(counts, 0, newCounts, 0, count);
                     counts = newCounts;
                     ObjectList2[] newSeenNames = new ObjectList2[this.capacity];
-                    Clock.Copy(this.seenNames, 0, newSeenNames, 0, count);
+                    ArrayUtil.Copy(this.seenNames, 0, newSeenNames, 0, count);
                     this.seenNames = newSeenNames;
                     ObjectList2[] newSeenCounts = new ObjectList2[this.capacity];
-                    Clock.Copy(seenCounts, 0, newSeenCounts, 0, count);
+                    ArrayUtil.Copy(seenCounts, 0, newSeenCounts, 0, count);
                     seenCounts = newSeenCounts;
                 }
                 // The sibling list at the new level persists until that level's parent is popped,

@@ -121,7 +121,7 @@ namespace App.Messaging
                         fill = count;
                     }
 
-                    Clock.Copy(data, offset, Buffer, this.BufferedCount, fill);
+                    ArrayUtil.Copy(data, offset, Buffer, this.BufferedCount, fill);
                     this.BufferedCount += fill;
 
                     if (this.BufferedCount == 16)
@@ -155,7 +155,7 @@ namespace App.Messaging
                     //
                     // Copy the leftovers into our buffer
                     //
-                    Clock.Copy(data, offset + wholeLength, Buffer, 0, count % 16);
+                    ArrayUtil.Copy(data, offset + wholeLength, Buffer, 0, count % 16);
                     // If the buffer was filled but not completed above, count is 0 here and
                     // BufferedCount keeps its value from the fill step.
                     this.BufferedCount = count % 16;

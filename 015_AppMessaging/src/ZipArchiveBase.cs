@@ -243,12 +243,12 @@ namespace App.Messaging
 			byte[] field = new byte[size];
 			if ((offset + 4 + size) > extra.Length)
 				throw new MailException(101, "Unexpected end to extra data.");
-			Clock.Copy(extra, offset + 4, field, 0, field.Length);
+			ArrayUtil.Copy(extra, offset + 4, field, 0, field.Length);
 			if (!remove)
 				return field;
 			ExtraData = new byte[extra.Length - (field.Length + 4)];
-			Clock.Copy(extra, 0, ExtraData, 0, offset);
-			Clock.Copy(extra, offset + 4 + field.Length, this.ExtraData, offset, this.ExtraData.Length - offset);
+			ArrayUtil.Copy(extra, 0, ExtraData, 0, offset);
+			ArrayUtil.Copy(extra, offset + 4 + field.Length, this.ExtraData, offset, this.ExtraData.Length - offset);
 			return field;
 		}
 		private  void  ApplyZip64Extra(IZipEntry entry)

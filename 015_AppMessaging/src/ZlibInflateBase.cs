@@ -257,7 +257,7 @@ namespace App.Messaging
         {
             byte[] footer = new byte[length];
             byte[] remaining = decoder.ExtractBytes(length);
-            Clock.Copy(remaining, 0, footer, 0, remaining.Length);
+            ArrayUtil.Copy(remaining, 0, footer, 0, remaining.Length);
             if (remaining.Length < length)
             {
                 try
