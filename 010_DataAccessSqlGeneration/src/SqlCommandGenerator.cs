@@ -63,9 +63,9 @@ namespace DataAccess.SqlGeneration
             this.builder.SetTable(this.table);
             string updateSql = this.builder.Build();
             string returningSql = this.BuildReturningQuery(tree.Returning);
-            // The read-back query is added as a second statement only when TextChecks.IsNullOrEmpty returns
-            // false for its text. Otherwise just the update is returned.
-            return (!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
+            // The read-back query is added as a second statement only when its text is not empty.
+            // Otherwise just the update is returned.
+            return (!string.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 updateSql,
                 returningSql
@@ -94,7 +94,7 @@ namespace DataAccess.SqlGeneration
             string returningSql = this.BuildReturningQuery(tree.Returning);
             // Same rule as for update: the insert always comes first, and the read-back query,
             // when present, comes second.
-            return (!TextChecks.IsNullOrEmpty(returningSql)) ? new string[]
+            return (!string.IsNullOrEmpty(returningSql)) ? new string[]
             {
                 insertSql,
                 returningSql
