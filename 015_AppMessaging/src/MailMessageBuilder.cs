@@ -974,7 +974,7 @@ namespace App.Messaging
 			bool lastWasSpace = false;
 			if (textBody.Length > 0)
 			{
-				char c = StringUtil2.CharAt(textBody, textBody.Length - 1);
+				char c = textBody[textBody.Length - 1];
 				if (c == ' ' || c == '\n')
 				{
 					lastWasSpace = true;
@@ -1049,7 +1049,7 @@ namespace App.Messaging
 		{
 			if (textBody.Length > 0)
 			{
-				char c = StringUtil2.CharAt(textBody, textBody.Length - 1);
+				char c = textBody[textBody.Length - 1];
 				if (c != ' ' && c != '\n')
 				{
 					textBody.Append(' ');

@@ -1016,7 +1016,7 @@ namespace App.Messaging
                         int end = this.data.Length;
                         while ( end > 0 )
                         {
-                            if ( !IsWhitespace( StringUtilities.CharAt( this.data, --end ) ) )
+                            if ( !IsWhitespace( this.data[--end] ) )
                             {
                                 ++end;
                                 break;
@@ -1042,7 +1042,7 @@ namespace App.Messaging
                         int end = this.data.Length;
                         while ( end > 0 )
                         {
-                            if ( !IsWhitespace( StringUtilities.CharAt( this.data, --end ) ) )
+                            if ( !IsWhitespace( this.data[--end] ) )
                             {
                                 ++end;
                                 break;

@@ -164,7 +164,7 @@ namespace App.Messaging {
 					}
 				}
 				if (invalid) {
-					buffer.SetCharAt(index, '_');
+					buffer[index] = '_';
 				}
 			}
 			return buffer.ToString();

@@ -649,11 +649,6 @@ namespace App.Messaging
             return text.Substring(start);
         }
 
-        public static char CharAt(TextBuffer2 text, int index)
-        {
-            return text[index];
-        }
-
         public static string Join(string[] values, string separator)
         {
             return string.Join(separator, values);

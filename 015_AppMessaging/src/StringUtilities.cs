@@ -253,11 +253,6 @@ namespace App.Messaging
             return StringUtil2.Substring(text, start);
         }
 
-        public static char CharAt(TextBuilder text, int index)
-        {
-            return text[index];
-        }
-
         public static string Join(string[] values, string separator)
         {
             return string.Join(separator, values);

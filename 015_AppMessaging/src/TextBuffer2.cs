@@ -80,12 +80,6 @@ namespace App.Messaging
             return this;
         }
 
-        /// <summary>Replaces the character at the index.</summary>
-        public void SetCharAt(int index, char value)
-        {
-            this.text[index] = value;
-        }
-
         public void SetLength(int length)
         {
             this.text.Length = length;
