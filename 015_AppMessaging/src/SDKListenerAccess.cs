@@ -131,7 +131,7 @@ namespace App.Messaging {
 	
 	/// <summary>
 	/// Only the slice from p_Offset of p_Length bytes is sent. For example, offset 2 and length 3
-	/// on a 10-byte array send bytes 2, 3 and 4. Bounds checking is left to StringUtil2.Slice.
+	/// on a 10-byte array send bytes 2, 3 and 4. Bounds checking is left to StringUtil2.CopyRange.
 	/// </summary>
 	public void setChannelInitData(byte[] p_ChannelInitData, int p_Offset, int p_Length) {
 		try {
