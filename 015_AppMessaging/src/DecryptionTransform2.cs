@@ -48,7 +48,7 @@ namespace App.Messaging
                 }
 
                 aesCipher.SetKeySizeOverride(keySize);
-                aesCipher.SetKeyBytes(key.u());
+                aesCipher.SetKeyBytes(key.ToArray());
                 ivLength = 16;
                 if (GetTokenText())
                 {
@@ -63,13 +63,13 @@ namespace App.Messaging
                 if (XmlAlgorithmMapper.MatchesPattern(AlgorithmUri.GetText(), DesName))
                 {
                     this.desCipher = new WrapTransform(null, new object());
-                    this.desCipher.SetKeyBytes(key.u());
+                    this.desCipher.SetKeyBytes(key.ToArray());
                     ivLength = 8;
                 }
                 else
                 {
                     this.defaultCipher = new KeySizeAttribute(null, new object());
-                    this.defaultCipher.SetKeyBytes(key.u());
+                    this.defaultCipher.SetKeyBytes(key.ToArray());
                     ivLength = 8;
                 }
             }
@@ -135,14 +135,14 @@ namespace App.Messaging
         {
             int available = pending.CountBytes();
             BinaryBuffer chunk = new BinaryBuffer();
-            chunk.Append(pending.u(), available);
+            chunk.Append(pending.ToArray(), available);
             this.AdvanceCursorTo(pending, available);
             if (state == StateReadingIv)
             {
                 int take = chunk.CountBytes() > ivLength - ivBuffer.CountBytes() ? ivLength - ivBuffer.CountBytes() : chunk.CountBytes();
                 if (take > 0)
                 {
-                    ivBuffer.Append(chunk.u(), take);
+                    ivBuffer.Append(chunk.ToArray(), take);
                     this.AdvanceCursorTo(chunk, take);
                 }
 
@@ -151,13 +151,13 @@ namespace App.Messaging
                     return;
                 }
 
-                ApplyIv(ivBuffer.u());
+                ApplyIv(ivBuffer.ToArray());
                 state = StateDecrypting;
             }
 
             if (state == StateDecrypting)
             {
-                this.DecryptChunk(chunk.u(), final);
+                this.DecryptChunk(chunk.ToArray(), final);
             }
         }
 

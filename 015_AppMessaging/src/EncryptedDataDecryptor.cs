@@ -170,7 +170,7 @@ namespace App.Messaging
                     }
                 }
 
-                rsa.SetInputData(encryptedKey.u());
+                rsa.SetInputData(encryptedKey.ToArray());
                 if (digest.CountBytes() > 0)
                 {
                     rsa.SetHashAlgorithmIndex(((XmlAlgorithmMapper)this).RegisterNamespaceDeclaration(digest.GetText()));

@@ -376,7 +376,7 @@ namespace App.Messaging
                 RsaCipher cipher = new RsaCipher(null, new object());
                 cipher.SetRecipientCertificate(this.recipientCert);
                 cipher.SetUseOaep(this.eventSink.ShouldUseOaep());
-                cipher.SetInputData(key.u());
+                cipher.SetInputData(key.ToArray());
 
                 if (this.mgf1HashAlgorithm.CountBytes() > 0)
                     cipher.SetDigestAlgorithm(this.mgf1HashAlgorithm.GetText());
@@ -396,7 +396,7 @@ namespace App.Messaging
                 BinaryBuffer encryptedBytes = new BinaryBuffer();
                 encryptedBytes.SetArray(cipher.GetOutputData());
 
-                cipherValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.u(), false)));
+                cipherValue.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(encryptedBytes.ToArray(), false)));
 
                 this.TraceDebug("SymmetricKey encrypted.");
                 this.TraceError(this.FormatWithArg("Cipher value: {0}", cipherValue.GetText()));

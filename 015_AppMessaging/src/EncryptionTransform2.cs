@@ -43,7 +43,7 @@ namespace App.Messaging
                 }
 
                 aesCipher.SetKeySizeOverride(keySize);
-                aesCipher.SetKeyBytes(key.u());
+                aesCipher.SetKeyBytes(key.ToArray());
                 aesCipher.SetIv(iv.GetBuffer());
                 if (GetTokenText())
                 {
@@ -55,13 +55,13 @@ namespace App.Messaging
             else if (XmlAlgorithmMapper.MatchesPattern(base.AlgorithmUri.GetText(), DesName))
             {
                 desCipher = new WrapTransform(null, new object());
-                desCipher.SetKeyBytes(key.u());
+                desCipher.SetKeyBytes(key.ToArray());
                 desCipher.SetIv(iv.GetBuffer());
             }
             else
             {
                 defaultCipher = new KeySizeAttribute(null, new object());
-                defaultCipher.SetKeyBytes(key.u());
+                defaultCipher.SetKeyBytes(key.ToArray());
                 defaultCipher.SetIv(iv.GetBuffer());
             }
 
@@ -159,8 +159,8 @@ namespace App.Messaging
                     length = pending.CountBytes();
                 }
 
-                block.Append(pending.u(), length);
-                encoded.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.u(), false)));
+                block.Append(pending.ToArray(), length);
+                encoded.SetText(StringUtil2.ToLatin1String(StringUtil2.EncodeBase64(block.ToArray(), false)));
                 this.AdvanceCursorTo(pending, length);
                 TraceResult(encoded.GetText());
                 if (this.writer != null)

@@ -220,7 +220,7 @@ namespace App.Messaging
 		/// </summary>
 		public byte[] GetPbes2Salt()
 		{
-			return pbes2Salt.u();
+			return pbes2Salt.ToArray();
 		}
 		/// <summary>
 		/// JWE ヘッダの p2c の値を数値で設定します。
@@ -470,7 +470,7 @@ namespace App.Messaging
 			if(pbes2Salt.CountBytes() > 0)
 			{
                 mcmp.Reset();
-				SignatureHelpers.ComputeSecureHashBytes(pbes2Salt.u(), 0, pbes2Salt.CountBytes(), mcmp);
+				SignatureHelpers.ComputeSecureHashBytes(pbes2Salt.ToArray(), 0, pbes2Salt.CountBytes(), mcmp);
 				JoseHeader.g(olap, "p2s", mcmp.GetText(), 2);
 			}
 		}

@@ -157,7 +157,7 @@ namespace App.Messaging
 
 		public byte[] GetKeyBytes()
 		{
-			return keyBytes.u();
+			return keyBytes.ToArray();
 		}
 
 		public void SetKeyBytes(byte[] value)
@@ -571,7 +571,7 @@ namespace App.Messaging
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				EncryptDirect(key.u(), content.GetBuffer(), set);
+				EncryptDirect(key.ToArray(), content.GetBuffer(), set);
 				return;
 			}
 
@@ -579,7 +579,7 @@ namespace App.Messaging
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				EncryptAesKw(key.u(), content.GetBuffer(), set);
+				EncryptAesKw(key.ToArray(), content.GetBuffer(), set);
 				return;
 			}
 
@@ -623,13 +623,13 @@ namespace App.Messaging
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				result = DecryptDirect(key.u(), set);
+				result = DecryptDirect(key.ToArray(), set);
 			}
 			else if (set.o.IsAesKwAlgorithm() || set.o.IsAesGcmKwAlgorithm())
 			{
 				BinaryBuffer key = new BinaryBuffer();
 				SignatureHelpers.EncodeBuffer(keyBytes, keyEncoding, key);
-				result = DecryptAesKw(key.u(), set);
+				result = DecryptAesKw(key.ToArray(), set);
 			}
 			else if (set.o.IsPbes2Algorithm())
 			{
@@ -1045,9 +1045,9 @@ namespace App.Messaging
 			byte[] suppPubInfo = new byte[4];
 			WriteUInt32BigEndian((uint)(keyLength * 8), suppPubInfo, 0);
 			EcCryptoEngine kdf = new EcCryptoEngine(null, new object());
-			kdf.SetAlgorithmIdBytes(algorithmIdBytes.u());
-			kdf.SetPartyUInfoBytes(partyUBytes.u());
-			kdf.SetPartyVInfoBytes(partyVBytes.u());
+			kdf.SetAlgorithmIdBytes(algorithmIdBytes.ToArray());
+			kdf.SetPartyUInfoBytes(partyUBytes.ToArray());
+			kdf.SetPartyVInfoBytes(partyVBytes.ToArray());
 			kdf.SetSuppPubInfoBytes(suppPubInfo);
 			kdf.SetSuppPrivInfoBytes(null);
 			kdf.SetOperationType(13);

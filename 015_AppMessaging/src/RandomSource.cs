@@ -122,7 +122,7 @@ namespace App.Messaging
         {
             this.encodedBytes.Reset();
             SignatureHelpers.DecodeBuffer(this.outputBytes, this.outputEncoding, this.encodedBytes);
-            return this.encodedBytes.u();
+            return this.encodedBytes.ToArray();
         }
 
         public void FillRandomBytes()
@@ -144,7 +144,7 @@ namespace App.Messaging
             {
                 this.outputBytes.SetLength(this.randomBytesLength);
             }
-            byte[] buffer = this.outputBytes.u();
+            byte[] buffer = this.outputBytes.ToArray();
             switch (this.source)
             {
                 case ProviderSource:

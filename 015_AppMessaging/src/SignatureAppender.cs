@@ -62,7 +62,7 @@ namespace App.Messaging {
 
 			// A copy of the bytes is taken, so later changes to the caller's buffer do not change
 			// what is signed.
-			preQueryString.Append(objSignaturePreQueryString.u(), objSignaturePreQueryString.CountBytes());
+			preQueryString.Append(objSignaturePreQueryString.ToArray(), objSignaturePreQueryString.CountBytes());
 
 			DeleteFileSafely(strXPath);																// Sets the XPath of the XML element where the signature will be added.
 

@@ -115,7 +115,7 @@ namespace App.Messaging {
 		/// </summary>
 		/// <returns>The binary data.</returns>
 		public byte[] GetSignatureBytes() {
-			return signedData.u();
+			return signedData.ToArray();
 		}
 
 		/// <summary>
@@ -651,7 +651,7 @@ namespace App.Messaging {
 				// In the keyed-hash branch the signed data set on this task is passed to the raw
 				// computer when not empty.
 				if (signedData.CountBytes() > 0) {
-					raw.p(signedData.u());
+					raw.p(signedData.ToArray());
 				} else {
 					throw new CodedException(604, "Failed to verify signature.");
 				}

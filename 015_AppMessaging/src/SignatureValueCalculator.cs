@@ -99,7 +99,7 @@ namespace App.Messaging
 
                 if (macKey.CountBytes() > 0)
                 {
-                    mac.p(macKey.u());
+                    mac.p(macKey.ToArray());
                 }
 
                 mac.O();

@@ -176,7 +176,7 @@ namespace App.Messaging
 
         public byte[] GetSymmetricKeyBytes()
         {
-            return this.symmetricKey.u();
+            return this.symmetricKey.ToArray();
         }
 
         public ObjectList GetEncryptedKeyModels()
