@@ -893,11 +893,11 @@ namespace App.Messaging {
         /// </summary>
         private string GetCalDavPrefix() {
             var ae = "C:";
-            for (var ag = 0; ag < Namespaces.F(); ag++) {
-                XmlAttribute ak = (XmlAttribute)Namespaces.s(ag);
+            for (var ag = 0; ag < Namespaces.Size(); ag++) {
+                XmlAttribute ak = (XmlAttribute)Namespaces.Get(ag);
                 if (ak.GetValue().Equals("urn:ietf:params:xml:ns:caldav") && ak.GetName().Length > 0 &&
                     !ak.GetName().Equals("C")) {
-                    ae = ((XmlAttribute)Namespaces.s(ag)).GetName() + ":";
+                    ae = ((XmlAttribute)Namespaces.Get(ag)).GetName() + ":";
                 }
             }
 
@@ -909,10 +909,10 @@ namespace App.Messaging {
         /// </summary>
         protected internal override string GetDavPrefix() {
             var ae = "D:";
-            for (var ag = 0; ag < Namespaces.F(); ag++) {
-                XmlAttribute ak = (XmlAttribute)Namespaces.s(ag);
+            for (var ag = 0; ag < Namespaces.Size(); ag++) {
+                XmlAttribute ak = (XmlAttribute)Namespaces.Get(ag);
                 if (ak.GetValue().Equals(DavNamespace) && ak.GetName().Length > 0 && !ak.GetName().Equals("D")) {
-                    ae = ((XmlAttribute)Namespaces.s(ag)).GetName() + ":";
+                    ae = ((XmlAttribute)Namespaces.Get(ag)).GetName() + ":";
                 }
             }
 
@@ -957,8 +957,8 @@ namespace App.Messaging {
         protected internal override void EnsureDavNamespace() {
             var ae = false;
             var ag = false;
-            for (var ak = 0; ak < Namespaces.F(); ak++) {
-                XmlAttribute al = (XmlAttribute)Namespaces.s(ak);
+            for (var ak = 0; ak < Namespaces.Size(); ak++) {
+                XmlAttribute al = (XmlAttribute)Namespaces.Get(ak);
                 if (DavNamespace.Equals(al.GetValue())) {
                     ae = true;
                 }
@@ -1368,8 +1368,8 @@ namespace App.Messaging {
             }
 
             HeaderParser.ParseInto(ak, al.ToString());
-            for (var ao = 0; ao < ak.F(); ao++) {
-                HeaderField ap = (HeaderField)ak.i(ao);
+            for (var ao = 0; ao < ak.Size(); ao++) {
+                HeaderField ap = (HeaderField)ak.Get(ao);
                 if (ap.g("BEGIN")) {
                     ag.AppendString("<" + ap.y() + ">\r\n");
                 } else {
@@ -1469,13 +1469,13 @@ namespace App.Messaging {
 
                 // A count mismatch means items were added or removed since the snapshot, so the
                 // cached text is dropped.
-                if (ae.F() != ag.F()) {
+                if (ae.Size() != ag.Size()) {
                     ClearSnapshot();
                     return false;
                 }
 
-                for (var ak = 0; ak < ae.F(); ak++) {
-                    if (!Alarm.AreEqual(ae.s(ak), ag.s(ak))) {
+                for (var ak = 0; ak < ae.Size(); ak++) {
+                    if (!Alarm.AreEqual(ae.Get(ak), ag.Get(ak))) {
                         ClearSnapshot();
                         return false;
                     }
@@ -1491,13 +1491,13 @@ namespace App.Messaging {
                     ag = new ObjectList();
                 }
 
-                if (ae.F() != ag.F()) {
+                if (ae.Size() != ag.Size()) {
                     ClearSnapshot();
                     return false;
                 }
 
-                for (var al = 0; al < ae.F(); al++) {
-                    if (!NameValuePair4.AreEqual(ae.s(al), ag.s(al))) {
+                for (var al = 0; al < ae.Size(); al++) {
+                    if (!NameValuePair4.AreEqual(ae.Get(al), ag.Get(al))) {
                         ClearSnapshot();
                         return false;
                     }
@@ -1513,13 +1513,13 @@ namespace App.Messaging {
                     ag = new ObjectList();
                 }
 
-                if (ae.F() != ag.F()) {
+                if (ae.Size() != ag.Size()) {
                     ClearSnapshot();
                     return false;
                 }
 
-                for (var an = 0; an < ae.F(); an++) {
-                    if (!IcalProperty.AreEqual(ae.s(an), ag.s(an))) {
+                for (var an = 0; an < ae.Size(); an++) {
+                    if (!IcalProperty.AreEqual(ae.Get(an), ag.Get(an))) {
                         ClearSnapshot();
                         return false;
                     }

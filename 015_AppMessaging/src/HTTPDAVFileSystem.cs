@@ -928,8 +928,8 @@ namespace App.Messaging {
                 }
             }
 
-            for (int al = 0; al < Attributes.F(); al++) {
-                XmlAttribute2 an = (XmlAttribute2)Attributes.i(al);
+            for (int al = 0; al < Attributes.Size(); al++) {
+                XmlAttribute2 an = (XmlAttribute2)Attributes.Get(al);
 
                 try {
                     ae.Append(" ").Append(an.GetLocalName()).Append("=\"").Append(an.GetRawValue()).Append("\"");
@@ -1219,8 +1219,8 @@ namespace App.Messaging {
             ObjectList ak = client.GetPort();
             Boolean al = false;
 
-            for (int an = 0; an < ak.F(); an++) {
-                if (((XmlAttribute)ak.s(an)).GetValue().Equals(ag)) {
+            for (int an = 0; an < ak.Size(); an++) {
+                if (((XmlAttribute)ak.Get(an)).GetValue().Equals(ag)) {
                     al = true;
                 }
             }

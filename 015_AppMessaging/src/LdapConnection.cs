@@ -2069,7 +2069,7 @@ Base64Codec codec = new Base64Codec(null, ((AuthenticatorSettings) this).a);
 codec.SetFormat(8);
 // Parsing replaces the existing lists.
 oids.SetCount(0);
-values.r(0);
+values.SetCount(0);
 while (tokens.HasMoreTokens())
 {
 string oid = tokens.NextToken();
@@ -2082,7 +2082,7 @@ codec.Perform(1);
 value = codec.GetPlain();
 }
 oids.Put(StringUtil2.GetLatin1Bytes(oid));
-values.k(value);
+values.Put(value);
 }
 }
 
@@ -2097,7 +2097,7 @@ codec.SetFormat(8);
 int i = 0;
 while(i < oids.Size())
 {
-codec.SetPlain((byte[]) values.i(i));
+codec.SetPlain((byte[]) values.Get(i));
 codec.Perform(2);
 if (i > 0)
 {

@@ -626,7 +626,7 @@ namespace App.Messaging {
             if (index < 0) {
                 throw new CodedException(508, "Not revocation cert key, should not happen!");
             }
-            KeyRevocationInfo sourceRevocation = ((KeyRevocationInfo) (source.revocations.s(index)));
+            KeyRevocationInfo sourceRevocation = ((KeyRevocationInfo) (source.revocations.Get(index)));
             KeyRevocationInfo revocation = null;
             revocation = new KeyRevocationInfo();
             // The entry is added to the list only after Initialize and the check succeed.
@@ -1077,7 +1077,7 @@ namespace App.Messaging {
                                 break;
                             }
                             if (packet.GetTag() == 2) {
-                                ((UserAttributeEntry) (keyRing.userAttributes.s((keyRing.userAttributes.F() - 1)))).AddSignature(((SignaturePacket) (packet)));
+                                ((UserAttributeEntry) (keyRing.userAttributes.Get((keyRing.userAttributes.Size() - 1)))).AddSignature(((SignaturePacket) (packet)));
                                 break;
                             }
                             // A user id after attributes returns parsing to the user id states, so
@@ -1185,25 +1185,25 @@ namespace App.Messaging {
                 throw new CodedException(118, "Invalid key structure. Key must has primary key packet.");
             }
             packets.Add(keyRing.primaryKey);
-            for (int i = 0; i < keyRing.revocations.F(); i++) {
-                KeyRevocationInfo revocation = ((KeyRevocationInfo) (keyRing.revocations.s(i)));
+            for (int i = 0; i < keyRing.revocations.Size(); i++) {
+                KeyRevocationInfo revocation = ((KeyRevocationInfo) (keyRing.revocations.Get(i)));
                 packets.Add(revocation.GetRevocationSignature());
             }
-            if (validate && (keyRing.userIds.F() <= 0)) {
+            if (validate && (keyRing.userIds.Size() <= 0)) {
                 throw new CodedException(118, "Invalid key structure. Key must has one user id packet at least.");
             }
-            for (int i = 0; i < keyRing.userIds.F(); i++) {
-                UserIdentity identity = ((UserIdentity) (keyRing.userIds.s(i)));
+            for (int i = 0; i < keyRing.userIds.Size(); i++) {
+                UserIdentity identity = ((UserIdentity) (keyRing.userIds.Get(i)));
                 packets.Add(identity.GetUserId());
                 identity.CollectPackets(packets);
             }
-            for (int i = 0; i < keyRing.userAttributes.F(); i++) {
-                UserAttributeEntry attribute = ((UserAttributeEntry) (keyRing.userAttributes.s(i)));
+            for (int i = 0; i < keyRing.userAttributes.Size(); i++) {
+                UserAttributeEntry attribute = ((UserAttributeEntry) (keyRing.userAttributes.Get(i)));
                 packets.Add(attribute.GetAttributePacket());
                 attribute.CollectSignatures(packets);
             }
-            for (int i = 0; i < keyRing.subkeys.F(); i++) {
-                PgpSubkey subkey = ((PgpSubkey) (keyRing.subkeys.s(i)));
+            for (int i = 0; i < keyRing.subkeys.Size(); i++) {
+                PgpSubkey subkey = ((PgpSubkey) (keyRing.subkeys.Get(i)));
                 packets.Add(subkey.GetKeyPacket());
                 subkey.CollectSignatures(packets);
             }

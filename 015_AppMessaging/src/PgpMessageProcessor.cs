@@ -2467,9 +2467,9 @@ namespace App.Messaging
 				signerCount++;
 				if (onePass)
 				{
-					for (int j = 0; j < output.F(); j++)
+					for (int j = 0; j < output.Size(); j++)
 					{
-						PgpPacket packet = (PgpPacket)output.s(j);
+						PgpPacket packet = (PgpPacket)output.Get(j);
 						if (packet.GetTag() == 4)
 						{
 							((OnePassSignaturePacket)packet).SetNested(true);
@@ -2793,17 +2793,17 @@ namespace App.Messaging
 				key.SetPassphraseProvider(this);
 				key.SignUserId(hash, hashId, signaturePacket);
 				signerCount++;
-				for (int j = 0; j < output.F(); j++)
+				for (int j = 0; j < output.Size(); j++)
 				{
-					PgpPacket packet = (PgpPacket)output.s(j);
+					PgpPacket packet = (PgpPacket)output.Get(j);
 					if (packet.GetTag() == 4)
 					{
 						((OnePassSignaturePacket)packet).SetNested(true);
 					}
 					else if (packet.GetTag() == 11)
 					{
-						output.Jb(signaturePacket, j + 1);
-						output.Jb(onePassPacket, j);
+						output.Insert(signaturePacket, j + 1);
+						output.Insert(onePassPacket, j);
 						break;
 					}
 				}
