@@ -209,7 +209,7 @@ namespace App.Messaging
 							// range.
 							string name = StringHelper.Substring(line, 0, line.IndexOf(": "));
 							string value = StringHelper.Substring(line, line.IndexOf(": ") + 2);
-							base.Parameters.L(name.ToLower(), value);
+							base.Parameters.Put(name.ToLower(), value);
 							}
 						catch (Exception)
 							{
@@ -450,23 +450,23 @@ namespace App.Messaging
 				{
 				connection.SetFollowRedirects(0);
 				}
-			if (Cookies != null && Cookies.u() > 0)
+			if (Cookies != null && Cookies.Size() > 0)
 				{
-				IReadable cookieIterator = Cookies.y();
+				IReadable cookieIterator = Cookies.GetKeys();
 				while (cookieIterator.HasValue())
 					{
 					string cookieName = (string)cookieIterator.GetValueObject();
-					connection.SetCookie(cookieName, (string)Cookies.c(cookieName));
+					connection.SetCookie(cookieName, (string)Cookies.Get(cookieName));
 					}
 				}
-			if (Headers != null && Headers.u() > 0)
+			if (Headers != null && Headers.Size() > 0)
 				{
 				TextBuilder headerBuilder = new TextBuilder();
-				IReadable headerIterator = Headers.y();
+				IReadable headerIterator = Headers.GetKeys();
 				while (headerIterator.HasValue())
 					{
 					string headerName = (string)headerIterator.GetValueObject();
-					string headerValue = (string)Headers.c(headerName);
+					string headerValue = (string)Headers.Get(headerName);
 					headerBuilder.Append(headerName);
 					headerBuilder.Append(": ");
 					if (StringUtil.IsNullOrEmpty(headerValue))
@@ -740,7 +740,7 @@ namespace App.Messaging
 						line = StringHelper.Substring(line, 0, line.IndexOf(": "));
 						if (!StringHelper.EqualsIgnoreCase(line, "Set-Cookie"))
 							{
-							base.Parameters.L(line.ToLower(), value);
+							base.Parameters.Put(line.ToLower(), value);
 							}
 						}
 					}
@@ -893,7 +893,7 @@ namespace App.Messaging
 
 		public override string ReadBodyString()
 			{
-			object contentType = base.Parameters.c("content-type");
+			object contentType = base.Parameters.Get("content-type");
 			if (contentType is string)
 				{
 				return (string)contentType;
@@ -1090,22 +1090,22 @@ namespace App.Messaging
 			// stored as a plain string.
 			if (this.Attachments.ContainsKey(name))
 				{
-				if (this.Attachments.c(name) is ObjectList3)
+				if (this.Attachments.Get(name) is ObjectList3)
 					{
-					((ObjectList3)this.Attachments.c(name)).Add(cookie);
+					((ObjectList3)this.Attachments.Get(name)).Add(cookie);
 					}
 				else
 					{
 					ObjectList3 values = new ObjectList3();
-					values.Add((string)this.Attachments.c(name));
+					values.Add((string)this.Attachments.Get(name));
 					values.Add(cookie);
 					this.Attachments.Remove(name);
-					this.Attachments.L(name, values);
+					this.Attachments.Put(name, values);
 					}
 				}
 			else
 				{
-				this.Attachments.L(name, cookie);
+				this.Attachments.Put(name, cookie);
 				}
 			}
 
