@@ -3466,7 +3466,7 @@ namespace App.Messaging
             digest.Reset();
             digest.Transform(data, 0, data.Length, data, 0);
             digest.ProcessBlock(pad, 0, pad.Length);
-            return CryptoHelper.s(digest);
+            return CryptoHelper.GetHash(digest);
         }
 
         private byte[] ComputeOuterHash(DigestBase digest, byte[] secret, byte[] pad, byte[] innerHash)
@@ -3475,7 +3475,7 @@ namespace App.Messaging
             digest.Transform(secret, 0, secret.Length, secret, 0);
             digest.Transform(pad, 0, pad.Length, pad, 0);
             digest.ProcessBlock(innerHash, 0, innerHash.Length);
-            return CryptoHelper.s(digest);
+            return CryptoHelper.GetHash(digest);
         }
 
         private TlsContext2 CreateContext()

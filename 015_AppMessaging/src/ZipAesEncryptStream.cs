@@ -200,7 +200,7 @@ namespace App.Messaging
                 // The final authentication code written at the end of the file
                 // is the first ten bytes of the hash (WinZip AES specification)
                 AesCtr.ProcessBlock(PlatformInfo.EmptyBytes, 0, 0);
-                byte[] authCode = CryptoHelper.s(AesCtr);
+                byte[] authCode = CryptoHelper.GetHash(AesCtr);
                 // Only the first 10 bytes of the code are written, and BytesWritten grows by 10.
                 BaseStream.Write(authCode, 0, 10);
                 BytesWritten += 10;
