@@ -1196,8 +1196,8 @@ namespace App.Messaging {
             PathSplitter ag = new PathSplitter(ae);
 
             try {
-                ag.F();
-                return ag.F();
+                ag.NextToken();
+                return ag.NextToken();
             }
             catch (Exception ak) {
                 return "200";
@@ -1207,8 +1207,8 @@ namespace App.Messaging {
             PathSplitter ag = new PathSplitter(ae);
 
             try {
-                ag.F();
-                string ak = ag.F();
+                ag.NextToken();
+                string ak = ag.NextToken();
                 return StringUtil2.Substring(ae, ae.IndexOf(ak) + ak.Length + 1);
             }
             catch (Exception al) {
