@@ -1001,7 +1001,7 @@ namespace App.Messaging
       entry.SetCrc(item.GetCrc());
       entry.SetSize(item.GetSize());
       entry.SetCompressedSize(item.GetCompressedSize());
-      entry.SetModifiedTime(FlagConverter.ToDosTime(item.GetModifiedTime()));
+      entry.SetDosTime(FlagConverter.ToDosTime(item.GetModifiedTime()));
       entry.SetSourcePath(item.GetSourcePath());
       entry.SetExternalAttributes(item.GetAttributes());
       entry.SetComment(item.GetComment());
