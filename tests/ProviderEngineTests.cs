@@ -274,5 +274,12 @@ namespace Tests
 			}
 			return values;
 		}
+
+		// DATEPART's iso_week is the ISO 8601 week: 2021-01-01, a Friday, is in week 53 of 2020.
+		[Fact]
+		public void DatePartFormatterReadsTheIsoWeek()
+		{
+			Assert.Equal("53", new App.Messaging.DatePartFunction2().Evaluate(new[] { "iso_week", "2021-01-01" }));
+		}
 	}
 }

@@ -862,7 +862,7 @@ namespace App.Messaging
 				case 13:
 					throw ErrorMessages2.CreateException(StringUtil.GetUpperName(this), "TZoffset is not yet supported.");
 				case 14:
-					return string.Concat(CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(date.GetDateTime(), CalendarWeekRule.FirstDay, (DayOfWeek)(dateFirst - 1)));
+					return string.Concat(date.GetIsoWeekOfYear());
 				default:
 					throw new WrappedException2(ErrorMessages2.Format("Invalid date-part string."));
 			}
