@@ -281,5 +281,17 @@ namespace Tests
 		{
 			Assert.Equal("53", new App.Messaging.DatePartFunction2().Evaluate(new[] { "iso_week", "2021-01-01" }));
 		}
+
+		// A cross apply yields no row for source rows whose table reader has no values, also two in a row.
+		[Fact]
+		public void CrossApplySkipsSourceRowsWithoutValues()
+		{
+			App.Messaging.ListResultSet source = new App.Messaging.ListResultSet(new EvdeFen.Sql.ColumnInfo[0]);
+			source.AddRow(new App.Messaging.ObjectList3 { "" });
+			source.AddRow(new App.Messaging.ObjectList3 { "" });
+			App.Messaging.CrossApplyResultSet result = new App.Messaging.CrossApplyResultSet(source, new App.Messaging.PooledConnection("Cross apply test"),
+				new App.Messaging.IResultReader[0], new App.Messaging.ISqlVisitor[] { new App.Messaging.CsvTableReader(source, 0, null) });
+			Assert.False(result.Next());
+		}
 	}
 }

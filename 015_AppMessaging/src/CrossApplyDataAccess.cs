@@ -1748,14 +1748,15 @@ namespace App.Messaging
 
             this.needsFetch = !(O);
 
-            if (this.needsFetch)
+            while (this.needsFetch)
             {
 
                 O = FetchSourceRow();
 
                 if (O)
                 {
-                    AdvanceReaders();
+                    O = AdvanceReaders();
+                    this.needsFetch = !(O);
                 }
 
             }
