@@ -292,6 +292,13 @@ namespace Tests
 			App.Messaging.CrossApplyResultSet result = new App.Messaging.CrossApplyResultSet(source, new App.Messaging.PooledConnection("Cross apply test"),
 				new App.Messaging.IResultReader[0], new App.Messaging.ISqlVisitor[] { new App.Messaging.CsvTableReader(source, 0, null) });
 			Assert.False(result.Next());
+			// Nor for a source row where one of two readers has no values.
+			source = new App.Messaging.ListResultSet(new EvdeFen.Sql.ColumnInfo[0]);
+			source.AddRow(new App.Messaging.ObjectList3 { "", "x,y" });
+			EvdeFen.Sql.SqlCrossApply apply = EvdeFen.Sql.SqlParser.Parse("SELECT * FROM T CROSS APPLY DELIMITEDTABLE(B) WITH (V VARCHAR(10)) AS d").GetSelect().GetTable().GetCrossApply();
+			result = new App.Messaging.CrossApplyResultSet(source, new App.Messaging.PooledConnection("Cross apply test"), new App.Messaging.IResultReader[0],
+				new App.Messaging.ISqlVisitor[] { new App.Messaging.CsvTableReader(source, 0, null), new App.Messaging.CsvTableReader(source, 1, apply) });
+			Assert.False(result.Next());
 		}
 	}
 }

@@ -1915,8 +1915,8 @@ namespace App.Messaging
 
                 ISqlVisitor tableReader = this.pending.Dequeue();
 
-                // A pending reader with no values cannot form a row. It is rewound and kept
-                // pending while an active reader steps instead.
+                // A pending reader with no values cannot form a row, whatever the active readers
+                // step to, so this source row is exhausted. It is rewound and kept pending.
                 if (!tableReader.IsDistinct())
                 {
 
@@ -1924,7 +1924,7 @@ namespace App.Messaging
 
                     this.pending.Enqueue(tableReader);
 
-                    return AdvanceActive();
+                    return false;
 
                 }
                 this.active.Enqueue(tableReader);
