@@ -296,5 +296,26 @@ namespace Tests
 			App.Messaging.EcKeyReader key = new App.Messaging.EcKeyReader(Hex("3031020101" + "0420" + d + "A00A06082A8648CE3D030107"), null);
 			Assert.Equal(Hex("3041020100301306072A8648CE3D020106082A8648CE3D030107" + "04273025020101" + "0420" + d), key.GetPrivateKey().GetEncoded());
 		}
+
+		// AES decrypts CFB ciphertext, and CFB (full-block and 8-bit) and OFB give the NIST SP 800-38A
+		// answers.
+		[Fact]
+		public void AesFeedbackModesGiveTheNistAnswers()
+		{
+			byte[] key = Hex("2B7E151628AED2A6ABF7158809CF4F3C");
+			byte[] iv = Hex("000102030405060708090A0B0C0D0E0F");
+			byte[] plain = Hex("6BC1BEE22E409F96E93D7E117393172AAE2D8A571E03AC9C9EB76FAC45AF8E51");
+			App.Messaging.AesAlgorithm aes = new App.Messaging.AesAlgorithm();
+			aes.KeySize = 128;
+			aes.Mode = App.Messaging.CipherMode2.CFB;
+			byte[] cfb = Hex("3B3FD92EB72DAD20333449F8E83CFB4AC8A64537A0B3A93FCDE3CDAD9F1CE58B");
+			Assert.Equal(plain, aes.CreateDecryptor(key, iv).Process(cfb, 0, cfb.Length));
+			Assert.Equal(cfb, aes.CreateEncryptor(key, iv).Process(plain, 0, plain.Length));
+			aes.Mode = App.Messaging.CipherMode2.OFB;
+			Assert.Equal(Hex("3B3FD92EB72DAD20333449F8E83CFB4A7789508D16918F03F53C52DAC54ED825"), aes.CreateEncryptor(key, iv).Process(plain, 0, plain.Length));
+			aes.Mode = App.Messaging.CipherMode2.CFB;
+			aes.FeedbackSize = 8;
+			Assert.Equal(Hex("3B79424C9C0DD436BACE9E0ED4586A4F32B9"), aes.CreateEncryptor(key, iv).Process(plain, 0, 18));
+		}
 	}
 }

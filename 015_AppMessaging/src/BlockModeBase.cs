@@ -249,12 +249,11 @@ count -= inputBlockSize;
 System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
-protected override void CfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void OfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 while (count > 0) {
 EncryptBlock();
-// The last chunk may be shorter than a block. After a partial chunk the next block starts without
-// that block's ciphertext fed back.
+// The last chunk may be shorter than a block.
 int chunk= System.Math.Min(count, inputBlockSize);
 for (int i= 0; i < chunk; i++) {
 output[outputOffset++] = (byte) (workBlock[i] ^ input[inputOffset++]);
@@ -269,7 +268,7 @@ System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 /// Shifts the register by one byte for each output byte. The encrypted byte 0, not the ciphertext
 /// byte, goes into the last position.
 /// </summary>
-protected override void Cfb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void Ofb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 byte[] register= new byte[inputBlockSize];
 while (count > 0) {
@@ -285,9 +284,9 @@ System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
 /// <summary>
-/// The ciphertext byte is shifted into the register, so this mode feeds back like 8-bit CFB.
+/// The ciphertext byte is shifted into the register.
 /// </summary>
-protected override void Ofb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void Cfb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 byte[] register= new byte[inputBlockSize];
 while (count > 0) {
@@ -303,14 +302,14 @@ System.Array.Copy(register, 1, workBlock, 0, inputBlockSize - 1);
 System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
-protected override void OfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void CfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 while (count > 0) {
 EncryptBlock();
 int chunk= System.Math.Min(count, inputBlockSize);
 for (int i= 0; i < chunk; i++) {
-// Output is fed back into workBlock before the next EncryptBlock, so this chains on ciphertext
-// like full-block CFB.
+// Output is fed back into workBlock before the next EncryptBlock, so each block chains on the
+// ciphertext.
 byte b= (byte) (workBlock[i] ^ input[inputOffset++]);
 workBlock[i] = b;
 output[outputOffset++] = b;
@@ -480,9 +479,9 @@ count -= inputBlockSize;
 }
 
 /// <summary>
-/// Calls DecryptBlock where feedback modes normally run the block cipher forward.
+/// In the feedback modes the subclasses' DecryptBlock runs the block cipher forward.
 /// </summary>
-protected override void CfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void OfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 while (count > 0) {
 DecryptBlock();
@@ -496,7 +495,7 @@ count--;
 System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
-protected override void Cfb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void Ofb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 byte[] register= new byte[inputBlockSize];
 while (count > 0) {
@@ -511,7 +510,7 @@ System.Array.Copy(register, 1, workBlock, 0, inputBlockSize - 1);
 System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
-protected override void Ofb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void Cfb8Transform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 byte[] register= new byte[inputBlockSize];
 while (count > 0) {
@@ -527,7 +526,7 @@ System.Array.Copy(register, 1, workBlock, 0, inputBlockSize - 1);
 System.Array.Copy(workBlock, 0, iv, 0, inputBlockSize);
 }
 
-protected override void OfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
+protected override void CfbTransform(byte[] input, int inputOffset, int count, byte[] output, int outputOffset) {
 System.Array.Copy(iv, 0, workBlock, 0, inputBlockSize);
 while (count > 0) {
 DecryptBlock();
