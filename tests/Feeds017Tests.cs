@@ -351,5 +351,17 @@ namespace Tests
 			server.Start();
 			return server;
 		}
+
+		[Fact]
+		public void AClonedChannelKeepsItsTitleDescriptionAndDocs()
+		{
+			// The copy starts without the defaults of a new channel, so the copied values are found.
+			RssChannel channel = new RssChannel("News", "Daily news");
+			channel.SetDocs("http://example.com/docs");
+			RssChannel copy = (RssChannel)channel.Clone();
+			Assert.Equal("News", copy.GetTitle());
+			Assert.Equal("Daily news", copy.GetChildValue("description"));
+			Assert.Equal("http://example.com/docs", copy.GetChildValue("docs"));
+		}
 	}
 }

@@ -755,6 +755,7 @@ namespace App.Messaging
     public override object Clone()
     {
         RssChannel copy = new RssChannel();
+        copy.Clear();
         for (int index = 0; index < Size(); index++)
         {
             if (Get(index) is ICloneable)
