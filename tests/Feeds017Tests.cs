@@ -363,5 +363,20 @@ namespace Tests
 			Assert.Equal("Daily news", copy.GetChildValue("description"));
 			Assert.Equal("http://example.com/docs", copy.GetChildValue("docs"));
 		}
+
+		[Fact]
+		public void AnAssociationEndStripsOnlyItsNamespaceAndTheDot()
+		{
+			// "Shop.Order" loses "Shop."; "ShopOrder" and a name under an empty namespace stay whole.
+			XmlMarkupParser parser = new XmlMarkupParser(null, new object());
+			parser.SetResolveXPathOnSet(false);
+			parser.SetBuildDom(true);
+			parser.WriteText("<Ends><End Role=\"A\" Type=\"Shop.Order\"/><End Role=\"B\" Type=\"ShopOrder\"/></Ends>");
+			parser.ValidateXPath("/Ends/End[1]");
+			Assert.Equal("Order", new AssociationEnd("Shop", parser).GetTypeName());
+			parser.ValidateXPath("/Ends/End[2]");
+			Assert.Equal("ShopOrder", new AssociationEnd("Shop", parser).GetTypeName());
+			Assert.Equal("ShopOrder", new AssociationEnd("", parser).GetTypeName());
+		}
 	}
 }

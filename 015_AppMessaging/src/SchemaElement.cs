@@ -104,7 +104,7 @@ namespace App.Messaging
 		/// </summary>
 		protected internal string QualifyName(string typeName)
 		{
-			if (!StringUtil.IsEmpty(typeName) && typeName.StartsWith(this.namespaceName))
+			if (!StringUtil.IsEmpty(typeName) && typeName.StartsWith(this.namespaceName + "."))
 			{
 				typeName = StringUtil2.Substring(typeName, this.namespaceName.Length + 1);
 			}
