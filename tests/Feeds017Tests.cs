@@ -378,5 +378,15 @@ namespace Tests
 			Assert.Equal("ShopOrder", new AssociationEnd("Shop", parser).GetTypeName());
 			Assert.Equal("ShopOrder", new AssociationEnd("", parser).GetTypeName());
 		}
+
+		[Fact]
+		public void ASetcTagWritesTheSetcKeyword()
+		{
+			// Through the script builder interface a setc tag writes MIRORELSetcKeyWord, not the set one.
+			IScriptBuilder setc = new SetcElement("setc", "item", "attr", "content", null, null);
+			CodeBuilder builder = new DefaultCodeBuilder();
+			setc.AppendClause(builder);
+			Assert.StartsWith("MIRORELSetcKeyWord.Exec(new MIRORELSetcKeyWord(", builder.ToString());
+		}
 	}
 }
