@@ -81,6 +81,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AScriptErrorOfAnElementWithNoParserKeepsItsMessage()
+		{
+			// An element made with no parser has no file to name: the error still carries its message.
+			ElementNode node = new ElementNode(null, "", "mirorel:set", "mirorel", "set", new ObjectList3(), new ObjectList3(), 0, 0, null, 3);
+			ScriptException error = new ScriptException("mirorel:set", "The attr parameter is required.", node);
+			Assert.Contains("The attr parameter is required.", error.Message);
+			Assert.Same(node, error.elementNode);
+		}
+
+		[Fact]
 		public void TheFileServiceAScriptOperationAsksForMovesALocalFile()
 		{
 			// 017's file operations (fileCopy, fileMove) take their file service from the call by the

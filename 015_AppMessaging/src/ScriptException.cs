@@ -5,7 +5,7 @@ namespace App.Messaging
 		private static string FormatLocation(ElementNode el)
 		{
 			string text = "";
-			bool flag = el != null && el.Parser.FileName != null;
+			bool flag = el != null && el.Parser != null && el.Parser.FileName != null;
 			if (flag)
 			{
 				text = string.Concat(new object[]
