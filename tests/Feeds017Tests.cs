@@ -91,6 +91,35 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AFeedOfAnOperationCalledByUrlRunsWithItsUrlInputsEachTime()
+		{
+			// The inputs in the call's URL reach the operation on every run, not only the first.
+			PooledConnection connection = new PooledConnection(null);
+			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
+			FeedTransform feed = new FeedTransform(call.GetContext(), null, typeof(UrlInputOperation).AssemblyQualifiedName + "?name=alice");
+			UrlInputOperation.Seen.Clear();
+			feed.Execute(call.GetContext());
+			feed.Execute(call.GetContext());
+			Assert.Equal(new[] { "alice", "alice" }, UrlInputOperation.Seen);
+		}
+
+		// Notes the name input of each run (a URL input is kept as name#).
+		internal sealed class UrlInputOperation : CachedQuery
+		{
+			internal static System.Collections.Generic.List<string> Seen = new System.Collections.Generic.List<string>();
+
+			public string GetDescription()
+			{
+				return null;
+			}
+
+			public void Execute(RequestContext3 context)
+			{
+				Seen.Add(context.GetValue("name#"));
+			}
+		}
+
+		[Fact]
 		public void TheFileServiceAScriptOperationAsksForMovesALocalFile()
 		{
 			// 017's file operations (fileCopy, fileMove) take their file service from the call by the

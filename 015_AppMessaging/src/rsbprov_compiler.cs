@@ -451,8 +451,8 @@ namespace App.Messaging
             if (this.query == null)
             {
                 this.query = e.GetOperation(this.operationName);
-                MirorelHelpers.SplitUrlParts(this.url + this.suffix, this.input, (string[])null);
             }
+            MirorelHelpers.SplitUrlParts(this.url + this.suffix, this.input, (string[])null);
             this.Invoke(this.query, e);
         }
 
