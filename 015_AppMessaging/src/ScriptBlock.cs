@@ -212,7 +212,7 @@ namespace App.Messaging
                     {
                         if (sessionContext.GetWriter().I() < 400 || sessionContext.GetWriter().I() == 401)
                         {
-                            sessionContext.GetWriter().c(418, "Access denied. " + errorMessage);
+                            sessionContext.GetWriter().c(401, "Access denied. " + errorMessage);
                         }
 
                         throw new WrappedException(new ScriptException(KeywordMatcher.Qualify(block.ToText(), "restrict"), "Authentication is required for access to this resource. " + errorMessage, block.scriptNode));
