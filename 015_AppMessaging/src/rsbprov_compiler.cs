@@ -567,6 +567,7 @@ namespace App.Messaging
 
         public override void SetActive(RequestContext e, bool g)
         {
+            this.EnsureLoaded(e);
             e.responseState.ScriptStack.Push((object)loader.GetRows());
             e.EnsureItem("_input").LinkTo(inputRecord);
             this.aggregatedValues = new ObjectList3();
@@ -814,7 +815,7 @@ namespace App.Messaging
             return this.loader.GetRows().GetInfo();
         }
 
-        private void EnsureLoaded(RequestContext e)
+        protected internal void EnsureLoaded(RequestContext e)
         {
             if (this.loader is ClassResource)
             {
