@@ -136,6 +136,44 @@ namespace Tests
 			Assert.Equal("a=1", headers.Get(cookie + 1));
 		}
 
+		// 015's result writer returns the SSL status messages when the caller sets showsslstatus to TRUE.
+		[Fact]
+		public void SslStatusMessagesAreReturnedWhenShowSslStatusIsTrue()
+		{
+			Fields context = new Fields();
+			context.Values["showsslstatus"] = "TRUE";
+			App.Messaging.ResultBase result = new App.Messaging.ResultBase();
+			result.ResultWriter = (App.Messaging.RequestContext3)context.GetTransparentProxy();
+			result.OnSslStatus("Handshake done.");
+			result.WriteSslInfo();
+			Assert.Equal(new[] { "ssl:status#=Handshake done." }, context.Set);
+		}
+
+		private sealed class Fields : System.Runtime.Remoting.Proxies.RealProxy
+		{
+			public System.Collections.Generic.Dictionary<string, string> Values = new System.Collections.Generic.Dictionary<string, string>();
+			public System.Collections.Generic.List<string> Set = new System.Collections.Generic.List<string>();
+
+			public Fields() : base(typeof(App.Messaging.RequestContext3))
+			{
+			}
+
+			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
+			{
+				System.Runtime.Remoting.Messaging.IMethodCallMessage call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
+				string value = null;
+				if (call.MethodName == "GetValue")
+				{
+					this.Values.TryGetValue((string)call.Args[0], out value);
+				}
+				else if (call.MethodName == "SetField")
+				{
+					this.Set.Add(call.Args[0] + "=" + call.Args[1]);
+				}
+				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
+			}
+		}
+
 		private sealed class PlainTls : ISrvTlsHandler
 		{
 			private ITlsDecryptReceiver receiver;

@@ -87,7 +87,7 @@ namespace App.Messaging
 				this.ResultWriter.SetField("ssl:subject", this.subject);
 				this.ResultWriter.SetField("ssl:serialnum", this.serialNumber);
 			}
-			if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("")) && this.sslStatusMessages != null)
+			if (!StringUtil.IsNullOrEmpty(this.ResultWriter.GetValue("showsslstatus")) && ValueConverter3.ParseBool(this.ResultWriter.GetValue("showsslstatus")) && this.sslStatusMessages != null)
 			{
 				for (int i = 0; i < this.sslStatusMessages.Size(); i++)
 				{
