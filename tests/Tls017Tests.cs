@@ -149,6 +149,18 @@ namespace Tests
 			Assert.Equal(new[] { "ssl:status#=Handshake done." }, context.Set);
 		}
 
+		// 015's HTTP/2 client: a SETTINGS frame read back gives its payload bytes through its own type.
+		[Fact]
+		public void ASettingsFrameGivesItsPayloadBytes()
+		{
+			App.Messaging.SettingsFrame sent = new App.Messaging.SettingsFrame();
+			sent.SetMaxConcurrentStreams(100);
+			App.Messaging.SettingsFrame read = new App.Messaging.SettingsFrame();
+			read.Deserialize(sent.Serialize());
+			object payload = read.GetPayload();
+			Assert.Equal(new byte[] { 0, 3, 0, 0, 0, 100 }, payload);
+		}
+
 		private sealed class Fields : System.Runtime.Remoting.Proxies.RealProxy
 		{
 			public System.Collections.Generic.Dictionary<string, string> Values = new System.Collections.Generic.Dictionary<string, string>();

@@ -46,7 +46,7 @@ namespace App.Messaging
 			return enablePush;
 		}
 
-		public new int GetPayload()
+		public int GetMaxConcurrentStreams()
 		{
 			return maxConcurrentStreams;
 		}
