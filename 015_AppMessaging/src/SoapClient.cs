@@ -834,7 +834,7 @@ namespace App.Messaging
 
             if (this.methodUri.Length > 0)
             {
-                envelope.AppendString("");
+                envelope.AppendString(" xmlns");
 
                 if (this.methodNamespacePrefix.Length > 0)
                 {
