@@ -148,5 +148,16 @@ namespace Tests
 			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "Me <me@example.com>"));
 			Assert.Equal("id@example.com", App.Messaging.IdentifierHelper.NormalizeAddress("id", "<me@example.com>"));
 		}
+
+		// A cloned SoapParameter keeps its own value: setting the copy's text leaves the original's.
+		[Fact]
+		public void SoapParameterCloneHasItsOwnValue()
+		{
+			App.Messaging.SoapParameter original = new App.Messaging.SoapParameter("n", "one");
+			App.Messaging.SoapParameter copy = (App.Messaging.SoapParameter)original.Clone();
+			copy.AppendText("two");
+			Assert.Equal("one", original.GetText());
+			Assert.Equal("two", copy.GetText());
+		}
 	}
 }

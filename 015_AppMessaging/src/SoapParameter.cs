@@ -77,7 +77,9 @@ namespace App.Messaging
 
         public override object Clone()
         {
-            return this.MemberwiseClone();
+            SoapParameter copy = (SoapParameter)this.MemberwiseClone();
+            copy.buffer = new ByteBuffer4(this.buffer.ToArray()).SetEncoding("UTF-8");
+            return copy;
         }
     }
 }
