@@ -159,5 +159,22 @@ namespace Tests
 			Assert.Equal("one", original.GetText());
 			Assert.Equal("two", copy.GetText());
 		}
+
+		// XmlNode2.InsertChildAt between two children links the node both ways, so the next child points back to it.
+		[Fact]
+		public void XmlNodeInsertLinksTheNextSiblingBack()
+		{
+			App.Messaging.XmlNode2 root = new App.Messaging.XmlNode2();
+			App.Messaging.XmlNode2 first = new App.Messaging.XmlNode2();
+			App.Messaging.XmlNode2 last = new App.Messaging.XmlNode2();
+			root.AppendChild(first);
+			root.AppendChild(last);
+			App.Messaging.XmlNode2 middle = new App.Messaging.XmlNode2(root, "", "b", "", "b", new App.Messaging.ObjectList(), new App.Messaging.ObjectList(), 0, 0);
+			root.InsertChildAt(middle, 0);
+			Assert.Same(middle, last.GetPreviousSibling());
+			root.RemoveChild(middle);
+			Assert.Same(first, last.GetPreviousSibling());
+			Assert.Same(last, first.GetNextSibling());
+		}
 	}
 }

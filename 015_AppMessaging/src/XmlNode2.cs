@@ -516,6 +516,8 @@ namespace App.Messaging
 			node.next = following;
 			if (following == null)
 				lastChild = node;
+			else
+				following.previous = node;
 
 			// Childrenのキャッシュクリア
 			childCache = null;
