@@ -1074,6 +1074,10 @@ namespace App.Messaging
             {
                 lastChild = child;
             }
+            else
+            {
+                following.previous = child;
+            }
         }
 
         private void InsertFirst(JsonPathNode child)
