@@ -208,6 +208,15 @@ namespace Tests
 			}
 		}
 
+		// ALTER COLUMN keeps both factors of a decimal type (SQL Server).
+		[Fact]
+		public void SqlServerAlterColumnKeepsTheScale()
+		{
+			SqlServerDialect dialect = new SqlServerDialect();
+			AlterAction action = dialect.ParseAlterAction(new SqlTokenizer("ALTER COLUMN a DECIMAL(10,2)"));
+			Assert.Equal(" ALTER COLUMN [a] DECIMAL(10, 2)", dialect.BuildAlterAction(action));
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

@@ -103,6 +103,10 @@ namespace App.Messaging
 				{
 					alterColumn.ColumnSize = typeDefinition.GetFactors()[0];
 				}
+				if (typeDefinition.GetFactors().Length >= 2)
+				{
+					alterColumn.Scale = typeDefinition.GetFactors()[1];
+				}
 				alterColumns.Add(alterColumn);
 				return new AlterColumnAction(alterColumns);
 			}
