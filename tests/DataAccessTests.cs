@@ -217,6 +217,18 @@ namespace Tests
 			Assert.Equal(" ALTER COLUMN [a] DECIMAL(10, 2)", dialect.BuildAlterAction(action));
 		}
 
+		// Each column flagged unique gets its own UNIQUE constraint, not one across all of them.
+		[Fact]
+		public void EachUniqueColumnHasItsOwnConstraint()
+		{
+			StandardSqlDialect dialect = new StandardSqlDialect();
+			dialect.SetRebuildOptions(RebuildOptions.PostgreSQL);
+			SqlCollection<SqlColumnDefinition> columns = new SqlCollection<SqlColumnDefinition>();
+			columns.Add(new SqlColumnDefinition() { ColumnName = "a", IsUnique = true });
+			columns.Add(new SqlColumnDefinition() { ColumnName = "b", IsUnique = true });
+			Assert.Equal("UNIQUE(\"a\"), UNIQUE(\"b\")", dialect.BuildTableConstraint(columns));
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

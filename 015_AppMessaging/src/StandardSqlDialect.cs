@@ -145,7 +145,7 @@ namespace App.Messaging
 						{
 							uniques.Append(", ");
 						}
-						uniques.Append(name);
+						uniques.Append("UNIQUE(").Append(name).Append(")");
 					}
 				}
 			}
@@ -160,7 +160,7 @@ namespace App.Messaging
 				{
 					result.Append(", ");
 				}
-				result.Append("UNIQUE(").Append(uniques.ToString()).Append(")");
+				result.Append(uniques.ToString());
 			}
 			if (result.Length <= 0)
 			{
