@@ -229,6 +229,16 @@ namespace Tests
 			Assert.Equal("UNIQUE(\"a\"), UNIQUE(\"b\")", dialect.BuildTableConstraint(columns));
 		}
 
+		// A server-side function whose parameters are functions writes each of them once.
+		[Fact]
+		public void NestedServerSideFunctionsAreWrittenOnce()
+		{
+			SqlFormulaColumn formula = (SqlFormulaColumn)SqlParser.Parse("SELECT F(G(a), H(b)) FROM t").GetStatement().GetColumns().Get(0);
+			TextBuilder builder = new TextBuilder();
+			typeof(SqlTextBuilder).GetMethod("AppendServerSideFunction", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(new SqlTextBuilder(), new object[] { formula, builder });
+			Assert.Equal("F(G(a),H(b))", builder.ToString());
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

@@ -524,9 +524,14 @@ namespace App.Messaging
 					SqlColumn column = (SqlColumn)(object)parameter;
 					if (column is SqlFormulaColumn)
 					{
-						builder.Append(((SqlFormulaColumn)(object)column).GetColumnName() + "(");
-						AppendServerSideFunction((SqlFormulaColumn)(object)column, builder);
-						builder.Append(")");
+						if (!first)
+						{
+							builder.Append(",");
+						}
+						first = false;
+						TextBuilder nested = new TextBuilder();
+						AppendServerSideFunction((SqlFormulaColumn)(object)column, nested);
+						builder.Append(nested);
 						continue;
 					}
 					if (!first)
