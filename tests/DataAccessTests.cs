@@ -239,6 +239,19 @@ namespace Tests
 			Assert.Equal("F(G(a),H(b))", builder.ToString());
 		}
 
+		// A builder used for a second query reads that query's table, not the first one's.
+		[Fact]
+		public void AReusedParameterBuilderReadsTheNewTable()
+		{
+			PooledConnection connection = new PooledConnection(null);
+			QueryParameterCollection parameters = new QueryParameterCollection();
+			parameters.Add(new QueryParameter("@d", "2020-01-02"));
+			SQLQuery members = new SQLQuery(SqlParser.Parse("SELECT * FROM Members WHERE JoinDate = @d"), QueryType.Select);
+			QueryParameterBuilder builder = new QueryParameterBuilder(connection);
+			builder.Build(new SQLQuery(SqlParser.Parse("SELECT * FROM Orders WHERE OrderId = @d"), QueryType.Select), parameters);
+			Assert.Equal(new QueryParameterBuilder(connection).Build(members, parameters)["JoinDate"], builder.Build(members, parameters)["JoinDate"]);
+		}
+
 		private static string AttributeValue(ElementNode node, string name)
 		{
 			foreach (object item in node.AttributeList)

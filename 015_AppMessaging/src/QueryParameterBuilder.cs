@@ -35,6 +35,7 @@ namespace App.Messaging
             this._q = sq.GetQuery();
             this._mappedIndex = 1;
             this._options = new PropertyMap();
+            this._tableColumns = null;
 
             int i = 0;
             // Stored procedure calls skip statement parsing and map parameters by position in
@@ -468,7 +469,7 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// Column metadata for every table in the statement is resolved once per builder and
+        /// Column metadata for every table in the statement is resolved once per Build call and
         /// cached; if resolving fails the map stays empty and columns fall back to the default
         /// type.
         /// </summary>
