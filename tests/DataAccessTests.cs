@@ -248,7 +248,7 @@ namespace Tests
 			parameters.Add(new QueryParameter("@d", "2020-01-02"));
 			SQLQuery members = new SQLQuery(SqlParser.Parse("SELECT * FROM Members WHERE JoinDate = @d"), QueryType.Select);
 			QueryParameterBuilder builder = new QueryParameterBuilder(connection);
-			builder.Build(new SQLQuery(SqlParser.Parse("SELECT * FROM Orders WHERE OrderId = @d"), QueryType.Select), parameters);
+			builder.Build(new SQLQuery(SqlParser.Parse("SELECT * FROM Products WHERE ProductName = @d"), QueryType.Select), parameters);
 			Assert.Equal(new QueryParameterBuilder(connection).Build(members, parameters)["JoinDate"], builder.Build(members, parameters)["JoinDate"]);
 		}
 
