@@ -140,13 +140,15 @@ namespace Tests
 		[Fact]
 		public void SslStatusMessagesAreReturnedWhenShowSslStatusIsTrue()
 		{
-			Fields context = new Fields();
-			context.Values["showsslstatus"] = "TRUE";
+			App.Messaging.MirorelItemView input = new App.Messaging.MirorelItemView(new App.Messaging.DataRecord());
+			input.SetWritable(true);
+			input.SetAttributeValue("showsslstatus", "TRUE");
+			App.Messaging.MirorelItemView output = new App.Messaging.MirorelItemView(new App.Messaging.DataRecord());
 			App.Messaging.ResultBase result = new App.Messaging.ResultBase();
-			result.ResultWriter = (App.Messaging.RequestContext3)context.GetTransparentProxy();
+			result.ResultWriter = new App.Messaging.CallFacade(null, input, output, new App.Messaging.MirorelItemView(new App.Messaging.DataRecord()), null);
 			result.OnSslStatus("Handshake done.");
 			result.WriteSslInfo();
-			Assert.Equal(new[] { "ssl:status#=Handshake done." }, context.Set);
+			Assert.Equal("Handshake done.", output.GetValue("ssl:status"));
 		}
 
 		// 015's HTTP/2 client: a SETTINGS frame read back gives its payload bytes through its own type.
@@ -159,31 +161,6 @@ namespace Tests
 			read.Deserialize(sent.Serialize());
 			object payload = read.GetPayload();
 			Assert.Equal(new byte[] { 0, 3, 0, 0, 0, 100 }, payload);
-		}
-
-		private sealed class Fields : System.Runtime.Remoting.Proxies.RealProxy
-		{
-			public System.Collections.Generic.Dictionary<string, string> Values = new System.Collections.Generic.Dictionary<string, string>();
-			public System.Collections.Generic.List<string> Set = new System.Collections.Generic.List<string>();
-
-			public Fields() : base(typeof(App.Messaging.RequestContext3))
-			{
-			}
-
-			public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage message)
-			{
-				System.Runtime.Remoting.Messaging.IMethodCallMessage call = (System.Runtime.Remoting.Messaging.IMethodCallMessage)message;
-				string value = null;
-				if (call.MethodName == "GetValue")
-				{
-					this.Values.TryGetValue((string)call.Args[0], out value);
-				}
-				else if (call.MethodName == "SetField")
-				{
-					this.Set.Add(call.Args[0] + "=" + call.Args[1]);
-				}
-				return new System.Runtime.Remoting.Messaging.ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-			}
 		}
 
 		private sealed class PlainTls : ISrvTlsHandler
