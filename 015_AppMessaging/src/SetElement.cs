@@ -243,7 +243,7 @@ namespace App.Messaging
 		/// </summary>
 		/// <param name="e">
 		///            the code generator </param>
-		public void AppendClause(CodeBuilder e)
+		public virtual void AppendClause(CodeBuilder e)
 		{
 			if (e is DefaultCodeBuilder)
 			{

@@ -9,7 +9,7 @@ namespace App.Messaging
 	/// &lt;/mirorel:setc"&gt;
 	/// 
 	/// </summary>
-	internal sealed class SetcElement : SetElement, IScriptBuilder
+	internal sealed class SetcElement : SetElement
 	{
 		internal static KeywordMatcher SetcDescriptor = new KeywordMatcher("setc", "mirorel:setc", "api:setc", new string[0]);
 		private string name;
@@ -57,7 +57,7 @@ namespace App.Messaging
 		/// </summary>
 		/// <param name="e">
 		///            The Code Generator </param>
-		public new void AppendClause(CodeBuilder e)
+		public override void AppendClause(CodeBuilder e)
 		{
 			if (e is DefaultCodeBuilder)
 			{
