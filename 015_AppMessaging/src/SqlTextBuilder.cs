@@ -522,18 +522,6 @@ namespace App.Messaging
 				if (parameter is SqlColumn)
 				{
 					SqlColumn column = (SqlColumn)(object)parameter;
-					if (column is SqlFormulaColumn)
-					{
-						if (!first)
-						{
-							builder.Append(",");
-						}
-						first = false;
-						TextBuilder nested = new TextBuilder();
-						AppendServerSideFunction((SqlFormulaColumn)(object)column, nested);
-						builder.Append(nested);
-						continue;
-					}
 					if (!first)
 					{
 						builder.Append(",");
@@ -541,6 +529,13 @@ namespace App.Messaging
 					else
 					{
 						first = false;
+					}
+					if (column is SqlFormulaColumn)
+					{
+						TextBuilder nested = new TextBuilder();
+						AppendServerSideFunction((SqlFormulaColumn)(object)column, nested);
+						builder.Append(nested);
+						continue;
 					}
 					builder.Append(column.GetColumnName());
 				}
