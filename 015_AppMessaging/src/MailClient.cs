@@ -1523,8 +1523,8 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreEnhancedKeyUsage(string e) {
          try {
-            // The path is written with SetEnhancedKeyUsage, and GetCertificateStoreEnhancedKeyUsage reads
-            // from GetEnhancedKeyUsage. Changing one accessor pair affects both members.
+            // The value is written with SetEnhancedKeyUsage, and GetCertificateStoreEnhancedKeyUsage reads
+            // it from GetEnhancedKeyUsage.
             this.builder.GetSystemType().SetEnhancedKeyUsage(e);
          }
          catch (CodedException l) {
@@ -1947,7 +1947,7 @@ namespace App.Messaging {
       */
       public void SetCertificateStoreKeyUsage(string e) {
          try {
-            // The issuer name is written with SetKeyUsageText, which is also what
+            // The value is written with SetKeyUsageText, which is also what
             // GetCertificateStoreKeyUsage reads.
             this.builder.GetSystemType().SetKeyUsageText(e);
          }
@@ -2186,7 +2186,7 @@ namespace App.Messaging {
       */
       public void SetSigningKeyEnhancedKeyUsage(string e) {
          try {
-            // The path is written with SetEnhancedKeyUsage, which is also what
+            // The value is written with SetEnhancedKeyUsage, which is also what
             // GetSigningKeyEnhancedKeyUsage reads.
             this.builder.qa().SetEnhancedKeyUsage(e);
          }
@@ -2729,7 +2729,7 @@ namespace App.Messaging {
       */
       public void SetEncryptionKeyEnhancedKeyUsage(string e) {
          try {
-            // The path is written with SetEnhancedKeyUsage, which is also what
+            // The value is written with SetEnhancedKeyUsage, which is also what
             // GetEncryptionKeyEnhancedKeyUsage reads.
             this.builder.GetDestinationAddress().SetEnhancedKeyUsage(e);
          }

@@ -578,7 +578,7 @@ namespace DataAccess
         /// <summary>
         /// Chooses the signing method from the header's algorithm family: HMAC needs key bytes
         /// (error 203 when empty), ECDSA needs a private key (205), RSA needs a certificate with
-        /// entries (205). Only the family tested by GetCrLf may proceed with no key; anything else
+        /// a private key (205). Only the family tested by GetCrLf may proceed with no key; anything else
         /// is error 206.
         /// </summary>
         private void ComputeSignature(CacheWarmer message)

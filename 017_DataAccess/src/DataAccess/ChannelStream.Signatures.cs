@@ -140,7 +140,7 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Status 1 gives RSA parameters, 3 certificate data, 4 elliptic-curve data, and any other
+		/// Key type 1 gives RSA parameters, 3 certificate data, 4 elliptic-curve data, and any other
 		/// value DSA parameters. With publicOnly set, the private part is never read. Returns null
 		/// when neither the private nor the public part exists.
 		/// </summary>

@@ -10,7 +10,7 @@ namespace DataAccess
 		{
 			bool matchAll = IndexEncoder.IndexOfSequence<string, string>(filter, ResponseParser.DecodeStringFromTable(7, 851956687, '\u0090'), 278, 265) >= 0;
 			ItemList candidates = new ItemList();
-			// keyCode stays -1 unless the connection status is 3, since only then is there
+			// keyCode stays -1 unless the connection's key type is 3, since only then is there
 			// certificate data to read it from.
 			int keyCode = -1;
 			if (connection != null && connection.GetKeyType() == 3)
@@ -78,7 +78,7 @@ namespace DataAccess
 				}
 				if (connection.GetKeyType() == 3 && context.IsComplete() && hasSpecialCode)
 				{
-					// On status 3, a sealed context is only accepted when the client offered the
+					// On key type 3, a sealed context is only accepted when the client offered the
 					// key code.
 					if (!context.IsSealed() || hasKeyCode)
 					{

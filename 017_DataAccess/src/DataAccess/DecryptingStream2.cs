@@ -285,7 +285,7 @@ namespace DataAccess {
             signerInfo.bodyWriter.SerialNumber = key.Content.SerialNumber;
             signerInfo.bodyWriter.SerialNumber.Buffer = key.Content.SerialNumber.Buffer;
             signerInfo.encryptorFactory = digestAlgorithm;
-            // Status 3 selects a signature algorithm identifier separate from RSA. The PSS
+            // Key type 3 selects a signature algorithm identifier separate from RSA. The PSS
             // parameters repeat the digest algorithm for both hash and mask generation, with the
             // same salt length used when signing.
             if (certificate.GetKeyType() == 3) {

@@ -103,7 +103,7 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Same mapping as GetRsaHashName, but for the branch at status 3. Its table is separate,
+		/// Same mapping as GetRsaHashName, but for the branch at key type 3. Its table is separate,
 		/// and unknown identifiers throw as well.
 		/// </summary>
 		private static string GetEcdsaHashName(string oid)

@@ -109,8 +109,8 @@ namespace DataAccess
 		}
 
 		/// <summary>
-		/// Unsupported input comes back as a returned string, not an exception. Status 1 exports
-		/// RSA, status 2 exports DSA, and a null descriptor, any other status or a failed key build
+		/// Unsupported input comes back as a returned string, not an exception. Key type 1 exports
+		/// RSA, key type 2 exports DSA, and a null descriptor, any other key type or a failed key build
 		/// each get their own text.
 		/// </summary>
 		public static string ExportKey(ConnectionDescriptor descriptor, bool includePrivate)

@@ -12,7 +12,7 @@ namespace MelmeTro.core
 
 		/// <summary>
 		/// Names the unnamed constant, operation and sub-query columns of a select list Column0,
-		/// Column1, ... (015's ColumnRewriter.g).
+		/// Column1, ... (015's ColumnRewriter.NameUnnamedColumns).
 		/// </summary>
 		public static void NormalizeFormulaAlias(EvdeFen.Sql.SqlCollection<EvdeFen.Sql.SqlColumn> columns)
 		{
