@@ -98,7 +98,7 @@ namespace Tests
 			public override IDataAccess GetDataAccess() { return Chain; }
 		}
 
-		private static ColumnInfo Column(int ordinal, string table, string name, int dataType)
+		internal static ColumnInfo Column(int ordinal, string table, string name, int dataType)
 		{
 			return new MetaInfo(ordinal, "", "", table, table, name, name, dataType, 0, 100, 0, 0, false, false, false, true, false, false, false, null, null, null);
 		}

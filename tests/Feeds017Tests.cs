@@ -150,9 +150,7 @@ namespace Tests
 			PooledConnection connection = new PooledConnection(null);
 			CallFacade call = (CallFacade)new RequestContext2(connection, connection.GetDataAccess()).CreateRequest(null, new RowBatch());
 			RequestContext context = call.GetContext();
-			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "cachetag-" + Guid.NewGuid().ToString("N"));
-			System.IO.Directory.CreateDirectory(folder);
-			try
+			OdbcUtilsTests.InTempFolder(folder =>
 			{
 				string script = System.IO.Path.Combine(folder, "feed.rst");
 				string cache = System.IO.Path.Combine(folder, "feed.cache");
@@ -183,11 +181,7 @@ namespace Tests
 				context.GetOutputStream().Write(System.Text.Encoding.UTF8.GetBytes("<rss>two</rss>"), 0, 14);
 				tag.Finish(context, null);
 				Assert.Equal("<rss>two</rss>", System.IO.File.ReadAllText(cache));
-			}
-			finally
-			{
-				System.IO.Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		[Fact]
@@ -360,9 +354,7 @@ namespace Tests
 		{
 			// resolvelocal loads the included script while the including one is parsed, before any
 			// request exists; running the script then runs the included one.
-			string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "include-" + Guid.NewGuid().ToString("N"));
-			System.IO.Directory.CreateDirectory(folder);
-			try
+			OdbcUtilsTests.InTempFolder(folder =>
 			{
 				System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "part.rsb"), "<mirorel:set attr=\"a\" value=\"1\"/>");
 				ScriptCompiler compiler = new ScriptCompiler((string)null);
@@ -370,11 +362,7 @@ namespace Tests
 				RequestContext context = new RequestContext(new ServiceHost(null, "test"), null, new MemoryStreamBuffer(), null);
 				compiler.Filter(context);
 				Assert.Equal("1", context.PeekOutput().Get("a"));
-			}
-			finally
-			{
-				System.IO.Directory.Delete(folder, true);
-			}
+			});
 		}
 
 		/// <summary>A listener on a free loopback port for the addresses below the folder.</summary>

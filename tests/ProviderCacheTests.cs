@@ -178,7 +178,7 @@ namespace Tests
 			options.ColumnNameIncludeVowels = false;
 			options.ColumnNameMaxSize = 30;
 			var tables = new App.Messaging.KeyValueMap<string, App.Messaging.ColumnInfoCollection>();
-			tables.Put("members", new App.Messaging.ColumnInfoCollection(new EvdeFen.Sql.ColumnInfo[] { CacheColumn(0, "Name"), CacheColumn(1, "Nm") }));
+			tables.Put("members", new App.Messaging.ColumnInfoCollection(new EvdeFen.Sql.ColumnInfo[] { EngineTests.Column(0, "members", "Name", 16), EngineTests.Column(1, "members", "Nm", 16) }));
 			EvdeFen.Sql.SqlParser parser = EvdeFen.Sql.SqlParser.Parse("SELECT Name, Nm FROM members");
 			new App.Messaging.CacheSchemaRewriter(tables, parser.GetStatement(), false, null, options, false).Modify(parser);
 			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
@@ -193,11 +193,6 @@ namespace Tests
 			normalizer.SetStripVowels(true);
 			normalizer.Modify(parser);
 			Assert.Equal(new[] { "Nm", "N0" }, CacheColumnNames(parser));
-		}
-
-		private static EvdeFen.Sql.ColumnInfo CacheColumn(int ordinal, string name)
-		{
-			return new EvdeFen.Sql.MetaInfo(ordinal, "", "", "members", "members", name, name, 16, 0, 100, 0, 0, false, false, false, true, false, false, false, null, null, null);
 		}
 
 		private static string[] CacheColumnNames(EvdeFen.Sql.SqlParser parser)
