@@ -18,7 +18,7 @@ namespace App.Messaging
 
 		public static string AppendDomain(string id, string address)
 		{
-			if (address.IndexOf("<") > 0)
+			if (address.IndexOf("<") >= 0)
 			{
 				int start = address.IndexOf("<") + 1;
 				if (start > 0)
@@ -37,7 +37,7 @@ namespace App.Messaging
 			if (id.IndexOf("@") < 0)
 			{
 				int at = address.IndexOf("@");
-				address = ((at <= 0) ? ("@" + address) : StringUtil2.Substring(address, at));
+				address = ((at < 0) ? ("@" + address) : StringUtil2.Substring(address, at));
 				if (id.IndexOf(address) < 0)
 				{
 					id += address;
