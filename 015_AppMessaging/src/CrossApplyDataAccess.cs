@@ -1916,13 +1916,10 @@ namespace App.Messaging
                 ISqlVisitor tableReader = this.pending.Dequeue();
 
                 // A pending reader with no values cannot form a row, whatever the active readers
-                // step to, so this source row is exhausted. It is rewound and kept pending.
+                // step to, so this source row is exhausted (Next fetches the next one, which resets
+                // every reader).
                 if (!tableReader.IsDistinct())
                 {
-
-                    tableReader.SetFlag(false);
-
-                    this.pending.Enqueue(tableReader);
 
                     return false;
 
