@@ -153,8 +153,7 @@ namespace App.Messaging
 				// as missing.
 				if (!forceUpdate) {
 					try {
-						fileService.GetFileSize (cacheFile);
-						lastModified = new CommandDetector (cacheFile).GetLastModified ();
+						lastModified = fileService.GetFileSize (cacheFile);
 						exists = true;
 					} catch (Exception) {
 						// ignored
@@ -220,7 +219,7 @@ namespace App.Messaging
 			long result = latest;
 			string kind = storage.ReadText (path, "");
 			if (kind.Equals ("file")) {
-				long modified = new CommandDetector (storage.ReadAll (path), storage.GetFileName (path)).GetLastModified ();
+				long modified = storage.GetFileSize (path);
 				if (modified > result) {
 					result = modified;
 				}

@@ -979,13 +979,13 @@ internal sealed class LocalFileService : IStorage, FileService
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
         return(file.GetName());
       }
-      /// <summary>Determine the size of a file.</summary>
+      /// <summary>Determine the last modified time of a file.</summary>
       public long GetFileSize(string path){
         CommandDetector file = new CommandDetector(this.ResolvePath(path));
         if(!file.Exists()){
           throw new MirorelException("file:FileService","The specified file does not exist.");
         }
-        return(file.Length);
+        return(file.GetLastModified());
       }
       /// <summary>Copy a file to a new name and folder.</summary>
       public void Append(string path, string target, string mode){
