@@ -25,7 +25,6 @@ namespace DataAccess.SqlGeneration
         private SqlValueExpression offset = null;
         private PatternMap<string, string> parameterMap;
         private Dictionary<string, SqlTable> tables = new Dictionary<string, SqlTable>();
-        private Dictionary<string, SqlTable> outerTables = new Dictionary<string, SqlTable>();
 
         public SqlQueryVisitor(DbProviderManifest providerManifest, ref PatternMap<string, string> parameterMap)
         {
@@ -39,20 +38,7 @@ namespace DataAccess.SqlGeneration
         /// </summary>
         public void SetTables(Dictionary<string, SqlTable> outer)
         {
-            this.outerTables = outer;
             this.tables = new Dictionary<string, SqlTable>(outer);
-        }
-
-        /// <summary>
-        /// A scan of a type the enclosing query scans too hides the outer table, as an inner name does in SQL.
-        /// </summary>
-        private void HideOuterTable(string key)
-        {
-            SqlTable outer;
-            if (this.outerTables.TryGetValue(key, out outer) && this.tables[key] == outer)
-            {
-                this.tables.Remove(key);
-            }
         }
 
         public string[] BuildSql(DbExpression expression, string dialect)
@@ -651,7 +637,6 @@ namespace DataAccess.SqlGeneration
                 // sides of a self-join apart. A later scan of the same type takes the type key, while
                 // other inputs are added only when the key is new.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
-                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables[expression.VariableType.EdmType.FullName] = this.table;
                 this.tables[expression.VariableName] = this.table;
             }
@@ -674,7 +659,6 @@ namespace DataAccess.SqlGeneration
                 // A scan input is re-aliased to the group variable name, as VisitInput does (a join
                 // keeps the aliases its sides' columns name), and the same duplicate-key rule applies.
                 this.table = new SqlTable(this.table.GetCatalog(), this.table.GetSchema(), this.table.GetName(), expression.VariableName, this.table.GetJoin(), this.table.GetNestedJoin(), this.table.GetQuery(), this.table.GetTableValueFunction());
-                HideOuterTable(expression.VariableType.EdmType.FullName);
                 this.tables[expression.VariableType.EdmType.FullName] = this.table;
                 this.tables[expression.VariableName] = this.table;
             }
