@@ -18,14 +18,12 @@ namespace App.Messaging
     internal class AuthenticatorSettings : IDisposable
     {
         public static readonly byte[] EmptyBytes = new byte[0];
-        public static readonly byte[] EmptyData = new byte[0];
         public static readonly byte[] CarriageReturn = new byte[] { 13 };
         public static readonly byte[] l = new byte[] { 10 };
         public static readonly byte[] LineFeed = new byte[] { 10 };
         public static readonly byte[] CrLf = new byte[] { 13, 10 };
         /// <summary>A blank line: the end of a header block.</summary>
         public static readonly byte[] HeaderSeparator = new byte[] { 13, 10, 13, 10 };
-        public static readonly byte[] EndOfDataMarker = new byte[] { 13, 10, 13, 10 };
 
         /// <summary>The code of an internal error.</summary>
         public static readonly int b = CodedException.DefaultErrorCode;

@@ -83,7 +83,7 @@ namespace App.Messaging
           OnDeliverSm("Websocket connection complete.", 0, "OK", "");
           NotifyStatus(0, "OK");
           readyState = 1;
-          ProcessBytes(AuthenticatorSettings.EmptyData, false);
+          ProcessBytes(AuthenticatorSettings.EmptyBytes, false);
           ((ChannelHost)this).SetUsePlatformClient(true);
           OnIdle();
           return;
@@ -266,7 +266,7 @@ namespace App.Messaging
           if (responseState == 3) {
             inBuffer.Append(data);
             if (isLast) {
-              inBuffer.Append(AuthenticatorSettings.EndOfDataMarker);
+              inBuffer.Append(AuthenticatorSettings.HeaderSeparator);
             }
           } else {
             base.ProcessBytes(data, isLast);
