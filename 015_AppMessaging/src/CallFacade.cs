@@ -409,18 +409,13 @@ namespace App.Messaging
 			bool flag = items != null;
 			if (flag)
 			{
-				ObjectList3 list = new ObjectList3();
 				for (int i = 0; i < items.Length; i++)
 				{
 					bool flag2 = items[i] != null;
 					if (flag2)
 					{
-						list.Add(items[i]);
+						record.Merge(((MirorelItemView)items[i]).GetData());
 					}
-				}
-				for (int i = 0; i < list.Size(); i++)
-				{
-					record.Merge(((MirorelItemView)list.Get(i)).GetData());
 				}
 			}
 			MirorelItemView item = new MirorelItemView(record);
